@@ -1,0 +1,28 @@
+namespace ProFit.OfficeSystem.PatientBase.Data.Import
+{
+    /// <summary>
+    /// Fetch events mark reading from the source, Import events mark writing to the target.
+    /// </summary>
+    public enum ImportEvent
+    {
+        FetchUsers,
+        FetchClients,
+        FetchDatabaseSettings,
+        FetchClientsRecent,
+        FetchFittingPreferences,
+        FetchFittingActions,
+        FetchDataList,
+
+        ImportUsers,
+        ImportClients,
+        ImportDatabaseSettings,
+        ImportClientsRecent,
+        ImportFittingPreferences,
+        ImportFittingActions,
+
+        /// <summary>
+        /// Raised last, when the database is optimized after import.
+        /// </summary>
+        OptimizingDatabase
+    }
+}

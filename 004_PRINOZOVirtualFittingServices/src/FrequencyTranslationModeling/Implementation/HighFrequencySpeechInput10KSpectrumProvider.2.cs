@@ -1,0 +1,9 @@
+namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implementation
+{
+    /// <summary>
+    /// Provides default spectrum for high-frequency speech: 10KSpeech
+    /// </summary>
+    public class HighFrequencySpeechInput10KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Extensions.System;
+
+
+namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implementation 
+{
+	public partial class HighFrequencySpeechInput8KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase 
+	{
+	}
+}

@@ -1,0 +1,47 @@
+using PRINOZO.Resources;
+using PRINOZO.VirtualFitting.HearingAid;
+
+
+namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
+{
+    /// <summary>
+    /// Advisory-only action: it recommends a physical vent change and never changes a software
+    /// setting.
+    /// </summary>
+    public class ConsiderVentModificationsAction : IExpertAssistantAction
+    {
+        public string NameStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_ConsiderVentModifications.ToString(); }
+        }
+
+        public string UndoStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_ConsiderVentModifications_Undo.ToString(); }
+        }
+
+        public ExpertAssistantActionResult Apply(int presetIndex)
+        {
+            // Apply only returns a result carrying the no-software-action key, whatever preset
+            // index it gets.
+            return new ExpertAssistantActionResult("PFS_UI_Fitting_ExpertAssistant_NoSoftwareActionAvailable");
+        }
+
+        public bool CanApply
+        {
+            // Always false, which marks this action as having no software effect.
+            get { return false; }
+        }
+
+        public bool ApplyBinaurally
+        {
+            get { return false; }
+        }
+
+        public bool IsAvailableForPreset(int presetIndex)
+        {
+            // Offered for every preset.
+            return true;
+        }
+    }
+}

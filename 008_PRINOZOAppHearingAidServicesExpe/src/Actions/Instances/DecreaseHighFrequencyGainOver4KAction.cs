@@ -1,0 +1,56 @@
+using PRINOZO.Resources;
+using PRINOZO.VirtualFitting.HearingAid;
+
+
+namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
+{
+    /// <summary>
+    /// Lowers every gain curve in the top band for one preset.
+    /// </summary>
+    public class DecreaseHighFrequencyGainOver4KAction : IExpertAssistantAction
+    {
+        private readonly IVirtualHearingAid _virtualHearingAid;
+
+        /// <summary>
+        /// Every Apply call uses the virtual hearing aid passed in here.
+        /// </summary>
+        public DecreaseHighFrequencyGainOver4KAction(IVirtualHearingAid vha)
+        {
+            _virtualHearingAid = vha;
+        }
+
+        public string NameStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_DecreaseHighFrequencyGainOver4k.ToString(); }
+        }
+
+        public string UndoStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_DecreaseHighFrequencyGainOver4k_Undo.ToString(); }
+        }
+
+        public ExpertAssistantActionResult Apply(int presetIndex)
+        {
+            // Delta -2 on all gains between the bounds 4063 and 16000; each call lowers them by
+            // another 2.
+            return ExpertAssistantCommonFunctions.AllGainsDeltaAdjustmentByFrequency(_virtualHearingAid, presetIndex, -2, 4063, 16000);
+        }
+
+        public bool CanApply
+        {
+            get { return true; }
+        }
+
+        public bool ApplyBinaurally
+        {
+            // True, so the change is meant for both ears.
+            get { return true; }
+        }
+
+        public bool IsAvailableForPreset(int presetIndex)
+        {
+            // Offered for every preset.
+            return true;
+        }
+    }
+}

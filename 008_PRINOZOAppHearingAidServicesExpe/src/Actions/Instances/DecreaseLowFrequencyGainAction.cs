@@ -1,0 +1,56 @@
+using PRINOZO.Resources;
+using PRINOZO.VirtualFitting.HearingAid;
+
+
+namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
+{
+    /// <summary>
+    /// Lowers every gain curve in the low band for one preset.
+    /// </summary>
+    public class DecreaseLowFrequencyGainAction : IExpertAssistantAction
+    {
+        private readonly IVirtualHearingAid _virtualHearingAid;
+
+        /// <summary>
+        /// Every Apply call uses the virtual hearing aid passed in here.
+        /// </summary>
+        public DecreaseLowFrequencyGainAction (IVirtualHearingAid vha)
+        {
+            _virtualHearingAid = vha;
+        }
+
+        public string NameStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_DecreaseLowFrequencyGain.ToString(); }
+        }
+
+        public string UndoStringKey
+        {
+            get { return DORMEREX2StringKeys.App_ExpertAssistant_ExpertAssistantAction_DecreaseLowFrequencyGain_Undo.ToString(); }
+        }
+
+        public ExpertAssistantActionResult Apply(int presetIndex)
+        {
+            // Delta -2 on all gains between the bounds 100 and 1250; each call lowers them by
+            // another 2.
+            return ExpertAssistantCommonFunctions.AllGainsDeltaAdjustmentByFrequency(_virtualHearingAid, presetIndex, -2, 100, 1250);
+        }
+
+        public bool CanApply
+        {
+            get { return true; }
+        }
+
+        public bool ApplyBinaurally
+        {
+            // True, so the change is meant for both ears.
+            get { return true; }
+        }
+
+        public bool IsAvailableForPreset(int presetIndex)
+        {
+            // Offered for every preset.
+            return true;
+        }
+    }
+}

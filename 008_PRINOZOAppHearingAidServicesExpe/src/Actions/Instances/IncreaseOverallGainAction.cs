@@ -1,0 +1,80 @@
+using System;
+using PRINOZO.Resources;
+using PRINOZO.VirtualFitting.HearingAid;
+
+namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
+{
+    /// <summary>
+    /// Action to increase overall gain across all frequencies
+    /// </summary>
+    public class IncreaseOverallGainAction : IExpertAssistantAction
+    {
+        #region Fields
+        /// <summary>
+        /// Set once in the constructor and never replaced, so every Apply call works on the same
+        /// virtual hearing aid.
+        /// </summary>
+        private readonly IVirtualHearingAid _virtualHearingAid;
+        #endregion
+        #region Constructor
+        /// <summary>
+        /// Create a new instance of the IncreaseOverallGainAction class.
+        /// </summary>
+        /// <param name="vha">The virtual hearing aid to apply actions to.</param>
+        public IncreaseOverallGainAction(IVirtualHearingAid vha)
+        {
+            // The value is stored without a null check; a null only fails later, inside Apply.
+            _virtualHearingAid = vha;
+        }
+        #endregion
+        #region Expert Assistant Action Properties
+
+        /// <summary>
+        /// Gets the resource key that describes this action
+        /// </summary>
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR102GainOverallPlus3dB;
+
+        /// <summary>
+        /// Gets resource key that describes this action undo in past tense.
+        /// </summary>
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR102GainOverallPlus3dBUndo;
+
+        /// <summary>
+        /// Determine whether the action can be applied to the virtual hearing aid.
+        /// </summary>
+        public bool CanApply => true;
+
+        /// <summary>
+        /// Determines if we apply the action binaurally
+        /// </summary>
+        public bool ApplyBinaurally => true;
+        #endregion
+        #region Expert Assistant Action Methods
+
+        /// <summary>
+        /// Checks if the action can be applied to the preset with the given index.
+        /// </summary>
+        /// <param name="presetIndex">The index of the preset to check.</param>
+        /// <returns>True if the preset can be changed.</returns>
+        public bool IsAvailableForPreset(int presetIndex)
+        {
+            // Every program is offered this step with no per-program condition.
+            return true;
+        }
+
+        /// <summary>
+        /// Applies the action to the preset with the given index.
+        /// </summary>
+        /// <param name="presetIndex">The index of the preset to apply the action to.</param>
+        /// <returns>An instance of ExpertAssistantActionResult containing the result of the action.</returns>
+        public ExpertAssistantActionResult Apply(int presetIndex)
+        {
+            // The full int range as bounds selects every band; the delta passed is 2, while the
+            // name key says plus 3 dB.
+            return ExpertAssistantCommonFunctions.AllGainsDeltaAdjustmentByFrequency(_virtualHearingAid, presetIndex, 2, int.MinValue, int.MaxValue);
+        }
+        #endregion
+        #region Helper functions
+        #endregion
+    }
+}

@@ -1,0 +1,90 @@
+using System;
+using PRINOZO.VirtualFitting.HearingAid;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.Resources;
+
+namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
+{
+    /// <summary>
+    /// Increase Gain (Soft) between 1250 and 3125 Hz
+    /// </summary>
+    public class IncreaseSoftGain1250to3125Action : IExpertAssistantAction
+    {
+        #region Fields
+        /// <summary>
+        /// Set once in the constructor and never replaced, so every Apply call works on the same
+        /// virtual hearing aid.
+        /// </summary>
+        private readonly IVirtualHearingAid _virtualHearingAid;
+        #endregion
+
+        #region Constructor
+        /// <summary>
+        /// Create a new instance of the IncreaseSoftGain1250to3125Action class.
+        /// </summary>
+        /// <param name="vha">The virtual hearing aid to apply actions to.</param>
+        public IncreaseSoftGain1250to3125Action(IVirtualHearingAid vha)
+        {
+            // The value is stored without a null check; a null only fails later, inside Apply.
+            _virtualHearingAid = vha;
+        }
+        #endregion
+
+        #region Expert Assistant Action Properties
+
+        /// <summary>
+        /// Gets the resource key that describes this action
+        /// </summary>
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncrease;
+
+        /// <summary>
+        /// Gets resource key that describes this action undo in past tense.
+        /// </summary>
+        public string UndoStringKey => 
+            DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncreaseUndo;
+
+        /// <summary>
+        /// Determine whether the action can be applied to the virtual hearing aid.
+        /// </summary>
+        public bool CanApply => true;
+
+        /// <summary>
+        /// Determines if we apply the action binaurally
+        /// </summary>
+        public bool ApplyBinaurally => true;
+
+        #endregion
+
+        #region Expert Assistant Action Methods
+
+        /// <summary>
+        /// Checks if the action can be applied to the preset with the given index.
+        /// </summary>
+        /// <param name="presetIndex">The index of the preset to check.</param>
+        /// <returns>True if the preset can be changed.</returns>
+        public bool IsAvailableForPreset(int presetIndex)
+        {
+            // Every program is offered this step with no per-program condition.
+            return true;
+        }
+
+        /// <summary>
+        /// Applies the action to the preset with the given index.
+        /// </summary>
+        /// <param name="presetIndex">The index of the preset to apply the action to.</param>
+        /// <returns>An instance of ExpertAssistantActionResult containing the result of the action.</returns>
+        public ExpertAssistantActionResult Apply(int presetIndex)
+        {
+           // Soft gain is raised by 2 only in 1250 to 3125 Hz, but the keys are the same as the
+           // whole-range soft increase, so users cannot tell the two apart.
+           return ExpertAssistantCommonFunctions.GainSoftDeltaAdjustmentByFrequency(_virtualHearingAid, presetIndex, 2, 1250, 3125);
+        }
+
+        #endregion
+
+
+        #region Helper functions
+        #endregion
+
+    }
+}

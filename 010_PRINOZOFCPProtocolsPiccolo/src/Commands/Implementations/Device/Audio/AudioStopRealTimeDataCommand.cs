@@ -1,0 +1,30 @@
+using System;
+using System.Threading.Tasks;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Audio;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Audio
+{
+    /// <summary>
+    /// Wrapper that stops the device's real-time data.
+    /// </summary>
+    [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StopRealTimeDataV1 instead.", false)]
+    public class AudioStopRealTimeDataCommand : IAudioStopRealTimeDataCommand
+    {
+        [NeedsDependency]
+        private readonly IPiccoloCommandProcessor _commandProcessor;
+        [NeedsDependency]
+        private readonly IAudioStopRealTimeDataCommandFactory _commandFactory;
+
+        public byte CommandCode => _commandFactory.CommandCode;
+        public int CapabilityBitIndex => _commandFactory.CapabilityBitIndex;
+
+        public async Task StopRealTimeDataAsync()
+        {
+            var command = _commandFactory.CreateCommand();
+            await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.System;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.System
+{
+    /// <summary>
+    ///     This class implements the command and response to execute the echo command in a Tandem aid
+    /// </summary>
+    [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.EchoV1 instead.", false)]
+    public class SystemEchoCommand : ISystemEchoCommand
+    {
+        // Private declarations
+
+        [NeedsDependency]
+        private readonly IPiccoloCommandProcessor _commandProcessor = null;
+
+        [NeedsDependency]
+        private readonly ISystemEchoCommandFactory _commandFactory = null;
+
+        /// <summary>
+        /// Internal FCP Command Code
+        /// </summary>
+        public byte CommandCode => _commandFactory.CommandCode;
+
+        public int CapabilityBitIndex => _commandFactory.CapabilityBitIndex;
+
+        /// <inheritdoc/>
+        public async Task<byte[]> EchoAsync(IEnumerable<byte> data)
+        {
+            var command = _commandFactory.CreateCommand(data);
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
+        }
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
+{
+  /// <summary>
+  /// For commands with no reply payload: nothing is consumed and the result is always null.
+  /// </summary>
+  public class ExtendedPacketizationPiccoloCommandWithNullResponse : PiccoloCommand, ICanDecodeResponse<INullResponse>
+  {
+    public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
+      : base(service, commandBytes, isProgrammingLockRequired)
+    {
+    }
+
+    public INullResponse DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
+    {
+      // The whole input is handed back, so any following decoder sees every byte.
+      remainingBytes = responseFromAid;
+      return null;
+    }
+  }
+}

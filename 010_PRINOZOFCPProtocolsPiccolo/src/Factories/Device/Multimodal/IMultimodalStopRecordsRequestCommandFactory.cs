@@ -1,0 +1,15 @@
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using System;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Multimodal
+{
+    /// <summary>
+    /// Builds the request that stops record sending for the given modality.
+    /// </summary>
+    [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV1 instead.")]
+    public interface IMultimodalStopRecordsRequestCommandFactory : IHasCommandCode, IHasCapabilityBit
+    {
+        IPiccoloCommand<INullResponse> CreateCommand(OperableModalityIdentifiers modalityIdentifier);
+    }
+}

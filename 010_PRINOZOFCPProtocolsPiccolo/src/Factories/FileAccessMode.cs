@@ -1,0 +1,15 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories
+{
+    /// <summary>
+    /// For testing only, these are file access modes.
+    /// </summary>
+    public enum FileAccessMode : byte
+    { 
+        /// <summary>
+        /// Zero means no valid mode.
+        /// </summary>
+        Invalid = 0,
+        Read = 1,
+        Write = 2
+    }
+}

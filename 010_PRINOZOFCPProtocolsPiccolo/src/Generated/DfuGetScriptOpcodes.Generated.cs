@@ -1,0 +1,33 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Script opcodes as sent on the wire, one byte each. The values are sparse, so a cast from an
+    /// unknown byte gives an unnamed member and must be checked with Enum.IsDefined.
+    /// </summary>
+    public enum DfuGetScriptOpcodes : byte
+    {
+        ScriptEndV1 = 0x00,
+        ScriptSaveContextV1 = 0x02,
+        ScriptUpdateParametersV1 = 0x44,
+        ScriptUpdateCompressedParametersV1 = 0x46,
+        ScriptUpdateParameterV1 = 0x50,
+        ScriptSaveParameterV1 = 0x51,
+        ScriptUpdateParameterArrayV1 = 0x52,
+        ScriptSaveParameterArrayV1 = 0x53,
+        ScriptSaveGroupV1 = 0x61,
+        ScriptSaveContextsV1 = 0x64,
+        ScriptSaveGroupsV1 = 0x65,
+        ScriptSaveParametersV1 = 0x66,
+        ScriptSaveContextsV2 = 0x67,
+        ScriptRestoreFileV1 = 0x82,
+        ScriptStoreParametersV1 = 0xC4,
+        ScriptStoreCompressedParametersV1 = 0xC6,
+        ScriptStoreParameterV1 = 0xD0,
+        ScriptStoreParameterArrayV1 = 0xD2,
+        ScriptRestoreGroupV1 = 0xE1,
+        ScriptRestoreContextsV1 = 0xE4,
+        ScriptRestoreGroupsV1 = 0xE5,
+        ScriptRestoreParametersV1 = 0xE6,
+        ScriptRestoreContextsV2 = 0xE7,
+    }
+}

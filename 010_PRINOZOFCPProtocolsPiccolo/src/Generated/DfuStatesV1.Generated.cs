@@ -1,0 +1,40 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Update agent states as the device reports them. Terminal outcomes such as UpdateComplete,
+    /// UpdateFailed and RollbackComplete are spread through the numbering, so checks must name each
+    /// state rather than compare ranges.
+    /// </summary>
+    public enum DfuStatesV1
+    {
+        Ready = 0,
+        Inspecting = 1,
+        Erasing = 2,
+        ReadyToDownload = 3,
+        DownloadingImagePackage = 4,
+        ValidatingImagePackage = 5,
+        ImagePackageValidated = 6,
+        RestartingSource = 7,
+        ExecutingSourceScript = 8,
+        StartingTarget = 9,
+        ExecutingTargetScript = 10,
+        RestartingTarget = 11,
+        ReconnectingTarget = 12,
+        FinalizingUpdate = 13,
+        UpdateComplete = 14,
+        ImagePackageValidationFailed = 15,
+        RebootingSource = 16,
+        UpdateFailed = 17,
+        TestingScript = 18,
+        RollingBack = 19,
+        DownloadingScriptPackage = 20,
+        ValidatingScriptPackage = 21,
+        ScriptPackageValidated = 22,
+        ScriptPackageValidationFailed = 23,
+        RebootingTarget = 24,
+        ReconnectingSource = 25,
+        FinalizingRollback = 26,
+        RollbackFailed = 27,
+        RollbackComplete = 28,
+    }
+}

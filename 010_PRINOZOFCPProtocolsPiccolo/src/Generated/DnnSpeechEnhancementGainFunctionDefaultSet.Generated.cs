@@ -1,0 +1,8 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    public enum DnnSpeechEnhancementGainFunctionDefaultSet
+    {
+        Direct = 0,
+        BoundedRamp = 1,
+    }
+}

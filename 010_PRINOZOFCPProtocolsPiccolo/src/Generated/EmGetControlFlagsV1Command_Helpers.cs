@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.Common.Extensions.System;
+using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+
+// ReSharper disable InconsistentNaming
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    internal partial class EmGetControlFlagsV1Command
+    {
+        #region Properties
+
+        /// <summary>
+        /// Emergency Management Service V1
+        /// </summary>
+        /// <remarks>Service 2</remarks>
+        public static byte ServiceId { get; } = 2;
+
+        /// <summary>
+        /// Get Control Flags Version 1 (CmdId 24)
+        /// </summary>
+        public static byte CmdId { get; } = 24;
+
+        /// <summary>
+        /// Get Control Flags Version 1 (CmdId 24, SubCmdId 3)
+        /// </summary>
+        public static byte SubcmdId { get; } = 3;
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Encodes a Get Control Flags Version 1 command to the specified buffer starting at the given buffer offset
+        /// </summary>
+        /// <returns>An array of bytes containing the encoded command</returns>
+        public static IReadOnlyList<byte> ToBytes()
+        {
+            // Two-byte encoding, 24 then 3; the shared CmdId 24 means only the second byte tells
+            // the queries of this service apart.
+            return new List<byte>
+            {
+                // CmdId - Get Capabilities (0x18)
+                24,
+
+                // SubcmdId - Get Control Flags Version 1 (0x03)
+                3
+            };
+        }
+
+        /// <summary>
+        /// Decodes a Get Control Flags Version 1 command from the specified buffer starting at the given buffer offset
+        /// </summary>
+        /// <param name="bytes">Buffer to decode</param>
+        /// <param name="remainingBytes">Remaining bytes in buffer after decoded command</param>
+        /// <exception cref="PiccoloProtocolCommandException">Thrown when buffer contains an unexpected CmdId or SubcmdId</exception>
+        public static void FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
+        {
+            // Needs at least two bytes; a shorter segment fails on array indexing.
+            if (bytes.Array[bytes.Offset] != CmdId)
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value");
+
+            if (bytes.Array[bytes.Offset + 1] != SubcmdId)
+                throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
+
+            // Bytes after the two-byte header go back to the caller; exactly two bytes leave the
+            // shared empty array.
+            remainingBytes = (bytes.Count > 2) ? bytes.Skip(2) : EmptyByteArray;
+        }
+
+        #endregion
+    }
+}

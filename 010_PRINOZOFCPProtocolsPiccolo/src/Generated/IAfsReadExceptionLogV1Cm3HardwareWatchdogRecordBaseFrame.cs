@@ -1,0 +1,22 @@
+using System;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Helper interface for the ReadExceptionLogV1 A&F applet.
+    /// </summary>
+    public interface IAfsReadExceptionLogV1Cm3HardwareWatchdogRecordBaseFrame : IAfsReadExceptionLogV1BaseFrame
+    {
+        uint Pc { get; }
+        uint Lr { get; }
+        uint UpTime { get; }
+        uint OnTime { get; }
+        ushort MinVoltage { get; }
+        ushort Voltage { get; }
+        /// <summary>
+        /// DateTime is nullable, so a record may carry no usable timestamp.
+        /// </summary>
+        DateTimeOffset? DateTime { get; }
+    }
+}

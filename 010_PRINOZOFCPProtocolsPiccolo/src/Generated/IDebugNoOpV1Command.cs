@@ -1,0 +1,15 @@
+using System.Threading.Tasks;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Debug no-op command; it takes no arguments and the device returns no payload.
+    /// </summary>
+    public interface IDebugNoOpV1Command : IIsSupportedCommand
+    {
+        Task NoOpAsync();
+
+        IPiccoloCommand<INullResponse> CreateCommand();
+    }
+}

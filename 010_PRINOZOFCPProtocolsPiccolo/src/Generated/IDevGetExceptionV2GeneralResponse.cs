@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Exception report that holds only a general code.
+    /// </summary>
+    public interface IDevGetExceptionV2GeneralResponse
+    {
+        GeneralExceptionCodes ExceptionCode { get; }
+
+        IReadOnlyList<byte> GetBytes();
+    }
+}

@@ -1,0 +1,23 @@
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using System;
+using System.Collections.Generic;
+#nullable enable
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    public interface
+        IInternalScriptSaveParametersV1Command
+    {
+        /// <summary>
+        /// count should equal the number of ids in parameterIds.
+        /// </summary>
+        System.Threading.Tasks.Task SaveParametersAsync(
+            UInt16 contextId,
+            byte count,
+            IReadOnlyList<UInt16> parameterIds);
+        IPiccoloCommand<INullResponse> CreateCommand(
+            UInt16 contextId,
+            byte count,
+            IReadOnlyList<UInt16> parameterIds);
+    }
+}

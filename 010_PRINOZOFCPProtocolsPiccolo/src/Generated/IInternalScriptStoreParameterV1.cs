@@ -1,0 +1,27 @@
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using System;
+#nullable enable
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    public interface
+        IInternalScriptStoreParameterV1Command
+    {
+        /// <summary>
+        /// The value is stored as a raw 32-bit word; signed and floatConversion tell how to read
+        /// it.
+        /// </summary>
+        System.Threading.Tasks.Task StoreParameterAsync(
+            UInt16 contextId,
+            UInt16 parameterId,
+            bool signed,
+            sbyte floatConversion,
+            uint value);
+        IPiccoloCommand<INullResponse> CreateCommand(
+            UInt16 contextId,
+            UInt16 parameterId,
+            bool signed,
+            sbyte floatConversion,
+            uint value);
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Gain frames are not decoded here; readers get them as the raw byte list FrameBytes.
+    /// </summary>
+    public interface IMmsMultiChannelExpansionAndCompressionOutputLimitingGainShortPeriodModalityV1 : IMmsBaseModalityV1
+    {
+        IReadOnlyList<byte> FrameBytes {get; }
+        string ToString(bool includeFrames);
+    }
+}

@@ -1,0 +1,23 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    using System.Threading.Tasks;
+    using Common.Parameters.LogicalModel;
+    using Common.Parameters.LogicalModel.Attributes;
+    using Common.Parameters.MemoryModel;
+    using DataParams;
+    using Piccolo.Attributes;
+    using Piccolo.Commands;
+    using Programmers.InternalConnection;
+
+    /// <summary>
+    /// Takes no arguments and returns an empty response.
+    /// </summary>
+    [PiccoloExtension]
+    [AvailableOn(Devices.Firmware.FirmwareSupportManager.AllDevicePresetId, Firmware.Events.PiccoloProtocol.RtsRequestData)]
+    [ParameterProvider(RtsParameterNames.RequestData, ParameterLogicalTypes.ScriptCommand, ParameterAccess.ReadWrite | ParameterAccess.Script)]
+    public interface IRtsRequestDataV1Command : IIsSupportedCommand
+    {
+        Task RequestDataAsync();
+        IPiccoloCommand<INullResponse> CreateCommand();
+    }
+}

@@ -1,0 +1,43 @@
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// interface for the SysGetDateTimeV1 command handler
+    /// </summary>
+    public interface ISysGetDateTimeV1Command : IIsSupportedCommand
+    {
+        /// <summary>
+        /// System Get Date and Time
+        /// </summary>
+        Task<ISysGetDateTimeV1Response> GetDateTimeAsync();
+
+        /// <summary>Create a command handler for the command.</summary>
+        /// <returns> A command handler for the command.</returns>
+        IPiccoloCommand<ISysGetDateTimeV1Response> CreateCommand();
+    }
+
+    /// <summary>
+    /// interface for the SysGetDateTimeV1Response
+    /// </summary>
+    public interface ISysGetDateTimeV1Response
+    {
+        /// <summary>
+        /// Return code
+        /// </summary>
+        DevReturnCodes ReturnCode { get; }
+
+        /// <summary>
+        /// Date and time
+        /// </summary>
+        DateTimeOffset? DateTime { get; }
+
+        /// <summary>
+        /// Converts the response to a byte stream.
+        /// </summary>
+        IReadOnlyList<byte> GetBytes();
+    }
+}

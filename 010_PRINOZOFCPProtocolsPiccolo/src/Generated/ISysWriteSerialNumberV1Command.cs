@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Contract for writing the device serial number as a string.
+    /// </summary>
+    public interface ISysWriteSerialNumberV1Command : IIsSupportedCommand
+    {
+        /// <summary>
+        /// The string is turned into bytes by the implementation when the command is sent.
+        /// </summary>
+        System.Threading.Tasks.Task WriteSerialNumberAsync(
+            string serialNumber);
+
+        /// <summary>
+        /// Same request as the async method, built but not sent.
+        /// </summary>
+        IPiccoloCommand<INullResponse> CreateCommand(
+            string serialNumber);
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Raises WiCros transmitter battery notifications for the system event group.
+    /// </summary>
+    public interface ISystemWiCrosTxBatteryStatusChangedEventManager : PRINOZO
+        .FCP.Protocols.Piccolo.IEnsEventManager
+    {
+        /// <summary>
+        /// Event code that identifies this event within the system group when subscribing.
+        /// </summary>
+        SystemGroupEventCode EventCode { get; }
+
+        /// <summary>
+        /// Raised for each transmitter battery notification received while subscribed.
+        /// </summary>
+        event EventHandler<ISysWiCrosTxBatteryStatusChangedV1Notification> WiCrosTxBatteryStatusChangedReceived;
+    }
+}

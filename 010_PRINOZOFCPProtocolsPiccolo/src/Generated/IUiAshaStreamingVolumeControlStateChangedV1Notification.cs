@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using PRINOZO.FCP.Protocols.Piccolo;
+using PRINOZO.Common.Extensions;
+
+using System.ComponentModel;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers.Attributes;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers;
+using PRINOZO.Common.Definition.FirmwareStructures;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// ASHA streaming volume state pushed when it changes.
+    /// </summary>
+    public interface IUiAshaStreamingVolumeControlStateChangedV1Notification
+    {
+        /// <summary>
+        /// Level and index still hold the stored setting while this is true.
+        /// </summary>
+        bool Muted { get; }
+        byte Index { get; }
+        byte Level { get; }
+        byte DefaultValue { get; }
+
+        /// <summary>
+        /// Raw notification bytes, kept for logging or re-parsing.
+        /// </summary>
+        IReadOnlyList<byte> GetBytes();
+    }
+}

@@ -1,0 +1,27 @@
+using System.Collections.Generic;
+using PRINOZO.FCP.Protocols.Piccolo;
+using PRINOZO.Common.Extensions;
+
+using PRINOZO.FCP.Protocols.Piccolo.Helpers.Attributes;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers;
+using PRINOZO.Common.Definition.FirmwareStructures;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Reply to a V2 feature command.
+    /// </summary>
+    public interface IUiExecFeatureV2Response
+    {
+        UiErrorCodes ReturnCode { get; }
+        /// <summary>
+        /// Matches the RequestId in the feature-completed notification for this request.
+        /// </summary>
+        byte RequestId { get; }
+
+        /// <summary>
+        /// Raw response bytes.
+        /// </summary>
+        IReadOnlyList<byte> GetBytes();
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using System.Collections.Generic;
+using PRINOZO.FCP.Protocols.Piccolo;
+using PRINOZO.Common.Extensions;
+
+using System.ComponentModel;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers.Attributes;
+using PRINOZO.FCP.Protocols.Piccolo.Helpers;
+using PRINOZO.Common.Definition.FirmwareStructures;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Polled balance state.
+    /// </summary>
+    public interface IUiGetBalanceStateV1Response
+    {
+        bool Muted { get; }
+        byte Index { get; }
+        byte Level { get; }
+        byte DefaultValue { get; }
+
+        /// <summary>
+        /// Raw response bytes.
+        /// </summary>
+        IReadOnlyList<byte> GetBytes();
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+	/// <summary>
+	/// Pushed when the ISO streaming volume changes; the fields match the matching get response.
+	/// </summary>
+	public interface IUiIsoStreamingVolumeControlStateChangedV1Notification
+	{
+		bool Muted { get; }
+
+		byte Index { get; }
+
+		byte Level { get; }
+
+		byte DefaultValue { get; }
+
+		IReadOnlyList<byte> GetBytes();
+	}
+}

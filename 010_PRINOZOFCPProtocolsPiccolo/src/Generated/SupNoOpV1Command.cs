@@ -1,0 +1,129 @@
+using System;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.Common.Extensions.System;
+using System.Collections.Generic;
+using System.Linq;
+
+//
+//*************************************************************************************************
+//
+// File:    SupNoOpV1Command
+//
+// Summary: A cmd with cmdId=0
+//
+//*************************************************************************************************
+//
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    #region Command Definition
+
+    /// <summary>A command with the following characteristics</summary>
+	/// <remarks>
+	///Directive         = applyRegistry('true') <br />
+	///cmdDescription = Doesn't do anything on the AID.(Not supported in LMMini/LMMac) <br />
+	///cmdId          = FIRST_DISCOVERY_CMD_ID <br />
+	///commandOnlyParams = No param <br />
+	///osv            = 1 <br />
+	///parentServiceId = STANDARD_APPLICATION <br />
+	///responseDescription = No payload <br />
+	///</remarks>
+    internal class SupNoOpV1Command : ISupNoOpV1Command, IIsSupportedCommand
+    {
+
+        /// <summary>The capability bit index for command '0'</summary>
+        public const int CapabilityBitIndex = 0;
+
+
+        /// <summary>
+        /// Never assigned, so it stays false.
+        /// </summary>
+        private readonly bool _isProgrammingLockRequired;
+        private readonly IPiccoloCommandProcessor _commandProcessor;
+        private readonly ICategorizedLogger _logger;
+
+		/// <summary><c>true</c> if the command is supported, otherwise <c>false</c></summary>
+        public bool IsSupported { get; }
+
+        /// <summary>Service Id</summary>
+        public static byte ServiceId { get; } = 1;
+
+        /// <summary>Command Id</summary>
+        public static byte CmdId { get; } = 0;
+
+
+
+        /// <summary>Initializes a new instance of <see cref="SupNoOpV1Command"/></summary>
+        /// <param name="commandProcessor">Used to send commands</param>
+        /// <param name="capabilities">Set of AID capabilities</param>
+        /// <param name="logger">The logger</param>
+        public SupNoOpV1Command(IPiccoloCommandProcessor commandProcessor, ISet<int> capabilities, ICategorizedLogger logger)
+        {
+		    
+            _commandProcessor = commandProcessor;
+            _logger = logger;
+
+            // The capability bit is 0, the same value as the cmdId.
+            IsSupported = capabilities.Contains(CapabilityBitIndex);
+		    
+        }
+
+        /// <summary>Sends the <c>NoOp</c> command</summary>
+		/// <returns>A task that represents the asynchronous operation</returns>
+        /// <exception cref="PiccoloProtocolCommandException">Thrown if the command is unsupported</exception> 
+		/// <exception cref="IPiccoloAidErrorException">Thrown if a NACK is received from the AID</exception>
+		/// <exception cref="PiccoloProtocolException">Thrown if a protocol level error occurs</exception>
+        public System.Threading.Tasks.Task NoOpAsync()
+		{
+		    var command = CreateCommand();
+			_logger?.Debug($"Executing SupNoOpV1()");
+
+            // Completes once the processor is done; no payload is decoded.
+            return _commandProcessor.ExecuteCommandAsync(command);
+        }
+
+
+
+		/// <summary>Creates the SupNoOpV1 command ready to be sent</summary>
+        /// <returns>The command ready to be sent</returns>
+        public IPiccoloCommand<INullResponse> CreateCommand()
+		{
+		    if (!IsSupported)
+		    {
+                throw new PiccoloProtocolCommandException("Command not supported");
+            }
+
+			_logger?.Debug($"Creating SupNoOpV1()");
+
+            // Uses the null-response command type because the device returns no payload.
+            return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(), _isProgrammingLockRequired);
+        }
+
+
+
+		/// <summary>Converts the specified parameters into a list of bytes that can be written to the AID</summary>
+        public static IReadOnlyList<byte> ToBytes()
+        {
+            // A single cmdId byte with no parameters.
+            return new List<byte>() { CmdId };
+        }
+
+        /// <summary>Converts the specified list of bytes to the individual parameters</summary>
+        /// <param name="bytes">List of bytes read from the AID</param>
+        /// <param name="remainingBytes">Remaining bytes after decoding has finished</param>
+        public static void FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
+        {
+            // Reads byte 0 without checking Count, so an empty segment throws from the indexer.
+            if (bytes.Array[bytes.Offset] != CmdId)
+            {
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value");
+            }
+
+            // Only the cmdId byte is consumed; anything after it is returned as remaining.
+            remainingBytes = bytes.Count > 1 ? bytes.Skip(1) : PiccoloProtocolExtensions.EmptyByteArray;
+        }
+    }
+
+    #endregion // Command Definition
+}

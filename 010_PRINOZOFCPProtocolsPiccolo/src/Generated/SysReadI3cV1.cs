@@ -1,0 +1,187 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Serialization;
+using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Parameters.FirmwareStructures;
+using PRINOZO.Common.Parameters.LogicalModel;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.FCP.Protocols.Piccolo.Data;
+using PRINOZO.FCP.Protocols.Piccolo.DataTypes;
+using PRINOZO.FCP.Protocols.Piccolo.Services;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    internal interface ISysReadI3cV1Command : IIsSupportedCommand
+    {
+        System.Threading.Tasks.Task<ISysReadI3cV1Response> ReadI3cAsync(bool registerAddress16Bits, Generated.I3cSubsystems subsystem, Generated.I3cDeviceIdentifiers device, ushort registerAddress, byte readLength);
+        IPiccoloCommand<ISysReadI3cV1Response> CreateCommand(bool registerAddress16Bits, I3cSubsystems subsystem, I3cDeviceIdentifiers device, ushort registerAddress, byte readLength);
+    }
+
+    /// <summary>
+    /// Builds and sends the SysReadI3cV1 request, and decodes its reply into a
+    /// SysReadI3cV1Response. A command is built only when the capability set contains bit 69.
+    /// </summary>
+    internal class SysReadI3cV1Command : ISysReadI3cV1Command
+    {
+        public const int CapabilityBitIndex = 69;
+        /// <summary>
+        /// Never assigned, so it keeps the default false and these requests go out without the
+        /// programming lock.
+        /// </summary>
+        private readonly bool _isProgrammingLockRequired;
+        private readonly IPiccoloCommandProcessor _commandProcessor;
+        private readonly ICategorizedLogger _logger;
+
+        public bool IsSupported { get; }
+
+        public SysReadI3cV1Command(IPiccoloCommandProcessor commandProcessor, ISet<int> capabilities, ICategorizedLogger logger)
+        {
+            _commandProcessor = commandProcessor;
+            _logger = logger;
+            // Evaluated once at construction. Later changes to the capability set do not change
+            // IsSupported.
+            IsSupported = capabilities.Contains(CapabilityBitIndex);
+        }
+
+        public System.Threading.Tasks.Task<ISysReadI3cV1Response> ReadI3cAsync(bool registerAddress16Bits, Generated.I3cSubsystems subsystem, Generated.I3cDeviceIdentifiers device, ushort registerAddress, byte readLength)
+        {
+            // Built before the Debug log, so a failed validation throws before "Executing" is
+            // logged.
+            var command = this.CreateCommand(
+                registerAddress16Bits: registerAddress16Bits,
+                subsystem: subsystem,
+                device: device,
+                registerAddress: registerAddress,
+                readLength: readLength);
+
+            _logger?.Debug(
+                $"Executing SysReadI3cV1(registerAddress16Bits: {registerAddress16Bits}, subsystem: I3cSubsystems.{subsystem}, device: I3cDeviceIdentifiers.{device}, registerAddress: {registerAddress}, readLength: {readLength})");
+
+            return _commandProcessor.ExecuteCommandAsync(command);
+        }
+
+        private ISysReadI3cV1Response ResponseDecoder(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
+        {
+            return DecodeResponseFromAid(responseFromAid, out remainingBytes, _logger);
+        }
+
+        /// <summary>
+        /// Static, so a reply can be decoded without a command instance. The logger is optional.
+        /// </summary>
+        public static ISysReadI3cV1Response DecodeResponseFromAid(
+            ArraySegment<byte> responseFromAid,
+            out ArraySegment<byte> remainingBytes,
+            ICategorizedLogger logger = null)
+        {
+            var response = new SysReadI3cV1Response(responseFromAid, out remainingBytes);
+            logger?.Debug($"Decoded {response}");
+            return response;
+        }
+
+        public IPiccoloCommand<ISysReadI3cV1Response> CreateCommand(bool registerAddress16Bits, Generated.I3cSubsystems subsystem, Generated.I3cDeviceIdentifiers device, ushort registerAddress, byte readLength)
+        {
+            if (!IsSupported)
+                throw new PiccoloProtocolCommandException("Command not supported");
+            // The ushort type already limits registerAddress to this range, so this check cannot
+            // fail.
+            registerAddress.ThrowIfOutOfBounds(nameof(registerAddress), min: 0, max: 65535);
+            // readLength must be 1..21. The device identifier is not range-checked here.
+            readLength.ThrowIfOutOfBounds(nameof(readLength), min: 1, max: 21);
+            _logger?.Debug(
+                $"Creating SysReadI3cV1(registerAddress16Bits: {registerAddress16Bits}, subsystem: I3cSubsystems.{subsystem}, device: I3cDeviceIdentifiers.{device}, registerAddress: {registerAddress}, readLength: {readLength})");
+
+            return new ExtendedPacketizationPiccoloCommand<ISysReadI3cV1Response>(
+                serviceId: (PiccoloServiceType) ServiceId,
+                payloadBytes: ToBytes(
+                    registerAddress16Bits: registerAddress16Bits,
+                    subsystem: subsystem,
+                    device: device,
+                    registerAddress: registerAddress,
+                    readLength: readLength),
+                isProgrammingLockRequired: _isProgrammingLockRequired,
+                responseDecoder: ResponseDecoder);
+        }
+
+        /// <summary>
+        /// Same 9-byte layout as the I2C read: the deviceAddress slot is replaced by a one-byte
+        /// device identifier, and SubcmdId is 0x28.
+        /// </summary>
+        public static IReadOnlyList<byte> ToBytes(
+            bool registerAddress16Bits,
+            I3cSubsystems subsystem,
+            I3cDeviceIdentifiers device,
+            ushort registerAddress,
+            byte readLength)
+        {
+            var bytes = new List<byte> {CmdId, SubcmdId};
+
+            // The length byte counts the 6 bytes after the flags byte. If a field is added or
+            // removed, update this value to match.
+            var octet2 = (byte)6;
+            bytes.Add(octet2);
+
+            var octet3 = (byte) 0;
+            if (registerAddress16Bits)
+                octet3 |= 0b_0000_0001;
+            bytes.Add(octet3);
+
+            // The subsystem and the device are each written as one byte, so enum values above 255
+            // do not fit.
+            bytes.AddRange(((int) subsystem).ToBigEndianBytes(1));
+            bytes.AddRange(((int) device).ToBigEndianBytes(1));
+            bytes.AddRange(registerAddress.ToBigEndianBytes(2));
+            bytes.Add(readLength);
+            
+            return bytes;
+        }
+
+        /// <summary>
+        /// Reverses ToBytes. The first three bytes must be present. Later fields read as 0 or false
+        /// when the segment is too short to hold them.
+        /// </summary>
+        public static (
+            byte length,
+            bool registerAddress16Bits,
+            I3cSubsystems subsystem,
+            I3cDeviceIdentifiers device,
+            ushort registerAddress,
+            byte readLength) FromBytes(
+                ArraySegment<byte> bytes,
+                out ArraySegment<byte> remainingBytes)
+        {
+            if (bytes.Array[bytes.Offset] != CmdId)
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value");
+            if (bytes.Array[bytes.Offset + 1] != SubcmdId)
+                throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
+
+            // Only the low 5 bits hold the length, so the length can be at most 31.
+            var octet2 = (byte) (bytes.Array[bytes.Offset + 2] & 0b_0001_1111);
+            var octet3 = ((bytes.Count >= 4) && ((bytes.Array[bytes.Offset + 3] & 0b_0000_0001) != 0));
+            var octet4 = (I3cSubsystems) (bytes.Count >= 5 ? bytes.Array[bytes.Offset + 4] : 0);
+            var octet5 = (I3cDeviceIdentifiers) (bytes.Count >= 6 ? bytes.Array[bytes.Offset + 5] : 0);
+            var octet6and7 = bytes.Count < 8 ? (ushort) 0 : bytes.GetUInt16(6, isBigEndian: true);
+            var octet8 = bytes.Count < 9 ? (byte) 0 : (byte) (bytes.Array[bytes.Offset + 8] & 0b_0001_1111);
+            
+            // Anything after 3 + length bytes is handed back as remaining.
+            remainingBytes = bytes.Count > octet2 + 3
+                ? bytes.Skip(octet2 + 3)
+                : PiccoloProtocolExtensions.EmptyByteArray;
+            
+            return (
+                length: octet2,
+                registerAddress16Bits: octet3,
+                subsystem: octet4,
+                device: octet5,
+                registerAddress: octet6and7,
+                readLength: octet8);
+        }
+
+        public static byte ServiceId { get; } = 0x02;
+        public static byte CmdId { get; } = 0x10;
+        public static byte SubcmdId { get; } = 0x28;
+    }
+}

@@ -1,0 +1,128 @@
+using System;
+using System.Linq;
+using System.Text;
+using System.Collections.Generic;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Serialization;
+using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Parameters.FirmwareStructures;
+using PRINOZO.Common.Parameters.LogicalModel;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.FCP.Protocols.Piccolo.Data;
+using PRINOZO.FCP.Protocols.Piccolo.DataTypes;
+using PRINOZO.FCP.Protocols.Piccolo.Services;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    internal interface ISysReadI3cV1Response
+    {
+        byte Length { get; }
+        SysI3cReturnCodes ReturnCode { get; }
+        IReadOnlyList<byte> Data { get; }
+        IReadOnlyList<byte> GetBytes();
+    }
+
+    /// <summary>
+    /// Parses a reply laid out as a length byte, a return code and the data bytes.
+    /// </summary>
+    internal class SysReadI3cV1Response : ISysReadI3cV1Response
+    {
+        private readonly ArraySegment<byte> _rawBytes;
+
+        public SysReadI3cV1Response(
+            ArraySegment<byte> rawBytes,
+            out ArraySegment<byte> remainingBytes)
+        {
+            var (length, returnCode, data) = FromBytes(rawBytes, out remainingBytes);
+
+            // When more bytes follow the reply, only this reply's own bytes are kept for GetBytes
+            // and ToString.
+            _rawBytes = remainingBytes.Count > 0
+                ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
+                : rawBytes;
+
+            Length = length;
+            ReturnCode = returnCode;
+            Data = data;
+        }
+
+        public byte Length { get; }
+        public SysI3cReturnCodes ReturnCode { get; }
+        public IReadOnlyList<byte> Data { get; }
+
+        public static IReadOnlyList<byte> ToBytes(SysI3cReturnCodes returnCode, IReadOnlyList<byte> data)
+        {
+            var bytes = new List<byte>();
+
+            // The length byte counts the return code plus the data, e.g. 2 data bytes give a
+            // length byte of 3.
+            var octet1 = (byte) (1 + data.Count);
+            bytes.Add(octet1);
+            bytes.AddRange(((int) returnCode).ToBigEndianBytes(1));
+            bytes.AddRange(data);
+
+            if (bytes.Count < 1)
+                bytes.AddRange(new byte[1 - bytes.Count]);
+
+            return bytes;
+        }
+
+        public static (byte length, SysI3cReturnCodes returnCode, IReadOnlyList<byte> data) FromBytes(
+            ArraySegment<byte> bytes,
+            out ArraySegment<byte> remainingBytes)
+        {
+            if (bytes.Count < 1)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for SysReadI3cV1");
+
+            // Only the low 5 bits hold the length, so the length is at most 31.
+            var octet1 = (byte) (bytes.Array[bytes.Offset] & 0b_0001_1111);
+            // Throws when the buffer holds fewer bytes than the length byte plus the count it
+            // declares.
+            if (bytes.Count < octet1 + 1)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for SysReadI3cV1");
+
+            var octet2 = (SysI3cReturnCodes) (bytes.Count >= 2 ? bytes.Array[bytes.Offset + 1] : 0);
+
+            // The check at 508 has already ensured enough bytes, so this always takes the data
+            // slice. With a length of 0, the slice is empty.
+            var valueBytes = bytes.Count < 1 + octet1
+                ? new byte[] { }
+                : bytes.Skip(2).Take(octet1 - 1).ToArray();
+
+            // Math.Max keeps at least the length byte consumed, even when the declared length is
+            // 0.
+            remainingBytes = bytes.Count > Math.Max(1, octet1 + 1)
+                ? bytes.Skip(Math.Max(1, octet1 + 1))
+                : PiccoloProtocolExtensions.EmptyByteArray;
+
+            return (
+                length: octet1,
+                returnCode: octet2,
+                data: valueBytes);
+        }
+
+        #region ToString
+
+        public override string ToString()
+        {
+            var sb = new StringBuilder("SysReadI3cV1Response(");
+
+            sb.Append($"Length: {Length}");
+            sb.Append($", ReturnCode: {ReturnCode}");
+            sb.Append($", Data: [{Data.Count}] {Data.ToHexString(" ")}");
+            sb.Append($", ResponseBytes: [{_rawBytes.Count}] {_rawBytes.ToHexString(" ")}");
+
+            sb.Append(")");
+            return sb.ToString();
+        }
+
+        public IReadOnlyList<byte> GetBytes()
+        {
+            return _rawBytes;
+        }
+
+        #endregion
+    }
+}

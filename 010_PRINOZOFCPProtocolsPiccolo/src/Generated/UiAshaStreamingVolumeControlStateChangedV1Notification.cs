@@ -1,0 +1,220 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using PRINOZO.Common.Extensions.System;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Implementation of {@code cmdId == ENS_EVENT_GROUP_UI, subcmdId == UI_SUBCMD_CONTROL_STATE, objectId == ASHA_STREAMING_VOLUME_OBJECT_ID} that is able to create itself from raw bytes and that contains properties for each of the defined parameters within {@code cmdId == ENS_EVENT_GROUP_UI, subcmdId == UI_SUBCMD_CONTROL_STATE, objectId == ASHA_STREAMING_VOLUME_OBJECT_ID}.
+    /// 
+    /// This class is auto-generated. Do not edit manually.
+    /// </summary>
+    internal class UiAshaStreamingVolumeControlStateChangedV1Notification : IUiAshaStreamingVolumeControlStateChangedV1Notification
+    {
+        private readonly IReadOnlyList<byte> _rawBytes;
+
+        public UiAshaStreamingVolumeControlStateChangedV1Notification(IReadOnlyList<byte> rawBytes, out ArraySegment<byte> remainingBytes)
+        {
+            var (length, muted, index, level, defaultValue) = FromBytes(rawBytes, out remainingBytes);
+
+            _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+
+            Muted = muted;
+            Index = index;
+            Level = level;
+            DefaultValue = defaultValue;
+
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(Index, "Index", (byte) 0, (byte) 255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(Level, "Level", (byte) 0, (byte) 255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(DefaultValue, "DefaultValue", (byte) 0, (byte) 255);
+        }
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public static EnsEventGroupIds CmdId { get; } = EnsEventGroupIds.UI;
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public static byte SubcmdId { get; } = 9;
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public static UiControlObjectIds ObjectId { get; } = UiControlObjectIds.AshaStreamingVolume;
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public byte Length { get; }
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public bool Muted { get; }
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public byte Index { get; }
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public byte Level { get; }
+
+        /// <summary>
+        /// Available: since version 1.
+        /// </summary>
+        public byte DefaultValue { get; }
+
+        /// <summary>
+        /// Returns the raw bytes that were used to create this instance.
+        /// </summary>
+        public IReadOnlyList<byte> GetBytes() => _rawBytes;
+
+        /// <summary>
+        /// Serializes all given values to an array of bytes.
+        /// </summary>
+        /// <exception cref="T:System.ArgumentOutOfRangeException" />
+        /// <exception cref="T:System.Exception" />
+        public static IReadOnlyList<byte> ToBytes(
+            bool muted,
+            byte index,
+            byte level,
+            byte defaultValue)
+        {
+            var rawBytes = new List<byte>();
+
+            // CmdId
+            rawBytes.AddRange(6.ToBigEndianBytes(1));
+
+            // SubcmdId
+            rawBytes.Add(SubcmdId);
+
+            // Length
+            const byte length = 6;
+            rawBytes.Add(length);
+
+            // ObjectId
+            rawBytes.AddRange(15.ToBigEndianBytes(2));
+
+            // Muted
+            byte mutedByte = default;
+            if (muted)
+                mutedByte |= 0x01;
+            rawBytes.Add(mutedByte);
+
+            // Index
+            rawBytes.AddRange(index.ToBigEndianBytes(1));
+
+            // Level
+            rawBytes.AddRange(level.ToBigEndianBytes(1));
+
+            // DefaultValue
+            rawBytes.AddRange(defaultValue.ToBigEndianBytes(1));
+            return rawBytes;
+        }
+
+        /// <summary>
+        /// Tries to deserialize an instance of this event notification from the
+        /// given bytes without knowing the concrete event notification type. To
+        /// check whether the data can actually be deserialized call CanDeserialize
+        /// method first.
+        /// </summary>
+        /// <exception cref="T:System.Exception" />
+        public static (byte length, bool muted, byte index, byte level, byte defaultValue) FromBytes(IReadOnlyList<byte> bytes, out ArraySegment<byte> remainingBytes)
+        {
+            // Checking CmdId
+            if (bytes[0] != 6)
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value", null);
+
+            // Checking SubcmdId
+            if (bytes[1] != SubcmdId)
+                throw new PiccoloProtocolCommandException("Unexpected subcmdId value", null);
+
+            // Parsing Length
+            var length = bytes[2];
+
+            // Checking ObjectId
+            if (bytes.GetUInt16(3, true) != 15)
+                throw new PiccoloProtocolCommandException("Unexpected objectId value", null);
+
+            // Parsing Muted
+            var muted = bytes.Count >= 6 ? (bytes[5] & 0x01) != default : false;
+
+            // Parsing Index
+            var index = bytes.Count >= 7 ? bytes[6] : default;
+
+            // Parsing Level
+            var level = bytes.Count >= 8 ? bytes[7] : default;
+
+            // Parsing DefaultValue
+            var defaultValue = bytes.Count >= 9 ? bytes[8] : default;
+
+            remainingBytes = bytes.Count > length + 3
+                ? bytes.SliceArray(length + 3, bytes.Count - (length + 3))
+                : PiccoloProtocolExtensions.EmptyByteArray;
+            return (length, muted, index, level, defaultValue);
+        }
+
+        /// <summary>
+        /// Checks if the given notification could be deserialized using this
+        /// concrete event notification class.
+        /// </summary>
+        public static bool CanDeserialize(IPiccoloEventNotification notification)
+        {
+            if (notification.GroupId != PiccoloEventGroupId.UserInterface)
+                return false;
+            if (notification.EventId != SubcmdId)
+                return false;
+            if (notification.ArgumentBytes.Count < 7)
+                return false;
+            if (notification.ArgumentBytes.GetUInt16(1, true) != (int)ObjectId)
+                return false;
+            if (notification.ArgumentBytes.Count < 7)
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Checks if the given bytes could be deserialized using this concrete
+        /// event notification class.
+        /// </summary>
+        public static bool CanDeserialize(IReadOnlyList<byte> bytes)
+        {
+            if (bytes.Count < 9)
+                return false;
+            if (bytes[0] != 6)
+                return false;
+            if (bytes[1] != SubcmdId)
+                return false;
+            if (bytes.GetUInt16(3, true) != 15)
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Returns a string that represents the current object.
+        /// </summary>
+        public override string ToString()
+        {
+            var sb = new StringBuilder("UiAshaStreamingVolumeControlStateChangedV1Notification(");
+
+            sb.Append($"SubcmdId: {SubcmdId}");
+            sb.Append($", Length: {Length}");
+            sb.Append($", ObjectId: {ObjectId}");
+            sb.Append($", Muted: {Muted}");
+            sb.Append($", Index: {Index}");
+            sb.Append($", Level: {Level}");
+            sb.Append($", DefaultValue: {DefaultValue}");
+
+            sb.Append(")");
+
+            return sb.ToString();
+        }
+    }
+}

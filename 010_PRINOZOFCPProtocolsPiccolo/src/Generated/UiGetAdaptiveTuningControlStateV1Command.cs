@@ -1,0 +1,138 @@
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics.CodeAnalysis;
+using System.Threading.Tasks;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Builds, sends and decodes the V1 adaptive tuning control state request. It uses the same
+    /// service, command and subcommand ids as the other UI state gets; only the object id differs.
+    /// </summary>
+    internal class UiGetAdaptiveTuningControlStateV1Command : IUiGetAdaptiveTuningControlStateV1Command, IIsSupportedCommand
+    {
+        public static byte ServiceId { get; } = 0x02;
+        public static byte CmdId { get; } = 0x12;
+        public static byte SubcmdId { get; } = 0x09;
+        public static UiControlObjectIds ObjectId { get; } = UiControlObjectIds.AdaptiveTuningControl;
+        /// <summary>
+        /// This is the same capability bit as the accessory streaming volume command. The version
+        /// limit below is what separates the two.
+        /// </summary>
+        public const int CapabilityBitIndex = 9;
+        /// <summary>
+        /// This is never assigned, so it is always false.
+        /// </summary>
+        private readonly bool _isProgrammingLockRequired;
+        private readonly IPiccoloCommandProcessor _commandProcessor;
+        private readonly ICategorizedLogger _logger;
+        private readonly Version _protocolVersion;
+
+        public bool IsSupported { get; }
+
+        public UiGetAdaptiveTuningControlStateV1Command(
+                Version protocolVersion,
+                IPiccoloCommandProcessor commandProcessor,
+                ISet<int> capabilities,
+                ICategorizedLogger logger)
+        {
+            _commandProcessor = commandProcessor;
+            _logger = logger;
+            _protocolVersion = protocolVersion;
+
+            var capabilityBitCheck = protocolVersion.CompareProtocolVersions(new Version(0, 20, 0, 0)) >= 0;
+            // Below that version, support requires capability bit 9.
+            IsSupported = !capabilityBitCheck && capabilities.Contains(CapabilityBitIndex);
+        }
+
+        /// <summary>
+        /// Executes the UiGetAdaptiveTuningControlStateV1 command
+        /// </summary>
+        /// <exception cref="PiccoloProtocolCommandException">Thrown if the command is not supported by the AiD or fails otherwise.</exception>
+        public Task<IUiGetAdaptiveTuningControlStateV1Response> GetAdaptiveTuningControlStateAsync()
+        {
+            var cmd = CreateCommand();
+
+            _logger?.Debug("Executing UiGetAdaptiveTuningControlStateV1()");
+
+            // CreateCommand throws when the command is unsupported, so nothing is sent.
+            return _commandProcessor.ExecuteCommandAsync(cmd);
+        }
+
+        /// <summary>
+        /// Called by the command to decode the given response.
+        /// </summary>
+        private IUiGetAdaptiveTuningControlStateV1Response ResponseDecoder(
+            ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
+        {
+            var response = DecodeResponseFromAid(responseFromAid, out remainingBytes, _logger);
+            return response;
+        }
+
+        /// <summary>
+        /// Decodes the UiGetAdaptiveTuningControlStateV1 _response from AiD.
+        /// </summary>
+        /// <param name="responseFromAid">The _response from AiD.</param>
+        /// <param name="remainingBytes">All bytes from the aid that were not decoded.</param>
+        /// <param name="logger">Optional logger.</param>
+        public static IUiGetAdaptiveTuningControlStateV1Response DecodeResponseFromAid(
+            ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes, ICategorizedLogger logger = null)
+        {
+            var response = new UiGetAdaptiveTuningControlStateV1Response(responseFromAid, out remainingBytes);
+            logger?.Debug($"Decoded {response}");
+            return response;
+        }
+
+        /// <inheritdoc />
+        /// <exception cref="PiccoloProtocolCommandException">Thrown if the command is not supported.</exception>
+        public IPiccoloCommand<IUiGetAdaptiveTuningControlStateV1Response> CreateCommand()
+        {
+            // This guards callers that build the command without executing it.
+            if (!IsSupported)
+                throw new PiccoloProtocolCommandException("Command not supported");
+
+            _logger?.Debug("Creating UiGetAdaptiveTuningControlStateV1()");
+
+            var cmd = new ExtendedPacketizationPiccoloCommand<IUiGetAdaptiveTuningControlStateV1Response>
+                ((PiccoloServiceType)ServiceId, ToBytes(), _isProgrammingLockRequired, ResponseDecoder);
+
+            return cmd;
+        }
+
+        /// <summary>
+        /// Serialize UiGetAdaptiveTuningControlStateV1 to bytes
+        /// </summary>
+        public static IReadOnlyList<byte> ToBytes()
+        {
+            // Gives four bytes: cmdId, subcmdId, then the object id as two big-endian bytes.
+            var bytes = new List<byte> { CmdId, SubcmdId };
+            bytes.AddRange(((int)ObjectId).ToBigEndianBytes(2));
+
+            return bytes;
+        }
+
+        /// <summary>
+        /// Deserialize UiGetAdaptiveTuningControlStateV1 from bytes
+        /// </summary>
+        public static void FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
+        {
+            // There is no length check, so the segment must hold at least four bytes.
+            if (bytes.Array[bytes.Offset] != CmdId)
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value");
+            if (bytes.Array[bytes.Offset + 1] != SubcmdId)
+                throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
+
+            // The object id is read big-endian, matching how ToBytes writes it.
+            if (bytes.GetUInt16(2, true) != (ushort)ObjectId)
+                throw new PiccoloProtocolCommandException("Unexpected objectId value");
+
+            // Any bytes after the four-byte header are handed back; otherwise the shared empty
+            // array is returned.
+            remainingBytes = bytes.Count > 4 ? bytes.Skip(4) : PiccoloProtocolExtensions.EmptyByteArray;
+        }
+    }
+}

@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.FCP.Protocols;
+using PRINOZO.FCP.Protocols.Piccolo;
+using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// This Notification represents a UI Streaming Control State Changed V1b Streaming Control Device List Notification.
+    /// </summary>
+    internal class UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification : IUiStreamingControlStateChangedV1bStreamingControlDeviceListNotification
+    {
+        private readonly IReadOnlyList<byte> _rawBytes;
+
+        /// <summary>
+        /// Initializes a new instance of <see cref="UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification"/>.
+        /// </summary>
+        /// <param name="rawBytes">The serialized bytes representing a UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification.</param>
+        /// <param name="remainingBytes">The bytes remaining after deserializing the input bytes.</param>
+        public UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification(IReadOnlyList<byte> rawBytes,
+            out ArraySegment<byte> remainingBytes)
+        {
+            var (length, txPresent, silentStreamActive, leaLowBandwidthMode, broadcastDevice, streamType, deviceListIndex) = FromBytes(rawBytes, out remainingBytes);
+            // When bytes follow this packet, only the first length + 3 bytes are copied and kept,
+            // so GetBytes returns this packet alone; otherwise the caller's list is kept as given.
+            _rawBytes = remainingBytes.Count > 0
+                ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset)
+                : rawBytes;
+
+            Length = length;
+            TxPresent = txPresent;
+            SilentStreamActive = silentStreamActive;
+            LeaLowBandwidthMode = leaLowBandwidthMode;
+            BroadcastDevice = broadcastDevice;
+            StreamType = streamType;
+            DeviceListIndex = deviceListIndex;
+            // This runs after all fields are set; a byte always lies in 0x00 to 0xFF, so the
+            // bounds given here cover every value it can hold.
+            DeviceListIndex.ThrowIfOutOfBounds(nameof(DeviceListIndex), min: 0x00, max: 0xFF);
+        }
+
+        /// <summary>
+        /// The Length field.
+        /// </summary>
+        public byte Length { get; }
+
+        /// <summary>
+        /// The TX Present field.
+        /// </summary>
+        public bool TxPresent { get; }
+
+        /// <summary>
+        /// The Silent Stream Active field.
+        /// </summary>
+        public bool SilentStreamActive { get; }
+
+        /// <summary>
+        /// The Lea Low Bandwidth Mode field.
+        /// </summary>
+        public bool LeaLowBandwidthMode { get; }
+
+        /// <summary>
+        /// The Broadcast Device field.
+        /// </summary>
+        public bool BroadcastDevice { get; }
+
+        /// <summary>
+        /// The Stream Type field.
+        /// </summary>
+        public StreamTypesV2 StreamType { get; }
+
+        /// <summary>
+        /// The Device List Index field.
+        /// </summary>
+        public byte DeviceListIndex { get; }
+
+        /// <summary>
+        /// The identifier for the event group which this event notification is a member of.
+        /// </summary>
+        public static EnsEventGroupIds CmdId { get; } = EnsEventGroupIds.UI;
+
+        /// <summary>
+        /// The subcmdId value for this notification type.
+        /// </summary>
+        public static byte SubcmdId { get; } = 0x09;
+
+        /// <summary>
+        /// The objectId value for this notification type.
+        /// </summary>
+        public static UiControlObjectIds ObjectId { get; } = UiControlObjectIds.StreamingControl;
+
+        /// <summary>
+        /// The sourceType value for this notification type.
+        /// </summary>
+        public static AccessoryStreamingSourceTypes SourceType { get; } = AccessoryStreamingSourceTypes.DeviceList;
+
+        /// <summary>
+        /// Retrieve the serialized bytes for this packet.
+        /// </summary>
+        /// <returns>The serialized bytes for this packet.</returns>
+        public IReadOnlyList<byte> GetBytes()
+        {
+            return _rawBytes;
+        }
+
+        /// <summary>
+        /// Serializes the notification properties into a sequence of bytes.
+        /// </summary>
+        /// <param name="txPresent">The TxPresent value.</param>
+        /// <param name="silentStreamActive">The SilentStreamActive value.</param>
+        /// <param name="leaLowBandwidthMode">The LeaLowBandwidthMode value.</param>
+        /// <param name="broadcastDevice">The BroadcastDevice value.</param>
+        /// <param name="streamType">The StreamType value.</param>
+        /// <param name="deviceListIndex">The DeviceListIndex value.</param>
+        /// <returns>The serialized bytes representing the notification.</returns>
+        public static IReadOnlyList<byte> ToBytes(bool txPresent, bool silentStreamActive, bool leaLowBandwidthMode, bool broadcastDevice, StreamTypesV2 streamType, byte deviceListIndex)
+        {
+            var bytes = new List<byte>();
+            bytes.AddRange(((int) CmdId).ToBigEndianBytes(1));
+            bytes.Add(SubcmdId);
+
+            // add length
+            var numBytesToFollow = (byte) 6;
+            // Six bytes follow the length: object id (2), control bits, source type, stream type
+            // and device list index, one more than the other streaming variants.
+            bytes.Add(numBytesToFollow);
+
+            bytes.AddRange(((int) ObjectId).ToBigEndianBytes(2));
+
+            // the selection control bits bitmask
+            byte selectionControlBits = 0x00;
+            if (txPresent)
+            {
+                selectionControlBits |= 0x02;
+            }
+            if (silentStreamActive)
+            {
+                selectionControlBits |= 0x04;
+            }
+
+            if (leaLowBandwidthMode)
+            {
+                selectionControlBits |= 0x08;
+            }
+            // Bit 0x10 marks a broadcast device; the V1a and V1 layouts leave it clear.
+            if (broadcastDevice)
+            {
+                selectionControlBits |= 0x10;
+            }
+
+            bytes.Add(selectionControlBits);
+
+            // The source type byte is fixed here rather than taken from a parameter, and FromBytes
+            // throws unless this byte equals AccessoryStreamingSourceTypes.DeviceList.
+            bytes.AddRange(((int) 0x0E).ToBigEndianBytes(1));
+            bytes.AddRange(((int) streamType).ToBigEndianBytes(1));
+            bytes.AddRange(deviceListIndex.ToBigEndianBytes(1));
+
+            return bytes;
+        }
+
+        /// <summary>
+        /// Deserializes a UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification from a byte array.
+        /// </summary>
+        /// <param name="bytes">The bytes to deserialize.</param>
+        /// <param name="remainingBytes">The remaining bytes after deserialization.</param>
+        /// <exception cref="PiccoloProtocolCommandException">If the input bytes cannot be deserialized.</exception>
+        public static (byte length, bool txPresent, bool silentStreamActive,
+            bool leaLowBandwidthMode, bool broadcastDevice, StreamTypesV2 streamType,
+            byte deviceListIndex) FromBytes(
+            IReadOnlyList<byte> bytes,
+            out ArraySegment<byte> remainingBytes)
+        {
+            // The input is indexed before any length check, so a short list throws an index
+            // exception rather than PiccoloProtocolCommandException.
+            if (bytes[0] != (int) CmdId)
+                throw new PiccoloProtocolCommandException("Unexpected cmdId value");
+            if (bytes[1] != SubcmdId)
+                throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
+
+            var length = bytes[2];
+
+            // see if the object id portion is valid
+            var objectId = (UiControlObjectIds) bytes.GetUInt16(3, isBigEndian: true);
+            if (objectId != ObjectId)
+            {
+                throw new PiccoloProtocolCommandException("Unexpected objectId value");
+            }
+
+            var selectionControlBits = bytes[5];
+
+            // These Count checks are always true here, because bytes[5] has already been read
+            // above and would have thrown on a shorter list.
+            var txPresent = bytes.Count >= 6 && (selectionControlBits & 0x02) != 0;
+            var silentStreamActive = bytes.Count >= 6 && (selectionControlBits & 0x04) != 0;
+            var leaLowBandwidthMode = bytes.Count >= 6 && (selectionControlBits & 0x08) != 0;
+            var broadcastDevice = bytes.Count >= 6 && (selectionControlBits & 0x10) != 0;
+
+            // This variant requires the source type byte to be DeviceList, which is what separates
+            // it from the plain V1b notification sharing the same cmdId, subcmdId and object id.
+            if(bytes[6] != (int) AccessoryStreamingSourceTypes.DeviceList)
+                throw new PiccoloProtocolCommandException("Unexpected sourceType value");
+
+            var streamType = (StreamTypesV2) (bytes.Count >= 8 ? bytes[7] : 0);
+            // A packet ending before index 8 yields index 0; CanDeserialize on raw bytes rejects
+            // such packets, so only direct calls to FromBytes reach this default.
+            var deviceListIndex = bytes.Count < 9 ? (byte) 0x00 : bytes[8];
+
+            // With length 6 the packet ends at index 9, so anything from index 9 on is handed back
+            // as remainingBytes.
+            remainingBytes = (bytes.Count > (length + 3))
+                ? bytes.SliceArray(length + 3, bytes.Count - (length + 3))
+                : EmptyByteArray;
+
+            return (length,
+                txPresent,
+                silentStreamActive,
+                leaLowBandwidthMode,
+                broadcastDevice,
+                streamType,
+                deviceListIndex
+                );
+        }
+
+        /// <summary>
+        /// Returns a value indicating whether an event notification can be deserialized.
+        /// </summary>
+        /// <param name="notification">The notification to test.</param>
+        /// <returns>A value indicating whether the notification can be deserialized.</returns>
+        public static bool CanDeserialize(IPiccoloEventNotification notification)
+        {
+            if (notification.GroupId != PiccoloEventGroupId.UserInterface)
+                return false;
+
+            if (notification.EventId != SubcmdId)
+                return false;
+
+            // Seven argument bytes reach through the device list index.
+            if (notification.ArgumentBytes.Count < 7)
+                return false;
+
+            if ((int) notification.ArgumentBytes.GetUInt16(1, isBigEndian: true) !=
+                (int) ObjectId)
+            {
+                return false;
+            }
+            // In ArgumentBytes the source type sits at offset 4, two less than in the raw packet,
+            // because the cmdId and subcmdId bytes are not included.
+            if ((int) notification.ArgumentBytes[4] != (int) SourceType)
+            {
+                return false;
+            }
+
+            if (notification.ArgumentBytes.Count < 7)
+                return false;
+
+            return true;
+        }
+
+        /// <summary>
+        /// Returns a value indicating whether a UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification
+        /// can be deserialized from the input bytes.
+        /// </summary>
+        /// <param name="bytes">The bytes to test.</param>
+        /// <returns>A value indicating whether a UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification
+        /// can be deserialized from the input bytes.</returns>
+        public static bool CanDeserialize(IReadOnlyList<byte> bytes)
+        {
+            // check minimum length
+            if (bytes.Count < 9)
+                return false;
+
+            if (bytes[0] != (int) CmdId)
+                return false;
+            if (bytes[1] != SubcmdId)
+                return false;
+            if ((int)bytes.GetUInt16(3, isBigEndian: true) !=
+                (int) ObjectId)
+            {
+                return false;
+            }
+            if (bytes[6] != (int) SourceType)
+                return false;
+
+            return true;
+        }
+
+        /// <inheritdoc />
+        public override string ToString()
+        {
+            var sb = new StringBuilder($"{nameof(UiStreamingControlStateChangedV1bStreamingControlDeviceListNotification)}(");
+            sb.Append($"{nameof(SubcmdId)}: {SubcmdId}");
+            sb.Append($", {nameof(Length)}: {Length}");
+            sb.Append($", {nameof(ObjectId)}: {ObjectId}");
+            sb.Append($", {nameof(TxPresent)}: {TxPresent}");
+            sb.Append($", {nameof(SilentStreamActive)}: {SilentStreamActive}");
+            sb.Append($", {nameof(LeaLowBandwidthMode)}: {LeaLowBandwidthMode}");
+            sb.Append($", {nameof(BroadcastDevice)}: {BroadcastDevice}");
+            sb.Append($", {nameof(SourceType)}: {SourceType}");
+            sb.Append($", {nameof(StreamType)}: {StreamType}");
+            sb.Append($", {nameof(DeviceListIndex)}: {DeviceListIndex}");
+            sb.Append(")");
+            return sb.ToString();
+        }
+    }
+}

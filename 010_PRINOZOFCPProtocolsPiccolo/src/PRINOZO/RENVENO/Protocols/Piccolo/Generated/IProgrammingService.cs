@@ -1,0 +1,12 @@
+namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// Groups the programming sub-services so callers reach them through one entry point.
+    /// </summary>
+    public interface IProgrammingService
+    {
+        IAfsSubService Afs { get; }
+        IDeviceSubService Device { get; }
+        ILpiSubService Lpi { get; }
+    }
+}

@@ -1,0 +1,225 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider;
+using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
+using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.NativeTargets;
+
+namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulas
+{
+    /// <summary>
+    ///     The four segment NAL-NL2 fitting formula.
+    /// </summary>
+    public class FourSegmentNalNonLinear2FittingFormula : ITargetGenerator
+    {
+        /// <summary>
+        /// The native target generator also reports the spectrum used for frequency estimation,
+        /// which this class receives but does not pass on.
+        /// </summary>
+        [SubMembersNeedDependencies] private readonly INalNonLinear2NativeTarget _nalNonLinear2NativeTarget;
+
+        [SubMembersNeedDependencies] private readonly IFourSegmentHighFrequencyRollOffApplier _highFrequencyRollOffApplier;
+
+        [SubMembersNeedDependencies] private readonly IBinauralCorrectionApplier _binauralCorrectionApplier;
+
+        [SubMembersNeedDependencies] private readonly IInsertionGainNonNegativeCorrector _insertionGainNonNegativeCorrector;
+
+        [SubMembersNeedDependencies] private readonly IFrequencySetConverter _frequencySetConverter;
+
+        [SubMembersNeedDependencies] private readonly ILowFrequencyRuleApplier _lowFrequencyRuleApplier;
+
+        [SubMembersNeedDependencies] private readonly ITargetOffsetApplier _targetOffsetApplier;
+
+        [SubMembersNeedDependencies] private readonly ITargetViewConverter _targetViewConverter;
+
+        /// <summary>
+        /// Not set by the constructor; filled in by the component framework through the
+        /// NeedsDependency attribute, so it is null until that injection has run.
+        /// </summary>
+        [NeedsDependency] private readonly IInputStimulusProviderService _inputStimulusProviderService;
+
+        [NeedsDependency] private readonly IEnvironmentsFeature _environmentsFeature;
+
+        /// <summary>
+        /// The formula name is supplied by the caller rather than fixed, so one class can serve
+        /// more than one registered formula name.
+        /// </summary>
+        public FourSegmentNalNonLinear2FittingFormula(INalNonLinear2NativeTarget nalNonLinear2NativeTarget,
+            IFourSegmentHighFrequencyRollOffApplier highFrequencyRollOffApplier,
+            IBinauralCorrectionApplier binauralCorrectionApplier,
+            IInsertionGainNonNegativeCorrector insertionGainNonNegativeCorrector,
+            IFrequencySetConverter frequencySetConverter,
+            ILowFrequencyRuleApplier lowFrequencyRuleApplier,
+            ITargetOffsetApplier targetOffsetApplier,
+            ITargetViewConverter targetViewConverter, 
+            FittingFormulaName fittingFormulaName)
+        {
+            _nalNonLinear2NativeTarget = nalNonLinear2NativeTarget.ThrowIfNull(nameof(nalNonLinear2NativeTarget));
+            _highFrequencyRollOffApplier = highFrequencyRollOffApplier.ThrowIfNull(nameof(highFrequencyRollOffApplier));
+            _binauralCorrectionApplier = binauralCorrectionApplier.ThrowIfNull(nameof(binauralCorrectionApplier));
+            _insertionGainNonNegativeCorrector = insertionGainNonNegativeCorrector.ThrowIfNull(nameof(insertionGainNonNegativeCorrector));
+            _frequencySetConverter = frequencySetConverter.ThrowIfNull(nameof(frequencySetConverter));
+            _lowFrequencyRuleApplier = lowFrequencyRuleApplier.ThrowIfNull(nameof(lowFrequencyRuleApplier));
+            _targetOffsetApplier = targetOffsetApplier.ThrowIfNull(nameof(targetOffsetApplier));
+            _targetViewConverter = targetViewConverter.ThrowIfNull(nameof(targetViewConverter));
+            FittingFormulaName = fittingFormulaName;
+        }
+
+        public FittingFormulaName FittingFormulaName { get; }
+
+        /// <summary>
+        /// Builds one fitting spectrum per input level that has an input stimulus and returns them
+        /// in the requested coupler mode and level unit. The air-bone gap percentage is accepted
+        /// for the shared interface but not used here.
+        /// </summary>
+        public ITarget GenerateTarget(Side side,
+                                      int presetIndex,
+                                      IReadOnlyList<int> inputLevels,
+                                      CouplerMode couplerMode,
+                                      LevelUnit levelUnit,
+                                      InputStimulusType inputStimulusType,
+                                      IPatientData patientData,
+                                      int binauralCorrection,
+                                      double airBoneGapCorrectionPercentage,
+                                      Spectrum maxTarget,
+                                      IDictionary<InputLevelCategory, ISpectrumCalculation> targetCalculations,
+                                      EnvironmentName environmentOverride = null)
+        {
+            // Only the input levels and the maximum target are checked; patient data and the
+            // target calculations may reach the native target generator as given.
+            inputLevels.ThrowIfNull(nameof(inputLevels));
+            maxTarget.ThrowIfNull(nameof(maxTarget));
+
+            var target = new Target(patientData, FittingFormulaName.IsLinearFittingFormula, FittingFormulaName);
+            // With no input levels, an empty target is returned before any stimulus or native
+            // target work happens.
+            if (!inputLevels.Any())
+            {
+                return target;
+            }
+
+            var inputStimuli = GetInputStimuli(presetIndex, inputLevels, environmentOverride);
+            // Only levels for which a stimulus came back go on, so a requested level that the
+            // stimulus provider drops appears nowhere in the result.
+            var validInputLevels = inputStimuli.Keys.AsReadOnlyList();
+            var nalNonLinearNativeTargets =
+                _nalNonLinear2NativeTarget.GenerateTarget(side,
+                                                          validInputLevels,
+                                                          patientData,
+                                                          targetCalculations,
+                                                          out Spectrum frequencyGuestimationSpectrumDbSpl);
+
+            var nalNonLinearNativeFittingTargets = new Dictionary<int, FittingSpectrum>();
+
+            foreach (KeyValuePair<int, Spectrum> targetPair in nalNonLinearNativeTargets)
+            {
+                // Native targets are always third-octave, 2cc-coupler and dB SPL; later steps and
+                // the view converter convert from this fixed starting point.
+                var fittingSpectrum = new FittingSpectrum(spectrum: targetPair.Value,
+                                                          bandwidth: Bandwidth.ThirdOctaveBand,
+                                                          inputSpectrum: inputStimuli[targetPair.Key],
+                                                          inputLevel: targetPair.Key,
+                                                          nativeCouplerMode: CouplerMode.Coupler2Cc,
+                                                          inputStimulusType: inputStimulusType,
+                                                          nativeLevelUnit: LevelUnit.DbSpl);
+                nalNonLinearNativeFittingTargets.Add(targetPair.Key, fittingSpectrum);
+            }
+
+            // Target calculations are optional; when given, they must hold an entry for every
+            // input level category produced, or the indexer throws.
+            if (targetCalculations != null)
+            {
+                const string comment = "Native target";
+                foreach (FittingSpectrum fittingSpectrum in nalNonLinearNativeFittingTargets.Values)
+                {
+                    // Records the native result for each category before any corrections, so later
+                    // steps can log their changes against it.
+                    targetCalculations[fittingSpectrum.InputLevelCategory].SetResult(fittingSpectrum.GetOutputSpectrum(Bandwidth.ThirdOctaveBand), comment);
+                }
+            }
+
+            IReadOnlyDictionary<int, FittingSpectrum> fittingTargets;
+            
+            fittingTargets = ProcessResults(presetIndex,
+                                            couplerMode,
+                                            levelUnit,
+                                            inputStimulusType,
+                                            binauralCorrection,
+                                            maxTarget,
+                                            nalNonLinearNativeFittingTargets,
+                                            targetCalculations,
+                                            environmentOverride);
+
+            // Results are keyed by input level category, so two input levels in the same category
+            // would meet in the target's Add.
+            foreach (KeyValuePair<int, FittingSpectrum> keyValuePair in fittingTargets)
+            {
+                target.Add(keyValuePair.Value.InputLevelCategory, keyValuePair.Value);
+            }
+
+            return target;
+        }
+
+        private IReadOnlyDictionary<int, Spectrum> GetInputStimuli(int presetIndex,
+                                                                   IReadOnlyList<int> inputLevels,
+                                                                   EnvironmentName environmentOverride = null)
+        {
+            // An explicit environment override wins over the preset's environment position; a
+            // non-acoustic environment leaves out the headphone adaptation.
+            bool useReferencePressureExposure = environmentOverride?.IsNonAcousticEnvironment ?? _environmentsFeature.FeaturePresets[presetIndex].Environment.Position.IsNonAcousticEnvironment;
+
+            // The stimuli use the frequency set converter's output definition so their bands line
+            // up with the target after frequency set conversion.
+            return _inputStimulusProviderService.GetThirdOctaveBandwidthInputStimulus(inputLevels: inputLevels,
+                                                                                      inputStimulusType: InputStimulusType.NativeTarget,
+                                                                                      presetIndex: presetIndex,
+                                                                                      targetFormula: FittingFormulaName,
+                                                                                      outputDefinition: _frequencySetConverter.OutputDefinition,
+                                                                                      includeHeadphoneAdaptation: !useReferencePressureExposure,
+                                                                                      checkLimits: true,
+                                                                                      environmentOverride: environmentOverride);
+        }
+
+        private IReadOnlyDictionary<int, FittingSpectrum> ProcessResults(int presetIndex,
+                                                                         CouplerMode couplerMode,
+                                                                         LevelUnit levelUnit,
+                                                                         InputStimulusType inputStimulusType,
+                                                                         int binauralCorrection,
+                                                                         Spectrum maxTarget,
+                                                                         Dictionary<int, FittingSpectrum> nalNonLinearNativeFittingTargets,
+                                                                         IDictionary<InputLevelCategory, ISpectrumCalculation> targetCalculations,
+                                                                         EnvironmentName environmentOverride = null)
+        {
+            // The order of steps matters: each step takes the previous step's output. Binaural
+            // correction works on the native frequency set, roll-off follows frequency set
+            // conversion, and the non-negative gain correction runs before offsets and the
+            // low-frequency rule, so those later two may still lower gain.
+            IReadOnlyDictionary<int, FittingSpectrum> binauralCorrectionAppliedTarget = _binauralCorrectionApplier.CreatesBinauralCorrectionAppliedTarget(nalNonLinearNativeFittingTargets, binauralCorrection);
+
+            IReadOnlyDictionary<int, FittingSpectrum> frequencySetConvertedTarget = _frequencySetConverter.CreateFrequencySetConvertedTarget(binauralCorrectionAppliedTarget, targetCalculations);
+
+            IReadOnlyDictionary<int, FittingSpectrum> fourSegmentHighFrequencyRolloffTarget = _highFrequencyRollOffApplier.CreatesHighFrequencyRollOffAppliedTarget(frequencySetConvertedTarget, FittingFormulaName, presetIndex, targetCalculations);
+
+            IReadOnlyDictionary<int, FittingSpectrum> insertionGainNonNegative = _insertionGainNonNegativeCorrector.CreateInsertionGainNonNegativeTarget(fourSegmentHighFrequencyRolloffTarget, targetCalculations);
+
+            IReadOnlyDictionary<int, FittingSpectrum> targetOffsetAppliedTarget = _targetOffsetApplier.CreateTargetOffsetAppliedTarget(insertionGainNonNegative, presetIndex, targetCalculations, environmentOverride);
+
+            IReadOnlyDictionary<int, FittingSpectrum> lowFrequencyRuleAppliedTarget = _lowFrequencyRuleApplier.CreateLowFrequencyRuleAppliedTarget(targetOffsetAppliedTarget, FittingFormulaName, presetIndex, targetCalculations, environmentOverride);
+
+            // The maximum target is applied only here, at view conversion, after every adjustment.
+            return _targetViewConverter.ConvertFittingSpectrumsToSpecifiedView(spectraToConvert: lowFrequencyRuleAppliedTarget,
+                                                                               couplerMode: couplerMode,
+                                                                               levelUnit: levelUnit,
+                                                                               inputStimulusType: inputStimulusType,
+                                                                               maxTarget: maxTarget,
+                                                                               presetIndex: presetIndex,
+                                                                               fittingFormulaName: FittingFormulaName,
+                                                                               targetCalculations: targetCalculations,
+                                                                               environmentOverride: environmentOverride);
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using ProFit.OfficeSystem.PatientBase.Common.Options;
+
+namespace ProFit.OfficeSystem.PatientBase.Ui.Options
+{
+    /// <summary>
+    /// Interaction logic for DataOptionsView.xaml
+    /// </summary>
+    public partial class DataOptionsView
+    {
+        /// <summary>
+        /// Plain view; bindings supply all content.
+        /// </summary>
+        public DataOptionsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+using ProFit.OfficeSystem.PatientBase.Ui.Overlays;
+
+namespace ProFit.OfficeSystem.PatientBase.Ui.Options
+{
+    /// <summary>
+    /// Interaction logic for UsersOptionsView.xaml
+    /// </summary>
+    public partial class UsersOptionsView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only loads the XAML layout.
+        /// </summary>
+        public UsersOptionsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using ProFit.OfficeSystem.PatientBase.Common;
+
+namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
+{
+	public class EditPatientViewModel : PatientViewModelBase
+	{
+		public EditPatientViewModel(IPatientBasePatientDataContainer patientData) : base(patientData)
+		{
+		}
+	}
+}

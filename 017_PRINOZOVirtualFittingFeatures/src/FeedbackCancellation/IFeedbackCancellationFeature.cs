@@ -1,0 +1,45 @@
+using PRINOZO.VirtualFitting.Features.Framework;
+using System.Collections.Generic;
+
+namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
+{
+	public enum FeedbackCancellerInitializationState
+	{
+		/// <summary>
+		/// Attempted means initialization ran but did not complete, so the curves below may not be
+		/// valid.
+		/// </summary>
+		NotInitialized,
+		Attempted,
+		Initialized
+	}
+
+	/// <summary>
+	/// Definition of the parameters used in the Feedback Cancellation feature.
+	/// </summary>
+	public interface IFeedbackCancellationFeature : IFeature, IHasFeaturePresets<IFeedbackCancellationFeaturePreset>
+	{
+		FeedbackCancellerInitializationState FeedbackCancellerInitializationState { get; }
+
+		/// <summary>
+		/// Raised when FeedbackCancellerInitializationState moves between states.
+		/// </summary>
+		event System.EventHandler FeedbackCancellationInitializationStateChanged;
+
+		/// <summary>
+		/// Maximum stable digital gain curves, one for each microphone mode with the canceller off
+		/// or on.
+		/// </summary>
+		IReadOnlyList<double> OmniOffMaxStableDigitalGainCurve { get; }
+		IReadOnlyList<double> OmniOnMaxStableDigitalGainCurve { get; }
+
+		IReadOnlyList<double> DirOffMaxStableDigitalGainCurve { get; }
+		IReadOnlyList<double> DirOnMaxStableDigitalGainCurve { get; }
+
+		/// <summary>
+		/// High-frequency directional curves, apart from the normal directional pair.
+		/// </summary>
+		IReadOnlyList<double> DirOffHighFrequencyMaxStableDigitalGainCurve { get; }
+		IReadOnlyList<double> DirOnHighFrequencyMaxStableDigitalGainCurve { get; }
+	}
+}

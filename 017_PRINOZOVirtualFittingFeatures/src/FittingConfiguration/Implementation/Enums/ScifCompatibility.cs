@@ -1,0 +1,15 @@
+namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.Enums
+{
+	/// <summary>
+	/// Order runs from no support to full support.
+	/// </summary>
+	public enum ScifCompatibility
+	{
+		Unsupported,
+		/// <summary>
+		/// Allowed only with branding from the suite.
+		/// </summary>
+		RequiresBrandingFromSuite,
+		FullySupported
+	}
+}

@@ -1,0 +1,29 @@
+namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
+{
+    /// <summary>
+    /// Represents the optimization types supported by the HA.
+    /// </summary>
+    public enum AcousticModelOptimizationType
+    {
+        /// <summary>
+        /// Default value of the enum. The members after it take the implicit values 1, 2 and 3, so
+        /// inserting a member above them shifts those values.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Represents the optimization type supported by the 32-bit DSPs such as Gen4.
+        /// </summary>
+        AcousticModelOptimizationV1,
+
+        /// <summary>
+        /// Represents the optimization type supported by the 16-bit DSPs such as RT2000.
+        /// </summary>
+        AcousticModelOptimizationV2,
+
+        /// <summary>
+        /// Represents the optimization type supported by Big Whale.
+        /// </summary>
+        AcousticModelOptimizationV3
+    }
+}

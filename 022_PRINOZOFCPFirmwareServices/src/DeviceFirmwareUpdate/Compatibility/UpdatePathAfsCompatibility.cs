@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
+
+namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
+{
+    /// <summary>
+    /// Holds a source device's AFS directory with its compatibility result and maps preservation
+    /// candidates to file ids and types.
+    /// </summary>
+    public class UpdatePathAfsCompatibility : IUpdatePathAfsCompatibility
+    {
+        /// <summary>
+        /// These ids must match those used by AfsCompatibilityCheck, or preservation would target
+        /// other files than were checked.
+        /// </summary>
+        private const int BondKeyFileId = 0;
+        private const int BroadcastRecordsFileId = 2;
+
+        public IReadOnlyDictionary<int, IReadOnlyCollection<FileTypeIds>> SourceDeviceAfsFileDirectory { get; }
+        public CompatibilityResults AfsCompatibilityResults { get; }
+
+        public UpdatePathAfsCompatibility(IReadOnlyDictionary<int, IReadOnlyCollection<FileTypeIds>> afsFileDirectory, CompatibilityResults compatibilityResults)
+        {
+            SourceDeviceAfsFileDirectory = afsFileDirectory.ThrowIfNull(nameof(afsFileDirectory));
+            AfsCompatibilityResults = compatibilityResults;
+        }
+
+        /// <summary>
+        /// Returns false when the candidate is absent from the source directory or is not handled
+        /// here, leaving fileInformation at its default.
+        /// </summary>
+        public bool TryGetSourcePreservationCandidateFileIdAndType(PreservableFileCandidates afsFile, out (int FileId, FileTypeIds FileType) fileInformation)
+        {
+            fileInformation = default;
+
+            switch (afsFile)
+            {
+                case PreservableFileCandidates.BondKeyFile:
+                    if (SourceDeviceAfsFileDirectory.TryGetValue(BondKeyFileId, out var fileEntry) && fileEntry.Contains(FileTypeIds.GenericData))
+                    {
+                        fileInformation = (BondKeyFileId, FileTypeIds.GenericData);
+                        return true;
+                    }
+                    
+                    break;
+                
+                case PreservableFileCandidates.BroadcastRecordsFile:
+                    if (SourceDeviceAfsFileDirectory.TryGetValue(BroadcastRecordsFileId, out fileEntry) && fileEntry.Contains(FileTypeIds.GenericData))
+                    {
+                        fileInformation = (BroadcastRecordsFileId, FileTypeIds.GenericData);
+                        return true;
+                    }
+
+                    break;
+                
+                case PreservableFileCandidates.VoiceDataFile:
+                    // Single throws unless exactly one entry holds voice data, so this case never
+                    // returns false.
+                    var voiceDataFile = SourceDeviceAfsFileDirectory.Single(x => x.Value.Contains(FileTypeIds.VoiceData));
+                    fileInformation = (voiceDataFile.Key, FileTypeIds.VoiceData);
+                    return true;
+            }
+
+            return false;
+        }
+    }
+}

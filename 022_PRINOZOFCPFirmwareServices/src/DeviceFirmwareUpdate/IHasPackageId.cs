@@ -1,0 +1,7 @@
+namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
+{
+    public interface IHasPackageId
+    {
+        int PackageId { get; }
+    }
+}

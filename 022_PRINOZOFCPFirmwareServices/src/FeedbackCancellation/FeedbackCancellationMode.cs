@@ -1,0 +1,11 @@
+namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation;
+
+/// <summary>
+/// Off disables feedback cancellation. Static uses fixed filters, and Adaptive adapts them.
+/// </summary>
+public enum FeedbackCancellationMode
+{
+    Off,
+    Static,
+    Adaptive
+}

@@ -1,0 +1,18 @@
+namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Interfaces;
+
+/// <summary>
+/// Pairs the limit-gain flag with the calculator that uses it.
+/// </summary>
+public interface IFBCInitAndMSGCalculation
+{
+    /// <summary>
+    /// Indicates whether maximum gain is limited based on generated feedback limiting curves.
+    /// This property reads and writes the ALI_FBC_LIMIT_GAIN aid.
+    /// </summary>
+    bool LimitFeedbackOnCurve { get; set; }
+
+    /// <summary>
+    /// Properties for determining maximum stable gain, feedback limit, calibrated receiver linearity, and calibrated microphone linearity.
+    /// </summary>
+    IFBCInitAndMSGCalculator FBCInitAndMSGCalculator { get; }
+}

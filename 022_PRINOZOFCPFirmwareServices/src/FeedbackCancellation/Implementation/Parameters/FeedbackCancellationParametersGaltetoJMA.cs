@@ -1,0 +1,161 @@
+using PRINOZO.Common.Serialization.Parameters.Attributes;
+
+namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters
+{
+    /// <summary>
+    /// Galteto JMA parameter set. It adds the JMA dipole weights used by the estimation variant
+    /// chosen when a front dipole response is measured.
+    /// </summary>
+    public class FeedbackCancellationParametersGaltetoJMA : CommonFeedbackCancellationParameters
+    {
+        /// <summary>
+        /// which aid type are we?
+        /// </summary>
+        [ParameterAssociation("AidType")]
+        public int AidType;
+
+        /// <summary>
+        /// Has the feedback canceller been initialized?
+        /// </summary>
+        [ParameterAssociation("FBCInitializationComplete")]
+        public bool FBCInitializationComplete;
+
+        /// <summary>
+        /// Should the aid attempt a calculation of the feedback bulk delay if it is told to?
+        /// </summary>
+        [ParameterAssociation("FeedbackCancellerAutoDelayEnable")]
+        public bool FeedbackCancellerAutoDelayEnable;
+
+        /// <summary>
+        /// Have we performed any calculations with the new system yet?  If not then we will need to try to use the old table in flash.
+        /// </summary>
+        [ParameterAssociation("FBCInitAttempted")]
+        public bool FBCInitAttempted;
+        /// <summary>
+        /// Set once the bulk delay calculation in the field has completed.
+        /// </summary>
+        [ParameterAssociation("FBCInFieldBulkDelayComplete")]
+        public bool FBCInFieldBulkDelayComplete;
+
+        /// <summary>
+        /// Number of initial taps to ignore when train the feedback model.  Calculated as part of the aid MSG calculation, which is part of init
+        /// </summary>
+        [ParameterAssociation("CalFBCFilterDelay")]
+        public int CalFBCFilterDelay;
+        
+        /// <summary>
+        /// The field name differs from the stored name FBCInitSecondAttempt; the mapping uses the
+        /// attribute string. The flag is set when FBC initialisation is being retried.
+        /// </summary>
+        [ParameterAssociation("FBCInitSecondAttempt")]
+        public bool SecondAttempt;
+
+        /// <summary>
+        /// Control for whether or not MPO from MSG is subject to modification via 2 tap filter or use Galteto single tap filters
+        /// </summary>
+        [ParameterAssociation("FBCTwoTapFilterEnable")]
+        public bool FBCTwoTapFilterEnable;
+
+        /// <summary>
+        /// MSG to convert between dBFS and max gain limit
+        /// </summary>
+        [ParameterAssociation("FBCMSGOmniOff")]
+        public double[] FBCMSGOmniOff;
+
+        /// <summary>
+        /// MSG to convert between dBFS and max gain limit
+        /// </summary>
+        [ParameterAssociation("FBCMSGOmniOn")]
+        public double[] FBCMSGOmniOn;
+
+        /// <summary>
+        /// MSG to convert between dBFS and max gain limit
+        /// </summary>
+        [ParameterAssociation("FBCMSGDirOff")]
+        public double[] FBCMSGDirOff;
+
+        /// <summary>
+        /// MSG to convert between dBFS and max gain limit
+        /// </summary>
+        [ParameterAssociation("FBCMSGDirOn")]
+        public double[] FBCMSGDirOn;
+
+        /// <summary>
+        /// Stimulus of the Calibration [dBFS]
+        /// </summary>
+        [ParameterAssociation("CalFBCStimulusSample")]
+        public double[] CalFBCStimulusSample;
+
+        /// <summary>
+        /// Static filters written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalDirFBCStaticFilterNormalization")]
+        public int CalDirFBCStaticFilterNormalization;
+
+        /// <summary>
+        /// Static filters written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalFBCStaticFilterNormalization")]
+        public int CalFBCStaticFilterNormalization;
+        
+        /// <summary>
+        /// JMA Calculations Data
+        /// </summary>
+        [ParameterAssociation("JMA_Omni_Weights")]
+        public double[] JMA_Omni_Weights;
+
+        /// <summary>
+        /// JMA Calculations Data
+        /// </summary>
+        [ParameterAssociation("JMA_Front_Dipole_Weights")]
+        public double[] JMA_Front_Dipole_Weights;
+
+        /// <summary>
+        /// JMA Calculations Data
+        /// </summary>
+        [ParameterAssociation("JMA_Rear_Dipole_Weights")]
+        public double[] JMA_Rear_Dipole_Weights;
+
+        /// <summary>
+        /// JMA Calculations Data
+        /// </summary>
+        [ParameterAssociation("JMA_WeightShift")]
+        public int JMA_WeightShift;
+
+        /// <summary>
+        /// Static filters written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalDir2FBCStaticFilter")]
+        public double[] CalDir2FBCStaticFilter;
+
+        /// <summary>
+        /// Static filters written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalDir2FBCStaticFilterNormalization")]
+        public int CalDir2FBCStaticFilterNormalization;
+        
+        /// <summary>
+        /// Static filter written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalDirFBCStaticFilter")]
+        public double[] CalDirFBCStaticFilter;
+        
+        /// <summary>
+        /// Static filters written to EEPROM, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalFBCStaticFilter")]
+        public double[] CalFBCStaticFilter;
+        
+        /// <summary>
+        /// Static filter current or previous in use, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalDirFBCStaticFilter_Read_Galteto")]
+        public double[] CalDirFBCStaticFilter_ram;
+        
+        /// <summary>
+        /// Static filter current or previous in use, part of feedback max stable gain cancellation
+        /// </summary>
+        [ParameterAssociation("CalFBCStaticFilter_Read_Galteto")]
+        public double[] CalFBCStaticFilter_ram;
+    }
+}

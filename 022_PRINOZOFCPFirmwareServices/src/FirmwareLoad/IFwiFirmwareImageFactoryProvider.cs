@@ -1,0 +1,9 @@
+using PRINOZO.Common.Serialization;
+
+namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad
+{
+    public interface IFwiFirmwareImageFactoryProvider
+    {
+        IFwiFirmwareImageFactory GetFwiFirmwareImageFactory(string fwiFilePath, IDirectoryService directoryService);
+    }
+}

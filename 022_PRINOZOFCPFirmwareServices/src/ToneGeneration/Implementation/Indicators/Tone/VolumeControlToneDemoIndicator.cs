@@ -1,0 +1,73 @@
+using System.Linq;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.FCP.Parameters.Interfaces;
+
+namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone
+{
+    /// <summary>
+    /// Tone demo indicator for volume control devices. It has a single channel, and the master
+    /// enable is assumed rather than read.
+    /// </summary>
+    public class VolumeControlToneDemoIndicator : CommonToneDemoIndicatorV1
+    {
+        protected override bool TryGetToneGenMasterEnableValue(IDigitalParameterAccess access, out bool isToneDemoEnabled)
+        {
+            // There is no master enable parameter to read here, so the demo is always reported as
+            // enabled.
+            isToneDemoEnabled = true;
+            return true;
+        }
+
+        protected override bool TryGetToneGenSinewaveEnableValue(IDigitalParameterAccess access, out bool isSineGenEnabled)
+        {
+            return access.TryReadValue(ParameterIdentifier.SineGenerator_01_Enable, out isSineGenEnabled);
+        }
+
+
+        protected override bool TryGetToneGeneratorToneIndexAndChannel(IDigitalParameterAccess access, bool isSineGenEnabled, out int toneIndex, out int channel)
+        {
+            // The sine frequency is the tone index when the sine generator is on. Otherwise the
+            // noise preset is used.
+            var toneIndexParameterId = isSineGenEnabled
+                ? ParameterIdentifier.SineGenerator_01_Frequency
+                : ParameterIdentifier.NoiseGenerator_01_User_Preset;
+            // This uses ReadValue rather than TryReadValue, so a missing parameter throws instead
+            // of returning false.
+            toneIndex = access.ReadValue<byte>(toneIndexParameterId);
+            channel = 0;
+            return true;
+        }
+
+        protected override bool TryGetMaximumToneIndex(IDigitalParameterAccess access, bool isSinegenEnabled, out int maximumToneIndex)
+        {
+            return access.TryGetMaxValue(
+                isSinegenEnabled ? ParameterIdentifier.SineGenerator_01_Frequency : ParameterIdentifier.NoiseGenerator_01_User_Preset,
+                out maximumToneIndex);
+        }
+
+        protected override bool TrySetToneIndex(IDigitalParameterAccess access, int toneIndex)
+        {
+            // The target is chosen by whether the sine frequency parameter exists, not by the
+            // enable state, unlike the read methods above. The value is truncated to a byte, so a
+            // tone index of 300 is written as 44.
+            var parameterOfInterest = access.AvailableSimpleParameterNames.Contains(ParameterIdentifier.SineGenerator_01_Frequency)
+                ? ParameterIdentifier.SineGenerator_01_Frequency
+                : ParameterIdentifier.NoiseGenerator_01_User_Preset;
+            return access.TryWriteValue(parameterOfInterest, (byte)toneIndex);
+        }
+
+        protected override bool TryGetMaximumChannel(IDigitalParameterAccess access, out int maximumChannel)
+        {
+            maximumChannel = 0;
+            return true;
+        }
+
+        protected override bool TrySetChannel(IDigitalParameterAccess access, int channel)
+        {
+            // Only channel 0 exists. Any other channel is rejected without touching the device.
+            if (channel != 0) return false;
+            
+            return true;
+        }
+    }
+}

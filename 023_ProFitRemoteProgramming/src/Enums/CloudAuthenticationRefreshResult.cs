@@ -1,0 +1,11 @@
+namespace ProFit.RemoteProgramming.Enums
+{
+    public enum CloudAuthenticationRefreshResult
+    {
+        RefreshSuccessful,
+        CommunicationsError,
+        RefreshTokenInvalid,
+        PasswordExpired,
+        InternetConnectionLost
+    }
+}

@@ -1,0 +1,11 @@
+namespace ProFit.RemoteProgramming.Enums
+{
+    public enum CloudChangePasswordResult
+    {
+        PasswordChangeAttemptSuccessful,
+        InvalidCredentials,
+        NewPasswordNotSecure,
+        NewPasswordRecentlyUsed,
+        UnexpectedError
+    }
+}

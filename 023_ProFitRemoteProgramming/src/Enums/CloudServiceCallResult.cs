@@ -1,0 +1,12 @@
+namespace ProFit.RemoteProgramming.Enums
+{
+    public enum CloudServiceCallResult
+    {
+        Undefined,
+        HttpCommunicationsError,
+        AuthorizationError,
+        NotLoggedIn,
+        ActionNoLongerValid,
+        Success
+    }
+}

@@ -1,0 +1,12 @@
+using ProFit.RemoteProgramming.Interfaces.Models;
+
+namespace ProFit.RemoteProgramming.Interfaces
+{
+    public interface ICloudModelManager
+    {
+        IBaseCloudModel CurrentModel { get; set; }
+        ICloudSignInModel SignInModel { get; }
+        ICloudInvitePatientModel InvitePatientModel { get; }
+        ICloudPatientInvitationStatusModel PatientInvitationStatusModel { get; }
+    }
+}

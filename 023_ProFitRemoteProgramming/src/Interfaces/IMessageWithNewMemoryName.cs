@@ -1,0 +1,7 @@
+namespace ProFit.RemoteProgramming.Interfaces
+{
+    public interface IMessageWithNewMemoryName : IFittingMessageBase
+    {
+        string NewMemoryName { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProFit.RemoteProgramming.Models
+{
+    public interface IGallaVikSSOResponse
+    {
+        string GetRedirectUrl();
+    }
+}

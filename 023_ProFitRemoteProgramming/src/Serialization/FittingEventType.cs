@@ -1,0 +1,8 @@
+namespace ProFit.RemoteProgramming.Serialization
+{
+    public enum FittingEventType
+    {
+        SelectedMemoryNameChanged,
+        EndFitting
+    }
+}

@@ -1,0 +1,19 @@
+namespace ProFit.RemoteProgramming.Data.Enums
+{
+    /// <summary>
+    /// Explicit values, so the numbers stay stable if they are stored or sent.
+    /// </summary>
+    public enum DatabaseEnvironment
+    {
+        None = 0,
+        EngageDevelopment = 1,
+        EngageIntegration = 2,
+        EngageQualityAssurance = 3,
+        EngageStage = 4,
+        EngageProduction = 5,
+        ChinaDevelopment = 6,
+        ChinaIntegration = 7,
+        ChinaStage = 8,
+        ChinaProduction= 9,
+    }
+}

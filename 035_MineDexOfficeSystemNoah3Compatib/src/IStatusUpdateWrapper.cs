@@ -1,0 +1,15 @@
+using System;
+
+namespace MineDex.OfficeSystem.Noah3Compatibility
+{
+	public interface IStatusUpdateWrapper : IActionWrapper
+	{
+		string DatabaseID { get; }
+		int TransactionID { get; }
+		int TransactionItemID { get; }
+		int StatusUpdateID { get; }
+		UpdateStatus Status { get; }
+		DateTime SessionDate { get; }
+		System.Xml.XmlDocument Document { get; }
+	}
+}

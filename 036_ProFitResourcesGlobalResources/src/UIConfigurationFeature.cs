@@ -1,0 +1,53 @@
+namespace ProFit.Resources.GlobalResources
+{
+    public enum UIConfigurationFeature
+    {
+        /// <summary>
+        /// Each member is a feature switch. Implicit values mean new switches belong at the end, so
+        /// any stored numbers keep matching their switch.
+        /// </summary>
+        CablesAndConnectors,
+        AboutDSLv5,
+        ProductFiltering,
+        ProductSelectionStyle,
+        ProductSelectionTier,
+        HearingAidTest,
+        AcousticOptions,
+        OnlineOrdering,
+        ServiceRequest,
+        ShowExperienceManagerAsAdvancedFeature,
+        UseBCAudiogramPointsByDefault,
+        InspireHelp,
+        ZenrovioOnline,
+        SimulateCros,
+        RemoteCloudProgramming,
+        RenewalCode,
+        LatestNews,
+        Resources,
+        PersonalVoiceAssistant,
+        AudiologyOnDemand,
+        SmartphoneCompatibility,
+        ProFitUpdater,
+        MyZenrovio,
+        ShowBothParisAndStarLink2Remotes,
+        RemoteMicPlus,
+        MiniRemoteMic,
+        ScifMode,
+        ProgrammerFirmwareUpdate,
+        GenAIProFitAssistant,
+        HearingAidLockCode,
+        RemImcModuleSave,
+        RemSnapshotSave,
+        RemMpoSweep,
+        TinnitusReadOnly,
+        GallaVikSSO,
+        /// <summary>
+        /// The long names act as keys, so renaming one orphans whatever configuration refers to the
+        /// old name.
+        /// </summary>
+        PatientDisplayShowsPatientIDInsteadOfName,
+        QuickFitFineTuningWorkflowOverride,
+        ExpandFineTuningTablesByDefault,
+        GraphDisplayComboOnUpperGraphs,
+    }
+}

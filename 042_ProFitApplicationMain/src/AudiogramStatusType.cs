@@ -1,0 +1,6 @@
+public enum AudiogramStatusType
+{
+    Valid,
+    AudiogramUnavailableInSimulatedFitting,
+    NotSetInLiveInstrument
+}

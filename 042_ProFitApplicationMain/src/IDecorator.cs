@@ -1,0 +1,11 @@
+using ProFit.Application.MVC.Decorators;
+
+namespace ProFit.Application.Main
+{
+    public interface IDecorator
+    {
+        void Decorate();
+
+        void UnDecorate();
+    }
+}

@@ -1,0 +1,90 @@
+using PRINOZO.Common.Extensions.System;
+using System;
+using System.Collections.Generic;
+
+namespace ProFit.Framework.Components
+{
+    /// <summary>
+    /// Provides the drity tracking for a collection of values.
+    /// </summary>
+    /// <typeparam name="T">The Data Type in the collection for which dirty tracking is to be done.</typeparam>
+    public class DirtyCollectionTracker<T> : IDirtyValueTracker
+    {
+        private IEnumerable<T> _initialValue;
+        private Func<IEnumerable<T>> _getCurrentValue;
+
+        /// <summary>
+        /// The initial enumerable is kept by reference; if the delegate returns the same live
+        /// collection, later edits change the baseline as well and are not detected.
+        /// </summary>
+        public DirtyCollectionTracker(Func<IEnumerable<T>> getCurrentValue)
+        {
+            _initialValue = getCurrentValue();
+            _getCurrentValue = getCurrentValue;
+        }
+
+        /// <summary>
+        /// Gets whether the value or reference has changed on a collection object.
+        /// </summary>
+        public bool Dirty
+        {
+            get
+            {
+                var currentValue = _getCurrentValue();
+
+                if (_initialValue == null)
+                {
+                    // A null baseline counts as dirty only once the current collection is not
+                    // null.
+                    return currentValue != null;
+                }
+
+                // A null current collection with a non-null baseline is passed to AreEqual.
+                return !AreEqual(_initialValue, currentValue);
+            }
+        }
+
+        public void UpdateWithCurrentValue()
+        {
+            _initialValue = _getCurrentValue();
+        }
+
+        private bool AreEqual(IEnumerable<T> enumerable1, IEnumerable<T> enumerable2)
+        {
+            // Both sequences are materialized so that Count and indexing are available; a lazy
+            // sequence is enumerated here on every Dirty check.
+            var array1 = enumerable1.AsReadOnlyList();
+            var array2 = enumerable2.AsReadOnlyList();
+
+            // Different lengths are dirty without comparing any items.
+            if (array1.Count != array2.Count)
+            {
+                return false;
+            }
+
+            // Items are compared pairwise in order, so the same items in a different order count
+            // as dirty.
+            for (int i = 0; i < array1.Count; i++)
+            {
+                if (!AreValuesEqual(array1[i], array2[i]))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private bool AreValuesEqual(T value1, T value2)
+        {
+            // A null item in the baseline skips this check and reaches Equals.
+            if (value1 is IComparable comparableValue)
+            {
+                return comparableValue.CompareTo(value2) == 0;
+            }
+
+            return value1.Equals(value2);
+        }
+
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using System.Reflection;
+
+namespace ProFit.Framework.Components
+{
+    /// <summary>
+    /// Flags enum; composite members are unions of single bits, e.g. Navigation = 1 | 2 = 3.
+    /// </summary>
+    [Flags]
+    public enum UIActionCategory
+    {
+        Undefined = 0,
+        NavigationInternal = 1 << 0,
+        NavigationExternal = 1 << 1,
+        Navigation = NavigationInternal | NavigationExternal,
+        Close = 1 << 2,
+        Save = 1 << 3,
+        Print = 1 << 4,
+        MenuFile = 1 << 5,
+        MenuEdit = 1 << 6,
+        MenuPreferences = 1 << 7,
+        MenuTools = 1 << 8,
+        MenuDisplay = 1 << 9,
+        MenuHelp = 1 << 10,
+        /// <summary>
+        /// Close is a member of Menu as well as its own bit.
+        /// </summary>
+        Menu = Close | MenuFile | MenuEdit | MenuPreferences | MenuTools | MenuDisplay | MenuHelp,
+        ModifyFittingAudiogram = 1 << 11,
+        ModifyFittingFormula = 1 << 12,
+        ModifyFitting = ModifyFittingAudiogram | ModifyFittingFormula,
+        All = Navigation | Close | Save | Print | Menu | ModifyFitting,
+        /// <summary>
+        /// All without external navigation and help, so Close stays included.
+        /// </summary>
+        AllInternal = All & ~(NavigationExternal | MenuHelp),
+        AllInternalExcludingClose = AllInternal & ~Close,
+    }
+
+    public enum FittingSessionType
+    {
+        None = 0,
+        ActiveSimulated,
+        ActiveConnected,
+        ActiveDraft_OriginallySimulated,
+        ActiveDraft_OriginallyConnected,
+        RetrievedSimulated,
+        RetrievedConnected,
+        RetrievedDraft_OriginallySimulated,
+        RetrievedDraft_OriginallyConnected
+    }
+
+    /// <summary>
+    /// Member names are kept as they stand, so names written to or read from text keep matching.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    public enum FittingSide
+    {
+        Undefined,
+        None,
+        Right,
+        Left,
+        Binaural
+    }
+}

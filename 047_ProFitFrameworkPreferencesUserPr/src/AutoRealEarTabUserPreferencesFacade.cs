@@ -1,0 +1,34 @@
+using ProFit.Framework.Preferences.UserPreferences;
+
+namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
+{
+    public class AutoRealEarTabUserPreferencesFacade : AutoRealEarAccessUserPreferencesFacade
+    {
+        #region Properties which invoke events
+
+        /// <summary>
+        /// Subscribing registers the preference for monitoring on first use, so change detection
+        /// only covers preferences someone has subscribed to.
+        /// </summary>
+        public event UserPreferenceChangedEventHandler ScanNetworkForVerifitsChanged
+        {
+            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits).m_handler += value; }
+            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits).m_handler -= value; }
+        }
+        /// <summary>
+        /// Each event is keyed by its own preference, so handlers fire only for that setting.
+        /// </summary>
+        public event UserPreferenceChangedEventHandler IPAddressFromChanged
+        {
+            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressFrom).m_handler += value; }
+            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressFrom).m_handler -= value; }
+        }
+        public event UserPreferenceChangedEventHandler IPAddressToChanged
+        {
+            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressTo).m_handler += value; }
+            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressTo).m_handler -= value; }
+        }
+
+        #endregion
+    }
+}

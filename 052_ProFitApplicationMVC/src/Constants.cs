@@ -1,0 +1,420 @@
+using System.ComponentModel;
+using System.Linq;
+
+using PRINOZO.Fitting.HearingAid.Services;
+
+using ProFit.Framework.UnhandledExceptions;
+
+namespace ProFit.Application.MVC
+{
+    /// <summary>
+    /// Preset audiogram shapes; Separator is listed among the shapes as a value of its own.
+    /// </summary>
+    public enum AudiogramPresetType
+    {
+        Unknown,
+        Separator,
+        Notched,
+        CookieBite,
+        RisingSevere,
+        RisingModerate,
+        RisingMild,
+        GradFlatSevere,
+        GradFlatModerate,
+        GradFlatMild,
+        SteeplySlopingSevere,
+        SteeplySlopingModerate,
+        SteeplySlopingMild,
+        Precip1500ModSev,
+        Precip1500MildMod,
+        Precip2000Severe,
+        Precip2000MildMod
+    }
+
+    public enum CommunicationsViewType
+    {
+        /// <summary>
+        /// The standard version of the Comm View which has both the clipboard and the visual inquiry table in it.
+        /// </summary>
+        Standard
+    }
+
+    /// <summary>
+    /// The different types of counseling tools that are available to the user
+    /// </summary>
+    public enum CounselingToolsViewType
+    {
+        /// <summary>
+        /// The hearing loss simulator
+        /// </summary>
+        HearingLossSimulator
+    }
+
+    /// <summary>
+    /// What happens to an object when it is released: nothing, dispose, close, or close and then
+    /// dispose.
+    /// </summary>
+    public enum DisposalRule
+    {
+        Unknown,
+        DoNothing,
+        Dispose,
+        Close,
+        CloseAndDispose
+    }
+
+    /// <summary>
+    /// The names of all Fitting Client Features
+    /// </summary>
+    public enum FittingFeatures
+    {
+        //Plain Features
+        None,
+
+        DemoRoom,
+        AutoRealEarMeasurement,
+        MultiCurveView,
+        OutputView,
+        GainView,
+        Coupler2CC,
+        CouplerNone,
+        InputStimulusSpeech,
+        InputStimulusSinusoid,
+        ShowInputStimulusSelectionInMenu,
+        ShowInputStimulusCurves,
+        ShowGraphIndicatorButtons,
+        SpeechMapping,
+        SpeechMappingControls,
+        SpeechMappingScreen,
+        GraphDisplayModeChange,
+        FittingFormulaChange,
+        VerifyLoudness,
+        DataLog,
+        SelfDiagnosis,
+        DirectionalDataLog,
+        SaveSession,
+        BestFit,
+        AcousticOptions,
+        AudiogramThresholds,
+        ResetDataLog,
+        InstrumentCopy,
+        FrequencyTranslation,
+        Accessories,
+        AccessoriesLE,
+        AudioStreaming,
+        Cros,
+        AutoFit,
+        FeedbackCanceller,
+        UserControls,
+        MemoryBar,
+        PairedWireless,
+        SingleMicNoiseReduction,
+        MonauralNoiseReduction,
+        Tinnitus,
+        AutoAcclimatization,
+        AcousticAnalyzer,
+        CloudFeatures,
+        FallManagement,
+
+        // Discrete from WPF Product Features Set
+        CloudProgramming
+    }
+
+    /// <summary>
+    /// Stable ids for the main fitting views; the Description text holds each view's display name.
+    /// Undefined is -1 and no view uses 0.
+    /// </summary>
+    public enum FittingViewId
+    {
+        /// <summary>Represents an undefined or unknown FittingViewId</summary>
+        Undefined = -1,
+
+        /// <summary>View containing the features/representation needed to see the part(s) of the Fit that are visible to/easily accssisally by the client</summary>
+        [Description("QuickFit")]
+        QuickFit = 1,
+
+        /// <summary>View containing the features/representation needed to see and interact with the entire fitting state.</summary>
+        [Description("Fine Tuning")]
+        FineTuning = 2,
+
+        /// <summary>FBC Simulated Data Selector Dialog selector.</summary>
+        [Description("Feedback Canceller")]
+        FeedbackCanceller = 3,
+
+        /// <summary>User Controls - Assign User Controls Dialog.</summary>
+        [Description("User Controls Assign User Controls")]
+        UserControlsAssignUserControls = 4,
+
+        /// <summary>View containing the features/representation needed to see and interact with CrosBicros</summary>
+        [Description("CrosBiCros")]
+        CrosBiCros = 5,
+
+        /// <summary>View containing the features/representation needed to enter experiential data.</summary>
+        [Description("Experience")]
+        Experience = 6,
+
+        /// <summary>View containing the features/representation needed to create and manage memories.</summary>
+        [Description("Memories")]
+        Memories = 7,
+
+        /// <summary>View containing the features/representation needed to enable/configure Indicators.</summary>
+        [Description("Indicators")]
+        Indicators = 8,
+
+        /// <summary>View containing the features/representation needed to control Environmental Sound Levels.</summary>
+        [Description("Sound Manager")]
+        SoundManager = 9,
+
+        /// <summary>View containing the features/representation needed to see the current data log for the instrument.</summary>
+        [Description("Data Log")]
+        DataLog = 10,
+
+        /// <summary>FittingSessionFactory View for accessories.</summary>
+        [Description("Accessories")]
+        Accessories = 11,
+
+        /// <summary>View containing the features/representation needed to control Frequency Lowering Features.</summary>
+        [Description("Frequency Lowering")]
+        FrequencyLowering = 12,
+
+        /// <summary>View containing the features/representation needed to control Tinnitus features.</summary>
+        [Description("Tinnitus")]
+        TinnitusAccordion = 13,
+
+        /// <summary>View containing the features/representation needed to interact with Speech Mapping.</summary>
+        [Description("Speech Mapping")]
+        SpeechMapping = 14,
+
+        /// <summary>View containing the features/representation needed to initiate entering self-check.</summary>
+        [Description("Self Check")]
+        SelfCheck = 15,
+
+        /// <summary>View containing the features/representation needed to interact with the entering self-check instruction steps.</summary>
+        [Description("Hearing Aid Test")]
+        HearingAidTest = 16,
+
+        /// <summary>View containing the features/representation needed to interact with the Audiometer (Program Existing).</summary>
+        [Description("Audiometer")]
+        Audiometer = 17,
+
+        /// <summary>View containing the features/representation needed to interact with Verify Comfort.</summary>
+        [Description("Verify Comfort")]
+        VerifyComfort = 18,
+
+        /// <summary>View containing the features/representation needed to interact with TeleHear.</summary>
+        [Description("TeleHear")]
+        TeleHear = 19,
+
+        /// <summary>View containing the features/representation needed to interact with Troubleshooting.</summary>
+        [Description("Troubleshooting")]
+        Troubleshooting = 20,
+
+        /// <summary>View containing the features/representation needed to interact with and view the Fitting Summary (Counsel).</summary>
+        [Description("Fitting Summary")]
+        FittingSummary = 21,
+
+        /// <summary>
+        /// Audio streaming view.
+        /// </summary>
+        [Description("Audio Streaming")]
+        AudioStreaming = 22,
+
+        /// <summary>User Controls - Power On Delay Dialog.</summary>
+        [Description("User Controls Power On Delay")]
+        UserControlsPowerOnDelay = 23,
+
+        /// <summary>View containing the features/representation needed to interact with SessionNotes.</summary>
+        [Description("Session Notes")]
+        SessionNotes = 24,
+
+        /// <summary>
+        /// Auto fit view.
+        /// </summary>
+        [Description("Auto Fit")]
+        AutoFit = 25
+    }
+
+    /// <summary>
+    /// All views and dialogs the fitting client can show. The numbers are explicit and gap-free
+    /// from 0 to 74, so a new entry takes the next number and existing numbers stay as they are.
+    /// </summary>
+    public enum FittingViewType
+    {
+        Default = 0,
+
+        QuickFit = 1,
+        ExperienceManager = 2,
+        FrequencyTranslation = 3,
+
+        Audiometer = 4,
+        Band = 5,
+        Channel = 6,
+        VolumeControl = 7,
+        Features = 8,
+        FeatureValidation = 9, // Primarily for Dev Unit Testing
+
+        WpfFeatures = 10, // Special case - temporarily used for testing
+        SoundView = 11,
+        Indicators = 12,
+        MemoriesStandard = 13,
+
+        VerifyComfort = 14,
+        MemoriesAdvanced = 15,
+        ExpertAssistant = 16,
+        Memories = 17,
+        FittingSummary = 18,
+
+        FineTuningHeader = 19,
+        FineTuning = 20,
+        FineTuningTables = 21,
+        MusicFineTuningTables = 22,
+        DataLog = 23,
+        TestMode = 24,
+        WirelessConfigurationAccessories = 25,
+        LEAudioAccessories = 26,
+
+        Welcome = 27,
+        RetrieveSession = 28,
+        TinnitusAccordion = 29,
+
+        FeedbackCanceller = 30,
+        UserControlsAssignUserControls = 31,
+        UserControlsPowerOnDelay = 32,
+
+        CrosBiCros = 33,
+        PatientTools = 34,  // Parent view for the Counseling windows
+        TeleHear = 35, // TeleHear session
+
+        // FT Selection Views
+        AudioStreaming = 36,
+
+        AudioStreamingFineTuningTables = 37, // Fine Tuning tables view -- advanced
+        AudioStreamingFineTuningSliders = 38, // Simple Slider view -- fitting summary
+        AudioStreamingQuickFit = 39, // QuickFit Slider view
+
+        SessionNotes = 40,
+        AutoFit = 41,
+
+        /// <summary>Dialog placeholder for unknown dialog content.</summary>
+        DialogPlaceHolder = 42,
+
+        /// <summary>Abandoned AFI Corruption Indicator</summary>
+        AFI_Corruption = 43,
+
+        /// <summary>For Feature Sensitivity dialog</summary>
+        FeatureSensitivity = 44,
+        
+        /// <summary>For Self Diagnosis dialog</summary>
+        SelfDiagnosis = 45,
+
+        /// <summary>
+        /// Auto real ear measurement view.
+        /// </summary>
+        AutoRealEarMeasurement = 46,
+
+        /// <summary>DSLIO Options dialog</summary>
+        DSLIOOptions = 47,
+
+        /// <summary>Update Firmware dialog</summary>
+        UpdateFirmware = 48,
+
+        /// <summary>Set To Ship Settings dialog</summary>
+        SetToShipSettings = 49,
+
+        /// <summary>
+        /// Dialogs for resolving conflicts in wireless, indicator and fitting formula settings
+        /// share this numbered range.
+        /// </summary>
+        WirelessSettingConflictResolution = 50,
+
+        IndicatorConflictResolution = 51,
+
+        /// <summary>
+        /// Swap fit view.
+        /// </summary>
+        SwapFit = 52,
+
+        /// <summary>
+        /// Acoustic options variants, each for a different point at which the options are opened.
+        /// </summary>
+        AcousticOptions = 53,
+        AcousticOptionsWithRID_StartingFitting = 54,
+        AcousticOptionsWithRID = 55,
+        AcousticOptionsInitial = 56,
+        AcousticOptionsDueToIncompleteReceiverChange = 57,
+
+        /// <summary>
+        /// Entry of a hearing aid lock code.
+        /// </summary>
+        HearingAidLockCodeEntry = 58,
+
+        DeviceAccessSettings = 59,
+
+        FittingFormulaConflictResolution = 60,
+
+        /// <summary>Passive Enhancement Regimen Details</summary>
+        SoundEnhancementDetails = 61,
+
+        /// <summary>Details regarind Comfortable Sound Analyzer & Counseling Tips</summary>
+        AcousticAnalyzerComfortDetails = 62,
+
+        /// <summary>Details regarind Directional Ambience Analyzer & Counseling Tips</summary>
+        AcousticAnalyzerDirectionalityDetails = 63,
+
+        /// <summary>Paris Streaming Accesory Pairing Instructions</summary>
+        ParisBluetoothStreamingAccessoryPairingInstructions = 64,
+
+        /// <summary>LE Audio Accesory Pairing Instructions</summary>
+        LEAudioAccessoryPairingInstructions = 65,
+        
+        /// <summary>
+        /// Tinnitus fitting wizard.
+        /// </summary>
+        TinnitusFittingWizard = 66,
+
+        /// <summary>Acriva/Muse FastCompressor detail dialog</summary>
+        FastCompressorDetails = 67,
+        
+        /// <summary>
+        /// Update tier dialog.
+        /// </summary>
+        UpdateTier = 68,
+
+        /// <summary>Mid Frequency Management Settings dialog</summary>
+        MidFrequencyManagementSettings = 69,
+
+        /// <summary>SCIF Mode dialog</summary>
+        ScifMode = 70,
+        
+        /// <summary>
+        /// Shown when the acoustic model has been updated.
+        /// </summary>
+        AcousticModelUpdated = 71,
+
+        /// <summary>Bluetooth Communication dialog</summary>
+        BluetoothCommunication = 72,
+
+        /// <summary>FBC FT Data Selection Dialog.</summary>
+        FbcSimulatedDataSelectorDialog = 73,
+        
+        /// <summary>Auto Fit Settings dialog.</summary>
+        AutoFitSettingsDialog = 74,
+    }
+
+    /// <summary>
+    /// Delegate with no parameters and no return value.
+    /// </summary>
+    public delegate void Function();
+
+    /// <summary>
+    /// Audiogram source for the hearing loss simulator: the patient's own, a preset, or normal
+    /// hearing.
+    /// </summary>
+    public enum HLSAudiogramMode
+    {
+        Unknown,
+        Patient,
+        Preset,
+        Normal
+    };
+}

@@ -1,0 +1,14 @@
+using ProFit.Shared.Threading;
+
+namespace ProFit.Application.MVC
+{
+    /// <summary>
+    /// Outcome of a navigation attempt.
+    /// </summary>
+    public enum NavigationCompletionState
+    {
+        Failed,
+        Cancelled,
+        Succeeded
+    }
+}

@@ -1,0 +1,7 @@
+namespace ProFit.Application.MVC
+{
+    public class PromptForSaveResult
+    {
+        public string CustomDescription { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ProFit.Application.MVC
+{
+    public sealed class WelcomeModel
+    {
+        private WelcomeModel()
+        {
+        }
+    }
+}

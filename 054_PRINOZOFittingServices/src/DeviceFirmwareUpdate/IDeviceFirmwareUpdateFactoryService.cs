@@ -1,0 +1,22 @@
+using PRINOZO.Fitting.Services.Framework;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
+using System.Threading.Tasks;
+using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
+
+namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate
+{
+    public interface IDeviceFirmwareUpdateFactoryService : IDeviceFirmwareUpdatePackageAssetsProvider, IFittingService
+    {
+        /// <summary>
+        /// Both parcel lengths default to ParcelDataByteLength.Max, and the application package and
+        /// parameter script package can be limited separately.
+        /// </summary>
+        Task<IDeviceFirmwareUpdateService> GetDeviceFirmwareUpdateServiceAsync(
+            IDeviceFirmwareUpdatePackage updatePackage,
+            ParcelDataByteLength applicationPackageMaxParcelLength = ParcelDataByteLength.Max, 
+            ParcelDataByteLength parameterScriptPackageMaxParcelLength = ParcelDataByteLength.Max, 
+            DeviceFirmwareUpdateConfiguration configuration = null
+            );
+        
+    }
+}

@@ -1,0 +1,23 @@
+using System;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.Fitting.Services.Framework;
+using PRINOZO.Fitting.Services.RealTime.Implementation;
+using PRINOZO.VirtualFitting.Services.RealEarModeling.Factory;
+
+namespace PRINOZO.Fitting.Services.RealTime.Factory
+{
+    public class RealTimeServiceFactory : FittingServiceFactory
+    {
+        public override bool IsComponentSupportedFor(FittingServiceFactoryContext context)
+        {
+            // Real time data unsupported for Piccolo
+            return !context.FirmwareConfigurationVersion.FirmwarePlatform.IsPiccolo();
+        }
+        public override Type ComponentType { get; } = typeof(IRealTimeService);
+
+        public override object CreateComponent(FittingServiceFactoryContext context)
+        {
+            return new RealTimeService(context.ChannelConfiguration);
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Threading.Tasks;
+using PRINOZO.FCP.FirmwareControl;
+using PRINOZO.Fitting.Services.Framework;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.Features.AcousticOptions;
+using PRINOZO.VirtualFitting.HearingAid.Factory;
+
+namespace PRINOZO.Fitting.Services.ReceiverChange
+{
+    /// <summary>
+    /// Result of a receiver change. InvalidFeatureAndServices means components need rebuilding
+    /// after the change.
+    /// </summary>
+    public enum ComponentStateAfterReceiverChange
+    {
+        FullyCompatible,
+        InvalidFeatureAndServices
+    }
+
+    public interface IReceiverChangeFittingService : IFittingService
+    {
+        /// <summary>
+        /// binauralSyncKey links the two sides' changes. Skipping the swap-fit step, or suppressing
+        /// mirror changes during it, alters the binaural handling.
+        /// </summary>
+        Task<ComponentStateAfterReceiverChange> ChangeReceiverAsync(Matrix destinationMatrix, IFirmwareControl firmwareControl, AcousticOptionChoices acousticOptionChoices = null, bool skipSwapFitStep = false, IVirtualHearingAidFactory virtualHearingAidFactory = null, Guid? binauralSyncKey = null, bool suppressMirrorChangesForSwapFitStep = false);
+        event EventHandler<ReceiverChangeProgressEventArgs> ProgressChanged;
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+
+namespace ProFit.Application.FittingLogicCore.EventTransactions
+{
+    /// <summary>
+    ///     Encapsulates the content of information that a TransactionCompleteEventArgs could contain.
+    /// </summary>
+    [Flags]
+    public enum TransactionType
+    {
+        /// <summary>
+        /// No transaction content.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        ///     if you have this complete eventargs will include a hint to indicate that
+        ///     you should not to IFittingDataChanged stuff.
+        /// </summary>
+        FittingDataChangedSupression = 1 << 0,
+
+        /// <summary>
+        ///     if you have this complete eventargs will include a hint to indicate that
+        ///     you should suppress PRINOZO events via IsSupressed
+        /// </summary>
+        Dormerex2EventSupression = 1 << 1,
+
+        /// <summary>
+        ///     this indicates this event will have undo data in it.
+        /// </summary>
+        Undo = 1 << 2,
+
+        /// <summary>
+        ///     this indicates this event will have session notes in it.
+        /// </summary>
+        SessionNotes = 1 << 3,
+
+        /// <summary>
+        ///      Signifies that all event types are supported and available.
+        /// </summary>
+        All = FittingDataChangedSupression | Dormerex2EventSupression | Undo | SessionNotes,
+
+        /// <summary>
+        /// Signifies that only event supression transaction types are allowed/supported
+        /// </summary>
+        EventSupressionOnly = FittingDataChangedSupression | Dormerex2EventSupression,
+
+        /// <summary>
+        /// Signifies that only undo and session notes transaction types are allowed/supported
+        /// </summary>
+        UndoAndSessionNotesOnly = Undo | SessionNotes,
+
+        /// <summary>
+        /// Signifies that all transaction types except Dormerex2EventSupression are allowed/supported
+        /// </summary>
+        AllExceptDormerex2EventSupression = FittingDataChangedSupression | Undo | SessionNotes,
+
+        /// <summary>
+        /// Every flag except SessionNotes, giving 1|2|4 = 7. All is 15, so this is All with bit 8
+        /// cleared. Callers combine and test these values as bit masks, so a new member must use an
+        /// unused power of two.
+        /// </summary>
+        AllExceptSessionNotes = FittingDataChangedSupression | Dormerex2EventSupression | Undo,
+    }
+}

@@ -1,0 +1,11 @@
+namespace ProFit.Application.FittingLogicCore.Extensions
+{
+    /// <summary>
+    /// The order of members sets their numeric values, so reordering changes any persisted value.
+    /// </summary>
+    public enum RicCableType
+    {
+        Standard,
+        MIC
+    }
+}

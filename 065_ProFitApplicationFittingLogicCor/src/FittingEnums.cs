@@ -1,0 +1,287 @@
+#region Using directives
+
+using System;
+
+#endregion
+
+namespace ProFit.Application.FittingLogicCore;
+
+/// <summary>
+/// Various Options for Best Fit modes
+/// </summary>
+public enum BestFitMode
+{
+    /// <summary>
+    /// Applies Best Fit to one side monaurally.  Causes a one time auto
+    /// fit if needed
+    /// </summary>
+    BestFitSingle,
+
+    /// <summary>
+    /// Applies Best Fit to both sides monaurally.  Causes a one time auto
+    /// fit if needed
+    /// </summary>
+    BestFitAll,
+
+    /// <summary>
+    /// Causes a one time audiometric export.
+    /// Applies Target Match (only if necessary) to one side monaurally
+    /// Applies Best ReFit based on the goal of Target Match
+    /// </summary>
+    TargetFitSingle,
+
+    /// <summary>
+    /// Causes a one time audiometric export.
+    /// Applies Target Match (only if necessary) to both sides monaurally
+    /// Applies Best ReFit based on the goal of Target Match
+    /// </summary>
+    TargetFitAll,
+
+    /// <summary>
+    /// Causes a one time tinnitus matching export
+    /// Applies Target Match to both sides monaurally
+    /// Applies Best ReFit based on the goal of Tinnitus matching
+    /// </summary>
+    TargetFitTinnitus,
+
+    /// <summary>
+    /// Causes a one time audiometric export.
+    /// Applies Target Match (only if necessary) to both sides monaurally
+    /// Does not apply Fit Output after
+    /// </summary>
+    TargetMatchStreaming,
+
+    /// <summary>
+    /// A BestFit option intended to be used when the fitting system simply wants to
+    /// channel all the logic that needs to be completed to set up a hearing aid with
+    /// default REM settings to a single place so that settings are working in a good
+    /// place
+    /// </summary>
+    BestFitInitialize,
+
+    /// <summary>
+    /// A BestFit option to detect whether the instrument has test sounds active.
+    /// Exit Test mode if device has active Test Mode to avoid the device playing audible tones
+    /// during the remaining Best Fit operations.
+    /// </summary>
+    ExitTestModeDuringRead,
+}
+
+/// <summary>
+/// Used to indicate which conditions in the fitting system logic need to be satisfied in order to prompt the fitter to either:
+/// Turn on gain acclimation with a 1 minute delay time in Spec-17
+/// Turn on gain acclimation with a 0 minute delay time and then ask the user to wear the device for 90 seconds and then click OK to continue
+/// For technologies that implement either of these techniques, the user will be prompted for either approach if they are both supported
+/// and required.
+/// </summary>
+[Flags]
+public enum BestFitPromptConditions : byte
+{
+    None = 0,
+
+    ManualGainAcclimation = 1 << 0,
+
+    AutomaticGainAcclimation = 1 << 1,
+
+    /// <summary>
+    /// Both bits set, which equals 3.
+    /// </summary>
+    ManualAndAutomaticGainAcclimation = ManualGainAcclimation | AutomaticGainAcclimation,
+}
+
+/// <summary>
+/// Specifies what type the graph refers to
+/// </summary>
+public enum FittingGraphType
+{
+    /// <summary>
+    /// REIG
+    /// </summary>
+    Standard,
+
+    /// <summary>
+    /// REIG for music
+    /// </summary>
+    Music,
+
+    /// <summary>
+    /// REM only
+    /// </summary>
+    FrequencyTranslation,
+
+    /// <summary>
+    /// Verify Comfort (REAG)
+    /// </summary>
+    VerifyComfort,
+
+    /// <summary>
+    /// Tinnitus
+    /// </summary>
+    Tinnitus,
+
+    /// <summary>
+    /// Tinnitus Wizard
+    /// </summary>
+    TinnitusWizard,
+
+    /// <summary>
+    /// Audiometer
+    /// </summary>
+    Audiometer,
+
+    /// <summary>
+    /// The values in this enum have no explicit numbers, so inserting a member shifts every member
+    /// after it.
+    /// </summary>
+    FeedbackCanceller,
+
+    VerificationReport,
+
+    AcousticModelUpdated,
+}
+
+/// <summary>
+/// Unknown comes first and is therefore the default value, 0.
+/// </summary>
+public enum FittingInstrumentSource
+{
+    Unknown,
+    ChosenFromSimulation,
+    LoadedFromOfficeSystem,
+    Live,
+    Cloud,
+}
+
+/// <summary>
+/// Curve Types determined by UI input devices.  The option None is suitable to use
+/// after a Real Ear Measurement, MPO, or GE measure has begun which clears any remnant
+/// of a previously viewed REIG, GTI, or MPG plot
+/// </summary>
+public enum CurveInputLevel
+{
+    /// <summary>
+    /// Clear any plot
+    /// </summary>
+    None,
+
+    Soft,
+
+    Average,
+
+    Loud,
+
+    MaxOutput
+}
+
+/// <summary>
+/// Indicates which Audiogram will drive the calculation features.
+/// </summary>
+public enum AudiogramMode
+{
+    /// <summary>
+    /// None is the default value, 0.
+    /// </summary>
+    None,
+    InSitu,
+    Regular
+}
+
+public enum FittingAudiogramCurveType
+{
+    /// <summary>
+    /// Unknown is the default value, 0.
+    /// </summary>
+    Unknown,
+    ACL,
+    UCL,
+    BCL
+}
+
+/// <summary>
+/// Result of an audiogram conflict resolution dialog.
+/// </summary>
+public enum AudiogramConflictResolution
+{
+    /// <summary>
+    /// Indicates that the instrument's audiogram was selected for conflict resolution.
+    /// </summary>
+    UseInstrument,
+    /// <summary>
+    /// Indicates that the office system's audiogram was selected for conflict resolution.
+    /// </summary>
+    UseOfficeSystem,
+    /// <summary>
+    /// Indicates that the resulting value of the conflict resolution was unknown.
+    /// </summary>
+    DoNotResolve
+}
+
+/// <summary>
+/// Indicates the result of a completed round-trip communication with the cloud.
+/// </summary>
+public enum CloudDataStatus
+{
+    /// <summary>
+    /// Indicates that the cloud availability status is not known due to missing authentication tokens, personal identification credentials, or a connection failure.
+    /// </summary>
+    NotChecked,
+    /// <summary>
+    /// Indicates that the cloud asserts that the customer's personal identification number is not associated with any accepted connection request to its clinic.
+    /// </summary>
+    Unauthorized,
+    /// <summary>
+    /// Indicates that the customer contains one or more connections to a service center and cloud data may be requested.
+    /// </summary>
+    Ready
+}
+
+/// <summary>
+/// Exclude is the default value, 0.
+/// </summary>
+public enum CrosTypeProductNameFormat
+{
+    Exclude,
+    Full,
+    Abbreviated
+}
+
+public enum FeatureCommandCompletedStatus
+{
+    /// <summary>
+    /// Feature ran successfully and the result is OK.
+    /// </summary>
+    SuccessfullyCompleted,
+
+    /// <summary>
+    /// The feature has been aborted and the result is false.
+    /// </summary>
+    Canceled,
+
+    /// <summary>
+    /// Feature completed with errors.
+    /// </summary>
+    Failed,
+
+    /// <summary>
+    /// A feature has executed on a stereo aid as a pair
+    /// where responses vary or the results expected to be
+    /// obtained independently per side.
+    /// </summary>
+    VariesBetweenSides,
+
+    /// <summary>
+    /// The status of the feature is not known or unspecified
+    /// </summary>
+    None
+}
+
+/// <summary>
+/// Get the streaming progress any command dispatched by ProFIT.
+/// </summary>
+public delegate void FeatureCommandProgressEventHandler(object sender, FeatureCommandProgressArgs e);
+
+/// <summary>
+/// By default, sets allow to true during every event dispatch. Subscribers can check the value and set it to false to block
+/// the action executed by the event publisher, if possible.
+/// </summary>
+public delegate void BooleanUserInputEventHandler(ref bool allow);

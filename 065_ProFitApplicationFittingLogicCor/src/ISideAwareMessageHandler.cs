@@ -1,0 +1,17 @@
+using ProFit.Framework.Components;
+using Shared.Framework.MVVM;
+using System;
+
+namespace ProFit.Application.FittingLogicCore;
+
+/// <summary>
+/// Shows a message for each side and reports the closing result together with the side it belongs
+/// to.
+/// </summary>
+public interface ISideAwareMessageHandler 
+{
+    void ShowMessage(FittingSide side);
+    void CancelMessageForSide(FittingSide side);
+    event EventHandler<(FittingSide, DialogResult)> Closed;
+    (FittingSide, DialogResult) LastResult { get; }
+}

@@ -1,0 +1,15 @@
+namespace ProFit.Application.FittingLogicCore.RealTime
+{
+    /// <summary>
+    /// This enumeration represent the type of the data in the RealTimeDataPoint.
+    /// </summary>
+    public enum RealTimeDataType
+    {
+        /// <summary>
+        /// Data types in a point; InputAndGain carries input with gain.
+        /// </summary>
+        Input,
+        Output,
+        InputAndGain
+    }
+}

@@ -1,0 +1,17 @@
+namespace ProFit.Application.FittingLogicCore
+{
+    /// <summary>
+    /// Report kinds that the application can produce.
+    /// </summary>
+    public enum Report
+    {
+        OrderReport,
+        FittingReport,
+        DataLogReport,
+        VerificationReport,
+        HearingLossSimulatorReport,
+        LifestyleReport,
+        PatientAdjustmentReport,
+        AudiogramReport
+    }
+}

@@ -1,0 +1,556 @@
+namespace ProFit.Application.FittingLogicCore.SessionNotes
+{
+    /// <summary>
+    /// Supported features or product settings for session notes.
+    /// </summary>
+    public enum SessionNotesFeature
+    {
+        /// <summary>
+        /// Unknown or no feature.
+        /// </summary>
+        Unknown,
+
+        /// <summary>
+        /// Global adjustments.
+        /// </summary>
+        GlobalAdjustments,
+
+        /// <summary>
+        /// Quick fit fine tuning.
+        /// </summary>
+        QuickFitFineTuning,
+
+        /// <summary>
+        /// Tracking for additional quick fit settings interaction.
+        /// </summary>
+        QuickFit,
+
+        /// <summary>
+        /// Top-level fine tuning.
+        /// </summary>
+        FineTuning,
+
+        /// <summary>
+        /// Feedback cancellation.
+        /// </summary>
+        FeedbackCanceller,
+
+        /// <summary>
+        /// User controls.
+        /// </summary>
+        UserControls,
+
+        /// <summary>
+        /// CROS/BiCROS.
+        /// </summary>
+        CrosBiCros,
+
+        /// <summary>
+        /// Experience.
+        /// </summary>
+        Experience,
+
+        /// <summary>
+        /// Programs.
+        /// </summary>
+        Programs,
+
+        /// <summary>
+        /// Indicators.
+        /// </summary>
+        Indicators,
+
+        /// <summary>
+        /// Sound manager.
+        /// </summary>
+        SoundManager,
+
+        /// <summary>
+        /// Data Log.
+        /// </summary>
+        DataLog,
+
+        /// <summary>
+        /// Audio streaming.
+        /// </summary>
+        AudioStreaming,
+
+        /// <summary>
+        /// LE Audio and slot-based accessories.
+        /// </summary>
+        Accessories,
+
+        /// <summary>
+        /// Frequency Lowering.
+        /// </summary>
+        FrequencyLowering,
+
+        /// <summary>
+        /// Tinnitus P4.
+        /// </summary>
+        Tinnitus,
+
+        /// <summary>
+        /// Verify Comfort.
+        /// </summary>
+        VerifyComfort,
+
+        /// <summary>
+        /// Self-check tool.
+        /// </summary>
+        SelfCheck,
+    }
+
+    /// <summary>
+    /// Supported session note adjustments.
+    /// </summary>
+    public enum SessionNotesAdjustment
+    {
+        /// <summary>
+        /// Default no value.
+        /// </summary>
+        Undefined,
+
+        /// <summary>
+        /// Meco occlusion adjustment.
+        /// </summary>
+        MecoOcclusion,
+
+        /// <summary>
+        /// Meco low Hz adjustment.
+        /// </summary>
+        MecoLowHz,
+
+        /// <summary>
+        /// Meco high Hz adjustment.
+        /// </summary>
+        MecoHighHz,
+
+        /// <summary>
+        /// Meco gain adjustment.
+        /// </summary>
+        MecoGain,
+
+        /// <summary>
+        /// Meco output adjustment.
+        /// </summary>
+        MecoOutput,
+
+        /// <summary>
+        /// Meco all Hz adjustment.
+        /// </summary>
+        MecoAllHz,
+
+        /// <summary>
+        /// Meco bass adjustment.
+        /// </summary>
+        MecoBass,
+
+        /// <summary>
+        /// Meco mid adjustment.
+        /// </summary>
+        MecoMid,
+
+        /// <summary>
+        /// Meco treble adjustment.
+        /// </summary>
+        MecoTreble,
+
+        /// <summary>
+        /// Meco fine tuning adjustment.
+        /// </summary>
+        MecoFineTuning,
+
+        /// <summary>
+        /// Audio streaming low Hz adjustment.
+        /// </summary>
+        AudioStreamingLowHz,
+
+        /// <summary>
+        /// Audio streaming gain adjustment.
+        /// </summary>
+        AudioStreamingGain,
+
+        /// <summary>
+        /// Audio streaming high Hz adjustment.
+        /// </summary>
+        AudioStreamingHighHz,
+
+        /// <summary>
+        /// Audio streaming output adjustment.
+        /// </summary>
+        AudioStreamingOutput,
+
+        /// <summary>
+        /// Audio streaming fine tuning adjustment.
+        /// </summary>
+        AudioStreamingFineTuning,
+
+        /// <summary>
+        /// Receiver type.
+        /// </summary>
+        ReceiverType,
+
+        /// <summary>
+        /// Vent size.
+        /// </summary>
+        VentSize,
+
+        /// <summary>
+        /// Tube size.
+        /// </summary>
+        TubeSize,
+
+        /// <summary>
+        /// Earpiece.
+        /// </summary>
+        Earpiece,
+
+        /// <summary>
+        /// Earbud.
+        /// </summary>
+        Earbud,
+
+        /// <summary>
+        /// Feedback canceller.
+        /// </summary>
+        FeedbackCanceller,
+
+        /// <summary>
+        /// Mid frequency management.
+        /// </summary>
+        MidFrequencyManagement,
+
+        /// <summary>
+        /// Feedback cancellation mode.
+        /// </summary>
+        FeedbackCancellationMode,
+
+        /// <summary>
+        /// Gestures.
+        /// </summary>
+        Gesture,
+
+        /// <summary>
+        /// Gestures.
+        /// </summary>
+        GestureE2E,
+
+        /// <summary>
+        /// Volume control range.
+        /// </summary>
+        VolumeControlRange,
+
+        /// <summary>
+        /// Volume control step size.
+        /// </summary>
+        VolumeControlStepSize,
+
+        /// <summary>
+        /// Tinnitus output range.
+        /// </summary>
+        TinnitusOutputRange,
+
+        /// <summary>
+        /// Tinnitus step size.
+        /// </summary>
+        TinnitusStepSize,
+
+        /// <summary>
+        /// Reset level on program change.
+        /// </summary>
+        ResetLevelsOnProgramChange,
+
+        /// <summary>
+        /// Edge Mode+ Adaptation.
+        /// </summary>
+        EdgeModePlusAdaptation,
+
+        /// <summary>
+        /// Double tap.
+        /// </summary>
+        DoubleTapSensitivity,
+
+        /// <summary>
+        /// Manage phone calls.
+        /// </summary>
+        ManagePhoneCalls,
+
+        /// <summary>
+        /// Power-on delay.
+        /// </summary>
+        PowerOnDelay,
+
+        /// <summary>
+        /// DTMF touch tone remote control.
+        /// </summary>
+        DTMFTouchToneRemoteControlEnable,
+
+        /// <summary>
+        /// HFTD touch tone remote control.
+        /// </summary>
+        HFTDTouchToneRemoteControlEnable,
+
+        /// <summary>
+        /// Always on Edge Mode+ Adaptation.
+        /// </summary>
+        AlwaysOnEdgeModePlus,
+
+        /// <summary>
+        /// CROS/BiCROS mode.
+        /// </summary>
+        CrosBiCrosMode,
+
+        /// <summary>
+        /// CROS balance control.
+        /// </summary>
+        BiCrosBalanceControl,
+
+        /// <summary>
+        /// Patient experience level.
+        /// </summary>
+        PatientExperienceLevel,
+
+        /// <summary>
+        /// Environment change.
+        /// </summary>
+        EnvironmentChange,
+
+        /// <summary>
+        /// Program 4 in rotation.
+        /// </summary>
+        IncludeProgramFourInRotation,
+
+        /// <summary>
+        /// Custom user Program for user environment control.
+        /// </summary>
+        IncludeCustomProgramInRotation,
+
+        /// <summary>
+        /// Mic attenuation.
+        /// </summary>
+        MicAttenuation,
+
+        /// <summary>
+        /// Sound manager.
+        /// </summary>
+        SoundManager,
+
+        /// <summary>
+        /// Motion optimization in sound manager.
+        /// </summary>
+        MotionOptimization,
+
+        /// <summary>
+        /// Indicators on/off.
+        /// </summary>
+        Indicators,
+
+        /// <summary>
+        /// Indicator level.
+        /// </summary>
+        IndicatorLevel,
+
+        /// <summary>
+        /// Automatic indicator level change.
+        /// </summary>
+        AutomaticIndicatorLevelChange,
+
+        /// <summary>
+        /// Indicator language.
+        /// </summary>
+        IndicatorLanguage,
+
+        /// <summary>
+        /// Indicator lights.
+        /// </summary>
+        IndicatorLights,
+
+        /// <summary>
+        /// Data log.
+        /// </summary>
+        DataLog,
+
+        /// <summary>
+        /// Reset data log.
+        /// </summary>
+        ResetDataLog,
+
+        /// <summary>
+        /// Frequency lowering - Toggle.
+        /// </summary>
+        FrequencyLowering,
+
+        /// <summary>
+        /// Frequency lowering - Bandwidth.
+        /// </summary>
+        FrequencyLoweringBandwidth,
+
+        /// <summary>
+        /// Frequency lowering - Gain.
+        /// </summary>
+        FrequencyLoweringGain,
+
+        /// <summary>
+        /// Tinnitus - Stimulus shape.
+        /// </summary>
+        TinnitusStimulusShape,
+
+        /// <summary>
+        /// Tinnitus - Modulation Rate.
+        /// </summary>
+        TinnitusStimulusModulationRate,
+
+        /// <summary>
+        /// Tinnitus - Microphone.
+        /// </summary>
+        TinnitusMicrophone,
+
+        /// <summary>
+        /// Tinnitus - Fine-Tuning.
+        /// </summary>
+        TinnitusFineTuning,
+
+        /// <summary>
+        /// LE Audio Accessories.
+        /// </summary>
+        LEAudioAccessories,
+
+        /// <summary>
+        /// LE Audio Accessories Saved/Restore.
+        /// </summary>
+        LEAudioAccessoriesPersistsAcrossBestFit,
+
+        /// <summary>
+        /// Slot Based Accessories.
+        /// </summary>
+        SlotBasedAccessories,
+
+        /// <summary>
+        /// Slot Based Accessories Saved/Restore.
+        /// </summary>
+        SlotBasedAccessoriesPersistsAcrossBestFit,
+
+        /// <summary>
+        /// Aid microphone level during streaming.
+        /// </summary>
+        AidMicrophoneLevelDuringStreaming,
+
+        /// <summary>
+        /// Aid microphone level during nuance streaming.
+        /// </summary>
+        AidMicrophoneLevelDuringNuanceStreaming,
+
+        /// <summary>
+        /// Aid microphone level during phone streaming.
+        /// </summary>
+        AidMicrophoneLevelDuringPhoneStreaming,
+
+        /// <summary>
+        /// PhoneAid Equalizer.
+        /// </summary>
+        PhoneEqualizer,
+
+        /// <summary>
+        /// Apple phone call streaming equalizer.
+        /// </summary>
+        ApplePhoneCallStreamingEqualizer,
+
+        /// <summary>
+        /// Verify Comfort.
+        /// </summary>
+        VerifyComfort,
+
+        /// <summary>
+        /// Scif Mode.
+        /// </summary>
+        ScifMode,
+
+        /// <summary>
+        /// Bluetooth Communication.
+        /// </summary>
+        BluetoothCommunication,
+
+        /// <summary>
+        /// Auto Sleep.
+        /// </summary>
+        AutoSleep,
+
+        /// <summary>
+        /// Preset Move.
+        /// </summary>
+        PresetMove,
+
+        /// <summary>
+        /// Preset Copy.
+        /// </summary>
+        PresetCopy,
+
+        /// <summary>
+        /// Measure after REM Target Match.
+        /// </summary>
+        REMTargetMatch_NewMeasurement,
+
+        /// <summary>
+        /// Adjust after REM Target Match.
+        /// </summary>
+        REMTargetMatch_Adjust,
+
+        /// <summary>
+        /// Clear REM Target Match. 
+        /// </summary>
+        ClearREMTargetMatch,
+
+        /// <summary>
+        /// Run Auto-Fit.
+        /// </summary>
+        RunAutoFit,
+
+        /// <summary>
+        /// Clear Auto-Fit.
+        /// </summary>
+        ClearAutoFit,
+    }
+
+    /// <summary>
+    /// Supported session note adjustment types.
+    /// </summary>
+    public enum SessionNotesAdjustmentType
+    {
+        /// <summary>
+        /// Default no value.
+        /// </summary>
+        Undefined,
+
+        /// <summary>
+        /// Startup to end.
+        /// </summary>
+        BeforeAfter,
+
+        /// <summary>
+        /// Up and down adjustment count.
+        /// </summary>
+        UpDown,
+
+        /// <summary>
+        /// Move and copy.
+        /// </summary>
+        PresetMoveCopy,
+    }
+
+    /// <summary>
+    /// Enum for which direction to move one step on the fine tuning level or the line item level.
+    /// </summary>
+    public enum UpDownSessionAdjustmentType
+    {
+        /// <summary>
+        /// Increment fine tuning level.
+        /// </summary>
+        Increment,
+
+        /// <summary>
+        /// Decrement fine tuning level.
+        /// </summary>
+        Decrement,
+    }
+}

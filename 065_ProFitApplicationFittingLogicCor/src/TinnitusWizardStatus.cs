@@ -1,0 +1,12 @@
+namespace ProFit.Application.FittingLogicCore
+{
+    /// <summary>
+    /// NotRunning is used when the tinnitus wizard is idle.
+    /// </summary>
+    public enum TinnitusWizardStatus
+    {
+        NotRunning,
+        MinimumDetectionLevel,
+        MinimumMaskingLevel
+    }
+}

@@ -1,0 +1,31 @@
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.EAModel;
+using PRINOZO.Common.EAModel.Acoustics;
+using PRINOZO.Common.EAModel.Fittings;
+using PRINOZO.Common.EAModel.Patients;
+using PRINOZO.Common.EAModel.Products;
+using PRINOZO.Common.EAModel.Profiles;
+using PRINOZO.Common.EAModel.Profiles.ParameterStructures;
+using PRINOZO.Common.Logging;
+using PRINOZO.TeldeLia.Definition.AMT;
+using PRINOZO.TeldeLia.Parameters;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using Zenrovio.ProFitSupport;
+
+namespace Zenrovio.Inspire.Framework.FittingLogicCore.Telriria
+{
+    /// <summary>
+    /// Lists the environments the partner data tracking can target; a field left at its default
+    /// value holds Disabled, the first member.
+    /// </summary>
+    internal enum TelririaDataTrackingEnvironment
+    {
+        /// <summary>
+        /// Keep first, so an unset value means tracking is off.
+        /// </summary>
+        Disabled,
+        Local,
+        Staging,
+        Production
+    }
+}

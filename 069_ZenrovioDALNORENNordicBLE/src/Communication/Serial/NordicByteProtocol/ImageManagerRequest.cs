@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+
+
+namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
+{
+    /// <summary>
+    /// Implementation of C-struct image_mgr_request
+    /// </summary>
+    internal partial class ImageManagerRequest : AbstractWireTranslator
+    {
+        // All properties should be backed by fields, as access is frequent and we do not assume immutable-after-init.
+        // This invariant must be maintained for proper serialization.
+        private readonly ReadOnlyMemory<byte /* at most 512 bytes, normally 457 bytes */> _imagePayload;
+        private readonly byte[] _payloadHash;
+        private readonly ulong _offset;
+        private readonly ulong _imageSize;
+        private readonly bool _upgradeOnly;
+
+        public ImageManagerRequest(ReadOnlyMemory<byte> imageData, ulong offset, ulong totalImageSize, bool upgradeOnly)
+        {
+            _imagePayload = imageData;
+            _offset = offset;
+            _imageSize = totalImageSize;
+            _upgradeOnly = upgradeOnly;
+
+            // The hash covers only this chunk's payload, not the whole image, and is computed once
+            // because the fields are readonly.
+            using (var sha = SHA256.Create())
+            {
+                // ToArray copies the chunk so it can be hashed.
+                _payloadHash = sha.ComputeHash(imageData.ToArray());
+            }
+        }
+
+        protected override void FillFromBufferImpl(ReadOnlySpan<byte> buf, int offset = 0)
+        {
+            throw new NotSupportedException("Don't need to deserialize ImageManagerRequest");
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace PRINOZO.Common.Parameters.MemoryModel.Translator
+{
+    /// <summary>
+    /// Inherits the same inverse-only translation.
+    /// </summary>
+    public class TransitionCompressionRatio : NoiseCompressionRatio
+    {
+    }
+}

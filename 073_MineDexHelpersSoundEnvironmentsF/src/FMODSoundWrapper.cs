@@ -1,0 +1,34 @@
+using System;
+using System.Reflection;
+using FMODWrapper;
+
+namespace MineDex.Helpers.SoundEnvironments.FMOD
+{
+  /// <summary>
+  /// Owns one FMOD sound loaded from a file; Dispose must run to free it.
+  /// </summary>
+  public class FMODSoundWrapper : IDisposable
+  {
+    public FMODSound Sound { get; private set; }
+
+    public FMODSoundWrapper(string fileName)
+    {
+      this.Sound = SoundEnvironmentManagerBase.Instance.FMODEventSystem.CreateSoundFromFile(fileName);
+    }
+
+    public void Dispose()
+    {
+      if (this.Sound == null)
+        return;
+      // The inner sound is found by reflection and released when it has a parameterless release
+      // method; if either is missing, only Dispose runs.
+      object obj1 = typeof (FMODSound).GetField("m_sound", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue((object) this.Sound);
+      MethodInfo methodInfo = obj1?.GetType().GetMethod("release", BindingFlags.Instance | BindingFlags.Public);
+      if (methodInfo != (MethodInfo) null && methodInfo.GetParameters().Length == 0)
+        methodInfo?.Invoke(obj1, (object[]) null);
+      this.Sound.Dispose();
+      // Cleared so that a second Dispose returns early.
+      this.Sound = (FMODSound) null;
+    }
+  }
+}

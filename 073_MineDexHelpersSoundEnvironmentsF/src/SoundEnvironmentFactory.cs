@@ -1,0 +1,24 @@
+namespace MineDex.Helpers.SoundEnvironments.FMOD
+{
+  /// <summary>
+  /// Each call builds a new environment that loads its events at once, so each one needs the
+  /// manager's FMODEventSystem to exist.
+  /// </summary>
+  public class SoundEnvironmentFactory : ISoundEnvironmentFactory
+  {
+    public ISoundCalibrationEnvironment CreateSoundCalibrationEnvironment() => (ISoundCalibrationEnvironment) new SoundCalibrationEnvironment();
+
+    public IHearingLossSimulatorSoundEnvironment CreateHearingLossSimulatorSoundEnvironment(string locale) => (IHearingLossSimulatorSoundEnvironment) new HearingLossSimulatorSoundEnvironment(locale);
+
+    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment() => (ISpeechMappingSoundEnvironment) new SpeechMappingSoundEnvironment();
+
+    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment(string locale) => (ISpeechMappingSoundEnvironment) new SpeechMappingSoundEnvironment(locale);
+
+    /// <summary>
+    /// Passing "en" is treated the same as no locale.
+    /// </summary>
+    public IMediaPlayerSoundEnvironment CreateMediaPlayerSoundEnvironment(string locale) => (IMediaPlayerSoundEnvironment) new MediaPlayerSoundEnvironment(locale);
+
+    public IIndicatorsSoundEnvironment CreateIndicatorsSoundEnvironment() => (IIndicatorsSoundEnvironment) new IndicatorsSoundEnvironment();
+  }
+}

@@ -1,0 +1,35 @@
+using System;
+
+namespace ProFitUpdater.SystemTray.UpdaterService
+{
+    [Serializable]
+    /// <summary>
+    /// Download Completed Event Arguments
+    /// </summary>
+    /// <seealso cref="System.EventArgs" />
+    public class DownloadCompletedEventArgs : EventArgs
+    {
+        private Guid updateId;
+
+        /// <summary>
+        /// Initializes a new instance of the <see cref="DownloadCompletedEventArgs" /> class.
+        /// </summary>
+        /// <param name="updateId">The update id.</param>
+        public DownloadCompletedEventArgs(Guid updateId)
+        {
+            UpdateId = updateId;
+        }
+
+        /// <summary>
+        /// Gets the update id.
+        /// </summary>
+        /// <value>
+        /// The update id.
+        /// </value>
+        public Guid UpdateId
+        {
+            get { return updateId; }
+            set { updateId = value; }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+namespace PRINOZO.Common.ComponentFramework.Data
+{
+    public static class SideFunctions
+    {
+        /// <summary>
+        /// The match is exact and case-sensitive. Null, "left" and any other text give Unknown.
+        /// </summary>
+        public static Side StringToSide(string sideAsString)
+        {
+            var side = Side.Unknown;
+
+            if (sideAsString == "Right")
+            {
+                side = Side.Right;
+            }
+
+            if (sideAsString == "Left")
+            {
+                side = Side.Left;
+            }
+
+            return side;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation
+{
+	public interface IDataUnitWriter
+	{
+		void WriteDataUnit(string outputDirectory);
+	}
+}

@@ -1,0 +1,21 @@
+using System.ComponentModel.Composition;
+using System.Windows.Controls;
+
+namespace ProFit.Application.FittingViews.AcousticAnalyzer 
+{
+    /// <summary>
+    /// The user control for the sound manager detail view
+    /// </summary>
+    [Export]
+    [PartCreationPolicy(CreationPolicy.NonShared)]
+    public partial class SoundEnhancementDetailsView : UserControl
+    {
+        /// <summary>
+        /// Exported as NonShared, so each import through MEF gets a new instance of this view.
+        /// </summary>
+        public SoundEnhancementDetailsView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ProFit.Application.FittingViews.AdjustmentBinding
+{
+	public enum ToolTipTextType
+	{
+		IncreaseDecrease,
+		EnableDisable,
+		Adjust,
+	}
+}

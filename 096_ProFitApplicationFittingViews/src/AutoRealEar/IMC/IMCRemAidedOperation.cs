@@ -1,0 +1,516 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Himsa.IMC2.DataDefinitions;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using ProFit.Application.FittingLogicCore;
+using ProFit.Framework.Components;
+
+namespace ProFit.Application.FittingViews.AutoRealEar.IMC
+{
+	/// <summary>
+	/// Runs aided measurements as a sequence of sub-operations, one per measurement condition, and
+	/// forwards their data, status and completion to its own listeners.
+	/// </summary>
+	internal class IMCRemAidedOperation : IMCRemOperation, IRemAidedOperation, IRemOperation, IDisposable
+	{
+		public override RemOperationType Operation
+		{
+			get
+			{
+				return RemOperationType.AidedMeasurement;
+			}
+		}
+
+		public int MaxSoundLevel
+		{
+			get;
+			private set;
+		}
+
+		public bool MeasureSoft
+		{
+			get;
+			private set;
+		}
+
+		public bool MeasureMedium
+		{
+			get;
+			private set;
+		}
+
+		public bool MeasureLoud
+		{
+			get;
+			private set;
+		}
+
+		public int MPOSweepLevel
+		{
+			get;
+			private set;
+		}
+
+		public bool MeasureOnly
+		{
+			get;
+			private set;
+		}
+
+		public event RemMeasurementDataHandler DataReceived;
+
+		public RemAidedMeasurementCompleteHandler MeasurementCompleteHandler
+		{
+			get;
+			set;
+		}
+
+		public Func<IRemOperation, bool> AreWithinToleranceHandler
+		{
+			get;
+			set;
+		}
+
+		public Action<IRemOperation, bool> MuteHandler
+		{
+			get;
+			set;
+		}
+
+		protected override void Dispose(bool disposing)
+		{
+			// Handlers are detached before each sub-operation is disposed, so a late event cannot
+			// reach this instance after its signals are disposed.
+			foreach (IMCRemAidedSubOperation item in this._measurementOperations.Concat(this._validationMeasurementOperations))
+			{
+				// remove event handlers
+				item.MuteHandler = null;
+				item.DataReceived -= MeasurementOp_DataReceived;
+				item.StatusUpdated -= MeasurementOp_StatusUpdated;
+				item.StateUpdated -= MeasurementOp_StateUpdated;
+
+				// dispose
+				item.Dispose();
+			}
+			// These signals are disposed after the sub-operations, because sub-operation state
+			// events set the completion signal.
+			this._measurementCompleteSignal.Dispose();
+			this._stopSignal.Dispose();
+
+			base.Dispose(disposing);
+		}
+
+		/// <summary>
+		/// An MPO sweep level of -1 means no MPO measurement is added.
+		/// </summary>
+		public void SetParameters(int maxSoundLevel, bool measureSoft, bool measureMedium, bool measureLoud, int mpoSweepLevel, bool measureOnly)
+		{
+			this.MaxSoundLevel = maxSoundLevel;
+			this.MeasureSoft = measureSoft;
+			this.MeasureMedium = measureMedium;
+			this.MeasureLoud = measureLoud;
+			this.MPOSweepLevel = mpoSweepLevel;
+			this.MeasureOnly = measureOnly;
+		}
+
+		public IMCRemAidedOperation(IMCRemTool imcTool)
+			: base(imcTool)
+		{
+		}
+
+		public override bool CanStop
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		private void AddMeasurement(InputLevelCategory level, MeasurementType measurementType)
+		{
+			// MPO uses a sweep at MPOSweepLevel while the other levels use ISTS conditions; a null
+			// result means the tool cannot run that level.
+			IEnumerable<MeasurementConditions> enumerable = (level == InputLevelCategory.MPO) ? base.IMCTool.CreateMPOSweepConditions(this.MPOSweepLevel) : base.IMCTool.CreateISTSConditions(level);
+			bool flag = enumerable == null;
+			if (flag)
+			{
+				throw new NotImplementedException(string.Format("Requested {0} measurement not supported by {1}", level, base.IMCTool.DisplayName));
+			}
+			foreach (MeasurementConditions c in enumerable)
+			{
+				// One sub-operation is created per returned condition, so a level can expand into
+				// several measurements, for example one per side.
+				IMCRemAidedSubOperation imcremAidedSubOperation = new IMCRemAidedSubOperation(base.IMCTool, c, level, measurementType);
+				// The mute handler is copied when the sub-operation is built, so it must be set
+				// before OnIMCStart, which checks for it.
+				imcremAidedSubOperation.MuteHandler = this.MuteHandler;
+				imcremAidedSubOperation.DataReceived += MeasurementOp_DataReceived;
+				imcremAidedSubOperation.StatusUpdated += MeasurementOp_StatusUpdated;
+				imcremAidedSubOperation.StateUpdated += MeasurementOp_StateUpdated;
+				switch (measurementType)
+				{
+					case MeasurementType.AutomaticInitialMeasurement:
+						this._measurementOperations.Add(imcremAidedSubOperation);
+						break;
+					case MeasurementType.AutomaticValidationMeasurement:
+					case MeasurementType.ManualAdjustValidationMeasurement:
+						this._validationMeasurementOperations.Add(imcremAidedSubOperation);
+						break;
+					// Only the three automatic and manual types are sorted into lists; any other
+					// type is rejected.
+					default:
+						throw new InvalidOperationException();
+				}
+			}
+		}
+
+		private void MeasurementOp_DataReceived(IRemOperation sender, Framework.Components.FittingSide side, SortedList<int, double> dataPoints, int inputLevelCategory, MeasurementType measurementType = MeasurementType.NotApplicable, InputLevelCategory level = InputLevelCategory.Average, SortedList<int, double> speechRegionLower = null, SortedList<int, double> speechRegionUpper = null)
+		{
+			RemMeasurementDataHandler dataReceived = this.DataReceived;
+			if (dataReceived != null) {
+				// Both speech-region arguments are passed on as null whatever the sub-operation
+				// sent.
+				dataReceived(this, side, dataPoints, inputLevelCategory, measurementType, level, null, null);
+			}
+		}
+
+		private void MeasurementOp_StatusUpdated(IRemOperation operation)
+		{
+			base.SetStatus(operation.Status);
+		}
+
+		private void MeasurementOp_StateUpdated(IRemOperation operation)
+		{
+			// Any state at or after Complete (stopped, error) wakes the waiting RunMeasurement; it
+			// then reads the state to tell which.
+			bool flag = operation.State >= RemOperationState.Complete;
+			if (flag)
+			{
+				this._measurementCompleteSignal.Set();
+			}
+		}
+
+		/// <summary>
+		/// Runs one sub-operation to its end and blocks the calling thread until it finishes.
+		/// Returns false on stop, error, or when the completion handler rejects the result.
+		/// </summary>
+		private bool RunMeasurement(IMCRemAidedSubOperation measurement)
+		{
+			// The signal is reset before starting, so a completion left over from the previous
+			// measurement cannot release the wait early.
+			this._measurementCompleteSignal.Reset();
+			measurement.Reset();
+			object lockStop = this._lockStop;
+			bool flag3 = false;
+			string text;
+			try
+			{
+				// Holding the stop lock while checking and starting keeps OnStop from running
+				// between the check and Start, where it would find no executing sub-operation to
+				// stop.
+				Monitor.Enter(lockStop, ref flag3);
+				bool flag4 = this.CheckStoppedOrError();
+				if (flag4)
+				{
+					return false;
+				}
+				else
+				{
+					MeasurementConditions conditions = measurement.Conditions;
+					string text2 = conditions.SignalLevel.ToString(CultureInfo.InvariantCulture);
+					string format;
+					switch (measurement.MeasurementType)
+					{
+						case MeasurementType.AutomaticInitialMeasurement:
+							format = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.pftsStatus_AidedMeaurement);
+							break;
+						case MeasurementType.AutomaticValidationMeasurement:
+							format = ((measurement.Level == InputLevelCategory.MPO) ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.pftsStatus_AidedVerifyingMPOMeasurement) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.pftsStatus_AidedVerifyingMeasurement));
+							break;
+						case MeasurementType.ManualAdjustValidationMeasurement:
+							format = ((measurement.Level != InputLevelCategory.MPO) ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.pftsStatus_AidedMeasurement) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.pftsStatus_VerificationMPO));
+							break;
+						default:
+							throw new NotImplementedException();
+					}
+					text = format;
+					base.SetStatus(string.Format(CultureInfo.InvariantCulture, text, text2));
+					switch (measurement.MeasurementType)
+					{
+						case MeasurementType.AutomaticInitialMeasurement:
+							AutoRealEarHelper.LogMessage(FormattableStringFactory.Create("{0}.{1}: Starting the initial measurement run at {2} dB SPL ({3}).", new object[]
+							{
+								"IMCRemAidedOperation",
+								"RunMeasurement",
+								text2,
+								measurement.Level
+							}).ToString(CultureInfo.InvariantCulture));
+							break;
+						case MeasurementType.AutomaticValidationMeasurement:
+							AutoRealEarHelper.LogMessage(FormattableStringFactory.Create("{0}.{1}: Starting the validation measurement run at {2} dB SPL ({3}).", new object[]
+							{
+								"IMCRemAidedOperation",
+								"RunMeasurement",
+								text2,
+								measurement.Level
+							}).ToString(CultureInfo.InvariantCulture));
+							break;
+						case MeasurementType.ManualAdjustValidationMeasurement:
+							AutoRealEarHelper.LogMessage(FormattableStringFactory.Create("{0}.{1}: Starting the manual adjust validation measurement run at {2} dB SPL ({3}).", new object[]
+							{
+								"IMCRemAidedOperation",
+								"RunMeasurement",
+								text2,
+								measurement.Level
+							}).ToString(CultureInfo.InvariantCulture));
+							break;
+					}
+					measurement.Start();
+				}
+			}
+			finally
+			{
+				bool flag5 = flag3;
+				if (flag5)
+				{
+					Monitor.Exit(lockStop);
+				}
+			}
+			// The wait has no timeout; it relies on the sub-operation always reaching Complete,
+			// Stopped or Error.
+			this._measurementCompleteSignal.WaitOne();
+			bool flag6 = measurement.State != RemOperationState.Complete;
+			bool result2;
+			if (flag6)
+			{
+				bool flag7 = measurement.State == RemOperationState.Error;
+				if (flag7)
+				{
+					base.SetError(measurement.Error);
+				}
+				else
+				{
+					bool flag8 = measurement.State == RemOperationState.Stopped;
+					if (flag8)
+					{
+						base.SetStopped();
+					}
+				}
+				result2 = false;
+			}
+			else
+			{
+				// A handler that is not set counts as accepted; only an explicit false turns the
+				// result into a general error.
+				bool flag9 = this.MeasurementCompleteHandler?.Invoke(this, base.IMCTool.ConvertSide(measurement.Conditions.Side), measurement.Level, measurement.MeasurementType) == false;
+				if (flag9)
+				{
+					base.SetError(new RemToolError(RemToolErrorType.General, null, null));
+					result2 = false;
+				}
+				else
+				{
+					result2 = true;
+				}
+			}
+			return result2;
+		}
+
+		protected override void OnReset()
+		{
+			this._measurementCompleteSignal.Reset();
+			this._measurementOperations = new List<IMCRemAidedSubOperation>();
+			this._validationMeasurementOperations = new List<IMCRemAidedSubOperation>();
+			this._stopSignal.Reset();
+			base.OnReset();
+		}
+
+		protected override void OnIMCStart()
+		{
+			bool flag = this.MuteHandler == null;
+			if (flag)
+			{
+				throw new Exception("MuteHandler must be set before execution.");
+			}
+			// Calibration mode 0 is used when any instrument is open-ear, otherwise 1.
+			TMeasurementCalibrationMode value = base.IMCTool.MeasureInstruments.Any(i => i.AcousticOptionSideManager.IsOpenEar) ? (TMeasurementCalibrationMode)0 : (TMeasurementCalibrationMode)1;
+			object paramIn = value;
+			base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdSetMeasurementCalibrationMode, 0, ref paramIn, null);
+			base.IMCTool.SetMaxSoundLevel(this.MaxSoundLevel);
+			bool measureOnly = this.MeasureOnly;
+			if (measureOnly)
+			{
+				bool measureSoft = this.MeasureSoft;
+				if (measureSoft)
+				{
+					this.AddMeasurement(InputLevelCategory.Soft, MeasurementType.ManualAdjustValidationMeasurement);
+				}
+				bool measureMedium = this.MeasureMedium;
+				if (measureMedium)
+				{
+					this.AddMeasurement(InputLevelCategory.Average, MeasurementType.ManualAdjustValidationMeasurement);
+				}
+				bool measureLoud = this.MeasureLoud;
+				if (measureLoud)
+				{
+					this.AddMeasurement(InputLevelCategory.Loud, MeasurementType.ManualAdjustValidationMeasurement);
+				}
+				// The MPO sweep is added last, so it runs after the soft, medium and loud
+				// measurements.
+				bool flag2 = this.MPOSweepLevel != -1;
+				if (flag2)
+				{
+					this.AddMeasurement(InputLevelCategory.MPO, MeasurementType.ManualAdjustValidationMeasurement);
+				}
+			}
+			else
+			{
+				bool measureSoft = this.MeasureSoft;
+				if (measureSoft)
+				{
+					this.AddMeasurement(InputLevelCategory.Soft, MeasurementType.AutomaticInitialMeasurement);
+					this.AddMeasurement(InputLevelCategory.Soft, MeasurementType.AutomaticValidationMeasurement);
+				}
+				bool measureMedium = this.MeasureMedium;
+				if (measureMedium)
+				{
+					this.AddMeasurement(InputLevelCategory.Average, MeasurementType.AutomaticInitialMeasurement);
+					this.AddMeasurement(InputLevelCategory.Average, MeasurementType.AutomaticValidationMeasurement);
+				}
+				bool measureLoud = this.MeasureLoud;
+				if (measureLoud)
+				{
+					this.AddMeasurement(InputLevelCategory.Loud, MeasurementType.AutomaticInitialMeasurement);
+					this.AddMeasurement(InputLevelCategory.Loud, MeasurementType.AutomaticValidationMeasurement);
+				}
+				bool flag3 = this.MPOSweepLevel != -1;
+				if (flag3)
+				{
+					// In automatic mode MPO is measured only in the validation pass, never in the
+					// adjustment rounds.
+					this.AddMeasurement(InputLevelCategory.MPO, MeasurementType.AutomaticValidationMeasurement);
+				}
+			}
+			bool measureOnly2 = this.MeasureOnly;
+			if (measureOnly2)
+			{
+				// Measure-only clears just the levels it will measure again and keeps the other
+				// stored curves.
+				foreach (InputLevelCategory level in this._validationMeasurementOperations.Select(m => m.Level).Distinct())
+				{
+					base.IMCTool.ClearAidedMeasurementCurves(level);
+				}
+			}
+			else
+			{
+				base.IMCTool.ClearAllMeasurementCurves(false);
+			}
+			bool flag6 = !this.MeasureOnly;
+			if (flag6)
+			{
+				bool flag7 = true;
+				// Initial measurements repeat until the tolerance handler accepts them; with no
+				// handler set, the loop runs once.
+				while (flag7)
+				{
+					foreach (IMCRemAidedSubOperation measurement in this._measurementOperations)
+					{
+						bool flag8 = !this.RunMeasurement(measurement);
+						if (flag8)
+						{
+							// Output is muted on every exit path, including failure, so the aid
+							// never stays unmuted.
+							this.MuteHandler(this, true);
+							return;
+						}
+					}
+					this.MuteHandler(this, true);
+					bool flag9 = this.CheckStoppedOrError();
+					if (flag9)
+					{
+						return;
+					}
+					flag7 = (this.AreWithinToleranceHandler != null && !this.AreWithinToleranceHandler(this));
+				}
+				// Curves from the adjustment rounds are cleared before the validation pass writes
+				// its own.
+				base.IMCTool.ClearAllMeasurementCurves(false);
+			}
+			foreach (IMCRemAidedSubOperation measurement2 in this._validationMeasurementOperations)
+			{
+				bool flag10 = !this.RunMeasurement(measurement2);
+				if (flag10)
+				{
+					this.MuteHandler(this, true);
+					return;
+				}
+			}
+			this.MuteHandler(this, true);
+			base.SetComplete();
+		}
+
+		/// <summary>
+		/// Stops the sub-operation that is running, if any; otherwise marks this operation stopped.
+		/// The stop signal is set in both cases so that later checks end the sequence.
+		/// </summary>
+		protected override void OnStop()
+		{
+			object lockStop = this._lockStop;
+			lock (lockStop)
+			{
+				IMCRemAidedSubOperation imcremAidedSubOperation = this._measurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
+				if (imcremAidedSubOperation == null)
+				{
+					imcremAidedSubOperation = this._validationMeasurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
+				}
+				IMCRemAidedSubOperation imcremAidedSubOperation2 = imcremAidedSubOperation;
+				if (imcremAidedSubOperation2 != null)
+				{
+					imcremAidedSubOperation2.Stop();
+				}
+				else
+				{
+					base.SetStopped();
+				}
+				this._stopSignal.Set();
+			}
+		}
+
+		/// <summary>
+		/// Returns true when a stop was requested or an error was already set; a pending stop also
+		/// moves the state to Stopped.
+		/// </summary>
+		protected bool CheckStoppedOrError()
+		{
+			bool flag = this._stopSignal.WaitOne(0);
+			bool flag2 = flag;
+			bool result;
+			if (flag2)
+			{
+				base.SetStopped();
+				result = true;
+			}
+			else
+			{
+				bool flag3 = base.State == RemOperationState.Error;
+				bool flag4 = flag3;
+				result = (flag4 ? true : false);
+			}
+			return result;
+		}
+
+		private readonly ManualResetEvent _measurementCompleteSignal = new ManualResetEvent(false);
+
+		private List<IMCRemAidedSubOperation> _measurementOperations = new List<IMCRemAidedSubOperation>();
+
+		private List<IMCRemAidedSubOperation> _validationMeasurementOperations = new List<IMCRemAidedSubOperation>();
+
+		private readonly object _lockStop = new object();
+
+		private readonly ManualResetEvent _stopSignal = new ManualResetEvent(false);
+	}
+}

@@ -1,0 +1,13 @@
+namespace ProFit.Application.FittingViews.AutoRealEar
+{
+	public enum RemOperationType
+	{
+		Launch,
+
+		Calibration,
+
+		UnaidedMeasurement,
+
+		AidedMeasurement
+	}
+}

@@ -1,0 +1,34 @@
+namespace ProFit.Application.FittingViews.CommonViewModels
+{
+	public enum AdjustmentClassType
+	{
+		/// <summary>
+		/// No adjustment type, normal for base checks.
+		/// </summary>
+		None,
+
+		SMNR,
+		Quiet,
+		Wind,
+		Machine,
+		Music,
+		Directionality,
+		DirectionalityTime,
+
+		/// <summary>
+		/// The E2E entries are separate from the entries without that suffix.
+		/// </summary>
+		WindE2E,
+		MachineE2E,
+		MusicE2E,
+		DirectionalityE2E,
+
+		SpatialAdaptation,
+		MonauralNoiseReduction,
+		BinauralNoiseReduction,
+		TransientNoiseReduction,
+		
+		FastCompressorStrength,
+		FrequencyTranslation,
+	}
+}

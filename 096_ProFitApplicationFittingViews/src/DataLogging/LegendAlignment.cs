@@ -1,0 +1,8 @@
+namespace ProFit.Application.FittingViews.DataLogging
+{
+	public enum LegendAlignment
+	{
+		Left,
+		Right,
+	}
+}

@@ -1,0 +1,10 @@
+namespace ProFit.Application.FittingViews.FineTuning
+{
+    public partial class FineTuningVolumeControl
+    {
+        public FineTuningVolumeControl()
+        {
+            InitializeComponent();
+        }
+    }
+}

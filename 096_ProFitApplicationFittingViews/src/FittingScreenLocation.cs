@@ -1,0 +1,11 @@
+namespace ProFit.Application.FittingViews
+{
+    /// <summary>
+    /// Two screen positions: Top and Bottom.
+    /// </summary>
+    public enum FittingScreenLocation
+    {
+        Top,
+        Bottom
+    }
+}

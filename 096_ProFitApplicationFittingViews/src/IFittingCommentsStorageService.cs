@@ -1,0 +1,11 @@
+namespace ProFit.Application.FittingViews
+{
+    /// <summary>
+    /// Holds the free-text comments recorded for the current fitting.
+    /// </summary>
+    public interface IFittingCommentsStorageService
+    {
+        string FittingComments { get; set; }
+    }
+
+}

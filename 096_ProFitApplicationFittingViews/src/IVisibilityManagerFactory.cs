@@ -1,0 +1,16 @@
+using ProFit.Application.FittingViews.FittingGraphs;
+using ProFit.Framework.Components;
+
+namespace ProFit.Application.FittingViews
+{
+	public interface IVisibilityManagerFactory
+	{
+		/// <summary>
+		/// One manager is made per side, each bound to the client that receives its visibility
+		/// updates.
+		/// </summary>
+		IResponseCurvesVisibilityManager CreateResponseCurveVisibilityManager(IResponseCurvesVisibilityUpdatesClient updatesClient, FittingSide side);
+		ITargetCurvesVisibilityManager CreateTargetCurveVisibilityManager(ITargetCurvesVisibilityUpdatesClient updatesClient, FittingSide side);
+		IVisibilityManager CreateAudiogramCurveVisibilityManager(IAudiogramCurvesVisibilityUpdatesClient updatesClient, FittingSide side);
+	}
+}

@@ -1,0 +1,15 @@
+namespace ProFit.Application.FittingViews.RealTime
+{
+    public enum DisplayOption
+    {
+        // Order here should not be changed. The ordinal values are used to select the correct image resource
+        AudiometricThresholds,
+        /// <summary>
+        /// Ordinals run from 0 for AudiometricThresholds to 4 for MaxOutput.
+        /// </summary>
+        SoftTarget,
+        AverageTarget,
+        LoudTarget,
+        MaxOutput
+    }
+}

@@ -1,0 +1,18 @@
+using System.Windows.Controls;
+
+namespace ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessories
+{
+    /// <summary>
+    /// Interaction logic for LEAudioRemoteMicPageView.xaml
+    /// </summary>
+    public partial class LEAudioRemoteMicPageView : UserControl
+    {
+        /// <summary>
+        /// The page has no code-behind logic, and it is bound to its view model through XAML.
+        /// </summary>
+        public LEAudioRemoteMicPageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

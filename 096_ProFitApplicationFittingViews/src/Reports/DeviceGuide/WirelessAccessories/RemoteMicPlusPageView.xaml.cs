@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessories
+{
+    /// <summary>
+    /// Interaction logic for RemoteMicPlusPageView.xaml
+    /// </summary>
+    public partial class RemoteMicPlusPageView : UserControl
+    {
+        public RemoteMicPlusPageView()
+        {
+            // InitializeComponent loads the markup of this page; it must run before anything reads
+            // or sets its named elements.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Windows;
+using System.Windows.Controls;
+
+namespace ProFit.Application.FittingViews.SwapFit
+{
+    /// <summary>
+    /// Interaction logic for CustomStockPanelView.xaml
+    /// </summary>
+    public partial class CustomStockPanelView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only; the layout and bindings come from the XAML loaded by
+        /// InitializeComponent.
+        /// </summary>
+        public CustomStockPanelView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.SSI.Wired;
+using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
+
+namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless.Commands {
+    /// <summary>
+    /// Starts a transmit bit error rate test when the device reports that capability.
+    /// </summary>
+    public class MarconiWssiRadioStartTransmitBitErrorRateCommand : IRadioStartTransmitBitErrorRateCommand, ICapabilityDependentCommand {
+        private const byte RadioSlaveCommandCode = 0x19;
+        private const byte StartTransmitBitErrorSubCommand = 0x01;
+
+        [NeedsDependency]
+        private readonly ICanExecuteSlaveCommand _slaveCommandExecutor;
+        [NeedsDependency]
+        private readonly ICategorizedLogger _logger;
+
+        public void StartTransmitBitErrorRate(int packetCount) {
+            _logger.Debug("Start transmit bit error rate sub command.");
+            // The packet count is cast to a byte, so counts above 255 wrap; the write status is
+            // checked afterwards.
+            _slaveCommandExecutor.ExecuteSlaveCommand(new byte[] {
+                RadioSlaveCommandCode, StartTransmitBitErrorSubCommand, (byte)packetCount}, true);
+        }
+
+        public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities) {
+            return capabilities.Contains(Capability.RFTransmitBitErrorRate);
+        }
+    }
+}

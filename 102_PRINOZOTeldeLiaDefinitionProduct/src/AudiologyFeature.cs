@@ -1,0 +1,102 @@
+namespace PRINOZO.TeldeLia.Definition.ProductStructures
+{
+    /// <summary>
+    /// Values are explicit and non-contiguous in meaning, so new features must take the next unused
+    /// number; renumbering an existing member changes what stored or compared integers mean.
+    /// </summary>
+    public enum AudiologyFeature : int
+    {
+        InSitu = 0,
+        VerifyLoudness = 1,
+        VerifyLoudnessPointDragging = 2,
+        SoundView = 3,
+        AutoPath = 4,
+        Compensation = 5,
+        DataLogging = 6,
+        RealEarMeasurement = 7,
+        SelfDiagnostics = 8,
+        DigitalDamping = 9,
+        SpeechInNoise = 10,
+        AFI = 11,
+        ReceiverChange = 12,
+        /// <summary>
+        /// Several members describe firmware or UI generations rather than user-facing features, so
+        /// a check on this enum can gate behavior by device age as well as capability.
+        /// </summary>
+        SupportedAutoPathBeforeInspire30 = 13,
+        SpeechInNoiseForDataLoggingOnly = 14,
+        OldDataLogLookAndFeel = 15,
+        ATRUsesDirectionalMode = 16,
+        FullSpeedRealTime = 17,
+        CurrentEarhookSupportsRealEar = 18,
+        FirmwareSupportsSpeechInNoise = 19,
+        ChannelFrequencyRangeGroupTypes = 20,
+        FineTuningAdjustments = 21,
+        DTMFVolumeControl = 22,
+        DynamicPerformanceStrings = 23,
+        ThreeDSpeechMapping = 24,
+        AdvancedRealEarMeasurement = 25,
+        CompressionRatioAdjustment = 26,
+        TrueSpeech = 27,
+        SpeechUsedAsNormal = 28,
+        DerivedNormal = 29,
+        FollowUpReminder = 30,
+        LevelDependentSpeechIndicators = 31,
+        AdvancedAFI = 32,
+        PowerOnIndicator = 33,
+        UserInterface2009 = 34,
+        SingleMicNoiseReduction = 35,
+        StoreMSGCurves = 36,
+        WhoopManagement = 37,
+        DTMFRemoteProgramming = 38,
+        VCBySoundClassDataLog = 39,
+        SpeechInNoiseAndNoiseCombinedForDataLogging = 40,
+        IndicatorsGeneration2 = 41,
+        FittingSummary = 42,
+        VCAllows7PositionsAnd2dbStepSize = 43,
+        DAIAdvanced = 44,
+        FittingReportGeneration2 = 45,
+        VCToneIndexesGeneration2 = 46,
+        WirelessConfiguration = 47,
+        ReserveGainAdjustments = 48,
+        MusicGenre = 49,
+        SubjectiveSpace = 50,
+        VoiceIQ2 = 51,
+        FrequencyTranslation = 52,
+        DualOmniDirectionality = 53,
+        AdjustableVCSprinklerDirection = 54,
+        VCToneIndexesGeneration3 = 55,
+        VentModel = 56,
+        SwapFitSource = 57,
+        SwapFitDestination = 58,
+        UserControlDialog = 59,
+        ForceMemEnvAtCreation2 = 60,
+        DualCompressionRatios = 61,
+        AutomaticAdaptiveDirectionalityParameters = 62,
+        AutomaticAdaptiveDirectionalityPlus = 63,
+        Ear2EarPhoneStreaming = 64,
+        NonAcousticInput = 65,
+        FeatureValidationScreen = 66,
+        SingleExpertAssistantView = 67,
+        /// <summary>
+        /// This member names a firmware defect, so its presence marks a device that needs a
+        /// workaround, not one that offers something extra.
+        /// </summary>
+        FWHasE2EPhoneStreamingBug = 68,
+        E2EStreamingInAutomaticMemories = 69,
+        BinauralProcessing = 70,
+        RollOffToDisplayInBalloon = 71,
+        DiamondCase = 72,
+        Tinnitus = 73,
+        FBCSensitivity = 74,
+        Ear2EarCommunication = 75,
+        SynchronizedDirectionalitySetting = 76,
+        VolumeControlView = 77,
+        ToneIndicatorGlobalAdjustment = 78,
+        BluetoothStreaming = 79,
+        MemoryChangeByExternalDeviceOnly = 80,
+        iOSRemoteVolumeControl = 81,
+        BluetoothWirelessConfiguration = 82,
+        iOSUsesMemory5 = 83
+    }
+}

@@ -1,0 +1,44 @@
+using System;
+
+namespace PRINOZO.TeldeLia.Definition.ProductStructures
+{
+    [Flags]
+    public enum ConnectivityCapabilities
+    {
+        /// <summary>
+        /// Obsolete with error set to true, so any code naming this member fails to compile; it
+        /// aliases WiredProgramming and adds no bit of its own.
+        /// </summary>
+        [Obsolete("This is too vague.  It has been replaced by additional choices in this enum.  Use the value(s) that exactly matches your intention.", true)]
+        Wired = WiredProgramming, //don't ever want to use
+
+        WiredProgramming = 0b00000001,
+
+        [Obsolete("PRINOZO no longer supports 900 Mhz HearingAidConfigurations.", true)]
+        Starcom = 0b00000010,
+
+        [Obsolete("This is too vague.  It has been replaced by additional choices in this enum.  Use the value(s) that exactly matches your intention.", true)]
+        Bluetooth = 0b00000100,
+
+        /// <summary>
+        /// Shares bit 0b00001000 with EarToEarAudioStreaming, so old stored values still read as
+        /// the new name.
+        /// </summary>
+        [Obsolete("This has been renamed to EarToEarAudioStreaming.", true)]
+        Nfmi = 0b00001000,
+
+        EarToEarAudioStreaming = 0b00001000,
+
+        /// <summary>
+        /// Each remaining member is one bit; a device's abilities are the bitwise or of these, and
+        /// None is never declared, so zero means no capability.
+        /// </summary>
+        EarToEarControl = 0b00010000,
+
+        BluetoothProgrammingFromPC = 0b00100000,
+
+        BluetoothProgrammingFromMobile = 0b01000000,
+
+        BluetoothAccessories = 0b10000000
+    }
+}

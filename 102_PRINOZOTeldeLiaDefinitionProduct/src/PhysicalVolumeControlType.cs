@@ -1,0 +1,15 @@
+namespace PRINOZO.TeldeLia.Definition.ProductStructures
+{
+    public enum PhysicalVolumeControlType
+    {
+        /// <summary>
+        /// Unknown is zero, so an unset value is distinct from None, which means the device has no
+        /// control.
+        /// </summary>
+        Unknown = 0,
+
+        None = 1,
+
+        DigitalRotary = 2,
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using PRINOZO.Common.EAModel.Constants;
+using PRINOZO.Common.EAModel.Inputs;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Logging;
+
+namespace PRINOZO.Common.EAModel.Implementation
+{
+    /// <summary>
+    /// Model stage for the directional-on mode, built on the DirOn stable digital gain limit curve.
+    /// </summary>
+    public class AcousticMaxStableGainDirOn : IModelCalculation, IModelChangeNotifier, IDependencyResolutionListener
+    {
+        /// <summary>
+        /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
+        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// </summary>
+        [NeedsDependency(Required = false)]
+        readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
+
+        [NeedsDependency] IFullAnalogWithoutSaturationModelCalculation _fullAnalogWithoutSaturation;
+        [NeedsDependency] IModelSpectrumProvider _modelSpectrumProvider;
+        
+        /// <summary>
+        /// Change events are forwarded only when the limit source exists, so listeners recompute
+        /// after either input changes.
+        /// </summary>
+        public void OnDependenciesResolved()
+        {
+            if (_fbcMaxStableGain != null) {
+                _fullAnalogWithoutSaturation.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+                _fbcMaxStableGain.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+            }
+        }
+
+        /// <summary>
+        /// Provides the current model inputs within this calculation stage
+        /// This is used when outputting the model inputs file
+        /// </summary>
+        /// <returns>A list of DigitalInstrumentValues to write to the file</returns>
+        public DigitalInstrumentValues GetCurrentModelInputs()
+        {
+            var inputs = new DigitalInstrumentValues();
+            ParameterIdentifier fbcMaxStableDirOn = "FBCMSGDirOn";
+            inputs[fbcMaxStableDirOn] = _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve;
+            return inputs;
+        }
+
+        /// <summary>
+        /// The input spectrum is ignored. The result depends only on the MECO frequency grid, the
+        /// analog path and the limit curve.
+        /// </summary>
+        public Spectrum ProcessTowardsEar(Spectrum input, MecoModelInputSource modelInputSource, ref IntermediateModelData intermediateModelData)
+        {
+            if (_fbcMaxStableGain == null)
+                throw new InvalidOperationException("You cannot use the MaxStableGain Model Calculations because the IModelInputFBCMaxStableGain dependency is missing.  You need to provide a concrete class which implements IModelInputFBCMaxStableGain and resolve the dependency either when constructing the FirmwareControl (in the RepositoryContainer parameter) or by resolving it by hand with the ModelCalculations collection at a later time (before calling this method).");
+
+            SpectrumDefinition mecoSpectrum = _modelSpectrumProvider.GetMECOSpectrumDefinition();
+            
+            //If the Max Stable Gain Array doesn't exist, throw an exception (Not any more, it's not required)
+            if (_fbcMaxStableGain.DirOnMaxStableDigitalGainCurve == null || 
+                _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve.Count == 0 ||
+                _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve.All(v => v == 0)) {
+
+                // A null, empty or all-zero curve means no limit data, and the result is a zero
+                // spectrum of MECO length.
+                return new Spectrum(Enumerable.Repeat(0.0, mecoSpectrum.Count), mecoSpectrum);
+            }
+
+            //If the Max Stable Gain Array isn't the right size, throw an exception
+            if (_fbcMaxStableGain.DirOnMaxStableDigitalGainCurve.Count != mecoSpectrum.Count)
+                throw new InvalidOperationException("The IModelInputFBCMaxStableGain.DirOnMaxStableDigitalGainCurve array must have either 0 or " + mecoSpectrum.Count + " values in it.  It has " + _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve.Count + " values.");
+
+            //We need to weigh a tone at each frequency, so we go through the entire MECO Spectrum
+            List<Tone> tones = new List<Tone>();
+            // The same intermediateModelData is passed by ref on every iteration, so any update
+            // the analog path makes carries into the next tone.
+            for (int i = 0; i < mecoSpectrum.Count; i++) {
+                // Zero-level tone, so the level after processing is the analog gain. Example: -3
+                // plus a curve value of 25 gives 22.
+                Tone toneLevel = new Tone(mecoSpectrum[i], 0);
+
+                //Process the tone through the full-analog section
+                var toneProcessed = _fullAnalogWithoutSaturation.ProcessTowardsEar(new Spectrum(toneLevel), modelInputSource, ref intermediateModelData);
+
+                //Calculate its new level using the MSG array
+                toneLevel.Level = toneProcessed[mecoSpectrum[i]] + _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve[i];
+
+                //Add the new tone to the stable gain
+                tones.Add(toneLevel);
+            }
+            // One tone per MECO frequency, in grid order, matching curve index i.
+            return new Spectrum(tones, mecoSpectrum);
+        }
+
+        public event EventHandler<ModelChangedEventArgs> ModelChanged;
+    }
+}

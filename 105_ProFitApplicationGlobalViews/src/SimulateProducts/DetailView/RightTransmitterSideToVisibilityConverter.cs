@@ -1,0 +1,36 @@
+using PRINOZO.Common.ComponentFramework.Data;
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
+{
+    public class RightTransmitterSideToVisibilityConverter : IValueConverter
+    {
+        public RightTransmitterSideToVisibilityConverter()
+        {
+            OnTransmitter = Visibility.Hidden;
+            OnNotTransmitter = Visibility.Visible;
+        }
+
+        public Visibility OnTransmitter { get; set; }
+        public Visibility OnNotTransmitter { get; set; }
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            // The right side maps to OnTransmitter and every other side to OnNotTransmitter; by
+            // default that is Hidden versus Visible.
+            if ((Side)value == Side.FIT_RIGHT_SIDE)
+                // *** Use for RIGHT audiogram ***
+                return OnTransmitter;
+            else
+                return OnNotTransmitter;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}

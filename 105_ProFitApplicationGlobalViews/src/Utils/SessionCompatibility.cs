@@ -1,0 +1,15 @@
+using PRINOZO.VirtualFitting.Features.FittingConfiguration;
+
+namespace ProFit.Application.GlobalViews.Utils
+{
+    /// <summary>
+    /// How a detected aid can join the current session.
+    /// </summary>
+    public enum SessionCompatibility
+    {
+        Incompatible,
+        IncompatibleCros,
+        SwapFit,
+        SessionConnect,
+    }
+}

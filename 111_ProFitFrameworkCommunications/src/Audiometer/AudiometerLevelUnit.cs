@@ -1,0 +1,14 @@
+namespace ProFit.Framework.Communications.Audiometer
+{
+    /// <summary>
+    /// Specifies whether the level will be played at.
+    /// </summary>
+    public enum AudiometerLevelUnit
+    {
+        /// <summary>
+        /// SPL is 0, so a level unit that is not set defaults to SPL, not HL.
+        /// </summary>
+        SPL = 0,
+        HL
+    }
+}

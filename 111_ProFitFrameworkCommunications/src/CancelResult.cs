@@ -1,0 +1,13 @@
+namespace ProFit.Framework.Communications
+{
+    /// <summary>
+    /// The outcome of a cancel attempt. Pending is 0, so it is also the value of an unset field.
+    /// </summary>
+    public enum CancelResult
+    {
+        Pending,
+        Canceling,
+        Canceled,
+        Unavailable,
+    }
+}

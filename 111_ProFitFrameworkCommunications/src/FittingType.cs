@@ -1,0 +1,37 @@
+namespace ProFit.Framework.Communications
+{
+    /// <summary>
+    /// Selects which start-fitting flow runs. Normal is 0 and is the default. UpdateFirmware and
+    /// UpdateTier return the aid to a normal session afterwards, so they act as continuation
+    /// sources.
+    /// </summary>
+    public enum FittingType
+    {
+        // Regular fitting session.
+        Normal,
+
+        // Connecting to a patient via a session for the first time in this office.
+        //  See StartFittingAidsSessionConnect as well.
+        SessionConnect,
+
+        // This is an alternative, non-starting fitting, just requesting
+        //  communication with some side, not reading it.
+        ResetToFactorySettings,
+
+        // Swapping bad hearing aid for good hearing aid.
+        SwapFit,
+
+        //This is an alternative fitting that allows the hearing aid firmware to be updated then returns
+        //  the aid to a normal fitting session.
+        UpdateFirmware,
+
+        // This is an alternative fitting that allows a tier change to be performed then returns
+        //  the aid to a normal fitting session.
+        UpdateTier,
+
+        /// <summary>
+        /// FittingType for when we are initiating a remote fitting with a remote programming cloud session
+        /// </summary>
+        RemoteFitting
+    }
+}

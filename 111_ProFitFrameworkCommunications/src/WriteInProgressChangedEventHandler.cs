@@ -1,0 +1,7 @@
+namespace ProFit.Framework.Communications
+{
+    /// <summary>
+    /// Has no arguments; handlers read the write state from the model.
+    /// </summary>
+    public delegate void WriteInProgressChangedEventHandler();
+}

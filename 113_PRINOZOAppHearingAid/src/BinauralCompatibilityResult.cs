@@ -1,0 +1,21 @@
+namespace PRINOZO.App.HearingAid
+{
+    /// <summary>
+    /// The result of a binaural compatibility check.
+    /// </summary>
+    public enum BinauralCompatibilityResult
+    {
+        /// <summary>
+        /// Zero is Compatible, so a default value means the pair passed the check.
+        /// </summary>
+        Compatible = 0,
+        Monaural = 1,
+        IncompatibleFirmware = 2,
+        IncompatibleProductProfile = 3,
+        IncompatibleProductTier = 4,
+        IncompatibleCrosTransmitters = 5,
+        IncompatibleCrosStyle = 6,
+        IncompatibleCrosDirectionality = 7,
+        IncompatibleInwardFacingMicrophone = 8,
+    }
+}

@@ -1,0 +1,14 @@
+namespace ProFit.Application.TechnicalToolbox.Parameters
+{
+    /// <summary>
+    /// Where parameter values are read from.
+    /// </summary>
+    public enum ParameterSource
+    {
+        SerializationOrchestrator,
+
+        ReadOnlyParameterCache,
+
+        LiveAidAccess,
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+
+namespace PRINOZO.FCP.Programmers
+{
+    /// <summary>
+    /// Represents a range of possible communication methods.
+    /// </summary>
+    /// <remarks>
+    /// <para>Synchronized with "Constructor Elements Interfaces.xls".</para>
+    /// </remarks>
+    [Flags]
+    public enum ProgrammerCommunicationMethods
+    {
+        /// <summary>
+        /// No programmers.
+        /// </summary>
+        None,
+        /// <summary>
+        /// A single wired programmer.
+        /// </summary>
+        Wired = 1,
+        /// <summary>
+        /// A single wireless programmer.
+        /// </summary>
+        Wireless = 2,
+        /// <summary>
+        /// A single dual-programmer, i.e. A wired/wireless combination, including dual wired, dual wireless, and combinations thereof.
+        /// </summary>
+        All = Wired | Wireless
+    }
+}

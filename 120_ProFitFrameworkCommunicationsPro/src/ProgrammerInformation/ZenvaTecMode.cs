@@ -1,0 +1,9 @@
+namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInformation {
+    /// <summary>
+    /// The two modes a ZenvaTec programmer can work in.
+    /// </summary>
+    public enum ZenvaTecMode {
+        Local,
+        Remote
+    }
+}

@@ -1,0 +1,20 @@
+namespace ProFit.Controls.CustomMessageCore
+{
+    /// <summary>
+    /// Member names are matched as strings by the XAML DataTrigger values, so they must stay
+    /// unchanged.
+    /// </summary>
+    [System.Reflection.Obfuscation(Exclude = true)]
+    public enum CustomMessageBoxIcon
+    {
+        None,
+        Asterisk,
+        Error,
+        Exclamation,
+        Hand,
+        Information,
+        Question,
+        Stop,
+        Warning,
+    }
+}
