@@ -8,6 +8,20 @@ namespace PRINOZO.Common.Extensions.System {
         public IReadOnlyList<T> FalseItems { get; }
 
         /// <summary>
+        /// Splits the source by the selector, keeping the source order within each group.
+        /// </summary>
+        public BooleanGrouping(IEnumerable<T> source, Func<T, bool> boolSelector) {
+            var trueItems = new List<T>();
+            var falseItems = new List<T>();
+            foreach (var item in source) {
+                (boolSelector(item) ? trueItems : falseItems).Add(item);
+            }
+
+            TrueItems = trueItems;
+            FalseItems = falseItems;
+        }
+
+        /// <summary>
         /// Compares the items in order, not the list references.
         /// </summary>
         public bool Equals(BooleanGrouping<T> other) {

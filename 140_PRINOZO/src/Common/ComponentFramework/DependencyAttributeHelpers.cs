@@ -64,7 +64,7 @@ namespace PRINOZO.Common.ComponentFramework
             obj.GetType().PropertiesWith<TAttribute>().Any() ||
             obj.GetType().PropertiesWith<SubMembersNeedDependenciesAttribute>().Any();
 
-        public static IEnumerable<object> GetObjectsThatFulfillDependencies(object component)
+        public static IEnumerable<object> GetObjectsThatFulfillDependencies(this object component)
         {
             // Holds fields first, then properties, with duplicates removed by reference.
             var result = new HashSet<object>(new ObjectReferenceComparer());

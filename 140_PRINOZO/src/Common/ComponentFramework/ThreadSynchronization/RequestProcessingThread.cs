@@ -1,0 +1,83 @@
+using System;
+using System.Threading;
+
+namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
+{
+    /// <summary>
+    /// Background thread that waits for the request event and then runs the processing action; an
+    /// exception from the action goes to the handler and the thread keeps waiting. Dispose stops
+    /// the thread and waits for it at most the disposal timeout.
+    /// </summary>
+    public class RequestProcessingThread : IRequestProcessingThread
+    {
+        private readonly TimeSpan _disposalTimeout;
+        private readonly WaitHandle _requestEvent;
+        private readonly ManualResetEvent _stopEvent = new ManualResetEvent(false);
+        private Thread _thread;
+        private bool _disposed;
+
+        public RequestProcessingThread(string name, TimeSpan disposalTimeout, WaitHandle requestEvent)
+        {
+            Name = name;
+            _disposalTimeout = disposalTimeout;
+            _requestEvent = requestEvent ?? throw new ArgumentNullException(nameof(requestEvent));
+        }
+
+        public string Name { get; }
+
+        public bool IsCurrentThread => _thread != null && Thread.CurrentThread == _thread;
+
+        public void Start(Action processRequests, Action<Exception> exceptionHandler)
+        {
+            if (_thread != null)
+            {
+                throw new InvalidOperationException($"The thread {Name} has already been started.");
+            }
+
+            _thread = new Thread(() => Run(processRequests, exceptionHandler)) { Name = Name, IsBackground = true };
+            _thread.Start();
+        }
+
+        private void Run(Action processRequests, Action<Exception> exceptionHandler)
+        {
+            var handles = new[] { _stopEvent, _requestEvent };
+            while (WaitHandle.WaitAny(handles) != 0)
+            {
+                try
+                {
+                    processRequests();
+                }
+                catch (Exception e)
+                {
+                    exceptionHandler?.Invoke(e);
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (_disposed)
+            {
+                return;
+            }
+
+            _disposed = true;
+            if (disposing)
+            {
+                _stopEvent.Set();
+                if (_thread != null && !IsCurrentThread)
+                {
+                    _thread.Join(_disposalTimeout);
+                }
+
+                _stopEvent.Dispose();
+            }
+        }
+    }
+}
