@@ -1,0 +1,7 @@
+namespace PRINOZO.Common.ComponentFramework.Utils
+{
+    public interface IArgumentValidationService
+    {
+        void ValidateStringArgument(string stringToValidate, string argumentName);
+    }
+}

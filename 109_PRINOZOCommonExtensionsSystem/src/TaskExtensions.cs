@@ -1,0 +1,46 @@
+using System;
+using System.Threading.Tasks;
+
+namespace PRINOZO.Common.Extensions.System
+{
+    public static class TaskExtensions
+    {
+        /// <summary>
+        /// Blocks until the task completes and rethrows its first exception unwrapped, unlike
+        /// Task.Wait, which wraps it in an AggregateException.
+        /// </summary>
+        public static void AwaitSynchronously(this Task task)
+        {
+            task.ConfigureAwait(false).GetAwaiter().GetResult();
+        }
+
+        public static T AwaitSynchronously<T>(this Task<T> task)
+        {
+            return task.ConfigureAwait(false).GetAwaiter().GetResult();
+        }
+
+        public static void AwaitSynchronously(this ValueTask task)
+        {
+            task.ConfigureAwait(false).GetAwaiter().GetResult();
+        }
+
+        public static T AwaitSynchronously<T>(this ValueTask<T> task)
+        {
+            return task.ConfigureAwait(false).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// Completes like the task, or fails with a <see cref="TimeoutException"/> once the timeout
+        /// has passed; the task itself keeps running.
+        /// </summary>
+        public static Task WithTimeout(this Task task, TimeSpan timeout)
+        {
+            return task.WaitAsync(timeout);
+        }
+
+        public static Task<T> WithTimeout<T>(this Task<T> task, TimeSpan timeout)
+        {
+            return task.WaitAsync(timeout);
+        }
+    }
+}
