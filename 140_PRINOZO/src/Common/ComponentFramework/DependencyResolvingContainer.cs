@@ -7,10 +7,11 @@ namespace PRINOZO.Common.ComponentFramework
 {
     /// <summary>
     /// Holds a set of components and resolves their dependencies on construction, against each
-    /// other and the additional components. Components that fail the availability predicate are
-    /// hidden: they fulfil dependencies but are not offered by the queries.
+    /// other and the additional components. Components that fail the availability predicate only
+    /// fulfil dependencies; components marked <see cref="HiddenCommandAttribute"/> can be fetched
+    /// but are left out of the names and of the support checks unless hidden ones are asked for.
     /// </summary>
-    public class DependencyResolvingContainer
+    public class DependencyResolvingContainer : IComponentAvailability
     {
         private readonly IReadOnlyList<object> _components;
         private readonly IReadOnlyList<object> _additionalComponents;
@@ -77,7 +78,7 @@ namespace PRINOZO.Common.ComponentFramework
 
         public IEnumerable<string> GetAvailableComponentNames()
         {
-            return GetAvailableComponents().Select(component => component.GetType().FullName);
+            return GetAvailableComponents().Where(component => !IsHidden(component)).Select(component => component.GetType().FullName);
         }
 
         public bool Contains<T>(bool includeHidden = false) where T : class
@@ -87,8 +88,15 @@ namespace PRINOZO.Common.ComponentFramework
 
         public bool Contains(Type componentType, bool includeHidden = false)
         {
-            var components = includeHidden ? _components : GetAvailableComponents();
+            var components = includeHidden ? _components : GetAvailableComponents().Where(component => !IsHidden(component));
             return components.Any(component => componentType.IsCompatibleComponentType(component.GetType()));
+        }
+
+        private static bool IsHidden(object component)
+        {
+            var type = component.GetType();
+            return type.IsDefined(typeof(HiddenCommandAttribute), true)
+                   || type.GetInterfaces().Any(i => i.IsDefined(typeof(HiddenCommandAttribute), false));
         }
 
         public bool CanFulfillDependencies(Type typeNeedingDependencies)
