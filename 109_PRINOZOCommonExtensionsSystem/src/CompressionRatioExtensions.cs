@@ -17,7 +17,7 @@ namespace PRINOZO.Common.Extensions.System {
         public static double CalculateSlope(double compressionRatio) =>
             1.0 / compressionRatio - 1.0;
 
-        public static double CalculateCompressionRatio(double lowerThreshold, double lowerGain, double upperThreshold, double upperGain) =>
+        public static double CalculateCompressionRatio(this double lowerThreshold, double lowerGain, double upperThreshold, double upperGain) =>
             CalculateCompressionRatio(MathExtensions.CalculateSlope(lowerThreshold, lowerGain, upperThreshold, upperGain));
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace PRINOZO.Common.Extensions.System {
         /// A ratio below 1 is never valid. A ratio above the maximum still passes when its slope
         /// lies within the tolerance of the maximum's slope.
         /// </summary>
-        public static bool IsValidCompressionRatio(double compressionRatio, double maximumCompressionRatio, double toleranceFromMaximumSlope) {
+        public static bool IsValidCompressionRatio(this double compressionRatio, double maximumCompressionRatio, double toleranceFromMaximumSlope) {
             if(compressionRatio < 1.0) {
                 return false;
             }

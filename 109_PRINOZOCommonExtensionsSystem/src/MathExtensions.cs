@@ -87,7 +87,7 @@ namespace PRINOZO.Common.Extensions.System
         /// Raises 2 to the power of <paramref name="exponent"/>.
         /// </summary>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static long RaiseTwoToPower(int exponent)
+        public static long RaiseTwoToPower(this int exponent)
         {
             // C# masks the shift count to its low 6 bits, so an exponent of 64 gives 1 and 63
             // gives long.MinValue.

@@ -62,7 +62,7 @@ namespace PRINOZO.Common.Extensions.System
             return returnValue;
         }
 
-        public static int GetInt(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian)
+        public static int GetInt(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian = true)
         {
             // A negative byteIndex is not rejected here; the list's indexer decides what happens.
             if ((byteIndex + 4) > list.Count)
@@ -73,7 +73,7 @@ namespace PRINOZO.Common.Extensions.System
             return list.ConvertBytesToInt(byteIndex: byteIndex, length: 4, isBigEndian: isBigEndian);
         }
 
-        public static short GetShort(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian)
+        public static short GetShort(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian = true)
         {
             if ((byteIndex + 2) > list.Count)
             {
@@ -84,7 +84,7 @@ namespace PRINOZO.Common.Extensions.System
             return (short)list.ConvertBytesToInt(byteIndex: byteIndex, length: 2, isBigEndian: isBigEndian);
         }
 
-        public static ushort GetUInt16(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian)
+        public static ushort GetUInt16(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian = true)
         {
             if ((byteIndex + 2) > list.Count)
             {
@@ -94,7 +94,7 @@ namespace PRINOZO.Common.Extensions.System
             return (ushort)list.ConvertBytesToInt(byteIndex: byteIndex, length: 2, isBigEndian: isBigEndian);
         }
 
-        public static uint GetUInt32(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian)
+        public static uint GetUInt32(this IReadOnlyList<byte> list, int byteIndex, bool isBigEndian = true)
         {
             if ((byteIndex + 4) > list.Count)
             {

@@ -1,4 +1,7 @@
 using System;
+using System.Globalization;
+using System.Linq;
+using System.Text;
 
 namespace PRINOZO.Common.Extensions.System
 {
@@ -42,6 +45,87 @@ namespace PRINOZO.Common.Extensions.System
             {
                 throw new ArgumentException("The parameter name must not be null, empty or white space.", nameof(parameterName));
             }
+        }
+    
+        public static byte[] GetUtf8Bytes(this string text)
+        {
+            return Encoding.UTF8.GetBytes(text);
+        }
+
+        /// <summary>
+        /// Two hex digits a byte, e.g. "0aFF" gives 0A FF; the separator, if any, is removed
+        /// first, so "0a-ff" with '-' gives the same.
+        /// </summary>
+        public static byte[] GetBytesFromHexString(this string hexString, char? separator = null)
+        {
+            if (separator.HasValue)
+            {
+                hexString = hexString.Replace(separator.Value.ToString(), string.Empty);
+            }
+
+            if (hexString.Length % 2 != 0)
+            {
+                throw new FormatException(FormattableString.Invariant($"A hex string needs two digits a byte, but '{hexString}' has {hexString.Length}."));
+            }
+
+            var bytes = new byte[hexString.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = (byte)((hexString[2 * i].ParseHexCharacterAsByte() << 4) | hexString[2 * i + 1].ParseHexCharacterAsByte());
+            }
+
+            return bytes;
+        }
+
+        /// <summary>
+        /// string.Format with the invariant culture.
+        /// </summary>
+        public static string FormatInvariantCulture(this string format, params object[] args)
+        {
+            return string.Format(CultureInfo.InvariantCulture, format, args);
+        }
+
+        public static string FormatInvariant(this string format, params object[] args)
+        {
+            return format.FormatInvariantCulture(args);
+        }
+
+        public static string InvariantFormat(this string format, params object[] args)
+        {
+            return format.FormatInvariantCulture(args);
+        }
+
+        /// <summary>
+        /// The longest start of the text whose encoding takes at most maxBytes bytes; a surrogate
+        /// pair is never split.
+        /// </summary>
+        public static string TruncateToMaxBytes(this string text, int maxBytes, Encoding encoding)
+        {
+            if (encoding.GetByteCount(text) <= maxBytes)
+            {
+                return text;
+            }
+
+            int length = text.Length;
+            while (length > 0 && encoding.GetByteCount(text.ToCharArray(), 0, length) > maxBytes)
+            {
+                length--;
+                if (length > 0 && char.IsHighSurrogate(text[length - 1]))
+                {
+                    length--;
+                }
+            }
+
+            return text.Substring(0, length);
+        }
+
+        /// <summary>
+        /// Puts level tabs, the indent of <see cref="IndentedMultilineTextWriter"/>, before every line.
+        /// </summary>
+        public static string Indent(this string text, int level)
+        {
+            var indent = new string('\t', level);
+            return string.Join(Environment.NewLine, text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Select(line => indent + line));
         }
     }
 }
