@@ -65,7 +65,8 @@ namespace PRINOZO.Common.Extensions.System {
             return new BooleanGrouping<T>(source, boolSelector);
         }
 
-        public static Dictionary<TKey, TValue> ToDictionary<TKey, TValue>(this IEnumerable<KeyValuePair<TKey, TValue>> enumerable) {
+        // Not an extension: System.Linq has the same one since .NET 8, and two would make every call ambiguous.
+        public static Dictionary<TKey, TValue> ToDictionary<TKey, TValue>(IEnumerable<KeyValuePair<TKey, TValue>> enumerable) {
             return enumerable.ThrowIfNull(nameof(enumerable)).ToDictionary(kvp => kvp.Key, kvp => kvp.Value);
         }
 
@@ -117,11 +118,11 @@ namespace PRINOZO.Common.Extensions.System {
             if (selector == null) {
                 throw new ArgumentNullException(nameof(selector), "The selector cannot be null");
             }
-            // Calls this class's ToHashSet overload on the projected values.
             return enumerable.Select(selector).ToHashSet();
         }
 
-        public static HashSet<T> ToHashSet<T>(this IEnumerable<T> enumerable) {
+        // Not an extension: System.Linq has the same one, and two would make every call ambiguous.
+        public static HashSet<T> ToHashSet<T>(IEnumerable<T> enumerable) {
             return new HashSet<T>(enumerable);
         }
 
