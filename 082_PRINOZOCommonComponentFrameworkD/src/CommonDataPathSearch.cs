@@ -1,4 +1,3 @@
-using PRINOZO.Common.Logging.LogWrap.StaticLogging;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;

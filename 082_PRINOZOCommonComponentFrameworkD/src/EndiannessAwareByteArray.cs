@@ -18,7 +18,7 @@ namespace PRINOZO.Common.ComponentFramework.Data {
         public readonly int? WordSize;
         public readonly Endianness ArrayEndianness;
 
-        public EndiannessAwareByteArray(IEnumerable<byte> buffer, int? wordSize, Endianness endianness = Endianness.CurrentPlatform) {
+        public EndiannessAwareByteArray(IEnumerable<byte> buffer, int? wordSize, Endianness endianness = Endianness.None) {
 
             // Static wordsize must be supplied if the endianness is not user input
             if (!wordSize.HasValue && endianness != Endianness.TargetPlatform) {

@@ -1,0 +1,15 @@
+namespace PRINOZO.Common.ComponentFramework.Data
+{
+    /// <summary>
+    /// The role of a hearing aid in a CROS system; the numbers are those the devices report
+    /// (1 transmitter, 2 receiver).
+    /// </summary>
+    public enum CrosDeviceType
+    {
+        NotApplicable = 0,
+        None = NotApplicable,
+        Transmitter = 1,
+        Receiver = 2,
+        HearingAidOnly = 3
+    }
+}

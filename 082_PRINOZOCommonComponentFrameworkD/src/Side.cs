@@ -1,0 +1,14 @@
+namespace PRINOZO.Common.ComponentFramework.Data
+{
+    /// <summary>
+    /// The ear a hearing aid, programmer channel or value belongs to.
+    /// </summary>
+    public enum Side
+    {
+        Unknown = 0,
+        None = Unknown,
+        Left = 1,
+        Right = 2,
+        Both = 3
+    }
+}
