@@ -26,12 +26,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
                     throw new InvalidOperationException("Unable to build AcousticValuePairCollection, input length does not match translator length.");
                 }
 
-                // When the input needs translation it is stored as the anchor unchanged; otherwise
-                // it is converted into the anchored frame first.
+                // When the input needs translation it is converted into the anchored frame first;
+                // otherwise it is stored as the anchor unchanged.
                 var newPair = new AcousticValuePair<T>(
                     anchoredProperty,
                     translatorEnumerator.Current,
-                    inputNeedsTranslation ?
+                    !inputNeedsTranslation ?
                         inputEnumerator.Current
                         : (anchoredProperty == AnchoredAcousticProperty.Acoustic)
                             ? translatorEnumerator.Current.ConvertDigitalToAcoustic(inputEnumerator.Current)

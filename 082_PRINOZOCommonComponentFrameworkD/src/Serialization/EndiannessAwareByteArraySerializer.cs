@@ -21,7 +21,7 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
                                  Delimiter,
                                  words.ArrayEndianness,
                                  words.WordSize == null ? string.Empty : words.WordSize.ToString(),
-                                 words.ToHexString());
+                                 words.ToHexString(string.Empty));
         }
 
         public override object Deserialize(string valueAsString, string typeKey)
