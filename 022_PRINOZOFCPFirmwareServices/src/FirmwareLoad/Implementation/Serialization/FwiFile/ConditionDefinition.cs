@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using PRINOZO.Common.Extensions.System;
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

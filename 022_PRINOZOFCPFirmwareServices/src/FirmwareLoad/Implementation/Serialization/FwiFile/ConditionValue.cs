@@ -1,5 +1,6 @@
 using System;
 using YAXLib;
+using YAXLib.Attributes;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

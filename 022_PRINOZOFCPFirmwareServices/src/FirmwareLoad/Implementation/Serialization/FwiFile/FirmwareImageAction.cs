@@ -1,4 +1,5 @@
 using YAXLib;
+using YAXLib.Attributes;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

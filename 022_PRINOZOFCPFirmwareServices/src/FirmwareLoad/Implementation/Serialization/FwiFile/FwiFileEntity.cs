@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Serialization;
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

@@ -4,6 +4,8 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Factory;
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

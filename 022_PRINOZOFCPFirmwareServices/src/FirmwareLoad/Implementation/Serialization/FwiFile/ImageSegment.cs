@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 using static System.FormattableString;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile

@@ -1,4 +1,6 @@
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile
 {

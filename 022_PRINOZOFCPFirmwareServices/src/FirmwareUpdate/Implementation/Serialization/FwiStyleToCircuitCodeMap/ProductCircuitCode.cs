@@ -1,4 +1,5 @@
 using YAXLib;
+using YAXLib.Attributes;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FwiStyleToCircuitCodeMap
 {

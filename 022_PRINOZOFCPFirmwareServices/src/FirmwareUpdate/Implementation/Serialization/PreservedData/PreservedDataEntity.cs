@@ -1,6 +1,8 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using System.Collections.Generic;
 using YAXLib;
+using YAXLib.Attributes;
+using YAXLib.Enums;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.PreservedData
 {
