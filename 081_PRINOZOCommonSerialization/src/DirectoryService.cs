@@ -363,7 +363,7 @@ namespace PRINOZO.Common.Serialization
 
 		public static String FindEncryptedFilePath(this IDirectoryService directoryService, String filePath)
 		{
-			filePath = filePath.GetCurrentPlatformSpecificFilePath();
+			filePath = PathUtils.GetCurrentPlatformSpecificFilePath(filePath);
 
 			if (directoryService.FileExists(filePath))
 				return filePath;
