@@ -12,14 +12,15 @@ namespace PRINOZO.Common.Serialization
     {
         public void SerializeToElement(string objectToSerialize, XElement elemToFill, ISerializationContext serializationContext)
         {
-            // Null or whitespace is written as text; anything else must be one XML element.
+            // Null or whitespace is written as text; anything else must be one XML element. A byte
+            // order mark, which text decoded from a serializer's UTF-8 output keeps, is skipped.
             if (string.IsNullOrWhiteSpace(objectToSerialize))
             {
                 elemToFill.Value = objectToSerialize ?? string.Empty;
             }
             else
             {
-                elemToFill.Add(XElement.Parse(objectToSerialize));
+                elemToFill.Add(XElement.Parse(objectToSerialize.TrimStart('\uFEFF')));
             }
         }
 
