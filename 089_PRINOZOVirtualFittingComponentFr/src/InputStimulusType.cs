@@ -1,0 +1,11 @@
+namespace PRINOZO.VirtualFitting.ComponentFramework.Data
+{
+    /// <summary>
+    /// Kind of input signal a fitting spectrum was computed for.
+    /// </summary>
+    public enum InputStimulusType
+    {
+        Speech,
+        Sinusoid
+    }
+}
