@@ -35,7 +35,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             {
                 frequenciesThatHavePoints = airConductionThresholds
                     .Where(p => p.Value.AudiogramPointType != AudiogramPointType.Estimated)
-                    .ToDictionary()
+                    .ToDictionary(p => p.Key, p => p.Value)
                     .Keys
                     .AsReadOnlyList();
             }
@@ -59,6 +59,14 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             }
 
             return HasPointsAtRequiredFrequencies(frequenciesThatHavePoints);
+        }
+
+        /// <summary>
+        /// The formulas other than DSL need a point at each of 500, 1000, 2000 and 4000 Hz.
+        /// </summary>
+        private static bool HasPointsAtRequiredFrequencies(IReadOnlyList<int> frequenciesThatHavePoints)
+        {
+            return new[] { 500, 1000, 2000, 4000 }.All(frequenciesThatHavePoints.Contains);
         }
 
         /// <summary>

@@ -98,7 +98,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 		/// Interpolation is linear, and beyond the measured range the edge value is held constant.
 		/// </summary>
 		public Spectrum ToInterpolatedSpectrum() =>
-			ToSpectrum().AdaptWithInterpolation(SpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.Constant);
+			ToSpectrum().AdaptWithInterpolation(SpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 
 		public Spectrum ToInterpolatedSplSpectrum(SpectrumDefinition outputDefinition)
 		{
@@ -108,7 +108,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 			var dict = Points.ToDictionary(audiogramPoint => audiogramPoint.Frequency, audiogramPoint =>
 				HearingLossToSoundPressureLevelConverter.FromHearingLossToSoundPressureLevelForInsertEarphones(audiogramPoint.Frequency, audiogramPoint.Value));
 
-			return new Spectrum(dict.Values, new SpectrumDefinition(dict.Keys)).AdaptWithInterpolation(outputDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.Constant);
+			return new Spectrum(dict.Values, new SpectrumDefinition(dict.Keys)).AdaptWithInterpolation(outputDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 		}
 
 		private double GetPureToneAverage(int numberOfPoints)
@@ -178,6 +178,19 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 				audiogramPointsString.Remove(audiogramPointsString.Length - 2, 2); // Remove last ", "
 			return audiogramPointsString.ToString();
 		}
+		/// <summary>
+		/// Adds an estimated point at each audiogram frequency the spectrum lacks, read off the
+		/// interpolated spectrum, so that the acoustic option rules can read any of them.
+		/// </summary>
+		public static AudiogramSpectrum FillPotentiallyMissingAudiogramDataForAcousticOptions(AudiogramSpectrum audiogramSpectrum)
+		{
+			var interpolatedSpectrum = audiogramSpectrum.ToInterpolatedSpectrum();
+			var points = audiogramSpectrum.Points.ToList();
+			points.AddRange(SpectrumDefinition.Frequencies.Except(audiogramSpectrum.Frequencies)
+				.Select(frequency => new AudiogramPoint(frequency, (int)Math.Round(interpolatedSpectrum[frequency]), AudiogramPointType.Estimated)));
+			return new AudiogramSpectrum(points);
+		}
+
 		/// <summary>
 		/// An empty spectrum counts as not estimated-only, whereas All would return true for it.
 		/// </summary>

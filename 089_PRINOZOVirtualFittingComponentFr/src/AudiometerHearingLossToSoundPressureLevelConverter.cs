@@ -25,13 +25,13 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 			// Between the table frequencies the offset is interpolated logarithmically. The same
 			// offset is added here and subtracted in the inverse method, so the two conversions
 			// round-trip exactly.
-			var offsetTone = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency, InterpolationAlgorithm.Logarithmic);
+			var offsetTone = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency, InterpolationAlgorithm.LogX);
 			return hearingLossLevel + offsetTone.Level;
 		}
 
 		public static double FromSoundPressureLevelForInsertEarphonesToHearingLoss(int frequency, double splLevel)
 		{
-			var offsetTone = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency, InterpolationAlgorithm.Logarithmic);
+			var offsetTone = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency, InterpolationAlgorithm.LogX);
 			return splLevel - offsetTone.Level;
 		}
 	}

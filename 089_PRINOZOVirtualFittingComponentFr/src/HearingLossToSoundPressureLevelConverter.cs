@@ -22,8 +22,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                             26.5, 22.0, 19.5, 14.5, 15.0, 10.5, 6.0, 4.5, 2.0, 1.5, 0.0, 1.0, 0.0, 1.5, 2.5, 4.5, 2.5,
                             2.5, 0.0, 1.5, -2.5, -2.0, -3.5
                         },
-                        new SpectrumDefinition(125, 160, 200, 250, 315, 400, 500, 630, 750, 800, 1000, 1250, 1500, 1600,
-                            2000, 2500, 3000, 3150, 4000, 5000, 6000, 6300, 8000))));
+                        new SpectrumDefinition(new[] { 125, 160, 200, 250, 315, 400, 500, 630, 750, 800, 1000, 1250, 1500, 1600,
+                            2000, 2500, 3000, 3150, 4000, 5000, 6000, 6300, 8000 }))));
             }
         }
 
@@ -34,7 +34,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             // the offset is 0, so 40 dB HL stays 40 dB SPL, while at 250 Hz the same loss gives
             // 54.5 dB SPL.
             Tone offset = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency,
-                InterpolationAlgorithm.Logarithmic);
+                InterpolationAlgorithm.LogX);
             return hearingLossLevel + offset.Level;
         }
 
@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             double splLevel)
         {
             Tone offset = HearingLossToSoundPressureLevelForInsertEarphones.InterpolateForFrequency(frequency,
-                InterpolationAlgorithm.Logarithmic);
+                InterpolationAlgorithm.LogX);
             return splLevel - offset.Level;
         }
     }

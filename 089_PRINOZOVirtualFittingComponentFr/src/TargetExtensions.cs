@@ -20,7 +20,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             },
             new SpectrumDefinition(new[] { 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000 })
         )
-        .AdaptWithInterpolation(SpectrumDefinition.Broadband100, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Cosine);
+        .AdaptWithInterpolation(SpectrumDefinition.Broadband100, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.HorizontalExtension);
 
         public static Spectrum GetMaxTargetAdjustedForDSLv5(this ITarget target)
         {
@@ -34,7 +34,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             // The Max output is read at third-octave bandwidth and resampled onto the
             // MaxTargetDslv5 frequency grid.
             return target[InputLevelCategory.Max].GetOutputSpectrum(Bandwidth.ThirdOctave)
-                .AdaptWithInterpolation(SpectrumDefinition.MaxTargetDslv5, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Cosine);
+                .AdaptWithInterpolation(SpectrumDefinition.MaxTargetDslv5, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.HorizontalExtension);
         }
 
         /// <summary>
@@ -49,19 +49,19 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             {
                 FittingSpectrum fittingSpectrum = target[key];
                 if (key == InputLevelCategory.Loud &&
-                    fittingSpectrum.InputStimulusType == StimulusType.Speech &&
+                    fittingSpectrum.InputStimulusType == InputStimulusType.Speech &&
                     fittingSpectrum.InputStimulusVocalEffort != VocalEffort.High)
                 {
                     Spectrum spectrum = getHighVocalEffortFilterOverride?.Invoke() ?? _highVocalEffortSpeechInputFilter;
                     // The filter is resampled onto the input's own frequency grid before it is
                     // added, because the two spectra may use different definitions.
-                    Spectrum highVocalEffortInputSpectrum = fittingSpectrum.InputSpectrum + spectrum.AdaptWithInterpolation(fittingSpectrum.InputSpectrum.Definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Cosine);
+                    Spectrum highVocalEffortInputSpectrum = fittingSpectrum.InputSpectrum + spectrum.AdaptWithInterpolation(fittingSpectrum.InputSpectrum.Definition, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.HorizontalExtension);
                     Spectrum outputSpectrum = fittingSpectrum.GetOutputSpectrum(Bandwidth.ThirdOctave);
                     // The output is raised by the same filter only when it is in dB SPL. In any
                     // other unit the output is kept as it was, while the input is still raised.
                     if (fittingSpectrum.LevelUnit == LevelUnit.dBSPL)
                     {
-                        outputSpectrum += spectrum.AdaptWithInterpolation(outputSpectrum.Definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Cosine);
+                        outputSpectrum += spectrum.AdaptWithInterpolation(outputSpectrum.Definition, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.HorizontalExtension);
                     }
                     var highVocalEffortFittingSpectrum = new FittingSpectrum(outputSpectrum, Bandwidth.ThirdOctave, highVocalEffortInputSpectrum, fittingSpectrum.InputLevel, fittingSpectrum.CouplerMode, fittingSpectrum.InputStimulusType, fittingSpectrum.LevelUnit, VocalEffort.High);
                     targetWithHighVocalEffortForLoudInput.Add(key, highVocalEffortFittingSpectrum);

@@ -49,8 +49,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Utils
 			// Both spectra are interpolated onto the union of their frequencies, so points present
 			// in only one of them are still compared.
 			SpectrumDefinition spectrumDefinition = new SpectrumDefinition(audiogramSpectrum.Definition.FrequencySet.Union(otherAudiogramSpectrum.Definition.FrequencySet));
-			Spectrum thisSpectrum = audiogramSpectrum.ToSpectrumExcludingNoResponsePoints().AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.UseInternal);
-			Spectrum otherSpectrum = otherAudiogramSpectrum.ToSpectrumExcludingNoResponsePoints().AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.UseInternal);
+			Spectrum thisSpectrum = audiogramSpectrum.ToSpectrumExcludingNoResponsePoints().AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
+			Spectrum otherSpectrum = otherAudiogramSpectrum.ToSpectrumExcludingNoResponsePoints().AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 			// Only frequencies within the inclusive limits are checked; a difference of the
 			// tolerance plus 0.1 dB or more fails.
 			foreach (int frequency in spectrumDefinition.Frequencies.Where(f => f >= lowerLimitFrequency && f <= upperLimitFrequency))
@@ -100,7 +100,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Utils
 			// Interpolation uses only the measured points captured here, so one estimated point
 			// never feeds into the next estimate.
 			IEnumerable<int> frequencies = points.Select(a => a.Frequency).ToArray();
-			IEnumerable<double> levels = points.Select(a => a.Value).ToArray();
+			IEnumerable<double> levels = points.Select(a => (double)a.Value).ToArray();
 			// With no points at all there is nothing to interpolate from, so every missing
 			// frequency gets the fixed level of 40 dB.
 			bool useDefaultLevel = !points.Any();
