@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Services.AdaptationCalculation;
 using IReadOnlyOffsetsPerInputLevelDictionary = System.Collections.Generic.IReadOnlyDictionary<PRINOZO.VirtualFitting.ComponentFramework.Data.InputLevelCategory, System.Collections.Generic.IReadOnlyList<double>>;
 using IReadOnlyMultiplierPerInputLevelDictionary = System.Collections.Generic.IReadOnlyDictionary<PRINOZO.VirtualFitting.ComponentFramework.Data.InputLevelCategory, System.Collections.Generic.IReadOnlyDictionary<int, double>>;
 
@@ -52,9 +51,9 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 			// the rows the same length when editing.
 			return new Dictionary<InputLevelCategory, IReadOnlyList<double>>
 			{
-				[InputLevelCategory.Low] = new[] { 5.1, 1.1, -6.3, -10.4, -10.0, -9.2, -7.8, -6.5, -4.6, -3.2, -2.9, -2.7, -2.5, -2.0, -1.4, -.8, .2, 1.9, 3.7, 3.4, 3.2, 3.0, 2.6, 0d },
-				[InputLevelCategory.Medium] = new[] { 5.1, 3.8, -3.3, -7.4, -7.2, -6.3, -4.8, -3.7, -2.5, -1.6, -1.1, -.8, -.4, 0, .5, .8, 1.8, 3.5, 5.3, 5.0, 4.8, 4.6, 2.7, 0d },
-				[InputLevelCategory.High] = new[] { 5.1, 5.1, 2.5, -2.0, -2.9, -2.8, -2.7, -3.0, -3.3, -3.4, -3.4, -3.6, -3.7, -3.5, -3.0, -2.7, -1.6, .4, 2.4, 2.4, 3.8, 2.8, 1.3, 0d }
+				[InputLevelCategory.Soft] = new[] { 5.1, 1.1, -6.3, -10.4, -10.0, -9.2, -7.8, -6.5, -4.6, -3.2, -2.9, -2.7, -2.5, -2.0, -1.4, -.8, .2, 1.9, 3.7, 3.4, 3.2, 3.0, 2.6, 0d },
+				[InputLevelCategory.Moderate] = new[] { 5.1, 3.8, -3.3, -7.4, -7.2, -6.3, -4.8, -3.7, -2.5, -1.6, -1.1, -.8, -.4, 0, .5, .8, 1.8, 3.5, 5.3, 5.0, 4.8, 4.6, 2.7, 0d },
+				[InputLevelCategory.Loud] = new[] { 5.1, 5.1, 2.5, -2.0, -2.9, -2.8, -2.7, -3.0, -3.3, -3.4, -3.4, -3.6, -3.7, -3.5, -3.0, -2.7, -1.6, .4, 2.4, 2.4, 3.8, 2.8, 1.3, 0d }
 			};
 		}
 
@@ -64,9 +63,9 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 			// 0.67, 3 gives 0.34, 4 gives 0. Keys not listed here have no entry.
 			return new Dictionary<InputLevelCategory, IReadOnlyDictionary<int, double>>
 			{
-				[InputLevelCategory.Low] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } },
-				[InputLevelCategory.Medium] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } },
-				[InputLevelCategory.High] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } }
+				[InputLevelCategory.Soft] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } },
+				[InputLevelCategory.Moderate] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } },
+				[InputLevelCategory.Loud] = new Dictionary<int, double> { { 2, 0.67 }, { 3, 0.34 }, { 4, 0 } }
 			};
 		}
 	}
