@@ -1,0 +1,124 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Logging;
+
+namespace PRINOZO.Common.DataAccess.Discovery
+{
+    /// <summary>
+    /// Builds the data access bundle from the types of this assembly: every repository provider that
+    /// supports the context contributes its component, and every data provider of a
+    /// "*.DataAccess.SQLite" namespace (a class implementing a provider interface) is created when its constructor can be served from the context.
+    /// Data providers whose dependencies nothing in the bundle fulfils are left out.
+    /// </summary>
+    public class DefaultSQLiteReflectionDiscovery
+    {
+        private readonly ICommonDataPath _commonDataPath;
+
+        public DefaultSQLiteReflectionDiscovery(ICommonDataPath commonDataPath)
+        {
+            _commonDataPath = commonDataPath;
+        }
+
+        public RepositoryContainer CreateDataAccessBundle(RepositoryBindingContext context)
+        {
+            context = context ?? new RepositoryBindingContext(_commonDataPath);
+            var logger = Logger.Common().BindCategory(typeof(RepositoryBindingContext));
+            var types = GetLoadableTypes()
+                .Where(type => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && !type.IsNested)
+                .ToList();
+
+            var repositories = new List<object>();
+            foreach (var type in types.Where(type => typeof(RepositoryProvider).IsAssignableFrom(type)))
+            {
+                var provider = (RepositoryProvider)Create(type, context, logger);
+                if (provider != null && provider.IsComponentSupportedFor(context))
+                {
+                    repositories.Add(provider.CreateComponent(context));
+                }
+            }
+
+            var dataProviders = types
+                .Where(type => type.Namespace != null && type.Namespace.EndsWith(".DataAccess.SQLite", StringComparison.Ordinal)
+                               && !typeof(RepositoryProvider).IsAssignableFrom(type)
+                               && type.GetInterfaces().Any(implemented => implemented.Name.EndsWith("Provider", StringComparison.Ordinal)))
+                .Select(type => Create(type, context, logger))
+                .Where(dataProvider => dataProvider != null)
+                .ToList();
+
+            // A provider is kept only when the rest of the bundle fulfils its dependencies; leaving
+            // one out can strand another, so this repeats until nothing more drops out.
+            bool removed;
+            do
+            {
+                var candidates = repositories.Concat(dataProviders).Append(logger).ToList();
+                removed = dataProviders.RemoveAll(dataProvider =>
+                    !DependencyResolver.CanFulfillDependencies<NeedsDependencyAttribute>(dataProvider.GetType(), candidates)) > 0;
+            }
+            while (removed);
+
+            return new RepositoryContainer(repositories.Concat(dataProviders), logger);
+        }
+
+        private static IEnumerable<Type> GetLoadableTypes()
+        {
+            try
+            {
+                return typeof(DefaultSQLiteReflectionDiscovery).Assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException exception)
+            {
+                return exception.Types.Where(type => type != null);
+            }
+        }
+
+        /// <summary>
+        /// Uses a public constructor whose parameters are all optional or are the context, its
+        /// catalog id, its common data path or the data access logger; a public static property of
+        /// the type's own type (a shared instance) serves when there is no such constructor.
+        /// </summary>
+        private static object Create(Type type, RepositoryBindingContext context, ICategorizedLogger logger)
+        {
+            foreach (var constructor in type.GetConstructors().OrderBy(c => c.GetParameters().Length))
+            {
+                var parameters = constructor.GetParameters();
+                var arguments = parameters.Select(parameter => GetArgument(parameter, context, logger)).ToArray();
+                if (arguments.All(argument => argument != Missing.Value))
+                {
+                    return constructor.Invoke(arguments);
+                }
+            }
+
+            return type.GetProperties(BindingFlags.Public | BindingFlags.Static)
+                .FirstOrDefault(property => property.PropertyType == type)?.GetValue(null);
+        }
+
+        private static object GetArgument(ParameterInfo parameter, RepositoryBindingContext context, ICategorizedLogger logger)
+        {
+            if (parameter.ParameterType == typeof(RepositoryBindingContext))
+            {
+                return context;
+            }
+
+            if (parameter.ParameterType == typeof(ICommonDataPath))
+            {
+                return context.CommonDataPath;
+            }
+
+            if (parameter.ParameterType == typeof(ICategorizedLogger))
+            {
+                return logger;
+            }
+
+            if (parameter.ParameterType == typeof(int?) && parameter.Name == "catalogId")
+            {
+                return context.CatalogId;
+            }
+
+            return parameter.HasDefaultValue ? parameter.DefaultValue : Missing.Value;
+        }
+    }
+}

@@ -1,0 +1,31 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.Logging;
+
+namespace PRINOZO.Common.DataAccess
+{
+    /// <summary>
+    /// Holds the data providers and connection providers of one data access bundle. Their
+    /// dependencies on each other, and on the data access logger, are resolved when the container
+    /// is built.
+    /// </summary>
+    public class RepositoryContainer
+    {
+        private readonly IReadOnlyList<object> _repositories;
+
+        public RepositoryContainer(IEnumerable<object> repositories, ICategorizedLogger logger)
+        {
+            _repositories = repositories.ToList();
+            DependencyResolver.Resolve(_repositories, logger == null ? new object[0] : new object[] { logger }, logger: logger);
+        }
+
+        /// <summary>
+        /// Returns the repository that implements T, or null when the bundle holds none.
+        /// </summary>
+        public T GetRepository<T>() where T : class
+        {
+            return _repositories.OfType<T>().FirstOrDefault();
+        }
+    }
+}
