@@ -363,7 +363,7 @@ namespace PRINOZO.Common.Serialization
 
 		public static String FindEncryptedFilePath(this IDirectoryService directoryService, String filePath)
 		{
-			filePath = PathUtils.GetCurrentPlatformSpecificFilePath(filePath);
+			filePath = filePath.GetCurrentPlatformSpecificFilePath();
 
 			if (directoryService.FileExists(filePath))
 				return filePath;

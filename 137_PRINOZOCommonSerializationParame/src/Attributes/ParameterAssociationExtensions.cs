@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.Common.Serialization.Parameters.Attributes
 {
@@ -21,8 +22,6 @@ namespace PRINOZO.Common.Serialization.Parameters.Attributes
 
         /// <summary>The members marked <see cref="IncludeAggregateParametersAttribute"/> that hold a collection.</summary>
         public static IEnumerable<MemberInfo> AggregateCollectionMembers(this Type type) => AggregatingMembers(type).Where(m => IsCollection(m.GetFieldOrPropertyType()));
-
-        public static Type GetFieldOrPropertyType(this MemberInfo member) => member is FieldInfo field ? field.FieldType : ((PropertyInfo)member).PropertyType;
 
         /// <summary>The item type of a collection type: T of its IEnumerable&lt;T&gt;, or object.</summary>
         public static Type GetEnumerableType(this Type type)

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Serialization.Parameters.Attributes;
 using PRINOZO.Common.Serialization.Parameters.Compiled;
 
