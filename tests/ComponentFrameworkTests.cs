@@ -261,6 +261,8 @@ namespace ProFit.Tests.ComponentFramework
             // A component failing the availability predicate is not offered at all.
             Assert.Null(container.GetComponent<LimitedCommand>());
             Assert.True(container.Contains<LimitedCommand>(includeHidden: true));
+            // Enumerating the container (a protocol's command list) gives every component.
+            Assert.Equal(new object[] { raw, limited, user }, container);
         }
 
         [Fact]

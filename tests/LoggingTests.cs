@@ -78,8 +78,10 @@ namespace ProFit.Tests.Logging
                 Assert.True(handled.TryTake(out var exception, TimeSpan.FromSeconds(5)));
                 Assert.IsType<InvalidOperationException>(exception.GetBaseException());
 
+                // The collecting consumer may or may not have seen "boom" alongside the failing one.
                 log.Info("after");
-                Assert.Equal("after", Next(consumer, "Dfu").Message);
+                var next = Next(consumer, "Dfu");
+                Assert.Equal("after", next.Message == "boom" ? Next(consumer, "Dfu").Message : next.Message);
             }
         }
 

@@ -3,6 +3,11 @@ using System;
 namespace PRINOZO.Common.Extensions.System {
     public static class DoubleExtensions {
         /// <summary>
+        /// The integer part, as Fix does in Basic: 1.5 gives 1 and -1.5 gives -1.
+        /// </summary>
+        public static double Fix(this double arg) => Math.Truncate(arg);
+
+        /// <summary>
         /// Clamps arg into [min, max]. A NaN passes through unchanged, because both comparisons are
         /// false.
         /// </summary>

@@ -304,7 +304,7 @@ namespace PRINOZO.Common.Extensions.System {
         public static bool SequenceEqualWithinTolerance(
             this IEnumerable<double> sequence1,
             IEnumerable<double> sequence2,
-            double tolerance) {
+            double tolerance = DoubleExtensions.DefaultEpsilon) {
             return sequence1.SequenceEqual(
                 sequence2,
                 new DoubleToleranceComparer(tolerance));

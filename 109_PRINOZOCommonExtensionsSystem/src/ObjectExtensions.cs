@@ -11,7 +11,7 @@ namespace PRINOZO.Common.Extensions.System
         /// </summary>
         /// <returns>Returns the non-null input.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static T ThrowIfNull<T>(this T input, string parameterName)
+        public static T ThrowIfNull<T>(this T input, [CallerArgumentExpression(nameof(input))] string parameterName = null)
             where T : class
         {
             // The name is validated before the null check, so a bad name fails even for non-null

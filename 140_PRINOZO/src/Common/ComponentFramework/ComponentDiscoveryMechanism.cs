@@ -51,6 +51,14 @@ namespace PRINOZO.Common.ComponentFramework
         /// <returns>An enumeration of known types.</returns>
         public abstract IEnumerable<Type> SerializationKnownTypes();
 
+        private static ComponentDiscoveryMechanism<TFactory, TContext> _default;
+
+        /// <summary>
+        /// The discovery by reflection over the application's assemblies, shared per factory type.
+        /// </summary>
+        public static ComponentDiscoveryMechanism<TFactory, TContext> Default =>
+            System.Threading.LazyInitializer.EnsureInitialized(ref _default, () => new ReflectionComponentDiscoveryMechanism<TFactory, TContext>());
+
         /// <summary>
         /// Selects the supported factory whose ComponentType is compatible with T. If there are
         /// several, ambiguousCandidateResolver returns an index into that list; an out-of-range

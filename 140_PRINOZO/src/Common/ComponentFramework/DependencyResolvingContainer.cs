@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.Logging;
@@ -10,8 +11,9 @@ namespace PRINOZO.Common.ComponentFramework
     /// other and the additional components. Components that fail the availability predicate only
     /// fulfil dependencies; components marked <see cref="HiddenCommandAttribute"/> can be fetched
     /// but are left out of the names and of the support checks unless hidden ones are asked for.
+    /// Enumerating the container gives all its components, hidden ones included.
     /// </summary>
-    public class DependencyResolvingContainer : IComponentAvailability
+    public class DependencyResolvingContainer : IComponentAvailability, IEnumerable<object>
     {
         private readonly IReadOnlyList<object> _components;
         private readonly IReadOnlyList<object> _additionalComponents;
@@ -114,6 +116,16 @@ namespace PRINOZO.Common.ComponentFramework
             var additionalComponents = _additionalComponents.Concat(privateComponents ?? Array.Empty<object>()).ToList();
             DependencyResolver.Resolve(components, _components.Concat(additionalComponents), _fallbackDependencyLookup, _ambiguousDependencyResolver, logger);
             return new DependencyResolvingContainer(_components.Concat(components), additionalComponents, _fallbackDependencyLookup, _ambiguousDependencyResolver, _availabilityPredicate);
+        }
+
+        public IEnumerator<object> GetEnumerator()
+        {
+            return _components.GetEnumerator();
+        }
+
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
         }
     }
 }
