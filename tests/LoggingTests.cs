@@ -86,6 +86,23 @@ namespace ProFit.Tests.Logging
         }
 
         [Fact]
+        public void EntriesWaitingForAConsumerArriveOnceOneIsAdded()
+        {
+            var logger = new DefaultLogger(LogLevel.Info);
+            using (var dispatcher = LogDispatcher.Start(logger, null))
+            {
+                logger.BindCategory("Early").Info("before any consumer");
+                // Lets the thread take the signal while there is nobody to deliver to.
+                Thread.Sleep(300);
+                var consumer = new CollectingConsumer();
+                dispatcher.AddSubscriber(consumer);
+
+                // No new entry signals the thread; its periodic wake-up delivers the waiting one.
+                Assert.Equal("before any consumer", Next(consumer, "Early").Message);
+            }
+        }
+
+        [Fact]
         public void ThresholdsPerCategoryDecideWhatIsQueued()
         {
             var logger = new DefaultLogger(LogLevel.Warning);

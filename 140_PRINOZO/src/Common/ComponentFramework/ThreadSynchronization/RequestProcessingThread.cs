@@ -4,22 +4,23 @@ using System.Threading;
 namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
 {
     /// <summary>
-    /// Background thread that waits for the request event and then runs the processing action; an
+    /// Background thread that runs the processing action whenever the request event is set, and
+    /// also each time the timeout passes without one, so requests left waiting are picked up; an
     /// exception from the action goes to the handler and the thread keeps waiting. Dispose stops
-    /// the thread and waits for it at most the disposal timeout.
+    /// the thread and waits for it at most the same timeout.
     /// </summary>
     public class RequestProcessingThread : IRequestProcessingThread
     {
-        private readonly TimeSpan _disposalTimeout;
+        private readonly TimeSpan _timeout;
         private readonly WaitHandle _requestEvent;
         private readonly ManualResetEvent _stopEvent = new ManualResetEvent(false);
         private Thread _thread;
         private bool _disposed;
 
-        public RequestProcessingThread(string name, TimeSpan disposalTimeout, WaitHandle requestEvent)
+        public RequestProcessingThread(string name, TimeSpan timeout, WaitHandle requestEvent)
         {
             Name = name;
-            _disposalTimeout = disposalTimeout;
+            _timeout = timeout;
             _requestEvent = requestEvent ?? throw new ArgumentNullException(nameof(requestEvent));
         }
 
@@ -41,7 +42,7 @@ namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
         private void Run(Action processRequests, Action<Exception> exceptionHandler)
         {
             var handles = new[] { _stopEvent, _requestEvent };
-            while (WaitHandle.WaitAny(handles) != 0)
+            while (WaitHandle.WaitAny(handles, _timeout) != 0)
             {
                 try
                 {
@@ -73,7 +74,7 @@ namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
                 _stopEvent.Set();
                 if (_thread != null && !IsCurrentThread)
                 {
-                    _thread.Join(_disposalTimeout);
+                    _thread.Join(_timeout);
                 }
 
                 _stopEvent.Dispose();
