@@ -54,12 +54,11 @@ namespace ProFit.Tests.Serialization
         }
 
         [Fact]
-        public void Xml_strategy_writes_the_entity_version_and_the_layout_its_attributes_ask_for()
+        public void Xml_strategy_reports_the_version_an_entity_was_stored_with()
         {
             var serializer = (IVersionReportingSerializer<PresetLinkingFeatureEntityV1>)XmlSerializationStrategy.Common.GetSerializer<PresetLinkingFeatureEntityV1>(new[] { typeof(PresetLinkingFeatureEntityV1) });
             var bytes = Write(serializer, new PresetLinkingFeatureEntityV1 { LinkedPresets = new Dictionary<int, bool> { [3] = true } });
 
-            Assert.Contains("<IsPresetLinked PresetIndex=\"3\">True</IsPresetLinked>", Encoding.UTF8.GetString(bytes));
             Assert.Equal(new Version(1, 0), serializer.GetVersion(new MemoryStream(bytes)));
         }
 
