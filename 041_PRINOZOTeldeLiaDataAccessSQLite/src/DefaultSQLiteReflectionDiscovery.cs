@@ -31,7 +31,8 @@ namespace PRINOZO.Common.DataAccess.Discovery
                 .Where(type => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && !type.IsNested)
                 .ToList();
 
-            var repositories = new List<object>();
+            // The common data path is in the bundle, so the connection providers find their files.
+            var repositories = new List<object> { context.CommonDataPath };
             foreach (var type in types.Where(type => typeof(RepositoryProvider).IsAssignableFrom(type)))
             {
                 var provider = (RepositoryProvider)Create(type, context, logger);

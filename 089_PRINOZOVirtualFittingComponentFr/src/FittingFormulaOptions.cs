@@ -118,9 +118,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                     // Stored as given, without interpolation, because the entity keeps its own
                     // frequency list alongside the levels.
                     _realEarCouplerDifference = value;
-                    // Marked as a machine-originated model change; the type setter does not raise
-                    // ModelChanged.
-                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Machine));
+                    // Marked as a global model change, since the correction applies to every
+                    // preset; the type setter does not raise ModelChanged.
+                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
                     DslioTargetChanged?.Invoke(this, new EventArgs());
                 }
             }
@@ -148,9 +148,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                 if (value != _realEarUnaidedGain)
                 {
                     // Stored on its own frequencies, like RealEarCouplerDifference, and also
-                    // raises a machine-originated ModelChanged.
+                    // raises a global ModelChanged.
                     _realEarUnaidedGain = value;
-                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Machine));
+                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
                     DslioTargetChanged?.Invoke(this, new EventArgs());
                 }
             }

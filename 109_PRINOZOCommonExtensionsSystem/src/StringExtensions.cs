@@ -47,9 +47,13 @@ namespace PRINOZO.Common.Extensions.System
             }
         }
     
-        public static byte[] GetUtf8Bytes(this string text)
+        /// <summary>
+        /// With includeByteOrderMark the UTF-8 byte order mark comes first.
+        /// </summary>
+        public static byte[] GetUtf8Bytes(this string text, bool includeByteOrderMark = false)
         {
-            return Encoding.UTF8.GetBytes(text);
+            var bytes = Encoding.UTF8.GetBytes(text);
+            return includeByteOrderMark ? Encoding.UTF8.GetPreamble().Concat(bytes).ToArray() : bytes;
         }
 
         /// <summary>
