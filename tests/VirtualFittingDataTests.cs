@@ -6,8 +6,6 @@ using Newtonsoft.Json;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.DataAccess.Discovery;
-using PRINOZO.TeldeLia.DataAccess.SQLite;
-using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Utils;
@@ -52,11 +50,11 @@ namespace ProFit.Tests.VirtualFittingData
 
         private void Execute(string fileName, params string[] statements)
         {
-            using (var connection = new SQLiteConnectionProvider(Path.Combine(_commonDataPath, "ZenrovioProductData", fileName), false).GetConnection())
+            using (var connection = new SQLite.SQLiteConnection(Path.Combine(_commonDataPath, "ZenrovioProductData", fileName)))
             {
                 foreach (var statement in statements)
                 {
-                    connection.CreateCommand(statement).ExecuteNonQuery();
+                    connection.Execute(statement);
                 }
             }
         }

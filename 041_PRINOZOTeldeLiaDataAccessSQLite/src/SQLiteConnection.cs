@@ -4,8 +4,9 @@ using SqliteNet = SQLite;
 namespace PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider
 {
     /// <summary>
-    /// A connection opened through sqlite-net. The product exports are flagged as encrypted, but the
-    /// key they are encrypted with is not part of this source, so every file is opened as plain SQLite.
+    /// A connection opened through sqlite-net to an existing database file. The product exports are
+    /// flagged as encrypted, but the key they are encrypted with is not part of this source, so every
+    /// file is opened as plain SQLite.
     /// </summary>
     public class SQLiteConnection : ISQLiteConnection
     {
@@ -13,7 +14,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider
 
         public SQLiteConnection(string databasePath, bool storeDateTimeAsTicks, bool encryptDatabase)
         {
-            _connection = new SqliteNet.SQLiteConnection(databasePath, storeDateTimeAsTicks);
+            _connection = new SqliteNet.SQLiteConnection(databasePath, SqliteNet.SQLiteOpenFlags.ReadWrite, storeDateTimeAsTicks);
         }
 
         public ISQLiteCommand CreateCommand(string query, params object[] args)
