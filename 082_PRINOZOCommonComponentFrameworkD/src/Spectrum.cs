@@ -646,7 +646,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         #endregion Operators
     }
 
-    public static class ExtendCategorizedLogger
+    public static class ExtendCategorizedLoggerWithSpectrum
     {
         public static void Debug(this ICategorizedLogger logger, string message, Spectrum spectrum)
         {
