@@ -1,0 +1,25 @@
+namespace PRINOZO.Common.Definition.FirmwareStructures
+{
+    /// <summary>
+    /// Platform generations of the hearing-aid firmware, oldest first and newest last:
+    /// FirmwarePlatformExtensions compares them by declaration order and reports the last one as
+    /// the latest. FirmwareVersion and FirmwareConfigurationVersion map their platform numbers here.
+    /// </summary>
+    public enum FirmwarePlatform
+    {
+        Unknown = 0,
+        Roxo,
+        Mersenne,
+        Rst,
+        Marconi,
+        Morse,
+        Tesla,
+        Turing,
+        Faraday,
+        Hopper,
+        Lamarr,
+        Mozart,
+        NyquistBeta,
+        Nyquist,
+    }
+}
