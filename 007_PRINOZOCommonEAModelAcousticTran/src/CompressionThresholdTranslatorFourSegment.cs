@@ -33,7 +33,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
             // construction.
             CreateModel();
 
-            var modelInputSource = MecoModelInputSource.MixedInputAfterSplAndSuppression;
+            var modelInputSource = MecoModelInputSource.Memory1;
 
             var spectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
             // A null _compressionThresholdCalculation, when ModelCalculations was never set, makes
@@ -46,7 +46,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
         {
             CreateModel();
 
-            var modelInputSource = MecoModelInputSource.MixedInputAfterSplAndSuppression;
+            var modelInputSource = MecoModelInputSource.Memory1;
             var spectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
             return acousticValue - _compressionThresholdCalculation
                        .ProcessTowardsEar(new Tone(spectrumDefinition[index], 0), modelInputSource).Level;

@@ -27,14 +27,14 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
             // sensitivity.
             foreach(var spectrum in new[] { source.Receiver.HearClear2Response, source.AcousticPlumbingGain.AcousticPlumbingItemGain }.Where(s => s != null))
             {
-                receiverSensitivity += spectrum.AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.Flat);
+                receiverSensitivity += spectrum.AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
             }
 
             var outputSpectrumDefinition = new SpectrumDefinition(source.Frequencies);
             // Resampled so that it can be indexed directly at each output frequency; frequencies
             // outside the range take the edge value.
-            receiverSensitivity = receiverSensitivity.AdaptWithInterpolation(outputSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.Flat);
-            circuitResponse = circuitResponse.AdaptWithInterpolation(outputSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.Flat);
+            receiverSensitivity = receiverSensitivity.AdaptWithInterpolation(outputSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
+            circuitResponse = circuitResponse.AdaptWithInterpolation(outputSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 
             foreach (int frequency in source.Frequencies)
             {

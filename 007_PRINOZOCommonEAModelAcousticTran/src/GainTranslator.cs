@@ -39,7 +39,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
 
         public override double ConvertElementDigitalToAcoustic(double digitalValue, int index)
         {
-            var modelInputSource = MecoModelInputSource.MixedInputAfterSplAndSuppression;
+            var modelInputSource = _memoryIndex.ToMecoModelInputSource();
 
             var spectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
             // Example: a model gain of 15 dB and digital 3 give 18 dB.
@@ -48,7 +48,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
 
         public override double ConvertElementAcousticToDigital(double acousticValue, int index)
         {
-            var modelInputSource = MecoModelInputSource.MixedInputAfterSplAndSuppression;
+            var modelInputSource = _memoryIndex.ToMecoModelInputSource();
             var spectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
             // The model is run on every call; nothing is cached.
             return acousticValue - _gainAtCompressionThresholdEtc.ProcessTowardsEar(new Tone(spectrumDefinition[index], 0), modelInputSource).Level;

@@ -35,7 +35,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
 
         public override double ConvertElementDigitalToAcoustic(double digitalValue, int index)
         {
-            var inputSource = MecoModelInputSource.EarMold;
+            var inputSource = MecoModelInputSource.Global;
             var mecoSpectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
 
             // The index must be valid for the MECO spectrum definition.
@@ -44,7 +44,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
 
         public override double ConvertElementAcousticToDigital(double acousticValue, int index)
         {
-            var inputSource = MecoModelInputSource.EarMold;
+            var inputSource = MecoModelInputSource.Global;
             var mecoSpectrumDefinition = _spectrumProvider.GetMECOSpectrumDefinition();
 
             return acousticValue - _inputToLevelDetect.ProcessTowardsEar(new Tone(mecoSpectrumDefinition[index], 0.0), inputSource).Level;

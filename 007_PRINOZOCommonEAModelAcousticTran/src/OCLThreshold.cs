@@ -66,7 +66,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
             var minimalInput = new Spectrum(_spectrumProvider.GetMECOSpectrumDefinition());
             // The whole minimal spectrum is processed on every call although only one band is
             // used.
-            var thresholdLevel = _hiOutputLevelMinOclThresholdDbspl.ProcessTowardsEar(minimalInput, MecoModelInputSource.EarMold, ref intermediateValues);
+            var thresholdLevel = _hiOutputLevelMinOclThresholdDbspl.ProcessTowardsEar(minimalInput, MecoModelInputSource.Memory1, ref intermediateValues);
 
             return digitalValue + thresholdLevel.GetLevel(index) - OCLMins[index];
         }
@@ -75,7 +75,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
         {
             var intermediateValues = new IntermediateModelData();
             var minimalInput = new Spectrum(_spectrumProvider.GetMECOSpectrumDefinition());
-            var thresholdLevel = _hiOutputLevelMinOclThresholdDbspl.ProcessTowardsEar(minimalInput, MecoModelInputSource.EarMold, ref intermediateValues);
+            var thresholdLevel = _hiOutputLevelMinOclThresholdDbspl.ProcessTowardsEar(minimalInput, MecoModelInputSource.Memory1, ref intermediateValues);
 
             return acousticValue - thresholdLevel.GetLevel(index) + OCLMins[index];
         }

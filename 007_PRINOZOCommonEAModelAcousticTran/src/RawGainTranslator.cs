@@ -35,7 +35,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
         {
             var inputSpectrum = new Spectrum(new SpectrumDefinition(new[] { digitalValue.Frequency })); ;
             var intermediateValues = new IntermediateModelData();
-            var gain = _fullAnalog.ProcessTowardsEar(inputSpectrum, MecoModelInputSource.NormalEarMold, ref intermediateValues);
+            var gain = _fullAnalog.ProcessTowardsEar(inputSpectrum, MecoModelInputSource.Global, ref intermediateValues);
 
             // The spectrum holds one frequency, so the first level is the gain at that frequency.
             return new Tone(digitalValue.Frequency, digitalValue.Level + gain.Levels.First());
@@ -45,7 +45,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
         {
             var inputSpectrum = new Spectrum(new SpectrumDefinition(new[] { acousticValue.Frequency })); ;
             var intermediateValues = new IntermediateModelData();
-            var gain = _fullAnalog.ProcessTowardsEar(inputSpectrum, MecoModelInputSource.NormalEarMold, ref intermediateValues);
+            var gain = _fullAnalog.ProcessTowardsEar(inputSpectrum, MecoModelInputSource.Global, ref intermediateValues);
 
             return new Tone(acousticValue.Frequency, acousticValue.Level - gain.Levels.First());
         }

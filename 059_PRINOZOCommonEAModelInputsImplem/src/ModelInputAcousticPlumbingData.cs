@@ -38,7 +38,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_acousticPlumbingItemGain == value)
                     return;
                 _acousticPlumbingItemGain = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 

@@ -32,7 +32,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (ReferenceEquals(_receiverResponse, value))
                     return;
                 _receiverResponse = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 

@@ -54,7 +54,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_circuitInputResponse == value)
                     return;
                 _circuitInputResponse = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -66,7 +66,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_circuitOutputResponse == value)
                     return;
                 _circuitOutputResponse = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -80,7 +80,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_preAmplifierGain == value)
                     return;
                 _preAmplifierGain = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -92,7 +92,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_decimationFilter == value)
                     return;
                 _decimationFilter = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 

@@ -33,7 +33,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 // The list is stored as given, so editing it afterwards changes the curve with no
                 // event.
                 _omniOffMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -45,7 +45,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_omniOnMaxStableDigitalGainCurve == value)
                     return;
                 _omniOnMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -57,7 +57,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_dirOffMaxStableDigitalGainCurve == value)
                     return;
                 _dirOffMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -69,7 +69,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_dirOnMaxStableDigitalGainCurve == value)
                     return;
                 _dirOnMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -83,7 +83,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_dirOffHighFrequencyMaxStableDigitalGainCurve == value)
                     return;
                 _dirOffHighFrequencyMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -95,7 +95,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_dirOnHighFrequencyMaxStableDigitalGainCurve == value)
                     return;
                 _dirOnHighFrequencyMaxStableDigitalGainCurve = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
     }

@@ -78,7 +78,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (ReferenceEquals(_fullOnGainShapingOffset, value))
                     return;
                 _fullOnGainShapingOffset = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -94,7 +94,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (ReferenceEquals(_directionalGainLimit, value))
                     return;
                 _directionalGainLimit = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.MecoPreset1));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
     }

@@ -108,7 +108,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     // Changes to this model-wide setting are reported as coming from preset 0, so
                     // listeners treat it the same way as a change to the first preset.
                     this.ModelChanged?.Invoke(this,
-                        new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                        new ModelChangedEventArgs(MecoModelInputSource.Memory1));
                 }
             }
         }
@@ -139,7 +139,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     // event.
                     _directionalGainLimit = value;
                     this.ModelChanged?.Invoke(this,
-                        new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                        new ModelChangedEventArgs(MecoModelInputSource.Memory1));
                 }
             }
         }

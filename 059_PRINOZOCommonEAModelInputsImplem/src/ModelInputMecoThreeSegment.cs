@@ -105,7 +105,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 // This calibration value applies to the whole model, but it is reported as a
                 // change from preset 0.
                 this.ModelChanged?.Invoke(this,
-                    new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                    new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -127,7 +127,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
 
                 this._calManualCalGainAdjustment = value;
                 this.ModelChanged?.Invoke(this,
-                    new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                    new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -149,7 +149,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
 
                 this._calReceiverLinearity = value;
                 this.ModelChanged?.Invoke(this,
-                    new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                    new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 
@@ -183,7 +183,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
 
                 this._oclThresholdOffset = value;
                 this.ModelChanged?.Invoke(this,
-                    new ModelChangedEventArgs(MecoModelInputSource.MECO_PRESET_0));
+                    new ModelChangedEventArgs(MecoModelInputSource.Memory1));
             }
         }
 

@@ -97,7 +97,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 // The list is stored as given, so changes the caller makes to it later raise no
                 // ModelChanged.
                 _acousticDamperShapingOffset = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -111,7 +111,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "Cannot set CalInsertionGainCorrection on the Electrical Model because it requires {0} points but only {1} points were supplied.", _channelCount, value.Count));
                 }
                 _calInsertionGainCorrection = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -125,7 +125,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "Cannot set CalManualCalGainAdjustment on the Electrical Model because it requires {0} points but only {1} points were supplied.", _channelCount, value.Count));
                 }
                 _calManualCalGainAdjustment = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -139,7 +139,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "Cannot set CalReceiverLinearity on the Electrical Model because it requires {0} points but only {1} points were supplied.", _channelCount, value.Count));
                 }
                 _calReceiverLinearity = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -160,7 +160,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "Cannot set OCLThresholdOffset on the Electrical Model because it requires {0} points but only {1} points were supplied.", _channelCount, value.Count));
                 }
                 _oclThresholdOffset = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -174,7 +174,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                     throw new InvalidOperationException(String.Format(CultureInfo.InvariantCulture, "Cannot set CalMicrophoneLinearity on the Electrical Model because it requires {0} points but only {1} points were supplied.", _channelCount, value.Count));
                 }
                 _calMicrophoneLinearity = value;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -188,7 +188,7 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
                 if (_preventSaturation != value)
                 {
                     _preventSaturation = value;
-                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.SSG));
+                    ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
                 }
             }
         }

@@ -64,7 +64,7 @@ namespace PRINOZO.Common.EAModel.Implementation
                 // A null input is passed, so this only works with a calculation that ignores its
                 // input spectrum. Only the first tone's level is used, and it is stored for
                 // caching.
-                return (_calibrationValue = _micCalculation.ProcessTowardsEar(null, MecoModelInputSource.Simulator, ref intermediateModelData).Tones.First().Level).Value;
+                return (_calibrationValue = _micCalculation.ProcessTowardsEar(null, MecoModelInputSource.Global, ref intermediateModelData).Tones.First().Level).Value;
                 // Use calibration at 1kHz as by definition the value we pass in is always 85dB diffuse field at 1kHz, see caller for why this is the case
                 // (e.g. it's an adjustment on top of the calibration level).
             }

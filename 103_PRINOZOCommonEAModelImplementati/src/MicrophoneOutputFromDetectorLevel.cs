@@ -122,7 +122,7 @@ namespace PRINOZO.Common.EAModel.Implementation
             var firmwareGain = FirmwareInputStage.ProcessTowardsEar(firmwareInputSpectrum, modelInputSource, ref intermediateModelData);
 
             // initial condition
-            var levelOnDetector = input.AdaptWithInterpolation(_modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.LeastSquaresRegression);
+            var levelOnDetector = input.AdaptWithInterpolation(_modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.Linear);
             // Subtracting the firmware gain turns the desired detector level into the starting
             // input estimate.
             var inputError = levelOnDetector - firmwareGain;

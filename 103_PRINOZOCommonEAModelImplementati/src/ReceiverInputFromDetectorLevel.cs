@@ -23,7 +23,7 @@ namespace PRINOZO.Common.EAModel.Implementation
             // The result of this call is discarded; it runs only so that intermediateModelData is
             // filled (and created if null) before the sub-model is evaluated.
             FirmwareInputStage.ProcessTowardsEar(
-                new Spectrum(SpectrumDefinition.Broadband100) {CacheResult = true}, modelInputSource,
+                new Spectrum(SpectrumDefinition.Broadband100), modelInputSource,
                 ref intermediateModelData);
             return Calculation.ProcessTowardsEar(input, modelInputSource, ref intermediateModelData);
         }

@@ -5,11 +5,11 @@ namespace PRINOZO.Common.EAModel
     public static class FirmwareConfigurationExtensionsForEAModel
     {
         /// <summary>
-        /// True for firmware platforms at or after Veda in the platform ordering used by IsAtLeast.
+        /// True for firmware platforms at or after Lamarr in the platform ordering used by IsAtLeast.
         /// </summary>
         public static bool SupportsFourSegmentEAModel(this FirmwareConfigurationVersion fwConfig)
         {
-            return fwConfig.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Veda);
+            return fwConfig.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Lamarr);
         }
     }
 }

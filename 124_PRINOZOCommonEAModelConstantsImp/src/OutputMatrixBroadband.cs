@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.EAModel.Constants.Interfaces;
 
 namespace PRINOZO.Common.EAModel.Constants.Implementation
 {

@@ -9,7 +9,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
     /// Converts dB spectra to linear power and back; pure tones pass through unchanged, with the
     /// last tone and broadband result cached for internal readers.
     /// </summary>
-    public class FirmwareInputPowerStage : IBiDirectionalModelCalculation
+    public class FirmwareInputPowerStage : IBiDirectionalModelCalculation, IModelStage
     {
         protected Spectrum CachedBroadbandResult;
         protected Tone CachedPuretoneResult;

@@ -9,7 +9,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
     /// Power conversion with a fixed 6 dB offset, in which a single tone is first spread over the
     /// input grid.
     /// </summary>
-    public class FirmwareInputPowerWidebandStage : IBiDirectionalModelCalculation
+    public class FirmwareInputPowerWidebandStage : IBiDirectionalModelCalculation, IModelStage
     {
         // Extra 6 dB to compensate for uINT16 saturation of 10k point puretone
         private const double Adjustment = 6d;

@@ -195,8 +195,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                 // Reduction values are matched to result bands by index, so a length mismatch is
                 // treated as an error rather than truncated.
                 if (reductionValues.Length != resultOut.Length) {
-                    throw new InvalidOperationException(FormattableString.Invariant($"The length of gain acclimation values array ({reductionValues.Length}) is " +
-                                                        $"different than the length of result array ({resultOut.Length})."));
+                    throw new InvalidOperationException(FormattableString.Invariant($"The length of gain acclimation values array ({reductionValues.Length}) is different than the length of result array ({resultOut.Length})."));
                 }
 
                 for (var n = 0; n < input2.Count; n++) {
@@ -211,7 +210,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
             var output = new DigitalInstrumentValues();
             // Reports only the default source's preset, regardless of which source was last
             // processed.
-            var digitalOutputSourceType = MecoModelInputTypeExtensions.ToMecoModelInputSource(MecoModelInputType.Default);
+            var digitalOutputSourceType = MecoModelInputTypeExtensions.ToMecoModelInputSource(0);
             output.Add("TK1", _modelInputDictionary[digitalOutputSourceType].ThresholdKneepoint1);
             output.Add("TK2", _modelInputDictionary[digitalOutputSourceType].ThresholdKneepoint2);
             output.Add("TK3", _modelInputDictionary[digitalOutputSourceType].ThresholdKneepoint3);

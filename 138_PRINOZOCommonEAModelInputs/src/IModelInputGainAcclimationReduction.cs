@@ -1,0 +1,12 @@
+namespace PRINOZO.Common.EAModel.Inputs
+{
+    /// <summary>
+    /// The gain reduction per channel while the wearer gets used to the fitting.
+    /// </summary>
+    public interface IModelInputGainAcclimationReduction : IModelChangeNotifier
+    {
+        bool GainAcclimationReductionAppliedInModeling { get; }
+
+        double[] GetReductionValues();
+    }
+}
