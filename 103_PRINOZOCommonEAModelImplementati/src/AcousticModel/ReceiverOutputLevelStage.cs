@@ -10,7 +10,7 @@ namespace PRINOZO.Common.EAModel.Implementation.AcousticModel
     /// Turns the receiver input (dB re digital full scale) into the coupler output (dB SPL): the
     /// receiver sensitivity, the response of its receiver filter where one is fitted, the circuit's
     /// output response and the sensitivity reference are added.
-    /// While saturation is prevented, no band exceeds the output at full scale.
+    /// While saturation is prevented, no band exceeds the system saturation.
     /// </summary>
     public class ReceiverOutputLevelStage : IModelStage, IDependencyResolutionListener
     {
@@ -52,10 +52,11 @@ namespace PRINOZO.Common.EAModel.Implementation.AcousticModel
 
         public Spectrum ProcessTowardsEar(Spectrum input, MecoModelInputSource modelInputSource, ref IntermediateModelData intermediateModelData)
         {
-            var fullScale = FullScaleOutput(input.Definition);
-            var output = input + fullScale;
-            // Full scale is input 0 dB, so limiting the output to it caps the input at 0 dB.
-            return _limitProvider?.PreventSaturation == true ? Spectrum.SelectMinValues(output, fullScale) : output;
+            var output = input + FullScaleOutput(input.Definition);
+            var saturation = _receiverData.SystemSaturation;
+            return _limitProvider?.PreventSaturation == true && saturation != null
+                ? Spectrum.SelectMinValues(output, saturation.AdaptWithInterpolation(input.Definition))
+                : output;
         }
 
         public DigitalInstrumentValues GetCurrentModelInputs()
