@@ -1,6 +1,8 @@
 using PRINOZO.Common.EAModel.SharedCalculations;
 using System;
 
+using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto;
+
 namespace PRINOZO.Common.EAModel.SharedCalculations
 {
   /// <summary>

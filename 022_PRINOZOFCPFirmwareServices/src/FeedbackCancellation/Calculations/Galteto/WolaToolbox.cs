@@ -1,5 +1,7 @@
 using System;
 
+using PRINOZO.Common.EAModel.SharedCalculations;
+
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 {
     /// <summary>
