@@ -7,7 +7,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         /// <summary>
         /// Matches the translator by its exact, case-sensitive name.
         /// </summary>
-        public static bool IsLinear(this ITranslator cynoriaTranslator)
+        public static bool IsLinear(this CYNORIA.Translators.ITranslator cynoriaTranslator)
         {
             return cynoriaTranslator.Name == "Linear";
         }
