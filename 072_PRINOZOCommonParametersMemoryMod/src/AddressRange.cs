@@ -52,10 +52,10 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         private byte[] _bitMaskCache;
 
         /// <summary>
-        /// Both values are in the given unit. The index may be zero but the length must be
-        /// positive, so an empty range can never exist.
+        /// Both values are in the given unit, bytes unless another is named. The index may be zero
+        /// but the length must be positive, so an empty range can never exist.
         /// </summary>
-        public AddressRange(int index, int length, AddressUnit unitOfMeasurement)
+        public AddressRange(int index, int length, AddressUnit unitOfMeasurement = AddressUnit.Byte)
         {
             if (index < 0)
             {

@@ -80,7 +80,7 @@ namespace PRINOZO.Common.Parameters
             // created components.
             var customTranslators = _translatorDiscovery.
                 SupportedComponentFactories(context.CustomTranslatorContext,
-                    loadErrorCallback: (t, ex) => context.CategorizedLogger.Error(FormattableString.Invariant(
+                    onLoadError: (t, ex) => context.CategorizedLogger.Error(FormattableString.Invariant(
                         $"Error loading custom translator plugin {t}."), ex)).
                 Select(factory => factory.CreateComponent(context.CustomTranslatorContext)).
                 Where(t => t is CustomTranslatorAssociations).Cast<CustomTranslatorAssociations>().AsCollection();
@@ -89,7 +89,7 @@ namespace PRINOZO.Common.Parameters
             // Left lazy; it is enumerated once, by the Aggregate below.
             IEnumerable<IEnumerable<ParameterRenamingTranslator>> structureTranslators = _renamingTranslatorDiscovery.
                 SupportedComponentFactories(context.RenamingTranslatorContext,
-                    loadErrorCallback: (t, ex) => context.CategorizedLogger.Error(FormattableString.Invariant(
+                    onLoadError: (t, ex) => context.CategorizedLogger.Error(FormattableString.Invariant(
                         $"Error loading custom translator plugin {t}."), ex)).
                 Select(f => f.CreateComponent(context.RenamingTranslatorContext)).
                 Where(t => t is IEnumerable<ParameterRenamingTranslator>).

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
+using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.Common.Parameters.PhysicalDefinitions;
 
 namespace PRINOZO.Common.Parameters.ParameterMapping

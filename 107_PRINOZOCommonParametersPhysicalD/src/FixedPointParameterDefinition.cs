@@ -82,7 +82,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
         {
             _mask = mask;
             _scaleFactor = scaleFactor;
-            _translator = translator ?? Translator.IdentityTranslator.Common;
+            _translator = translator ?? MemoryModel.Translator.IdentityTranslator.Common;
         }
 
         /// <summary>Returns true if the instance's translator has a <c>IsLinear</c> equal to true.</summary>

@@ -106,7 +106,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             _wordByteSize = wordByteSize;
             _signed = signed;
             _integerBits = integerBits;
-            _translator = translator ?? Translator.IdentityTranslator.Common;
+            _translator = translator ?? MemoryModel.Translator.IdentityTranslator.Common;
 
             _mask = mask;
 			// A mask with no set bits leaves the address ranges null. Decoding or encoding such a

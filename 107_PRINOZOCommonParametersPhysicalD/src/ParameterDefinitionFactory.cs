@@ -42,11 +42,11 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // A collection type not listed here yields no definitions at all.
             switch (parameter.CollectionType)
             {
-                case BitIndexedCollectionType.NONE:
+                case BitIndexedCollectionType.None:
                     yield return Tuple.Create(parameter.Name, CreateBitIndexedDefinition(byteOffset, parameter, 0));
                     yield break;
 
-                case BitIndexedCollectionType.MULTIPLE:
+                case BitIndexedCollectionType.PerMemory:
                     for (var i = 0; i < parameter.ElementCount; i++)
                     {
                         // Each element becomes its own named definition, prefixed "~i " with the
@@ -55,7 +55,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
                     }
                     yield break;
 
-                case BitIndexedCollectionType.COMBINED:
+                case BitIndexedCollectionType.Array:
                     var definitions = new List<ParameterDefinition>();
                     for (var i = 0; i < parameter.ElementCount; i++)
                     {
@@ -81,14 +81,14 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // TIMESEC shares FLOAT's double collection. ENUM elements are collected as bytes.
             switch (parameterType)
             {
-                case ParameterType.BOOL: return (CombineElementsIntoParameterDefinition<bool>(items));
-                case ParameterType.INT: return (CombineElementsIntoParameterDefinition<int>(items));
+                case ParameterType.Bool: return (CombineElementsIntoParameterDefinition<bool>(items));
+                case ParameterType.Integer: return (CombineElementsIntoParameterDefinition<int>(items));
 
-                case ParameterType.FLOAT:
-                case ParameterType.TIMESEC: return (CombineElementsIntoParameterDefinition<double>(items));
+                case ParameterType.FixedPoint:
+                case ParameterType.FloatingPoint: return (CombineElementsIntoParameterDefinition<double>(items));
 
-                case ParameterType.ENUM: return (CombineElementsIntoParameterDefinition<byte>(items));
-                case ParameterType.UINT: return (CombineElementsIntoParameterDefinition<uint>(items));
+                case ParameterType.Byte: return (CombineElementsIntoParameterDefinition<byte>(items));
+                case ParameterType.UnsignedInt: return (CombineElementsIntoParameterDefinition<uint>(items));
 
                 default:
                     throw new NotSupportedException("Unsupported parameter type: " + parameterType);
@@ -118,22 +118,22 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
 
             switch (parameter.ParameterType)
             {
-                case ParameterType.BOOL:
+                case ParameterType.Bool:
                     return new BooleanParameterDefinition((int)offset, (int)element.Min, (int)element.Max, (int)blockBytesPerWord, element.Default != 0, element.Mask, needsReversal, parameter.IsReadOnly);
 
-                case ParameterType.INT:
+                case ParameterType.Integer:
                     return new IntegerParameterDefinition((int)offset, (int)element.Min, (int)element.Max, (parameter.SignBits != 0), (int)element.Default, (int)blockBytesPerWord, element.Mask, needsReversal, parameter.IsReadOnly, parameter.IntegerBits, parameter.Translator);
 
-                case ParameterType.UINT:
+                case ParameterType.UnsignedInt:
                     return new UnsignedIntegerParameterDefinition((int)offset, element.Min.ToMobileCompliantUInt(), element.Max.ToMobileCompliantUInt(), element.Default.ToMobileCompliantUInt(), (int)blockBytesPerWord, element.Mask, needsReversal, parameter.IsReadOnly, parameter.IntegerBits, parameter.Translator);
 
-                case ParameterType.FLOAT: //fixed point
+                case ParameterType.FixedPoint: //fixed point
                     return new FixedPointParameterDefinition((int)offset, element.Min, element.Max, parameter.IntegerBits, parameter.FractionalBits, parameter.SignBits != 0, parameter.Translator, element.ScaleFactor, (double)element.Default, (int)blockBytesPerWord, element.Mask, needsReversal, parameter.IsReadOnly);
 
-                case ParameterType.TIMESEC: //floating point
+                case ParameterType.FloatingPoint: //floating point
                     return new FloatingPointParameterDefinition((int)offset, element.Min, element.Max, parameter.IntegerBits, parameter.FractionalBits, (double)element.Default, needsReversal, parameter.IsReadOnly);
 
-                case ParameterType.ENUM:
+                case ParameterType.Byte:
                     return new ByteParameterDefinition((int)offset, (byte)element.Min, (byte)element.Max, (byte)element.Default, (int)blockBytesPerWord, element.Mask, needsReversal, parameter.IsReadOnly, parameter.IntegerBits);
 
                 default:
@@ -159,21 +159,21 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             var byteOffsetFromStart = byteOffsetFromBankStart + (int)(byteOffsetFromParameterStart);
             switch (parameter.ParameterType)
             {
-                case ParameterType.BOOL:
+                case ParameterType.Bool:
                     return new BitIndexedBooleanParameterDefinition((int)byteOffsetFromStart, bitMsbIndexFromWordBoundary, parameter.IsReadOnly, parameter.Mins[elementIndex].ToMobileCompliantUInt(), parameter.Maxes[elementIndex].ToMobileCompliantUInt());
 
-                case ParameterType.ENUM:
+                case ParameterType.Byte:
                     return new BitIndexedByteDefinition((int)byteOffsetFromStart, bitMsbIndexFromWordBoundary, parameter.IsReadOnly);
 
-                case ParameterType.UINT:
+                case ParameterType.UnsignedInt:
                     return new UnsignedIntegerBitIndexedDefinition((int)byteOffsetFromStart, bitMsbIndexFromWordBoundary, parameter.IntegerBits, parameter.IsReadOnly, parameter.Mins[elementIndex].ToMobileCompliantUInt(), parameter.Maxes[elementIndex].ToMobileCompliantUInt(), parameter.Defaults[elementIndex].ToMobileCompliantUInt());
 
                 // Mins, Maxes and Defaults are indexed per element, so each array must hold at
                 // least ElementCount entries for these types.
-                case ParameterType.ULONG: //64-bit unsigned
+                case ParameterType.UnsignedLong: //64-bit unsigned
                     return new UnsignedLongBitIndexedDefinition((int)byteOffsetFromStart, bitMsbIndexFromWordBoundary, parameter.IntegerBits, parameter.IsReadOnly, (ulong)parameter.Mins[elementIndex], (ulong)parameter.Maxes[elementIndex], (ulong)parameter.Defaults[elementIndex]);
 
-                case ParameterType.INT:
+                case ParameterType.Integer:
                     return new SignedIntegerBitIndexedDefinition((int)byteOffsetFromStart, bitMsbIndexFromWordBoundary, parameter.IntegerBits, (int)parameter.Mins[elementIndex], (int)parameter.Maxes[elementIndex], parameter.IsReadOnly, (int)parameter.Defaults[elementIndex]);
 
                 default:

@@ -444,7 +444,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // Offset is converted from words to bytes with the bank word size, and the element
             // count and width come from the block.
             return new ArrayParameterDefinition((int)(memoryBlock.Offset * memoryBank.WordSize), (int)memoryBlock.SizeInWords, (int)memoryBlock.BytesPerWord,
-                memoryBlock.IsBigEndian ? Endianness.Big : Endianness.Little);
+                memoryBlock.IsBigEndian ? Endianness.BigEndian : Endianness.LittleEndian);
         }
 
         protected virtual ParameterKey AddToParameterStore(string bankName, string blockName, string parameterName, bool isVolatile, ParameterDefinition parameterDefinition, ParameterState parameterState)

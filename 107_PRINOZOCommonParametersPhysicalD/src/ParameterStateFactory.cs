@@ -68,7 +68,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
 
             // Each use case has its own cache keyed by configuration version, so two use cases
             // never share a ParameterState instance.
-            var cache = _applicationCache.GetCache<FirmwareConfigurationVersion, ParameterState>(CacheNamePrefix + useCaseName);
+            var cache = _applicationCache.GetCache<FirmwareConfigurationVersion, ParameterState>(CacheNamePrefix + useCaseName, 2);
             return cache.AddOrGetExisting(configurationVersion, factory);
         }
         ///<summary>Finds the mirrored block for the given block.</summary>
@@ -424,7 +424,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             foreach (var block in bank.MemoryBlocks.Where(x => x.ModifiedByPresetChange).OrderBy(b => b.Offset))
             {
                 var address = (int)block.Offset * bank.WordSize;
-                ranges.Add(new AddressRange(address, (int)(block.SizeInWords * block.BytesPerWord), AddressUnit.Bytes));
+                ranges.Add(new AddressRange(address, (int)(block.SizeInWords * block.BytesPerWord), AddressUnit.Byte));
             }
 
             return AddressRangeCollection.CreateFromDiscreteRanges(ranges);
@@ -451,7 +451,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
                 // Overlapping or touching blocks start at or before lastAddressSeen, so they add
                 // no gap; only a real hole between blocks produces a range.
                 if (lastAddressSeen < generalMemoryBlockStartAddress)
-                    discreteAddressRanges.Add(new AddressRange(lastAddressSeen, generalMemoryBlockStartAddress - lastAddressSeen, AddressUnit.Bytes));
+                    discreteAddressRanges.Add(new AddressRange(lastAddressSeen, generalMemoryBlockStartAddress - lastAddressSeen, AddressUnit.Byte));
                 // Set 'lastAddressSeen' to the end of the block
                 var generalMemoryBlockExclusiveEndAddress = (int)(generalMemoryBlockStartAddress + block.SizeInWords * block.BytesPerWord);
                 // The end only ever moves forward, so a block nested inside an earlier, larger
@@ -462,7 +462,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // The tail after the last block is unused too; if the blocks reach or pass the bank
             // size, no tail range is added.
             if (lastAddressSeen < bank.SizeInBytes)
-                discreteAddressRanges.Add(new AddressRange(lastAddressSeen, (int)bank.SizeInBytes - lastAddressSeen, AddressUnit.Bytes));
+                discreteAddressRanges.Add(new AddressRange(lastAddressSeen, (int)bank.SizeInBytes - lastAddressSeen, AddressUnit.Byte));
 
             return AddressRangeCollection.CreateFromDiscreteRanges(discreteAddressRanges);
         }

@@ -114,7 +114,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
         /// <see cref="IParameterProperties.IntegerBitCount"/> is not 1
         /// </exception>
         /// <exception cref="InvalidOperationException">
-        /// <see cref="ILogicalParameter.DecodedType"/> is not <see cref="ParameterType.Boolean"/>
+        /// <see cref="ILogicalParameter.DecodedType"/> is not <see cref="ParameterType.Bool"/>
         /// </exception>
         public static BooleanElementDefinition Create(ushort contextIndex, ushort groupIndex, ILogicalParameter parameter, int elementIndex)
         {
@@ -130,7 +130,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             if (parameter.Properties.IntegerBitCount != 1)
                 throw new ArgumentOutOfRangeException(FormattableString.Invariant($"The boolean parameter {parameter.Name} has an integer bit count other than one, IntegerBitCount={parameter.Properties.IntegerBitCount}"));
 
-            if (parameter.DecodedType != ParameterType.Boolean)
+            if (parameter.DecodedType != ParameterType.Bool)
                 throw new InvalidOperationException(FormattableString.Invariant($"The boolean parameter {parameter.Name} has an incorrect DecodedType={parameter.DecodedType}"));
 
             // Min and Max are cast to int without a range check here; the wrapped integer

@@ -51,7 +51,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
         /// A definition of type IMultiElementDefinition was passed, or a difference between subsequent values exceeds the range of
         /// the definition's bit width.
         /// </exception>
-        public (byte[] binaryEncoding, IDictionary<ElementKey, byte> elementLengths) EncodeParameters(IEnumerable<KeyValuePair<IElementDefinition, object>> elementValues)
+        public (byte[] EncodedData, IDictionary<ElementKey, byte> ElementBitOffsets) EncodeParameters(IEnumerable<KeyValuePair<IElementDefinition, object>> elementValues)
         {
             // The collection is walked twice, once for the multi-element check and once for
             // packing, so materializing it keeps a lazy sequence from running twice.

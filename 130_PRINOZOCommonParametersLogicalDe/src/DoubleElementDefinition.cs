@@ -244,9 +244,9 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
                 throw new InvalidOperationException(FormattableString.Invariant($"The parameter {parameter.Name} is missing a required property. SignBitCount={properties.SignBitCount}, IntegerBitCount={properties.IntegerBitCount}, FractionalBitCount={properties.FractionalBitCount}."));
             }
 
-            // decimal_t is accepted as well, matching the factory, which maps both decimal_t and
-            // double_t here.
-            if (parameter.DecodedType != ParameterType.double_t && parameter.DecodedType != ParameterType.decimal_t)
+            // FixedPoint is accepted as well, matching the factory, which maps both FixedPoint and
+            // FloatingPoint here.
+            if (parameter.DecodedType != ParameterType.FloatingPoint && parameter.DecodedType != ParameterType.FixedPoint)
             {
                 throw new InvalidOperationException(FormattableString.Invariant($"The double parameter {parameter.Name} has an incorrect decoded type, DecodedType={parameter.DecodedType}"));
             }

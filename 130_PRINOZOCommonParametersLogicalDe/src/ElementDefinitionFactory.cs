@@ -49,30 +49,30 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             // same DecodedType. If they differ, Cast throws when the sequence is enumerated.
             switch (parameter.DecodedType)
             {
-                case ParameterType.boolean:
+                case ParameterType.Bool:
                     return new CollectionElementDefinition<bool>(
                         elementDefinitions.Cast<ElementDefinition<bool>>(), _listConverter);
-                case ParameterType.integer:
+                case ParameterType.Integer:
                     return new CollectionElementDefinition<int>(
                         elementDefinitions.Cast<ElementDefinition<int>>(), _listConverter);
-                case ParameterType.double_t:
-                case ParameterType.decimal_t:
+                case ParameterType.FloatingPoint:
+                case ParameterType.FixedPoint:
                     return new CollectionElementDefinition<double>(
                         elementDefinitions.Cast<ElementDefinition<double>>(), _listConverter);
-                case ParameterType.STRING:
+                case ParameterType.Enumeration:
                     return new CollectionElementDefinition<string>(
                         elementDefinitions.Cast<ElementDefinition<string>>(), _listConverter);
-                case ParameterType.UTF:
+                case ParameterType.Utf8:
                     // UTF elements are built as byte definitions in CreateDefinition, which is why
                     // they are cast to byte here before wrapping as UTF-8.
                     return new Utf8MultiElementDefinition(elementDefinitions.Cast<ElementDefinition<byte>>());
-                case ParameterType.byte_t:
+                case ParameterType.Byte:
                     return new CollectionElementDefinition<byte>(
                         elementDefinitions.Cast<ElementDefinition<byte>>(), _listConverter);
-                case ParameterType.unsignedInt:
+                case ParameterType.UnsignedInt:
                     return new CollectionElementDefinition<uint>(
                         elementDefinitions.Cast<ElementDefinition<uint>>(), _listConverter);
-                case ParameterType.dateTime:
+                case ParameterType.DateTime:
                     return new CollectionElementDefinition<DateTimeOffset>(
                         elementDefinitions.Cast<ElementDefinition<DateTimeOffset>>(), _listConverter);
                 default:
@@ -89,23 +89,23 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
         {
             switch (parameter.DecodedType)
             {
-                case ParameterType.boolean:
+                case ParameterType.Bool:
                     return BooleanElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.integer:
+                case ParameterType.Integer:
                     return IntegerElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.double_t:
-                case ParameterType.decimal_t:
+                case ParameterType.FloatingPoint:
+                case ParameterType.FixedPoint:
                     return DoubleElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.byte_t:
-                case ParameterType.UTF:
+                case ParameterType.Byte:
+                case ParameterType.Utf8:
                     return ByteElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.unsignedInt:
+                case ParameterType.UnsignedInt:
                     return UnsignedIntegerElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.STRING:
+                case ParameterType.Enumeration:
                     // STRING parameters are treated as named options, so they are built as enum
                     // definitions.
                     return EnumElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
-                case ParameterType.dateTime:
+                case ParameterType.DateTime:
                     return DateTimeElementDefinition.Create(contextIndex, groupIndex, parameter, elementIndex);
                 default:
                     throw new NotSupportedException(

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
 
 namespace PRINOZO.Common.Parameters.LogicalDefinitions

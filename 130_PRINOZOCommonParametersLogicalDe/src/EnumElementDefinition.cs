@@ -230,7 +230,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
                 throw new InvalidOperationException(FormattableString.Invariant($"The parameter {parameter.Name} is missing enumeration values."));
             }
 
-            if (parameter.DecodedType != ParameterType.STRING)
+            if (parameter.DecodedType != ParameterType.Enumeration)
             {
                 throw new InvalidOperationException(FormattableString.Invariant($"The enum parameter {parameter.Name} has an incorrect decoded type, DecodedType={parameter.DecodedType}."));
             }

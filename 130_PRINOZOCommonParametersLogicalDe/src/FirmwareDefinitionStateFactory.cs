@@ -81,7 +81,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
 
             // Entries are keyed by interface version within a cache named by the use case, so two
             // use cases never share a state even for the same version.
-            return this._applicationCache.GetCache<ILogicalParameterInterfaceVersion, FirmwareDefinitionState>(useCaseName)
+            return this._applicationCache.GetCache<ILogicalParameterInterfaceVersion, FirmwareDefinitionState>(useCaseName, 2)
                 .AddOrGetExisting(logicalParameterInterfaceVersion, createFirmwareDefinitionState);
         }
 
@@ -251,14 +251,14 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
                                 multiElementDefinition = new Utf8MultiMdaElementDefinition(multiBitMdaElementDefinitions.Cast<ByteMdaElementDefinition>());
                                 break;
 
-                            case MemoryModel.Entity.ParameterType.Boolean:
+                            case MemoryModel.Entity.ParameterType.Bool:
                                 multiElementDefinition = new CollectionMdaElementDefinition<bool>(multiBitMdaElementDefinitions.Cast<BooleanMdaElementDefinition>());
                                 break;
 
-                            case MemoryModel.Entity.ParameterType.Int32:
+                            case MemoryModel.Entity.ParameterType.Integer:
                             // Int32 and UInt32 share the integer collection. Signedness is kept in
                             // each element definition.
-                            case MemoryModel.Entity.ParameterType.UInt32:
+                            case MemoryModel.Entity.ParameterType.UnsignedInt:
                                 multiElementDefinition = new CollectionMdaElementDefinition<int>(multiBitMdaElementDefinitions.Cast<IntegerMdaElementDefinition>());
                                 break;
 
@@ -289,21 +289,21 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             // An unknown type throws here, before anything is added to the maps.
             switch (mdaElementData.ParameterType)
             {
-                case MemoryModel.Entity.ParameterType.Boolean:
+                case MemoryModel.Entity.ParameterType.Bool:
                     return new BooleanMdaElementDefinition(contextIndex, groupIndex, mdaElementData.ParameterIndex, mdaElementData.ElementIndex, bitIndex);
 
                 case MemoryModel.Entity.ParameterType.Utf8:
                     return new ByteMdaElementDefinition(contextIndex, groupIndex, mdaElementData.ParameterIndex, mdaElementData.ElementIndex, bitIndex);
 
-                case MemoryModel.Entity.ParameterType.UInt32:
+                case MemoryModel.Entity.ParameterType.UnsignedInt:
                     // Only unsigned integers honour HasImpliedNegative. The Int32 case always
                     // passes false.
                     return new IntegerMdaElementDefinition(contextIndex, groupIndex, mdaElementData.ParameterIndex, mdaElementData.ElementIndex, (byte)mdaElementData.BitCount, false, bitIndex, mdaElementData.MinValue, mdaElementData.MaxValue, mdaElementData.HasImpliedNegative);
 
-                case MemoryModel.Entity.ParameterType.Int32:
+                case MemoryModel.Entity.ParameterType.Integer:
                     return new IntegerMdaElementDefinition(contextIndex, groupIndex, mdaElementData.ParameterIndex, mdaElementData.ElementIndex, (byte)mdaElementData.BitCount, true, bitIndex, mdaElementData.MinValue, mdaElementData.MaxValue, false);
 
-                case MemoryModel.Entity.ParameterType.UnixTime:
+                case MemoryModel.Entity.ParameterType.DateTime:
                    return new DateTimeMdaElementDefinition(contextIndex, groupIndex, mdaElementData.ParameterIndex, mdaElementData.ElementIndex, bitIndex);
 
                 default:

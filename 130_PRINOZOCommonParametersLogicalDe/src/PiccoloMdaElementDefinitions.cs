@@ -43,20 +43,20 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             // parameter index.
             _elements.Add(null);
          }
-         _elements.Add(new MdaElementData("IsFirmwareUpdateInProgress",                ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));         
-         _elements.Add(new MdaElementData("IsResetSettingsInProgress",                 ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsFirmwareUpdateInProgress",                ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));         
+         _elements.Add(new MdaElementData("IsResetSettingsInProgress",                 ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          // Reserved slot; no parameter index is consumed here either.
          _elements.Add(null);
          
          _elements.Add(new MdaElementData("HearingAidConfigurationId",                 ParameterType.UnsignedInt, parameterIndex++, 0, 21, 0, null, null));
-         _elements.Add(new MdaElementData("IsDemoUnit",                                ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("AllowedToBeReadByAnyZenrovioInspire",        ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsDemoUnit",                                ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("AllowedToBeReadByAnyZenrovioInspire",        ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          _elements.Add(new MdaElementData("FittingProgress",                           ParameterType.UnsignedInt, parameterIndex++, 0, 2, 0, null, null));
-         _elements.Add(new MdaElementData("IsBrandedBySuite",                          ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsBrandedBySuite",                          ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          _elements.Add(new MdaElementData("CatalogId",                                 ParameterType.UnsignedInt, parameterIndex++, 0, 11, 0, null, null));
          _elements.Add(new MdaElementData("MasterMarketingLineId",                     ParameterType.UnsignedInt, parameterIndex++, 0, 16, 0, null, null));
-         _elements.Add(new MdaElementData("IsScifAllowed",                             ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("IsScifEnabled",                             ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsScifAllowed",                             ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsScifEnabled",                             ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          _elements.Add(new MdaElementData("FittingFormula",                            ParameterType.UnsignedInt, parameterIndex++, 0, 6, 0, null, null));
          
          // Array parameters add one entry per element that share one parameter index, with the
@@ -64,7 +64,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          for(int i = 0; i < 40; i++)
          {
             // Forty 8-bit ASCII elements, so the name holds at most 40 characters.
-            _elements.Add(new MdaElementData("PatientName", ParameterType.StringAscii, parameterIndex, i, 8, 40, null, null));
+            _elements.Add(new MdaElementData("PatientName", ParameterType.Utf8, parameterIndex, i, 8, 40, null, null));
          }
          // Advancing here, not inside the loop, keeps all 40 characters under one parameter.
          parameterIndex++;
@@ -84,7 +84,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          // they line up element by element.
          for(int i = 0; i < 11; i++)
          {
-            _elements.Add(new MdaElementData("AirConductionNoResponses", ParameterType.Flag, parameterIndex, i, 1, 11, null, null));
+            _elements.Add(new MdaElementData("AirConductionNoResponses", ParameterType.Bool, parameterIndex, i, 1, 11, null, null));
          }
          parameterIndex++;   
          
@@ -96,7 +96,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          
          for(int i = 0; i < 11; i++)
          {
-            _elements.Add(new MdaElementData("BoneConductionNoResponses", ParameterType.Flag, parameterIndex, i, 1, 11, null, null));
+            _elements.Add(new MdaElementData("BoneConductionNoResponses", ParameterType.Bool, parameterIndex, i, 1, 11, null, null));
          }
          parameterIndex++;   
          
@@ -133,21 +133,21 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
 
          _elements.Add(new MdaElementData("BteTubeSizeId",                 ParameterType.UnsignedInt, parameterIndex++, 0, 5, 0, null, null));
 
-         _elements.Add(new MdaElementData("IsChangedByBestFitPro",         ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanSleepBeChangedByOppositeSide",           ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("AutoAcclimatizationStartLevel",             ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("IsMeasuredVentCorrectionEnabled",           ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("AcousticOptionsPromptOccurred",             ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("ReceiverChangeInProgress",                  ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("InUserTestMode",                            ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("IsAidInTestMode",                           ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("IsRemoteProgrammingEnabled",                ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanAccessoryStreamBeChangedByOppositeSide", ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanMemoryBeChangedByOppositeSide",          ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanMuteBeChangedByOppositeSide",            ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanTinnitusLevelBeChangedByOppositeSide",   ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CanVolumeBeChangedByOppositeSide",          ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("CheckForFittingFormulaConflict", ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsChangedByBestFitPro",         ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanSleepBeChangedByOppositeSide",           ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("AutoAcclimatizationStartLevel",             ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsMeasuredVentCorrectionEnabled",           ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("AcousticOptionsPromptOccurred",             ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("ReceiverChangeInProgress",                  ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("InUserTestMode",                            ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsAidInTestMode",                           ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsRemoteProgrammingEnabled",                ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanAccessoryStreamBeChangedByOppositeSide", ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanMemoryBeChangedByOppositeSide",          ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanMuteBeChangedByOppositeSide",            ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanTinnitusLevelBeChangedByOppositeSide",   ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CanVolumeBeChangedByOppositeSide",          ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("CheckForFittingFormulaConflict", ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
 
          // Passed together with the trailing true argument, which the existing note says makes the
          // entry be handled as signed despite the UnsignedInt type.
@@ -176,11 +176,11 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          
          for(int i = 0; i < 16; i++)
          {
-            _elements.Add(new MdaElementData("TinnitusCouldNotTestMinimumMaskingLevels", ParameterType.Flag, parameterIndex, i, 1, 16, null, null));
+            _elements.Add(new MdaElementData("TinnitusCouldNotTestMinimumMaskingLevels", ParameterType.Bool, parameterIndex, i, 1, 16, null, null));
          }
          parameterIndex++;
 
-         _elements.Add(new MdaElementData("TinnitusCustomStimulusWizardHasRun",      ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("TinnitusCustomStimulusWizardHasRun",      ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
 
          // For 7 bits with one sign bit: max = 2^6 - 1 = 63.
          const int maxQuantizedValue = (1 << (7 - 1)) - 1; // One bit is reserved for the signedness, hence we need to subtract -1.
@@ -189,21 +189,21 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          // Both measured 24-element arrays below share this -64..63 range and the 7-bit width.
          for(int i = 0; i < 24; i++)
          {
-            _elements.Add(new MdaElementData("MeasuredRealEarUnaidedGain", ParameterType.SignedInt, parameterIndex, i, 7, 24, minQuantizedValue, maxQuantizedValue));
+            _elements.Add(new MdaElementData("MeasuredRealEarUnaidedGain", ParameterType.Integer, parameterIndex, i, 7, 24, minQuantizedValue, maxQuantizedValue));
          }
          parameterIndex++;
 
          for(int i = 0; i < 24; i++)
          {
-            _elements.Add(new MdaElementData("MeasuredModelError", ParameterType.SignedInt, parameterIndex, i, 7, 24, minQuantizedValue, maxQuantizedValue));
+            _elements.Add(new MdaElementData("MeasuredModelError", ParameterType.Integer, parameterIndex, i, 7, 24, minQuantizedValue, maxQuantizedValue));
          }
          parameterIndex++;
 
-         _elements.Add(new MdaElementData("UseMeasuredModelError", ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
-         _elements.Add(new MdaElementData("UseMeasuredRealEarUnaidedGain", ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("UseMeasuredModelError", ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("UseMeasuredRealEarUnaidedGain", ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          _elements.Add(new MdaElementData("VentOutCorrectionVectorIndex",    ParameterType.UnsignedInt, parameterIndex++, 0, 4, 0, null, null));
 
-         _elements.Add(new MdaElementData("IsDataLogViewableInFitting",         ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsDataLogViewableInFitting",         ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
 
          for(int i = 0; i < 8; i++)
          {
@@ -214,12 +214,12 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          _elements.Add(new MdaElementData("TalnomexBasedAcousticModelingVersionNumber",  ParameterType.UnsignedInt, 
             parameterIndex++, 0, 2, 0, null, null));         
          _elements.Add(new MdaElementData("TalnomexBasedAcousticModelingIndex",          ParameterType.UnsignedInt, parameterIndex++, 0, 8, 0, null, null));
-         _elements.Add(new MdaElementData("IsTalnomexBasedAcousticModelingEnabled",         ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("IsTalnomexBasedAcousticModelingEnabled",         ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          _elements.Add(new MdaElementData("ManufacturingVariationPackageId",         ParameterType.UnsignedInt, parameterIndex++, 0, 10, 0, null, null));
-         _elements.Add(new MdaElementData("AutoFitModelingDataActive",         ParameterType.Flag, parameterIndex++, 0, 1, 0, null, null));
+         _elements.Add(new MdaElementData("AutoFitModelingDataActive",         ParameterType.Bool, parameterIndex++, 0, 1, 0, null, null));
          for(int i = 0; i < 8; i++)
          {
-            _elements.Add(new MdaElementData("IsFastCompressorChannelMaskEnabled", ParameterType.Flag, parameterIndex, i, 1, 8, null, null));
+            _elements.Add(new MdaElementData("IsFastCompressorChannelMaskEnabled", ParameterType.Bool, parameterIndex, i, 1, 8, null, null));
          }
          parameterIndex++;
       }

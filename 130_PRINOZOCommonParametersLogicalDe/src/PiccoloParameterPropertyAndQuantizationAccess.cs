@@ -74,6 +74,8 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
          return _logicalParameterCodec.QuantizeValues(parameterValues, _definitionStorage);
       }
 
+      public bool TryGetDefaultValue<T>(ParameterIdentifier parameterName, out T value) => _definitionStorage.TryGetDefaultValue(parameterName, out value);
+
       public bool TryGetMaxValue<T>(ParameterIdentifier parameterName, out T value)
       {
          // The lambda reads the captured parameterName rather than its argument; both are always

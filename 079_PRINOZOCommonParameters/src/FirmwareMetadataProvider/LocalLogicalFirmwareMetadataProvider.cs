@@ -81,10 +81,10 @@ namespace PRINOZO.Common.Parameters.FirmwareMetadataProvider
         {
             logicalParameterInterfaceVersion.ThrowIfNull(nameof(logicalParameterInterfaceVersion));
 
-            // Results are cached per interface version for two minutes, so a file changed or
-            // downloaded within that time is not reread for a version already cached.
+            // Results are cached per interface version (two of them), so a file changed or
+            // downloaded meanwhile is not reread for a version already cached.
             return _applicationCache
-                .GetCache<ILogicalParameterInterfaceVersion, LogicalFirmwareMetadata>(nameof(LogicalFirmwareMetadata), cacheExpirationMinutes: 2)
+                .GetCache<ILogicalParameterInterfaceVersion, LogicalFirmwareMetadata>(nameof(LogicalFirmwareMetadata), 2)
                 .AddOrGetExisting(
                     logicalParameterInterfaceVersion,
                     () => LoadLocalFirmwareMetadataFile(logicalParameterInterfaceVersion));

@@ -340,7 +340,7 @@ namespace PRINOZO.Common.Parameters.ParameterProperties
             }
 
             // Only the ParameterArray collection kind maps to an array type.
-            return firmwareParameter.ParameterType.GetDotNetType(isArray: firmwareParameter.CollectionType == BitIndexedCollectionType.ParameterArray);
+            return firmwareParameter.ParameterType.GetDotNetType(isCollection: firmwareParameter.CollectionType == BitIndexedCollectionType.Array);
         }
 
         private static Type GetFirmwareParameterType(string parameterName, FirmwareMetadata metadata, Action<Exception> exceptionHandler = null)

@@ -42,7 +42,7 @@ namespace PRINOZO.Common.Parameters.LogicalModel.Entity
             if (parameterProperties.IntegerBitCount == null &&
                 parameterProperties.Max == 255d)
             {
-                return MemoryModel.Entity.ParameterType.RACD;
+                return MemoryModel.Entity.ParameterType.Utf8;
             }
 
             if (parameterProperties.FractionalBitCount != null)
@@ -52,12 +52,12 @@ namespace PRINOZO.Common.Parameters.LogicalModel.Entity
 
             if ((parameterProperties.SignBitCount != null) && (parameterProperties.SignBitCount != 0))
             {
-                return MemoryModel.Entity.ParameterType.SignedInteger;
+                return MemoryModel.Entity.ParameterType.Integer;
             }
 
             if (parameterProperties.IntegerBitCount == 1)
             {
-                return MemoryModel.Entity.ParameterType.Boolean;
+                return MemoryModel.Entity.ParameterType.Bool;
             }
 
             if (parameterProperties.IntegerBitCount == 8)
@@ -69,17 +69,17 @@ namespace PRINOZO.Common.Parameters.LogicalModel.Entity
             // the enumeration check.
             if (parameterProperties.IntegerBitCount < 32)
             {
-                return MemoryModel.Entity.ParameterType.SignedInteger;
+                return MemoryModel.Entity.ParameterType.Integer;
             }
 
             if (parameterProperties.IntegerBitCount == 32)
             {
-                return MemoryModel.Entity.ParameterType.UnsignedInteger;
+                return MemoryModel.Entity.ParameterType.UnsignedInt;
             }
 
             if (parameterProperties.IntegerBitCount <= 64)
             {
-                return MemoryModel.Entity.ParameterType.Double;
+                return MemoryModel.Entity.ParameterType.UnsignedLong;
             }
 
             // This is reached only when IntegerBitCount is null or greater than 64.
