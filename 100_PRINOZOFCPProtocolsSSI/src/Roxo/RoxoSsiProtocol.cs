@@ -96,7 +96,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Roxo
             return applicationId == 0xa2 || applicationId == 0xa3;
         }
 
-        public override Dictionary<MemoryModel.MemoryIdentifier, MemoryModel.MemoryProperties> MemoryBankProperties
+        public override Dictionary<PRINOZO.Common.Parameters.MemoryModel.MemoryIdentifier, PRINOZO.Common.Parameters.MemoryModel.MemoryProperties> MemoryBankProperties
         {
             get { return SsiMemoryBankProperties.GetMemoryBankPropertiesForAppId(_applicationId); }
         }

@@ -12,22 +12,22 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 	/// parameter, the minimum, maximum and default are all a fresh empty statistics value, since
 	/// the counters have no meaningful bounds as a whole.
 	/// </summary>
-	public class WirelessStatisticsParameterDefinition1 : ParameterDefinition<Wired.WirelessStatistics>
+	public class WirelessStatisticsParameterDefinition1 : ParameterDefinition<SSI.Wired.WirelessStatistics>
 	{
 		static WirelessStatisticsParameterDefinition1 _common;
 		/// <summary>
 		/// One shared instance is created on first use. It hides the base Common member, so callers
 		/// see this definition through the base type's name.
 		/// </summary>
-		public new static ParameterDefinition<Wired.WirelessStatistics> Common => ThreadSafe.LazyInit(ref _common);
+		public new static ParameterDefinition<SSI.Wired.WirelessStatistics> Common => ThreadSafe.LazyInit(ref _common);
 
 		/// <summary>
 		/// A new instance is returned on each access, so a caller that changes one cannot alter the
 		/// minimum, maximum or default seen by others.
 		/// </summary>
-		public override Wired.WirelessStatistics MinValue => new Wired.WirelessStatistics();
-		public override Wired.WirelessStatistics MaxValue => new Wired.WirelessStatistics();
-		public override Wired.WirelessStatistics DefaultValue => new Wired.WirelessStatistics();
+		public override SSI.Wired.WirelessStatistics MinValue => new SSI.Wired.WirelessStatistics();
+		public override SSI.Wired.WirelessStatistics MaxValue => new SSI.Wired.WirelessStatistics();
+		public override SSI.Wired.WirelessStatistics DefaultValue => new SSI.Wired.WirelessStatistics();
 		public override int ElementCount => 1;
 
 		/// <summary>
@@ -77,9 +77,9 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// offset, so the initializer order does not matter for the result. The casts to ushort
 		/// rely on the 0 to 0xffff range in the table.
 		/// </summary>
-		public override Wired.WirelessStatistics DecodeValue (IRandomAccessBuffer memory, OutOfRangeCallback outOfRange)
+		public override SSI.Wired.WirelessStatistics DecodeValue (IRandomAccessBuffer memory, OutOfRangeCallback outOfRange)
 		{
-			return new Wired.WirelessStatistics {
+			return new SSI.Wired.WirelessStatistics {
 				BroadcastPacketsReceived = (ushort)_broadcast.DecodeValue(memory, outOfRange),
 				UnicastPacketsReceived = (ushort)_unicast.DecodeValue(memory, outOfRange),
 				PacketsReceived = (ushort)_packetsRecvd.DecodeValue(memory, outOfRange),
@@ -124,7 +124,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// Each segment carries its own offset, so the order of the list does not place the bytes;
 		/// the offsets do.
 		/// </summary>
-		public override IBufferSegment[] EncodeValue (Wired.WirelessStatistics value, OutOfRangeCallback outOfRange)
+		public override IBufferSegment[] EncodeValue (SSI.Wired.WirelessStatistics value, OutOfRangeCallback outOfRange)
 		{
 			// Concat here takes several sequences at once, which is the extension imported from
 			// the common extensions namespace, not the two-argument LINQ overload.
@@ -173,7 +173,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// device block can hold. Since every field is a 16-bit counter with the full ushort range,
 		/// a value should come back unchanged.
 		/// </summary>
-		public override Wired.WirelessStatistics QuantizeValue (Wired.WirelessStatistics value, OutOfRangeCallback outOfRangeCallback)
+		public override SSI.Wired.WirelessStatistics QuantizeValue (SSI.Wired.WirelessStatistics value, OutOfRangeCallback outOfRangeCallback)
 		{
 			// The buffer is built only from the encoded segments, so DecodeValue must read no
 			// offset that EncodeValue did not write; both methods have to list the same fields.
@@ -197,7 +197,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// Conversion from an arbitrary object is not offered for this type; any caller that relies
 		/// on Cast gets NotSupportedException.
 		/// </summary>
-		public override Wired.WirelessStatistics Cast (object obj)
+		public override SSI.Wired.WirelessStatistics Cast (object obj)
 		{
 			throw new NotSupportedException();
 		}

@@ -228,5 +228,10 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// depending on a larger word size.
 		/// </summary>
 		public override int WordByteSize => 1;
+
+		public override WirelessStatistics Cast(object obj)
+		{
+			throw new NotSupportedException();
+		}
 	}
 }

@@ -17,7 +17,6 @@ using PRINOZO.FCP.Protocols.SSI.Wired.RealTimeData;
 using PRINOZO.FCP.Protocols.SSI.Wired.Strategies;
 using PRINOZO.FCP.Protocols.SSI.Wired.Strategies.Implementations;
 using PRINOZO.FCP.Protocols.SSI.Wireless;
-using PRINOZO.FCP.Protocols.SSI.Wireless.Bluetooth;
 using PRINOZO.FCP.Protocols.SSI.Wireless.Commands;
 
 namespace PRINOZO.FCP.Protocols.SSI.Turing.Wireless

@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection;
-using PRINOZO.FCP.Protocols.Capabilities;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations;
 using System;

@@ -17,7 +17,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless.Commands {
         [NeedsDependency]
         private readonly IDeviceExchangeConnection _connection;
 
-        public MarconiWssiGetCapabilitiesBufferCommand(Dictionary<ulong, Wired.Capability> bitFlagToCapabilityDictionary)
+        public MarconiWssiGetCapabilitiesBufferCommand(Dictionary<ulong, SSI.Wired.Capability> bitFlagToCapabilityDictionary)
                 : base(bitFlagToCapabilityDictionary) {
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Globalization;
 using PRINOZO.Common.ComponentFramework;
-using PRINOZO.FCP.Protocols.Capabilities;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.Formats;
 using PRINOZO.Common.Parameters.MemoryModel;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.Formats;
 using PRINOZO.Common.Logging;
 using static PRINOZO.Common.Extensions.System.TaskExtensions;
 using static PRINOZO.Common.Extensions.System.UInt16Extensions;

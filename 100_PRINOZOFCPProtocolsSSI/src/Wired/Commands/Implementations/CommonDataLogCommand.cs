@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.Formats;
 using System;
 using System.Threading.Tasks;
 using static PRINOZO.Common.Extensions.System.TaskExtensions;

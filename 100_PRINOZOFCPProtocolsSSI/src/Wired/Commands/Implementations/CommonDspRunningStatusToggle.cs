@@ -4,7 +4,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.Formats;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 {

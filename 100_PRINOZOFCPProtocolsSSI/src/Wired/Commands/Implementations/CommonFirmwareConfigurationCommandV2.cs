@@ -5,7 +5,6 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.Formats;
 using static PRINOZO.Common.Extensions.System.ArrayExtensions;
 using static System.Threading.Tasks.Task;
 

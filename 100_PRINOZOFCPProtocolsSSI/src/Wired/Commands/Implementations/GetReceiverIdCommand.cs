@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+using JetBrains.Annotations;
 using PRINOZO.Common.ComponentFramework;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations

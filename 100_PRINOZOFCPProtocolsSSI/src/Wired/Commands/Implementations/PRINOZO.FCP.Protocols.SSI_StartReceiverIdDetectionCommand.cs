@@ -5,8 +5,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
-using PRINOZO.FCP.Protocols.SSI.Parameters;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations

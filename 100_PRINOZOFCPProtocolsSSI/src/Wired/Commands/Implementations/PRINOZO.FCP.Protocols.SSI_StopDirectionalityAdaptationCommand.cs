@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 {

@@ -3,8 +3,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
-using PRINOZO.FCP.Protocols.SSI.Parameters;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.Programmers.Connection;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
+using JetBrains.Annotations;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;

@@ -1,7 +1,6 @@
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Wired.Utils;
 using System.Collections.Generic;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations

@@ -2,8 +2,8 @@ namespace PRINOZO.FCP.Protocols.BRASATEC.Roxo.Commands
 {
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.Common.Logging;
-    using PRINOZO.FCP.Protocols.BRASATEC.Wired;
-    using PRINOZO.FCP.Protocols.BRASATEC.Wired.Commands;
+    using PRINOZO.FCP.Protocols.SSI.Wired;
+    using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
     using System.Collections.Generic;
     using System.Threading.Tasks;
 

@@ -3,8 +3,8 @@ namespace PRINOZO.FCP.Protocols.BRASATEC.Roxo.Commands
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.Common.Logging;
     using PRINOZO.FCP.Protocols.Commands;
-    using PRINOZO.FCP.Protocols.BRASATEC.Wired.Commands;
-    using PRINOZO.FCP.Protocols.BRASATEC.Wired.Commands.Implementations;
+    using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
+    using PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations;
     using System.Collections.Generic;
     using System.Threading.Tasks;
 

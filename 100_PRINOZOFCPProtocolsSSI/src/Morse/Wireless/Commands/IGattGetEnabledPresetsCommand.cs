@@ -1,0 +1,6 @@
+namespace PRINOZO.FCP.Protocols.SSI.Morse.Wireless.Commands
+{
+    public interface IGattGetEnabledPresetsCommand
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace PRINOZO.FCP.Protocols.SSI.Wired.BufferLength
+{
+    public interface IRealTimeDataBufferLengthTrait
+    {
+        int BufferLength { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using PRINOZO.Common.Parameters.MemoryModel;
+
+namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
+{
+    public interface ICopyMemoryCommand
+    {
+        void CopyMemory(MemoryIdentifier sourceMemory, int sourceWordAddress, MemoryIdentifier targetMemory, int targetWordAddress, int lengthInBytes);
+    }
+}

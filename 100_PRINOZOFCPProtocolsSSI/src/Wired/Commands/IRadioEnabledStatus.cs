@@ -1,0 +1,6 @@
+namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
+{
+    public interface IRadioEnabledStatus
+    {
+    }
+}

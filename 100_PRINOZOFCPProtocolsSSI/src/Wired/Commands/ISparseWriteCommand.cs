@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+using PRINOZO.Common.Parameters.MemoryModel;
+
+namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
+{
+    public interface ISparseWriteCommand
+    {
+        void SparseWrite(MemoryIdentifier targetMemory, IEnumerable<AddressBytePair> addressValuePairs);
+        bool IsSupportedFor(MemoryIdentifier targetMemory);
+    }
+}

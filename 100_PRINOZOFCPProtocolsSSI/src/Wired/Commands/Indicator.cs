@@ -1,0 +1,10 @@
+namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
+{
+    /// <summary>
+    /// Indicators a device can play; each protocol maps them to its own codes.
+    /// </summary>
+    public enum Indicator
+    {
+        Alert, CueEvent, CueTone, CueVoiceIndicator, Demo, DemoIndicator, DemoIndicatorMemoryChange, DemoMemoryChange1, DemoMemoryChange2, DemoMemoryChange3, DemoMemoryChange4, DiagFailedTone, DiagPassedTone, Fast, FollowUpReminderAlert, FollowUpReminderEvent, FollowUpReminderTone, FollowUpReminderVoice, FollowUpReminderVoiceIndicator, Gen2MaximumVolume, Gen2MinimumVolume, Gen2VolumeControlDecrease, Gen2VolumeControlIncrease, Gen2VolumeSetting, HearingAidCompanion, HearingAidCompanionSpecialFeature, HearingAidCompanionUnlockResponse, IdTone, LowBattShutDown, LowBattWarning, LowBatteryShutdownEvent, LowBatteryShutdownVoiceIndicator, LowBatteryWarningEvent, LowBatteryWarningTone, LowBatteryWarningVoice, LowBatteryWarningVoiceIndicator, Memory1Event, Memory1VoiceIndicator, Memory2Event, Memory2VoiceIndicator, Memory3Event, Memory3VoiceIndicator, Memory4Event, Memory4VoiceIndicator, Memory5Event, Memory5VoiceIndicator, MemoryChange, MemoryChange1, MemoryChange2, MemoryChange3, MemoryChange4, NoneVoice, Normal, PhoneAlertEvent, PhoneAlertTone, PlayNow, PowerOffTone, PowerOffVoice, PowerOn, PowerOnEvent, PowerOnTone, PowerOnVoiceIndicator, Quick, SelfDiagFailedEvent, SelfDiagFailedVoiceIndicator, SelfDiagPassedEvent, SelfDiagPassedVoiceIndicator, SelfDiagnosticFailureTone, SelfDiagnosticFailureVoice, SelfDiagnosticPassTone, SelfDiagnosticPassVoice, Slow, SpecialFeatureEvent, SpecialFeatureTone, Standby, StandbyEvent, StandbyTone, StandbyVoiceIndicator, T2WakeEvent, T2WakeTone, Telecoil, TelecoilEvent, TelecoilOn, TelecoilVoiceIndicator, VCBeepTone, VCDecrementEvent, VCDecrementVoiceIndicator, VCDefaultEvent, VCDefaultVoiceIndicator, VCIncrementEvent, VCIncrementVoiceIndicator, VCMaxEvent, VCMaxVoiceIndicator, VCMinEvent, VCMinVoiceIndicator, VCUseGainEvent, VCUseGainVoiceIndicator
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PRINOZO.FCP.Protocols.SSI.Wired.Strategies
+{
+    public interface ISupportedWriteStrategiesCollection : IEnumerable<IWriteStrategy>
+    {
+        IEnumerable<IWriteStrategy> SupportedWriteStrategies { get; }
+    }
+}

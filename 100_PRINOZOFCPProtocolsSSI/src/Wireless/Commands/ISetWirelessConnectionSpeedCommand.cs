@@ -1,0 +1,6 @@
+namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
+{
+    public interface ISetWirelessConnectionSpeedCommand
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
+{
+    public interface IToneGenerationActiveStatus
+    {
+        bool IsToneGenerationActive { get; }
+    }
+}
