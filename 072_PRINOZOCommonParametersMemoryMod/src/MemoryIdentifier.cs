@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using ProtoBuf;
-using Zenrovio.CYNORIA.Translators;
 using YAXLib;
 using YAXLib.Attributes;
 using YAXLib.Enums;
