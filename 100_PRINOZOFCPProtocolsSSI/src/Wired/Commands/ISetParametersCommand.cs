@@ -3,7 +3,7 @@ using PRINOZO.Common.Parameters.MemoryModel;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
 {
-    public interface ISetParametersCommand
+    public interface ISetParametersCommand : ICanEstimateCommandExecutionOverhead
     {
         void SetParameters(MemoryIdentifier targetMemory, BufferSegmentCollection bufferSegments);
         Task SetParametersAsync(MemoryIdentifier targetMemory, BufferSegmentCollection bufferSegments);

@@ -1,12 +1,12 @@
 namespace PRINOZO.FCP.Protocols
 {
     /// <summary>
-    /// Builds the header of a slave command: command code, memory bank, byte count and word address.
+    /// Builds the header of a slave command: command code, memory bank or sub command, byte count and word address.
     /// </summary>
     public interface ISlaveCommandFormattingStrategy
     {
         int SlaveCommandHeaderByteLength { get; }
         int MaximumTransferLength { get; }
-        byte[] CreateSlaveCommandBuffer(byte slaveCommandCode, byte memoryBankId, uint byteCount, int targetWordAddress, byte dspInterrupt = 0);
+        byte[] CreateSlaveCommandBuffer(byte commandCode, byte subCommandCode, uint subCommandDataLength, int targetOffsetInWords, byte readDelayInMicroSeconds = 0);
     }
 }

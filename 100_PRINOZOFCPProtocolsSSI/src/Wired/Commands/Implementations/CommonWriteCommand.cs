@@ -91,7 +91,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
                     // The header is sent followed by the data. getResult asks the connection to
                     // return the device's response rather than just send.
-                    _connection.ExecuteSlaveCommand(slaveCommand.Concat(buffer), getResult: true);
+                    _connection.ExecuteSlaveCommand(slaveCommand.Concat(buffer), expectResponse: true);
                     // The log text is built inside a lambda, so the hex dump is formatted only
                     // when debug logging asks for it.
                     _logger.Debug(() => FormattableString.Invariant($"Write to {memory.Name} at word address {targetWordOffset} -> {buffer.ToHexString(" ")}"));

@@ -28,7 +28,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         {
             // The slave command is sent non-silently, and the debug line is logged only after it
             // returns without throwing.
-            _executor.ExecuteSlaveCommand(new[] {_startInitializationCommandCode}, silent: false);
+            _executor.ExecuteSlaveCommand(new[] {_startInitializationCommandCode}, expectResponse: true);
             _logger.Debug("Start TalnoMex");
         }
     }

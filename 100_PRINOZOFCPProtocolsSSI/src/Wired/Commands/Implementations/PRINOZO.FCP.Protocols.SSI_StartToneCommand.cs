@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         public void StartTone(short frequency, byte level)
         {
             var commandArguments = GetCommandArguments(frequency, level);
-            _slaveCommandExecutor.ExecuteSlaveCommand(commandArguments, silent: false);
+            _slaveCommandExecutor.ExecuteSlaveCommand(commandArguments, expectResponse: true);
             // Level is logged as a negative dB figure, so level 40 reads as -40db.
             _logger.Debug("Start tone {0}Hz -{1}db.", frequency, level);
         }
@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         public async Task StartToneAsync(short frequency, byte level)
         {
             var commandArguments = GetCommandArguments(frequency, level);
-            await _slaveCommandExecutor.ExecuteSlaveCommandAsync(commandArguments, silent: false)
+            await _slaveCommandExecutor.ExecuteSlaveCommandAsync(commandArguments, expectResponse: true)
                 .ConfigureAwait(continueOnCapturedContext: false);
             _logger.Debug("Start tone {0}Hz -{1}db.", frequency, level);
         }

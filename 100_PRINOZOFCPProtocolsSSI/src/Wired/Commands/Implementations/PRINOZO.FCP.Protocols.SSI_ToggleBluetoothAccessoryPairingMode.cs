@@ -31,7 +31,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
             var timeoutMsInt = (ushort)totalMs;
             var toggleCommand = new[] { StartHighSpeedModeSlaveCommandCode, timeoutMsInt.HighByte(), timeoutMsInt.LowByte() };
-            await _executor.ExecuteSlaveCommandAsync(toggleCommand, silent: true)
+            await _executor.ExecuteSlaveCommandAsync(toggleCommand, expectResponse: false)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 
@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         {
             // A timeout of zero disables pairing mode; it reuses the same 0x29 frame as enabling.
             var toggleCommand = new[] { StartHighSpeedModeSlaveCommandCode, ((ushort)0).HighByte(), ((ushort)0).LowByte() };
-            await _executor.ExecuteSlaveCommandAsync(toggleCommand, silent: true)
+            await _executor.ExecuteSlaveCommandAsync(toggleCommand, expectResponse: false)
                 .ConfigureAwait(continueOnCapturedContext: false);
         }
 

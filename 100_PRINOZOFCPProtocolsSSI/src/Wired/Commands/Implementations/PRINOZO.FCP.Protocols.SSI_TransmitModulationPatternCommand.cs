@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
             slaveCommand = slaveCommand.Concat(pattern).Concat(durationInMs.To24BitBigEndianInt());
 
-            _slaveCommandExecutor.ExecuteSlaveCommand(slaveCommand, silent: false);
+            _slaveCommandExecutor.ExecuteSlaveCommand(slaveCommand, expectResponse: true);
         }
 
         public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities)

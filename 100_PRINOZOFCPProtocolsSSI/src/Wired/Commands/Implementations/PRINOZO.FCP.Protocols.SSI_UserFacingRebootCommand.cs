@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
         public async Task RebootDeviceAsync()
         {
-            await _connection.ExecuteSlaveCommandAsync(_formattedSlaveCommand, silent: false)
+            await _connection.ExecuteSlaveCommandAsync(_formattedSlaveCommand, expectResponse: true)
                 .ConfigureAwait(continueOnCapturedContext: false);
 
             _logger.Debug("Executed the user-facing reboot command.");

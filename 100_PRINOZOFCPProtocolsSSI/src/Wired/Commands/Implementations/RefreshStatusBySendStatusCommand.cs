@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
 
 using JetBrains.Annotations;
