@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.DataAccess.DataUnits;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel;
+using PRINOZO.Common.EAModel.AcousticTranslations;
+using PRINOZO.Common.EAModel.AcousticTranslations.Factory;
 using PRINOZO.Common.EAModel.Constants;
 using PRINOZO.Common.EAModel.Constants.Implementation;
 using PRINOZO.Common.EAModel.Inputs.Implementation;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Serialization;
 using Xunit;
 
 namespace ProFit.Tests.EAModel
@@ -46,7 +52,7 @@ namespace ProFit.Tests.EAModel
             return meco;
         }
 
-        private static IElectroAcousticModel CreateModel(ModelInputMeco meco, FirmwareConfigurationVersion version = null)
+        private static IElectroAcousticModel CreateModel(ModelInputMeco meco, FirmwareConfigurationVersion version = null, string commonDataPath = null)
         {
             var inputs = new object[]
             {
@@ -58,7 +64,7 @@ namespace ProFit.Tests.EAModel
                 new ModelInputVolumeControl((int)VolumeControlGainTaperType.Linear, 15),
                 new ModelInputLimitToSystemSaturation(),
             };
-            return new ElectroAcousticModel(version ?? Lamarr, new CommonDataPath(AppContext.BaseDirectory), inputs);
+            return new ElectroAcousticModel(version ?? Lamarr, new CommonDataPath(commonDataPath ?? AppContext.BaseDirectory), inputs);
         }
 
         private static Spectrum Full(IElectroAcousticModel model, Spectrum input)
@@ -86,6 +92,37 @@ namespace ProFit.Tests.EAModel
             Assert.Equal(Grid, output.Definition);
             Assert.All(output.Levels, level => Assert.Equal(expected, level, 6));
             Assert.Equal(Calibration, model.GetComponent<IMicrophoneCalibration>().Value, 6);
+        }
+
+        // Job 11: a parameter named in the acoustic parameter source translates between its digital
+        // and acoustic value through the model; a tone leaves the receiver at its digital level
+        // plus the receiver's 110 dB SPL at full scale.
+        [Fact]
+        public void ToneLevelParameterTranslatesThroughTheModel()
+        {
+            var dataPath = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                var folder = Directory.CreateDirectory(Path.Combine(dataPath, "AcousticParameters")).FullName;
+                new DataUnitSerializer<List<AcousticParamNameDefinition>>(AcousticParametersDataUnitDefinition.Common,
+                        new GpbSerializer<List<AcousticParamNameDefinition>>(), DiscardCategorizedLogger.Common).WithEncryption()
+                    .SerializeToFile(new List<AcousticParamNameDefinition>
+                        {
+                            new AcousticParamNameDefinition("SineGeneratorTone", AcousticTranslatorType.ToneLevelTranslator, AnchoredAcousticProperty.Digital),
+                        },
+                        Path.Combine(folder, AcousticParamNameToDefinitionMapFactory.AcousticParameterMappingFileName));
+                var model = CreateModel(LinearMeco(), commonDataPath: dataPath);
+                var generator = model.GetComponent<IAcousticValuePairGenerator>();
+
+                var pair = (IAcousticValuePair<Tone>)generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("SineGeneratorTone"), new Tone(1000, -30));
+
+                Assert.Equal(80, pair.AcousticValue.Level, 6);
+                Assert.Null(generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("VolumeControlPosition"), 3));
+            }
+            finally
+            {
+                Directory.Delete(dataPath, true);
+            }
         }
 
         // The channel gain follows the kneepoints: above the third, a ratio of 2 halves the level
