@@ -271,17 +271,17 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 		/// <param name="airConductionThresholds">An <see cref="AudiogramSpectrum"/> that holds the
 		/// targeted real-ear audiometric data of the virtual patient.</param>
 		/// <param name="style">The manufacturing style of the device.</param>
-		/// <returns><c>true</c> if <paramref name="style"/> is a <see cref="Style.Iic"/> or <see cref="Style.Cic"/>
+		/// <returns><c>true</c> if <paramref name="style"/> is a <see cref="Style.IIC"/> or <see cref="Style.CIC"/>
 		/// and the audiogram is not supported by that style and a larger style is recommended;
 		/// otherwise <c>false</c>.</returns>
 		public static bool IsLargerStyleRecommended(AudiogramSpectrum airConductionThresholds, Style style)
 		{
 			// Only half-shell styles are checked; Iic has its own limits and every other
 			// half-shell style uses the CIC limits.
-			if (style.ToShellCode() == ShellCode.Half)
+			if (style.ToShellCode() == ShellCode.CIC)
 			{
 				var (lowFrequencyAverage, highFrequencyAverage) = GetAudiogramAveragesForCustomRecommendations(airConductionThresholds);
-				if (style == Style.Iic)
+				if (style == Style.IIC)
 				{
 					return IsIICStyleTooSmallForAudiogram(lowFrequencyAverage, highFrequencyAverage);
 				}
@@ -374,7 +374,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
 			// Iic is tested before the half-shell check, so it does not fall through to the CIC
 			// rule.
-			if (style == Style.Iic)
+			if (style == Style.IIC)
 			{
 				return GetDefaultMatrixGainForIIC(averageLowFrequencyAudiogram, averageHighFrequencyAudiogram);
 			}
