@@ -116,7 +116,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
                 // Tier is a class (compared against null in GetHashCode); Flagship is used here
                 // because it has no Unknown member in use.
                 return ThreadSafe.LazyInit(ref _empty,
-                    () => new HearingAidConfiguration(0, CrosDeviceType.Unknown, Side.Unknown, null, "", Tier.Flagship, Style.Unknown, new Matrix(), "", 0, 0, false, 0, 0, CircuitConfiguration.NoFeatures, AllowedRicReceiverTypes.None, "", 0, false));
+                    () => new HearingAidConfiguration(0, CrosDeviceType.None, Side.Unknown, null, "", Tier.Flagship, Style.Unknown, new Matrix(), "", 0, 0, false, 0, 0, CircuitConfiguration.NoFeatures, AllowedRicReceiverTypes.None, "", 0, false));
             }
         }
 

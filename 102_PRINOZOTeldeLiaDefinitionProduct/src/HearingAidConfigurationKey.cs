@@ -97,7 +97,6 @@ public record HearingAidConfigurationKey : IHearingAidConfigurationKey
             : $", {this.HardwareParameterSetStyle}";
         // Invariant formatting keeps the integer ID free of culture-specific digit grouping, so
         // the text stays the same on every machine.
-        return (FormattableString.Invariant($"{this.HearingAidConfigurationId}, " +
-            $"{this.CrosDeviceType}, {this.Side.ToString()}{hardwarePasStyle}"));
+        return (FormattableString.Invariant($"{this.HearingAidConfigurationId}, {this.CrosDeviceType}, {this.Side.ToString()}{hardwarePasStyle}"));
     }
 }

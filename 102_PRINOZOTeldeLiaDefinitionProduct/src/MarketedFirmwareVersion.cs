@@ -37,6 +37,5 @@ public class MarketedFirmwareVersion
     /// <inheritdoc/>
     public override string ToString() =>
         FormattableString.Invariant(
-            $"Version: {this.Version}, Marketed Hearing Aid Configuration: " +
-            $"{this.MarketedHearingAidConfiguration}");
+            $"Version: {this.Version}, Marketed Hearing Aid Configuration: {this.MarketedHearingAidConfiguration}");
 }

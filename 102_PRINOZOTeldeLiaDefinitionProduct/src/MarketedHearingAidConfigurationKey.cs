@@ -75,6 +75,5 @@ public sealed record MarketedHearingAidConfigurationKey : HearingAidConfiguratio
     /// <returns> String representation of <see
     /// cref="MarketedHearingAidConfigurationKey"/>.</returns>
     public override string ToString() =>
-        FormattableString.Invariant($"{base.ToString()}{Environment.NewLine}" +
-            $"\tCatalog ID: {this.CatalogId}, MML ID: {this.MasterMarketingLineId}");
+        FormattableString.Invariant($"{base.ToString()}{Environment.NewLine}\tCatalog ID: {this.CatalogId}, MML ID: {this.MasterMarketingLineId}");
 }

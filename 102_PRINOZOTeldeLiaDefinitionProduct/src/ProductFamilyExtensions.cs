@@ -152,37 +152,37 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
 		public static bool IsImpalaProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.ImpalaFlagshipPDIInstrument || family == ProductFamily.ImpalaHighEndPDIInstrument ||
-					family == ProductFamily.ImpalaMidLevelPDIInstrument || family == ProductFamily.ImpalaEntryLevelPDIInstrument ||
-					family == ProductFamily.ImpalaLowEndPDIInstrument;
+			return family == ProductFamily.ImpalaFlagshipInstrument || family == ProductFamily.ImpalaHighEndInstrument ||
+					family == ProductFamily.ImpalaMidLevelInstrument || family == ProductFamily.ImpalaEntryLevelInstrument ||
+					family == ProductFamily.ImpalaLowEndInstrument;
 		}
 
 		public static bool IsIbexProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.Ibex16Instrument || family == ProductFamily.Ibex12Instrument ||
-					family == ProductFamily.Ibex8Instrument || family == ProductFamily.Ibex6Instrument ||
-					family == ProductFamily.Ibex4Instrument;
+			return family == ProductFamily.IbexFlagshipInstrument || family == ProductFamily.IbexHighEndInstrument ||
+					family == ProductFamily.IbexMidLevelInstrument || family == ProductFamily.IbexLowEndInstrument ||
+					family == ProductFamily.IbexEntryLevelInstrument;
 		}
 
 		public static bool IsIbexMandarinProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.IbexMandarin16Instrument || family == ProductFamily.IbexMandarin12Instrument ||
-					family == ProductFamily.IbexMandarin8Instrument || family == ProductFamily.IbexMandarin6Instrument ||
-					family == ProductFamily.IbexMandarin4Instrument;
+			return family == ProductFamily.IbexMandarinFlagshipInstrument || family == ProductFamily.IbexMandarinHighEndInstrument ||
+					family == ProductFamily.IbexMandarinMidLevelInstrument || family == ProductFamily.IbexMandarinLowEndInstrument ||
+					family == ProductFamily.IbexMandarinEntryLevelInstrument;
 		}
 
 		public static bool IsIndriProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.IndriFlagshipPDIInstrument || family == ProductFamily.IndriHighEndPDIInstrument ||
-					family == ProductFamily.IndriMidLevelPDIInstrument || family == ProductFamily.IndriEntryLevelPDIInstrument ||
-					family == ProductFamily.IndriLowEndPDIInstrument;
+			return family == ProductFamily.IndriFlagshipInstrument || family == ProductFamily.IndriHighEndInstrument ||
+					family == ProductFamily.IndriMidLevelInstrument || family == ProductFamily.IndriEntryLevelInstrument ||
+					family == ProductFamily.IndriLowEndInstrument;
 		}
 
 		public static bool IsInchwormProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.InchwormFlagshipPDIInstrument || family == ProductFamily.InchwormHighEndPDIInstrument ||
-					family == ProductFamily.InchwormMidLevelPDIInstrument || family == ProductFamily.InchwormEntryLevelPDIInstrument ||
-					family == ProductFamily.InchwormLowEndPDIInstrument;
+			return family == ProductFamily.InchwormFlagshipInstrument || family == ProductFamily.InchwormHighEndInstrument ||
+					family == ProductFamily.InchwormMidLevelInstrument || family == ProductFamily.InchwormEntryLevelInstrument ||
+					family == ProductFamily.InchwormLowEndInstrument;
 		}
 
 		/// <summary>
@@ -195,23 +195,23 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
 		public static bool IsJaguarProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.JaguarFlagshipPDIInstrument || family == ProductFamily.JaguarHighEndPDIInstrument ||
-					family == ProductFamily.JaguarMidLevelPDIInstrument || family == ProductFamily.JaguarEntryLevelPDIInstrument ||
-					family == ProductFamily.JaguarLowEndPDIInstrument;
+			return family == ProductFamily.JaguarFlagship || family == ProductFamily.JaguarHighEnd ||
+					family == ProductFamily.JaguarMidLevel || family == ProductFamily.JaguarEntryLevel ||
+					family == ProductFamily.JaguarLowEnd;
 		}
 
 		public static bool IsKoalaProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.KoalaFlagshipPDIInstrument || family == ProductFamily.KoalaHighEndPDIInstrument ||
-					family == ProductFamily.KoalaMidLevelPDIInstrument || family == ProductFamily.KoalaEntryLevelPDIInstrument ||
-					family == ProductFamily.KoalaLowEndPDIInstrument;
+			return family == ProductFamily.KoalaFlagship || family == ProductFamily.KoalaHighEnd ||
+					family == ProductFamily.KoalaMidLevel || family == ProductFamily.KoalaEntryLevel ||
+					family == ProductFamily.KoalaLowEnd;
 		}
 
 		public static bool IsKuduProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.KuduFlagshipPDIInstrument || family == ProductFamily.KuduHighEndPDIInstrument ||
-					family == ProductFamily.KuduMidLevelPDIInstrument || family == ProductFamily.KuduEntryLevelPDIInstrument ||
-					family == ProductFamily.KuduLowEndPDIInstrument;
+			return family == ProductFamily.KuduFlagship || family == ProductFamily.KuduHighEnd ||
+					family == ProductFamily.KuduMidLevel || family == ProductFamily.KuduEntryLevel ||
+					family == ProductFamily.KuduLowEnd;
 		}
 
 		public static bool IsLeechProductFamily(this ProductFamily family)
@@ -224,58 +224,58 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		/// </summary>
 		public static bool IsLionProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.LionFlagshipPDIInstrument || family == ProductFamily.LionHighEndPDIInstrument ||
-					family == ProductFamily.LionMidLevelPDIInstrument || family == ProductFamily.LionEntryLevelPDIInstrument ||
-					family == ProductFamily.LionLowEndPDIInstrument || family == ProductFamily.LionLowEndPDIInstrument;
+			return family == ProductFamily.LionFlagship || family == ProductFamily.LionHighEnd ||
+					family == ProductFamily.LionMidLevel || family == ProductFamily.LionEntryLevel ||
+					family == ProductFamily.LionLowEnd || family == ProductFamily.LionLowEnd;
 		}
 
 		public static bool IsLynxProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.LynxFlagshipPDIInstrument || family == ProductFamily.LynxHighEndPDIInstrument ||
-					family == ProductFamily.LynxMidLevelPDIInstrument || family == ProductFamily.LynxEntryLevelPDIInstrument ||
-					family == ProductFamily.LynxLowEndPDIInstrument;
+			return family == ProductFamily.LynxFlagship || family == ProductFamily.LynxHighEnd ||
+					family == ProductFamily.LynxMidLevel || family == ProductFamily.LynxEntryLevel ||
+					family == ProductFamily.LynxLowEnd;
 		}
 
 		public static bool IsNightHawkProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.NightHawkFlagshipPDIInstrument || family == ProductFamily.NightHawkHighEndPDIInstrument ||
-					family == ProductFamily.NightHawkMidLevelPDIInstrument || family == ProductFamily.NightHawkEntryLevelPDIInstrument ||
-					family == ProductFamily.NightHawkLowEndPDIInstrument;
+			return family == ProductFamily.NightHawkFlagship || family == ProductFamily.NightHawkHighEnd ||
+					family == ProductFamily.NightHawkMidLevel || family == ProductFamily.NightHawkEntryLevel ||
+					family == ProductFamily.NightHawkLowEnd;
 		}
 
 		public static bool IsNarwhalProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.NarwhalFlagshipPDIInstrument || family == ProductFamily.NarwhalHighEndPDIInstrument ||
-					family == ProductFamily.NarwhalMidLevelPDIInstrument || family == ProductFamily.NarwhalEntryLevelPDIInstrument ||
-					family == ProductFamily.NarwhalLowEndPDIInstrument;
+			return family == ProductFamily.NarwhalFlagship || family == ProductFamily.NarwhalHighEnd ||
+					family == ProductFamily.NarwhalMidLevel || family == ProductFamily.NarwhalEntryLevel ||
+					family == ProductFamily.NarwhalLowEnd;
 		}
 
 		public static bool IsPigProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.PigFlagshipPDIInstrument || family == ProductFamily.PigHighEndPDIInstrument ||
-					family == ProductFamily.PigMidLevelPDIInstrument || family == ProductFamily.PigEntryLevelPDIInstrument ||
-					family == ProductFamily.PigLowEndPDIInstrument;
+			return family == ProductFamily.PigFlagship || family == ProductFamily.PigHighEnd ||
+					family == ProductFamily.PigMidLevel || family == ProductFamily.PigEntryLevel ||
+					family == ProductFamily.PigLowEnd;
 		}
 
 		public static bool IsPandaProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.PandaFlagshipPDIInstrument || family == ProductFamily.PandaHighEndPDIInstrument ||
-					family == ProductFamily.PandaMidLevelPDIInstrument || family == ProductFamily.PandaEntryLevelPDIInstrument ||
-					family == ProductFamily.PandaLowEndPDIInstrument;
+			return family == ProductFamily.PandaFlagship || family == ProductFamily.PandaHighEnd ||
+					family == ProductFamily.PandaMidLevel || family == ProductFamily.PandaEntryLevel ||
+					family == ProductFamily.PandaLowEnd;
 		}
 
 		public static bool IsPantherProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.PantherFlagshipPDIInstrument || family == ProductFamily.PantherHighEndPDIInstrument ||
-					family == ProductFamily.PantherMidLevelPDIInstrument || family == ProductFamily.PantherEntryLevelPDIInstrument ||
-					family == ProductFamily.PantherLowEndPDIInstrument;
+			return family == ProductFamily.PantherFlagship || family == ProductFamily.PantherHighEnd ||
+					family == ProductFamily.PantherMidLevel || family == ProductFamily.PantherEntryLevel ||
+					family == ProductFamily.PantherLowEnd;
 		}
 
 		public static bool IsPenguinProductFamily(this ProductFamily family)
 		{
-			return family == ProductFamily.PenguinFlagshipPDIInstrument || family == ProductFamily.PenguinHighEndPDIInstrument ||
-					family == ProductFamily.PenguinMidLevelPDIInstrument || family == ProductFamily.PenguinEntryLevelPDIInstrument ||
-					family == ProductFamily.PenguinLowEndPDIInstrument;
+			return family == ProductFamily.PenguinFlagship || family == ProductFamily.PenguinHighEnd ||
+					family == ProductFamily.PenguinMidLevel || family == ProductFamily.PenguinEntryLevel ||
+					family == ProductFamily.PenguinLowEnd;
 		}
 
 		public static bool IsTopazOneProductFamily(this ProductFamily family)

@@ -62,7 +62,7 @@ namespace PRINOZO.TeldeLia.DataAccess
                                 throw new InvalidDataException("Cannot find HearingAidConfiguration with these exact keys: " + hearingAidConfigurationKey);
                             }
                         }
-                        else if (hearingAidConfigurationKey.CrosDeviceType != CrosDeviceType.Unknown) // Previous check ensures hardwareParameterSetStyle is null. If crosDeviceType != Unknown then it's an aided instrument.
+                        else if (hearingAidConfigurationKey.CrosDeviceType != CrosDeviceType.None) // Previous check ensures hardwareParameterSetStyle is null. If crosDeviceType != Unknown then it's an aided instrument.
                         {
                             // Support previous Piccolo DORMEREX operation of using Bundle ID, DeviceType, and Side, but still trying to find a valid Style.
                             string? hardwareParameterStyle = aidConfigurationProvider.LookupDefaultHardwareParameterSetStyle(hearingAidConfigurationKey.HearingAidConfigurationId);
@@ -115,7 +115,7 @@ namespace PRINOZO.TeldeLia.DataAccess
             foreach (var item in data)
             {
                 // NOTE: Piccolo check is unnecessary, because Melverex only added records from HearingAidConfiguration for this API if the matching record in PiccoloParameterDesign_Unified.Devices had HasBeenReleased = 1.
-                result.Add(PopulateOneConfigurationFromData(item, CrosDeviceType.Unknown, Side.Unknown, null));
+                result.Add(PopulateOneConfigurationFromData(item, CrosDeviceType.None, Side.Unknown, null));
             }
 
             return result;
@@ -136,7 +136,7 @@ namespace PRINOZO.TeldeLia.DataAccess
             foreach (var item in data)
             {
                 // NOTE: Piccolo check is unnecessary, because Melverex only added records from HearingAidConfiguration for this API if the matching record in PiccoloParameterDesign_Unified.Devices had HasBeenReleased = 1.
-                result.Add(PopulateOneConfigurationFromData(item, CrosDeviceType.Unknown, Side.Unknown, null));
+                result.Add(PopulateOneConfigurationFromData(item, CrosDeviceType.None, Side.Unknown, null));
             }
 
             return result;
