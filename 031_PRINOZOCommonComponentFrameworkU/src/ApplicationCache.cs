@@ -36,7 +36,7 @@ namespace PRINOZO.Common.ComponentFramework.Utils
             return new ConcurrentCache<TKey, TValue>(cacheName, capacity, equalityComparer);
         }
 
-        public IConcurrentCache<TKey, TValue> GetCache<TKey, TValue>(string cacheName, int capacity)
+        public IConcurrentCache<TKey, TValue> GetCache<TKey, TValue>(string cacheName, int capacity = Caching.ApplicationCacheExtensions.DefaultCapacity)
         {
             return GetCache<TKey, TValue>(cacheName, capacity, EqualityComparer<TKey>.Default);
         }

@@ -7,7 +7,7 @@ namespace PRINOZO.Common.ComponentFramework.Utils
     /// </summary>
     public interface IApplicationCache
     {
-        IConcurrentCache<TKey, TValue> GetCache<TKey, TValue>(string cacheName, int capacity);
+        IConcurrentCache<TKey, TValue> GetCache<TKey, TValue>(string cacheName, int capacity = Caching.ApplicationCacheExtensions.DefaultCapacity);
 
         IConcurrentCache<TKey, TValue> GetCache<TKey, TValue>(string cacheName, int capacity, IEqualityComparer<TKey> equalityComparer);
     }

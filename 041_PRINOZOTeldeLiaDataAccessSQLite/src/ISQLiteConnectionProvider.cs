@@ -1,10 +1,12 @@
 namespace PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider
 {
     /// <summary>
-    /// Opens connections to one SQLite database; the caller disposes each connection.
+    /// Opens connections to one SQLite database file (Path); the caller disposes each connection.
     /// </summary>
     public interface ISQLiteConnectionProvider
     {
+        string Path { get; }
+
         ISQLiteConnection GetConnection();
     }
 }

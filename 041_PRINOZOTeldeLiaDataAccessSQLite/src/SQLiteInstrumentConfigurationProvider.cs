@@ -1135,7 +1135,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 			{
 				// Non-rechargeable
 				if (((ConnectivityCapabilities)hearingAidConfigurationData.ConnectivityCapabilitiesId)
-					.HasFlag(ConnectivityCapabilities.Link_Bluetooth_Low_Energy))
+					.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
 				{
 					// Non-rechargeable with Z10 size battery
 					return new BatteryCharacteristics

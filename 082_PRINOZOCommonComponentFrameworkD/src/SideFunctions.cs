@@ -5,7 +5,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         /// <summary>
         /// The match is exact and case-sensitive. Null, "left" and any other text give Unknown.
         /// </summary>
-        public static Side StringToSide(string sideAsString)
+        public static Side StringToSide(this string sideAsString)
         {
             var side = Side.Unknown;
 

@@ -1,5 +1,4 @@
 using PRINOZO.Common.DataAccess;
-using PRINOZO.Common.DataAccess.ADO.NET;
 using JetBrains.Annotations;
 
 namespace PRINOZO.TeldeLia.DataAccess

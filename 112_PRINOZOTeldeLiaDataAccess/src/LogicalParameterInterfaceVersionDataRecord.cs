@@ -1,5 +1,4 @@
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.TeldeLia.DataAccess.ConfigurationProvider;
 
 namespace PRINOZO.TeldeLia.DataAccess
 {

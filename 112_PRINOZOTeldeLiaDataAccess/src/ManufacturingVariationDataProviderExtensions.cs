@@ -4,7 +4,6 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.ResultMessages;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 
 namespace PRINOZO.TeldeLia.DataAccess

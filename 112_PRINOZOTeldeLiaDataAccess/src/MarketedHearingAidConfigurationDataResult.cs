@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Common.DataAccess;
-using PRINOZO.Common.DataAccess.ADO.NET;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using JetBrains.Annotations;

@@ -108,7 +108,7 @@ namespace PRINOZO.TeldeLia.DataAccess
                 tier: new Tier(data.Tier),
                 style: (Style)(data.StyleId),
                 matrix: new Matrix(data.MatrixOutput, data.MatrixGain),
-                powerLevel: data.MatrixPowerLevel,
+                matrixPowerLevel: data.MatrixPowerLevel,
                 legacyCircuitFeaturePackageId: data.LegacyCircuitFeaturePackageId,
                 connectivityCapabilities: (ConnectivityCapabilities) data.ConnectivityCapabilitiesId,
                 isRechargeable: data.IsRechargeable,

@@ -164,7 +164,7 @@ namespace PRINOZO.TeldeLia.DataAccess
             // ordering depends on which item is x.
             if (x.Style == Style.BTE || x.Style == Style.pBTE)
             {
-                if (x.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.SupportsThriveBle))
+                if (x.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
                 {
                     return x.CircuitConfiguration.SwitchType.CompareTo(y.CircuitConfiguration.SwitchType);
                 }

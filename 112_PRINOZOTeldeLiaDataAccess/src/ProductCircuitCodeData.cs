@@ -1,6 +1,5 @@
 using System.Data.Common;
 using PRINOZO.Common.DataAccess;
-using PRINOZO.Common.DataAccess.ADO.NET;
 using JetBrains.Annotations;
 
 namespace PRINOZO.TeldeLia.DataAccess

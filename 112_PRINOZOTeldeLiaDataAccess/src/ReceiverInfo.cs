@@ -1,5 +1,4 @@
 using PRINOZO.Common.DataAccess;
-using PRINOZO.Common.DataAccess.ADO.NET;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using JetBrains.Annotations;
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
@@ -26,6 +27,14 @@ namespace PRINOZO.Common.DataAccess
         public T GetRepository<T>() where T : class
         {
             return _repositories.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Returns the repository that implements T; a bundle that holds none is an error.
+        /// </summary>
+        public T GetRepositoryOrThrowIfMissing<T>() where T : class
+        {
+            return GetRepository<T>() ?? throw new InvalidOperationException($"The {nameof(RepositoryContainer)} provided does not contain an {typeof(T).Name} instance.");
         }
     }
 }
