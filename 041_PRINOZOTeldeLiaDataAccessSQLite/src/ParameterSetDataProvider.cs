@@ -130,7 +130,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
         /// routing still depends on the firmware platform, so the same id can report different
         /// major and minor versions on the two platforms.
         /// </summary>
-        public (int major, int minor) GetParameterSetVersion(int hearingAidConfigurationId, FirmwareConfigurationVersion firmwareConfigurationVersion)
+        public (int Major, int Minor) GetParameterSetVersion(int hearingAidConfigurationId, FirmwareConfigurationVersion firmwareConfigurationVersion)
         {
             return PickConcreteSubProviderToUse(firmwareConfigurationVersion).GetParameterSetVersion(hearingAidConfigurationId,
                                                                                                  firmwareConfigurationVersion);

@@ -255,7 +255,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 		}
 
 		/// <inheritdoc/>
-		public (int stableVersion, int tempVersion) GetParameterSetVersion(int hearingAidConfigurationId,
+		public (int Major, int Minor) GetParameterSetVersion(int hearingAidConfigurationId,
 			FirmwareConfigurationVersion firmwareConfigurationVersion)
 		{
 			int stableVersion;

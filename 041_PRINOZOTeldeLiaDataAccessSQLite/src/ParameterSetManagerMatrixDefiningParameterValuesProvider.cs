@@ -188,7 +188,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
             // The cache key is a Tuple, so entries are shared only when both components compare
             // equal under their own Equals.
             var cache = _applicationCache.GetCache<Tuple<IHearingAidConfiguration, FirmwareConfigurationVersion>,
-                IAnchoredInstrumentElementValues>("PsmMatrixCreationParams", ApplicationCacheFlags.ReadOnly);
+                IAnchoredInstrumentElementValues>("PsmMatrixCreationParams");
 
 
             // The factory builds the identifier set from the provider current at load time. A

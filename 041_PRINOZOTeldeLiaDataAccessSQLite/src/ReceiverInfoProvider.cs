@@ -116,14 +116,14 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
                         // it is looked up only after all records are read.
                         if (kvp.Value[0] == 0)
                         {
-                            receiverInfo.ReceiverType = RICReceiverType.Standard;
+                            receiverInfo.ReceiverType = RICReceiverType.StockReceiver;
                         }
                         else
                         {
                             bool sensorCapabilitiesValueFound = digitalReceiver.TryGetValue(DigitalReceiverSensorCapabilitiesTypeCode, out int[] sensorCapabilitiesValue);
                             // A sensor-capabilities value of 1 gives C2; a missing record or any
                             // other value gives Vibration.
-                            receiverInfo.ReceiverType = sensorCapabilitiesValueFound && sensorCapabilitiesValue[0] == 1 ? RICReceiverType.C2 : RICReceiverType.Vibration;
+                            receiverInfo.ReceiverType = sensorCapabilitiesValueFound && sensorCapabilitiesValue[0] == 1 ? RICReceiverType.StockWithMicReceiver : RICReceiverType.CustomHealthableReceiver;
                         }
 
                         break;
