@@ -2,8 +2,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
-using PRINOZO.FCP.Protocols.SSI.Parameters;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
@@ -30,7 +28,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         {
             // The slave command is sent non-silently, and the debug line is logged only after it
             // returns without throwing.
-            _executor.ExecuteSlaveCommand(new[] {_startInitializationCommandCode}, silent: false);
+            _executor.ExecuteSlaveCommand(new[] {_startInitializationCommandCode}, expectResponse: true);
             _logger.Debug("Start TalnoMex");
         }
     }

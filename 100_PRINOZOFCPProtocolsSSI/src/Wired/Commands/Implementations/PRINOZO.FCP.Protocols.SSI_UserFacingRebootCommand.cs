@@ -4,8 +4,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
-using PRINOZO.FCP.Protocols.SSI.Parameters;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
@@ -34,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
         public async Task RebootDeviceAsync()
         {
-            await _connection.ExecuteSlaveCommandAsync(_formattedSlaveCommand, silent: false)
+            await _connection.ExecuteSlaveCommandAsync(_formattedSlaveCommand, expectResponse: true)
                 .ConfigureAwait(continueOnCapturedContext: false);
 
             _logger.Debug("Executed the user-facing reboot command.");
