@@ -10,6 +10,6 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider
     {
         ISQLiteCommand CreateCommand(string query, params object[] args);
 
-        List<T> ExecuteQuery<T>(string query, params object[] args) where T : new();
+        ICollection<T> ExecuteQuery<T>(string query, params object[] args) where T : new();
     }
 }

@@ -5,7 +5,6 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Encryption;
 using PRINOZO.Common.Parameters.MemoryModel;
-using PRINOZO.TeldeLia.DataAccess.ParameterSet;
 using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using System;

@@ -22,7 +22,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider
             return new SQLiteCommand(_connection.CreateCommand(query, args ?? new object[0]));
         }
 
-        public List<T> ExecuteQuery<T>(string query, params object[] args) where T : new()
+        public ICollection<T> ExecuteQuery<T>(string query, params object[] args) where T : new()
         {
             return CreateCommand(query, args).ExecuteQuery<T>();
         }

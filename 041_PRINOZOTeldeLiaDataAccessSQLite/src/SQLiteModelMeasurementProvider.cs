@@ -17,37 +17,37 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 
 		public Spectrum GetHearClear2(int hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_IAV_FREQUENCY_RESPONSE_ON_DFL_UPPER, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.HearClear2, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetSystemSaturation(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_OUTPUT_SPL_SADC1_ON_MIC, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.SystemSaturation, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetSystemSaturationOclPlus(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_OUTPUT_SPL_SADC_ON_MIC_TEST_MODE, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.SystemSaturationPlus, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetReceiverSensitivity(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_RECEIVER_SENSITIVITY, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.ReceiverSensitivity, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetMicrophoneSensitivity(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_MICROPHONE_SENSITIVITY, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.MicrophoneSensitivity, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetCircuitInputResponse(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_CIRCUIT_INPUT_RESPONSE, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.CircuitInput, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetCircuitOutputResponse(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_CIRCUIT_OUTPUT_RESPONSE, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.CircuitOutput, hearingAidConfigurationId);
 		}
 
 		public IDictionary<CircuitAudioInputType, Double> GetPreAmpGain(Int32 hearingAidConfigurationId)
@@ -62,7 +62,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 
 		public Spectrum GetHa1ToHa2CorrectionSpectrum(Int32 hearingAidConfigurationId)
 		{
-			return GetMeasurement(SpectrumType.SPECTRUM_TYPE_HA1_TO_HA2_CORRECTION_SPECTRUM, hearingAidConfigurationId);
+			return GetMeasurement(SpectrumType.Ha1ToHa2Correction, hearingAidConfigurationId);
 		}
 
 		public Spectrum GetAcousticPlumbingSpectrum(Int32 hearingAidConfigurationId, SpectrumType acousticPlumbingSpectrumType)

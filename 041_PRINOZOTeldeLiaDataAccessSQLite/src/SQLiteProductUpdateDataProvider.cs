@@ -644,7 +644,7 @@ ORDER BY ContextId, GroupId, ParameterId, ElementIndex");
 										valueConvertedTypeOrTypeArray = ConvertAndPossiblyConvertToList(x => bool.Parse(x));
 										break;
 									case SerializedParameterType.EnumerationOrStringCharacters:
-										if (currentParameter.DecodedType == ParameterType.StringCharacters)
+										if (currentParameter.DecodedType == ParameterType.Utf8)
 										{
 											valueConvertedTypeOrTypeArray = ConvertAndPossiblyConvertToList(x => x);
 										}
@@ -699,7 +699,7 @@ ORDER BY ContextId, GroupId, ParameterId, ElementIndex");
 										break;
 									case SerializedParameterType.EnumerationList:
 										//Tip: This is the json empty list "[]" serializer
-										if (currentParameter.DecodedType == ParameterType.StringCharacters)
+										if (currentParameter.DecodedType == ParameterType.Utf8)
 										{
 											valueConvertedTypeOrTypeArray = ConvertAndPossiblyConvertToList(x => x);
 										}

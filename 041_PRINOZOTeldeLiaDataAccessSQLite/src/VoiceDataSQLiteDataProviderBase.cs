@@ -80,6 +80,15 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 		}
 
 		/// <summary>
+		/// The names a voice set is shown with: its voice (gender), language and generation; all
+		/// null when no voice set matches.
+		/// </summary>
+		protected (string phraseListDisplayName, string languageName, string generationName) GetVoicePhraseListAndVoiceSetNamesFromCombinationQuery(int voiceSetId) {
+			var details = GetVoiceSetDetailsForCombinationQueryFromVoiceSetId(voiceSetId);
+			return (details.gender, details.language, details.generation);
+		}
+
+		/// <summary>
 		/// A phrase may belong to several voice sets; only the first joined row decides the result.
 		/// With no match all three parts are null.
 		/// </summary>
