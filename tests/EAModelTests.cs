@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.DataAccess.DataUnits;
+using PRINOZO.Common.DataAccess.Discovery;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel;
 using PRINOZO.Common.EAModel.AcousticTranslations;
@@ -14,26 +16,71 @@ using PRINOZO.Common.EAModel.Constants.Implementation;
 using PRINOZO.Common.EAModel.Inputs.Implementation;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
+using PRINOZO.TeldeLia.EAModel.Inputs.Factory;
 using Xunit;
 
 namespace ProFit.Tests.EAModel
 {
     /// <summary>
-    /// The four segment electro-acoustic model as the program builds it: ElectroAcousticModel
-    /// discovers its factories, which create the stages, calculations, constants and calibration,
-    /// and resolves them against the model inputs. The inputs describe a plain device: a flat
-    /// microphone of -35 dB re 1 V/Pa, 20 dB preamplifier gain, a flat receiver giving 110 dB SPL
-    /// at full scale and a linear 20 dB compression setting in every channel.
+    /// The four segment electro-acoustic model as the program builds it: DefaultModelInputFactory
+    /// reads the model inputs from the product data (written here as Melverex SQLite exports under a
+    /// temporary common data path), the compression settings are put in as the Meco feature does,
+    /// and ElectroAcousticModel discovers its factories, which create the stages, calculations,
+    /// constants and calibration, and resolves them against the inputs. The product is plain: a
+    /// flat microphone of -35 dB re 1 V/Pa, 20 dB preamplifier gain, a flat receiver giving 110 dB
+    /// SPL at full scale and saturating at 130 dB SPL; the compression is linear, 20 dB in every
+    /// channel.
     /// </summary>
-    public class FourSegmentModelTests
+    public sealed class FourSegmentModelTests : IDisposable
     {
+        private const int ConfigurationId = 4711;
+
         // Lamarr firmware, old compressor: the four segment model with the MECO constant set.
         private static readonly FirmwareConfigurationVersion Lamarr = new FirmwareConfigurationVersion(20, 1, 1, 1, 0);
 
         private static readonly SpectrumDefinition Grid = SpectrumDefinition.Broadband100;
 
-        private static Spectrum Flat(double level, SpectrumDefinition definition = null) =>
-            new Spectrum(Enumerable.Repeat(level, (definition ?? Grid).Count), definition ?? Grid);
+        private readonly string _commonDataPath = Directory.CreateTempSubdirectory().FullName;
+
+        public FourSegmentModelTests()
+        {
+            var productData = Directory.CreateDirectory(Path.Combine(_commonDataPath, "ZenrovioProductData")).FullName;
+            Execute(Path.Combine(productData, "MasterMelverexExport.db"),
+                "CREATE TABLE PROGRAM (ID INTEGER, NAME TEXT)",
+                "CREATE TABLE HEARING_AID_CONFIGURATION (ID INTEGER, AID_STORAGE_HEARING_AID_CONFIGURATION_ID INTEGER, RELEASE_PROGRAM_ID INTEGER)",
+                "INSERT INTO PROGRAM VALUES (3, 'Orion')",
+                "INSERT INTO HEARING_AID_CONFIGURATION VALUES (1, 4711, 3)");
+            string FlatData(double level) => string.Join(",", Enumerable.Repeat(level.ToString(System.Globalization.CultureInfo.InvariantCulture), Grid.Count));
+            Execute(Path.Combine(productData, "OrionMelverexExport.db"),
+                "CREATE TABLE HEARING_AID_CONFIGURATION (ID INTEGER, AID_STORAGE_HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_DESIGN_CONFIGURATION_ID INTEGER)",
+                "CREATE TABLE HEARING_AID_DESIGN_CONFIGURATION (ID INTEGER, HEARING_AID_DESIGN_ID INTEGER)",
+                "CREATE TABLE HEARING_AID_DESIGN_CONFIGURATION_ELECTROACOUSTIC_PART (HEARING_AID_DESIGN_CONFIGURATION_ID INTEGER, ELECTROACOUSTIC_PART_ID INTEGER)",
+                "CREATE TABLE SPECTRUM_FOR_ELECTROACOUSTIC_PART (ELECTROACOUSTIC_PART_ID INTEGER, SPECTRUM_TYPE INTEGER, SPECTRUM_DATA TEXT)",
+                "CREATE TABLE HEARING_AID_DESIGN_AUDIO_INPUT_CONFIGURATION (HEARING_AID_DESIGN_ID INTEGER, INPUT_TYPE TEXT, NOMINAL_AMP_GAIN REAL, NOMINAL_DECIMATION_FILTER_GAIN REAL)",
+                "INSERT INTO HEARING_AID_CONFIGURATION VALUES (7, 4711, 70)",
+                "INSERT INTO HEARING_AID_DESIGN_CONFIGURATION VALUES (70, 700)",
+                "INSERT INTO HEARING_AID_DESIGN_CONFIGURATION_ELECTROACOUSTIC_PART VALUES (70, 1), (70, 2), (70, 3)",
+                $"INSERT INTO SPECTRUM_FOR_ELECTROACOUSTIC_PART VALUES (1, 2, '{FlatData(-35)}'), (2, 5, '{FlatData(0)}'), (2, 6, '{FlatData(0)}'), (3, 4, '{FlatData(110)}'), (3, 7, '{FlatData(130)}')",
+                "INSERT INTO HEARING_AID_DESIGN_AUDIO_INPUT_CONFIGURATION VALUES (700, 'FrontMicrophone', 20, 0), (700, 'Telecoil', 5, 0)");
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_commonDataPath, true);
+        }
+
+        private static void Execute(string file, params string[] statements)
+        {
+            using (var connection = new SQLite.SQLiteConnection(file))
+            {
+                foreach (var statement in statements)
+                {
+                    connection.Execute(statement);
+                }
+            }
+        }
+
+        private static Spectrum Flat(double level) => new Spectrum(Enumerable.Repeat(level, Grid.Count), Grid);
 
         private static ModelInputMeco LinearMeco(double oclThreshold = 0, double compressionRatio = 1)
         {
@@ -52,19 +99,13 @@ namespace ProFit.Tests.EAModel
             return meco;
         }
 
-        private static IElectroAcousticModel CreateModel(ModelInputMeco meco, FirmwareConfigurationVersion version = null, string commonDataPath = null)
+        private IElectroAcousticModel CreateModel(ModelInputMeco meco, FirmwareConfigurationVersion version = null)
         {
-            var inputs = new object[]
-            {
-                meco,
-                new ModelInputMicrophoneData(Flat(-35)),
-                new ModelInputCircuitData(Flat(0), Flat(0), 20, 0),
-                new ModelInputReceiverData(Flat(110), null, Flat(130)),
-                new ModelInputAcousticPlumbingData(Grid),
-                new ModelInputVolumeControl((int)VolumeControlGainTaperType.Linear, 15),
-                new ModelInputLimitToSystemSaturation(),
-            };
-            return new ElectroAcousticModel(version ?? Lamarr, new CommonDataPath(commonDataPath ?? AppContext.BaseDirectory), inputs);
+            var commonDataPath = new CommonDataPath(_commonDataPath);
+            var productData = new DefaultSQLiteReflectionDiscovery(commonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(commonDataPath));
+            var inputs = new DefaultModelInputFactory(productData).CreateModelInputs(ConfigurationId, version ?? Lamarr, new[] { 0, 1 });
+            inputs.AddOrReplace(meco);
+            return new ElectroAcousticModel(version ?? Lamarr, commonDataPath, inputs);
         }
 
         private static Spectrum Full(IElectroAcousticModel model, Spectrum input)
@@ -100,29 +141,21 @@ namespace ProFit.Tests.EAModel
         [Fact]
         public void ToneLevelParameterTranslatesThroughTheModel()
         {
-            var dataPath = Directory.CreateTempSubdirectory().FullName;
-            try
-            {
-                var folder = Directory.CreateDirectory(Path.Combine(dataPath, "AcousticParameters")).FullName;
-                new DataUnitSerializer<List<AcousticParamNameDefinition>>(AcousticParametersDataUnitDefinition.Common,
-                        new GpbSerializer<List<AcousticParamNameDefinition>>(), DiscardCategorizedLogger.Common).WithEncryption()
-                    .SerializeToFile(new List<AcousticParamNameDefinition>
-                        {
-                            new AcousticParamNameDefinition("SineGeneratorTone", AcousticTranslatorType.ToneLevelTranslator, AnchoredAcousticProperty.Digital),
-                        },
-                        Path.Combine(folder, AcousticParamNameToDefinitionMapFactory.AcousticParameterMappingFileName));
-                var model = CreateModel(LinearMeco(), commonDataPath: dataPath);
-                var generator = model.GetComponent<IAcousticValuePairGenerator>();
+            var folder = Directory.CreateDirectory(Path.Combine(_commonDataPath, "AcousticParameters")).FullName;
+            new DataUnitSerializer<List<AcousticParamNameDefinition>>(AcousticParametersDataUnitDefinition.Common,
+                    new GpbSerializer<List<AcousticParamNameDefinition>>(), DiscardCategorizedLogger.Common).WithEncryption()
+                .SerializeToFile(new List<AcousticParamNameDefinition>
+                    {
+                        new AcousticParamNameDefinition("SineGeneratorTone", AcousticTranslatorType.ToneLevelTranslator, AnchoredAcousticProperty.Digital),
+                    },
+                    Path.Combine(folder, AcousticParamNameToDefinitionMapFactory.AcousticParameterMappingFileName));
+            var model = CreateModel(LinearMeco());
+            var generator = model.GetComponent<IAcousticValuePairGenerator>();
 
-                var pair = (IAcousticValuePair<Tone>)generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("SineGeneratorTone"), new Tone(1000, -30));
+            var pair = (IAcousticValuePair<Tone>)generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("SineGeneratorTone"), new Tone(1000, -30));
 
-                Assert.Equal(80, pair.AcousticValue.Level, 6);
-                Assert.Null(generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("VolumeControlPosition"), 3));
-            }
-            finally
-            {
-                Directory.Delete(dataPath, true);
-            }
+            Assert.Equal(80, pair.AcousticValue.Level, 6);
+            Assert.Null(generator.GenerateAcousticValuePairFromDigital(model, new ParameterIdentifier("VolumeControlPosition"), 3));
         }
 
         // The channel gain follows the kneepoints: above the third, a ratio of 2 halves the level
@@ -175,7 +208,7 @@ namespace ProFit.Tests.EAModel
         public void AModelWithoutTheInputsItsStagesNeedCannotBeBuilt()
         {
             Assert.Throws<UnknownComponentDependencyException>(() =>
-                new ElectroAcousticModel(Lamarr, new CommonDataPath(AppContext.BaseDirectory), new object[] { LinearMeco() }));
+                new ElectroAcousticModel(Lamarr, new CommonDataPath(_commonDataPath), new object[] { LinearMeco() }));
         }
     }
 
