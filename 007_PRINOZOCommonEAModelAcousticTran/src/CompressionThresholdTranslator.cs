@@ -50,7 +50,7 @@ namespace PRINOZO.Common.EAModel.AcousticTranslations.Implementation
                     var notForCalc = new IntermediateModelData();
                     // The model is run once with no input and the spectrum is cached until the
                     // model changes.
-                    _inputToLevelDetectForLTASSSpectrum = _mecoThresholdCalculation.ProcessTowardsEar(null, MecoModelInputSource.Global, ref notForCalc);
+                    _inputToLevelDetectForLTASSSpectrum = _mecoThresholdCalculation.ProcessTowardsEar(null, MecoModelInputSource.Memory1, ref notForCalc);
                 }
                 
                 return _inputToLevelDetectForLTASSSpectrum;

@@ -51,7 +51,7 @@ namespace PRINOZO.Common.EAModel.Implementation
 		/// Creates its own intermediate data, so nothing collected here reaches the caller's
 		/// intermediate data.
 		/// </summary>
-		protected Spectrum ProcessTowardsEarInternal(Spectrum input, MecoModelInputSource modelInputSource = MecoModelInputSource.Global)
+		protected Spectrum ProcessTowardsEarInternal(Spectrum input, MecoModelInputSource modelInputSource = MecoModelInputSource.Memory1)
 		{
 			var intermediateModelData = new IntermediateModelData();
 			// A single tone is passed through as it is, while broadband input is replaced by an
