@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Strategies.Implementations
 
         private bool _haveStrategiesBeenFiltered;
 
-        public SupportedWriteStrategiesCollection(IEnumerable<IWriteStrategy> supportedWriteStrategies)
+        public SupportedWriteStrategiesCollection(params IWriteStrategy[] supportedWriteStrategies)
         {
             if (supportedWriteStrategies == null)
             {
