@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
             // Logging setup runs in every constructor call and reads the static settings at that
             // moment, so they must be set before the factory is created. Verbose output is
             // switched on only when the level is Debug or Verbose.
-            NordicBLEInstanceProvider.ConfigureLogging(DedicatedLogFilePath, logLevel, LogEventLevel.Debug >= logLevel, customLogEndPoint: logEndPoint);
+            NordicBLEInstanceProvider.ConfigureLogging(DedicatedLogFilePath, logLevel, LogEventLevel.Debug >= logLevel, logSink: logEndPoint);
         }
 
 #endregion

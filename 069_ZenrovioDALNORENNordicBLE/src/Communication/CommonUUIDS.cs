@@ -1,7 +1,6 @@
 using System.IO.Ports;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GAP;
 using Zenrovio.DALNOREN.NordicBLE.BLE;
-using Zenrovio.DALNOREN.NordicBLE.Utilities;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
 
 namespace Zenrovio.DALNOREN.NordicBLE.Communication

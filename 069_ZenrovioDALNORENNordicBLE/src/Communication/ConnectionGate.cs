@@ -8,7 +8,6 @@ using System.Threading;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial;
 using Microsoft.Extensions.Logging;
 using Zenrovio.DALNOREN.NordicBLE.Logging;
-using Zenrovio.DALNOREN.NordicBLE.Peripheral.PeripheralState;
 using System.Collections.Concurrent;
 using Zenrovio.DALNOREN.NordicBLE.BLE.SMP;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;

@@ -248,14 +248,6 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			}
 		}
 
-		public async Task<IReadOnlyList<IGATTDescriptor>> DiscoverAllDescriptorsOfCharacteristicAsync(IGATTCharacteristic characteristic, CancellationToken token = default)
-		{
-			// Searches from the value handle up to the highest handle rather than to the next
-			// characteristic. The result can therefore hold descriptors that belong to later
-			// characteristics.
-			return await DiscoverAllDescriptorsOfCharacteristicAsync(characteristic.ValueHandle, (ushort)(MaximumHandleIdentifier), token).ConfigureAwait(false);
-		}
-
 		async Task<IReadOnlyList<IGATTDescriptor>> DiscoverAllDescriptorsOfCharacteristicAsync(ushort startHandle, ushort endHandle, CancellationToken token = default)
 		{
 			if (endHandle - startHandle < 1)

@@ -19,7 +19,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 {
     public partial class BLEPeripheral : IBLEPeripheral, IBLEDeviceInformation, IGATTClientDiscovery, IConnectable, IAsyncDisposable, ILogConsumer
     {
-        public async Task CloseConnectionAsync(CancellationToken token = default(CancellationToken))
+        public async Task CloseConnection(CancellationToken token)
         {
             Log.LogInformation($"CloseConnection called for peripheral {MACAddress}, advertising address (if known): {LastKnownAdvertisingAddress}, on dongle {_dongleSerial}");
             // The command lock serialises use of the shared _cmdBuf and the dongle with other

@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Nito.AsyncEx;
 using Serilog;
-using TeldeLia.Nordic;
 using Zenrovio.DALNOREN.NordicBLE.BLE;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GAP;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GATT;

@@ -26,7 +26,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
     /// </summary>
     public partial class BLEPeripheral : IBLEPeripheral, IBLEDeviceInformation, IGATTClientDiscovery, IConnectable, IAsyncDisposable, ILogConsumer
     {
-        public async Task Connect(CancellationToken token, TimeSpan maxWait) {
+        public async Task OpenConnection(TimeSpan maxWait, CancellationToken token) {
             Log.LogInformation($"Connect called for peripheral {MACAddress}, addresses (id known), Identity: {IdentityAddress}, advertising address: {LastKnownAdvertisingAddress}, on dongle {_dongleSerial}");
 
             // Held for the whole attempt so connects and other commands on this peripheral do not

@@ -31,6 +31,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.ATT
 		public ushort Reserved { get; set; }
 		/// <inheritdoc/>
 		public override int WireSizeInBytes => (8 + this.ValLen);
+		/// <inheritdoc/>
+		public ReadOnlySpan<byte> Values => _values.Span;
 
 		#endregion
 
@@ -85,6 +87,20 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.ATT
 		protected override void FillFromBufferImpl(ReadOnlySpan<byte> buf, int offset = 0)
 		{
 			throw new NotImplementedException($"Don't need to deserialize {typeof(ATTAttribute)}");
+		}
+
+		/// <summary>Writes Handle, Offset, ValLen and Reserved (little-endian) followed by the value bytes.</summary>
+		protected override int FillToBufferImpl(Memory<byte> buf, int offset = 0)
+		{
+			if ((buf.Length - offset) < WireSizeInBytes)
+				throw new ArgumentOutOfRangeException(nameof(buf));
+			Span<byte> tmp = buf.Span.Slice(offset);
+			BitConverter.GetBytes(Handle).CopyTo(tmp);
+			BitConverter.GetBytes(Offset).CopyTo(tmp.Slice(2));
+			BitConverter.GetBytes(ValLen).CopyTo(tmp.Slice(4));
+			BitConverter.GetBytes(Reserved).CopyTo(tmp.Slice(6));
+			_values.Span.CopyTo(tmp.Slice(8));
+			return WireSizeInBytes;
 		}
 
 		#endregion

@@ -44,8 +44,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 		Task<ISecurityManagerParams> GetSecurityManagerParams(System.Threading.CancellationToken token);
 		Task SetSecurityManagerParams(ISecurityManagerParams smParams, System.Threading.CancellationToken token);
 		Task<int> UploadFirmwareAsync(string path);
-		Task<(bool FirmwareUpdateAvailable, Version DongleImageVersion)> IsEmbeddedFirmwareUpgradeAvailableAsync();
-		Task<Boolean> RunEmbeddedFirmwareUpgradeAsync(IProgress<(int prog, string txt)> statusReporter = null);
+		Task<(bool available, Version newVersion)> IsEmbeddedFirmwareUpgradeAvailableAsync();
+		Task<Boolean> RunEmbeddedFirmwareUpgradeAsync(IProgress<(int percentDone, string state)> statusReporter = null);
 		Task ResetDongle(bool preemptAnyRunningCommands = false);
 		/// <summary>
 		/// Fails once maxWait has passed or the token is cancelled; disconCb gets each later
@@ -62,7 +62,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 		/// <summary>
 		/// Success is false when no bond keys are stored for the address.
 		/// </summary>
-		Task<(bool Success, IPeripheralSecretStore)> TryGetPeripheralKeysByAddressAsync(IBLEAddr address);
+		Task<(bool has, IPeripheralSecretStore outKeyStore)> TryGetPeripheralKeysByAddressAsync(IBLEAddr address);
 		Task ClearResolvingListAsync();
 		/// <summary>
 		/// The irk is passed by in reference only to avoid a copy; the entry links address with
@@ -74,7 +74,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 		/// Uses the resolving list to map a bonded identity address to the random address a peer
 		/// currently uses.
 		/// </summary>
-		Task<(bool Success, IBLEAddr RandomAddress)> TryGetPeerRandomAddressFromIdentityAddressAsync(IBLEAddr address);
+		Task<(bool success, IBLEAddr peerAddr)> TryGetPeerRandomAddressFromIdentityAddressAsync(IBLEAddr address);
 		Task WritePeerSecretToStoreAsync(IPeripheralSecretStore store);
 		Task SetIrkAsync(in ReadOnlyMemory<byte> irk);
 

@@ -1,5 +1,6 @@
 using Zenrovio.DALNOREN.NordicBLE.BLE.SMP;
 using Zenrovio.DALNOREN.NordicBLE.Communication;
+using Zenrovio.DALNOREN.NordicBLE.Communication.Serial;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
 
 namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central

@@ -6,6 +6,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 using Zenrovio.DALNOREN.NordicBLE.BLE.SMP;
 using Zenrovio.DALNOREN.NordicBLE.Communication;
+using Zenrovio.DALNOREN.NordicBLE.Communication.Serial;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.Factories;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
 using Zenrovio.DALNOREN.NordicBLE.IoC;

@@ -1,3 +1,4 @@
+using Zenrovio.DALNOREN.NordicBLE.Communication.Serial;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.Config;
 using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.Factories;
 

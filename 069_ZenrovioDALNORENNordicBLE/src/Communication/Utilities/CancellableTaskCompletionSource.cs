@@ -1,4 +1,3 @@
-using Zenrovio.DALNOREN.NordicBLE.Peripheral.CommandResponse;
 using System;
 using System.Threading.Tasks;
 using System.Threading;

@@ -27,7 +27,7 @@ namespace Windows.Win32
         [DllImport("Kernel32", SetLastError = true, ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL CancelIoEx(
-            HANDLE hFile, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* lpOverlapped);
+            HANDLE hFile, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* lpOverlapped);
 
         /// <summary>
         /// None of the WinUsb imports set SetLastError, so the runtime does not capture the
@@ -52,7 +52,7 @@ namespace Windows.Win32
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_GetDescriptor(
             void* InterfaceHandle, byte DescriptorType, byte Index, ushort LanguageID,
-            [System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength,
+            [global::System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength,
             uint* LengthTransferred);
 
         [DllImport("WinUsb", ExactSpelling = true)]
@@ -107,19 +107,19 @@ namespace Windows.Win32
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_ReadPipe(
-            void* InterfaceHandle, byte PipeID, [System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength,
-            [System.Runtime.InteropServices.Optional] uint* LengthTransferred, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            void* InterfaceHandle, byte PipeID, [global::System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength,
+            [global::System.Runtime.InteropServices.Optional] uint* LengthTransferred, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_WritePipe(
             void* InterfaceHandle, byte PipeID, byte* Buffer, uint BufferLength,
-            [System.Runtime.InteropServices.Optional] uint* LengthTransferred, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            [global::System.Runtime.InteropServices.Optional] uint* LengthTransferred, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_ControlTransfer(
-            void* InterfaceHandle, WINUSB_SETUP_PACKET SetupPacket, [System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength, [System.Runtime.InteropServices.Optional] uint* LengthTransferred, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            void* InterfaceHandle, WINUSB_SETUP_PACKET SetupPacket, [global::System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength, [global::System.Runtime.InteropServices.Optional] uint* LengthTransferred, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -149,7 +149,7 @@ namespace Windows.Win32
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_GetOverlappedResult(
-            void* InterfaceHandle, System.Threading.NativeOverlapped* lpOverlapped, uint* lpNumberOfBytesTransferred, BOOL bWait);
+            void* InterfaceHandle, global::System.Threading.NativeOverlapped* lpOverlapped, uint* lpNumberOfBytesTransferred, BOOL bWait);
 
         /// <summary>
         /// The returned pointer points into the caller's descriptor buffer, so it stays valid only
@@ -193,24 +193,24 @@ namespace Windows.Win32
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_WriteIsochPipe(
-            void* BufferHandle, uint Offset, uint Length, uint* FrameNumber, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            void* BufferHandle, uint Offset, uint Length, uint* FrameNumber, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_ReadIsochPipe(
             void* BufferHandle, uint Offset, uint Length, uint* FrameNumber, uint NumberOfPackets,
-            USBD_ISO_PACKET_DESCRIPTOR* IsoPacketDescriptors, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            USBD_ISO_PACKET_DESCRIPTOR* IsoPacketDescriptors, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_WriteIsochPipeAsap(
-            void* BufferHandle, uint Offset, uint Length, BOOL ContinueStream, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            void* BufferHandle, uint Offset, uint Length, BOOL ContinueStream, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_ReadIsochPipeAsap(
             void* BufferHandle, uint Offset, uint Length, BOOL ContinueStream, uint NumberOfPackets,
-            USBD_ISO_PACKET_DESCRIPTOR* IsoPacketDescriptors, [System.Runtime.InteropServices.Optional] System.Threading.NativeOverlapped* Overlapped);
+            USBD_ISO_PACKET_DESCRIPTOR* IsoPacketDescriptors, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -394,10 +394,10 @@ namespace Windows.Win32
         /// copy.
         /// </summary>
         internal static unsafe BOOL WinUsb_GetOverlappedResult(
-            void* InterfaceHandle, in System.Threading.NativeOverlapped lpOverlapped, out uint lpNumberOfBytesTransferred, BOOL bWait)
+            void* InterfaceHandle, in global::System.Threading.NativeOverlapped lpOverlapped, out uint lpNumberOfBytesTransferred, BOOL bWait)
         {
             fixed (uint* lpNumberOfBytesTransferredPtr = &lpNumberOfBytesTransferred)
-            fixed (System.Threading.NativeOverlapped* lpOverlappedPtr = &lpOverlapped)
+            fixed (global::System.Threading.NativeOverlapped* lpOverlappedPtr = &lpOverlapped)
             {
                 return WinUsb_GetOverlappedResult(InterfaceHandle, lpOverlappedPtr, lpNumberOfBytesTransferredPtr, bWait);
             }

@@ -34,6 +34,26 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
             }
         }
 
+        /// <summary>Offset, image size, upgrade flag, payload hash, payload length, payload.</summary>
+        public override int WireSizeInBytes => 8 + 8 + 1 + _payloadHash.Length + 2 + _imagePayload.Length;
+
+        protected override int FillToBufferImpl(Memory<byte> buf, int offset = 0)
+        {
+            if ((buf.Length - offset) < WireSizeInBytes)
+            {
+                throw new ArgumentOutOfRangeException(nameof(buf));
+            }
+            Span<byte> tmp = buf.Span.Slice(offset);
+            BitConverter.GetBytes(_offset).CopyTo(tmp);
+            BitConverter.GetBytes(_imageSize).CopyTo(tmp.Slice(8));
+            tmp[16] = (byte)(_upgradeOnly ? 1 : 0);
+            _payloadHash.CopyTo(tmp.Slice(17));
+            tmp = tmp.Slice(17 + _payloadHash.Length);
+            BitConverter.GetBytes((ushort)_imagePayload.Length).CopyTo(tmp);
+            _imagePayload.Span.CopyTo(tmp.Slice(2));
+            return WireSizeInBytes;
+        }
+
         protected override void FillFromBufferImpl(ReadOnlySpan<byte> buf, int offset = 0)
         {
             throw new NotSupportedException("Don't need to deserialize ImageManagerRequest");

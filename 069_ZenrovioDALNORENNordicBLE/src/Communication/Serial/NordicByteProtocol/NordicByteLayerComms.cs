@@ -16,9 +16,7 @@ using Zenrovio.DALNOREN.NordicBLE.BLE.ATT;
 using Zenrovio.DALNOREN.NordicBLE.BLE.SMP;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GAP;
 using Zenrovio.DALNOREN.NordicBLE.IoC;
-using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol.FunctionI.GATT;
 using Zenrovio.DALNOREN.NordicBLE.BLE.Discovery;
-using Zenrovio.DALNOREN.NordicBLE.BLE.GAP.Broadcasting;
 
 namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
 {
