@@ -73,7 +73,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				bool receivedRandomAddressFromResolvingList = false;
 				try
 				{
-					var res = await _dongle.SendCommandAsync(NordicCommand.cmd_read_irk,
+					var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_peer_ota_address_if_in_resolving_list,
 					cmd,
 					cmd.Length,
 					TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -264,7 +264,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					throw new NordicBLEException((MACAddress?.ToString() ?? Label) + " is not open", BLEErrorCodes.BLE_HS_ENOTCONN, null);
 				}
 
-				var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_rssi, sizeof(ushort));
+				var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_rssi, sizeof(ushort));
 				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
 
 				try
@@ -346,7 +346,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             var cmd = new byte[11];
             addr.FillToBuffer(cmd, 4);
 
-            var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_peer_key_data,
+            var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_ltk_ediv_rand_csrk_irk_rpa_by_address,
                 cmd,
                 cmd.Length, 
 				TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -403,7 +403,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             var cmd = new byte[11];
             addr.FillToBuffer(cmd, 4);
 
-            await _dongle.SendCommandAsync(NordicCommand.cmd_delete_peer_keys,
+            await _dongle.SendCommandAsync(NordicCommand.cmd_delete_peer_secret_by_address,
                 cmd,
                 cmd.Length,
                 TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -423,7 +423,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			}
 
 			INordicVCPCommand resp = null;
-			var req = new NordicVCPCmdHeader(NordicCommand.cmd_check_connection_status, sizeof(ushort));
+			var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_status, sizeof(ushort));
 
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
 

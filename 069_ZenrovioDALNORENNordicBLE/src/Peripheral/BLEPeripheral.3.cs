@@ -29,7 +29,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                     TxTime = time
                 };
                 
-                    INordicVCPCmdHeader cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_set_conn_data_length, (ushort)txData.WireSizeInBytes);
+                    INordicVCPCmdHeader cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_set_conn_datalen_params, (ushort)txData.WireSizeInBytes);
                     txData.FillToBuffer(_cmdBuf.AsMemory(4, txData.WireSizeInBytes));
                     await _dongle.SendCommandAsync(cmdHdr.Cmd, _cmdBuf, (4 + txData.WireSizeInBytes), token, maxWait).ConfigureAwait(false);
                 
@@ -52,7 +52,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
 
                 Log.LogDebug($"{MACAddress} setting PHY options {phyOpts}.");
 
-                INordicVCPCmdHeader cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_set_preferred_PHY, (ushort)phyParams.WireSizeInBytes);
+                INordicVCPCmdHeader cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_set_prefered_phy, (ushort)phyParams.WireSizeInBytes);
                 phyParams.FillToBuffer(_cmdBuf, 4);
                 await _dongle.SendCommandAsync(cmdHdr.Cmd, _cmdBuf, (cmdHdr.PayloadLength + 4), token, maxWait).ConfigureAwait(false);
             }
@@ -98,7 +98,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                     Log.LogError($"Requested GATT characteristic writes with a total payload length of {needResp.WireSizeInBytes} and {4} byte header exceeded our write buffer length of {writeData.Length}.");
                     throw new ArgumentOutOfRangeException(nameof(buf));
                 }
-                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_att_write, (ushort)needResp.WireSizeInBytes);
+                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_write, (ushort)needResp.WireSizeInBytes);
                 Memory<byte> writeBufSlice = writeData.AsMemory(4);
                 var payloadLen = needResp.FillToBuffer(writeBufSlice);
                 // The header length is reset to the byte count FillToBuffer actually wrote, which
@@ -139,7 +139,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                 //Assume first two bytes are the conn handle in host order, last two are the handle
                 //we are writing to, then whatever data is left over.
                 curState.FillAndAdvance(ref fixSlice);
-                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_att_write_no_resp, curState.LastWriteByteLen);
+                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_write_simple, curState.LastWriteByteLen);
                 // BLE_HS_EAGAIN means the link is busy, so the same chunk is resent up to 10 times
                 // in all, with no delay between tries. After the tenth EAGAIN that exception is
                 // rethrown, and any other exception ends the write at once.
@@ -185,7 +185,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                 // start at offset 6, which is why 6 is added to the length.
                 BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(4));
                 ConnParams.FillToBuffer(_cmdBuf, 6);
-                await _dongle.SendCommandAsync(NordicCommand.cmd_update_connection, _cmdBuf, 6 + (newParams ?? s_defaultParams).WireSizeInBytes, token, DefaultCommandTimeout).ConfigureAwait(false);
+                await _dongle.SendCommandAsync(NordicCommand.cmd_update_connection_settings, _cmdBuf, 6 + (newParams ?? s_defaultParams).WireSizeInBytes, token, DefaultCommandTimeout).ConfigureAwait(false);
                 Log.LogInformation($"Updated connection parameters with peer {_host}");
             }
         }
@@ -318,7 +318,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                 Log.LogInformation($"{MACAddress} attempting to find service by UUID {serviceUUID}.");
 
                 // Assemble needed buffer for request
-                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_find_by_service_uuid, (ushort)(4 + ((byte)serviceUUID.ValType >> 3)));
+                INordicVCPCmdHeader hdr = new NordicVCPCmdHeader(NordicCommand.cmd_find_service_by_uuid, (ushort)(4 + ((byte)serviceUUID.ValType >> 3)));
                 // The request is the connection handle at offset 4 and the UUID at offset 6; the
                 // payload length is 4 plus the UUID type value shifted right by 3.
                 BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(4, 2));

@@ -143,7 +143,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			// Payload is 4 bytes of connection and start handles, 2 for the end handle, then the
 			// UUID bytes. With a 2-byte UUID that gives 8, and with a 16-byte UUID it gives 22.
 			// The first 4 bytes of _cmdBuf stay free for the header.
-			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.DiscoverCharacteristicByUUID, (ushort)(4 + 2 + characteristicUuid.ValType.ToByteCount()));
+			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(4 + 2 + characteristicUuid.ValType.ToByteCount()));
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 			BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
 			BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -259,7 +259,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				throw new NordicBLEException($"Peripheral {MACAddress} is not open.");
 			//service handle range
 			Log.LogDebug($"{MACAddress} attempting to find all descriptors in handle range start: {startHandle}, end: {endHandle}.");
-			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.DiscoverDescriptors, 6);
+			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_all_characteristic_descriptors, 6);
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 			BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
 			BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -364,7 +364,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				Log.LogInformation($"{MACAddress} attempting to read characteristic with attribute handle {attrHandle}.");
 				if (!IsOpen)
 					throw new NordicBLEException($"Peripheral {MACAddress} is not open.");
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.Read, 4);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read, 4);
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 
 				BitConverter.GetBytes(ConnHandle).CopyTo(writeBuf);
@@ -405,7 +405,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 
 				// Payload: connection handle, value handle, then the byte offset into the value, 2
 				// bytes each.
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.ReadBlob, 6);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read_long, 6);
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 
 				BitConverter.GetBytes(ConnHandle).CopyTo(writeBuf);
@@ -439,7 +439,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				ushort responseLen = 6;
 				responseLen += (ushort)((byte)uuid.ValType >> 3);
 				responseLen += 2; //2 bytes length length
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.ReadByType, responseLen);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read_uuid, responseLen);
 
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 

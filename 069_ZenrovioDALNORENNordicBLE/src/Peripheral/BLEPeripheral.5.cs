@@ -37,7 +37,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 if (IsOpen)
                 {
                     Log.LogDebug($"Closing peripheral connection {MACAddress}");
-                    var h = new NordicVCPCmdHeader(NordicCommand.GapTerminate, 0x02);
+                    var h = new NordicVCPCmdHeader(NordicCommand.cmd_close_peripheral, 0x02);
                     BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf, 4);
                     // We are not guaranteed to get a response to this command, even if it's successful, because we expect the peripheral to send a disconnect.
                     // We could also get a response with a nonzero status that's not a fatal error.
@@ -166,7 +166,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 }
             }
             Log.LogDebug($"{MACAddress} attempting to find all characteristics of service with handle start: {startHandle}, end: {endHandle}.");
-            var h = new NordicVCPCmdHeader(NordicCommand.GattDiscoverCharacteristics, 0x06);
+            var h = new NordicVCPCmdHeader(NordicCommand.cmd_discover_all_characteristics_of_service, 0x06);
             BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
             BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
             BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));

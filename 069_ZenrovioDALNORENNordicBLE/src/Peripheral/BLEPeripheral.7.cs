@@ -71,7 +71,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 }
 
                 // Create a command
-                var header = new NordicVCPCmdHeader(NordicCommand.ReadByUUIDRequest, (ushort)(8 + ((byte)characteristicUuid.ValType >> 3)));
+                var header = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(8 + ((byte)characteristicUuid.ValType >> 3)));
                 // Payload layout after the 4-byte header: connection handle at offset 4, start
                 // handle at 6, end handle at 8, UUID from 10. The length of 8 plus (ValType >> 3)
                 // counts these bytes plus the UUID bytes.

@@ -153,7 +153,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     {
                         // The payload is the 2-byte connection handle written just after the
                         // 4-byte header, matching PayloadLength 2.
-                        header = new NordicVCPCmdHeader(NordicCommand.cmd_conn_prms, 2);
+                        header = new NordicVCPCmdHeader(NordicCommand.cmd_close_peripheral, 2);
                         BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 
                         try

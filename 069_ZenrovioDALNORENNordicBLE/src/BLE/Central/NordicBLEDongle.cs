@@ -116,7 +116,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
         public async Task<Version> GetDongleFirmwareVersion(CancellationToken token = default)
         {
             Log.LogDebug("Attempting to read dongle firmware version on port " + PortName);
-            NordicVCPCmdHeader header = new NordicVCPCmdHeader(NordicCommand.cmd_read_vcp_firmware_version, 0);
+            NordicVCPCmdHeader header = new NordicVCPCmdHeader(NordicCommand.cmd_get_fw_version, 0);
             // The 4-byte payload is reserved space for the command header; every command in this
             // class puts its payload at offset 4.
             var result = await _comPort.SendCommandAsync(header.Cmd, new byte[4], 4, token, s_defaultTimeout).ConfigureAwait(false);
@@ -286,7 +286,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
         public async Task<string> GetSerialNumberAsync(CancellationToken token = default)
         {
             Log.LogDebug("Reading serial number of dongle on port " + PortName);
-            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_read_vcp_serial_number, new byte[4], 4, token).ConfigureAwait(false);
+            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_serial, new byte[4], 4, token).ConfigureAwait(false);
 
             var serialNumber = Encoding.ASCII.GetString(result.Store.Slice(0, (int)result.Header.PayloadLength).ToArray());
 
@@ -311,7 +311,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             serialBytes.CopyTo(buf.AsSpan(4));
             buf[4 + serial.Length] = 0; //NULL terminate it.
 
-            await _comPort.SendCommandAsync(NordicCommand.cmd_write_vcp_serial_number, buf, buf.Length, token, TimeSpan.FromSeconds(5.0d)).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_set_serial, buf, buf.Length, token, TimeSpan.FromSeconds(5.0d)).ConfigureAwait(false);
 
             Log.LogInformation("Set serial number of dongle to " + serial + " on port " + PortName);
         }
@@ -324,7 +324,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
         public async Task<IBLEAddr> GetPublicMACAddress(CancellationToken token)
         {
             Log.LogDebug("Reading public MAC address of dongle on port " + PortName);
-            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_mac, new byte[4], 4, token, s_defaultTimeout).ConfigureAwait(false);
+            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_mac_address, new byte[4], 4, token, s_defaultTimeout).ConfigureAwait(false);
             // Only the length is checked; the whole returned store, not just the first 6 bytes, is
             // passed to PhysicalAddress.
             if (result.Store.Length < 6)
@@ -350,7 +350,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             var buf = new byte[4 + address.WireSizeInBytes];
             address.FillToBuffer(buf, 4);
 
-            await _comPort.SendCommandAsync(NordicCommand.cmd_set_mac, buf, buf.Length, token, s_defaultTimeout).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_set_mac_address, buf, buf.Length, token, s_defaultTimeout).ConfigureAwait(false);
 
             Log.LogInformation($"Set MAC address of dongle on port {PortName} to {address}");
         }
@@ -365,13 +365,13 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             
             irk.Span.CopyTo(buf.AsSpan(4));
 
-            return _comPort.SendCommandAsync(NordicCommand.cmd_write_vcp_irk, buf, buf.Length, CancellationToken.None, s_defaultTimeout);
+            return _comPort.SendCommandAsync(NordicCommand.cmd_set_irk, buf, buf.Length, CancellationToken.None, s_defaultTimeout);
         }
 
         public async Task<ISecurityManagerParams> GetSecurityManagerParams(CancellationToken token)
         {
             Log.LogDebug($"Getting SMP settings of dongle on port " + PortName);
-            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_read_sec_manager_params, new byte[4], 4, token, s_defaultTimeout).ConfigureAwait(false);
+            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_security_params, new byte[4], 4, token, s_defaultTimeout).ConfigureAwait(false);
             ISecurityManagerParams ret = new SecurityManagerParams();
             ret.FillFromBuffer(result.Store, 0);
 
@@ -388,14 +388,14 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 
             var buf = new byte[4 + smParams.WireSizeInBytes];
             smParams.FillToBuffer(buf.AsMemory(), 4);
-            await _comPort.SendCommandAsync(NordicCommand.cmd_write_sec_manager_params, buf, 4 + smParams.WireSizeInBytes, token, s_defaultTimeout).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_set_security_params, buf, 4 + smParams.WireSizeInBytes, token, s_defaultTimeout).ConfigureAwait(false);
 
         }
 
         public async Task ClearAllBondKeysAsync()
         {
             Log.LogInformation("Clearing all stored bond keys saved in dongle " + SerialNumber + " on port " + PortName);
-            await _comPort.SendCommandAsync(NordicCommand.cmd_clear_all_bond_keys, new byte[4], 4, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_clear_all_stored_keys, new byte[4], 4, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
         }
 
         public async Task ClearBondKeysByAddressAsync(IBLEAddr addr)
@@ -426,7 +426,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             var buf = new byte[4 + 7];
             sendAddr.FillToBuffer(buf, 4);
 
-            await _comPort.SendCommandAsync(NordicCommand.cmd_clear_stored_keys_by_address, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_delete_peer_secret_by_address, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
         }
 
         public async Task WritePeerSecretToStoreAsync(IPeripheralSecretStore store)
@@ -438,13 +438,13 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 
             var buf = new byte[4 + store.WireSizeInBytes];
             store.FillToBuffer(buf, 4);
-            await _comPort.SendCommandAsync(NordicCommand.cmd_set_bond_keys, buf, 4 + store.WireSizeInBytes, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
+            await _comPort.SendCommandAsync(NordicCommand.cmd_write_peer_secret_to_store_by_address, buf, 4 + store.WireSizeInBytes, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
         }
 
         public Task ManuallyEraseAllPersistentStoreRecordsAsync()
         {
             Log.LogInformation("Manually erasing all persistent configuration values for dongle " + SerialNumber + " on port " + PortName);
-            return _comPort.SendCommandAsync(NordicCommand.cmd_manually_erase_persist_store, new byte[4], 4, TimeSpan.FromSeconds(10.0d));
+            return _comPort.SendCommandAsync(NordicCommand.cmd_clear_all_consistent_store_config_values, new byte[4], 4, TimeSpan.FromSeconds(10.0d));
         }
 
         public async Task<(bool has, IPeripheralSecretStore outKeyStore)> TryGetPeripheralKeysByAddressAsync(IBLEAddr address)
@@ -467,7 +467,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             var buf = new byte[4 + 7];
             sendAddr.FillToBuffer(buf, 4);
 
-            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_bond_keys_by_address, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
+            var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_ltk_ediv_rand_csrk_irk_rpa_by_address, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
 
             // An empty response payload means no bond keys are stored for the address; this
             // returns (false, null) rather than throwing.
@@ -513,7 +513,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             if (!noIrkSupplied)
                 irk.CopyTo(buf.AsMemory(12));
 
-            return _comPort.SendCommandAsync(NordicCommand.cmd_add_resolving_list_entry, buf, buf.Length, TimeSpan.FromSeconds(10.0d));
+            return _comPort.SendCommandAsync(NordicCommand.cmd_add_to_resolving_list, buf, buf.Length, TimeSpan.FromSeconds(10.0d));
         }
 
         public Task RemoveEntryFromResolvingListAsync(IBLEAddr address)
@@ -525,7 +525,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             // 4 header bytes plus the 7-byte address; no IRK is sent on removal.
             var buf = new byte[11];
             address.FillToBuffer(buf, 4);
-            return _comPort.SendCommandAsync(NordicCommand.cmd_remove_resolving_list_entry, buf, buf.Length, TimeSpan.FromSeconds(10.0d));
+            return _comPort.SendCommandAsync(NordicCommand.cmd_remove_from_resolving_list, buf, buf.Length, TimeSpan.FromSeconds(10.0d));
         }
 
         /// <summary>
@@ -559,7 +559,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
             try
             {
                 //throw an exception if we do not find the device, it is possible no cmd_set_resolving_list was preformed
-                var result = await _comPort.SendCommandAsync(NordicCommand.cmd_find_peer_ota_address_for_peer, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
+                var result = await _comPort.SendCommandAsync(NordicCommand.cmd_get_peer_ota_address_if_in_resolving_list, buf, buf.Length, TimeSpan.FromSeconds(10.0d)).ConfigureAwait(false);
                 // Any payload length other than 6 is treated as not found.
                 if (result.Store.Length == 6)
                 {
@@ -763,7 +763,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
                 // header space.
                 req.FillToBuffer(_writeBuf, 4);
 
-                var get = await _comPort.SendCommandAsync(NordicCommand.cmd_flash_image_upload_request, _writeBuf, 4 + req.WireSizeInBytes, CancellationToken.None, TimeSpan.FromSeconds(5.0)).ConfigureAwait(false);
+                var get = await _comPort.SendCommandAsync(NordicCommand.cmd_img_mgmt, _writeBuf, 4 + req.WireSizeInBytes, CancellationToken.None, TimeSpan.FromSeconds(5.0)).ConfigureAwait(false);
                 if (get.Store.Length < 8)
                     throw new NordicBLEException($"Received insufficient payload to form an upload image response, expected {8}, received {get.Store.Length}");
 
@@ -847,7 +847,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
 
                 }
 
-                var hashRes = await _comPort.SendCommandAsync(NordicCommand.cmd_image_get_hash, _writeBuf, 4, s_defaultTimeout).ConfigureAwait(false);
+                var hashRes = await _comPort.SendCommandAsync(NordicCommand.cmd_img_mgmt_get_current_hash, _writeBuf, 4, s_defaultTimeout).ConfigureAwait(false);
                 // A mismatch here is only logged; the hash check after the reopen is the one that
                 // fails the upgrade.
                 if (hashRes.Store.Span.SequenceCompareTo(sha256ImageHash.AsSpan()) != 0)
@@ -859,7 +859,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
                     // The expected hash goes after the 4 header bytes, and the dongle confirms the
                     // image only if that hash matches.
                     sha256ImageHash.AsSpan().CopyTo(_writeBuf.AsSpan(4, sha256ImageHash.Length));
-                    await _comPort.SendCommandAsync(NordicCommand.cmd_image_get_confirmed_hash, _writeBuf, 4 + sha256ImageHash.Length).ConfigureAwait(false);
+                    await _comPort.SendCommandAsync(NordicCommand.cmd_img_mgmt_confirm_hash, _writeBuf, 4 + sha256ImageHash.Length).ConfigureAwait(false);
                 }
                 catch (NordicBLEException nEx)
                 {
@@ -909,7 +909,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
                 { }
 
 
-                hashRes = await _comPort.SendCommandAsync(NordicCommand.cmd_image_get_hash, _writeBuf, 4, s_defaultTimeout).ConfigureAwait(false);
+                hashRes = await _comPort.SendCommandAsync(NordicCommand.cmd_img_mgmt_get_current_hash, _writeBuf, 4, s_defaultTimeout).ConfigureAwait(false);
 
                 // The final check requires at least 32 hash bytes that match the locally computed
                 // SHA-256. Any mismatch fails the upgrade.

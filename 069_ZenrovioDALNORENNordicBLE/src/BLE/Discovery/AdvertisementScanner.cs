@@ -170,7 +170,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Discovery
 						_advertisementHandler.Active = false;
 						// A stop is always sent, even after normal completion, and any resulting
 						// stop status is ignored.
-						await _byteLayerComms.SendCommandAsync( NordicCommand.cmd_peripheral_cancel_scan_async, _cmdBuf, 4, CancellationToken.None, TimeSpan.FromSeconds( 6 ) ).ConfigureAwait( false );
+						await _byteLayerComms.SendCommandAsync( NordicCommand.cmd_cancel_peripheral_scan_async, _cmdBuf, 4, CancellationToken.None, TimeSpan.FromSeconds( 6 ) ).ConfigureAwait( false );
 						// this expects that _only_ the scan cmd gets this result code. And that's true in 1.4.3, but in the future we may need to
 						// make it more resilient by unregistering this listener when the "scan async" returns. Leaving it in for now though.
 						_byteLayerComms.AsyncResponseProducer.RemoveConsumer( registeredKey );

@@ -27,7 +27,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
         {
             get
             {
-                if (error_flag == ha_error_flags.err_none)
+                if (error_flag == ha_error_flags.err_code_only)
                 {
                     return 2 +
                         sizeof(ha_error_flags) +

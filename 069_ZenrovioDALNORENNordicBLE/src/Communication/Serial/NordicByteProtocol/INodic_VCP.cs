@@ -89,6 +89,22 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
         /// Kept so this code still maps to a named command.
         /// </summary>
         cmd_peripheral_scan_extended_async             = 0x38, // DEPRECATED SCAN TYPE
+
+        /// <summary>
+        /// Frames the dongle sends unprompted when a procedure that an earlier command started has
+        /// completed.
+        /// </summary>
+        cmd_phy_update_procedure_complete_event_async  = 0x39,
+        cmd_dle_complete_event_async                   = 0x3A,
+        cmd_service_changed_write_complete_event_async = 0x3B,
+        cmd_connection_param_update_complete_event_async = 0x3C,
+        cmd_gap_adv_delete_event_async                 = 0x3D,
+        cmd_gap_adv_end_event_async                    = 0x3E,
+
+        /// <summary>
+        /// Only firmware 2.0 and later knows this command.
+        /// </summary>
+        AddWhiteListEntry                              = 0x3F,
     }
 
     /// <summary>

@@ -350,7 +350,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                             bool isError = (response.Header.Flags & (byte)HeaderFlags.flag_error) > 0;
                             bool isNotification = (response.Header.Flags &
                                                          (byte)HeaderFlags.flag_notification) > 0;
-                            bool isAsync = (response.Header.Flags & (byte)HeaderFlags.flag_asynchronous) > 0;
+                            bool isAsync = (response.Header.Flags & (byte)HeaderFlags.flag_async_result) > 0;
                             bool isPartial = (response.Header.Flags & (byte)HeaderFlags.flag_partial_payload) > 0;
                             // Complete the commands of registered requesters. We should only see non-notification responses for now.
 
