@@ -179,7 +179,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				// Payload is the 2-byte connection handle placed right after the header in the
 				// shared _cmdBuf, which the command lock keeps from being overwritten by another
 				// command.
-				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(NordicVCPCmdHeader.WireSizeInBytes, hdr.PayloadLength));
+				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(hdr.WireSizeInBytes, hdr.PayloadLength));
 
 				INordicVCPCommand resp = null;
 				IMTUExchangeResult res = new MTUExchangeResult();
@@ -188,7 +188,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					resp = await _dongle.SendCommandAsync(
 					   hdr.Cmd,
 					   _cmdBuf,
-					   NordicVCPCmdHeader.WireSizeInBytes + hdr.PayloadLength,
+					   hdr.WireSizeInBytes + hdr.PayloadLength,
 					   token,
 					   maxWait).ConfigureAwait(false);
 				}
@@ -201,7 +201,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 
 					resp = await _dongle.SendCommandAsync(hdr.Cmd,
 						_cmdBuf,
-						NordicVCPCmdHeader.WireSizeInBytes + hdr.PayloadLength,
+						hdr.WireSizeInBytes + hdr.PayloadLength,
 						token,
 						maxWait).ConfigureAwait(false);
 
@@ -220,7 +220,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 
 				res.FillFromBuffer(resp.Store);
-				if (res.Status != (int)BLEErrorCodes.BLE_HS_EOK)
+				if (res.Status != 0)
 				{
 					if (res.Status == (int)BLEErrorCodes.BLE_HS_ENOTCONN)
 					{
@@ -265,13 +265,13 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 
 				var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_rssi, sizeof(ushort));
-				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
+				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(req.WireSizeInBytes, req.PayloadLength));
 
 				try
 				{
 					var resp = await _dongle.SendCommandAsync(req.Cmd,
 						_cmdBuf,
-						NordicVCPCmdHeader.WireSizeInBytes + req.PayloadLength,
+						req.WireSizeInBytes + req.PayloadLength,
 						token,
 						null).ConfigureAwait(false);
 					// The reply must carry at least 4 bytes, which are read as a 32-bit RSSI;
@@ -425,11 +425,11 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			INordicVCPCommand resp = null;
 			var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_status, sizeof(ushort));
 
-			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
+			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(req.WireSizeInBytes, req.PayloadLength));
 
 			resp = await _dongle.SendCommandAsync(req.Cmd,
 				_cmdBuf,
-				NordicVCPCmdHeader.WireSizeInBytes + req.PayloadLength,
+				req.WireSizeInBytes + req.PayloadLength,
 				token,
 				TimeSpan.FromSeconds(5)).ConfigureAwait(false);
 			var connStatus = new ConnectionStatus();

@@ -230,7 +230,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
 
                 BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(4, 2));
                 using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(NordicCommand.cmd_enumerate_services, _cmdBuf, 6, ProcessServicesResponse, token,
-                    throwTimeoutException: false, maxWait: DefaultCommandTimeout).ConfigureAwait(false)) {
+                    false, DefaultCommandTimeout).ConfigureAwait(false)) {
                     // The linked token also fires when the transaction source is cancelled, which
                     // this method reports as a disconnect rather than as the caller's
                     // cancellation.
@@ -339,7 +339,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
                     }
                 }
 
-                using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(hdr.Cmd, _cmdBuf, (hdr.PayloadLength + 4), ProcessServicesResponse, token, throwTimeoutException: false, maxWait: DefaultCommandTimeout).ConfigureAwait(false)) {
+                using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(hdr.Cmd, _cmdBuf, (hdr.PayloadLength + 4), ProcessServicesResponse, token, false, DefaultCommandTimeout).ConfigureAwait(false)) {
                     using (var linkedToken = CancellationTokenSource.CreateLinkedTokenSource(token, _asyncTransactionTokenSource.Token)) {
                         lock (_transactionMapLock) {
                             _transactionEventMap.Add(txHandle.TransactionKey , transactionDoneEvent);
@@ -391,7 +391,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
             Log.LogInformation($"{MACAddress} attempting to find all characteristics of service UUID: {service.Uuid}.");
 
             using (await _cmdLock.LockAsync(token).ConfigureAwait(false)) {
-                var characteristics = await DiscoverAllCharacteristicsInHandleRangeAsync(service.StartHandle, service.EndHandle, token).ConfigureAwait(false);
+                var characteristics = await DiscoverCharacteristicsOfServiceByRangeAsync(service.StartHandle, service.EndHandle, token).ConfigureAwait(false);
                 return characteristics;
             }
         }

@@ -143,7 +143,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			// Payload is 4 bytes of connection and start handles, 2 for the end handle, then the
 			// UUID bytes. With a 2-byte UUID that gives 8, and with a 16-byte UUID it gives 22.
 			// The first 4 bytes of _cmdBuf stay free for the header.
-			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(4 + 2 + characteristicUuid.ValType.ToByteCount()));
+			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(4 + 2 + ((byte)characteristicUuid.ValType >> 3)));
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 			BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
 			BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -166,7 +166,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				var handlesResult = new DiscoverCharacteristicResult();
 				handlesResult.FillFromBuffer(serviceResponse.Store, 0);
 
-				if (handlesResult.Status.Status == (byte)ATTStatusCode.ATT_ERR_NO_ERROR)
+				if (handlesResult.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
 				{
 					results.Add(handlesResult.Characteristic);
 				}
@@ -177,7 +177,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 			}
 			using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(cmdHdr.Cmd,
-				_cmdBuf, cmdHdr.PayloadLength + 4, foundCharacteristic, token, timeout: DefaultCommandTimeout).ConfigureAwait(false))
+				_cmdBuf, cmdHdr.PayloadLength + 4, foundCharacteristic, token, false, DefaultCommandTimeout).ConfigureAwait(false))
 			using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(token, _asyncTransactionTokenSource.Token))
 			{
 				//async transaction
@@ -192,7 +192,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!IsOpen)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover service {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					// Parks until the dongle reports a non-success status for this transaction, or
 					// until the caller's token or the peripheral-wide transaction source cancels.
@@ -219,7 +219,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!token.IsCancellationRequested)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover service {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					else throw;
 				}
@@ -235,7 +235,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				if (!IsOpen)
 				{
 					throw new NordicBLEException($"Disconnected while waiting to discover characteristics {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-						BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+						BLEErrorCodes.BLE_HS_ENOTCONN);
 				}
 				else if (transactionFinalStatus != 14)
 				{
@@ -275,7 +275,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			{
 				var handlesResult = new DiscoverDescriptorResult();
 				handlesResult.FillFromBuffer(serviceResponse.Store, 0);
-				if (handlesResult.Status.Status == (byte)ATTStatusCode.ATT_ERR_NO_ERROR)
+				if (handlesResult.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
 				{
 					results.Add(handlesResult.Descriptor);
 				}
@@ -286,7 +286,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 			}
 			using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(cmdHdr.Cmd,
-				_cmdBuf, cmdHdr.PayloadLength + 4, foundDescriptor, token, timeout: DefaultCommandTimeout).ConfigureAwait(false))
+				_cmdBuf, cmdHdr.PayloadLength + 4, foundDescriptor, token, false, DefaultCommandTimeout).ConfigureAwait(false))
 			using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(token, _asyncTransactionTokenSource.Token))
 			{
 				//async transaction
@@ -299,7 +299,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!IsOpen)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					var donePlzTask = await Task.WhenAny(Task.Delay(Timeout.Infinite, linkedCts.Token), transactionDoneEvent.Task).ConfigureAwait(false);
 					linkedCts.Cancel();
@@ -318,7 +318,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!token.IsCancellationRequested)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					else throw;
 				}
@@ -332,7 +332,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				if (!IsOpen)
 				{
 					throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-						BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+						BLEErrorCodes.BLE_HS_ENOTCONN);
 				} else if (transactionFinalStatus != 14)
 				{
 					throw new NordicBLEException($"Received ATT status code {transactionFinalStatus} in response to find service by uuid procedure request on {MACAddress}",
@@ -377,7 +377,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				{
 					// Uses a fixed 10 second timeout rather than DefaultCommandTimeout.
 					var retVal = await _dongle.SendCommandAsync(cmdHdr.Cmd, _cmdBuf, cmdHdr.PayloadLength + 4,
-						token, timeout: TimeSpan.FromSeconds(10)).ConfigureAwait(false);
+						token, TimeSpan.FromSeconds(10)).ConfigureAwait(false);
 					return retVal.Store;
 				}
 				catch (AttProtocolException e)

@@ -175,25 +175,20 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             // declaration and a value; a range of 10 to 20 reserves 6 slots.
             var l = new List<IGATTCharacteristic>((endHandle - startHandle) / 2 + 1);
             TaskCompletionSource<int> transactionDoneEvent = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            ushort transactionFinalStatus = (ushort)GAPError.BLE_ERR_SUCCESS;
-            // Responses arrive as a stream: a header carries an interim status, discovery
-            // responses add characteristics, and a final event ends the transaction.
+            ushort transactionFinalStatus = 0;
+            // Each success frame carries one characteristic; the first frame with another status
+            // ends the transaction with that status.
             void onResponse(INordicVCPCommand r)
             {
-                if (r is INordicVCPCmdHeader h)
+                var res = new DiscoverCharacteristicResult();
+                res.FillFromBuffer(r.Store, 0);
+                if (res.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
                 {
-                    transactionFinalStatus = h.StatusOrEventCode;
+                    l.Add(res.Characteristic);
                 }
-                else if (r is NordicVCPCmdChrDiscoverResponse res)
+                else
                 {
-                    for (int i = 0; i < res.CharUUIDs.Length; i++)
-                    {
-                        l.Add(new GATTCharacteristic(UUID.CreateFromLittleEndian(res.CharUUIDs[i]), res.StartHandles[i], res.CharHandles[i], (GATTCharacteristicProperties)res.Properties[i]));
-                    }
-                }
-                else if (r is VCPEvent e)
-                {
-                    transactionDoneEvent.TrySetResult(e.EventCode);
+                    transactionDoneEvent.TrySetResult(res.Status.Status);
                 }
             }
             using (var t = await _dongle.StartTransactionAndProcessResponsesAsync(h.Cmd, _cmdBuf, h.PayloadLength + 4, onResponse, token, false, DefaultCommandTimeout).ConfigureAwait(false))
@@ -211,7 +206,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     {
                         if (!IsOpen)
                         {
-                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                         }
                         // The delay never ends on its own; only the final event, the caller's
                         // token, or the disconnect source ends this wait.
@@ -233,7 +228,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         // source fired, which is treated as a disconnect.
                         if (!token.IsCancellationRequested)
                         {
-                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                         }
                     }
                     finally
@@ -245,7 +240,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     }
                     if (!IsOpen)
                     {
-                        throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                        throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                     }
                     // BLE_HS_EDONE is the only status that marks a finished discovery; any other
                     // final status is reported as an error.

@@ -40,7 +40,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 // The owning service is the cached one whose handle range contains the
                 // characteristic's declaration, which must lie strictly after the service
                 // declaration.
-                var service = _services.Values.FirstOrDefault(x => x.DefinitionHandle < characteristic.DefinitionHandle && characteristic.DefinitionHandle <= x.EndHandle);
+                var service = _services.Values.FirstOrDefault(x => x.StartHandle < characteristic.DefinitionHandle && characteristic.DefinitionHandle <= x.EndHandle);
                 CharacteristicNode cNode = service?.Characteristics?.Values?.FirstOrDefault(x => x.Value.DefinitionHandle == characteristic.DefinitionHandle);
                 ushort startHandle = characteristic.ValueHandle;
                 // Without a cached service, the search runs to the last possible handle.
@@ -84,7 +84,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         // for example lowerBound 0x0015 and upperBound 0x0016.
                         if (upperBound - lowerBound >= 2)
                         {
-                            var temp = await DiscoverAllCharacteristicsInHandleRangeAsync(lowerBound, upperBound, token)
+                            var temp = await DiscoverCharacteristicsOfServiceByRangeAsync(lowerBound, upperBound, token)
                                 .ConfigureAwait(false);
 
                             if (temp.Count > 0)

@@ -91,7 +91,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                                                                                                   (response) => {
 
                                                                                                       // Decode the response and stash the results
-                                                                                                      ProcessReadByUUIDResponse(response, results);
+                                                                                                      ProcessReadByUUIDResponse(response, results, transactionDoneEvent);
 
                                                                                                   },  // callback
                                                                                                   token,
@@ -115,7 +115,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                             // complete.
                             if (!IsOpen)
                             {
-                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                             }
 
                             // Need to wait and block for completion of the transaction
@@ -142,7 +142,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                             // rather than a cancellation.
                             if (!token.IsCancellationRequested)
                             {
-                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                             }
                             throw;
                         }
@@ -161,7 +161,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     // checked again before the status and results are trusted.
                     if (!IsOpen)
                     {
-                        throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                        throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                     }
 
                     // The transaction completes with a final status code, and only 14 is accepted
@@ -190,5 +190,23 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             }
         }
         #endregion Public Methods
+
+        /// <summary>
+        /// Each success frame carries one characteristic; the first frame with another status ends
+        /// the transaction with that status.
+        /// </summary>
+        void ProcessReadByUUIDResponse(INordicVCPCommand response, List<IGATTCharacteristic> results, TaskCompletionSource<int> transactionDone)
+        {
+            var result = new DiscoverCharacteristicResult();
+            result.FillFromBuffer(response.Store, 0);
+            if (result.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
+            {
+                results.Add(result.Characteristic);
+            }
+            else
+            {
+                transactionDone.TrySetResult(result.Status.Status);
+            }
+        }
     }
 }

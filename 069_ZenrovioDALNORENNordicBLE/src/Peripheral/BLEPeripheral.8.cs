@@ -170,7 +170,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         finally
                         {
                             // perform a cleanup in case of failure to reset cfg
-                            await PerformStateCleanupOnDisconnectOrCloseAsync(removeFromConnectionGate: true).ConfigureAwait(false);
+                            await PerformStateCleanupOnDisconnectOrCloseAsync(removeDisconnectEventWiring: true).ConfigureAwait(false);
                         }
 
                         // Thrown after cleanup so callers see a not-connected error even though

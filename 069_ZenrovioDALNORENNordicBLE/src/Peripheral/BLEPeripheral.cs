@@ -245,7 +245,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             _connectionGate = connectionGate;
 
             // The host record starts in Standby as a peripheral, labelled with the address string.
-            _host = new BLEDeviceInformation(address.ToString(), false, GAPStates.Standby, GAPConnectionRole.GAPRolePeripheral, address);
+            _host = new BLEDeviceInformation(address.ToString(), false, GAPStates.Standby, GAPConnectionRole.Peripheral, address);
             _dongle = comPort;
             ConnParams = connParams;
             Log = NordicBLEInstanceProvider.RequestLogInstanceFromProvider("Peripheral");
@@ -292,12 +292,12 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 throw new ArgumentNullException(nameof(callback));
             // A characteristic must allow Notify even when only indications are requested.
             // Indicate is checked in addition.
-            if ((characteristic.PropertiesRaw & (byte) GATTCharacteristicProperties.Notify) !=
-                (byte) GATTCharacteristicProperties.Notify)
+            if ((characteristic.PropertiesRaw & (byte) CharPropFlags.BLE_GATT_CHR_PROP_NOTIFY) !=
+                (byte) CharPropFlags.BLE_GATT_CHR_PROP_NOTIFY)
                 throw new NordicBLEException(
                     $"Property bitfield {characteristic.PropertiesRaw} on characteristic {characteristic.ValueHandle} does not allow notifications.");
-            if (enableIndications && (characteristic.PropertiesRaw & (byte) GATTCharacteristicProperties.Indicate) !=
-                (byte) GATTCharacteristicProperties.Indicate)
+            if (enableIndications && (characteristic.PropertiesRaw & (byte) CharPropFlags.BLE_GATT_CHR_PROP_INDICATE) !=
+                (byte) CharPropFlags.BLE_GATT_CHR_PROP_INDICATE)
                 throw new NordicBLEException(
                     $"Property bitfield {characteristic.PropertiesRaw} on characteristic {characteristic.ValueHandle} does not allow indications.");
 
@@ -537,7 +537,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         using (var txHandle =
                             await _dongle.StartTransactionAndProcessResponsesAsync(NordicCommand.cmd_secure_connection,
                                     secPacketBuf, 6, encChangedHandler, token,
-                                    ignoreDisconnect: true, TimeSpan.FromMilliseconds(ConnParams.supervision_timeout * 12.5))
+                                    true, TimeSpan.FromMilliseconds(ConnParams.supervision_timeout * 12.5))
                                 .ConfigureAwait(false))
                         {
                             using (CancellationTokenSource linkedCts =
@@ -567,7 +567,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                                     {
                                         throw new NordicBLEException(
                                             $"Disconnected while waiting to establish security with {MACAddress}",
-                                            BLEErrorCodes.stack_disconnected,
+                                            BLEErrorCodes.BLE_HS_ENOTCONN,
                                             null
                                         );
                                     }
@@ -604,7 +604,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                                     {
                                         throw new NordicBLEException(
                                             $"Disconnected while waiting to establish security with {MACAddress}",
-                                            BLEErrorCodes.stack_disconnected,
+                                            BLEErrorCodes.BLE_HS_ENOTCONN,
                                             null
                                         );
                                     }
@@ -627,7 +627,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                                 {
                                     throw new NordicBLEException(
                                         $"Disconnected while waiting to establish security with {MACAddress}",
-                                        BLEErrorCodes.stack_disconnected,
+                                        BLEErrorCodes.BLE_HS_ENOTCONN,
                                         null
                                     );
                                 }

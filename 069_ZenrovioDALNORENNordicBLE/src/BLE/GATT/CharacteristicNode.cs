@@ -63,6 +63,11 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
             }
         }
         public SortedList<ushort, IGATTDescriptor> Descriptors { get; } = new SortedList<ushort, IGATTDescriptor>();
+        /// <summary>
+        /// Descriptors are added all at once by one discovery of the characteristic's handle range,
+        /// so any descriptor held means that discovery has run.
+        /// </summary>
+        public bool AllDescriptorsFound => Descriptors.Count > 0;
 
         #endregion
 
