@@ -6,6 +6,7 @@ namespace PRINOZO.FCP.Programmers
     using System.Threading.Tasks;
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.Common.ComponentFramework.Data;
+    using PRINOZO.Common.Extensions.System;
     using PRINOZO.Common.Logging;
 
     /// <summary>
@@ -27,6 +28,12 @@ namespace PRINOZO.FCP.Programmers
         public abstract bool Ping();
 
         public abstract Task<bool> PingAsync();
+
+        ICollection<IProgrammableDevice> IProgrammerConnection.DiscoverDevices(IDeviceDiscoverySettings deviceDiscoverySettings, IProgress<IProgrammableDevice> deviceReporter) =>
+            DiscoverDevicesAsync(deviceDiscoverySettings, deviceReporter).AwaitSynchronously();
+
+        IProgrammableDevice IProgrammerConnection.DiscoverDevice(DeviceAddress deviceAddress, IDeviceDiscoverySettings deviceDiscoverySettings) =>
+            DiscoverDeviceAsync(deviceAddress, deviceDiscoverySettings).AwaitSynchronously();
 
         /// <summary>
         /// Called with true from Dispose; subclasses release their resources here.
