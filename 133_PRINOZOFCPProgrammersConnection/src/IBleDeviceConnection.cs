@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Programmers.Connection;
 /// Connection lifetime for a device that also gives GATT access. Both sync and async forms are
 /// offered.
 /// </summary>
-public interface IBleDeviceConnection : IBluetoothGattAccess
+public interface IBleDeviceConnection : IBluetoothGattAccess, IDeviceConnection, IDeviceExchangeConnection, IHasSignalStrength
 {
     void Connect();
 

@@ -65,6 +65,11 @@ namespace PRINOZO.FCP.Programmers.Connection
             return this.DeviceQueue.RunTaskAsync(() => _connection.IsCharacteristicAvailableOnServiceAsync(characteristicUuid, serviceUuid));
         }
 
+        public Task<CharacteristicProperties?> GetCharacteristicPropertiesAsync(Uuid characteristicUuid, Uuid serviceUuid)
+        {
+            return this.DeviceQueue.RunTaskAsync(() => _connection.GetCharacteristicPropertiesAsync(characteristicUuid, serviceUuid));
+        }
+
         /// <summary>
         /// NOT IMPLEMENTED
         /// </summary>

@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Programmers.Connection.SecurityManager
         /// <summary>
         /// Creates a new <see cref="IBleDeviceIdentity"/>.
         /// </summary>
-        public BleDeviceIdentity(DeviceAddress? identityAddress, IIdentityResolvingKeyCollection? identityResolvingKey, IBleDeviceBondKeys? bondKeys, IOpaqueBleDeviceIdentifier? opaqueBleDeviceIdentifier)
+        public BleDeviceIdentity(DeviceAddress? identityAddress = null, IIdentityResolvingKeyCollection? identityResolvingKey = null, IBleDeviceBondKeys? bondKeys = null, IOpaqueBleDeviceIdentifier? opaqueBleDeviceIdentifier = null)
         {
             IdentityAddress = identityAddress;
             IdentityResolvingKey = identityResolvingKey;

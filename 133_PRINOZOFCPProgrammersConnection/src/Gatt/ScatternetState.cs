@@ -1,0 +1,19 @@
+namespace PRINOZO.FCP.Programmers.Connection.Gatt
+{
+    /// <summary>
+    /// The scatternet states a hearing aid accepts; the value is written to the device as one byte.
+    /// </summary>
+    public enum ScatternetState : byte
+    {
+        Disable = 0,
+        EnableInBondableMode = 1,
+        EnableInNonBondableMode = 2,
+        DisableAndRetainExistingE2EConnections = 3,
+
+        Disabled = Disable,
+        Scanner = Disable,
+        Enabled = EnableInBondableMode,
+        TemporarilyDisabled = DisableAndRetainExistingE2EConnections,
+        E2eEnabled = DisableAndRetainExistingE2EConnections
+    }
+}
