@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.ComPort;
-using PRINOZO.FCP.Programmers.BLE.Common;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Programmers.BLE.Bluegiga

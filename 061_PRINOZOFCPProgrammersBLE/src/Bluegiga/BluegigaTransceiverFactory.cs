@@ -6,7 +6,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.ComPort;
-using PRINOZO.FCP.Programmers.BLE.Common;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Programmers.BLE.Bluegiga

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using GetConnectionsStatusCommand = PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap.GetConnectionsStatusCommand;
+using GetConnectionsStatusCommand = PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap.GetConnectionStatusCommand;
 using IGetConnectionsStatusCommand = PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap.IGetConnectionsStatusCommand;
 using EnableBondingCommand = PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager.EnableBondingCommand;
 using ClearBondKeysCommand = PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager.ClearBondKeysCommand;

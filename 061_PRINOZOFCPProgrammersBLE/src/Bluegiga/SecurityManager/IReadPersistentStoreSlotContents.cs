@@ -37,7 +37,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
 		/// true and the key collection on success if all keys could be retrieved successfully.
 		/// false and null on failure to retreive all keys.
 		/// </returns>
-		public Task<(bool Success, IBleDeviceIdentity Identity)> TryWaitForAllKeysToBePopulatedAsync(
+		public Task<(bool allKeysPopulated, IBleDeviceIdentity? deviceIdentity)> TryWaitForAllKeysToBePopulatedAsync(
 			int slotIndex, 
 			TimeSpan maxWait, 
 			CancellationToken cancellationToken = default(CancellationToken));

@@ -11,6 +11,6 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
         /// Returns the reserved handle first, plus a task that completes when the connection status
         /// event arrives.
         /// </summary>
-        Task<(int connectionHandle, Task<ConnectionStatusEvent> connectionComplete)> ReserveConnectionHandleAndWaitForConnectionStatusAsync(CancellationToken cancellationToken = default);
+        Task<(int connectionHandle, Task<ConnectionStatusEvent> connectionStatusReceived)> ReserveConnectionHandleAndWaitForConnectionStatusAsync(CancellationToken cancellationToken = default);
     }
 }
