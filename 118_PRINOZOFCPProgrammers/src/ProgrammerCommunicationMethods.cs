@@ -26,6 +26,14 @@ namespace PRINOZO.FCP.Programmers
         /// <summary>
         /// A single dual-programmer, i.e. A wired/wireless combination, including dual wired, dual wireless, and combinations thereof.
         /// </summary>
-        All = Wired | Wireless
+        All = Wired | Wireless,
+        /// <summary>
+        /// A wired programmer attached through USB.
+        /// </summary>
+        Usb = Wired,
+        /// <summary>
+        /// A wireless programmer that reaches its devices over Bluetooth Low Energy.
+        /// </summary>
+        BLE = Wireless
     }
 }

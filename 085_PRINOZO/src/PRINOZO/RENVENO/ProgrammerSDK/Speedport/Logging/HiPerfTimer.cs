@@ -1,7 +1,7 @@
 using MS.Kernel32;
 using System.Diagnostics.CodeAnalysis;
 
-namespace PRINOZO.RENVENO.ProgrammerSDK.Speedport.Logging
+namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Logging
 {
     /// <summary>
     /// Utility class to help calculate durations of actions.

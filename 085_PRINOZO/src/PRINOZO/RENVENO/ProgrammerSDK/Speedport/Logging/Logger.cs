@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
 
-namespace PRINOZO.RENVENO.ProgrammerSDK.Speedport.Logging
+namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Logging
 {
     [ExcludeFromCodeCoverage]
     public class Logger : IDisposable
