@@ -137,5 +137,32 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper.States
 
             return true;
         }
+
+        /// <summary>
+        /// Reads the bytes the last IIC read left in the programmer's input buffer.
+        /// </summary>
+        protected byte[] GetInputData(ushort length)
+        {
+            var data = new byte[length];
+            unsafe
+            {
+                fixed (byte* pData = data)
+                {
+                    var bitStream = new Bitstream
+                    {
+                        BlockSize = (ushort)(length * 8),
+                        RepeatCount = 1,
+                        DataBlock = pData
+                    };
+
+                    if (!HiProApi.GetInputData(ref bitStream, length))
+                    {
+                        throw CreateHiProException("Failed to get input data on side {0}.", Context.ActiveChannel);
+                    }
+                }
+            }
+
+            return data;
+        }
     }
 }

@@ -1,6 +1,4 @@
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;
-using PRINOZO.FCP.ProgrammerSDK.Speedport.Core;
-using PRINOZO.FCP.ProgrammerSDK.Speedport.Core.Exceptions;
 using PRINOZO.FCP.ProgrammerSDK.Speedport.Interop;
 using PRINOZO.FCP.ProgrammerSDK.Speedport.Logging;
 using System.Globalization;
