@@ -26,7 +26,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
     /// </summary>
     public partial class BLEPeripheral : IBLEPeripheral, IBLEDeviceInformation, IGATTClientDiscovery, IConnectable, IAsyncDisposable, ILogConsumer
     {
-        public async Task Connect(CancellationToken token, TimeSpan maxWait) {
+        public async Task OpenConnection(TimeSpan maxWait, CancellationToken token) {
             Log.LogInformation($"Connect called for peripheral {MACAddress}, addresses (id known), Identity: {IdentityAddress}, advertising address: {LastKnownAdvertisingAddress}, on dongle {_dongleSerial}");
 
             // Held for the whole attempt so connects and other commands on this peripheral do not
@@ -153,7 +153,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     {
                         // The payload is the 2-byte connection handle written just after the
                         // 4-byte header, matching PayloadLength 2.
-                        header = new NordicVCPCmdHeader(NordicCommand.cmd_conn_prms, 2);
+                        header = new NordicVCPCmdHeader(NordicCommand.cmd_close_peripheral, 2);
                         BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 
                         try
@@ -170,7 +170,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         finally
                         {
                             // perform a cleanup in case of failure to reset cfg
-                            await PerformStateCleanupOnDisconnectOrCloseAsync(removeFromConnectionGate: true).ConfigureAwait(false);
+                            await PerformStateCleanupOnDisconnectOrCloseAsync(removeDisconnectEventWiring: true).ConfigureAwait(false);
                         }
 
                         // Thrown after cleanup so callers see a not-connected error even though
