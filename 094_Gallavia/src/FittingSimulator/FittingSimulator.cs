@@ -1,6 +1,6 @@
 using System;
 using Gallavia.Common;
-using Gallavia.Common.Equipment;
+using static Gallavia.Common.Equipment;
 using Gallavia.Exceptions;
 using Gallavia.Speechmap;
 using ProbeGUIDE = Gallavia.ProbeGUIDE.ProbeGUIDE;
@@ -10,8 +10,8 @@ using Gallavia.Audiometry;
 using System.Net;
 using Gallavia.FittingSystem;
 using System.Collections.Generic;
-using Gallavia.Audiometry.Audiogram;
-using Gallavia.Audiometry.AudiogramWide;
+using static Gallavia.Audiometry.Audiogram;
+using static Gallavia.Audiometry.AudiogramWide;
 using System.Threading;
 using System.Reflection;
 
@@ -140,12 +140,12 @@ namespace  Gallavia.FittingSimulator
             IAudiogramAdapter audiogram = networkServer.model.isEqual(Equipment.VF2)
                                               ? (IAudiogramAdapter)new Audiometry.AudiogramWide.Adapter()
                                               : new Audiometry.Audiogram.Adapter();
-            return new Speechmap.Speechmap(networkServer.model, networkServer.serverversion, audiogram, BinauralSoundFieldAssist);
+            return new Speechmap(networkServer.model, networkServer.serverversion, audiogram, BinauralSoundFieldAssist);
         }
 
         public IProbeGUIDE getProbeGUIDE()
         {
-            return new ProbeGUIDE.ProbeGUIDE(networkServer.model, networkServer.serverversion);
+            return new ProbeGUIDE(networkServer.model, networkServer.serverversion);
 
         }
 

@@ -383,5 +383,14 @@ namespace Gallavia.FittingSimulator
 
             return true;
         }
+
+        /// <summary>
+        /// The simulator has no screen to capture: it reports the capture with no image, as the
+        /// server client does for a reply without a result.
+        /// </summary>
+        private void getScreen(IMode mode, ISide side)
+        {
+            ScreenCapture(null);
+        }
     }
 }
