@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Base class for the blob item module this stores serialization data for each tracked

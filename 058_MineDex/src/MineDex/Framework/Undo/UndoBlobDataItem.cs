@@ -3,7 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Text;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Discrete undo blob data item i.e. dataBlob plus the uuid.

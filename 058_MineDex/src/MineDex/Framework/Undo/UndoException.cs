@@ -1,6 +1,6 @@
 using System;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Default exception thrown by the <see cref="UndoManager"/>.

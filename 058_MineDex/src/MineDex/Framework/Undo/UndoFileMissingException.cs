@@ -1,6 +1,6 @@
 using System;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Raised by the <see cref="UndoManager"/> when an undo file cannot be found.

@@ -1,6 +1,6 @@
 using System;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Raised by the undo manager if it encounters a permissions problem with the temp

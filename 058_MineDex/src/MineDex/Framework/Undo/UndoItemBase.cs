@@ -1,7 +1,7 @@
 using System;
-using MineDex.Framework.Components;
+using ProFit.Framework.Components;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Simple base class used by specific and concrete undo items provides event and methods for 

@@ -1,4 +1,4 @@
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Container used to wrap <see cref="IUndoItem"/> plus associated data passed into the undo manager for tracking. 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MineDex.Framework.Components;
+using ProFit.Framework.Components;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Overrides an <see cref="IEnumerable{UndoItemToTrack}"/> base class to provide add/remove 

@@ -4,9 +4,9 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using MineDex.Framework.Components;
+using ProFit.Framework.Components;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Keeps undo and redo stacks of compressed snapshot files under a per-instance temporary

@@ -1,7 +1,7 @@
 using System;
-using MineDex.Framework.Components;
+using ProFit.Framework.Components;
 
-namespace MineDex.Framework.Undo
+namespace ProFit.Framework.Undo
 {
 	/// <summary>
 	/// Custom event args for the event fired at the begin and end of an undo/
