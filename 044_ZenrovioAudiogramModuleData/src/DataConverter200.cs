@@ -17,6 +17,14 @@ namespace Zenrovio.AudiogramModule.Data
 
         #endregion
 
+		/// <summary>
+		/// The session record the conversions fill in place; it is released on Dispose.
+		/// </summary>
+		unsafe public DataConverter200()
+		{
+			m_audioSession = (TAudioSession*)Module1.@new(TAudioSession.SessionSize);
+		}
+
         #region destructors
 
 		protected virtual void Dispose( bool disposing )
