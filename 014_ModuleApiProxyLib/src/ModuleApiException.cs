@@ -67,8 +67,8 @@ namespace ModuleApiProxyLib
         /// Initializes a new instance of the <see cref="ModuleApiException"/> class.
         /// </summary>
         /// <param name="message">The message that describes the error.</param>
-        /// <param name="inner">The inner exception.</param>
-        public ModuleApiException(string message, Exception inner) : base(message, inner)
+        /// <param name="innerException">The inner exception.</param>
+        public ModuleApiException(string message, Exception innerException) : base(message, innerException)
         {
         }
 

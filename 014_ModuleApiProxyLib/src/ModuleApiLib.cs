@@ -12,6 +12,7 @@ using SharedLib.Config;
 using SharedLib.Helpers;
 using SharedLib.Models;
 using Action = SharedLib.Models.Action;
+using Module = SharedLib.Models.Module;
 
 namespace ModuleApiProxyLib;
 
