@@ -1,0 +1,74 @@
+// Stand-in for the office system's module API proxy: the host-side process that a fitting module
+// starts (ModuleApiProxyLib) and talks to over HTTPS on localhost. The office system behind it is
+// a host that can't be had here, so this stand-in keeps one user, one patient and the actions the
+// module stores in memory, and answers the REST routes the module calls. It listens on the port
+// given as --port=N with the certificate named by MODULEAPIPROXY_CERTIFICATE (a PKCS#12 file), and
+// ends when its standard input closes, as it does when the module that started it goes.
+using System.Collections.Concurrent;
+using System.Security.Cryptography.X509Certificates;
+using SharedLib.Models;
+using Action = SharedLib.Models.Action;
+
+int port = int.Parse(args.Single(a => a.StartsWith("--port=")).Substring("--port=".Length));
+var certificate = X509CertificateLoader.LoadPkcs12FromFile(Environment.GetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE"), null);
+
+var builder = WebApplication.CreateSlimBuilder();
+builder.Logging.ClearProviders();
+builder.WebHost.ConfigureKestrel(options => options.ListenLocalhost(port, listen => listen.UseHttps(certificate)));
+var app = builder.Build();
+
+var actions = new ConcurrentDictionary<int, Action>();
+int lastActionId = 0;
+var patient = new Patient { Id = 1, FirstName = "Test", LastName = "Patient", CreateDate = DateTime.UtcNow.Date };
+IResult NotFound(string message) => Results.Json(new { Message = message }, new System.Text.Json.JsonSerializerOptions(), statusCode: 404);
+
+var api = app.MapGroup("/api");
+api.MapGet("/health", () => Results.Json(new { FileVersion = "1.0.0.0" }));
+api.MapGet("/ModuleApi/Connect", (int moduleId) => Results.Json(ConnectRes.Success));
+api.MapGet("/ModuleApi/Disconnect", () => Results.Json(true));
+api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
+{
+    ClientVersion = new NoahProperties.NoahVersion { FileMajorPart = 4, FileMinorPart = 0, FileBuildPart = 0 },
+    ServerMachineName = Environment.MachineName
+}));
+api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
+api.MapGet("/CurrentPatient", () => Results.Json(patient));
+api.MapGet("/Actions", () => Results.Json(actions.Values.OrderBy(a => a.Id).ToList()));
+api.MapGet("/Actions/{actionId:int}", (int actionId) =>
+    actions.TryGetValue(actionId, out var action) ? Results.Json(action) : NotFound($"Action {actionId} does not exist"));
+api.MapPost("/Actions", (string createDate, NewAction newAction) =>
+{
+    var date = DateTime.Parse(createDate, null, System.Globalization.DateTimeStyles.RoundtripKind);
+    var action = new Action
+    {
+        Id = Interlocked.Increment(ref lastActionId),
+        CreateDate = date == DateTime.MinValue ? DateTime.Now : date,
+        LastModifiedDate = DateTime.Now,
+        ActionGroup = newAction.ActionGroup,
+        DataType = newAction.DataType,
+        Hidden = newAction.Hidden,
+        Description = newAction.Description,
+        PrivateData = newAction.PrivateData,
+        PublicData = newAction.PublicData,
+        FastView = newAction.FastView
+    };
+    actions[action.Id] = action;
+    return Results.Json(action.Id);
+});
+api.MapPut("/Actions", (Action update) =>
+{
+    if (!actions.ContainsKey(update.Id))
+    {
+        return NotFound($"Action {update.Id} does not exist");
+    }
+
+    update.LastModifiedDate = DateTime.Now;
+    actions[update.Id] = update;
+    return Results.NoContent();
+});
+api.MapDelete("/Actions", (int actionId) =>
+    actions.TryRemove(actionId, out _) ? Results.NoContent() : NotFound($"Action {actionId} does not exist"));
+
+await app.StartAsync();
+await Console.In.ReadToEndAsync();
+await app.StopAsync();
