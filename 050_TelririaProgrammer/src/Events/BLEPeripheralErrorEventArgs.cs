@@ -1,4 +1,5 @@
 using System;
+using Telriria.Programmer.Core.RPC.Model;
 
 namespace Telriria.Programmer.Events
 {

@@ -24,7 +24,7 @@ namespace Telriria.Programmer.Core.TransportLayer
 
         #region Connection Attributes
 
-        abstract public TransportLayerType Type { get; protected set; }
+        virtual public TransportLayerType Type { get; protected set; }
 
         abstract public bool IsConnected { get; set; }
         abstract public bool Initialized { get; set; }
@@ -71,7 +71,7 @@ namespace Telriria.Programmer.Core.TransportLayer
         /// </summary>
         /// <param name="message">The original message.</param>
         /// <returns>The Task's outcome is the success or insuccess of the message.</returns>
-        public abstract Task<bool> SendMessage(JsonElement message);
+        public virtual Task<bool> SendMessage(JsonElement message) => Task.FromResult(false);
 
 
         /// <summary>
