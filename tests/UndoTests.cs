@@ -1,0 +1,87 @@
+using ProFit.Framework.Components;
+using ProFit.Framework.Undo;
+using Xunit;
+
+namespace ProFit.Tests.Undo
+{
+    public class UndoTests
+    {
+        /// <summary>An undoable value as the program's items are: it announces its own changes.</summary>
+        private sealed class Gain : UndoItemBase
+        {
+            public int Value { get; private set; }
+
+            public void Set(int value, string text)
+            {
+                OnUndoTransationBegin(text, FittingSide.Left);
+                Value = value;
+                OnUndoTransactionEnd(text, FittingSide.Left);
+            }
+
+            public override byte[] SerializeForUndo() => BitConverter.GetBytes(Value);
+
+            public override void DeserializeIntoForUndo(byte[] serializedData) => Value = BitConverter.ToInt32(serializedData);
+
+            public override void DeserializeIntoForUndo(byte[] serializedData, bool skipAidIsKingData) => DeserializeIntoForUndo(serializedData);
+        }
+
+        [Fact]
+        public void ChangesAreUndoneAndRedoneInOrder()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+
+            gain.Set(10, "gain 10");
+            gain.Set(20, "gain 20");
+            Assert.Equal(new[] { "gain 20", "gain 10" }, manager.UndoStack.Select(i => i.UndoRedoText));
+
+            manager.Undo(0);
+            Assert.Equal(10, gain.Value);
+            manager.Undo(0);
+            Assert.Equal(0, gain.Value);
+            Assert.Equal(2, manager.RedoStack.Count());
+
+            manager.Redo(1);
+            Assert.Equal(20, gain.Value);
+            Assert.Equal(0, manager.RedoStack.Count());
+        }
+
+        [Fact]
+        public void NewChangeAfterUndoClearsRedoAndUnchangedStepsAreNotRecorded()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+
+            gain.Set(10, "gain 10");
+            gain.Set(10, "same gain");
+            Assert.Equal(1, manager.UndoStack.Count());
+
+            gain.Set(20, "gain 20");
+            manager.Undo(0);
+            gain.Set(30, "gain 30");
+            Assert.Equal(0, manager.RedoStack.Count());
+            Assert.Equal(new[] { "gain 30", "gain 10" }, manager.UndoStack.Select(i => i.UndoRedoText));
+        }
+
+        [Fact]
+        public void IgnoredTransactionsLeaveTheStacksAlone()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+
+            using (manager.AcquireIgnoreTransactionsScope())
+            {
+                gain.Set(10, "ignored");
+            }
+
+            Assert.Equal(0, manager.UndoStack.Count());
+            Assert.Throws<UndoException>(() => manager.UndoStack.Peek());
+        }
+    }
+}
