@@ -580,7 +580,7 @@ namespace Telriria.Programmer.Core.TransportLayer
                 this.StatisticsCollector.PrepareSessionInfo(
                     new SessionInfo()
                     {
-                        OtohubRTCID = SignalingManager.ProgrammerRtcID,
+                        RalvitecRTCID = SignalingManager.ProgrammerRtcID,
                         PatientRTCID = SignalingManager.MobileAppRtcID,
                         DoctorRTCID = SignalingManager.WebAppRtcID,
                         CoreIdentity = ProgrammerCore.GetVersion(),

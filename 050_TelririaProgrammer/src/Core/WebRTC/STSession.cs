@@ -1,4 +1,4 @@
-using Telriria.Programmer.Core.Signaling.Model.AuthResponse;
+using static Telriria.Programmer.Core.Signaling.Model.AuthResponse;
 using Telriria.Programmer.Core.Signaling.Model;
 
 namespace Telriria.Programmer.Core.WebRTC
