@@ -1,0 +1,111 @@
+using Google.Protobuf;
+using Google.Protobuf.WellKnownTypes;
+using Telriria.Programmer.Core;
+using Telriria.Programmer.Core.RPC;
+using Telriria.Programmer.Core.RPC.Model;
+using Telriria.Programmer.Core.StatisticsCollector;
+using Telriria.Programmer.Core.TransportLayer;
+using Xunit;
+
+namespace ProFit.Tests.TelririaProgrammer
+{
+    /// <summary>
+    /// Remote procedure calls between two programmer cores joined by the core's own local mock-up
+    /// transport (a pair of offline transport layers).
+    /// </summary>
+    public class TelririaProgrammerTests
+    {
+        private sealed class Link
+        {
+            public readonly OfflineTransportLayer ProgrammerSide = new(new StatsCollector());
+            public readonly OfflineTransportLayer DeviceSide = new(new StatsCollector());
+            public readonly RPCManager Programmer;
+            public readonly RPCManager Device;
+            public readonly StatsCollector ProgrammerStatistics = new();
+
+            public Link()
+            {
+                ProgrammerSide.SetReceiver(DeviceSide);
+                DeviceSide.SetReceiver(ProgrammerSide);
+                Programmer = new RPCManager(ProgrammerSide, ProgrammerStatistics);
+                Device = new RPCManager(DeviceSide, new StatsCollector());
+                Programmer.ConnectWithPeerID("device").Wait();
+                Device.ConnectWithPeerID("programmer").Wait();
+            }
+        }
+
+        [Fact]
+        public async Task CallReachesThePeersMethodAndReturnsItsReply()
+        {
+            var link = new Link();
+            string seenVersion = null;
+            link.Device.RegisterRpc("clientVersion", request =>
+            {
+                var client = new ClientVersion();
+                client.MergeFrom(request);
+                seenVersion = client.Version;
+                return RpcResponseStatus.Success(new ServerVersion { Version = "2.0", IsCompatible = client.Version.StartsWith("2.") });
+            });
+
+            var result = await link.Programmer.CallRpcAsync("clientVersion", new ClientVersion { Version = "2.1" });
+
+            Assert.True(result.IsOk);
+            Assert.Equal("2.1", seenVersion);
+            Assert.True(result.GetData<ServerVersion>().IsCompatible);
+            var statistics = link.ProgrammerStatistics.GetSource<RpcStatisticsSource>();
+            Assert.Equal((1UL, 1UL, 1), (statistics.RequestsSent, statistics.ResponsesReceived, statistics.SuccessfulSentRPCs));
+        }
+
+        [Fact]
+        public async Task RefusalsAndFailuresComeBackAsStatusCodes()
+        {
+            var link = new Link();
+            link.Device.RegisterRpc("writeCharacteristic", _ => RpcResponseStatus.Fail(RpcStatusCode.SpecificApplicationError,
+                new ErrorMessage { ErrorCode = BLEErrorCode.NoWriteProperty, InternalMessage = "read only" }));
+            link.Device.RegisterRpc("readCharacteristic", _ => throw new InvalidOperationException("broken handler"));
+
+            var refused = await link.Programmer.CallRpcAsync("writeCharacteristic", null);
+            Assert.Equal(RpcStatusCode.SpecificApplicationError, refused.StatusCode);
+            Assert.Equal(global::Telriria.Programmer.BLEErrorType.NoWriteProperty, refused.GetErrorMessage().ToBLEError());
+            Assert.Null(refused.GetData<Int32Value>());
+
+            Assert.Equal(RpcStatusCode.RemoteHandlerThrowed, (await link.Programmer.CallRpcAsync("readCharacteristic", null)).StatusCode);
+            Assert.Equal(RpcStatusCode.MethodNotFound, (await link.Programmer.CallRpcAsync("getMTU", null)).StatusCode);
+        }
+
+        [Fact]
+        public async Task UnansweredCallEndsAtTheDeadlineAndALateReplyIsDiscarded()
+        {
+            var link = new Link();
+            var release = new ManualResetEventSlim();
+            link.Device.RegisterRpc("readPeripheralRSSI", _ => { release.Wait(); return RpcResponseStatus.Success(new Int32Value { Value = -60 }); });
+
+            var result = await link.Programmer.CallRpc("readPeripheralRSSI", null, TimeSpan.FromMilliseconds(200), false);
+            Assert.Equal(RpcStatusCode.DeadlineExceeded, result.StatusCode);
+
+            release.Set();
+            var statistics = link.ProgrammerStatistics.GetSource<RpcStatisticsSource>();
+            for (int i = 0; i < 50 && statistics.DiscardedResponses == 0; i++) await Task.Delay(20);
+            Assert.Equal((1UL, 1UL), (statistics.TimedOutRPCs, statistics.DiscardedResponses));
+        }
+
+        [Fact]
+        public async Task FastCallAsksNoReplyAndDisconnectionFailsWaitingCalls()
+        {
+            var link = new Link();
+            var received = new TaskCompletionSource<bool>();
+            link.Device.RegisterRpc("stopScanning", _ => { received.TrySetResult(true); return RpcResponseStatus.Success(); });
+            var release = new ManualResetEventSlim();
+            link.Device.RegisterRpc("startScanning", _ => { release.Wait(); return RpcResponseStatus.Success(); });
+
+            Assert.True((await link.Programmer.CallRpc("stopScanning", null, null, true)).IsOk);
+            Assert.True(await received.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+
+            var waiting = link.Programmer.CallRpcAsync("startScanning", null);
+            await link.Programmer.Disconnect();
+            Assert.Equal(RpcStatusCode.Disconnected, (await waiting).StatusCode);
+            release.Set();
+            Assert.Equal(RpcStatusCode.TransportError, (await link.Programmer.CallRpcAsync("startScanning", null)).StatusCode);
+        }
+    }
+}
