@@ -5,6 +5,8 @@ using Telriria.Programmer.Core.RPC;
 using Telriria.Programmer.Core.RPC.Model;
 using Telriria.Programmer.Core.StatisticsCollector;
 using Telriria.Programmer.Core.TransportLayer;
+using Telriria.Programmer;
+using Telriria.Programmer.Events;
 using Xunit;
 
 namespace ProFit.Tests.TelririaProgrammer
@@ -106,6 +108,69 @@ namespace ProFit.Tests.TelririaProgrammer
             Assert.Equal(RpcStatusCode.Disconnected, (await waiting).StatusCode);
             release.Set();
             Assert.Equal(RpcStatusCode.TransportError, (await link.Programmer.CallRpcAsync("startScanning", null)).StatusCode);
+        }
+
+        private static BLEServiceDescription Service(string id, params string[] characteristics)
+        {
+            var service = new BLEServiceDescription { ID = new UUID(id), IsPrimary = true };
+            service.Characteristics.AddRange(characteristics.Select(c => new BLECharacteristicDescription { ID = new UUID(c) }));
+            return service;
+        }
+
+        private static UpdatePeripheralRequest Update(PeripheralUpdateKind kind, params BLEServiceDescription[] services)
+        {
+            var update = new UpdatePeripheralRequest { Kind = kind, Peripheral = new BLEPeripheral { UUID = new UUID("aid"), ConnectionState = PeripheralState.Connected } };
+            update.Peripheral.ServiceDescriptions.AddRange(services);
+            return update;
+        }
+
+        [Fact]
+        public void PeerUpdatesKeepTheServicesUsersHoldAndDropVanishedOnes()
+        {
+            var peripheral = new BLEPeripheral { UUID = new UUID("aid") };
+            BLEPeripheralErrorEventArgs servicesUpdated = null;
+            peripheral.OnPeripheralServicesUpdatedEvent += (_, e) => servicesUpdated = e;
+
+            peripheral.ApplyUpdate(Update(PeripheralUpdateKind.Services, Service("180a", "2a29"), Service("fe00", "fe01")));
+            var held = peripheral.Services.Single(s => s.ID == new UUID("fe00"));
+            Assert.True(peripheral.IsConnected);
+            Assert.Null(servicesUpdated.Error);
+
+            var characteristicsUpdated = false;
+            held.OnServiceCharacteristicsUpdatedEvent += (_, __) => characteristicsUpdated = true;
+            peripheral.ApplyUpdate(Update(PeripheralUpdateKind.Services, Service("fe00", "fe01", "fe02")));
+            Assert.Same(held, Assert.Single(peripheral.Services));
+
+            var update = Update(PeripheralUpdateKind.Characteristics, Service("fe00", "fe01", "fe02"));
+            update.ServiceUUID = new UUID("fe00");
+            update.Error = new ErrorMessage { ErrorCode = BLEErrorCode.InvalidService };
+            BLEPeripheralErrorEventArgs serviceEvent = null;
+            held.OnServiceCharacteristicsUpdatedEvent += (_, e) => serviceEvent = e;
+            peripheral.ApplyUpdate(update);
+            Assert.True(characteristicsUpdated);
+            Assert.Equal(new[] { "fe01", "fe02" }, held.Characteristics.Select(c => c.ID.ToString()));
+            Assert.Equal(BLEErrorType.InvalidService, serviceEvent.Error);
+        }
+
+        [Fact]
+        public void ValuesReachTheirCharacteristicAndUnknownOnesAreRefused()
+        {
+            var peripheral = new BLEPeripheral { UUID = new UUID("aid") };
+            peripheral.ApplyUpdate(Update(PeripheralUpdateKind.Services, Service("fe00", "fe01")));
+            var characteristic = peripheral.Services[0].Characteristics[0];
+            BLECharacteristicValueChangedEventArgs changed = null;
+            characteristic.OnCharacteristicValueChangedEvent += (_, e) => changed = e;
+
+            var value = new CharacteristicValueRequest { ServiceUUID = new UUID("fe00"), CharacteristicUUID = new UUID("fe01"), Value = ByteString.CopyFrom(1, 2) };
+            Assert.True(peripheral.ApplyCharacteristicValue(value, false, null));
+            Assert.Equal(new byte[] { 1, 2 }, characteristic.Value);
+            Assert.False(changed.IsWriteResponse);
+
+            Assert.True(peripheral.ApplyCharacteristicValue(new CharacteristicValueRequest { ServiceUUID = new UUID("fe00"), CharacteristicUUID = new UUID("fe01") }, true, null));
+            Assert.Equal(new byte[] { 1, 2 }, characteristic.Value);
+            Assert.True(changed.IsWriteResponse);
+
+            Assert.False(peripheral.ApplyCharacteristicValue(new CharacteristicValueRequest { ServiceUUID = new UUID("fe00"), CharacteristicUUID = new UUID("ffff") }, false, null));
         }
     }
 }
