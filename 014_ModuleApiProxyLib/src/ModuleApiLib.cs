@@ -566,7 +566,7 @@ public class ModuleApiLib
     /// </summary>
     /// <param name="moduleId">id of module or manufacturer module</param>
     /// <param name="action">Optional action to open with, can be null</param>
-    public async Task LaunchWithAction(int moduleId, Action? action)
+    public async Task LaunchWithAction(int moduleId, Action? action = null)
     {
         if (action != null)
         {
@@ -650,7 +650,7 @@ public class ModuleApiLib
     /// <returns>
     /// If the method succeeds, the <c>Status</c> of <c>ConnectRes</c> is 0; otherwise <c>Status</c> value are different from 0.
     /// </returns>
-    public async Task<ConnectRes> Connect(int moduleId, bool connectAsPrintHandler, bool switchPatientWithoutDisconnect)
+    public async Task<ConnectRes> Connect(int moduleId, bool connectAsPrintHandler = false, bool switchPatientWithoutDisconnect = false)
     {
         // Connect is idempotent on this side. Once connected it returns Success without contacting
         // the host, even if the arguments differ.
