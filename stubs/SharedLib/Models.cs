@@ -97,9 +97,15 @@ namespace SharedLib.Models
         public byte[] Data { get; set; }
     }
 
+    public enum SwitchPatientRes
+    {
+        Success,
+        Error
+    }
+
     public class SetPatientByInfoResponse
     {
-        public bool Result { get; set; }
+        public SwitchPatientRes Result { get; set; }
         public int PatientId { get; set; }
     }
 
