@@ -10,6 +10,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
         None = NotApplicable,
         Transmitter = 1,
         Receiver = 2,
-        HearingAidOnly = 3
+        HearingAidOnly = 3,
+        // The roles a wireless CROS device reports over Bluetooth (0 hearing, 1 programmer, 2 remote).
+        Hearing = 4,
+        Programmer = 5,
+        Remote = 6
     }
 }

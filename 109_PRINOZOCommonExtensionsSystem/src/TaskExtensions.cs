@@ -42,5 +42,13 @@ namespace PRINOZO.Common.Extensions.System
         {
             return task.WaitAsync(timeout);
         }
+
+        /// <summary>
+        /// As <see cref="WithTimeout{T}(Task{T}, TimeSpan)"/>, also ending when the token is cancelled.
+        /// </summary>
+        public static Task<T> WithTimeout<T>(this Task<T> task, global::System.Threading.CancellationToken cancellationToken, TimeSpan timeout)
+        {
+            return task.WaitAsync(timeout, cancellationToken);
+        }
     }
 }

@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Programmers
         /// <summary>
         /// The side a channel address stands for, or <see cref="Side.None"/> for any other address.
         /// </summary>
-        public static Side GetWiredSide(DeviceAddress deviceAddress) =>
+        public static Side GetWiredSide(this DeviceAddress deviceAddress) =>
             deviceAddress == LeftChannel ? Side.Left : deviceAddress == RightChannel ? Side.Right : Side.None;
     }
 }

@@ -7,6 +7,7 @@ using System.Globalization;
 using Nito.AsyncEx;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using PRINOZO.FCP.Programmers.UserInterface;

@@ -43,7 +43,7 @@ namespace PRINOZO.FCP.Programmers.Connection
         /// <summary>
         /// A BLE discovery result carries no side, so this is always unspecified.
         /// </summary>
-        public Side Side => Side.Unspecified;
+        public Side Side => Side.None;
 
         public bool IsWireless => true;
 

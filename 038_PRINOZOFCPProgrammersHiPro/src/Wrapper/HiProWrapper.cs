@@ -428,6 +428,12 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
             return await communicationQueue.RunTaskAsync(() => IsProgrammerRespondingPrivate(global::PRINOZO.FCP.Programmers.HiPro.Wrapper.HiProApi.Common, logger, false, communicationQueue)).ConfigureAwait(false);
         }
 
+        /// <inheritdoc/>
+        Task<Tuple<bool, HiProVersion>> IHiProWrapper.IsProgrammerRespondingAsync() => IsProgrammerRespondingAsync(_logger, _communicationQueueOverride);
+
+        /// <inheritdoc/>
+        Task<Tuple<bool, HiProVersion>> IHiProWrapper.IsProgrammerRespondingAsync(ICategorizedLogger logger) => IsProgrammerRespondingAsync(logger, _communicationQueueOverride);
+
         /// <summary>
         /// Determines whether the hardware programmer is responding.
         /// </summary>

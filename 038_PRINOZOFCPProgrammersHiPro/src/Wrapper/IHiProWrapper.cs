@@ -9,9 +9,16 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
     {
         bool AllowHighSpeed { get; set; }
 
-        bool SupportsHighSpeed { get; set; }
+        bool SupportsHighSpeed { get; }
 
         Task<HiProVersion> GetVersionAsync();
+
+        /// <summary>
+        /// Whether a programmer answers, and with which version.
+        /// </summary>
+        Task<Tuple<bool, HiProVersion>> IsProgrammerRespondingAsync();
+
+        Task<Tuple<bool, HiProVersion>> IsProgrammerRespondingAsync(PRINOZO.Common.Logging.ICategorizedLogger logger);
 
         Task SelectChannelAsync(Side channel);
 

@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.Programmers.Connection.Discovery
         {
             // Whitelist and blacklist modes both need their matching set, so a null set here fails
             // fast instead of failing later during filtering.
-            if (identifierFilterMode == BleIdentifierFilterOption.DiscoverWhitelistedDevicesByDeviceAddress || identifierFilterMode == BleIdentifierFilterOption.FilterBlacklistedDeviceAddresses)
+            if (identifierFilterMode == BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses || identifierFilterMode == BleIdentifierFilterOption.FilterBlacklistedDeviceAddresses)
             {
                 if (deviceAddressFilterSet == null)
                     throw new ArgumentNullException(nameof(deviceAddressFilterSet));

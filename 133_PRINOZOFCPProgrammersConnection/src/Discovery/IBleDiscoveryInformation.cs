@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Programmers.Connection.Discovery
     /// <summary>
     /// What one advertisement told about a BLE device.
     /// </summary>
-    public interface IBleDiscoveryInformation : IHasDeviceAddress, IHasSignalStrength
+    public interface IBleDiscoveryInformation : IHasDeviceAddress, IHasSignalStrength, SecurityManager.IHasBleDeviceIdentity
     {
         bool Scannable { get; }
 

@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
             // 0x05 gives Transmitter with the flag set.
             return (firstByte & 0b0000_0011) switch
             {
-                0 => new DeviceConfiguration(CrosDeviceType.Unidentified, isProgrammableOnlyWirelessDevice),
+                0 => new DeviceConfiguration(CrosDeviceType.None, isProgrammableOnlyWirelessDevice),
                 1 => new DeviceConfiguration(CrosDeviceType.Transmitter, isProgrammableOnlyWirelessDevice),
                 2 => new DeviceConfiguration(CrosDeviceType.Receiver, isProgrammableOnlyWirelessDevice),
                 _ => throw new InvalidOperationException($"The device had both the transmitter and receiver bit set in the value read from Device Configuration Characteristic."),

@@ -112,14 +112,14 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
             }
 
             // The state's enum value is sent as a single byte, without waiting for a response.
-            return _bluetoothGattAccess.WriteToCharacteristicAsync(ServiceUuid, CharacteristicUuid, new byte[] { (byte)state }, writeWithoutResponse: true);
+            return _bluetoothGattAccess.WriteToCharacteristicAsync(ServiceUuid, CharacteristicUuid, new byte[] { (byte)state }, writeWithResponse: false);
         }
 
         [Obsolete("Only use this method for 10.1.0.9.0 through 10.1.0.9.12. This method will be removed when support for those versions is dropped.")]
         public Task WriteValueWithoutCheckingSupportedStatesAsTemporaryBugWorkaround(ScatternetState state)
         {
             // Writes the state without checking SupportedStates.
-            return _bluetoothGattAccess.WriteToCharacteristicAsync(ServiceUuid, CharacteristicUuid, new byte[] { (byte)state }, writeWithoutResponse: true);
+            return _bluetoothGattAccess.WriteToCharacteristicAsync(ServiceUuid, CharacteristicUuid, new byte[] { (byte)state }, writeWithResponse: false);
         }
     }
 }

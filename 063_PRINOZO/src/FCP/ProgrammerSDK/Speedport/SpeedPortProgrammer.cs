@@ -27,6 +27,14 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport
         /// </summary>
         private const string myClassName = "SpeedPortProgrammer";
 
+        private static class Constants
+        {
+            /// <summary>
+            /// The largest firmware chunk one write-firmware command carries.
+            /// </summary>
+            public const int MAX_FIRMWARE_SIZE = 1024;
+        }
+
         private Mutex m_ThreadAccessMutex;
         private bool m_IgnoreThreadAccessMutex;
         private USBProgrammers m_Programmers;

@@ -2,6 +2,7 @@ using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 using PRINOZO.FCP.ProgrammerSDK.Speedport.Interop;
 using PRINOZO.FCP.ProgrammerSDK.Speedport.Logging;
 using System.Globalization;
+using InvalidDataException = PRINOZO.FCP.Programmers.Speedport.Exceptions.InvalidDataException;
 
 namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 {

@@ -235,7 +235,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 
 		//Provides an interface for the call using the version 2 interface
         internal static CommandResponseInfo PerformCommand(USBProgrammer programmer, ushort command,
-            uint loginHandle, byte slaveAddress, ushort payloadSize, byte channel, byte[] payload)
+            uint loginHandle, byte slaveAddress, ushort payloadSize, byte channel, byte[] payload = null)
         {
             byte[] commandBuffer = null;
 

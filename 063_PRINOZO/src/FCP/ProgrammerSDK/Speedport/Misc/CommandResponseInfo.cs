@@ -232,11 +232,11 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             switch (channel)
             {
                 case 0:
-                    return Side.LEFT;
+                    return Side.Left;
                 case 1:
-                    return Side.RIGHT;
+                    return Side.Right;
                 default:
-                    return Side.UNKNOWN;
+                    return Side.Unknown;
             }
         }
 

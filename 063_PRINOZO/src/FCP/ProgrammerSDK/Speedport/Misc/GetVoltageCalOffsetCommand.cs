@@ -2,6 +2,7 @@ using System;
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 
 using Logger = PRINOZO.FCP.ProgrammerSDK.Speedport.Logging.Logger;
+using InvalidDataException = PRINOZO.FCP.Programmers.Speedport.Exceptions.InvalidDataException;
 
 namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 {

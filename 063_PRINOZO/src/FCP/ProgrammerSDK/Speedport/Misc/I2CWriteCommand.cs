@@ -5,6 +5,7 @@ using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 using PRINOZO.Common.Extensions.System;
 
 using Logger = PRINOZO.FCP.ProgrammerSDK.Speedport.Logging.Logger;
+using InvalidDataException = PRINOZO.FCP.Programmers.Speedport.Exceptions.InvalidDataException;
 
 namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 {

@@ -74,7 +74,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
         {
             // Success depends only on the response code. Only Ack returns true, and the payload is
             // never read.
-            if (response.Result == CommandResponseInfo.ResponseCode.Ack)
+            if (response.Result == CommandResult.USB_CMD_SUCCESS)
             {
                 return true;
             }

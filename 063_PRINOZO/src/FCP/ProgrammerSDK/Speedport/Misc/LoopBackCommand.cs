@@ -3,6 +3,7 @@ using System.Globalization;
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 
 using Logger = PRINOZO.FCP.ProgrammerSDK.Speedport.Logging.Logger;
+using InvalidDataException = PRINOZO.FCP.Programmers.Speedport.Exceptions.InvalidDataException;
 
 namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 {

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 using PRINOZO.FCP.ProgrammerSDK.Speedport.Logging;
+using InvalidDataException = PRINOZO.FCP.Programmers.Speedport.Exceptions.InvalidDataException;
 
 namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 {

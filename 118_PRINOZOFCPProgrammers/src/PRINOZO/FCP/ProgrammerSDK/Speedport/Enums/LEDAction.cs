@@ -8,7 +8,10 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Enums
         NoOp,
         TurnOn,
         TurnOff,
-        Flicker
+        Flicker,
+        AlwaysOn = TurnOn,
+        BlinkFast = Flicker,
+        BlinkSlow
     }
 
     /// <summary>
@@ -19,6 +22,8 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Enums
         Left = 0x02,  // BIT 1
         Right = 0x01, // BIT 0
         Both = 0x03,  // BIT 0 AND 1
-        None = 0x00   // NO LED
+        None = 0x00,  // NO LED
+        Blue = Right, // the LED of bit 0
+        Amber = Left  // the LED of bit 1
     }
 }
