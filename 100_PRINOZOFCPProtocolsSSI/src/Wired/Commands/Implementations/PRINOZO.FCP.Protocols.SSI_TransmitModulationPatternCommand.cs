@@ -5,8 +5,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Commands;
-using PRINOZO.FCP.Protocols.SSI.Common.Commands;
-using PRINOZO.FCP.Protocols.SSI.Parameters;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
@@ -44,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
             slaveCommand = slaveCommand.Concat(pattern).Concat(durationInMs.To24BitBigEndianInt());
 
-            _slaveCommandExecutor.ExecuteSlaveCommand(slaveCommand, silent: false);
+            _slaveCommandExecutor.ExecuteSlaveCommand(slaveCommand, expectResponse: true);
         }
 
         public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities)
