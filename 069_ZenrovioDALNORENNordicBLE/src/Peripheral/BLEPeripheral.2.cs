@@ -73,7 +73,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				bool receivedRandomAddressFromResolvingList = false;
 				try
 				{
-					var res = await _dongle.SendCommandAsync(NordicCommand.cmd_read_irk,
+					var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_peer_ota_address_if_in_resolving_list,
 					cmd,
 					cmd.Length,
 					TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -179,7 +179,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				// Payload is the 2-byte connection handle placed right after the header in the
 				// shared _cmdBuf, which the command lock keeps from being overwritten by another
 				// command.
-				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(NordicVCPCmdHeader.WireSizeInBytes, hdr.PayloadLength));
+				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(hdr.WireSizeInBytes, hdr.PayloadLength));
 
 				INordicVCPCommand resp = null;
 				IMTUExchangeResult res = new MTUExchangeResult();
@@ -188,7 +188,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					resp = await _dongle.SendCommandAsync(
 					   hdr.Cmd,
 					   _cmdBuf,
-					   NordicVCPCmdHeader.WireSizeInBytes + hdr.PayloadLength,
+					   hdr.WireSizeInBytes + hdr.PayloadLength,
 					   token,
 					   maxWait).ConfigureAwait(false);
 				}
@@ -201,7 +201,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 
 					resp = await _dongle.SendCommandAsync(hdr.Cmd,
 						_cmdBuf,
-						NordicVCPCmdHeader.WireSizeInBytes + hdr.PayloadLength,
+						hdr.WireSizeInBytes + hdr.PayloadLength,
 						token,
 						maxWait).ConfigureAwait(false);
 
@@ -220,7 +220,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 
 				res.FillFromBuffer(resp.Store);
-				if (res.Status != (int)BLEErrorCodes.BLE_HS_EOK)
+				if (res.Status != 0)
 				{
 					if (res.Status == (int)BLEErrorCodes.BLE_HS_ENOTCONN)
 					{
@@ -264,14 +264,14 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					throw new NordicBLEException((MACAddress?.ToString() ?? Label) + " is not open", BLEErrorCodes.BLE_HS_ENOTCONN, null);
 				}
 
-				var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_rssi, sizeof(ushort));
-				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
+				var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_rssi, sizeof(ushort));
+				BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(req.WireSizeInBytes, req.PayloadLength));
 
 				try
 				{
 					var resp = await _dongle.SendCommandAsync(req.Cmd,
 						_cmdBuf,
-						NordicVCPCmdHeader.WireSizeInBytes + req.PayloadLength,
+						req.WireSizeInBytes + req.PayloadLength,
 						token,
 						null).ConfigureAwait(false);
 					// The reply must carry at least 4 bytes, which are read as a 32-bit RSSI;
@@ -346,7 +346,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             var cmd = new byte[11];
             addr.FillToBuffer(cmd, 4);
 
-            var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_peer_key_data,
+            var res = await _dongle.SendCommandAsync(NordicCommand.cmd_get_ltk_ediv_rand_csrk_irk_rpa_by_address,
                 cmd,
                 cmd.Length, 
 				TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -403,7 +403,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             var cmd = new byte[11];
             addr.FillToBuffer(cmd, 4);
 
-            await _dongle.SendCommandAsync(NordicCommand.cmd_delete_peer_keys,
+            await _dongle.SendCommandAsync(NordicCommand.cmd_delete_peer_secret_by_address,
                 cmd,
                 cmd.Length,
                 TimeSpan.FromSeconds(10)).ConfigureAwait(false);
@@ -423,13 +423,13 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			}
 
 			INordicVCPCommand resp = null;
-			var req = new NordicVCPCmdHeader(NordicCommand.cmd_check_connection_status, sizeof(ushort));
+			var req = new NordicVCPCmdHeader(NordicCommand.cmd_get_conn_status, sizeof(ushort));
 
-			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(NordicVCPCmdHeader.WireSizeInBytes, req.PayloadLength));
+			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan(req.WireSizeInBytes, req.PayloadLength));
 
 			resp = await _dongle.SendCommandAsync(req.Cmd,
 				_cmdBuf,
-				NordicVCPCmdHeader.WireSizeInBytes + req.PayloadLength,
+				req.WireSizeInBytes + req.PayloadLength,
 				token,
 				TimeSpan.FromSeconds(5)).ConfigureAwait(false);
 			var connStatus = new ConnectionStatus();

@@ -143,7 +143,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			// Payload is 4 bytes of connection and start handles, 2 for the end handle, then the
 			// UUID bytes. With a 2-byte UUID that gives 8, and with a 16-byte UUID it gives 22.
 			// The first 4 bytes of _cmdBuf stay free for the header.
-			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.DiscoverCharacteristicByUUID, (ushort)(4 + 2 + characteristicUuid.ValType.ToByteCount()));
+			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(4 + 2 + ((byte)characteristicUuid.ValType >> 3)));
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 			BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
 			BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -166,7 +166,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				var handlesResult = new DiscoverCharacteristicResult();
 				handlesResult.FillFromBuffer(serviceResponse.Store, 0);
 
-				if (handlesResult.Status.Status == (byte)ATTStatusCode.ATT_ERR_NO_ERROR)
+				if (handlesResult.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
 				{
 					results.Add(handlesResult.Characteristic);
 				}
@@ -177,7 +177,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 			}
 			using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(cmdHdr.Cmd,
-				_cmdBuf, cmdHdr.PayloadLength + 4, foundCharacteristic, token, timeout: DefaultCommandTimeout).ConfigureAwait(false))
+				_cmdBuf, cmdHdr.PayloadLength + 4, foundCharacteristic, token, false, DefaultCommandTimeout).ConfigureAwait(false))
 			using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(token, _asyncTransactionTokenSource.Token))
 			{
 				//async transaction
@@ -192,7 +192,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!IsOpen)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover service {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					// Parks until the dongle reports a non-success status for this transaction, or
 					// until the caller's token or the peripheral-wide transaction source cancels.
@@ -219,7 +219,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!token.IsCancellationRequested)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover service {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					else throw;
 				}
@@ -235,7 +235,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				if (!IsOpen)
 				{
 					throw new NordicBLEException($"Disconnected while waiting to discover characteristics {characteristicUuid} in range {startHandle}, {endHandle} on {MACAddress}",
-						BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+						BLEErrorCodes.BLE_HS_ENOTCONN);
 				}
 				else if (transactionFinalStatus != 14)
 				{
@@ -246,14 +246,6 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				// none was found.
 				return results.Count == 0 ? null : results[0];
 			}
-		}
-
-		public async Task<IReadOnlyList<IGATTDescriptor>> DiscoverAllDescriptorsOfCharacteristicAsync(IGATTCharacteristic characteristic, CancellationToken token = default)
-		{
-			// Searches from the value handle up to the highest handle rather than to the next
-			// characteristic. The result can therefore hold descriptors that belong to later
-			// characteristics.
-			return await DiscoverAllDescriptorsOfCharacteristicAsync(characteristic.ValueHandle, (ushort)(MaximumHandleIdentifier), token).ConfigureAwait(false);
 		}
 
 		async Task<IReadOnlyList<IGATTDescriptor>> DiscoverAllDescriptorsOfCharacteristicAsync(ushort startHandle, ushort endHandle, CancellationToken token = default)
@@ -267,7 +259,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				throw new NordicBLEException($"Peripheral {MACAddress} is not open.");
 			//service handle range
 			Log.LogDebug($"{MACAddress} attempting to find all descriptors in handle range start: {startHandle}, end: {endHandle}.");
-			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.DiscoverDescriptors, 6);
+			var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_discover_all_characteristic_descriptors, 6);
 			BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
 			BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
 			BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -283,7 +275,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 			{
 				var handlesResult = new DiscoverDescriptorResult();
 				handlesResult.FillFromBuffer(serviceResponse.Store, 0);
-				if (handlesResult.Status.Status == (byte)ATTStatusCode.ATT_ERR_NO_ERROR)
+				if (handlesResult.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
 				{
 					results.Add(handlesResult.Descriptor);
 				}
@@ -294,7 +286,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				}
 			}
 			using (var txHandle = await _dongle.StartTransactionAndProcessResponsesAsync(cmdHdr.Cmd,
-				_cmdBuf, cmdHdr.PayloadLength + 4, foundDescriptor, token, timeout: DefaultCommandTimeout).ConfigureAwait(false))
+				_cmdBuf, cmdHdr.PayloadLength + 4, foundDescriptor, token, false, DefaultCommandTimeout).ConfigureAwait(false))
 			using (var linkedCts = CancellationTokenSource.CreateLinkedTokenSource(token, _asyncTransactionTokenSource.Token))
 			{
 				//async transaction
@@ -307,7 +299,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!IsOpen)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					var donePlzTask = await Task.WhenAny(Task.Delay(Timeout.Infinite, linkedCts.Token), transactionDoneEvent.Task).ConfigureAwait(false);
 					linkedCts.Cancel();
@@ -326,7 +318,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 					if (!token.IsCancellationRequested)
 					{
 						throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-							BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+							BLEErrorCodes.BLE_HS_ENOTCONN);
 					}
 					else throw;
 				}
@@ -340,7 +332,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				if (!IsOpen)
 				{
 					throw new NordicBLEException($"Disconnected while waiting to discover descriptors in range {startHandle}, {endHandle} on {MACAddress}",
-						BLEErrorCodes.NORDIC_TRANSPORT_DISCONNECT);
+						BLEErrorCodes.BLE_HS_ENOTCONN);
 				} else if (transactionFinalStatus != 14)
 				{
 					throw new NordicBLEException($"Received ATT status code {transactionFinalStatus} in response to find service by uuid procedure request on {MACAddress}",
@@ -372,7 +364,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				Log.LogInformation($"{MACAddress} attempting to read characteristic with attribute handle {attrHandle}.");
 				if (!IsOpen)
 					throw new NordicBLEException($"Peripheral {MACAddress} is not open.");
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.Read, 4);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read, 4);
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 
 				BitConverter.GetBytes(ConnHandle).CopyTo(writeBuf);
@@ -385,7 +377,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				{
 					// Uses a fixed 10 second timeout rather than DefaultCommandTimeout.
 					var retVal = await _dongle.SendCommandAsync(cmdHdr.Cmd, _cmdBuf, cmdHdr.PayloadLength + 4,
-						token, timeout: TimeSpan.FromSeconds(10)).ConfigureAwait(false);
+						token, TimeSpan.FromSeconds(10)).ConfigureAwait(false);
 					return retVal.Store;
 				}
 				catch (AttProtocolException e)
@@ -413,7 +405,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 
 				// Payload: connection handle, value handle, then the byte offset into the value, 2
 				// bytes each.
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.ReadBlob, 6);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read_long, 6);
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 
 				BitConverter.GetBytes(ConnHandle).CopyTo(writeBuf);
@@ -447,7 +439,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 				ushort responseLen = 6;
 				responseLen += (ushort)((byte)uuid.ValType >> 3);
 				responseLen += 2; //2 bytes length length
-				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.ReadByType, responseLen);
+				var cmdHdr = new NordicVCPCmdHeader(NordicCommand.cmd_gatt_read_uuid, responseLen);
 
 				var writeBuf = _cmdBuf.AsMemory().Slice(4, (int)cmdHdr.PayloadLength);
 

@@ -19,7 +19,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 {
     public partial class BLEPeripheral : IBLEPeripheral, IBLEDeviceInformation, IGATTClientDiscovery, IConnectable, IAsyncDisposable, ILogConsumer
     {
-        public async Task CloseConnectionAsync(CancellationToken token = default(CancellationToken))
+        public async Task CloseConnection(CancellationToken token)
         {
             Log.LogInformation($"CloseConnection called for peripheral {MACAddress}, advertising address (if known): {LastKnownAdvertisingAddress}, on dongle {_dongleSerial}");
             // The command lock serialises use of the shared _cmdBuf and the dongle with other
@@ -37,7 +37,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 if (IsOpen)
                 {
                     Log.LogDebug($"Closing peripheral connection {MACAddress}");
-                    var h = new NordicVCPCmdHeader(NordicCommand.GapTerminate, 0x02);
+                    var h = new NordicVCPCmdHeader(NordicCommand.cmd_close_peripheral, 0x02);
                     BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf, 4);
                     // We are not guaranteed to get a response to this command, even if it's successful, because we expect the peripheral to send a disconnect.
                     // We could also get a response with a nonzero status that's not a fatal error.
@@ -166,7 +166,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 }
             }
             Log.LogDebug($"{MACAddress} attempting to find all characteristics of service with handle start: {startHandle}, end: {endHandle}.");
-            var h = new NordicVCPCmdHeader(NordicCommand.GattDiscoverCharacteristics, 0x06);
+            var h = new NordicVCPCmdHeader(NordicCommand.cmd_discover_all_characteristics_of_service, 0x06);
             BitConverter.GetBytes(ConnHandle).CopyTo(_cmdBuf.AsSpan().Slice(4, 2));
             BitConverter.GetBytes(startHandle).CopyTo(_cmdBuf.AsSpan().Slice(6, 2));
             BitConverter.GetBytes(endHandle).CopyTo(_cmdBuf.AsSpan().Slice(8, 2));
@@ -175,25 +175,20 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             // declaration and a value; a range of 10 to 20 reserves 6 slots.
             var l = new List<IGATTCharacteristic>((endHandle - startHandle) / 2 + 1);
             TaskCompletionSource<int> transactionDoneEvent = new TaskCompletionSource<int>(TaskCreationOptions.RunContinuationsAsynchronously);
-            ushort transactionFinalStatus = (ushort)GAPError.BLE_ERR_SUCCESS;
-            // Responses arrive as a stream: a header carries an interim status, discovery
-            // responses add characteristics, and a final event ends the transaction.
+            ushort transactionFinalStatus = 0;
+            // Each success frame carries one characteristic; the first frame with another status
+            // ends the transaction with that status.
             void onResponse(INordicVCPCommand r)
             {
-                if (r is INordicVCPCmdHeader h)
+                var res = new DiscoverCharacteristicResult();
+                res.FillFromBuffer(r.Store, 0);
+                if (res.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
                 {
-                    transactionFinalStatus = h.StatusOrEventCode;
+                    l.Add(res.Characteristic);
                 }
-                else if (r is NordicVCPCmdChrDiscoverResponse res)
+                else
                 {
-                    for (int i = 0; i < res.CharUUIDs.Length; i++)
-                    {
-                        l.Add(new GATTCharacteristic(UUID.CreateFromLittleEndian(res.CharUUIDs[i]), res.StartHandles[i], res.CharHandles[i], (GATTCharacteristicProperties)res.Properties[i]));
-                    }
-                }
-                else if (r is VCPEvent e)
-                {
-                    transactionDoneEvent.TrySetResult(e.EventCode);
+                    transactionDoneEvent.TrySetResult(res.Status.Status);
                 }
             }
             using (var t = await _dongle.StartTransactionAndProcessResponsesAsync(h.Cmd, _cmdBuf, h.PayloadLength + 4, onResponse, token, false, DefaultCommandTimeout).ConfigureAwait(false))
@@ -211,7 +206,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     {
                         if (!IsOpen)
                         {
-                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                         }
                         // The delay never ends on its own; only the final event, the caller's
                         // token, or the disconnect source ends this wait.
@@ -233,7 +228,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         // source fired, which is treated as a disconnect.
                         if (!token.IsCancellationRequested)
                         {
-                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                            throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                         }
                     }
                     finally
@@ -245,7 +240,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     }
                     if (!IsOpen)
                     {
-                        throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_CONNHANDLE_NOT_FOUND);
+                        throw new NordicBLEException($"Disconnected while waiting to discover characteristics in range {startHandle}, {endHandle} on {MACAddress}", BLEErrorCodes.BLE_HS_ENOTCONN);
                     }
                     // BLE_HS_EDONE is the only status that marks a finished discovery; any other
                     // final status is reported as an error.

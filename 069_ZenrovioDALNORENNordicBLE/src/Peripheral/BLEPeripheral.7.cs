@@ -2,7 +2,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Nito.AsyncEx;
 using Serilog;
-using TeldeLia.Nordic;
 using Zenrovio.DALNOREN.NordicBLE.BLE;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GAP;
 using Zenrovio.DALNOREN.NordicBLE.BLE.GATT;
@@ -72,7 +71,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 }
 
                 // Create a command
-                var header = new NordicVCPCmdHeader(NordicCommand.ReadByUUIDRequest, (ushort)(8 + ((byte)characteristicUuid.ValType >> 3)));
+                var header = new NordicVCPCmdHeader(NordicCommand.cmd_discover_characteristic_by_uuid, (ushort)(8 + ((byte)characteristicUuid.ValType >> 3)));
                 // Payload layout after the 4-byte header: connection handle at offset 4, start
                 // handle at 6, end handle at 8, UUID from 10. The length of 8 plus (ValType >> 3)
                 // counts these bytes plus the UUID bytes.
@@ -92,7 +91,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                                                                                                   (response) => {
 
                                                                                                       // Decode the response and stash the results
-                                                                                                      ProcessReadByUUIDResponse(response, results);
+                                                                                                      ProcessReadByUUIDResponse(response, results, transactionDoneEvent);
 
                                                                                                   },  // callback
                                                                                                   token,
@@ -116,7 +115,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                             // complete.
                             if (!IsOpen)
                             {
-                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                             }
 
                             // Need to wait and block for completion of the transaction
@@ -143,7 +142,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                             // rather than a cancellation.
                             if (!token.IsCancellationRequested)
                             {
-                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                                throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                             }
                             throw;
                         }
@@ -162,7 +161,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                     // checked again before the status and results are trusted.
                     if (!IsOpen)
                     {
-                        throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.Disconnected, null);
+                        throw new NordicBLEException(string.Format("Disconnected while waiting to discover characteristics in range {0}, {1} on {2}", startHandle, endHandle, MACAddress), BLEErrorCodes.BLE_HS_ENOTCONN, null);
                     }
 
                     // The transaction completes with a final status code, and only 14 is accepted
@@ -191,5 +190,23 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             }
         }
         #endregion Public Methods
+
+        /// <summary>
+        /// Each success frame carries one characteristic; the first frame with another status ends
+        /// the transaction with that status.
+        /// </summary>
+        void ProcessReadByUUIDResponse(INordicVCPCommand response, List<IGATTCharacteristic> results, TaskCompletionSource<int> transactionDone)
+        {
+            var result = new DiscoverCharacteristicResult();
+            result.FillFromBuffer(response.Store, 0);
+            if (result.Status.Status == (byte)BluetoothAttributeProtocolErrorCode.Success)
+            {
+                results.Add(result.Characteristic);
+            }
+            else
+            {
+                transactionDone.TrySetResult(result.Status.Status);
+            }
+        }
     }
 }
