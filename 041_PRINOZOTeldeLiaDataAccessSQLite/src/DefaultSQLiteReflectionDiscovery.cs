@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
 
 namespace PRINOZO.Common.DataAccess.Discovery
@@ -31,8 +32,9 @@ namespace PRINOZO.Common.DataAccess.Discovery
                 .Where(type => type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && !type.IsNested)
                 .ToList();
 
-            // The common data path is in the bundle, so the connection providers find their files.
-            var repositories = new List<object> { context.CommonDataPath };
+            // The common data path is in the bundle, so the connection providers find their files;
+            // the application cache, so the data providers cache their results.
+            var repositories = new List<object> { context.CommonDataPath, ApplicationCache.Common };
             foreach (var type in types.Where(type => typeof(RepositoryProvider).IsAssignableFrom(type)))
             {
                 var provider = (RepositoryProvider)Create(type, context, logger);
