@@ -252,6 +252,30 @@ namespace ProFit.Tests.ProductDefinition
             Assert.Equal(VoicePhraseGeneration.Gen2, phrase.PhraseGeneration);
         }
 
+        [Fact]
+        public void ADigitalReceiverIsIdentifiedFromTheRecordsOfItsDataBlock()
+        {
+            // A 16-byte header whose fifth field (bytes 8-9) is the offset of the records; each
+            // record is a type, a length and big-endian values: gain 40, output 118, a non-standard
+            // receiver type and sensor capabilities 1.
+            var header = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0, 0, 16, 0, 0, 0, 0, 0, 0 };
+            var records = new byte[]
+            {
+                0, 1, 0, 4, 0, 0, 0, 40,
+                0, 2, 0, 4, 0, 0, 0, 118,
+                0, 3, 0, 4, 0, 0, 0, 2,
+                0, 5, 0, 4, 0, 0, 0, 1,
+            };
+            var provider = CreateBundle().GetRepository<IReceiverInfoProvider>();
+
+            var receiver = provider.GetReceiverInfo(header.Concat(records).ToArray());
+
+            Assert.Equal(40, receiver.Gain);
+            Assert.Equal(118, receiver.Output);
+            Assert.Equal(RICReceiverType.StockWithMicReceiver, receiver.ReceiverType);
+            Assert.Null(provider.GetReceiverInfo(100, 200, ResistiveIDCatalog.Default));
+        }
+
         private static byte[] Deflate(string text)
         {
             using (var output = new MemoryStream())
