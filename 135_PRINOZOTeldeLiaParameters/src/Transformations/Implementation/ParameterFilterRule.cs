@@ -2,7 +2,6 @@
 
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Parameters.Translators.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 #endregion

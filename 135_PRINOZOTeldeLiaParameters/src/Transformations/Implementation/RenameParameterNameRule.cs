@@ -1,7 +1,6 @@
 #region Imports
 
 using PRINOZO.Common.ComponentFramework;
-using PRINOZO.Common.Parameters.Translators.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
