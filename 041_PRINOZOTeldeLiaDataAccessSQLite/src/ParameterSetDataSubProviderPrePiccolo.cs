@@ -5,7 +5,6 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Encryption;
 using PRINOZO.Common.Parameters.MemoryModel;
-using PRINOZO.TeldeLia.DataAccess.ParameterSet;
 using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using System;
@@ -255,7 +254,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 		}
 
 		/// <inheritdoc/>
-		public (int stableVersion, int tempVersion) GetParameterSetVersion(int hearingAidConfigurationId,
+		public (int Major, int Minor) GetParameterSetVersion(int hearingAidConfigurationId,
 			FirmwareConfigurationVersion firmwareConfigurationVersion)
 		{
 			int stableVersion;
