@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using PRINOZO.Common.Extensions.System.IO;
 
 namespace PRINOZO.Common.NetProxyInterface.Exceptions
 {

@@ -4,8 +4,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.Common.NetProxyInterface.Commands;
 using PRINOZO.Common.NetProxyInterface.Exceptions;
+using PRINOZO.Common.NetProxyInterface.Extensions;
 using PRINOZO.FCP.Programmers.HiPro;
 using PRINOZO.FCP.Programmers.HiPro.Wrapper;
 
@@ -90,8 +92,6 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Client
         /// Sends only; no acknowledgement is read back, so a failure on the far side is not
         /// surfaced by this call.
         /// </summary>
-        public Task InitializeAsync() => Task.CompletedTask;
-
         public async Task SelectChannelAsync(Side channel)
         {
             channel.ThrowIfValueIsUndefined(nameof(channel));
