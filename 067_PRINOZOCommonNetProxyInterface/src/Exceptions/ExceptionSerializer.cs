@@ -5,6 +5,7 @@ using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.HiPro;
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;
+using ProgrammerException = PRINOZO.FCP.Programmers.ProgrammerException;
 
 namespace PRINOZO.Common.NetProxyInterface.Exceptions
 {
