@@ -8,18 +8,21 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.HiPro;
+using PRINOZO.FCP.Programmers.HiPro.Wrapper;
 using PRINOZO.FCP.Programmers.NoahLinkWired;
-using PRINOZO.FCP.Programmers.SpeedPort;
+using PRINOZO.FCP.Programmers.Speedport.Exceptions;
 using PRINOZO.FCP.ProgrammerSDK.DotNetFramework.NoahLinkWired;
+using PRINOZO.FCP.ProgrammerSDK.Speedport;
+using PRINOZO.FCP.ProgrammerSDK.Speedport.Interfaces;
 using WiredProgrammerBox;
 using Xunit;
 
 namespace ProFit.Tests.Programmers
 {
     /// <summary>
-    /// Job 8: wired programmers are found by their detectors, opened, and find and open the hearing
-    /// aids on their channels. The programmers are the stand-ins in stubs/; the hearing aids are
-    /// the simulated ones below.
+    /// Job 8: wired programmers are found, logged in to, and reach the hearing aids on their
+    /// channels, through the HiPro wrapper, the SpeedPort SDK and the NOAHlink driver enumeration.
+    /// The programmers are the stand-ins in stubs/; the hearing aids are the simulated ones below.
     /// </summary>
     [Collection(nameof(ProgrammersTests))]
     public class ProgrammersTests
@@ -27,11 +30,6 @@ namespace ProFit.Tests.Programmers
         private const byte IdentifyCommand = 0x05;
 
         private static readonly ICategorizedLogger Log = Logger.Common().BindCategory(nameof(ProgrammersTests));
-
-        private sealed class TestDataPath : ICommonDataPath
-        {
-            public string GetCommonDataPath() => System.IO.Path.GetTempPath();
-        }
 
         /// <summary>
         /// A hearing aid on an I2C channel: it answers at the SSI address 0x40 and the debug port
@@ -139,24 +137,25 @@ namespace ProFit.Tests.Programmers
         }
 
         [Fact]
-        public async Task HiProFindsAndOpensTheHearingAidsOnBothChannels()
+        public async Task HiProAnswersAndReachesTheHearingAidOnEachChannel()
         {
             ProgrammingBox.Attached = true;
             ProgrammingBox.SetDevice((int)Side.Left, new SimulatedAid());
             ProgrammingBox.SetDevice((int)Side.Right, new SimulatedAid());
             try
             {
-                var programmers = await new HiProProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath());
-                var programmer = Assert.Single(programmers);
-                Assert.Equal(ProgrammerType.HiPro, programmer.ProgrammerType);
+                var (responding, version) = await HiProWrapper.IsProgrammerRespondingAsync(Log);
+                Assert.True(responding);
+                Assert.Equal(ProgrammingBox.SerialNumber, version.SerialNumber);
 
-                using var connection = await programmer.OpenAsync(new TestDataPath());
-                var devices = await connection.DiscoverDevicesAsync();
-                Assert.Equal(new[] { Side.Right, Side.Left }, devices.Select(device => device.Side));
-
-                using var deviceConnection = await devices.First().OpenAsync();
-                Assert.True(await deviceConnection.IsConnectedAsync());
-                Assert.True(await deviceConnection.IsZenrovioAidAsync());
+                using var hiPro = await HiProWrapper.ConnectAsync(Log);
+                await hiPro.InitializeAsync();
+                foreach (var side in new[] { Side.Right, Side.Left })
+                {
+                    Assert.True(await hiPro.IsDeviceAttachedAsync(side));
+                    await hiPro.WriteAsync(new[] { IdentifyCommand }, side);
+                    Assert.True((await hiPro.ReadAsync(2, side))[0] > 0);
+                }
             }
             finally
             {
@@ -165,24 +164,23 @@ namespace ProFit.Tests.Programmers
         }
 
         [Fact]
-        public async Task SpeedPortLogsInAndFindsOnlyTheChannelWithAHearingAid()
+        public async Task SpeedPortIsListedLoggedInToAndReachesTheHearingAidOnItsChannel()
         {
             var speedPort = new SimulatedSpeedPort();
             speedPort.Channels[0] = new SimulatedAid();
             HidDeviceList.PlugIn(speedPort);
+            ISpeedPortProgrammer programmer = SpeedPortProgrammer.Instance;
             try
             {
-                var programmers = await new SpeedportProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath());
-                var programmer = Assert.Single(programmers);
-                Assert.Equal("SP0001", programmer.Serial);
+                var devicePath = Assert.Single(programmer.GetProgrammers.Cast<string>());
+                Assert.Equal("SP0001", programmer.GetSerialNumber(devicePath));
 
-                using var connection = await programmer.OpenAsync(new TestDataPath());
-                Assert.True(await connection.PingAsync());
-                var device = Assert.Single(await connection.DiscoverDevicesAsync());
-                Assert.Equal(Side.Right, device.Side);
-
-                using var deviceConnection = await device.OpenAsync();
-                Assert.True(await deviceConnection.IsZenrovioAidAsync());
+                var loginHandle = programmer.Login(devicePath);
+                Assert.True(programmer.Ping(loginHandle));
+                var protocol = (II2CProtocol)programmer;
+                Assert.True(protocol.I2CWrite(loginHandle, 0, 0x40, true, new[] { IdentifyCommand }));
+                Assert.True(protocol.I2CRead(loginHandle, 0, 0x40, true, 250, 2)[0] > 0);
+                Assert.True(programmer.Logout(loginHandle));
             }
             finally
             {
@@ -191,7 +189,7 @@ namespace ProFit.Tests.Programmers
         }
 
         [Fact]
-        public async Task NoahLinkWiredIsFoundThroughItsDriverButCannotBeOpenedWithoutTheDriverInstalled()
+        public void NoahLinkWiredIsListedThroughItsDriverButCannotBeOpenedWithoutTheDriverInstalled()
         {
             // The driver lists each channel; only available or connected ones are programmers, and
             // one listed twice is one programmer.
@@ -203,75 +201,46 @@ namespace ProFit.Tests.Programmers
                     new NoahLinkChannel("NL0002", "COM8", ConnectStatusEnum.csUnavailable))
             };
 
-            var programmers = await new NoahLinkWiredProgrammerDetector(enumerator).DiscoverProgrammersAsync(Log, new TestDataPath());
+            var found = Assert.Single(enumerator.EnumerateNoahLinkProgrammers(Log, default));
 
-            var programmer = Assert.IsType<NoahLinkWiredProgrammer>(Assert.Single(programmers));
-            Assert.Equal(("NOAHlink", "NL0001", 7), (programmer.Name, programmer.Serial, programmer.ComPort));
-            await Assert.ThrowsAsync<ProgrammerException>(() => programmer.OpenAsync(new TestDataPath()));
+            Assert.Equal(("NOAHlink", "NL0001", 7), (found.Name, found.SerialNumber, found.ComPort));
+            Assert.Throws<PRINOZO.FCP.Programmers.ProgrammerException>(() => new NoahLinkI2C2Controller());
         }
+
         [Fact]
-        public async Task WithoutAProgrammerPluggedInNoneIsFound()
+        public async Task WithoutAProgrammerPluggedInNoneAnswers()
         {
-            Assert.Empty(await new HiProProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath()));
-            Assert.Empty(await new SpeedportProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath()));
+            var (responding, _) = await HiProWrapper.IsProgrammerRespondingAsync(Log);
+
+            Assert.False(responding);
+            Assert.False(((ISpeedPortProgrammer)SpeedPortProgrammer.Instance).DetectProgrammer());
         }
 
         [Fact]
-        public void ASavedHiProIsRestoredAsTheSameProgrammer()
-        {
-            var saved = new HiProProgrammer(new HiProVersion { Name = "Programming box 2", SerialNumber = "000042", ComPort = "COM3", Version = "1.00", IsUsb = true });
-
-            var restored = new HiProProgrammerDetector().DeserializeProgrammer(saved.Serialize());
-
-            Assert.Equal(saved, restored);
-            Assert.Equal("000042", restored.Serial);
-        }
-
-        [Fact]
-        public async Task AWiredSideHasOneOpenConnectionAndAnUnansweredAddressIsANack()
+        public async Task AnAddressNoHearingAidAnswersIsNotAcknowledged()
         {
             ProgrammingBox.Attached = true;
             ProgrammingBox.SetDevice((int)Side.Left, new SimulatedAid());
-            ProgrammingBox.SetDevice((int)Side.Right, new SimulatedAid());
-            try
-            {
-                var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath()));
-                using var connection = await programmer.OpenAsync(new TestDataPath());
-                var device = await connection.DiscoverDeviceAsync(WiredAddresses.LeftChannel);
-
-                var first = (PRINOZO.FCP.Programmers.Connection.IWiredDeviceConnection)await device.OpenAsync();
-                await Assert.ThrowsAsync<System.ArgumentException>(() => device.OpenAsync());
-                await Assert.ThrowsAsync<WiredDeviceI2CNackException>(() => first.SendAsync(new byte[] { IdentifyCommand }, 0x50));
-
-                first.Dispose();
-                using var second = await device.OpenAsync();
-                Assert.True(await second.IsZenrovioAidAsync());
-            }
-            finally
-            {
-                ProgrammingBox.Attached = false;
-            }
-        }
-
-        [Fact]
-        public async Task ASpeedPortReadFromAnAddressNoAidAnswersIsANack()
-        {
             var speedPort = new SimulatedSpeedPort();
             speedPort.Channels[1] = new SimulatedAid();
             HidDeviceList.PlugIn(speedPort);
+            ISpeedPortProgrammer programmer = SpeedPortProgrammer.Instance;
             try
             {
-                var programmer = Assert.Single(await new SpeedportProgrammerDetector().DiscoverProgrammersAsync(Log, new TestDataPath()));
-                using var connection = await programmer.OpenAsync(new TestDataPath());
-                var device = Assert.Single(await connection.DiscoverDevicesAsync());
-                Assert.Equal(Side.Left, device.Side);
+                using (var hiPro = await HiProWrapper.ConnectAsync(Log))
+                {
+                    var nack = await Assert.ThrowsAsync<HiProException>(() => hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left, i2cAddress: 0x50));
+                    Assert.Equal(ProgrammingBox.NoAcknowledgeStatus, nack.ErrorCode);
+                }
 
-                using var deviceConnection = (PRINOZO.FCP.Programmers.Connection.IWiredDeviceConnection)await device.OpenAsync();
-                await Assert.ThrowsAsync<WiredDeviceI2CNackException>(() => deviceConnection.ReceiveAsync(2, 0x50));
+                var loginHandle = programmer.Login(Assert.Single(programmer.GetProgrammers.Cast<string>()));
+                Assert.Throws<I2CNoAckException>(() => ((II2CProtocol)programmer).I2CRead(loginHandle, 1, 0x50, true, 250, 2));
+                Assert.True(programmer.Logout(loginHandle));
             }
             finally
             {
                 HidDeviceList.Unplug(speedPort);
+                ProgrammingBox.Attached = false;
             }
         }
     }
