@@ -1,6 +1,6 @@
 using System;
 
-namespace PRINOZO.FCP.Programmers
+namespace PRINOZO.FCP.Programmers.Connection.Gatt
 {
     /// <summary>
     /// What a GATT characteristic allows, as its properties byte gives it.
