@@ -6,6 +6,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
     using Common.Parameters.MemoryModel.Entity;
     using Entities;
     using CYNORIA.Translators;
+    using ITranslator = CYNORIA.Translators.ITranslator;
     using System;
     using System.Collections.Generic;
     using System.Globalization;

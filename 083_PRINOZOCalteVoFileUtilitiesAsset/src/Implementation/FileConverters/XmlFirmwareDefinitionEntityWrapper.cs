@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using CYNORIA.Translators;
+using ITranslator = CYNORIA.Translators.ITranslator;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;

@@ -12,7 +12,6 @@ using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Serializa
 using PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Entities;
 using PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConverters;
 using PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.SourceProviders;
-using PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Output.FileWriters;
 
 namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileWriters
 {
