@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.DataAccess.Discovery;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
+using PRINOZO.TeldeLia.ComponentFramework.Data;
 
 namespace PRINOZO.Common.DataAccess
 {
@@ -13,6 +16,8 @@ namespace PRINOZO.Common.DataAccess
     /// </summary>
     public class RepositoryContainer
     {
+        private static RepositoryContainer _default;
+
         private readonly IReadOnlyList<object> _repositories;
 
         public RepositoryContainer(IEnumerable<object> repositories, ICategorizedLogger logger)
@@ -20,6 +25,12 @@ namespace PRINOZO.Common.DataAccess
             _repositories = repositories.ToList();
             DependencyResolver.Resolve(_repositories, logger == null ? new object[0] : new object[] { logger }, logger: logger);
         }
+
+        /// <summary>
+        /// The data access bundle of the program's common data, built on first use.
+        /// </summary>
+        public static RepositoryContainer Default => ThreadSafe.LazyInit(ref _default,
+            () => new DefaultSQLiteReflectionDiscovery(TeldeLiaDataPath.CommonInstance).CreateDataAccessBundle(null));
 
         /// <summary>
         /// Returns the repository that implements T, or null when the bundle holds none.

@@ -41,9 +41,9 @@ namespace PRINOZO.CalteVo.FirmwareServices.ReceiverID.Factory
         {
             _startReceiverIdDetectionCommand.StartReceiverIdDetection();
             _receiverType = _getReceiverTypeCommand == null
-                            ? ReceiverIDType.ResistiveReceiverId
+                            ? ReceiverIDType.ResistiveID
                             : _getReceiverTypeCommand.GetReceiverType();
-            if (_receiverType == ReceiverIDType.DigitalReceiverId)
+            if (_receiverType == ReceiverIDType.DigitalID)
             {
                 // Digital receivers skip the new-id ready flag on the next GetReceiverInfo call
                 // only, since that call clears the flag.
@@ -73,9 +73,9 @@ namespace PRINOZO.CalteVo.FirmwareServices.ReceiverID.Factory
             // The type is read again here, so it reflects the receiver at this moment rather than
             // at detection.
             _receiverType = _getReceiverTypeCommand == null
-                            ? ReceiverIDType.ResistiveReceiverId
+                            ? ReceiverIDType.ResistiveID
                             : _getReceiverTypeCommand.GetReceiverType();
-            if (_receiverType == ReceiverIDType.DigitalReceiverId)
+            if (_receiverType == ReceiverIDType.DigitalID)
             {
                 // Assumes the optional digital data command exists whenever the type command
                 // reports a digital receiver.
