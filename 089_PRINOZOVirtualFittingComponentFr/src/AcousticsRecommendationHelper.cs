@@ -241,7 +241,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 				return GetDefaultMatrixGainForCustomStyle(airConductionThresholds, style);
 			}
 
-			if (style.ToShellCode() == ShellCode.Ric)
+			if (style.ToShellCode() == ShellCode.RIC)
 			{
 				if (ricReceiverType == null || ricReceiverType == RicReceiverType.Unknown)
 				{
@@ -379,12 +379,12 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 				return GetDefaultMatrixGainForIIC(averageLowFrequencyAudiogram, averageHighFrequencyAudiogram);
 			}
 
-			if (style.ToShellCode() == ShellCode.Half)
+			if (style.ToShellCode() == ShellCode.CIC)
 			{
 				return GetDefaultMatrixGainForCIC(averageLowFrequencyAudiogram, averageHighFrequencyAudiogram);
 			}
 
-			if (style.ToShellCode() == ShellCode.Full || style.ToShellCode() == ShellCode.FullQuickChangeTuba)
+			if (style.ToShellCode() == ShellCode.ITE || style.ToShellCode() == ShellCode.ITC)
 			{
 				return GetDefaultMatrixGainForITCAndITE(averageLowFrequencyAudiogram, averageHighFrequencyAudiogram);
 			}

@@ -156,7 +156,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             out int matrixIndex, out bool isAppropriate, out RicReceiverType ricReceiverType)
         {
             // If there is only one matrix to choose from, the index is zero and the prescription is appropriate. 
-            var hearingAidIsRic = style.ToShellCode() == ShellCode.RECEIVER_INSTALLED;
+            var hearingAidIsRic = style.ToShellCode() == ShellCode.RIC;
             ricReceiverType = RicReceiverType.Unknown;
             // With a single matrix there is nothing to rank. For RIC styles the receiver type is
             // taken from the first map entry, which is Stock.
@@ -178,7 +178,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                 closestMatchedMatrix = FindBestMatchFromMatricesAvailable(matricesAvailableForRanking, _ricThesholdToMatrixMap[mapperThreshold].Matrix);
                 ricReceiverType = _ricThesholdToMatrixMap[mapperThreshold].HearingAidMatrixReceiverType;
             }
-            else if (style.ToShellCode() == ShellCode.BEHIND_THE_EAR)
+            else if (style.ToShellCode() == ShellCode.BTE)
             {
                 var mapperThreshold = FindBestMatchInDictionaryKeys(thresholdToUseForMatching, _bteThresholdToMatrixMap.Keys.AsReadOnlyList());
                 closestMatchedMatrix = FindBestMatchFromMatricesAvailable(matricesAvailableForRanking, _bteThresholdToMatrixMap[mapperThreshold]);
