@@ -1,5 +1,4 @@
 using ProFit.Framework.Components;
-using ProFit.Framework.Common.FittingHelpers;
 using PRINOZO.Common.ComponentFramework.Data;
 using System;
 using System.Globalization;

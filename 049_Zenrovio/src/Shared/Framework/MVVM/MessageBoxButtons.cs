@@ -40,6 +40,12 @@ namespace Shared.Framework.MVVM
     ///     <see cref="F:System.Windows.Forms.MessageBoxButtons.RetryCancel" /> The message box displays Retry and Cancel buttons.
     /// </summary>
     /// <filterpriority>1</filterpriority>
-    RetryCancel
+    RetryCancel,
+
+    /// <summary>
+    /// The spellings most callers use for OK and OKCancel.
+    /// </summary>
+    Ok = OK,
+    OkCancel = OKCancel
   }
 }
