@@ -3,6 +3,7 @@ namespace ProFit.Framework.UnhandledExceptions;
 using System.Diagnostics.CodeAnalysis;
 using System.Diagnostics.Eventing.Reader;
 using System.Globalization;
+using System.IO;
 using System.IO.Compression;
 using System.Management;
 using System.Text;

@@ -5,6 +5,7 @@ using ProFit.Framework.Configuration;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Linq;
 using ProFit.Framework.Preferences.UserPreferences;
-using ProFit.Framework.Preferences.UserPreferences.UserPreferences;
 using Shared.Framework.Components;
 
 namespace ProFit.Framework.Preferences.UserPreferencesLogicCore

@@ -1,3 +1,4 @@
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Framework.Configuration;
 using ProFit.Resources.GlobalResources;

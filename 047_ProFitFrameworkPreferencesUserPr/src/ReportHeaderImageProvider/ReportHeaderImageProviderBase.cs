@@ -1,6 +1,6 @@
 using PRINOZO.VirtualFitting.Services;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.UserPreferencesFacade;
+using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System.Drawing;
 
 namespace ProFit.Framework.Preferences.UserPreferencesLogicCore.ReportHeaderImageProvider

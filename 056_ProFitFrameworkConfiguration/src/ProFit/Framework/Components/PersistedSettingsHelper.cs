@@ -4,6 +4,7 @@ using System.Security.AccessControl;
 using System.Xml;
 using System.Runtime.Serialization;
 using System.Threading;
+using ProFit.Framework.Configuration;
 
 namespace ProFit.Framework.Components
 {
