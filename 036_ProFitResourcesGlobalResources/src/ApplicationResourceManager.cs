@@ -30,7 +30,7 @@ public static class ApplicationResourceManager
         _currentSkinName = skinName;
 
         // Clearing drops every merged dictionary, including ones other code added.
-        Application.Current.Resources.MergedDictionaries.Clear();
+        System.Windows.Application.Current.Resources.MergedDictionaries.Clear();
 
         // Falls back to the "Zenrovio" skin, then to an empty dictionary, so the merged list always
         // gets one entry.
@@ -38,15 +38,15 @@ public static class ApplicationResourceManager
                             LoadResourceDictionary("Zenrovio", configPath) ??
                             new ResourceDictionary();
 
-        Application.Current.Resources.MergedDictionaries.Add(newDictionary);
+        System.Windows.Application.Current.Resources.MergedDictionaries.Add(newDictionary);
 
         var baseDictionaryUri = commonResourcesOnly
             ? "/ProFit.Resources.GlobalResources;component/Skins/Common.xaml"
             : "/ProFit.Application.FittingViews;component/CommonFittingViewResources.xaml";
         // If the loaded component is not a ResourceDictionary this is null and a null entry is
         // added.
-        var baseResources = Application.LoadComponent(new Uri(baseDictionaryUri, UriKind.Relative)) as ResourceDictionary;
-        Application.Current.Resources.MergedDictionaries.Add(baseResources);
+        var baseResources = System.Windows.Application.LoadComponent(new Uri(baseDictionaryUri, UriKind.Relative)) as ResourceDictionary;
+        System.Windows.Application.Current.Resources.MergedDictionaries.Add(baseResources);
     }
 
     /// <summary>
@@ -65,7 +65,7 @@ public static class ApplicationResourceManager
         {
             // A non-dictionary XAML root yields null here and is returned without trying the
             // config path.
-            newDictionary = Application.LoadComponent(new Uri(uri, UriKind.Relative)) as ResourceDictionary;
+            newDictionary = System.Windows.Application.LoadComponent(new Uri(uri, UriKind.Relative)) as ResourceDictionary;
 
             return newDictionary;
         }

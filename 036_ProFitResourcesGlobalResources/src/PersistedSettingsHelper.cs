@@ -76,14 +76,14 @@ namespace ProFit.Resources.GlobalResources
                 DirectorySecurity ds = new DirectorySecurity();
                 ds.SetAccessRule(new FileSystemAccessRule(SidTranslator.EveryoneGroupName, FileSystemRights.FullControl, AccessControlType.Allow));
 
-                Directory.CreateDirectory(configFolder, ds);
+                new DirectoryInfo(configFolder).Create(ds);
 
                 FileSecurity fs = new FileSecurity();
                 fs.SetAccessRule(new FileSystemAccessRule(SidTranslator.EveryoneGroupName, FileSystemRights.FullControl, AccessControlType.Allow));
 
                 try
                 {
-                    using (FileStream fileStream = new FileStream(settings.FileName, FileMode.Create, FileSystemRights.FullControl, FileShare.Read, 1024, FileOptions.None, fs))
+                    using (FileStream fileStream = new FileInfo(settings.FileName).Create(FileMode.Create, FileSystemRights.FullControl, FileShare.Read, 1024, FileOptions.None, fs))
                     {
                         XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
                         xmlWriterSettings.Indent = true;

@@ -85,9 +85,9 @@ namespace ProFit.Resources.GlobalResources
 			//the Skin Resources are a Superset of the base Application Resources, these resources can be unloaded
 			//since they were merged from the CurrentSkinResources to the SkinResourcesOwnerFrameworkElement
 
-			if (Application.Current != null)
+			if (System.Windows.Application.Current != null)
 			{
-				Application.Current.Resources = CurrentSkinResources;
+				System.Windows.Application.Current.Resources = CurrentSkinResources;
 			}
 
 			//Add the Skin Resources to the _skinResourcesOwnerFrameworkElement Element.  This enables data bindings in the Skin
@@ -127,7 +127,7 @@ namespace ProFit.Resources.GlobalResources
 
             try
             {
-                return Application.LoadComponent(new Uri(resourcePath, UriKind.Relative)) as ResourceDictionary;
+                return System.Windows.Application.LoadComponent(new Uri(resourcePath, UriKind.Relative)) as ResourceDictionary;
             }
             catch
             {

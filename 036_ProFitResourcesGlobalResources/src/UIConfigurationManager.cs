@@ -755,7 +755,7 @@ namespace ProFit.Resources.GlobalResources
             if (audience == TargetAudience.NorsatoBrazil)
                 return MobileApplication.HearCircle;
             if (audience == TargetAudience.Kind)
-                return MobileApplication.KINDiLink3;
+                return MobileApplication.BrineDex3;
             if (audience == TargetAudience.Telriria)
                 return MobileApplication.Telriria;
             if (audience == TargetAudience.SyleVo)

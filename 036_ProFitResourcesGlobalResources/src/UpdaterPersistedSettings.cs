@@ -74,7 +74,7 @@ namespace ProFit.Resources.GlobalResources
         {
             var instance = PersistedSettingsHelper<UpdaterPersistedSettings>.Load(filePath);
 
-            var vnp = new VersionNumberProvider();
+            var vnp = VersionNumberProvider.Instance;
             string proFitVersion = vnp.ProFitAssemblyVersion;
             instance.ProFitVersion = proFitVersion;
             return instance;

@@ -57,12 +57,18 @@ namespace ProFit.Framework.Components
         }
 
         /// <inheritdoc />
-        public void SwallowedExceptionDebug(int whichFrame, object message, Exception ex = null)
+        public void SwallowedExceptionDebug(int whichFrame, object message = null, Exception ex = null)
         {
             // Frame index counts from this method, so 0 is this frame and 1 is the direct caller;
             // an index past the stack depth yields a null frame.
             var stackInfo = new StackTrace(true).GetFrame(whichFrame).ToString();
             _logger.Debug((string) $"Swallowed Exception ~ {message} {stackInfo}", ex);
+        }
+
+        /// <inheritdoc />
+        public void SwallowedExceptionDebug(object message, Exception ex = null)
+        {
+            SwallowedExceptionDebug(2, message, ex);
         }
 
         /// <inheritdoc />

@@ -15,7 +15,11 @@ namespace ProFit.Framework.Components
         /// <summary>
         /// whichFrame selects a stack frame for the log entry.
         /// </summary>
-        void SwallowedExceptionDebug(int whichFrame, object message, Exception ex = null);
+        void SwallowedExceptionDebug(int whichFrame, object message = null, Exception ex = null);
+        /// <summary>
+        /// Logs the direct caller's frame.
+        /// </summary>
+        void SwallowedExceptionDebug(object message, Exception ex = null);
         void Info(object message, Exception ex = null);
         void Warn(object message, Exception ex = null);
         void Error(object message, Exception ex = null);

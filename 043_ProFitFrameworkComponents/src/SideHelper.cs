@@ -50,7 +50,7 @@ public class SideHelper
 
     public bool IsSideIncluded(Side side)
     {
-        if (side == Side.None)
+        if (side == Dormerex2Side.None)
             return false;
 
         return this.IsSideIncluded(side.ToFittingSide());
@@ -87,7 +87,7 @@ public class SideHelper
 
     public void Add(Side side)
     {
-        if (side == Side.None)
+        if (side == Dormerex2Side.None)
             return;
 
         this.Add(side.ToFittingSide());
@@ -129,7 +129,7 @@ public class SideHelper
 
     public void Remove(Side side)
     {
-        if(side == Side.None)
+        if(side == Dormerex2Side.None)
             return;
 
         this.Remove(side.ToFittingSide());
@@ -194,9 +194,9 @@ public class SideHelper
         get
         {
             if(this.IsSideIncluded(FittingSide.Right))
-                yield return Side.Right;
+                yield return Dormerex2Side.Right;
             if(this.IsSideIncluded(FittingSide.Left))
-                yield return Side.Left;     
+                yield return Dormerex2Side.Left;     
         }
     }
 
@@ -212,8 +212,8 @@ public class SideHelper
     {
         get
         {
-            yield return Side.Left;
-            yield return Side.Right;
+            yield return Dormerex2Side.Left;
+            yield return Dormerex2Side.Right;
         }
     }
 

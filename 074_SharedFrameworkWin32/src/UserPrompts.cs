@@ -3,6 +3,7 @@ namespace Shared.Framework.Win32
     using System.Drawing;
     using System.Windows.Forms;
     using Shared.Framework.MVVM;
+    using DialogResult = System.Windows.Forms.DialogResult;
 
     public class UserPrompts : IUserPrompts
     {
