@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using ProFit.Framework.Preferences.UserPreferences;
+using Xunit;
+
+namespace ProFit.Tests.UserPreferences
+{
+    /// <summary>
+    /// The user preferences manager as the application starts it: the stored document comes from the
+    /// office system, the defaults and the target audience offers from the manufacturer's folder.
+    /// </summary>
+    [Collection("UserPreferencesManager")]
+    public class UserPreferencesTests : IDisposable
+    {
+        private const string Offers = @"<TargetAudienceLocale default='Default'>
+  <Region name='Europe'><Country name='Norway'><TargetAudience name='Zenrovio Norway' /></Country></Region>
+  <TargetAudience name='Default' description='Default' catalogId='1' defaultLocale='en'><Locale name='en' description='English' /></TargetAudience>
+  <TargetAudience name='Zenrovio Norway' description='Norway' catalogId='7' defaultLocale='no'><Locale name='no' description='Norsk' /><Locale name='en' description='English' /></TargetAudience>
+</TargetAudienceLocale>";
+
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "ProFitPreferences_" + Guid.NewGuid().ToString("N"));
+        private readonly FakeServices _services;
+
+        public UserPreferencesTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_root, "Zenrovio"));
+            File.WriteAllText(Path.Combine(_root, "Zenrovio", TargetAudienceLocalePreferences.FileName), Offers);
+            WriteDefaults("Default", 10900, "en");
+            WriteDefaults("Zenrovio Norway", 10900, "no");
+            _services = new FakeServices(_root);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_root, true);
+        }
+
+        /// <summary>
+        /// The defaults file of a target audience: General holds the four locale preferences, Graph
+        /// three settings; MuteDeviceAutomatically (12) and the removal of option 2 of the graphical
+        /// view are new in version 10900. (Stored versions below 10706 take the start-up reset
+        /// paths, which ask the user again.)
+        /// </summary>
+        private void WriteDefaults(string targetAudience, int version, string locale)
+        {
+            var xml = $@"<PFSNETUserPreferences version='{version}'>
+  <General>
+    <Region id='4' version='100' value='' /><Country id='5' version='100' value='' />
+    <TargetAudience id='6' version='100' value='{targetAudience}' /><Locale id='7' version='100' value='{locale}' />
+  </General>
+  <Graph>
+    <DefaultGraphicalView id='3' version='100' value='0'><Option value='0' /><Option value='1' /><Option value='2' /></DefaultGraphicalView>
+    <DisplayMaxOutputCurve id='8' version='100' value='True' />
+    <MuteDeviceAutomatically id='12' version='10900' value='False' />
+  </Graph>
+  <Commands><RemoveOption prefid='3' version='10900' valueToRemove='2' /></Commands>
+</PFSNETUserPreferences>";
+            // The manager names the file with a Windows separator between manufacturer and file.
+            File.WriteAllText(Path.Combine(_root, "Zenrovio" + @"\ProFit_" + targetAudience + ".xml"), xml);
+        }
+
+        private static XmlDocument Stored(int version, string targetAudience, string locale, string graphicalView)
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml($@"<PFSNETUserPreferences version='{version}'>
+  <General>
+    <Region id='4' version='100' value='Europe' /><Country id='5' version='100' value='Norway' />
+    <TargetAudience id='6' version='100' value='{targetAudience}' /><Locale id='7' version='100' value='{locale}' />
+  </General>
+  <Graph>
+    <DefaultGraphicalView id='3' version='100' value='{graphicalView}'><Option value='0' /><Option value='1' /><Option value='2' /></DefaultGraphicalView>
+    <DisplayMaxOutputCurve id='8' version='100' value='False' />
+  </Graph>
+</PFSNETUserPreferences>");
+            return doc;
+        }
+
+        [Fact]
+        public void FirstStartTakesTheAnsweredTargetAudiencesDefaultsAndSavesThem()
+        {
+            EventHandler<UserPreferencesManager.MissingTargetAudienceEventArgs> answer = (sender, e) =>
+            {
+                e.Region = "Europe";
+                e.Country = "Norway";
+                e.TargetAudience = "Zenrovio Norway";
+                e.Locale = "no";
+            };
+            UserPreferencesManager.TargetAudiencePreferenceMissing += answer;
+            try
+            {
+                var manager = new UserPreferencesManager(_services);
+
+                Assert.Equal("Zenrovio Norway", manager.GetStringPreference(UserPreference.TargetAudience));
+                Assert.Equal("Norway", manager.GetStringPreference(UserPreference.Country));
+                Assert.Equal("no", manager.GetStringPreference(UserPreference.Locale));
+                Assert.True(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+                var saved = Assert.Single(_services.Saved);
+                Assert.Equal("Europe", saved.SelectSingleNode("//*[@id='4']").Attributes["value"].Value);
+            }
+            finally
+            {
+                UserPreferencesManager.TargetAudiencePreferenceMissing -= answer;
+                GC.KeepAlive(answer);
+            }
+        }
+
+        [Fact]
+        public void AnOlderStoredDocumentIsUpgradedKeepingTheUsersValues()
+        {
+            _services.Stored = Stored(10800, "Zenrovio Norway", "no", "2");
+
+            var manager = new UserPreferencesManager(_services);
+
+            // The user's own setting stays, the new preference comes from the defaults, and the
+            // removed option is no longer selected nor offered.
+            Assert.False(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+            Assert.False(manager.GetBoolPreference(UserPreference.MuteDeviceAutomatically));
+            Assert.Equal(0, manager.GetIntPreference(UserPreference.DefaultGraphicalView));
+            var saved = Assert.Single(_services.Saved);
+            Assert.Equal("10900", saved.DocumentElement.GetAttribute("version"));
+            Assert.Equal(2, saved.SelectNodes("//*[@id='3']/Option").Count);
+            Assert.NotNull(saved.SelectSingleNode("//Commands/RemoveOption"));
+        }
+
+        [Fact]
+        public void ALocaleTheTargetAudienceDoesNotOfferIsReplacedByItsDefault()
+        {
+            _services.Stored = Stored(10800, "Default", "no", "0");
+
+            var manager = new UserPreferencesManager(_services);
+
+            Assert.Equal("en", manager.GetStringPreference(UserPreference.Locale));
+        }
+
+        [Fact]
+        public void PendingChangesApplyOnlyOnCommitAndAreAnnouncedAsOneBatch()
+        {
+            _services.Stored = Stored(10800, "Zenrovio Norway", "no", "0");
+            var manager = new UserPreferencesManager(_services);
+            _services.Saved.Clear();
+            var heard = new List<string>();
+            UserPreferencesManager.StartUserPreferencesChangedEventHandler start = () => heard.Add("start");
+            UserPreferencesManager.UserPreferenceChangedEventHandler changed = p => heard.Add(p.ToString());
+            UserPreferencesManager.EndUserPreferencesChangedEventHandler end = () => heard.Add("end");
+            manager.StartUserPreferencesChanged += start;
+            manager.UserPreferenceChanged += changed;
+            manager.EndUserPreferencesChanged += end;
+
+            manager.SetPendingBoolPreference(UserPreference.DisplayMaxOutputCurve, true);
+            manager.SetPendingBoolPreference(UserPreference.DisplayMaxOutputCurve, true);
+            manager.SetPendingIntPreference(UserPreference.DefaultGraphicalView, 1);
+            Assert.False(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+            Assert.True(manager.GetBoolPreference(UserPreferencesManager.PreferenceSource.Pending, UserPreference.DisplayMaxOutputCurve));
+
+            manager.CommitPendingUpdates(false);
+
+            Assert.True(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+            Assert.Equal(new[] { "start", "DisplayMaxOutputCurve", "DefaultGraphicalView", "end" }, heard);
+            Assert.Single(_services.Saved);
+            GC.KeepAlive(start);
+            GC.KeepAlive(changed);
+            GC.KeepAlive(end);
+        }
+
+        [Fact]
+        public void AFailedSaveKeepsTheChangesPendingAndIsReportedUnlessSwallowed()
+        {
+            _services.Stored = Stored(10800, "Zenrovio Norway", "no", "0");
+            var manager = new UserPreferencesManager(_services);
+            _services.FailSaves = true;
+            manager.SetPendingBoolPreference(UserPreference.DisplayMaxOutputCurve, true);
+
+            Assert.Throws<Exception>(() => manager.CommitPendingUpdates(false));
+            manager.CommitPendingUpdates(true);
+
+            _services.FailSaves = false;
+            manager.CommitPendingUpdates(false);
+            Assert.True(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+        }
+
+        [Fact]
+        public void OffersListCountriesAudiencesLocalesAndCatalogs()
+        {
+            var offers = new TargetAudienceLocalePreferences(_services);
+
+            Assert.Equal(new[] { "Europe" }, offers.GetRegionList());
+            Assert.Equal(new[] { "Norway" }, offers.GetCountryList("Europe"));
+            Assert.Equal(new[] { "Zenrovio Norway" }, offers.GetTargetAudienceList("Norway").Select(t => t.Name));
+            Assert.Equal(new[] { "no", "en" }, offers.GetLocaleList("Zenrovio Norway").Select(l => l.Name));
+            Assert.Equal(7, offers.GetCatalogID("Zenrovio Norway"));
+            Assert.Equal("Default", offers.DefaultTargetAudience);
+            Assert.False(offers.IsTargetAudienceValid("Zenrovio Mars"));
+            Assert.False(offers.IsLocaleValid("no", "Default"));
+        }
+
+        private sealed class FakeServices : IUserPreferenceServices
+        {
+            public FakeServices(string root)
+            {
+                DefaultPreferencesFilesRootDirectory = root;
+            }
+
+            public string Manufacturer => "Zenrovio";
+
+            public string DefaultPreferencesFilesRootDirectory { get; }
+
+            public XmlDocument Stored { get; set; } = new XmlDocument();
+
+            public List<XmlDocument> Saved { get; } = new List<XmlDocument>();
+
+            public bool FailSaves { get; set; }
+
+            public void SaveToOfficeSystem(XmlDocument preferencesXml)
+            {
+                if (FailSaves)
+                {
+                    throw new IOException("The office system refused the save.");
+                }
+
+                Saved.Add(preferencesXml);
+            }
+
+            public XmlDocument LoadFromOfficeSystem()
+            {
+                return Stored;
+            }
+        }
+    }
+}
