@@ -12,7 +12,7 @@ namespace ProFit.Tests.UserPreferences
     /// The user preferences manager as the application starts it: the stored document comes from the
     /// office system, the defaults and the target audience offers from the manufacturer's folder.
     /// </summary>
-    [Collection("UserPreferencesManager")]
+    [Collection("TranslationContext")]
     public class UserPreferencesTests : IDisposable
     {
         private const string Offers = @"<TargetAudienceLocale default='Default'>

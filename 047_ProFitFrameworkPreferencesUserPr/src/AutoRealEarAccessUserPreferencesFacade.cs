@@ -13,8 +13,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         public bool ScanNetworkForVerifits
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.AutoREMScanForVerifits); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.AutoREMScanForVerifits, value); }
         }
         /// <summary>
         /// Start and end of the scanned address range, stored as plain strings with no format check
@@ -22,13 +22,13 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         public string IPAddressFrom
         {
-            get { return UserPrefManager.GetStringPreference(UserPreference.UserPreferenceAutoRealEarIPAddressFrom); }
-            set { UserPrefManager.SetPendingStringPreference(UserPreference.UserPreferenceAutoRealEarIPAddressFrom, value); }
+            get { return UserPrefManager.GetStringPreference(UserPreference.AutoREMIPAddressFrom); }
+            set { UserPrefManager.SetPendingStringPreference(UserPreference.AutoREMIPAddressFrom, value); }
         }
         public string IPAddressTo
         {
-            get { return UserPrefManager.GetStringPreference(UserPreference.UserPreferenceAutoRealEarIPAddressTo); }
-            set { UserPrefManager.SetPendingStringPreference(UserPreference.UserPreferenceAutoRealEarIPAddressTo, value); }
+            get { return UserPrefManager.GetStringPreference(UserPreference.AutoREMIPAddressTo); }
+            set { UserPrefManager.SetPendingStringPreference(UserPreference.AutoREMIPAddressTo, value); }
         }
     }
 }

@@ -12,21 +12,21 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         public event UserPreferenceChangedEventHandler ScanNetworkForVerifitsChanged
         {
-            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits).m_handler += value; }
-            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarScanNetworkForVerifits).m_handler -= value; }
+            add { getMyDelegate(UserPreference.AutoREMScanForVerifits).m_handler += value; }
+            remove { getMyDelegate(UserPreference.AutoREMScanForVerifits).m_handler -= value; }
         }
         /// <summary>
         /// Each event is keyed by its own preference, so handlers fire only for that setting.
         /// </summary>
         public event UserPreferenceChangedEventHandler IPAddressFromChanged
         {
-            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressFrom).m_handler += value; }
-            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressFrom).m_handler -= value; }
+            add { getMyDelegate(UserPreference.AutoREMIPAddressFrom).m_handler += value; }
+            remove { getMyDelegate(UserPreference.AutoREMIPAddressFrom).m_handler -= value; }
         }
         public event UserPreferenceChangedEventHandler IPAddressToChanged
         {
-            add { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressTo).m_handler += value; }
-            remove { getMyDelegate(UserPreference.UserPreferenceAutoRealEarIPAddressTo).m_handler -= value; }
+            add { getMyDelegate(UserPreference.AutoREMIPAddressTo).m_handler += value; }
+            remove { getMyDelegate(UserPreference.AutoREMIPAddressTo).m_handler -= value; }
         }
 
         #endregion

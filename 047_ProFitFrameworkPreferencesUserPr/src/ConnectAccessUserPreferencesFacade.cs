@@ -30,7 +30,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
                 List<string> result = new List<string>();
 
                 //Get the xml and create an xmldocument
-                string xmlPreference = UserPrefManager.GetXmlPreference(UserPreference.UserPreferenceIgnoreSerialNumberList);
+                string xmlPreference = UserPrefManager.GetXmlPreference(UserPreference.IgnoreSerialNumberList);
                 XmlDocument xmlDocument = new XmlDocument();
                 // LoadXml throws if the stored preference is not well-formed XML.
                 xmlDocument.LoadXml(xmlPreference);
@@ -73,7 +73,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
                 }
 
                 //Set the xml
-                UserPrefManager.SetPendingXmlPreference(UserPreference.UserPreferenceIgnoreSerialNumberList, tempDoc.OuterXml);
+                UserPrefManager.SetPendingXmlPreference(UserPreference.IgnoreSerialNumberList, tempDoc.OuterXml);
             }
         }
 

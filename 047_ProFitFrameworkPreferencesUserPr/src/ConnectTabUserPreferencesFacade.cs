@@ -12,8 +12,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         public event UserPreferenceChangedEventHandler IgnoreSerialNumberListChanged
         {
-            add { getMyDelegate(UserPreference.UserPreferenceIgnoreSerialNumberList).m_handler += value; }
-            remove { getMyDelegate(UserPreference.UserPreferenceIgnoreSerialNumberList).m_handler -= value; }
+            add { getMyDelegate(UserPreference.IgnoreSerialNumberList).m_handler += value; }
+            remove { getMyDelegate(UserPreference.IgnoreSerialNumberList).m_handler -= value; }
         }
 
         #endregion

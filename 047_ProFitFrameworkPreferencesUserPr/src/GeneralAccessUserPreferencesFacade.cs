@@ -109,8 +109,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         private string VoiceLanguageId
         {
-            get { return UserPrefManager.GetStringPreference(UserPreference.VoiceLanguage); }
-            set { UserPrefManager.SetPendingStringPreference(UserPreference.VoiceLanguage, value); }
+            get { return UserPrefManager.GetStringPreference(UserPreference.VoiceLanguageGeneral); }
+            set { UserPrefManager.SetPendingStringPreference(UserPreference.VoiceLanguageGeneral, value); }
         }
         public VoiceLanguageData VoiceLanguage
         {

@@ -76,11 +76,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         {
             add
             {
-                base.getMyDelegate(UserPreference.VoiceLanguage).m_handler += value;
+                base.getMyDelegate(UserPreference.VoiceLanguageGeneral).m_handler += value;
             }
             remove
             {
-                base.getMyDelegate(UserPreference.VoiceLanguage).m_handler -= value;
+                base.getMyDelegate(UserPreference.VoiceLanguageGeneral).m_handler -= value;
             }
         }
 

@@ -47,7 +47,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
                 _pinNavMenuChanged?.Invoke(this, EventArgs.Empty);
             }
 
-            if (HasUserPreferenceChanged(UserPreference.SessionNotesIncludeHearingAidInformation))
+            if (HasUserPreferenceChanged(UserPreference.SessionNotesIncludeHearingAidInfo))
             {
                 _sessionNotesIncludeHearingAidInformationChanged?.Invoke(this, EventArgs.Empty);
             }
@@ -62,7 +62,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         public HiddenUserPreferencesFacade()
         {
             UserPreferencesToMonitor.Add(UserPreference.PinNavMenu);
-            UserPreferencesToMonitor.Add(UserPreference.SessionNotesIncludeHearingAidInformation);
+            UserPreferencesToMonitor.Add(UserPreference.SessionNotesIncludeHearingAidInfo);
         }
 
         public bool PinNavMenu
@@ -126,8 +126,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public bool SessionNotesIncludeHearingAidInformation
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.SessionNotesIncludeHearingAidInformation); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.SessionNotesIncludeHearingAidInformation, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.SessionNotesIncludeHearingAidInfo); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.SessionNotesIncludeHearingAidInfo, value); }
         }
 
         public bool SRPVideoBackgroundBlur

@@ -21,13 +21,13 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
             {
                 // Falls back to the configured redirect address when the audience may not override
                 // it or the stored value is empty. A null stored value would throw on Length.
-                if (!IsOnDemandUrlUserPrefAvailable || UserPrefManager.GetStringPreference(UserPreference.OnDemandUrl).Length == 0)
+                if (!IsOnDemandUrlUserPrefAvailable || UserPrefManager.GetStringPreference(UserPreference.OnDemandURL).Length == 0)
                 {
                     return ProFit.Framework.Configuration.AppConfigSettings.GetInspireRedirectUrlWithParameters("AudiologyOnDemand.aspx", ProFit.Framework.Configuration.VersionNumberProvider.Instance.ProFitDisplayVersion);
                 }
                 else
                 {
-                    return UserPrefManager.GetStringPreference(UserPreference.OnDemandUrl);
+                    return UserPrefManager.GetStringPreference(UserPreference.OnDemandURL);
                 }
             }
             set
@@ -37,7 +37,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
                 if (!IsOnDemandUrlUserPrefAvailable)
                     throw new NotSupportedException("OnDemandUrl set property not supported by current target audience: " + ProFit.Framework.Components.TranslationContext.CurrentTargetAudience);
 
-                UserPrefManager.SetPendingStringPreference(UserPreference.OnDemandUrl, value);
+                UserPrefManager.SetPendingStringPreference(UserPreference.OnDemandURL, value);
             }
         }
 
@@ -45,11 +45,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         {
             add
             {
-                base.getMyDelegate(UserPreference.OnDemandUrl).m_handler += value;
+                base.getMyDelegate(UserPreference.OnDemandURL).m_handler += value;
             }
             remove
             {
-                base.getMyDelegate(UserPreference.OnDemandUrl).m_handler -= value;
+                base.getMyDelegate(UserPreference.OnDemandURL).m_handler -= value;
             }
         }
     }

@@ -47,7 +47,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public ReportHeaderOptions ReportHeaderSelectedOption
 		{
-			get { return (ReportHeaderOptions) UserPrefManager.GetIntPreference(UserPreference.ReportHeaderOption); }
+			get { return (ReportHeaderOptions) UserPrefManager.GetIntPreference(UserPreference.ReportHeaderSelectedOption); }
 			set
 			{
 				// The compare reads the current value, which may already be a pending one, so
@@ -57,7 +57,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
 				// The value is only staged as pending; saving or discarding the staged set happens
 				// elsewhere.
-				UserPrefManager.SetPendingIntPreference(UserPreference.ReportHeaderOption, (int)value);
+				UserPrefManager.SetPendingIntPreference(UserPreference.ReportHeaderSelectedOption, (int)value);
 				// Raised after staging, so a handler that reads the properties sees the new value.
 				OnLogoDataChanged();
 			}
@@ -68,7 +68,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public string ReportHeaderPersonalImageFilePath
 		{
-			get { return UserPrefManager.GetStringPreference(UserPreference.ReportHeaderFilePath); }
+			get { return UserPrefManager.GetStringPreference(UserPreference.ReportHeaderImageFile); }
 			set
 			{
 				// The path is compared in the invariant culture, so the event only fires when the
@@ -76,7 +76,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 				if (String.Equals(ReportHeaderPersonalImageFilePath, value, StringComparison.InvariantCulture))
 					return;
 
-				UserPrefManager.SetPendingStringPreference(UserPreference.ReportHeaderFilePath, value);
+				UserPrefManager.SetPendingStringPreference(UserPreference.ReportHeaderImageFile, value);
 
 				OnLogoDataChanged();
 			}

@@ -23,12 +23,12 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool DisplayAudiometricThresholds
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayAudiometricThresholds); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayAudiometricThresholdsForSoundView); }
 			set
 			{
 				// Unlike the report header setters, these setters do not compare with the current
 				// value, so every assignment stages a pending value even when it is unchanged.
-				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayAudiometricThresholds, value);
+				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayAudiometricThresholdsForSoundView, value);
 			}
 		}
 
@@ -37,10 +37,10 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool DisplaySoftTargetResponse
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplaySoftTargetResponse); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplaySoftTargetResponseForSoundView); }
 			set
 			{
-				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplaySoftTargetResponse, value);
+				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplaySoftTargetResponseForSoundView, value);
 			}
 		}
 
@@ -49,10 +49,10 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool DisplayAverageTargetResponse
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayAverageTargetResponse); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayAverageTargetResponseForSoundView); }
 			set
 			{
-				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayAverageTargetResponse, value);
+				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayAverageTargetResponseForSoundView, value);
 			}
 		}
 
@@ -61,10 +61,10 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool DisplayLoudTargetResponse
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayLoudTargetResponse); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayLoudTargetResponseForSoundView); }
 			set
 			{
-				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayLoudTargetResponse, value);
+				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayLoudTargetResponseForSoundView, value);
 			}
 		}
 
@@ -73,10 +73,10 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool DisplayMaxOutput
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayMaxOutput); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayMaxOutputForSoundView); }
 			set
 			{
-				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayMaxOutput, value);
+				UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayMaxOutputForSoundView, value);
 			}
 		}
 		#endregion Properties --------------------------------------------

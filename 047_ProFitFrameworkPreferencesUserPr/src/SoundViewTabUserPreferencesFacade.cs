@@ -25,8 +25,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// The event has no backing field; handlers are stored on the delegate kept for this
 			// preference key, so add and remove must name the same key.
-			add { getMyDelegate(UserPreference.DisplayAudiometricThresholds).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DisplayAudiometricThresholds).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DisplayAudiometricThresholdsForSoundView).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DisplayAudiometricThresholdsForSoundView).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -36,8 +36,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// Each key has its own handler list, so subscribing here is not notified of changes to
 			// the other SoundView labels.
-			add { getMyDelegate(UserPreference.DisplaySoftTargetResponse).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DisplaySoftTargetResponse).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DisplaySoftTargetResponseForSoundView).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DisplaySoftTargetResponseForSoundView).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -45,8 +45,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler DisplayAverageTargetResponseChanged
 		{
-			add { getMyDelegate(UserPreference.DisplayAverageTargetResponse).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DisplayAverageTargetResponse).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DisplayAverageTargetResponseForSoundView).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DisplayAverageTargetResponseForSoundView).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -54,8 +54,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler DisplayLoudTargetResponseChanged
 		{
-			add { getMyDelegate(UserPreference.DisplayLoudTargetResponse).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DisplayLoudTargetResponse).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DisplayLoudTargetResponseForSoundView).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DisplayLoudTargetResponseForSoundView).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -65,8 +65,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// It hides any inherited member of the same name with 'new', so a caller holding the
 			// base type reaches the base member instead.
-			add { getMyDelegate(UserPreference.DisplayMaxOutput).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DisplayMaxOutput).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DisplayMaxOutputForSoundView).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DisplayMaxOutputForSoundView).m_handler -= value; }
 		}
 		#endregion Events ----------------------------------------------
 	}

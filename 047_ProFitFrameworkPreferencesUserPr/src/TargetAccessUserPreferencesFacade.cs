@@ -96,7 +96,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// The returned table is the one held by the preference dataset, not a copy, so changes
 			// to it are seen by every holder of that table.
-			DataTable dataTable = UserPrefManager.GetDatasetPreference(UserPreference.ExperienceManagerLevelDefault).Tables["ExperienceLevel"];
+			DataTable dataTable = UserPrefManager.GetDatasetPreference(UserPreference.ExperienceManagerDefaultLevel).Tables["ExperienceLevel"];
 
 			//Very important to do it this way since we don't want to copy the data table and introduce an observer/broadcaster failure.
 			//Don't need to do anything here since the filtering/filtered view is maintained independently
@@ -157,11 +157,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public GainExperience DefaultExperienceManagerLevel
 		{
-			get { return GetExperienceLevelFromIntPref(UserPrefManager.GetIntPreference(UserPreference.ExperienceManagerLevelDefault));}
+			get { return GetExperienceLevelFromIntPref(UserPrefManager.GetIntPreference(UserPreference.ExperienceManagerDefaultLevel));}
 			set
 			{
 				int stageGainExperienceLevelIndex = ConvertGainExperienceToIntPref(value);
-				UserPrefManager.SetPendingIntPreference(UserPreference.ExperienceManagerLevelDefault, stageGainExperienceLevelIndex);
+				UserPrefManager.SetPendingIntPreference(UserPreference.ExperienceManagerDefaultLevel, stageGainExperienceLevelIndex);
 			}
 		}
 
@@ -180,8 +180,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool IsExperienceManagerEnabled
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.ExperienceManagerLevelEnabled); }
-			set { UserPrefManager.SetPendingBoolPreference(UserPreference.ExperienceManagerLevelEnabled, value); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.ApplyDefaultExperienceLevelAtBestFit); }
+			set { UserPrefManager.SetPendingBoolPreference(UserPreference.ApplyDefaultExperienceLevelAtBestFit, value); }
 		}
 
 		public bool EnableAutoAcclimatizationAltCurveMode
@@ -214,8 +214,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool FittingFormulaIWFA
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.FittingFormulaIWFA); }
-			set { UserPrefManager.SetPendingBoolPreference(UserPreference.FittingFormulaIWFA, value); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.FittingFormulaWFA); }
+			set { UserPrefManager.SetPendingBoolPreference(UserPreference.FittingFormulaWFA, value); }
 		}
 
 		/// <summary>
@@ -280,8 +280,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public int DefaultAdultFittingFormulaId
 		{
-			get { return UserPrefManager.GetIntPreference(UserPreference.DefaultAdultFittingFormula); }
-			set { UserPrefManager.SetPendingIntPreference(UserPreference.DefaultAdultFittingFormula, value); }
+			get { return UserPrefManager.GetIntPreference(UserPreference.DefaultFittingFormula); }
+			set { UserPrefManager.SetPendingIntPreference(UserPreference.DefaultFittingFormula, value); }
 		}
 
 		/// <summary>
@@ -298,7 +298,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public DataTable DefaultFittingFormulaOptions
 		{
-			get { return UserPrefManager.GetDatasetPreference(UserPreference.DefaultAdultFittingFormula).Tables["FittingFormula"]; }
+			get { return UserPrefManager.GetDatasetPreference(UserPreference.DefaultFittingFormula).Tables["FittingFormula"]; }
 		}
 
 		/// <summary>
@@ -306,7 +306,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public DataTable NonDefaultFittingFormulaOptions
 		{
-			get { return UserPrefManager.GetDatasetPreference(UserPreference.FittingFormulaList).Tables["FittingFormula"]; }
+			get { return UserPrefManager.GetDatasetPreference(UserPreference.NonDefaultFittingFormula).Tables["FittingFormula"]; }
 		}
 
 		/// <summary>
@@ -336,7 +336,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 			case 1:
 				return InputStimulusType.Speech;
 			default:
-				return InputStimulusType.Tone;
+				return InputStimulusType.Sinusoid;
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 			{
 			case InputStimulusType.Speech:
 				return 1;
-			case InputStimulusType.Tone:
+			case InputStimulusType.Sinusoid:
 				return 0;
 			default:
 				return 1;
@@ -387,8 +387,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public int BinauralCorrection
 		{
-			get { return UserPrefManager.GetIntPreference(UserPreference.TargetBinauralCorrection); }
-			set { UserPrefManager.SetPendingIntPreference(UserPreference.TargetBinauralCorrection, value); }
+			get { return UserPrefManager.GetIntPreference(UserPreference.BinauralCorrection); }
+			set { UserPrefManager.SetPendingIntPreference(UserPreference.BinauralCorrection, value); }
 		}
 
 		/// <summary>
@@ -398,7 +398,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// Binaural and air-bone gap options both read a table named "Correction", each from
 			// its own preference's dataset.
-			get { return UserPrefManager.GetDatasetPreference(UserPreference.TargetBinauralCorrection).Tables["Correction"]; }
+			get { return UserPrefManager.GetDatasetPreference(UserPreference.BinauralCorrection).Tables["Correction"]; }
 		}
 		#endregion BinauralCorrection
 
@@ -409,8 +409,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public int AirboneGapCorrection
 		{
-			get { return UserPrefManager.GetIntPreference(UserPreference.TargetAirboneGapCorrection); }
-			set { UserPrefManager.SetPendingIntPreference(UserPreference.TargetAirboneGapCorrection, value); }
+			get { return UserPrefManager.GetIntPreference(UserPreference.AirboneGapCorrection); }
+			set { UserPrefManager.SetPendingIntPreference(UserPreference.AirboneGapCorrection, value); }
 		}
 
 		/// <summary>
@@ -418,7 +418,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public DataTable AirboneGapCorrectionOptions
 		{
-			get { return UserPrefManager.GetDatasetPreference(UserPreference.TargetAirboneGapCorrection).Tables["Correction"]; }
+			get { return UserPrefManager.GetDatasetPreference(UserPreference.AirboneGapCorrection).Tables["Correction"]; }
 		}
 		#endregion AirboneGapCorrection
 
@@ -427,8 +427,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public bool BestFitFormulaChange
 		{
-			get { return UserPrefManager.GetBoolPreference(UserPreference.BestFitFormulaChange); }
-			set { UserPrefManager.SetPendingBoolPreference(UserPreference.BestFitFormulaChange, value); }
+			get { return UserPrefManager.GetBoolPreference(UserPreference.BestFitPerformedOnFittingFormulaChange); }
+			set { UserPrefManager.SetPendingBoolPreference(UserPreference.BestFitPerformedOnFittingFormulaChange, value); }
 		}
 
 		/// <summary>

@@ -66,8 +66,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 			// The event name says ExperienceLevelDefault, but it is bound to the
 			// ExperienceManagerLevelDefault key, the same one used by
 			// DefaultExperienceManagerLevel and DefaultExperienceManagerLevelInt.
-			add { getMyDelegate(UserPreference.ExperienceManagerLevelDefault).m_handler += value; }
-			remove { getMyDelegate(UserPreference.ExperienceManagerLevelDefault).m_handler -= value; }
+			add { getMyDelegate(UserPreference.ExperienceManagerDefaultLevel).m_handler += value; }
+			remove { getMyDelegate(UserPreference.ExperienceManagerDefaultLevel).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -75,8 +75,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler ExperienceLevelEnabledChanged
 		{
-			add { getMyDelegate(UserPreference.ExperienceManagerLevelEnabled).m_handler += value; }
-			remove { getMyDelegate(UserPreference.ExperienceManagerLevelEnabled).m_handler -= value; }
+			add { getMyDelegate(UserPreference.ApplyDefaultExperienceLevelAtBestFit).m_handler += value; }
+			remove { getMyDelegate(UserPreference.ApplyDefaultExperienceLevelAtBestFit).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -84,8 +84,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler FittingFormulaIWFAChanged
 		{
-			add { getMyDelegate(UserPreference.FittingFormulaIWFA).m_handler += value; }
-			remove { getMyDelegate(UserPreference.FittingFormulaIWFA).m_handler -= value; }
+			add { getMyDelegate(UserPreference.FittingFormulaWFA).m_handler += value; }
+			remove { getMyDelegate(UserPreference.FittingFormulaWFA).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -140,8 +140,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// The event is bound to the DefaultAdultFittingFormula key, so it covers both
 			// DefaultAdultFittingFormula and DefaultAdultFittingFormulaId.
-			add { getMyDelegate(UserPreference.DefaultAdultFittingFormula).m_handler += value; }
-			remove { getMyDelegate(UserPreference.DefaultAdultFittingFormula).m_handler -= value; }
+			add { getMyDelegate(UserPreference.DefaultFittingFormula).m_handler += value; }
+			remove { getMyDelegate(UserPreference.DefaultFittingFormula).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -158,8 +158,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler BinauralCorrectionChanged
 		{
-			add { getMyDelegate(UserPreference.TargetBinauralCorrection).m_handler += value; }
-			remove { getMyDelegate(UserPreference.TargetBinauralCorrection).m_handler -= value; }
+			add { getMyDelegate(UserPreference.BinauralCorrection).m_handler += value; }
+			remove { getMyDelegate(UserPreference.BinauralCorrection).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -167,8 +167,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		/// </summary>
 		public new event CommonDelegateUserPreferencesFacade.UserPreferenceChangedEventHandler AirboneGapCorrectionChanged
 		{
-			add { getMyDelegate(UserPreference.TargetAirboneGapCorrection).m_handler += value; }
-			remove { getMyDelegate(UserPreference.TargetAirboneGapCorrection).m_handler -= value; }
+			add { getMyDelegate(UserPreference.AirboneGapCorrection).m_handler += value; }
+			remove { getMyDelegate(UserPreference.AirboneGapCorrection).m_handler -= value; }
 		}
 
 		/// <summary>
@@ -178,8 +178,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			// Handlers attach to the per-key delegate from getMyDelegate, which other facades on
 			// the same key may share.
-			add { getMyDelegate(UserPreference.BestFitFormulaChange).m_handler += value; }
-			remove { getMyDelegate(UserPreference.BestFitFormulaChange).m_handler -= value; }
+			add { getMyDelegate(UserPreference.BestFitPerformedOnFittingFormulaChange).m_handler += value; }
+			remove { getMyDelegate(UserPreference.BestFitPerformedOnFittingFormulaChange).m_handler -= value; }
 		}
 		#endregion Events ----------------------------------------------
 	}
