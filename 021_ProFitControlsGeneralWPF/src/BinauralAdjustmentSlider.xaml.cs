@@ -234,7 +234,7 @@ namespace ProFit.Controls.General.WPF
 		/// </summary>
 		public static readonly DependencyProperty CurrentSideProperty =
 			DependencyProperty.Register("CurrentSide", typeof(FittingSide), typeof(BinauralAdjustmentSlider),
-				new FrameworkPropertyMetadata(FittingSide.Bilateral, OnCurrentSideChanged));
+				new FrameworkPropertyMetadata(FittingSide.Binaural, OnCurrentSideChanged));
 		/// <summary>
 		/// The currently selected side and whether adjustments are being mirrored or not.
 		/// </summary>
@@ -433,7 +433,7 @@ namespace ProFit.Controls.General.WPF
 		private void LeftSideSlider_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
 		{
 			FittingSide transmitterSide = CrosProperties.GetCrosVisibilityRulesTransmitterSide(this);
-			if (CurrentSide != FittingSide.Bilateral)
+			if (CurrentSide != FittingSide.Binaural)
 				transmitterSide = FittingSide.None;
 
 			if (transmitterSide == FittingSide.Right)
@@ -465,7 +465,7 @@ namespace ProFit.Controls.General.WPF
 		private void RightSideSlider_LostMouseCapture(object sender, System.Windows.Input.MouseEventArgs e)
 		{
 			FittingSide transmitterSide = CrosProperties.GetCrosVisibilityRulesTransmitterSide(this);
-			if (CurrentSide != FittingSide.Bilateral)
+			if (CurrentSide != FittingSide.Binaural)
 				transmitterSide = FittingSide.None;
 
 			if (transmitterSide == FittingSide.Left)

@@ -228,13 +228,13 @@ namespace ProFit.Controls.General.WPF
             // NeverShowImage wins over every other rule.
             if (!NeverShowImage)
             {
-                if (CurrentSide == FittingSide.Both)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     if (IsSelectedSide(FittingSide.Left) == true)
                     {
                         if (IsSelectedSide(FittingSide.Right) == true)
                         {
-                            showImageSide = FittingSide.Both;
+                            showImageSide = FittingSide.Binaural;
                         }
                         else
                         {

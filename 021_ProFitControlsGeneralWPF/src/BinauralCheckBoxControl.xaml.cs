@@ -23,7 +23,7 @@ namespace ProFit.Controls.General.WPF
 		/// <summary>
 		/// Defaults to Both, so both ears are enabled unless a side is set.
 		/// </summary>
-		public static readonly DependencyProperty EnabledSideProperty = DependencyProperty.Register("EnabledSide", typeof(FittingSide), typeof(BinauralCheckBoxControl), new UIPropertyMetadata(FittingSide.Both));
+		public static readonly DependencyProperty EnabledSideProperty = DependencyProperty.Register("EnabledSide", typeof(FittingSide), typeof(BinauralCheckBoxControl), new UIPropertyMetadata(FittingSide.Binaural));
 
 		public static readonly DependencyProperty IsLabelDisplayedProperty = DependencyProperty.Register("IsLabelDisplayed", typeof(bool), typeof(BinauralCheckBoxControl), new UIPropertyMetadata(false));
 

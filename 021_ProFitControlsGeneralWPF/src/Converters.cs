@@ -1,5 +1,6 @@
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Components;
+using PRINOZO.Common.Extensions.System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows;

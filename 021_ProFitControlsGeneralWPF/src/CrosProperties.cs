@@ -153,7 +153,7 @@ namespace ProFit.Controls.General.WPF
                 FittingSide receiverSide = GetCrosVisibilityRulesThisSide(d);
                 // A plain element is collapsed only when its own side is a real side and equals
                 // the transmitter side. None and Unknown never collapse anything.
-                if (receiverSide != FittingSide.None && receiverSide != FittingSide.Unknown && receiverSide == GetCrosVisibilityRulesTransmitterSide(d) && !ShowCrosTransmitterData)
+                if (receiverSide != FittingSide.None && receiverSide != FittingSide.Undefined && receiverSide == GetCrosVisibilityRulesTransmitterSide(d) && !ShowCrosTransmitterData)
                 {
                     // The Visibility binding is removed first, so that a later binding update
                     // cannot make the element visible again. The collapse is never undone here,

@@ -430,7 +430,7 @@ namespace ProFit.Controls.General.WPF
             var sides = CurrentEnabledSides;
             switch (sides)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     // Separators and the MixedBinauralSelectionWrapper are not
                     // BinauralSelectionWrapper, so picking them leaves both sides untouched; the
                     // mixed entry only shows the current state.
@@ -458,7 +458,7 @@ namespace ProFit.Controls.General.WPF
                                 case FittingSide.Right:
                                     RightSelectedItem = selected.Value;
                                     break;
-                                case FittingSide.Both:
+                                case FittingSide.Binaural:
                                     // Right is written before Left; when the client handles
                                     // binaural selection, only the right value is pushed and the
                                     // client is expected to mirror it to the left.
@@ -539,7 +539,7 @@ namespace ProFit.Controls.General.WPF
             get
             {
                 var result = CurrentSide;
-                if (CurrentSide == FittingSide.Both)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     // && binds tighter than ||, so this reads: null, or (is a choice and not
                     // enabled).
@@ -572,7 +572,7 @@ namespace ProFit.Controls.General.WPF
                 // None reaches here either from CurrentSide None or from Both with both sides
                 // disabled; only the first returns null at once.
                 case FittingSide.None:
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     if (CurrentSide == FittingSide.None)
                     {
                         return null;
@@ -662,7 +662,7 @@ namespace ProFit.Controls.General.WPF
                 // None is also treated as binaural so both sources are merged, though
                 // GetCurrentSelectedItem then selects nothing.
                 case FittingSide.None:
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     return CreateBinauralItemsSource();
                 default:
                     return new object[0];
@@ -695,7 +695,7 @@ namespace ProFit.Controls.General.WPF
                 var selectedSide = FittingSide.None;
                 if (isLeft && isRight)
                 {
-                    selectedSide = FittingSide.Both;
+                    selectedSide = FittingSide.Binaural;
                 }
                 else if (isRight)
                 {
@@ -709,7 +709,7 @@ namespace ProFit.Controls.General.WPF
                 var supportedSide = FittingSide.Right;
                 if (allLeftSet.Remove(right))
                 {
-                    supportedSide = FittingSide.Both;
+                    supportedSide = FittingSide.Binaural;
                 }
 
                 if (right != null && right.Equals("-"))

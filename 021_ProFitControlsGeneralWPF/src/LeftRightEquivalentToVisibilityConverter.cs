@@ -23,7 +23,7 @@ namespace ProFit.Controls.General.WPF
                 bool isUninitialized = (bool)values[3];
                 // Exact double equality is used. An uninitialized state never counts as
                 // equivalent.
-                if (sideSupported == FittingSide.BinauralMixed && leftValue == rightValue && isUninitialized == false)
+                if (sideSupported == FittingSide.Binaural && leftValue == rightValue && isUninitialized == false)
                 {
                     return VisibleWhenEquivalent ? Visibility.Visible : Visibility.Collapsed;
                 }

@@ -33,7 +33,7 @@ namespace ProFit.Controls.General.WPF
         /// </remarks>
         public static readonly DependencyProperty CrosTransmitterSideProperty =
             DependencyProperty.Register("CrosTransmitterSide", typeof(FittingSide), typeof(OptionRadioButtonUserControl),
-            new FrameworkPropertyMetadata(FittingSide.Mono, FrameworkPropertyMetadataOptions.Inherits) );
+            new FrameworkPropertyMetadata(FittingSide.None, FrameworkPropertyMetadataOptions.Inherits) );
 
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace ProFit.Controls.General.WPF
         {
             FittingSide buttonSide = GetButtonSide(button);
 
-            if (buttonSide != FittingSide.Mono)
+            if (buttonSide != FittingSide.None)
             {
                 var current = (IOptionAdjustmentChoice)button.DataContext;
                 var sideHelper = new SideHelper(current.SelectedSide);
@@ -53,7 +53,7 @@ namespace ProFit.Controls.General.WPF
         {
             FittingSide buttonSide = GetButtonSide(button);
 
-            if (buttonSide != FittingSide.Mono)
+            if (buttonSide != FittingSide.None)
             {
                 var current = (IOptionAdjustmentChoice)button.DataContext;
                 var sideHelper = new SideHelper(current.SidePreviewed);
@@ -121,7 +121,7 @@ namespace ProFit.Controls.General.WPF
                 case "binauralButton":
                     return FittingSide.Right;
                 default:
-                    return FittingSide.Mono;
+                    return FittingSide.None;
 
             }
         }

@@ -1,41 +1,61 @@
-using Zenrovio.Shared.Framework.MVVM;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using ProFit.Framework.Components;
 
 namespace ProFit.Controls.General.WPF
 {
     /// <summary>
-    /// A left and a right value that a view binds to side by side; each change is announced.
+    /// A left and a right value that a view binds to side by side: a pair (its sides, enumeration
+    /// and side queries are the pair's) whose Left and Right announce their changes.
     /// </summary>
-    public class PairViewModel<T> : BaseNotifyPropertyChanged
+    public class PairViewModel<T> : Pair<T>, IPair<T>, INotifyPropertyChanged
     {
-        private T _left;
-        private T _right;
-
         public PairViewModel()
         {
         }
 
-        public PairViewModel(T left, T right)
+        public PairViewModel(T left, T right) : base(left, right)
         {
-            _left = left;
-            _right = right;
         }
 
-        public T Left
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public new T Left
         {
-            get => _left;
-            set => SetProperty(ref _left, value);
+            get => base.Left;
+            set
+            {
+                if (!EqualityComparer<T>.Default.Equals(base.Left, value))
+                {
+                    base.Left = value;
+                    OnPropertyChanged();
+                }
+            }
         }
 
-        public T Right
+        public new T Right
         {
-            get => _right;
-            set => SetProperty(ref _right, value);
+            get => base.Right;
+            set
+            {
+                if (!EqualityComparer<T>.Default.Equals(base.Right, value))
+                {
+                    base.Right = value;
+                    OnPropertyChanged();
+                }
+            }
         }
 
-        public void SetValues(T left, T right)
+        public new void SetValues(T left, T right)
         {
             Left = left;
             Right = right;
+        }
+
+        private void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
 }

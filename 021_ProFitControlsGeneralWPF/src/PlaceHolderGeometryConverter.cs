@@ -31,7 +31,7 @@ namespace ProFit.Controls.General.WPF
                 }
                 else
                 {
-                    if (sideSupported == FittingSide.BinauralMixed && leftValue == rightValue && isUninitialized == false)
+                    if (sideSupported == FittingSide.Binaural && leftValue == rightValue && isUninitialized == false)
                     {
                         // The halves split across the stacking axis: bottom and top on a
                         // horizontal slider, left and right on a vertical one.

@@ -11,7 +11,7 @@ namespace ProFit.Controls.General.WPF
     {
         public static readonly DependencyProperty SideProperty =
             DependencyProperty.RegisterAttached("Side",
-            typeof(Side), typeof(SideAttachedProperty), new FrameworkPropertyMetadata(Side.Undesignated, FrameworkPropertyMetadataOptions.Inherits));
+            typeof(Side), typeof(SideAttachedProperty), new FrameworkPropertyMetadata(Side.Unknown, FrameworkPropertyMetadataOptions.Inherits));
 
         public static void SetSide(UIElement element, Side value)
         {

@@ -15,10 +15,10 @@ namespace ProFit.Controls.General.WPF
             var multRatio = (double)values[2];
             var endSide = values[4] is FittingSide fittingSide
                 ? fittingSide
-                : FittingSide.Monaural;
+                : FittingSide.Undefined;
             var startSide = values[3] is FittingSide fittingSide1
                 ? fittingSide1
-                : FittingSide.Monaural;
+                : FittingSide.Undefined;
             // Offset is the larger shift plus one, so with shifts 40 and 55 each one-ear position
             // sits 56 units from centre.
             double maxShift = Math.Max(shift0, shift1);

@@ -132,11 +132,11 @@ namespace ProFit.Controls.General.WPF
                 SetIsCurrentSelectedSide(obj, true);
                 SetCurrentSelectedSide(obj, currentSide);
             }
-            else if (selectedSide == FittingSide.Both && new SideHelper(currentSide).IsSingleSide)
+            else if (selectedSide == FittingSide.Binaural && new SideHelper(currentSide).IsSingleSide)
             {
                 SetIsCurrentSelectedSide(obj, true);
             }
-            else if (currentSide == FittingSide.Both && new SideHelper(selectedSide).IsSingleSide)
+            else if (currentSide == FittingSide.Binaural && new SideHelper(selectedSide).IsSingleSide)
             {
                 SetIsCurrentSelectedSide(obj, null);
                 // Partial state: this view covers both ears and CurrentSelectedSide gets the

@@ -16,9 +16,9 @@ namespace ProFit.Controls.General.WPF
         /// </summary>
         public SideToBrushConverter()
         {
-            OnRight = (Brush)Application.Current.TryFindResource("rightSideBrush");
-            OnLeft = (Brush)Application.Current.TryFindResource("leftSideBrush");
-            OnBinaural = (Brush)Application.Current.TryFindResource("binauralBrush");
+            OnRight = (Brush)System.Windows.Application.Current.TryFindResource("rightSideBrush");
+            OnLeft = (Brush)System.Windows.Application.Current.TryFindResource("leftSideBrush");
+            OnBinaural = (Brush)System.Windows.Application.Current.TryFindResource("binauralBrush");
             OnNone = Brushes.Transparent;
         }
     }

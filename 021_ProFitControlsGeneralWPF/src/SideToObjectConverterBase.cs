@@ -75,7 +75,7 @@ namespace ProFit.Controls.General.WPF
                         break;
 
                     // Monaural names no single ear, so it is treated like None.
-                    case FittingSide.Monaural:
+                    case FittingSide.Undefined:
                         sideValue = OnNone;
                         break;
 

@@ -37,7 +37,7 @@ namespace ProFit.Controls.General.WPF
                 // presumably because the current side is drawn elsewhere.
                 if (currentSide != FittingSide.Binaural)
                 {
-                    if (sides.IsSideIncluded(Side) && Side != FittingSide.BinauralMixed)
+                    if (sides.IsSideIncluded(Side) && Side != FittingSide.Binaural)
                     {
                         if ((currentSide == FittingSide.Left && Side == FittingSide.Right) ||
                             (currentSide == FittingSide.Right && Side == FittingSide.Left))

@@ -28,7 +28,7 @@ namespace ProFit.Controls.General.WPF
             DependencyProperty.Register("DecrementCommand", typeof(PreviewableCommand), typeof(UpDownControl), new FrameworkPropertyMetadata(null, OnDecrementCommandChanged));
 
         public static readonly DependencyProperty AdjustmentSideProperty =
-            DependencyProperty.Register("AdjustmentSide", typeof(FittingSide), typeof(UpDownControl), new FrameworkPropertyMetadata(FittingSide.NoPreference));
+            DependencyProperty.Register("AdjustmentSide", typeof(FittingSide), typeof(UpDownControl), new FrameworkPropertyMetadata(FittingSide.Undefined));
         public static readonly DependencyProperty AdjustmentSequenceProperty =
             DependencyProperty.Register("AdjustmentSequence", typeof(IAdjustmentSequence), typeof(UpDownControl), new FrameworkPropertyMetadata(null));
 
@@ -513,7 +513,7 @@ namespace ProFit.Controls.General.WPF
                     switch (AdjustmentSide)
                     {
                         case FittingSide.Left:
-                        case FittingSide.Both:
+                        case FittingSide.Binaural:
                             return adjustmentChange;
                     }
                     break;
@@ -521,7 +521,7 @@ namespace ProFit.Controls.General.WPF
                     switch (AdjustmentSide)
                     {
                         case FittingSide.Right:
-                        case FittingSide.Both:
+                        case FittingSide.Binaural:
                             return adjustmentChange;
                     }
                     break;

@@ -66,7 +66,7 @@ namespace ProFit.Controls.General.WPF
         "CurrentSide",
         typeof(FittingSide),
         typeof(UpDownSingleContextControl),
-        new FrameworkPropertyMetadata(FittingSide.Both, new PropertyChangedCallback(OnCurrentSideChanged)));
+        new FrameworkPropertyMetadata(FittingSide.Binaural, new PropertyChangedCallback(OnCurrentSideChanged)));
 
     public static readonly DependencyProperty SupportedSideProperty = DependencyProperty.Register(
         "SupportedSide",
@@ -435,7 +435,7 @@ namespace ProFit.Controls.General.WPF
       {
         case FittingSide.Right:
           {
-            if (CurrentSide == FittingSide.Right || CurrentSide == FittingSide.Both)
+            if (CurrentSide == FittingSide.Right || CurrentSide == FittingSide.Binaural)
             {
               return _adjustmentInProgress;
             }
@@ -443,7 +443,7 @@ namespace ProFit.Controls.General.WPF
           }
         case FittingSide.Left:
           {
-            if (CurrentSide == FittingSide.Left || CurrentSide == FittingSide.Both)
+            if (CurrentSide == FittingSide.Left || CurrentSide == FittingSide.Binaural)
             {
               return _adjustmentInProgress;
             }
@@ -480,8 +480,8 @@ namespace ProFit.Controls.General.WPF
           // Unlike the keyboard path, CanExecute is not checked here.
           command.BasicCommand.Execute(null);
           sequence.EndAdjustmentSequence(seq,
-              CurrentSide == FittingSide.Right || CurrentSide == FittingSide.Both ? (e.Delta > 0 ? AdjustmentChange.Increase : AdjustmentChange.Decrease) : AdjustmentChange.NoChange,
-              CurrentSide == FittingSide.Left || CurrentSide == FittingSide.Both ? (e.Delta > 0 ? AdjustmentChange.Increase : AdjustmentChange.Decrease) : AdjustmentChange.NoChange);
+              CurrentSide == FittingSide.Right || CurrentSide == FittingSide.Binaural ? (e.Delta > 0 ? AdjustmentChange.Increase : AdjustmentChange.Decrease) : AdjustmentChange.NoChange,
+              CurrentSide == FittingSide.Left || CurrentSide == FittingSide.Binaural ? (e.Delta > 0 ? AdjustmentChange.Increase : AdjustmentChange.Decrease) : AdjustmentChange.NoChange);
         }
       }
 
@@ -590,7 +590,7 @@ namespace ProFit.Controls.General.WPF
           return LeftAdjustmentSequence;
         case FittingSide.Right:
           return RightAdjustmentSequence;
-        case FittingSide.Both:
+        case FittingSide.Binaural:
           return BinauralAdjustmentSequence;
         default:
           return null;
@@ -605,7 +605,7 @@ namespace ProFit.Controls.General.WPF
           return LeftIncrementCommand;
         case FittingSide.Right:
           return RightIncrementCommand;
-        case FittingSide.Both:
+        case FittingSide.Binaural:
           return BinauralIncrementCommand;
         default:
           return null;
@@ -620,7 +620,7 @@ namespace ProFit.Controls.General.WPF
           return LeftDecrementCommand;
         case FittingSide.Right:
           return RightDecrementCommand;
-        case FittingSide.Both:
+        case FittingSide.Binaural:
           return BinauralDecrementCommand;
         default:
           return null;

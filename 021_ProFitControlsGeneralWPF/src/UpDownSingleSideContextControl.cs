@@ -209,7 +209,7 @@ namespace ProFit.Controls.General.WPF
       {
         case FittingSide.Right:
           {
-            if (AdjustmentSide == FittingSide.Right || AdjustmentSide == FittingSide.Both)
+            if (AdjustmentSide == FittingSide.Right || AdjustmentSide == FittingSide.Binaural)
             {
               return _adjustmentInProgress;
             }
@@ -217,7 +217,7 @@ namespace ProFit.Controls.General.WPF
           }
         case FittingSide.Left:
           {
-            if (AdjustmentSide == FittingSide.Left || AdjustmentSide == FittingSide.Both)
+            if (AdjustmentSide == FittingSide.Left || AdjustmentSide == FittingSide.Binaural)
             {
               return _adjustmentInProgress;
             }

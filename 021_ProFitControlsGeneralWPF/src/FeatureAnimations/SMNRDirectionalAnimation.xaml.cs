@@ -58,11 +58,11 @@ namespace ProFit.Controls.General.WPF.FeatureAnimations
         {
             switch (side)
             {
-                case FittingSide.RightEar:
+                case FittingSide.Right:
                     return (Color)animationCanvas.Resources["RightStoryboardColor"];
-                case FittingSide.LeftEar:
+                case FittingSide.Left:
                     return (Color)animationCanvas.Resources["LeftStoryboardColor"];
-                case FittingSide.BothEars:
+                case FittingSide.Binaural:
                     return (Color)animationCanvas.Resources["BinauralStoryboardColor"];
                 default:
                     return Colors.Transparent;

@@ -54,7 +54,7 @@ namespace Zenrovio.Shared.Controls.WPF
             return RenderCapability.Tier >> 16;
         }
 
-        public static DependencyObject FindVisualAncestor(DependencyObject start, Func<object, bool> match)
+        public static DependencyObject FindVisualAncestor(this DependencyObject start, Func<object, bool> match)
         {
             for (var current = start == null ? null : GetParent(start); current != null; current = GetParent(current))
             {
@@ -67,12 +67,12 @@ namespace Zenrovio.Shared.Controls.WPF
             return null;
         }
 
-        public static T FindVisualAncestorByType<T>(DependencyObject start) where T : DependencyObject
+        public static T FindVisualAncestorByType<T>(this DependencyObject start) where T : DependencyObject
         {
             return (T)FindVisualAncestor(start, x => x is T);
         }
 
-        public static T FindLogicalAncestorByType<T>(DependencyObject start) where T : DependencyObject
+        public static T FindLogicalAncestorByType<T>(this DependencyObject start) where T : DependencyObject
         {
             for (var current = start == null ? null : LogicalTreeHelper.GetParent(start); current != null; current = LogicalTreeHelper.GetParent(current))
             {
@@ -88,7 +88,7 @@ namespace Zenrovio.Shared.Controls.WPF
         /// <summary>
         /// The outermost ancestor of the type, the start itself counting.
         /// </summary>
-        public static T FindTopmostAncestorOfType<T>(DependencyObject start) where T : DependencyObject
+        public static T FindTopmostAncestorOfType<T>(this DependencyObject start) where T : DependencyObject
         {
             T found = start as T;
             for (var current = start == null ? null : GetParent(start); current != null; current = GetParent(current))
@@ -102,7 +102,7 @@ namespace Zenrovio.Shared.Controls.WPF
             return found;
         }
 
-        public static DependencyObject FindVisualRoot(DependencyObject start)
+        public static DependencyObject FindVisualRoot(this DependencyObject start)
         {
             var current = start;
             for (var parent = current == null ? null : GetParent(current); parent != null; parent = GetParent(parent))
@@ -116,17 +116,17 @@ namespace Zenrovio.Shared.Controls.WPF
         /// <summary>
         /// The first descendant, breadth first, that matches.
         /// </summary>
-        public static DependencyObject FindVisualDescendant(DependencyObject start, Func<object, bool> match)
+        public static DependencyObject FindVisualDescendant(this DependencyObject start, Func<object, bool> match)
         {
             return FindVisualDescendants(start, match).FirstOrDefault();
         }
 
-        public static T FindVisualDescendantByType<T>(DependencyObject start) where T : DependencyObject
+        public static T FindVisualDescendantByType<T>(this DependencyObject start) where T : DependencyObject
         {
             return (T)FindVisualDescendant(start, x => x is T);
         }
 
-        public static IEnumerable<DependencyObject> FindVisualDescendants(DependencyObject start, Func<object, bool> match)
+        public static IEnumerable<DependencyObject> FindVisualDescendants(this DependencyObject start, Func<object, bool> match)
         {
             if (start == null)
             {
@@ -150,6 +150,11 @@ namespace Zenrovio.Shared.Controls.WPF
                     queue.Enqueue(child);
                 }
             }
+        }
+
+        public static IEnumerable<T> FindVisualDescendants<T>(this DependencyObject start) where T : DependencyObject
+        {
+            return FindVisualDescendants(start, x => x is T).Cast<T>();
         }
 
         private static DependencyObject GetParent(DependencyObject child)
