@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
+using System.IO;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
 using ProFit.Framework.Components.Json;
@@ -8,7 +9,6 @@ using ProFit.Framework.Configuration;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.ProFitSupport.Common;
 using ApplicationCursorManager = Zenrovio.Shared.Controls.WPF.ApplicationCursorManager;
 
 namespace ProFit.Framework.UnhandledExceptions.ReportAProblem;
@@ -222,7 +222,7 @@ public class ExperiencingAnIssueViewModel : BaseReportAProblemStepViewModel
                     string.Format(CultureInfo.CurrentCulture, DataProvider.SendLogFilesErrorMessageFormat, UIConfigurationManager.SupportEmail),
                     DataProvider.SaveToDesktopConfirmationHeader,
                     DataProvider.OK,
-                        true);
+                        true, button2Label: null);
             }
         }
     }
@@ -244,7 +244,7 @@ public class ExperiencingAnIssueViewModel : BaseReportAProblemStepViewModel
             message,
             DataProvider.SaveToDesktopConfirmationHeader,
             DataProvider.OK,
-                true);
+                true, button2Label: null);
     }
 
     [SuppressMessage("Roslynator", "RCS1163:Unused parameter.", Justification = "Props for converting between old STA thread to new WPF command pattern.")]
@@ -260,7 +260,7 @@ public class ExperiencingAnIssueViewModel : BaseReportAProblemStepViewModel
             message,
             DataProvider.SaveToDesktopConfirmationHeader,
             DataProvider.OK,
-                true);
+                true, button2Label: null);
     }
 
     /// <summary>

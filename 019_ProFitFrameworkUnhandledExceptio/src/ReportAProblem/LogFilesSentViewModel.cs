@@ -61,8 +61,8 @@ public class LogFilesSentViewModel : BaseReportAProblemStepViewModel
         
         // Holding either Ctrl key copies the abbreviated plain-text link instead of the full one.
         var plainTextLink = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl)
-            ? PlainTextLink.AbbreviatedLink
-            : PlainTextLink.FullLink;
+            ? PlainTextLink.RawUrlOnly
+            : PlainTextLink.LinkTextThenUrlThenDescription;
         
         ClipboardUtils.CopyRichLink($"https://fittinglogfiles.example/code/{retrievalCode}", retrievalCode, description, ": ", true, plainTextLink);
 
