@@ -21,7 +21,7 @@ public static class ProFitLogFilesHelper
 {
     private const string APPLICATION_EVENT_LOGS_PATH = "Application";
     private const string PATIENTBASE_LOG_PATH = "PatientBase Log";
-    private const string INFO_FILENAME = "Info.txt";
+    public const string INFO_FILENAME = "Info.txt";
     private const string DEFAULT_LOG_FILENAME = "ProFit.log";
 
     /// <summary>
@@ -480,6 +480,12 @@ public static class ProFitLogFilesHelper
     /// </summary>
     private static readonly string _logDirectory = AppPathManager.LogFilesDirectory;
     private static readonly string _infoFullPath = Path.Combine(_logDirectory, INFO_FILENAME);
+    /// <summary>
+    /// The log folder and the info file in it, for the log-file dialog that packs them itself.
+    /// </summary>
+    public static string LOG_DIRECTORY => _logDirectory;
+    public static string INFO_FULLPATH => _infoFullPath;
+
     private static readonly string _noahLogFilesDirectory = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HIMSA", "Noah", "Logs");
 
     private const string RegistryKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion";

@@ -253,7 +253,7 @@ namespace ProFit.Framework.UnhandledExceptions
 
 		private bool ClearInspireLogs()
 		{
-			return ProFitLogFilesHelper.ClearLogFiles(_filename);
+			return ProFitLogFilesHelper.TryClearLogFiles();
 		}
 
 		private void ZipFiles()

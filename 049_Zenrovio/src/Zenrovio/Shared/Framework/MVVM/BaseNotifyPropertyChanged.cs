@@ -1,4 +1,6 @@
+using System;
 using System.ComponentModel;
+using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 
 namespace Zenrovio.Shared.Framework.MVVM
@@ -42,6 +44,31 @@ namespace Zenrovio.Shared.Framework.MVVM
         {
             PropertyChangedEventHandler handler = PropertyChanged;
             handler?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        /// <summary>
+        /// The forms that name the property by a lambda, such as () => Caption.
+        /// </summary>
+        protected bool SetProperty<T>(ref T storage, T value, Expression<Func<T>> property)
+        {
+            return SetProperty(ref storage, value, GetPropertyName(property));
+        }
+
+        protected void OnPropertyChanged<T>(Expression<Func<T>> property)
+        {
+            OnPropertyChanged(GetPropertyName(property));
+        }
+
+        protected void RaisePropertyChanged<T>(Expression<Func<T>> property)
+        {
+            RaisePropertyChanged(GetPropertyName(property));
+        }
+
+        private static string GetPropertyName<T>(Expression<Func<T>> property)
+        {
+            return property.Body is MemberExpression member
+                ? member.Member.Name
+                : throw new ArgumentException("The expression must name a property, as in () => Name.", nameof(property));
         }
     }
 
