@@ -108,6 +108,47 @@ namespace ProFit.Tests.UserPreferences
         }
 
         [Fact]
+        public void TheShippedDefaultsStartTheDefaultAudienceWithEveryPreference()
+        {
+            var shipped = new FakeServices(Path.Combine(Path.GetDirectoryName(typeof(UserPreferencesManager).Assembly.Location), "Manufacturers"));
+            var offers = new TargetAudienceLocalePreferences(shipped);
+            EventHandler<UserPreferencesManager.MissingTargetAudienceEventArgs> answer = (sender, e) =>
+            {
+                var region = offers.GetRegionList()[0];
+                var country = offers.GetCountryList(region)[0];
+                var targetAudience = offers.GetTargetAudienceList(country)[0].Name;
+                e.Region = region;
+                e.Country = country;
+                e.TargetAudience = targetAudience;
+                e.Locale = offers.GetDefaultLocale(targetAudience);
+            };
+            UserPreferencesManager.TargetAudiencePreferenceMissing += answer;
+            try
+            {
+                // On Windows the manager finds "Zenrovio\ProFit_Default.xml" in the folder; here the
+                // test puts the shipped file under that name.
+                File.Copy(Path.Combine(shipped.DefaultPreferencesFilesRootDirectory, "Zenrovio", "ProFit_Default.xml"),
+                    Path.Combine(_root, "Zenrovio" + @"\ProFit_Default.xml"), true);
+                File.Copy(Path.Combine(shipped.DefaultPreferencesFilesRootDirectory, "Zenrovio", TargetAudienceLocalePreferences.FileName),
+                    Path.Combine(_root, "Zenrovio", TargetAudienceLocalePreferences.FileName), true);
+
+                var manager = new UserPreferencesManager(_services);
+
+                Assert.Equal("Default", manager.GetStringPreference(UserPreference.TargetAudience));
+                Assert.Equal("en", manager.GetStringPreference(UserPreference.Locale));
+                foreach (UserPreference preference in Enum.GetValues(typeof(UserPreference)))
+                {
+                    Assert.NotNull(manager.GetStringPreference(preference));
+                }
+            }
+            finally
+            {
+                UserPreferencesManager.TargetAudiencePreferenceMissing -= answer;
+                GC.KeepAlive(answer);
+            }
+        }
+
+        [Fact]
         public void AnOlderStoredDocumentIsUpgradedKeepingTheUsersValues()
         {
             _services.Stored = Stored(10800, "Zenrovio Norway", "no", "2");
