@@ -157,6 +157,33 @@ namespace Zenrovio.Shared.Controls.WPF
             return FindVisualDescendants(start, x => x is T).Cast<T>();
         }
 
+        /// <summary>
+        /// Descendants of the type at most maxDepth levels below the start.
+        /// </summary>
+        public static IEnumerable<T> FindVisualDescendants<T>(this DependencyObject start, int maxDepth) where T : DependencyObject
+        {
+            var level = new List<DependencyObject> { start };
+            for (var depth = 0; depth < maxDepth && level.Count > 0; depth++)
+            {
+                var next = new List<DependencyObject>();
+                foreach (var parent in level.Where(p => p is Visual || p is System.Windows.Media.Media3D.Visual3D))
+                {
+                    for (var i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+                    {
+                        var child = VisualTreeHelper.GetChild(parent, i);
+                        if (child is T found)
+                        {
+                            yield return found;
+                        }
+
+                        next.Add(child);
+                    }
+                }
+
+                level = next;
+            }
+        }
+
         private static DependencyObject GetParent(DependencyObject child)
         {
             return child is Visual || child is System.Windows.Media.Media3D.Visual3D
