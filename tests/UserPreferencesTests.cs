@@ -223,6 +223,39 @@ namespace ProFit.Tests.UserPreferences
         }
 
         [Fact]
+        public void RestoringDefaultsKeepsWhereTheUserIsAndAnnouncesEveryPreference()
+        {
+            _services.Stored = Stored(10800, "Zenrovio Norway", "en", "1");
+            var manager = new UserPreferencesManager(_services);
+            var heard = new List<UserPreference>();
+            UserPreferencesManager.UserPreferenceChangedEventHandler changed = heard.Add;
+            manager.UserPreferenceChanged += changed;
+
+            manager.RestoreToDefaults();
+
+            Assert.True(manager.GetBoolPreference(UserPreference.DisplayMaxOutputCurve));
+            Assert.Equal(0, manager.GetIntPreference(UserPreference.DefaultGraphicalView));
+            Assert.Equal("Europe", manager.GetStringPreference(UserPreference.Region));
+            Assert.Equal("en", manager.GetStringPreference(UserPreference.Locale));
+            Assert.Equal(Enum.GetValues(typeof(UserPreference)).Length, heard.Count);
+            GC.KeepAlive(changed);
+        }
+
+        [Fact]
+        public void APendingXmlPreferenceMustBeWellFormed()
+        {
+            _services.Stored = Stored(10800, "Zenrovio Norway", "no", "0");
+            var manager = new UserPreferencesManager(_services);
+
+            Assert.Throws<XmlException>(() => manager.SetPendingXmlPreference(UserPreference.DefaultGraphicalView, "<Any><Option value='5'></Any>"));
+            manager.SetPendingXmlPreference(UserPreference.DefaultGraphicalView, "<Any><Option value='5' /></Any>");
+            manager.CommitPendingUpdates(false);
+
+            Assert.Contains("<Option value=\"5\" />", manager.GetXmlPreference(UserPreference.DefaultGraphicalView));
+            Assert.Equal(0, manager.GetIntPreference(UserPreference.DefaultGraphicalView));
+        }
+
+        [Fact]
         public void OffersListCountriesAudiencesLocalesAndCatalogs()
         {
             var offers = new TargetAudienceLocalePreferences(_services);
