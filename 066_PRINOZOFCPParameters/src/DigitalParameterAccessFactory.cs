@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Parameters
         /// <summary>
         /// Shared instance created on first access through LazyInit.
         /// </summary>
-        public static IParameterAccessFactory Common => _common.LazyInit();
+        public static IParameterAccessFactory Common => ThreadSafe.LazyInit(ref _common);
 
         /// <summary>
         /// Builds a parameter accessor over the protocol; the quantizer and logger fall back to
@@ -68,7 +68,8 @@ namespace PRINOZO.FCP.Parameters
                 bufferManager,
                 projectionProvider,
                 definitionStorage,
-                categorizedLogger);
+                categorizedLogger,
+                null);
 
             // Companion objects may require a fully-initialized object (to read values, etc.)
 

@@ -264,8 +264,7 @@ namespace PRINOZO.FCP.Parameters
             {
                 switch (decodedType)
                 {
-                    case ParameterType.Boolean:
-                    case ParameterType.Other: //bitmask
+                    case ParameterType.Bool:
                         properties = new ParameterProperties
                         {
                             Min = range.Item2,
@@ -274,8 +273,7 @@ namespace PRINOZO.FCP.Parameters
                             SizeInBits = sizeInBits
                         };
                         break;
-                    case ParameterType.Single:
-                    case ParameterType.Double:
+                    case ParameterType.FloatingPoint:
                         properties = new ParameterProperties
                         {
                             Min = range.Item2,
@@ -283,8 +281,8 @@ namespace PRINOZO.FCP.Parameters
                             SizeInBits = sizeInBits
                         };
                         break;
-                    case ParameterType.Int16:
-                    case ParameterType.UInt32:
+                    case ParameterType.Integer:
+                    case ParameterType.UnsignedInt:
                         properties = new ParameterProperties
                         {
                             Min = range.Item2,
@@ -419,21 +417,21 @@ namespace PRINOZO.FCP.Parameters
             }
             else if (parameter.EnumIndex != 254)
             {
-                return ParameterType.Enum;
+                return ParameterType.Enumeration;
             } // no enum items and only one bit: boolean
 
             else if (bitCount.IntegerBitCount == 1 && sizeInBits == 1)
             {
-                return ParameterType.Boolean;
+                return ParameterType.Bool;
             } // unsigned int
 
             else if ((range.Item1 > 29) && (range.Item2 == 0) && (sizeInBits == 32) && (bitCount.FractionalBitCount == 0))
             {
-                return ParameterType.UInt32;
+                return ParameterType.UnsignedInt;
             } // int
             else
             {
-                return ParameterType.Int32;
+                return ParameterType.Integer;
             }
         }
 

@@ -17,13 +17,13 @@ namespace PRINOZO.FCP.Parameters
         /// <summary>
         /// Only the wrapped cache, the timestamp list and the predicate are null-checked. The
         /// logger is stored as given. The application timestamp may be null and is passed on
-        /// without a check, despite the null-forgiving operator.
+        /// without a check, as the default identifier.
         /// </summary>
         public PersistentParameterCacheFactory(IPersistentParameterCache wrappedCache, IEnumerable<ParameterIdentifier> timestampParameters, ParameterIdentifier? applicationTimestamp, Func<ParameterIdentifier, bool> isParameterCacheableFunc , ICategorizedLogger categorizedLogger)
         {
             _wrappedCache = wrappedCache.ThrowIfNull(nameof(wrappedCache));
             _timestampParameters = timestampParameters.ThrowIfNull(nameof(timestampParameters));
-            _applicationTimestamp = applicationTimestamp!;
+            _applicationTimestamp = applicationTimestamp.GetValueOrDefault();
             _categorizedLogger = categorizedLogger;
             _isParameterCacheableFunc = isParameterCacheableFunc.ThrowIfNull(nameof(isParameterCacheableFunc));
         }

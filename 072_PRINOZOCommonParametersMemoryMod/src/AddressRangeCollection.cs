@@ -497,7 +497,7 @@ public class AddressRangeCollection : ICollection<MM>, IReadOnlyList<MM>, IClone
             return result;
         }
 
-        public AddressRangeCollection OffsetBy(int offset, AddressUnit unitOfMeasurement)
+        public AddressRangeCollection OffsetBy(int offset, AddressUnit unitOfMeasurement = AddressUnit.Byte)
         {
             var bitOffset = MM.GetBitCount(offset, unitOfMeasurement);
             // Each shifted range must stay at or above bit 0, or OffsetByBits throws.

@@ -259,6 +259,9 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
         /// <returns>
         /// The decoded value.
         /// </returns>
+        /// <summary>Decodes with out-of-range values clamped silently.</summary>
+        public T DecodeValue(IRandomAccessBuffer memory) => DecodeValue(memory, DiscardOutOfRangeEvent);
+
         public abstract T DecodeValue(
            IRandomAccessBuffer memory,
             OutOfRangeCallback outOfRange);

@@ -3,7 +3,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Strategies;
-using PRINOZO.FCP.Protocols.SSI.Wired.Strategies.Implementation;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

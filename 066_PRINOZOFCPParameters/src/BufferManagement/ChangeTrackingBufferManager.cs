@@ -249,7 +249,7 @@ namespace PRINOZO.FCP.Parameters.BufferManagement
             IChangeTrackingBuffer buffer = GetBuffer(location.MemoryBank);
 
             // Bytes with unspecified endianness are copied as given, without conversion.
-            if (bytes.EffectiveEndianness != Endianness.Unspecified)
+            if (bytes.EffectiveEndianness != Endianness.None)
                 bytes = bytes.ConvertTo(endianness);
 
             buffer.SetBytes(bytes.ToArray(), definition.ByteOffset, 0, -1);

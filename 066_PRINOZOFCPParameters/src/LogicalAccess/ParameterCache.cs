@@ -116,7 +116,7 @@ namespace PRINOZO.FCP.Parameters.LogicalAccess
                     }
                     else
                     {
-                        IEnumerable<object> pendingElementValues = ((IMultiElementDefinition)_definitions.GetDefinitionFor(parameter)).EncodeMultiElementParameterValue(pari.Value);
+                        IEnumerable<object> pendingElementValues = ((IMultiElementDefinition)_definitions.GetDefinitionFor(parameter)).EncodeMultiElementParameterValue(pari.Value).Cast<object>();
                         var parameterWritten = false;
                         int index = 0;
                         foreach (object pendingElementValue in pendingElementValues)

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Parameters.Translators;
+using PRINOZO.FCP.Parameters.Interfaces;
 
 namespace PRINOZO.FCP.Parameters.Translators
 {
@@ -10,9 +11,9 @@ namespace PRINOZO.FCP.Parameters.Translators
     /// </summary>
     public class CustomStructureTranslatorDiscoveryContext : IParameterRenamingTranslatorDiscoveryContext
     {
-        private readonly DigitalParameterAccess _parameterAccess;
+        private readonly IDigitalParameterAccess _parameterAccess;
 
-        public CustomStructureTranslatorDiscoveryContext(DigitalParameterAccess parameterAccess, bool isPiccolo)
+        public CustomStructureTranslatorDiscoveryContext(IDigitalParameterAccess parameterAccess, bool isPiccolo)
         {
             _parameterAccess = parameterAccess;
             IsPiccolo = isPiccolo;

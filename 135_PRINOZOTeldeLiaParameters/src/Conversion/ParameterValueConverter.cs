@@ -95,7 +95,7 @@ namespace PRINOZO.TeldeLia.Parameters.Conversion
             parameter.ThrowIfNull(nameof(parameter));
 
             // Only a multi-element collection is mapped to a collection type.
-            return parameter.ParameterType.GetDotNetType(parameter.CollectionType == BitIndexedCollectionType.MultiElementCollection);
+            return parameter.ParameterType.GetDotNetType(parameter.CollectionType == BitIndexedCollectionType.Array);
         }
 
         /// <summary>

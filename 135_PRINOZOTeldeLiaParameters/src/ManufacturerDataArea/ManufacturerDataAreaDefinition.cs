@@ -87,7 +87,7 @@ namespace PRINOZO.TeldeLia.Parameters.ManufacturerDataArea
 
             if (block.BitIndexedParameters.Any() || block.Parameters.Any())
             {
-                lastParameterByteOffset = block.BitIndexedParameters.Select(parameter => parameter.EndByteOffset)
+                lastParameterByteOffset = block.BitIndexedParameters.Select(parameter => (long)parameter.EndByteOffset)
                     .Concat(block.Parameters.Select(p => (p.WordOffset * bytesPerWord) + p.ByteSize))
                     .Max();
             }

@@ -192,25 +192,25 @@ public class MemoryMdaVersionProvider : ICompatibleMdaVersionProvider
                 [MdaIdentity.Engineering] = (EngineeringIdentityMdaBlock,
                                              new Dictionary<string, ParameterDefinition<uint>>(5)
                                              {
-                                                 ["MDA_EngineeringIdentityIsManufacturable"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 7, 7, 1, true),
-                                                 ["EngineeringIdentityMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 4, 7, 8, true),
-                                                 ["MDA_EngineeringIdentityOldReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 4, 7, 6, true),
-                                                 ["EngineeringIdentityMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 3, 7, 8, true),
-                                                 ["MDA_EngineeringIdentityOldDevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 3, 7, 6, true),
+                                                 ["MDA_EngineeringIdentityIsManufacturable"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 7, 7, 1, true),
+                                                 ["EngineeringIdentityMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 4, 7, 8, true),
+                                                 ["MDA_EngineeringIdentityOldReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 4, 7, 6, true),
+                                                 ["EngineeringIdentityMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 3, 7, 8, true),
+                                                 ["MDA_EngineeringIdentityOldDevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 3, 7, 6, true),
                                              }),
 
                 [MdaIdentity.Fitting] = (FittingIdentityMdaBlock,
                                          new Dictionary<string, ParameterDefinition<uint>>
                                          {
-                                             ["FittingMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 0, 7, 6, true),
-                                             ["FittingMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 0, 1, 6, true)
+                                             ["FittingMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 0, 7, 6, true),
+                                             ["FittingMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 0, 1, 6, true)
                                          }),
 
                 [MdaIdentity.Audiology] = (AudiologyIdentityMdaBlock,
                                            new Dictionary<string, ParameterDefinition<uint>>
                                            {
-                                               ["AudiologyIdentityMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 0, 7, 6, true),
-                                               ["AudiologyIdentityMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(physicalIndex: 0, 1, 6, true)
+                                               ["AudiologyIdentityMDAReleaseVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 0, 7, 6, true),
+                                               ["AudiologyIdentityMDADevelopmentVersion"] = new UnsignedIntegerBitIndexedDefinition(byteOffset: 0, 1, 6, true)
                                            })
             };
 

@@ -60,7 +60,7 @@ public class SimulationDefaultMdaValueProvider : ICompatibleDefaultMdaValueProvi
         // One cache per identity, keyed by version and holding at most five versions.
         var cacheKey = FormattableString.Invariant($"{nameof(SimulationDefaultMdaValueProvider)}-{identity}");
 
-        return applicationCache.GetCache<Version, DigitalInstrumentValues>(cacheKey, maximumCapacity: 5)
+        return applicationCache.GetCache<Version, DigitalInstrumentValues>(cacheKey, 5)
                                .AddOrGetExisting(version, () => CreateDefaultValuesForIdentity(identity, version, logger, blockProvider, nameResolver))
                                .Clone();
     }
@@ -76,8 +76,8 @@ public class SimulationDefaultMdaValueProvider : ICompatibleDefaultMdaValueProvi
 
         foreach (BitIndexedParameter bitIndexedParameter in block.BitIndexedParameters)
         {
-            // The position counts every key, resolved or not, so Array and Point parameters stay
-            // aligned with their Defaults entries.
+            // The position counts every key, resolved or not, so PerMemory parameters stay aligned
+            // with their Defaults entries.
             int index = 0;
             var defaultValues = bitIndexedParameter.Defaults;
 
@@ -96,16 +96,15 @@ public class SimulationDefaultMdaValueProvider : ICompatibleDefaultMdaValueProvi
 
                 object parameterValue;
 
-                if (bitIndexedParameter.CollectionType == BitIndexedCollectionType.Array || bitIndexedParameter.CollectionType == BitIndexedCollectionType.Point)
+                if (bitIndexedParameter.CollectionType == BitIndexedCollectionType.PerMemory)
                 {
-                    // Array and Point parameters take one default per generated key, so Defaults
-                    // needs at least as many entries as keys.
+                    // PerMemory parameters take one default per generated key, so Defaults needs
+                    // at least as many entries as keys.
                     parameterValue = bitIndexedParameter.ParameterType.ConvertParameterValueToType(defaultValues[index]);
                 }
-                else if (bitIndexedParameter.CollectionType == BitIndexedCollectionType.Matrix)
+                else if (bitIndexedParameter.CollectionType == BitIndexedCollectionType.Array)
                 {
-                    // Matrix parameters convert the whole Defaults collection for every key,
-                    // ignoring the index.
+                    // Array parameters convert the whole Defaults collection for their one key.
                     parameterValue = bitIndexedParameter.ParameterType.ConvertParameterValueToType(defaultValues);
                 }
                 else

@@ -128,7 +128,7 @@ namespace PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes
                                                                                                                                                {"Intercept", 0.0}
                                                                                                                                            }
                                                                                                                                    },
-                                                                                                                  ParameterType = ParameterType.ParameterArray,
+                                                                                                                  ParameterType = ParameterType.UnsignedInt,
                                                                                                                   Elements = new List<ParameterElement>
                                                                                                                              {
                                                                                                                                  new ParameterElement
@@ -199,7 +199,7 @@ namespace PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes
                                                                                                                                                {"Intercept", 0.0}
                                                                                                                                            }
                                                                                                                                    },
-                                                                                                                  ParameterType = ParameterType.ParameterArray,
+                                                                                                                  ParameterType = ParameterType.UnsignedInt,
                                                                                                                   Elements = new List<ParameterElement>
                                                                                                                              {
                                                                                                                                  new ParameterElement
