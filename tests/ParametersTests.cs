@@ -134,5 +134,191 @@ namespace ProFit.Tests.Parameters
             Assert.Equal(true, values[new ParameterKey("EEPROM", "EEPROM_Memory1", "Enable")]);
             Assert.Equal(new List<int> { 10, 20, 30 }, values[new ParameterKey("EEPROM", "EEPROM_Memory1", "BandLevels")]);
         }
+
+        /// <summary>
+        /// A logical interface with one group in the first memory's context: a signed 8-bit gain,
+        /// a 1-bit switch and a 2-bit mode enumeration.
+        /// </summary>
+        private static LogicalFirmwareMetadata LogicalMetadata(LogicalParameterInterfaceVersion version)
+        {
+            static LogicalParameter Parameter(ushort id, ushort index, string name, ParameterType type, ParameterProperties properties)
+            {
+                var parameter = new LogicalParameter { Id = id, Index = index, Name = name, DecodedType = type, ElementCount = 1 };
+                parameter.SetParameterProperties(properties);
+                return parameter;
+            }
+
+            var group = new LogicalParameterGroup { Id = 7, Index = 0, Name = "Fitting", Cacheable = true };
+            group.SetGroupParametersAndDirection(new List<LogicalParameter>
+            {
+                Parameter(10, 0, "Gain", ParameterType.Integer, new ParameterProperties { Min = -20, Max = 40, SignBitCount = 1, IntegerBitCount = 7, SizeInBits = 8 }),
+                Parameter(11, 1, "Enable", ParameterType.Bool, new ParameterProperties { Min = 0, Max = 1, IntegerBitCount = 1, SizeInBits = 1 }),
+                Parameter(12, 2, "Mode", ParameterType.Enumeration, new ParameterProperties
+                {
+                    Min = 0, Max = 2, SizeInBits = 2, EnumerationId = 5,
+                    Values = new Dictionary<string, EnumerationItemIdentifiers>
+                    {
+                        ["Off"] = new EnumerationItemIdentifiers(0, 100), ["On"] = new EnumerationItemIdentifiers(1, 101), ["Auto"] = new EnumerationItemIdentifiers(2, 102),
+                    },
+                }),
+            }, LogicalParameterGroupDirection.Bidirectional);
+            var context = new LogicalParameterContext { Id = 1, Index = 1, Name = "Memory1", IsPersistent = true };
+            context.SetContextGroups(new List<LogicalParameterGroup> { group });
+            return new LogicalFirmwareMetadata { MutableLogicalParameterInterfaceVersion = version, MutableContexts = new List<LogicalParameterContext> { context } };
+        }
+
+        /// <summary>Installs the logical metadata as the program finds it: an encrypted data unit named after the interface version.</summary>
+        private LocalLogicalFirmwareMetadataProvider InstallLogicalMetadata(LogicalFirmwareMetadata metadata)
+        {
+            var directory = Path.Combine(_dataPath, LogicalFirmwareMetadataDataUnitDefinition.Common.Name);
+            Directory.CreateDirectory(directory);
+            LogicalFirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common)
+                .SerializeToFile(metadata, Path.Combine(directory, metadata.LogicalParameterInterfaceVersion + ".md"));
+            return new LocalLogicalFirmwareMetadataProvider(new CommonDataPath(_dataPath), DiscardCategorizedLogger.Common);
+        }
+
+        private static LogicalParameterInterfaceVersion UniqueVersion() => new LogicalParameterInterfaceVersion(3, 1, 2, 2, Guid.NewGuid().GetHashCode() & 0xFFFF);
+
+        [Fact]
+        public void LogicalParametersEncodeToTheInterfaceBitstreamAndDecodeBack()
+        {
+            var version = UniqueVersion();
+            var provider = InstallLogicalMetadata(LogicalMetadata(version));
+            var definitions = new ElementDefinitionStorage(new FirmwareDefinitionStateFactory(provider, new ElementDefinitionFactory(), 1, 0), version);
+            var codec = new NonCompressedLogicalParameterCodec(Logger.Common());
+            var elements = new[] { "Gain", "Enable", "Mode" }.Select(name => definitions.GetDefinitionFor(new ParameterIdentifier("Memory1", name))).ToArray();
+
+            var encoded = codec.EncodeParameters(elements.Zip(new object[] { -3, true, "auto" }, (d, v) => new KeyValuePair<IElementDefinition, object>(d, v)));
+
+            // Packed most significant bit first: 11111101 (-3), 1, 10 (Auto is the third item), padding.
+            Assert.Equal(new byte[] { 0xFD, 0xC0 }, encoded.EncodedData);
+            var decoded = codec.DecodeParameters(encoded.EncodedData, elements);
+            Assert.Equal(new object[] { -3, true, "Auto" }, elements.Select(e => decoded[e].DecodedValue));
+
+            // Quantizing goes the same way: what the device would store, an out-of-range gain clamped.
+            var quantizer = new PiccoloParameterPropertyAndQuantizationAccess(definitions, codec, Logger.Common());
+            var quantized = quantizer.QuantizeValues(new DigitalInstrumentValues { [new ParameterIdentifier("Memory1", "Gain")] = 45 });
+            Assert.Equal(40, quantized[new ParameterIdentifier("Memory1", "Gain")]);
+        }
+
+        [Fact]
+        public void OutOfRangeValuesAreClampedToTheDefinitionAndReported()
+        {
+            var metadataProvider = new DefaultFirmwareMetadataProvider(InstallSsiMetadata(SsiMetadata()));
+            var definitions = new ParameterDefinitionStorage(new ParameterStateFactory(metadataProvider, Logger.Common()), Configuration, Logger.Common());
+            var reports = new List<ParameterValueIsOutOfRangeEventArgs>();
+            definitions.ParameterValueIsOutOfRange += (sender, e) => reports.Add(e);
+            var gain = new ParameterKey("EEPROM", "EEPROM_Memory1", "Gain");
+
+            var memory = new ArrayBackedRandomAccessBuffer(definitions.EncodeParameter(new KeyValuePair<ParameterKey, object>(gain, 52.0)));
+
+            Assert.Equal(40.0, definitions.DecodeParameters(memory, new[] { gain })[gain]);
+            Assert.Equal(new[] { true }, reports.Select(r => r.IsSetOperation));
+            Assert.Equal(gain.ToString(), reports.Single().ParameterIdentifier.Name);
+        }
+
+        [Fact]
+        public void InterfaceVersionsAndPlatformsOrderAsTheirNumbers()
+        {
+            var yellowstone = new LogicalParameterInterfaceVersion("0.2.5.1.0");
+            Assert.Equal(yellowstone, LogicalParameterInterfaceVersion.FromInt64(yellowstone.AsInt64()));
+            Assert.True((ILogicalParameterInterfaceVersion)new LogicalParameterInterfaceVersion("0.2.4.9.9") < yellowstone);
+            Assert.True(yellowstone.AreLpiVersionsTheSameFamily(new LogicalParameterInterfaceVersion(0, 2, 9, 0, 0)));
+            Assert.False(yellowstone.AreLpiVersionsTheSameFamily(new LogicalParameterInterfaceVersion(0, 1, 5, 1, 0)));
+            Assert.Throws<ArgumentException>(() => new LogicalParameterInterfaceVersion("0.2.x.1.0"));
+
+            // Logical-interface (Piccolo) devices are the platforms from Lamarr on.
+            Assert.True(new FirmwareConfigurationVersion(21, 1, 0, 0, 0).FirmwarePlatform.IsPiccolo());
+            Assert.False(new FirmwareConfigurationVersion(11, 1, 0, 0, 0).FirmwarePlatform.IsPiccolo());
+            Assert.Equal(FirmwarePlatform.Lamarr, new FirmwareVersion(6, 6, 0, 0, 0).FirmwarePlatform);
+            Assert.Throws<ArgumentException>(() => new FirmwareConfigurationVersion(99, 1, 0, 0, 0).FirmwarePlatform.IsPiccolo());
+        }
+
+        [Fact]
+        public void NamedTranslatorsConvertStoredValuesBothWays()
+        {
+            static ITranslator Translator(string name, double scale) => TranslatorLookup.FromTranslatorData(new TranslatorData
+            {
+                TranslatorName = name, TranslatorType = "Double", TranslatorProperties = new Dictionary<string, object> { ["Scale"] = scale },
+            });
+
+            var decibels = Translator("LinearToDecibel", 1.0);
+            Assert.Equal(40.0, decibels.DspToParam(100), 9);
+            Assert.Equal(100.0, decibels.ParamToDsp(40), 9);
+            Assert.False(decibels.IsLinear);
+            // The logarithm of zero has no value: the stored zero reads as NaN instead of failing.
+            Assert.True(double.IsNaN(decibels.DspToParam(0)));
+            Assert.Equal(7.5, Translator("Linear", 0.25).DspToParam(30));
+            Assert.Throws<NotSupportedException>(() => Translator("Cubic", 1.0));
+        }
+
+        [Fact]
+        public void MetadataFilesOfAnotherFormatVersionOrDataUnitAreRefused()
+        {
+            var version = UniqueVersion();
+            var directory = Path.Combine(_dataPath, LogicalFirmwareMetadataDataUnitDefinition.Common.Name);
+            Directory.CreateDirectory(directory);
+            var file = Path.Combine(directory, version + ".md");
+            new DataUnitSerializer<LogicalFirmwareMetadata>(new OtherVersion(), new GpbSerializer<LogicalFirmwareMetadata>(), DiscardCategorizedLogger.Common)
+                .WithEncryption().SerializeToFile(LogicalMetadata(version), file);
+            var provider = new LocalLogicalFirmwareMetadataProvider(new CommonDataPath(_dataPath), DiscardCategorizedLogger.Common);
+
+            Assert.False(provider.IsSupportedFilePresent(version));
+            Assert.IsType<FileNotFoundException>(Assert.Throws<InvalidOperationException>(() => provider.GetFirmwareMetadata(version)).InnerException);
+
+            var quantizableParameters = new DataUnitSerializer<LogicalFirmwareMetadata>(QuantizableParametersDataUnitDefinition.Common, new GpbSerializer<LogicalFirmwareMetadata>(), DiscardCategorizedLogger.Common);
+            using var stream = new MemoryStream();
+            quantizableParameters.Serialize(LogicalMetadata(version), stream);
+            stream.Position = 0;
+            Assert.Throws<InvalidDataException>(() => new DataUnitSerializer<LogicalFirmwareMetadata>(LogicalFirmwareMetadataDataUnitDefinition.Common,
+                new GpbSerializer<LogicalFirmwareMetadata>(), DiscardCategorizedLogger.Common).Deserialize(stream));
+        }
+
+        private sealed class OtherVersion : IDataUnitDefinition
+        {
+            public string Name => LogicalFirmwareMetadataDataUnitDefinition.Common.Name;
+
+            public int Major => LogicalFirmwareMetadataDataUnitDefinition.Common.Major + 1;
+
+            public int Minor => 0;
+        }
+
+        [Fact]
+        public void EnumerationsAndStringsRefuseValuesTheyCannotHold()
+        {
+            var reports = new List<OutOfRangeOperation>();
+            void Report(IElementDefinition sender, OutOfRangeOperation operation, object value, object min, object max) => reports.Add(operation);
+            var mode = new EnumElementDefinition(1, 0, 2, 0, 0, 2, 2, new Dictionary<string, int> { ["Off"] = 0, ["On"] = 1, ["Auto"] = 2 });
+            Assert.Equal(new byte[] { 0, 0, 0, 2 }, mode.EncodeValue("AUTO", Report));
+            Assert.Throws<InvalidOperationException>(() => mode.EncodeValue("Turbo", Report));
+            Assert.Equal(new[] { OutOfRangeOperation.Set }, reports);
+
+            var name = new Utf8MultiElementDefinition(Enumerable.Range(0, 4).Select(i => new ByteElementDefinition(1, 0, 3, i, 8, 0, 255)));
+            Assert.Equal(new byte[] { (byte)'H', (byte)'i', 0, 0 }, name.EncodeMultiElementParameterValue("Hi"));
+            Assert.Equal("Hi", name.DecodeElementValues(new object[] { (byte)'H', (byte)'i', (byte)0, (byte)'x' }));
+            Assert.Throws<InvalidOperationException>(() => name.EncodeMultiElementParameterValue("Hello"));
+        }
+
+        [Fact]
+        public void ToneStructuresAreBuiltFromTheirLevelAndFrequencyAndSplitBack()
+        {
+            var level = new ParameterIdentifier("IndicatorToneLevel", 0);
+            var frequency = new ParameterIdentifier("IndicatorToneFrequency", 0);
+            var tone = new ParameterIdentifier("IndicatorTone", 0);
+            var context = new DelegateStructureTranslatorDiscoveryContext(id => 1, () => new[] { level, frequency }, false);
+            var translator = (IInstrumentValueTranslator)new InstrumentValueTranslatorFactory(
+                    new ManualComponentDiscoveryMechanism<CustomTranslatorFactory, ICustomTranslatorDiscoveryContext>(Enumerable.Empty<CustomTranslatorFactory>()),
+                    new ManualComponentDiscoveryMechanism<ParameterRenamingTranslatorFactory, IParameterRenamingTranslatorDiscoveryContext>(new ParameterRenamingTranslatorFactory[] { new FrequencyAndLevelToToneTranslatorFactory() }))
+                .CreateComponent(new InstrumentValueTranslatorCreationContext(null, context));
+
+            var read = translator.DeserializeCustomParameters(new DigitalInstrumentValues { [level] = -12.0, [frequency] = 2000 });
+            Assert.Equal(new[] { tone }, read.Keys);
+            Assert.Equal(new Tone(2000, -12), read[tone]);
+
+            var written = translator.SerializeCustomParameters(new DigitalInstrumentValues { [tone] = new Tone(500, -6) }, ids => new Dictionary<ParameterIdentifier, object>());
+            Assert.Equal(-6.0, written[level]);
+            Assert.Equal(500, written[frequency]);
+            Assert.Throws<InvalidCastException>(() => translator.DeserializeCustomParameters(new DigitalInstrumentValues { [level] = -12.0 }));
+        }
     }
 }
