@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// <summary>
   /// Command whose reply is parsed by a caller-supplied decoder instead of a fixed format.
   /// </summary>
-  public class ExtendedPacketizationPiccoloCommand<T> : PiccoloCommand, ICanDecodeResponse<T>
+  public class ExtendedPacketizationPiccoloCommand<T> : PiccoloCommand, IPiccoloCommand<T>
   {
     public delegate T ResponseDecoder(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes);
 

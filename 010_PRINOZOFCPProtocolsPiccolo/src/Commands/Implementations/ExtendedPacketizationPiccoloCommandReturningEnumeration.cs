@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// <summary>
   /// Decodes a big-endian value of 1 to 4 bytes and turns it into the enum T.
   /// </summary>
-  public class ExtendedPacketizationPiccoloCommandReturningEnumeration<T> : PiccoloCommand, ICanDecodeResponse<T>
+  public class ExtendedPacketizationPiccoloCommandReturningEnumeration<T> : PiccoloCommand, IPiccoloCommand<T>
     where T : Enum
   {
     private const int MaximumAdditionalDataLengthInBytes = 4;

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// <summary>
   /// Decodes a length-prefixed bitmask into the set of bit positions that are set.
   /// </summary>
-  public class ExtendedPacketizationPiccoloCommandReturningSetOfInts : PiccoloCommand, ICanDecodeResponse<ISet<int>>
+  public class ExtendedPacketizationPiccoloCommandReturningSetOfInts : PiccoloCommand, IPiccoloCommand<ISet<int>>
   {
     public ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
       : base(service, commandBytes, isProgrammingLockRequired)

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// <summary>
   /// Decodes a fixed 4-byte unsigned value and passes the remaining bytes on.
   /// </summary>
-  public class ExtendedPacketizationPiccoloCommandReturningUint : PiccoloCommand, ICanDecodeResponse<uint>
+  public class ExtendedPacketizationPiccoloCommandReturningUint : PiccoloCommand, IPiccoloCommand<uint>
   {
     public ExtendedPacketizationPiccoloCommandReturningUint(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
       : base(service, commandBytes, isProgrammingLockRequired)

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// <summary>
   /// For commands with no reply payload: nothing is consumed and the result is always null.
   /// </summary>
-  public class ExtendedPacketizationPiccoloCommandWithNullResponse : PiccoloCommand, ICanDecodeResponse<INullResponse>
+  public class ExtendedPacketizationPiccoloCommandWithNullResponse : PiccoloCommand, IPiccoloCommand<INullResponse>
   {
     public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
       : base(service, commandBytes, isProgrammingLockRequired)

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.AFS
     /// <summary>
     /// Erases the log named by fileId and fileType; the call returns no data.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.EraseLogV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.EraseLogV1 instead.")]
     public interface IAfsEraseLogCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task EraseLogAsync(int fileId, FileType fileType);

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.AFS
     /// Reads the attributes of one file. readActivePartition chooses which partition's copy is
     /// read.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.GetAttributesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.GetAttributesV1 instead.")]
     public interface IAfsGetAttributesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<DeviceFileAttributes> GetFileAttributesAsync(int fileId, FileType fileType, bool readActivePartition);

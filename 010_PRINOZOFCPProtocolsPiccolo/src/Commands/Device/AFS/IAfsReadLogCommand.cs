@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.AFS
     /// Reads numberOfRecords records starting at recordIndex, and returns them wrapped in
     /// AfsLogRecords.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadLogV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadLogV1 instead.")]
     public interface IAfsReadLogCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<AfsLogRecords> ReadLogAsync(int fileId, FileType fileType, int recordIndex, int numberOfRecords);

@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.AFS
     /// Writes data starting at byteOffset. The partition parameter is named readActivePartition
     /// even though this call writes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.WriteV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.WriteV1 instead.")]
     public interface IAfsWriteCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<INullResponse> WriteFileAsync(int fileId, FileType fileType, bool readActivePartition, int byteOffset, IEnumerable<byte> data);

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
     /// <summary>
     /// Reads the audio control flags, the same flag type that SetControlFlagsAsync takes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.GetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.GetControlFlagsV1 instead.")]
     public interface IAudioGetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<AudioControlFlags> GetAudioControlFlagsAsync();

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
     /// Sends a command that does nothing, which can be used to check that the audio service
     /// answers.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.NoOpV1 instead.")]
     public interface IAudioNoOperationCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task RunAudioNoOperationCommandAsync();

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
     /// The boolean selects whether the given flags are set to one or cleared to zero; other flags
     /// are not part of the request.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.SetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.SetControlFlagsV1 instead.")]
     public interface IAudioSetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task SetControlFlagsAsync(bool setCommandFlagsToOne, AudioControlFlags controlFlags);

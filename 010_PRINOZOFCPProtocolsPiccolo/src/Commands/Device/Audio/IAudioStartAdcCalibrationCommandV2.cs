@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
     /// Takes four calibration counts in place of the parameterless V1 call; each count is passed
     /// through as given.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StartAdcCalibrationV2 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StartAdcCalibrationV2 instead.")]
     public interface IAudioStartAdcCalibrationCommandV2 : IHasCommandCode, IHasCapabilityBit
     {
         Task StartAdcCalibrationAsync(int calibrationCount1, int calibrationCount2, int calibrationCount3, int calibrationCount4);

@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
 {
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StartToneV1A instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StartToneV1A instead.")]
     public interface IAudioStartToneCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Audio
     /// <summary>
     /// Stops the running applet; no applet id is passed.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StopAppletV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StopAppletV1 instead.")]
     public interface IAudioStopAppletCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task StopAppletAsync();

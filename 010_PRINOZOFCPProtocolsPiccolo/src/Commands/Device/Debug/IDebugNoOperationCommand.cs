@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Debug
     /// Sends a command that does nothing, which can be used to check that the debug service
     /// answers.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.NoOpV1 instead.")]
     public interface IDebugNoOperationCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task RunDebugNoOperationCommandAsync();

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Unlike IDeviceFirmwareUpgradeWriteParcelCommand, this transfers the parcel and starts the
     /// write; the result is the DfuErrors value for that step.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelAsyncV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelAsyncV1 instead.")]
     public interface IDeviceFirmwareUpgradeAsyncWriteParcelCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

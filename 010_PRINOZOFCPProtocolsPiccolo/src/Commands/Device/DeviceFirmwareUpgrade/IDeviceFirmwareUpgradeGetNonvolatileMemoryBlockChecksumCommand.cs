@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Returns a 32-bit checksum over countOfBytesToChecksum bytes, starting at the given address
     /// in the chosen memory space. Note that the count comes before the address.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.HashNvmBlockV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.HashNvmBlockV1 instead.")]
     public interface IDeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<uint> GetNonvolatileMemoryBlockChecksumAsync(int memorySpaceIdentifier, uint countOfBytesToChecksum, uint startAddressInTargetMemorySpace);

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Returns the package capabilities the device reports, as a set of integers with no
     /// duplicates.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageCapabilitiesV1 instead.")]
     public interface IDeviceFirmwareUpgradeGetPackageCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ISet<int>> GetPackageCapabilitiesAsync();

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Reads the information about the firmware update package and returns it as a
     /// DeviceFirmwareUpgradePackageInformation object.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageInfoV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageInfoV1a instead.")]
     public interface IDeviceFirmwareUpgradeGetPackageInformationCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<DeviceFirmwareUpgradePackageInformation> ReadDeviceFirmwareUpgradePackageInformationAsync();

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Has the same members as the V1 status contract but is a separate V1a type, so the V1 and V1a
     /// commands are told apart.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetStatusV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetStatusV1a instead.")]
     public interface IDeviceFirmwareUpgradeGetStatusCommandV1a : IHasCommandCode, IHasCapabilityBit, ICanDecodeResponse<DeviceFirmwareUpgradeStatus>
     {
         Task<DeviceFirmwareUpgradeStatus> GetDeviceFirmwareUpgradeStatusAsync();

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.DeviceFirmwareUpgrade
     /// Writes one parcel and returns the DfuErrors value for it. The asynchronous-write contract
     /// transfers the parcel and starts the write instead.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelV1 instead.")]
     public interface IDeviceFirmwareUpgradeWriteParcelCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

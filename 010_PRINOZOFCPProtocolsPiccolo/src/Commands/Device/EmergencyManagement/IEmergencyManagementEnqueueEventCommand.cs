@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement
     /// <summary>
     /// Posts one event code; playIndicator chooses whether an indicator is also played.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.PostEventV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.PostEventV1 instead.")]
     public interface IEmergencyManagementEnqueueEventCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task EnqueueEmergencyManagementEventAsync(EmergencyManagementEventCode eventCode, bool playIndicator);

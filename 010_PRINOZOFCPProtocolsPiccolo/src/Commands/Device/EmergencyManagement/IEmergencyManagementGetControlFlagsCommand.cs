@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement
     /// Reads the emergency management control flags, the same flag type that SetEmControlFlagsAsync
     /// takes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetControlFlagsV1 instead.")]
     public interface IEmergencyManagementGetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<EmergencyManagementControlFlags> GetEmControlFlagsAsync();

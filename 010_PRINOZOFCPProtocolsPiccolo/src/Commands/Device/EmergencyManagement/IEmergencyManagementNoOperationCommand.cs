@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement
     /// Sends a command that does nothing, which can be used to check that the emergency management
     /// service answers.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.NoOpV1 instead.")]
     public interface IEmergencyManagementNoOperationCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task RunEmNoOperationCommandAsync();

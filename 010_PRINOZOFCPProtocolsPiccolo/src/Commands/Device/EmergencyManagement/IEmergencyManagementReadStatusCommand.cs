@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement
     /// <summary>
     /// Returns the status flags; only IsEmergencyManagementReady is defined.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetStatusV1 instead.")]
     public interface IEmergencyManagementReadStatusCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<EmergencyManagementStatusFlags> ReadEmStatusAsync();

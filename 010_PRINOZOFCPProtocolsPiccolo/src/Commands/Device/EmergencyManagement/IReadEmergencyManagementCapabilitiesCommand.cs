@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement
     /// Returns the command codes the emergency management service accepts, as a set with no
     /// duplicates.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetCapabilitiesV1 instead.")]
     public interface IReadEmergencyManagementCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ISet<int>> ReadSupportedCommandCodesAsync();

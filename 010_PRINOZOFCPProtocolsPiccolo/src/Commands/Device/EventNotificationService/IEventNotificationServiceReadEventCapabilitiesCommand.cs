@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// Obsolete: kept only for callers not yet moved to the newer event notification service shown
     /// in the message.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
     public interface IEventNotificationServiceReadEventCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ISet<int>> ReadEventCapabilitiesAsync();

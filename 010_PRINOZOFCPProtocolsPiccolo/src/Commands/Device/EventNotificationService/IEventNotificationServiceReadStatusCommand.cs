@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// <summary>
     /// Obsolete contract for reading the event notification service status.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
     public interface IEventNotificationServiceReadStatusCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

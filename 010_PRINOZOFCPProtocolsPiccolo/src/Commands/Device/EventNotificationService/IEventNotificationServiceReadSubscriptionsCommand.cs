@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// <summary>
     /// Obsolete contract that lists the active event subscriptions within one event group.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
     public interface IEventNotificationServiceReadSubscriptionsCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// <summary>
     /// Obsolete contract that sets how often the device wakes up for event notifications.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
     public interface IEventNotificationServiceSetWakeupPeriodCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

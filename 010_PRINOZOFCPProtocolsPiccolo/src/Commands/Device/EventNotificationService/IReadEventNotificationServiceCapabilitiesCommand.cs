@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// <summary>
     /// Obsolete contract that reads which command codes the event notification service supports.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetCapabilitiesV1 instead.")]
     public interface IReadEventNotificationServiceCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

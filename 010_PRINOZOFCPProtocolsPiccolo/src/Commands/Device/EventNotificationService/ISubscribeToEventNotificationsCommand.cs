@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService
     /// <summary>
     /// Obsolete contract that subscribes to or unsubscribes from events within one group.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SubscribeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SubscribeV1 instead.")]
     public interface ISubscribeToEventNotificationsCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that reads the motion sensor's control flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetControlFlagsV1 instead.")]
     public interface IImuGetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ImuControlFlags> GetControlFlagsAsync();

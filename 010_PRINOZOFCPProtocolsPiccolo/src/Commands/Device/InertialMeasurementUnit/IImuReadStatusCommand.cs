@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that reads the motion sensor's status flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetStatusV1 instead.")]
     public interface IImuReadStatusCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ImuStatusFlags> ReadImuStatusAsync();

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that reads motion sensor test mode data.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
     public interface IImuReadTestModeDataCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

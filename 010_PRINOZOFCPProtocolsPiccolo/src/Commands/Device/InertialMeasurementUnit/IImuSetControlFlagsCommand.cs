@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that sets or clears motion sensor control flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetControlFlagsV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetControlFlagsV1a instead.")]
     public interface IImuSetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

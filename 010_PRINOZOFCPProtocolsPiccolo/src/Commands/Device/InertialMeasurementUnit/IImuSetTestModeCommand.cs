@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that configures the motion sensor test mode.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetTestModeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetTestModeV1 instead.")]
     public interface IImuSetTestModeCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

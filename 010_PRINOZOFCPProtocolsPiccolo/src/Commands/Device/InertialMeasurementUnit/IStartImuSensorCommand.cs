@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that starts a motion sensor reading.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.StartSensorModeRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.StartSensorModeRequestV1 instead.")]
     public interface IStartImuSensorCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit
     /// <summary>
     /// Obsolete contract that stops a motion sensor reading.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.StopSensorModeRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.StopSensorModeRequestV1 instead.")]
     public interface IStopImuSensorCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

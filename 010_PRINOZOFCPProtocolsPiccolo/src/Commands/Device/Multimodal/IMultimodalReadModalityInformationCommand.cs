@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that reads how one modality is sampled.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetModalityInformationV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetModalityInformationV1 instead.")]
     public interface IMultimodalReadModalityInformationCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that counts the records available for one modality.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetNumberOfRecordsAvailableV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetNumberOfRecordsAvailableV1 instead.")]
     public interface IMultimodalReadNumberOfRecordsAvailableCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<int> ReadNumberOfAvailableRecordsAsync(OperableModalityIdentifiers modalityIdentifier);

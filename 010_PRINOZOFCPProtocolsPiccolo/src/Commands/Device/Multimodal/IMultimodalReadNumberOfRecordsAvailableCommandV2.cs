@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// Obsolete second version that splits the record count between the closed file and the open
     /// file.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetNumberOfRecordsAvailableV2 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetNumberOfRecordsAvailableV2 instead.")]
     public interface IMultimodalReadNumberOfRecordsAvailableCommandV2 : IHasCommandCode, IHasCapabilityBit
     {
         Task<(int NumberOfRecordsInClosedFile, int NumberOfRecordsInOpenFile)> ReadNumberOfAvailableRecordsAsync(OperableModalityIdentifiers modalityIdentifier);

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that reads the multimodal status flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetStatusV1 instead.")]
     public interface IMultimodalReadStatusCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<MultimodalStatusFlags> ReadMultimodalStatusAsync();

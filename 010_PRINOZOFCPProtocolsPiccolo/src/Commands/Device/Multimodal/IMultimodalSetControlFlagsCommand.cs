@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that sets or clears multimodal control flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.SetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.SetControlFlagsV1 instead.")]
     public interface IMultimodalSetControlFlagsCommand : IHasCapabilityBit, IHasCommandCode
     {
         /// <summary>

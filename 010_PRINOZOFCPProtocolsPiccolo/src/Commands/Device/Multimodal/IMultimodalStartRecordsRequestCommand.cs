@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that asks the device to stream a modality's records.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StartRecordsRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StartRecordsRequestV1 instead.")]
     public interface IMultimodalStartRecordsRequestCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>
@@ -16,7 +16,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
         Task RequestRecordsContinuousAsync(
             OperableModalityIdentifiers modalityIdentifier,
             uint? startingSequenceNumber,
-            System.Threading.CancellationToken cancellationToken = default);
+            global::System.Threading.CancellationToken cancellationToken = default);
 
         /// <summary>
         /// A null count leaves the number of records unbounded by the caller.
@@ -25,6 +25,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
             OperableModalityIdentifiers modalityIdentifier,
             uint? startingSequenceNumber,
             int? numberOfRecordsToRead,
-            System.Threading.CancellationToken cancellationToken = default);
+            global::System.Threading.CancellationToken cancellationToken = default);
     }
 }

@@ -7,20 +7,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete second version; same as the first, but each request returns an int result.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StartRecordsRequestV2 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StartRecordsRequestV2 instead.")]
     public interface IMultimodalStartRecordsRequestCommandV2 : IHasCommandCode, IHasCapabilityBit
     {
         /// <returns>Result</returns>
         Task<int> RequestRecordsContinuousAsync(
             OperableModalityIdentifiers modalityIdentifier,
             uint? startingSequenceNumber,
-            System.Threading.CancellationToken cancellationToken = default);
+            global::System.Threading.CancellationToken cancellationToken = default);
 
         /// <returns>Result</returns>
         Task<int> RequestRecordsNonContinuousAsync(
             OperableModalityIdentifiers modalityIdentifier,
             uint? startingSequenceNumber,
             int? numberOfRecordsToRead,
-            System.Threading.CancellationToken cancellationToken = default);
+            global::System.Threading.CancellationToken cancellationToken = default);
     }
 }

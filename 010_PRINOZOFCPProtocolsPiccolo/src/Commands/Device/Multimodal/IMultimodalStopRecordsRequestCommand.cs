@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete contract that stops the record stream for one modality.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV1 instead.")]
     public interface IMultimodalStopRecordsRequestCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task StopRecordsRequestAsync(OperableModalityIdentifiers modalityIdentifier);

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// <summary>
     /// Obsolete second version of the stop request; the call shape matches the first.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV2 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV2 instead.")]
     public interface IMultimodalStopRecordsRequestCommandV2 : IHasCommandCode, IHasCapabilityBit
     {
         Task StopRecordsRequestAsync(OperableModalityIdentifiers modalityIdentifier);

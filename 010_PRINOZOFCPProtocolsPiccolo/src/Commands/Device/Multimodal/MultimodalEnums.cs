@@ -16,7 +16,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal
     /// Flags enum so that status bits can combine.
     /// </summary>
     [Flags]
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetStatusV1 instead.")]
     public enum MultimodalStatusFlags : byte
     {
         None = 0,

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.NFMI
     /// <summary>
     /// Obsolete contract that reads near-field radio information.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetRadioInfoV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetRadioInfoV1 instead.")]
     public interface INfmiGetRadioInfoCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<NfmiRadioInformation> GetRadioInfoAsync();

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.NFMI
     /// <summary>
     /// Obsolete contract that reads the signal strength test result.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetRssiTestResultsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetRssiTestResultsV1 instead.")]
     public interface INfmiGetRssiTestResultsCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.NFMI
     /// <summary>
     /// Obsolete contract that sets or clears near-field control flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.SetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.SetControlFlagsV1 instead.")]
     public interface INfmiSetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

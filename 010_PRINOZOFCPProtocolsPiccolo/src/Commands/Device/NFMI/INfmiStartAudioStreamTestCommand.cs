@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.NFMI
     /// <summary>
     /// Obsolete contract that starts a near-field audio stream test.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.StartAudioStreamTestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.StartAudioStreamTestV1 instead.")]
     public interface INfmiStartAudioStreamTestCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.NFMI
     /// <summary>
     /// Obsolete contract that reads supported near-field command codes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Nfmi.GetCapabilitiesV1 instead.")]
     public interface IReadNfmiCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ISet<int>> GetCapabilitiesAsync();

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that clears all stored Bluetooth bond keys at once.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ClearBondKeysV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ClearBondKeysV1 instead.")]
     public interface IRadioFrequencyClearBondKeysCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task ClearAllBondKeysAsync();

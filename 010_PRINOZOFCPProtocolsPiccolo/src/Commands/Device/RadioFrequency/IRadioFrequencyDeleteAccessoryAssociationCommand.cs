@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that removes accessory associations.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.DeleteAccessoryV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.DeleteAccessoryV1 instead.")]
     public interface IRadioFrequencyDeleteAccessoryAssociationCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

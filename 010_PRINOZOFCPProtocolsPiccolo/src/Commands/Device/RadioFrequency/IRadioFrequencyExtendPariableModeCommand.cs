@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that keeps the radio in pairable mode for longer.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ExtendPairableModeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ExtendPairableModeV1 instead.")]
     public interface IRadioFrequencyExtendPariableModeCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task ExtendPairableModeAsync();

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that reads the radio's control flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetControlFlagsV2a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetControlFlagsV2a instead.")]
     public interface IRadioFrequencyGetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<RadioControlFlags> GetControlFlagsAsync();

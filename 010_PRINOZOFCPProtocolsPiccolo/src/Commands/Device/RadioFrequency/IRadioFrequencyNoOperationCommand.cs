@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that sends a radio command which performs no action.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.NoOpV1 instead.")]
     public interface IRadioFrequencyNoOperationCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task RunRadioFrequencyNoOperationCommandAsync();

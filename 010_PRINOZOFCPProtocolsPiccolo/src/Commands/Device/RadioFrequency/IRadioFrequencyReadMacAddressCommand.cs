@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that reads a radio address.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ReadMacAddressV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.ReadMacAddressV1 instead.")]
     public interface IRadioFrequencyReadMacAddressCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

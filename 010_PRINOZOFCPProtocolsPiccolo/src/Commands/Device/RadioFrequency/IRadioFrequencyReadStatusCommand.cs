@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that reads the radio status flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetStatusV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetStatusV1a instead.")]
     public interface IRadioFrequencyReadStatusCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<RadioStatuses> ReadRadioFrequencyStatusAsync();

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// Obsolete contract; when the first argument is true the given flags are set, otherwise they
     /// are cleared.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.SetControlFlagsV2a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.SetControlFlagsV2a instead.")]
     public interface IRadioFrequencySetControlFlagsCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task SetControlsAsync(bool setCommandFlagsToOne, RadioControlFlags controlFlags);

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that switches the radio into high speed mode.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.SetHighSpeedModeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.SetHighSpeedModeV1 instead.")]
     public interface IRadioFrequencySetHighSpeedModeCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task SetHighSpeedModeAsync();

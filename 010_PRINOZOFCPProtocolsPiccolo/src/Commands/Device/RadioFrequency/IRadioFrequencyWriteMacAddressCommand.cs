@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that writes a radio address.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.WriteMacAddressV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.WriteMacAddressV1 instead.")]
     public interface IRadioFrequencyWriteMacAddressCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.RadioFrequency
     /// <summary>
     /// Obsolete contract that reads supported radio command codes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.RF.GetCapabilitiesV1 instead.")]
     public interface IReadRadioFrequencyCapabilitiesCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task<ISet<int>> ReadSupportedCommandCodesAsync();

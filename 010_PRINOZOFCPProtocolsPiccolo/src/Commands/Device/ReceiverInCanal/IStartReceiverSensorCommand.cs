@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
     /// <summary>
     /// Obsolete contract that starts an in-ear sensor reading.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.")]
     public interface IStartReceiverSensorCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
     /// <summary>
     /// Obsolete contract that stops an in-ear sensor reading.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StopHeartRateSensorContinuousModeRequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StopHeartRateSensorContinuousModeRequestV1 instead.")]
     public interface IStopReceiverSensorCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

@@ -6,19 +6,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
     /// Shortcuts that fix the sensor type and mode for the start-sensor command. numberOfSamples
     /// passes through unchecked, and the int result comes from the command.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
     public static class StartReceiverSensorCommandExtensions
     {
         /// <summary>
         /// Heart rate is the only sensor started in continuous mode here.
         /// </summary>
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
         public static Task<int> StartHeartRateSensorContinuousAsync(this IStartReceiverSensorCommand startReceiverSensorCommand, int numberOfSamples)
         {
             return startReceiverSensorCommand.StartReceiverSensorAsync(ReceiverSensorType.HeartRate, ReceiverSensorMode.Continuous, numberOfSamples);
         }
 
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
         public static Task<int> StartHeartRateSensorOnDemandAsync(this IStartReceiverSensorCommand startReceiverSensorCommand, int numberOfSamples)
         {
             return startReceiverSensorCommand.StartReceiverSensorAsync(ReceiverSensorType.HeartRate, ReceiverSensorMode.OnDemand, numberOfSamples);
@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
         /// <summary>
         /// SpO2 is started on demand only, and the sample count is forwarded unchanged.
         /// </summary>
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
         public static Task<int> StartSpO2SensorOnDemandAsync(this IStartReceiverSensorCommand startReceiverSensorCommand, int numberOfSamples)
         {
             return startReceiverSensorCommand.StartReceiverSensorAsync(ReceiverSensorType.SpO2, ReceiverSensorMode.OnDemand, numberOfSamples);
@@ -36,7 +36,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
         /// <summary>
         /// Temperature is started on demand only, and the sample count is forwarded unchanged.
         /// </summary>
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.StartHeartRateSensorContinuousModeRequestV1 instead.", false)]
         public static Task<int> StartTemperatureSensorOnDemandAsync(this IStartReceiverSensorCommand startReceiverSensorCommand, int numberOfSamples)
         {
             return startReceiverSensorCommand.StartReceiverSensorAsync(ReceiverSensorType.Temperature, ReceiverSensorMode.OnDemand, numberOfSamples);

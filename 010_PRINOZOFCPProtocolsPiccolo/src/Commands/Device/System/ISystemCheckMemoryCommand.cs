@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
     /// <summary>
     /// Obsolete contract that checksums a range of device memory.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.CheckMemoryV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.CheckMemoryV1 instead.")]
     public interface ISystemCheckMemoryCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

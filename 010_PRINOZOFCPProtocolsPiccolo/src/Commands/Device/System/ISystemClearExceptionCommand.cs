@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
     /// <summary>
     /// Obsolete contract that clears the recorded exception on the device.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.ClearExceptionV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.ClearExceptionV1 instead.")]
     public interface ISystemClearExceptionCommand : IHasCommandCode, IHasCapabilityBit
     {
         Task ClearExceptionAsync();

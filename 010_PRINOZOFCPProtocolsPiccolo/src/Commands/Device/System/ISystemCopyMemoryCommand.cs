@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
     /// <summary>
     /// Obsolete contract that copies a range of memory between memories on the device.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.CopyMemoryV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.CopyMemoryV1 instead.")]
     public interface ISystemCopyMemoryCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

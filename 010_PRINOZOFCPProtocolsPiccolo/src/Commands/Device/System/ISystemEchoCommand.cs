@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
     /// <summary>
     /// Obsolete contract that sends data and returns what the device echoes back.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.EchoV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.EchoV1 instead.")]
     public interface ISystemEchoCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

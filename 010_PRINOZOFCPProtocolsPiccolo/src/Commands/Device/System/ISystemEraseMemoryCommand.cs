@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
     /// <summary>
     /// Obsolete contract that erases a range of device memory.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.EraseMemoryV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.EraseMemoryV1 instead.")]
     public interface ISystemEraseMemoryCommand : IHasCommandCode, IHasCapabilityBit
     {
         /// <summary>

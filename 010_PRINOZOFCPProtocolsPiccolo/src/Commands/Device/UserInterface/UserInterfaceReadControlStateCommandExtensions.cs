@@ -8,10 +8,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.UserInterface
     /// <summary>
     /// Helpers that decode raw user-interface control state into typed values.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
     public static class UserInterfaceReadControlStateCommandExtensions
     {
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
         public static async Task<VolumeControlState> ReadVolumeControlStateAsync(this IUserInterfaceReadControlStateCommand userInterfaceReadControlStateCommand, UserInterfaceControl controlObjectId)
         {
             // Rejects non-volume controls before any device traffic, because VolumeControlState
@@ -24,7 +24,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.UserInterface
             return new VolumeControlState(controlObjectId, controlState);
         }
 
-        [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
+        [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.UserInterface.GetControlStateV1 instead.", false)]
         public static async Task<byte> ReadMemoryIndexAsync(this IUserInterfaceReadControlStateCommand
             userInterfaceReadControlStateCommand)
         {

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// <summary>
     /// Obsolete wrapper that reads a 16-bit checksum over a byte range of a device file.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.CheckV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.CheckV1 instead.", false)]
     public class AfsCheckCommand : IAfsCheckCommand
     {
         [NeedsDependency]

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// <summary>
     /// Obsolete wrapper that erases a log file on the device.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.EraseLogV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.EraseLogV1 instead.", false)]
     public class AfsEraseLogCommand : IAfsEraseLogCommand
     {
         [NeedsDependency] private readonly IPiccoloCommandProcessor _commandProcessor;

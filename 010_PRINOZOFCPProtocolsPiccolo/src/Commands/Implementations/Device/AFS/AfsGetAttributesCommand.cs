@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// Obsolete wrapper that reads file attributes, from either the active or the inactive
     /// partition.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.GetAttributesV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.GetAttributesV1 instead.", false)]
     public class AfsGetAttributesCommand : IAfsGetAttributesCommand
     {
         [NeedsDependency] 

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// <summary>
     /// Obsolete wrapper that reads a byte range of a device file.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadV1 instead.", false)]
     public class AfsReadCommand : IAfsReadCommand
     {
         [NeedsDependency] 

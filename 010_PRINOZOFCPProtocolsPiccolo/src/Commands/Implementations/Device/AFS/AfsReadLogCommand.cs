@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// <summary>
     /// Obsolete wrapper that reads a span of records from a device log.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadLogV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.ReadLogV1 instead.", false)]
     public class AfsReadLogCommand : IAfsReadLogCommand
     {
         [NeedsDependency]

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.AFS
     /// <summary>
     /// Obsolete wrapper that writes bytes into a device file starting at an offset.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.WriteV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Afs.WriteV1 instead.", false)]
     public class AfsWriteCommand : IAfsWriteCommand
     {
         [NeedsDependency]

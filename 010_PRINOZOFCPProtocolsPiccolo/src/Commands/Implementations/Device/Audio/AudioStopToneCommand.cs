@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Audio
     /// Obsolete wrapper that sends one stop-tone command. The command is built fresh by the factory
     /// on each call and run through the shared processor.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StopToneV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.StopToneV1 instead.", false)]
     public class AudioStopToneCommand : IAudioStopToneCommand
     {
         [NeedsDependency]

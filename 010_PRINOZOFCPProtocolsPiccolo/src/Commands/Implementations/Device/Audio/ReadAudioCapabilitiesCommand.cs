@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Audio
     /// <summary>
     /// Obsolete wrapper that asks the device which audio command codes it supports.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.GetCapabilitiesV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Audio.GetCapabilitiesV1 instead.", false)]
     public class ReadAudioCapabilitiesCommand : IReadAudioCapabilitiesCommand
     {
         [NeedsDependency]

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Debug
     /// Specializes IDebugFilterQSpyObjectCommand for PICCOLO using a piccolo factory.
     /// </summary>
     /// <seealso cref="IDebugFilterQSpyObjectCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.FilterQSpyObjectV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.FilterQSpyObjectV1 instead.")]
     public class DebugFilterQSpyObjectCommand : IDebugFilterQSpyObjectCommand
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Debug
     /// Specializes IDebugGetControlFlagsCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDebugGetControlFlagsCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.GetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.GetControlFlagsV1 instead.")]
     public class DebugGetControlFlagsCommand : IDebugGetControlFlagsCommand
     {
         /// <summary>

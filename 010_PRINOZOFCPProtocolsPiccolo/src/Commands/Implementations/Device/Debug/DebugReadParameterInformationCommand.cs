@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Debug
     /// Wrapper that reads debug information for one parameter within a context. Both ids go to the
     /// factory unchecked.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.GetParameterInfoV1 instead.", false)]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Debug.GetParameterInfoV1 instead.", false)]
     public class DebugReadParameterInformationCommand : IDebugReadParameterInformationCommand
     {
         [NeedsDependency]

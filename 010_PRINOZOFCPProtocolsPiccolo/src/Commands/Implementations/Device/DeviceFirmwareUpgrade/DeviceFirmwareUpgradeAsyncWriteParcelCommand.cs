@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeAsyncWriteParcelCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeAsyncWriteParcelCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelAsyncV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.WriteParcelAsyncV1 instead.")]
     public class DeviceFirmwareUpgradeAsyncWriteParcelCommand : IDeviceFirmwareUpgradeAsyncWriteParcelCommand
     {
         /// <summary>

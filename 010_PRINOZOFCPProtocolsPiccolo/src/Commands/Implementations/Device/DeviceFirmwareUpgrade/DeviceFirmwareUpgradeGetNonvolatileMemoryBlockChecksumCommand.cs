@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.HashNvmBlockV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.HashNvmBlockV1 instead.")]
     public class DeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommand :
         IDeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommand
     {

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeGetPackageCapabilitiesCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeGetPackageCapabilitiesCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageCapabilitiesV1 instead.")]
     public class DeviceFirmwareUpgradeGetPackageCapabilitiesCommand : IDeviceFirmwareUpgradeGetPackageCapabilitiesCommand
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeGetPackageInformationCommand for PICCOLO using a piccolo factory.
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeGetPackageInformationCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageInfoV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetPackageInfoV1a instead.")]
     public class DeviceFirmwareUpgradeGetPackageInformationCommand : IDeviceFirmwareUpgradeGetPackageInformationCommand
     {
         /// <summary>

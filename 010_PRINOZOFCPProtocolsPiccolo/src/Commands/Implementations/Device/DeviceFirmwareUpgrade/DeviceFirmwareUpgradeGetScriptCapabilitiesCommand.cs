@@ -14,7 +14,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeGetScriptCapabilitiesCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeGetScriptCapabilitiesCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetScriptCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetScriptCapabilitiesV1 instead.")]
     public class DeviceFirmwareUpgradeGetScriptCapabilitiesCommand: IDeviceFirmwareUpgradeGetScriptCapabilitiesCommand
     {
         /// <summary>

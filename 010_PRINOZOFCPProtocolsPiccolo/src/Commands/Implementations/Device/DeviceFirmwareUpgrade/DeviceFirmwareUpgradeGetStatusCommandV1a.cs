@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeGetStatusCommand for PICCOLO using a piccolo factory
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeGetStatusCommandV1a" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetStatusV1a instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetStatusV1a instead.")]
     public class DeviceFirmwareUpgradeGetStatusCommandV1a :
         IDeviceFirmwareUpgradeGetStatusCommandV1a,
         ICanDecodeResponse<DeviceFirmwareUpgradeStatus>

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IDeviceFirmwareUpgradeRequestOperationCommand for PICCOLO using a piccolo factory.
     /// </summary>
     /// <seealso cref="IDeviceFirmwareUpgradeRequestOperationCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.RequestV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.RequestV1 instead.")]
     public class DeviceFirmwareUpgradeRequestOperationCommand : IDeviceFirmwareUpgradeRequestOperationCommand
     {
         /// <summary>

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.DeviceFi
     /// Specializes IReadDeviceFirmwareUpgradeCapabilitiesCommand for PICCOLO using a piccolo factory.
     /// </summary>
     /// <seealso cref="IReadDeviceFirmwareUpgradeCapabilitiesCommand" />
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.DeviceFirmwareUpdate.GetCapabilitiesV1 instead.")]
     public class ReadDeviceFirmwareUpgradeCapabilitiesCommand : IReadDeviceFirmwareUpgradeCapabilitiesCommand
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Emergenc
     /// <summary>
     /// Reads the emergency-management status flags. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetStatusV1 instead.")]
     public class EmergencyManagementReadStatusCommand : IEmergencyManagementReadStatusCommand
     {
 

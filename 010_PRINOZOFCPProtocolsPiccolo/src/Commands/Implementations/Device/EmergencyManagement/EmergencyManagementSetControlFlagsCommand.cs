@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Emergenc
     /// <summary>
     /// Sets or clears emergency-management control flags. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.SetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.SetControlFlagsV1 instead.")]
     public class EmergencyManagementSetControlFlagsCommand : IEmergencyManagementSetControlFlagsCommand
     {
 

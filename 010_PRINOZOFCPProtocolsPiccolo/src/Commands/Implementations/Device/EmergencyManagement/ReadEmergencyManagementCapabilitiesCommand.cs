@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Emergenc
     /// Reads the supported command codes of emergency management. Obsolete only warns at compile
     /// time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.GetCapabilitiesV1 instead.")]
     public class ReadEmergencyManagementCapabilitiesCommand : IReadEmergencyManagementCapabilitiesCommand
     {
 

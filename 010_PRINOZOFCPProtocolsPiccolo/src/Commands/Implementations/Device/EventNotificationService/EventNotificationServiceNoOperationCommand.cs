@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// Sends a no-operation command to the event-notification service. Obsolete only warns at
     /// compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.NoOpV1 instead.")]
     public class EventNotificationServiceNoOperationCommand : IEventNotificationServiceNoOperationCommand
     {
 

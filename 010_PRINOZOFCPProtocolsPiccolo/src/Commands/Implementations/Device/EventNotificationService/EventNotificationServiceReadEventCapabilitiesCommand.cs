@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// Reads the set of event codes the device reports it can raise. Obsolete only warns at compile
     /// time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
     public class EventNotificationServiceReadEventCapabilitiesCommand : IEventNotificationServiceReadEventCapabilitiesCommand
     {
 

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// <summary>
     /// Reads the event-notification service status flags. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
     public class EventNotificationServiceReadStatusCommand : IEventNotificationServiceReadStatusCommand
     {
 

@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// Reads the active subscriptions for a single event group. Obsolete only warns at compile
     /// time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
     public class EventNotificationServiceReadSubscriptionsCommand : IEventNotificationServiceReadSubscriptionsCommand
     {
 

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// <summary>
     /// Sets the wake-up period in minutes. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
     public class EventNotificationServiceSetWakeupPeriodCommand : IEventNotificationServiceSetWakeupPeriodCommand
     {
 

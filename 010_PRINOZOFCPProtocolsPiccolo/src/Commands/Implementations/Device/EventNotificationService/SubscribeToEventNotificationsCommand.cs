@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// Subscribes to or unsubscribes from events in one group. The same command is used for both
     /// directions.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SubscribeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SubscribeV1 instead.")]
     public class SubscribeToEventNotificationsCommand : ISubscribeToEventNotificationsCommand
     {
 

@@ -1,7 +1,7 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.InertialMeasurementUnit
 {
     using System;
-    using System.Threading.Tasks;
+    using global::System.Threading.Tasks;
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.InertialMeasurementUnit;

@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Obsolete only warns at compile time; existing callers still build and run. This class sends
     /// one command and returns the decoded status flags unchanged.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetStatusV1 instead.")]
     public class ImuReadStatusCommand : IImuReadStatusCommand
     {
 

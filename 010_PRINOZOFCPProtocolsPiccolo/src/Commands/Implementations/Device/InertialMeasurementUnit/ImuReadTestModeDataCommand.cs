@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Reads motion-sensor test data for the requested sample counts. Obsolete only produces
     /// compile-time warnings.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
     public class ImuReadTestModeDataCommand : IImuReadTestModeDataCommand
     {
 

@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Sends a parameterless command whose reply carries no payload. Obsolete only warns callers at
     /// compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
     public class ImuRefreshAutoSleepTimeoutCommand : IImuRefreshAutoSleepTimeoutCommand
     {
 

@@ -11,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Reads which command codes the motion-sensor service supports. Obsolete only warns at compile
     /// time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.GetCapabilitiesV1 instead.")]
     public class ReadImuCapabilitiesCommand : IReadImuCapabilitiesCommand
     {
 

@@ -3,8 +3,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
     #region Using Directives
 
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;

@@ -1,7 +1,7 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
 {
     using System;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Audio;

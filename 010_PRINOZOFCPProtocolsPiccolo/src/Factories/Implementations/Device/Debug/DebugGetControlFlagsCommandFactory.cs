@@ -1,6 +1,6 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
     using System;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Capabilities;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;

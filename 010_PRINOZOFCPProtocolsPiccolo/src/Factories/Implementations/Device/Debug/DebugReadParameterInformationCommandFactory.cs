@@ -3,9 +3,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
     #region Using Directives
 
     using System;
-    using System.Collections;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
 
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;

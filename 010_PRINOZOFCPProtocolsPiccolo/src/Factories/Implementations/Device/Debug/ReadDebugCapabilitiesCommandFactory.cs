@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Debug;
     using System;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Factory for the command that reads the set of debug capabilities the device reports.

@@ -1,6 +1,6 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceFirmwareUpgrade {
     using System;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using PRINOZO.Common.Parameters.MemoryModel;
     using PRINOZO.FCP.Protocols.Piccolo.Capabilities;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;

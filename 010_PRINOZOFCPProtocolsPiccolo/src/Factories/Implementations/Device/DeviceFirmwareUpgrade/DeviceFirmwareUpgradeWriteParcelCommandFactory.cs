@@ -6,8 +6,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.DeviceFirmwareUpgrade;
     using PRINOZO.FCP.Protocols.Piccolo.Generated;
     using System;
-    using System.Collections.Generic;
-    using System.Linq;
+    using global::System.Collections.Generic;
+    using global::System.Linq;
     using JetBrains.Annotations;
     using Common.Serialization.ChecksumGenerators;
     using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;

@@ -1,5 +1,5 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceFirmwareUpgrade {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using PRINOZO.FCP.Protocols.Piccolo.Capabilities;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.DeviceFirmwareUpgrade;

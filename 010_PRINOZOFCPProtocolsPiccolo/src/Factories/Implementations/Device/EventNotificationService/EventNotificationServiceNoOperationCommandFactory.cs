@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// Factory for the event notification no-op request. CommandCode and CapabilityBitIndex are
     /// never assigned here, so both keep their default value of 0.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.NoOpV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.NoOpV1 instead.")]
     public class EventNotificationServiceNoOperationCommandFactory : DeviceSubCommandFactory,
                                                                      IEventNotificationServiceNoOperationCommandFactory
     {

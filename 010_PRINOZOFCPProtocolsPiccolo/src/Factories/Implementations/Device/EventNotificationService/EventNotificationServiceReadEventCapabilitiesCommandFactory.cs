@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// <summary>
     /// Factory for the request that reads which events the event notification service supports.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetEventCapabilitiesV1 instead.")]
     public class EventNotificationServiceReadEventCapabilitiesCommandFactory : DeviceSubCommandFactory,
                                                                                IEventNotificationServiceReadEventCapabilitiesCommandFactory
     {

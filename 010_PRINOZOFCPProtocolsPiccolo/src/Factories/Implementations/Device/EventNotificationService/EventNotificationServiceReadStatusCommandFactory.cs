@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// <summary>
     /// Factory for the request that reads the event notification service's status flags.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetStatusV1 instead.")]
     public class EventNotificationServiceReadStatusCommandFactory : DeviceSubCommandFactory,
                                                                     IEventNotificationServiceReadStatusCommandFactory
     {

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// <summary>
     /// Factory for the request that reads the active event subscriptions of one event group.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetSubscriptionsV1 instead.")]
     public class EventNotificationServiceReadSubscriptionsCommandFactory : DeviceSubCommandFactory,
                                                                            IEventNotificationServiceReadSubscriptionsCommandFactory
     {

@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// <summary>
     /// Factory for the request that sets the event notification wake-up period in minutes.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
     public class EventNotificationServiceSetWakeupPeriodCommandFactory : DeviceSubCommandFactory,
                                                                          IEventNotificationServiceSetWakeupPeriodCommandFactory
     {

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
     /// <summary>
     /// Factory for the request that reads the event notification service's capabilities.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetCapabilitiesV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.GetCapabilitiesV1 instead.")]
     public class ReadEventNotificationServiceCapabilitiesCommandFactory : DeviceSubCommandFactory,
                                                                           IReadEventNotificationServiceCapabilitiesCommandFactory
     {

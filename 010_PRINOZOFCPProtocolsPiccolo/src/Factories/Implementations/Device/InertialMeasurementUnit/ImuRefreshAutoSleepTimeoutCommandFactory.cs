@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Inertia
     /// Factory for the request that restarts the motion sensor's auto-sleep timer. It takes no
     /// arguments and its reply carries no data.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
     public class ImuRefreshAutoSleepTimeoutCommandFactory : DeviceSubCommandFactory, IImuRefreshAutoSleepTimeoutCommandFactory
     {
         public override byte CommandCode { get; } = 7;

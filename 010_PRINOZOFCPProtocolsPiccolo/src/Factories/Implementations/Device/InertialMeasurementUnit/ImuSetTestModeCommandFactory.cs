@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Inertia
     /// <summary>
     /// Factory for the request that puts the motion sensor into a test mode.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetTestModeV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.SetTestModeV1 instead.")]
     public class ImuSetTestModeCommandFactory : DeviceSubCommandFactory, IImuSetTestModeCommandFactory
     {
         public override byte CommandCode { get; } = 5;

@@ -6,7 +6,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Generated;
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimodal
 {
     /// <inheritdoc cref="IMultimodalStopRecordsRequestCommandFactory"/>
-	[System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV1 instead.", false)]
+	[global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.StopRecordsRequestV1 instead.", false)]
     public class MultimodalStopRecordsRequestCommandFactory : DeviceSubCommandFactory, IMultimodalStopRecordsRequestCommandFactory
     {
         /// <inheritdoc />

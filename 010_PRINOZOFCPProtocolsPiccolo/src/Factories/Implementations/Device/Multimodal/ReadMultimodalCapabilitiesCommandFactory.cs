@@ -7,7 +7,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Multimodal;
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimodal
 {
     /// <inheritdoc cref="IReadMultimodalCapabilitiesCommandFactory"/>
-	[System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetCapabilitiesV1 instead.", false)]
+	[global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Multimodal.GetCapabilitiesV1 instead.", false)]
 	public class ReadMultimodalCapabilitiesCommandFactory : DeviceSubCommandFactory, IReadMultimodalCapabilitiesCommandFactory
     {
         /// <inheritdoc />

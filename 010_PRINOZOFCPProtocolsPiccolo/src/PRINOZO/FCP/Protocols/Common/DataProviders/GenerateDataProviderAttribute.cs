@@ -1,0 +1,20 @@
+using System;
+
+namespace PRINOZO.FCP.Protocols.Common.DataProviders
+{
+    /// <summary>
+    /// Marks a frame, response or field whose value is offered to the data providers: Name and
+    /// Description label it, Source names where it is read from, Type overrides the value's type.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true)]
+    public sealed class GenerateDataProviderAttribute : Attribute
+    {
+        public string Name { get; set; }
+
+        public string Description { get; set; }
+
+        public string Source { get; set; }
+
+        public Type Type { get; set; }
+    }
+}
