@@ -2,7 +2,6 @@ using System;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Structs;
 
 namespace PRINOZO.FCP.Protocols.Piccolo
 {

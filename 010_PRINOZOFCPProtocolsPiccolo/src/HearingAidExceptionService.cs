@@ -7,7 +7,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Structs;
 using System.Threading;
 using System.Threading.Tasks;
 

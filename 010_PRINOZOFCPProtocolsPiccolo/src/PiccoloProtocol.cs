@@ -39,7 +39,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.ReceiverInC
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.UserInterface;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
-using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.RealTime;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.RealTime;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;

@@ -6,9 +6,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.FrameHandling;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.Protocols;
 using System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -2,9 +2,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.FrameHandling;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.Protocols;
 using System;
 using PRINOZO.Common.Logging;
 

@@ -6,7 +6,7 @@ using JetBrains.Annotations;
 using static PRINOZO.Common.Extensions.System.ReadOnlyListExtensions;
 using static PRINOZO.Common.Extensions.System.IntExtensions;
 using static PRINOZO.Common.Extensions.System.DoubleExtensions;
-using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

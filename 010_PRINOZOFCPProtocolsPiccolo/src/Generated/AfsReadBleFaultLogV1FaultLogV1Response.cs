@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using PRINOZO.Common.Extensions.System.Net.Sockets;
 using PRINOZO.FCP.Programmers.Connection;
-using PRINOZO.FCP.Programmers.Connection.Protocol;
 using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

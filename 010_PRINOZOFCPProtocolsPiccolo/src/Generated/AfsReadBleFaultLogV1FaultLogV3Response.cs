@@ -4,7 +4,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 	using System.Linq;
 	using System.Text;
 	using PRINOZO.Common.Extensions.System;
-	using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+	using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
 	/// <summary>
 	/// One fixed-layout fault-log reply. All multi-byte fields are big-endian. The constructor

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.Frames;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -4,7 +4,6 @@ using System.Text;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
-using PRINOZO.Common.Parameters.LogicalDefinitions.Enumerations;
 using EzairoCfxExceptionCodes = PRINOZO.Common.Parameters.LogicalDefinitions.Enumerations.EzairoCfxExceptionCodes;
 using PicMainModuleExceptionCodes = PRINOZO.Common.Parameters.LogicalDefinitions.Enumerations.PicMainModuleExceptionCodes;
 

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Programmers.A2P;
-using PRINOZO.FCP.Programmers.A2P.Topology;
 
 // ReSharper disable CheckNamespace
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

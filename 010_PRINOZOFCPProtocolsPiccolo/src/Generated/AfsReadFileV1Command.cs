@@ -5,8 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Programmers.A2P;
-using PRINOZO.FCP.Programmers.A2P.Topology;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
 

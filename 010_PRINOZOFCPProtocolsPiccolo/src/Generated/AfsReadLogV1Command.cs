@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.AFS;
-using PRINOZO.FCP.Protocols.Piccolo.FrameHandling;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -11,7 +11,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
 using PressureConstants=PRINOZO.Common.Parameters.LogicalDefinitions.PressureConstants;
 using TemperatureConstants=PRINOZO.Common.Parameters.LogicalDefinitions.TemperatureConstants;
-using PRINOZO.FCP.Protocols.Piccolo.Connection;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

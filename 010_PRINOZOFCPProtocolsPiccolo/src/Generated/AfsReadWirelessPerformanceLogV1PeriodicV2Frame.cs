@@ -9,7 +9,6 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
-using PRINOZO.FCP.Programmers.Console;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Programmers.Connection;

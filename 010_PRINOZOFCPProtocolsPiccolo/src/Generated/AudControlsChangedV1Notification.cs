@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.Common;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

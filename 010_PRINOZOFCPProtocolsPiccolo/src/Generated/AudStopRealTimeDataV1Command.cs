@@ -1,7 +1,6 @@
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Responses;
 using System;
 using System.Collections.Generic;
 using System.Linq;

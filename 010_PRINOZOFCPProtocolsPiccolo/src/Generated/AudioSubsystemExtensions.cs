@@ -1,4 +1,3 @@
-using PRINOZO.FCP.Protocols.Piccolo.Responses;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Extensions;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Protocols.Piccolo.Interface;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 // ReSharper disable once CheckNamespace

@@ -2,11 +2,7 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Collections.Generic;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Events;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Extensions;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.Interface;
-using PRINOZO.FCP.Protocols.Piccolo.Async;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 // ReSharper disable once CheckNamespace

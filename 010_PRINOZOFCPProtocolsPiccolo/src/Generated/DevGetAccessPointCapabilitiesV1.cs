@@ -11,8 +11,6 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

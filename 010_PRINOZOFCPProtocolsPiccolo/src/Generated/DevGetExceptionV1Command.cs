@@ -6,7 +6,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Exceptions;
 // ReSharper disable BuiltInTypeReferenceStyle
 
 // ReSharper disable once CheckNamespace

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.Notifications;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
-using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
 // ReSharper disable InconsistentNaming
 

@@ -5,7 +5,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.Common.Extensions.System;
 
-using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -1,8 +1,6 @@
 using System;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Programmers.Managers;
-using PRINOZO.Common.Parameters.Definition.Description;
 using PRINOZO.Common.Definition.FirmwareStructures;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using PRINOZO.FCP.Protocols.Common.DataProviders;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

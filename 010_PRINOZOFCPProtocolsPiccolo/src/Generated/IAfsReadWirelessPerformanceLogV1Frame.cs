@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using PRINOZO.FCP.Protocols.Common.DataProviders;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

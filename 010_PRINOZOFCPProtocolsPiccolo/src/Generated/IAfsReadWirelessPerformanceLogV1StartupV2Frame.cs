@@ -1,4 +1,3 @@
-using PRINOZO.FCP.Protocols.Common.DataProviders;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using PRINOZO.FCP.Protocols.Common.DataProviders;
+using PRINOZO.FCP.Protocols.Piccolo;
 
 [assembly: GenerateDataProviderVersion(Name = "Piccolo.AUD.Status.V1")]
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

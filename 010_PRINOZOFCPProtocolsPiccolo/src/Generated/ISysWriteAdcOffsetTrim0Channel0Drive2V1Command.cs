@@ -2,7 +2,6 @@ using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.Programmers;
-using PRINOZO.FCP.Protocols.Piccolo.Helpers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

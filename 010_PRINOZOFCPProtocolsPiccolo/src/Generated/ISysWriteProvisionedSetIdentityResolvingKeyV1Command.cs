@@ -3,7 +3,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System.Collections.Generic;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.Programmers;
-using PRINOZO.FCP.Protocols.Piccolo.Helpers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

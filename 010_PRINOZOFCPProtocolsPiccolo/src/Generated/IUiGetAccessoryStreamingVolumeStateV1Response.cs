@@ -4,8 +4,6 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Extensions;
 
 using System.ComponentModel;
-using PRINOZO.FCP.Protocols.Piccolo.Helpers.Attributes;
-using PRINOZO.FCP.Protocols.Piccolo.Helpers;
 using PRINOZO.Common.Definition.FirmwareStructures;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

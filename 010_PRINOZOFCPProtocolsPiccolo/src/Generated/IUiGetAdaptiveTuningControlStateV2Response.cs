@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Extensions;
 
-using PRINOZO.FCP.Protocols.Piccolo.Helpers.Attributes;
-using PRINOZO.FCP.Protocols.Piccolo.Helpers;
 using PRINOZO.Common.Definition.FirmwareStructures;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -1,5 +1,4 @@
 using System;
-using PRINOZO.FCP.Protocols.Serialization;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

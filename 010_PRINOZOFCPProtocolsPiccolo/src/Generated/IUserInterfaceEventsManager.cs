@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using PRINOZO.FCP.Protocols.Serialization;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

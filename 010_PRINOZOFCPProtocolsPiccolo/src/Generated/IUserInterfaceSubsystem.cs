@@ -1,7 +1,4 @@
 using System;
-using PRINOZO.FCP.Programmers.Exceptions;
-using PRINOZO.FCP.Programmers.Expressions;
-using PRINOZO.FCP.Protocols.Serialization;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PRINOZO.Common.Definition.FirmwareStructures.Generated.PICCOLO_DEVICE_FW_SPEC;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;

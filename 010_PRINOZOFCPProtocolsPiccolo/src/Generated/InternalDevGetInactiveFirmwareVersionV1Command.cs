@@ -9,10 +9,8 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Exceptions;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.PiccoloMessaging;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -8,7 +8,6 @@ using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Exceptions;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -4,7 +4,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-    using PRINOZO.FCP.Protocols.Piccolo.Services;
     using System.Threading.Tasks;
     using PRINOZO.Common.Logging;
 

@@ -6,8 +6,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.Protocols.Piccolo;
-using PRINOZO.FCP.Protocols.Piccolo.Notifications;
-using PRINOZO.FCP.Protocols.Piccolo.Notifications.Generated;
 using NotNullAttribute = System.Diagnostics.CodeAnalysis.NotNullAttribute;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -7,7 +7,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.Protocols.Piccolo;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Generated;
 using NotNullAttribute = System.Diagnostics.CodeAnalysis.NotNullAttribute;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

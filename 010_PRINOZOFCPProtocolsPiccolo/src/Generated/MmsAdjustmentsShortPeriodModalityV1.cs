@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Logging.Events;
 using PRINOZO.FCP.Programmers;
 using JetBrains.Annotations;
 #nullable enable

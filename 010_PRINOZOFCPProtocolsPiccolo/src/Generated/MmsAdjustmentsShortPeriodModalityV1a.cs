@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers;
-using PRINOZO.Common.Logging.Events;
 using JetBrains.Annotations;
 #nullable enable
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

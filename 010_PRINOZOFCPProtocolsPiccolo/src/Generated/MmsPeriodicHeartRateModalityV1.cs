@@ -4,7 +4,7 @@ using System.Text;
 using PRINOZO.Common.Extensions.System;
 using JetBrains.Annotations;
 using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
-using static PRINOZO.FCP.Protocols.Piccolo.Generated.ArraySegmentExtensions;
+using static PRINOZO.FCP.Protocols.ArraySegmentExtensions;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

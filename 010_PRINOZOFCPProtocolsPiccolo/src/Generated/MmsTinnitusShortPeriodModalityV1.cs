@@ -9,7 +9,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Results;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

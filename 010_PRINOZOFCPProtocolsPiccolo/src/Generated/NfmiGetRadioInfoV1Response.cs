@@ -2,7 +2,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 	using System.Collections.Generic;
 using System;
-using PRINOZO.FCP.Common;
 using PRINOZO.Common.Extensions.System;
 using System.Linq;
 using System.Text;

@@ -3,7 +3,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	using System.Collections.Generic;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System;
-using PRINOZO.FCP.Common;
 using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Extensions.System;

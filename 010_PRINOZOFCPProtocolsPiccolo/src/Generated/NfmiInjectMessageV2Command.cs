@@ -2,7 +2,6 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Errors;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using System;
 using System.Linq;
@@ -13,8 +12,8 @@ using System.Runtime.CompilerServices;
 using static System.FormattableString;
 using static PRINOZO.Common.Extensions.System.ArrayExtensions;
 using static PRINOZO.Common.Extensions.System.ObjectExtensions;
-using static PRINOZO.Common.Extensions.System.ArraySegmentExtensions;
-using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+using static PRINOZO.FCP.Protocols.ArraySegmentExtensions;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 using DefinitionsProtocol;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

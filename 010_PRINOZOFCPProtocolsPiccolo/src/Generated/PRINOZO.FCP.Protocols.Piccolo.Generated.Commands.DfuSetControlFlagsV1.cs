@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Protocols.Piccolo.Services;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System.Threading;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.CommandBuilders;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -14,8 +14,6 @@ using PRINOZO.Common.Extensions.System;
 using System.Linq;
 using Nito.AsyncEx;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.FCP.Programmers.Connection.Commands;
-using PRINOZO.Common.Parameters.MemoryModel.Devices;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -8,7 +8,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Programmers.Common;
 using PRINOZO.Common.Serialization;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated 

@@ -4,7 +4,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.Common.Parameters.MemoryModel;
-using PRINOZO.Common.Parameters.MemoryModel.Fields;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using PRINOZO.Common.ComponentFramework.Protocol;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Helpers shared by the generated Piccolo command classes for checking, encoding and decoding
     /// command values.
     /// </summary>
-    internal static class PiccoloProtocolExtensions
+    public static partial class PiccoloProtocolExtensions
     {
         #region Range checks
 

@@ -1,4 +1,3 @@
-using PRINOZO.FCP.Protocols.NfmiLe;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

@@ -5,7 +5,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Programmers.Piccolo;
 
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

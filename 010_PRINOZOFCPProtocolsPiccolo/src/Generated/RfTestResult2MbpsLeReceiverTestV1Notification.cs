@@ -1,4 +1,3 @@
-using PRINOZO.FCP.Protocols.Piccolo.Notifications;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
   using System.Text;
   using PRINOZO.Common.Extensions.System;
   using PRINOZO.FCP.Protocols.Piccolo;
-  using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+  using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
   /// <summary>
   /// Parsed form of a system-group battery notification carrying a big-endian voltage and a charge

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
   using PRINOZO.FCP.Protocols.Piccolo;
   using PRINOZO.FCP.Protocols.Piccolo.Commands;
   using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-  using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+  using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
   /// <summary>
   /// Builds the clear-exception command, which carries no arguments and expects no data back; it

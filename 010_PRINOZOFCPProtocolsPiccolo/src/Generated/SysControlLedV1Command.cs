@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
   using PRINOZO.FCP.Protocols.Piccolo;
   using PRINOZO.FCP.Protocols.Piccolo.Commands;
   using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-  using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+  using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
   /// <summary>
   /// Builds the LED control command and decodes its status reply; it needs capability bit 60.

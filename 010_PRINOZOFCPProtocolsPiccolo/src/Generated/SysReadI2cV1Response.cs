@@ -6,13 +6,9 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Common.Parameters;
-using PRINOZO.Common.Parameters.FirmwareStructures;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Data;
-using PRINOZO.FCP.Protocols.Piccolo.DataTypes;
-using PRINOZO.FCP.Protocols.Piccolo.Services;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

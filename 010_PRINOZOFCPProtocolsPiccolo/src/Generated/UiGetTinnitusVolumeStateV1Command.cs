@@ -5,7 +5,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.Common.Logging;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
-    using PRINOZO.FCP.Protocols.Piccolo.Commands.Decoders;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
     /// <summary>

@@ -1,6 +1,5 @@
 #pragma warning disable
 using PRINOZO.Common.ComponentFramework;
-using PRINOZO.Common.ComponentFramework.Data.AsyncResult;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;  

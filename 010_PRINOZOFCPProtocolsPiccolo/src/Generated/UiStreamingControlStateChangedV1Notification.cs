@@ -6,7 +6,7 @@ using System.Text;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
-using static PRINOZO.FCP.Protocols.Piccolo.PiccoloProtocolExtensions;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -3,7 +3,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using System;
     using System.Threading.Tasks;
     using PRINOZO.Common.Logging;
-    using PRINOZO.FCP.Protocols.Piccolo.V1.Generated.EventGroups;
     using Nito.AsyncEx;
 
     /// <summary>

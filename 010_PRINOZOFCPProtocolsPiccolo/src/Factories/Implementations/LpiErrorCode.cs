@@ -1,7 +1,6 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;
-using PRINOZO.FCP.Protocols.Piccolo.Responses;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {

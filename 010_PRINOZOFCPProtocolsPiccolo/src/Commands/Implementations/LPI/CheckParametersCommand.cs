@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.LPI;
-using PRINOZO.FCP.Protocols.Piccolo.Encoders.LPI;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;
-using PRINOZO.FCP.Protocols.Piccolo.Utilities;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
 {

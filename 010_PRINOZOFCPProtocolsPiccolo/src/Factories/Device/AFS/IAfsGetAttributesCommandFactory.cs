@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Afs;
 
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Device.AFS

@@ -5,7 +5,6 @@ using System.Text;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.MemoryModel;
-using PRINOZO.FCP.Programmers.Connection.Composed.PacketInfrastructure;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;

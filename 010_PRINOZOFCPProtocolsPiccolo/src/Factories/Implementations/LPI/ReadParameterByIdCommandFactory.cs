@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Programmers.Connection.Composed.PacketInfrastructure;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;

@@ -3,7 +3,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
     using System;
     using System.Collections.Generic;
 
-    using PRINOZO.Common.Definition.FirmwareStructures.ElementType;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;

@@ -2,7 +2,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 {
     using System.Collections.Generic;
 
-    using PRINOZO.Common.Definition.FirmwareStructures.ElementType;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.Common.Parameters.LogicalModel;
     using PRINOZO.Common.Parameters.MemoryModel.Entity;

@@ -4,7 +4,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
     using System.Collections.Generic;
     using System.Linq;
 
-    using PRINOZO.Common.Definition.FirmwareStructures.ElementType;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Responses;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.EmergencyManagement;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;

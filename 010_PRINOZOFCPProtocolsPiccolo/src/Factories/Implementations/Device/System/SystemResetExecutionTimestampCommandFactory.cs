@@ -2,9 +2,6 @@ using System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.System;
-using PRINOZO.FCP.Protocols.Piccolo.Services;
-using PRINOZO.FCP.Protocols.Piccolo.Services.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Services.Implementations.Device;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 {

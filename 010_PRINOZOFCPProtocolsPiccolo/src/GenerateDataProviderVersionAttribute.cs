@@ -1,6 +1,6 @@
 using System;
 
-namespace PRINOZO.FCP.Protocols.Common.DataProviders
+namespace PRINOZO.FCP.Protocols.Piccolo
 {
     /// <summary>
     /// Names a version of the data provider set that an assembly's marked frames belong to.

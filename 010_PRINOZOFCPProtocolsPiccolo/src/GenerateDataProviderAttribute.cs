@@ -1,6 +1,6 @@
 using System;
 
-namespace PRINOZO.FCP.Protocols.Common.DataProviders
+namespace PRINOZO.FCP.Protocols.Piccolo
 {
     /// <summary>
     /// Marks a frame, response or field whose value is offered to the data providers: Name and
