@@ -7,7 +7,7 @@ using System.Threading;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Extensions.System;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo
+namespace PRINOZO.FCP.Protocols.Piccolo
 {
     public sealed class PiccoloPacketTransportServiceTimer : IDisposable
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Each Boolean flag selects one event manager. Flags left false are not touched, so

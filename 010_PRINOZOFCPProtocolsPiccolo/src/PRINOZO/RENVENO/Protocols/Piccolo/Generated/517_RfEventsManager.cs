@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// The flags follow the same order as the manager properties below. Only flags set to true are

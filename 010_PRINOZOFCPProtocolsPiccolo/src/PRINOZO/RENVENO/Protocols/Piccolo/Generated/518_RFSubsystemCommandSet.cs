@@ -1,10 +1,10 @@
-using PRINOZO.RENVENO.Protocols.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     public interface IRfClearBleFaultLogV1Command : IIsSupportedCommand
     {

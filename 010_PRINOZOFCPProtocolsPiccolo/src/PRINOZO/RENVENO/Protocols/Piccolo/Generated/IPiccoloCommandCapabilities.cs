@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// One set of supported command identifiers per subsystem or service. A command is usable only

@@ -1,7 +1,7 @@
-using PRINOZO.RENVENO.Protocols.Commands;
+using PRINOZO.FCP.Protocols.Commands;
 using System;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Root of the protocol surface. Capabilities and ProtocolVersion describe the connected device

@@ -1,9 +1,9 @@
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System;
 using System.Threading.Tasks;
-using PRINOZO.RENVENO.Protocols.Commands;
+using PRINOZO.FCP.Protocols.Commands;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Convenience commands built on top of protocol commands rather than matching a single command

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Groups the programming sub-services so callers reach them through one entry point.

@@ -1,7 +1,7 @@
-using PRINOZO.RENVENO.Protocols.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// The real-time service exposes only the data request command.

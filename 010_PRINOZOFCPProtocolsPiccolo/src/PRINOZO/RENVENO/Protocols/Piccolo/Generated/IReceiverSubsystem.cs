@@ -1,6 +1,6 @@
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Sensor modes come in start and stop pairs. Completion of a mode request is reported through

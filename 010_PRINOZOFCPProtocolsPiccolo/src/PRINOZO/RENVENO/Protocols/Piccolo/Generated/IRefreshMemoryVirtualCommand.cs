@@ -1,9 +1,9 @@
-using PRINOZO.RENVENO.Protocols.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using System;
 using System.Threading.Tasks;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// Each refresh has two forms: an Async method that sends the command, and a Create method that

@@ -4,7 +4,7 @@ using System.Linq;
 using PRINOZO.Common.Extensions.System;
 
 // ReSharper disable once CheckNamespace
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     // configuration-no: v1.3.2
     // ProtocolConfigMessage: MmsPeriodicRespiratoryRateModalityV1Frame 

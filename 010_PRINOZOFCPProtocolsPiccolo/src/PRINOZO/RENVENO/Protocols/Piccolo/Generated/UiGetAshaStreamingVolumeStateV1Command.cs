@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 // Generated code - do not edit.
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// This class implements the Ui.GetAshaStreamingVolumeState command.

@@ -5,7 +5,7 @@ using PRINOZO.Common.Extensions.System;
 
 // Generated code - do not edit.
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Generated
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
     /// This class represents the response for the Ui.GetAshaStreamingVolumeState command.

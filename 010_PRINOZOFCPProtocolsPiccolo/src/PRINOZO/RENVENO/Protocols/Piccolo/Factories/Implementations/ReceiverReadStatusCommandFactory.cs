@@ -1,13 +1,13 @@
 using System;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Receiver;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.RENVENO.Protocols.Extensions;
-using PRINOZO.RENVENO.Programmers.Connection;
-using PRINOZO.RENVENO.Programmers.CommandProcessing;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Receiver;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.FCP.Protocols.Extensions;
+using PRINOZO.FCP.Programmers.Connection;
+using PRINOZO.FCP.Programmers.CommandProcessing;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
     /// <summary>
     /// Legacy factory for the receiver read-status sub-command; the attribute points callers to the

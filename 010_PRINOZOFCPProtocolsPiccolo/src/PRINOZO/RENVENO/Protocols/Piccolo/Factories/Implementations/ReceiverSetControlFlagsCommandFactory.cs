@@ -1,12 +1,12 @@
 using System;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Receiver;
-using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.RENVENO.Programmers.CommandProcessing;
-using PRINOZO.RENVENO.Programmers.Connection;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Receiver;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.FCP.Programmers.CommandProcessing;
+using PRINOZO.FCP.Programmers.Connection;
 
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
     [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.Receiver.SetControlFlagsV1a instead.", false)]
     public class ReceiverSetControlFlagsCommandFactory : DeviceSubCommandFactory, IReceiverSetControlFlagsCommandFactory

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
     using System;
     using PRINOZO.Common.ComponentFramework;
@@ -6,9 +6,9 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.Common.Logging;
     using PRINOZO.Common.Parameters.MemoryModel;
-    using PRINOZO.RENVENO.Protocols.Extensions;
-    using PRINOZO.RENVENO.Protocols.Piccolo.Commands;
-    using PRINOZO.RENVENO.Protocols.Piccolo.Commands.Implementations;
+    using PRINOZO.FCP.Protocols.Extensions;
+    using PRINOZO.FCP.Protocols.Piccolo.Commands;
+    using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
     using static System.FormattableString;
 
     [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EnterProgrammingModeAsync instead.", false)]

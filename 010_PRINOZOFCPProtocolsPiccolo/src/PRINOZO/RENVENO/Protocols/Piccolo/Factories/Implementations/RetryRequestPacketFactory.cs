@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	/// <summary>
 	/// Builds the empty packet used to ask the peer to resend, carrying only a header.

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	using System;
 	using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
 	using Common.ComponentFramework;
 	using Common.Extensions.System;
 	using Common.Logging;
-    using PRINOZO.RENVENO.Protocols.Extensions;
+    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Supervisor.GetCapabilitiesV1 instead.", false)]

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	using System;
 	using System.Collections.Generic;
@@ -8,7 +8,7 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
 	using Common.Extensions.System;
 	using Common.Logging;
 	using Capabilities;
-    using PRINOZO.RENVENO.Protocols.Extensions;
+    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Supervisor.GetServicesV1 instead.", false)]
@@ -25,7 +25,7 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
 		///     common type of command is <see cref="CapabilityType.Bitwise" />.
 		/// </summary>
 		/// <returns>
-		///     <see cref="T:PRINOZO.RENVENO.Protocols.Piccolo.Capabilities.CapabilityType" />
+		///     <see cref="T:PRINOZO.FCP.Protocols.Piccolo.Capabilities.CapabilityType" />
 		/// </returns>
 		public CapabilityType CapabilityType { get; } = CapabilityType.Supervisor;
 

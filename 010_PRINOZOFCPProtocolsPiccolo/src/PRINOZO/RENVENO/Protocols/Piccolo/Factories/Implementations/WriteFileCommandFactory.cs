@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	using System;
 	using System.Collections.Generic;

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations.LPI
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 {
 	using System;
 	using System.Collections.Generic;
@@ -9,7 +9,7 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations.LPI
 	using Common.Logging;
 	using MetaDatabase.Basic;
 	using Factories.LPI;
-    using PRINOZO.RENVENO.Protocols.Extensions;
+    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.CheckParametersV1 instead.", false)]

@@ -1,4 +1,4 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations.RealTime
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.RealTime
 {
 	using System.Collections.Generic;
 	using Commands;
@@ -19,7 +19,7 @@ namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations.RealTime
 		///     common type of command is <see cref="CapabilityType.Bitwise" />.
 		/// </summary>
 		/// <returns>
-		///     <see cref="T:PRINOZO.RENVENO.Protocols.Piccolo.Capabilities.CapabilityType" />
+		///     <see cref="T:PRINOZO.FCP.Protocols.Piccolo.Capabilities.CapabilityType" />
 		/// </returns>
 		public CapabilityType CapabilityType => CapabilityType.RealTime;
 
