@@ -12,13 +12,6 @@ using System.Threading.Tasks;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// Public contract for stopping a tone; support is exposed through IIsSupportedCommand.
-    /// </summary>
-    public interface IAudStopToneV1Command : IIsSupportedCommand
-    {
-        Task StopToneAsync();
-    }
 }
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

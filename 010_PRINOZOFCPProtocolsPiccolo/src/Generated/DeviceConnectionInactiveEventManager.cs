@@ -7,17 +7,6 @@ using PRINOZO.Common.Logging;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Interface for managing subscriptions to and receiving events for <see cref="DeviceGroupEventCode.ConnectionInactive"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
-    /// </summary>
-    public partial interface IDeviceConnectionInactiveEventManager : IEnsEventManager<DeviceGroupEventCode>
-    {
-        /// <summary>
-        /// The <see cref="IDevConnectionInactiveV1Notification"/> event.
-        /// </summary>
-        event EventHandler<IDevConnectionInactiveV1Notification> ConnectionInactiveReceived;
-    }
-
-    /// <summary>
     /// Manages subscriptions to and receiving events for <see cref="DeviceGroupEventCode.ConnectionInactive"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
     /// </summary>
     public class DeviceConnectionInactiveEventManager : IDeviceConnectionInactiveEventManager, IEnsEventManager, IEnsSubscriptionCounter<DeviceGroupEventCode>

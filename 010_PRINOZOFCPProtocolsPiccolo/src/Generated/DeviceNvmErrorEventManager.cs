@@ -7,17 +7,6 @@ using PRINOZO.Common.Logging;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Interface for managing subscriptions to and receiving events for <see cref="DeviceGroupEventCode.NvmError"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
-    /// </summary>
-    public partial interface IDeviceNvmErrorEventManager : IEnsEventManager<DeviceGroupEventCode>
-    {
-        /// <summary>
-        /// The <see cref="IDevNvmErrorV1Notification"/> event.
-        /// </summary>
-        event EventHandler<IDevNvmErrorV1Notification> NvmErrorReceived;
-    }
-
-    /// <summary>
     /// Manages subscriptions to and receiving events for <see cref="DeviceGroupEventCode.NvmError"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
     /// </summary>
     public class DeviceNvmErrorEventManager : IDeviceNvmErrorEventManager, IEnsEventManager, IEnsSubscriptionCounter<DeviceGroupEventCode>

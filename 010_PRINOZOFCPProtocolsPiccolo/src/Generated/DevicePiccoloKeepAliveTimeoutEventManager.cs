@@ -7,17 +7,6 @@ using PRINOZO.Common.Logging;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Interface for managing subscriptions to and receiving events for <see cref="DeviceGroupEventCode.PiccoloKeepAliveTimeout"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
-    /// </summary>
-    public partial interface IDevicePiccoloKeepAliveTimeoutEventManager : IEnsEventManager<DeviceGroupEventCode>
-    {
-        /// <summary>
-        /// The <see cref="IDevPiccoloKeepAliveTimeoutV1Notification"/> event.
-        /// </summary>
-        event EventHandler<IDevPiccoloKeepAliveTimeoutV1Notification> PiccoloKeepAliveTimeoutReceived;
-    }
-
-    /// <summary>
     /// Manages subscriptions to and receiving events for <see cref="DeviceGroupEventCode.PiccoloKeepAliveTimeout"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
     /// </summary>
     public class DevicePiccoloKeepAliveTimeoutEventManager : IDevicePiccoloKeepAliveTimeoutEventManager, IEnsEventManager, IEnsSubscriptionCounter<DeviceGroupEventCode>

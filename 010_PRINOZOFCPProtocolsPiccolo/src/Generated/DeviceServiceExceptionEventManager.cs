@@ -7,21 +7,6 @@ using PRINOZO.Common.Logging;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Interface for managing subscriptions to and receiving events for <see cref="DeviceGroupEventCode.ServiceException"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
-    /// </summary>
-    public partial interface IDeviceServiceExceptionEventManager : IEnsEventManager<DeviceGroupEventCode>
-    {
-        /// <summary>
-        /// The <see cref="IDevServiceExceptionV1Notification"/> event.
-        /// </summary>
-        event EventHandler<IDevServiceExceptionV1Notification> ServiceExceptionReceived;
-        /// <summary>
-        /// The <see cref="IDevServiceExceptionQpErrorV1Notification"/> event.
-        /// </summary>
-        event EventHandler<IDevServiceExceptionQpErrorV1Notification> ServiceExceptionQpErrorReceived;
-    }
-
-    /// <summary>
     /// Manages subscriptions to and receiving events for <see cref="DeviceGroupEventCode.ServiceException"/> of event group <see cref="SubscribeEventGroupIds.Device"/>.
     /// </summary>
     public class DeviceServiceExceptionEventManager : IDeviceServiceExceptionEventManager, IEnsEventManager, IEnsSubscriptionCounter<DeviceGroupEventCode>

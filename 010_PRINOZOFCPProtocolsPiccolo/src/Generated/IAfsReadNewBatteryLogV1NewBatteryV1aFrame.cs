@@ -3,7 +3,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// <summary>
     /// The frame as the decoder hands it out: its fields and views come from its base frame.
     /// </summary>
-    public interface IAfsReadNewBatteryLogV1NewBatteryV1aFrame : IAfsReadNewBatteryLogV1NewBatteryV1aBaseFrame
+    public interface IAfsReadNewBatteryLogV1NewBatteryV1aFrame : IAfsReadNewBatteryLogV1NewBatteryBaseFrame
     {
     }
 }

@@ -19,24 +19,4 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         IPiccoloCommand<ISysReadI2cV1Response> CreateCommand(bool registerAddress16Bits, I2cSubsystems subsystem, byte deviceAddress, ushort registerAddress, byte readLength);
     }
 
-    /// <summary>
-    /// interface for the SysReadI2cV1Response
-    /// </summary>
-    public interface ISysReadI2cV1Response
-    {
-        /// <summary>
-        /// SysReadI2cV1 return codes
-        /// </summary>
-        SysI2cReturnCodes ReturnCode { get; }
-
-        /// <summary>
-        /// Data
-        /// </summary>
-        IReadOnlyList<byte> Data { get; }
-
-        /// <summary>
-        /// Converts the response to a byte stream.
-        /// </summary>
-        IReadOnlyList<byte> GetBytes();
-    }
 }

@@ -19,24 +19,4 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         IPiccoloCommand<ISysReadI3cV1Response> CreateCommand(bool registerAddress16Bits, I3cSubsystems subsystem, I3cDeviceIdentifiers device, ushort registerAddress, byte readLength);
     }
 
-    /// <summary>
-    /// interface for the SysReadI3cV1Response
-    /// </summary>
-    public interface ISysReadI3cV1Response
-    {
-        /// <summary>
-        /// SysReadI3cV1 return codes
-        /// </summary>
-        SysI3cReturnCodes ReturnCode { get; }
-
-        /// <summary>
-        /// Data
-        /// </summary>
-        IReadOnlyList<byte> Data { get; }
-
-        /// <summary>
-        /// Converts the response to a byte stream.
-        /// </summary>
-        IReadOnlyList<byte> GetBytes();
-    }
 }
