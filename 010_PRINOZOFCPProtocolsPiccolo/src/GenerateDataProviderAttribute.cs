@@ -4,7 +4,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 {
     /// <summary>
     /// Marks a frame, response or field whose value is offered to the data providers: Name and
-    /// Description label it, Source names where it is read from, Type overrides the value's type.
+    /// Description label it, Source names where it is read from, Type overrides the value's type;
+    /// NoProtocolClass marks a frame that no protocol class of its own stands behind.
     /// </summary>
     [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true)]
     public sealed class GenerateDataProviderAttribute : Attribute
@@ -16,5 +17,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         public string Source { get; set; }
 
         public Type Type { get; set; }
+
+        public bool NoProtocolClass { get; set; }
     }
 }

@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// derived from the log read time rather than taken from the record.
         /// </summary>
         public (bool isAbleToPredictTimeOfExceptionThatCausedLastBoot, DateTimeOffset? timeOfExceptionThatCausedLastBoot, bool? isTimeOfExceptionTheSameAsTimeExceptionLogWasRead)
-            TryGetTimeOfExceptionThatCausedLastBoot()
+          (bool wasLastBootCausedByException, DateTimeOffset? timeOfException, bool? isExceptionReportedTimeAccurate) TryGetTimeOfExceptionThatCausedLastBoot()
         {
             // Seconds after boot before the aid clock is set; added to uptime when working back
             // from the read time.

@@ -16,18 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// DevForceException.V1 interface
-    /// </summary>
-    public interface IDevForceExceptionV1Command : ICommand
-    {
-        /// <summary>
-        /// Forces a Firmware exception (used for Firmware unit test)
-        /// </summary>
-        Task ForceExceptionAsync (
-            );
-    }
-
-    /// <summary>
     /// DevForceException.V1 interface implementation
     /// </summary>
     internal class DevForceExceptionV1Command : IDevForceExceptionV1Command, IIsSupportedCommand

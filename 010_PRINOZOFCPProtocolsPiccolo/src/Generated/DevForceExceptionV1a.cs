@@ -16,20 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// DevForceException.V1a interface
-    /// </summary>
-    public interface IDevForceExceptionV1aCommand : ICommand
-    {
-        /// <summary>
-        /// Forces a Firmware exception (used for Firmware unit test)
-        /// </summary>
-        /// <param name="type">Exception cause</param>
-        Task ForceExceptionAsync (
-            ForceExceptionTypes type
-            );
-    }
-
-    /// <summary>
     /// DevForceException.V1a interface implementation
     /// </summary>
     internal class DevForceExceptionV1aCommand : IDevForceExceptionV1aCommand, IIsSupportedCommand

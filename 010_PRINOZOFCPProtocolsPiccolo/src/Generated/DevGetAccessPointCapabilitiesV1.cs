@@ -16,18 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Gets the capability set of the AccessPoint queryable enumeration.
-    /// </summary>
-    public interface IDevGetAccessPointCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets capabilities from EnumAccessPoint enum
-        /// </summary>
-        Task<ISet<int>> GetAccessPointCapabilitiesAsync (
-            );
-    }
-
-    /// <summary>
     /// Sends CmdId 10, the same one used by DevGetEnumCapabilitiesV1, with the enumeration id fixed
     /// to AccessPoint.
     /// </summary>

@@ -16,18 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// DevGetCapabilities.V1 interface
-    /// </summary>
-    public interface IDevGetCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets protocol capabilities
-        /// </summary>
-        Task<ISet<int>> GetCapabilitiesAsync (
-            );
-    }
-
-    /// <summary>
     /// DevGetCapabilities.V1 interface implementation
     /// </summary>
     internal class DevGetCapabilitiesV1Command : IDevGetCapabilitiesV1Command, IIsSupportedCommand

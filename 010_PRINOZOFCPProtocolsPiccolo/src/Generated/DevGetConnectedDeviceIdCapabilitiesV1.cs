@@ -16,18 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Gets the capability set of the ConnectedDeviceId queryable enumeration.
-    /// </summary>
-    public interface IDevGetConnectedDeviceIdCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets capabilities from EnumConnectedDeviceId enum
-        /// </summary>
-        Task<ISet<int>> GetConnectedDeviceIdCapabilitiesAsync (
-            );
-    }
-
-    /// <summary>
     /// Sends CmdId 10, the same one used by DevGetEnumCapabilitiesV1, with the enumeration id fixed
     /// to ConnectedDeviceId.
     /// </summary>

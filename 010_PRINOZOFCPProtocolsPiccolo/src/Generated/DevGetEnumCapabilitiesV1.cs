@@ -16,20 +16,6 @@ using PRINOZO.FCP.Programmers;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     /// <summary>
-    /// Generic form of the per-enumeration capability queries: the caller picks the enumeration id.
-    /// </summary>
-    public interface IDevGetEnumCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets the capabilities for the selected enumeration
-        /// </summary>
-        /// <param name="enumDefId">Enumeration identifier</param>
-        Task<ISet<int>> GetEnumCapabilitiesAsync (
-            QueryableEnumerationDefinitionIds enumDefId
-            );
-    }
-
-    /// <summary>
     /// Shares CmdId 10 with the fixed-id AccessPoint and ConnectedDeviceId commands but is gated by
     /// a separate capability, 10.
     /// </summary>

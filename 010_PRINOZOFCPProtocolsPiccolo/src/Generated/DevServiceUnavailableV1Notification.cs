@@ -4,8 +4,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
     using System;
     using System.Collections.Generic;
-    using CommandFramework;
-    using CommandFramework.Utils;
 
     #endregion
 

@@ -6,8 +6,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
-    using CommandFramework;
-    using CommandFramework.Utils;
     using Commands;
     using Commands.Implementations;
     using Dfu;

@@ -13,7 +13,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Same inputs as CreateCommand, but the result is an LpiErrorCodes value instead of
         /// INullResponse. The Try forms report the outcome as a code.
         /// </summary>
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.UInt16 numberOfElements, System.Boolean padWithZeros, System.Boolean isSigned, System.Int32 floatConversion, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Byte> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.UInt16 numberOfElements, System.Boolean padWithZeros, System.Boolean isSigned, System.Int32 floatConversion, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Byte> elementValues);
 
         PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateWriteParametersByIdAsByteArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.Byte> elementValues);
 
@@ -36,19 +36,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateWriteParametersByIdAsStringCommand(System.UInt16 contextId, System.UInt16 parameterId, System.String parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsByteArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.Byte> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsByteArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.Byte> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsIntArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Int32> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsIntArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Int32> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsUIntArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.UInt32> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsUIntArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.UInt32> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsDoubleArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 fractionalBitsPerElement, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Double> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsDoubleArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Int32 fractionalBitsPerElement, System.Int32 bitsPerElement, System.Collections.Generic.IReadOnlyList<System.Double> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsBoolArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.Boolean> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsBoolArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.Boolean> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsDateTimeOffsetArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.DateTimeOffset> elementValues);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsDateTimeOffsetArrayCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 elementIndex, System.Collections.Generic.IReadOnlyList<System.DateTimeOffset> elementValues);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParametersByIdAsStringCommand(System.UInt16 contextId, System.UInt16 parameterId, System.String parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParametersByIdAsStringCommand(System.UInt16 contextId, System.UInt16 parameterId, System.String parameterValue);
 
         /// <summary>
         /// The Set...Async methods return INullResponse. For an outcome as an LpiErrorCodes value,
@@ -112,7 +112,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean isSigned, System.Int32 floatConversion, System.Collections.Generic.IReadOnlyList<System.Byte> parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean isSigned, System.Int32 floatConversion, System.Collections.Generic.IReadOnlyList<System.Byte> parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean isSigned, System.Int32 floatConversion, System.Collections.Generic.IReadOnlyList<System.Byte> parameterValue);
 
         /// <summary>
         /// Obsolete in favour of the CreateSet... names, with the same parameters. New code should
@@ -141,22 +141,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// LpiErrorCodes result.
         /// </summary>
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsByteCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsByteCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Byte parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsByteCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Byte parameterValue);
 
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsIntCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Int32 parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Int32 parameterValue);
 
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsUIntCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsUIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt32 parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsUIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt32 parameterValue);
 
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsDoubleCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsDoubleCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 numberOfFractionalBits, System.Double parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsDoubleCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 numberOfFractionalBits, System.Double parameterValue);
 
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsBoolCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsBoolCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsBoolCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean parameterValue);
 
         [System.Obsolete("This method is obsolete. Use CreateTrySetParameterByIdAsDateTimeOffsetCommand instead")]
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTryWriteParameterByIdAsDateTimeOffsetCommand(System.UInt16 contextId, System.UInt16 parameterId, System.DateTimeOffset parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTryWriteParameterByIdAsDateTimeOffsetCommand(System.UInt16 contextId, System.UInt16 parameterId, System.DateTimeOffset parameterValue);
 
         PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateSetParameterByIdAsByteCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Byte parameterValue);
 
@@ -170,17 +170,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateSetParameterByIdAsDateTimeOffsetCommand(System.UInt16 contextId, System.UInt16 parameterId, System.DateTimeOffset parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsByteCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Byte parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsByteCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Byte parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Int32 parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Int32 parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsUIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt32 parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsUIntCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt32 parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsDoubleCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 numberOfFractionalBits, System.Double parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsDoubleCommand(System.UInt16 contextId, System.UInt16 parameterId, System.UInt16 numberOfFractionalBits, System.Double parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsBoolCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsBoolCommand(System.UInt16 contextId, System.UInt16 parameterId, System.Boolean parameterValue);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.LpiErrorCodes> CreateTrySetParameterByIdAsDateTimeOffsetCommand(System.UInt16 contextId, System.UInt16 parameterId, System.DateTimeOffset parameterValue);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.LpiErrorCodes> CreateTrySetParameterByIdAsDateTimeOffsetCommand(System.UInt16 contextId, System.UInt16 parameterId, System.DateTimeOffset parameterValue);
     }
 
     public interface ILpiSetParametersV1Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
@@ -328,14 +328,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
     public interface IMmGetModalityInformationV1Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
     {
-        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV1Response> GetModalityInformationAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV1Response> GetModalityInformationAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV1Response> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV1Response> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
     }
 
     public interface IMmGetModalityInformationV1Response
     {
-        PRINOZO.FCP.Protocols.Piccolo.SamplingTypes SamplingType { get; }
+        PRINOZO.FCP.Protocols.Piccolo.Generated.SamplingTypes SamplingType { get; }
 
         System.Double SamplingRate { get; }
 
@@ -344,9 +344,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
     public interface IMmGetModalityInformationV2Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
     {
-        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV2Response> GetModalityInformationAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV2Response> GetModalityInformationAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV2Response> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetModalityInformationV2Response> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
     }
 
     public interface IMmGetModalityInformationV2Response
@@ -355,9 +355,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// V2 adds a ReturnCode to the V1 fields. Check it before using SamplingType and
         /// SamplingRate.
         /// </summary>
-        PRINOZO.FCP.Protocols.Piccolo.MmErrorCodes ReturnCode { get; }
+        PRINOZO.FCP.Protocols.Piccolo.Generated.MmErrorCodes ReturnCode { get; }
 
-        PRINOZO.FCP.Protocols.Piccolo.SamplingTypes SamplingType { get; }
+        PRINOZO.FCP.Protocols.Piccolo.Generated.SamplingTypes SamplingType { get; }
 
         System.Double SamplingRate { get; }
 
@@ -370,27 +370,27 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// V1 reports the count as a bare Int32. V2 returns the count together with the sequence
         /// flag and the newest sequence number.
         /// </summary>
-        System.Threading.Tasks.Task<System.Int32> GetNumberOfRecordsAvailableAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task<System.Int32> GetNumberOfRecordsAvailableAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<System.Int32> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<System.Int32> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
         /// <summary>
         /// The Try form needs a starting sequence number and returns whether that number is present
         /// on the device. Its record count is nullable, so check it for null before use.
         /// </summary>
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmTryGetNumberOfRecordsAvailableV1DefaultResponse> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.UInt32 startingSequenceNumber);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmTryGetNumberOfRecordsAvailableV1DefaultResponse> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.UInt32 startingSequenceNumber);
     }
 
     public interface IMmGetNumberOfRecordsAvailableV2Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
     {
-        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetNumberOfRecordsAvailableV2DefaultResponse> GetNumberOfRecordsAvailableAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetNumberOfRecordsAvailableV2DefaultResponse> GetNumberOfRecordsAvailableAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetNumberOfRecordsAvailableV2DefaultResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmGetNumberOfRecordsAvailableV2DefaultResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
         /// <summary>
         /// Same as the V1 Try form, but the response also carries the newest sequence number.
         /// </summary>
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmTryGetNumberOfRecordsAvailableV2DefaultResponse> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.UInt32 startingSequenceNumber);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.IMmTryGetNumberOfRecordsAvailableV2DefaultResponse> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.UInt32 startingSequenceNumber);
     }
 
     public interface IMmGetNumberOfRecordsAvailableV2DefaultResponse
@@ -441,9 +441,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// either one out by passing null. With sendContinuousResponses the caller asks for an
         /// ongoing stream of responses rather than a single one.
         /// </summary>
-        System.Threading.Tasks.Task StartRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
+        System.Threading.Tasks.Task StartRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
     }
 
     public interface IMmStartRecordsRequestV2Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
@@ -452,13 +452,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Unlike V1, this returns an Int32 and takes a CancellationToken. The token defaults to
         /// none, so a call that omits it cannot be cancelled through this parameter.
         /// </summary>
-        System.Threading.Tasks.Task<System.Int32> StartRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead, System.Threading.CancellationToken cancellationToken = default (System.Threading.CancellationToken));
+        System.Threading.Tasks.Task<System.Int32> StartRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead, System.Threading.CancellationToken cancellationToken = default (System.Threading.CancellationToken));
 
         /// <summary>
         /// The command form takes no CancellationToken. Cancelling one sent this way depends on how
         /// the caller runs it, not on this signature.
         /// </summary>
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<System.Int32> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<System.Int32> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier, System.Boolean sendContinuousResponses, System.UInt32? startingSequenceNumber, System.UInt16? numberOfRecordsToRead);
     }
 
     /// <summary>
@@ -473,9 +473,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
     public interface IMmStopRecordsRequestV1Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
     {
-        System.Threading.Tasks.Task StopRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task StopRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Commands.INullResponse> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
     }
 
     public interface IMmStopRecordsRequestV2Command : PRINOZO.FCP.Protocols.Piccolo.Generated.IIsSupportedCommand
@@ -484,9 +484,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// V2 hands back an MmErrorCodes result where V1 returns a plain Task. Callers moving from
         /// V1 need to read this value.
         /// </summary>
-        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.MmErrorCodes> StopRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        System.Threading.Tasks.Task<PRINOZO.FCP.Protocols.Piccolo.Generated.MmErrorCodes> StopRecordsRequestAsync(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
 
-        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.MmErrorCodes> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.OperableModalityIdentifiers modalityIdentifier);
+        PRINOZO.FCP.Protocols.Piccolo.Commands.IPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.MmErrorCodes> CreateCommand(PRINOZO.FCP.Protocols.Piccolo.Generated.OperableModalityIdentifiers modalityIdentifier);
     }
 
     public interface IMmTryGetNumberOfRecordsAvailableV1DefaultResponse

@@ -128,7 +128,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Success is false with a null Value when the parameter does not exist. Every other device
         /// error still throws.
         /// </summary>
-        public IPiccoloCommand<(bool Success, string? Value)> CreateTryReadParameterArrayAsStringCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasParameter, string Value)> CreateTryReadParameterArrayAsStringCommand(ushort contextId, ushort parameterId)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, string? Value)>(
@@ -144,7 +144,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Value is null when Success is false, even though the tuple type is declared as a
         /// non-nullable array.
         /// </summary>
-        public IPiccoloCommand<(bool Success, bool[] Value)> CreateTryReadParameterByIdAsBoolArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
+        public IPiccoloCommand<(bool HasParameter, bool[] Values)> CreateTryReadParameterByIdAsBoolArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, bool[] Value)>(
@@ -156,7 +156,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 });
         }
 
-        public IPiccoloCommand<(bool Success, byte[] Value)> CreateTryReadParameterByIdAsByteArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
+        public IPiccoloCommand<(bool HasParameter, byte[] Values)> CreateTryReadParameterByIdAsByteArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, byte[] Value)>(
@@ -168,7 +168,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 });
         }
         
-        public IPiccoloCommand<(bool Success, DateTimeOffset[] Value)> CreateTryReadParameterByIdAsDateTimeOffsetArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
+        public IPiccoloCommand<(bool HasParameter, DateTimeOffset[] Values)> CreateTryReadParameterByIdAsDateTimeOffsetArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, DateTimeOffset[] Value)>(
@@ -180,7 +180,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 });
         }
 
-        public IPiccoloCommand<(bool Success, double[] Value)> CreateTryReadParameterByIdAsDoubleArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
+        public IPiccoloCommand<(bool HasParameter, double[] Values)> CreateTryReadParameterByIdAsDoubleArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, double[] Value)>(
@@ -192,7 +192,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 });
         }
 
-        public IPiccoloCommand<(bool Success, int[] Value)> CreateTryReadParameterByIdAsIntArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
+        public IPiccoloCommand<(bool HasParameter, int[] Values)> CreateTryReadParameterByIdAsIntArrayCommand(ushort contextId, ushort parameterId, ushort startingElementIndex = 0, ushort elementCount = 0)
         {
             var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, int[] Value)>(

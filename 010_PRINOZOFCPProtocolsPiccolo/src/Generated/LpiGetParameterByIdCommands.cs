@@ -56,27 +56,27 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Tolerant reads return successfulRead false with a null value when the parameter is not
         /// found; any other error reply still throws.
         /// </summary>
-        public Task<(bool successfulRead, byte? value)> TryGetParameterAsByteAsync(ushort contextId, ushort parameterId)
+        public Task<(bool HasValue, byte? Value)> TryGetParameterAsByteAsync(ushort contextId, ushort parameterId)
         {
             return _commandProcessor.ExecuteCommandAsync(CreateTryReadParameterAsByteCommand(contextId, parameterId));
         }
 
-        public Task<(bool successfulRead, bool? value)> TryGetParameterAsBoolAsync(ushort contextId, ushort parameterId)
+        public Task<(bool HasValue, bool? Value)> TryGetParameterAsBoolAsync(ushort contextId, ushort parameterId)
         {
             return _commandProcessor.ExecuteCommandAsync(CreateTryReadParameterAsBoolCommand(contextId, parameterId));
         }
 
-        public Task<(bool successfulRead, int? value)> TryGetParameterAsIntAsync(ushort contextId, ushort parameterId)
+        public Task<(bool HasValue, int? Value)> TryGetParameterAsIntAsync(ushort contextId, ushort parameterId)
         {
             return _commandProcessor.ExecuteCommandAsync(CreateTryReadParameterAsIntCommand(contextId, parameterId));
         }
 
-        public Task<(bool successfulRead, double? value)> TryGetParameterAsDoubleAsync(ushort contextId, ushort parameterId)
+        public Task<(bool HasValue, double? Value)> TryGetParameterAsDoubleAsync(ushort contextId, ushort parameterId)
         {
             return _commandProcessor.ExecuteCommandAsync(CreateTryReadParameterAsDoubleCommand(contextId, parameterId));
         }
 
-        public Task<(bool successfulRead, DateTimeOffset? value)> TryGetParameterAsDateTimeOffsetAsync(ushort contextId, ushort parameterId)
+        public Task<(bool HasValue, DateTimeOffset? Value)> TryGetParameterAsDateTimeOffsetAsync(ushort contextId, ushort parameterId)
         {
             return _commandProcessor.ExecuteCommandAsync(CreateTryReadParameterAsDateTimeOffsetCommand(contextId, parameterId));
         }
@@ -135,52 +135,52 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedGetParameterByIdCommand<DateTimeOffset>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public IPiccoloCommand<(bool successfulRead, byte? value)> CreateTryReadParameterAsByteCommand(ushort contextId, ushort parameterId)
+        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsByteCommand instead.")] IPiccoloCommand<(bool HasValue, byte? Value)> CreateTryReadParameterAsByteCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsByteCommand(contextId, parameterId);
         }
 
-        public IPiccoloCommand<(bool successfulRead, bool? value)> CreateTryReadParameterAsBoolCommand(ushort contextId, ushort parameterId)
+        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsBoolCommand instead.")] IPiccoloCommand<(bool HasValue, bool? Value)> CreateTryReadParameterAsBoolCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsBoolCommand(contextId, parameterId);
         }
 
-        public IPiccoloCommand<(bool successfulRead, int? value)> CreateTryReadParameterAsIntCommand(ushort contextId, ushort parameterId)
+        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsIntCommand instead.")] IPiccoloCommand<(bool HasValue, int? Value)> CreateTryReadParameterAsIntCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsIntCommand(contextId, parameterId);
         }
 
-        public IPiccoloCommand<(bool successfulRead, double? value)> CreateTryReadParameterAsDoubleCommand(ushort contextId, ushort parameterId)
+        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsDoubleCommand instead.")] IPiccoloCommand<(bool HasValue, double? Value)> CreateTryReadParameterAsDoubleCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsDoubleCommand(contextId, parameterId);
         }
 
-        public IPiccoloCommand<(bool successfulRead, DateTimeOffset? value)> CreateTryReadParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
+        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsDateTimeOffsetCommand instead.")] IPiccoloCommand<(bool HasValue, DateTimeOffset? Value)> CreateTryReadParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsDateTimeOffsetCommand(contextId, parameterId);
         }
 
-        public IPiccoloCommand<(bool successfulRead, byte? value)> CreateTryGetParameterAsByteCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, byte? Value)> CreateTryGetParameterAsByteCommand(ushort contextId, ushort parameterId)
         {
             return new WrappedTryGetParameterByIdCommand<byte?>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public IPiccoloCommand<(bool successfulRead, bool? value)> CreateTryGetParameterAsBoolCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, bool? Value)> CreateTryGetParameterAsBoolCommand(ushort contextId, ushort parameterId)
         {
             return new WrappedTryGetParameterByIdCommand<bool?>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public IPiccoloCommand<(bool successfulRead, int? value)> CreateTryGetParameterAsIntCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, int? Value)> CreateTryGetParameterAsIntCommand(ushort contextId, ushort parameterId)
         {
             return new WrappedTryGetParameterByIdCommand<int?>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public IPiccoloCommand<(bool successfulRead, double? value)> CreateTryGetParameterAsDoubleCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, double? Value)> CreateTryGetParameterAsDoubleCommand(ushort contextId, ushort parameterId)
         {
             return new WrappedTryGetParameterByIdCommand<double?>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public IPiccoloCommand<(bool successfulRead, DateTimeOffset? value)> CreateTryGetParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, DateTimeOffset? Value)> CreateTryGetParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
         {
             return new WrappedTryGetParameterByIdCommand<DateTimeOffset?>(_internalCommand.CreateCommand(contextId, parameterId));
         }

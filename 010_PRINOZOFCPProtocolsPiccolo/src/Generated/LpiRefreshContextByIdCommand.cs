@@ -44,7 +44,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             }
         }
 
-        public async Task<(bool success, LpiErrorCodes error)> TryRefreshContextByIdAsync(ushort contextId)
+        public async Task<(bool Success, LpiErrorCodes ErrorCode)> TryRefreshContextByIdAsync(ushort contextId)
         {
             var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: contextId, refreshAllContexts: false)).ConfigureAwait(false);
             // Success depends only on the error flag. The code is returned as well, so callers can
@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return (!response.Error, response.ErrorCode);
         }
 
-        public async Task<(bool success, LpiErrorCodes error)> TryRefreshAllContextsByIdAsync()
+        public async Task<(bool Success, LpiErrorCodes ErrorCode)> TryRefreshAllContextsByIdAsync()
         {
             var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: 0, refreshAllContexts: true)).ConfigureAwait(false);
             return (!response.Error, response.ErrorCode);

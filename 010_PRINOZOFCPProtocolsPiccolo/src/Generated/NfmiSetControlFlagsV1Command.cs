@@ -14,7 +14,6 @@ using static PRINOZO.Common.Extensions.System.ArrayExtensions;
 using static PRINOZO.Common.Extensions.System.ObjectExtensions;
 using static PRINOZO.FCP.Protocols.ArraySegmentExtensions;
 using static PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolExtensions;
-using DefinitionsProtocol;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -6,17 +6,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// <summary>
 	/// Represents the event manager for the RfStatusChanged event.
 	/// </summary>
-	public class RfStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.IRfStatusChangedEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode>
+	public class RfStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.IRfStatusChangedEventManager,
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
+			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>
 	{
 		#region Fields (5)
 
 		/// <summary>
 		/// Shared with the other managers that take the same command, notifier and lock.
 		/// </summary>
-		private readonly PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command _subscribeCommand;
-		private readonly PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier _notifier;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command _subscribeCommand;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier _notifier;
 		private readonly Nito.AsyncEx.AsyncLock _lock;
 		private readonly PRINOZO.Common.Logging.ICategorizedLogger _logger;
 		/// <summary>
@@ -36,8 +36,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// <param name="asyncLock">An asynchronous-specific lock instance.</param>
 		/// <param name="logger">The logger instance.</param>
 		public RfStatusChangedEventManager(
-				PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command subscribeCommand,
-				PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier notifier,
+				PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command subscribeCommand,
+				PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier notifier,
 				Nito.AsyncEx.AsyncLock asyncLock,
 				PRINOZO.Common.Logging.ICategorizedLogger logger)
 		{
@@ -66,7 +66,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// <summary>
 		/// Gets the event code handled by this manager.
 		/// </summary>
-		public PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode EventCode { get; }
+		public PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode EventCode { get; }
 		#endregion // Properties
 
 		#region Methods (6)
@@ -74,7 +74,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		// Private Methods (1)
 
 		private void OnEventReceived( object sender,
-				PRINOZO.FCP.Programmers.IPiccoloEventNotification notification)
+				PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotification notification)
 		{
 			// This handler sees every notification the notifier raises, so group and event id must
 			// both match before any decoding is tried.

@@ -8,12 +8,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// <summary>
 	/// Represents the manager for events within the SmartReminders event group.
 	/// </summary>
-	public class SmartRemindersEventsManager : PRINOZO.FCP.Protocols.Piccolo.ISmartRemindersEventsManager
+	public class SmartRemindersEventsManager : PRINOZO.FCP.Protocols.Piccolo.Generated.ISmartRemindersEventsManager
 	{
 		#region Fields (6)
 
-		private readonly PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command _subscribeCommand;
-		private readonly PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier _notifier;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command _subscribeCommand;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier _notifier;
 		private readonly Nito.AsyncEx.AsyncLock _lock;
 		private readonly PRINOZO.Common.Logging.ICategorizedLogger _logger;
 		/// <summary>
@@ -34,8 +34,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// <param name="asyncLock">An asynchronous-specific lock instance.</param>
 		/// <param name="logger">The logger instance.</param>
 		public SmartRemindersEventsManager(
-				PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command subscribeCommand,
-				PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier notifier,
+				PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command subscribeCommand,
+				PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier notifier,
 				Nito.AsyncEx.AsyncLock asyncLock,
 				PRINOZO.Common.Logging.ICategorizedLogger logger)
 		{
@@ -200,7 +200,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		// Properties (2)
 
-		public PRINOZO.FCP.Protocols.Piccolo.ISmartRemindersStatusChangedEventManager StatusChanged
+		public PRINOZO.FCP.Protocols.Piccolo.Generated.ISmartRemindersStatusChangedEventManager StatusChanged
 		{
 			get
 			{
@@ -216,7 +216,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			}
 		}
 
-		public PRINOZO.FCP.Protocols.Piccolo.ISmartRemindersControlsChangedEventManager ControlsChanged
+		public PRINOZO.FCP.Protocols.Piccolo.Generated.ISmartRemindersControlsChangedEventManager ControlsChanged
 		{
 			get
 			{

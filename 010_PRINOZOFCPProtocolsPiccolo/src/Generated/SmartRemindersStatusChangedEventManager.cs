@@ -6,17 +6,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// <summary>
 	/// Represents the event manager for the SmartRemindersStatusChanged event.
 	/// </summary>
-	public class SmartRemindersStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.ISmartRemindersStatusChangedEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>
+	public class SmartRemindersStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.ISmartRemindersStatusChangedEventManager,
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
+			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>
 	{
 		#region Fields (5)
 
 		/// <summary>
 		/// Shared with the other managers that take the same command, notifier and lock.
 		/// </summary>
-		private readonly PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command _subscribeCommand;
-		private readonly PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier _notifier;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command _subscribeCommand;
+		private readonly PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier _notifier;
 		private readonly Nito.AsyncEx.AsyncLock _lock;
 		private readonly PRINOZO.Common.Logging.ICategorizedLogger _logger;
 		/// <summary>
@@ -36,8 +36,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// <param name="asyncLock">An asynchronous-specific lock instance.</param>
 		/// <param name="logger">The logger instance.</param>
 		public SmartRemindersStatusChangedEventManager(
-				PRINOZO.FCP.Protocols.Piccolo.IEnsSubscribeV1Command subscribeCommand,
-				PRINOZO.FCP.Programmers.IPiccoloEventNotificationServiceNotifier notifier,
+				PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscribeV1Command subscribeCommand,
+				PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotificationServiceNotifier notifier,
 				Nito.AsyncEx.AsyncLock asyncLock,
 				PRINOZO.Common.Logging.ICategorizedLogger logger)
 		{
@@ -62,7 +62,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// <summary>
 		/// Gets the event code handled by this manager.
 		/// </summary>
-		public PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode EventCode { get; }
+		public PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode EventCode { get; }
 		#endregion // Properties
 
 		#region Methods (6)
@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		// Private Methods (1)
 
 		private void OnEventReceived( object sender,
-				PRINOZO.FCP.Programmers.IPiccoloEventNotification notification)
+				PRINOZO.FCP.Protocols.Piccolo.IPiccoloEventNotification notification)
 		{
 			// This handler sees every notification the notifier raises, so only the SmartReminders
 			// group with this event id is decoded.

@@ -7,7 +7,7 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using static PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.ExtendedPacketizationPiccoloCommand<PRINOZO.Common.Parameters.LogicalDefinitions.SysErrorCodes>;
+using static PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.ExtendedPacketizationPiccoloCommand<PRINOZO.FCP.Protocols.Piccolo.Generated.SysErrorCodes>;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

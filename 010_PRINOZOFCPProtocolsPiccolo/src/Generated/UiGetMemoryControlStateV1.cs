@@ -10,12 +10,6 @@ using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetMemoryControlStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetMemoryControlStateV1Response> GetMemoryControlStateAsync();
-    }
-
     internal class UiGetMemoryControlStateV1Command : IUiGetMemoryControlStateV1Command, IIsSupportedCommand
     {
         //  Command Details

@@ -10,12 +10,6 @@ using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetMicrophoneVolumeStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetMicrophoneVolumeStateV1Response> GetMicrophoneVolumeStateAsync();
-    }
-
     internal class UiGetMicrophoneVolumeStateV1Command : IUiGetMicrophoneVolumeStateV1Command, IIsSupportedCommand
     {
         //  Command Details

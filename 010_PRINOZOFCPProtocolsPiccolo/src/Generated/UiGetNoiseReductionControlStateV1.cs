@@ -10,12 +10,6 @@ using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetNoiseReductionControlStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetNoiseReductionControlStateV1Response> GetNoiseReductionControlStateAsync();
-    }
-
     internal class UiGetNoiseReductionControlStateV1Command : IUiGetNoiseReductionControlStateV1Command, IIsSupportedCommand
     {
         //  Command Details

@@ -20,7 +20,7 @@ public class ConvertToSingleElementArrayRule : ILogicalParameterTransformRule
         get;
     }
 
-    [ComponentFramework.NeedsDependency]
+    [PRINOZO.Common.ComponentFramework.NeedsDependency]
     private readonly ParameterTransformationEntity _transforms;
 
     private IDictionary<string, VersionConstraint> _parameterConstraints;

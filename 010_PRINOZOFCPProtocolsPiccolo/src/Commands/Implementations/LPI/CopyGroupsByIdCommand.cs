@@ -35,7 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         /// <returns>
         /// A task with indication of success or failure, as well as an error code.
         /// </returns>
-        public async Task<(bool success, LpiErrorCode errorCode)> TryCopyAllGroupsByIdAsync(ushort sourceContextId,
+        public async Task<(bool IsSuccessful, LpiErrorCode ErrorCode)> TryCopyAllGroupsByIdAsync(ushort sourceContextId,
             ushort targetContextId)
         {
             // Failure comes back as (false, errorCode) rather than an exception, so callers must
@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         /// Copies only the listed group ids between the two contexts; failure is returned in the
         /// tuple just as for the copy-all variant.
         /// </summary>
-        public async Task<(bool success, LpiErrorCode errorCode)> TryCopyGroupsByIdAsync(ushort sourceContextId, ushort targetContextId, IReadOnlyCollection<int> groupIdsToCopy)
+        public async Task<(bool IsSuccessful, LpiErrorCode ErrorCode)> TryCopyGroupsByIdAsync(ushort sourceContextId, ushort targetContextId, IReadOnlyCollection<int> groupIdsToCopy)
         {
             // The id collection is forwarded unchecked; whether an empty or duplicate list is
             // allowed is left to the factory and the aid.

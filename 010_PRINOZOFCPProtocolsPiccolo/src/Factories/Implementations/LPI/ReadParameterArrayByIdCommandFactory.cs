@@ -80,7 +80,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, string value)> CreateTryReadParameterArrayAsStringCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool, string)> CreateTryReadParameterArrayAsStringCommand(ushort contextId, ushort parameterId)
         {
             // From aid:
             // If the requested element type is a string, this parameter should be set to zero
@@ -98,7 +98,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, bool[] value)> CreateTryReadParameterByIdAsBoolArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
+        public IPiccoloCommand<(bool, bool[])> CreateTryReadParameterByIdAsBoolArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
         {
             var commandBytes = CreateCommandBytes(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool, bool[])>(PiccoloServiceType.Programming, commandBytes, false, TryDecodeResponse<bool>);
@@ -114,7 +114,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, byte[] value)> CreateTryReadParameterByIdAsByteArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
+        public IPiccoloCommand<(bool, byte[])> CreateTryReadParameterByIdAsByteArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
         {
             var commandBytes = CreateCommandBytes(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool, byte[])>(PiccoloServiceType.Programming, commandBytes, false, TryDecodeResponse<byte>);
@@ -130,7 +130,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, DateTimeOffset[] value)> CreateTryReadParameterByIdAsDateTimeOffsetArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
+        public IPiccoloCommand<(bool, DateTimeOffset[])> CreateTryReadParameterByIdAsDateTimeOffsetArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
         {
             var commandBytes = CreateCommandBytes(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool, DateTimeOffset[])>(PiccoloServiceType.Programming, commandBytes, false, TryDecodeResponse<DateTimeOffset>);
@@ -146,7 +146,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, double[] value)> CreateTryReadParameterByIdAsDoubleArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
+        public IPiccoloCommand<(bool, double[])> CreateTryReadParameterByIdAsDoubleArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
         {
             var commandBytes = CreateCommandBytes(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool, double[])>(PiccoloServiceType.Programming, commandBytes, false, TryDecodeResponse<double>);
@@ -162,7 +162,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         /// <returns>
         /// Returns a command that will try to read the parameter.
         /// </returns>
-        public IPiccoloCommand<(bool success, int[] value)> CreateTryReadParameterByIdAsIntArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
+        public IPiccoloCommand<(bool, int[])> CreateTryReadParameterByIdAsIntArrayCommand(ushort contextId, ushort parameterId, int startingElementIndex = 0, int elementCount = 0)
         {
             var commandBytes = CreateCommandBytes(contextId, parameterId, startingElementIndex, elementCount);
             return new ExtendedPacketizationPiccoloCommand<(bool, int[])>(PiccoloServiceType.Programming, commandBytes, false, TryDecodeResponse<int>);

@@ -41,7 +41,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         }
 
         /// <inheritdoc />
-        public IPiccoloCommand<(bool Success, LpiErrorCode ErrorCode)> CreateTryRefreshAllContextsCommand()
+        public IPiccoloCommand<(bool, LpiErrorCode)> CreateTryRefreshAllContextsCommand()
         {
             // The Try variants share the encoder but decode with TryDecodeResponse, so an error
             // comes back in the tuple instead of as an exception.
@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
         }
 
         /// <inheritdoc />
-        public IPiccoloCommand<(bool Success, LpiErrorCode ErrorCode)> CreateTryRefreshContextByIdCommand(int contextId)
+        public IPiccoloCommand<(bool, LpiErrorCode)> CreateTryRefreshContextByIdCommand(int contextId)
         {
             return new ExtendedPacketizationPiccoloCommand<(bool Success, LpiErrorCode ErrorCode)>(
                         PiccoloServiceType.Programming,

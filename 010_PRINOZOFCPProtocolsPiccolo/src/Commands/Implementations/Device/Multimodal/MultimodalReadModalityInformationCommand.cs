@@ -41,7 +41,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
 
         /// <inheritdoc/>
         public async Task<(SamplingType sampling, double? frequency)>
-            ReadModalityInformationAsync(OperableModalityIdentifiers modalityIdentifier)
+          Task<(SamplingType SamplingType, double? SamplingRateOrPeriod)> ReadModalityInformationAsync(OperableModalityIdentifiers modalityIdentifier)
         {
             // The modality identifier is handed to the factory unchecked, so any range checking
             // happens in the factory or the command.

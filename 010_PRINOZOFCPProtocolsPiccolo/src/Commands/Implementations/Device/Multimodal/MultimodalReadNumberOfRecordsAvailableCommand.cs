@@ -51,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         }
 
         /// <inheritdoc/>
-        public async Task<(bool success, int? records)> TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(
+        public async Task<(bool Success, int? NumberOfRecords)> TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(
             OperableModalityIdentifiers modalityIdentifier, uint startingSequenceNumber)
         {
             // Counts from a given sequence number and returns a success flag instead of throwing,

@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         #region Public Methods
 
         /// <inheritdoc/>
-        public async Task<(int totalRecords, int overflowed)> ReadNumberOfAvailableRecordsAsync(
+        public async Task<(int NumberOfRecordsInClosedFile, int NumberOfRecordsInOpenFile)> ReadNumberOfAvailableRecordsAsync(
             OperableModalityIdentifiers modalityIdentifier)
         {
             // Returns a total and an overflowed count as separate values, leaving callers to
@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
 
         /// <inheritdoc/>
         public async Task<(bool success, int? records, int overflowed)> 
-            TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(OperableModalityIdentifiers modalityIdentifier,
+          Task<(bool Success, int? NumberOfRecordsFromSequenceNumber, int NumberOfRecordsFollowingCurrentSequenceNumber)> TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(OperableModalityIdentifiers modalityIdentifier,
                 uint startingSequenceNumber)
         {
             // Like V1, but the overflowed count comes back alongside the success flag and the

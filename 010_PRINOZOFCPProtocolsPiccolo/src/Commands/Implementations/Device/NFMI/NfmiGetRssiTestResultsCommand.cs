@@ -90,7 +90,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.NFMI
         /// </summary>
         /// <returns>The RSSI test results.</returns>
         /// <req id="3775575"/>
-        public async Task<(int NfmiArea, int ThirtyMmOopArea)> GetRssiTestResultsAsync()
+        public async Task<(int Rssi, int LongTermRssi)> GetRssiTestResultsAsync()
         {
             // This command reads results only. Callers use NfmiStartRssiTestCommand to start the
             // test.

@@ -28,7 +28,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.System
         public int CapabilityBitIndex => _commandFactory.CapabilityBitIndex;
 
         /// <inheritdoc/>
-        public async Task<(TimeSpan tso, TimeSpan tvsp)> ReadProgrammingModeTimeoutAsync()
+        public async Task<(TimeSpan ProgrammingModeTimeout, TimeSpan LongModeTimeout)> ReadProgrammingModeTimeoutAsync()
         {
             var command = _commandFactory.CreateCommand();
             return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);

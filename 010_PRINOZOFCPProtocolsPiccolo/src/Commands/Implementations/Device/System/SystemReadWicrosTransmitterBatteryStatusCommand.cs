@@ -36,7 +36,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.System
         #region Public Methods
 
         /// <inheritdoc cref="ISystemReadWicrosTransmitterBatteryStatusCommand.ReadWicrosTransmitterBatteryStatusAsync" />
-        public async Task<(int batteryVoltageInMillivolts, bool isBatteryCharging)> ReadWicrosTransmitterBatteryStatusAsync()
+        public async Task<(int BatteryVoltageInMillivolts, bool IsTxFlex)> ReadWicrosTransmitterBatteryStatusAsync()
         {
             // A new command is created per call, so repeated battery reads do not reuse any
             // earlier request.

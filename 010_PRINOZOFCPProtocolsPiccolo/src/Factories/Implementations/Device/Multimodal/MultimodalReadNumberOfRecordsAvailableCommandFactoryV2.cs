@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimo
         /// Builds a request with the mode byte set to 1 and a zero starting sequence number. The
         /// reply gives the count of all records and the last sequence number for the modality.
         /// </summary>
-        public IPiccoloCommand<(int NumberOfAvailableRecords, int SequenceNumber)> CreateReadNumberOfAvailableRecordsCommand(
+        public IPiccoloCommand<(int numberAvailable, int maxCount)> CreateReadNumberOfAvailableRecordsCommand(
             OperableModalityIdentifiers modalityIdentifier)
         {
             // Four zero bytes keep the layout the same as the sequence-number request, so the
@@ -51,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimo
         /// Asks how many records are available from a given sequence number. The mode byte is 0
         /// here, where the request above uses 1.
         /// </summary>
-        public IPiccoloCommand<(bool StartingSequenceNumberPresent, int? NumberOfAvailableRecords, int SequenceNumber)> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(
+        public IPiccoloCommand<(bool success, int? numberOfRecordsAvailable, int maxCount)> CreateTryReadNumberOfAvailableRecordsFromSequenceNumberCommand(
             OperableModalityIdentifiers modalityIdentifier, uint startingSequenceNumber)
         {
             // The uint is written big-endian, so 258 goes out as 00 00 01 02.

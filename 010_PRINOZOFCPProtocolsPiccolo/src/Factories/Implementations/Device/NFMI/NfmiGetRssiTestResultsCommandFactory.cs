@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.NFMI
     public class NfmiGetRssiTestResultsCommandFactory : DeviceSubCommandFactory, INfmiGetRssiTestResultsCommandFactory
     {
         /// <inheritdoc />
-        public IPiccoloCommand<(int minimumRssi, int maximumRssi)> CreateCommand()
+        public IPiccoloCommand<(int currentRssi, int minimumRssi)> CreateCommand()
         {
             return
                 new ExtendedPacketizationPiccoloCommand<(int minimumRssi, int maximumRssi)>(

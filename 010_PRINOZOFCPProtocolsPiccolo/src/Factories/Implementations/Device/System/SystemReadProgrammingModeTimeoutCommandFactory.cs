@@ -23,7 +23,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 
         protected override DeviceCommandType CommandType { get; } = DeviceCommandType.System;
 
-        public IPiccoloCommand<(TimeSpan ackTimeout, TimeSpan commandTimeout)> CreateCommand()
+        public IPiccoloCommand<(TimeSpan Idle, TimeSpan Locked)> CreateCommand()
         {
             return new ExtendedPacketizationPiccoloCommand<(TimeSpan ackTimeout, TimeSpan commandTimeout)>(
                     PiccoloServiceType.Programming,

@@ -22,7 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 
         protected override DeviceCommandType CommandType => DeviceCommandType.System;
 
-        public IPiccoloCommand<(int stateOfCharge, bool lowBatteryWarning)> CreateCommand()
+        public IPiccoloCommand<(int Charge, bool KnownStatus)> CreateCommand()
         {
             return new ExtendedPacketizationPiccoloCommand<(int stateOfCharge, bool lowBatteryWarning)>(
                     PiccoloServiceType.WiCros,
