@@ -51,8 +51,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// Returns whether a prediction was possible, the predicted time, and whether that time was
         /// derived from the log read time rather than taken from the record.
         /// </summary>
-        public (bool isAbleToPredictTimeOfExceptionThatCausedLastBoot, DateTimeOffset? timeOfExceptionThatCausedLastBoot, bool? isTimeOfExceptionTheSameAsTimeExceptionLogWasRead)
-          (bool wasLastBootCausedByException, DateTimeOffset? timeOfException, bool? isExceptionReportedTimeAccurate) TryGetTimeOfExceptionThatCausedLastBoot()
+        public (bool wasLastBootCausedByException, DateTimeOffset? timeOfException, bool? isExceptionReportedTimeAccurate)
+            TryGetTimeOfExceptionThatCausedLastBoot()
         {
             // Seconds after boot before the aid clock is set; added to uptime when working back
             // from the read time.

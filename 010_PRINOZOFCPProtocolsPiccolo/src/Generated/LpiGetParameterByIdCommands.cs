@@ -135,27 +135,27 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedGetParameterByIdCommand<DateTimeOffset>(_internalCommand.CreateCommand(contextId, parameterId));
         }
 
-        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsByteCommand instead.")] IPiccoloCommand<(bool HasValue, byte? Value)> CreateTryReadParameterAsByteCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, byte? Value)> CreateTryReadParameterAsByteCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsByteCommand(contextId, parameterId);
         }
 
-        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsBoolCommand instead.")] IPiccoloCommand<(bool HasValue, bool? Value)> CreateTryReadParameterAsBoolCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, bool? Value)> CreateTryReadParameterAsBoolCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsBoolCommand(contextId, parameterId);
         }
 
-        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsIntCommand instead.")] IPiccoloCommand<(bool HasValue, int? Value)> CreateTryReadParameterAsIntCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, int? Value)> CreateTryReadParameterAsIntCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsIntCommand(contextId, parameterId);
         }
 
-        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsDoubleCommand instead.")] IPiccoloCommand<(bool HasValue, double? Value)> CreateTryReadParameterAsDoubleCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, double? Value)> CreateTryReadParameterAsDoubleCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsDoubleCommand(contextId, parameterId);
         }
 
-        public [Obsolete("This method is obsolete. Use CreateTryGetParameterAsDateTimeOffsetCommand instead.")] IPiccoloCommand<(bool HasValue, DateTimeOffset? Value)> CreateTryReadParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
+        public IPiccoloCommand<(bool HasValue, DateTimeOffset? Value)> CreateTryReadParameterAsDateTimeOffsetCommand(ushort contextId, ushort parameterId)
         {
             return CreateTryGetParameterAsDateTimeOffsetCommand(contextId, parameterId);
         }

@@ -40,8 +40,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         #region Public Methods
 
         /// <inheritdoc/>
-        public async Task<(SamplingType sampling, double? frequency)>
-          Task<(SamplingType SamplingType, double? SamplingRateOrPeriod)> ReadModalityInformationAsync(OperableModalityIdentifiers modalityIdentifier)
+        public async Task<(SamplingType SamplingType, double? SamplingRateOrPeriod)>
+            ReadModalityInformationAsync(OperableModalityIdentifiers modalityIdentifier)
         {
             // The modality identifier is handed to the factory unchecked, so any range checking
             // happens in the factory or the command.

@@ -55,8 +55,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         }
 
         /// <inheritdoc/>
-        public async Task<(bool success, int? records, int overflowed)> 
-          Task<(bool Success, int? NumberOfRecordsFromSequenceNumber, int NumberOfRecordsFollowingCurrentSequenceNumber)> TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(OperableModalityIdentifiers modalityIdentifier,
+        public async Task<(bool Success, int? NumberOfRecordsFromSequenceNumber, int NumberOfRecordsFollowingCurrentSequenceNumber)> 
+            TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(OperableModalityIdentifiers modalityIdentifier,
                 uint startingSequenceNumber)
         {
             // Like V1, but the overflowed count comes back alongside the success flag and the
