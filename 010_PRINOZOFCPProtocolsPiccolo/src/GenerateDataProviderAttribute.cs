@@ -5,7 +5,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo
     /// <summary>
     /// Marks a frame, response or field whose value is offered to the data providers: Name and
     /// Description label it, Source names where it is read from, Type overrides the value's type;
-    /// NoProtocolClass marks a frame that no protocol class of its own stands behind.
+    /// NoProtocolClass marks a frame that no protocol class of its own stands behind; NameProvider
+    /// names the type that names the items of a list value.
     /// </summary>
     [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class | AttributeTargets.Property, AllowMultiple = true)]
     public sealed class GenerateDataProviderAttribute : Attribute
@@ -19,5 +20,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         public Type Type { get; set; }
 
         public bool NoProtocolClass { get; set; }
+
+        public Type NameProvider { get; set; }
     }
 }

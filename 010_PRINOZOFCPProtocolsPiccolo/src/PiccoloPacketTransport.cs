@@ -19,9 +19,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 {
     public abstract class PiccoloPacketTransport : IPacketTransport, IPiccoloEventNotificationServiceNotifier, IPiccoloMultimodalServiceNotifier, IPiccoloIsochronousStreamingServiceNotifier, IPiccoloStream, IDisposable
     {
-        private readonly IQueuedPublication<IPiccoloEventNotification> _piccoloEnsPublication;
-        private readonly IQueuedPublication<IMultimodalNotification> _piccoloMmsPublication;
-        private readonly IQueuedPublication<IIssBaseStreamV1Notification> _piccoloIssPublication;
+        private readonly IAsyncQueuedPublication<IPiccoloEventNotification> _piccoloEnsPublication;
+        private readonly IAsyncQueuedPublication<IMultimodalNotification> _piccoloMmsPublication;
+        private readonly IAsyncQueuedPublication<IIssBaseStreamV1Notification> _piccoloIssPublication;
 
         public static bool CaptureStackTraceUponConstruction = false;
 

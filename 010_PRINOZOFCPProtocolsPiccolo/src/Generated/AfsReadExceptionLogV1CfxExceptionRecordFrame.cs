@@ -4,8 +4,7 @@ using System.Text;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
-using EzairoCfxExceptionCodes = PRINOZO.Common.Parameters.LogicalDefinitions.Enumerations.EzairoCfxExceptionCodes;
-using PicMainModuleExceptionCodes = PRINOZO.Common.Parameters.LogicalDefinitions.Enumerations.PicMainModuleExceptionCodes;
+using EzairoCfxExceptionCodes = PRINOZO.FCP.Protocols.Piccolo.Generated.EzairoCfxExceptionCodes;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// </summary>
 	public class RfStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.IRfStatusChangedEventManager,
 			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>
 	{
 		#region Fields (5)
 

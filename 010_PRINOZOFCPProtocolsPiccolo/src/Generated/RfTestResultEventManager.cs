@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// </summary>
 	public class RfTestResultEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.IRfTestResultEventManager,
 			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>
 	{
 		#region Fields (5)
 

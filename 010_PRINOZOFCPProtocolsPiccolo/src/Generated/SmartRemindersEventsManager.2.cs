@@ -95,7 +95,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				// The property is typed as the public interface. The cast reaches the counter
 				// interface that the concrete class also implements.
 				request.AddSubscription(
-						(PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<
+						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
 						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) StatusChanged);
 			}
 
@@ -104,7 +104,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				_logger?.Info($"Requesting subscribe for {ControlsChanged.EventCode}.");
 
 				request.AddSubscription(
-						(PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<
+						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
 						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) ControlsChanged);
 			}
 
@@ -162,7 +162,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				_logger?.Info($"Requesting unsubscribe for {StatusChanged.EventCode}.");
 
 				request.AddSubscription(
-						(PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<
+						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
 						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) StatusChanged);
 			}
 
@@ -171,7 +171,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				_logger?.Info($"Requesting unsubscribe for {ControlsChanged.EventCode}.");
 
 				request.AddSubscription(
-						(PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<
+						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
 						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) ControlsChanged);
 			}
 

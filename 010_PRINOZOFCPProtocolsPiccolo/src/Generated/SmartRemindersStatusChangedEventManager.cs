@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// </summary>
 	public class SmartRemindersStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.ISmartRemindersStatusChangedEventManager,
 			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>
 	{
 		#region Fields (5)
 

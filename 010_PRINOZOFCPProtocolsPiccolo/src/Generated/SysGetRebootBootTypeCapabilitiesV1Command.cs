@@ -8,6 +8,7 @@ using System.Linq;
 
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// </summary>
 	public class SystemBatteryStatusChangedEventManager : PRINOZO.FCP.Protocols.Piccolo.Generated.ISystemBatteryStatusChangedEventManager,
 			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsEventManager,
-			PRINOZO.FCP.Protocols.Piccolo.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>
+			PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>
 	{
 		#region Fields (5)
 

@@ -1,3 +1,5 @@
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 /// <summary>

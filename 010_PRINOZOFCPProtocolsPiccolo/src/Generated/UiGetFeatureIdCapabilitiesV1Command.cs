@@ -1,3 +1,6 @@
+using Nito.AsyncEx;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
+using PRINOZO.FCP.Protocols.Piccolo;
 
 namespace PRINOZO.FCP.Protocols
 {

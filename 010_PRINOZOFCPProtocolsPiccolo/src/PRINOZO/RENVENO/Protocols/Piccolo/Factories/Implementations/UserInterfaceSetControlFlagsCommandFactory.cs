@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.UserInterface;
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	using System;

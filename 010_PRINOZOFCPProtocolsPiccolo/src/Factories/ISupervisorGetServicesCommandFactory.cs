@@ -1,0 +1,11 @@
+using PRINOZO.FCP.Protocols.Piccolo.Capabilities;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories
+{
+    /// <summary>
+    /// Creates the command that reads which supervisor's service list commands the device supports.
+    /// </summary>
+    public interface ISupervisorGetServicesCommandFactory : ICapabilitiesCommandFactory
+    {
+    }
+}
