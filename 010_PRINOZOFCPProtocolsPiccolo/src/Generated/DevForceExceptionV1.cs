@@ -11,24 +11,10 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// DevForceException.V1 interface
-    /// </summary>
-    public interface IDevForceExceptionV1Command : ICommand
-    {
-        /// <summary>
-        /// Forces a Firmware exception (used for Firmware unit test)
-        /// </summary>
-        Task ForceExceptionAsync (
-            );
-    }
-
     /// <summary>
     /// DevForceException.V1 interface implementation
     /// </summary>

@@ -11,24 +11,10 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// DevGetCapabilities.V1 interface
-    /// </summary>
-    public interface IDevGetCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets protocol capabilities
-        /// </summary>
-        Task<ISet<int>> GetCapabilitiesAsync (
-            );
-    }
-
     /// <summary>
     /// DevGetCapabilities.V1 interface implementation
     /// </summary>

@@ -11,26 +11,10 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// Generic form of the per-enumeration capability queries: the caller picks the enumeration id.
-    /// </summary>
-    public interface IDevGetEnumCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets the capabilities for the selected enumeration
-        /// </summary>
-        /// <param name="enumDefId">Enumeration identifier</param>
-        Task<ISet<int>> GetEnumCapabilitiesAsync (
-            QueryableEnumerationDefinitionIds enumDefId
-            );
-    }
-
     /// <summary>
     /// Shares CmdId 10 with the fixed-id AccessPoint and ConnectedDeviceId commands but is gated by
     /// a separate capability, 10.

@@ -6,17 +6,10 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.PacketDecoding;
 using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetMicrophoneVolumeStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetMicrophoneVolumeStateV1Response> GetMicrophoneVolumeStateAsync();
-    }
-
     internal class UiGetMicrophoneVolumeStateV1Command : IUiGetMicrophoneVolumeStateV1Command, IIsSupportedCommand
     {
         //  Command Details

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Responses;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.InertialMeasurementUnit;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
@@ -12,7 +11,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Sends a parameterless command whose reply carries no payload. Obsolete only warns callers at
     /// compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1 instead.")]
     public class ImuRefreshAutoSleepTimeoutCommand : IImuRefreshAutoSleepTimeoutCommand
     {
 

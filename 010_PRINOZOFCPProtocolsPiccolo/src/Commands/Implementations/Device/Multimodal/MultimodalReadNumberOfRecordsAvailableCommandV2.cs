@@ -1,7 +1,7 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimodal
 {
     using System;
-    using System.Threading.Tasks;
+    using global::System.Threading.Tasks;
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Multimodal;
@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         #region Public Methods
 
         /// <inheritdoc/>
-        public async Task<(int totalRecords, int overflowed)> ReadNumberOfAvailableRecordsAsync(
+        public async Task<(int NumberOfRecordsInClosedFile, int NumberOfRecordsInOpenFile)> ReadNumberOfAvailableRecordsAsync(
             OperableModalityIdentifiers modalityIdentifier)
         {
             // Returns a total and an overflowed count as separate values, leaving callers to
@@ -55,7 +55,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         }
 
         /// <inheritdoc/>
-        public async Task<(bool success, int? records, int overflowed)> 
+        public async Task<(bool Success, int? NumberOfRecordsFromSequenceNumber, int NumberOfRecordsFollowingCurrentSequenceNumber)> 
             TryReadNumberOfAvailableRecordsFromSequenceNumberAsync(OperableModalityIdentifiers modalityIdentifier,
                 uint startingSequenceNumber)
         {

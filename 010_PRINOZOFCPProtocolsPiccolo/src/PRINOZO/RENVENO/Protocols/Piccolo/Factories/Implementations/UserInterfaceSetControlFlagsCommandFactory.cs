@@ -1,4 +1,5 @@
-namespace PRINOZO.RENVENO.Protocols.Piccolo.Factories.Implementations
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.UserInterface;
+namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {
 	using System;
 	using Commands;
