@@ -108,7 +108,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework
                 }
             }
 
-            public AnchoredAcousticProperty AnchoredProperty => AnchoredAcousticProperty.DigitalValue;
+            public AnchoredAcousticProperty AnchoredProperty => AnchoredAcousticProperty.Digital;
 
             public T AcousticValue
             {

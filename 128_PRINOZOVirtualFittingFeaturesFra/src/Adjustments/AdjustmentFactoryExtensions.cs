@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.VirtualFitting.Features.Framework.ParameterTranslationValues;
 using static PRINOZO.VirtualFitting.Features.Framework.ValueTranslators.ValueTranslatorWithFallbackExtensions;
 
 namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments

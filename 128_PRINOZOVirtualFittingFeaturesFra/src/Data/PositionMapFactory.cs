@@ -78,7 +78,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
 			foreach (var positionMapValue in positionMapData.Values)
 			{
 				var paramValues = positionMapValue.ParameterValues == null
-					? new List<PositionMapDataValue>()
+					? new object[0]
 					: positionMapValue.ParameterValues.ZipToArray(positionMapData.ParameterDefinitions, (parameterValueAsString, parameterDefinition) =>
 							ConvertStringToTypedParameterValues(
 																parameterValueAsString,

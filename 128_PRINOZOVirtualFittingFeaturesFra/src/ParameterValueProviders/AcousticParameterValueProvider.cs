@@ -60,7 +60,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 				{
 					// A pair is created only when none exists yet, anchored on the session fitting
 					// frequency with a no-op translator.
-					var newValuePair = new AcousticValuePair<T>(AnchoredAcousticProperty.SessionFittingFrequency, new NoopParameterTranslator<T>(), (T) value);
+					var newValuePair = new AcousticValuePair<T>(AnchoredAcousticProperty.Digital, new NoopParameterTranslator<T>(), (T) value);
 					ParameterValue = newValuePair;
 				}
 			}

@@ -15,8 +15,8 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 			ISerializationTransactionFactory serializationTransactionFactory,
 			IDeserializationNotifier deserializationNotifier, 
 			string name, 
-			ParameterPermission parameterPermission, 
-			ISingleParameterValueQuantizer<T> parameterValueQuantizer,
+			ParameterPermission parameterPermission = ParameterPermission.Unrestricted, 
+			ISingleParameterValueQuantizer<T> parameterValueQuantizer = null,
 			bool snapToNearestQuantizedValue = false)
 			: base(serializationTransactionFactory, deserializationNotifier, parameterValueQuantizer, name, parameterPermission)
 		{

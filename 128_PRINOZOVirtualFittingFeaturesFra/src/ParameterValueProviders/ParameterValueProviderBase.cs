@@ -37,7 +37,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
 		protected abstract void SetParameterValueFromObject(object value);
 
-		protected ParameterValueProviderBase(ISerializationTransactionFactory serializationTransactionFactory, IDeserializationNotifier deserializationNotifier, ISingleParameterValueQuantizer<T> parameterValueQuantizer, string name, ParameterPermission parameterPermission)
+		protected ParameterValueProviderBase(ISerializationTransactionFactory serializationTransactionFactory, IDeserializationNotifier deserializationNotifier, ISingleParameterValueQuantizer<T> parameterValueQuantizer, string name, ParameterPermission parameterPermission = ParameterPermission.Unrestricted)
 		{
 			// Name must be non-blank; it appears in error messages and ToString.
 			Name = name.ThrowIfNullOrWhiteSpace(nameof(name));

@@ -133,7 +133,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.PositionMaps
 		{
 			var findBestPositionFunction = new FindBestPositionFunctionBuilder<T>()
 				.WithEnabledItemFilteringOption(restrictToEnabledItems ? 
-					BestPositionEnabledItemFilteringOption.RestrictToEnabledItems : 
+					BestPositionEnabledItemFilteringOption.EnabledPositionsOnly : 
 					BestPositionEnabledItemFilteringOption.AllowAllItemsRegardlessOfEnabled)
 				.WithStringMatchingOption(BestPositionStringMatchingOption.MatchingStringParameterValuesOnly)
 				.Build();

@@ -38,8 +38,8 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ValueTranslators
                 return value.AnchoredValue;
             }
 
-            // Any target other than DigitalValue reads AcousticValue.
-            return _targetAcousticProperty.Value != AnchoredAcousticProperty.DigitalValue
+            // Any target other than Digital reads AcousticValue.
+            return _targetAcousticProperty.Value != AnchoredAcousticProperty.Digital
                 ? value.AcousticValue
                 : value.DigitalValue;
         }

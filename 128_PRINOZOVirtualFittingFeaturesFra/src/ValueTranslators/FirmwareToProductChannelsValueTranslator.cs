@@ -68,7 +68,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ValueTranslators
                 // on a tie, GroupBy keeps first-seen order and the earliest group wins. A product
                 // channel with no firmware indexes makes First throw.
                 var bestPosition = firmwareChannelIndexes
-                    .GroupBy(firmwareChannel => _positionMap.FindBestPositionForValues(value[firmwareChannel]))
+                    .GroupBy(firmwareChannel => _positionMap.FindBestPositionForValues(new object[] { value[firmwareChannel] }))
                     .OrderByDescending(g => g.Count())
                     .First()
                     .Key;

@@ -1,0 +1,17 @@
+using System;
+
+namespace PRINOZO.VirtualFitting.Features.Framework.EventSuppression
+{
+    /// <summary>
+    /// Holds back target-changed events while a transaction is open; <see cref="OuterTransactionFinished"/> tells when
+    /// the outermost one ends.
+    /// </summary>
+    public interface ITargetChangedEventSuppressor
+    {
+        event EventHandler OuterTransactionFinished;
+
+        bool TransactionCurrentlyInProgress { get; }
+
+        IDisposable BeginTransaction();
+    }
+}
