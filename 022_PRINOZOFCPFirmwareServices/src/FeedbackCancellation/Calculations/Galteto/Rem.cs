@@ -1,4 +1,5 @@
 using System;
+using PRINOZO.Common.EAModel.SharedCalculations;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 {

@@ -1,3 +1,5 @@
+using PRINOZO.Common.EAModel.SharedCalculations;
+
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 {
     /// <summary>

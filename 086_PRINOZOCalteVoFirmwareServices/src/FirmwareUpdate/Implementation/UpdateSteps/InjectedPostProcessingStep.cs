@@ -40,7 +40,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
         /// Gets the client progress to be reported after execution of the step.
         /// Null indicates no progress reporting for the step is expected.
         /// </summary>
-        public override FirmwareUpdateProgress? Progress { get; } = FirmwareUpdateProgress.Postprocessing;
+        public override FirmwareUpdateProgress? Progress { get; } = FirmwareUpdateProgress.PostProcessing;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="InjectedPostProcessingStep"/> class and optionally injects an execution function at the same time.

@@ -1,0 +1,10 @@
+
+
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FirmwareImage
+{
+    public interface IFirmwareImage
+    {
+        Task<IObjectFile> GetImageAsync();
+        FirmwareEncryptionType EncryptionType { get; }
+    }
+}

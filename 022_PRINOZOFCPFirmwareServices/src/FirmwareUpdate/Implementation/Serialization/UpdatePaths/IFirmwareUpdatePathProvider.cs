@@ -1,0 +1,10 @@
+using PRINOZO.Common.Serialization;
+using System.IO;
+
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.UpdatePaths
+{
+    public interface IFirmwareUpdatePathProvider
+    {
+        FirmwareUpdatePaths GetUpdatePaths(string protocolDataDirectory);
+    }
+}

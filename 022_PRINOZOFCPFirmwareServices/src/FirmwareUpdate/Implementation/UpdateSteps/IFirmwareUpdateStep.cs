@@ -1,0 +1,11 @@
+using System.Threading.Tasks;
+
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
+{
+    public interface IFirmwareUpdateStep
+    {
+        bool CanBeSkippedOnRecovery { get; }
+        Task ExecuteStepAsync(IFirmwareUpdateState updateState);
+        FirmwareUpdateProgress? Progress { get; }
+    }
+}

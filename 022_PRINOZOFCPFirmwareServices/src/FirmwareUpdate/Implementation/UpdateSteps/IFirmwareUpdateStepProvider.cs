@@ -1,0 +1,7 @@
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
+{
+    public interface IFirmwareUpdateStepProvider
+    {
+        IFirmwareUpdateStepCollection CreateFirmwareUpdateSteps(UpdateStepCreationContext context);
+    }
+}

@@ -1,0 +1,6 @@
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
+{
+    public interface INonRecoverableFirmwareUpdateStepProvider : IFirmwareUpdateStepProvider
+    {
+    }
+}

@@ -1,0 +1,19 @@
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.FirmwareServices.LogicalEvents.DemoIndicator;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System;
+
+namespace PRINOZO.FCP.FirmwareServices.ToneGeneration
+{
+    public interface IVoiceLanguageService
+    {
+        IEnumerable<IVoiceSet> GetAvailableVoiceSets();
+        void UpdateVoiceSet(IVoiceSet voiceSet);
+        IVoiceSet GetCurrentVoiceSet();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
+{
+    public interface IPiccoloVoicePhraseLabelToIndexProvider
+    {
+        IReadOnlyDictionary<VoicePhraseMasterName, int> VoicePhraseIndices { get; }
+    }
+}
