@@ -10,6 +10,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DeviceBackupService;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.UpdatePaths;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate

@@ -9,6 +9,7 @@ using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using System.Collections.Generic;
 using System.Linq;
 using System;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate
 {

@@ -3,11 +3,9 @@ using System.Linq;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
-using PRINOZO.Common.Parameters.LogicalDefinitions.Implementation;
 using PRINOZO.Common.Parameters.Translators.ToneStructure;
 using PRINOZO.Common.Serialization.Parameters;
 using PRINOZO.FCP.Parameters;
-using PRINOZO.FCP.Parameters.Definition;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration
 {

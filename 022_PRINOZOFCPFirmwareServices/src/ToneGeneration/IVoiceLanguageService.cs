@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.LogicalEvents.DemoIndicator;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;

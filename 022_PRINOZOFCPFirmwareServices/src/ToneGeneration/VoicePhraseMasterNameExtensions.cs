@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.Common.Parameters.LogicalDefinitions.Implementation;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.Common.Parameters.Translators.ToneStructure;
 using PRINOZO.Common.Serialization.Parameters;
 using PRINOZO.FCP.Parameters;
-using PRINOZO.FCP.Parameters.Definition;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration
 {

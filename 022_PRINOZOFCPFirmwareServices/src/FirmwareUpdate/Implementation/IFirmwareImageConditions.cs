@@ -5,6 +5,7 @@ using PRINOZO.Common.Parameters.Translators;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FirmwareImage;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FwiFile;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired;
 using System.Collections.Generic;
@@ -15,10 +16,9 @@ using System;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 {
-    public interface IFirmwareImageConditions
+    public interface IFirmwareImageConditions : IReadOnlyImageConditions
     {
         FirmwareEncryptionType EncryptionType { get; }
         void ClearCachedConditions();
-        Task<IReadOnlyList<Condition>> GetConditionsAsync();
     }
 }

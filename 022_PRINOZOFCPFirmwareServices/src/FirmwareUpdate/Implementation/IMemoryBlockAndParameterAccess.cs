@@ -35,7 +35,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
         IEnumerable<ParameterIdentifier> GetMemoryBlocksContainedIn(ParameterIdentifier superMemoryBlock);
         IEnumerable<ParameterIdentifier> NonVolatileParameters { get; }
         IEnumerable<ParameterIdentifier> AvailableParametersExcludingMemoryBlocks { get; }
-        void WriteMemoryBlocks(DigitalInstrumentValues memoryBlockValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.Both);
+        void WriteMemoryBlocks(DigitalInstrumentValues memoryBlockValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.MirrorToBothWhenAvailable);
         int GetMemoryBlockByteAddress(ParameterIdentifier memoryBlock, bool preferVolatile = false);
         int GetMemoryBlockByteSize(ParameterIdentifier memoryBlock, bool preferVolatile = false);
         string GetMemoryBankForMemoryBlock(ParameterIdentifier memoryBlock, bool preferVolatile = false);

@@ -415,7 +415,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 		/// </summary>
 		/// <param name="memoryBlockValues">An <see cref="InstrumentValues{TMemoryBlockIdentifier,T}" /> collection of memory blocks mapped to the data to write to each block.</param>
 		/// <param name="mirroredParameterOption">Which side to write to, volatile vs. non-volatile.</param>
-		public void WriteMemoryBlocks(DigitalInstrumentValues memoryBlockValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.Both)
+		public void WriteMemoryBlocks(DigitalInstrumentValues memoryBlockValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.MirrorToBothWhenAvailable)
 		{
 			// The lock is on the shared buffer manager, so concurrent writes through other users
 			// of that same object are serialized.
@@ -438,7 +438,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 
 					switch (mirroredParameterOption)
 					{
-						case MirroredParameterOption.Both:
+						case MirroredParameterOption.MirrorToBothWhenAvailable:
 							// Both mirrors are added: the key is enumerated as its individual
 							// locations, so the same data is written to every copy of the block.
 							blocksToWrite.AddRange(blockKey);

@@ -8,7 +8,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
-using PRINOZO.FCP.FirmwareFeatures.ToneGeneration.Factory;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone;

@@ -1,4 +1,6 @@
-
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 {

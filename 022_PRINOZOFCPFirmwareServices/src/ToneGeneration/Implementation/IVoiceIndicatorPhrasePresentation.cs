@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 

@@ -1,5 +1,3 @@
-
-
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 {
     public interface IVoiceLanguagePhraseHeader

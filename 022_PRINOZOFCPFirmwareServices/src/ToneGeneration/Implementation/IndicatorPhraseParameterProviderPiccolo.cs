@@ -121,7 +121,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
         }
 
         /// <inheritdoc/>
-        public override async Task<(bool PhrasesAreValid, IEnumerable<int> InvalidPhraseIndices)> ValidatePhrasesAsync(
+        public override async Task<(bool IsValid, IEnumerable<int> InvalidIndexes)> ValidatePhrasesAsync(
             IReadOnlyDictionary<int, IVoicePhrase> expectedPresetPhrases,
             IVoicePhrase expectedLowBatteryPhrase,
             IVoicePhrase expectedEmergencyManagementAlertSentPhrase,

@@ -14,7 +14,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.FCP.FirmwareControl.Recovery.Interfaces;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Communications.SSI;
 using PRINOZO.FCP.Parameters.AdapterStrategies.BasicStrategies;
 using PRINOZO.FCP.Parameters.AdapterStrategies.CommunicationsStrategies.SSI.Interfaces.Strategies;
 using PRINOZO.FCP.Parameters.AdapterStrategies.Facades.Strategies;
@@ -62,7 +61,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
         /// Checks the phrases built by CreatePhrasesDictionary against the device by checksum,
         /// reading the address, length and ID tables first.
         /// </summary>
-        public override async Task<(bool validPhrases, IEnumerable<int> invalidPhrases)> ValidatePhrasesAsync(
+        public override async Task<(bool IsValid, IEnumerable<int> InvalidIndexes)> ValidatePhrasesAsync(
             IReadOnlyDictionary<int, IVoicePhrase> expectedPresetPhrases,
             IVoicePhrase expectedLowBatteryPhrase,
             IVoicePhrase expectedEmergencyManagementAlertSentPhrase,

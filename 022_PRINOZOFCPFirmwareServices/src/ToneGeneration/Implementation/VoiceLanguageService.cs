@@ -6,7 +6,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.LogicalEvents.DemoIndicator;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 {

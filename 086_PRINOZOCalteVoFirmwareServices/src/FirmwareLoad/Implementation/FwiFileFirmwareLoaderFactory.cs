@@ -14,7 +14,6 @@ using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps;
 using PRINOZO.FCP.Protocols;
-using PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation.Steps;
 
 namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
 {

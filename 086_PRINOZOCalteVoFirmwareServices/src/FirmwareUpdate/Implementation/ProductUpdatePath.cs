@@ -1,6 +1,5 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Interface;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 
 namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation

@@ -1,5 +1,4 @@
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation;
-
 using PRINOZO.Common.EAModel.SharedCalculations;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto

@@ -9,7 +9,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.FirmwareServices.DataLog;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.FirmwareUpdateData;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Protocols;

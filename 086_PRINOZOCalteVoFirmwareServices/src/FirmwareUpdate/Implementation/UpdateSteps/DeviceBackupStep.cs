@@ -13,7 +13,6 @@ using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.PreservedData;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Serialization;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;

@@ -5,7 +5,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.AudiogramData;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.PostProcessor;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.Parameters.Interfaces;

@@ -5,7 +5,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DeviceBackupService;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.Parameters.Interfaces;

@@ -11,7 +11,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.ParameterRestoring;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;

@@ -1,3 +1,4 @@
+using PRINOZO.Common.Parameters.MemoryModel;
 
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FirmwareImage

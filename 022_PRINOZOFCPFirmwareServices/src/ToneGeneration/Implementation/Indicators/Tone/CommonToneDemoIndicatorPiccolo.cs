@@ -4,8 +4,6 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.Programming.Keys.Common;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
@@ -57,7 +55,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
 
             // The write, commit and context refresh must finish in this order before playback, so
             // the device plays the new tone.
-            ParameterAccess.WriteValues(demoIndicator, MirroredParameterOption.MirroredParameterCommit);
+            ParameterAccess.WriteValues(demoIndicator, MirroredParameterOption.MirrorToBothWhenAvailable);
 
             await ParameterAccess.CommitWritesAsync().ConfigureAwait(false);
             await _refreshContextCommand.RefreshAllContextsAsync().ConfigureAwait(false);

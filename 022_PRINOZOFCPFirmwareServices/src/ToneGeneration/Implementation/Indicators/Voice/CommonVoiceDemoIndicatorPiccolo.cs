@@ -5,11 +5,9 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
-using FenleRel = CYNORIA.FenleRel.FenleRel;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Voice
 {
@@ -67,7 +65,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
                 var parametersTosend = new DigitalInstrumentValues { [_speechIndexParameterId] = value };
                 // Each write is committed straight away, so a later PlayAsync reads the chosen
                 // phrase.
-                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirroredParameterCommit);
+                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirrorToBothWhenAvailable);
                 ParameterAccess.CommitWrites();
             }
         }
@@ -97,7 +95,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
 
             // The demo values must be written and committed before the contexts are refreshed;
             // otherwise playback could use the previous indicator's values.
-            ParameterAccess.WriteValues(demoIndicator, MirroredParameterOption.MirroredParameterCommit);
+            ParameterAccess.WriteValues(demoIndicator, MirroredParameterOption.MirrorToBothWhenAvailable);
 
             await ParameterAccess.CommitWritesAsync().ConfigureAwait(false);
 
@@ -117,7 +115,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
                 {
                     [new ParameterIdentifier("IndicatorDemo", "PreCueEnable")] = false,
                 };
-                ParameterAccess.WriteValues(values, MirroredParameterOption.MirroredParameterCommit);
+                ParameterAccess.WriteValues(values, MirroredParameterOption.MirrorToBothWhenAvailable);
                 await ParameterAccess.CommitWritesAsync().ConfigureAwait(false);
 
                 await PlayDemoIndicatorAsync(repeatCount).ConfigureAwait(false);

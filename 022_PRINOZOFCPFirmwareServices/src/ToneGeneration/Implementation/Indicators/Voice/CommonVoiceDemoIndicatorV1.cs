@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 
@@ -121,7 +120,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
             {
                 // Casting truncates toward zero, so setting 2.7 stores 2.
                 var parametersTosend = new DigitalInstrumentValues{[_speechIndexParameterId]=(int)value};
-                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirroredParameterCommit);
+                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirrorToBothWhenAvailable);
                 ParameterAccess.CommitWrites();
             }
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.ToneGeneration.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using static PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone.VoiceIndicatorConstants;
@@ -49,7 +48,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
             // below expects that result to be a Dictionary.
             var vDemoParameters = _serializationMode.ParameterSerializerFor<DemoIndicatorVoiceParametersV2>().GetParameterValues(demoParameters);
 
-            ParameterAccess.WriteValues(new DigitalInstrumentValues((Dictionary<ParameterIdentifier, object>)vDemoParameters), MirroredParameterOption.MirroredParameterCommit, false);
+            ParameterAccess.WriteValues(new DigitalInstrumentValues((Dictionary<ParameterIdentifier, object>)vDemoParameters), MirroredParameterOption.MirrorToBothWhenAvailable, false);
             // Values are committed before play so the device plays the newly written settings.
             await ParameterAccess.CommitWritesAsync().ConfigureAwait(false);
 
@@ -88,7 +87,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
             set
             {
                 var parametersTosend = new DigitalInstrumentValues { [_speechIndexParameterId] = value };
-                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirroredParameterCommit);
+                ParameterAccess.WriteValues(parametersTosend, MirroredParameterOption.MirrorToBothWhenAvailable);
                 ParameterAccess.CommitWrites();
             }
         }
