@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization.Parameters;
-using PRINOZO.FCP.FirmwareServices.Acoustics.Parameters;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 

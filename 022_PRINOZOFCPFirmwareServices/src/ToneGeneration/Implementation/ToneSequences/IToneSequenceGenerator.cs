@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.EAModel.Tones;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.Acoustics.Parameters;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using System.Collections.Generic;
 using System;
