@@ -1,6 +1,5 @@
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Serialization;
-using PRINOZO.FCP.FirmwareServices.FileConversion;
 using PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConverters;
 using System;
 using System.Collections.Concurrent;

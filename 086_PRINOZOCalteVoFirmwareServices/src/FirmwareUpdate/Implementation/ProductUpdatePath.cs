@@ -1,6 +1,7 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.UpdatePaths;
 
 namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation
 {

@@ -4,6 +4,7 @@ using PRINOZO.Common.ComponentFramework.Data.Serialization;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using Newtonsoft.Json;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.UpdatePaths;
 
 namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup
 {

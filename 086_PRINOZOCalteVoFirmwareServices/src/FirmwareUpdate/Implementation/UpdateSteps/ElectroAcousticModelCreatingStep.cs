@@ -6,6 +6,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 	using Common.Extensions.System;
 	using Common.Logging;
 	using FCP.FirmwareServices.FirmwareUpdate;
+	using FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 	using CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;
 	using System.Threading.Tasks;
 

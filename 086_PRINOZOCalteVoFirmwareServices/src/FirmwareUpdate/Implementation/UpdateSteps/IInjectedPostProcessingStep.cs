@@ -1,0 +1,8 @@
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
+
+namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
+{
+    public interface IInjectedPostProcessingStep : IFirmwareUpdateStep
+    {
+    }
+}

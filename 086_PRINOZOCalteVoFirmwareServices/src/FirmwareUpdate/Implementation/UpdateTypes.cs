@@ -1,0 +1,16 @@
+using System;
+
+namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation
+{
+    /// <summary>
+    /// What an update path changes: the firmware, the product family, or the tier.
+    /// </summary>
+    [Flags]
+    public enum UpdateTypes : byte
+    {
+        None = 0,
+        Tier = 0b00000001,
+        Product = 0b00000010,
+        Firmware = 0b00000100
+    }
+}
