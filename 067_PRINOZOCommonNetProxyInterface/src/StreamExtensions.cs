@@ -173,7 +173,7 @@ namespace PRINOZO.Common.NetProxyInterface
 		/// Produces a 4-byte length prefix followed by UTF-16 bytes. A null string is sent the same
 		/// way as an empty one, so the reader gets "" back rather than null.
 		/// </summary>
-		public static byte[] ConvertStringToStreamBytes(string s)
+		public static byte[] ConvertStringToStreamBytes(this string s)
 		{
 			List<byte> byteStream = new List<byte>();
 			byte[] bufferStringBytes = s != null ? StreamEncoding.GetBytes(s) : Array.Empty<byte>();
@@ -483,7 +483,7 @@ namespace PRINOZO.Common.NetProxyInterface
 
 
 		/// <summary>
-		/// Any byte other than 1 or 2 maps to Neither instead of throwing, so an unknown value from
+		/// Any byte other than 1 or 2 maps to None instead of throwing, so an unknown value from
 		/// the peer is not reported as an error.
 		/// </summary>
 		public static Side SideFromByte(this byte sideByte)
@@ -497,7 +497,7 @@ namespace PRINOZO.Common.NetProxyInterface
 					return Side.Right;
 
 				default:
-					return Side.Neither;
+					return Side.None;
 			}
 		}
 	}

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.HiPro;
 using PRINOZO.FCP.Programmers.Speedport.Exceptions;

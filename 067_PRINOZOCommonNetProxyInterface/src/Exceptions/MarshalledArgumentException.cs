@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PRINOZO.Common.Extensions.System.IO;
 
 namespace PRINOZO.Common.NetProxyInterface.Exceptions
 {

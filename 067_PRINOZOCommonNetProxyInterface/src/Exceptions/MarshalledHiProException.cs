@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.FCP.Programmers.HiPro;
 
 namespace PRINOZO.Common.NetProxyInterface.Exceptions

@@ -4,10 +4,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.Common.NetProxyInterface.Commands;
 using PRINOZO.Common.NetProxyInterface.Exceptions;
-using PRINOZO.Common.NetProxyInterface.Extensions;
 using PRINOZO.FCP.Programmers.HiPro;
 using PRINOZO.FCP.Programmers.HiPro.Wrapper;
 
@@ -111,6 +109,15 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Client
 
             await command.SendAsync(_stream).ConfigureAwait(false);
             return await _stream.ReadBoolAsync(command.CommandId).ConfigureAwait(false);
+        }
+
+        /// <summary>
+        /// Has the far side open its device instance ahead of the first call.
+        /// </summary>
+        public async Task InitializeAsync()
+        {
+            var command = new ProxyCommand(ProxyCommandId.HiProInitializeInstance, InstanceId);
+            await command.SendAsync(_stream).ConfigureAwait(false);
         }
 
         #region IProgrammerWrapper Interface

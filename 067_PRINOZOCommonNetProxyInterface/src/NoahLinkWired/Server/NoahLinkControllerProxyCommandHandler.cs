@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PRINOZO.Common.ComponentFramework.Data.Errors;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.NetProxyInterface.Commands;
 using PRINOZO.Common.NetProxyInterface.Events;
