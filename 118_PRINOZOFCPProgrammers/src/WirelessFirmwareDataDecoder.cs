@@ -15,7 +15,7 @@ namespace PRINOZO.FCP.Programmers
         /// Created once on first use: an 8-bit big-endian value at byte 0, most significant bit
         /// index 7, so the whole first byte.
         /// </summary>
-        public static UnsignedIntegerBitIndexedDefinition VersionEncoding => ThreadSafe.LazyInit(ref _versionEncoding, () => new UnsignedIntegerBitIndexedDefinition(0, mostSignificantBitIndex: 7, integerBits: 8, endianness: true));
+        public static UnsignedIntegerBitIndexedDefinition VersionEncoding => ThreadSafe.LazyInit(ref _versionEncoding, () => new UnsignedIntegerBitIndexedDefinition(0, mostSignificantBitIndex: 7, integerBits: 8));
 
         [Pure]
         public static uint GetVendorDataVersion(IRandomAccessBuffer bytes)
@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.Programmers
         public static Func<IRandomAccessBuffer, object> CreateUInt32DecoderFunc(int byteOffset)
         {
             // Reads four octets starting at byteOffset; offset 4 covers bytes 4 to 7.
-            return buf => buf.ReadWord(new AddressRange(byteOffset, 4, AddressUnit.Octet));
+            return buf => buf.ReadWord(new AddressRange(byteOffset, 4, AddressUnit.Byte));
         }
 
         [Pure]
@@ -39,16 +39,16 @@ namespace PRINOZO.FCP.Programmers
         [Pure]
         public static uint DecodeBitIndexedUInt32(int byteOffset, byte mostSignificantBitIndex, byte integerBits, IRandomAccessBuffer buffer)
         {
-            // A new definition is built on every call; endianness true is used throughout this
+            // A new definition is built on every call; the definition reads big-endian throughout this
             // class.
-            return new UnsignedIntegerBitIndexedDefinition(byteOffset, mostSignificantBitIndex, integerBits, endianness: true).DecodeValue(buffer);
+            return new UnsignedIntegerBitIndexedDefinition(byteOffset, mostSignificantBitIndex, integerBits).DecodeValue(buffer);
         }
 
         [Pure]
         public static int DecodeInt32(int byteOffset, byte mostSignificantBitIndex, byte integerBits, IRandomAccessBuffer buffer)
         {
             // The unsigned value is cast to int, so values above int.MaxValue wrap to negatives.
-            return (int)new UnsignedIntegerBitIndexedDefinition(byteOffset, mostSignificantBitIndex, integerBits, endianness: true).DecodeValue(buffer);
+            return (int)new UnsignedIntegerBitIndexedDefinition(byteOffset, mostSignificantBitIndex, integerBits).DecodeValue(buffer);
         }
     }
 }
