@@ -13,7 +13,6 @@ using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wireless.Commands;
 using PRINOZO.FCP.Parameters;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
-using PRINOZO.FCP.FirmwareControl.Licensing;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Parameters.ParameterMapping;

@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Parameters.Interfaces
     /// Reads and writes a device's parameters by the names the program uses. Writes are held until
     /// they are committed to the device or rolled back.
     /// </summary>
-    public interface IDigitalParameterAccess : IParameterPropertyProvider, IParameterAvailabilityProvider, IAvailablePresetIndicesProvider,
+    public interface IDigitalParameterAccess : IParameterMetadataProvider,
                                                IParameterValueIsOutOfRangeNotifier, IDigitalParameterValuesQuantizer
     {
         DigitalInstrumentValues ReadValues(bool verify = true, bool preferVolatileWhenAvailable = true);

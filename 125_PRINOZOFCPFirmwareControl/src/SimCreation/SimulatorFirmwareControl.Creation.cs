@@ -6,7 +6,6 @@ using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
 using PRINOZO.FCP.Parameters;
 using PRINOZO.FCP.Protocols.SimulatorProtocol;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
-using PRINOZO.FCP.FirmwareControl.Licensing;
 using PRINOZO.Common.Parameters.NameResolvers;
 using PRINOZO.Common.Serialization.Parameters.Compiled;
 using PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes;
