@@ -365,7 +365,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         /// BitIndex, then reverses. Pieces come out in ascending order and together cover the range
         /// exactly. Example: bits [4,20) with byte words gives [4,8), [8,16), [16,20).
         /// </summary>
-        public IEnumerable<MM> SplitOnWordBounds(int wordSize, AddressUnit unitOfMeasurement)
+        public IEnumerable<MM> SplitOnWordBounds(int wordSize, AddressUnit unitOfMeasurement = AddressUnit.Byte)
         {
             var wordSizeInBits = GetBitCount(wordSize, unitOfMeasurement);
             var answers = new List<MM>();
@@ -497,7 +497,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         /// <param name="index">The relative address to split this range at.</param>
         /// <param name="unitOfMeasurement">The unit of measurement of the address parameter.</param>
         /// <returns>The split pieces of this range, or [this] if the range does not contain index.</returns>
-        public IEnumerable<MM> SplitAt(int index, AddressUnit unitOfMeasurement)
+        public IEnumerable<MM> SplitAt(int index, AddressUnit unitOfMeasurement = AddressUnit.Byte)
         {
             int numBits = GetBitCount(index, unitOfMeasurement);
             // An index at the start or outside the range returns the range unchanged. An index at
@@ -534,7 +534,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         /// <param name="segmentationSize">The preferred size of each segment.</param>
         /// <param name="unitOfMeasurement">The unit of measurement of the <paramref name="segmentationSize"/>.</param>
         /// <returns>An array of address ranges based on an original address range.</returns>
-        public MM[] SplitIntoSegments(int segmentationSize, AddressUnit unitOfMeasurement)
+        public MM[] SplitIntoSegments(int segmentationSize, AddressUnit unitOfMeasurement = AddressUnit.Byte)
         {
             if (segmentationSize <= 0)
             {

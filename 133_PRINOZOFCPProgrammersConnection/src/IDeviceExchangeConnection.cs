@@ -7,7 +7,7 @@ namespace PRINOZO.FCP.Programmers.Connection
     /// </summary>
     public interface IDeviceExchangeConnection
     {
-        byte[] ExchangeData(byte[] buffer, int recvCount);
-        Task<byte[]> ExchangeDataAsync(byte[] buffer, int recvCount);
+        byte[] ExchangeData(byte[] buffer, int recvCount = 0);
+        Task<byte[]> ExchangeDataAsync(byte[] buffer, int recvCount = 0);
     }
 }

@@ -139,7 +139,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Mersenne
             _deviceQueue = new CommunicationQueue(_connection.Side.ToString(), _logger).Start();
 
             var transactionalWiredDeviceConnection = new TransactionalWiredDeviceConnection(_connection, _deviceQueue);
-            var isBusyStatusBufferFlag = new IsBusyStatusBufferFlag(filterBitFieldValue: 0x200);
+            var isBusyStatusBufferFlag = new IsBusyStatusBufferFlag(bit: 0x200);
             var emulateExchangeWithSendRecv = new EmulateExchangeWithSendRecv(transactionalWiredDeviceConnection, transactionalWiredDeviceConnection);
             var sendStatusCommand = new MersenneSsiRefreshStatusBySendStatusCommand();
             var status = new StatusBuffer(new byte[] { 0x00, 0x01 });
@@ -166,7 +166,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Mersenne
             var autoExecuteIsEnabled = TryEnableAutoExecute(
                 emulateExchangeWithSendRecv,
                 status,
-                new CommonAutoExecuteEnabledStatusToggle(enableBitMask: 0x40, enableFlagBitFieldValue: 0x041),
+                new CommonAutoExecuteEnabledStatusToggle(enableAutoExecCommandCode: 0x40, disableAutoExecCommandCode: 0x041),
                 sendStatusCommand,
                 _logger);
 
@@ -192,7 +192,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Mersenne
                 new ConstantProtocolBufferLength(SsiBufferSize),
                 RealTimeDataBufferSize);
 
-            var realTimeDataActiveFlag = new RealTimeDataActiveStatusBufferFlag(workingToggleBitstring: 0x01);
+            var realTimeDataActiveFlag = new RealTimeDataActiveStatusBufferFlag(bit: 0x01);
 
             var slaveCommandFormattingStrategyV1 = new SlaveCommandFormattingStrategyV1();
 
@@ -249,20 +249,20 @@ namespace PRINOZO.FCP.Protocols.SSI.Mersenne
                 isBusyStatusBufferFlag,
                 new CommonRawStartToneSequenceCommand(),
                 new CommonStopToneSequenceCommand(commandCode: 67),
-                new StartFeedbackCancellerCommand(commandCode: 0x18),
-                new ClearFeedbackCancellerResultsCommand(commandCode: 0x17),
-                new AbortFeedbackCancellerCommand(commandCode: 0x42),
+                new StartFeedbackCancellerCommand(startFeedbackCancellerCommandCode: 0x18),
+                new ClearFeedbackCancellerResultsCommand(clearEepromCommand: 0x17),
+                new AbortFeedbackCancellerCommand(abortInitializationCommandCode: 0x42),
                 new SuppliedMemoryBankPropertyProvider(MemoryBankProperties),
                 new RetryOnChecksumExceptionReadCommand(new CommonReadAndVerifyDataCommand()),
                 new RetryOnChecksumExceptionWriteCommand(new CommonWriteAndVerifyDataCommand()),
-                new CommonSelfDiagnosticCommands(forceOp2OnPersist: false, firstPersistDelay: null, flashCheckDelay: null, getCurrentSelfDiagnosticResultsCommandCode: 0x14, getFlashSelfDiagnosticResultsCommandCode: 0x15),
-                new HeaderChecksumInvalidStatusBufferFlag(filterBitFieldValue: 0x10),
-                new HasWriteErrorOccurredStatusBufferFlag(filterBitFieldValue: 0x40),
-                new DataChecksumInvalidStatusBufferFlag(filterBitFieldValue: 0x20),
+                new CommonSelfDiagnosticCommands(firmwareReportsCompletionOfCommand: false, performDiagnosticsDuration: null, recordDiagnosticBaselineDuration: null, selfDiagInitCommandCode: 0x14, selfDiagTestCommandCode: 0x15),
+                new HeaderChecksumInvalidStatusBufferFlag(bit: 0x10),
+                new HasWriteErrorOccurredStatusBufferFlag(bit: 0x40),
+                new DataChecksumInvalidStatusBufferFlag(bit: 0x20),
                 new SetParametersCommand(new GaltetoSetParametersCommandFormattingStrategy(slaveCommandFormattingStrategyV1)),
                 new EepromBoundaryAwareCopyMemoryCommand(
                     new CopyMemoryCommand(
-                        new CopyMemoryStructureFormattingStrategyV1(memoryBankIdSize: 3, blockSizeInBits: AddressSizeInBits),
+                        new CopyMemoryStructureFormattingStrategyV1(copyMemoryStructureWordSize: 3, addressSizeInBits: AddressSizeInBits),
                         new CopyMemoryExecutionStrategy(fwConfigWorkspaceSizer)),
                     AddressSizeInBits),
                 writeStrategiesCollection,

@@ -12,6 +12,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Roxo
     using PRINOZO.FCP.Protocols.Commands;
     using PRINOZO.FCP.Protocols.Commands.Implementations;
     using Roxo.Commands;
+    using PRINOZO.FCP.Protocols.BRASATEC.Roxo.Commands;
     using Wired;
     using Wired.BufferLength;
     using Wired.Commands.Implementations;

@@ -61,14 +61,14 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
             {
                 _controlMemoryOffset =
                     _controlMemoryOffsetProvider(
-                        _firmwareConfigurationCommand.GetFirmwareConfigurationVersion(forceRefresh: false));
+                        _firmwareConfigurationCommand.GetFirmwareConfigurationVersion(forceRead: false));
             }
 
             // The structure must be in Yram before the trigger below, because the command itself
             // carries no parameters.
             _writeCommand.Write(copyMemoryStructure, MemoryIdentifier.Yram, _controlMemoryOffset.Value);
-            // A single-byte command, sent with force set to true.
-            _connection.ExecuteSlaveCommand(new[] { _copyMemoryCommandCode }, force: true);
+            // A single-byte command, sent expecting a response.
+            _connection.ExecuteSlaveCommand(new[] { _copyMemoryCommandCode }, expectResponse: true);
         }
     }
 }

@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
             // Layout: command code, nine zero bytes, then the structure. For example, an 11-byte
             // structure gives a 21-byte command.
             _connection.ExecuteSlaveCommand(new[] { _copyMemoryCommandCode }.Concat(
-                Enumerable.Repeat((byte)0, 9)).Concat(copyMemoryStructure).ToArray(), force: true);
+                Enumerable.Repeat((byte)0, 9)).Concat(copyMemoryStructure).ToArray(), expectResponse: true);
         }
     }
 }

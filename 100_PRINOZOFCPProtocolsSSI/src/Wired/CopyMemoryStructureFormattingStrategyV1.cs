@@ -45,9 +45,9 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
 
             // ToBigEndianBytes with the word size fixes each field's width. For example, word size
             // 2 and length 300 give 01 2C.
-            var byteLength = length.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
-            var byteSourceAddress = sourceAddress.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
-            var byteTargetAddress = targetAddress.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
+            var byteLength = length.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
+            var byteSourceAddress = sourceAddress.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
+            var byteTargetAddress = targetAddress.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
             // Total size is five words. With word size 2: 2+2+2 + (1+1) + (1+1) = 10 bytes, each
             // bank ID preceded by word size minus one zeros.
             return byteLength.Concat(byteSourceAddress)

@@ -32,9 +32,9 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
         {
             ValidateArguments(sourceMemory, sourceAddress, targetMemory, targetAddress, length);
 
-            var byteLength = length.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
-            var byteSourceAddress = sourceAddress.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
-            var byteTargetAddress = targetAddress.ToBigEndianBytes(size: CopyMemoryStructureWordSize);
+            var byteLength = length.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
+            var byteSourceAddress = sourceAddress.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
+            var byteTargetAddress = targetAddress.ToBigEndianBytes(wordSize: CopyMemoryStructureWordSize);
             // Result is always 3+3+3+1+1 = 11 bytes. For example, length 16 becomes 00 00 10.
             return byteLength.Concat(byteSourceAddress)
                 .Concat(byteTargetAddress)

@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
             // The header carries the word-segment count as byteCount. Bank and address are set to
             // zero because each word segment carries its own.
             return HeaderFormattingStrategy.CreateSlaveCommandBuffer(SetParametersCommandCode,
-                memoryBankId: 0, byteCount: (uint)wordSegments.Length, targetWordAddress: 0, dspInterrupt: 0);
+                0, (uint)wordSegments.Length, 0, 0);
         }
 
         /// <summary>Gets the bytes for a word segment.</summary>

@@ -257,7 +257,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wired
                 new IsBusyStatusBufferFlag(0x0000000000000200),
                 new CommonMutedStatusToggle(8),
                 new NewReceiverIdAvailableStatusBufferFlag(0x0000000000008000),
-                new CommonCallSubprogramCommand(slaveCommandFormattingStrategyV2, commandIndex: 7),
+                new CommonCallSubprogramCommand(slaveCommandFormattingStrategyV2, commandCode: 7),
                 new PlayIndicatorCommandV2(true),
                 new GaltetoChipIdentificationCommand(),
                 new GetReceiverIdCommand(),
@@ -284,7 +284,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wired
                 new CommonStopToneSequenceCommand(67),
                 new CommonRawStartToneSequenceCommand(),
                 new ToggleBluetoothAccessoryPairingMode(),
-                new CommonSelfDiagnosticCommands(autoExecute: true, commandIndex: 21, extendedReturnBufferCommandIndex: 22)
+                new CommonSelfDiagnosticCommands(firmwareReportsCompletionOfCommand: true, selfDiagInitCommandCode: 21, selfDiagTestCommandCode: 22)
             };
 
             // Bit 0x400 is left out of the main capability map and filled here, so its meaning
@@ -297,7 +297,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wired
                 _bitFlagToCapabilityDictionary.Add(0x0000000000000400, Capability.ToggleSine);
                 commands.AddRange(new List<object>
                 {
-                    new SineGeneratorCommandV2(autoExecute: false, infoCommandIndex: 11, singleAmplitudeLevelCommandIndex: 16)
+                    new SineGeneratorCommandV2(expectStopSineResponse: false, startCommandCode: 11, stopCommandCode: 16)
                 });
             }
             else
@@ -343,8 +343,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wired
 
                 commands.AddRange(new List<object>
                     {
-                        new RefreshMemoryCommand(refreshCommandIndex: 10),
-                        new SetFittingSessionStatusCommand(transformerPowerEnableMask: 0x0000000000001000, radioPowerEnableMask: 0x0000000000002000),
+                        new RefreshMemoryCommand(commandCode: 10),
+                        new SetFittingSessionStatusCommand(pcStatusBit: 0x0000000000001000, mobileStatusBit: 0x0000000000002000),
                         new CopyMemoryCommand(new CopyMemoryStructureFormattingStrategyV3(), new CopyMemoryExecutionStrategyV2()),
                         new UpdateToneLevelCommand()
                     });

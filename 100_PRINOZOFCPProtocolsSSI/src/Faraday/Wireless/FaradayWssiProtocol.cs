@@ -274,7 +274,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wireless
                 new ToggleBluetoothAccessoryPairingMode(),
 
                 //Self Diagnostics Command
-                new CommonSelfDiagnosticCommands(true, outputCommandId: 21, inputCommandId: 22),
+                new CommonSelfDiagnosticCommands(true, selfDiagInitCommandCode: 21, selfDiagTestCommandCode: 22),
             };
 
             // Only applications 0x31 and 0x33 use the sine generator. All other applications use
@@ -317,7 +317,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wireless
                 getRadioInclusiveCapabilitiesCommand = new GetRadioInclusiveCapabilitiesCommand(new SsiGetCapabilitiesCommandV2(_bitFlagToCapabilityDictionary), new WirelessRadioCommandFormattingStrategy(), _bitFlagToRadioCapabilityDictionary);
                 commandsList.AddRange(new List<object>
                 {
-                    new LegacyRefreshMemoryOnBleDeviceCommand(commandId: 0x0A),
+                    new LegacyRefreshMemoryOnBleDeviceCommand(commandCode: 0x0A),
                     new SetFittingSessionStatusCommand(new FittingSessionType[]
                     {
                         FittingSessionType.None,
@@ -341,7 +341,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Faraday.Wireless
                 getRadioInclusiveCapabilitiesCommand = new GetRadioInclusiveCapabilitiesCommand(new SsiGetCapabilitiesCommandV2(_bitFlagToCapabilityDictionary), new SlaveCommandFormattingStrategyV2(), _bitFlagToRadioCapabilityDictionary);
                 commandsList.AddRange(new List<object>
                 {
-                    new RefreshMemoryOnBleDeviceCommand(commandId: 0x0A),
+                    new RefreshMemoryOnBleDeviceCommand(commandCode: 0x0A),
                     new SetFittingSessionStatusCommand(null, 0x1000UL, 0x2000UL),
                     new CopyMemoryCommand(new CopyMemoryStructureFormattingStrategyV3(), new WirelessCopyMemoryExecutionStrategy()),
                     new UpdateToneLevelCommand()

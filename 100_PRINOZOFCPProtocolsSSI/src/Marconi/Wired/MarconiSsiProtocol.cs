@@ -139,7 +139,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wired
                                        ?? new SupportedWriteStrategiesCollection(modifiedRangesWriteStrategy,
                                                                                  new SpecificLocationsWriteStrategy(false),
                                                                                  new SmallestRangeWriteStrategy(),
-                                                                                 new GapEliminatingWriteStrategy(modifiedRangesWriteStrategy, bytesTolerance: 65));
+                                                                                 new GapEliminatingWriteStrategy(modifiedRangesWriteStrategy, minimumAllowedGapSizeInWords: 65));
             var slaveCommandFormattingStrategy = new SlaveCommandFormattingStrategyV1();
             // Supporting objects that take part in dependency resolution but are not handed to the
             // capability filter.
@@ -191,7 +191,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wired
                 new EepromBoundaryAwareCopyMemoryCommand(new CopyMemoryCommand(new CopyMemoryStructureFormattingStrategyV1(3, AddressSizeInBits), new CopyMemoryExecutionStrategy(buildingBlockNonSsiBitMaskLength, 13)), addressSizeInBits: AddressSizeInBits),
                 new SetParametersCommand(new GaltetoSetParametersCommandFormattingStrategy(slaveCommandFormattingStrategy), int.MaxValue),
                 supportedWriteStrategies,
-                new GapEliminatingReadStrategy(bytesTolerance: 65)
+                new GapEliminatingReadStrategy(minimumAllowedGapSizeInWords: 65)
             };
             // Everything must be resolved before capabilities are queried, because the query runs
             // through the resolved exchange objects.

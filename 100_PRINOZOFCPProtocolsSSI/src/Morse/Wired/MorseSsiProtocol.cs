@@ -157,9 +157,9 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wired
             var controlStructureAccess = new ControlStructureCommandExecution(isAutoExecuteEnabled, (ushort)12, (byte)10);
 
             var startRealTimeDataCollectionCommand = new StartRealTimeDataCollectionCommand(controlStructureAccess,
-                                                                                         constCommand: 0x0F);
+                                                                                         commandCode: 0x0F);
             var stopRealTimeDataCollectionCommand = new StopRealTimeDataCollectionCommand(controlStructureAccess,
-                                                                                         constCommand: 0x10);
+                                                                                         commandCode: 0x10);
 
             var getCapabilitiesCommand = new SsiGetCapabilitiesCommand(_bitFlagToCapabilityDictionary);
 
@@ -195,8 +195,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wired
             var writeStrategiesCollection = _writeStrategiesCollectionOverride
                 ?? new SupportedWriteStrategiesCollection(
                     smallestRangeWriteStrategy,
-                    new CompactSpecificLocationsWriteStrategy(shouldVerifyAfterWrite: false),
-                    new SpecificLocationsWriteStrategy(shouldVerifyAfterWrite: false),
+                    new CompactSpecificLocationsWriteStrategy(alwaysSkipVerification: false),
+                    new SpecificLocationsWriteStrategy(alwaysSkipVerification: false),
                     new SmallestRangeWriteStrategy(),
                     new GapEliminatingWriteStrategy(smallestRangeWriteStrategy, 65));
 
@@ -259,7 +259,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wired
                                        new CommonRebootCommand(),
                                        new CommonSelfDiagnosticCommands(false, null, null, 20, 21),
                                        realTimeDataActiveStatusBufferFlag,
-                                       new MorseRadioEnabledStatusToggle(isGattDevice: true),
+                                       new MorseRadioEnabledStatusToggle(expectResponse: true),
                                        new HasWriteErrorOccurredStatusBufferFlag(64UL),
                                        new ImageBootableStatusBufferFlag(128UL),
                                        new CommonDspRunningStatusToggle(6),
@@ -267,7 +267,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wired
                                        new CommonMutedStatusToggle(8),
                                        new DeviceInTestModeStatusBufferFlag(32768UL),
                                        new CommonCallSubprogramCommand(formattingStrategy, 7),
-                                       new PlayIndicatorCommandV1(supportsIndicatorPayloadSize: false),
+                                       new PlayIndicatorCommandV1(includeRepeatCount: false),
                                        new MorseChipIdentificationCommand(),
                                        new CommonRawStartToneSequenceCommand(),
                                        new CommonStopToneSequenceCommand(67),

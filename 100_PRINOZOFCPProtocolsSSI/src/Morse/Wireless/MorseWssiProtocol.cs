@@ -164,7 +164,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wireless
 
             // The write strategies can be supplied through the constructor; otherwise these defaults are used.
             var strategies = _writeStrategiesCollectionOverride ?? new SupportedWriteStrategiesCollection(modifiedRangesWriteStrategy,
-                                                                                                          new CompactSpecificLocationsWriteStrategy(enabled: true),
+                                                                                                          new CompactSpecificLocationsWriteStrategy(alwaysSkipVerification: true),
                                                                                                           new SpecificLocationsWriteStrategy(true),
                                                                                                           new SmallestRangeWriteStrategy(),
                                                                                                           new GapEliminatingWriteStrategy(modifiedRangesWriteStrategy, 65));
@@ -181,10 +181,10 @@ namespace PRINOZO.FCP.Protocols.SSI.Morse.Wireless
             var muteCommand = new CommonMutedStatusToggle(0x08);
             var sineGeneratorCommand = new SineGeneratorCommand(11);
             var selfDiagnosticCommands = new CommonSelfDiagnosticCommands(false,
-                                                                          executeConnectionTimeout: null,
-                                                                          waitForBootableConnectionTimeout: null,
-                                                                          runSelfDiagnosticCommandCode: 0x14,
-                                                                          getSelfDiagnosticStatusCommandCode: 0x15);
+                                                                          performDiagnosticsDuration: null,
+                                                                          recordDiagnosticBaselineDuration: null,
+                                                                          selfDiagInitCommandCode: 0x14,
+                                                                          selfDiagTestCommandCode: 0x15);
 
             var gattRefreshCommand = new CommonGattRefreshCommand();
 

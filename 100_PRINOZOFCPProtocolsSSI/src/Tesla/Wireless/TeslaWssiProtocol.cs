@@ -222,7 +222,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Tesla.Wireless
 				new CommonMutedStatusToggle(8),
 				new SetFittingSessionStatusCommand(
 					new[] { FittingSessionType.None, FittingSessionType.PC },
-						bufferBit: 0x1000),
+						pcStatusBit: 0x1000),
 				new CommonLegacyRefreshMemoryCommand(10),
 				new CopyMemoryCommand(new CopyMemoryStructureFormattingStrategyV2(), new WirelessCopyMemoryExecutionStrategy()),
 				new SetParametersCommand(

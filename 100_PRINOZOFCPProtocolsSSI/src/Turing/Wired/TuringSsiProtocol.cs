@@ -194,9 +194,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Turing.Wired
                 firmwareConfigurationCommand,
                 new CommonFirmwareVersionCommandV2(Capability.SendFirmwareVersion),
                 new CommonReinitializeCommand(formattingStrategy),
-                deviceConnection.LimitBufferSizeDueToConnection(
-                    new RealTimeDataDependentProtocolBufferLength(SsiBufferSize, realTimeDataAccess,
-                        realTimeDataActiveStatusBuffer)),
+                new RealTimeDataDependentProtocolBufferLength(SsiBufferSize, realTimeDataAccess,
+                        realTimeDataActiveStatusBuffer).LimitBufferSizeDueToConnection(deviceConnection),
                 realTimeDataAccess,
                 new CommonRebootCommand(),
                 realTimeDataActiveStatusBuffer,
@@ -251,7 +250,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Turing.Wired
             {
                 cc.Add(new CommonStopToneSequenceCommand(67));
                 cc.Add(new CommonRawStartToneSequenceCommand());
-                cc.Add(new SineGeneratorCommandV2(off: false, runningPos: 11, counterMsbPos: 16));
+                cc.Add(new SineGeneratorCommandV2(expectStopSineResponse: false, startCommandCode: 11, stopCommandCode: 16));
             }
 
             // Dependencies are resolved across both lists before the capability filter is built,

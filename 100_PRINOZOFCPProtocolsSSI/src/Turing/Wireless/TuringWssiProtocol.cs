@@ -248,7 +248,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Turing.Wireless
                 commands.Add(new CommonRawStartToneSequenceCommand());
                 commands.Add(new ToneSequencePlayingStatusBufferFlag(1 << 4));
                 commands.Add(new SineGeneratorActiveStatusBufferFlag(1 << 2));
-                commands.Add(new Wired.Commands.Implementations.SineGeneratorCommandV2(true, 11, 16));
+                commands.Add(new SSI.Wired.Commands.Implementations.SineGeneratorCommandV2(true, 11, 16));
                 IPlayIndicatorCommand playIndicator;
                 // Id 225 gets V1 and id 241 gets V2; 228 never reaches this branch.
                 if (_applicationId <= 240)

@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
     /// </summary>
     public interface IExecuteSubCommand
     {
-        void ExecuteCommand(byte parentCommandCode, byte subCommandCode, byte[] slaveCommandBuffer);
+        void ExecuteCommand(byte parentCommandCode, byte subCommandCode, params byte[] slaveCommandBuffer);
         byte[] ProcessCommand(byte parentCommandCode, byte subCommandCode, byte[] slaveCommandBuffer, int resultSizeInBytes);
     }
 }

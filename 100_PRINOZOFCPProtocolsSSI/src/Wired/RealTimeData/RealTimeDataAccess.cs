@@ -66,7 +66,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.RealTimeData
 
             // On this platform the highest supported version wins; other platforms report -1 for
             // plain real-time data and 0 when there is none.
-            if (firmwareConfigurationVersion.FirmwarePlatform == FirmwarePlatform.Nyota)
+            if (firmwareConfigurationVersion.FirmwarePlatform == FirmwarePlatform.Roxo)
             {
                 if (capability.Contains(Capability.RoxoRealTimeDataV3))
                 {

@@ -41,7 +41,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
             // Frame is the command code followed by the buffer length as two big-endian bytes. For
             // example, a length of 64 gives C4 00 40.
             var command =
-                new byte[] { ReadRealTimeDataCommandCode }.Concat(_rtdBufferLengthTrait.BufferLength.ToBigEndianBytes(size: 2))
+                new byte[] { ReadRealTimeDataCommandCode }.Concat(_rtdBufferLengthTrait.BufferLength.ToBigEndianBytes(wordSize: 2))
                     .ToArray();
             // The same length is sent in the request and used as the expected reply size, so both
             // must come from the single trait value.

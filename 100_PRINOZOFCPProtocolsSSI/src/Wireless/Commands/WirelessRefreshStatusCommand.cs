@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
         {
             var statusCommand = new[] { RefreshStatusCommandCode };
             // The status reply is always read as exactly two bytes.
-            var statusBuffer = await _connection.ExchangeDataAsync(statusCommand, expectedReadLength: 2).ConfigureAwait(continueOnCapturedContext: false);
+            var statusBuffer = await _connection.ExchangeDataAsync(statusCommand, recvCount: 2).ConfigureAwait(continueOnCapturedContext: false);
 
             // The buffer is stored before logging, so the status is updated even if debug logging
             // is off.

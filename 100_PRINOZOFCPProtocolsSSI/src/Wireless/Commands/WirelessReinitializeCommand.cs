@@ -19,8 +19,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
         public void Reinitialize(byte newPresetIndex = byte.MaxValue)
         {
             byte[] slaveCommand = { ReinitSlaveCommandCode, newPresetIndex };
-            // force is false here, unlike the memory-copy commands, which pass true.
-            _connection.ExecuteSlaveCommand(slaveCommand, force: false);
+            // No response is expected here, unlike the memory-copy commands.
+            _connection.ExecuteSlaveCommand(slaveCommand, expectResponse: false);
         }
 
         /// <summary>

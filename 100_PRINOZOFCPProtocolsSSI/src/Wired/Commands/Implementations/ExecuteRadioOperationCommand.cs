@@ -68,12 +68,13 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
         private byte[] CreateSlaveCommandBuffer()
         {
-            // The final 0x00 is passed to the formatter as its last argument; this command never
-            // adds a payload of its own.
+            // The data length and the offset are 0x00; this command never adds a payload of its
+            // own.
             return _formattingStrategy
                 .CreateSlaveCommandBuffer(
                     _executeRadioOperationCommandCode,
                     _subCommandCode,
+                    0x00,
                     0x00);
         }
     }

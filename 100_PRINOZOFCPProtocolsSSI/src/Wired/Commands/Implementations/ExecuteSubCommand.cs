@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         private readonly ISlaveCommandFormattingStrategy _formattingStrategy;
        
         /// <inheritdoc />
-        public void ExecuteCommand(byte parentCommandCode, byte subCommandCode, byte[] slaveCommandBuffer)
+        public void ExecuteCommand(byte parentCommandCode, byte subCommandCode, params byte[] slaveCommandBuffer)
         {
             // Both public methods share the same framing, so only the executor or processor
             // differs between them.

@@ -52,10 +52,10 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         {
             if (this._mobileFittingSessionActiveStatusProvider?.IsMobileFittingSessionActive ?? false)
             {
-                return VolumeResetOption.DoNotResetVolume;
+                return VolumeResetOption.ForceMaintainLevel;
             }
 
-            return VolumeResetOption.ResetVolume;
+            return VolumeResetOption.ForceResetLevel;
         }
 
         public async Task RefreshMemoryAsync(int index, VolumeResetOption volumeResetOption)

@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Strategies.Implementations
 		/// Initializes a new instance of the <see cref="SpecificLocationsWriteStrategy"/> class.
 		/// </summary>
 		/// <param name="alwaysSkipVerification">if set to <c>true</c> verification is always skipped.</param>
-		public SpecificLocationsWriteStrategy(bool alwaysSkipVerification)
+		public SpecificLocationsWriteStrategy(bool alwaysSkipVerification = false)
 		{
 			_alwaysSkipVerification = alwaysSkipVerification;
 		}

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 
