@@ -46,6 +46,11 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 		[PRINOZO.Common.ComponentFramework.NeedsDependency]
 		private readonly IManufacturingVariationDataProvider _manufacturingVariationDataProvider;
 
+		[PRINOZO.Common.ComponentFramework.NeedsDependency]
+		private readonly ICategorizedLogger _logger;
+
+		private ICategorizedLogger Logger => _logger;
+
 		#endregion
 
 		#region Construction

@@ -241,7 +241,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
                 return _piccoloParameterIdentifierProvider;
 
             }
-            if (firmwareConfiguration.FirmwarePlatform >= FirmwarePlatform.TeslaMiniBTE) 
+            if (firmwareConfiguration.FirmwarePlatform >= FirmwarePlatform.Tesla) 
                 return _teslaParameterIdentifierProvider ??
                        (_teslaParameterIdentifierProvider = new PostTeslaMatrixDefiningParameterIdentifierProvider());
             return _preTeslaParameterIdentifierProvider ??
