@@ -11,26 +11,10 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// DevForceException.V1a interface
-    /// </summary>
-    public interface IDevForceExceptionV1aCommand : ICommand
-    {
-        /// <summary>
-        /// Forces a Firmware exception (used for Firmware unit test)
-        /// </summary>
-        /// <param name="type">Exception cause</param>
-        Task ForceExceptionAsync (
-            ForceExceptionTypes type
-            );
-    }
-
     /// <summary>
     /// DevForceException.V1a interface implementation
     /// </summary>

@@ -11,24 +11,10 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.Protocols.Piccolo.DataTransfer;
-using PRINOZO.Common.Data.Conversion;
 using PRINOZO.FCP.Programmers;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// Gets the capability set of the ConnectedDeviceId queryable enumeration.
-    /// </summary>
-    public interface IDevGetConnectedDeviceIdCapabilitiesV1Command : ICommand
-    {
-        /// <summary>
-        /// Gets capabilities from EnumConnectedDeviceId enum
-        /// </summary>
-        Task<ISet<int>> GetConnectedDeviceIdCapabilitiesAsync (
-            );
-    }
-
     /// <summary>
     /// Sends CmdId 10, the same one used by DevGetEnumCapabilitiesV1, with the enumeration id fixed
     /// to ConnectedDeviceId.

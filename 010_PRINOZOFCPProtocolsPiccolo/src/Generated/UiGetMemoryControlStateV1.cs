@@ -6,17 +6,10 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.PacketDecoding;
 using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetMemoryControlStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetMemoryControlStateV1Response> GetMemoryControlStateAsync();
-    }
-
     internal class UiGetMemoryControlStateV1Command : IUiGetMemoryControlStateV1Command, IIsSupportedCommand
     {
         //  Command Details

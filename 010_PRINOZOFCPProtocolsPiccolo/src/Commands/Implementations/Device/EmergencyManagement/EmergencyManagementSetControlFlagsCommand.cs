@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EmergencyManagement;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Responses;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.EmergencyManagement;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
@@ -10,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Emergenc
     /// <summary>
     /// Sets or clears emergency-management control flags. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.SetControlFlagsV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EmergencyManagement.SetControlFlagsV1 instead.")]
     public class EmergencyManagementSetControlFlagsCommand : IEmergencyManagementSetControlFlagsCommand
     {
 

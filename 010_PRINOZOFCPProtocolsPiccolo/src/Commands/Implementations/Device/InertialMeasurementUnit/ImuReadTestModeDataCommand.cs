@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.InertialMeasurementUnit;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Responses;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.InertialMeasurementUnit;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
@@ -11,7 +10,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
     /// Reads motion-sensor test data for the requested sample counts. Obsolete only produces
     /// compile-time warnings.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.InertialMeasurementUnit.ReadTestModeDataV1 instead.")]
     public class ImuReadTestModeDataCommand : IImuReadTestModeDataCommand
     {
 

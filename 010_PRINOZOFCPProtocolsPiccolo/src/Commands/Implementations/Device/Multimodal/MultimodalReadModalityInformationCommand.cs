@@ -1,7 +1,7 @@
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimodal
 {
     using System;
-    using System.Threading.Tasks;
+    using global::System.Threading.Tasks;
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.Multimodal;
     using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.Multimodal;
@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         #region Public Methods
 
         /// <inheritdoc/>
-        public async Task<(SamplingType sampling, double? frequency)>
+        public async Task<(SamplingType SamplingType, double? SamplingRateOrPeriod)>
             ReadModalityInformationAsync(OperableModalityIdentifiers modalityIdentifier)
         {
             // The modality identifier is handed to the factory unchecked, so any range checking

@@ -4,9 +4,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.System;
-using PRINOZO.FCP.Protocols.Piccolo.Services;
-using PRINOZO.FCP.Protocols.Piccolo.Services.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Services.Implementations.Device;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 {
@@ -25,7 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 
         protected override DeviceCommandType CommandType => DeviceCommandType.System;
 
-        public IPiccoloCommand<(int stateOfCharge, bool lowBatteryWarning)> CreateCommand()
+        public IPiccoloCommand<(int Charge, bool KnownStatus)> CreateCommand()
         {
             return new ExtendedPacketizationPiccoloCommand<(int stateOfCharge, bool lowBatteryWarning)>(
                     PiccoloServiceType.WiCros,
