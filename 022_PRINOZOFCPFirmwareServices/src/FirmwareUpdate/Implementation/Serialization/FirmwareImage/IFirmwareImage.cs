@@ -1,0 +1,11 @@
+using PRINOZO.Common.Parameters.MemoryModel;
+
+
+namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FirmwareImage
+{
+    public interface IFirmwareImage
+    {
+        Task<IObjectFile> GetImageAsync();
+        FirmwareEncryptionType EncryptionType { get; }
+    }
+}
