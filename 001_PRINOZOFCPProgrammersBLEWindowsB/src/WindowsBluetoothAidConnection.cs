@@ -1059,6 +1059,17 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
             }
         }
 
+        /// <summary>
+        /// The legacy Next/Last data exchange and link reset are not offered over the Windows
+        /// Bluetooth stack; the hearing aid is reached through the GATT access methods.
+        /// </summary>
+        public override Task<byte[]> ExchangeHearingAidDataAsync(BLECharacteristic<byte[]> next, BLECharacteristic<byte[]> last,
+                                                                 byte[] dataOut, bool expectResponse = true) => throw new NotSupportedException();
+
+        public override Task<byte[]> ExchangeHearingAidDataAsync(BLECharacteristic<byte[]> characteristic, byte[] dataOut) => throw new NotSupportedException();
+
+        public override Task ResetConnectionAsync() => throw new NotSupportedException();
+
         public override async Task DisconnectAsync()
         {
             lock (_simpleFieldsLock)

@@ -5,7 +5,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.Programmers.BLE.Framework;
 using PRINOZO.FCP.Programmers.Connection;
 using Windows.Devices.Bluetooth;
 using Windows.Devices.Enumeration;

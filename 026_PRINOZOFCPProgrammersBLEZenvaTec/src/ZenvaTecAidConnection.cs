@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                                 PRINOZO.Common.ComponentFramework.Data.DeviceAddress address,
                                 bool isPublicDeviceAddress,
                                 IBleConnectionParameters connectionSettings,
-                                PRINOZO.Common.ComponentFramework.Data.Side side = PRINOZO.Common.ComponentFramework.Data.Side.Undefined,
+                                PRINOZO.Common.ComponentFramework.Data.Side side = PRINOZO.Common.ComponentFramework.Data.Side.Unknown,
                                 bool isBonded = false)
                                 : base(bleProgrammerConnection, address, isPublicDeviceAddress, connectionSettings, side)
             {

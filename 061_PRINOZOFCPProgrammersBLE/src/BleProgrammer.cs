@@ -32,13 +32,13 @@ namespace PRINOZO.FCP.Programmers.BLE
       programmerType.ThrowIfNull(nameof(programmerType));
       // The type is stored as its string form so it round-trips through XML; the property rebuilds
       // a fresh instance from it.
-      _programmerTypeName = (string)(StringEnumerationBase)programmerType;
+      _programmerTypeName = (string)programmerType;
       TransceiverInfo = transceiverInfo;
     }
 
     public override ProgrammerType ProgrammerType { get => new ProgrammerType(_programmerTypeName); }
 
-    public override ProgrammerCommunicationMethods CommunicationType => ProgrammerCommunicationMethods.Bluetooth;
+    public override ProgrammerCommunicationMethods CommunicationType => ProgrammerCommunicationMethods.BLE;
 
     public override IProgrammerConnection Open(ICommonDataPath commonDataPath, Logger logger)
     {

@@ -722,7 +722,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.BLE.Framework {
             }
         }
 
-        protected async Task HandleDeviceDisconnectAsync(BluetoothErrorCode disconnectReason = BluetoothErrorCode.LocalDeviceTerminatedConnection,
+        protected async Task HandleDeviceDisconnectAsync(BluetoothErrorCode disconnectReason = BluetoothErrorCode.ConnectionTerminatedByLocalHost,
                                                          TimeSpan? durationToWaitForDisconnectedEventWhenApplicationClosesConnection = null) {
 
             // A disconnect event counts as the awaited confirmation only while an

@@ -12,7 +12,7 @@ namespace Vanara.PInvoke
         internal static string Root => Environment.GetEnvironmentVariable("PROFIT_USB_SYSFS") ?? "/sys/bus/usb/devices";
 
         /// <summary>One (device id, instance) pair for each present device, e.g. ("USB\VID_CAFE&amp;PID_4010\1234", "1234").</summary>
-        internal static IEnumerable<(string VidPid, string Instance)> Present()
+        internal static IEnumerable<(string VidPid, string Instance, string Product)> Present()
         {
             if (!Directory.Exists(Root))
                 yield break;
@@ -21,7 +21,7 @@ namespace Vanara.PInvoke
                 string vid = Read(dir, "idVendor"), pid = Read(dir, "idProduct");
                 if (vid == null || pid == null)
                     continue;
-                yield return ($"VID_{vid.ToUpperInvariant()}&PID_{pid.ToUpperInvariant()}", Read(dir, "serial") ?? Path.GetFileName(dir));
+                yield return ($"VID_{vid.ToUpperInvariant()}&PID_{pid.ToUpperInvariant()}", Read(dir, "serial") ?? Path.GetFileName(dir), Read(dir, "product"));
             }
         }
 

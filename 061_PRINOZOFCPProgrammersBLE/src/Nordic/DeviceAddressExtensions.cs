@@ -14,7 +14,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
         /// Without an explicit type the address is sent as random static; only the six address
         /// bytes are copied.
         /// </summary>
-        public static IBLEAddr ToBLEAddr(this DeviceAddress address, AddressType addressType = AddressType.RND_STATIC)
+        public static IBLEAddr ToBLEAddr(this DeviceAddress address, AddressType addressType = AddressType.Random)
         {
             var bleAddr = new BLEAddr
             {

@@ -1,7 +1,7 @@
 using Zenrovio.DALNOREN.NordicBLE.BLE;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 
-using static Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
+using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
 using System;
 
 namespace PRINOZO.FCP.Programmers.BLE.Nordic

@@ -351,13 +351,13 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Programmer
         {
             // Setup queues for handling when we receive messages from the remote programmer.
             _bleEventPublisher
-                = new QueuedPublication<ISerializedMessage>("BLE Event Publisher",
+                = new AsyncQueuedPublication<ISerializedMessage>(
                                                             message => HandleBleEventAsync(message).AwaitSynchronously(),
                                                             _logger);
             // Kept separate from the event queue so a slow event handler cannot delay the response
             // a waiting request needs.
             _bleResonsePublisher
-                = new QueuedPublication<ISerializedMessage>("BLE Request Publisher",
+                = new AsyncQueuedPublication<ISerializedMessage>(
                                                             message => HandleBleResponseMessage(message)
                                                                 .AwaitSynchronously(), _logger);
 
@@ -544,8 +544,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Programmer
 
         private bool _isOpen;
 
-        private IQueuedPublication<ISerializedMessage>? _bleResonsePublisher;
-        private IQueuedPublication<ISerializedMessage>? _bleEventPublisher;
+        private IAsyncQueuedPublication<ISerializedMessage>? _bleResonsePublisher;
+        private IAsyncQueuedPublication<ISerializedMessage>? _bleEventPublisher;
 
         #region Remote Connections and Helpers
         

@@ -4,7 +4,6 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.BLE.Remote.Messages;
-using PRINOZO.FCP.Programmers.Connection.Exceptions;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Programmers.RemoteProgramming;
 using FC = System.FormattableString;

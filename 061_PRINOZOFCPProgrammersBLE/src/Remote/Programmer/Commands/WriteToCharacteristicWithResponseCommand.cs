@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.FCP.Programmers.BLE.Remote.Messages;
 using PRINOZO.FCP.Programmers.BLE.Remote.Messages.Factories;
-using PRINOZO.FCP.Programmers.Connection.Exceptions;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Programmers.RemoteProgramming;
 
