@@ -238,7 +238,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 			if (deviceDiscoverySettings is BleDeviceDiscoverySettings scanSettings)
 			{
 				scanSettings.EndDiscoveryOnFirstResult = true;
-				scanSettings.FilterByDeviceIdentifierOption = BleIdentifierFilterOption.DeviceAddress;
+				scanSettings.FilterByDeviceIdentifierOption = BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses;
 				scanSettings.DeviceAddressFilterSet = new HashSet<DeviceAddress>() { deviceAddress };
 			}
 			else
@@ -246,11 +246,12 @@ namespace PRINOZO.FCP.Programmers.BLE
 				// Without BLE settings, a fresh 2000 ms address-filtered scan is built that
 				// borrows only the RSSI threshold and company id from the defaults.
 				deviceDiscoverySettings = new BleDeviceDiscoverySettings(TimeSpan.FromMilliseconds(DefaultDiscoveryDurationMs),
-					endDiscoveryOnFirstResult: true,
-					extendedAdvertisingListened: true,
-					signalStrengthFilteringThreshold: DefaultBleDeviceDiscoverySettings.SignalStrengthFilteringThreshold,
+					passiveDiscovery: false,
+					endOnFirstResult: true,
+					signalStrengthFilterThreshold: DefaultBleDeviceDiscoverySettings.SignalStrengthFilteringThreshold,
 					manufacturerSpecificAdvertisementDataCompanyId: DefaultBleDeviceDiscoverySettings.ManufacturerSpecificAdvertisementDataCompanyId,
-					filterByDeviceIdentifierOption: BleIdentifierFilterOption.DeviceAddress,
+					excludePreviouslyBondedDevicesFromCompanyIdFilter: DefaultBleDeviceDiscoverySettings.ExcludePreviouslyBondedDevicesFromCompanyIdFilter,
+					identifierFilterMode: BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses,
 					deviceAddressFilterSet: new HashSet<DeviceAddress>() { deviceAddress }
 				);
 			}
@@ -266,7 +267,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 
 			if (discoveredDevices.Count > 1)
 			{
-				_ = Logger.Warn($"Transceiver serial: {SerialNumber ?? "Unknown"} of type: {ProgrammerType ?? "Unknown"} found more than one device with desired address: {deviceAddress}.");
+				Logger.Warn($"Transceiver serial: {SerialNumber ?? "Unknown"} of type: {ProgrammerType ?? "Unknown"} found more than one device with desired address: {deviceAddress}.");
 			}
 
 			// Newest device should be most accurate and most contain latest RSSI measurement. 
@@ -339,10 +340,10 @@ namespace PRINOZO.FCP.Programmers.BLE
 			// bond-key access.
 			var sessionResults = new BleDiscoverySessionResults(deviceReporter,
 				discoverySettings: scanSettings,
-				discoveryTokenSource: discoveryTokenSource,
-				bleconnection: this,
-				logger: Logger,
-				provideLtkToApp: !programmerHasLimitedBondKeyAccess,
+				sessionTokenSource: discoveryTokenSource,
+				bleProgrammerConnection: this,
+				log: Logger,
+				doesProgrammerHaveAccessToBondKeys: !programmerHasLimitedBondKeyAccess,
 				programmerUserInterface: UserInterface
 			);
 
@@ -385,7 +386,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 			{
 				// Any exception from the firmware query turns into a false result; nothing is
 				// rethrown.
-				_ = Logger.Error("BLE programmer ping failed. Transceiver connection is open, but command failed.", e);
+				Logger.Error("BLE programmer ping failed. Transceiver connection is open, but command failed.", e);
 			}
 
 			return result;
@@ -504,7 +505,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 			// are changed in place to run a passive scan that stops on the first device matching
 			// this one key.
 			deviceDiscoverySettings ??= DefaultBleDeviceDiscoverySettings;
-			deviceDiscoverySettings.FilterByDeviceIdentifierOption = BleIdentifierFilterOption.IdentityResolvingKey;
+			deviceDiscoverySettings.FilterByDeviceIdentifierOption = BleIdentifierFilterOption.DiscoverWhitelistedDevicesByIdentityResolvingKey;
 			deviceDiscoverySettings.PassiveDiscovery = true;
 			deviceDiscoverySettings.EndDiscoveryOnFirstResult = true;
 			deviceDiscoverySettings.IdentityResolvingKeyFilterSet = new HashSet<IReadOnlyCollection<byte>>() { identityResolvingKey };
@@ -520,7 +521,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 			// Extra matches are only logged as a warning; the first device found is returned.
 			if (discoveredDevices.Count() > 1)
 			{
-				_ = Logger.Warn($"Transceiver serial: {SerialNumber ?? "Unknown"} of type: {ProgrammerType ?? "Unknown"} found more than one device with desired IRK.");
+				Logger.Warn($"Transceiver serial: {SerialNumber ?? "Unknown"} of type: {ProgrammerType ?? "Unknown"} found more than one device with desired IRK.");
 			}
 
 			return foundBleDevice;

@@ -101,7 +101,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Programmer
                 DeviceDisconnected?.Invoke(
                     this,
                     new DeviceDisconnectedEventArgs(args.Side,
-                                                    Connection.BluetoothErrorCode.RemoteDeviceTerminatedConnection));
+                                                    Connection.BluetoothErrorCode.RemoteUserTerminatedConnection));
         }
 
         #endregion
@@ -424,7 +424,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Programmer
             BleEvent eventType = (BleEvent)Enum.Parse(typeof(BleEvent), message.MessageType.ChildType);
             switch (eventType)
             {
-                case BleEvent.CharacteristicChanged:
+                case BleEvent.CharacteristicNotification:
                     var messageWithPayload = await _messageSerializer
                         .DeserializeAsync<IMessageWithUuidAndBinaryPayload>(message)
                         .ConfigureAwait(false);
