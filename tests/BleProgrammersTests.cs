@@ -1,8 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Programmers.BLE.Remote.Device;
+using PRINOZO.FCP.Programmers.BLE.Remote.Programmer;
+using PRINOZO.FCP.Programmers.Connection.Gatt;
+using PRINOZO.FCP.Programmers.RemoteProgramming;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using PRINOZO.FCP.ProgrammerSDK.BLE.Framework;
 using Xunit;
@@ -76,6 +84,111 @@ namespace ProFit.Tests.BleProgrammers
             prand.CopyTo(block, 13);
             var hash = aes.EncryptEcb(block, PaddingMode.None).Skip(13).ToArray();
             return new DeviceAddress(prand.Concat(hash).ToArray());
+        }
+
+        private static readonly Uuid HearingAidService = Uuid.ParseFromHexString("896c9518-d4ea-11e1-af45-58b035fea743");
+        private static readonly Uuid VersionCharacteristic = Uuid.ParseFromHexString("43a7fe35-b058-4baf-e111-ead4b6976c89");
+
+        /// <summary>
+        /// Job 8 over a remote BLE programmer: the connection, made as the remote programmer makes
+        /// it (a logger, the default commands, serializer and device factory) and opened on the
+        /// session, detects the hearing aid the remote side reports, opens it and reads one of its
+        /// characteristics through the session.
+        /// </summary>
+        [Fact]
+        public async Task RemoteProgrammerDetectsTheReportedHearingAidAndReadsItsCharacteristic()
+        {
+            var remote = new RemoteSide(VersionCharacteristic, new byte[] { 1, 2, 3 });
+            using var connection = new RemoteProgrammerConnection(Logger.Common().BindCategory("RemoteTest"), null, null, null);
+            connection.Open(remote);
+
+            var device = Assert.Single(await connection.DiscoverDevicesAsync());
+            Assert.Equal(WiredAddresses.LeftChannel, device.DeviceAddress);
+
+            var link = await ((IRemoteProgrammableDevice)device).OpenAsync();
+            var value = await link.ReadFromCharacteristicAsync(HearingAidService, VersionCharacteristic);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, value);
+            Assert.Equal(MessageSide.Left, remote.Requests.Last().Side);
+        }
+
+        /// <summary>
+        /// A reply that carries an error is no device list: discovery reports no hearing aid rather
+        /// than failing.
+        /// </summary>
+        [Fact]
+        public async Task RemoteProgrammerReportsNoHearingAidWhenTheRemoteSideAnswersWithAnError()
+        {
+            var remote = new RemoteSide(VersionCharacteristic, new byte[] { 1 }) { DeviceInformation = "{\"ErrorType\":\"Unknown\",\"ErrorMessage\":\"no link\"}" };
+            using var connection = new RemoteProgrammerConnection(Logger.Common().BindCategory("RemoteTest"), null, null, null);
+            connection.Open(remote);
+
+            Assert.Empty(await connection.DiscoverDevicesAsync());
+        }
+
+        /// <summary>
+        /// Replies are matched by arrival: a read answered for another characteristic is refused.
+        /// </summary>
+        [Fact]
+        public async Task RemoteReadAnsweredForAnotherCharacteristicIsRefused()
+        {
+            var remote = new RemoteSide(HearingAidService, new byte[] { 9 });
+            using var connection = new RemoteProgrammerConnection(Logger.Common().BindCategory("RemoteTest"), null, null, null);
+            connection.Open(remote);
+            var link = await ((IRemoteProgrammableDevice)Assert.Single(await connection.DiscoverDevicesAsync())).OpenAsync();
+
+            await Assert.ThrowsAsync<BLEDeviceCommunicationException>(() => link.ReadFromCharacteristicAsync(HearingAidService, VersionCharacteristic));
+        }
+
+        /// <summary>
+        /// One session at a time: a second open is refused, and a closed connection discovers
+        /// nothing until it is opened again.
+        /// </summary>
+        [Fact]
+        public async Task RemoteProgrammerConnectionServesOneOpenSessionAtATime()
+        {
+            using var connection = new RemoteProgrammerConnection(Logger.Common().BindCategory("RemoteTest"), null, null, null);
+            connection.Open(new RemoteSide(VersionCharacteristic, new byte[] { 1 }));
+
+            Assert.Throws<InvalidOperationException>(() => connection.Open(new RemoteSide(VersionCharacteristic, new byte[] { 1 })));
+            connection.Close();
+            await Assert.ThrowsAsync<InvalidOperationException>(() => connection.DiscoverDevicesAsync());
+        }
+
+        /// <summary>
+        /// The remote side of a remote programming session (the patient's programmer, a host): it
+        /// reports one hearing aid on the left and answers every read with one characteristic's value.
+        /// </summary>
+        private sealed class RemoteSide : IRemoteProgrammingSession
+        {
+            private readonly Uuid _answeredCharacteristic;
+            private readonly byte[] _value;
+
+            public RemoteSide(Uuid answeredCharacteristic, byte[] value)
+            {
+                _answeredCharacteristic = answeredCharacteristic;
+                _value = value;
+                DeviceInformation = "{\"Left\":{\"MaximumTransmissionUnit\":185,\"Services\":{\"" + HearingAidService + "\":[\"" + VersionCharacteristic + "\"]}}}";
+            }
+
+            public string DeviceInformation { get; set; }
+
+            public List<IMessageType> Requests { get; } = new List<IMessageType>();
+
+            public event EventHandler<MessageReceivedEventArgs> MessageReceived;
+
+            public event EventHandler SessionClosed;
+
+            public Task SendMessageAsync(IMessageType messageType, string messageData)
+            {
+                Requests.Add(messageType);
+                var reply = messageType.ChildType == "GetConnectedDeviceInformation"
+                    ? DeviceInformation
+                    : "{\"Uuid\":\"" + _answeredCharacteristic + "\",\"Payload\":\"" + Convert.ToBase64String(_value) + "\"}";
+                var replyType = new MessageType(ParentType.BleResponse, messageType.Side == MessageSide.Both ? MessageSide.Remote : messageType.Side, messageType.ChildType);
+                _ = Task.Run(() => MessageReceived?.Invoke(this, new MessageReceivedEventArgs(new SerializedMessage(replyType, reply))));
+                return Task.CompletedTask;
+            }
         }
     }
 }

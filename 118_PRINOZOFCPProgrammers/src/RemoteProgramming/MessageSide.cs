@@ -13,7 +13,9 @@ namespace PRINOZO.FCP.Programmers.RemoteProgramming
         Remote,
         Incoming,
         Outgoing,
-        ProgrammerFcp,
-        ProgrammerTcp
+        /// <summary>The remote programmer's left and right hearing aid: a device connection of
+        /// a side sends and receives its BLE messages under these.</summary>
+        ProgrammerFcp = Left,
+        ProgrammerTcp = Right
     }
 }

@@ -12,12 +12,15 @@ namespace PRINOZO.FCP.Programmers.RemoteProgramming
         MultiDevice,
         RemoteDevice,
         Characteristic,
-        BleEvent,
-        BleRequest,
-        BleResponse,
         OpenTryb,
         HeartBeat,
         PairReceiver,
-        BluetoothListBuilding
+        BluetoothListBuilding,
+        /// <summary>BLE messages of a remote programmer: events are device messages, requests
+        /// characteristic messages and responses multi-device messages, as the BLE message types
+        /// register them.</summary>
+        BleEvent = Device,
+        BleRequest = Characteristic,
+        BleResponse = MultiDevice
     }
 }
