@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Shared event handling for sound environments; subclasses must fill _eventDictionary before any

@@ -2,7 +2,7 @@ using System;
 using System.Reflection;
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Owns one FMOD sound loaded from a file; Dispose must run to free it.

@@ -1,6 +1,6 @@
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   internal class HearingLossSimulatorSoundEnvironment : SoundEnvironmentBase, IHearingLossSimulatorSoundEnvironment, ISoundEnvironmentBase, System.IDisposable
   {

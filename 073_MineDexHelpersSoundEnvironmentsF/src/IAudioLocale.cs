@@ -1,9 +1,9 @@
 using FMODWrapper;
-using MineDex.Framework.WaveForm;
+using ProFit.Framework.WaveForm;
 using System.ComponentModel.Design;
 using System.Timers;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
     /// <summary>
     /// Supplies the default locales the manager passes to newly created hearing-loss simulator and

@@ -6,7 +6,7 @@ using System.Globalization;
 using System.Threading;
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Plays short indicator sounds from the IndicatorsV2 group, one at a time, keyed by lower-case

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using FMODWrapper;
-using MineDex.Framework.WaveForm;
+using ProFit.Framework.WaveForm;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Plays one media item at a time, either a named event or a sound file. The event dictionary

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Base for scene objects read from XML. The attribute helpers return the default when the node

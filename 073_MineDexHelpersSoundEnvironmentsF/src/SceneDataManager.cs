@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Xml;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Loads listener positions by name from a BufferData XML file.

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// One named listener: a position plus front and top orientation vectors. Missing coordinates

@@ -1,6 +1,6 @@
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Loads the SoundCalibration event group with no localized variant.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using FMODWrapper;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Loads one event group, with localized events used in place of base ones where the localized
@@ -14,7 +14,7 @@ namespace MineDex.Helpers.SoundEnvironments.FMOD
     protected FMODEventSystem _eventSystem;
     protected FMODEventGroup _eventGroup;
     protected FMODEventGroup _eventGroupIntl;
-    private readonly SoundEnvironment _soundEnvironment = SoundEnvironment.None;
+    private readonly SoundEnvironment _soundEnvironment = SoundEnvironment.Undefined;
     private readonly string _eventGroupName = string.Empty;
     private bool _isInitialized;
     protected string _eventGroupNameIntl = string.Empty;
@@ -91,13 +91,13 @@ namespace MineDex.Helpers.SoundEnvironments.FMOD
         case SoundEnvironment.Home:
           this.Set3DListenerPosition("HomeChair");
           break;
-        case SoundEnvironment.Auto:
+        case SoundEnvironment.Automobile:
           this.Set3DListenerPosition("AutoDriver");
           break;
         case SoundEnvironment.Theater:
           this.Set3DListenerPosition("TheaterFrontMiddleCrowd");
           break;
-        case SoundEnvironment.Outdoor:
+        case SoundEnvironment.Outdoors:
           this.Set3DListenerPosition("OutdoorPlayground");
           break;
         default:

@@ -1,4 +1,4 @@
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
   /// <summary>
   /// Each call builds a new environment that loads its events at once, so each one needs the

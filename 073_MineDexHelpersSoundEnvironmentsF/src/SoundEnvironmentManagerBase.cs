@@ -1,7 +1,7 @@
 using FMODWrapper;
 using System;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
     /// <summary>
     /// Process-wide manager that creates each scene lazily, tracks the active one and can rebuild

@@ -1,6 +1,6 @@
-using MineDex.Framework.WaveForm;
+using ProFit.Framework.WaveForm;
 
-namespace MineDex.Helpers.SoundEnvironments.FMOD
+namespace ProFit.Helpers.SoundEnvironments.FMOD
 {
     internal class SpeechMappingSoundEnvironment : SoundEnvironmentBase, ISpeechMappingSoundEnvironment
     {
