@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Media;
-using MineDex.Framework.WaveForm;
+using ProFit.Framework.WaveForm;
 
 namespace MineDex.Controls.WaveformControl
 {
