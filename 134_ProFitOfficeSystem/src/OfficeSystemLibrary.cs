@@ -9,7 +9,6 @@ using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.RawDataProvider;
 
-using Zenrovio.Shared.Framework.Components;
 
 using OS = ProFit.OfficeSystem.OfficeSystem.Items;
 
@@ -93,15 +92,15 @@ namespace ProFit.OfficeSystem
             // Append Air Conduction Thresholds     //
             //////////////////////////////////////////
             curve = audiogramParser.GetTHRCurve(
-                            AudiogramSide.Right,
-                            ConductionEnum.Air);
+                            AudiogramSide.sideRight,
+                            ConductionEnum.AirConduction);
 
             SB.Append(GetCurveString(curve, "Right", "ATLCurve"));
 
 
             curve = audiogramParser.GetTHRCurve(
-                            AudiogramSide.Left,
-                            ConductionEnum.Air);
+                            AudiogramSide.sideLeft,
+                            ConductionEnum.AirConduction);
 
             SB.Append(GetCurveString(curve, "Left", "ATLCurve"));
 
@@ -109,48 +108,48 @@ namespace ProFit.OfficeSystem
             // Append Bone Conduction Thresholds    //
             //////////////////////////////////////////
             curve = audiogramParser.GetTHRCurve(
-                            AudiogramSide.Right,
-                            ConductionEnum.Bone);
+                            AudiogramSide.sideRight,
+                            ConductionEnum.BoneConduction);
 
             SB.Append(GetCurveString(curve, "Right", "BoneThresholdCurve"));
 
 
             curve = audiogramParser.GetTHRCurve(
-                            AudiogramSide.Left,
-                            ConductionEnum.Bone);
+                            AudiogramSide.sideLeft,
+                            ConductionEnum.BoneConduction);
             SB.Append(GetCurveString(curve, "Left", "BoneThresholdCurve"));
 
             //////////////////////////////////////////
             // Append UCL                           //
             //////////////////////////////////////////
-            curve = audiogramParser.GetUCLCurve(AudiogramSide.Right);
+            curve = audiogramParser.GetUCLCurve(AudiogramSide.sideRight);
             SB.Append(GetCurveString(curve, "Right", "UCLCurve"));
 
-            curve = audiogramParser.GetUCLCurve(AudiogramSide.Left);
+            curve = audiogramParser.GetUCLCurve(AudiogramSide.sideLeft);
             SB.Append(GetCurveString(curve, "Left", "UCLCurve"));
 
 
             //////////////////////////////////////////
             // Append Monaural                      //
             //////////////////////////////////////////
-            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.Right);
-            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.Right);
-            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.Right);
+            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.sideRight);
+            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.sideRight);
+            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.sideRight);
 
             SB.Append(GetSpeechString(speechSRT, speechMCL, speechUCL, "Right"));
 
-            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.Left);
-            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.Left);
-            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.Left);
+            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.sideLeft);
+            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.sideLeft);
+            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.sideLeft);
 
             SB.Append(GetSpeechString(speechSRT, speechMCL, speechUCL, "Left"));
 
             //////////////////////////////////////////
             // Append Binaural                      //
             //////////////////////////////////////////
-            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.BinauralTest);
-            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.BinauralTest);
-            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.BinauralTest);
+            speechSRT = audiogramParser.GetSpeechSRTPoint(AudiogramSide.sideBinaural);
+            speechMCL = audiogramParser.GetSpeechMCLPoint(AudiogramSide.sideBinaural);
+            speechUCL = audiogramParser.GetSpeechUCLPoint(AudiogramSide.sideBinaural);
 
             SB.Append(GetSpeechString(speechSRT, speechMCL, speechUCL, "Bin"));
 

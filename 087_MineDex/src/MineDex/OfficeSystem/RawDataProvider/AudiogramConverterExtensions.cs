@@ -1,4 +1,6 @@
 using Zenrovio.AudiogramModule.Data;
+using Audiological = Zenrovio.AudiogramModule.Data.Audiological;
+using Audiological200 = Zenrovio.AudiogramModule.Data.Audiological200;
 
 namespace MineDex.OfficeSystem.RawDataProvider
 {
