@@ -8,6 +8,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Child,
         Preteen,
         Teenager,
-        Adult
+        Adult,
+        // Names the application's callers use: the youngest group, and teen for teenager.
+        Infant,
+        Teen = Teenager
     }
 }

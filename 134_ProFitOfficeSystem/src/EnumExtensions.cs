@@ -56,7 +56,7 @@ namespace ProFit.OfficeSystem
                 case OfficeSystemSide.Right:
                     return PRINOZO.Common.ComponentFramework.Data.Side.Right;
                 default:
-                    return PRINOZO.Common.ComponentFramework.Data.Side.Binaural;
+                    return PRINOZO.Common.ComponentFramework.Data.Side.Both;
             }
         }
     }

@@ -5,6 +5,7 @@ using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.RawDataProvider;
+using MineDex.OfficeSystem.RawDataProvider;
 using ProFitStringEnums;
 using PRINOZO.Common.ComponentFramework.Data;
 using static System.FormattableString;

@@ -4,6 +4,7 @@ using System.Text;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.RawDataProvider;
+using MineDex.OfficeSystem.RawDataProvider;
 using ProFitStringEnums;
 using PRINOZO.Common.ComponentFramework.Data;
 using static System.FormattableString;
