@@ -2,8 +2,8 @@ using System;
 using System.Resources;
 using System.Diagnostics;
 
-using MineDex.Framework.Components;
-using MineDex.OfficeSystem.Interfaces;
+using ProFit.Framework.Components;
+using ProFit.OfficeSystem.Interfaces;
 
 namespace MineDex.OfficeSystem.Noah3Compatibility
 {
@@ -203,7 +203,7 @@ namespace MineDex.OfficeSystem.Noah3Compatibility
 					if (action == null) return 0;
 
 					if (action.GetManufacturerInfo().Manufacturer !=
-						ManufacturerInfos.Instance.MineDexManufacturerInfo.Manufacturer)
+						ManufacturerInfos.Instance.ProFitManufacturerInfo.Manufacturer)
 					{
 						return 0;
 					}
@@ -286,7 +286,7 @@ namespace MineDex.OfficeSystem.Noah3Compatibility
 		private static bool ManufacturerChanged(IActionWrapper action)
 		{
 			if (action.GetManufacturerInfo().Manufacturer !=
-				ManufacturerInfos.Instance.MineDexManufacturerInfo.Manufacturer)
+				ManufacturerInfos.Instance.ProFitManufacturerInfo.Manufacturer)
 			{
 				return true;
 			}

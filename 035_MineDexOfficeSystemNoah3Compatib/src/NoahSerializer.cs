@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;
 using System.Xml;
-using MineDex.Framework.Components.Xml;
-using MineDex.OfficeSystem.Interfaces;
+using ProFit.Framework.Components.Xml;
+using ProFit.OfficeSystem.Interfaces;
 using BlobProvider = MineDex.OfficeSystem.RawDataProvider;
 
 namespace MineDex.OfficeSystem.Noah3Compatibility

@@ -1,5 +1,6 @@
-using MineDex.Framework.Components.Xml;
-using MineDex.OfficeSystem.Interfaces;
+using ProFit.OfficeSystem;
+using ProFit.Framework.Components.Xml;
+using ProFit.OfficeSystem.Interfaces;
 using MineDex.OfficeSystem.Noah3Compatibility;
 using System;
 using System.Globalization;

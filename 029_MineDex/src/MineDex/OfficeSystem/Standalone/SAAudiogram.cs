@@ -1,3 +1,5 @@
+using ProFit.OfficeSystem;
+
 namespace MineDex.OfficeSystem.Standalone
 {
     /// <summary>

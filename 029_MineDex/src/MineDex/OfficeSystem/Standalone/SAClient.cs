@@ -1,8 +1,9 @@
+using ProFit.OfficeSystem;
 using System;
 using System.Collections.Generic;
 
 using PRINOZO.Common.ComponentFramework.Data;
-using MineDex.OfficeSystem.OfficeSystem;
+using ProFit.OfficeSystem.OfficeSystem;
 
 namespace MineDex.OfficeSystem.Standalone
 {
@@ -31,7 +32,7 @@ namespace MineDex.OfficeSystem.Standalone
 
                 // Starts with an empty name, no birth date and undefined gender; the real patient
                 // details are applied later over this placeholder.
-                UpdateDummy(new OfflinePatient(string.Empty, null, OfficeSystemClientGender.Undefined));
+                UpdateDummy(new OfflinePatient(string.Empty, null, OfficeSystemClientGender.Unknown));
 
                 Audiogram = new SAAudiogram();
 

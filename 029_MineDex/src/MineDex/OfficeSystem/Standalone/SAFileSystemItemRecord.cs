@@ -1,11 +1,12 @@
+using ProFit.OfficeSystem;
 using System;
 using System.Linq;
 using System.Text;
 using System.Reflection.Emit;
 using System.Xml;
 using MineDex.OfficeSystem.RawDataProvider;
-using MineDex.OfficeSystem.Interface;
-using MineDex.OfficeSystem.Interfaces;
+using ProFit.OfficeSystem.Interface;
+using ProFit.OfficeSystem.Interfaces;
 using System.IO;
 using System.Globalization;
 
@@ -96,7 +97,7 @@ namespace MineDex.OfficeSystem.Standalone
                 _Filename = filename;
                 CreateDate = LastModifiedDate;
                 UserInitials = GetDefaultUserInitials();
-                _ManufacturerInfo = ManufacturerInfos.Instance.MineDexManufacturerInfo;
+                _ManufacturerInfo = ManufacturerInfos.Instance.ProFitManufacturerInfo;
             }
 
             // Dates are written in the round-trip "O" format so Load can parse them back with

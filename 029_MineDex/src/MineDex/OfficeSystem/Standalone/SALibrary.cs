@@ -11,10 +11,10 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 
 #region MineDex
 using System.Configuration;
-using MineDex.Framework.Components;
-using MineDex.Application.FittingLogicCore;
-using MineDex.OfficeSystem;
-using MineDex.OfficeSystem.Interface;
+using ProFit.Framework.Components;
+using ProFit.Application.FittingLogicCore;
+using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Interface;
 #endregion
 
 
@@ -122,7 +122,7 @@ namespace MineDex.OfficeSystem.Standalone
                 // The settings file may not be there.
                 // We just let the default preferences to build.
 
-                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug();
+                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug(1);
             }
         }
 

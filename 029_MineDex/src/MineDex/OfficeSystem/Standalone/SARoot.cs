@@ -1,3 +1,6 @@
+using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Standalone;
+using ProFit.OfficeSystem.Interface;
 using System;
 using System.IO;
 using System.Linq;
@@ -6,7 +9,7 @@ using Newtonsoft.Json;
 
 
 using PRINOZO.Common.ComponentFramework.Data;
-using MineDex.OfficeSystem.OfficeSystem;
+using ProFit.OfficeSystem.OfficeSystem;
 
 namespace MineDex.OfficeSystem.Standalone
 {
@@ -105,7 +108,7 @@ namespace MineDex.OfficeSystem.Standalone
                     // to continue on file errors
                 }
             }
-            catch (Application.MVC.CancelException)
+            catch (ProFit.Application.MVC.CancelException)
             {
                 return false;
             }
@@ -128,9 +131,9 @@ namespace MineDex.OfficeSystem.Standalone
         {
             if (ClientlessAudiogramProvider != null)
             {
-                var leftAudiogram = MineDex.Application.FittingLogicCore.AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Left);
-                var rightAudiogram = MineDex.Application.FittingLogicCore.AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Right);
-                var currentAudiogram = new MineDex.Framework.Components.Pair<PRINOZO.VirtualFitting.ComponentFramework.Data.IAudiogram>(leftAudiogram, rightAudiogram);
+                var leftAudiogram = ProFit.Application.FittingLogicCore.AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Left);
+                var rightAudiogram = ProFit.Application.FittingLogicCore.AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Right);
+                var currentAudiogram = new ProFit.Framework.Components.Pair<PRINOZO.VirtualFitting.ComponentFramework.Data.IAudiogram>(leftAudiogram, rightAudiogram);
 
                 byte[] buffer;
                 bool returnedAudiogramHasChanged;
@@ -179,7 +182,7 @@ namespace MineDex.OfficeSystem.Standalone
             SALibrary.Instance.SetDirectory(libraryFolderPath);
 
             this.SetInitialized(true);
-            ManufacturerInfos.Instance.SetMineDexManufacturerInfoByModuleName(System.Configuration.ConfigurationManager.AppSettings["ModuleToLaunchAs"]);
+            ManufacturerInfos.Instance.SetProFitManufacturerInfoByModuleName(System.Configuration.ConfigurationManager.AppSettings["ModuleToLaunchAs"]);
             this.SetVersion(GetVersionString());
             this.SetCurrentUser(new SAUser());
 

@@ -1,4 +1,5 @@
-using MineDex.OfficeSystem.Interface;
+using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Interface;
 
 namespace MineDex.OfficeSystem.Standalone
 {

@@ -1,6 +1,7 @@
 using PRINOZO.Common.ComponentFramework.Data;
 
 using ProFit.OfficeSystem.Interface;
+using MineDex.OfficeSystem.Standalone;
 
 namespace ProFit.OfficeSystem.Standalone
 {
