@@ -7,7 +7,6 @@ using ModuleApiProxyLib;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.OfficeSystem.Interface;
 using SharedLib.Models;
-using SharedLib.Utilities;
 using Zenrovio.Shared.Controls.WPF;
 
 namespace ProFit.OfficeSystem.Noah4Zendavex
@@ -151,7 +150,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
 				Description = Description ?? string.Empty,
 				PrivateData = GetPrivateData(),
 				PublicData = GetPublicData(),
-				FastView = FastView != null ? new SharedLib.Models.FastView { Format = FastView.Format, Data = FastView.Data } : null,
+				FastView = FastView != null ? new SharedLib.Models.FastView { Format = (short)FastView.Format, Data = FastView.Data } : null,
 			};
 
 			// Blobs are gathered before the save call, so a lazy fetch happens here if nothing was

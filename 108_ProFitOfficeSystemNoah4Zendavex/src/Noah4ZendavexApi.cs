@@ -22,7 +22,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
     /// AsyncHelper.RunSync, so callers see plain synchronous results.
     /// </summary>
     [SupportedOSPlatform("windows")]
-    public class Noah4ZendavexApi : OfficeSystem.Noah4.IModuleAPI, INoah4ZendavexApi
+    public class Noah4ZendavexApi : ProFit.OfficeSystem.Noah4.IModuleAPI, INoah4ZendavexApi
     {
         private readonly INoah4CallbackHandler _callbackhandler;
         private readonly string _executablePath;
@@ -35,8 +35,8 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
         /// Static, so the IMC client set by SetActiveImcClient is shared by every instance and used
         /// by the event handler of any of them.
         /// </summary>
-        private static OfficeSystem.Noah4.IIMCClient _imcClient;
-        private static OfficeSystem.Noah4.IIMCServerEx _imcServer;
+        private static ProFit.OfficeSystem.Noah4.IIMCClient _imcClient;
+        private static ProFit.OfficeSystem.Noah4.IIMCServerEx _imcServer;
 
         public Noah4ZendavexApi(INoah4CallbackHandler callbackhandler, string executablePath, Action<int> eventHandler)
         {
@@ -148,14 +148,14 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
         /// </summary>
         internal static readonly object _currentInfoLock = new object();
 
-        internal static void SetActiveImcClient(OfficeSystem.Noah4.IIMCClient imcClient, OfficeSystem.Noah4.IIMCServerEx imcServer)
+        internal static void SetActiveImcClient(ProFit.OfficeSystem.Noah4.IIMCClient imcClient, ProFit.OfficeSystem.Noah4.IIMCServerEx imcServer)
         {
             _imcClient = imcClient;
             _imcServer = imcServer;
         }
 
-        OfficeSystem.Noah4.IPatient _currentPatient;
-        public OfficeSystem.Noah4.IPatient CurrentPatient
+        ProFit.OfficeSystem.Noah4.IPatient _currentPatient;
+        public ProFit.OfficeSystem.Noah4.IPatient CurrentPatient
         {
             get
             {
@@ -174,8 +174,8 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
             }
         }
 
-        OfficeSystem.Noah4.IUser _currentUser;
-        public OfficeSystem.Noah4.IUser CurrentUser
+        ProFit.OfficeSystem.Noah4.IUser _currentUser;
+        public ProFit.OfficeSystem.Noah4.IUser CurrentUser
         {
             get
             {
@@ -195,11 +195,11 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
         /// <summary>
         /// Not cached: every read queries the module list again and builds new wrappers.
         /// </summary>
-        public List<OfficeSystem.Noah4.IModule> Modules
+        public List<ProFit.OfficeSystem.Noah4.IModule> Modules
         {
             get
             {
-                var modules = new List<OfficeSystem.Noah4.IModule>();
+                var modules = new List<ProFit.OfficeSystem.Noah4.IModule>();
                 var needed = AsyncHelper.RunSync(ModuleApiLib.Instance.GetModules);
                 foreach (var module in needed)
                 {
@@ -461,7 +461,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
             }
         }
 
-        public OfficeSystem.Noah4.IAction CreateNewAction(Interface.ItemRecordType type)
+        public ProFit.OfficeSystem.Noah4.IAction CreateNewAction(Interface.ItemRecordType type)
         {
            return new Noah4ZendavexAction(this, type);
         }
@@ -503,7 +503,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
             }
         }
 
-        static SharedLib.Models.Protocol FromProtocol(OfficeSystem.Noah4.IProtocol protocol)
+        static SharedLib.Models.Protocol FromProtocol(ProFit.OfficeSystem.Noah4.IProtocol protocol)
         {
             if (protocol == null) return null;
 
@@ -513,7 +513,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
             return p;
         }
 
-        public static SharedLib.Models.Module FromModule(OfficeSystem.Noah4.IModule module)
+        public static SharedLib.Models.Module FromModule(ProFit.OfficeSystem.Noah4.IModule module)
         {
             if (module == null) return null;
             SharedLib.Models.Module m = new SharedLib.Models.Module();

@@ -63,7 +63,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
 			AsyncHelper.RunSync(ModuleApiLib.Instance.StopIMCServer);
 			// Clearing the active client after stop keeps later commands from reaching a closed
 			// module.
-			Noah4ZendavexApi.SetActiveImcClient(null);
+			Noah4ZendavexApi.SetActiveImcClient(null, null);
 		}
 
 		public void LaunchIMCModule(IIMCClient imcClient)

@@ -50,7 +50,7 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
                     if (_currentSessions == null)
                     {
                         _currentSessions = new Noah4ZendavexSessions(_apiInstance, AsyncHelper.RunSync(async () =>
-                                                                                                     await ModuleApiLib.Instance.GetSessions(false)));
+                                                                                                     await ModuleApiLib.Instance.GetSessions()));
                     }
 
                     return _currentSessions;

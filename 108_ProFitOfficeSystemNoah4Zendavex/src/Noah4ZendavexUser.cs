@@ -2,7 +2,6 @@ using System.Runtime.Versioning;
 using ModuleApiProxyLib;
 using ProFit.OfficeSystem.Noah4;
 using SharedLib.Models;
-using SharedLib.Utilities;
 using Zenrovio.Shared.Controls.WPF;
 
 namespace ProFit.OfficeSystem.Noah4Zendavex

@@ -1,4 +1,5 @@
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Interface.Noah4;

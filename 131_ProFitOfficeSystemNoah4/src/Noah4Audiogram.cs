@@ -1,5 +1,6 @@
 using System.Globalization;
 using ProFit.Framework.Components;
+using ProFit.OfficeSystem.Interface.Noah4;
 
 #nullable enable
 namespace ProFit.OfficeSystem.Noah4

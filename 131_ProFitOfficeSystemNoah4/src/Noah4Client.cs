@@ -234,10 +234,10 @@ namespace ProFit.OfficeSystem.Noah4
                     // Every manufacturer module, plus two extra module ids, is searched, so a
                     // record written by any of them is found.
                     var moduleIds = AllEvenDeadManufacturerInfos.Instance.Select<IManufacturerInfo, ModuleIDEnum>(mfg => (ModuleIDEnum)mfg.ModuleID).Distinct().ToList();
-                    moduleIds.Add(ModuleIDEnum.AditLab);
-                    moduleIds.Add(ModuleIDEnum.AltPC);
+                    moduleIds.Add(ModuleIDEnum.TeleHearQA);
+                    moduleIds.Add(ModuleIDEnum.TeleHearProduction);
 
-                    var info = noah4Library?.GetLatestClientInformation(OfficeSystemClientInformationSubType.RemoteProgramming, moduleIds);
+                    var info = noah4Library?.GetLatestClientInformation(OfficeSystemClientInformationSubType.ProFit_ClientInformation_RemoteProgramming, moduleIds);
                     if (info != null) {
                         _remoteProgrammingInformationModel = info.GetData<RemoteProgrammingInformationModel>();
                         BasicLogManager.GetLogger("Noah4Client").Debug("TryLookupPatientIdentifierFromRemoteProgrammingClientInformationRecord: Found remote programming client information record (" + _remoteProgrammingInformationModel.PatientIdentifier + ").");
@@ -260,7 +260,7 @@ namespace ProFit.OfficeSystem.Noah4
                 var model = new RemoteProgrammingInformationModel {
                     PatientIdentifier = identifier
                 };
-                var info = OfficeSystemLibrary.Instance.ItemFactory.CreateClientInformation(OfficeSystemClientInformationSubType.RemoteProgramming);
+                var info = OfficeSystemLibrary.Instance.ItemFactory.CreateClientInformation(OfficeSystemClientInformationSubType.ProFit_ClientInformation_RemoteProgramming);
                 info.UpdateData(model);
                 info.Save(DateTime.UtcNow);
                 // The cache is updated only after the save succeeds, so a failed save leaves the

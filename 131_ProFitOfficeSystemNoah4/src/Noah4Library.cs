@@ -284,7 +284,7 @@ namespace ProFit.OfficeSystem.Noah4
             {
                 // Every load failure is logged and swallowed, so callers get preferencesXml
                 // unchanged or partly loaded, never an exception.
-                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug();
+                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug(1);
             }
         }
 
@@ -344,7 +344,7 @@ namespace ProFit.OfficeSystem.Noah4
             }
             catch
             {
-                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug();
+                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug(1);
             }
         }
 
@@ -364,7 +364,7 @@ namespace ProFit.OfficeSystem.Noah4
             }
             catch
             {
-                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug();
+                BasicLogManager.GetLogger(this.GetType()).SwallowedExceptionDebug(1);
             }
             return null;
         }

@@ -239,7 +239,7 @@ namespace ProFit.OfficeSystem.Noah4
     {
       if (this.ShowPatientBrowser() == ShowPatientBrowserReturn.Fail)
       {
-        int num = (int) this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.mbInspireIsUnableToConnect) + Environment.NewLine + Environment.NewLine + UITranslator.GetString(ProFitStringKeys.mbMakeSureThat), UITranslator.GetString(ProFitStringKeys.catOfficeSystem), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
+        this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.mbInspireIsUnableToConnect) + Environment.NewLine + Environment.NewLine + UITranslator.GetString(ProFitStringKeys.mbMakeSureThat), UITranslator.GetString(ProFitStringKeys.catOfficeSystem), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
       }
       if (!navigateToWelcomeViewAfterwards)
         return;
@@ -335,7 +335,7 @@ namespace ProFit.OfficeSystem.Noah4
         // ShowPatientBrowser.
         if (!flag && !this.PromptForCurrentPatientIfNecessary(true))
         {
-          int num = (int) this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.noah_no_clients_found_title), UITranslator.GetString(ProFitStringKeys.noah_no_clients_found_message), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
+          this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.noah_no_clients_found_title), UITranslator.GetString(ProFitStringKeys.noah_no_clients_found_message), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
           this._logger.Info("Noah patient was not selected. Exiting Pro Fit");
           this._noah4.Disconnect();
           return false;
@@ -546,11 +546,11 @@ namespace ProFit.OfficeSystem.Noah4
         int patientID = 0;
         try
         {
-          Dispatcher.CurrentDispatcher.Invoke((Action) (() => this.UIObserver.ShowThirdPartyWindowBegin()), DispatcherPriority.Normal, Array.Empty<object>());
+          Dispatcher.CurrentDispatcher.Invoke((System.Action) (() => this.UIObserver.ShowThirdPartyWindowBegin()), DispatcherPriority.Normal, Array.Empty<object>());
           // The patient browser is run at ApplicationIdle priority, so pending UI work completes
           // before the modal third-party window opens. The End call in the finally block runs even
           // if the browser throws.
-          Dispatcher.CurrentDispatcher.Invoke((Action) (() => patientByInfoWasSuccessful = ((IModuleAPI) this._noah4).SetPatientByInfo((int[]) null, out patientID)), DispatcherPriority.ApplicationIdle, Array.Empty<object>());
+          Dispatcher.CurrentDispatcher.Invoke((System.Action) (() => patientByInfoWasSuccessful = ((IModuleAPI) this._noah4).SetPatientByInfo((int[]) null, out patientID)), DispatcherPriority.ApplicationIdle, Array.Empty<object>());
         }
         finally
         {
@@ -669,13 +669,13 @@ namespace ProFit.OfficeSystem.Noah4
             messageBoxMessage1 = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.mbNoahMustBeConfiguredInModuleSetup), (object) ManufacturerInfos.Instance.GetByModuleID(this._moduleID).ManufacturerName);
           else
             messageBoxMessage1 = UITranslator.GetString(ProFitStringKeys.mbProfitConnectedInUnsupormortedWay);
-          int num = (int) this.UIObserver.ShowUIMessageBox(messageBoxMessage1, UITranslator.GetString(ProFitStringKeys.catModuleSetup), MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
+          this.UIObserver.ShowUIMessageBox(messageBoxMessage1, UITranslator.GetString(ProFitStringKeys.catModuleSetup), MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
         }
         else if (connectResult != default (ConnectRes) && !this.IgnoreApplicationAlreadyConnectedError)
         {
           string messageBoxMessage2 = UITranslator.GetString(ProFitStringKeys.noah_api_failed_to_connect_error);
           string messageBoxTitle = UITranslator.GetString(ProFitStringKeys.catFitting);
-          int num1 = (int) this.UIObserver.ShowUIMessageBox(messageBoxMessage2, messageBoxTitle, MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
+          this.UIObserver.ShowUIMessageBox(messageBoxMessage2, messageBoxTitle, MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
         }
         return false;
       }
@@ -688,7 +688,7 @@ namespace ProFit.OfficeSystem.Noah4
         // ShowPatientBrowser do.
         if (!showErrorPromptOnCancel)
           return true;
-        int num = (int) this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.noah_cannot_view_noah_cant_connect_message), UITranslator.GetString(ProFitStringKeys.noah_cannot_view_noah_cant_connect_title), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
+        this.UIObserver.ShowUIMessageBox(UITranslator.GetString(ProFitStringKeys.noah_cannot_view_noah_cant_connect_message), UITranslator.GetString(ProFitStringKeys.noah_cannot_view_noah_cant_connect_title), MessageBoxButtons.OK, CustomMessageBoxIcon.Error);
         return false;
       }
       finally
@@ -732,7 +732,7 @@ namespace ProFit.OfficeSystem.Noah4
           this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Noah4 MustDisconnect event"));
           string messageBoxMessage = UITranslator.GetString(ProFitStringKeys.noah_api_error_blocked_message);
           string messageBoxTitle = UITranslator.GetString(ProFitStringKeys.catFitting);
-          int num1 = (int) this.UIObserver.ShowUIMessageBox(messageBoxMessage, messageBoxTitle, MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
+          this.UIObserver.ShowUIMessageBox(messageBoxMessage, messageBoxTitle, MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
           this.UIObserver.InvokeShutdown();
           break;
         // If the user refuses to leave the running session, the clear is ignored entirely.

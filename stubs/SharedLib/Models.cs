@@ -10,7 +10,8 @@ namespace SharedLib.Models
     {
         Success,
         AlreadyConnectedToNoah,
-        Failed
+        Failed,
+        ERRMODULENOTFOUND
     }
 
     public enum NotificationType
@@ -26,7 +27,26 @@ namespace SharedLib.Models
         ProtocolAdded,
         SaveAll,
         ImcDataReady,
-        ImcServerReady
+        ImcServerReady,
+        // Notifications of the office system itself, as the Noah 4 root maps them.
+        ClientAssociatedDataChanged,
+        ClientChanged,
+        ClientDetailsChanged,
+        ClientSecuredDataChanged,
+        ClientSessionListChanged,
+        ClientUpdate,
+        CloseCounsellingStatusView,
+        CurrentActionChanged,
+        CurrentPatientChanged,
+        CurrentPatientCleared,
+        Debug,
+        Error,
+        HearingDeviceChanged,
+        Message,
+        ModuleDisconnect,
+        MustDisconnect,
+        Notify,
+        Warning
     }
 
     /// <summary>A notification or callback request the proxy broadcasts on its event hub.</summary>
@@ -63,7 +83,7 @@ namespace SharedLib.Models
         public NoahVersion ClientVersion { get; set; }
         public string ServerMachineName { get; set; }
         public int? MaxFastViewBlobSize { get; set; }
-        public bool ModulesCanSetPatient { get; set; }
+        public bool? ModulesCanSetPatient { get; set; }
     }
 
     public class User
@@ -85,9 +105,10 @@ namespace SharedLib.Models
 
     public class PatientSetup
     {
+        public int PatientId { get; set; }
         public int ManufacturerId { get; set; }
         public int ModuleId { get; set; }
-        public byte[] Data { get; set; }
+        public byte[] Setup { get; set; }
     }
 
     public class ManufacturerSetup
@@ -195,7 +216,7 @@ namespace SharedLib.Models
 
     public class Protocol
     {
-        public int Number { get; set; }
+        public short Number { get; set; }
     }
 
     public class Module

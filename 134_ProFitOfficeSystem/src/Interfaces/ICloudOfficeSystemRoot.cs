@@ -24,5 +24,16 @@ namespace ProFit.OfficeSystem.Interfaces
 		PatientLocked = 1,
 		PatientMismatch = 2,
 		Succeeded = 3,
+		// The finer results the office systems and their callers tell apart.
+		NoIdentifier = 4,
+		IdentifierAndPatientWasSelected = 5,
+		IdentifierButPatientIsLocked = 6,
+		IdentifierButCannotSelectPatient = 7,
+		Activated = 8,
+		NotFound = 9,
+		AlreadySelected = 10,
+		PatientNotFound = 11,
+		MultiplePatientsFound = 12,
+		NoPatientsFound = 13,
 	}
 }

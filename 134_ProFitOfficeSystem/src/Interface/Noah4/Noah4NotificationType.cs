@@ -1,0 +1,55 @@
+namespace ProFit.OfficeSystem.Interface.Noah4
+{
+	/// <summary>
+	/// A notification from Noah 4 as the office system code handles it (mapped from the
+	/// notifications the module API delivers).
+	/// </summary>
+	public enum Noah4NotificationType
+	{
+		Unknown,
+		NONE,
+		Invalid,
+		AUDIOGRAM,
+		AUDIOGRAM_CHANGE,
+		AUDIOGRAM_DELETE,
+		NEW_SPEECH_AUDIOGRAM,
+		AfterSwitchingPatients,
+		BeforeSwitchReject,
+		ClientAssociatedDataChanged,
+		ClientChanged,
+		ClientDetailsChanged,
+		ClientSecuredDataChanged,
+		ClientSessionListChanged,
+		ClientUpdate,
+		CloseCounsellingStatusView,
+		CurrentActionChanged,
+		CurrentPatientChanged,
+		CurrentPatientCleared,
+		CurrentSessionChanged,
+		CurrentUserChanged,
+		CurrentUserSetupChanged,
+		Debug,
+		Error,
+		HearingDeviceChanged,
+		Message,
+		ModuleClosing,
+		ModuleDisconnect,
+		MustDisconnect,
+		NEW,
+		NoahClosing,
+		NoahStarted,
+		Notify,
+		PostActionChange,
+		PostActionPublicDataChange,
+		PostActionRemove,
+		PreActionChange,
+		PreActionPublicDataChange,
+		PreActionRemove,
+		ProtocolFilesChanged,
+		SwitchedToActiveSession,
+		SwitchingPatientsExpected,
+		TRANSMITAUDIOGRAM,
+		WarnEventAfterSwitchingPatients,
+		Warning,
+	}
+}
