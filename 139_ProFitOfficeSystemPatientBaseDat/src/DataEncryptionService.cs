@@ -1,6 +1,4 @@
 using System;
-using ProFit.Framework.Log;
-using ProFit.Framework.Utility;
 using Zenrovio.PatientBase.Sync.Service.gRPC;
 using System.Globalization;
 using System.Runtime.CompilerServices;

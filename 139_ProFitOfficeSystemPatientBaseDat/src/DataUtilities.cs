@@ -3,7 +3,6 @@ using System.IO;
 using System.Globalization;
 using System.Security;
 using Zenrovio.PatientBase.Sync.Service.gRPC;
-using ProFit.Framework.Exceptions;
 using ProFit.OfficeSystem.PatientBase.Common;
 
 namespace ProFit.OfficeSystem.PatientBase.Data.Common
@@ -31,7 +30,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
             using (var dataStream = new MemoryStream(data))
             {
                 // A block size of 9 is the largest bzip2 block size.
-                using (var compressStream = ProFit.Framework.Utility.DataCompressionExtensions.CompressBZip2(dataStream, 9))
+                using (var compressStream = ProFit.OfficeSystem.DataCompressionExtensions.CompressBZip2(dataStream, 9))
                 {
                     byte[] compressedArray = compressStream.ToArray();
                     return System.Convert.ToBase64String(compressedArray);
@@ -55,14 +54,14 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
                     // Any data without the bzip2 signature is treated as a zip archive holding an
                     // entry named "ActionData". The check is skipped for an empty stream, which
                     // then goes to the bzip2 path.
-                    if (dataStream.Length > 0 && !ProFit.Framework.Utility.DataCompressionExtensions.IsBZip2CompressedData(dataStream)) 
+                    if (dataStream.Length > 0 && !ProFit.OfficeSystem.DataCompressionExtensions.IsBZip2CompressedData(dataStream)) 
                     {
-                        using (var inflatedStream = ProFit.Framework.Utility.DataCompressionExtensions.DecompressZipArchiveEntry(dataStream, "ActionData")) 
+                        using (var inflatedStream = ProFit.OfficeSystem.DataCompressionExtensions.DecompressZipArchiveEntry(dataStream, "ActionData")) 
                         {
                             return System.Convert.ToBase64String(inflatedStream.ToArray());
                         }
                     }
-                    using (var inflatedStream = ProFit.Framework.Utility.DataCompressionExtensions.DecompressBZip2(dataStream)) 
+                    using (var inflatedStream = ProFit.OfficeSystem.DataCompressionExtensions.DecompressBZip2(dataStream)) 
                     {
                         return System.Convert.ToBase64String(inflatedStream.ToArray());
                     }
