@@ -34,7 +34,7 @@ namespace ProFit.Framework.Communications
         public TimeSpan ReconnectAttemptDuration { get; }
 
         /// <inheritdoc/>
-        public abstract Task<(bool ShouldContinue, FittingConnectionStatus NewFittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken);
+        public abstract Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken);
 
         /// <inheritdoc/>
         public event EventHandler? IsReconnecting;

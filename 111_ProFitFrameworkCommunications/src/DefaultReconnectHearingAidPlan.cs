@@ -59,7 +59,7 @@ namespace ProFit.Framework.Communications
         #region Methods: public
 
         /// <inheritdoc/>
-        public override Task<(bool ShouldContinue, FittingConnectionStatus NewFittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
+        public override Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
         {
             NotifyOnReconnectCompleted = true;
             // The first call after a reconnect event passes true as the initial-attempt flag;

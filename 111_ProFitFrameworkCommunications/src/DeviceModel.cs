@@ -1587,7 +1587,7 @@ namespace ProFit.Framework.Communications
                 : InstrumentState.NotConnected;
         }
 
-        public event EventHandler<(Side Side, InstrumentState State)> InstrumentStateChanged;
+        public event EventHandler<(Side side, InstrumentState state)> InstrumentStateChanged;
 
         public void SetRecoveryInProgress(bool value)
         {

@@ -14,6 +14,6 @@ namespace ProFit.Framework.Communications
         /// for the extension of the current UI behavior, accessed via the CommunicationsManager, but not
         /// normally leveraged thru the communications infrastructure. 
         /// </summary>
-        IMessageUI GetUIObject(string text, string caption = "", MessageBoxButtons buttons = MessageBoxButtons.None, MessageIcon icon = MessageIcon.None);
+        IMessageUI GetUIObject(string text, string caption = "", MessageBoxButtons buttons = MessageBoxButtons.OK, MessageIcon icon = MessageIcon.None);
     }
 }

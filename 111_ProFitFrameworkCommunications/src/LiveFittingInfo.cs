@@ -1,6 +1,5 @@
 using PRINOZO.App.HearingAid;
 using PRINOZO.FCP.Protocols;
-using PRINOZO.VirtualFitting.Features.FittingConfiguration.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Framework.Communications.Interfaces;
 

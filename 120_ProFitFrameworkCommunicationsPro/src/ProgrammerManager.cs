@@ -658,7 +658,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement
             return _initialized;
         }
 
-        public event EventHandler<(IProgrammerInformation programmerInfo, ProgrammerConnectionStatus status)>? ProgrammerStatusChanged;
+        public event EventHandler<(IProgrammerInformation programmerInformation, ProgrammerConnectionStatus status)>? ProgrammerStatusChanged;
         public void UpdateProgrammerConnectionStatus(IProgrammerInformation programmerInfo, ProgrammerConnectionStatus status)
         {
             ProgrammerStatusChanged?.Invoke(this, (programmerInfo, status));

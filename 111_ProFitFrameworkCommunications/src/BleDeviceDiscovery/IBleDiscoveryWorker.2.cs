@@ -5,7 +5,6 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery;
 /// <summary>
 /// Yields aids as they are found, for up to the given duration or until cancelled.
 /// </summary>
-public interface IBleDiscoveryWorker : IHasBleDiscoverySessionId, IBleDiscoveryCache
+public partial interface IBleDiscoveryWorker : IHasBleDiscoverySessionId, IBleDiscoveryCache
 {
-    IAsyncEnumerable<IWirelessAidDiscoveryData> DiscoverBleDevicesAsync(BleDeviceDiscoverySettings discoverySettings, TimeSpan discoveryDuration, CancellationToken cancellationToken = default);
 }

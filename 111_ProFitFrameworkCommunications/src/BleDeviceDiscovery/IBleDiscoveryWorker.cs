@@ -23,7 +23,7 @@ using ProFit.Framework.Communications.Interfaces;
 
 namespace ProFit.Framework.Communications.BleDeviceDiscovery
 {
-    public interface IBleDiscoveryWorker
+    public partial interface IBleDiscoveryWorker
     {
         IAsyncEnumerable<IWirelessAidDiscoveryData> DiscoverBleDevicesAsync(BleDeviceDiscoverySettings discoverySettings, TimeSpan discoveryDuration, CancellationToken cancellationToken = default);
     }

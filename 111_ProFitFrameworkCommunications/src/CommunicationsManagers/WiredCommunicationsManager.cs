@@ -13,7 +13,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareControl;
 using ProFit.DataTracking;
-using ProFit.Framework.Communications.HearingAidIdentification;
 
 namespace ProFit.Framework.Communications.CommunicationsManagers
 {

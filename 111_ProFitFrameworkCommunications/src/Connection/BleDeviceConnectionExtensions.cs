@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
-using PRINOZO.FCP.Programmers.Diagnostics;
 
 // ReSharper disable once CheckNamespace
 namespace ProFit.Framework.Communications.Connection

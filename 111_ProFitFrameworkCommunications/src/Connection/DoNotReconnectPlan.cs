@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ProFit.Framework.Communications.Commands;
 
 namespace ProFit.Framework.Communications.Connection
 {
@@ -19,7 +18,7 @@ namespace ProFit.Framework.Communications.Connection
             return Task.CompletedTask;
         }
 
-        public override Task<(bool, FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
+        public override Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
         {
             // Always stops at the first check and moves the fitting to PermanentlyDisconnected.
             return Task.FromResult((false, FittingConnectionStatus.PermanentlyDisconnected));

@@ -4,7 +4,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.BLE.Remote.Device;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
-using PRINOZO.FCP.Programmers.Extensions.System;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;

@@ -13,8 +13,6 @@ using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Afs;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.System;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using ProFit.DataTracking.DataTrackingObjects;
 using Nito.AsyncEx;

@@ -12,9 +12,7 @@ using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Afs;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Lpi;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using Nito.AsyncEx;
 

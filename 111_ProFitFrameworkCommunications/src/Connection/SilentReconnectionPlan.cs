@@ -35,7 +35,7 @@ namespace ProFit.Framework.Communications.Connection
             _nextReconnectHearingAidPlan = nextReconnectHearingAidPlan;
         }
 
-        public override Task<(bool shouldContinueToReconnect, FittingConnectionStatus newFcpConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
+        public override Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
         {
             // Each call hands control to the follow-up plan if one was given, otherwise back to
             // the default plan, so this plan governs at most one round.

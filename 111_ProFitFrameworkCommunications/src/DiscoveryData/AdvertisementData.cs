@@ -5,13 +5,10 @@ namespace ProFit.Framework.Communications.DiscoveryData
     using System.Linq;
     using PRINOZO.Common.ComponentFramework.Data;
     using PRINOZO.Common.Extensions.System;
-    using PRINOZO.FCP.Protocols.RIC.Messaging;
     using PRINOZO.FCP.Programmers;
     using PRINOZO.FCP.Programmers.Connection;
     using PRINOZO.FCP.Programmers.Connection.Discovery;
     using PRINOZO.FCP.Programmers.Connection.SecurityManager;
-    using PRINOZO.Common.ComponentFramework.Extensions;
-    using PRINOZO.Common.ComponentFramework.Feature;
     using PRINOZO.TeldeLia.ComponentFramework.Data;
     using PRINOZO.TeldeLia.Definition.ProductStructures; /* ReceiverPowerLevel */
     using ProFit.Framework.Communications.Interfaces;

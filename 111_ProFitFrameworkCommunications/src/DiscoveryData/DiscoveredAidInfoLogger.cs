@@ -7,11 +7,9 @@ namespace ProFit.Framework.Communications.DiscoveryData
     using PRINOZO.TeldeLia.Definition.ProductStructures;
     using PRINOZO.VirtualFitting.ComponentFramework.Data;
     using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-    using PRINOZO.VirtualFitting.Features.SelfDiagnostics;
     using ProFit.Framework.Communications.CatalogOverride;
     using ProFit.Framework.Communications.Interfaces;
     using ProFit.Framework.Components;
-    using ProFit.Framework.Components.Interfaces;
     using ProFit.Framework.Utils;
 
     /// <summary>

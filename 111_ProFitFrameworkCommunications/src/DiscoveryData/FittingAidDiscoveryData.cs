@@ -3,13 +3,11 @@ namespace ProFit.Framework.Communications.DiscoveryData
     using PRINOZO.Common.ComponentFramework.Data;
     using ProFit.Framework.Communications.Interfaces;
     using PRINOZO.FCP.Programmers;
-    using PRINOZO.TeldeLia.DataAccess.Database;
     using PRINOZO.TeldeLia.Definition.ProductStructures;
     using PRINOZO.Common.Definition.FirmwareStructures;
     using ProFit.Framework.Utils;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.VirtualFitting.ComponentFramework.Data;
-    using PRINOZO.Common.ComponentFramework.Extensions;
     using PRINOZO.VirtualFitting.Features.FittingConfiguration;
     using PRINOZO.VirtualFitting.Features.PatientInfo;
     using PRINOZO.VirtualFitting.Features.AcousticOptions;

@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Common.ComponentFramework.Data;
-using ProFit.Framework.Communications.Entity.ConfigurationFile;
 
 namespace ProFit.Framework.Communications.Exceptions
 {    

@@ -1,7 +1,4 @@
 using System;
-using ProFit.Framework.Components.Logging;
-using ProFit.ProductSelection.Module;
-using Zenrovio.ProFitSupport;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 

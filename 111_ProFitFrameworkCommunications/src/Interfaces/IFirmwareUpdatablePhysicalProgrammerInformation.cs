@@ -8,7 +8,7 @@ public interface IFirmwareUpdatablePhysicalProgrammerInformation
 {
     bool IsFirmwareUpdateAvailable { get; }
 
-    (string UpdateStatusMessage, string CompleteReleaseNotesPath) FirmwareUpdateInformation { get; }
+    (string firmwareUpdateVersionAvailable, string firmwareDownloadPageLocation) FirmwareUpdateInformation { get; }
 
     /// <summary>
     /// Call this before reading the update availability and information properties.

@@ -5,7 +5,7 @@ namespace ProFit.Framework.Communications.Interfaces;
 /// <summary>
 /// Last known preset, mute and feature state, held so it can be read without going to the device.
 /// </summary>
-public interface ILastKnownProtocolCommandStateProvider
+public partial interface ILastKnownProtocolCommandStateProvider
 {
     /// <summary>
     /// Index of the active preset as last seen.
@@ -14,26 +14,11 @@ public interface ILastKnownProtocolCommandStateProvider
 
     bool IsMuteEnabled { get; }
 
-    /// <summary>
-    /// Answers from the cached feature list.
-    /// </summary>
-    bool IsFeatureIdSupported(FeatureIds featureId);
-
     bool IsTinnitusStimulusMuted { get; }
 
     Task SetTinnitusStimulusMutedAsync(bool isMuted);
 
     event EventHandler<bool> IsTinnitusStimulusMutedChanged;
-
-    /// <summary>
-    /// Please use <see cref="ProProtocolExtensions.SendUiAudioMuteMessageAsync"/> from in the core layer to set mute state; it correctly handles all mute related capabilities/support.
-    /// </summary>
-    Task<bool> SetMuteStateAsync(bool isMuted, bool forceMute = false);
-
-    /// <summary>
-    /// Sets the preset and updates the cached index.
-    /// </summary>
-    Task SetActivePresetAsync(int presetIndex);
 
     /// <summary>
     /// Null until a default volume has been reported.

@@ -7,7 +7,7 @@ namespace ProFit.Framework.Communications.Interfaces;
 /// <summary>
 /// Provides the current known protocol state for command functionality.
 /// </summary>
-public interface ILastKnownProtocolCommandStateProvider
+public partial interface ILastKnownProtocolCommandStateProvider
 {
     /// <summary>
     /// Checks if the specified feature id is supported.

@@ -12,7 +12,7 @@ public interface IReconnectHearingAidPlan
     /// </summary>
     /// <param name="fittingConnectionStatus"></param>
     /// <returns>Tuple: bool -> whether handling complete; FittingConnectionStatus -> resulting connection status</returns>
-    Task<(bool, FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken);
+    Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken);
 
     event EventHandler IsReconnecting;
 

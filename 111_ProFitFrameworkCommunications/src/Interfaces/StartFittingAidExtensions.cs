@@ -1,8 +1,6 @@
 using PRINOZO.Common.Logging;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
-using Zenrovio.ProFitSupport;
-using Zenrovio.Shared.Framework.Components;
 
 
 // ReSharper disable once CheckNamespace

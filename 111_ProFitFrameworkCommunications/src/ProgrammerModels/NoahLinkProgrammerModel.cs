@@ -1,7 +1,6 @@
 using System.Text;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.TransferTime;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 using PRINOZO.FCP.Parameters;

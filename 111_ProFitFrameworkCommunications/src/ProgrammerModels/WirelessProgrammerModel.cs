@@ -13,7 +13,6 @@ using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.DiscoveryData;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Configuration;
-using ProFit.Framework.Utils.Logging;
 
 namespace ProFit.Framework.Communications.ProgrammerModels
 {

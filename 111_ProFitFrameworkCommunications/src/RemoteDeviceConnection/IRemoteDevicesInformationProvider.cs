@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Programmers;
-using PRINOZO.FCP.Programmers.BLE.BLESettings;
 using ProFit.RemoteProgramming.Interfaces;
 using System.Threading;
 using System.Threading.Tasks;

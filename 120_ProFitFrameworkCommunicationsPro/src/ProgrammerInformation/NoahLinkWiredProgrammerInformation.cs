@@ -94,7 +94,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInforma
         public override string Port { get; }
 
         /// <inheritdoc/>
-        protected override (string? FirmwareVersion, bool? IsFirmwareUpdateAvailable) FirmwareInformation => new (null, true);
+        protected override (string? version, bool? isSupported) FirmwareInformation => new (null, true);
 
         #endregion
     }

@@ -4,7 +4,6 @@ using PRINOZO.Resources;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
-using static PRINOZO.FCP.Programmers.BLE.NoahlinkWireless.NoahlinkWirelessExtensions;
 
 namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInformation
 {

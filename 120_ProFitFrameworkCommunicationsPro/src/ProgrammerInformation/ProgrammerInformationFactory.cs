@@ -1,11 +1,7 @@
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.ZenvaTec.Programmers;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.BLE.WindowsBluetooth;
-using PRINOZO.FCP.Programmers.Bluegiga;
 using PRINOZO.FCP.Programmers.NoahLinkWired;
-using PRINOZO.FCP.Programmers.NoahLinkWireless1;
-using PRINOZO.FCP.Programmers.NoahLinkWireless2;
 using PRINOZO.FCP.Programmers.SpeedPort;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Configuration;

@@ -7,7 +7,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.BLE.ZenvaTec;
 using PRINOZO.FCP.Programmers.BLE.ZenvaTec.Enums;
-using PRINOZO.FCP.Programmers.BLE.ZenvaTec.Internal;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
 using ProFit.Framework.Communications.Interfaces;
 

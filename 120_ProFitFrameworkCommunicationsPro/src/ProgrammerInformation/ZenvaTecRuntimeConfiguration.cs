@@ -68,7 +68,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInforma
         /// <param name="mode"><inheritdoc cref="Mode"/></param>
         /// <param name="peerId"><inheritdoc cref="PeerId"/></param>
         /// <param name="environment"><inheritdoc cref="Environment"/></param>
-        public ZenvaTecRuntimeConfiguration(ICommonDataPath commonDataPath, ZenvaTecMode mode = ZenvaTecMode.Local, string? peerId = null, ZenvaTecEnvironment environment = ZenvaTecEnvironment.Prod) : base(commonDataPath)
+        public ZenvaTecRuntimeConfiguration(ICommonDataPath commonDataPath, ZenvaTecMode mode = ZenvaTecMode.Local, string? peerId = null, ZenvaTecEnvironment environment = ZenvaTecEnvironment.Production) : base(commonDataPath)
         {
             // Nothing is validated here; a Remote mode with a null PeerId is accepted as given.
             Mode = mode;

@@ -5,7 +5,6 @@ using PRINOZO.FCP.Protocols;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Components;
-using ProFit.Framework.Utils.Logging;
 using ProFitStringEnums;
 using Shared.Framework.MVVM;
 

@@ -2,7 +2,6 @@ using System;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
 using ProFit.Framework.Communications.Connection;
-using ProFit.Framework.Utils.Analytics.Analytics;
 
 namespace ProFit.Framework.Communications.Managers.ExceptionHandlers
 {

@@ -10,7 +10,6 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.SettingOverrides;
 using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;

@@ -1,7 +1,6 @@
 using PRINOZO.Common.Logging;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.InterfaceStates;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -1,4 +1,3 @@
-using PRINOZO.FCP.FirmwareServices.DataValues;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Components;
-using ProFit.Framework.Communications.StateMachines.Commands;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Configuration;
 using static System.FormattableString;

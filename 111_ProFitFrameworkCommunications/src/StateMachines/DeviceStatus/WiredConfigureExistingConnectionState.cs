@@ -6,7 +6,6 @@ using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.Programming.Device.Audio;
 using Nito.AsyncEx;
 using ProFit.Framework.Communications.Connection;
 

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading;
 using System.Threading.Tasks;
-using PRINOZO.Fitting.Services.Exceptions;
 using ProFit.Framework.Communications.Interfaces;
 using static System.FormattableString;
 

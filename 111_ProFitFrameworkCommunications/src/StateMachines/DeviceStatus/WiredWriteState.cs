@@ -5,7 +5,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.RequestQueueing;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.UnhandledExceptions;
 using static System.FormattableString;

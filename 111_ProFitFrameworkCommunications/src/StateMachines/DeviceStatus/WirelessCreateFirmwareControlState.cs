@@ -1,4 +1,3 @@
-using Zenrovio.Shared.Framework.Components;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

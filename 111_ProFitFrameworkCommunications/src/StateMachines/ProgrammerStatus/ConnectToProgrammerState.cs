@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
-using ProFit.Framework.Communications.Common;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Programmers.Connection;
 using ProFit.Framework.Communications.Interfaces;

@@ -1,4 +1,3 @@
-using ProFit.Framework.Communications.Common;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Communications.StateMachines.ProgrammerStatus;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using ProFit.Framework.Communications.Common;
 using ProFit.Framework.Components;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Communications.StateMachines.ProgrammerStatus;

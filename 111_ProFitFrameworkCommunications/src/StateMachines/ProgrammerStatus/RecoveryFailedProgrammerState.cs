@@ -1,6 +1,5 @@
 using System.Threading;
 using System.Threading.Tasks;
-using ProFit.Framework.Communications.Common;
 using ProFit.Framework.Components;
 using ProFit.Framework.Communications.StateMachines.ProgrammerStatus;
 

@@ -6,7 +6,6 @@ using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.DiscoveryData;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Configuration;
-using PRINOZO.FCP.FirmwareServices.Services.DeviceFirmwareUpdateV1;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols;

@@ -1,4 +1,3 @@
-using ProFit.DataTracking.Adjustment;
 using ProFit.Framework.Components;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -7,7 +6,6 @@ using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.NoahLinkWired;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.UI.StandardizedErrorMessages;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using ProFit.Framework.Communications.Interfaces;
@@ -15,14 +13,9 @@ using System;
 using ComparisonResult = PRINOZO.Fitting.Services.FeedbackCancellation.FeedbackCancellationComparisonResult;
 using PRINOZO.Common.Logging;
 using PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation;
-using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.UI;
-using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.RF;
 using PRINOZO.FCP.Programmers.Connection;
-using ProFit.Framework.Utils.RetryableExecution;
-using PRINOZO.FCP.Protocols.Versioning;
 using PRINOZO.Fitting.Services.SpeechLanguageLoading;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.FCP.ProgrammerSDK.BLE.Framework.Structures;
 using System.Diagnostics.CodeAnalysis;
 using PRINOZO.Fitting.Services.LEAudioDevice;
 

@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.FirmwareControl;
 using PRINOZO.FCP.Parameters.Interfaces;
-using PRINOZO.FCP.ProgrammerSDK.BLE.Framework.Extensions;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
 using ProFit.Framework.Communications.DirectParameterAccess;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.FCP.ProgrammerSDK.BLE.Framework;
-using PRINOZO.FCP.ProgrammerSDK.BLE.Framework.Extensions;
 using ProFit.Framework.Communications.Interfaces;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks

@@ -1,4 +1,3 @@
-using PRINOZO.FCP.ProgrammerSDK.BLE.Framework.Extensions;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -2,17 +2,13 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Parameters;
-using PRINOZO.FCP.Programmers.Connection.BluetoothLE;
-using ProFit.Framework.Communications.BleIngest;
 using ProFit.Framework.Communications.Interfaces;
 using Nito.AsyncEx;
 using ProFit.Framework.Components;
-using Zenrovio.Shared.HandlerUtils;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.FCP.FirmwareControl;
-using ProFit.Framework.Communications.Scatternet;
 using ProFit.Framework.Utils;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks

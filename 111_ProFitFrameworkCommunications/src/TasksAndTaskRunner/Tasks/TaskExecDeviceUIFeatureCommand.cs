@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.PiccoloCommunications.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 

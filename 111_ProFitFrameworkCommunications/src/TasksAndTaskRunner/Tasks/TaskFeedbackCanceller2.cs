@@ -1,8 +1,6 @@
-using ProFit.Framework.Communications.PiccoloCommunications.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Fitting.Services.FeedbackCancellation;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation;
-using Zenrovio.Shared.ProFit.Utils;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using System;

@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.PiccoloCommunications.Tasks;
 using System.Threading;
 using System.Threading.Tasks;
 

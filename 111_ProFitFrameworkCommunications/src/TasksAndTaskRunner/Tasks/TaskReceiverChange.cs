@@ -6,7 +6,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Fitting.Services.ReceiverChange;
 using PRINOZO.FCP.Programmers;
-using PRINOZO.FCP.Protocols.Transport;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using PRINOZO.Common.Logging;

@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Exceptions;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.Common.ComponentFramework;
