@@ -17,7 +17,7 @@ using System.Threading.Tasks;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using ProFit.Framework.Communications.CatalogOverride;
 using PRINOZO.TeldeLia.DataAccess;
-using static ProFit.Framework.Communications.DiscoveredAidInfoLogger;
+using static ProFit.Framework.Communications.DiscoveryData.DiscoveredAidInfoLogger;
 using static PRINOZO.TeldeLia.Parameters.ManufacturerDataArea.Mda;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration;
 using IMarketedHearingAidConfiguration = PRINOZO.TeldeLia.Definition.ProductStructures.IMarketedHearingAidConfiguration;
