@@ -80,8 +80,8 @@ public abstract class PhysicalProgrammerInformation : IPhysicalProgrammerInforma
     /// <summary>
     /// Either flag counts, so a programmer reporting both Bluetooth and Wifi is still wireless.
     /// </summary>
-    public bool IsWireless => (_programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Bluetooth)
-                               || _programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Wifi));
+    public bool IsWireless => (_programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.BLE)
+                               || _programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Wireless));
 
     public abstract string DisplayName { get; }
 
