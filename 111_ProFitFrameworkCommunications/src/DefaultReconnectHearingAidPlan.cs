@@ -45,7 +45,7 @@ namespace ProFit.Framework.Communications
         {
             // BOTH is rejected because the retry handler is given one fitting side derived from a
             // single side.
-            if (side == Side.BOTH)
+            if (side == Side.Both)
             {
                 throw new ArgumentOutOfRangeException(nameof(side), FormattableString.Invariant($"The parameter {nameof(side)} must represent a single side."));
             }
@@ -72,7 +72,7 @@ namespace ProFit.Framework.Communications
             }
             // Continuing reports DISCONNECTED and stopping reports CONNECTED; the status only says
             // whether a retry is still pending.
-            FittingConnectionStatus newFittingConnectionStatus = shouldContinue ? FittingConnectionStatus.DISCONNECTED : FittingConnectionStatus.CONNECTED;
+            FittingConnectionStatus newFittingConnectionStatus = shouldContinue ? FittingConnectionStatus.DisconnectedRecoverable : FittingConnectionStatus.Connected;
 
             return Task.FromResult<(bool, FittingConnectionStatus)>((shouldContinue, newFittingConnectionStatus));
         }
