@@ -3,13 +3,10 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.FCP.ZenvaTec.Programmers;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.BLE.WindowsBluetooth;
 using PRINOZO.FCP.Programmers.Commands;
 using PRINOZO.FCP.Programmers.NoahLinkWired;
-using PRINOZO.FCP.Programmers.NoahLinkWireless1;
-using PRINOZO.FCP.Programmers.NoahLinkWireless2;
 using PRINOZO.FCP.Programmers.SpeedPort;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
 using Nito.AsyncEx;
@@ -83,8 +80,8 @@ public abstract class PhysicalProgrammerInformation : IPhysicalProgrammerInforma
     /// <summary>
     /// Either flag counts, so a programmer reporting both Bluetooth and Wifi is still wireless.
     /// </summary>
-    public bool IsWireless => (_programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Bluetooth)
-                               || _programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Wifi));
+    public bool IsWireless => (_programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.BLE)
+                               || _programmer.CommunicationType.HasFlag(ProgrammerCommunicationMethods.Wireless));
 
     public abstract string DisplayName { get; }
 
