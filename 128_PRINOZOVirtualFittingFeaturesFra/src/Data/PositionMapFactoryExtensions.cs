@@ -30,7 +30,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
             FeatureData featureData,
             string adjustmentKey,
             IPresetConfiguration presetConfiguration,
-            int? presetIndex)
+            int? presetIndex = null)
             where TPosition : StringEnumerationBase, new()
         {
             // Both arguments are checked before the lookup, so a null argument never reaches
@@ -70,7 +70,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
             FeatureData featureData,
             string adjustmentKey,
             IPresetConfiguration presetConfiguration,
-            int? presetIndex)
+            int? presetIndex = null)
                 where TPosition : IConvertible
         {
             positionMapFactory.ThrowIfNull(nameof(positionMapFactory));
@@ -105,7 +105,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
             FeatureData featureData,
             string adjustmentKey,
             IPresetConfiguration presetConfiguration,
-            int? presetIndex)
+            int? presetIndex = null)
             where T : IConvertible
         {
             featureData.ThrowIfNull(nameof(featureData));
@@ -140,7 +140,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
             FeatureData featureData,
             string adjustmentKey,
             IPresetConfiguration presetConfiguration,
-            int? presetIndex)
+            int? presetIndex = null)
             where T : StringEnumerationBase, new()
         {
             featureData.ThrowIfNull(nameof(featureData));

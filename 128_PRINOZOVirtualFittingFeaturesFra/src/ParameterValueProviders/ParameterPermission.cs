@@ -13,5 +13,8 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
         /// <summary>Changes freely but is not written to the hearing aid.</summary>
         DoNotWriteToAid,
+
+        /// <summary>The spelling most feature files use for <see cref="Unrestricted"/>.</summary>
+        ReadWrite = Unrestricted,
     }
 }

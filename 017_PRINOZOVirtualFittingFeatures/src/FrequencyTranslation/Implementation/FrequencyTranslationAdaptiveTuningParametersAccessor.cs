@@ -221,10 +221,10 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
         {
             switch (adaptiveTuningVersion)
             {
-                case AdaptiveTuningVersion.v1:
+                case AdaptiveTuningVersion.V1:
                     return _v1SupportedAdaptiveTuningEnvironments;
 
-                case AdaptiveTuningVersion.v2:
+                case AdaptiveTuningVersion.V2:
                     return _v2SupportedAdaptiveTuningEnvironments;
             }
 
