@@ -1,0 +1,321 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Serialization;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.Data;
+using PRINOZO.VirtualFitting.Features.Framework.Discovery;
+using PRINOZO.VirtualFitting.Features.Framework.EventSuppression;
+using PRINOZO.VirtualFitting.Features.Framework.MirrorChangesSuppression;
+using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
+using PRINOZO.VirtualFitting.Features.Framework.Serialization;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.Features.CROS;
+using Xunit;
+
+namespace ProFit.Tests.Features
+{
+    /// <summary>
+    /// The feature framework joined as the virtual hearing aid factory joins it: one serialization orchestrator as
+    /// parameter registry, deserialization notifier and transaction factory, the parameter value provider and
+    /// adjustment factories over it, and a feature factory context handed to the discovered feature factories.
+    /// </summary>
+    internal sealed class FeatureWiring
+    {
+        public readonly SerializationOrchestrator Orchestrator = new SerializationOrchestrator(Logger.Common());
+        public readonly FeatureCorrectingSerializationOrchestrator FeatureOrchestrator;
+        public readonly ParameterValueProviderFactory ParameterValueProviderFactory;
+        public readonly AdjustmentFactory AdjustmentFactory;
+        public readonly Presets Presets = new Presets { [0] = new PresetInfo { IsFitting = true } };
+
+        public FeatureWiring()
+        {
+            FeatureOrchestrator = new FeatureCorrectingSerializationOrchestrator(Orchestrator, new List<IParameterCorrection>());
+            ParameterValueProviderFactory = new ParameterValueProviderFactory(Orchestrator, Orchestrator, Orchestrator, new NoQuantization());
+            AdjustmentFactory = new AdjustmentFactory(Orchestrator, FeatureOrchestrator, ParameterValueProviderFactory,
+                new ModelChangedEventSuppressor(), new TargetChangedEventSuppressor());
+        }
+
+        public FeatureFactoryContext CreateContext(IReadOnlyDictionary<string, FeatureData> featureData, IHearingAidConfiguration hearingAidConfiguration) =>
+            new FeatureFactoryContext(featureData, null, hearingAidConfiguration, null, null, Presets, null, ParameterValueProviderFactory,
+                AdjustmentFactory, PositionMapFactory.Common, null, null, FactoryOptions.Fitting, Logger.Common());
+
+        /// <summary>An int adjustment over one int parameter, its position map read from feature data as the features read it.</summary>
+        public IIndexedAdjustment<int> CreateIntAdjustment(string parameterName, params (int Position, int Value)[] positions)
+        {
+            var map = PositionMapFactory.Common.CreateNonStringBasedPositionMap<int>(
+                PositionMapDataFor(parameterName, "int", positions.Select(p => (p.Position.ToString(), p.Value.ToString())).ToArray()), Presets, null);
+            return AdjustmentFactory.CreateAdjustment(map, "ITest", parameterName, null);
+        }
+
+        public void Deserialize(params (string Parameter, object Value)[] values) =>
+            Deserialize(values.Select(v => (ParameterIdentifier.Parse(v.Parameter), v.Value)).ToArray());
+
+        public void Deserialize(params (ParameterIdentifier Parameter, object Value)[] values)
+        {
+            var instrumentValues = new ModeledInstrumentValues();
+            foreach (var (parameter, value) in values)
+            {
+                instrumentValues[parameter] = value;
+            }
+            FeatureOrchestrator.Deserialize(instrumentValues);
+        }
+
+        /// <summary>Position map data of one parameter, read back through the protobuf serializer that reads feature data.</summary>
+        public static PositionMapData PositionMapDataFor(string parameterName, string parameterType, ApplicablePreset preset, int? presetIndex,
+            params (string Position, string Value)[] positions) =>
+            RoundTrip(new PositionMapData
+            {
+                Values = positions.Select(p => new PositionMapDataValue { Position = p.Position, LabelStringKey = p.Position, ParameterValues = new List<string> { p.Value } }).ToList(),
+                ParameterDefinitions = new List<PositionMapDataParameter>
+                {
+                    new PositionMapDataParameter { ParameterName = parameterName, ParameterType = parameterType, ApplicablePreset = preset, PresetIndex = presetIndex },
+                },
+            });
+
+        public static PositionMapData PositionMapDataFor(string parameterName, string parameterType, params (string Position, string Value)[] positions) =>
+            PositionMapDataFor(parameterName, parameterType, ApplicablePreset.None, null, positions);
+
+        public static T RoundTrip<T>(T value)
+        {
+            var serializer = new GpbSerializer<T>();
+            using var stream = new MemoryStream();
+            serializer.Serialize(value, stream);
+            stream.Position = 0;
+            return serializer.Deserialize(stream);
+        }
+    }
+
+    internal sealed class Presets : Dictionary<int, PresetInfo>, IPresetConfiguration
+    {
+        public IReadOnlyCollection<int> ProductPresets => Keys.ToList();
+        public IReadOnlyCollection<int> FittingPresets => this.Where(p => p.Value.IsFitting).Select(p => p.Key).ToList();
+        public IReadOnlyCollection<int> MobilePresets => this.Where(p => p.Value.IsMobile).Select(p => p.Key).ToList();
+        public IReadOnlyCollection<int> AutoStreamingPresets => this.Where(p => p.Value.IsAutoStreaming).Select(p => p.Key).ToList();
+    }
+
+    /// <summary>A firmware without quantizable parameters.</summary>
+    internal sealed class NoQuantization : IDigitalParameterValuesQuantizer
+    {
+        public DigitalInstrumentValues QuantizeValues(DigitalInstrumentValues parameterValues) => parameterValues;
+        public DigitalInstrumentValues GetQuantumValues(IEnumerable<ParameterIdentifier> parameterIdentifiers) => new DigitalInstrumentValues();
+        public bool IsParameterQuantizable(ParameterIdentifier parameterIdentifier) => false;
+    }
+
+    public class FeaturesTests
+    {
+        [Fact]
+        public void DiscoveredFeatureWritesTheParametersOfTheChosenPosition()
+        {
+            var wiring = new FeatureWiring();
+            wiring.Presets[1] = new PresetInfo { IsFitting = true };
+            var featureData = FeatureWiring.RoundTrip<IDictionary<string, FeatureData>>(new Dictionary<string, FeatureData>
+            {
+                ["CROS/BiCROS"] = new FeatureData
+                {
+                    AdjustmentDataDictionary = new Dictionary<string, AdjustmentData>
+                    {
+                        ["CrosBiCrosMode"] = new AdjustmentData
+                        {
+                            Name = "CrosBiCrosMode",
+                            PositionMapData = FeatureWiring.PositionMapDataFor("CrosMode", "int", ApplicablePreset.OneParameterPerPreset, null,
+                                ("HearingAidOnly", "0"), ("CROS", "1"), ("BiCROS", "2")),
+                        },
+                        ["BiCrosBalance"] = new AdjustmentData
+                        {
+                            Name = "BiCrosBalance",
+                            PositionMapData = FeatureWiring.PositionMapDataFor("CrosBalance", "int", ("-1", "-6"), ("0", "0"), ("1", "6")),
+                        },
+                    },
+                    Capabilities = new Dictionary<string, string>(),
+                },
+            });
+            var context = wiring.CreateContext(new Dictionary<string, FeatureData>(featureData),
+                new HearingAidConfiguration { CrosDeviceType = CrosDeviceType.Receiver });
+
+            var discovered = new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(context).ToList();
+            var factory = Assert.Single(discovered, f => f.ComponentType == typeof(ICrosFeature));
+            var feature = (ICrosFeature)factory.CreateComponent(context);
+            wiring.Deserialize((new ParameterIdentifier("CrosMode", 0), 1), (new ParameterIdentifier("CrosMode", 1), 0),
+                (ParameterIdentifier.Parse("CrosBalance"), 0));
+
+            Assert.Equal(CrosBiCrosMode.Cros, feature.FeaturePresets[0].CrosBiCrosMode.Position);
+            Assert.Equal(CrosBiCrosMode.HearingAidOnly, feature.FeaturePresets[1].CrosBiCrosMode.Position);
+
+            ReadOnlyModeledInstrumentValues written = null;
+            wiring.Orchestrator.SerializationTransactionCompleted += (_, e) => written = e.SerializedData;
+            feature.FeaturePresets[1].CrosBiCrosMode.Position = CrosBiCrosMode.BiCros;
+
+            Assert.Equal(2, written[new ParameterIdentifier("CrosMode", 1)]);
+            Assert.False(written.ContainsKey(new ParameterIdentifier("CrosMode", 0)));
+            Assert.Equal(1, wiring.Orchestrator.Serialize()[new ParameterIdentifier("CrosMode", 0)]);
+            feature.BiCrosBalance.Position = 1;
+            Assert.Equal(6, written[ParameterIdentifier.Parse("CrosBalance")]);
+        }
+
+        [Fact]
+        public void AdjustmentRejectsPositionsItCannotTake()
+        {
+            var wiring = new FeatureWiring();
+            var gain = wiring.CreateIntAdjustment("TestGain", (0, 0), (1, 4), (2, 8));
+            wiring.Deserialize(("TestGain", 0));
+
+            Assert.Throws<InvalidOperationException>(() => gain.Position = 5);
+            gain.PositionMap[2].Enabled = false;
+            Assert.Throws<ArgumentException>(() => gain.Position = 2);
+            gain.Position = 1;
+            Assert.Throws<InvalidOperationException>(() => gain.PositionMap[1].Enabled = false);
+            Assert.Throws<ArgumentOutOfRangeException>(() => gain.PositionIndex = 3);
+            gain.Enabled = false;
+            Assert.Throws<InvalidOperationException>(() => gain.Position = 0);
+            Assert.Equal(1, gain.Position);
+        }
+
+        [Fact]
+        public void DeserializedValuesSelectTheClosestPositionAndAreForcedToIt()
+        {
+            var wiring = new FeatureWiring();
+            var gain = wiring.CreateIntAdjustment("TestGain", (0, 0), (1, 4), (2, 8));
+            var changes = new List<(int Old, int New, bool Deserializing)>();
+            gain.PositionChanged += (_, e) => changes.Add((e.OldPosition, e.NewPosition, e.IsDeserializing));
+
+            wiring.Deserialize(("TestGain", 7));
+
+            Assert.Equal(2, gain.Position);
+            Assert.Equal(8, wiring.Orchestrator.Serialize()[ParameterIdentifier.Parse("TestGain")]);
+            Assert.Equal(new[] { (0, 2, true) }, changes);
+        }
+
+        [Fact]
+        public void TransactionsReportTheirChangesOnceWhenTheOutermostEnds()
+        {
+            var wiring = new FeatureWiring();
+            var first = wiring.CreateIntAdjustment("FirstGain", (0, 0), (1, 4));
+            var second = wiring.CreateIntAdjustment("SecondGain", (0, 0), (1, 4));
+            wiring.Deserialize(("FirstGain", 0), ("SecondGain", 0));
+            var reports = new List<ReadOnlyModeledInstrumentValues>();
+            wiring.Orchestrator.SerializationTransactionCompleted += (_, e) => reports.Add(e.SerializedData);
+
+            using (wiring.Orchestrator.BeginSerializationTransaction())
+            {
+                first.Position = 1;
+                second.Position = 1;
+                Assert.Empty(reports);
+            }
+
+            var report = Assert.Single(reports);
+            Assert.Equal(4, report[ParameterIdentifier.Parse("FirstGain")]);
+            Assert.Equal(4, report[ParameterIdentifier.Parse("SecondGain")]);
+        }
+
+        [Fact]
+        public void ReadOnlyParametersAreNeitherChangedNorSerializedForTheHearingAid()
+        {
+            var wiring = new FeatureWiring();
+            var identifier = ParameterIdentifier.Parse("SerialNumber");
+            var provider = wiring.ParameterValueProviderFactory.CreateParameterValueProvider<int>(identifier, ParameterPermission.ReadOnly);
+            wiring.Deserialize(("SerialNumber", 42));
+
+            Assert.Throws<InvalidOperationException>(() => provider.ParameterValue = 43);
+            Assert.False(wiring.Orchestrator.Serialize().ContainsKey(identifier));
+            Assert.Equal(42, wiring.Orchestrator.Serialize(includeValuesNotToBeWrittenToAnAid: true)[identifier]);
+            Assert.True(wiring.Orchestrator.GetIsParameterRegisteredAsReadOnly(identifier));
+            Assert.Throws<ArgumentException>(() => wiring.ParameterValueProviderFactory.CreateParameterValueProvider<int>(identifier));
+        }
+
+        [Fact]
+        public void MirrorRuleFollowsTheOtherAdjustmentUnlessSuppressedOrDisabled()
+        {
+            var wiring = new FeatureWiring();
+            var left = wiring.CreateIntAdjustment("LeftGain", (0, 0), (1, 4), (2, 8));
+            var right = wiring.CreateIntAdjustment("RightGain", (0, 0), (1, 4), (2, 8));
+            wiring.Deserialize(("LeftGain", 0), ("RightGain", 0));
+            var suppressor = new Suppressor();
+            right.DependsOn(left, new MirrorPositionRule<int>(suppressor));
+
+            left.Position = 1;
+            Assert.Equal(1, right.Position);
+
+            suppressor.AreMirrorChangesSuppressed = true;
+            left.Position = 0;
+            Assert.Equal(1, right.Position);
+
+            suppressor.AreMirrorChangesSuppressed = false;
+            right.PositionMap[2].Enabled = false;
+            left.Position = 2;
+            Assert.Equal(1, right.Position);
+        }
+
+        [Fact]
+        public void BatchedAdjustmentReportsOnePositionChangeForATransaction()
+        {
+            var wiring = new FeatureWiring();
+            var source = wiring.CreateIntAdjustment("BatchedGain", (0, 0), (1, 4), (2, 8));
+            var trigger = wiring.CreateIntAdjustment("TriggerGain", (0, 0), (1, 4), (2, 8));
+            wiring.Deserialize(("BatchedGain", 0), ("TriggerGain", 0));
+            var batched = wiring.AdjustmentFactory.CreateNewEventBatcher().DecorateAdjustmentForBatch(source).BatchedAdjustment;
+            var changes = new List<(int Old, int New)>();
+            batched.PositionChanged += (_, e) => changes.Add((e.OldPosition, e.NewPosition));
+            batched.DependsOn(trigger, new StepThroughRule());
+
+            trigger.Position = 2;
+
+            Assert.Equal(new[] { (0, 2) }, changes);
+        }
+
+        [Fact]
+        public void BestPositionMatchesStringsExactlyBeforeComparingNumbers()
+        {
+            var map = new PositionMap<int>(new[] { new ParameterIdentifier("Mode"), new ParameterIdentifier("Level") }, new[]
+            {
+                new KeyValuePair<int, IPositionItem>(0, new PositionItem(new object[] { "Omni", 0 })),
+                new KeyValuePair<int, IPositionItem>(1, new PositionItem(new object[] { "Directional", 10 })),
+                new KeyValuePair<int, IPositionItem>(2, new PositionItem(new object[] { "Omni", 20 })),
+            });
+
+            Assert.Equal(2, map.FindBestPositionForValues(new object[] { "Omni", 12 }));
+            Assert.Equal(1, map.FindBestPositionForValues(new object[] { "Directional", 19 }));
+            Assert.Throws<InvalidOperationException>(() => map.FindBestPositionForValues(new object[] { "Telecoil", 0 }));
+            Assert.Throws<ArgumentException>(() => map.FindBestPositionForValues(new object[] { "Omni" }));
+        }
+
+        [Fact]
+        public void ParameterPresetOfFeatureDataNamesThePresetParameters()
+        {
+            var wiring = new FeatureWiring();
+            wiring.Presets[1] = new PresetInfo { IsFitting = true };
+            wiring.Presets[2] = new PresetInfo { IsMobile = true };
+            var secondPreset = PositionMapFactory.Common.CreateNonStringBasedPositionMap<int>(FeatureWiring.PositionMapDataFor("NoiseReduction", "int", ApplicablePreset.PresetN, 1, ("0", "0")), wiring.Presets, null);
+            var fittingPresets = PositionMapFactory.Common.CreateNonStringBasedPositionMap<int>(FeatureWiring.PositionMapDataFor("NoiseReduction", "int", ApplicablePreset.AllFittingPresets, null, ("0", "0")), wiring.Presets, null);
+
+            Assert.Equal(new[] { 1 }, secondPreset.ParameterIdentifiers.Select(p => (int)p.Preset));
+            Assert.Equal(new[] { 0, 1 }, fittingPresets.ParameterIdentifiers.Select(p => (int)p.Preset));
+            Assert.Equal(2, fittingPresets.NumberOfValuesPerItem);
+        }
+
+        private sealed class Suppressor : IMirrorChangesSuppressor
+        {
+            public bool AreMirrorChangesSuppressed { get; set; }
+            public IDisposable BeginSuppressMirrorChangesTransaction() => throw new NotSupportedException();
+        }
+
+        /// <summary>Moves the affected adjustment through every position up to the changing one's.</summary>
+        private sealed class StepThroughRule : IAdjustmentPositionDependencyRule<int, int>
+        {
+            public void Apply(IReadOnlyAdjustment<int> changingAdjustment, PositionChangedEventArgs<int> positionChangeInfo, IAdjustment<int> affectedAdjustment)
+            {
+                for (var position = affectedAdjustment.Position + 1; position <= changingAdjustment.Position; position++)
+                {
+                    affectedAdjustment.Position = position;
+                }
+            }
+        }
+    }
+}
