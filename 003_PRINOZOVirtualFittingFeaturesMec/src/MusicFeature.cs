@@ -7,7 +7,6 @@ using PRINOZO.Common.Extensions.System;
 using static PRINOZO.Common.Extensions.System.ThreadSafe;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.Exceptions;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;

@@ -5,7 +5,6 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.AdjustmentConstraints;
 
 namespace PRINOZO.VirtualFitting.Features.Meco
 {

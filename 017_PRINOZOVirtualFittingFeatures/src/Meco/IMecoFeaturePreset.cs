@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.AdjustmentConstraints;
 
 namespace PRINOZO.VirtualFitting.Features.Meco
 {

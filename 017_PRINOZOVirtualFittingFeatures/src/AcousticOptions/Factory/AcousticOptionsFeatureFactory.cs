@@ -15,7 +15,6 @@ using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.TeldeLia.Parameters;
-using PRINOZO.VirtualFitting.Features.Framework.Data.AcousticOptions;
 using PRINOZO.Common.Logging;
 
 namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Factory

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using PRINOZO.Common.Extensions.System;
-using static PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation.SplittingFrequency;
+using static PRINOZO.VirtualFitting.Features.FrequencyTranslation.SplittingFrequency;
 
 namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
 {

@@ -8,8 +8,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.VirtualFitting.Features.Framework.ConstraintSupport;
-using PRINOZO.VirtualFitting.Features.Framework.FeatureSupport;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.VirtualFitting.HearingAid;

@@ -3,10 +3,8 @@ namespace PRINOZO.VirtualFitting.Features.PresetEnabled.Implementation
     using global::System;
     using global::PRINOZO.VirtualFitting.ComponentFramework.Data;
     using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-    using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments.AdjustmentValueMap;
     using global::PRINOZO.VirtualFitting.Features.Framework.MirrorChangesSuppression;
     using global::PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
-    using global::PRINOZO.VirtualFitting.Features.StartRunning.PresetEnabled;
     using global::PRINOZO.VirtualFitting.Features.Environments;
     using global::PRINOZO.VirtualFitting.Features.Framework;
     using global::PRINOZO.Common.Extensions.System;

@@ -12,12 +12,9 @@ namespace PRINOZO.VirtualFitting.Features.PresetLinking.Factory
     using global::PRINOZO.VirtualFitting.ComponentFramework.Data;
     using global::PRINOZO.VirtualFitting.Features.Framework;
     using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-    using global::PRINOZO.VirtualFitting.Features.Framework.ParameterInfoProviders;
     using global::PRINOZO.VirtualFitting.Features.Meco;
     using global::PRINOZO.VirtualFitting.Features.PresetLinking.Implementation;
-    using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments.AdjustmentValueMap;
     using global::PRINOZO.VirtualFitting.Binaural.Framework;
-    using global::PRINOZO.VirtualFitting.ComponentFramework.Data.FittingPresets;
     
     /// <summary>
     /// Creates the feature only when fitting presets are configured, with one preset object per

@@ -3,7 +3,6 @@ namespace PRINOZO.VirtualFitting.Features.PresetLinking.Implementation
     using global::System;
     using global::PRINOZO.VirtualFitting.ComponentFramework;
     using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-    using global::PRINOZO.VirtualFitting.Features.StartRunning;
     
     /// <summary>
     /// Sets the feature's suppression flag for its lifetime and restores the earlier value on

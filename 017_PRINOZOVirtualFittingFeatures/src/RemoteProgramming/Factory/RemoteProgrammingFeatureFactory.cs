@@ -2,7 +2,6 @@ using System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
-using PRINOZO.VirtualFitting.Features.Framework.PositionMaps.Factories;
 using PRINOZO.VirtualFitting.Features.RemoteProgramming.Implementation;
 
 namespace PRINOZO.VirtualFitting.Features.RemoteProgramming.Factory

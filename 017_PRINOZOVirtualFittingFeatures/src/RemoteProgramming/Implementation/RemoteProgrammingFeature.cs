@@ -4,7 +4,6 @@ using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
-using PRINOZO.VirtualFitting.Features.Framework.PositionMaps.Factories;
 
 namespace PRINOZO.VirtualFitting.Features.RemoteProgramming.Implementation
 {

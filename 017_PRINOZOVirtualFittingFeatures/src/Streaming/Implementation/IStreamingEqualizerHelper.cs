@@ -1,5 +1,4 @@
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.AdjustmentConstraints;
 using PRINOZO.VirtualFitting.Features.Meco;
 
 namespace PRINOZO.VirtualFitting.Features.Streaming.Implementation

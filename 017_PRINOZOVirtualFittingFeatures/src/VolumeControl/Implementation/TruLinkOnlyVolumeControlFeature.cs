@@ -8,7 +8,6 @@ using PRINOZO.Common.Logging;
 
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 
-using PRINOZO.VirtualFitting.Features.Framework.Features;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;

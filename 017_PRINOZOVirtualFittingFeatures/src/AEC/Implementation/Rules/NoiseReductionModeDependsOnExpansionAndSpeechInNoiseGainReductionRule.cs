@@ -1,6 +1,5 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.Constraints;
 
 namespace PRINOZO.VirtualFitting.Features.AEC.Implementation.Rules
 {

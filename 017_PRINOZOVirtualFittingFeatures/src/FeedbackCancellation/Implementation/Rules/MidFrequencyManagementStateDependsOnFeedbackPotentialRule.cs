@@ -1,6 +1,5 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.ModeledOutput;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 
 namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation.Implementation.Rules

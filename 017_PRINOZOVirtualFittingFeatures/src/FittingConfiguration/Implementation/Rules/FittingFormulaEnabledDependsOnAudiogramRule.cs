@@ -1,4 +1,3 @@
-using PRINOZO.VirtualFitting.ComponentFramework.Data.Adjustments;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;

@@ -4,7 +4,6 @@ namespace PRINOZO.VirtualFitting.Features.PresetLinking.Implementation.Rules
     using global::PRINOZO.VirtualFitting.ComponentFramework;
     using global::PRINOZO.VirtualFitting.ComponentFramework.Data;
     using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-    using global::PRINOZO.VirtualFitting.Features.Framework.Adjustments.AdjustmentValueMap;
     using global::PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
     using global::PRINOZO.VirtualFitting.Features.Meco;
     using global::PRINOZO.Common.Extensions.System;

@@ -1,6 +1,5 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.AdjustmentSets;
 
 namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
 {
