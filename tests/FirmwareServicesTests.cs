@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.EAModel.Tones;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DeviceBackupService;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
+using PRINOZO.FCP.FirmwareServices.ToneGeneration;
+using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
+using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequences;
+using Xunit;
+
+namespace ProFit.Tests.FirmwareServices
+{
+    public class FirmwareUpdateStepTests
+    {
+        private class Step : FirmwareUpdateStepBase
+        {
+            private readonly FirmwareUpdateProgress? _progress;
+            public Step(FirmwareUpdateProgress? progress = null) { _progress = progress; }
+            public override bool CanBeSkippedOnRecovery => false;
+            public override FirmwareUpdateProgress? Progress => _progress;
+            public override Task ExecuteStepAsync(IFirmwareUpdateState updateState) => Task.CompletedTask;
+        }
+
+        private class RebootStep : Step { }
+
+        [Fact]
+        public void StepCollectionFindsReplacesAndRejectsAmbiguousSteps()
+        {
+            var reboot = new RebootStep();
+            var steps = new FirmwareUpdateStepCollection { new Step(), reboot };
+
+            Assert.Same(reboot, steps.GetUpdateStep<RebootStep>());
+            var replacement = new RebootStep();
+            Assert.True(steps.ReplaceStep(replacement));
+            Assert.Same(replacement, steps[1]);
+            Assert.Throws<AmbiguousComponentException<Step>>(() => steps.GetUpdateStep<Step>());
+        }
+
+        [Fact]
+        public void StepCollectionLeavesItselfUnchangedWhenNoStepMatches()
+        {
+            var steps = new FirmwareUpdateStepCollection { new Step() };
+
+            Assert.Null(steps.GetUpdateStep<RebootStep>());
+            Assert.False(steps.ReplaceStep(new RebootStep()));
+        }
+
+        [Fact]
+        public async Task BypassServiceNumbersOnlyStepsThatReportProgress()
+        {
+            var steps = new FirmwareUpdateStepCollection
+            {
+                new Step(FirmwareUpdateProgress.BackingUpDevice),
+                new Step(),
+                new Step(FirmwareUpdateProgress.UpdatingFirmware)
+            };
+
+            var service = await new NullStepBypassServiceFactory().CreateAsync(null, null, steps);
+
+            var remaining = service.RemainingSteps.ToList();
+            Assert.Equal(new int?[] { 0, null, 1 }, remaining.Select(x => x.ProgressIndex));
+            Assert.Equal(new[] { 0, 1, 2 }, remaining.Select(x => x.Checkpoint));
+            Assert.False(service.ProgressDataExists());
+        }
+
+        [Fact]
+        public void SuccessRanksAboveEveryOtherUpdateState()
+        {
+            Assert.True(FirmwareUpdateState.Success.IsGreaterThan(FirmwareUpdateState.InitializationInProgress));
+            Assert.False(FirmwareUpdateState.InitializationInProgress.IsGreaterThan(FirmwareUpdateState.Success));
+            Assert.True(FirmwareUpdateState.InitializationInProgress.IsGreaterThan(FirmwareUpdateState.Idle));
+        }
+    }
+
+    public class ToneSequenceTests
+    {
+        private class Specification : ToneSequenceSpecification
+        {
+            public Specification() : base(new ToneSequenceLimitProviderV1()) { }
+            public override IEnumerable<IAcousticValuePair<Tone>> Tones => Enumerable.Empty<IAcousticValuePair<Tone>>();
+        }
+
+        [Fact]
+        public void TonesOutsideTheDeviceLimitsAreRejected()
+        {
+            var spec = new Specification();
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => spec.AddTone(50, -20));
+            Assert.Throws<ArgumentOutOfRangeException>(() => spec.AddTone(8000, -20));
+            for (var i = 0; i < 8; i++)
+            {
+                spec.AddTone(500 + i * 100, -20);
+            }
+
+            Assert.Throws<InvalidOperationException>(() => spec.AddTone(1000, -20));
+            Assert.Equal(8, spec.RawTones.Count);
+        }
+
+        [Fact]
+        public void VersionTwoEncodingWritesTheTimingHeader()
+        {
+            Func<ToneSequenceSpecification, byte[]> encode = new ToneSequenceEncodingV2();
+            var spec = new Specification
+            {
+                RampDurationInMS = 10,
+                ToneDurationInMS = 100,
+                InterStimulusIntervalInMS = 0.5,
+                MinSequenceCount = 3
+            };
+
+            var bytes = encode(spec);
+
+            Assert.Equal(new byte[]
+            {
+                0xbe, 0xee, 0xef,
+                0x00, 0xcc, 0xcd,
+                0x00, 0x00, 0xc7,
+                0x00, 0x00, 0x11,
+                0x08, 0x00, 0x00,
+                0x00, 0x00, 0x03
+            }, bytes);
+        }
+    }
+
+    public class ParcelizationTests
+    {
+        [Fact]
+        public void NonvolatileMemoryCompressionEncodesRunsEscapesAndTheEndMarker()
+        {
+            var input = new byte[] { 0, 0, 0, 0, 0, 0xEB, 7, 7 };
+
+            var encoded = NonvolatileMemoryBlockCompressionAlgorithm.Common.CompressNonvolatileMemoryDataAsset(input);
+
+            Assert.Equal(new byte[] { 0xEB, 0x04, 0x00, 0xEB, 0x00, 0x07, 0x07, 0xEB, 0x01 }, encoded);
+        }
+
+        [Fact]
+        public void NonvolatileMemoryCompressionSplitsRunsLongerThanTheMaximum()
+        {
+            var input = Enumerable.Repeat((byte)0x55, 300).ToArray();
+
+            var encoded = NonvolatileMemoryBlockCompressionAlgorithm.Common.CompressNonvolatileMemoryDataAsset(input);
+
+            Assert.Equal(new byte[] { 0xEB, 0xFF, 0x55, 0xEB, 43, 0x55, 0xEB, 0x01 }, encoded);
+        }
+    }
+}
