@@ -132,7 +132,7 @@ internal sealed class WindowsBluetoothAdapter : IDisposable, IAsyncDisposable, I
             adapterWatcher = await BluetoothAdapterWatcher.CreateAsync(transceiverInfo.Port, log)
                 .ConfigureAwait(false);
 
-            var adapterDetails = GetAdapterDetails(vidPidAndId.vidPrefixedWithAmp, vidPidAndId.id);
+            var adapterDetails = GetAdapterDetails(vidPidAndId.Vid_Pid, vidPidAndId.SerialLikeId);
             serviceWatcher = WindowsBleEnumerationServiceWatcher.Create(adapterDetails.EnumerationServiceId, log);
             var adapter = await WindowsBluetoothPlatformInvokes.GetAdapterFromIdAsync(transceiverInfo.Port, log)
                 .ConfigureAwait(false);
@@ -153,7 +153,7 @@ internal sealed class WindowsBluetoothAdapter : IDisposable, IAsyncDisposable, I
 
             // Runs the adapter lookup a second time after the async steps, so an adapter that
             // stopped functioning meanwhile makes creation throw; the result is discarded.
-            GetAdapterDetails(vidPidAndId.vidPrefixedWithAmp, vidPidAndId.id);
+            GetAdapterDetails(vidPidAndId.Vid_Pid, vidPidAndId.SerialLikeId);
 
             returningInstanceToCaller = true;
             return returnValue;

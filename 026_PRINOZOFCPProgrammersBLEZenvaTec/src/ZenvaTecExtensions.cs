@@ -110,7 +110,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
             }
             catch (FormatException)
             {
-                BLELogging.LogString($"Unable to convert '{advertisementType}' to AdvertisingDataType", logAsError: true);
+                BLELogging.LogString($"Unable to convert '{advertisementType}' to AdvertisingDataType", logToConsole: true);
                 // Rethrown after logging, so one bad key aborts the whole conversion.
                 throw;
             }

@@ -11,7 +11,7 @@ public class ZenvaTecTransceiverFactory : BleTransceiverFactory
     /// A new instance is built on every access, so callers never share one object.
     /// </summary>
     internal static BleTransceiverInfo ZenvaTecTranceiverInfo =>
-        new BleTransceiverInfo(null, "ZenvaTec", null, BleTransceiverType.NetBLE);
+        new BleTransceiverInfo(null, "ZenvaTec", null, BleTransceiverType.ZenvaTec);
 
     #endregion
 

@@ -145,7 +145,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWirelessBase
                 // FirstOrDefault on the dictionary yields a default pair when nothing matches.
                 // This Key check is what detects that the connection is not yet associated with
                 // any side.
-                if (cachedState.Key != Side.Undefined)
+                if (cachedState.Key != Side.Unknown)
                 {
                     _sideAssociations.Remove(cachedState.Key);
                     // The flag must be read before the LED write below, because that write updates

@@ -58,7 +58,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
             // address had.
             var deviceAddress = new Zenrovio.DALNOREN.NordicBLE.BLE.GAP.BLEAddr()
             {
-                AddrType = Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.PUBLIC
+                AddrType = Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.Public
             };
 
             deviceAddress.PhysicalAddress = new System.Net.NetworkInformation.PhysicalAddress(identity.IdentityAddress.Value.GetAddressBytes());

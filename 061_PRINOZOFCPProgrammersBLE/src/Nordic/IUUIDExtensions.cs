@@ -16,11 +16,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
         {
             switch (uuid.ValType)
             {
-                case UUIDType.Type16:
-                case UUIDType.Type32:
+                case UUIDType.BLE_UUID_TYPE_16:
+                case UUIDType.BLE_UUID_TYPE_32:
                     return new Uuid(uuid.Value.ToArray());
 
-                case UUIDType.Type128:
+                case UUIDType.BLE_UUID_TYPE_128:
                     {
                         var data = uuid.As128BitKey.ToArray();
                         Array.Reverse(data);

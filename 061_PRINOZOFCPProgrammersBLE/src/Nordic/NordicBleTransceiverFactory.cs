@@ -147,7 +147,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                     {
                         // The dongle is opened only to read its firmware and serial number, and is
                         // disposed at the end of this block, before the entry is added.
-                        await using var openedDongle = await NordicBLEInstanceProvider.DongleEnumerator.ConstructAndOpenNordicBLEDongle(dongle.Label, cancellationToken: cancellationToken).ConfigureAwait(false);
+                        await using var openedDongle = await NordicBLEInstanceProvider.DongleEnumerator.ConstructAndOpenNordicBLEDongle(dongle.Label, token: cancellationToken).ConfigureAwait(false);
                         if (openedDongle.FirmwareVersion < MinimumFirmwareVersion)
                         {
                             Log.Warn($"Firmware version {openedDongle.FirmwareVersion} is below the minimum support version {MinimumFirmwareVersion} for Nordic dongle on port {openedDongle.PortName}.");
@@ -175,7 +175,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                     }
 
                     // The port label is kept as the identifier used to reach the dongle later.
-                    dongleList.Add(new BleTransceiverInfo(dongle.Label, "NordicBLE", serialNumber, BleTransceiverType.NordicDongle));
+                    dongleList.Add(new BleTransceiverInfo(dongle.Label, "NordicBLE", serialNumber, BleTransceiverType.Nordic));
                 }
 
                 return dongleList;
