@@ -1,0 +1,194 @@
+using System.Security.Cryptography;
+using MineDex.OfficeSystem.RawDataProvider;
+using PRINOZO.Common.ComponentFramework.Data;
+using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Interface;
+using ProFit.OfficeSystem.Interfaces;
+using ProFit.OfficeSystem.OfficeSystem.Items;
+using ProFit.OfficeSystem.PatientBase.Data.Common;
+using Xunit;
+
+namespace ProFit.Tests.OfficeSystem
+{
+    /// <summary>
+    /// Job 7: session items saved through the office-system library into its store and read back
+    /// as sessions, the rules that group stored records into sessions, the record blobs, and the
+    /// PatientBase data encryption.
+    /// </summary>
+    public class OfficeSystemTests
+    {
+        private static readonly DateTime FirstFit = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+        private static readonly DateTime FineTuning = new DateTime(2026, 3, 8, 10, 0, 0, DateTimeKind.Utc);
+
+        private static MemoryLibrary Library
+        {
+            get
+            {
+                // The library is one per process; every test starts from an empty store.
+                var library = (MemoryLibrary)(OfficeSystemLibrary.Instance ?? new MemoryLibrary());
+                library.Records.Clear();
+                // As the hosts do on start: the module the program runs as.
+                ManufacturerInfos.Instance.SetProFitManufacturerInfoByModuleID((int)ModuleIDEnum.ZenrovioFitting);
+                return library;
+            }
+        }
+
+        [Fact]
+        public void SavedFittingSessionIsReadBackAsOneSession()
+        {
+            var library = Library;
+            var aid = (OfficeSystemHearingAid)library.ItemFactory.CreateHearingAid(Side.Left);
+            aid.ProductName = "Aid";
+            aid.SerialNumber = "SN-1";
+            var session = new OfficeSystemFittingSession(new IOfficeSystemItem[]
+            {
+                aid, library.ItemFactory.CreateFitting(Side.Left), library.ItemFactory.CreateFitting(Side.Right),
+                library.ItemFactory.CreateJournal(),
+            });
+            Assert.True(session.IsNew);
+
+            session.Save("first fit", FirstFit);
+
+            Assert.False(session.IsDirty);
+            var read = Assert.Single(library.BuildSessionsCollection());
+            Assert.Equal(FirstFit, read.CreateDateUtc);
+            Assert.False(read.IsNew);
+            Assert.Equal("first fit", read.UserDescription);
+            Assert.NotNull(read.Fittings.Left);
+            Assert.NotNull(read.Fittings.Right);
+            Assert.Equal("SN-1", read.HearingAids.Left.SerialNumber);
+        }
+
+        [Fact]
+        public void SessionsAreGroupedByTimestampNewestFirstAndNeedAFitting()
+        {
+            var library = Library;
+            library.ItemFactory.CreateFitting(Side.Left).Save(FirstFit);
+            library.ItemFactory.CreateFitting(Side.Left).Save(FineTuning);
+            library.ItemFactory.CreateFitting(Side.Right).Save(FineTuning);
+            // A session holding only a journal is not offered.
+            library.ItemFactory.CreateJournal().Save(FineTuning.AddDays(1));
+
+            var sessions = library.BuildSessionsCollection();
+
+            Assert.Equal(new[] { FineTuning, FirstFit }, sessions.Select(s => s.CreateDateUtc));
+            Assert.Equal(2, sessions[0].Fittings.Count());
+        }
+
+        [Fact]
+        public void SessionWithAnItemFromANewerVersionIsDroppedWhileUnknownSubtypesAreSkipped()
+        {
+            var library = Library;
+            library.ItemFactory.CreateFitting(Side.Left).Save(FirstFit);
+            library.ItemFactory.CreateFitting(Side.Left).Save(FineTuning);
+            var newer = library.Records.Last();
+            newer.DataHeader = new OfficeSystemItemDataHeader(newer.DataHeader.SubType, 9);
+            var unknown = (MemoryRecord)library.CreateItem(ItemRecordType.Fitting);
+            unknown.SessionTimestamp = FirstFit;
+            unknown.DataHeader = new OfficeSystemItemDataHeader(200, 1);
+            unknown.Save();
+
+            var session = Assert.Single(library.BuildSessionsCollection());
+
+            Assert.Equal(FirstFit, session.CreateDateUtc);
+            Assert.Single(session.Items);
+        }
+
+        [Fact]
+        public void DeviceBlobKeepsTypeNameAndSerialAndRejectsOtherData()
+        {
+            byte[] blob = BlobProvider.GetDeviceBlob(9, new DevicePublicData { TypeName = "Aid", SerialNumber = "SN-1" });
+
+            var data = BlobProvider.GetPublicDataFromDeviceBlob(blob);
+
+            Assert.Equal(("Aid", "SN-1"), (data.TypeName, data.SerialNumber));
+            Assert.Null(BlobProvider.GetPublicDataFromDeviceBlob(new byte[] { 9, 0, 200, 1 }));
+            Assert.Null(BlobProvider.CrackOpenFittingBlobToGetPrivateData(new byte[134]));
+            Assert.Equal(new byte[] { 7 }, BlobProvider.CrackOpenFittingBlobToGetPrivateData(new byte[134].Append((byte)7).ToArray()));
+        }
+
+        [Fact]
+        public void PatientDataIsEncryptedForTheCompanyThatHoldsTheKey()
+        {
+            var company = new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = DataEncryptionService.GenerateEncryptionKey() };
+            var service = new DataEncryptionService(company);
+
+            byte[] stored = service.EncryptForStorage("  Jane Doe ");
+
+            Assert.StartsWith("32", company.EncryptionKey);
+            Assert.Equal("Jane Doe", service.DecryptFromStorage(stored));
+            Assert.Null(service.EncryptForStorage(string.Empty));
+            Assert.Null(service.DecryptFromStorage(null));
+            // The salt comes from the company id: the same key under another company reads nothing.
+            var other = new DataEncryptionService(new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = company.EncryptionKey });
+            Assert.ThrowsAny<CryptographicException>(() => other.DecryptFromStorage(stored));
+        }
+
+        [Fact]
+        public void KeyWhoseSizePrefixExceedsItsBytesIsRefused()
+        {
+            string key = "64" + Convert.ToBase64String(new byte[48]);
+
+            Assert.Throws<IndexOutOfRangeException>(() => new DataEncryptionService(new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = key }));
+        }
+
+        /// <summary>An office-system store kept in memory, standing in for the office system's database.</summary>
+        private sealed class MemoryLibrary : OfficeSystemLibrary
+        {
+            public List<MemoryRecord> Records { get; } = new List<MemoryRecord>();
+
+            public override IOfficeSystemItemRecord CreateItem(ItemRecordType type) => new MemoryRecord(this, type);
+
+            public override IOfficeSystemItemRecord FindItem(object id) => Records.FirstOrDefault(r => Equals(r.Id, id));
+
+            protected override bool IterateItems(Func<IOfficeSystemItemRecord, bool> callback) => Records.ToList().Any(callback);
+
+            protected override bool IterateItems(Func<IOfficeSystemItemRecord, bool> callback, ItemRecordType recordType) =>
+                Records.Where(r => r.Type == recordType).ToList().Any(callback);
+
+            public override void SetUserInfo(System.Xml.XmlDocument preferences) => throw new NotSupportedException();
+            public override void GetUserInfo(ref System.Xml.XmlDocument preferences) => throw new NotSupportedException();
+            public override void GetLatestAudiogram(OfficeSystemAudiogram audiogram) => throw new NotSupportedException();
+        }
+
+        private sealed class MemoryRecord : IOfficeSystemItemRecord
+        {
+            private readonly MemoryLibrary _library;
+
+            public MemoryRecord(MemoryLibrary library, ItemRecordType type)
+            {
+                _library = library;
+                Type = type;
+            }
+
+            public object Id { get; private set; }
+            public ItemRecordType Type { get; }
+            public DateTime SessionTimestamp { get; set; }
+            public DateTime CreateDate { get; private set; }
+            public DateTime LastModifiedDate { get; private set; }
+            public string UserInitials => "T";
+            public string Description { get; set; }
+            public short DataTypeFormat { get; set; }
+            public OfficeSystemItemDataHeader DataHeader { get; set; }
+            public byte[] PublicData { get; set; }
+            public byte[] PrivateData { get; set; }
+
+            public IManufacturerInfo GetManufacturerInfo() => ManufacturerInfos.Instance.ProFitManufacturerInfo;
+            public void SetFastView(byte[] fastViewData) { }
+
+            public void Save()
+            {
+                LastModifiedDate = DateTime.UtcNow;
+                if (Id == null)
+                {
+                    Id = _library.Records.Count + 1;
+                    CreateDate = LastModifiedDate;
+                    _library.Records.Add(this);
+                }
+            }
+
+            public void Delete() => _library.Records.Remove(this);
+            public void Dispose() { }
+        }
+    }
+}
