@@ -20,7 +20,7 @@ namespace MineDex.OfficeSystem.Noah3Compatibility
 		short DataTypeFormat { get; set; }
 
 		void Delete();
-		MineDex.OfficeSystem.Interfaces.IManufacturerInfo GetManufacturerInfo();
+		ProFit.OfficeSystem.Interfaces.IManufacturerInfo GetManufacturerInfo();
 
 		void AddReferencedAction(IActionWrapper action);
 

@@ -1,4 +1,5 @@
 using System;
+using ProFit.OfficeSystem;
 
 namespace MineDex.OfficeSystem.Noah3Compatibility
 {
