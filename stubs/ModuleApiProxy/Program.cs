@@ -34,6 +34,9 @@ api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
 api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
 api.MapGet("/CurrentPatient", () => Results.Json(patient));
 api.MapGet("/Actions", () => Results.Json(actions.Values.OrderBy(a => a.Id).ToList()));
+// The patient's sessions: the actions created on one day form a session, oldest first.
+api.MapGet("/Sessions", () => Results.Json(actions.Values.GroupBy(a => a.CreateDate.Date).OrderBy(g => g.Key)
+    .Select((g, i) => new Session { Id = i + 1, CreateDate = g.Key, Actions = g.OrderBy(a => a.Id).ToList() }).ToList()));
 api.MapGet("/Actions/{actionId:int}", (int actionId) =>
     actions.TryGetValue(actionId, out var action) ? Results.Json(action) : NotFound($"Action {actionId} does not exist"));
 api.MapPost("/Actions", (string createDate, NewAction newAction) =>
