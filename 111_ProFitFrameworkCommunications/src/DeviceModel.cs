@@ -529,6 +529,12 @@ namespace ProFit.Framework.Communications
 
         #endregion
 
+        /// <summary>
+        /// The device model's components (configuration, connection activity, reconnection plans,
+        /// controller management) are the interfaces it implements itself; another type gives default.
+        /// </summary>
+        public T GetDeviceModelComponent<T>() => this is T component ? component : default;
+
         #region Live Fitting Mode
 
         public ILiveFittingInfo LiveFittingInfo => _liveFittingInfo;
