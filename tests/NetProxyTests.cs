@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Threading;
+using System.Threading.Tasks;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.NetProxyInterface;
+using PRINOZO.Common.NetProxyInterface.Commands;
+using PRINOZO.Common.NetProxyInterface.HiPro.Client;
+using PRINOZO.Common.NetProxyInterface.HiPro.Server;
+using PRINOZO.FCP.Programmers.HiPro;
+using PRINOZO.FCP.Programmers.HiPro.Wrapper;
+using WiredProgrammerBox;
+using Xunit;
+
+namespace ProFit.Tests.NetProxy
+{
+    /// <summary>
+    /// Jobs 8 and 9 when the programmer driver runs in the separate proxy process: the HiPro proxy
+    /// client and the proxy's HiPro command handler talk over a named pipe, as the two processes
+    /// do; the handler drives the HiPro wrapper over the programming box stand-in.
+    /// </summary>
+    [Collection("ProgrammersTests")]
+    public class NetProxyTests
+    {
+        private const byte IdentifyCommand = 0x05;
+
+        private static readonly ICategorizedLogger Log = Logger.Common().BindCategory(nameof(NetProxyTests));
+
+        /// <summary>A hearing aid at the SSI address 0x40 that answers identify with 1.</summary>
+        private sealed class SimulatedAid : II2CDevice
+        {
+            private byte _lastCommand;
+
+            public bool Write(byte address, byte[] data)
+            {
+                _lastCommand = data[0];
+                return address == 0x40;
+            }
+
+            public byte[] Read(byte address, int count)
+            {
+                if (address != 0x40)
+                {
+                    return null;
+                }
+
+                var reply = new byte[count];
+                reply[0] = (byte)(_lastCommand == IdentifyCommand ? 1 : 0);
+                return reply;
+            }
+        }
+
+        private static async Task WithProxiedHiProAsync(Func<HiProProxy, Task> use)
+        {
+            var name = "profit-netproxy-" + Guid.NewGuid().ToString("N");
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, new SimulatedAid());
+            using var cancel = new CancellationTokenSource();
+            using var server = new NamedPipeServerStream(name, PipeDirection.InOut, 1, PipeTransmissionMode.Byte, PipeOptions.Asynchronous);
+            using var client = new NamedPipeClientStream(".", name, PipeDirection.InOut, PipeOptions.Asynchronous);
+            try
+            {
+                await Task.WhenAll(server.WaitForConnectionAsync(), client.ConnectAsync());
+                _ = new HiProProxyCommandHandler(name, server, () => HiProWrapper.ConnectAsync(Log).AwaitSynchronously(), _ => { }, cancel.Token);
+                await use(new HiProProxy(client, 1));
+            }
+            finally
+            {
+                cancel.Cancel();
+                ProgrammingBox.Attached = false;
+            }
+        }
+
+        [Fact]
+        public Task HearingAidIsReachedThroughTheProxyProcess()
+        {
+            return WithProxiedHiProAsync(async hiPro =>
+            {
+                Assert.Equal(ProgrammingBox.SerialNumber, (await hiPro.GetVersionAsync()).SerialNumber);
+                await hiPro.InitializeAsync();
+                Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
+                Assert.False(await hiPro.IsDeviceAttachedAsync(Side.Right));
+
+                await hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left);
+                Assert.Equal(new byte[] { 1, 0 }, await hiPro.ReadAsync(2, Side.Left));
+            });
+        }
+
+        [Fact]
+        public Task ADriverErrorComesBackAsItsOwnExceptionAndTheStreamStaysInStep()
+        {
+            return WithProxiedHiProAsync(async hiPro =>
+            {
+                var nack = await Assert.ThrowsAnyAsync<HiProException>(() => hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left, i2cAddress: 0x50));
+                Assert.Equal(ProgrammingBox.NoAcknowledgeStatus, nack.ErrorCode);
+                Assert.Equal("No acknowledge", nack.ErrorMessage);
+
+                // The next command still reads its own reply.
+                Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
+            });
+        }
+
+        [Fact]
+        public async Task ArgumentsAreCheckedBeforeAnythingIsSent()
+        {
+            using var stream = new MemoryStream();
+            var hiPro = new HiProProxy(stream, 1);
+
+            await Assert.ThrowsAsync<ArgumentOutOfRangeException>(() => hiPro.ReadAsync(-1, Side.Left));
+            await Assert.ThrowsAsync<ArgumentNullException>(() => hiPro.WriteAsync(null, Side.Left));
+            Assert.Equal(0, stream.Length);
+        }
+
+        [Fact]
+        public void ShortOrCorruptRepliesAreReportedAsProxyErrors()
+        {
+            var header = BitConverter.GetBytes(10);
+            using var shortReply = new MemoryStream(header);
+            Assert.Throws<DotNetProxyException>(() => shortReply.ReadString(ProxyCommandId.HiProGetVersion));
+
+            using var negative = new MemoryStream(BitConverter.GetBytes(-1));
+            Assert.Throws<DotNetProxyException>(() => negative.ReadString(ProxyCommandId.HiProGetVersion));
+
+            using var roundTrip = new MemoryStream();
+            roundTrip.WriteString("ab");
+            roundTrip.WriteString(null);
+            roundTrip.Position = 0;
+            Assert.Equal("ab", roundTrip.ReadString(ProxyCommandId.HiProGetVersion));
+            Assert.Equal("", roundTrip.ReadString(ProxyCommandId.HiProGetVersion));
+        }
+    }
+}
