@@ -96,7 +96,7 @@ namespace ProFit.Tests.NetProxy
             {
                 var nack = await Assert.ThrowsAnyAsync<HiProException>(() => hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left, i2cAddress: 0x50));
                 Assert.Equal(ProgrammingBox.NoAcknowledgeStatus, nack.ErrorCode);
-                Assert.Equal("No acknowledge", nack.ErrorMessage);
+                Assert.Contains("StartIICWrite on side Left", nack.Message);
 
                 // The next command still reads its own reply.
                 Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
