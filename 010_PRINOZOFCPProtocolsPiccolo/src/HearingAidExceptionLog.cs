@@ -2,7 +2,6 @@ using System;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Structs;
 
 namespace PRINOZO.FCP.Protocols.Piccolo
 {
@@ -52,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// Returns whether a prediction was possible, the predicted time, and whether that time was
         /// derived from the log read time rather than taken from the record.
         /// </summary>
-        public (bool isAbleToPredictTimeOfExceptionThatCausedLastBoot, DateTimeOffset? timeOfExceptionThatCausedLastBoot, bool? isTimeOfExceptionTheSameAsTimeExceptionLogWasRead)
+        public (bool wasLastBootCausedByException, DateTimeOffset? timeOfException, bool? isExceptionReportedTimeAccurate)
             TryGetTimeOfExceptionThatCausedLastBoot()
         {
             // Seconds after boot before the aid clock is set; added to uptime when working back

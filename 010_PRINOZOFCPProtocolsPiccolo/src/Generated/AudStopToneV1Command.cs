@@ -1,7 +1,6 @@
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.Responses;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,13 +12,6 @@ using System.Threading.Tasks;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    /// <summary>
-    /// Public contract for stopping a tone; support is exposed through IIsSupportedCommand.
-    /// </summary>
-    public interface IAudStopToneV1Command : IIsSupportedCommand
-    {
-        Task StopToneAsync();
-    }
 }
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated

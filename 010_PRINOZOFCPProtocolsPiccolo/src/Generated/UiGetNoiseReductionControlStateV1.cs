@@ -6,17 +6,10 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Piccolo.PacketDecoding;
 using Nito.AsyncEx;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IUiGetNoiseReductionControlStateV1Command
-    {
-        bool IsSupported { get; }
-        System.Threading.Tasks.Task<IUiGetNoiseReductionControlStateV1Response> GetNoiseReductionControlStateAsync();
-    }
-
     internal class UiGetNoiseReductionControlStateV1Command : IUiGetNoiseReductionControlStateV1Command, IIsSupportedCommand
     {
         //  Command Details

@@ -1,4 +1,5 @@
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation;
+using PRINOZO.Common.EAModel.SharedCalculations;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 {

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.EventNotificationService;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Responses;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.EventNotificationService;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.ThreadSynchronization;
@@ -10,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
     /// <summary>
     /// Sets the wake-up period in minutes. Obsolete only warns at compile time.
     /// </summary>
-    [System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
+    [global::System.Obsolete("Use myPiccoloProtocol.Services.Programming.Device.EventNotification.SetWakeupPeriodV1 instead.")]
     public class EventNotificationServiceSetWakeupPeriodCommand : IEventNotificationServiceSetWakeupPeriodCommand
     {
 
