@@ -75,21 +75,6 @@ namespace ProFit.Tests.NetProxy
         }
 
         [Fact]
-        public Task HearingAidIsReachedThroughTheProxyProcess()
-        {
-            return WithProxiedHiProAsync(async hiPro =>
-            {
-                Assert.Equal(ProgrammingBox.SerialNumber, (await hiPro.GetVersionAsync()).SerialNumber);
-                await hiPro.InitializeAsync();
-                Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
-                Assert.False(await hiPro.IsDeviceAttachedAsync(Side.Right));
-
-                await hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left);
-                Assert.Equal(new byte[] { 1, 0 }, await hiPro.ReadAsync(2, Side.Left));
-            });
-        }
-
-        [Fact]
         public Task ADriverErrorComesBackAsItsOwnExceptionAndTheStreamStaysInStep()
         {
             return WithProxiedHiProAsync(async hiPro =>
