@@ -12,11 +12,26 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface ISysReadI2cV1Response
+    /// <summary>
+    /// interface for the SysReadI2cV1Response
+    /// </summary>
+    public interface ISysReadI2cV1Response
     {
         byte Length { get; }
+
+        /// <summary>
+        /// SysReadI2cV1 return codes
+        /// </summary>
         SysI2cReturnCodes ReturnCode { get; }
+
+        /// <summary>
+        /// Data
+        /// </summary>
         IReadOnlyList<byte> Data { get; }
+
+        /// <summary>
+        /// Converts the response to a byte stream.
+        /// </summary>
         IReadOnlyList<byte> GetBytes();
     }
 
