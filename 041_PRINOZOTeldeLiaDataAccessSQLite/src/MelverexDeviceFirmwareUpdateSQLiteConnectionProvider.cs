@@ -1,7 +1,4 @@
 using System;
-using PRINOZO.Common.ComponentFramework;
-using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Serialization;
 using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 
@@ -11,86 +8,14 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 	/// Opens FirmwareUpgradeMelverexExport.db under the common data path, creating the connection
 	/// provider only on first use.
 	/// </summary>
-	public class MelverexDeviceFirmwareUpdateSQLiteConnectionProvider : RepositoryProvider, IMelverexDeviceFirmwareUpdateSQLiteConnectionProvider
+	public class MelverexDeviceFirmwareUpdateSQLiteConnectionProvider : MelverexExportSQLiteConnectionProvider, IMelverexDeviceFirmwareUpdateSQLiteConnectionProvider
 	{
-		/// <summary>
-		/// This is injected after construction, so Path must not be read in the constructor.
-		/// </summary>
-		[NeedsDependency]
-		private readonly ICommonDataPath _commonDataPath;
-
-		private readonly IDirectoryService _directoryServices;
-
-		private readonly Func<string, ISQLiteConnectionProvider> _connectionProviderFactory;
-
-		private ISQLiteConnectionProvider _connectionProvider;
-
-		private string _path;
-
 		public MelverexDeviceFirmwareUpdateSQLiteConnectionProvider(IDirectoryService directoryService = null,
-			Func<string, ISQLiteConnectionProvider> connectionProviderFactory = null)
+				Func<string, ISQLiteConnectionProvider> connectionProviderFactory = null)
+			: base("FirmwareUpgradeMelverexExport.db", "Firmware Update", directoryService, connectionProviderFactory)
 		{
-			_directoryServices = directoryService ?? DirectoryService.Common;
-			_connectionProviderFactory = connectionProviderFactory ?? (path => new SQLiteConnectionProvider(path, true));
-		}
-
-		private ISQLiteConnectionProvider ConnectionProvider
-		{
-			get
-			{
-				if (_connectionProvider == null)
-				{
-					// The file is checked only until a provider has been created; after that the
-					// cached provider is returned without checking.
-					if (!_directoryServices.FileExists(Path))
-					{
-						throw new System.IO.FileNotFoundException(FormattableString.Invariant($"Could not find Melverex Firmware Update db file at location: {Path}"));
-					}
-
-					_connectionProvider = _connectionProviderFactory(this.Path);
-				}
-
-				return _connectionProvider;
-			}
-		}
-
-		public string Path
-		{
-			get
-			{
-				// The path is computed once and cached, so later changes to the common data path
-				// are not picked up.
-				return _path ??
-					(_path =
-						_directoryServices.CombinePath(
-							this._commonDataPath.GetCommonDataPath(),
-							"ZenrovioProductData",
-							"FirmwareUpgradeMelverexExport.db"));
-			}
-		}
-
-		/// <summary>
-		/// Opens a new database connection.
-		/// </summary>
-		/// <returns>Sqlite connection.</returns>
-		public ISQLiteConnection GetConnection()
-		{
-			return this.ConnectionProvider.GetConnection();
-		}
-
-		public override bool IsComponentSupportedFor(RepositoryBindingContext context)
-		{
-			return true;
 		}
 
 		public override Type ComponentType => typeof(IMelverexDeviceFirmwareUpdateSQLiteConnectionProvider);
-
-		/// <summary>
-		/// Returns this instance, so every binding shares one connection provider.
-		/// </summary>
-		public override object CreateComponent(RepositoryBindingContext context)
-		{
-			return this;
-		}
 	}
 }
