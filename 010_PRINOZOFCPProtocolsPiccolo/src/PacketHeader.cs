@@ -179,7 +179,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 		/// <inheritdoc/>
 		public override string ToString()
 		{
-			return FormattableString.Invariant($"ServiceId: {Service}, " +
+			return string.Create(global::System.Globalization.CultureInfo.InvariantCulture, $"ServiceId: {Service}, " +
 				$"PayloadSize: {PayloadSize}, " +
 				$"TransportError: {TransportError}, " +
 				$"IsIncompleteMultiPacketTransmission: {IsIncompleteMultiPacketTransmission}, " +

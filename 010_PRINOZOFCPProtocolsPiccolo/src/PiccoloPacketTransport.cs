@@ -109,7 +109,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             _responseBuffer = new PiccoloResponseTracker(logger, SetExceptionOnIncompleteResponseTasks);
 
             pendingRequestCounter ??= new PacketTransportCommunicationCounter(
-                requestCompletionTimeout: RequestCompletionTimeout == Timeout.InfiniteTimeSpan
+                disposeResponseMaxWaitDuration: RequestCompletionTimeout == Timeout.InfiniteTimeSpan
                     ? TimeSpan.FromSeconds(DefaultRequestCompletionTimeoutDurationInSeconds + 2)
                     : RequestCompletionTimeout + TimeSpan.FromSeconds(2));
             _pendingRequestCounter = pendingRequestCounter;

@@ -7,7 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// V2 and V3 share the Start2MbpsLeTransmitterTest parameter name; which one a device accepts

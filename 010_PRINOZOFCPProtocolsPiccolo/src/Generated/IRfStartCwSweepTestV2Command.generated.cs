@@ -8,7 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// The sweep result has only a pass/fail flag, raised through TestResultCwSweepReceived.

@@ -8,7 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// This test may need IRfStopE2eTestV2Command to end it early.

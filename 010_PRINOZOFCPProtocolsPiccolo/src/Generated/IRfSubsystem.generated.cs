@@ -2,8 +2,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     using Commands;
     using Devices.Firmware;
-    using Programmers.InternalConnection;
     using Protocols.Generated;
+    using Piccolo.Attributes;
 
     /// <summary>
     /// Available only from messaging stack level 0,3 onward; each member command also carries its

@@ -7,7 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// Shares availability and parameter name with V1, but has no force byte.

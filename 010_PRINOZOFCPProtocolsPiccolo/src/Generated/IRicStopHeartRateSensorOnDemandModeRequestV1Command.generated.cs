@@ -7,7 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// Stops the on-demand heart-rate request; its completion is reported like a start.

@@ -7,7 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using DataParams;
     using Piccolo.Attributes;
     using Piccolo.Commands;
-    using Programmers.InternalConnection;
 
     /// <summary>
     /// Completion arrives through the shared sensor-mode notification.

@@ -6,11 +6,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using Common.Parameters.LogicalModel.Attributes;
     using Common.Parameters.MemoryModel;
 
-    using ComponentFramework;
-
     using Firmware.Events;
 
     using Devices.Firmware;
+    using Piccolo.Attributes;
+    using DataParams;
 
     [PiccoloEventExtension]
     [AvailableOn(FirmwareSupportManager.AllDevicePresetId, PiccoloProtocol.SrStatusChangedV1)]

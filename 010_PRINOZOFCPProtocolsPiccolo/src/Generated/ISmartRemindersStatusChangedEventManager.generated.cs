@@ -8,6 +8,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using Firmware.Events;
 
     using Devices.Firmware;
+    using Piccolo.Attributes;
+    using DataParams;
 
     [PiccoloEventExtension]
     [AvailableOn(FirmwareSupportManager.AllDevicePresetId, PiccoloProtocol.SrStatusChangedV1)]

@@ -6,6 +6,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using Firmware.Events;
 
     using Devices.Firmware;
+    using Piccolo.Attributes;
 
     [PiccoloExtension]
     [AvailableOn(FirmwareSupportManager.AllDevicePresetId, PiccoloProtocol.SrControlsChangedV1)]

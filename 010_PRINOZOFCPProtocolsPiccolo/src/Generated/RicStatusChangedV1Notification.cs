@@ -6,7 +6,7 @@ using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IRicStatusChangedV1Notification
+    public interface IRicStatusChangedV1Notification
     {
         /// <summary>
         ///    Length in bytes of sub command. Size: 1 Byte.

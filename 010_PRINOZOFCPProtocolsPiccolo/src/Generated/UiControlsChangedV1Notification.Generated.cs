@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 
 using PRINOZO.Common.Extensions.System;
-using Array = PRINOZO.Common.ComponentFramework.Utils.Array;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -25,12 +25,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// remainder is then -1.
 			var incomingRetryRequest = errorCount%2 == 1;
 			var incomingIsResponse = false;
-			var header = new PacketHeader(incomingServiceId: incomingServiceId, incomingLength: incomingLength,
-			                              incomingPacketStart: incomingPacketStart,
-			                              incomingRetryRequest: incomingRetryRequest, incomingIsResponse: incomingIsResponse);
+			var header = new PacketHeader(service: incomingServiceId, payloadSize: incomingLength,
+			                              transportErrorOccurred: false,
+			                              errorSequenceNumberIsOdd: incomingRetryRequest, isIncompleteMultiPacketTransmission: !incomingPacketStart);
 			var data = new byte[0];
 
-			return new Packet(packetHeader: header, data: data);
+			return new Packet(header: header, payload: data);
 		}
 
 		#endregion

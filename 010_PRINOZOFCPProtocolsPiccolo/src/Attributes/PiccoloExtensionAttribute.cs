@@ -1,0 +1,12 @@
+using System;
+
+namespace PRINOZO.FCP.Protocols.Piccolo.Attributes
+{
+    /// <summary>
+    /// Marks a generated Piccolo command or subsystem interface as an extension of the protocol surface.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Interface | AttributeTargets.Class)]
+    public sealed class PiccoloExtensionAttribute : Attribute
+    {
+    }
+}
