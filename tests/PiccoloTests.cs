@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo;
@@ -11,9 +14,8 @@ using Xunit;
 namespace ProFit.Tests.Piccolo
 {
     /// <summary>
-    /// How Piccolo commands are formed for the device and how the device's replies are parsed. The
-    /// command processor and packet factory are not built yet (see the report), so the replies are
-    /// handed to the commands as a processor hands them on: one length-prefixed reply after another.
+    /// How Piccolo commands are formed for the device, sent through the command processor and packet
+    /// factory, and how the device's replies are parsed.
     /// </summary>
     public class PiccoloTests
     {
@@ -63,6 +65,111 @@ namespace ProFit.Tests.Piccolo
             Assert.Null(noReply.DecodeResponse(new byte[] { 1, 5 }, out var rest));
             Assert.Equal(new byte[] { 1, 5 }, rest.ToArray());
             Assert.Throws<InvalidOperationException>(() => broken.DecodeResponse(new ArraySegment<byte>(new byte[] { 0 }), out _));
+        }
+
+        /// <summary>The processor as the program's protocol factory creates it: programming payloads up to 493 bytes.</summary>
+        private static PiccoloCommandProcessor Processor(IPacketTransport transport) =>
+            new PiccoloCommandProcessor(transport, new PacketFactory(new Dictionary<PiccoloServiceType, int> { [PiccoloServiceType.Programming] = 493, [PiccoloServiceType.LegacySsi] = 4 }, 493), Log);
+
+        [Fact]
+        public async Task ChainedCommandsGoToTheDeviceInOnePacketAndItsRepliesAreParsed()
+        {
+            var device = new DeviceStandIn();
+            var versionCommand = Resolved(new ReadProtocolVersionCommandFactory()).CreateCommand();
+            var capabilitiesCommand = Resolved(new ReadDeviceCapabilitiesCommandFactory()).CreateCommand();
+
+            var (version, capabilities) = await Processor(device).ExecuteCommandsAsync(versionCommand, capabilitiesCommand);
+
+            Assert.Equal(new Version(3, 0, 7, 1), version);
+            Assert.Equal(new HashSet<int> { 0, 3, 8 }, capabilities);
+            var packet = Assert.Single(device.Received);
+            Assert.Equal(new byte[] { (byte)PiccoloServiceType.Programming, 0x00, 0x02, 0x03, 0x01 }, packet.ToArray());
+        }
+
+        [Fact]
+        public void ACommandLargerThanAPacketIsSplitWithTheFlowControlFlagOnAllButTheLastAndServicesAreNotMixed()
+        {
+            var factory = new PacketFactory(new Dictionary<PiccoloServiceType, int> { [PiccoloServiceType.LegacySsi] = 4 }, 493);
+            var command = new ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType.LegacySsi, Enumerable.Range(1, 10).Select(i => (byte)i).ToArray(), false);
+
+            var packets = factory.CreatePackets(new[] { command }).ToList();
+
+            Assert.Equal(new[] { 4, 4, 2 }, packets.Select(p => p.Header.PayloadSize));
+            Assert.Equal(new[] { true, true, false }, packets.Select(p => p.Header.IsIncompleteMultiPacketTransmission));
+            Assert.Equal(command.CommandBytes, packets.SelectMany(p => p.Payload));
+            Assert.Throws<InvalidOperationException>(() => factory.CreatePackets(new IPiccoloCommand[] { command, new ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType.Programming, new byte[] { 1 }, false) }));
+        }
+
+        [Fact]
+        public async Task OnADisconnectTheRepliesThatArrivedAreParsedAndTheDisconnectStillReachesTheCaller()
+        {
+            var versionCommand = Resolved(new ReadProtocolVersionCommandFactory()).CreateCommand();
+            var capabilitiesCommand = Resolved(new ReadDeviceCapabilitiesCommandFactory()).CreateCommand();
+            var partial = new DeviceStandIn { DisconnectWith = new Dictionary<PiccoloServiceType, byte[]> { [PiccoloServiceType.Programming] = new byte[] { 4, 3, 0, 7, 1 } } };
+            var nothing = new DeviceStandIn { DisconnectWith = new Dictionary<PiccoloServiceType, byte[]>() };
+
+            var results = await Processor(partial).ExecuteOptionalCommandsAsync(new IPiccoloCommand[] { versionCommand, capabilitiesCommand });
+
+            Assert.Equal(new Version(3, 0, 7, 1), results.GetOptionalCommandResponse(versionCommand).Value);
+            Assert.Throws<PiccoloClientDisconnectedException>(() => results.GetOptionalCommandResponse(capabilitiesCommand));
+            await Assert.ThrowsAsync<PiccoloClientDisconnectedException>(() => Processor(nothing).ExecuteOptionalCommandsAsync(new IPiccoloCommand[] { versionCommand }));
+        }
+
+        [Fact]
+        public void ARetryRequestAlternatesTheSequenceBitWithTheErrorCountAndAShortHeaderIsRejected()
+        {
+            var retries = new RetryRequestPacketFactory();
+
+            Assert.Equal(new byte[] { 0xFF, 0x10, 0x00 }, retries.CreateRetryRequestPacket(1).ToArray());
+            Assert.Equal(new byte[] { 0xFF, 0x00, 0x00 }, retries.CreateRetryRequestPacket(2).ToArray());
+            var header = PacketHeader.Create(new byte[] { 0x01, 0xD1, 0x23 });
+            Assert.True(header.TransportError && header.IsIncompleteMultiPacketTransmission && header.ErrorSequenceNumberIsOdd);
+            Assert.Equal(0x123, header.PayloadSize);
+            Assert.Throws<ArgumentOutOfRangeException>(() => PacketHeader.Create(new byte[] { 0x01, 0x00 }));
+        }
+
+        /// <summary>
+        /// The hearing aid's programming service behind the project's packet transport interface: it
+        /// joins the payloads of one request and answers the protocol-version (0x03) and
+        /// capabilities (0x01) commands, or reports a disconnect with the replies received so far.
+        /// </summary>
+        private sealed class DeviceStandIn : IPacketTransport
+        {
+            public List<Packet> Received { get; } = new List<Packet>();
+
+            public IReadOnlyDictionary<PiccoloServiceType, byte[]> DisconnectWith { get; set; }
+
+            public event EventHandler<IPiccoloEventNotification> PiccoloEventReceived { add { } remove { } }
+
+            public event EventHandler<IMultimodalNotification> MultimodalNotificationReceived { add { } remove { } }
+
+            public event EventHandler<PRINOZO.FCP.Protocols.Piccolo.Generated.IIssBaseStreamV1Notification> IsochronousStreamResponseReceived { add { } remove { } }
+
+            public Task<byte[]> ProcessPacketsAsync(IEnumerable<Packet> packets, CancellationToken cancellationToken = default)
+            {
+                var request = packets.ToList();
+                Received.AddRange(request);
+                if (DisconnectWith != null)
+                {
+                    throw new PiccoloClientDisconnectedException("device disconnected", DisconnectWith);
+                }
+                var reply = new List<byte>();
+                foreach (var commandByte in request.SelectMany(p => p.Payload))
+                {
+                    reply.AddRange(commandByte == 0x03 ? new byte[] { 4, 3, 0, 7, 1 } : new byte[] { 2, 0b0000_1001, 0b0000_0001 });
+                }
+                return Task.FromResult(reply.ToArray());
+            }
+
+            public async IAsyncEnumerable<IReadOnlyList<byte>> GetStreamAsync([System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
+            {
+                await Task.CompletedTask;
+                yield break;
+            }
+
+            public void Dispose()
+            {
+            }
         }
     }
 }

@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         }
         public static bool CanDeserialize(IPiccoloEventNotification notification)
         {
-            if (notification.GroupId != EnsEventGroupIds.Device) { return false; }
+            if (notification.GroupId != PiccoloEventGroupId.Device) { return false; }
             if (notification.EventId != SubcmdId) { return false; }
             if (notification.ArgumentBytes.Count < 1) { return false; }
             return true;

@@ -51,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         }
         public static bool CanDeserialize(IPiccoloEventNotification notification)
         {
-            if (notification.GroupId != EnsEventGroupIds.Device) { return false; }
+            if (notification.GroupId != PiccoloEventGroupId.Device) { return false; }
             if (notification.EventId != SubcmdId) { return false; }
             // At least one argument byte is required here, even though ToBytes writes none.
             if (notification.ArgumentBytes.Count < 1) { return false; }
