@@ -7,6 +7,7 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.NetProxyInterface;
+using PRINOZO.Common.NetProxyInterface.Client;
 using PRINOZO.Common.NetProxyInterface.Commands;
 using PRINOZO.Common.NetProxyInterface.HiPro.Client;
 using PRINOZO.Common.NetProxyInterface.HiPro.Server;
@@ -20,7 +21,8 @@ namespace ProFit.Tests.NetProxy
     /// <summary>
     /// Jobs 8 and 9 when the programmer driver runs in the separate proxy process: the HiPro proxy
     /// client and the proxy's HiPro command handler talk over a named pipe, as the two processes
-    /// do; the handler drives the HiPro wrapper over the programming box stand-in.
+    /// do; the handler drives the HiPro wrapper, made as the proxy program makes it, over the
+    /// programming box stand-in. The client also starts the proxy program itself.
     /// </summary>
     [Collection("ProgrammersTests")]
     public class NetProxyTests
@@ -64,8 +66,17 @@ namespace ProFit.Tests.NetProxy
             try
             {
                 await Task.WhenAll(server.WaitForConnectionAsync(), client.ConnectAsync());
-                _ = new HiProProxyCommandHandler(name, server, () => HiProWrapper.ConnectAsync(Log).AwaitSynchronously(), _ => { }, cancel.Token);
-                await use(new HiProProxy(client, 1));
+                _ = new HiProProxyCommandHandler(name, server, () => PRINOZO.App.NetProxy.Program.ConnectHiPro(Log), _ => { }, cancel.Token);
+                var hiPro = new HiProProxy(client, 1);
+                await hiPro.InitializeAsync();
+                try
+                {
+                    await use(hiPro);
+                }
+                finally
+                {
+                    hiPro.Dispose();
+                }
             }
             finally
             {
@@ -74,7 +85,39 @@ namespace ProFit.Tests.NetProxy
             }
         }
 
-        [Fact]
+        [Fact(Timeout = 30000)]
+        public Task HearingAidIsReachedThroughTheProxyProcess()
+        {
+            return WithProxiedHiProAsync(async hiPro =>
+            {
+                Assert.Equal(ProgrammingBox.SerialNumber, (await hiPro.GetVersionAsync()).SerialNumber);
+                Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
+
+                await hiPro.WriteAsync(new[] { IdentifyCommand }, Side.Left);
+                Assert.Equal(new byte[] { 1, 0 }, await hiPro.ReadAsync(2, Side.Left));
+            });
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task TheProxyProcessIsStartedBesideTheProgramAndAnswersForItsDriver()
+        {
+            // The process's own programming box stand-in has no box plugged in: the driver's refusal comes back.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            var proxy = DotNetProxyClient.Instance;
+            try
+            {
+                await Assert.ThrowsAnyAsync<HiProException>(() => proxy.GetHiProAsync());
+                Assert.True(proxy.IsConnected);
+            }
+            finally
+            {
+                proxy.CloseConnection();
+            }
+
+            Assert.False(proxy.IsConnected);
+        }
+
+        [Fact(Timeout = 30000)]
         public Task ADriverErrorComesBackAsItsOwnExceptionAndTheStreamStaysInStep()
         {
             return WithProxiedHiProAsync(async hiPro =>
