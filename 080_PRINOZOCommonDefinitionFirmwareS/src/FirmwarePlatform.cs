@@ -21,5 +21,14 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         Mozart,
         NyquistBeta,
         Nyquist,
+
+        // The chip platforms of the device recovery images (EzairoRecoveryImageProvider), after the generations so that
+        // theirs keep their order and numbers.
+        Jaguar_471,
+        Jaguar_472,
+        Galteto,
+        EosCoreAndroid,
+        EosCoreiOs,
+        TuringCore,
     }
 }

@@ -113,10 +113,9 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
             $"Unknown firmware configuration version. Either the aid is unbranded/uninitialized, or it is newer than {LatestPlatform}.";
 
         /// <summary>
-        /// Assumes the enum lists the newest platform last, because that value is what the message
-        /// reports.
+        /// The newest generation, the last one before the recovery chip platforms.
         /// </summary>
         private static FirmwarePlatform LatestPlatform =>
-            EnumUtils.GetValues<FirmwarePlatform>().Last();
+            EnumUtils.GetValues<FirmwarePlatform>().Last(platform => platform < FirmwarePlatform.Jaguar_471);
     }
 }
