@@ -553,7 +553,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.BLE.Framework {
         /// <see cref="_defaultDisconnectedEventWaitDuration"/> is used.
         /// </param>
         protected async Task PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode disconnectReason,
-                                                                               bool disconnectCameFromProgrammerApi,
+                                                                               bool disconnectCameFromProgrammerApi = false,
                                                                                TimeSpan? durationToWaitForDisconnectedEvent = null) {
             using (await _disconnectHandlerLock.LockAsync().ConfigureAwait(continueOnCapturedContext: false)) {
                 // Read before ClearCachedStateInformation and the BLE disconnect, because both may

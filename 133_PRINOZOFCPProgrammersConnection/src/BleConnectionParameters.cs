@@ -15,6 +15,13 @@ namespace PRINOZO.FCP.Programmers.Connection
             SupervisionTimeout = supervisionTimeout;
         }
 
+        /// <summary>
+        /// The parameters the BLE programmers use unless told otherwise: 10 ms interval, 3 s supervision timeout, no latency.
+        /// </summary>
+        public BleConnectionParameters() : this(10, 3000)
+        {
+        }
+
         public double ConnectionInterval { get; }
 
         public int Latency { get; }

@@ -36,5 +36,10 @@ public enum BleDeviceAddressType : byte
     /// this type is used with devices that support Bluetooth 4.x but are not
     /// compliant with the Bluetooth 5.x device specification.
     /// </summary>
-    Public = 0xFF
+    Public = 0xFF,
+
+    /// <summary>
+    /// Indicates that the programmer did not report which kind of address this is.
+    /// </summary>
+    Unknown = 0xFE
 }

@@ -20,11 +20,11 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                 // the same as Unknown.
                 case BleAddressType.Unknown:
                 case BleAddressType.Random:
-                    return BleDeviceAddressType.UNKNOWN;
+                    return BleDeviceAddressType.Unknown;
                 case BleAddressType.ProprietaryPrivate:
-                    return BleDeviceAddressType.PROPRIETARY;
+                    return BleDeviceAddressType.Reserved;
                 case BleAddressType.Public:
-                    return BleDeviceAddressType.PUBLIC;
+                    return BleDeviceAddressType.Public;
                 // Any other value, such as an undefined integer cast to the enum, throws instead
                 // of being mapped to a type.
                 default:

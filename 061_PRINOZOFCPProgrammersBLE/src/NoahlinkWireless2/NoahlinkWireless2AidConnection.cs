@@ -197,7 +197,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 				disconnectDelay = TimeSpan.FromMilliseconds(100);
 			}
 
-			await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.LocalHostTerminatedConnection, false, disconnectDelay).ConfigureAwait(false);
+			await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost, false, disconnectDelay).ConfigureAwait(false);
 		}
 
 		public override Task EncryptAsync()
@@ -357,7 +357,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 			{
 				if (BleDevice.IsConnected is true)
 				{
-					await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.LocalHostTerminatedConnection)
+					await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost)
 						.ConfigureAwait(false);
 
 					Log("Disconnected and cleaned connection state. Attempting to reconnect.");
@@ -1582,7 +1582,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 			{
 				if (disposing)
 				{
-					PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.LocalHostTerminatedConnection)
+					PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost)
 						.AwaitSynchronously();
 
 					if (_noahlinkWireless2ProgrammerConnection != null)

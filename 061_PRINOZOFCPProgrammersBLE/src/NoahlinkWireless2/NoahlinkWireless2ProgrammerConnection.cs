@@ -84,7 +84,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 
         /// <summary>
         /// By default, discovery is passive, runs for 2 seconds and stops at the first result that
-        /// passes the filters. Repeat reports are allowed, and legacy ads are not scanned.
+        /// passes the filters. Repeat reports are allowed.
         /// </summary>
         private static BleDeviceDiscoverySettings GetDefaultNoahlinkWireless2DiscoverySettings =>
 
@@ -92,11 +92,11 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                 discoveryDuration: TimeSpan.FromSeconds(2),
                 passiveDiscovery: true,
                 onlyReportUniqueDevicesOnce: false,
-                minimumSignalStrengthRequired: DefaultRSSIThreshold,
-                advertisingDataTypeFilter: 186,
-                endDiscoveryOnFirstResult: true,
-                deviceIdentifierFilter: BleIdentifierFilterOption.IdentityResolvingKeyAndPublicAndRandomAddressFilters,
-                scanLegacyAds: false);
+                signalStrengthFilterThreshold: DefaultRSSIThreshold,
+                manufacturerSpecificAdvertisementDataCompanyId: 186,
+                endOnFirstResult: true,
+                excludePreviouslyBondedDevicesFromCompanyIdFilter: true,
+                identifierFilterMode: BleIdentifierFilterOption.NoIdentifierFiltering);
 
 
 
@@ -806,14 +806,14 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                     catch (SmpDisconnectException ex)
                     {
                         // force full connect attempt.
-                        Log(FormattableString.Invariant($"Disconnect with exception {ex.Message} attempting to connect to {connectToAddress} using a " +
-                                                        $"previously cached device identity or direct connect with discovered IBleDevice."));
+                        Log(FormattableString.Invariant($"Disconnect with exception {ex.Message} attempting to connect to {connectToAddress} using a ") +
+                                                        "previously cached device identity or direct connect with discovered IBleDevice.");
                         // At this point the identity is only set if ExtractDeviceIdentityFields
                         // ran before the SMP disconnect. A disconnect during connect or address
                         // read leaves the store untouched.
                         if ((resolvedZenrovioDeviceIdentity?.IdentityAddress).HasValue)
                         {
-                            Log(FormattableString.Invariant($"Removing identity address {resolvedZenrovioDeviceIdentity.IdentityAddress.Value} from the bond key store and triggering the event {nameof(IBleProgrammerConnection.DeviceIdentityReplacedOrInvalidated)}"));
+                            Log(FormattableString.Invariant($"Removing identity address {resolvedZenrovioDeviceIdentity.IdentityAddress.Value} from the bond key store and triggering the event {nameof(IBleDeviceIdentityStore.DeviceIdentityReplacedOrInvalidated)}"));
                             
                             // The true argument is passed here and in the recovery failure path,
                             // but not when removing through the resolving-list callback.

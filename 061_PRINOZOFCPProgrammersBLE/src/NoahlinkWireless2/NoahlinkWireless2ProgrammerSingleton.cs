@@ -9,7 +9,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using PRINOZO.FCP.ProgrammerSDK.BLE.Framework;
-using PRINOZO.FCP.ProgrammerSDK.BLE.Noahlink;
 using Nibelung2.Communication.Base.HCI;
 using Nibelung2.CPD;
 using Nibelung2.CPD.Device;

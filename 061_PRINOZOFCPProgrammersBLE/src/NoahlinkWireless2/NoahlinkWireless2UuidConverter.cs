@@ -16,7 +16,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
         /// </summary>
         /// <param name="bigEndianUuid">The BE UUID.</param>
         /// <returns>The LE UUID.</returns>
-        public static Nibelung2.Domain.Uuid ConvertBigEndianUuidToNoahLinkWirelesssUuid(Uuid bigEndianUuid)
+        public static Nibelung2.Domain.Uuid ConvertBigEndianUuidToNoahLinkWirelesssUuid(this Uuid bigEndianUuid)
         {
             // A 128-bit UUID keeps its byte order. Only the shorter forms are reversed below.
             if (bigEndianUuid.BitCount == 128)
@@ -43,7 +43,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
         /// </summary>
         /// <param name="noahlinkWirelessUuid">The LE UUID to convert.</param>
         /// <returns>The BE UUID.</returns>
-        public static Uuid ConvertNoahLinkWirelessUuidToBigEndianUuid(Nibelung2.Domain.Uuid noahlinkWirelessUuid)
+        public static Uuid ConvertNoahLinkWirelessUuidToBigEndianUuid(this Nibelung2.Domain.Uuid noahlinkWirelessUuid)
         {
             if (noahlinkWirelessUuid.Is128Bit)
             {
