@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2;
 using PRINOZO.FCP.Programmers.BLE.Remote.Device;
 using PRINOZO.FCP.Programmers.BLE.Remote.Programmer;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
@@ -14,6 +15,11 @@ using PRINOZO.FCP.Programmers.RemoteProgramming;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using PRINOZO.FCP.ProgrammerSDK.BLE.Framework;
 using Xunit;
+using Nibelung2.CPD;
+using Nibelung2.CPD.Exceptions;
+using Address = Nibelung2.Domain.Address;
+using AddressType = Nibelung2.Domain.AddressType;
+using Nlw2DeviceIdentity = Nibelung2.CPD.Device.DeviceIdentity;
 using Zenrovio.DALNOREN.NordicBLE.IoC;
 
 namespace ProFit.Tests.BleProgrammers
@@ -64,6 +70,85 @@ namespace ProFit.Tests.BleProgrammers
             Assert.True(store.TryGetValue(ResolvablePrivateAddress(irk, 0x45, 0x67, 0x89), true, out var found));
             Assert.Equal(identityAddress, found.IdentityAddress);
             Assert.False(store.TryGetValue(ResolvablePrivateAddress(otherIrk, 0x45, 0x67, 0x89), true, out _));
+        }
+
+        /// <summary>
+        /// Job 8 over a NOAHlink Wireless 2: its transceiver factory finds the programmer plugged in
+        /// and opens it; the programmer takes the static random address and the identity resolving
+        /// key it derives from its serial number (SHA-256, the key folded to 16 bytes), and reports
+        /// them as its own identity.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2ProgrammerIsFoundAndOpensWithTheIdentityOfItsSerialNumber()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-1");
+
+            var hash = SHA256.HashData(System.Text.Encoding.ASCII.GetBytes("NLW2-TEST-1"));
+            var address = hash.Take(6).ToArray();
+            address[0] |= 0xC0;
+            var irk = Enumerable.Range(0, 16).Select(i => (byte)(hash[i] ^ hash[i + 16])).ToArray();
+            Assert.True(connection.TryGetProgrammerBleDeviceIdentity(out var identity));
+            Assert.Equal(new DeviceAddress(address), identity.IdentityAddress);
+            Assert.Equal(irk, identity.IdentityResolvingKey.ToArray());
+        }
+
+        /// <summary>
+        /// Unplugging the programmer closes it.
+        /// </summary>
+        [Fact]
+        public async Task UnpluggedNoahlinkWireless2ProgrammerIsClosed()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-2");
+
+            UsbPort.Unplug("NLW2-TEST-2");
+
+            Assert.False(connection.Programmer.IsOpen);
+        }
+
+        /// <summary>
+        /// A hearing aid that does not answer: the connection attempt fails with the programmer's
+        /// error, and no connection is kept for its address, so the next attempt is made again.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2ConnectionToAnAbsentHearingAidFailsAndIsNotKept()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-3");
+            var aid = new DeviceAddress(new byte[] { 0x00, 0x1B, 0xDC, 0x0A, 0x0B, 0x0C });
+
+            await Assert.ThrowsAsync<ConnectException>(() => connection.ConnectToBleDeviceAsync(aid, true));
+            await Assert.ThrowsAsync<ConnectException>(() => connection.ConnectToBleDeviceAsync(aid, true));
+        }
+
+        /// <summary>
+        /// A bond made by the programmer (keys most significant byte first) enters the identity
+        /// store least significant byte first; an EDIV of 0 without RAND means none.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2BondIsStoredWithItsKeysReversed()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-4");
+            var peer = new byte[] { 0x00, 0x1B, 0xDC, 0x01, 0x02, 0x03 };
+            var irk = Enumerable.Range(1, 16).Select(b => (byte)b).ToArray();
+            var ltk = Enumerable.Range(101, 16).Select(b => (byte)b).ToArray();
+            var bond = Nlw2DeviceIdentity.CreateFromKnownValues(new Address(AddressType.Public, peer), 0, irk, ltk, null, null,
+                null, false, true, false, true, default, default, null);
+
+            var stored = connection.AddOrUpdateBleDeviceIdentity(bond);
+
+            Assert.Equal(new DeviceAddress(peer), stored.IdentityAddress);
+            Assert.Equal(irk.Reverse(), stored.IdentityResolvingKey.ToArray());
+            Assert.Equal(ltk.Reverse(), stored.PeripheralBondKeys.LongTermKey);
+            Assert.Null(stored.PeripheralBondKeys.EncryptedDiversifier);
+            Assert.Equal(stored, await connection.GetDeviceIdentityByAddressAsync(new DeviceAddress(peer), true));
+        }
+
+        /// <summary>Plugs a programmer in and opens it through the program's transceiver factory.</summary>
+        private static async Task<NoahlinkWireless2ProgrammerConnection> OpenNoahlinkWireless2Async(string serial)
+        {
+            UsbPort.Plug(serial, new Version(1, 2, 3));
+            var factory = new NoahlinkWireless2TransceiverFactory();
+            var info = Assert.Single(await factory.GetConnectedTransceiversAsync(), i => i.SerialNumber == serial);
+            return (NoahlinkWireless2ProgrammerConnection)await factory.CreateAsync(info);
         }
 
         private static void AddUsbDevice(string root, string name, string vendor, string product, string serial)

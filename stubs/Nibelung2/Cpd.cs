@@ -403,7 +403,3 @@ namespace Nibelung2.CPD
         }
     }
 }
-
-namespace Nibelung2.Core.Domain
-{
-}

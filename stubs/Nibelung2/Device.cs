@@ -281,7 +281,7 @@ namespace Nibelung2.CPD.Device
 
         public event AsyncEventHandler<IndicationEventArgs> OnIndication;
 
-        public string Address => ((AddressWithoutType)ActualAddress).ToString();
+        public string Address => (string)(AddressWithoutType)ActualAddress;
 
         public Address ActualAddress { get; }
 

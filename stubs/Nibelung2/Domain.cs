@@ -35,9 +35,12 @@ namespace Nibelung2.Domain
 
         public byte[] ToByteArray() => (byte[])_bytes.Clone();
 
-        public override string ToString() => string.Join(":", _bytes.Select(b => b.ToString("X2")));
+        public override string ToString() => AddressText;
 
-        public static explicit operator string(AddressWithoutType address) => address?.ToString();
+        /// <summary>The address alone, without its type.</summary>
+        public static explicit operator string(AddressWithoutType address) => address?.AddressText;
+
+        private string AddressText => string.Join(":", _bytes.Select(b => b.ToString("X2")));
 
         public bool Equals(AddressWithoutType other) => other is not null && _bytes.SequenceEqual(other._bytes);
 
@@ -61,7 +64,7 @@ namespace Nibelung2.Domain
 
         public override int GetHashCode() => base.GetHashCode() ^ (int)AddressType;
 
-        public override string ToString() => $"{base.ToString()} ({AddressType})";
+        public override string ToString() => $"{(string)(AddressWithoutType)this} ({AddressType})";
     }
 
     /// <summary>A UUID in the little-endian byte order the programmer uses.</summary>

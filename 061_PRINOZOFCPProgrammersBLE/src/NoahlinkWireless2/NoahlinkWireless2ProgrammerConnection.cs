@@ -19,7 +19,6 @@ using Nibelung2.CPD.Exceptions;
 using Nibelung2.Communication.Base;
 using Nibelung2.Communication.Base.HCI;
 using Nibelung2.Communication.Base.HCI.LeConnect;
-using Nibelung2.Core.Domain;
 using Nibelung2.Domain;
 using Nibelung2.Domain.DataTypes;
 using Nibelung2.SMP.Exceptions;

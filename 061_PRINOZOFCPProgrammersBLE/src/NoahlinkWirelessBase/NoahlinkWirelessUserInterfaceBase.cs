@@ -352,6 +352,8 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWirelessBase
             {
                 case ProgrammerUiState.Off:
                     return ProgrammerLedPattern.Off;
+                case ProgrammerUiState.Searching:
+                    return ProgrammerLedPattern.SearchingForAids;
                 case ProgrammerUiState.ControlConnected:
                     return ProgrammerLedPattern.ControlConnected;
                 case ProgrammerUiState.Error:
