@@ -20,8 +20,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
             var addr = ToDeviceAddress(address);
             // Public and resolvable random addresses both count as public; for other random
             // addresses the subtype is taken from the address bytes.
-            var type = address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.PUBLIC
-                    || address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.RND_RESOLVABLE
+            var type = address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.Public
+                    || address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.PublicId
                      ? BleDeviceAddressType.Public : PRINOZO.FCP.Programmers.Connection.DeviceAddressExtensions.GetSubTypeOfRandomAddress(addr);
 
             var bleAddr = new BleDeviceAddress(addr, type);

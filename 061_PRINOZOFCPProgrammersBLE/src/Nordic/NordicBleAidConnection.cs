@@ -62,7 +62,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 			{
 				// Encrypted means the link is open and the BONDED flag is set. A closed link with
 				// stored keys reports false.
-				return _peripheral.IsOpen && _peripheral.SecurityState.HasFlag(SecurityFlags.BONDED);
+				return _peripheral.IsOpen && _peripheral.SecurityState.HasFlag(SecurityFlags.Bonded);
 			}
 		}
 
@@ -281,19 +281,19 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 
 							// Make sure we convert keys from either "identity address"
 							// back to their original type so the entry can be removed.
-							if (currentAddress.AddrType == AddressType.IDENTITY_PUBLIC_ADDRESS)
+							if (currentAddress.AddrType == AddressType.PublicId)
 							{
 								currentAddress = new BLEAddr
 								{
-									AddrType = AddressType.PUBLIC_ADDRESS,
+									AddrType = AddressType.Public,
 									PhysicalAddress = maybeKeys.PeerAddress.PhysicalAddress,
 								};
 							}
-							else if (currentAddress.AddrType == AddressType.IDENTITY_RANDOM_ADDRESS)
+							else if (currentAddress.AddrType == AddressType.RandomId)
 							{
 								currentAddress = new BLEAddr
 								{
-									AddrType = AddressType.RANDOM_ADDRESS,
+									AddrType = AddressType.Random,
 									PhysicalAddress = maybeKeys.PeerAddress.PhysicalAddress
 								};
 							}
@@ -358,7 +358,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 				// This requests 251-octet link-layer payloads with a 2120 µs transmit time, which
 				// is the time a 251-octet packet takes on the 1M PHY.
 				await _peripheral.SetConnDataLength((ushort)OptimalMaxPacketSizeInBytes, (ushort)DataLengthExtensionTransmitTime).ConfigureAwait(false);
-				await _peripheral.SetPreferredPHYAndOptions(BLEGAPPHYMask.TwoMBPS, BLEGAPPHYMask.TwoMBPS, BLEGAPLEPHYOptions.NoPreference).ConfigureAwait(false);
+				await _peripheral.SetPreferredPHYAndOptions(BLEGAPPHYMask.BLE_GAP_LE_PHY_2M_MASK, BLEGAPPHYMask.BLE_GAP_LE_PHY_2M_MASK, BLEGAPLEPHYOptions.BLE_GAP_LE_PHY_CODED_ANY).ConfigureAwait(false);
 			}
 			catch (Exception ex)
 			{
@@ -379,7 +379,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 				return Task.CompletedTask;
 			}
 
-			return PerformDisconnectStateCleanupAsync(BluetoothErrorCode.LOCALLY_TERMINATED_CONNECTION, true);
+			return PerformDisconnectStateCleanupAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost, true);
 		}
 
 		/// <summary>
@@ -587,10 +587,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 			}
 			catch (AttProtocolException e)
 			{
-				var attErrorCode = e.AttErrorCode;
+				var attErrorCode = (BluetoothAttributeProtocolErrorCode)e.AttErrorCode;
 				// Authentication and encryption ATT errors become BleAttributeSecurityException so
 				// callers can encrypt and retry. Other ATT errors are rethrown as they are.
-				if (attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_AUTHENTICATION || attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_ENCRYPTION)
+				if (attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientAuthentication || attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
 				{
 					LogString("Exception when subscribing to characteristic with UUID {0} on {1}: Insufficient Authentication", characteristicUuid, Address);
 					throw new BleAttributeSecurityException(attErrorCode, characteristicUuid, FormattableString.Invariant($"Security required to read from {characteristicUuid} on {Address}"), e);
@@ -655,7 +655,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 				// If we were marked as bonded and received the "PIN or key missing" error code then this peripheral thinks
 				// that we have previously bonded, when in fact it does not have the keys anymore. It could have either lost its
 				// keys and forgotten about the programmer, or the device was power cycled before the keys were placed in persistent storage.
-				if (ex.SecurityManagerErrorCode == BLELinkLayerErrorCodes.BLF_CC_PIN_KEY_MISSING_ERROR)
+				if (ex.SecurityManagerErrorCode == BLELinkLayerErrorCodes.BLE_ERR_PINKEY_MISSING)
 				{
 					LogString(FormattableString.Invariant($"{Address} was previously bonded but doesn't have the keys anymore, clearing our key store of this peripheral."));
 
@@ -718,12 +718,12 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 
 			try
 			{
-				await _peripheral.SubscribeToNotifications(characteristic, true, true, CharacteristicNotificationOrIndicationCallback).ConfigureAwait(false);
+				await _peripheral.SubscribeToNotifications(characteristic, true, true, CharacteristicNotificationOrIndicationCallback, default).ConfigureAwait(false);
 			}
 			catch (AttProtocolException e)
 			{
-				var attErrorCode = e.AttErrorCode;
-				if (attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_AUTHENTICATION || attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_ENCRYPTION)
+				var attErrorCode = (BluetoothAttributeProtocolErrorCode)e.AttErrorCode;
+				if (attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientAuthentication || attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
 				{
 					LogString("Exception when subscribing to characteristic with UUID {0} on {1}: Insufficient Authentication", characteristicUuid, Address);
 					throw new BleAttributeSecurityException(attErrorCode, characteristicUuid, FormattableString.Invariant($"Security required to subscribe to {characteristicUuid} on {Address}"), e);
@@ -741,12 +741,12 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 			var characteristic = await RetrieveCharacteristicForSubscriptionAsync(serviceUuid, characteristicUuid).ConfigureAwait(false);
 			try
 			{
-				await _peripheral.SubscribeToNotifications(characteristic, false, true, CharacteristicNotificationOrIndicationCallback).ConfigureAwait(false);
+				await _peripheral.SubscribeToNotifications(characteristic, false, true, CharacteristicNotificationOrIndicationCallback, default).ConfigureAwait(false);
 			}
 			catch (AttProtocolException e)
 			{
-				var attErrorCode = e.AttErrorCode;
-				if (attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_AUTHENTICATION || attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_ENCRYPTION)
+				var attErrorCode = (BluetoothAttributeProtocolErrorCode)e.AttErrorCode;
+				if (attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientAuthentication || attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
 				{
 					LogString("Exception when subscribing to characteristic with UUID {0} on {1}: Insufficient Authentication", characteristicUuid, Address);
 					throw new BleAttributeSecurityException(attErrorCode, characteristicUuid, FormattableString.Invariant($"Security required to subscribe to {characteristicUuid} on {Address}"), e);
@@ -798,8 +798,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 			}
 			catch (AttProtocolException e)
 			{
-				var attErrorCode = e.AttErrorCode;
-				if (attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_AUTHENTICATION || attErrorCode == BluetoothAttributeProtocolErrorCode.INSUFFICIENT_ENCRYPTION)
+				var attErrorCode = (BluetoothAttributeProtocolErrorCode)e.AttErrorCode;
+				if (attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientAuthentication || attErrorCode == BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
 				{
 					LogString("Exception when writing to characteristic with UUID {0} on {1}: Insufficient Authentication", characteristicUuid, Address);
 					throw new BleAttributeSecurityException(attErrorCode, characteristicUuid, FormattableString.Invariant($"Security required to write to {characteristicUuid} on {Address}"), e);
@@ -943,7 +943,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 			{
 				try
 				{
-					PerformDisconnectStateCleanupAsync(BluetoothErrorCode.LOCALLY_TERMINATED_CONNECTION, true).AwaitSynchronously();
+					PerformDisconnectStateCleanupAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost, true).AwaitSynchronously();
 				}
 				catch (Exception ex)
 				{

@@ -273,8 +273,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
 
                     // Only ADV_IND and ADV_DIRECT_IND are treated as connectable. SCAN_RSP counts
                     // as scannable here.
-                    var connectable = scanResults.AdvertiseType == AdvertisingPDUType.ADV_DIRECT_IND || scanResults.AdvertiseType == AdvertisingPDUType.ADV_IND;
-                    var scannable = scanResults.AdvertiseType is AdvertisingPDUType.ADV_SCAN_IND or AdvertisingPDUType.SCAN_RSP;
+                    var connectable = scanResults.AdvertiseType == AdvertisingPDUType.ConnectableDirected || scanResults.AdvertiseType == AdvertisingPDUType.ConnectableUndirected;
+                    var scannable = scanResults.AdvertiseType is AdvertisingPDUType.ScannableUndirected or AdvertisingPDUType.ScanRSP;
                     var advertisement = new BleAdvertisement(
                         ref address,
                         (int)scanResults.RSSI,
@@ -446,8 +446,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                 = (connectionSettings ?? DefaultBleConnectionParameters).ToIGAPConnectionParameters();
 
             AddressType advertisingDeviceAddressType = isPublicDeviceAddress
-                ? AddressType.PublicAddress
-                : AddressType.RandomAddress;
+                ? AddressType.Public
+                : AddressType.Random;
 
             IBLEAddr addressToUseToConnect = addressToConnect.ToBLEAddr(advertisingDeviceAddressType);
             IPeripheralSecretStore peripheralSecretStore = null;
@@ -459,7 +459,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                 // This log line writes the IRK in hex.
                 Logger.Info($"{SerialNumber} has a known identity cached for {addressToConnect}, identity address: {identity.IdentityAddress}, IRK: {identity.IdentityResolvingKey.ToHexString(" ")}");
                 peripheralSecretStore = DeviceIdentityConverter.CreatePeripheralSecretStoreFromDeviceIdentity(identity);
-                addressToUseToConnect = identity.IdentityAddress.Value.ToBLEAddr(AddressType.PublicAddress);
+                addressToUseToConnect = identity.IdentityAddress.Value.ToBLEAddr(AddressType.Public);
             }
 
             IBLEPeripheral peripheral = null;
@@ -500,7 +500,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                 // The dongle is consulted only when the base class has no identity. An identity
                 // address is queried as a public address and any other address as a random
                 // address.
-                var (isKnown, secretStore) = await Dongle.TryGetPeripheralKeysByAddressAsync(address.ToBLEAddr(isIdentityAddress ? AddressType.PublicAddress : AddressType.RandomAddress)).ConfigureAwait(false);
+                var (isKnown, secretStore) = await Dongle.TryGetPeripheralKeysByAddressAsync(address.ToBLEAddr(isIdentityAddress ? AddressType.Public : AddressType.Random)).ConfigureAwait(false);
                 if (isKnown)
                 {
                     deviceIdentity = DeviceIdentityConverter.CreateDeviceIdentityFromPeripheralSecretStore(secretStore);
