@@ -34,7 +34,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
         _characteristic = characteristic.ThrowIfNull(nameof(characteristic));
         _deviceAddressAndType = deviceAddressAndType;
         CharacteristicUuid = _characteristic.Uuid.ToUuid();
-        CharacteristicProperties = _characteristic.CharacteristicProperties;
+        CharacteristicProperties = (CharacteristicProperties)_characteristic.CharacteristicProperties;
         _log = log.ThrowIfNull(nameof(log));
     }
 
@@ -48,7 +48,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
         {
             try
             {
-                Debug(_log, $"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteValueAsync)} for UUID {_characteristic.Uuid.ToUuid()} without response");
+                _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteValueAsync)} for UUID {_characteristic.Uuid.ToUuid()} without response");
                 var attemptStatus = await _characteristic.WriteValueAsync(data.AsBuffer(), GattWriteOption.WriteWithoutResponse)
                     .AsTask().WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout).ConfigureAwait(false);
                 // Without a response there is no ATT error code to inspect. Only ProtocolError is
@@ -61,14 +61,14 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
             }
             finally
             {
-                Debug(_log, $"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.WriteValueAsync)} for UUID {_characteristic.Uuid.ToUuid()} without response");
+                _log.Debug($"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.WriteValueAsync)} for UUID {_characteristic.Uuid.ToUuid()} without response");
             }
         }
         else
         {
             try
             {
-                Debug(_log, $"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteValueWithResultAsync)} for UUID {_characteristic.Uuid.ToUuid()} with response");
+                _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteValueWithResultAsync)} for UUID {_characteristic.Uuid.ToUuid()} with response");
                 var response = await _characteristic.WriteValueWithResultAsync(data.AsBuffer(), GattWriteOption.WriteWithResponse).AsTask()
                     .WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout).ConfigureAwait(false);
                 if (response.Status == GattCommunicationStatus.ProtocolError)
@@ -80,7 +80,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                     if (protocolStatus is BluetoothAttributeProtocolErrorCode.InsufficientAuthentication or BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
                     {
                         // likely to happen
-                        Info(_log, $"Characteristic {CharacteristicUuid} requires encryption to access it");
+                        _log.Info($"Characteristic {CharacteristicUuid} requires encryption to access it");
                         throw new BleAttributeSecurityException(protocolStatus.Value, CharacteristicUuid, $"Security required to write to {CharacteristicUuid}");
                     }
                     // unexpected
@@ -96,7 +96,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
             }
             finally
             {
-                Debug(_log, $"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.WriteValueWithResultAsync)} for UUID {_characteristic.Uuid.ToUuid()} with response");
+                _log.Debug($"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.WriteValueWithResultAsync)} for UUID {_characteristic.Uuid.ToUuid()} with response");
             }
         }
     }
@@ -105,7 +105,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
     {
         try
         {
-            Debug(_log, $"{_deviceAddressAndType}: Calling {nameof(_characteristic.ReadValueAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
+            _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.ReadValueAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
             // Uncached forces a read from the device rather than the Windows attribute cache, so
             // values that change on the device are not served stale.
             var result = await _characteristic.ReadValueAsync(BluetoothCacheMode.Uncached).AsTask().WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout)
@@ -116,7 +116,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                 if (protocolStatus is BluetoothAttributeProtocolErrorCode.InsufficientAuthentication or BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
                 {
                     // likely to happen
-                    Info(_log, $"Characteristic {CharacteristicUuid} requires encryption to access it");
+                    _log.Info($"Characteristic {CharacteristicUuid} requires encryption to access it");
                     throw new BleAttributeSecurityException(protocolStatus.Value, CharacteristicUuid, $"Security required to read from {CharacteristicUuid}");
                 }
                 // unexpected
@@ -133,7 +133,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
         }
         finally
         {
-            Debug(_log, $"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.ReadValueAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
+            _log.Debug($"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.ReadValueAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
         }
     }
 
@@ -157,7 +157,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
         // value.
         if (!enableIndications.HasValue && !enableNotifications.HasValue)
         {
-            Error(_log, $"{nameof(ModifySubscriptionAsync)} was called on UUID {CharacteristicUuid} with {nameof(enableIndications)} and {nameof(enableNotifications)} both null.");
+            _log.Error($"{nameof(ModifySubscriptionAsync)} was called on UUID {CharacteristicUuid} with {nameof(enableIndications)} and {nameof(enableNotifications)} both null.");
             throw new ArgumentException($"{nameof(ModifySubscriptionAsync)} was called on UUID {CharacteristicUuid} with {nameof(enableIndications)} and {nameof(enableNotifications)} both null.");
         }
 
@@ -182,7 +182,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
             {
                 try
                 {
-                    Debug(_log, $"{_deviceAddressAndType}: Calling {nameof(_characteristic.ReadClientCharacteristicConfigurationDescriptorAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
+                    _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.ReadClientCharacteristicConfigurationDescriptorAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
                     var result = await _characteristic.ReadClientCharacteristicConfigurationDescriptorAsync()
                         .AsTask().WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout).ConfigureAwait(false);
                     // A failed CCCD read is logged before the status is examined, so the raw
@@ -190,14 +190,14 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                     // None.
                     if (result.Status != GattCommunicationStatus.Success)
                     {
-                        Error(_log, $"Received a nonzero status {result.Status} attempting to read the CCCD of {CharacteristicUuid}, protocol error (if any): {result.ProtocolError}");
+                        _log.Error($"Received a nonzero status {result.Status} attempting to read the CCCD of {CharacteristicUuid}, protocol error (if any): {result.ProtocolError}");
                         if (result.Status == GattCommunicationStatus.ProtocolError)
                         {
                             var protocolStatus = (BluetoothAttributeProtocolErrorCode?)result.ProtocolError;
                             if (protocolStatus is BluetoothAttributeProtocolErrorCode.InsufficientAuthentication or BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
                             {
                                 // likely to happen
-                                Info(_log, $"Characteristic {CharacteristicUuid} requires encryption to access it");
+                                _log.Info($"Characteristic {CharacteristicUuid} requires encryption to access it");
                                 throw new BleAttributeSecurityException(protocolStatus.Value, CharacteristicUuid, $"Security required to write to {CharacteristicUuid}");
                             }
 
@@ -206,7 +206,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                                 // A CCCD that cannot be read is treated as all-off. The requested
                                 // bit is then added to zero, and the write below still runs.
                                 _cccdValue = GattClientCharacteristicConfigurationDescriptorValue.None;
-                                Info(_log, $"Protocol error: {BluetoothAttributeProtocolErrorCode.ReadNotPermitted} returned when trying to read the CCCD of characteristic {CharacteristicUuid}: {protocolStatus}");
+                                _log.Info($"Protocol error: {BluetoothAttributeProtocolErrorCode.ReadNotPermitted} returned when trying to read the CCCD of characteristic {CharacteristicUuid}: {protocolStatus}");
                             }
                         }
                         else
@@ -224,7 +224,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                 }
                 finally
                 {
-                    Debug(_log, $"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.ReadClientCharacteristicConfigurationDescriptorAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
+                    _log.Debug($"{_deviceAddressAndType}: Control returned from {nameof(_characteristic.ReadClientCharacteristicConfigurationDescriptorAsync)} for UUID {_characteristic.Uuid.ToUuid()}");
                 }
             }
 
@@ -258,13 +258,13 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
             GattWriteResult status;
             try
             {
-                Debug(_log, $"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteClientCharacteristicConfigurationDescriptorWithResultAsync)} for UUID {_characteristic.Uuid}");
+                _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteClientCharacteristicConfigurationDescriptorWithResultAsync)} for UUID {_characteristic.Uuid}");
                 status = await _characteristic.WriteClientCharacteristicConfigurationDescriptorWithResultAsync(newValue).AsTask()
                     .WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout).ConfigureAwait(false);
             }
             finally
             {
-                Debug(_log, $"{_deviceAddressAndType}: Control returned from calling {nameof(_characteristic.WriteClientCharacteristicConfigurationDescriptorWithResultAsync)} for UUID {_characteristic.Uuid}");
+                _log.Debug($"{_deviceAddressAndType}: Control returned from calling {nameof(_characteristic.WriteClientCharacteristicConfigurationDescriptorWithResultAsync)} for UUID {_characteristic.Uuid}");
             }
             if (status.Status == GattCommunicationStatus.ProtocolError)
             {
@@ -272,7 +272,7 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                 if (protocolStatus is BluetoothAttributeProtocolErrorCode.InsufficientAuthentication or BluetoothAttributeProtocolErrorCode.InsufficientEncryption)
                 {
                     // likely to happen
-                    Info(_log, $"Characteristic {CharacteristicUuid} requires encryption to access it");
+                    _log.Info($"Characteristic {CharacteristicUuid} requires encryption to access it");
                     throw new BleAttributeSecurityException(protocolStatus.Value, CharacteristicUuid, $"Security required to write to {CharacteristicUuid}");
                 }
                 // unexpected
