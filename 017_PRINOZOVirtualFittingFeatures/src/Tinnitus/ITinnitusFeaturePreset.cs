@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+
+namespace PRINOZO.VirtualFitting.Features.Tinnitus
+{
+    /// <summary>
+    /// The tinnitus stimulus of one preset: its mode, modulation, band levels and whether the microphone is muted.
+    /// </summary>
+    public interface ITinnitusFeaturePreset : IFeaturePreset
+    {
+        IAdjustment<TinnitusModulation> RateOfStimulusModulation { get; }
+
+        IAdjustment<TinnitusStimulusMode> TinnitusStimulusMode { get; }
+
+        IReadOnlyList<IAdjustment<int>> Bands { get; }
+
+        IAdjustment<bool> IsMicrophoneMuted { get; }
+    }
+}

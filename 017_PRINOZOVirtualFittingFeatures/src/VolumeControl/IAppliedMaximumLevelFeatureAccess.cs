@@ -1,0 +1,10 @@
+namespace PRINOZO.VirtualFitting.Features.VolumeControl
+{
+    /// <summary>
+    /// Recalculates the maximum applied level of every preset of a volume control.
+    /// </summary>
+    public interface IAppliedMaximumLevelFeatureAccess
+    {
+        void ForceRefresh();
+    }
+}
