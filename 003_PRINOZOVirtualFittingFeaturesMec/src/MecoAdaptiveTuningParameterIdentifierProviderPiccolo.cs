@@ -30,5 +30,15 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         /// gain offsets.
         /// </summary>
         public bool IsNonGainOffsetParametersSupported => true;
+
+        public ParameterIdentifier GetOffsetGainAtThresholdKneepoint1Parameter(string adaptiveTuningEnvironment) => ForEnvironment(_offsetGtk1ParameterName, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetOffsetGainAtThresholdKneepoint2Parameter(string adaptiveTuningEnvironment) => ForEnvironment(_offsetGtk2ParameterName, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetOffsetGainAtThresholdKneepoint3Parameter(string adaptiveTuningEnvironment) => ForEnvironment(_offsetGtk3ParameterName, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetAdaptiveTuningCompressionRatioParameter(string adaptiveTuningEnvironment) => ForEnvironment(_compressionRatio3ParameterName, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetCompressionRatio3UpdateEnableParameter(string adaptiveTuningEnvironment) => ForEnvironment(_compressionRatio3UpdateEnableParameterName, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetGainAtThresholdKneepointsUpdateEnableParameter(string adaptiveTuningEnvironment) => ForEnvironment(_gainAtThresholdKneepointsUpdateEnableParameterName, adaptiveTuningEnvironment);
+
+        private static ParameterIdentifier ForEnvironment(ParameterIdentifier parameter, string adaptiveTuningEnvironment) =>
+            parameter.Replace(MecoAdaptiveTuningParameterIdentifierProviderSsi.AdaptiveTuningEnvironmentPlaceholder, adaptiveTuningEnvironment);
     }
 }

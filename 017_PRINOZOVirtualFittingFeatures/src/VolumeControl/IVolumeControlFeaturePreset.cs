@@ -1,3 +1,4 @@
+using PRINOZO.Common.ComponentFramework;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
@@ -6,7 +7,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl
     /// <summary>
     /// The volume control gain of one preset; it follows the gain of the feature.
     /// </summary>
-    public interface IVolumeControlFeaturePreset : IFeaturePreset
+    public interface IVolumeControlFeaturePreset : IFeaturePreset, IDependencyResolutionListener
     {
         IAdjustment<int> Gain { get; }
     }

@@ -16,7 +16,8 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
 {
     public class AdvancedEnvironmentClassificationFeature :
         FeatureWithPresetsBase<IAdvancedEnvironmentClassificationFeaturePreset>,
-        IAdvancedEnvironmentClassificationFeature, IAdvancedEnvironmentClassificationFeatureServiceAccess
+        IAdvancedEnvironmentClassificationFeature, IAdvancedEnvironmentClassificationFeatureServiceAccess,
+        IDependencyResolutionListener, IBinauralDependencyResolutionListener
     {
         public AdvancedEnvironmentClassificationFeature(
             IEnumerable<IAdvancedEnvironmentClassificationFeaturePreset> featurePresets,

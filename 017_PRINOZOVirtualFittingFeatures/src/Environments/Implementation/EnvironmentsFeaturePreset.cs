@@ -161,6 +161,20 @@ namespace PRINOZO.VirtualFitting.Features.Environments.Implementation
         }
 
         /// <inheritdoc />
+        void IBinauralDependencyResolutionListener.OnDependenciesResolved()
+        {
+            // Pairs the environment of this preset with the other side's, where the aid controls both ears.
+            if (!_supportsEarToEarControl || (_otherSide == null && _allowOtherSideToBeNull))
+            {
+                return;
+            }
+
+            var rule = new PairEnvironmentsBinaurallyRule(_environmentsFeature, isBeingApplied => IsBinauralSyncInProgress = isBeingApplied,
+                _otherSideBinauralSyncStatusProvider, () => _fittingConfigurationFeature.IsAidInTestMode,
+                () => _otherSideFittingConfigurationFeature.IsAidInTestMode);
+            _environmentsBinauralAdjustmentDependency = _environment.DependsOn(_otherSide.Environment, rule);
+        }
+
         public void OnBinauralDisconnectReferences()
         {
             _environmentsBinauralAdjustmentDependency?.Dispose();

@@ -35,5 +35,14 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
             _adaptiveTuningDnnSpeechEnhancementStrengthSetting = ParameterIdentifier.Parse(adaptiveTuningDnnSpeechEnhancementStrengthSettingParameterName);
             _adaptiveTuningFrequencyTranslationUpdateEnable = ParameterIdentifier.Parse(adaptiveTuningFrequencyTranslationUpdateEnableParameterName);
         }
+
+        public ParameterIdentifier GetAdaptiveTuningNoiseReductionModeUpdateEnableParameterIdentifier(string adaptiveTuningEnvironment) => ForContext(_adaptiveTuningNoiseReductionModeUpdateEnable, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetAdaptiveTuningMnrBnrNoiseReductionStrengthSettingParameterIdentifier(string adaptiveTuningEnvironment) => ForContext(_adaptiveTuningMnrBnrNoiseReductionStrengthSetting, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetAdaptiveTuningDnnSpeechEnhancementStrengthSettingUpdateEnableParameterIdentifier(string adaptiveTuningEnvironment) => ForContext(_adaptiveTuningDnnSpeechEnhancementStrengthSettingUpdateEnable, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetAdaptiveTuningDnnSpeechEnhancementStrengthSettingParameterIdentifier(string adaptiveTuningEnvironment) => ForContext(_adaptiveTuningDnnSpeechEnhancementStrengthSetting, adaptiveTuningEnvironment);
+        public ParameterIdentifier GetAdaptiveTuningFrequencyTranslationUpdateEnableParameterIdentifier(string adaptiveTuningEnvironment) => ForContext(_adaptiveTuningFrequencyTranslationUpdateEnable, adaptiveTuningEnvironment);
+
+        private static ParameterIdentifier ForContext(ParameterIdentifier parameter, string adaptiveTuningEnvironment) =>
+            parameter.Replace(AdaptiveTuningContextPlaceholder, adaptiveTuningEnvironment);
     }
 }

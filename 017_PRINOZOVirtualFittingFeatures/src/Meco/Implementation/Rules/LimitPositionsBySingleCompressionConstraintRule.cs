@@ -110,7 +110,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
             return ch => Convert.ToDouble(thresholdParameterValueProvider.ParameterValue[ch].AcousticValue, CultureInfo.InvariantCulture);
         }
 
-        public override (int smallestAllowedPosition, int largestAllowedPosition) GetAllowedPositionRange(
+        public override (int minPosition, int maxPosition) GetAllowedPositionRange(
                 IReadOnlyAdjustment<int> limitingAdjustment,
                 IEnumerable<KeyValuePair<int, IPositionItem>> orderedLimitedAdjustmentPositionItems,
                 IReadOnlyList<int> limitingPositions = null)
