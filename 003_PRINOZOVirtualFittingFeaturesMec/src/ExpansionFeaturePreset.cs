@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using PRINOZO.Common.ComponentFramework;
-using PRINOZO.Common.EAModel.FineTuner;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;

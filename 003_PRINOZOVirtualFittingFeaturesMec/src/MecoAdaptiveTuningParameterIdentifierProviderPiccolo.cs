@@ -1,5 +1,4 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.EAModel.FineTuner;
 
 namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 {

@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.EAModel.FineTuner;
 
 namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 {

@@ -13,7 +13,6 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo.Implementation
     using Binaural.Framework;
     using Framework;
     using Framework.Serialization;
-    using Utils;
 
     /// <summary>
     /// Component representing an instance of the audiogram feature
