@@ -18,6 +18,11 @@ using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.CROS;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Utils;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.VirtualFitting.Features.MobileCatchAll;
+using PRINOZO.VirtualFitting.Features.UserControls;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -43,8 +48,9 @@ namespace ProFit.Tests.Features
                 new ModelChangedEventSuppressor(), new TargetChangedEventSuppressor());
         }
 
-        public FeatureFactoryContext CreateContext(IReadOnlyDictionary<string, FeatureData> featureData, IHearingAidConfiguration hearingAidConfiguration) =>
-            new FeatureFactoryContext(featureData, null, hearingAidConfiguration, null, null, Presets, null, ParameterValueProviderFactory,
+        public FeatureFactoryContext CreateContext(IReadOnlyDictionary<string, FeatureData> featureData, IHearingAidConfiguration hearingAidConfiguration,
+            FirmwareConfigurationVersion firmwareConfigurationVersion = null) =>
+            new FeatureFactoryContext(featureData, null, hearingAidConfiguration, firmwareConfigurationVersion, null, Presets, null, ParameterValueProviderFactory,
                 AdjustmentFactory, PositionMapFactory.Common, null, null, FactoryOptions.Fitting, Logger.Common());
 
         /// <summary>An int adjustment over one int parameter, its position map read from feature data as the features read it.</summary>
@@ -316,6 +322,90 @@ namespace ProFit.Tests.Features
                     affectedAdjustment.Position = position;
                 }
             }
+        }
+    }
+
+    public class FeatureJobsTests
+    {
+        private static T CreateThroughDiscovery<T>(FeatureFactoryContext context)
+        {
+            var factory = Assert.Single(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(context), f => f.ComponentType == typeof(T));
+            return (T)factory.CreateComponent(context);
+        }
+
+        [Fact]
+        public void DiscoveredMobileCatchAllRegistersTheParametersOfItsFirmwareForSerialization()
+        {
+            var wiring = new FeatureWiring();
+            var context = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(10, 1, 6, 4, 0));
+
+            var feature = CreateThroughDiscovery<IMobileCatchAllFeature>(context);
+            Assert.Empty(wiring.Orchestrator.RegisteredParameters);
+            wiring.CreateIntAdjustment("FBCMSGDirOn", (0, 0), (1, 1));
+            DependencyResolver.Resolve(new object[] { feature }, new object[] { wiring.Orchestrator });
+
+            Assert.Contains(new ParameterIdentifier("OCLGainReleaseTC", 5), wiring.Orchestrator.RegisteredParameters);
+            Assert.DoesNotContain(ParameterIdentifier.Parse("FBCMSGDirOn"), feature.Parameters);
+            Assert.Equal(feature.Parameters.Count + 1, wiring.Orchestrator.RegisteredParameters.Count);
+        }
+
+        [Fact]
+        public void MobileCatchAllTakesOnlyTheGroupsOfItsFirmwareVersionAndNoneForAnUnknownFirmware()
+        {
+            var wiring = new FeatureWiring();
+            var later = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(10, 1, 6, 8, 0));
+            var feature = CreateThroughDiscovery<IMobileCatchAllFeature>(later);
+            DependencyResolver.Resolve(new object[] { feature }, new object[] { wiring.Orchestrator });
+
+            Assert.DoesNotContain(new ParameterIdentifier("OCLGainReleaseTC", 0), feature.Parameters);
+            Assert.DoesNotContain(ParameterIdentifier.Parse("TNRThreshodEnvelopeShift"), feature.Parameters);
+            var unknown = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(1, 0, 0, 0, 0));
+            Assert.DoesNotContain(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(unknown), f => f.ComponentType == typeof(IMobileCatchAllFeature));
+        }
+
+        [Fact]
+        public void UserControlFunctionsOfOneKindShareTheirFunctionType()
+        {
+            Assert.Equal(UserControlFunctionType.Volume, UserControlFunction.VolumeSprinklerDecrease.ToUserControlFunctionType());
+            Assert.Equal(UserControlFunctionType.Volume, UserControlFunction.VolumeRightRaiseLeftLower.ToUserControlFunctionType());
+            Assert.Equal(UserControlFunctionType.Tinnitus, UserControlFunction.TinnitusUpDown.ToUserControlFunctionType());
+            Assert.Equal(UserControlFunctionType.AccessoryVolume, UserControlFunction.AccessoryVolumeDownUp.ToUserControlFunctionType());
+            Assert.Equal(UserControlFunctionType.Memory, UserControlFunction.Memory.ToUserControlFunctionType());
+            Assert.Equal(UserControlFunctionType.Disabled, UserControlFunction.Disabled.ToUserControlFunctionType());
+        }
+
+        private sealed class Raiser
+        {
+            private event EventHandler<AdjustmentChangedEventArgs> Changed;
+
+            public void Raise(bool isDeserializing) => Changed?.Invoke(this, new AdjustmentChangedEventArgs(isDeserializing));
+        }
+
+        [Fact]
+        public void SuppressableEventHandsOnHeldBackRaisesOnceWhenTheOutermostTransactionEnds()
+        {
+            var raiser = new Raiser();
+            var suppressable = new SuppressableEvent<AdjustmentChangedEventArgs>(raiser, "Changed", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+            var delivered = new List<int>();
+            suppressable.WrappedObjectEvent += (_, e) => delivered.Add(e.AllEventArgs.Count);
+
+            raiser.Raise(false);
+            using (suppressable.BeginTransaction())
+            {
+                using (suppressable.BeginTransaction())
+                {
+                    raiser.Raise(false);
+                }
+                raiser.Raise(true);
+                Assert.True(suppressable.CurrentlySuppressing);
+                Assert.Equal(new[] { 1 }, delivered);
+            }
+
+            Assert.Equal(new[] { 1, 2 }, delivered);
+            Assert.False(suppressable.CurrentlySuppressing);
+            using (suppressable.BeginTransaction()) { }
+            Assert.Equal(2, delivered.Count);
+            Assert.Throws<ArgumentException>(() => new SuppressableEvent<AdjustmentChangedEventArgs>(raiser, "Missing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
 namespace PRINOZO.VirtualFitting.Features.Tinnitus
 {
@@ -8,5 +9,9 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
     public interface ITinnitusBandAndParameterValueCalculator
     {
         void CalculateTinnitusBandPositionsOnAbsoluteMaxChanged(IReadOnlyList<int> absoluteMaxValues);
+
+        void CalculateTinnitusBandPositionsOnDeserializationComplete();
+
+        void CalculateTinnitusBandPositionsOnReserveOutputChange(PositionChangedEventArgs<int> positionChangedEventArgs);
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
@@ -16,5 +17,14 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
         IReadOnlyList<IAdjustment<int>> Bands { get; }
 
         IAdjustment<bool> IsMicrophoneMuted { get; }
+
+        IEnvironmentsFeaturePreset EnvironmentPreset { get; }
+
+        bool IsAutoStreamingPreset { get; }
+
+        /// <summary>
+        /// The highest reserve output position that leaves the stimulus level of this preset as it is.
+        /// </summary>
+        int GetMaximumReserveOutputPositionNotAffectingTinnitusStimulusLevel();
     }
 }

@@ -103,4 +103,24 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration
 
 #endregion
     }
+
+    /// <summary>
+    /// Generates the gain targets of the presets of a hearing aid from the audiogram and the chosen fitting formula.
+    /// </summary>
+    public interface ITargetGenerationService
+    {
+        /// <summary>
+        /// Raised when the targets change, for one preset or (preset index null) for all.
+        /// </summary>
+        event EventHandler<TargetChangedEventArgs> Changed;
+
+        PRINOZO.VirtualFitting.Features.Framework.EventSuppression.ITargetChangedEventSuppressor TargetChangedEventSuppressor { get; }
+
+        ITarget GenerateTarget(int presetIndex, IReadOnlyList<int> inputLevels, CouplerMode couplerMode, LevelUnit levelUnit,
+            InputStimulusType inputStimulusType, int? binauralCorrectionOverride = null, EnvironmentName environmentOverride = null);
+
+        ITarget GenerateTargetForFittingFormula(FittingFormulaName fittingFormula, int presetIndex, IReadOnlyList<int> inputLevels,
+            CouplerMode couplerMode, LevelUnit levelUnit, InputStimulusType inputStimulusType, int? binauralCorrectionOverride = null,
+            EnvironmentName environmentOverride = null);
+    }
 }

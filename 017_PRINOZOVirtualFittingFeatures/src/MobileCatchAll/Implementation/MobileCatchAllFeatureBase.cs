@@ -1,19 +1,29 @@
 using System.Collections.Generic;
+using System.Linq;
+using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 
 namespace PRINOZO.VirtualFitting.Features.MobileCatchAll.Implementation
 {
     /// <summary>
-    /// Registers each parameter of a product line's catch-all list with the parameter registry through a parameter
-    /// value provider, so that it is serialized with the other parameters of the hearing aid.
+    /// Registers each parameter of a product line's catch-all list that no other feature holds with the parameter
+    /// registry through a parameter value provider, so that it is serialized with the other parameters of the hearing
+    /// aid. A parameter that is registered already (by a feature, or by an earlier group of the list) is skipped.
     /// </summary>
     public abstract class MobileCatchAllFeatureBase : IMobileCatchAllFeature
     {
         private readonly IParameterValueProviderFactory _parameterValueProviderFactory;
         private readonly List<ParameterIdentifier> _parameters = new List<ParameterIdentifier>();
         private readonly List<IParameterValueProvider<object>> _parameterValueProviders = new List<IParameterValueProvider<object>>();
+
+        /// <summary>
+        /// The registry of the parameters the features hold; the lists are added once it is resolved.
+        /// </summary>
+        [NeedsDependency]
+        private readonly IReadOnlyParameterRegistry _parameterRegistry = null;
 
         protected MobileCatchAllFeatureBase(IParameterValueProviderFactory parameterValueProviderFactory)
         {
@@ -28,6 +38,11 @@ namespace PRINOZO.VirtualFitting.Features.MobileCatchAll.Implementation
 
         protected void Add(ParameterIdentifier parameterIdentifier)
         {
+            if (_parameterRegistry.RegisteredParameters.Contains(parameterIdentifier))
+            {
+                return;
+            }
+
             _parameterValueProviders.Add(_parameterValueProviderFactory.CreateParameterValueProvider<object>(parameterIdentifier));
             _parameters.Add(parameterIdentifier);
         }
