@@ -1,3 +1,4 @@
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
