@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Connection;
+using ProFit.Framework.Communications.DirectParameterAccess;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
+using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using Xunit;
 
 namespace ProFit.Tests.Communications
@@ -93,6 +98,86 @@ namespace ProFit.Tests.Communications
 
             Assert.Equal((false, FittingConnectionStatus.PermanentlyDisconnected),
                 await next.ShouldContinueToReconnectAsync(FittingConnectionStatus.DisconnectedRecoverable, default));
+        }
+            /// <summary>The aid's stored values as its digital parameter access answers them (reads only).</summary>
+        public class AidParameters : DispatchProxy
+        {
+            public Dictionary<ParameterIdentifier, object> Stored { get; } = new();
+
+            public List<ParameterIdentifier> Requested { get; } = new();
+
+            public static (IDigitalParameterAccess Access, AidParameters Aid) Create()
+            {
+                var access = DispatchProxy.Create<IDigitalParameterAccess, AidParameters>();
+                return (access, (AidParameters)(object)access);
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "get_AvailableSimpleParameterNames":
+                        return Stored.Keys.ToList();
+                    case "ReadValuesAsync":
+                        Requested.AddRange((IEnumerable<ParameterIdentifier>)args[0]);
+                        return Task.FromResult(new DigitalInstrumentValues(Requested.Select(id => new KeyValuePair<ParameterIdentifier, object>(id, Stored[id]))));
+                    default:
+                        throw new NotSupportedException(targetMethod.Name);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task PiccoloAidIdentityIsReadFromItsManufacturerDataBeforeFitting()
+        {
+            var (access, aid) = AidParameters.Create();
+            var serial = new ParameterIdentifier("DeviceManufacturing", "SerialNumber");
+            aid.Stored[Mda.ManufacturingState] = 8;
+            aid.Stored[serial] = "2400123";
+            aid.Stored[new ParameterIdentifier("FittingConfiguration", "Side")] = Side.Left;
+            aid.Stored[Mda.HearingAidLockCode] = 7;
+            aid.Stored[Mda.IsFirmwareUpdateInProgress] = false;
+            aid.Stored[Mda.IsBrandedBySuite] = true;
+            aid.Stored[new ParameterIdentifier("Gain", "Overall")] = 12;
+
+            var accessor = await ParameterAccessorFactory.CreateDirectParameterAccessorAsync(access, isLegacyProduct: false);
+
+            Assert.IsType<PiccoloParameterAccessor>(accessor);
+            Assert.DoesNotContain(new ParameterIdentifier("Gain", "Overall"), aid.Requested);
+            Assert.Equal(6, aid.Requested.Count);
+            Assert.Equal(Side.Left, accessor.HearingAidSide);
+            Assert.Equal("2400123", accessor.SerialNumber);
+            Assert.Equal(accessor.SerialNumber, accessor.UniqueDeviceId);
+            Assert.True(accessor.AidIsFinalProgrammed);
+            Assert.False(accessor.IsDemoUnit);
+            Assert.False(accessor.IsScifAllowed);
+            Assert.Equal(7, accessor.HearingAidLockCode);
+        }
+
+        [Fact]
+        public void AidIdentityRulesForMissingOrUnreadableValuesPerProtocol()
+        {
+            var piccolo = new PiccoloParameterAccessor(new DigitalInstrumentValues
+            {
+                [Mda.ManufacturingState] = 7,
+                [new ParameterIdentifier("FittingConfiguration", "Side")] = "unreadable",
+                [Mda.IsDemoUnit] = true,
+            });
+            Assert.Equal(Side.Right, piccolo.HearingAidSide);
+            Assert.False(piccolo.AidIsFinalProgrammed);
+            Assert.True(piccolo.IsDemoUnit);
+
+            var ssi = new SSIParameterAccessor(new DigitalInstrumentValues
+            {
+                [new ParameterIdentifier("MDA_AidState")] = 8u,
+                [new ParameterIdentifier("MDA_IsRightSideAid")] = false,
+                [new ParameterIdentifier("MDA_FirmwareUpdateStatus")] = 2u,
+            });
+            Assert.Equal(Side.Left, ssi.HearingAidSide);
+            Assert.True(ssi.AidIsFinalProgrammed);
+            Assert.True(ssi.FirmwareUpdateInProgress);
+            Assert.False(ssi.IsDemoUnit);
+            Assert.False(ssi.IsScifAllowed);
         }
     }
 }
