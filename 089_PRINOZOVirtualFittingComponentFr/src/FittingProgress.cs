@@ -2,8 +2,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 {
    /// <summary>
    /// How far the fitting stored in a hearing aid has come. The aid stores the value as an integer;
-   /// callers rank the stages by it (NotStarted, then PreTest, then Fit). The other names are the
-   /// same stages as the device, the session and the navigation name them.
+   /// callers rank the stages by it (NotStarted, then PreTest, then Fit: the lesser of two is the
+   /// earlier). The other names are the same stages as the device, the session and the navigation
+   /// name them (the navigation's table maps Profile, Disconnected and Connected, and the fitting
+   /// model's progress only takes NotStarted, PreTest and Fit, so those must be equal).
    /// </summary>
    public enum FittingProgress
    {
