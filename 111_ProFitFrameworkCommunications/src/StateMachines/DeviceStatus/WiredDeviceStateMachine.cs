@@ -574,8 +574,6 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                             // An untrapped exception from another assembly is not allowed propagate to the main application.
                             _log.Error(FormattableString.Invariant($"Unhandled exception from {nameof(OnCompleting)} subscriber"), e);
                         }
-
-                        OnCompleting?.Invoke(this, EventArgs.Empty);
                     }
                     finally
                     {
