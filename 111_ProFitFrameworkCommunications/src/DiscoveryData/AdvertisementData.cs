@@ -12,7 +12,6 @@ namespace ProFit.Framework.Communications.DiscoveryData
     using PRINOZO.TeldeLia.ComponentFramework.Data;
     using PRINOZO.TeldeLia.Definition.ProductStructures; /* ReceiverPowerLevel */
     using ProFit.Framework.Communications.Interfaces;
-    using FeatureDataAttribute = PRINOZO.Common.ComponentFramework.Data.FeatureDataAttribute;
 
     /// <summary>
     /// Parsed view of one BLE advertisement from an aid. Byte 2 is the version, byte 3 the status
