@@ -83,7 +83,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
 
             // Without manufacturer-specific data, the payload stays null, Version stays 0 and
             // DiscoveredReceiverData stays null.
-            if (excludeAdvertisingData || device.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecific, out IReadOnlyList<IBleAdvertisingData> dataList) != true)
+            if (excludeAdvertisingData || device.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecificData, out IReadOnlyList<IBleAdvertisingData> dataList) != true)
             {
                 return;
             }
