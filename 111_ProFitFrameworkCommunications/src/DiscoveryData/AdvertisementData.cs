@@ -12,7 +12,6 @@ namespace ProFit.Framework.Communications.DiscoveryData
     using PRINOZO.TeldeLia.ComponentFramework.Data;
     using PRINOZO.TeldeLia.Definition.ProductStructures; /* ReceiverPowerLevel */
     using ProFit.Framework.Communications.Interfaces;
-    using FeatureDataAttribute = PRINOZO.Common.ComponentFramework.Data.FeatureDataAttribute;
 
     /// <summary>
     /// Parsed view of one BLE advertisement from an aid. Byte 2 is the version, byte 3 the status
@@ -84,7 +83,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
 
             // Without manufacturer-specific data, the payload stays null, Version stays 0 and
             // DiscoveredReceiverData stays null.
-            if (excludeAdvertisingData || device.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecific, out IReadOnlyList<IBleAdvertisingData> dataList) != true)
+            if (excludeAdvertisingData || device.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecificData, out IReadOnlyList<IBleAdvertisingData> dataList) != true)
             {
                 return;
             }
