@@ -5,7 +5,7 @@ namespace ProFit.OfficeSystem.PatientBase
     using System.Linq;
     using ProFit.OfficeSystem;
     using ProFit.OfficeSystem.Interfaces;
-    using ProFit.OfficeSystem.Noah3Compatibility;
+    using MineDex.OfficeSystem.Noah3Compatibility;
     using IPatientBase = ProFit.OfficeSystem.PatientBase.Common.IAction;
 
     /// <summary>

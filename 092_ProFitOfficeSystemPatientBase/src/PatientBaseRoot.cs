@@ -12,7 +12,6 @@ using ProFit.Controls.CustomMessageCore;
 using Shared.Framework.MVVM;
 using Microsoft.Win32;
 using System.IO;
-using Zenrovio.ProFitSupport;
 using PRINOZO.Common.Logging;
 using System.Reflection;
 using System.Linq;

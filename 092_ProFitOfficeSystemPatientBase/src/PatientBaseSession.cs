@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ProFit.OfficeSystem.Interface;
-using ProFit.OfficeSystem.Items;
 using ProFit.OfficeSystem.OfficeSystem.Items;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data;
