@@ -6,6 +6,7 @@ using ProFit.Controls.CustomMessageCore;
 using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

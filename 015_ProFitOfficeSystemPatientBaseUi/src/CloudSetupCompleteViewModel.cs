@@ -1,5 +1,4 @@
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.MVVM.Interfaces;
 using System.Windows.Input;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui

@@ -11,6 +11,7 @@ using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using ProFitStringEnums;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

@@ -8,6 +8,7 @@ using ProFitStringEnums;
 using Zenrovio.PatientBase.Sync.Service.gRPC;
 using Zenrovio.Shared.Controls.WPF;
 using System.Collections.Generic;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

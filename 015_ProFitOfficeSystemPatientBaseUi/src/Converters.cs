@@ -4,14 +4,11 @@ using System.Text;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using ProFit.OfficeSystem.PatientBase.Data.Import;
-using ProFit.OfficeSystem.PatientBase.Ui.Components;
 using Zenrovio.Shared.Framework.MVVM;
 using System.Windows;
 using System.Windows.Data;
 using Zenrovio.PatientBase.Sync.Service.Interface;
 using ProFit.OfficeSystem.PatientBase.Data;
-using ProFit.OfficeSystem.PatientBase.Ui.Import;
-using ProFit.OfficeSystem.PatientBase.Ui.Components.BestDateRanges;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

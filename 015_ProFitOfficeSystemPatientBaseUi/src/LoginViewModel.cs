@@ -13,6 +13,7 @@ using Zenrovio.PatientBase.Sync.Service.gRPC;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Controls.CustomMessageCore;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

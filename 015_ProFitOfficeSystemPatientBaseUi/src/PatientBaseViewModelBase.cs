@@ -11,6 +11,7 @@ using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using static ProFitStringEnums.ProFitPatientBaseStringKeys;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui

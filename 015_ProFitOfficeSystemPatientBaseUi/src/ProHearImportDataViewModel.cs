@@ -6,6 +6,7 @@ using Microsoft.Win32;
 using ProFit.Controls.CustomMessageCore;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

@@ -17,7 +17,7 @@ using ProFit.OfficeSystem.PatientBase.Data.Import;
 using ProFit.OfficeSystem.PatientBase.Data.ProHearImport;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using ProFitPatientBaseStringKeys = ProFit.Resources.UiStrings.ProFitStringEnums.ProFitPatientBaseStringKeys;
+using ProFitPatientBaseStringKeys = ProFitStringEnums.ProFitPatientBaseStringKeys;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

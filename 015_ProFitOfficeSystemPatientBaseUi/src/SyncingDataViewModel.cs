@@ -7,6 +7,7 @@ using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using Zenrovio.PatientBase.Sync.Service.Interface;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

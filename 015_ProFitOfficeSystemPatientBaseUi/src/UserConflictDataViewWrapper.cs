@@ -4,7 +4,6 @@ using System.Text;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using Zenrovio.Shared.Framework.MVVM;
-using ProFitStringEnums = Zenrovio.Resources.Strings.ProFit.ProFitStringEnums;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

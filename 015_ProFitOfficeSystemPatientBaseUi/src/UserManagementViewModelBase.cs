@@ -6,6 +6,7 @@ using ProFit.Framework.Components;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui
 {

@@ -74,16 +74,16 @@ namespace ProFit.OfficeSystem.PatientBase
 
 				switch ((ProFit.OfficeSystem.PatientBase.Data.Common.Gender)currentPatient.Gender)
 				{
-					case ProFit.OfficeSystem.PatientBase.Data.Common.Gender.MALE:
-						Gender = OfficeSystemClientGender.MALE;
+					case ProFit.OfficeSystem.PatientBase.Data.Common.Gender.Male:
+						Gender = OfficeSystemClientGender.Male;
 						break;
-					case ProFit.OfficeSystem.PatientBase.Data.Common.Gender.FEMALE:
-						Gender = OfficeSystemClientGender.FEMALE;
+					case ProFit.OfficeSystem.PatientBase.Data.Common.Gender.Female:
+						Gender = OfficeSystemClientGender.Female;
 						break;
 					// Any gender code other than male or female, including 0 when no patient is
 					// set, maps to unspecified.
 					default:
-						Gender = OfficeSystemClientGender.UNSPECIFIED;
+						Gender = OfficeSystemClientGender.Unknown;
 						break;
 				}
 

@@ -18,7 +18,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         {
             // Default is Both, so a record built without a side applies to both ears until set
             // otherwise.
-            Side = FittingSide.Both;
+            Side = FittingSide.Binaural;
         }
 
         /// <summary>

@@ -592,7 +592,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
 		/// placeholders are server, database, user and password, in that order.
 		/// </summary>
 		private static string GetConnectionStringToDatabase(string username, string password, string databaseName, string sqlServerInstanceName) =>
-			string.Format(CultureInfo.InvariantCulture, Sync.Service.gRPC.PatientBaseConfigServiceClient.BaseConnectionString, sqlServerInstanceName, databaseName, username, Sync.Service.gRPC.PatientBaseSecurityServiceClient.DecryptFromBase64String(password, Convert.FromBase64String(Resources.EncryptionKey)))
+			string.Format(CultureInfo.InvariantCulture, Sync.Service.gRPC.PatientBaseConfigServiceClient.BaseConnectionString, sqlServerInstanceName, databaseName, username, Sync.Service.gRPC.PatientBaseSecurityServiceClient.DecryptFromBase64String(password, Convert.FromBase64String(Properties.Resources.EncryptionKey)))
 			+ ";Encrypt=False";
 
 		public static string GetConnectionStringToMasterDatabase(string username, string password, string sqlServerInstanceName) => 

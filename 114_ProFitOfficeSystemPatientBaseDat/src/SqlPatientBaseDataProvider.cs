@@ -42,7 +42,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         /// </summary>
         public SqlPatientBaseDataProvider()
         {
-            this.ConnectionString = string.Format(CultureInfo.InvariantCulture, PatientBaseConfigServiceClient.BaseConnectionString, PatientBaseConfigServiceClient.SqlServerInstanceName, PatientBaseConfigServiceClient.ActiveDatabaseName, PatientBaseConfigServiceClient.AccountUsername, PatientBaseSecurityServiceClient.DecryptFromBase64String(PatientBaseConfigServiceClient.AccountPassword, Convert.FromBase64String(Resources.EncryptionKey))) + ";Encrypt=False";
+            this.ConnectionString = string.Format(CultureInfo.InvariantCulture, PatientBaseConfigServiceClient.BaseConnectionString, PatientBaseConfigServiceClient.SqlServerInstanceName, PatientBaseConfigServiceClient.ActiveDatabaseName, PatientBaseConfigServiceClient.AccountUsername, PatientBaseSecurityServiceClient.DecryptFromBase64String(PatientBaseConfigServiceClient.AccountPassword, Convert.FromBase64String(Properties.Resources.EncryptionKey))) + ";Encrypt=False";
         }
 
         /// <summary>
@@ -1573,7 +1573,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
                             }
                             else
                             {
-                                action.Side = FittingSide.Both;
+                                action.Side = FittingSide.Binaural;
                             }
                         }
 

@@ -82,7 +82,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
     /// The service's configuration client: where the patient database files lie (the folder
     /// PROFIT_PATIENTBASE_DATA names, else PatientBase under the machine's application data).
     /// </summary>
-    public static class PatientBaseConfigServiceClient
+    public static partial class PatientBaseConfigServiceClient
     {
         public static string PatientBaseDataFilesFolder =>
             Environment.GetEnvironmentVariable("PROFIT_PATIENTBASE_DATA")
@@ -93,7 +93,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
     public class KeyValidation
     {
         public Interface.ValidationResult Result { get; set; }
-        public string Data { get; set; }
+        public ValidationData Data { get; set; }
     }
 }
 

@@ -1,12 +1,10 @@
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
-using ProFit.OfficeSystem.PatientBase.Data.ExportToExcel;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Windows;
-using ProFit.OfficeSystem.PatientBase.Ui.Components;
 using System;
 using System.IO;
 

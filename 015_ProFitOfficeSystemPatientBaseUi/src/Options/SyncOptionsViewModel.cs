@@ -15,6 +15,7 @@ using Zenrovio.PatientBase.Sync.Service.gRPC;
 using Zenrovio.PatientBase.Sync.Service.Interface;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 
 namespace ProFit.OfficeSystem.PatientBase.Ui.Options

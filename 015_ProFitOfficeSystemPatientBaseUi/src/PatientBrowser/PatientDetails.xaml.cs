@@ -2,10 +2,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ProFit.Application.Main.Options;
 using ProFit.Application.GlobalViews.AudiogramEditor;
 using ProFit.OfficeSystem.Interface;
-using ProFit.OfficeSystem.PatientBase.Ui.Tracing;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 {

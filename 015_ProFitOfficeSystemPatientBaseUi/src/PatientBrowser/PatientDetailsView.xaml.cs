@@ -1,12 +1,11 @@
 using System.Windows;
-using ProFit.OfficeSystem.PatientBase.Ui.Tracing;
 using ProFit.OfficeSystem.PatientBase.Common;
-using ProFit.Resources.GlobalResources.Values;
 using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Controls.WPF.Behaviors;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.OfficeSystem.PatientBase.Ui.Options;
+using Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 {

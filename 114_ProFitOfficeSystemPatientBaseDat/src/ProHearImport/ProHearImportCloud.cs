@@ -78,7 +78,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.ProHearImport
 		{
 			get
 			{
-				byte[] key = Convert.FromBase64String(Resources.EncryptionKey);
+				byte[] key = Convert.FromBase64String(Properties.Resources.EncryptionKey);
 				string syncPassword = PatientBaseSecurityServiceClient.DecryptFromBase64String(PatientBaseConfigServiceClient.SyncAccountPassword, key);
 				return string.Format(CultureInfo.InvariantCulture, PatientBaseConfigServiceClient.BaseConnectionString, PatientBaseConfigServiceClient.SqlServerInstanceName, PatientBaseConfigServiceClient.ActiveDatabaseName, PatientBaseConfigServiceClient.SyncAccountUsername, syncPassword);
 			}

@@ -85,7 +85,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.ProHearImport
 		{
 			get
 			{
-				string key = Resources.EncryptionKey;
+				string key = Properties.Resources.EncryptionKey;
 				byte[] bKey = Convert.FromBase64String(key);
 				return PatientBaseSecurityServiceClient.DecryptFromBase64String(PatientBaseConfigServiceClient.SyncAccountPassword, bKey);
 			}
