@@ -1,6 +1,7 @@
 using System;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data;
+using ProFit.OfficeSystem.PatientBase.Data.Common;
 using ProFit.OfficeSystem.PatientBase.Ui;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.Framework.Components;

@@ -131,7 +131,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         /// <param name="procedureName">Name of the stored procedure to execute</param>
         /// <param name="parameters">The parameters to be passed, in name -> value pairs, to that store procedure</param>
         /// <returns>The scalar value returned by the stored procedure, if there is one... otherwise null</returns>
-        protected object ExecuteScalar(string procedureName, List<SqlParameter> parameters)
+        protected object ExecuteScalar(string procedureName, List<SqlParameter> parameters = null)
         {
             BasicLogManager.GetLogger(typeof(SqlPatientBaseDataProvider)).Debug(string.Format(CultureInfo.InvariantCulture, "PB PatientBaseDataAccessBase.ExecuteScalar() - procedureName = {0}", procedureName));
 
@@ -220,7 +220,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         /// </summary>
         /// <param name="procedureName">Name of the stored procedure to execute</param>
         /// <param name="parameters">The parameters to be passed, in name -> value pairs, to that store procedure</param>
-        protected void ExecuteNonQuery(string procedureName, List<SqlParameter> parameters)
+        protected void ExecuteNonQuery(string procedureName, List<SqlParameter> parameters = null)
         {
             BasicLogManager.GetLogger(typeof(SqlPatientBaseDataProvider)).Debug(string.Format(CultureInfo.InvariantCulture, "PB PatientBaseDataAccessBase.ExecuteNonQuery() - procedureName = {0}", procedureName));
 
