@@ -5,7 +5,11 @@ using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.OfficeSystem.OfficeSystem.Items;
+using ProFit.OfficeSystem.PatientBase;
+using ProFit.OfficeSystem.PatientBase.Common;
+using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
+using System.Reflection;
 using Xunit;
 
 namespace ProFit.Tests.OfficeSystem
@@ -130,6 +134,108 @@ namespace ProFit.Tests.OfficeSystem
             string key = "64" + Convert.ToBase64String(new byte[48]);
 
             Assert.Throws<IndexOutOfRangeException>(() => new DataEncryptionService(new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = key }));
+        }
+
+        [Fact]
+        public void PatientBaseActionSavedAsARecordIsReadBackWithItsData()
+        {
+            var records = new List<ActionData>();
+            Guid patient = Guid.NewGuid();
+            var user = new PatientBaseUser("jane") { FirstName = "Jane", LastName = "Doe" };
+            var api = Answering<IPatientBaseAPI>.With((name, args) => name switch
+            {
+                "GetLaunchInfo" => new PatientBaseLaunchInfo(42, new PatientBaseActionToken()),
+                "SaveAction" => Store(records, ActionData.Create((IPatientBaseAction)args[0])),
+                "get_CurrentUser" => user,
+                _ => throw new NotSupportedException(name),
+            });
+            var action = PatientBaseAction.CreateAction(api, patient, PatientBaseDataType.CreateDataType((short)ItemRecordType.Fitting, 3, 1));
+            action.ActionGroup = FirstFit;
+            action.Description = "first fit";
+            action.SetPublicData(new byte[] { 1, 2 });
+            action.SetPrivateData(new byte[] { 3 });
+
+            action.Save();
+
+            var record = Assert.Single(records);
+            Assert.Equal((record.Id, 42, "Jane Doe"), (action.Id, action.ModuleId, action.UserInitials));
+            Assert.Equal(patient, record.ClientId);
+            record.LastModifiedBy = new LastModifiedBy { FirstName = "Jane", LastName = "Doe" };
+            var read = PatientBaseAction.CreateAction(api, patient, record, true);
+            Assert.Equal((FirstFit, "first fit", (short)ItemRecordType.Fitting, (short)3, (short)1, 42),
+                (read.ActionGroup, read.Description, read.DataType.Code, read.DataType.Format, read.DataType.FormatExt, read.ModuleId));
+            Assert.Equal(new byte[] { 1, 2 }, read.GetPublicData());
+            Assert.Equal(new byte[] { 3 }, read.GetPrivateData());
+        }
+
+        [Fact]
+        public void ActionHeaderFetchesItsDataOnceAndKeepsWhatIsSetMeanwhile()
+        {
+            int fetches = 0;
+            IPatientBaseAction stored = null;
+            var api = Answering<IPatientBaseAPI>.With((name, args) => name == "GetActionWithBlobData" ? (fetches++ == 0 ? stored : throw new InvalidOperationException()) : throw new NotSupportedException(name));
+            var header = new ActionData { Id = Guid.NewGuid(), PublicData = string.Empty, LastModifiedBy = new LastModifiedBy() };
+            stored = PatientBaseAction.CreateAction(api, Guid.Empty, new ActionData { PublicData = Convert.ToBase64String(new byte[] { 9 }), PrivateData = " ", LastModifiedBy = new LastModifiedBy() }, true);
+
+            var action = PatientBaseAction.CreateAction(api, Guid.Empty, header, false);
+            action.SetPrivateData(new byte[] { 5 });
+
+            Assert.Equal(new byte[] { 9 }, action.GetPublicData());
+            Assert.Equal(new byte[] { 5 }, action.GetPrivateData());
+            Assert.Equal(1, fetches);
+            // Blank stored data reads as none.
+            Assert.Null(stored.GetPrivateData());
+            // A header whose data is gone leaves both blobs empty.
+            stored = null;
+            fetches = 0;
+            Assert.Null(PatientBaseAction.CreateAction(api, Guid.Empty, header, false).GetPublicData());
+        }
+
+        [Fact]
+        public void PatientRowsBringTheirLinkedChildrenAndRowsWithoutChildrenFoundHaveNone()
+        {
+            var parent = new Client { Id = Guid.NewGuid(), LastName = "Doe", HasChildren = true };
+            var child = new Client { Id = Guid.NewGuid(), ParentId = parent.Id, LastName = "Roe", HasChildren = true };
+            var lookups = new List<Guid>();
+            IPatientBaseAPI api = null;
+            api = Answering<IPatientBaseAPI>.With((name, args) =>
+            {
+                lookups.Add((Guid)args[0]);
+                return new[] { parent, child }.Where(c => c.ParentId == (Guid)args[0]).Select(c => PatientBasePatient.CreatePatient(api, c)).ToList();
+            });
+
+            var patient = PatientBasePatient.CreatePatient(api, parent);
+
+            var linked = Assert.Single(patient.Children);
+            Assert.True(patient.HasChildren);
+            Assert.False(patient.HasParent);
+            Assert.Equal(("Roe", true), (linked.LastName, linked.HasParent));
+            Assert.Equal(new[] { parent.Id, child.Id }, lookups);
+            // The child row says it has children, but none are found for it.
+            Assert.False(linked.HasChildren);
+            Assert.Empty(linked.Children);
+        }
+
+        private static Guid Store(List<ActionData> records, ActionData record)
+        {
+            record.Id = Guid.NewGuid();
+            records.Add(record);
+            return record.Id;
+        }
+
+        /// <summary>Answers every call on an interface through one function of the method name and arguments.</summary>
+        public class Answering<T> : DispatchProxy where T : class
+        {
+            private Func<string, object[], object> _answer;
+
+            public static T With(Func<string, object[], object> answer)
+            {
+                T proxy = Create<T, Answering<T>>();
+                ((Answering<T>)(object)proxy)._answer = answer;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => _answer(targetMethod.Name, args);
         }
 
         /// <summary>An office-system store kept in memory, standing in for the office system's database.</summary>
