@@ -1,6 +1,7 @@
 using System;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data;
+using ProFit.OfficeSystem.PatientBase.Data.Common;
 using ProFit.OfficeSystem.PatientBase.Ui;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.Framework.Components;
@@ -12,7 +13,6 @@ using ProFit.Controls.CustomMessageCore;
 using Shared.Framework.MVVM;
 using Microsoft.Win32;
 using System.IO;
-using Zenrovio.ProFitSupport;
 using PRINOZO.Common.Logging;
 using System.Reflection;
 using System.Linq;
