@@ -8,6 +8,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Linear,
         LogX,
         AkimaSpline,
-        Weighted
+        Weighted,
+        PiecewiseCubicHermiteInterpolation
     }
 }

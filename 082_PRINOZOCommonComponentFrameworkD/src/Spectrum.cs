@@ -360,6 +360,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
                 return newValue;
             }
 
+            if (algorithm == InterpolationAlgorithm.PiecewiseCubicHermiteInterpolation)
+            {
+                // Shape-preserving piecewise cubic Hermite (PCHIP) through all the bands.
+                return CubicSpline.InterpolatePchipSorted(Definition.Frequencies.Select(f => (double)f).ToArray(), Values.ToArray()).Interpolate(newFrequency);
+            }
+
             if (algorithm == InterpolationAlgorithm.Weighted)
             {
                 // This would only be a valid option when the range falls within an existing spectrum

@@ -5,7 +5,7 @@ using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 using System.Threading.Tasks;
 
 namespace PRINOZO.Fitting.Services.VentRecommendation.Implementation
@@ -86,10 +86,10 @@ namespace PRINOZO.Fitting.Services.VentRecommendation.Implementation
             // MagnitudeSquaredCoherenceFrequencies, that is 2048, for the spectrum definition to
             // line up.
             var coherenceValues = new Spectrum(coherenceCalculationFunction(measuredStimulus, measuredMicrophoneResponse), new SpectrumDefinition(MagnitudeSquaredCoherenceFrequencies))
-                .AdaptWithInterpolation(SpectrumDefinition.WolaChannelCentersWithEndpoints, InterpolationAlgorithm.PicewiseCubicHermiteInterpolation, ExtrapolationMethod.Nearest);
+                .AdaptWithInterpolation(SpectrumDefinition.WolaChannelCentersWithEndpoints, InterpolationAlgorithm.PiecewiseCubicHermiteInterpolation, ExtrapolationMethod.HorizontalExtension);
 
             var feedbackSimulationSpectrum = ventRecommendationDataProvider.GetMaxStableGain()
-                .AdaptWithInterpolation(SpectrumDefinition.WolaChannelCentersWithEndpoints, InterpolationAlgorithm.PicewiseCubicHermiteInterpolation, ExtrapolationMethod.Nearest);
+                .AdaptWithInterpolation(SpectrumDefinition.WolaChannelCentersWithEndpoints, InterpolationAlgorithm.PiecewiseCubicHermiteInterpolation, ExtrapolationMethod.HorizontalExtension);
 
             var measuredWeights = coherenceValues.ValuesList;
             var measuredMaxStableGain = feedbackSimulationSpectrum.ValuesList;
