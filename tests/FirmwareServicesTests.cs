@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using CYNORIA.FenleRel;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel.Tones;
@@ -149,6 +150,60 @@ namespace ProFit.Tests.FirmwareServices
             var encoded = NonvolatileMemoryBlockCompressionAlgorithm.Common.CompressNonvolatileMemoryDataAsset(input);
 
             Assert.Equal(new byte[] { 0xEB, 0xFF, 0x55, 0xEB, 43, 0x55, 0xEB, 0x01 }, encoded);
+        }
+    }
+
+    public class ChecksumTests
+    {
+        [Fact]
+        public void PrependedAndConcatenatedPiecesGiveTheChecksumOfTheWholeData()
+        {
+            var first = new byte[] { 1, 2, 3, 4, 5 };
+            var second = new byte[] { 9, 8, 7 };
+            var whole = new Crc32ChecksumTracker();
+            whole.AppendDataAndUpdateChecksum(first.Concat(second).ToArray());
+
+            var prepended = new Crc32ChecksumTracker();
+            prepended.AppendDataAndUpdateChecksum(second);
+            prepended.PrependDataAndUpdateChecksum(first);
+            var tail = new Crc32ChecksumTracker();
+            tail.AppendDataAndUpdateChecksum(second);
+            var concatenated = new Crc32ChecksumTracker();
+            concatenated.AppendDataAndUpdateChecksum(first);
+            concatenated.ConcatenateChecksums(tail.CurrentChecksum, second.Length);
+
+            Assert.Equal(whole.CurrentChecksum, prepended.CurrentChecksum);
+            Assert.Equal(whole.CurrentChecksum, concatenated.CurrentChecksum);
+            Assert.Equal(8, prepended.ChecksummedDataLength);
+        }
+    }
+
+    public class FeedbackPathCalculationTests
+    {
+        [Fact]
+        public void ConvolutionGivesTheFullLinearResult()
+        {
+            DoubleVector result = Convolution.Convolve(new double[] { 1, 2, 3 }, new double[] { 0, 1, 0.5 });
+
+            Assert.Equal(new[] { 0, 1, 2.5, 4, 1.5 }, result.Value.Select(x => Math.Round(x, 9)));
+        }
+
+        [Fact]
+        public void AnImpulseResponseIsValidOnlyWhenItReproducesTheResponse()
+        {
+            var random = new Random(3);
+            DoubleVector stimulus = Enumerable.Range(0, 64).Select(_ => random.NextDouble() - 0.5).ToArray();
+            DoubleVector impulseResponse = new double[] { 0.5, 0.25, -0.125 };
+            DoubleVector response = Enumerable.Range(0, 64)
+                .Select(n => 0.5 * stimulus[n] + (n > 0 ? 0.25 * stimulus[n - 1] : 0) - (n > 1 ? 0.125 * stimulus[n - 2] : 0)).ToArray();
+
+            CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EvaluateImpulseResponse(stimulus, response, impulseResponse, out var erle, out var valid);
+            CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EvaluateImpulseResponse(stimulus, response, new double[] { -0.5 }, out var wrongErle, out var wrongValid);
+
+            Assert.True(erle > 60);
+            Assert.Equal(1.0, valid);
+            Assert.True(wrongErle < 5);
+            Assert.Equal(0.0, wrongValid);
         }
     }
 }

@@ -31,7 +31,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
                 // The identifier is written big-endian, so the hash input is the same on any host.
                 Array.Copy(package.PackageIdentifier.ToBigEndianBytes(4), bytesToHash, 4);
                 bytesToHash[4] = (byte)package.BuildType;
-                if (parcelLength == FCP.Protocols.Piccolo.Generated.Dfu.ParcelDataByteLength.ParcelDataLength256Bytes)
+                if (parcelLength == FCP.Protocols.Piccolo.Generated.Dfu.ParcelDataByteLength.TwoFiftySix)
                 {
                     // The length 256 does not fit in a byte and is encoded as 255.
                     bytesToHash[5] = (byte)(parcelLength - 1);

@@ -1,12 +1,8 @@
 using System.Threading.Tasks;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.CandidateFileProviders;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.Images;
-using PRINOZO.FCP.FirmwareServices.Firmware;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.Unsolicited;
-using PRINOZO.FCP.Protocols.Piccolo.Implementation;
+using Dfu = PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 using FirmwareConfigurationVersion = PRINOZO.Common.Definition.FirmwareStructures.FirmwareConfigurationVersion;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
@@ -25,8 +21,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
         Task<IDeviceFirmwareUpdateAgent>
             CreateDeviceFirmwareUpdateAgentForPackageAsync(
                 IDeviceFirmwareUpdatePackage updatePackage,
-                Dfu.ParcelDataByteLength applicationPackageMaxParcelLength = Dfu.ParcelDataByteLength.Bytes256,
-                Dfu.ParcelDataByteLength parameterScriptPackageMaxParcelLength = Dfu.ParcelDataByteLength.Bytes256,
+                Dfu.ParcelDataByteLength applicationPackageMaxParcelLength = Dfu.ParcelDataByteLength.TwoFiftySix,
+                Dfu.ParcelDataByteLength parameterScriptPackageMaxParcelLength = Dfu.ParcelDataByteLength.TwoFiftySix,
                 Compatibility.PreservableFileCandidates fileMigrationCandidates = Compatibility.PreservableFileCandidates.All,
                 DeviceFirmwareUpdateConfiguration optionalConfiguration = null);
     }

@@ -1,6 +1,5 @@
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
-using PRINOZO.FCP.FirmwareServices.Firmware;
 using FirmwareConfigurationVersion = PRINOZO.Common.Definition.FirmwareStructures.FirmwareConfigurationVersion;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate

@@ -1,10 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Assets;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.CandidateFileProviders;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.Images;
-using PRINOZO.FCP.FirmwareServices.Sync;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 {

@@ -2,8 +2,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 {
-    using Utilities;
-
     public interface IDeviceFirmwareUpdateStartImageSwitch
     {
         /// <summary>

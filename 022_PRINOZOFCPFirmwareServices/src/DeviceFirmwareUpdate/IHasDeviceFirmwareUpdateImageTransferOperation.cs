@@ -1,5 +1,4 @@
 using System;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Agent;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 {

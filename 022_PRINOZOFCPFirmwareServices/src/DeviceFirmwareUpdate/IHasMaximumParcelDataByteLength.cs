@@ -1,4 +1,4 @@
-using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using Dfu = PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 {

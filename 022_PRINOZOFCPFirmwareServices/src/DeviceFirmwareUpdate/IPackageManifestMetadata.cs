@@ -1,15 +1,11 @@
 using System;
 using System.Collections.Generic;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.CandidateFileProviders;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Utilities;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 {
-    using AfsParser;
-
     public interface IPackageManifestMetadata : IDeviceFirmwareUpdatePackageVersions
     {
          /// <summary>

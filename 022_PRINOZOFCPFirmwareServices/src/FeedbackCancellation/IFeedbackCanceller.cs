@@ -11,7 +11,7 @@ public interface IFeedbackCanceller
     /// treatAsRetry marks this run as a repeat attempt. The microphone and side arguments decide
     /// which filters are set up.
     /// </summary>
-    Task<FeedbackCancellationResult> ExecuteAsync(CancellationToken cancellationToken, bool treatAsRetry, bool hasDirectionalMic = true, bool hasInwardFacingMic = false, Side side = Side.Undefined);
+    Task<FeedbackCancellationResult> ExecuteAsync(CancellationToken cancellationToken, bool treatAsRetry, bool hasDirectionalMic = true, bool hasInwardFacingMic = false, Side side = Side.Unknown);
 
     event EventHandler<FeedbackCancellationProgressEventArgs> ProgressChanged;
 

@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.FirmwareServices.Acoustics.Parameters
         
         void Rollback();
         
-        void WriteValues(IInstrumentValuesConvertibleToDigital instrumentValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.Both, bool throwOnReadOnly = true);
+        void WriteValues(IInstrumentValuesConvertibleToDigital instrumentValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.MirrorToBothWhenAvailable, bool throwOnReadOnly = true);
     }
     
     /// <summary>

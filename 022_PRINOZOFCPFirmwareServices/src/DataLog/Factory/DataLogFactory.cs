@@ -3,7 +3,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Parameters;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareServices.DataLog.Implementation;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.ProductAgnostic.Programming.Device.System;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using System;
 

@@ -6,7 +6,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.ProductAgnostic.Programming.Device.System;
 
 namespace PRINOZO.FCP.FirmwareServices.DataLog.Implementation
 {

@@ -6,7 +6,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols;
-using PRINOZO.Common.Parameters.Data;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 
 namespace PRINOZO.FCP.FirmwareServices.DataLog.Implementation

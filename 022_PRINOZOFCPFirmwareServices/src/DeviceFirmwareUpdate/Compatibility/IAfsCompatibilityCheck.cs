@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.CandidateFileProviders;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
 {

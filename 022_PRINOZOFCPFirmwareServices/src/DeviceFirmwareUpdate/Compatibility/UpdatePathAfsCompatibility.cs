@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
         /// Returns false when the candidate is absent from the source directory or is not handled
         /// here, leaving fileInformation at its default.
         /// </summary>
-        public bool TryGetSourcePreservationCandidateFileIdAndType(PreservableFileCandidates afsFile, out (int FileId, FileTypeIds FileType) fileInformation)
+        public bool TryGetSourcePreservationCandidateFileIdAndType(PreservableFileCandidates afsFile, out (int fileId, FileTypeIds fileType) fileInformation)
         {
             fileInformation = default;
 

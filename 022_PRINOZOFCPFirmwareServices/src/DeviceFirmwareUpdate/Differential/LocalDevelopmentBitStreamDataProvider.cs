@@ -20,7 +20,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Extensions.System;
 using Math = System.Math;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation.ScriptFile;
 using System.Diagnostics.CodeAnalysis;
 using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 

@@ -23,12 +23,10 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElements;
 using System.Diagnostics.CodeAnalysis;
-using PRINOZO.Common.Extensions.System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies;
-using PRINOZO.Common.ComponentFramework.Definition;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
 {

@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Interfaces;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Piccolo;

@@ -16,7 +16,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap
         /// <param name="maximumParcelDataLength">Defaults to 256. YOu can optionally specify 128 or 0. If 0,
         /// you should only use the <see cref="INonvolatileMemoryDataBlockAsset.LengthInBytes"/> yourself.</param>
         /// <returns>An integral result</returns>
-        public static int GetNonvolatileDataParcelCountForAsset(this INonvolatileMemoryDataBlockAsset asset, ParcelDataByteLength maximumParcelDataLength = ParcelDataByteLength.TwoHundredAndFiftySixBytes)
+        public static int GetNonvolatileDataParcelCountForAsset(this INonvolatileMemoryDataBlockAsset asset, ParcelDataByteLength maximumParcelDataLength = ParcelDataByteLength.TwoFiftySix)
         {
             // A zero length makes this divide by zero, so a zero length must not be passed here.
             var parcelDivisor = (int)maximumParcelDataLength;

@@ -1,10 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using PRINOZO.Common.Encryption.RawEncryptionByteSource;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Security;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.TeldeLia.DataAccess;
 
@@ -67,7 +65,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
         /// Returns (true, null) when the package is already on the device; otherwise it returns a
         /// parcelizer set to the sequence number to resume from.
         /// </summary>
-        protected override async Task<(bool noTransferRequired, IDeviceFirmwareUpdateImageParcelizer parcelizer)> PrepareForPackageTransferAndReturnParcelizerAsync(CancellationToken cancellationToken, bool restartPackageTransfer = false, PackageParcelizationConfiguration parcelizerSettings = null)
+        protected override async Task<(bool transferAlreadyComplete, IDeviceFirmwareUpdateImageParcelizer parcelizer)> PrepareForPackageTransferAndReturnParcelizerAsync(CancellationToken cancellationToken, bool restartPackageTransfer = false, PackageParcelizationConfiguration parcelizerSettings = null)
         {
             var wasResetPerformed = restartPackageTransfer;
             var needsReset = IsAgentStateResetRequiredForUpdatePackage() || restartPackageTransfer;

@@ -115,7 +115,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                 Logger.Info("Transitioned to the Parameter Script Package transfer state.");
             }
             var deviceFirmwareUpdateImageParcelizer = await DeviceFirmwareUpdateImageParcelizerFactory
-                .GetImageParameterScriptPackageParcelizerAsync(_parameterScriptGenerator, _voiceFileDataMigration, ParcelDataByteLength.Bytes256)
+                .GetImageParameterScriptPackageParcelizerAsync(_parameterScriptGenerator, _voiceFileDataMigration, ParcelDataByteLength.TwoFiftySix)
                 .ConfigureAwait(false);
 
             return (false, deviceFirmwareUpdateImageParcelizer);

@@ -11,7 +11,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Commands.Extensions;
 using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
@@ -44,7 +43,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 		}
 		
 		
-		public async IAsyncEnumerable<(int lastSequenceNumberInSequence, IReadOnlyCollection<DfuErrors> errorsReceived)>
+		public async IAsyncEnumerable<(int parcelCountSinceLastResult, IReadOnlyCollection<DfuErrors> firmwareUpdateResults)>
 			WriteParcelsAsync( IDeviceFirmwareUpdateImageParcelizer parcelizer,
 			                   bool                                 useAsyncParcelWriteCommandIfAvailable,
 			                   [EnumeratorCancellation] CancellationToken cancellationToken = default,

@@ -5,7 +5,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Errors;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Incremental;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcelizers;

@@ -1,3 +1,4 @@
+using Force.Crc32;
 using System.Collections.Generic;
 using PRINOZO.Common.Extensions.System;
 

@@ -8,7 +8,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Core;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Incremental;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap;
@@ -494,7 +493,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
         public async Task<IDeviceFirmwareUpdateImageParcelizer> GetImageParameterScriptPackageParcelizerAsync(
             IParameterScriptPackageDataGenerator deviceFirmwareUpdateScriptGenerator = null,
             IVoiceDataFileMigration voiceDataMigration = null,
-            ParcelDataByteLength parameterScriptPackageMaxParcelDataLength = ParcelDataByteLength.Len256)
+            ParcelDataByteLength parameterScriptPackageMaxParcelDataLength = ParcelDataByteLength.TwoFiftySix)
         {
             IParameterScriptPackage parameterScriptDataPackage = null;
             if (deviceFirmwareUpdateScriptGenerator != null)

@@ -167,6 +167,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
             return _checksumTracker.AppendDataAndUpdateChecksum(data, offset, length);
         }
 
+        /// <inheritdoc />
+        public int ConcatenateChecksums(int otherChecksum, int otherDataLength) => _checksumTracker.ConcatenateChecksums(otherChecksum, otherDataLength);
+
         #endregion
 
         public void Dispose()

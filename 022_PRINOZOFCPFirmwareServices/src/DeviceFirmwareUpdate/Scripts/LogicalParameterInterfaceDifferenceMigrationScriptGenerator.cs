@@ -6,20 +6,17 @@ using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.Common.Serialization;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Exceptions;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElements;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies;
 using PRINOZO.FCP.Parameters;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.Afs;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Debug = PRINOZO.Common.Logging.Debug;
 using ICategorizedLogger = PRINOZO.Common.Logging.ICategorizedLogger;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts

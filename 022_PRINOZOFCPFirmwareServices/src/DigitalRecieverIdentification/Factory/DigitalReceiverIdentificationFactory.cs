@@ -1,5 +1,4 @@
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Logging.Extensions;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;

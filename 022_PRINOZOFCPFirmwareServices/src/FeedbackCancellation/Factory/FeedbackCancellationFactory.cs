@@ -1,39 +1,26 @@
 using PRINOZO.Common;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.Encryption.Impl;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
-using PRINOZO.Common.Parameters.Impl.Tone;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Common.Serialization.Parameters;
-using PRINOZO.Common.Serialization.Parameters.Impl;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Commands.Arguments;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Tones;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.TuningLevelAcquisition;
-using PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.CfxAndRCore.CfxAndRCoreFile;
-using PRINOZO.FCP.FirmwareServices.Tone;
+using static PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.CfxAndRCore.CfxAndRCoreFile;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.FCP.Protocols.SSI.Wired;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
-using PRINOZO.FCP.Protocols.SSI.Wired.Commands.Arguments;
-using PRINOZO.TeldeLia.Definition.FirmwareStructures.Piccolo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Tesla;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Commands.Generated;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters.Roxo.Calculation;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters.GaltetoJMA;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Factory
 {

@@ -18,6 +18,7 @@ using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Strategie
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
+using JetBrains.Annotations;
 
 using static PRINOZO.Common.Logging.ExtendCategorizedLogger;
 using PRINOZO.Common.Logging;
@@ -112,7 +113,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             NoiseGeneratorLevelAccess = noiseGeneratorLevelAccess; 
         }
 
-        public virtual async Task<FeedbackCancellationResult> ExecuteAsync(CancellationToken cancellationToken, bool treatAsRetry, bool hasDirectionalMic = true, bool hasInwardFacingMic = false, Side side = Side.Default)
+        public virtual async Task<FeedbackCancellationResult> ExecuteAsync(CancellationToken cancellationToken, bool treatAsRetry, bool hasDirectionalMic = true, bool hasInwardFacingMic = false, Side side = Side.Unknown)
         {
             // treatAsRetry and the microphone flags are ignored here. This entry point always
             // counts as the initial entry, which resets retry state.
@@ -121,7 +122,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
         public event EventHandler<FeedbackCancellationProgressEventArgs> ProgressChanged; 
 
-        protected virtual async Task<FeedbackCancellationResult> ExecuteInternalAsync(bool isInitialEntryToExecute, CancellationToken cancellationToken, Side side = Side.Default)
+        protected virtual async Task<FeedbackCancellationResult> ExecuteInternalAsync(bool isInitialEntryToExecute, CancellationToken cancellationToken, Side side = Side.Unknown)
         {
             // The strategy and adapter fields (Retry, RetryAdapter, ReadCalculationResult and the
             // others) are never assigned in this class. They must be set before execution, or this

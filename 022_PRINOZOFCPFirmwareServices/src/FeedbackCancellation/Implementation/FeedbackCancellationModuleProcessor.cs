@@ -13,7 +13,7 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Serialization;
 using PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading;
-using PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.CfxAndRCore.CfxAndRCoreFile;
+using PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.CfxAndRCore;
 using PRINOZO.FCP.Protocols.Commands;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation

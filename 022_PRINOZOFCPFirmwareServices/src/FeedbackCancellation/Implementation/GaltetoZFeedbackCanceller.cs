@@ -1,16 +1,12 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
-using PRINOZO.Common.Definition.FirmwareStructures.Gain.IdealGain;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareControl;
-using PRINOZO.FCP.FirmwareControl.BulkParameter;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Interfaces;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Proxies;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Strategies.Adapters;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Strategies.Implementation;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Interfaces;
-using PRINOZO.FCP.FirmwareServices.GainCalculation.Interfaces;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;

@@ -16,8 +16,6 @@ using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Serialization.Parameters;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Interfaces;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters;
-using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Interfaces;
-using PRINOZO.FCP.FirmwareServices.Parameters;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;

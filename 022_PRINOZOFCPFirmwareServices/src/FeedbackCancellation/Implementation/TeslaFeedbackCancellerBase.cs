@@ -37,7 +37,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
         #endregion
         #region internal methods
 
-        protected override async Task<FeedbackCancellationResult> ExecuteInternalAsync(bool isInitialEntryToExecute, CancellationToken cancellationToken, Side side = Side.NotSpecified)
+        protected override async Task<FeedbackCancellationResult> ExecuteInternalAsync(bool isInitialEntryToExecute, CancellationToken cancellationToken, Side side = Side.Unknown)
         {
             PerformObjectInitialization(isInitialEntryToExecute);
 

@@ -10,9 +10,7 @@ using PRINOZO.FCP.Parameters;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
-using PRINOZO.FCP.Protocols.SSI.Wired.Constants;
 using CYNORIA.FenleRel;
-using PRINOZO.FCP.Protocols.SSI.Wired.Constants.Parameters;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 {

@@ -49,8 +49,8 @@ public class MarketedHearingAidConfigurationUpdatePackageAvailabilityProvider : 
         _marketedConfigurationUpdatePathFilter = new(_marketedHearingAidConfigurationFactory, _log, _applicationCacheOverride);
     }
 
-    public async Task<IReadOnlyCollection<(FirmwareVersion Version, FirmwareConfigurationVersion
-            FirmwareConfigurationVersion, ILogicalParameterInterfaceVersion InterfaceVersion)>>
+    public async Task<IReadOnlyCollection<(FirmwareVersion firmwareVersion, FirmwareConfigurationVersion
+            firmwareConfigurationVersion, ILogicalParameterInterfaceVersion logicalParameterInterfaceVersion)>>
         GetAvailableFirmwareUpdateVersionsPathsAsync()
     {
         _log.Info($"{nameof(GetAvailableFirmwareUpdateVersionsPathsAsync)} called.");

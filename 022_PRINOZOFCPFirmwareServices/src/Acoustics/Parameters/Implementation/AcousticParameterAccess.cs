@@ -90,7 +90,7 @@ namespace PRINOZO.FCP.FirmwareServices.Acoustics.Parameters.Implementation
             _digitalParameterAccess.Rollback();
         }
 
-        public void WriteValues(IInstrumentValuesConvertibleToDigital instrumentValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.Both, bool throwOnReadOnly = true)
+        public void WriteValues(IInstrumentValuesConvertibleToDigital instrumentValues, MirroredParameterOption mirroredParameterOption = MirroredParameterOption.MirrorToBothWhenAvailable, bool throwOnReadOnly = true)
         {
             // The values are converted to digital form before the write is handed on, so a
             // conversion failure means nothing is queued. The write is not final until

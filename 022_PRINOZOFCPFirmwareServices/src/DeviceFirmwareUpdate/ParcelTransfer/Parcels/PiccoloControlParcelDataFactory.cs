@@ -46,7 +46,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// All control payloads are this size; CreateBlankControlParcelDataWithPackageId sizes its
         /// array from this value, so every offset above must stay below it.
         /// </summary>
-        public ParcelDataByteLength MaximumParcelDataByteLength => ParcelDataByteLength.SixteenBytes;
+        public ParcelDataByteLength MaximumParcelDataByteLength => ParcelDataByteLength.Sixteen;
 
         public PiccoloControlParcelDataFactory(Version packageFormatVersion, int packageId, int parameterScriptFileId)
         {

@@ -136,7 +136,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             // payload always cover the same bytes.
             ushort parcelDataChecksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(controlParcelData.Take(MaximumControlParcelDataLength));
             var parcelHeader = new DeviceFirmwareUpdateParcelHeader(
-                ParcelDataByteLength.SixteenBytes,
+                ParcelDataByteLength.Sixteen,
                 DfuParcelTypes.Control,
                 sequenceNumber);
             IDeviceFirmwareUpdateParcelData parcelData = new DeviceFirmwareUpdateParcelData(
@@ -158,7 +158,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             const int MaximumControlParcelDataLength = 16;
             ushort parcelDataChecksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(controlParcelData.Take(MaximumControlParcelDataLength));
             var parcelHeader = new DeviceFirmwareUpdateParcelHeader(
-                ParcelDataByteLength.SixteenBytes,
+                ParcelDataByteLength.Sixteen,
                 DfuParcelTypes.Control,
                 sequenceNumber);
             IDeviceFirmwareUpdateParcelData parcelData = new DeviceFirmwareUpdateParcelData(

@@ -123,7 +123,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
             // Zero passes this check; it is rejected below only when there is data to send.
             this._maxDataParcelPayloadLength = maxParcelPayloadLength.ThrowIfNotDefined($"{GetType().Name} constructor", null, false);
 
-            if (nonvolatileData.Count > 0 && this._maxDataParcelPayloadLength == ParcelDataByteLength.Zero)
+            if (nonvolatileData.Count > 0 && this._maxDataParcelPayloadLength == ParcelDataByteLength.None)
             {
                 throw new ArgumentOutOfRangeException(nameof(maxParcelPayloadLength), "A max parcel payload length of zero is not a valid choice.");
 
@@ -277,7 +277,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
         /// <summary>
         /// Calculates exactly how many parcels <see cref="GetContentDataParcels(CancellationToken)"/> would could when, as is the case in
         /// this base class, where every data parcel is always a fixed size except potentially the final
-        /// data parcel. Handles div-by-zero when the <paramref name="maxParcelLength"/> is <see cref="ParcelDataByteLength.Zero"/>
+        /// data parcel. Handles div-by-zero when the <paramref name="maxParcelLength"/> is <see cref="ParcelDataByteLength.None"/>
         /// by returning 2, which is counting both the control parcels (Begin and End) that would mark the sequence as a whole.
         /// </summary>
         /// <param name="dataLength">Total length of data</param>

@@ -1,5 +1,6 @@
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcelizers
 {
+    using Force.Crc32;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parcels;
     using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;

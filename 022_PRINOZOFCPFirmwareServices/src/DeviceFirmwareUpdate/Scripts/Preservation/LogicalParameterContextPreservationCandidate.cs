@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
 
 public class LogicalParameterContextPreservationCandidate : 
   LogicalEntityPreservationCandidate<ILogicalParameterContext>, 
-  ILogicalEntityPreservationCandidate<ILogicalParameterContext>, 
+  ILogicalParameterContextPreservationCandidate, 
   ILogicalParameterEntityInstance
 {
   private List<ILogicalParameterGroupPreservationCandidate> _logicalGroupPreservationCandidates;

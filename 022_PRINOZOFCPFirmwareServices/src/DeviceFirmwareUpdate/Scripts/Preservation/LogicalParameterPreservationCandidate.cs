@@ -13,10 +13,9 @@ using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
-using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.DataStructures;
-using PRINOZO.FCP.FirmwareServices.MemoryManagement;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using JetBrains.Annotations;
+using NotNullAttribute = JetBrains.Annotations.NotNullAttribute;
 
 #nullable enable annotations
 

@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
         /// <summary>
         /// This is a list of specific element keys (as well as their expected counts) on the Target firmware that must be overwritten with a source migration candidate.
         /// </summary>
-        public IReadOnlyDictionary<ElementKey, List<(int Count, object[] AncestorIndices)>> TargetElementKeysForSpecificOverrides { get; }
+        public IReadOnlyDictionary<ElementKey, List<(int, object[])>> TargetElementKeysForSpecificOverrides { get; }
 
         /// <summary>
         /// This is a factory to override the processing of selecting candidates within the potential migration candidate list of a logical entity.

@@ -251,7 +251,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies
         /// parameters for every MultiTone in the values, together with the MultiTone keys that were
         /// expanded.
         /// </summary>
-        public (DigitalInstrumentValues nativeValues, IReadOnlyCollection<ParameterIdentifier> consumed)
+        public (DigitalInstrumentValues, IReadOnlyCollection<ParameterIdentifier>)
             GetNativeDigitalInstrumentValuesFromMultiTones(DigitalInstrumentValues values, IFrequencyAndLevelParameterProvider frequencyAndLevelParameterProviderOverride = null)
         {
             _ = FrequencyAndLevelParameterProviderSsi.ToneIndexParameterSuffix;

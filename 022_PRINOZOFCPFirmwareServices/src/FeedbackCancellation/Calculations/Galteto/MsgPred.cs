@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Common.EAModel.SharedCalculations;
-using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage.Enumerations;
 using PRINOZO.Common.ComponentFramework.Data;
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 {

@@ -1,5 +1,4 @@
 using System;
-using PRINOZO.Common.DataAccess.Flash;
 using PRINOZO.Common.EAModel.SharedCalculations;
 
 #pragma warning disable RS0042 // Do not copy value 

@@ -1,8 +1,6 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Serialization.Parameters.Attributes;
-using PRINOZO.Common.Serialization.Parameters.EntityClasses;
-using PRINOZO.FCP.Parameters.Globals.Implementation.FittingLinkHelpers.FittingLinkConditions;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters
 {

@@ -2,13 +2,7 @@ using System.Collections.Generic;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Serialization.Parameters.Attributes;
-using PRINOZO.Common.Serialization.Parameters.EntityClasses;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Interfaces;
-using PRINOZO.FCP.FirmwareServices.StaticFilter.Implementation.Parameters;
-using PRINOZO.FCP.Parameters.Globals.Implementation.FittingLinkHelpers.FittingLinkConditions;
-using PRINOZO.FCP.Parameters.Globals.Implementation.Parameters;
-using PRINOZO.FCP.Parameters.Globals.Implementation.Parameters.Memory;
-using PRINOZO.FCP.Parameters.Globals.Interfaces.Parameters;
 
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Parameters
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Extensions.System.IO;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;

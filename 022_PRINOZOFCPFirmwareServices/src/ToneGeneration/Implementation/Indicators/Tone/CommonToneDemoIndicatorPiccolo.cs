@@ -7,7 +7,6 @@ using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.Configuration;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Serialization.Parameters;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 
