@@ -198,7 +198,7 @@ namespace ProFit.Tests.FirmwareServices
                 .Select(n => 0.5 * stimulus[n] + (n > 0 ? 0.25 * stimulus[n - 1] : 0) - (n > 1 ? 0.125 * stimulus[n - 2] : 0)).ToArray();
 
             CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EvaluateImpulseResponse(stimulus, response, impulseResponse, out var erle, out var valid);
-            CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EvaluateImpulseResponse(stimulus, response, new double[] { -0.5 }, out var wrongErle, out var wrongValid);
+            CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EvaluateImpulseResponse(stimulus, response, new double[] { 0.1, 0.05, -0.025 }, out var wrongErle, out var wrongValid);
 
             Assert.True(erle > 60);
             Assert.Equal(1.0, valid);
