@@ -1,6 +1,7 @@
 namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 {
     using System.Collections.Generic;
+    using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Interfaces;
 
     /// <summary>
     /// The results from AVS calculations.

@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             }).ToArray();
         }
 
-        protected override void CalculateMaxStableGainInternal(Interfaces.TeslaMaxStableGainResults outputs, uint fifoOffset, int nTaps)
+        protected override void CalculateMaxStableGainInternal(TeslaMaxStableGainResults outputs, uint fifoOffset, int nTaps)
         {
             // The base calculation runs first and sets outputs.Success. The high-frequency check
             // below can only clear that flag, never set it.
@@ -83,7 +83,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             outputs.Success &= ValidateMsgDirHfImprovement(msgImprovement);
         }
 
-        protected override void PopulateMsgParameters(Interfaces.TeslaMaxStableGainResults outputs)
+        protected override void PopulateMsgParameters(TeslaMaxStableGainResults outputs)
         {
             base.PopulateMsgParameters(outputs);
             // On failure, 24 zeros are written instead of the curves, so the instrument never
