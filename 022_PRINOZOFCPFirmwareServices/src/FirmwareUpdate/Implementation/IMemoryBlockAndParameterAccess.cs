@@ -24,7 +24,7 @@ using System;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 {
-    public interface IMemoryBlockAndParameterAccess
+    public interface IMemoryBlockAndParameterAccess : IDigitalParameterAccess
     {
         IBufferManager BufferManager { get; }
         IEnumerable<ParameterIdentifier> AvailableMemoryBlocks { get; }
