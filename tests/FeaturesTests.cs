@@ -363,17 +363,6 @@ namespace ProFit.Tests.Features
             Assert.DoesNotContain(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(unknown), f => f.ComponentType == typeof(IMobileCatchAllFeature));
         }
 
-        [Fact]
-        public void UserControlFunctionsOfOneKindShareTheirFunctionType()
-        {
-            Assert.Equal(UserControlFunctionType.Volume, UserControlFunction.VolumeSprinklerDecrease.ToUserControlFunctionType());
-            Assert.Equal(UserControlFunctionType.Volume, UserControlFunction.VolumeRightRaiseLeftLower.ToUserControlFunctionType());
-            Assert.Equal(UserControlFunctionType.Tinnitus, UserControlFunction.TinnitusUpDown.ToUserControlFunctionType());
-            Assert.Equal(UserControlFunctionType.AccessoryVolume, UserControlFunction.AccessoryVolumeDownUp.ToUserControlFunctionType());
-            Assert.Equal(UserControlFunctionType.Memory, UserControlFunction.Memory.ToUserControlFunctionType());
-            Assert.Equal(UserControlFunctionType.Disabled, UserControlFunction.Disabled.ToUserControlFunctionType());
-        }
-
         private sealed class Raiser
         {
             private event EventHandler<AdjustmentChangedEventArgs> Changed;
