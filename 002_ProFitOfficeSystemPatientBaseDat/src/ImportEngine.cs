@@ -44,7 +44,7 @@ public abstract class ImportEngine : IImportEngine
     public static IImportEngine Create(IDataProvider provider, string targetDbconnectionString)
     {
         // Cloud providers get CloudImport; every other database type gets LocalImport.
-        var importEngine = provider.DatabaseType == ImportDatabaseType.Cloud ? new CloudImport() as IImportEngine : new LocalImport();
+        var importEngine = provider.DatabaseType == DatabaseType.Cloud ? new CloudImport() as IImportEngine : new LocalImport();
 
         importEngine.Provider = provider;
         importEngine.ConnectionString = targetDbconnectionString;

@@ -282,7 +282,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
         private Gender GetGender(DataRow row)
         {
             // Any value other than "m" or "f", including DBNull which gives an empty string, maps
-            // to Undefined.
+            // to Unknown.
             switch (row["cu_sex_cd"].ToString().Trim().ToLowerInvariant())
             {
                 case "m":
@@ -290,7 +290,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
                 case "f":
                     return Gender.Female;
                 default:
-                    return Gender.Undefined;
+                    return Gender.Unknown;
             }
         }
 
