@@ -17,7 +17,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 {
     public static partial class PatientBaseConfigServiceClient
     {
-        private static readonly List<DatabaseEntry> Entries = new List<DatabaseEntry>();
+        private static readonly List<DatabaseSettingsInfo> Entries = new List<DatabaseSettingsInfo>();
 
         public static string PatientBaseConfigFolder => System.IO.Path.GetDirectoryName(PatientBaseDataFilesFolder.TrimEnd('\\', '/'));
         public static string SqlServerInstanceName => Setting("SQLSERVER") ?? "localhost";
@@ -31,10 +31,10 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
         public static string AdminAccountUsername => Setting("ADMIN_USER");
         public static string AdminAccountPassword => Setting("ADMIN_PASSWORD");
 
-        public static IEnumerable<DatabaseEntry> Databases { get { lock (Entries) return Entries.ToList(); } }
+        public static IEnumerable<DatabaseSettingsInfo> Databases { get { lock (Entries) return Entries.ToList(); } }
 
         /// <summary>The entries in the default data folder (no location of their own).</summary>
-        public static IEnumerable<DatabaseEntry> DatabasesInLocation => Databases.Where(d => d.DbLocation == null);
+        public static IEnumerable<DatabaseSettingsInfo> DatabasesInLocation => Databases.Where(d => d.DbLocation == null);
 
         public static string ActiveDatabaseName => Databases.FirstOrDefault(d => d.Status == DbStatus.Active)?.Name;
 
@@ -55,7 +55,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
                 }
                 if (!Entries.Any(e => e.Name == name))
                 {
-                    Entries.Add(new DatabaseEntry { Name = name });
+                    Entries.Add(new DatabaseSettingsInfo { Name = name });
                 }
                 SetStatus(name, DbStatus.Active);
             }
@@ -83,7 +83,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 
         private static void Add(string name, string location, DbStatus status)
         {
-            lock (Entries) Entries.Add(new DatabaseEntry { Name = name, DbLocation = location, Status = status });
+            lock (Entries) Entries.Add(new DatabaseSettingsInfo { Name = name, DbLocation = location, Status = status });
         }
 
         private static void SetStatus(string name, DbStatus status)
@@ -104,10 +104,11 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
         public Guid CompanyId { get; set; }
         public Guid MachineId { get; set; }
         public string EncryptionKey { get; set; }
+        public string DatabaseVersion { get; set; }
     }
 
     /// <summary>A patient database the service knows of.</summary>
-    public class DatabaseEntry
+    public class DatabaseSettingsInfo
     {
         public string Name { get; set; }
         public string DbLocation { get; set; }
