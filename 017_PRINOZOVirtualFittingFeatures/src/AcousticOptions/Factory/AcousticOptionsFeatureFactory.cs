@@ -16,6 +16,7 @@ using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.Common.Logging;
+using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Factory
 {

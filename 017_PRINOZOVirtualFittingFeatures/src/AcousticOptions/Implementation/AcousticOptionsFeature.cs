@@ -26,6 +26,7 @@ using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
 {

@@ -14,6 +14,7 @@ using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using IPositionMapFactory = PRINOZO.VirtualFitting.Features.Framework.Data.IPositionMapFactory;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.Environments.Factory
 {

@@ -6,6 +6,7 @@ using PRINOZO.Common.Parameters;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
 {

@@ -81,23 +81,23 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
                 var adaptiveTuningContext = AdaptiveTuningContextHelper.AsString(environment);
 
                 var updateEnablePi = parameterIdentifierProvider.GetAdaptiveTuningNoiseReductionModeUpdateEnableParameterIdentifier(adaptiveTuningContext);
-                AdaptiveTuningNoiseReductionModeUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(updateEnablePi, ParameterPermission.ReadAndWrite);
+                AdaptiveTuningNoiseReductionModeUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(updateEnablePi, ParameterPermission.ReadWrite);
                 // A missing default reads as false; a present value that is not a bool throws an
                 // invalid cast while the accessor is being built.
                 NoiseReductionModeUpdateEnableDefaultValue = defaultParameterValues.TryGetValue(updateEnablePi, out object nrmUpdateEnable) && (bool)nrmUpdateEnable;
 
                 var mnrBnrStrengthPi = parameterIdentifierProvider.GetAdaptiveTuningMnrBnrNoiseReductionStrengthSettingParameterIdentifier(adaptiveTuningContext);
-                AdaptiveTuningMnrBnrNoiseReductionStrengthSettingPvp = parameterValueProviderFactory.CreateParameterValueProvider<string>(mnrBnrStrengthPi, ParameterPermission.ReadAndWrite);
+                AdaptiveTuningMnrBnrNoiseReductionStrengthSettingPvp = parameterValueProviderFactory.CreateParameterValueProvider<string>(mnrBnrStrengthPi, ParameterPermission.ReadWrite);
                 // A missing default reads as an empty string; a present value of another type
                 // throws an invalid cast here.
                 MnrBnrNoiseReductionStrengthSettingDefaultValue = defaultParameterValues.TryGetValue(mnrBnrStrengthPi, out object mnrBnr) ? (string)mnrBnr : string.Empty;
 
                 var dnnEnhUpdateEnablePi = parameterIdentifierProvider.GetAdaptiveTuningDnnSpeechEnhancementStrengthSettingUpdateEnableParameterIdentifier(adaptiveTuningContext);
-                AdaptiveTuningDnnSpeechEnhancementStrengthSettingUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(dnnEnhUpdateEnablePi, ParameterPermission.ReadAndWrite);
+                AdaptiveTuningDnnSpeechEnhancementStrengthSettingUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(dnnEnhUpdateEnablePi, ParameterPermission.ReadWrite);
                 DnnSpeechEnhancementStrengthSettingUpdateEnableDefaultValue = defaultParameterValues.TryGetValue(dnnEnhUpdateEnablePi, out object dnnEnhUpdateEnable) && (bool)dnnEnhUpdateEnable;
 
                 var dnnEnhStrengthPi = parameterIdentifierProvider.GetAdaptiveTuningDnnSpeechEnhancementStrengthSettingParameterIdentifier(adaptiveTuningContext);
-                AdaptiveTuningDnnSpeechEnhancementStrengthSettingPvp = parameterValueProviderFactory.CreateParameterValueProvider<string>(dnnEnhStrengthPi, ParameterPermission.ReadAndWrite);
+                AdaptiveTuningDnnSpeechEnhancementStrengthSettingPvp = parameterValueProviderFactory.CreateParameterValueProvider<string>(dnnEnhStrengthPi, ParameterPermission.ReadWrite);
                 // An empty default for this setting is not equal to the off marker, so
                 // DoesEnvironmentUseDnnSpeechEnhancement reports true for it.
                 DnnSpeechEnhancementStrengthSettingDefaultValue = defaultParameterValues.TryGetValue(dnnEnhStrengthPi, out object dnnEnhStrength)
@@ -105,7 +105,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
                     : string.Empty;
 
                 var frequencyTranslationUpdateEnablePi = parameterIdentifierProvider.GetAdaptiveTuningFrequencyTranslationUpdateEnableParameterIdentifier(adaptiveTuningContext);
-                AdaptiveTuningFrequencyTranslationUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(frequencyTranslationUpdateEnablePi, ParameterPermission.ReadAndWrite);
+                AdaptiveTuningFrequencyTranslationUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(frequencyTranslationUpdateEnablePi, ParameterPermission.ReadWrite);
                 FrequencyTranslationUpdateEnableDefaultValue = defaultParameterValues.TryGetValue(frequencyTranslationUpdateEnablePi, out object frequencyTranslationUpdateEnable) && (bool)frequencyTranslationUpdateEnable;
             }
         }

@@ -3,6 +3,7 @@ using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.TeldeLia.Parameters;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation;
 

@@ -6,6 +6,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.TeldeLia.Parameters;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation;
 /// <summary>

@@ -9,6 +9,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
 {

@@ -4,6 +4,7 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.PatientInfo.Implementation
 {
