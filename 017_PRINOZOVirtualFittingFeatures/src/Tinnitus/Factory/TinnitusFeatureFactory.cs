@@ -53,7 +53,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Factory
         {
             // The feature is offered only when tinnitus feature data exists, and never on a CROS
             // transmitter.
-            return context.FeatureDataDictionary.ContainsKey(TinnitusFeatureDataKey) && context.HearingAidConfiguration.CrosDeviceType != CrosDeviceType.CrosTx;
+            return context.FeatureDataDictionary.ContainsKey(TinnitusFeatureDataKey) && context.HearingAidConfiguration.CrosDeviceType != CrosDeviceType.Transmitter;
         }
 
         public override Type ComponentType
@@ -378,7 +378,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Factory
             if (tinnitusContext.AdjustmentDataDictionary.TryGetValue(ParameterHolderForIsTinnitusEnabledInAnyMemory, out var adjustmentData))
             {
                 var pvpParamName = adjustmentData.PositionMapData.ParameterDefinitions.First().ParameterName;
-                return context.ParameterValueProviderFactory.CreateParameterValueProvider<bool>(ParameterIdentifier.Parse(pvpParamName), ParameterPermission.Get, false);
+                return context.ParameterValueProviderFactory.CreateParameterValueProvider<bool>(ParameterIdentifier.Parse(pvpParamName), ParameterPermission.ReadOnly, false);
             }
             return null;
         }
@@ -392,7 +392,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Factory
             if (tinnitusContext.AdjustmentDataDictionary.TryGetValue(ParameterHolderForTinnitusStimulusTable, out var adjustmentData))
             {
                 var pvpParamName = adjustmentData.PositionMapData.ParameterDefinitions.First().ParameterName;
-                return context.ParameterValueProviderFactory.CreateParameterValueProvider<List<int>>(ParameterIdentifier.Parse(pvpParamName), ParameterPermission.Get, false);
+                return context.ParameterValueProviderFactory.CreateParameterValueProvider<List<int>>(ParameterIdentifier.Parse(pvpParamName), ParameterPermission.ReadOnly, false);
             }
             return null;
         }

@@ -391,7 +391,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation
             get
             {
                 var hasDefinedBackPanel = _thisSideHearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType
-                                          == PhysicalVolumeControlType.DifferentialEncoder;
+                                          == PhysicalVolumeControlType.DigitalRotary;
 
                 // The digital rotary rules apply if this side has a differential encoder, or if it
                 // is configured to act like one. Otherwise they apply only when the other side has
@@ -404,7 +404,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation
 
                 // we only want to show the back panel UI if one of the sides has it
                 return _otherSideHearingAidConfiguration?.CircuitConfiguration.PhysicalVolumeControlType
-                       == PhysicalVolumeControlType.DifferentialEncoder;
+                       == PhysicalVolumeControlType.DigitalRotary;
             }
         }
 
