@@ -56,7 +56,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // The response is cached and refetched only after a model change, so all channels read
             // from one fetch; the preset index is read only at fetch time.
             if (_modelChanged) {
-                _modeledGainPerInputLevel = _modelingResponseService.GetModeledResponse(_presetIndexFunc(), new[] { 50, 65, 80 }, CouplerMode.TwoCC, LevelUnit.dBSPL,
+                _modeledGainPerInputLevel = _modelingResponseService.GetModeledResponse(_presetIndexFunc(), new[] { 50, 65, 80 }, CouplerMode.TwoCc, LevelUnit.dBSPL,
                     InputStimulusType.Speech, order12Enabled: false);
             }
             // Cleared only after the fetch, so a fetch that throws leaves the flag set and the

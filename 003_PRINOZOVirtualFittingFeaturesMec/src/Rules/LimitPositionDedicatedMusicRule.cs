@@ -485,7 +485,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
             var modeledGain = _modeledResponseProvider.GetModeled2ccAverageGainLevel(_presetIndex, _productChannelIndex);
             // Soft gain is compared against the medium target, not a soft target.
             var targetInputLevel = _inputLevelCategory == InputLevelCategory.Soft ?
-                                        InputLevelCategory.Medium : _inputLevelCategory;
+                                        InputLevelCategory.Moderate : _inputLevelCategory;
             var target2ccGainLevel = _targetProvider
                         .GetTargetAverage2ccGainLevel(targetInputLevel, _productChannelIndex);
             differenceBetweenModeledGainAndTarget = modeledGain - target2ccGainLevel;

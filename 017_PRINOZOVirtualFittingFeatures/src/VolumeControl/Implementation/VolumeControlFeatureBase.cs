@@ -309,9 +309,9 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation {
 
         public bool ShouldFollowDigitalRotaryRules {
             get {
-                return HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.Digital ||
+                return HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary ||
                        FunctionsLikeDigitalRotary?.Position == true ||
-                       _otherSideHearingAidConfiguration?.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.Digital;
+                       _otherSideHearingAidConfiguration?.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary;
             }
         }
 
