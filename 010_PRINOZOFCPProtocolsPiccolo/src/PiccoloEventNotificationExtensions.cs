@@ -58,7 +58,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         {
             if (
                 notification.GroupId == PiccoloEventGroupId.Audio
-                && notification.EventId == (byte)Generated.AudioEvents.EventOne
+                && notification.EventId == (byte)Generated.AudioGroupEventCode.StatusChanged
             )
             {
                 // The argument bytes are copied into a fresh array so the segment covers exactly
@@ -103,7 +103,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 return false;
             }
 
-            if (notification.EventId != (byte)Generated.UserInterfaceEvents.UserInterfaceStatusFlagsChanged)
+            if (notification.EventId != (byte)Generated.UIGroupEventCode.StatusChanged)
             {
                 return false;
             }
@@ -207,7 +207,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// </summary>
         /// <remarks>
         /// <para>Table <c>IUB-147-0311-PS - Table 16: Feature Completed (<see cref="PiccoloEventGroupId.UserInterface"/>
-        /// 1<see cref="UserInterfaceEvents.ApplicationFeatureCompleted">0</see>)</c> indicates that the structure of
+        /// 1<see cref="UIGroupEventCode.FeatureCompleted">0</see>)</c> indicates that the structure of
         /// the feature completed command has the following (big endian) fields:</para>
         /// <list type="number">
         /// <item>Length - One (1)-byte field that indicates the length of the event arguments bytes.</item>
@@ -285,7 +285,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// </summary>
         private static bool IsUserInterfaceFeatureCompletedEventNotification(this IPiccoloEventNotification notification)
             => notification.GroupId == PiccoloEventGroupId.UserInterface
-                && notification.EventId == (byte)Generated.UserInterfaceEvents.ApplicationFeatureCompleted;
+                && notification.EventId == (byte)Generated.UIGroupEventCode.FeatureCompleted;
 
         /// <summary>
         /// Attempts to decode the contents of the notification into a Local UI Event.
@@ -320,7 +320,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             }
 
             // Bytes 1 and 2 are read as a big-endian UInt16, so 0x01 0x02 gives 0x0102 (258).
-            int localUiEventUInt16 = notification.ArgumentBytes.GetUInt16(startIndex: 1, bigEndian: true);
+            int localUiEventUInt16 = notification.ArgumentBytes.GetUInt16(1, true);
             // Values that are not defined members of LocalUiEvents return false and leave
             // localUiEvent null instead of producing an unnamed enum value.
             if (Enum.IsDefined(typeof(LocalUiEvents), localUiEventUInt16))
@@ -362,7 +362,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         {
             if (
                 notification.GroupId == PiccoloEventGroupId.Receiver
-                && notification.EventId == (int)Generated.ReceiverEvents.EventOne
+                && notification.EventId == (int)Generated.RICGroupEventCode.StatusChanged
             )
             {
                 // Unlike the other decoders, leftover bytes after the receiver status are
@@ -381,6 +381,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// </summary>
         private static bool IsUserInterfaceLocalUiEventNotification(this IPiccoloEventNotification notification)
             => notification.GroupId == PiccoloEventGroupId.UserInterface
-                && notification.EventId == (byte)Generated.UserInterfaceEvents.LocalUiEvent;
+                && notification.EventId == (byte)Generated.UIGroupEventCode.LocalUiEvent;
     }
 }

@@ -263,8 +263,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // Each level is encoded as an unsigned 8-bit value with no fractional bits, so 128.0
             // becomes the single byte 128.
-            payload.AddRange(inputLevel.ToFixedPointBytes(0, 255, isSigned: false, totalBits: 8, fractionalBits: 0));
-            payload.AddRange(outputLevel.ToFixedPointBytes(0, 255, isSigned: false, totalBits: 8, fractionalBits: 0));
+            payload.AddRange(inputLevel.ToFixedPointBytes(0, 255, isSigned: false, totalIntegerBits: 8, totalFractionalBits: 0));
+            payload.AddRange(outputLevel.ToFixedPointBytes(0, 255, isSigned: false, totalIntegerBits: 8, totalFractionalBits: 0));
 
             // Pads with zero bytes so that a frame always takes two bytes, even if an encoder
             // returned fewer.
@@ -284,8 +284,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             System.Double outputLevel
         ) FromBytes(System.ArraySegment<byte> bytes)
         {
-            var inputLevel = bytes.GetDoubleFromFixedPointBytes(0, 0, 255, isSigned: false, totalBits: 8, fractionalBits: 0);
-            var outputLevel = bytes.GetDoubleFromFixedPointBytes(1, 0, 255, isSigned: false, totalBits: 8, fractionalBits: 0);
+            var inputLevel = bytes.GetDoubleFromFixedPointBytes(0, 0, 255, isSigned: false, totalIntegerBits: 8, totalFractionalBits: 0);
+            var outputLevel = bytes.GetDoubleFromFixedPointBytes(1, 0, 255, isSigned: false, totalIntegerBits: 8, totalFractionalBits: 0);
             return (inputLevel, outputLevel);
         }
 

@@ -57,15 +57,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return value;
         }
         
-        public static byte ThrowIfOutOfBounds(this byte value, string parameterName, byte lowerBound, byte upperBound)
+        public static byte ThrowIfOutOfBounds(this byte value, string parameterName, byte min, byte max)
         {
-            if (value < lowerBound)
+            if (value < min)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {lowerBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {min}"));
             }
-            if (value > upperBound)
+            if (value > max)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {upperBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {max}"));
             }
             return value;
         }
@@ -102,13 +102,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public static readonly ArraySegment<byte> EmptyByteArray = new ArraySegment<byte>(new byte[] { });
 
+        public const int BitByteWidth = 8;
+
+        /// <summary>Field widths in bytes, as the generated classes pass them to ToBigEndianBytes.</summary>
+        public static class Sizes
+        {
+            public const int byteLength1 = 1;
+            public const int byteLength2 = 2;
+        }
+
         // Big endian conversions
         
-        public static byte[] ToBigEndianBytes(this byte value, int wordSize)
+        public static byte[] ToBigEndianBytes(this byte value, int size = 1)
         {
             // Widening to int lets every overload share the int conversion; short keeps its sign,
             // so -1 becomes 0xFFFFFFFF before it is cut to wordSize.
-            return ((int)value).ToBigEndianBytes(wordSize);
+            return ((int)value).ToBigEndianBytes(size);
         }
         
         public static byte[] ToBigEndianBytes(this short value, int wordSize)
@@ -116,7 +125,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return ((int)value).ToBigEndianBytes(wordSize);
         }
         
-        public static byte[] ToBigEndianBytes(this ushort value, int wordSize)
+        public static byte[] ToBigEndianBytes(this ushort value, int wordSize = 2)
         {
             return ((int)value).ToBigEndianBytes(wordSize);
         }
@@ -131,22 +140,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Bounds violations are passed to a handler that does nothing, so an out-of-range value is
         /// never reported here and the result depends on how EncodeValue treats it.
         /// </summary>
-        public static byte[] ToFixedPointBytes(this double parameterValue, double minValue, double maxValue, bool isSigned, int integerBits, int fractionalBits)
+        public static byte[] ToFixedPointBytes(this double parameterValue, double minimumValue, double maximumValue, bool isSigned, int totalIntegerBits, int totalFractionalBits)
         {
-            var parameter = new DoubleElementDefinition(0, 0, 0, 0, minValue, maxValue, isSigned ? (byte)1 : (byte)0, (byte)integerBits, (byte)fractionalBits, false);
+            var parameter = new DoubleElementDefinition(0, 0, 0, 0, minimumValue, maximumValue, isSigned ? (byte)1 : (byte)0, (byte)totalIntegerBits, (byte)totalFractionalBits, false);
             var encodedValue = new List<byte>(parameter.EncodeValue(parameterValue, DiscardDoubleOutOfRange));
             // Only the last SizeInBytes bytes are kept, which drops any leading bytes of a wider
             // encoding and leaves the big-endian tail.
             return encodedValue.Skip(encodedValue.Count - parameter.SizeInBytes).ToArray();
         }
         
-        public static double GetDoubleFromFixedPointBytes(this IReadOnlyList<byte> bytes, int byteIndex, double minValue, double maxValue, bool isSigned, int integerBits, int fractionalBits)
+        public static double GetDoubleFromFixedPointBytes(this IReadOnlyList<byte> bytes, int byteIndex, double minimumValue, double maximumValue, bool isSigned, int totalIntegerBits, int totalFractionalBits)
         {
-            var parameter = new DoubleElementDefinition(0, 0, 0, 0, minValue, maxValue, isSigned ? (byte)1 : (byte)0, (byte)integerBits, (byte)fractionalBits, false);
+            var parameter = new DoubleElementDefinition(0, 0, 0, 0, minimumValue, maximumValue, isSigned ? (byte)1 : (byte)0, (byte)totalIntegerBits, (byte)totalFractionalBits, false);
             // This reads ceil((integer + fractional + sign bits) / 8) bytes and never fewer than
             // one; for example 7 integer bits, 8 fractional bits and a sign bit gives 16 bits,
             // which is 2 bytes.
-            var valueBytes = bytes.Skip(byteIndex).Take(Math.Max(1, (int)Math.Ceiling((integerBits + fractionalBits + (isSigned ? 1 : 0)) / 8.0))).ToArray();
+            var valueBytes = bytes.Skip(byteIndex).Take(Math.Max(1, (int)Math.Ceiling((totalIntegerBits + totalFractionalBits + (isSigned ? 1 : 0)) / 8.0))).ToArray();
             return parameter.DecodeValue(valueBytes, DiscardDoubleOutOfRange);
         }
 
@@ -242,12 +251,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new ArraySegment<T>(slice);
         }
         
-        public static ArraySegment<T> SliceArray<T>(this IReadOnlyList<T> array, int index, int count)
+        public static ArraySegment<T> SliceArray<T>(this IReadOnlyList<T> array, int start, int length)
         {
-            var slice = new T[count];
-            for (var i = 0; i < count; i++)
+            var slice = new T[length];
+            for (var i = 0; i < length; i++)
             {
-                slice[i] = array[index + i];
+                slice[i] = array[start + i];
             }
             return new ArraySegment<T>(slice);
         }

@@ -34,6 +34,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
          */
         bool BondableMode { get; }
 
+        IReadOnlyList<byte> GetBytes();
     }
 
     

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 
