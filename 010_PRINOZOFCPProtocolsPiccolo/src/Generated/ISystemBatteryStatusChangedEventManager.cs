@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Raises battery status notifications for the system event group.
     /// </summary>
     public interface ISystemBatteryStatusChangedEventManager : PRINOZO
-        .FCP.Protocols.Piccolo.IEnsEventManager
+        .FCP.Protocols.Piccolo.Generated.IEnsEventManager
     {
         /// <summary>
         /// Event code that identifies this event within the system group when subscribing.

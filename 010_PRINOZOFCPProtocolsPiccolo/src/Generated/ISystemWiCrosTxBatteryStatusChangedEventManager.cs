@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Raises WiCros transmitter battery notifications for the system event group.
     /// </summary>
     public interface ISystemWiCrosTxBatteryStatusChangedEventManager : PRINOZO
-        .FCP.Protocols.Piccolo.IEnsEventManager
+        .FCP.Protocols.Piccolo.Generated.IEnsEventManager
     {
         /// <summary>
         /// Event code that identifies this event within the system group when subscribing.
