@@ -139,5 +139,19 @@ namespace ProFit.Tests.Ezairo
                 return Task.CompletedTask;
             });
         }
+
+        [Fact(Timeout = 30000)]
+        public Task TheSsiProtocolForAnApplicationIdIsFoundInTheProtocolsAssemblyFileBesideTheProgram()
+        {
+            return WithChipAsync(new SimulatedChip(), device =>
+            {
+                var factory = new SsiFirmwareProtocolFactory();
+                var log = Logger.Common().BindCategory(nameof(EzairoProtocolTests));
+
+                Assert.IsType<PRINOZO.FCP.Protocols.SSI.Turing.Wired.TuringSsiProtocol>(factory.CreateFirmwareSpecificProtocolFor(224, device, log));
+                Assert.Throws<PRINOZO.FCP.Protocols.Exceptions.ApplicationIdMissingProtocolException>(() => factory.CreateFirmwareSpecificProtocolFor(1, device, log));
+                return Task.CompletedTask;
+            });
+        }
     }
 }
