@@ -13,19 +13,19 @@ namespace ProFit.Framework.Utils
     {
         /// <summary>
         /// Any value other than right or left, including both, off and not defined, maps to
-        /// Side.Undefined.
+        /// Side.Unknown.
         /// </summary>
         public static Side ToPrinozo(this FittingSide dormerex1Side)
         {
             // do not use ternary operator because the types need to work out to Side, not FittingSide
             switch (dormerex1Side)
             {
-                case FittingSide.SideRight:
+                case FittingSide.Right:
                     return Side.Right;
-                case FittingSide.SideLeft:
+                case FittingSide.Left:
                     return Side.Left;
                 default:
-                    return Side.Undefined;
+                    return Side.Unknown;
             }
         }
 
@@ -41,7 +41,7 @@ namespace ProFit.Framework.Utils
                 case Side.Right:
                     return Side.Left;
                 default:
-                    return Side.Undefined;
+                    return Side.Unknown;
             }
         }
 
@@ -54,18 +54,18 @@ namespace ProFit.Framework.Utils
         {
             switch (thisSide)
             {
-                case FittingSide.SideLeft:
+                case FittingSide.Left:
                     yield return Side.Left;
                     break;
-                case FittingSide.SideRight:
+                case FittingSide.Right:
                     yield return Side.Right;
                     break;
-                case FittingSide.SideBoth:
+                case FittingSide.Binaural:
                     yield return Side.Left;
                     yield return Side.Right;
                     break;
-                case FittingSide.SideNotDefined:
-                case FittingSide.SideOff:
+                case FittingSide.Undefined:
+                case FittingSide.None:
                     break;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(thisSide), thisSide, null);
@@ -80,19 +80,19 @@ namespace ProFit.Framework.Utils
         {
             switch (ricReceiverType)
             {
-                case RICReceiverType.Custom:
+                case RICReceiverType.CustomReceiver:
                     if (isCustomHRReceiver)
                     {
                         return RicReceiverType.CustomHealthable;
                     }
                     return RicReceiverType.CustomAP;
-                case RICReceiverType.Stock:
+                case RICReceiverType.StockReceiver:
                     return RicReceiverType.Stock;
-                case RICReceiverType.Healthable:
+                case RICReceiverType.CustomHealthableReceiver:
                     return RicReceiverType.CustomHealthable;
-                case RICReceiverType.StockMic:
+                case RICReceiverType.StockWithMicReceiver:
                     return RicReceiverType.StockWithMic;
-                case RICReceiverType.Undefined:
+                case RICReceiverType.Unknown:
                     return RicReceiverType.Unknown;
                 default:
                     throw new InvalidOperationException(FormattableString.Invariant($"No conversion exists for RICReceiverTypeEnum of {ricReceiverType}."));
@@ -107,21 +107,21 @@ namespace ProFit.Framework.Utils
         {
             if (ricReceiverType == RicReceiverType.CustomAP)
             {
-                return RICReceiverType.Custom;
+                return RICReceiverType.CustomReceiver;
             }
             if (ricReceiverType == RicReceiverType.Stock)
             {
-                return RICReceiverType.Stock;
+                return RICReceiverType.StockReceiver;
             }
             if (ricReceiverType == RicReceiverType.CustomHealthable)
             {
-                return RICReceiverType.Healthable;
+                return RICReceiverType.CustomHealthableReceiver;
             }
             if (ricReceiverType == RicReceiverType.StockWithMic)
             {
-                return RICReceiverType.StockMic;
+                return RICReceiverType.StockWithMicReceiver;
             }
-            return RICReceiverType.Undefined;
+            return RICReceiverType.Unknown;
         }
 
         /// <summary>
@@ -130,19 +130,19 @@ namespace ProFit.Framework.Utils
         /// </summary>
         public static RicReceiverType ToPrinozo(this RICReceiverType ricReceiverType)
         {
-            if (ricReceiverType == RICReceiverType.Stock)
+            if (ricReceiverType == RICReceiverType.StockReceiver)
             {
                 return RicReceiverType.Stock;
             }
-            if (ricReceiverType == RICReceiverType.Custom)
+            if (ricReceiverType == RICReceiverType.CustomReceiver)
             {
                 return RicReceiverType.CustomAP;
             }
-            if (ricReceiverType == RICReceiverType.Healthable)
+            if (ricReceiverType == RICReceiverType.CustomHealthableReceiver)
             {
                 return RicReceiverType.CustomHealthable;
             }
-            if (ricReceiverType == RICReceiverType.StockMic)
+            if (ricReceiverType == RICReceiverType.StockWithMicReceiver)
             {
                 return RicReceiverType.StockWithMic;
             }

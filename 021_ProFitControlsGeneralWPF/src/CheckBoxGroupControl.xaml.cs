@@ -12,7 +12,7 @@ namespace ProFit.Controls.General.WPF
         /// on the label's DataContext.
         /// </summary>
         public static readonly DependencyProperty AssociatedAdjustmentProperty = DependencyProperty.RegisterAttached(
-                nameof(AssociatedAdjustment),
+                "AssociatedAdjustment",
                 typeof(IBooleanAdjustmentViewModel),
                 typeof(CheckBoxGroupControl),
                 new UIPropertyMetadata());

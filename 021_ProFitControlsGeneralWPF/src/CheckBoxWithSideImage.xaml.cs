@@ -21,11 +21,11 @@ namespace ProFit.Controls.General.WPF
 
         /// <summary>
         /// Selects which ear-side image is shown next to the check box; it defaults to
-        /// FittingSide.Default.
+        /// FittingSide.Undefined.
         /// </summary>
         public static readonly DependencyProperty ShowImageSideProperty =
             DependencyProperty.Register(nameof(ShowImageSide), typeof(FittingSide), typeof(CheckBoxWithSideImage),
-                new FrameworkPropertyMetadata(FittingSide.Default));
+                new FrameworkPropertyMetadata(FittingSide.Undefined));
 
         /// <summary>
         /// Defaults to an empty string rather than null.

@@ -50,25 +50,25 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
 		private FittingFormulaUserPreferenceFacade _FittingFormulaFacade;
 
-		private FittingSide _sidesPresentInFitting = FittingSide.Both;
+		private FittingSide _sidesPresentInFitting = FittingSide.Binaural;
 
 		#endregion Member Data
 
 		#region Constructor
 		private FittingFormulaListManager()
 		{
-			_allFittingFormulas.Add(FittingFormulaName.Dslio5Rule, new FittingFormulaItem(UserPreference.FormulaDSL, FittingFormulaName.Dslio5Rule, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Dsl));
+			_allFittingFormulas.Add(FittingFormulaName.Dslio5Rule, new FittingFormulaItem(UserPreference.FittingFormulaDSLIO5, FittingFormulaName.Dslio5Rule, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Dsl));
 			_allFittingFormulas.Add(FittingFormulaName.Genesis, new FittingFormulaItem(UserPreference.FittingFormulaGenesis, FittingFormulaName.Genesis, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Genesis));
 			_allFittingFormulas.Add(FittingFormulaName.Wfa, new FittingFormulaItem(UserPreference.FittingFormulaWFA, FittingFormulaName.Wfa, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_WFA));
-			_allFittingFormulas.Add(FittingFormulaName.NalNl2, new FittingFormulaItem(UserPreference.FormulaNALNL2, FittingFormulaName.NalNl2, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Nalnl));
+			_allFittingFormulas.Add(FittingFormulaName.NalNl2, new FittingFormulaItem(UserPreference.FittingFormulaNALNL2, FittingFormulaName.NalNl2, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Nalnl));
             // NAL-NL3 is in the master table only when the feature flag is set. Without it,
             // lookups by its id or preference return null, and the comparer still has a slot for
             // it.
             if (AppConfigSettings.GetAppSettingBool("FeatureFlag_NALNL3").GetValueOrDefault())
             {
-                _allFittingFormulas.Add(FittingFormulaName.NalNl3, new FittingFormulaItem(UserPreference.FormulaNALNL3, FittingFormulaName.NalNl3, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Nalnl3));
+                _allFittingFormulas.Add(FittingFormulaName.NalNl3, new FittingFormulaItem(UserPreference.FittingFormulaNALNL3, FittingFormulaName.NalNl3, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Nalnl3));
             }
-			_allFittingFormulas.Add(FittingFormulaName.Nalr, new FittingFormulaItem(UserPreference.FormulaNALR, FittingFormulaName.Nalr, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Naln));
+			_allFittingFormulas.Add(FittingFormulaName.Nalr, new FittingFormulaItem(UserPreference.FittingFormulaNALR, FittingFormulaName.Nalr, ProFitStringEnums.ProFitStringKeys.Inspire_COM_FittingFormula_Naln));
 
 			CreateDefaultFittingFormulaList();
 
@@ -87,8 +87,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		[WeakEvent("_DefaultFittingFormulaListChanged")]
 		public event EventHandler DefaultFittingFormulaListChanged
 		{
-			add { _DefaultFittingFormulaListChanged = WeakMulticastDelegate<EventHandler>.Add(_DefaultFittingFormulaListChanged, value); }
-			remove { _DefaultFittingFormulaListChanged = WeakMulticastDelegate<EventHandler>.Remove(_DefaultFittingFormulaListChanged, value); }
+			add { WeakMulticastDelegate<EventHandler>.Add(ref _DefaultFittingFormulaListChanged, value); }
+			remove { WeakMulticastDelegate<EventHandler>.Remove(ref _DefaultFittingFormulaListChanged, value); }
 		}
 		#endregion Public Events
 
@@ -409,11 +409,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		public FittingFormulaUserPreferenceFacade()
 		{
 			UserPreferencesToMonitor.Add(UserPreference.FittingFormulaWFA);
-			UserPreferencesToMonitor.Add(UserPreference.FormulaDSL);
-			UserPreferencesToMonitor.Add(UserPreference.FormulaNALNL2);
-			UserPreferencesToMonitor.Add(UserPreference.FormulaNALNL3);
-			UserPreferencesToMonitor.Add(UserPreference.FormulaNALR);
-			UserPreferencesToMonitor.Add(UserPreference.DefaultFormula);
+			UserPreferencesToMonitor.Add(UserPreference.FittingFormulaDSLIO5);
+			UserPreferencesToMonitor.Add(UserPreference.FittingFormulaNALNL2);
+			UserPreferencesToMonitor.Add(UserPreference.FittingFormulaNALNL3);
+			UserPreferencesToMonitor.Add(UserPreference.FittingFormulaNALR);
+			UserPreferencesToMonitor.Add(UserPreference.DefaultFittingFormula);
 		}
 		#endregion Constructor
 
@@ -425,8 +425,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		[WeakEvent("_FittingFormulaChanged")]
 		public event FittingFormulaChangedEventHandler FittingFormulaChanged
 		{
-			add { _FittingFormulaChanged = WeakMulticastDelegate<FittingFormulaChangedEventHandler>.Add(_FittingFormulaChanged, value); }
-			remove { _FittingFormulaChanged = WeakMulticastDelegate<FittingFormulaChangedEventHandler>.Remove(_FittingFormulaChanged, value); }
+			add { WeakMulticastDelegate<FittingFormulaChangedEventHandler>.Add(ref _FittingFormulaChanged, value); }
+			remove { WeakMulticastDelegate<FittingFormulaChangedEventHandler>.Remove(ref _FittingFormulaChanged, value); }
 		}
 		#endregion Public Events
 
@@ -455,7 +455,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			get
 			{
-				return UserPrefManager.GetBoolPreference(UserPreference.FormulaDSL);
+				return UserPrefManager.GetBoolPreference(UserPreference.FittingFormulaDSLIO5);
 			}
 		}
 
@@ -463,7 +463,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			get
 			{
-				return UserPrefManager.GetBoolPreference(UserPreference.FormulaNALR);
+				return UserPrefManager.GetBoolPreference(UserPreference.FittingFormulaNALR);
 			}
 		}
 
@@ -471,7 +471,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		{
 			get
 			{
-				return UserPrefManager.GetIntPreference(UserPreference.DefaultFormula);
+				return UserPrefManager.GetIntPreference(UserPreference.DefaultFittingFormula);
 			}
 		}
 

@@ -11,6 +11,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Adult,
         // Names the application's callers use: the youngest group, and teen for teenager.
         Infant,
+        Unknown,
         Teen = Teenager
     }
 }
