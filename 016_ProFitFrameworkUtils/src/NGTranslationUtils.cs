@@ -14,6 +14,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 using ProFitStringEnums;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Resources;
+using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;

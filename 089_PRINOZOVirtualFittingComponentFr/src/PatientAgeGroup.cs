@@ -9,7 +9,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Preteen,
         Teenager,
         Adult,
-        // Names the application's callers use: the youngest group, and teen for teenager.
+        // Names the application's callers use: the youngest group, an age not known, and teen for teenager.
         Infant,
         Unknown,
         Teen = Teenager
