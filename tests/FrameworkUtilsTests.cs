@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using ProFit.Framework.Utils;
+using Xunit;
+using FittingSide = ProFit.Framework.Components.FittingSide;
+using RICReceiverType = PRINOZO.TeldeLia.Definition.ProductStructures.RICReceiverType;
+using Side = PRINOZO.Common.ComponentFramework.Data.Side;
+
+namespace ProFit.Tests.FrameworkUtils
+{
+    /// <summary>
+    /// The conversions between the application's fitting sides and receiver types and the virtual
+    /// fitting's, which the fitting uses whenever it hands a side or a receiver on.
+    /// </summary>
+    public class NGConvertUtilsTests
+    {
+        [Fact]
+        public void SidesOfAFittingAreWalkedLeftThenRightAndOnlyMonauralSidesConvert()
+        {
+            Assert.Equal(new[] { Side.Left, Side.Right }, FittingSide.Binaural.GetDormerex2SingleSideIterator().ToArray());
+            Assert.Equal(new[] { Side.Right }, FittingSide.Right.GetDormerex2SingleSideIterator().ToArray());
+            Assert.Empty(FittingSide.None.GetDormerex2SingleSideIterator());
+            Assert.Empty(FittingSide.Undefined.GetDormerex2SingleSideIterator());
+
+            Assert.Equal(Side.Left, FittingSide.Left.ToPrinozo());
+            Assert.Equal(Side.Unknown, FittingSide.Binaural.ToPrinozo());
+        }
+
+        [Fact]
+        public void ACustomReceiverIsHealthableOnlyWhenFlaggedAndConvertsBackAsHealthable()
+        {
+            Assert.Equal(RicReceiverType.CustomHealthable, RICReceiverType.CustomReceiver.ToPrinozo(true));
+            Assert.Equal(RicReceiverType.CustomAP, RICReceiverType.CustomReceiver.ToPrinozo(false));
+            Assert.Equal(RicReceiverType.StockWithMic, RICReceiverType.StockWithMicReceiver.ToPrinozo(false));
+            Assert.Equal(RicReceiverType.Unknown, RICReceiverType.Unknown.ToPrinozo(true));
+
+            Assert.Equal(RICReceiverType.CustomHealthableReceiver, RicReceiverType.CustomHealthable.ToCommon());
+            Assert.Equal(RICReceiverType.Unknown, RicReceiverType.Unknown.ToCommon());
+            Assert.Throws<InvalidOperationException>(() => ((RICReceiverType)16).ToPrinozo(false));
+        }
+    }
+}
