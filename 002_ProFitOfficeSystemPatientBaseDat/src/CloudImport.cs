@@ -219,7 +219,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
                 IUserConflictData userConflict = _userConflicts[user.SourceId];
                 // Remote means the local account wins. Nothing is written, and any row that refers
                 // to this user is redirected to RemoteId by GetUserIdForTargetDb.
-                if (userConflict.UserSource == UserSource.Remote)
+                if (userConflict.UserSource == UserSource.Cloud)
                 {
                     // keep the local one, skip this import of the user
                     return;
@@ -361,7 +361,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
             if (_userConflicts.ContainsKey(userId.ToString()))
             {
                 IUserConflictData userConflict = _userConflicts[userId.ToString()];
-                if (userConflict.UserSource == UserSource.Remote)
+                if (userConflict.UserSource == UserSource.Cloud)
                 {
                     return userConflict.RemoteId;
                 }

@@ -69,7 +69,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         /// <param name="e"></param>
         private void Link_Website_MouseLeave(object sender, MouseEventArgs e)
         {
-            Link_Website.Foreground = Application.Current.TryFindResource("brandAccentBrush") as Brush;
+            Link_Website.Foreground = System.Windows.Application.Current.TryFindResource("brandAccentBrush") as Brush;
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         {
             // Switching to the default font colour on press gives the link pressed feedback;
             // release or leaving the link restores the brand colour.
-            Link_Website.Foreground = Application.Current.TryFindResource("defaultFontBrush") as Brush;
+            Link_Website.Foreground = System.Windows.Application.Current.TryFindResource("defaultFontBrush") as Brush;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         /// <param name="e"></param>
         private void Link_Website_PreviewMouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
-            Link_Website.Foreground = Application.Current.TryFindResource("brandAccentBrush") as Brush;
+            Link_Website.Foreground = System.Windows.Application.Current.TryFindResource("brandAccentBrush") as Brush;
 
             // Navigation happens on release rather than press, using the configured address
             // through the shell.

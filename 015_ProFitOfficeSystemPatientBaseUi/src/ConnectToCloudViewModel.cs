@@ -200,8 +200,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                             SimpleCustomWpfMessageBox.Show(
                               PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ConnectToCloudDatabaseVersionMismatchMessage),
                               PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ConnectToCloudDatabaseVersionMismatchHeader),
-                              Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
-                              CustomMessageBoxIcon.Alert,
+                              Shared.Framework.MVVM.MessageBoxButtons.OK,
+                              CustomMessageBoxIcon.Warning,
                               string.Empty,
                               Dialog); 
                             ExecuteCancel(null);
@@ -242,8 +242,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     SimpleCustomWpfMessageBox.Show(
                         PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ConnectToCloudMachineKeyInvalidMessage),
                         string.Empty,
-                        Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
-                        CustomMessageBoxIcon.Alert,
+                        Shared.Framework.MVVM.MessageBoxButtons.OK,
+                        CustomMessageBoxIcon.Warning,
                         string.Empty,
                         Dialog);
                 }

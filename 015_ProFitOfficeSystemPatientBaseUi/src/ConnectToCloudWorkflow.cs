@@ -245,7 +245,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             SimpleCustomWpfMessageBox.Show(
                 PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ConnectToCloudErrorHeader),
                 PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ConnectToCloudErrorMessage),
-                Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+                Shared.Framework.MVVM.MessageBoxButtons.OK,
                 CustomMessageBoxIcon.Error,
                 "PatientBaseErrorDialog");
 
@@ -307,8 +307,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             CustomMessageBoxResult result = SimpleCustomWpfMessageBox.Show(
             PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.CancelCloudConnectMessage) + Environment.NewLine,
               resultMessage,
-              Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.YesNo,
-              CustomMessageBoxIcon.Alert,
+              Shared.Framework.MVVM.MessageBoxButtons.YesNo,
+              CustomMessageBoxIcon.Warning,
               "CancelCloudConnectDialog");
 
             // Only an explicit Yes cancels; any other result navigates back to the step that

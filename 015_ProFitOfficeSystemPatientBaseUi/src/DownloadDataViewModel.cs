@@ -135,8 +135,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
 			{
 				// Sync events can arrive off the UI thread, so updates are marshalled to the
 				// dispatcher; OK's state is refreshed after the update is queued.
-				Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UpdateProgress(e.ProgressItems)));
-				Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ((DelegateCommand)OkCommand).FireCanExecuteChanged()));
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UpdateProgress(e.ProgressItems)));
+				System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => ((DelegateCommand)OkCommand).FireCanExecuteChanged()));
 			}
 			catch (Exception)
 			{
@@ -145,7 +145,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
 
 		private void HandleMergeProgress(object sender, ImportProgressEventArgs e)
 		{
-			Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => MergeProgressHandler(sender, e)));
+			System.Windows.Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => MergeProgressHandler(sender, e)));
 		}
 
 		private void UpdateProgress(List<SyncProgressItem> syncProgressItems)

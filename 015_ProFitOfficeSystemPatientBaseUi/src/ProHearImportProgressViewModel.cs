@@ -102,7 +102,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         {
             // Progress comes from the worker thread, so it is marshalled to the UI thread before
             // any bound property changes.
-            Application.Current.Dispatcher.BeginInvoke((Action)delegate { UpdateProgress(e); });
+            System.Windows.Application.Current.Dispatcher.BeginInvoke((Action)delegate { UpdateProgress(e); });
         }
 
         private void ImportBackgroundWorkerDoWork(object sender, DoWorkEventArgs e)

@@ -38,6 +38,21 @@ namespace ProFit.DataTracking
             }
         }
 
+        /// <summary>
+        /// Whether usage events are recorded; callers that gather their values first ask it.
+        /// </summary>
+        public static bool DataTrackingActive { get; set; } = true;
+
+        public static void TrackGenericDictionary(string feature, Dictionary<string, string> values)
+        {
+            Track(feature, values.Select(v => (v.Key, v.Value)).ToArray());
+        }
+
+        public static void TrackGenericDictionarySingleEntry(string feature, string key, string value)
+        {
+            Track(feature, (key, value));
+        }
+
         public static void TrackPreferencesCleared()
         {
             Track(DataTrackingConstants.FEATURE__PREFERENCESCLEARED);

@@ -14,14 +14,14 @@ namespace ProFit.OfficeSystem.PatientBase
         private static List<WeakReference> _sessions = new List<WeakReference>(10);
         internal static void RegisterSession(IPatientBaseSession session)
         {
-            // A live session with the same ActionGroup blocks a second registration; this compares
+            // A live session with the same SessionDate blocks a second registration; this compares
             // the full DateTime, while the dirty broadcast matches by date alone.
             foreach (WeakReference wr in _sessions)
             {
                 if (wr.IsAlive)
                 {
                     IPatientBaseSession s = (IPatientBaseSession)wr.Target;
-                    if (s.ActionGroup == session.ActionGroup)
+                    if (s.SessionDate == session.SessionDate)
                         return;
                 }
             }
@@ -35,8 +35,8 @@ namespace ProFit.OfficeSystem.PatientBase
                 {
                     IPatientBaseSession s = (IPatientBaseSession)wr.Target;
                     // Time of day is ignored, so every session on that calendar date is flagged.
-                    if (s.ActionGroup.Date.Equals(actionGroup.Date))
-                        s.MarkDirty();
+                    if (s.SessionDate.Date.Equals(actionGroup.Date))
+                        s.ClearCache();
                 }
             }
         }
@@ -50,7 +50,7 @@ namespace ProFit.OfficeSystem.PatientBase
                 if (wr.IsAlive)
                 {
                     IPatientBaseSession s = (IPatientBaseSession)wr.Target;
-                    s.MarkDirty();
+                    s.ClearCache();
                 }
             }
         }

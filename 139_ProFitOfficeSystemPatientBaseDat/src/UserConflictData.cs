@@ -18,7 +18,31 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
         [EnumMember]
         Admin,
         [EnumMember]
-        PasswordAdmin
+        PasswordAdmin,
+        // The values below are the ones the cloud import (002), the conflict views (015) and the
+        // user conflict data (114) decide on.
+        [EnumMember]
+        Username,
+        [EnumMember]
+        Email,
+        [EnumMember]
+        Both,
+        [EnumMember]
+        Delete,
+        [EnumMember]
+        Rename,
+        [EnumMember]
+        Downgrade,
+        [EnumMember]
+        DataModified,
+        [EnumMember]
+        UserModified,
+        [EnumMember]
+        UserSource,
+        [EnumMember]
+        AdminMustBeResolvedByAnotherAdmin,
+        [EnumMember]
+        SaaSAdminsCannotLogIn
     }
 
     /// <summary>
@@ -30,6 +54,13 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
         [EnumMember]
         Cloud,
         [EnumMember]
-        Local
+        Local,
+        // The choices of the conflict view's radio buttons (015).
+        [EnumMember]
+        User1,
+        [EnumMember]
+        User2,
+        [EnumMember]
+        NewUser
     }
 }

@@ -385,7 +385,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.Options
 
             SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.DataTabView_Options_NewDb_Message),
                 PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.DataTabView_Options_NewDb_Warning_Heading), MessageBoxButtons.OK,
-                CustomMessageBoxIcon.Info, string.Empty, Dialog);
+                CustomMessageBoxIcon.Information, string.Empty, Dialog);
             OnNewDatabaseConfirmed();
         }
 

@@ -8,7 +8,7 @@ namespace Zenrovio.Shared.Controls.WPF
     /// window or a host's native one, through ITopMostDialogOwner) and, unless told otherwise,
     /// brought topmost again whenever it is activated.
     /// </summary>
-    public class TopMostDialog : CustomWindow
+    public class TopMostDialog : CustomWindow, ITopMostDialogOwner
     {
         static TopMostDialog()
         {
@@ -44,6 +44,15 @@ namespace Zenrovio.Shared.Controls.WPF
         public bool SetOwner(ITopMostDialogOwner owner)
         {
             return owner != null && owner.SetAsOwner(this);
+        }
+
+        /// <summary>
+        /// A dialog opened from this one is owned by it, so it shows in front of it.
+        /// </summary>
+        public bool SetAsOwner(TopMostDialog dialog)
+        {
+            dialog.Owner = this;
+            return true;
         }
     }
 }
