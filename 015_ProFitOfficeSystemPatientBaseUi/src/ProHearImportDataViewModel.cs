@@ -65,8 +65,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                         PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.PatientBase_ProToolsImportDataOptions), 
                         MessageBoxButtons.YesNo,
                         CustomMessageBoxIcon.Question,
-                        windowUid: "ImportAgainDialog",
-                        owner: Dialog) != CustomMessageBoxResult.Yes)
+                        automationID: "ImportAgainDialog",
+                        topMostDialogOwner: Dialog) != CustomMessageBoxResult.Yes)
                 {
                     return; //user said no, we are already imported
                 }

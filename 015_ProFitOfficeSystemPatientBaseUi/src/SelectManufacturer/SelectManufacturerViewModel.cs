@@ -26,13 +26,13 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.SelectManufacturer
         #region Command functions
 
         /// <summary>
-        /// A parameter that is not a ModuleIDEnum, null included, selects ModuleIDEnum.None.
+        /// A parameter that is not a ModuleIDEnum, null included, selects ModuleIDEnum.Unknown.
         /// </summary>
         private void ExecuteMfgSelectCommand(object obj)
         {
             var mfg = obj is ModuleIDEnum
                 ? (ModuleIDEnum)obj
-                : ModuleIDEnum.None;
+                : ModuleIDEnum.Unknown;
             this.SelectedManufacturer = mfg;
         }
 
