@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using ProFit.OfficeSystem.PatientBase.Ui.Overlays;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui.Options
 {
