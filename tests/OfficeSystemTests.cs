@@ -216,6 +216,20 @@ namespace ProFit.Tests.OfficeSystem
             Assert.Empty(linked.Children);
         }
 
+        [Fact]
+        public void CloudUserConflictRemovesTheAdminOnlyForTheAdminKindsAndKeepsANamedRename()
+        {
+            var removed = new[] { ConflictType.AdminMustBeResolvedByAnotherAdmin, ConflictType.SaaSAdminsCannotLogIn }
+                .Select(kind => new UserConflictData(Guid.NewGuid()) { ConflictType = kind }.RemoveAdmin);
+            Assert.All(removed, Assert.True);
+            var rename = new UserConflictData(Guid.NewGuid()) { ConflictType = ConflictType.Rename, UserSource = UserSource.NewUser };
+            Assert.False(rename.RemoveAdmin);
+
+            rename.NewUsername = "front.desk";
+            Assert.Throws<ArgumentException>(() => rename.NewUsername = string.Empty);
+            Assert.Equal("front.desk", rename.NewUsername);
+        }
+
         private static Guid Store(List<ActionData> records, ActionData record)
         {
             record.Id = Guid.NewGuid();
