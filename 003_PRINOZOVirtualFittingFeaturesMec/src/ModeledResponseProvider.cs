@@ -36,7 +36,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // after a model change or a service swap.
             if (_modelChanged)
             {
-                _modeledGain = _modelingResponseService.GetModeledResponse(presetIndex, new[] { _inputLevel }, CouplerMode.Response2CC, LevelUnit.Hl, InputStimulusType.PureTone, false)[_inputLevel];
+                _modeledGain = _modelingResponseService.GetModeledResponse(presetIndex, new[] { _inputLevel }, CouplerMode.TwoCc, LevelUnit.dBHL, InputStimulusType.PureTone, false)[_inputLevel];
             }
             // Cleared only once the query has returned, so a throwing query leaves the flag set
             // and the next call retries.

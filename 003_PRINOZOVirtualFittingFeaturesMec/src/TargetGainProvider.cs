@@ -23,7 +23,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         /// All three input levels are generated in one request, so a single cached target can
         /// answer any of these categories without regenerating.
         /// </summary>
-        private readonly Dictionary<InputLevelCategory, int> _inputLevelMap = new Dictionary<InputLevelCategory, int>() { { InputLevelCategory.ILC50, 50 }, { InputLevelCategory.ILC65, 65 }, { InputLevelCategory.ILC80, 80 } };
+        private readonly Dictionary<InputLevelCategory, int> _inputLevelMap = new Dictionary<InputLevelCategory, int>() { { InputLevelCategory.Soft, 50 }, { InputLevelCategory.Moderate, 65 }, { InputLevelCategory.Loud, 80 } };
         private readonly SpectrumDefinition _modelCenterFrequencies;
 
         /// <summary>

@@ -14,6 +14,17 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // The roles a wireless CROS device reports over Bluetooth (0 hearing, 1 programmer, 2 remote).
         Hearing = 4,
         Programmer = 5,
-        Remote = 6
+        Remote = 6,
+        // Device kinds the feature factories and rules single out.
+        Binaural = 7,
+        Primary = 8,
+        Le = 9,
+        Ganymede = 10,
+        PiccoloCABridge = 11,
+        MockWithHEData = 12,
+
+        /// <summary>The spellings most callers use for <see cref="Transmitter"/> and <see cref="Receiver"/>.</summary>
+        Cros = Transmitter,
+        CrosReceiver = Receiver
     }
 }

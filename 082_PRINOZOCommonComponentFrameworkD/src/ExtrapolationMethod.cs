@@ -6,6 +6,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
     public enum ExtrapolationMethod
     {
         HorizontalExtension,
-        LineFitWithMaximumLimit
+        LineFitWithMaximumLimit,
+
+        /// <summary>Levels outside the range keep the interpolation's own continuation, unclamped.</summary>
+        None
     }
 }

@@ -300,6 +300,13 @@ namespace PRINOZO.Common.ComponentFramework.Data
         }
 
         /// <summary>
+        /// The identifier whose text has <paramref name="oldValue"/> (a context placeholder, for example) replaced by
+        /// <paramref name="newValue"/>.
+        /// </summary>
+        public ParameterIdentifier Replace(string oldValue, string newValue) =>
+            Parse(ToString().Replace(oldValue, newValue, StringComparison.Ordinal));
+
+        /// <summary>
         /// Create a parameter identifier from the specified <paramref name="name"/> and optional <paramref name="presetIndex"/>.
         /// </summary>
         public static ParameterIdentifier Create(string name, int? presetIndex)

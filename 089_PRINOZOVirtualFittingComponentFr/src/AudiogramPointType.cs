@@ -9,6 +9,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Masked,
         NoResponse,
         MaskedNoResponse,
-        Estimated
+        Estimated,
+        AssumedNoResponse
     }
 }

@@ -8,6 +8,12 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Soft,
         Moderate,
         Loud,
-        Max
+        Max,
+
+        /// <summary>Spellings of the speech levels (50, 65 and 80 dB) that feature files use.</summary>
+        SpeechSoft = Soft,
+        SpeechModerate = Moderate,
+        SpeechLoud = Loud,
+        Quiet = Soft,
     }
 }

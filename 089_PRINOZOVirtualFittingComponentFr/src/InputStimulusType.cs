@@ -6,6 +6,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     public enum InputStimulusType
     {
         Speech,
-        Sinusoid
+        Sinusoid,
+        PinkNoise,
+
+        /// <summary>The spelling several callers use for <see cref="Sinusoid"/>.</summary>
+        PureTone = Sinusoid
     }
 }

@@ -7,6 +7,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     {
         dBSPL,
         dBHL,
-        Gain
+        Gain,
+
+        /// <summary>The spelling most feature files use for <see cref="dBSPL"/>.</summary>
+        DbSpl = dBSPL
     }
 }

@@ -39,6 +39,15 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         BluetoothProgrammingFromMobile = 0b01000000,
 
-        BluetoothAccessories = 0b10000000
+        BluetoothAccessories = 0b10000000,
+
+        // Capabilities the feature factories check; no product record sets them yet.
+        LESari = 0b1_00000000,
+        OtherSidesD3 = 0b10_00000000,
+        OtherSidesD3LE = 0b100_00000000,
+        RemoteFeatureSupport = 0b1000_00000000,
+        ZenrovioAssist = 0b10000_00000000,
+        ABPlusConnectivity = 0b100000_00000000,
+        DisableProgramKeyCycling = 0b1000000_00000000
     }
 }

@@ -16,5 +16,17 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
         /// <summary>The spelling most feature files use for <see cref="Unrestricted"/>.</summary>
         ReadWrite = Unrestricted,
+
+        /// <summary>Other spellings of feature files for <see cref="Unrestricted"/>: the value is written to the aid.</summary>
+        AlwaysReadWrite = Unrestricted,
+        WriteOnly = Unrestricted,
+        AlwaysGetParameterValue = Unrestricted,
+        Product = Unrestricted,
+
+        /// <summary>The spelling indicator and volume files use for <see cref="ReadOnly"/>.</summary>
+        Read = ReadOnly,
+
+        /// <summary>The spelling of private holder parameters for <see cref="DoNotWriteToAid"/>.</summary>
+        None = DoNotWriteToAid,
     }
 }

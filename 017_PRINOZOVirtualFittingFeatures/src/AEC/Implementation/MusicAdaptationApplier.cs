@@ -169,7 +169,7 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
             double musicGainAtTk2 = GetAdaptedMusicGain(
                 firmwareChannelIndex,
                 adaptationStrength,
-                InputLevelCategory.Loudest,
+                InputLevelCategory.Max,
                 speechGainAtTk2,
                 maxChannelGain);
 

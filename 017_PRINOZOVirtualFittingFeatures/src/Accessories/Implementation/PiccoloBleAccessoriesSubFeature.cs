@@ -442,7 +442,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
             switch (accessory?.BluetoothRemoteAccessory)
             {
                 case BluetoothRemoteAccessory.RemoteControl:
-                case BluetoothRemoteAccessory.RemoteVolumeControl:
+                case BluetoothRemoteAccessory.RemoteControl:
                     return true;
             }
             return false;
@@ -546,7 +546,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                 for (int macAddressIndex = 0; macAddressIndex < previouslyPairedRemotes.Count; macAddressIndex++)
                 {
                     BluetoothRemoteAccessory pvpAccessory = currentlyPairedRemotes[macAddressIndex].BluetoothRemoteAccessory;
-                    if (pvpAccessory == BluetoothRemoteAccessory.RemoteControl || pvpAccessory == BluetoothRemoteAccessory.RemoteVolumeControl)
+                    if (pvpAccessory == BluetoothRemoteAccessory.RemoteControl || pvpAccessory == BluetoothRemoteAccessory.RemoteControl)
                     {
                         return macAddressIndex;
                     }

@@ -719,39 +719,39 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
                 // tube size selects it.
                 if (_unbatchedBteConnector.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.BteConnector.PediatricEarhook)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredPediatricEarhook;
+                    spectrumType = SpectrumType.PediatricEarhook;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeExtraShort0And1)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeExtraShort0And1;
+                    spectrumType = SpectrumType.ThinTubeExtraShort1;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeShort2)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeShort2;
+                    spectrumType = SpectrumType.ThinTubeShort2;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeMedium3)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeMedium3;
+                    spectrumType = SpectrumType.ThinTubeMedium3;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeDeepMedium3Plus)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeDeepMedium3Plus;
+                    spectrumType = SpectrumType.ThinTubeDeepMedium3Plus;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeLong4)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeLong4;
+                    spectrumType = SpectrumType.ThinTubeLong4;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeDeepLong4Plus)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeDeepLong4Plus;
+                    spectrumType = SpectrumType.ThinTubeDeepLong4Plus;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeExtraLong5)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeExtraLong5;
+                    spectrumType = SpectrumType.ThinTubeExtraLong5;
                 }
                 else if (_unbatchedTubeSize.Position == PRINOZO.VirtualFitting.ComponentFramework.Data.TubeSize.ThinTubeDeepExtraLong5Plus)
                 {
-                    spectrumType = SpectrumType.AcousticPlumbingCorrectDataMeasuredThinTubeDeepExtraLong5Plus;
+                    spectrumType = SpectrumType.ThinTubeDeepExtraLong5Plus;
                 }
                 else
                 {
@@ -764,7 +764,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
             }
 
             // Listeners are notified even when the spectrum becomes null.
-            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.HaeData));
+            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
         }
 
         public event EventHandler BteConnectorParameterSetChanged;

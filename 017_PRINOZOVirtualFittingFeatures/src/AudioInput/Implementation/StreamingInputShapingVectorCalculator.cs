@@ -258,7 +258,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
             var rawTargetsStarNormal = _targetGenerationService.GenerateTarget(
                 presetIndex: presetForTargetGeneration,
                 inputLevels: inputLevels,
-                couplerMode: CouplerMode.Simulated,
+                couplerMode: CouplerMode.RealEar,
                 levelUnit: LevelUnit.DbSpl,
                 inputStimulusType: InputStimulusType.PinkNoise);
             // Same request as above apart from the streaming environment, so the difference
@@ -266,7 +266,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
             var rawTargetsStreaming = _targetGenerationService.GenerateTarget(
                 presetIndex: presetForTargetGeneration,
                 inputLevels: inputLevels,
-                couplerMode: CouplerMode.Simulated,
+                couplerMode: CouplerMode.RealEar,
                 levelUnit: LevelUnit.DbSpl,
                 inputStimulusType: InputStimulusType.PinkNoise,
                 environmentName: EnvironmentName.Streaming);

@@ -54,7 +54,7 @@ namespace PRINOZO.VirtualFitting.Features.Environments.Factory
 			adjustmentFactory.ThrowIfNull(nameof(adjustmentFactory));
 			// Ear-to-ear sync support is read from the connectivity flags and passed to every
 			// preset.
-			var supportsEarToEarControl = context.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EarToEarSync);
+			var supportsEarToEarControl = context.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EarToEarControl);
 
 			var options = context.FactoryOptions.Environments;
 

@@ -210,7 +210,7 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation.Implementation
         /// </summary>
         private void MaxStableGainParameterValueChanged(object sender, ParameterValueChangedEventArgs e)
         {
-            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.CustomPreset));
+            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
         }
 
         /// <summary>

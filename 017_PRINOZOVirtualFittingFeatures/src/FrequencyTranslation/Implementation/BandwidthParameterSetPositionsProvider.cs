@@ -145,7 +145,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
             {
                 var broadBand50HzSpectrum = airConductionThresholdSpectrum.ToSpectrum();
 
-                var resampledToBroadBand50HzSpectrum = broadBand50HzSpectrum.AdaptWithInterpolation(Broadband50HzSpectrumDefinition, InterpolationAlgorithm.AkimaCubicSpline, ExtrapolationMethod.Quadratic);
+                var resampledToBroadBand50HzSpectrum = broadBand50HzSpectrum.AdaptWithInterpolation(Broadband50HzSpectrumDefinition, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.Quadratic);
 
                 // Finds the lowest frequency on the 50 Hz grid whose interpolated threshold is at
                 // least 70 dB.

@@ -50,7 +50,7 @@ public class AcousticModelOptimizationV1SubFeature : IAcousticModelOptimizationV
 		// index.
 		_isMeasuredVentCorrectionEnabledValueProvider.ParameterValue = true;
 
-		ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Undefined));
+		ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
 	}
 
 	/// <summary>
@@ -65,7 +65,7 @@ public class AcousticModelOptimizationV1SubFeature : IAcousticModelOptimizationV
 
 			// Cleared is raised before ModelChanged, so listeners see the clear first.
 			MeasuredRealEarDataCleared?.Invoke(this, EventArgs.Empty);
-			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Undefined));
+			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
 		}
 	}
 }

@@ -54,7 +54,7 @@ public class AcousticModelOptimizationV2SubFeature : IAcousticModelOptimizationV
 			// Enabling comes last so the flag is set only after version and index are stored.
 			_isTalnomexBasedAcousticModelingEnabledValueProvider.ParameterValue = true;
 
-			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Undefined));
+			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
 		}
 	}
 
@@ -71,7 +71,7 @@ public class AcousticModelOptimizationV2SubFeature : IAcousticModelOptimizationV
 			_talnomexBasedAcousticModelingVersionNumberValueProvider.ParameterValue = ManufacturerDataArea.MdaDefaults.Common.TalnomexBasedAcousticModelingVersionNumber;
 
 			MeasuredRealEarDataCleared?.Invoke(this, EventArgs.Empty);
-			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Undefined));
+			ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
 		}
 	}
 }

@@ -200,7 +200,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
 
         private void OnValueProviderValueChanged(object? sender, ParameterValueChangedEventArgs e)
         {
-            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Unspecified));
+            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
         }
 
         #endregion

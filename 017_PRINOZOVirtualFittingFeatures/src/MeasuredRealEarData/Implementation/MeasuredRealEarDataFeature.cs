@@ -245,7 +245,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
                 SetRealEarModelingSpectrum(ventOutCorrection, _ventOutPvp, true);
             }
 
-            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Unspecified));
+            ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
 
             if (!suppressModelChangedEvents)
             {
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Unspecified));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 
@@ -337,7 +337,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
                 // The flag is cleared before raising the event, so handlers that trigger another
                 // deserialization start from a clean state.
                 _hasModelChangedFromDeserialization = false;
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Unspecified));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             }
         }
 

@@ -260,7 +260,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         {
             // Listeners are notified before the voice indicator thresholds are brought in line.
             // Handlers may still see the old thresholds.
-            this.ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.None));
+            this.ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
 
             // OCL Max Value Of VOI Preset Controls are changing along with MPO boost.
             if (this._voiOclMaxThresholdParameterValues != null)
@@ -384,7 +384,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             }
 
             // Listeners are notified after both values are copied, even when neither was present.
-            this.ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.None));
+            this.ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
         }
 
         /// <summary>

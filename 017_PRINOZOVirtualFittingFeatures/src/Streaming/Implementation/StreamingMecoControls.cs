@@ -97,7 +97,7 @@ public class StreamingMecoControls
 		Logger logger,
 		IMecoFeaturePresetGainAndMaxOutputAdjustmentCreationHelper mecoAdjustmentCreationHelper)
 			: base(
-				MecoModelInputSource.StreamGearControls,
+				MecoModelInputSource.Streaming,
 				channelConfiguration,
 				modelInputCollection,
 				null, // beQuietControls, streaming has no be quiet feature

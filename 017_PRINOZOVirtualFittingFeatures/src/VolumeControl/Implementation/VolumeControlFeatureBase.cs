@@ -298,7 +298,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation {
                     _volumeControlIndex = value;
                     ModelChanged?.Invoke(
                         this,
-                        new ModelChangedEventArgs(MecoModelInputSource.HearingAidControl));
+                        new ModelChangedEventArgs(MecoModelInputSource.Global));
                 }
             }
         }
@@ -444,7 +444,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation {
             _volumeControlTableSet = parameterValueProviderFactory.CreateParameterValueProvider<Int32>(
                 volumeControlTableSetParameterIdentifier, ParameterPermission.ReadOnly);
             _volumeControlTableSet.ParameterValueChanged += (sender, args) => {
-                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.HearingAidControl));
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(MecoModelInputSource.Global));
             };
         }
 

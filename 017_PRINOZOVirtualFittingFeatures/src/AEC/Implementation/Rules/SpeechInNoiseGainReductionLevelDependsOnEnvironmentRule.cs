@@ -3,6 +3,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using System;
 

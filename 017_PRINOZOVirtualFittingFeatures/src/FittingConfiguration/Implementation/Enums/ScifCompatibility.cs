@@ -10,6 +10,10 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.En
 		/// Allowed only with branding from the suite.
 		/// </summary>
 		RequiresBrandingFromSuite,
-		FullySupported
+		FullySupported,
+		/// <summary>
+		/// The spelling several callers use for <see cref="Unsupported"/>.
+		/// </summary>
+		None = Unsupported
 	}
 }
