@@ -9,6 +9,20 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Disabled,
         Telephone,
         TelephoneOffsets,
-        ReceiveStreamingOffsets
+        ReceiveStreamingOffsets,
+
+        // Kinds the environment rules test for; no registered EnvironmentName carries them yet.
+        Music,
+        Automatic,
+        AutomaticOffset,
+        LoopIn,
+        InductiveCoupler,
+        FrequencyModulated,
+
+        /// <summary>Spellings of feature and view files for the kinds above.</summary>
+        Phone = Telephone,
+        Telecoil = Telephone,
+        Streaming = ReceiveStreamingOffsets,
+        General = Simple
     }
 }

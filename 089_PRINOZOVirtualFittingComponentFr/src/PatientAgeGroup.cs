@@ -11,6 +11,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Adult,
         // Names the application's callers use: the youngest group, and teen for teenager.
         Infant,
-        Teen = Teenager
+        Teen = Teenager,
+        // Groups of the default transient noise reduction table; NotAChild is the default of an unread aid.
+        GeriatricAdult,
+        PediatricAdult,
+        Pediatric,
+        NotAChild = Adult
     }
 }

@@ -209,7 +209,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		StockReceiver = 0x0001,
 		CustomReceiver = 0x0002,
 		CustomHealthableReceiver = 0x0004,
-		StockWithMicReceiver = 0x0008
+		StockWithMicReceiver = 0x0008,
+		// Open receiver types that make open the default fit of a RIC.
+		CtOpen = 0x0010,
+		TotalOpenPC = 0x0020
 	}
 
 	/// <summary>

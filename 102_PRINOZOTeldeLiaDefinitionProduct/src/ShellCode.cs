@@ -17,6 +17,17 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         BTE = 'e',
         OTE = 'g',
         RIC = 'i',
-        CICStock = 106
+        CICStock = 106,
+
+        // Shells and earpieces the acoustic option files single out; no Style maps to them yet.
+        BteReceiverInTheEar = 200,
+        Arta1 = 201,
+        Evolent = 202,
+        EvolentPlus100Solid = 203,
+        EvolentPlus100CanalPlugged = 204,
+        Evolent100Hd = 205,
+        Earpiece460 = 206,
+        OpenFitRing = 207,
+        OpenFitEmbossed = 208
     }
 }

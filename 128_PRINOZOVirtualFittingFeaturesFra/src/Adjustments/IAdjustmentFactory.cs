@@ -50,6 +50,9 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
             where TPosition : IComparable<TPosition>
             where TParameterValue : IConvertible;
 
+        List<IParameterValueProvider> CreateParameterValueProviderListFromPositionMap<TPosition>(IPositionMap<TPosition> positionMap)
+            where TPosition : IComparable<TPosition>;
+
         IAdjustmentEventBatcher CreateNewEventBatcher();
     }
 }

@@ -12,5 +12,8 @@ namespace PRINOZO.VirtualFitting.Features.Framework.PositionMaps
         None = 0,
         Input = 1,
         Candidate = 2,
+
+        /// <summary>Feature files' name for a selector applied to both the incoming and the candidate values.</summary>
+        MultipleValueFiltered = Input | Candidate,
     }
 }

@@ -1251,7 +1251,7 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
             }
             else
             {
-                bool isBte = _hearingAidConfiguration.ProductType == ProductType.BTE;
+                bool isBte = _hearingAidConfiguration.ShellCode == ShellCode.BTE;
                 bool isDirectionalMode = _directionalityFeaturePreset?.DirectionalityMode.Position == DirectionalityMode.Directional;
                 bool isImmersionDirectionalityEnabled = _directionalityFeaturePreset?.IsImmersionDirectionalityEnabled?.Position ?? false;
                 bool shouldApplyOffset = isDirectionalMode || isImmersionDirectionalityEnabled;

@@ -98,8 +98,8 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                         var parameterIdentifier = new ParameterIdentifier("NormalLocalUiFeatureMap", "RemoteControlFeatureIdShortPress");
                         _favoriteButtonActionPreferredIndex = favoriteButtonActionPositionMap.GetParameterIndex(parameterIdentifier.Name, parameterIdentifier.Context);
                         var findBestPositionFunction = new FindBestPositionFunctionBuilder<FavoriteButtonAction>()
-                            .WithEnabledItemFilteringOption(BestPositionEnabledItemFilteringOption.IncludeEnabled)
-                            .WithStringMatchingOption(BestPositionStringMatchingOption.RequireEqual)
+                            .WithEnabledItemFilteringOption(BestPositionEnabledItemFilteringOption.EnabledPositionsOnly)
+                            .WithStringMatchingOption(BestPositionStringMatchingOption.MatchingStringParameterValuesOnly)
                             .AddParameterIndexComparisonFilter(_favoriteButtonActionPreferredIndex)
                             .Build();
 
@@ -155,7 +155,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                     // With no memory-four environment to depend on, the rule is applied once here
                     // with null inputs, so the favourite button action still gets its initial
                     // value.
-                    favoriteButtonActionDependsOnMemoryFourEnvironmentRule.Apply(environment: null, tinnitus: null, FavoriteButtonAction);
+                    favoriteButtonActionDependsOnMemoryFourEnvironmentRule.Apply(changingAdjustment: null, positionChangeInfo: null, FavoriteButtonAction);
                 }
             }
 
@@ -306,7 +306,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                 // levels are re-derived from the acoustic options. Nothing happens unless the rule
                 // was built in OnDependenciesResolved, which needs both of those levels and the
                 // acoustic options feature.
-                var eventArgs = new PositionChangedEventArgs<ModelingVent>(ModelingVent.Large, ModelingVent.Large, isSettingChange: false);
+                var eventArgs = new PositionChangedEventArgs<ModelingVent>(ModelingVent.Large, ModelingVent.Large, isDeserializing: false);
                 _aidMicrophoneLevelDependsOnAcousticOptionsRule.Apply(eventArgs);
             }
         }

@@ -253,7 +253,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                     UpdateListOfPairedStreamingDevices(this, null);
                 }
 
-                return _streamingAccessories ?? new List<IBluetoothStreamingAccessory>();
+                return _streamingAccessories ?? Array.Empty<IBluetoothStreamingAccessory>();
             }
         }
 
@@ -533,7 +533,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                     UpdateListOfPairedRemoteDevices(this, null);
                 }
 
-                return _remoteAccessories ?? new List<IBluetoothRemoteAccessory>();
+                return _remoteAccessories ?? Array.Empty<IBluetoothRemoteAccessory>();
             }
         }
 

@@ -442,7 +442,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
             switch (accessory?.BluetoothRemoteAccessory)
             {
                 case BluetoothRemoteAccessory.RemoteControl:
-                case BluetoothRemoteAccessory.RemoteControl:
+                case BluetoothRemoteAccessory.GalaxyRemoteControl:
                     return true;
             }
             return false;
@@ -546,7 +546,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                 for (int macAddressIndex = 0; macAddressIndex < previouslyPairedRemotes.Count; macAddressIndex++)
                 {
                     BluetoothRemoteAccessory pvpAccessory = currentlyPairedRemotes[macAddressIndex].BluetoothRemoteAccessory;
-                    if (pvpAccessory == BluetoothRemoteAccessory.RemoteControl || pvpAccessory == BluetoothRemoteAccessory.RemoteControl)
+                    if (pvpAccessory == BluetoothRemoteAccessory.RemoteControl || pvpAccessory == BluetoothRemoteAccessory.GalaxyRemoteControl)
                     {
                         return macAddressIndex;
                     }

@@ -112,7 +112,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Factory
         /// </summary>
         private static IPositionMap<RicReceiverType> CreateRicReceiverTypePositionMap(IHearingAidConfiguration hearingAidConfiguration, RepositoryContainer repositoryContainer, IPositionMapFactory positionMapFactory, IPresetConfiguration presetConfiguration, bool isPiccolo)
         {
-            if (hearingAidConfiguration.ShellCode != ShellCode.Hub)
+            if (hearingAidConfiguration.ShellCode != ShellCode.RIC)
             {
                 return null;
             }
@@ -122,7 +122,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Factory
             var ricReceiverTypePositionMap = positionMapFactory.CreateStringBasedPositionMap<RicReceiverType>(ricReceiverPositionmapData, presetConfiguration);
 
             //This enables support for highest value regardless whether HRO is supported or not. Override the FindBestPosition to filter out disabled items as default ric receiver type can be updated even if no ric receivers are supported.
-            var ricReceiverTypeFindBestPositionFunction = new FindBestPositionFunctionBuilder<RicReceiverType>().WithEnabledItemFilteringOption(BestPositionEnabledItemFilteringOption.DefaultValues).Build();
+            var ricReceiverTypeFindBestPositionFunction = new FindBestPositionFunctionBuilder<RicReceiverType>().WithEnabledItemFilteringOption(BestPositionEnabledItemFilteringOption.AllowAllItemsRegardlessOfEnabled).Build();
             // The best-position search filters disabled items with the default-values option, so
             // the default receiver type can still be updated when no RIC receivers are supported.
             ricReceiverTypePositionMap = positionMapFactory.OverrideFindBestPositionBehavior(ricReceiverTypePositionMap, ricReceiverTypeFindBestPositionFunction.FindBestPosition);

@@ -934,7 +934,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
         /// </summary>
         private static FitType.FitType GetFitTypeUsedForDefaultNoiseGeneratorLevel(IHearingAidConfiguration hearingAidConfiguration)
         {
-            if (hearingAidConfiguration.ShellCode == ShellCode.RIC2)
+            if (hearingAidConfiguration.ShellCode == ShellCode.RIC)
             {
                 if (hearingAidConfiguration.AllowedRicReceiverTypes.HasFlag(AllowedRicReceiverTypes.CtOpen)
                     || hearingAidConfiguration.AllowedRicReceiverTypes.HasFlag(AllowedRicReceiverTypes.TotalOpenPC))
@@ -957,7 +957,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
         public void AfterMatrixChanged(IHearingAidConfiguration newHearingAidConfiguration, PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType newReceiver)
         {
             // Only RIC2 matrix changes are supported; any other shell code throws.
-            if (newHearingAidConfiguration.ShellCode != ShellCode.RIC2)
+            if (newHearingAidConfiguration.ShellCode != ShellCode.RIC)
             {
                 throw new NotSupportedException("Changing the matrix for Non-RIC case not handled.");
             }

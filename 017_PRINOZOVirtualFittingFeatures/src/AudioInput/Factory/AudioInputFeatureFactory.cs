@@ -177,7 +177,7 @@
                      .CreateParameterValueProvider<IEnumerable<double>>(
                          streamingMicPositionMapDataParameter,
                          ParameterPermission.ReadOnly,
-                         snapToQuantizationStep: false);
+                         snapToNearestQuantizedValue: false);
              }
  
              // The stream shaping providers are created for every listed parameter, but min and
@@ -212,12 +212,12 @@
                      // The providers keep the order of the parameter definitions. They are
                      // read-only and not snapped to quantization steps, so raw values reach the
                      // calculator.
-                     streamingStreamParameters.Select(x => x.ParameterName.TrimStart(trimStartChars))
+                     streamingStreamParameters.Select(x => x.ParameterName.TrimStart(trimStartChars)).ToList()
                          .ForEach(x => streamingStreamParameterValueProviders.Add(context.ParameterValueProviderFactory
                              .CreateParameterValueProvider<IEnumerable<double>>(
                                  x,
                                  ParameterPermission.ReadOnly,
-                                 snapToQuantizationStep: false)));
+                                 snapToNearestQuantizedValue: false)));
                  }
              }
  

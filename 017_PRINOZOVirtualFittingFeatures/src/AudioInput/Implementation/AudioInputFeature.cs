@@ -82,7 +82,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
                         automaticTelephoneResponseEventPosMap.GetParameterIndex(gmrActiveParamId.Name, gmrActiveParamId.Context);
 
                     var findBestPositionFunction = new FindBestPositionFunctionBuilder<AutomaticTelephoneResponseEvent>()
-                        .WithStringMatchingOption(BestPositionStringMatchingOption.MatchPositionName)
+                        .WithStringMatchingOption(BestPositionStringMatchingOption.MatchingStringParameterValuesOnly)
                         .AddParameterIndexComparisonFilter(_automaticTelephoneResponseEventPreferredIndex)
                         .Build();
 

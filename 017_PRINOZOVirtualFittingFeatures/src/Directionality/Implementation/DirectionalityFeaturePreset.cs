@@ -119,20 +119,20 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
                 directionalityParameterValueProviderHandler.SetDirectionalityParameterProviders(providers);
 
                 _directionalityMode = adjustmentFactory.CreateAdjustment(
-                    parameterValueProviderCollection: providers,
+                    parameterValueProviders: providers,
                     positionMap: overriddenDirectionalityModePositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(DirectionalityMode),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
             }
             else
             {
                 _directionalityMode = adjustmentFactory.CreateAdjustment(
                     positionMap: directionalityModePositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(DirectionalityMode),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
             }
 
@@ -144,38 +144,38 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             {
                 _isDirectionalityPlusEnabled = adjustmentFactory.CreateAdjustment(
                     positionMap: directionalityPlusPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(IsDirectionalityPlusEnabled),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
 
                 IsDirectionalityPlusEnabled
                     .DependsOn(
-                        adjustment: DirectionalityMode,
-                        rule: DirectionalityPlusDependsOnDirectionalityRule.Common);
+                        independentAdjustment: DirectionalityMode,
+                        positionDependencyRule: DirectionalityPlusDependsOnDirectionalityRule.Common);
             }
 
             if (lowFrequencyRollOffPositionMap != null)
             {
                 _lowFrequencyRollOffMode = adjustmentFactory.CreateAdjustment(
                     positionMap: lowFrequencyRollOffPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(LowFrequencyRollOffMode),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
                 LowFrequencyRollOffMode
                     .DependsOn(
-                        adjustment: DirectionalityMode,
-                        rule: LowFrequencyRollOffDependsOnDirectionalityRule.Common);
+                        independentAdjustment: DirectionalityMode,
+                        positionDependencyRule: LowFrequencyRollOffDependsOnDirectionalityRule.Common);
             }
 
             if (immersionDirectionalityPositionMap != null)
             {
                 _isImmersionDirectionalityEnabled = adjustmentFactory.CreateAdjustment(
                     positionMap: immersionDirectionalityPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(IsImmersionDirectionalityEnabled),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
                 _isImmersionDirectionalityEnabled.PositionChanged += IsImmersionDirectionalityEnabled_PositionChanged;
                 _isImmersionDirectionalitySupportedForOmniOnly = isImmersionDirectionalitySupportedForOmniOnly;
@@ -185,9 +185,9 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             {
                 _motionAdaptationEnabled = adjustmentFactory.CreateAdjustment(
                     positionMap: motionAdaptationEnabledPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(MotionAdaptationEnabled),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
             }
 
@@ -195,9 +195,9 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             {
                 _dnnBasedDirectionalityEnabled = adjustmentFactory.CreateAdjustment(
                     positionMap: dnnBasedDirectionalityEnabledPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(DnnBasedDirectionalityEnabled),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
                 _dnnBasedDirectionalityEnabled.PositionChanged += IsDnnBasedDirectionalityEnabled_PositionChanged;
             }
@@ -206,9 +206,9 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             {
                 _dnnBasedSpatialAwarenessEnabled = adjustmentFactory.CreateAdjustment(
                     positionMap: dnnBasedSpatialAwarenessEnabledPositionMap,
-                    ownerTypeName: nameof(IDirectionalityFeaturePreset),
+                    interfaceName: nameof(IDirectionalityFeaturePreset),
                     adjustmentName: nameof(IsDnnBasedSpatialAwarenessEnabled),
-                    managedIndex: presetIndex,
+                    presetIndex: presetIndex,
                     logger: _categorizedLogger);
             }
 
@@ -315,8 +315,8 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
                     _environmentFeaturePreset?.Environment);
                 IsImmersionDirectionalityEnabled
                     .DependsOn(
-                        adjustment: DirectionalityMode,
-                        rule: _immersionDirectionalityDependsOnDirectionalityRule);
+                        independentAdjustment: DirectionalityMode,
+                        positionDependencyRule: _immersionDirectionalityDependsOnDirectionalityRule);
             }
 
             if (_environmentFeaturePreset != null)
@@ -325,14 +325,14 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
 
                 DirectionalityMode
                     .DependsOn(
-                        adjustment: _environmentFeaturePreset.Environment,
-                        rule: _directionalityModeDependsOnEnvironmentRule.IgnoreWhenNotDeserializing()
+                        independentAdjustment: _environmentFeaturePreset.Environment,
+                        positionDependencyRule: _directionalityModeDependsOnEnvironmentRule.IgnoreWhenNotDeserializing()
                         );
 
                 IsImmersionDirectionalityEnabled
                     ?.DependsOn(
-                        adjustment: _environmentFeaturePreset.Environment,
-                        rule: ImmersionDirectionalityDependsOnEnvironmentRule.Common.IgnoreWhenNotDeserializing());
+                        independentAdjustment: _environmentFeaturePreset.Environment,
+                        positionDependencyRule: ImmersionDirectionalityDependsOnEnvironmentRule.Common.IgnoreWhenNotDeserializing());
             }
 
             if (_motionAdaptationEnabled != null)

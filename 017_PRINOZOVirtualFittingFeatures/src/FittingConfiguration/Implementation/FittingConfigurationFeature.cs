@@ -128,7 +128,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
                 // the IsScifAllowed setter gets past its guard.
                 if (this.ScifCompatibility == ScifCompatibility.RequiresBrandingFromSuite)
                 {
-                    this._isScifAllowed = parameterValueProviderFactory.CreateParameterValueProvider(
+                    this._isScifAllowed = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                             fittingConfigurationParameterProvider.IsScifAllowedParameter,
                             ParameterPermission.ReadWrite);
                 }
@@ -169,34 +169,34 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
                     fittingConfigurationParameterProvider.IsDemoUnitParameter.ToString(),
                     StringComparer.OrdinalIgnoreCase))
                 {
-                    this._isDemoUnit = parameterValueProviderFactory.CreateParameterValueProvider(
+                    this._isDemoUnit = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                         fittingConfigurationParameterProvider.IsDemoUnitParameter,
                         ParameterPermission.ReadWrite);                    
                 }
 
                 this._serialNumber = serialNumberParameterValueProvider.ThrowIfNull(nameof(serialNumberParameterValueProvider));
 
-                this._inUserTestMode = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._inUserTestMode = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.InUserTestModeParameter,
                     ParameterPermission.ReadWrite);
 
-                this._isAidInTestMode = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._isAidInTestMode = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.IsAidInTestModeParameter,
                     ParameterPermission.ReadWrite);
 
-                this._isResetSettingsInProgress = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._isResetSettingsInProgress = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.IsResetToFactorySettingsInProgress,
                     ParameterPermission.ReadWrite);
 
-                this._receiverChangeInProgress = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._receiverChangeInProgress = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.ReceiverChangeInProgressParameter,
                     ParameterPermission.ReadWrite);
 
-                this._checkForFittingFormulaConflict = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._checkForFittingFormulaConflict = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.CheckForFittingFormulaConflict,
                     ParameterPermission.ReadWrite);
 
-                this._isChangedByBestFitProParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._isChangedByBestFitProParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.IsChangedByBestFitProParameter,
                     ParameterPermission.ReadWrite);
 
@@ -204,10 +204,10 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
                 // provider stays null and the matching property falls back to null or NotStarted.
                 if (fittingConfigurationParameterProvider.TargetMatchAppliedToStreamingMemoryParameter.Context != null)
                 {
-                    this._firstTargetMatchAppliedToMemorySix = parameterValueProviderFactory.CreateParameterValueProvider(fittingConfigurationParameterProvider.TargetMatchAppliedToStreamingMemoryParameter, ParameterPermission.ReadWrite);
+                    this._firstTargetMatchAppliedToMemorySix = parameterValueProviderFactory.CreateParameterValueProvider<bool>(fittingConfigurationParameterProvider.TargetMatchAppliedToStreamingMemoryParameter, ParameterPermission.ReadWrite);
                 }
 
-                this._allowedToBeReadByAnyZenrovioInspire = parameterValueProviderFactory.CreateParameterValueProvider(
+                this._allowedToBeReadByAnyZenrovioInspire = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
                     fittingConfigurationParameterProvider.AllowedToBeReadByAnyZenrovioInspireParameter,
                     ParameterPermission.ReadWrite);
                 this._isPiccolo = isPiccolo;
@@ -216,7 +216,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
                 if (fittingConfigurationParameterProvider.FittingProgressParameter.Context != null)
                 {
                     this._fittingProgress =
-                        parameterValueProviderFactory.CreateParameterValueProvider(
+                        parameterValueProviderFactory.CreateParameterValueProvider<int>(
                             fittingConfigurationParameterProvider.FittingProgressParameter,
                             ParameterPermission.ReadWrite);
                 }

@@ -275,7 +275,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 
       _compressionRatio3 = parameterValueProviderFactory.CreateParameterValueProvider<IReadOnlyList<double>>(
         ParameterIdentifierProvider.CompressionRatio3Parameter,
-        isWriteable: true);
+        ParameterPermission.ReadWrite);
 
       if (isOutputReferredOclSupported)
       {
@@ -283,7 +283,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         {
           _oroclParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
             parameterIdentifierProvider.OroclParameter,
-            isWriteable: false);
+            ParameterPermission.DoNotWriteToAid);
         }
       }
 

@@ -887,7 +887,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
                 ParameterIdentifierProvider.IsFastCompressorChannelMaskEnabledParameter);
 
             var isFastCompressorChannelMaskEnabledBestPositionFunction = new FindBestPositionFunctionBuilder<bool>()
-                .WithStringMatchingOption(BestPositionStringMatchingOption.Exact)
+                .WithStringMatchingOption(BestPositionStringMatchingOption.MatchingStringParameterValuesOnly)
                 .AddParameterIndexComparisonFilter(isFastCompressorChannelMaskEnabledParameterIndex)
                 .Build();
 
@@ -930,7 +930,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // Exact string matching, a comparison filter on both knee-point indices, and masked
             // value selection together mean positions are matched on masked gains.
             var bestPositionFunction = new FindBestPositionFunctionBuilder<int>()
-                .WithStringMatchingOption(BestPositionStringMatchingOption.Exact)
+                .WithStringMatchingOption(BestPositionStringMatchingOption.MatchingStringParameterValuesOnly)
                 .AddParameterIndexComparisonFilter(parameterIndexForVirtualGainAtThresholdKneePoint1, parameterIndexForVirtualGainAtThresholdKneePoint2)
                 .AddParameterValueSelector(
                     CastAndMaskFastCompressorChannelValues,

@@ -59,8 +59,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
             _channelMaxAppliedVolumeLevel = parameterValueProviderFactory.ThrowIfNull(nameof(parameterValueProviderFactory))
                 .CreateParameterValueProvider<IReadOnlyList<double>>(
                     maxAppliedVolumeLevelParameterIdentifier,
-                    ParameterPermission.Read,
-                    isWrittenPerDevice: false
+                    ParameterPermission.Read
                 );
         }
         

@@ -34,7 +34,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation.Rules
             _gmrActiveE2E = gmrActiveE2E.ThrowIfNull(nameof(gmrActiveE2E));
         }
 
-        public void Apply(bool isDeserializing)
+        public void Apply(bool isDeserializing = false)
         {
             // Does nothing while loading, so stored positions are not overwritten.
             if (isDeserializing)

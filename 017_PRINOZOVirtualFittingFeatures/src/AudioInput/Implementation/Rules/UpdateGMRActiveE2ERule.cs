@@ -29,7 +29,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation.Rules
             _environmentsFeature = environmentsFeature.ThrowIfNull(nameof(environmentsFeature));
         }
 
-        public void Apply(bool updatePosition)
+        public void Apply(bool updatePosition = true)
         {
             // A disabled magnetic sensor both clears the value and locks the control below.
             var gmrDisabled = _automaticTelephoneResponseEvent.Position == AutomaticTelephoneResponseEvent.GiantMagnetoresistanceDisabled;

@@ -1,3 +1,4 @@
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Directionality;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.Common.Extensions.System;
