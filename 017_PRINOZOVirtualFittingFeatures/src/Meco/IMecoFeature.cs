@@ -8,7 +8,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco
     /// <summary>
     /// Encapsulates the Multi-channel Equalized Comfortable Output feature.
     /// </summary>
-    public interface IMecoFeature : IFeature, IHasFeaturePresets<IMecoFeaturePreset>
+    public interface IMecoFeature : IFeature, IHasFeaturePresets<IMecoFeaturePreset>, IMaximumMecoGainProvider
     {                    
         /// <summary>
         /// Gets whether dual compression is supported or not.

@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
         IDeserializationNotifier AdjustmentDeserializationNotifier { get; }
 
         IIndexedAdjustment<TPosition> CreateAdjustment<TPosition>(IEnumerable<IParameterValueProvider> parameterValueProviders,
-            IPositionMap<TPosition> positionMap, string interfaceName, string adjustmentName, int? presetIndex, ICategorizedLogger logger = null)
+            IPositionMap<TPosition> positionMap, string interfaceName, string adjustmentName, int? presetIndex = null, ICategorizedLogger logger = null)
             where TPosition : IComparable<TPosition>;
 
         IIndexedAdjustment<TPosition> CreateAdjustment<TPosition>(IPositionMap<TPosition> positionMap, string interfaceName,

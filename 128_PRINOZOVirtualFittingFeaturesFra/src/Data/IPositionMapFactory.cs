@@ -11,10 +11,10 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
     /// </summary>
     public interface IPositionMapFactory
     {
-        IPositionMap<TPosition> CreateStringBasedPositionMap<TPosition>(PositionMapData positionMapData, IPresetConfiguration presetConfiguration, int? presetIndex)
+        IPositionMap<TPosition> CreateStringBasedPositionMap<TPosition>(PositionMapData positionMapData, IPresetConfiguration presetConfiguration, int? presetIndex = null)
             where TPosition : StringEnumerationBase, new();
 
-        IPositionMap<TPosition> CreateNonStringBasedPositionMap<TPosition>(PositionMapData positionMapData, IPresetConfiguration presetConfiguration, int? presetIndex)
+        IPositionMap<TPosition> CreateNonStringBasedPositionMap<TPosition>(PositionMapData positionMapData, IPresetConfiguration presetConfiguration, int? presetIndex = null)
             where TPosition : IConvertible;
 
         IPositionMap<TPosition> OverrideFindBestPositionBehavior<TPosition>(IPositionMap<TPosition> originalPositionMap,

@@ -39,5 +39,15 @@ namespace PRINOZO.TeldeLia.Parameters.ManufacturerDataArea
     {
         /// <summary>The factory value of a manufacturer data area parameter.</summary>
         object GetDefaultValue(ParameterIdentifier mdaParameter);
+
+        // Factory values that callers read by name through MdaDefaults.Common.
+        int VersionMajor { get; }
+        DateTimeOffset FittingTime { get; }
+        IReadOnlyList<int> TinnitusStimulusShapingAlgorithms { get; }
+        IReadOnlyList<int> TinnitusStimulusOtherShapingAlgorithms { get; }
+        int VentOutCorrectionVectorIndex { get; }
+        int TalnomexBasedAcousticModelingVersionNumber { get; }
+        int TalnomexBasedAcousticModelingIndex { get; }
+        bool IsTalnomexBasedAcousticModelingEnabled { get; }
     }
 }

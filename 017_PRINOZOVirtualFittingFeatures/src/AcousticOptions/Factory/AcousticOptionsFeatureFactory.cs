@@ -129,7 +129,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Factory
 
             // Enables only the receiver types supported by this hearing aid configuration, taken
             // from the RIC receiver data provider.
-            AcousticOptionsFeature.EnableSupportedRicReceiverTypeOnPositionMap(hearingAidConfiguration, ricReceiverDataProvider, ricReceiverTypePositionMap, profile: null);
+            AcousticOptionsFeature.EnableSupportedRicReceiverTypeOnPositionMap(hearingAidConfiguration, ricReceiverDataProvider, ricReceiverTypePositionMap, ricReceiverTypeAdjustment: null);
             return ricReceiverTypePositionMap;
         }
 

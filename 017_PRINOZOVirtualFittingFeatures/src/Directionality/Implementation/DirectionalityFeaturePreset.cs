@@ -235,7 +235,7 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             {
                 if (_orderedAdjustments == null)
                 {
-                    _orderedAdjustments = new[]
+                    _orderedAdjustments = new IIndexedAdjustment[]
                         {
                             _directionalityMode,
                             _isDirectionalityPlusEnabled,

@@ -97,9 +97,9 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
                 IReadOnlyList<int> contentValue = (value.ThrowIfNull(nameof(MeasuredRealEarUnaidedGain))
                                                         .AdaptWithInterpolation(_modelSpectrumProvider!
                                                                                   .GetMECOSpectrumDefinition(),
-                                                                                interpolation:
+                                                                                algorithm:
                                                                                 InterpolationAlgorithm.Linear,
-                                                                                extrapolation:
+                                                                                extrapolationMethod:
                                                                                 ExtrapolationMethod.None).Levels)
                                                     .Select((d, i) => CoerceMeasuredRealEarData(Convert.ToInt32(d), i, nameof(MeasuredRealEarUnaidedGain))).AsReadOnlyList();
                 // Writing the provider does not touch the cached spectrum directly; the cache is
@@ -120,9 +120,9 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation
                 IReadOnlyList<int> contentValue = (value.ThrowIfNull(nameof(MeasuredModelError))
                                                         .AdaptWithInterpolation(_modelSpectrumProvider!
                                                                                   .GetMECOSpectrumDefinition(),
-                                                                                interpolation:
+                                                                                algorithm:
                                                                                 InterpolationAlgorithm.Linear,
-                                                                                extrapolation:
+                                                                                extrapolationMethod:
                                                                                 ExtrapolationMethod.None).Levels)
                                                   .Select((d,
                                                            i) => CoerceMeasuredRealEarData(Convert.ToInt32(d),

@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         {
             _isPiccolo = firmwareConfigurationVersion.FirmwarePlatform.IsPiccolo();
             _isNewCompressorExpander = firmwareConfigurationVersion.IsNewCompressorSupported;
-            _isEqualizerChannelMappingSupported = firmwareConfigurationVersion.CompareTo(new FirmwareConfigurationVersion(20, 1, 1, 105)) > 0;
+            _isEqualizerChannelMappingSupported = firmwareConfigurationVersion.CompareTo(new FirmwareConfigurationVersion(20, 1, 1, 105, 0)) > 0;
         }
 
         public ParameterIdentifier FOGShapingParameter => !_isPiccolo

@@ -12,6 +12,7 @@ using PRINOZO.VirtualFitting.Binaural.Framework;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
+using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 
 namespace PRINOZO.VirtualFitting.Features.PresetLinking.Implementation

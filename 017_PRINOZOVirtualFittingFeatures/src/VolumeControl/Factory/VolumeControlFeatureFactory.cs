@@ -187,7 +187,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Factory
 				// map, which a limited factory may have left null.
 				return new VariableRangeVolumeControlFeature(
 					maxLevelAccess, adjustmentFactory, parameterValueProviderFactory,
-					new VolumeControlGainAccess(gainPositionMap, adjustmentFactory, positionMapFactory, gainPositionMap.ParameterIdentifiers, context.Logger, parameterMappingTimeoutInSeconds:30),
+					new VolumeControlGainAccess(gainPositionMap, adjustmentFactory, positionMapFactory, gainPositionMap.ParameterIdentifiers, context.Logger, defaultGainPosition:30),
 					reserveGainPositionMap,
 					stepSizePositionMap,
 					digitalRotaryRangePositionMap,
@@ -205,7 +205,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Factory
 			{
 				return new AdjustableAttenuationVolumeControlFeature(
 					maxLevelAccess, adjustmentFactory, parameterValueProviderFactory,
-					new VolumeControlGainAccess(gainPositionMap, adjustmentFactory, positionMapFactory, gainPositionMap.ParameterIdentifiers, context.Logger, parameterMappingTimeoutInSeconds:30),
+					new VolumeControlGainAccess(gainPositionMap, adjustmentFactory, positionMapFactory, gainPositionMap.ParameterIdentifiers, context.Logger, defaultGainPosition:30),
 					reserveGainPositionMap,
 					stepSizePositionMap,
 					attenuationLimitPositionMap,

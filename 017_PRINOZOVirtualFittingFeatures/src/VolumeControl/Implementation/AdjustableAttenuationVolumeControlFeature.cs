@@ -44,7 +44,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
                 volumeControlGainAccess,
                 reserveGainPositionMap,
                 stepSizePositionMap,
-                dependentCascadeItemCountPositionMap: null,
+                digitalVolumeControlRangePositionMap: null,
                 attenuationLimitPositionMap,
                 maximumGainPositionMap,
                 minimumGainPositionMap,
@@ -54,7 +54,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
                 volumeControlTableParameterIdentifier,
                 volumeControlTableSetParameterIdentifier,
                 logger,
-                isResetReserveDefaultAndExponentTriggeredOnDesiredHearingOutputReprogram: false,
+                allowsSevenVolumeControlGainPositions: false,
                 volumeControlFeaturePresets,
                 getGainStepsCalculator,
                 hearingAidConfiguration

@@ -40,7 +40,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
             volumeControlGainAccess,
             reserveGainPositionMap,
             stepSizePositionMap,
-            dependentCascadeItemCountPositionMap: null,
+            digitalVolumeControlRangePositionMap: null,
             attenuationLimitPositionMap: null,
             maximumGainPositionMap,
             minimumGainPositionMap: null,
@@ -50,7 +50,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
             volumeControlTableParameterIdentifier,
             volumeControlTableSetParameterIdentifier,
             logger,
-            isResetReserveDefaultAndExponentTriggeredOnDesiredHearingOutputReprogram: false,
+            allowsSevenVolumeControlGainPositions: false,
             volumeControlFeaturePresets,
             getGainStepsCalculator,
             hearingAidConfiguration

@@ -67,7 +67,7 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation.Rules
                 // The adjustment is enabled before its positions are re-enabled. The current
                 // position is left unchanged, so after leaving Omni it stays at Off until the user
                 // picks another mode.
-                case var mode when mode.IsAnyOf(DirectionalityMode.Directional, DirectionalityMode.Dynamic):
+                case var mode when directionalityMode.IsAnyOf(DirectionalityMode.Directional, DirectionalityMode.Dynamic):
                     lowFrequencyRollOffAdjustment.Enabled = true;
 
                     foreach (var directionalityLowFrequencyRollOff in lowFrequencyRollOffModeExceptOffMode)
