@@ -57,7 +57,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // from one fetch; the preset index is read only at fetch time.
             if (_modelChanged) {
                 _modeledGainPerInputLevel = _modelingResponseService.GetModeledResponse(_presetIndexFunc(), new[] { 50, 65, 80 }, CouplerMode.TwoCc, LevelUnit.dBSPL,
-                    InputStimulusType.Speech, order12Enabled: false);
+                    InputStimulusType.Speech, skipResponseSmoothing: false);
             }
             // Cleared only after the fetch, so a fetch that throws leaves the flag set and the
             // next call tries again.

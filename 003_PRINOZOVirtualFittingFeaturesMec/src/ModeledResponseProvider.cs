@@ -44,7 +44,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             var productChannel = (_productChannels[productChannelIndex]);
             // Averages the modeled gain over the channel's low-to-high frequency band; an index
             // outside the channel list throws.
-            return _modeledGain.GetValuesInFrequencyRange(minFrequency: productChannel.LowFrequency, maxFrequency: productChannel.HighFrequency).Average();
+            return _modeledGain.GetValuesInFrequencyRange(lowFrequency: productChannel.LowFrequency, highFrequency: productChannel.HighFrequency).Average();
         }
 
         public void UpdateModelingResponseService(IModelingResponseService modelingResponseService)

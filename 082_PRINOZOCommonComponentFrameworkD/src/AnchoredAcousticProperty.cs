@@ -7,6 +7,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
     public enum AnchoredAcousticProperty
     {
         Acoustic,
-        Digital
+        Digital,
+
+        /// <summary>The gain of the pair, read like <see cref="Acoustic"/> by the value translators.</summary>
+        Gain
     }
 }

@@ -152,12 +152,12 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
 
             if (adaptationStrength <= MusicAdaptationOffTurnedOn)
             {
-                var compressionRatio3 = _mecoParameterValueAccess.CompressionRatio3[firmwareChannelIndex];
+                var speechCompressionRatio3 = _mecoParameterValueAccess.CompressionRatio3[firmwareChannelIndex];
 
                 UpdateParameterValueProviderElement(_aecMusicGtk1, firmwareChannelIndex, speechGainAtTk1);
                 UpdateParameterValueProviderElement(_aecMusicGtk2, firmwareChannelIndex, speechGainAtTk2);
                 UpdateParameterValueProviderElement(_aecMusicGtk3, firmwareChannelIndex, speechGainAtTk3);
-                UpdateParameterValueProviderElement(_aecMusicCR3, firmwareChannelIndex, compressionRatio3);
+                UpdateParameterValueProviderElement(_aecMusicCR3, firmwareChannelIndex, speechCompressionRatio3);
 
                 return;
             }

@@ -269,7 +269,7 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
                 couplerMode: CouplerMode.RealEar,
                 levelUnit: LevelUnit.DbSpl,
                 inputStimulusType: InputStimulusType.PinkNoise,
-                environmentName: EnvironmentName.Streaming);
+                environmentOverride: EnvironmentName.Streaming);
 
             _categorizedLogger.Info(FormattableString.Invariant($"Creating stream shaping targets for preset {presetForTargetGeneration}"));
 

@@ -532,7 +532,6 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         adjustmentCollectionName,
         positionMapCreationFunc,
         ModelInputSource.ToOptionalPresetIndex(),
-        createCompoundAdjustmentOneAdjustmentForEachProductChannel: true,
         logger: logger);
 
       // Only the max output collection passes a position map function, so its translators go to

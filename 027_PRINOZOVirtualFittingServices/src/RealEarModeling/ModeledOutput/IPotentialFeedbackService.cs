@@ -1,0 +1,23 @@
+using PRINOZO.Common.ComponentFramework.Data;
+
+namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
+{
+    /// <summary>
+    /// Judges, per preset, whether the modeled gain comes close to the maximum stable gain, and sets the gain margin
+    /// impacted settings (mid frequency management, fast compressor channel mask) from it.
+    /// </summary>
+    public interface IPotentialFeedbackService
+    {
+        bool DoesFeedbackPotentialExistForPreset(int presetIndex);
+
+        bool ShouldEnableMidFrequencyManagementForPreset(int presetIndex);
+
+        void CalculateGainMarginImpactedSettingsForPreset(int presetIndex, bool calculateMidFrequencyManagement = true, bool calculateFastCompressorChannelMask = true);
+
+        void CalculateGainMarginImpactedSettingsForAllFittingPresets();
+
+        int MoveChannelsBelowMaxStableGain(int presetIndex);
+
+        Spectrum GetHighestFeedbackPotentialSpectrum(int presetIndex);
+    }
+}
