@@ -23,6 +23,7 @@ using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.VirtualFitting.Features.MobileCatchAll;
 using PRINOZO.VirtualFitting.Features.UserControls;
+using PRINOZO.VirtualFitting.Features.Environments;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -50,7 +51,7 @@ namespace ProFit.Tests.Features
 
         public FeatureFactoryContext CreateContext(IReadOnlyDictionary<string, FeatureData> featureData, IHearingAidConfiguration hearingAidConfiguration,
             FirmwareConfigurationVersion firmwareConfigurationVersion = null) =>
-            new FeatureFactoryContext(featureData, null, hearingAidConfiguration, firmwareConfigurationVersion, null, Presets, null, ParameterValueProviderFactory,
+            new FeatureFactoryContext(featureData, null, hearingAidConfiguration, firmwareConfigurationVersion ?? new FirmwareConfigurationVersion(12, 1, 1, 1, 0), null, Presets, null, ParameterValueProviderFactory,
                 AdjustmentFactory, PositionMapFactory.Common, null, null, FactoryOptions.Fitting, Logger.Common());
 
         /// <summary>An int adjustment over one int parameter, its position map read from feature data as the features read it.</summary>
@@ -350,7 +351,7 @@ namespace ProFit.Tests.Features
         }
 
         [Fact]
-        public void MobileCatchAllTakesOnlyTheGroupsOfItsFirmwareVersionAndNoneForAnUnknownFirmware()
+        public void MobileCatchAllTakesOnlyTheGroupsOfItsFirmwareVersionAndNoneForAnotherFirmware()
         {
             var wiring = new FeatureWiring();
             var later = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(10, 1, 6, 8, 0));
@@ -359,8 +360,40 @@ namespace ProFit.Tests.Features
 
             Assert.DoesNotContain(new ParameterIdentifier("OCLGainReleaseTC", 0), feature.Parameters);
             Assert.DoesNotContain(ParameterIdentifier.Parse("TNRThreshodEnvelopeShift"), feature.Parameters);
-            var unknown = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(1, 0, 0, 0, 0));
+            var unknown = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(12, 1, 1, 1, 0));
             Assert.DoesNotContain(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(unknown), f => f.ComponentType == typeof(IMobileCatchAllFeature));
+        }
+
+        [Fact]
+        public void DiscoveredEnvironmentsFeatureTakesTheLowestNormalMemoryAsStarNormal()
+        {
+            var wiring = new FeatureWiring();
+            wiring.Presets[1] = new PresetInfo { IsFitting = true };
+            wiring.Presets[2] = new PresetInfo { IsFitting = true };
+            var environments = new FeatureData
+            {
+                AdjustmentDataDictionary = new Dictionary<string, AdjustmentData>
+                {
+                    ["Environment"] = new AdjustmentData
+                    {
+                        PositionMapData = FeatureWiring.PositionMapDataFor("MemoryEnvironment", "int", ApplicablePreset.OneParameterPerPreset, null,
+                            ("Normal", "0"), ("Telephone", "1"), ("Disabled", "2")),
+                    },
+                },
+            };
+            var context = wiring.CreateContext(new Dictionary<string, FeatureData> { ["Environments"] = environments }, new HearingAidConfiguration(),
+                new FirmwareConfigurationVersion(12, 1, 1, 1, 0));
+
+            var feature = CreateThroughDiscovery<IEnvironmentsFeature>(context);
+            wiring.Deserialize(wiring.Orchestrator.RegisteredParameters.Select(p => (p, (object)0)).ToArray());
+            feature.FeaturePresets[0].Environment.Position = EnvironmentName.Telephone;
+            Assert.Equal(1, feature.GetStarNormalPresetIndex());
+
+            foreach (var preset in feature.FeaturePresets)
+            {
+                preset.Environment.Position = EnvironmentName.Disabled;
+            }
+            Assert.Throws<InvalidOperationException>(() => feature.GetStarNormalPresetIndex());
         }
 
         private sealed class Raiser
