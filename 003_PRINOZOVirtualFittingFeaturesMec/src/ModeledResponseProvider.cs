@@ -36,7 +36,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // after a model change or a service swap.
             if (_modelChanged)
             {
-                _modeledGain = _modelingResponseService.GetModeledResponse(presetIndex, new[] { _inputLevel }, CouplerMode.Response2CC, LevelUnit.Hl, InputStimulusType.PureTone, false)[_inputLevel];
+                _modeledGain = _modelingResponseService.GetModeledResponse(presetIndex, new[] { _inputLevel }, CouplerMode.TwoCc, LevelUnit.dBHL, InputStimulusType.PureTone, false)[_inputLevel];
             }
             // Cleared only once the query has returned, so a throwing query leaves the flag set
             // and the next call retries.
@@ -44,7 +44,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             var productChannel = (_productChannels[productChannelIndex]);
             // Averages the modeled gain over the channel's low-to-high frequency band; an index
             // outside the channel list throws.
-            return _modeledGain.GetValuesInFrequencyRange(minFrequency: productChannel.LowFrequency, maxFrequency: productChannel.HighFrequency).Average();
+            return _modeledGain.GetValuesInFrequencyRange(lowFrequency: productChannel.LowFrequency, highFrequency: productChannel.HighFrequency).Average();
         }
 
         public void UpdateModelingResponseService(IModelingResponseService modelingResponseService)

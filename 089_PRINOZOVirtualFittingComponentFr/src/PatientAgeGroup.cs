@@ -12,6 +12,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // Names the application's callers use: the youngest group, an age not known, and teen for teenager.
         Infant,
         Unknown,
-        Teen = Teenager
+        // Groups of the default transient noise reduction table; NotAChild is the default of an unread aid.
+        GeriatricAdult,
+        PediatricAdult,
+        Pediatric,
+        Teen = Teenager,
+        NotAChild = Adult
     }
 }

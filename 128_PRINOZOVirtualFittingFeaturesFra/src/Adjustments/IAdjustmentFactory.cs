@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
         IDeserializationNotifier AdjustmentDeserializationNotifier { get; }
 
         IIndexedAdjustment<TPosition> CreateAdjustment<TPosition>(IEnumerable<IParameterValueProvider> parameterValueProviders,
-            IPositionMap<TPosition> positionMap, string interfaceName, string adjustmentName, int? presetIndex, ICategorizedLogger logger = null)
+            IPositionMap<TPosition> positionMap, string interfaceName, string adjustmentName, int? presetIndex = null, ICategorizedLogger logger = null)
             where TPosition : IComparable<TPosition>;
 
         IIndexedAdjustment<TPosition> CreateAdjustment<TPosition>(IPositionMap<TPosition> positionMap, string interfaceName,
@@ -49,6 +49,9 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
             ICategorizedLogger logger = null)
             where TPosition : IComparable<TPosition>
             where TParameterValue : IConvertible;
+
+        List<IParameterValueProvider> CreateParameterValueProviderListFromPositionMap<TPosition>(IPositionMap<TPosition> positionMap)
+            where TPosition : IComparable<TPosition>;
 
         IAdjustmentEventBatcher CreateNewEventBatcher();
     }

@@ -275,7 +275,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 
       _compressionRatio3 = parameterValueProviderFactory.CreateParameterValueProvider<IReadOnlyList<double>>(
         ParameterIdentifierProvider.CompressionRatio3Parameter,
-        isWriteable: true);
+        ParameterPermission.ReadWrite);
 
       if (isOutputReferredOclSupported)
       {
@@ -283,7 +283,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         {
           _oroclParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(
             parameterIdentifierProvider.OroclParameter,
-            isWriteable: false);
+            ParameterPermission.DoNotWriteToAid);
         }
       }
 
@@ -532,7 +532,6 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         adjustmentCollectionName,
         positionMapCreationFunc,
         ModelInputSource.ToOptionalPresetIndex(),
-        createCompoundAdjustmentOneAdjustmentForEachProductChannel: true,
         logger: logger);
 
       // Only the max output collection passes a position map function, so its translators go to
