@@ -1055,7 +1055,7 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
 
                 // The handler waits synchronously for the disconnect handling. Its timeout is half
                 // of the 20 s API timeout, which gives 10 s.
-                HandleDeviceDisconnectAsync(BluetoothErrorCode.None, TimeSpan.FromSeconds((int)ArbitraryWindowsApiTimeout.TotalSeconds / 2)).AwaitSynchronously();
+                HandleDeviceDisconnectAsync(BluetoothErrorCode.Success, TimeSpan.FromSeconds((int)ArbitraryWindowsApiTimeout.TotalSeconds / 2)).AwaitSynchronously();
             }
         }
 
@@ -1082,7 +1082,7 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
 
             // A manual disconnect skips the work once disposal has started. The cleanup timeout is
             // 10 s.
-            await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.ManualDisconnectRequest, false,
+            await PerformDisconnectWorkAndCleanConnectionStateAsync(BluetoothErrorCode.ConnectionTerminatedByLocalHost, false,
                                                   TimeSpan.FromSeconds((int)ArbitraryWindowsApiTimeout.TotalSeconds / 2))
                                              .ConfigureAwait(false);
         }
@@ -1741,7 +1741,7 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
                 // The argument is always true, and the handler is always attached, whatever the
                 // indication and subscribe flags are. The comment below says Windows turns on both
                 // notification and indication modes.
-                await characteristic.ModifySubscriptionAsync(true).ConfigureAwait(false);
+                await characteristic.ModifySubscriptionAsync(null, true).ConfigureAwait(false);
                 // Always subscribe to indications; windows puts it in 'both' subscription modes
                 characteristic.ValueChanged += CharacteristicValueChanged;
             }

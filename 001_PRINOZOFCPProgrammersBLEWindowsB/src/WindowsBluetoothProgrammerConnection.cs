@@ -70,7 +70,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
     /// <summary>
     /// These are the default scan settings used when ScanForDevices is called and no scan settings are provided.
     /// </summary>
-    private static BleDeviceDiscoverySettings GetDefaultWindowsBluetoothDiscoverySettings => new(TimeSpan.FromSeconds(2), true, false, DefaultSignalStrengthThreshold, (ushort)186, true, bleIdentifierFilterOption: BleIdentifierFilterOption.None);
+    private static BleDeviceDiscoverySettings GetDefaultWindowsBluetoothDiscoverySettings => new(TimeSpan.FromSeconds(2), true, false, DefaultSignalStrengthThreshold, (ushort)186, true, identifierFilterMode: BleIdentifierFilterOption.NoIdentifierFiltering);
 
     public override IBleConnectionParameters DefaultBleConnectionParameters => GetDefaultConnectionParameters();
 
@@ -125,7 +125,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
         }
 
         IBleDeviceIdentity bleDeviceIdentity = null;
-        var hadIdentity = IdentityStoreDictionary.TryGetValue(addressToConnect, !isPublicDeviceAddress, ref bleDeviceIdentity);
+        var hadIdentity = IdentityStoreDictionary.TryGetValue(addressToConnect, !isPublicDeviceAddress, out bleDeviceIdentity);
 
         try
         {
@@ -162,7 +162,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
             catch
             {
                 connection.Dispose();
-                Connections.TryRemove(addressToConnect, out _);
+                Connections.TryRemove(addressToConnect, out var _);
                 throw;
             }
 
@@ -433,7 +433,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
 
             // The IRK set is only built for the two options that resolve private addresses by key;
             // the other options compare addresses directly.
-            if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesEnableConnectToZenrovioAidsAppAndAlreadyPaired || scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesAndEnableConnectToAllBondedAids)
+            if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDevicesByIdentityResolvingKey || scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDevicesByIdentityResolvingKey)
             {
                 filterByIrkConcurrentHashSet = new ConcurrentDictionary<IIdentityResolvingKeyCollection, bool>(2,
                     scanSettings!.IdentityResolvingKeyFilterSet.Count);
@@ -617,7 +617,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
                     IBleDeviceIdentity bleDeviceIdentity = null;
                     bool haveIdentity =
                         IdentityStoreDictionary.TryGetValue(address, arg.BluetoothAddressType == BluetoothAddressType.Random,
-                            ref bleDeviceIdentity);
+                            out bleDeviceIdentity);
 
                     var deviceAddressIsPublic = arg.BluetoothAddressType == BluetoothAddressType.Public;
 
@@ -663,11 +663,11 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
 
                     bool matchesResolvedIrkFilter = false;
 
-                    if (scanSettings.FilterByDeviceIdentifierOption != BleIdentifierFilterOption.None)
+                    if (scanSettings.FilterByDeviceIdentifierOption != BleIdentifierFilterOption.NoIdentifierFiltering)
                     {
                         // fast first pass check for identity address match.
-                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesDisableConnectToAnyIAids ||
-                            scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesAppDisableConnectToAnyIAids)
+                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses ||
+                            scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDeviceAddresses)
                         {
                             matchesResolvedIrkFilter = scanSettings.DeviceAddressFilterSet.Contains(address) ||
                                                        (bleDeviceIdentity?.IdentityAddress != null && scanSettings.DeviceAddressFilterSet.Contains(bleDeviceIdentity.IdentityAddress.Value));
@@ -675,8 +675,8 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
                         // super slow check that the address matches at least one known IRK. Only happens when there is no identity available in the dictionary
                         // or during discovery. The resolution cache results are not stored in the identity dictionary because we do not know for sure which
                         // aid we found, not until the connection is established.
-                        else if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesEnableConnectToZenrovioAidsAppAndAlreadyPaired ||
-                                 scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesAndEnableConnectToAllBondedAids)
+                        else if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDevicesByIdentityResolvingKey ||
+                                 scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDevicesByIdentityResolvingKey)
                         {
                             // The resolution result per address is cached for this scan because
                             // checking every IRK is slow and the same private address advertises
@@ -720,8 +720,8 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
 
                         // These two options keep only devices that matched the address or IRK
                         // filter.
-                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesDisableConnectToAnyIAids ||
-                            scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesEnableConnectToZenrovioAidsAppAndAlreadyPaired)
+                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses ||
+                            scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDevicesByIdentityResolvingKey)
                         {
                             if (!matchesResolvedIrkFilter)
                             {
@@ -730,8 +730,8 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
                         }
 
                         // These two options drop devices that matched, keeping only the others.
-                        if ((scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesAppDisableConnectToAnyIAids ||
-                             scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ConvertPrivateAddressesAndEnableConnectToAllBondedAids) && matchesResolvedIrkFilter)
+                        if ((scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDeviceAddresses ||
+                             scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDevicesByIdentityResolvingKey) && matchesResolvedIrkFilter)
                         {
                             return;
                         }
@@ -743,7 +743,7 @@ public class WindowsBluetoothProgrammerConnection : BleProgrammerConnection, IIn
 
                     if (!pairingInformation.Value.IsZenrovioAid)
                     {
-                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.None ||
+                        if (scanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.NoIdentifierFiltering ||
                             !matchesResolvedIrkFilter)
                         {
                             return;
