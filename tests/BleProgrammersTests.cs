@@ -120,6 +120,20 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// Job 8, searching for hearing aids through a NOAHlink Wireless 2 with none in range: the
+        /// search ends with no devices, and its LEDs go back to idle without failing the search.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2SearchWithNoHearingAidInRangeFindsNone()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-5");
+
+            var found = await connection.DiscoverDevicesAsync(discoveryDuration: TimeSpan.FromMilliseconds(200));
+
+            Assert.Empty(found);
+        }
+
+        /// <summary>
         /// A bond made by the programmer (keys most significant byte first) enters the identity
         /// store least significant byte first; an EDIV of 0 without RAND means none.
         /// </summary>

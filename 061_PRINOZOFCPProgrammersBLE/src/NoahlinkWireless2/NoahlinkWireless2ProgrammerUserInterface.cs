@@ -152,6 +152,8 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
         {
             switch (state)
             {
+                case ProgrammerLedPattern.Off:
+                    return Off;
                 case ProgrammerLedPattern.FlashingGreen:
                     return Green;
                 case ProgrammerLedPattern.FlashingRed:

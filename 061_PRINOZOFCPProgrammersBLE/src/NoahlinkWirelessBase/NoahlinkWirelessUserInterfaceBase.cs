@@ -351,6 +351,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWirelessBase
             switch (state)
             {
                 case ProgrammerUiState.Off:
+                case ProgrammerUiState.Idle:
                     return ProgrammerLedPattern.Off;
                 case ProgrammerUiState.Searching:
                     return ProgrammerLedPattern.SearchingForAids;
