@@ -134,6 +134,20 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// The Windows Bluetooth adapter is a programmer only on Windows 10 1709 or later: on any
+        /// other host its detector finds none, without calling the Windows Bluetooth API.
+        /// </summary>
+        [Fact]
+        public async Task WindowsBluetoothDetectorFindsNoProgrammerOffWindows()
+        {
+            var detector = new PRINOZO.FCP.Programmers.BLE.WindowsBluetooth.WindowsBluetoothProgrammerDetector();
+
+            var found = await detector.DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory("test"), null);
+
+            Assert.Empty(found);
+        }
+
+        /// <summary>
         /// A bond made by the programmer (keys most significant byte first) enters the identity
         /// store least significant byte first; an EDIV of 0 without RAND means none.
         /// </summary>
