@@ -120,6 +120,34 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// Job 8, searching for hearing aids through a NOAHlink Wireless 2 with none in range: the
+        /// search ends with no devices, and its LEDs go back to idle without failing the search.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2SearchWithNoHearingAidInRangeFindsNone()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-5");
+
+            var found = await connection.DiscoverDevicesAsync(discoveryDuration: TimeSpan.FromMilliseconds(200));
+
+            Assert.Empty(found);
+        }
+
+        /// <summary>
+        /// The Windows Bluetooth adapter is a programmer only on Windows 10 1709 or later: on any
+        /// other host its detector finds none, without calling the Windows Bluetooth API.
+        /// </summary>
+        [Fact]
+        public async Task WindowsBluetoothDetectorFindsNoProgrammerOffWindows()
+        {
+            var detector = new PRINOZO.FCP.Programmers.BLE.WindowsBluetooth.WindowsBluetoothProgrammerDetector();
+
+            var found = await detector.DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory("test"), null);
+
+            Assert.Empty(found);
+        }
+
+        /// <summary>
         /// A bond made by the programmer (keys most significant byte first) enters the identity
         /// store least significant byte first; an EDIV of 0 without RAND means none.
         /// </summary>
