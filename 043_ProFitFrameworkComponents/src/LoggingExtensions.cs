@@ -12,7 +12,7 @@ namespace ProFit.Framework.Components
         /// Creates a formatted string to use for the summary log message argument.
         /// </summary>
         /// <param name="summary">The section name to format.</param>
-        public static string MakeSummaryString(string summary)
+        public static string MakeSummaryString(this string summary)
         {
             // Invariant formatting keeps the marker culture-independent; for example "Load"
             // becomes "/[Load]/".

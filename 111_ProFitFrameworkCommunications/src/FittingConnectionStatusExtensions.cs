@@ -34,7 +34,7 @@ public static class FittingConnectionStatusExtensions
         switch (status)
         {
             case FittingConnectionStatus.Connected:
-            case FittingConnectionStatus.FittingConnected:
+            case FittingConnectionStatus.ConnectedInFitting:
                 return true;
         }
 

@@ -310,7 +310,7 @@ namespace ProFit.Framework.Communications.CatalogOverride
                     try
                     {
                         int prefCatalog = ProFit.Framework.Preferences.UserPreferencesLogicCore.UserPreferencesManagerProxy.TargetAudienceLocalePrefs.GetCatalogID(TranslationContext.CurrentTargetAudience);
-                        logger.Info(FormattableString.Invariant($"{"Readability Explanation".MakeSummaryString()} - This aid (S/N: {discoveryInfo?.SerialNumber}) failed the Readability Rules.  Catalog of aid is {discoveryInfo.MarketedHearingAidConfiguration.CatalogId}" +
+                        logger.Info(string.Create(CultureInfo.InvariantCulture, $"{"Readability Explanation".MakeSummaryString()} - This aid (S/N: {discoveryInfo?.SerialNumber}) failed the Readability Rules.  Catalog of aid is {discoveryInfo.MarketedHearingAidConfiguration.CatalogId}" +
                                     $"({discoveryInfo.MarketedHearingAidConfiguration.CatalogName})" +
                                     $" and Catalog of Pro Fit is {prefCatalog}."));
                     }

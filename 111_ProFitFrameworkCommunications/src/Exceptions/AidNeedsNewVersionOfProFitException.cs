@@ -22,12 +22,12 @@ namespace ProFit.Framework.Communications.Exceptions
         }
 
         /// <summary>
-        /// Picks the both-sides wording only for FittingSide.Both and fills in the programmer's
+        /// Picks the both-sides wording only for FittingSide.Binaural and fills in the programmer's
         /// display name; programmerInfo must not be null.
         /// </summary>
         public static string GetMessageForSide(FittingSide side, IProgrammerInformation programmerInfo)
         {
-            return string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(side == FittingSide.Both ? ProFitStringEnums.ProFitStringKeys.ProFitSupport_AidNeedsNewVersionOfProFitBothSides : ProFitStringEnums.ProFitStringKeys.ProFitSupport_AidNeedsNewVersionOfProFit), programmerInfo.DisplayName);
+            return string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(side == FittingSide.Binaural ? ProFitStringEnums.ProFitStringKeys.ProFitSupport_AidNeedsNewVersionOfProFitBothSides : ProFitStringEnums.ProFitStringKeys.ProFitSupport_AidNeedsNewVersionOfProFit), programmerInfo.DisplayName);
         }
         
         public AidNeedsNewVersionOfProFitException(string message, Exception inner)

@@ -92,8 +92,8 @@ namespace ProFit.Framework.Communications.Managers
         /// <param name="side"></param>
         public void AddMessageForSide(WarningMessageCategory category, Side side)
         {
-            // Side.NONE is rejected so an entry never ends up as FittingSide.None.
-            if (side == Side.NONE)
+            // Side.None is rejected so an entry never ends up as FittingSide.None.
+            if (side == Side.None)
                 throw new ArgumentException("side");
 
             // Sides add up: adding Left and then Right to a category leaves it holding both sides.

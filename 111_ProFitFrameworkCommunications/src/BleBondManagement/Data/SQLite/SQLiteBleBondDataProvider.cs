@@ -33,7 +33,7 @@ namespace ProFit.Framework.Communications.BleBondManagement.Data.SQLite {
 				}
 
 				var bondDataProvider = new SQLiteBleBondDataProvider(new SQLiteConnectionProvider(bondDBPath, false));
-				DependencyResolver.ResolveSingle(bondDataProvider, new[] { Logger.Common().BindCategory() });
+				DependencyResolver.ResolveSingle(bondDataProvider, new[] { PRINOZO.Common.Logging.Logger.Common().BindCategory() });
 
 				// Runs on every first access, so a database of another version makes Instance
 				// throw.
