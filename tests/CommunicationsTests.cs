@@ -6,11 +6,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Framework.Communications;
+using ProFit.Framework.Communications.BleBondManagement.Data.SQLite;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.DirectParameterAccess;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.FCP.Programmers.Connection.SecurityManager;
+using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using Xunit;
 
@@ -178,6 +181,68 @@ namespace ProFit.Tests.Communications
             Assert.True(ssi.FirmwareUpdateInProgress);
             Assert.False(ssi.IsDemoUnit);
             Assert.False(ssi.IsScifAllowed);
+        }
+
+        /// <summary>
+        /// The BLE bond store the wireless programmer model keeps bonds in, on a database of the
+        /// shape its records read (the stock BleBonds.db is not in the sources).
+        /// </summary>
+        private static SQLiteBleBondDataProvider CreateBondStore(int version)
+        {
+            var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "blebonds-" + Guid.NewGuid().ToString("N") + ".db");
+            using (var connection = new SQLite.SQLiteConnection(path))
+            {
+                connection.Execute("CREATE TABLE DBVERSION (Version INTEGER)");
+                connection.Execute("INSERT INTO DBVERSION (Version) VALUES (?)", version);
+                connection.Execute("CREATE TABLE PROGRAMMER (IdentityAddress INTEGER, IdentityResolvingKey BLOB)");
+                connection.Execute("CREATE TABLE BOND (PatientID INTEGER, ProgrammerIdentityAddress INTEGER, IdentityAddress INTEGER, IdentityResolvingKey BLOB, LongTermKey BLOB, EncryptedDiversifier INTEGER, RandomValue BLOB, SerialNumber TEXT)");
+            }
+            return new SQLiteBleBondDataProvider(new SQLiteConnectionProvider(path, false));
+        }
+
+        private static BleDeviceIdentity Identity(ulong address, byte key, ushort? ediv = null, byte[] rand = null, bool? secure = null) =>
+            new(new DeviceAddress(address), new IdentityResolvingKeyCollection(Enumerable.Repeat(key, 16)),
+                new BleDeviceBondKeys(null, Enumerable.Repeat(key, 16).ToArray(), ediv, rand, secure));
+
+        [Fact]
+        public void BleBondsAreKeptPerPatientAndProgrammerAndSecureConnectionBondsReadBackAsSuch()
+        {
+            var store = CreateBondStore(1);
+            store.Migrate();
+            var programmer = Identity(0xF000_0000_0001, 1);
+            var otherProgrammer = Identity(2, 2);
+            var secureAid = Identity(0xC0DE_0000_0003, 3, secure: true);
+            var legacyAid = Identity(4, 4, 0x1234, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
+
+            Assert.True(store.InsertOrUpdateProgrammer(programmer));
+            Assert.True(store.InsertBond(10, programmer, secureAid, "S1"));
+            Assert.True(store.InsertBond(10, programmer, legacyAid, "S2"));
+            Assert.True(store.InsertBond(10, otherProgrammer, secureAid, "S1"));
+            // A second insert for the same patient, programmer and aid keeps the stored keys.
+            Assert.True(store.InsertBond(10, programmer, Identity(0xC0DE_0000_0003, 9, secure: true), "S1"));
+
+            var bonds = store.GetBonds(10, programmer).ToList();
+            Assert.Equal(2, bonds.Count);
+            var secure = bonds.Single(b => b.IdentityAddress == secureAid.IdentityAddress);
+            Assert.True(secure.PeripheralBondKeys.IsLESecureConnection);
+            Assert.Null(secure.PeripheralBondKeys.EncryptedDiversifier);
+            Assert.Equal(secureAid.PeripheralBondKeys.LongTermKey, secure.PeripheralBondKeys.LongTermKey);
+            var legacy = bonds.Single(b => b.IdentityAddress == legacyAid.IdentityAddress);
+            Assert.False(legacy.PeripheralBondKeys.IsLESecureConnection);
+            Assert.Equal((ushort)0x1234, legacy.PeripheralBondKeys.EncryptedDiversifier);
+            Assert.Empty(store.GetBonds(11, programmer));
+
+            Assert.True(store.UpdatePatientId(10, 11));
+            Assert.Equal(2, store.GetBonds(11, programmer).Count());
+            Assert.True(store.DeleteAllAidBondsAcrossProgrammersForDevice(secureAid));
+            Assert.Single(store.GetBonds(11, programmer));
+            Assert.Empty(store.GetBonds(11, otherProgrammer));
+        }
+
+        [Fact]
+        public void BleBondStoreOfAnotherVersionIsRefused()
+        {
+            Assert.Throws<NotImplementedException>(() => CreateBondStore(2).Migrate());
         }
     }
 }
