@@ -126,7 +126,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
             IBleAdvertisingData manufacturerSpecificAdData = null;
             IReadOnlyList<IBleAdvertisingData> manufacturerDataRecords = null;
             //manufacturer-specific data present, but none of it carries the expected header -> discard
-            if (bleDevice.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecifiedData, out manufacturerDataRecords) ?? false)
+            if (bleDevice.AdvertisingData?.TryGetValue(AdvertisingDataType.ManufacturerSpecificData, out manufacturerDataRecords) ?? false)
             {
                 // The first two data bytes are read as a little-endian value on any platform.
                 const ushort MdpAdDataHeaderValue = 0x00ba;
@@ -426,7 +426,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                                     // The reported loss time is backdated 15 s from this loop's
                                     // start. The tuple flag is true only when the silence measured
                                     // in scanning time is under 15 s.
-                                    AidStoppedAdvertising?.Invoke(this, (new AdvertisementData(aidStatus.MostRecentAdData.AdvertisingDevice, aidStatus.BondableWindowExtendedSuccessfullyCount, default, forceIsAidLost: true, this._lastMonitorLoopStartTimestamp - TimeSpan.FromSeconds(15), !didObsereveLostAdsWithinTimeoutWindow), didObsereveLostAdsWithinTimeoutWindow));
+                                    AidStoppedAdvertising?.Invoke(this, (new AdvertisementData(aidStatus.MostRecentAdData.AdvertisingDevice, aidStatus.BondableWindowExtendedSuccessfullyCount, default, excludeAdvertisingData: true, this._lastMonitorLoopStartTimestamp - TimeSpan.FromSeconds(15), !didObsereveLostAdsWithinTimeoutWindow), didObsereveLostAdsWithinTimeoutWindow));
 
                                     // This pairs with the check at the top of the loop so the lost
                                     // event isn't raised again for this entry on later passes.

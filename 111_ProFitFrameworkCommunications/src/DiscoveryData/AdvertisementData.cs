@@ -120,9 +120,9 @@ namespace ProFit.Framework.Communications.DiscoveryData
                         hasIFM = (_manufacturerSpecificAdDataPayload[_receiverDataIndex + 1] & 0x40) != 0; // Bit6
 
                         // old firmware that doesn't know about IFM assumes it is RIC
-                        if (hasIFM && receiverType == RICReceiverType.RIC)
+                        if (hasIFM && receiverType == RICReceiverType.StockReceiver)
                         {
-                            receiverType = RICReceiverType.IFM;                            
+                            receiverType = RICReceiverType.StockWithMicReceiver;                            
                         }
 
                         // Power is a 5-bit value: the low nibble of byte 4 is shifted up one, with
