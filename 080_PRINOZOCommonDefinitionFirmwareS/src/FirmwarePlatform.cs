@@ -30,5 +30,10 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         EosCoreAndroid,
         EosCoreiOs,
         TuringCore,
+
+        // Platforms the asset harvester (083) tells apart: G2V5 has no real-time data bank, Raider uses the pod platform
+        // and has no sound space. No configuration version of this source maps to them.
+        G2V5,
+        Raider,
     }
 }

@@ -23,7 +23,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad
                     return condition.Value.Equals(Condition.ProductionBuildConditionString, StringComparison.OrdinalIgnoreCase)
                            || condition.Value.Equals(Condition.SmurfEolBuildConditionString, StringComparison.OrdinalIgnoreCase);
 
-                case FirmwareEncryptionType.Development:
+                case FirmwareEncryptionType.Unencrypted:
                     return condition.Value.Equals(Condition.DevelopmentBuildConditionString, StringComparison.OrdinalIgnoreCase)
                            || condition.Value.Equals(Condition.SmurfEolUnlockedBuildConditionString, StringComparison.OrdinalIgnoreCase);
 

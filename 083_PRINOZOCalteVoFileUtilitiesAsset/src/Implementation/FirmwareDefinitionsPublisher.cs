@@ -105,11 +105,11 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation
 
         private void GenerateSupportingFiles(SupportedSourceFormat format, string outputPath, List<IFirmwareConversionSource> sourcesToGenerate,  List<string> firmwareReleasePathsAsList)
         {
-            // Formats other than StaticLegacyEmm and Xml get no feedback cancellation, real-ear
+            // Formats other than Emm and Xml get no feedback cancellation, real-ear
             // measurement or decryption data, only the four data units below.
             switch (format)
             {
-                case SupportedSourceFormat.StaticLegacyEmm:
+                case SupportedSourceFormat.Emm:
                     ProcessSupportingFilesFromStaticLegacy(firmwareReleasePathsAsList, sourcesToGenerate, outputPath);
                     break;
                 case SupportedSourceFormat.Xml:

@@ -203,12 +203,12 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                         throw new ArgumentOutOfRangeException(FormattableString.Invariant($"Integer data type has {nameof(IntegerDataTypeEntity.IntegerBitCount)}={intDataType.IntegerBitCount} and {nameof(IntegerDataTypeEntity.SignBitCount)}={intDataType.SignBitCount} which exceeds 32 bits."));
                     }
 
-                    // Integers narrower than 32 integer bits get the always-expanded 32-bit type;
-                    // exactly 32 bits use plain UInt32.
+                    // Integers narrower than 32 integer bits are Integer; exactly 32 bits are
+                    // UnsignedInt.
                     if (intDataType.IntegerBitCount < 32)
-                        parameterType = ParameterType.UInt32AlwaysExpanded;
+                        parameterType = ParameterType.Integer;
                     else
-                        parameterType = ParameterType.UInt32;
+                        parameterType = ParameterType.UnsignedInt;
                     properties = new ParameterProperties
                     {
                         SignBitCount = intDataType.SignBitCount,
@@ -227,7 +227,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                         IntegerBitCount = 1,
                         SizeInBits = 1
                     };
-                    parameterType = ParameterType.Boolean;
+                    parameterType = ParameterType.Bool;
                     break;
                 case UTF8DataTypeEntity _:
                     properties = new ParameterProperties
@@ -237,7 +237,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                         IntegerBitCount = null,
                         SizeInBits = 8
                     };
-                    parameterType = ParameterType.UTF8;
+                    parameterType = ParameterType.Utf8;
                     break;
                 case EnumerationDataTypeEntity enumeration:
                 {
@@ -252,7 +252,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
 
                     var values = enumEntity.Item;
 
-                    parameterType = ParameterType.Enum;
+                    parameterType = ParameterType.Enumeration;
 
                     var enumItemIdentifiers = new Dictionary<string, EnumerationItemIdentifiers>();
                     // Only items whose value matches an item definition name are kept, each paired

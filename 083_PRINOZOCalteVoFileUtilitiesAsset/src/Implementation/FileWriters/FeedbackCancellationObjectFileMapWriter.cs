@@ -132,7 +132,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileWrite
                 SupportedSourceFormat.Xml,
                 new[] { _sourceLocationProvider.T3FirmwarePath });
             var factory = new FirmwareDefinitionPathDiscoveryFactory();
-            var converter = factory.CreateComponent(context);
+            var converter = (IEnumerable<IFirmwareConversionSource>)factory.CreateComponent(context);
             return converter
                 .Select(
                     source => new

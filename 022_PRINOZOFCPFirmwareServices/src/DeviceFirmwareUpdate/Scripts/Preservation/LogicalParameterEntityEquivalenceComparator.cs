@@ -152,7 +152,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                 return false;
             }
 
-            if (sourceParameter.DecodedType == ParameterType.Enum)
+            if (sourceParameter.DecodedType == ParameterType.Enumeration)
             {
                 var sourceEnumerationValues = sourceParameter.Properties.GetEnumerationValues();
                 var targetEnumerationValues = sourceObjRelationParameter.Properties.GetEnumerationValues();
@@ -243,7 +243,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                 }
                 // Size in bits only matters for enumerations here, and like the range checks it is
                 // skipped once fractional bits decrease.
-                if (sourceParameter.DecodedType == ParameterType.Enum && !fractionalBitCountDecreased && sourceObjRelationParameter.Properties.SizeInBits < sourceParameter.Properties.SizeInBits)
+                if (sourceParameter.DecodedType == ParameterType.Enumeration && !fractionalBitCountDecreased && sourceObjRelationParameter.Properties.SizeInBits < sourceParameter.Properties.SizeInBits)
                 {
                     _log.Info("Parameter " + sourceObjRelationParameter.Name + " had an illegal breaking change, its size in bits decreased.");
                     return false;
@@ -285,7 +285,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             {
                 // For enumerations the prefix check alone decides the result and max is never
                 // compared.
-                if (sourceParameter.DecodedType == ParameterType.Enum)
+                if (sourceParameter.DecodedType == ParameterType.Enumeration)
                 {
                     var sourceEnumerationValues = sourceParameter.Properties.GetEnumerationValues();
                     var targetEnumerationValues = sourceObjRelationParameter.Properties.GetEnumerationValues();

@@ -279,7 +279,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Entities.
             if (result.DifferenceFileMetadata.BuildType.HasValue)
             {
                 devOrProdSuffix = result.DifferenceFileMetadata.BuildType.Value ==
-                                  FirmwareEncryptionType.Production
+                                  FirmwareEncryptionType.Encrypted
                     ? "-Prod"
                     : "-Dev";
             }
@@ -350,13 +350,13 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Entities.
             encryptionType = null;
             if (buildType.Equals("P", StringComparison.OrdinalIgnoreCase))
             {
-                encryptionType = FirmwareEncryptionType.Production;
+                encryptionType = FirmwareEncryptionType.Encrypted;
                 return true;
             }
 
             if (buildType.Equals("D", StringComparison.OrdinalIgnoreCase))
             {
-                encryptionType = FirmwareEncryptionType.Debug;
+                encryptionType = FirmwareEncryptionType.Unencrypted;
                 return true;
             }
 
