@@ -18,6 +18,14 @@ namespace PRINOZO.TeldeLia.DataAccess
 
         public string LabelStringKey { get; set; }
 
+        /// <summary>
+        /// The target's hearing-aid configuration and master marketing line, which the update path
+        /// filter (086) logs; zero when the query selects no such column.
+        /// </summary>
+        public int TargetHearingAidConfigurationId { get; set; }
+
+        public int TargetMasterMarketingLineId { get; set; }
+
         public FirmwareVersion TargetVersion => FirmwareVersion.Parse(TargetFirmwareVersionString);
 
         /// <summary>

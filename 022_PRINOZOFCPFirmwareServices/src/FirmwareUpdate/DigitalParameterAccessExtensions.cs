@@ -42,9 +42,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate
             if (!parameterAccess.Contains(activeImageParameter))
             {
                 throw new InvalidOperationException(FormattableString.Invariant(
-                    $"The parameter access does not have any of the expected Bluetooth active image parameters: [" +
-                    $"{Cm3ActiveBluetoothImageParameter}, " +
-                    $"{Rsl10ActiveBluetoothImageParameter}]."));
+                    $"The parameter access does not have any of the expected Bluetooth active image parameters: [{Cm3ActiveBluetoothImageParameter}, {Rsl10ActiveBluetoothImageParameter}]."));
             }
 
             return activeImageParameter;

@@ -24,9 +24,9 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
         public BasicSineGenerationParameters()
         {
-            // The default is a 1000 Hz tone at -40.2628, anchored on level, with no translation
-            // between values.
-            Tone = new AcousticValuePair<Tone>(AnchoredAcousticProperty.Level, new NoopParameterTranslator<Tone>(), new Tone(1000, -40.2628));
+            // The default is a 1000 Hz tone at -40.2628, anchored in the digital frame that the
+            // accessors above read and write, with no translation between values.
+            Tone = new AcousticValuePair<Tone>(AnchoredAcousticProperty.Digital, new NoopParameterTranslator<Tone>(), new Tone(1000, -40.2628));
         }
     }
 }

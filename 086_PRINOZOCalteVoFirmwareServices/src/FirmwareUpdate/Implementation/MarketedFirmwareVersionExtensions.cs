@@ -38,7 +38,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation
             foreach (var update in updateDataRecords)
             {
                 updatePaths.Add(new ProductUpdatePath(
-                    (PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateUrgency)update.UpdateUrgency,
+                    (PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.UpdatePaths.UpdateUrgency)update.UpdateUrgency,
                     update.LabelStringKey ?? "Audiology_FFU_Honolulu1",
                     sourceMarketedVersion,
                     new MarketedFirmwareVersion(

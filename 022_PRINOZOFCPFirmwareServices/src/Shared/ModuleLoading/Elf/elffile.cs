@@ -110,8 +110,7 @@ namespace PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.Elf
             if (Header.SegmentType != FileHeader.HeaderType.Executable)
             {
                 throw new InvalidOperationException(FormattableString.Invariant(
-                    $"Cannot create an object file from a ELF file of type '{Header.SegmentType}'. Images can only be " +
-                    $@"created from executable ELF files."));
+                    $"Cannot create an object file from a ELF file of type '{Header.SegmentType}'. Images can only be created from executable ELF files."));
             }
 
             var objectFile = new ObjectFile(memoryBankProperties) {EntryPoint = (uint)Header.Entry};
@@ -122,8 +121,7 @@ namespace PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.Elf
                 if (memoryBankProperties.ContainsKey(memoryIdentifier) == false)
                 {
                     throw new InvalidOperationException(FormattableString.Invariant(
-                        $"Memory '{memoryIdentifier}' is not supported. Only the following memories are supported: " +
-                        $"{string.Join(", ", memoryBankProperties.Keys)}."));
+                        $"Memory '{memoryIdentifier}' is not supported. Only the following memories are supported: {string.Join(", ", memoryBankProperties.Keys)}."));
                 }
 
                 objectFile.Add(memoryIdentifier,

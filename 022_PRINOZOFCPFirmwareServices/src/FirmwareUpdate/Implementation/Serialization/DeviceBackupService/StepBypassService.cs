@@ -120,7 +120,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
                 var directory = Path.GetDirectoryName(ProgressFilename);
                 if (!_directoryService.DirectoryExists(directory))
                 {
-                    _directoryService.CreateDirectory(directory);
+                    _directoryService.CreateDirectory(directory, false);
                 }
 
                 // Overwrites the file with the new index written as invariant-culture UTF-8 text.

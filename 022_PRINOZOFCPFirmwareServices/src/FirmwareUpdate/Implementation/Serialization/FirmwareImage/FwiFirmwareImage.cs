@@ -133,8 +133,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
             if (matchingImageIds.Count < 2 || matchingImageIds.Count > 3)
             {
                 throw new InvalidOperationException(FormattableString.Invariant(
-                    $"Expecting either two (2) or three (3) activation image IDs, but found {matchingImageIds.Count} " +
-                    "instead."));
+                    $"Expecting either two (2) or three (3) activation image IDs, but found {matchingImageIds.Count} instead."));
             }
 
             foreach (string imageId in matchingImageIds)
