@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using PRINOZO.FCP.Parameters.Interfaces;
 
