@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
             // The sample-rate lambda reads the device only when the serializer evaluates Alpha and
             // State, not when the object is built.
-            _parameterAccess.WriteValues(new ModeledInstrumentValues(Serializer.GetParameterValues(new SineGenerationParametersV1(() => (int)_parameterAccess.ReadValue<uint>(_sampleFrequency)) { Tone = tone })), MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(new ModeledInstrumentValues(Serializer.GetParameterValues(new SineGenerationParametersV1(() => (int)_parameterAccess.ReadValue<uint>(_sampleFrequency)) { Tone = tone })), MirroredParameterOption.MirrorToBothWhenAvailable, true);
             _parameterAccess.CommitWrites(true);
             _generator.IsSineGeneratorActive = true;
         }

@@ -65,7 +65,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 PulseCount=0,
                 IndicatorEnable=true,
                 ToneIndicatorEnable=true
-            })), MirroredParameterOption.AllBanks, true);
+            })), MirroredParameterOption.MirrorToBothWhenAvailable, true);
             _parameterAccess.CommitWrites(true);
             _generator.IsSineGeneratorActive = true;
         }

@@ -88,7 +88,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             var phraseHeaderData = new DigitalInstrumentValues();
             phraseHeaderData.Add(voiceLanguageId, voiceLanguageIdentifier);
 
-            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.MirrorToBothWhenAvailable, true);
             _parameterAccess.CommitWrites(true);
         }
 
@@ -114,7 +114,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
             phraseHeaderData.Add(phrasePayloadSizeId, phraseSizes);
 
-            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.MirrorToBothWhenAvailable, true);
 
             return _parameterAccess.ReadValue<List<int>>(phrasePayloadSizeId)[channelIndex];
         }
@@ -131,7 +131,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             phraseOffsets[channelIndex] = offsetInBytes;
             phraseHeaderData.Add(phraseOffsetId, phraseOffsets);
 
-            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.MirrorToBothWhenAvailable, true);
 
             var eeAddresses = _parameterAccess.ReadValue<List<int>>(new ParameterIdentifier("SpeechSetEEPROMAddress"));
             return eeAddresses[channelIndex];
@@ -139,7 +139,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
         public void WritePhraseHeaderAndData()
         {
-            _parameterAccess.WriteValues(_digitalInstrumentValues, MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(_digitalInstrumentValues, MirroredParameterOption.MirrorToBothWhenAvailable, true);
             _parameterAccess.CommitWrites(true);
         }
 
@@ -153,7 +153,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             var phraseHeaderData = new DigitalInstrumentValues();
             phraseHeaderData.Add(voiceLanguageId, 0);
 
-            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.AllBanks, true);
+            _parameterAccess.WriteValues(phraseHeaderData, MirroredParameterOption.MirrorToBothWhenAvailable, true);
             _parameterAccess.CommitWrites(true);
         }
     }
