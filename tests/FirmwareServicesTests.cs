@@ -7,6 +7,7 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel.Tones;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
+using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DeviceBackupService;
@@ -85,7 +86,8 @@ namespace ProFit.Tests.FirmwareServices
         private class Specification : ToneSequenceSpecification
         {
             public Specification() : base(new ToneSequenceLimitProviderV1()) { }
-            public override IEnumerable<IAcousticValuePair<Tone>> Tones => Enumerable.Empty<IAcousticValuePair<Tone>>();
+            public override IEnumerable<IAcousticValuePair<Tone>> Tones => RawTones.Select(t =>
+                (IAcousticValuePair<Tone>)new AcousticValuePair<Tone>(AnchoredAcousticProperty.Acoustic, new NoopParameterTranslator<Tone>(), t));
         }
 
         [Fact]
@@ -102,6 +104,22 @@ namespace ProFit.Tests.FirmwareServices
 
             Assert.Throws<InvalidOperationException>(() => spec.AddTone(1000, -20));
             Assert.Equal(8, spec.RawTones.Count);
+        }
+
+        [Fact]
+        public void VersionOneEncodingWritesEachToneAsSineGeneratorCoefficients()
+        {
+            Func<ToneSequenceSpecification, byte[]> encode = new ToneSequenceEncodingV1();
+            var spec = new Specification { RampDurationInMS = 10, ToneDurationInMS = 100, InterStimulusIntervalInMS = 0.5, MinSequenceCount = 3 };
+            spec.AddTone(1000, -50);
+
+            // Q15 alpha cos(2pi 1000/16000), state 10^(-12/20) sin(2pi 1000/16000), half of the
+            // -38 dB scale; the tone's last byte marks the end of a sequence that does not repeat.
+            Assert.Equal(new byte[]
+            {
+                0xbe, 0xef, 0x00, 0xcd, 0x00, 0xc7, 0x00, 0x01, 0x00, 0x01, 0x00, 0x03,
+                0x76, 0x42, 0x0c, 0x4e, 0x00, 0xce, 0x00, 0x02
+            }, encode(spec));
         }
 
         [Fact]
@@ -127,6 +145,21 @@ namespace ProFit.Tests.FirmwareServices
                 0x08, 0x00, 0x00,
                 0x00, 0x00, 0x03
             }, bytes);
+        }
+    }
+
+    public class FirmwareLoadConditionTests
+    {
+        [Fact]
+        public void DevelopmentSlotsMatchUnencryptedBuildsAndProductionSlotsEncryptedOnes()
+        {
+            var development = new Condition("build", "Development");
+            var production = new Condition("build", "SmurfEol");
+
+            Assert.True(development.ConditionMatchesBuildType(FirmwareEncryptionType.Unencrypted));
+            Assert.False(development.ConditionMatchesBuildType(FirmwareEncryptionType.Encrypted));
+            Assert.True(production.ConditionMatchesBuildType(FirmwareEncryptionType.Encrypted));
+            Assert.False(production.ConditionMatchesBuildType(FirmwareEncryptionType.Unencrypted));
         }
     }
 
