@@ -250,7 +250,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 ProgrammingServiceMaxPayloadSize);
             // Virtual commands are built on top of the generated services, so this line must stay
             // after Services is assigned.
-            VirtualCommands = new PiccoloVirtualCommands(Services);
+            VirtualCommands = new PiccoloVirtualCommands(Services, CommandProcessor);
 
             // This must run after Services is built, because it takes the event notification
             // subscribe call from Services. The logger is null-conditional on ParentLogger, so a

@@ -108,7 +108,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         private ReadDeviceFirmwareVersionCommand _readDeviceFirmwareVersionCommand;
         private ReadDeviceFittingCompatibilityInformationCommand _readDeviceFittingCompatibilityInformationCommand;
         private Commands.Implementations.LPI.ReadDeviceParameterInterfaceVersionCommand _readDeviceParameterInterfaceVersionCommand;
-        private ICategorizedLogger Logger { get; }
+        protected virtual ICategorizedLogger Logger { get; }
 
         /// <summary>
         /// Only application ID 148 is handled by this protocol.
@@ -130,6 +130,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             // Defaults to true for the other constructor, so that protocol always disposes the
             // transport it was given.
             _shouldDisposePacketTransport = shouldDisposePacketTransport;
+        }
+
+        /// <summary>
+        /// For a subclass that builds its own connection, transport, services and subscription
+        /// manager and overrides the members that expose them.
+        /// </summary>
+        protected PiccoloProtocol(bool isWiredDeviceConnection)
+        {
         }
 
         /// <summary>
@@ -199,11 +207,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             _capabilityCommandFactories = CapabilityContainerFactories();
         }
 
-        public IPacketTransport PacketTransport { get; }
-        public IPiccoloProtocolServices Services { get; }
-        public IPiccoloVirtualCommands VirtualCommands { get; }
-        public IPiccoloCommandProcessor CommandProcessor { get; }
-        public IEnsSubscriptionManager SubscriptionManager => _subscriptionManager;
+        public virtual IPacketTransport PacketTransport { get; }
+        public virtual IPiccoloProtocolServices Services { get; }
+        public virtual IPiccoloVirtualCommands VirtualCommands { get; }
+        public virtual IPiccoloCommandProcessor CommandProcessor { get; }
+        public virtual IEnsSubscriptionManager SubscriptionManager => _subscriptionManager;
 
         /// <summary>
         /// Implement this method to provide processing logic whenever this element is disposed.
@@ -243,7 +251,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// connection, transport, processor, capability and memory-bank providers, authentication
         /// and exception services, and the virtual mute command.
         /// </summary>
-        private List<object> CreatePublicCommandSet()
+        protected virtual List<object> CreatePublicCommandSet()
         {
             var authenticationService = new PiccoloAuthenticationService(CommandProcessor, Services.Programming.Device.System.GetAuthenticationChallengeV1,
                 Services.Programming.Device.System.AuthenticateV1);
@@ -286,7 +294,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// One container per capability area. Each container takes its capability read factory from
         /// the shared list built in the constructor.
         /// </summary>
-        private IReadOnlyList<ICapabilityConstrainedContainer> CreateConstrainedContainers()
+        protected virtual IReadOnlyList<ICapabilityConstrainedContainer> CreateConstrainedContainers()
         {
             return new List<ICapabilityConstrainedContainer> {
                 CreateSupervisorContainer(Logger, _capabilityCommandFactories),
@@ -335,7 +343,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             return new DependencyResolvingContainer(publicCommandSet, privateCommandSet, logger: Logger);
         }
 
-        private IList<object> CreatePrivateCommandSet()
+        protected virtual IList<object> CreatePrivateCommandSet()
         {
             var privateCommandSet = new List<object> {
                 Logger,

@@ -7,7 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
     using PRINOZO.FCP.Protocols.Piccolo.Generated;
     using System;
     using JetBrains.Annotations;
-    using Common.Serialization.ChecksumGenerators;
 
     /// <summary>
     /// Implementation of <see cref="IDeviceFirmwareUpgradeRequestOperationCommandFactory"/>.

@@ -9,7 +9,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
     using global::System.Collections.Generic;
     using global::System.Linq;
     using JetBrains.Annotations;
-    using Common.Serialization.ChecksumGenerators;
     using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 
     /// <summary>

@@ -3,9 +3,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Receiver;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Protocols.Extensions;
 using PRINOZO.FCP.Programmers.Connection;
-using PRINOZO.FCP.Programmers.CommandProcessing;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 {

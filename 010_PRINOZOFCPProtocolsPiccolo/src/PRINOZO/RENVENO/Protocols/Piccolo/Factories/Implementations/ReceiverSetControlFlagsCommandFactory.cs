@@ -3,7 +3,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Receiver;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
-using PRINOZO.FCP.Programmers.CommandProcessing;
 using PRINOZO.FCP.Programmers.Connection;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations

@@ -6,7 +6,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.Common.Logging;
     using PRINOZO.Common.Parameters.MemoryModel;
-    using PRINOZO.FCP.Protocols.Extensions;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
     using static System.FormattableString;

@@ -8,7 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 	using Common.Extensions.System;
 	using Common.Logging;
 	using Capabilities;
-    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Supervisor.GetServiceStatusV1 instead.", false)]

@@ -7,9 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 	using Common.ComponentFramework;
 	using Common.Extensions.System;
 	using Common.Logging;
-	using MetaDatabase.Basic;
 	using Factories.LPI;
-    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.CheckParametersV1 instead.", false)]
