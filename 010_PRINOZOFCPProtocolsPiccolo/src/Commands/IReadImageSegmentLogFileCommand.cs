@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
+using PRINOZO.FCP.Protocols.Piccolo.Factories;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands
 {

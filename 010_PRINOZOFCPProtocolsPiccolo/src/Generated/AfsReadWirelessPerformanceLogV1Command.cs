@@ -9,8 +9,6 @@ using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
-using PressureConstants=PRINOZO.Common.Parameters.LogicalDefinitions.PressureConstants;
-using TemperatureConstants=PRINOZO.Common.Parameters.LogicalDefinitions.TemperatureConstants;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

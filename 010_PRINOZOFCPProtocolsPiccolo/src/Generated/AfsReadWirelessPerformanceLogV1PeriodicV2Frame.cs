@@ -72,20 +72,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			this.PercentConnectionTimePhone = from.PercentConnectionTimePhone;
 			this.PercentConnectionTimeMobileApp = from.PercentConnectionTimeMobileApp;
 			this.PercentConnectionTimeOtherHa = from.PercentConnectionTimeOtherHa;
-			this.NumDisconnects = from.Rest.NumDisconnects;
-			this.NumStreamStartsBroadcast = from.Rest.NumStreamStartsBroadcast;
-			this.NumStreamStartsNonBroadcast = from.Rest.NumStreamStartsNonBroadcast;
-			this.MinActiveOrders = from.Rest.MinActiveOrders;
-			this.MaxActiveOrders = from.Rest.MaxActiveOrders;
-			this.PacketErrorRateMaximum = from.Rest.PacketErrorRateMaximum;
-			this.PacketErrorRateAverage = from.Rest.PacketErrorRateAverage;
-			this.GfpKeyWriteCount = from.Rest.Rest.GfpKeyWriteCount;
-			this.GfpAccountKeyIsNonZero = from.Rest.Rest.GfpAccountKeyIsNonZero;
-			this.GfpEventMask = from.Rest.Rest.GfpEventMask;
-			this.MinimumFreeHeap = from.Rest.Rest.MinimumFreeHeap;
-			this.MinimumUnusedStack = from.Rest.Rest.MinimumUnusedStack;
-			this.TaskId = from.Rest.Rest.TaskId;
-			this.PercentTimeStreaming = from.Rest.Rest.PercentTimeStreaming;
+			this.NumDisconnects = from.More.NumDisconnects;
+			this.NumStreamStartsBroadcast = from.More.NumStreamStartsBroadcast;
+			this.NumStreamStartsNonBroadcast = from.More.NumStreamStartsNonBroadcast;
+			this.MinActiveOrders = from.More.MinActiveOrders;
+			this.MaxActiveOrders = from.More.MaxActiveOrders;
+			this.PacketErrorRateMaximum = from.More.PacketErrorRateMaximum;
+			this.PacketErrorRateAverage = from.More.PacketErrorRateAverage;
+			this.GfpKeyWriteCount = from.More.More.GfpKeyWriteCount;
+			this.GfpAccountKeyIsNonZero = from.More.More.GfpAccountKeyIsNonZero;
+			this.GfpEventMask = from.More.More.GfpEventMask;
+			this.MinimumFreeHeap = from.More.More.MinimumFreeHeap;
+			this.MinimumUnusedStack = from.More.More.MinimumUnusedStack;
+			this.TaskId = from.More.More.TaskId;
+			this.PercentTimeStreaming = from.More.More.PercentTimeStreaming;
 
 			this.MaxSimultaneousConnections.ThrowIfOutOfBounds("MaxSimultaneousConnections", 0, 127);
 			// This length check is what rejects a buffer shorter than 8 bytes, because FromBytes
@@ -454,8 +454,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 					IReadOnlyList<byte> MinimumUnusedStack,
 					BleTaskIds TaskId,
 					byte PercentTimeStreaming
-				) Rest
-			) Rest
+				) More
+			) More
 		) FromBytes(ArraySegment<byte> bytes)
 		{
 			// Each field is decoded only when the buffer reaches its end offset. Shorter buffers

@@ -9,7 +9,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using ProtocolCommandExceptionExt = PRINOZO.FCP.Protocols.Piccolo.Commands.ProtocolCommandExceptionExt;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers;
 

@@ -8,8 +8,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         IInternalRicStopSensorModeRequestV1Command : IIsSupportedCommand
     {
         /// <summary>
-        /// The returned byte is the raw result of the request.
+        ///     Command to request to stop sensor mode
+        ///     The returned byte is the raw result of the request.
         /// </summary>
+        /// <returns>Service Id from the AID, indicating where the response from the AID will be cached</returns>
+        /// <exception cref="PiccoloProtocolException">On error.</exception>
         Task<byte> StopSensorModeRequestAsync(
             RicSensorTypes sensorType,
             RicSensorModes sensorMode);

@@ -3,6 +3,9 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
+    /// <summary>
+    /// Interface definition for the Fall_Accelerometer modality
+    /// </summary>
     public interface IMmsFallAccelerometerModalityV1 : IMmsBaseModalityV1
     {
         /// <summary>
@@ -12,13 +15,25 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         string ToString(bool includeFrames);
     }
 
+    /// <summary>
+    /// Interface definition for the Ex_003_FallAccelFrame modality
+    /// </summary>
     public interface IMmsFallAccelerometerModalityV1Frame
     {
         /// <summary>
         /// Axis values are already converted to double; GetBytes returns the frame's bytes.
+        /// X-axis tilt
         /// </summary>
         double XAxis { get; }
+
+        /// <summary>
+        /// Y-axis tilt
+        /// </summary>
         double YAxis { get; }
+
+        /// <summary>
+        /// Z-axis tilt
+        /// </summary>
         double ZAxis { get; }
         IReadOnlyList<byte> GetBytes();
     }

@@ -2,7 +2,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
     using Commands;
     using Devices.Firmware;
-    using Protocols.Generated;
+    using Common.Parameters.LogicalModel.Attributes;
     using Piccolo.Attributes;
 
     /// <summary>

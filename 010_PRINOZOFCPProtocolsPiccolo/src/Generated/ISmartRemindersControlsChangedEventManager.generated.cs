@@ -14,7 +14,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     [PiccoloEventExtension]
     [AvailableOn(FirmwareSupportManager.AllDevicePresetId, PiccoloProtocol.SrControlsChangedV1)]
     [ParameterProvider(SrParameterNames.SrControlsChanged, ParameterLogicalTypes.Event, ParameterAccess.ReadWriteWithEvent)]
-    public interface ISmartRemindersControlsChangedEventManager : ComponentFramework.IEnsEventManager
+    public interface ISmartRemindersControlsChangedEventManager : IEnsEventManager
     {
         SmartRemindersGroupEventCode EventCode { get; }
 

@@ -14,7 +14,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     [PiccoloEventExtension]
     [AvailableOn(FirmwareSupportManager.AllDevicePresetId, PiccoloProtocol.SrStatusChangedV1)]
     [ParameterProvider(SrParameterNames.SrStatusChanged, ParameterLogicalTypes.Event, ParameterAccess.ReadWriteWithEvent)]
-    public interface ISmartRemindersStatusChangedEventManager : ComponentFramework.IEnsEventManager
+    public interface ISmartRemindersStatusChangedEventManager : IEnsEventManager
     {
         SmartRemindersGroupEventCode EventCode { get; }
 

@@ -21,23 +21,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// <summary>
     /// interface for the SysGetControlFlagsV1Response
     /// </summary>
-    public interface ISysGetControlFlagsV1Response
+    public partial interface ISysGetControlFlagsV1Response
     {
-        /// <summary>
-        /// Inhibit NVM Update
-        /// </summary>
-        bool InhibitNvmUpdate { get; }
-
-        /// <summary>
-        /// Inhibit NVM Health Check
-        /// </summary>
-        bool InhibitNvmHealthCheck { get; }
-
-        /// <summary>
-        /// Force
-        /// </summary>
-        byte Force { get; }
-
         /// <summary>
         /// Converts the response to a byte stream.
         /// </summary>

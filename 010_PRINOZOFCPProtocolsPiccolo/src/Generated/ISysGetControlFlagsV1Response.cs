@@ -18,16 +18,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
         byte Length { get; }
     
         /// <summary>
+        /// Inhibit NVM Update
         /// shall be asserted to inhibit the entry of the BDM to modify the NVM
         /// </summary>
         bool InhibitNvmUpdate { get; }
     
         /// <summary>
+        /// Inhibit NVM Health Check
         /// shall be asserted to inhibit the NVM Healthcheck
         /// </summary>
         bool InhibitNvmHealthCheck { get; }
     
         /// <summary>
+        /// Force
         /// specifies the mechanism that will force the VCU takes to exit the BDM
         /// </summary>
         byte Force { get; }

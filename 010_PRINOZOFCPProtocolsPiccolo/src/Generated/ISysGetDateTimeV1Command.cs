@@ -23,18 +23,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// <summary>
     /// interface for the SysGetDateTimeV1Response
     /// </summary>
-    public interface ISysGetDateTimeV1Response
+    public partial interface ISysGetDateTimeV1Response
     {
-        /// <summary>
-        /// Return code
-        /// </summary>
-        DevReturnCodes ReturnCode { get; }
-
-        /// <summary>
-        /// Date and time
-        /// </summary>
-        DateTimeOffset? DateTime { get; }
-
         /// <summary>
         /// Converts the response to a byte stream.
         /// </summary>

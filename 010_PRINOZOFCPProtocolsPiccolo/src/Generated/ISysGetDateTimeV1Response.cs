@@ -19,11 +19,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
         byte Length { get; }
     
         /// <summary>
+        /// Return code
         /// The result of the query
         /// </summary>
         DevReturnCodes ReturnCode { get; }
     
         /// <summary>
+        /// Date and time
         /// start after the possible return code byte
         /// A 4-byte word consisting of the number of seconds since 00:00:00 utc Jan 1, 2000
         /// </summary>

@@ -20,11 +20,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public static byte ServiceId { get; } = (byte)2;
         public static byte CmdId { get; } = 0x54;
         private readonly bool _isProgrammingLockRequired;
-        private readonly FCP.Protocols.Piccolo.Commands.IPiccoloCommandProcessor _commandProcessor;
+        private readonly FCP.Protocols.Piccolo.IPiccoloCommandProcessor _commandProcessor;
         private readonly ICategorizedLogger _logger;
         public bool IsSupported { get; }
 
-        public InternalLpiRefreshContextByIdV1Command(FCP.Protocols.Piccolo.Commands.IPiccoloCommandProcessor commandProcessor,
+        public InternalLpiRefreshContextByIdV1Command(FCP.Protocols.Piccolo.IPiccoloCommandProcessor commandProcessor,
             ISet<int> capabilities, ICategorizedLogger logger)
         {
             _commandProcessor = commandProcessor;

@@ -9,17 +9,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IInternalRicStopSensorModeRequestV1Command
-    {
-        /// <summary>
-        ///     Command to request to stop sensor mode
-        /// </summary>
-        /// <returns>Service Id from the AID, indicating where the response from the AID will be cached</returns>
-        /// <exception cref="PiccoloProtocolException">On error.</exception>
-        Task<byte> StopSensorModeRequestAsync(RicSensorTypes sensorType, RicSensorModes sensorMode);
-    }
-
-
     /// <summary>
     ///     Internal command to request to stop sensor mode
     /// </summary>

@@ -11,12 +11,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IInternalSysReadMemoryV1Command : IIsSupportedCommand
-    {
-        System.Threading.Tasks.Task<byte[]> ReadMemoryAsync(Generated.MemoryTargetIdsV1 spaceId, ushort length, uint address);
-        IPiccoloCommand<byte[]> CreateCommand(MemoryTargetIdsV1 spaceId, ushort length, uint address);
-    }
-
     /// <summary>
     /// Reads a block of memory from the chosen target space. A command is built only when the
     /// capability set contains bit 17.

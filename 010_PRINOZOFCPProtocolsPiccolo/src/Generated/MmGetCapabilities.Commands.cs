@@ -10,7 +10,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using NotNullAttribute = System.Diagnostics.CodeAnalysis.NotNullAttribute;
-using Range = PRINOZO.FCP.Protocols.Piccolo.Commands.Range;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -12,7 +12,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using Nito.AsyncEx;
 using NotNullAttribute = System.Diagnostics.CodeAnalysis.NotNullAttribute;
-using Range = PRINOZO.FCP.Protocols.Piccolo.Commands.Range;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -6,14 +6,6 @@ using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 	/// <summary>
-	/// Interface definition for the Fall_Accelerometer modality
-	/// </summary>
-	public interface IMmsFallAccelerometerModalityV1 : IMmsBaseModalityV1
-	{
-		
-	}
-	
-	/// <summary>
 	/// Implementation of the IMmsFallAccelerometerModalityV1 interface
 	/// </summary>
 	internal class MmsFallAccelerometerModalityV1 : IMmsFallAccelerometerModalityV1

@@ -6,27 +6,6 @@ using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 	/// <summary>
-	/// Interface definition for the Ex_003_FallAccelFrame modality
-	/// </summary>
-	public interface IMmsFallAccelerometerModalityV1Frame
-	{
-		/// <summary>
-		/// X-axis tilt
-		/// </summary>
-		double XAxis { get; }
-
-		/// <summary>
-		/// Y-axis tilt
-		/// </summary>
-		double YAxis { get; }
-
-		/// <summary>
-		/// Z-axis tilt
-		/// </summary>
-		double ZAxis { get; }
-	}
-	
-	/// <summary>
 	/// Implementation of the IMmsFallAccelerometerModalityV1Frame interface
 	/// </summary>
 	internal class MmsFallAccelerometerModalityV1Frame : IMmsFallAccelerometerModalityV1Frame

@@ -6,14 +6,6 @@ using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
 	/// <summary>
-	/// Interface definition for the Ex226_FB_canc_lft_model_V2 modality
-	/// </summary>
-	public interface IMmsFeedbackCancellerLongPeriodModalityV1 : IMmsBaseModalityV1
-	{
-		
-	}
-	
-	/// <summary>
 	/// Implementation of the IMmsFeedbackCancellerLongPeriodModalityV1 interface
 	/// </summary>
 	internal class MmsFeedbackCancellerLongPeriodModalityV1 : IMmsFeedbackCancellerLongPeriodModalityV1

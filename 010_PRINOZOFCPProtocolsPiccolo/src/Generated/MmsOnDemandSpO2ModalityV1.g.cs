@@ -28,11 +28,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             RequestId = data.Item5;
             FirstFrameAfterPowerup = data.Item6;
             DataVolatile = data.Item7;
-            BootCount = data.Rest.Item1;
-            SequenceNumber = data.Rest.Item2;
-            Timestamp = data.Rest.Item3;
-            NumberOfValidFrames = data.Rest.Item4;
-            Frame = data.Rest.Item5;
+            BootCount = data.More.Item1;
+            SequenceNumber = data.More.Item2;
+            Timestamp = data.More.Item3;
+            NumberOfValidFrames = data.More.Item4;
+            Frame = data.More.Item5;
             PiccoloProtocolExtensions.ThrowIfOutOfBounds(RequestId, nameof(RequestId), 0, 31);
             PiccoloProtocolExtensions.ThrowIfOutOfBounds(BootCount, nameof(BootCount), 0, 31);
             PiccoloProtocolExtensions.ThrowIfOutOfBounds(SequenceNumber, nameof(SequenceNumber), 0, uint.MaxValue);
@@ -162,7 +162,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return bytes;
         }
 
-        public static (ushort Length, bool LastAvailableRecord, bool RecordToFollow, bool Interrupted, byte RequestId, bool FirstFrameAfterPowerup, bool DataVolatile, (byte BootCount, uint SequenceNumber, uint Timestamp, ushort NumberOfValidFrames, IReadOnlyList<IMmsOnDemandSpO2ModalityV1Frame> Frame) Rest) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
+        public static (ushort Length, bool LastAvailableRecord, bool RecordToFollow, bool Interrupted, byte RequestId, bool FirstFrameAfterPowerup, bool DataVolatile, (byte BootCount, uint SequenceNumber, uint Timestamp, ushort NumberOfValidFrames, IReadOnlyList<IMmsOnDemandSpO2ModalityV1Frame> Frame) More) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
         {
             if (bytes.Count < 3)
             {

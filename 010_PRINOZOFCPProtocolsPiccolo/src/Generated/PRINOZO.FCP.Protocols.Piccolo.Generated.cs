@@ -2,8 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Numerics;
 using System.Threading.Tasks;
-using Results = PRINOZO.Common.ComponentFramework.MaybeResultExtensionMethods;
-using R = System.Maybe<PRINOZO.Common.ComponentFramework.IOperationError>;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.Common.Parameters.LogicalModel;
 using PRINOZO.Common.Logging;

@@ -15,7 +15,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Command that starts a 2 Mbps LE transmitter test. It is usable only when the device reports
     /// capability 20.
     /// </summary>
-    internal interface IRfStart2MbpsLeTransmitterTestV2Command : IIsSupportedCommand
+    public interface IRfStart2MbpsLeTransmitterTestV2Command : IIsSupportedCommand
     {
         const int CapabilityBitIndex = 20;
 

@@ -15,7 +15,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Version 3 of the 2 Mbps LE transmitter test. It adds a signed transmit power and is gated on
     /// capability 29.
     /// </summary>
-    internal interface IRfStart2MbpsLeTransmitterTestV3Command : IIsSupportedCommand
+    public interface IRfStart2MbpsLeTransmitterTestV3Command : IIsSupportedCommand
     {
         const int CapabilityBitIndex = 29;
 

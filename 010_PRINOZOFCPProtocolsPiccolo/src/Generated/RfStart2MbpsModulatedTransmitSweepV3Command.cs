@@ -14,7 +14,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// <summary>
     /// Modulated transmit sweep over a list of channels. It is gated on capability 22.
     /// </summary>
-    internal interface IRfStart2MbpsModulatedTransmitSweepV3Command : IIsSupportedCommand
+    public interface IRfStart2MbpsModulatedTransmitSweepV3Command : IIsSupportedCommand
     {
         const int CapabilityBitIndex = 22;
 

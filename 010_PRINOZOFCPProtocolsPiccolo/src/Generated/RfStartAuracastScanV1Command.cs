@@ -15,7 +15,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     /// Starts a broadcast-audio scan. Unlike the transmitter tests, it returns the device's return
     /// code, and it is gated on capability 76.
     /// </summary>
-    internal interface IRfStartAuracastScanV1Command : IIsSupportedCommand
+    public interface IRfStartAuracastScanV1Command : IIsSupportedCommand
     {
         const int CapabilityBitIndex = 76;
 

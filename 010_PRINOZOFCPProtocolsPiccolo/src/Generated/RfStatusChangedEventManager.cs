@@ -54,11 +54,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		#region Events (3)
 
-		public event EventHandler<Protocols.Piccolo.IRfStatusChangedV1Notification> StatusChangedReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfStatusChangedV1Notification> StatusChangedReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfStatusChangedV1aNotification> StatusChangedV1aReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfStatusChangedV1aNotification> StatusChangedV1aReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfStatusChangedV1bNotification> StatusChangedV1bReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfStatusChangedV1bNotification> StatusChangedV1bReceived;
 		#endregion // Events
 
 		#region Properties (1)
@@ -84,15 +84,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Each version is tried on its own, not as else-if. One notification can raise more
 			// than one of the three events if several decoders accept it.
-			Protocols.Piccolo.IRfStatusChangedV1Notification v1Notification;
+			Protocols.Piccolo.Generated.IRfStatusChangedV1Notification v1Notification;
 			if( notification.TryGetRfStatusChangedV1Notification(out v1Notification) )
 				StatusChangedReceived?.Invoke( this, v1Notification );
 
-			Protocols.Piccolo.IRfStatusChangedV1aNotification v1aNotification;
+			Protocols.Piccolo.Generated.IRfStatusChangedV1aNotification v1aNotification;
 			if( notification.TryGetRfStatusChangedV1aNotification(out v1aNotification) )
 				StatusChangedV1aReceived?.Invoke( this, v1aNotification );
 
-			Protocols.Piccolo.IRfStatusChangedV1bNotification v1bNotification;
+			Protocols.Piccolo.Generated.IRfStatusChangedV1bNotification v1bNotification;
 			if( notification.TryGetRfStatusChangedV1bNotification(out v1bNotification) )
 				StatusChangedV1bReceived?.Invoke( this, v1bNotification );
 		}

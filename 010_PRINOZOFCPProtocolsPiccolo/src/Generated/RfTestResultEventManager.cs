@@ -58,33 +58,33 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// One event per payload layout of the test-result code. Which one fires depends on which
 		/// decoders accept the notification.
 		/// </summary>
-		public event EventHandler<Protocols.Piccolo.IRfTestResultV1Notification> TestResultReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultV1Notification> TestResultReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResult2MbpsLeReceiverTestV1Notification> TestResult2MbpsLeReceiverTestReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResult2MbpsLeReceiverTestV1Notification> TestResult2MbpsLeReceiverTestReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResult2MbpsLeTransmitterTestV1Notification> TestResult2MbpsLeTransmitterTestReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResult2MbpsLeTransmitterTestV1Notification> TestResult2MbpsLeTransmitterTestReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResult2MbpsLeTransmitterTestV2Notification> TestResult2MbpsLeTransmitterTestV2Received;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResult2MbpsLeTransmitterTestV2Notification> TestResult2MbpsLeTransmitterTestV2Received;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResult2MbpsModulatedTransmitSweepV1Notification> TestResult2MbpsModulatedTransmitSweepReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResult2MbpsModulatedTransmitSweepV1Notification> TestResult2MbpsModulatedTransmitSweepReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultCrystalTrimV1Notification> TestResultCrystalTrimReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultCrystalTrimV1Notification> TestResultCrystalTrimReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultCwSweepV1Notification> TestResultCwSweepReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultCwSweepV1Notification> TestResultCwSweepReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultCwTransmitTestV1Notification> TestResultCwTransmitTestReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultCwTransmitTestV1Notification> TestResultCwTransmitTestReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultE2eAdvertisingChannelTestV1Notification> TestResultE2eAdvertisingChannelTestReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultE2eAdvertisingChannelTestV1Notification> TestResultE2eAdvertisingChannelTestReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultE2eDataChannelTestV1Notification> TestResultE2eDataChannelTestReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultE2eDataChannelTestV1Notification> TestResultE2eDataChannelTestReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultNopV1Notification> TestResultNopReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultNopV1Notification> TestResultNopReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultRfMfiV1Notification> TestResultRfMfiReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultRfMfiV1Notification> TestResultRfMfiReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultWirelessConnectionRssiValuesV1Notification> TestResultWirelessConnectionRssiValuesReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultWirelessConnectionRssiValuesV1Notification> TestResultWirelessConnectionRssiValuesReceived;
 
-		public event EventHandler<Protocols.Piccolo.IRfTestResultWirelessRssiV1Notification> TestResultWirelessRssiReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.IRfTestResultWirelessRssiV1Notification> TestResultWirelessRssiReceived;
 		#endregion // Events
 
 		#region Properties (1)
@@ -110,61 +110,61 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// All thirteen decoders are tried in sequence, not as else-if. A notification that
 			// several of them accept raises each matching event, in declaration order.
-			Protocols.Piccolo.IRfTestResultV1Notification v1Notification;
+			Protocols.Piccolo.Generated.IRfTestResultV1Notification v1Notification;
 			if( notification.TryGetRfTestResultV1Notification(out v1Notification) )
 				TestResultReceived?.Invoke( this, v1Notification );
 
-			Protocols.Piccolo.IRfTestResult2MbpsLeReceiverTestV1Notification v1Notification1;
+			Protocols.Piccolo.Generated.IRfTestResult2MbpsLeReceiverTestV1Notification v1Notification1;
 			if( notification.TryGetRfTestResult2MbpsLeReceiverTestV1Notification(out v1Notification1) )
 				TestResult2MbpsLeReceiverTestReceived?.Invoke( this, v1Notification1 );
 
-			Protocols.Piccolo.IRfTestResult2MbpsLeTransmitterTestV1Notification v1Notification2;
+			Protocols.Piccolo.Generated.IRfTestResult2MbpsLeTransmitterTestV1Notification v1Notification2;
 			if( notification.TryGetRfTestResult2MbpsLeTransmitterTestV1Notification(out v1Notification2) )
 				TestResult2MbpsLeTransmitterTestReceived?.Invoke( this, v1Notification2 );
 
 			// The only V2 layout here. It is decoded separately from the V1 transmitter test, and
 			// both can fire for one notification.
-			Protocols.Piccolo.IRfTestResult2MbpsLeTransmitterTestV2Notification v2Notification;
+			Protocols.Piccolo.Generated.IRfTestResult2MbpsLeTransmitterTestV2Notification v2Notification;
 			if( notification.TryGetRfTestResult2MbpsLeTransmitterTestV2Notification(out v2Notification) )
 				TestResult2MbpsLeTransmitterTestV2Received?.Invoke( this, v2Notification );
 
-			Protocols.Piccolo.IRfTestResult2MbpsModulatedTransmitSweepV1Notification v1Notification3;
+			Protocols.Piccolo.Generated.IRfTestResult2MbpsModulatedTransmitSweepV1Notification v1Notification3;
 			if( notification.TryGetRfTestResult2MbpsModulatedTransmitSweepV1Notification(out v1Notification3) )
 				TestResult2MbpsModulatedTransmitSweepReceived?.Invoke( this, v1Notification3 );
 
-			Protocols.Piccolo.IRfTestResultCrystalTrimV1Notification v1Notification4;
+			Protocols.Piccolo.Generated.IRfTestResultCrystalTrimV1Notification v1Notification4;
 			if( notification.TryGetRfTestResultCrystalTrimV1Notification(out v1Notification4) )
 				TestResultCrystalTrimReceived?.Invoke( this, v1Notification4 );
 
-			Protocols.Piccolo.IRfTestResultCwSweepV1Notification v1Notification5;
+			Protocols.Piccolo.Generated.IRfTestResultCwSweepV1Notification v1Notification5;
 			if( notification.TryGetRfTestResultCwSweepV1Notification(out v1Notification5) )
 				TestResultCwSweepReceived?.Invoke( this, v1Notification5 );
 
-			Protocols.Piccolo.IRfTestResultCwTransmitTestV1Notification v1Notification6;
+			Protocols.Piccolo.Generated.IRfTestResultCwTransmitTestV1Notification v1Notification6;
 			if( notification.TryGetRfTestResultCwTransmitTestV1Notification(out v1Notification6) )
 				TestResultCwTransmitTestReceived?.Invoke( this, v1Notification6 );
 
-			Protocols.Piccolo.IRfTestResultE2eAdvertisingChannelTestV1Notification v1Notification7;
+			Protocols.Piccolo.Generated.IRfTestResultE2eAdvertisingChannelTestV1Notification v1Notification7;
 			if( notification.TryGetRfTestResultE2eAdvertisingChannelTestV1Notification(out v1Notification7) )
 				TestResultE2eAdvertisingChannelTestReceived?.Invoke( this, v1Notification7 );
 
-			Protocols.Piccolo.IRfTestResultE2eDataChannelTestV1Notification v1Notification8;
+			Protocols.Piccolo.Generated.IRfTestResultE2eDataChannelTestV1Notification v1Notification8;
 			if( notification.TryGetRfTestResultE2eDataChannelTestV1Notification(out v1Notification8) )
 				TestResultE2eDataChannelTestReceived?.Invoke( this, v1Notification8 );
 
-			Protocols.Piccolo.IRfTestResultNopV1Notification v1Notification9;
+			Protocols.Piccolo.Generated.IRfTestResultNopV1Notification v1Notification9;
 			if( notification.TryGetRfTestResultNopV1Notification(out v1Notification9) )
 				TestResultNopReceived?.Invoke( this, v1Notification9 );
 
-			Protocols.Piccolo.IRfTestResultRfMfiV1Notification v1Notification10;
+			Protocols.Piccolo.Generated.IRfTestResultRfMfiV1Notification v1Notification10;
 			if( notification.TryGetRfTestResultRfMfiV1Notification(out v1Notification10) )
 				TestResultRfMfiReceived?.Invoke( this, v1Notification10 );
 
-			Protocols.Piccolo.IRfTestResultWirelessConnectionRssiValuesV1Notification v1Notification11;
+			Protocols.Piccolo.Generated.IRfTestResultWirelessConnectionRssiValuesV1Notification v1Notification11;
 			if( notification.TryGetRfTestResultWirelessConnectionRssiValuesV1Notification(out v1Notification11) )
 				TestResultWirelessConnectionRssiValuesReceived?.Invoke( this, v1Notification11 );
 
-			Protocols.Piccolo.IRfTestResultWirelessRssiV1Notification v1Notification12;
+			Protocols.Piccolo.Generated.IRfTestResultWirelessRssiV1Notification v1Notification12;
 			if( notification.TryGetRfTestResultWirelessRssiV1Notification(out v1Notification12) )
 				TestResultWirelessRssiReceived?.Invoke( this, v1Notification12 );
 		}

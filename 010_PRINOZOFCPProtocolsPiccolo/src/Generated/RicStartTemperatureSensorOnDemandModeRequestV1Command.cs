@@ -9,7 +9,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IRicStartTemperatureSensorOnDemandModeRequestV1Command
+    public interface IRicStartTemperatureSensorOnDemandModeRequestV1Command
     {
         /// <summary>
         ///     Command to enable the temperature sensor of the remote in on-demand mode

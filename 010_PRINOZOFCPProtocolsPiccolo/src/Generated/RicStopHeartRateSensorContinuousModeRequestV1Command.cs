@@ -9,7 +9,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IRicStopHeartRateSensorContinuousModeRequestV1Command
+    public interface IRicStopHeartRateSensorContinuousModeRequestV1Command
     {
         /// <summary>
         ///     Command to stop continuous mode of the heart rate remote

@@ -9,7 +9,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface IRicStopHeartRateSensorOnDemandModeRequestV1Command
+    public interface IRicStopHeartRateSensorOnDemandModeRequestV1Command
     {
         /// <summary>
         ///     Command to stop on demand mode of the heart rate remote

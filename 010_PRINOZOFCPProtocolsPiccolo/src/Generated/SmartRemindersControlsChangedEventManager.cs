@@ -54,7 +54,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		#region Events (1)
 
-		public event EventHandler<Protocols.Piccolo.ISrControlsChangedV1Notification> ControlsChangedReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.ISrControlsChangedV1Notification> ControlsChangedReceived;
 		#endregion // Events
 
 		#region Properties (1)
@@ -80,7 +80,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// If the decoder rejects the payload, nothing is raised and the notification is
 			// silently dropped.
-			Protocols.Piccolo.ISrControlsChangedV1Notification v1Notification;
+			Protocols.Piccolo.Generated.ISrControlsChangedV1Notification v1Notification;
 			if( notification.TryGetSrControlsChangedV1Notification(out v1Notification) )
 				ControlsChangedReceived?.Invoke( this, v1Notification );
 		}

@@ -54,7 +54,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		#region Events (1)
 
-		public event EventHandler<Protocols.Piccolo.ISrStatusChangedV1Notification> StatusChangedReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.ISrStatusChangedV1Notification> StatusChangedReceived;
 		#endregion // Events
 
 		#region Properties (1)
@@ -79,7 +79,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				return;
 
 			// If the decoder rejects the payload, nothing is raised.
-			Protocols.Piccolo.ISrStatusChangedV1Notification v1Notification;
+			Protocols.Piccolo.Generated.ISrStatusChangedV1Notification v1Notification;
 			if( notification.TryGetSrStatusChangedV1Notification(out v1Notification) )
 				StatusChangedReceived?.Invoke( this, v1Notification );
 		}

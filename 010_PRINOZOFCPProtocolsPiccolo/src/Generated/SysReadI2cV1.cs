@@ -11,12 +11,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface ISysReadI2cV1Command : IIsSupportedCommand
-    {
-        System.Threading.Tasks.Task<ISysReadI2cV1Response> ReadI2cAsync(bool registerAddress16Bits, Generated.I2cSubsystems subsystem, byte deviceAddress, ushort registerAddress, byte readLength);
-        IPiccoloCommand<ISysReadI2cV1Response> CreateCommand(bool registerAddress16Bits, I2cSubsystems subsystem, byte deviceAddress, ushort registerAddress, byte readLength);
-    }
-
     /// <summary>
     /// Builds and sends the SysReadI2cV1 request, and decodes its reply into a
     /// SysReadI2cV1Response. A command is built only when the capability set contains bit 65.

@@ -11,12 +11,6 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
-    internal interface ISysReadI3cV1Command : IIsSupportedCommand
-    {
-        System.Threading.Tasks.Task<ISysReadI3cV1Response> ReadI3cAsync(bool registerAddress16Bits, Generated.I3cSubsystems subsystem, Generated.I3cDeviceIdentifiers device, ushort registerAddress, byte readLength);
-        IPiccoloCommand<ISysReadI3cV1Response> CreateCommand(bool registerAddress16Bits, I3cSubsystems subsystem, I3cDeviceIdentifiers device, ushort registerAddress, byte readLength);
-    }
-
     /// <summary>
     /// Builds and sends the SysReadI3cV1 request, and decodes its reply into a
     /// SysReadI3cV1Response. A command is built only when the capability set contains bit 69.

@@ -54,7 +54,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		#region Events (1)
 
-		public event EventHandler<Protocols.Piccolo.ISysBatteryStatusChangedV1Notification> BatteryStatusChangedReceived;
+		public event EventHandler<Protocols.Piccolo.Generated.ISysBatteryStatusChangedV1Notification> BatteryStatusChangedReceived;
 		#endregion // Events
 
 		#region Properties (1)
@@ -79,7 +79,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				return;
 
 			// If the decoder rejects the payload, nothing is raised.
-			Protocols.Piccolo.ISysBatteryStatusChangedV1Notification v1Notification;
+			Protocols.Piccolo.Generated.ISysBatteryStatusChangedV1Notification v1Notification;
 			if( notification.TryGetSysBatteryStatusChangedV1Notification(out v1Notification) )
 				BatteryStatusChangedReceived?.Invoke( this, v1Notification );
 		}

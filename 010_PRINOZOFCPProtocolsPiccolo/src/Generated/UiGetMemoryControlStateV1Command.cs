@@ -19,8 +19,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// Index is the active memory; TinnitusEnableBitmap stays a raw bitmap, one bit per entry, and
 	/// is not decoded here.
 	/// </summary>
-	public interface IUiGetMemoryControlStateV1Response
+	public interface IUiGetMemoryControlStateV1Response : IPiccoloSubResponse
 	{
+		byte Length { get; }
+
+		/// <summary>
+		/// Bits 0, 1, 3, 4 and 5 of the flag byte; bit 2 is never read or written.
+		/// </summary>
 		bool E2eAtrActive { get; }
 
 		bool AtrActive { get; }

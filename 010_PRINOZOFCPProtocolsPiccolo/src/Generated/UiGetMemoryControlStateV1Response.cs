@@ -8,21 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using PRINOZO.Common.Extensions.System;
     using System;
 
-    internal interface IUiGetMemoryControlStateV1Response : IPiccoloSubResponse
-    {
-        byte Length { get; }
-        /// <summary>
-        /// Bits 0, 1, 3, 4 and 5 of the flag byte; bit 2 is never read or written.
-        /// </summary>
-        bool E2eAtrActive { get; }
-        bool AtrActive { get; }
-        bool AutoSwitchActive { get; }
-        bool DnnSeActive { get; }
-        bool DemoActive { get; }
-        byte Index { get; }
-        byte TinnitusEnableBitmap { get; }
-    }
-
     /// <summary>
     /// Wire layout is a length byte, a flag byte, the index and the tinnitus bitmap, so the length
     /// byte is normally 3.

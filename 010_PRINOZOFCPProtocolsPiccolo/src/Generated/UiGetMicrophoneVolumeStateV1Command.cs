@@ -18,8 +18,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// <summary>
 	/// Fields match IUiMicrophoneVolumeControlStateChangedV1Notification.
 	/// </summary>
-	public interface IUiGetMicrophoneVolumeStateV1Response
+	public interface IUiGetMicrophoneVolumeStateV1Response : IPiccoloSubResponse
 	{
+		byte Length { get; }
+
 		bool Muted { get; }
 
 		byte Index { get; }

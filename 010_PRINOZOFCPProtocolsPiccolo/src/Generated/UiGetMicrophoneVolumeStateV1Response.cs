@@ -8,15 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using PRINOZO.Common.Extensions.System;
     using System;
 
-    internal interface IUiGetMicrophoneVolumeStateV1Response : IPiccoloSubResponse
-    {
-        byte Length { get; }
-        bool Muted { get; }
-        byte Index { get; }
-        byte Level { get; }
-        byte DefaultValue { get; }
-    }
-
     /// <summary>
     /// Wire layout is a length byte, a flag byte (bit 0 is Muted), then the index, the level and
     /// the default value, so the length byte is normally 4.

@@ -18,8 +18,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 	/// <summary>
 	/// Strength is typed as MnrBnrNoiseReductionStrengthSettings, while Flags stays a raw byte.
 	/// </summary>
-	public interface IUiGetNoiseReductionControlStateV1Response
+	public interface IUiGetNoiseReductionControlStateV1Response : IPiccoloSubResponse
 	{
+		byte Length { get; }
+
 		byte Flags { get; }
 
 		MnrBnrNoiseReductionStrengthSettings Strength { get; }

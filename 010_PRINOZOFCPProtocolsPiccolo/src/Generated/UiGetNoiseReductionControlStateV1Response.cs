@@ -8,13 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using PRINOZO.Common.Extensions.System;
     using System;
 
-    internal interface IUiGetNoiseReductionControlStateV1Response : IPiccoloSubResponse
-    {
-        byte Length { get; }
-        byte Flags { get; }
-        MnrBnrNoiseReductionStrengthSettings Strength { get; }
-    }
-
     /// <summary>
     /// Wire layout is a length byte, a raw flags byte and a strength byte, so the length byte is
     /// normally 2.

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Protocols.Piccolo.Factories;
-using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 {

@@ -1,0 +1,9 @@
+namespace PRINOZO.FCP.Protocols.Piccolo.Generated
+{
+    /// <summary>
+    /// The frame as the decoder hands it out: its fields and views come from its base frame.
+    /// </summary>
+    public interface IAfsReadExceptionLogV1GeneralRecordFrame : IAfsReadExceptionLogV1GeneralRecordBaseFrame
+    {
+    }
+}
