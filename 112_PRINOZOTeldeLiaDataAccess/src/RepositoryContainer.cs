@@ -33,6 +33,11 @@ namespace PRINOZO.Common.DataAccess
             () => new DefaultSQLiteReflectionDiscovery(TeldeLiaDataPath.CommonInstance).CreateDataAccessBundle(null));
 
         /// <summary>
+        /// The repositories of the bundle, as the private objects of a device's command set.
+        /// </summary>
+        public object[] ToArray() => _repositories.ToArray();
+
+        /// <summary>
         /// Returns the repository that implements T, or null when the bundle holds none.
         /// </summary>
         public T GetRepository<T>() where T : class

@@ -147,8 +147,8 @@ namespace PRINOZO.FCP.FirmwareControl
         {
             if (creationData.IsPiccolo)
             {
-                // Piccolo creation also passes the directory service and allowPiccolo: true,
-                // neither of which appears in the other branch.
+                // Piccolo creation also passes the common data path and the directory service,
+                // which the other branch does not.
                 return firmwareControlFactory.CreateFirmwareControlAsync(protocol,
                     creationData.SerializationMode,
                     creationData.EnableHighSpeedModeIfAvailable,
@@ -166,11 +166,10 @@ namespace PRINOZO.FCP.FirmwareControl
                     creationData.IsUsedForManufacturing,
                     creationData.ConflictResolver, 
                     creationData.ParameterDefinitionTransformFunc, 
-                    creationData.DirectoryService,
-                    allowPiccolo: true).AwaitSynchronously();
+                    creationData.DirectoryService).AwaitSynchronously();
             }
 
-            // The directory service is not forwarded here and absolutePath is given as null.
+            // The directory service is not forwarded here.
             return firmwareControlFactory.CreateFirmwareControlForSsiAsync(protocol, 
                 creationData.SsiMetadataProvider,
                 creationData.SerializationMode,
@@ -186,8 +185,7 @@ namespace PRINOZO.FCP.FirmwareControl
                 creationData.StructureTranslatorFactoryDiscoveryMechanism,
                 creationData.IsUsedForManufacturing,
                 creationData.ConflictResolver, 
-                creationData.ParameterDefinitionTransformFunc,
-                absolutePath: null).AwaitSynchronously();
+                creationData.ParameterDefinitionTransformFunc).AwaitSynchronously();
         }
     }
 }

@@ -240,7 +240,7 @@ namespace PRINOZO.FCP.FirmwareControl
             // it.
             if (fittingSessionType != null && fittingSessionType != FittingSessionType.None)
             {
-                if (!await programmingService.Device.EnterProgrammingModeAsync().ConfigureAwait(false))
+                if (!await programmingService.Device.EnterProgrammingModeAsync(false).ConfigureAwait(false))
                 {
                     // False means another connection already holds programming mode, so this
                     // control is not created.
