@@ -192,22 +192,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     // Each enum value is used directly as a bit index. The flags follow the
                     // parameter order of SubscribeManyAsync. A new event must be added here, to
                     // the empty check and to both calls, each time in the same position.
-                    var deviceInfoSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.DeviceInfo);
-                    var componentInfoSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ComponentInfo);
-                    var ioRequestSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.IORequest);
-                    var ioIndicationSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.IOIndication);
-                    var ioHousekeepingSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.IOHousekeeping);
-                    var conditionMonitoringSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ConditionMonitoring);
-                    var betaFeaturesSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.BetaFeatures);
+                    var deviceStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.StatusChanged);
+                    var deviceServiceExceptionSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ServiceException);
+                    var deviceNvmErrorSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.NvmError);
+                    var deviceServiceUnavailableSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ServiceUnavailable);
+                    var deviceConnectionInactiveSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ConnectionInactive);
+                    var deviceServicesResetSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.ServicesReset);
+                    var devicePiccoloKeepAliveTimeoutSubscribeFlag = IsBitSet(bitmap, (int)DeviceGroupEventCode.PiccoloKeepAliveTimeout);
                     // A bitmap whose bits are all zero is rejected here. The group manager is
                     // therefore never called with every flag false.
-                    if (!deviceInfoSubscribeFlag &&
-                        !componentInfoSubscribeFlag &&
-                        !ioRequestSubscribeFlag &&
-                        !ioIndicationSubscribeFlag && 
-                        !ioHousekeepingSubscribeFlag &&
-                        !conditionMonitoringSubscribeFlag &&
-                        !betaFeaturesSubscribeFlag)
+                    if (!deviceStatusChangedSubscribeFlag &&
+                        !deviceServiceExceptionSubscribeFlag &&
+                        !deviceNvmErrorSubscribeFlag &&
+                        !deviceServiceUnavailableSubscribeFlag && 
+                        !deviceConnectionInactiveSubscribeFlag &&
+                        !deviceServicesResetSubscribeFlag &&
+                        !devicePiccoloKeepAliveTimeoutSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
@@ -216,11 +216,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     // passed as false in both directions.
                     if (!subscribe)
                     {
-                        return Device.UnsubscribeManyAsync(deviceInfoSubscribeFlag, componentInfoSubscribeFlag, ioRequestSubscribeFlag, ioIndicationSubscribeFlag, ioHousekeepingSubscribeFlag, conditionMonitoringSubscribeFlag, betaFeaturesSubscribeFlag);
+                        return Device.UnsubscribeManyAsync(deviceStatusChangedSubscribeFlag, deviceServiceExceptionSubscribeFlag, deviceNvmErrorSubscribeFlag, deviceServiceUnavailableSubscribeFlag, deviceConnectionInactiveSubscribeFlag, deviceServicesResetSubscribeFlag, devicePiccoloKeepAliveTimeoutSubscribeFlag);
                     }
                     else
                     {
-                        return Device.SubscribeManyAsync(deviceInfoSubscribeFlag, componentInfoSubscribeFlag, ioRequestSubscribeFlag, ioIndicationSubscribeFlag, ioHousekeepingSubscribeFlag, conditionMonitoringSubscribeFlag, betaFeaturesSubscribeFlag);
+                        return Device.SubscribeManyAsync(deviceStatusChangedSubscribeFlag, deviceServiceExceptionSubscribeFlag, deviceNvmErrorSubscribeFlag, deviceServiceUnavailableSubscribeFlag, deviceConnectionInactiveSubscribeFlag, deviceServicesResetSubscribeFlag, devicePiccoloKeepAliveTimeoutSubscribeFlag);
                     }
                 // This group has only one event, so the call goes to that event's manager directly
                 // instead of a many-call.
@@ -272,45 +272,45 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var deviceTimeSyncSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.DeviceTimeSyncRequest);
-                    var scheduledSelfTestFailureSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.ScheduledSelfTestFailure);
-                    var systemStateChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.SystemStateChanged);
-                    var powerStateChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.PowerStateChanged);
-                    if (!deviceTimeSyncSubscribeFlag && !scheduledSelfTestFailureSubscribeFlag && !systemStateChangedSubscribeFlag && !powerStateChangedSubscribeFlag)
+                    var systemStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.StatusChanged);
+                    var systemControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.ControlsChanged);
+                    var systemBatteryStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.BatteryStatusChanged);
+                    var systemWiCrosTxBatteryStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)SystemGroupEventCode.WiCrosTxBatteryStatusChanged);
+                    if (!systemStatusChangedSubscribeFlag && !systemControlsChangedSubscribeFlag && !systemBatteryStatusChangedSubscribeFlag && !systemWiCrosTxBatteryStatusChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return System.UnsubscribeManyAsync(deviceTimeSyncSubscribeFlag, scheduledSelfTestFailureSubscribeFlag, systemStateChangedSubscribeFlag, powerStateChangedSubscribeFlag);
+                        return System.UnsubscribeManyAsync(systemStatusChangedSubscribeFlag, systemControlsChangedSubscribeFlag, systemBatteryStatusChangedSubscribeFlag, systemWiCrosTxBatteryStatusChangedSubscribeFlag);
                     }
                     else
                     {
-                        return System.SubscribeManyAsync(deviceTimeSyncSubscribeFlag, scheduledSelfTestFailureSubscribeFlag, systemStateChangedSubscribeFlag, powerStateChangedSubscribeFlag);
+                        return System.SubscribeManyAsync(systemStatusChangedSubscribeFlag, systemControlsChangedSubscribeFlag, systemBatteryStatusChangedSubscribeFlag, systemWiCrosTxBatteryStatusChangedSubscribeFlag);
                     }
-                // The local names differ from the UI group's IncomingUserAttributes event, even
-                // though the names are alike. Each group reads only its own event code type.
+                // Groups share event names such as StatusChanged; each group reads only its own
+                // event code type, and its local names carry the group's prefix.
                 case SubscribeEventGroupIds.Audio:
                     if (EnsManagerSubscriptionRequest<AudioGroupEventCode>.ContainsInvalidBit(bitmap))
                     {
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var audioContextChangedSubscribeFlag = IsBitSet(bitmap, (int)AudioGroupEventCode.AudioContextChanged);
-                    var incomingUserAttributeSubscribeFlag = IsBitSet(bitmap, (int)AudioGroupEventCode.IncomingUserAttribute);
-                    if (!audioContextChangedSubscribeFlag && !incomingUserAttributeSubscribeFlag)
+                    var audioStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)AudioGroupEventCode.StatusChanged);
+                    var audioControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)AudioGroupEventCode.ControlsChanged);
+                    if (!audioStatusChangedSubscribeFlag && !audioControlsChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Audio.UnsubscribeManyAsync(audioContextChangedSubscribeFlag, incomingUserAttributeSubscribeFlag);
+                        return Audio.UnsubscribeManyAsync(audioStatusChangedSubscribeFlag, audioControlsChangedSubscribeFlag);
                     }
                     else
                     {
-                        return Audio.SubscribeManyAsync(audioContextChangedSubscribeFlag, incomingUserAttributeSubscribeFlag);
+                        return Audio.SubscribeManyAsync(audioStatusChangedSubscribeFlag, audioControlsChangedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.UI:
                     if (EnsManagerSubscriptionRequest<UIGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -318,20 +318,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var uiChangedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.UIChanged);
-                    var tapOccurredSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.TapOccurred);
-                    var doubleTapOccurredSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.DoubleTapOccurred);
-                    var buttonEventOccurredSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.ButtonEventOccurred);
-                    var buttonSequenceOccurredSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.ButtonSequenceOccurred);
-                    var incomingUserAttributesSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.IncomingUserAttributes);
-                    var speechRequestSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.SpeechRequest);
-                    if (!uiChangedSubscribeFlag &&
-                        !tapOccurredSubscribeFlag &&
-                        !doubleTapOccurredSubscribeFlag && 
-                        !buttonEventOccurredSubscribeFlag &&
-                        !buttonSequenceOccurredSubscribeFlag && 
-                        !incomingUserAttributesSubscribeFlag && 
-                        !speechRequestSubscribeFlag)
+                    var uiStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.StatusChanged);
+                    var uiControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.ControlsChanged);
+                    var uiFeatureCompletedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.FeatureCompleted);
+                    var uiIndicatorCompletedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.IndicatorCompleted);
+                    var uiLocalUiEventSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.LocalUiEvent);
+                    var uiControlStateChangedSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.ControlStateChanged);
+                    var uiPvaRequestTriggeredSubscribeFlag = IsBitSet(bitmap, (int)UIGroupEventCode.PvaRequestTriggered);
+                    if (!uiStatusChangedSubscribeFlag &&
+                        !uiControlsChangedSubscribeFlag &&
+                        !uiFeatureCompletedSubscribeFlag && 
+                        !uiIndicatorCompletedSubscribeFlag &&
+                        !uiLocalUiEventSubscribeFlag && 
+                        !uiControlStateChangedSubscribeFlag && 
+                        !uiPvaRequestTriggeredSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
@@ -339,24 +339,24 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     if (!subscribe)
                     {
                         return UserInterface.UnsubscribeManyAsync(
-                            uiChangedSubscribeFlag,
-                            tapOccurredSubscribeFlag,
-                            doubleTapOccurredSubscribeFlag,
-                            buttonEventOccurredSubscribeFlag,
-                            buttonSequenceOccurredSubscribeFlag,
-                            incomingUserAttributesSubscribeFlag,
-                            speechRequestSubscribeFlag);
+                            uiStatusChangedSubscribeFlag,
+                            uiControlsChangedSubscribeFlag,
+                            uiFeatureCompletedSubscribeFlag,
+                            uiIndicatorCompletedSubscribeFlag,
+                            uiLocalUiEventSubscribeFlag,
+                            uiControlStateChangedSubscribeFlag,
+                            uiPvaRequestTriggeredSubscribeFlag);
                     }
                     else
                     {
                         return UserInterface.SubscribeManyAsync(
-                            uiChangedSubscribeFlag,
-                            tapOccurredSubscribeFlag,
-                            doubleTapOccurredSubscribeFlag,
-                            buttonEventOccurredSubscribeFlag,
-                            buttonSequenceOccurredSubscribeFlag,
-                            incomingUserAttributesSubscribeFlag,
-                            speechRequestSubscribeFlag);
+                            uiStatusChangedSubscribeFlag,
+                            uiControlsChangedSubscribeFlag,
+                            uiFeatureCompletedSubscribeFlag,
+                            uiIndicatorCompletedSubscribeFlag,
+                            uiLocalUiEventSubscribeFlag,
+                            uiControlStateChangedSubscribeFlag,
+                            uiPvaRequestTriggeredSubscribeFlag);
                     }
                 // The subscribe call comes after the if with no else. It is reached only when
                 // subscribe is true.
@@ -366,22 +366,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var rfStatusSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.RFStatus);
-                    var logReadySubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.LogReady);
-                    var rfRxStatusSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.RFRxStatus);
-                    var rfTxStatusSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.RFTxStatus);
-                    var mergedLogReadySubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.MergedLogReady);
-                    var batteryStateSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.BatteryState);
-                    var tinnitusTherapyUpdateSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.TinnitusTherapyUpdate);
-                    var tinnitusAdviceRequestSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.TinnitusAdviceRequest);
-                    if (!rfStatusSubscribeFlag && 
-                        !logReadySubscribeFlag &&
-                        !rfRxStatusSubscribeFlag &&
-                        !rfTxStatusSubscribeFlag && 
-                        !mergedLogReadySubscribeFlag && 
-                        !batteryStateSubscribeFlag && 
-                        !tinnitusTherapyUpdateSubscribeFlag &&
-                        !tinnitusAdviceRequestSubscribeFlag)
+                    var rfStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.StatusChanged);
+                    var rfControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.ControlsChanged);
+                    var rfAncsPingSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.AncsPing);
+                    var rfTestResultSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.TestResult);
+                    var rfBlePairedDeviceListChangedSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.BlePairedDeviceListChanged);
+                    var rfBroadcastDeviceListChangedSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.BroadcastDeviceListChanged);
+                    var rfAuracastSourceFoundSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.AuracastSourceFound);
+                    var rfAuracastStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)RFGroupEventCode.AuracastStatusChanged);
+                    if (!rfStatusChangedSubscribeFlag && 
+                        !rfControlsChangedSubscribeFlag &&
+                        !rfAncsPingSubscribeFlag &&
+                        !rfTestResultSubscribeFlag && 
+                        !rfBlePairedDeviceListChangedSubscribeFlag && 
+                        !rfBroadcastDeviceListChangedSubscribeFlag && 
+                        !rfAuracastSourceFoundSubscribeFlag &&
+                        !rfAuracastStatusChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
@@ -389,45 +389,45 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     if (!subscribe)
                     {
                         return Rf.UnsubscribeManyAsync(
-                            rfStatusSubscribeFlag,
-                            logReadySubscribeFlag,
-                            rfRxStatusSubscribeFlag,
-                            rfTxStatusSubscribeFlag,
-                            mergedLogReadySubscribeFlag,
-                            batteryStateSubscribeFlag,
-                            tinnitusTherapyUpdateSubscribeFlag,
-                            tinnitusAdviceRequestSubscribeFlag);
+                            rfStatusChangedSubscribeFlag,
+                            rfControlsChangedSubscribeFlag,
+                            rfAncsPingSubscribeFlag,
+                            rfTestResultSubscribeFlag,
+                            rfBlePairedDeviceListChangedSubscribeFlag,
+                            rfBroadcastDeviceListChangedSubscribeFlag,
+                            rfAuracastSourceFoundSubscribeFlag,
+                            rfAuracastStatusChangedSubscribeFlag);
                     }
 
                     return Rf.SubscribeManyAsync(
-                        rfStatusSubscribeFlag,
-                        logReadySubscribeFlag,
-                        rfRxStatusSubscribeFlag,
-                        rfTxStatusSubscribeFlag,
-                        mergedLogReadySubscribeFlag,
-                        batteryStateSubscribeFlag,
-                        tinnitusTherapyUpdateSubscribeFlag,
-                        tinnitusAdviceRequestSubscribeFlag);
+                        rfStatusChangedSubscribeFlag,
+                        rfControlsChangedSubscribeFlag,
+                        rfAncsPingSubscribeFlag,
+                        rfTestResultSubscribeFlag,
+                        rfBlePairedDeviceListChangedSubscribeFlag,
+                        rfBroadcastDeviceListChangedSubscribeFlag,
+                        rfAuracastSourceFoundSubscribeFlag,
+                        rfAuracastStatusChangedSubscribeFlag);
                 case SubscribeEventGroupIds.NFMI:
                     if (EnsManagerSubscriptionRequest<NFMIGroupEventCode>.ContainsInvalidBit(bitmap))
                     {
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var nfmiStatusSubscribeFlag = IsBitSet(bitmap, (int)NFMIGroupEventCode.NFMIStatus);
-                    var nfmiPhyRxDataSubscribeFlag = IsBitSet(bitmap, (int)NFMIGroupEventCode.NFMIPhyRxData);
-                    if (!nfmiStatusSubscribeFlag && !nfmiPhyRxDataSubscribeFlag)
+                    var nfmiStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)NFMIGroupEventCode.StatusChanged);
+                    var nfmiControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)NFMIGroupEventCode.ControlsChanged);
+                    if (!nfmiStatusChangedSubscribeFlag && !nfmiControlsChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Nfmi.UnsubscribeManyAsync(nfmiStatusSubscribeFlag, nfmiPhyRxDataSubscribeFlag);
+                        return Nfmi.UnsubscribeManyAsync(nfmiStatusChangedSubscribeFlag, nfmiControlsChangedSubscribeFlag);
                     }
                     else
                     {
-                        return Nfmi.SubscribeManyAsync(nfmiStatusSubscribeFlag, nfmiPhyRxDataSubscribeFlag);
+                        return Nfmi.SubscribeManyAsync(nfmiStatusChangedSubscribeFlag, nfmiControlsChangedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.IMU:
                     if (EnsManagerSubscriptionRequest<IMUGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -435,21 +435,21 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var imuArgumentRequestSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.ImuArgumentRequest);
-                    var imuCommandRequestSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.ImuCommandRequest);
-                    var imuCommunicationRequestSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.ImuCommunicationRequest);
-                    if (!imuArgumentRequestSubscribeFlag && !imuCommandRequestSubscribeFlag && !imuCommunicationRequestSubscribeFlag)
+                    var imuStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.StatusChanged);
+                    var imuControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.ControlsChanged);
+                    var imuSleepMonitoringStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)IMUGroupEventCode.SleepMonitoringStatusChanged);
+                    if (!imuStatusChangedSubscribeFlag && !imuControlsChangedSubscribeFlag && !imuSleepMonitoringStatusChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Imu.UnsubscribeManyAsync(imuArgumentRequestSubscribeFlag, imuCommandRequestSubscribeFlag, imuCommunicationRequestSubscribeFlag);
+                        return Imu.UnsubscribeManyAsync(imuStatusChangedSubscribeFlag, imuControlsChangedSubscribeFlag, imuSleepMonitoringStatusChangedSubscribeFlag);
                     }
                     else
                     {
-                        return Imu.SubscribeManyAsync(imuArgumentRequestSubscribeFlag, imuCommandRequestSubscribeFlag, imuCommunicationRequestSubscribeFlag);
+                        return Imu.SubscribeManyAsync(imuStatusChangedSubscribeFlag, imuControlsChangedSubscribeFlag, imuSleepMonitoringStatusChangedSubscribeFlag);
                     }
                 // The RIC group id is routed to the Receiver manager.
                 case SubscribeEventGroupIds.RIC:
@@ -458,21 +458,21 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var ricDevInfoSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.RicDevInfo);
-                    var ricEndReportSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.RicEndReport);
-                    var receiverFitNeedDetectedSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.ReceiverFitNeedDetected);
-                    if (!ricDevInfoSubscribeFlag && !ricEndReportSubscribeFlag && !receiverFitNeedDetectedSubscribeFlag)
+                    var ricStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.StatusChanged);
+                    var ricControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.ControlsChanged);
+                    var ricSensorModeRequestCompletedSubscribeFlag = IsBitSet(bitmap, (int)RICGroupEventCode.SensorModeRequestCompleted);
+                    if (!ricStatusChangedSubscribeFlag && !ricControlsChangedSubscribeFlag && !ricSensorModeRequestCompletedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Receiver.UnsubscribeManyAsync(ricDevInfoSubscribeFlag, ricEndReportSubscribeFlag, receiverFitNeedDetectedSubscribeFlag);
+                        return Receiver.UnsubscribeManyAsync(ricStatusChangedSubscribeFlag, ricControlsChangedSubscribeFlag, ricSensorModeRequestCompletedSubscribeFlag);
                     }
                     else
                     {
-                        return Receiver.SubscribeManyAsync(ricDevInfoSubscribeFlag, ricEndReportSubscribeFlag, receiverFitNeedDetectedSubscribeFlag);
+                        return Receiver.SubscribeManyAsync(ricStatusChangedSubscribeFlag, ricControlsChangedSubscribeFlag, ricSensorModeRequestCompletedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.Debug:
                     if (EnsManagerSubscriptionRequest<DebugGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -480,20 +480,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var consoleMessageSubscribeFlag = IsBitSet(bitmap, (int)DebugGroupEventCode.ConsoleMessage);
-                    var exceptionMessageSubscribeFlag = IsBitSet(bitmap, (int)DebugGroupEventCode.ExceptionMessage);
-                    if (!consoleMessageSubscribeFlag && !exceptionMessageSubscribeFlag)
+                    var debugStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)DebugGroupEventCode.StatusChanged);
+                    var debugControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)DebugGroupEventCode.ControlsChanged);
+                    if (!debugStatusChangedSubscribeFlag && !debugControlsChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Debug.UnsubscribeManyAsync(consoleMessageSubscribeFlag, exceptionMessageSubscribeFlag);
+                        return Debug.UnsubscribeManyAsync(debugStatusChangedSubscribeFlag, debugControlsChangedSubscribeFlag);
                     }
                     else
                     {
-                        return Debug.SubscribeManyAsync(consoleMessageSubscribeFlag, exceptionMessageSubscribeFlag);
+                        return Debug.SubscribeManyAsync(debugStatusChangedSubscribeFlag, debugControlsChangedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.EmergencyManagement:
                     if (EnsManagerSubscriptionRequest<EmergencyManagementGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -503,31 +503,31 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
                     // These locals drop the SubscribeFlag suffix but serve the same purpose as the
                     // flags in the other cases.
-                    var emsSystemState = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsSystemState);
-                    var emsAvailableProcessorsReport = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsAvailableProcessorsReport);
-                    var emsXmitRequest = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsXmitRequest);
-                    var emsBigMaafReceived = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsBigMaafReceived);
+                    var emergencyManagementStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.StatusChanged);
+                    var emergencyManagementControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.ControlsChanged);
+                    var emergencyManagementFallAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.FallAlert);
+                    var emergencyManagementPartnerFallAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.PartnerFallAlert);
 
-                    var emsSmallMaafReceived = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsSmallMaafReceived);
+                    var emergencyManagementManualAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.ManualAlert);
 
-                    var emsConfigMaafReceived = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsConfigMaafReceived);
+                    var emergencyManagementPartnerManualAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.PartnerManualAlert);
 
-                    var emsStreamingProgress = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsStreamingProgress);
+                    var emergencyManagementCancelAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.CancelAlert);
 
-                    var emsStreamingComplete = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsStreamingComplete);
+                    var emergencyManagementPartnerCancelAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.PartnerCancelAlert);
 
-                    var emsAdaptationNeeded = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsAdaptationNeeded);
+                    var emergencyManagementWakeupAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.WakeupAlert);
 
-                    var emsEtBeaconLost = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsEtBeaconLost);
+                    var emergencyManagementFallPlusAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.FallPlusAlert);
 
-                    var emsEtBeaconFound = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.EmsEtBeaconFound);
+                    var emergencyManagementPartnerFallPlusAlertSubscribeFlag = IsBitSet(bitmap, (int)EmergencyManagementGroupEventCode.PartnerFallPlusAlert);
 
                     // Only eleven events are routed here. EmsTriggerDataAvailable, which the group
                     // manager also exposes, gets no flag from this switch.
-                    if (!emsSystemState && !emsAvailableProcessorsReport && !emsXmitRequest &&
-                        !emsBigMaafReceived && !emsSmallMaafReceived && !emsConfigMaafReceived &&
-                        !emsStreamingProgress && !emsStreamingComplete && !emsAdaptationNeeded &&
-                        !emsEtBeaconLost && !emsEtBeaconFound)
+                    if (!emergencyManagementStatusChangedSubscribeFlag && !emergencyManagementControlsChangedSubscribeFlag && !emergencyManagementFallAlertSubscribeFlag &&
+                        !emergencyManagementPartnerFallAlertSubscribeFlag && !emergencyManagementManualAlertSubscribeFlag && !emergencyManagementPartnerManualAlertSubscribeFlag &&
+                        !emergencyManagementCancelAlertSubscribeFlag && !emergencyManagementPartnerCancelAlertSubscribeFlag && !emergencyManagementWakeupAlertSubscribeFlag &&
+                        !emergencyManagementFallPlusAlertSubscribeFlag && !emergencyManagementPartnerFallPlusAlertSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
@@ -535,18 +535,18 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     if (!subscribe)
                     {
                         return EmergencyManagement.UnsubscribeManyAsync(
-                            emsSystemState, emsAvailableProcessorsReport, emsXmitRequest,
-                            emsBigMaafReceived, emsSmallMaafReceived, emsConfigMaafReceived,
-                            emsStreamingProgress, emsStreamingComplete, emsAdaptationNeeded,
-                            emsEtBeaconLost, emsEtBeaconFound);
+                            emergencyManagementStatusChangedSubscribeFlag, emergencyManagementControlsChangedSubscribeFlag, emergencyManagementFallAlertSubscribeFlag,
+                            emergencyManagementPartnerFallAlertSubscribeFlag, emergencyManagementManualAlertSubscribeFlag, emergencyManagementPartnerManualAlertSubscribeFlag,
+                            emergencyManagementCancelAlertSubscribeFlag, emergencyManagementPartnerCancelAlertSubscribeFlag, emergencyManagementWakeupAlertSubscribeFlag,
+                            emergencyManagementFallPlusAlertSubscribeFlag, emergencyManagementPartnerFallPlusAlertSubscribeFlag);
                     }
                     else
                     {
                         return EmergencyManagement.SubscribeManyAsync(
-                            emsSystemState, emsAvailableProcessorsReport, emsXmitRequest,
-                            emsBigMaafReceived, emsSmallMaafReceived, emsConfigMaafReceived,
-                            emsStreamingProgress, emsStreamingComplete, emsAdaptationNeeded,
-                            emsEtBeaconLost, emsEtBeaconFound);
+                            emergencyManagementStatusChangedSubscribeFlag, emergencyManagementControlsChangedSubscribeFlag, emergencyManagementFallAlertSubscribeFlag,
+                            emergencyManagementPartnerFallAlertSubscribeFlag, emergencyManagementManualAlertSubscribeFlag, emergencyManagementPartnerManualAlertSubscribeFlag,
+                            emergencyManagementCancelAlertSubscribeFlag, emergencyManagementPartnerCancelAlertSubscribeFlag, emergencyManagementWakeupAlertSubscribeFlag,
+                            emergencyManagementFallPlusAlertSubscribeFlag, emergencyManagementPartnerFallPlusAlertSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.ENS:
                     if (EnsManagerSubscriptionRequest<ENSGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -554,20 +554,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var streamPayloadRequestSubscribeFlag = IsBitSet(bitmap, (int)ENSGroupEventCode.StreamPayloadRequest);
-                    var swUpdateSubscribeFlag = IsBitSet(bitmap, (int)ENSGroupEventCode.SwUpdate);
-                    if (!streamPayloadRequestSubscribeFlag && !swUpdateSubscribeFlag)
+                    var ensEventOverflowSubscribeFlag = IsBitSet(bitmap, (int)ENSGroupEventCode.EventOverflow);
+                    var ensWakeupSubscribeFlag = IsBitSet(bitmap, (int)ENSGroupEventCode.Wakeup);
+                    if (!ensEventOverflowSubscribeFlag && !ensWakeupSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Ens.UnsubscribeManyAsync(streamPayloadRequestSubscribeFlag, swUpdateSubscribeFlag);
+                        return Ens.UnsubscribeManyAsync(ensEventOverflowSubscribeFlag, ensWakeupSubscribeFlag);
                     }
                     else
                     {
-                        return Ens.SubscribeManyAsync(streamPayloadRequestSubscribeFlag, swUpdateSubscribeFlag);
+                        return Ens.SubscribeManyAsync(ensEventOverflowSubscribeFlag, ensWakeupSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.DFU:
                     if (EnsManagerSubscriptionRequest<DFUGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -575,10 +575,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var dfuProgressUpdateSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.DfuProgressUpdate);
-                    var dfuComponentTransferCompleteSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.DfuComponentTransferComplete);
-                    var dfuInputFileTransferCompleteSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.DfuInputFileTransferComplete);
-                    if (!dfuProgressUpdateSubscribeFlag && !dfuComponentTransferCompleteSubscribeFlag && !dfuInputFileTransferCompleteSubscribeFlag)
+                    var dfuStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.StatusChanged);
+                    var dfuControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.ControlsChanged);
+                    var dfuRequestCompletedSubscribeFlag = IsBitSet(bitmap, (int)DFUGroupEventCode.RequestCompleted);
+                    if (!dfuStatusChangedSubscribeFlag && !dfuControlsChangedSubscribeFlag && !dfuRequestCompletedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
@@ -586,16 +586,16 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     if (!subscribe)
                     {
                         return Dfu.UnsubscribeManyAsync(
-                            dfuProgressUpdateSubscribeFlag,
-                            dfuComponentTransferCompleteSubscribeFlag,
-                            dfuInputFileTransferCompleteSubscribeFlag);
+                            dfuStatusChangedSubscribeFlag,
+                            dfuControlsChangedSubscribeFlag,
+                            dfuRequestCompletedSubscribeFlag);
                     }
                     else
                     {
                         return Dfu.SubscribeManyAsync(
-                            dfuProgressUpdateSubscribeFlag,
-                            dfuComponentTransferCompleteSubscribeFlag,
-                            dfuInputFileTransferCompleteSubscribeFlag);
+                            dfuStatusChangedSubscribeFlag,
+                            dfuControlsChangedSubscribeFlag,
+                            dfuRequestCompletedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.Multimodal:
                     if (EnsManagerSubscriptionRequest<MultimodalGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -603,20 +603,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var heartRateUpdateSubscribeFlag = IsBitSet(bitmap, (int)MultimodalGroupEventCode.HeartRateUpdate);
-                    var temperatureUpdateSubscribeFlag = IsBitSet(bitmap, (int)MultimodalGroupEventCode.TemperatureUpdate);
-                    if (!heartRateUpdateSubscribeFlag && !temperatureUpdateSubscribeFlag)
+                    var multimodalStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)MultimodalGroupEventCode.StatusChanged);
+                    var multimodalControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)MultimodalGroupEventCode.ControlsChanged);
+                    if (!multimodalStatusChangedSubscribeFlag && !multimodalControlsChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return Multimodal.UnsubscribeManyAsync(heartRateUpdateSubscribeFlag, temperatureUpdateSubscribeFlag);
+                        return Multimodal.UnsubscribeManyAsync(multimodalStatusChangedSubscribeFlag, multimodalControlsChangedSubscribeFlag);
                     }
                     else
                     {
-                        return Multimodal.SubscribeManyAsync(heartRateUpdateSubscribeFlag, temperatureUpdateSubscribeFlag);
+                        return Multimodal.SubscribeManyAsync(multimodalStatusChangedSubscribeFlag, multimodalControlsChangedSubscribeFlag);
                     }
                 case SubscribeEventGroupIds.SmartReminders:
                     if (EnsManagerSubscriptionRequest<SmartRemindersGroupEventCode>.ContainsInvalidBit(bitmap))
@@ -624,20 +624,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         throw new ArgumentException("The subscription request contained an unknown bit. Ensure you have the latest version of PRINOZO.");
                     }
 
-                    var notifyReminderSubscribeFlag = IsBitSet(bitmap, (int)SmartRemindersGroupEventCode.NotifyReminder);
-                    var getLogResponseSubscribeFlag = IsBitSet(bitmap, (int)SmartRemindersGroupEventCode.GetLogResponse);
-                    if (!notifyReminderSubscribeFlag && !getLogResponseSubscribeFlag)
+                    var smartRemindersStatusChangedSubscribeFlag = IsBitSet(bitmap, (int)SmartRemindersGroupEventCode.StatusChanged);
+                    var smartRemindersControlsChangedSubscribeFlag = IsBitSet(bitmap, (int)SmartRemindersGroupEventCode.ControlsChanged);
+                    if (!smartRemindersStatusChangedSubscribeFlag && !smartRemindersControlsChangedSubscribeFlag)
                     {
                         throw new ArgumentException("The subscription request did not contain any valid events. Check that the request was properly coded.");
                     }
 
                     if (!subscribe)
                     {
-                        return SmartReminders.UnsubscribeManyAsync(notifyReminderSubscribeFlag, getLogResponseSubscribeFlag);
+                        return SmartReminders.UnsubscribeManyAsync(smartRemindersStatusChangedSubscribeFlag, smartRemindersControlsChangedSubscribeFlag);
                     }
                     else
                     {
-                        return SmartReminders.SubscribeManyAsync(notifyReminderSubscribeFlag, getLogResponseSubscribeFlag);
+                        return SmartReminders.SubscribeManyAsync(smartRemindersStatusChangedSubscribeFlag, smartRemindersControlsChangedSubscribeFlag);
                     }
                 // Reached for any group id without a case, including values that are defined but
                 // not routed here.

@@ -78,7 +78,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             PiccoloServiceType.Programming,
             FixedCommandBytes,
             useTeamId: false,
-            responseDecoder: DecodeImageSegmentLogFileRecords);
+            responseDecodingFunc: DecodeImageSegmentLogFileRecords);
       }
 
       /// <summary>

@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 formattedCommand,
-                isAsync: true);
+                isProgrammingLockRequired: true);
         }
 
         /// <inheritdoc />

@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             return new ExtendedPacketizationPiccoloCommand<DeviceFileAttributes>(
                 AfsCommandFactory.AfsServiceType,
                 formattedCommand,
-                isAsync: true,
+                isProgrammingLockRequired: true,
                 ReadFileAttributesCommandFactory.DecodeResponse);
         }
 

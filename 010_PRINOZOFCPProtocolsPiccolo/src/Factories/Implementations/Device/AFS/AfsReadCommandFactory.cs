@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             return new ExtendedPacketizationPiccoloCommand<IReadOnlyList<byte>>(
                 AfsCommandFactory.AfsServiceType,
                 formattedCommand,
-                isAsync: true,
+                isProgrammingLockRequired: true,
                 DecodeResponse);
         }
 

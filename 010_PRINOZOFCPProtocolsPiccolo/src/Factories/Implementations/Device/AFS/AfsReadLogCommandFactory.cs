@@ -58,7 +58,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             return new ExtendedPacketizationPiccoloCommand<AfsLogRecords>(
                 PiccoloServiceType.Programming,
                 formattedCommand,
-                isAsync: true,
+                isProgrammingLockRequired: true,
                 CreateResponseDecoder(fileId, recordIndex));
         }
 

@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
-                    requiresResponseAck: true,
+                    isProgrammingLockRequired: true,
                     DecodeResponse
                 );
 

@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
-                    requiresResponseAck: false
+                    isProgrammingLockRequired: false
                 );
 
             return command;

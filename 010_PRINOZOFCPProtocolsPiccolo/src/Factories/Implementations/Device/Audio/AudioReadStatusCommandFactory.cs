@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.ProgrammingAndRealTime,
                     GetSubCommandBytes(),
-                    requiresResponseAck: true,
+                    isProgrammingLockRequired: true,
                     DecodeResponse
                 );
 

@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
-                    requiresResponseAck: true
+                    isProgrammingLockRequired: true
                 );
 
             return command;

@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(subCommand),
-                    requiresResponseAck: true
+                    isProgrammingLockRequired: true
                 );
 
             return command;

@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                                 ((Byte) calibrationCount4.ThrowIfOutOfBounds(nameof(calibrationCount4), 0, 255)),
                             }
                         ),
-                    requiresResponseAck: false
+                    isProgrammingLockRequired: false
                 );
 
             return command;

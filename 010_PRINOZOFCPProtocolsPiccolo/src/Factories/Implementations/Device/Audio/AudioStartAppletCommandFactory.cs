@@ -31,7 +31,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
         {
             // The ID must fit in 16 bits (0 to 0xFFFF) and is sent high byte first. For example,
             // 0x1234 gives 12 34.
-            var validId      = (UInt16) appletId.ThrowIfOutOfBounds(nameof(appletId), min: 0, max: 0xFFFF);
+            var validId      = (UInt16) appletId.ThrowIfOutOfBounds(nameof(appletId), lowerBound: 0, upperBound: 0xFFFF);
             var queryCommand =
                 new ExtendedPacketizationPiccoloCommandWithNullResponse
                 (
@@ -46,7 +46,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                             appletArgument
                         }
                     ),
-                    requiresResponseAck: true
+                    isProgrammingLockRequired: true
                 );
 
             return queryCommand;

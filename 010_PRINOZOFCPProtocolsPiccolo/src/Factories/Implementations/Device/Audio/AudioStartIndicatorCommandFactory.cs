@@ -30,7 +30,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
         public IPiccoloCommand<INullResponse> CreateCommand(Int32 count)
         {
             // The count must fit in one byte. Values outside 0-255 throw instead of wrapping.
-            var validCount = (Byte) count.ThrowIfOutOfBounds(nameof(count), min: 0, max: 0xFF);
+            var validCount = (Byte) count.ThrowIfOutOfBounds(nameof(count), lowerBound: 0, upperBound: 0xFF);
 
             var queryData = new Byte[] { ByteCountAfterCommandCode, validCount};
 
@@ -39,7 +39,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(queryData),
-                    requiresResponseAck: true
+                    isProgrammingLockRequired: true
                 );
 
             return queryCommand;

@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(command),
-                isAsync: true);
+                isProgrammingLockRequired: true);
         }
 
         /// <inheritdoc />

@@ -21,7 +21,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(),
-                isAsync: true);
+                isProgrammingLockRequired: true);
         }
 
         /// <inheritdoc />

@@ -24,7 +24,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
             return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(
                 PiccoloServiceType.Programming,
                 command,
-                isAsync: false);
+                isProgrammingLockRequired: false);
         }
 
         /// <inheritdoc />

@@ -36,7 +36,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(commandBytes),
-                lockMode: false);
+                isProgrammingLockRequired: false);
         }
 
         /// <inheritdoc />

@@ -21,8 +21,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
             new ExtendedPacketizationPiccoloCommand<DebugControlFlags>(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(),
-                lockMode: true,
-                responseDecoder: DecodeResponse);
+                isProgrammingLockRequired: true,
+                responseDecodingFunc: DecodeResponse);
 
         /// <summary>
         /// The reply is a length byte followed by at least a 16-bit flags word.
@@ -55,7 +55,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
 
             // The flags word starts right after the length byte. Its byte order is set by
             // GetUInt16.
-            var dataWord = response.GetUInt16(index: 1);
+            var dataWord = response.GetUInt16(byteIndex: 1);
 
             // Bits with no DebugControlFlags member are kept in the cast value.
             return (DebugControlFlags)dataWord;

@@ -21,7 +21,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
             new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(),
-                lockMode: false);
+                isProgrammingLockRequired: false);
 
         /// <inheritdoc />
         public override int CapabilityBitIndex { get; }

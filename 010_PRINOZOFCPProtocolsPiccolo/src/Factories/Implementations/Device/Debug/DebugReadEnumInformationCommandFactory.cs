@@ -58,8 +58,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
             return new ExtendedPacketizationPiccoloCommand<DebugEnumInformation>(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(commandBytes),
-                lockMode: false,
-                responseDecoder: DecodeResponse);
+                isProgrammingLockRequired: false,
+                responseDecodingFunc: DecodeResponse);
         }
 
         /// <summary>
@@ -99,10 +99,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug {
 
             // The four words sit at offsets 2, 4, 6 and 8 and are passed in that order.
             return new DebugEnumInformation(
-                response.GetUInt16(index: 2),
-                response.GetUInt16(index: 4),
-                response.GetUInt16(index: 6),
-                response.GetUInt16(index: 8));
+                response.GetUInt16(byteIndex: 2),
+                response.GetUInt16(byteIndex: 4),
+                response.GetUInt16(byteIndex: 6),
+                response.GetUInt16(byteIndex: 8));
         }
 
         /// <inheritdoc />

@@ -35,7 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
-                    requiresResponseAck: false,
+                    isProgrammingLockRequired: false,
                     DecodeResponse
                 );
 

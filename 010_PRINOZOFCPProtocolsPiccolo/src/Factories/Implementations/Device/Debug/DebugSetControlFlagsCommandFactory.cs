@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(subCommand),
-                    requiresResponseAck: true
+                    isProgrammingLockRequired: true
                 );
 
             return command;

@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(subCommand),
-                    requiresResponseAck: false
+                    isProgrammingLockRequired: false
                 );
 
             return command;

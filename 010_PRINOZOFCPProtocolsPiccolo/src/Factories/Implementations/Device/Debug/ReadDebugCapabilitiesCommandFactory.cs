@@ -38,7 +38,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
                 (
                     PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
-                    requiresResponseAck: false
+                    isProgrammingLockRequired: false
                 );
 
             return command;

@@ -80,7 +80,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
             new ExtendedPacketizationPiccoloCommand<DeviceFirmwareUpgradeStatus>(
                 PiccoloServiceType.Programming,
                 commandBytes: GetSubCommandBytes(),
-                lockMode: false,
-                responseDecoder: DecodeResponse);
+                isProgrammingLockRequired: false,
+                responseDecodingFunc: DecodeResponse);
     }
 }

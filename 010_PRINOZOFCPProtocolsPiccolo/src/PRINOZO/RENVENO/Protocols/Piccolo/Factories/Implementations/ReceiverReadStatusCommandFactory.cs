@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
         public IPiccoloCommand<ReceiverStatusFlags> CreateCommand ()
         {
             return new ExtendedPacketizationPiccoloCommandReturningEnumeration<ReceiverStatusFlags>
-                (PiccoloServiceType.Programming, GetSubCommandBytes (), requiredResponse: false);
+                (PiccoloServiceType.Programming, GetSubCommandBytes (), isProgrammingLockRequired: false);
         }
 
         /// <summary>

@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             // Flags 0x0102 with setCommandFlagsToOne true give the payload 03 01 01 02.
             var commandBytes = new byte[] { 0x03, Convert.ToByte(setCommandFlagsToOne), incomingBitFlags.HighByte(), incomingBitFlags.LowByte()};
 			return new ExtendedPacketizationPiccoloCommandWithNullResponse (
-                PiccoloServiceType.Programming, GetSubCommandBytes(commandBytes), requiredResponse: true);
+                PiccoloServiceType.Programming, GetSubCommandBytes(commandBytes), isProgrammingLockRequired: true);
         }
     }
 }

@@ -106,7 +106,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             var formattedCommand = new[] { CommandCode, (byte)0x01, flag };
             _logger.Debug(() => Invariant($"Creating enter programming mode command: {formattedCommand.ToHexString(" ")}."));
             return new ExtendedPacketizationPiccoloCommand<bool>(
-                PiccoloServiceType.Programming, formattedCommand, requiredResponse: false, responseDecoder: DecodeResponse);
+                PiccoloServiceType.Programming, formattedCommand, isProgrammingLockRequired: false, responseDecodingFunc: DecodeResponse);
         }
 
         protected IPiccoloCommand<bool> ExitProgrammingModeCommand()
@@ -116,7 +116,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             var formattedCommand = new[] { CommandCode, (byte)0x00, (byte)0x00 };
             _logger.Debug(() => Invariant($"Creating exit programming mode command: {formattedCommand.ToHexString(" ")}."));
             return new ExtendedPacketizationPiccoloCommand<bool>(
-                PiccoloServiceType.Programming, formattedCommand, requiredResponse: false, responseDecoder: DecodeResponse);
+                PiccoloServiceType.Programming, formattedCommand, isProgrammingLockRequired: false, responseDecodingFunc: DecodeResponse);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// The reply is decoded into a set of integers, presumably the capability bit indices
 			// the queried service reports.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType.Supervisor, formattedCommand,
-			                                                                 requiredResponse: false);
+			                                                                 isProgrammingLockRequired: false);
 		}
 
 		#endregion

@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			var formattedCommand = new[] {CommandCode, (byte) serviceIdToQuery};
 			_logger.Debug(() => Invariant($"Creating get service status supervisor command: {formattedCommand.ToHexString(" ")}."));
 			return new ExtendedPacketizationPiccoloCommand<PiccoloServiceStatus>(
-				PiccoloServiceType.Supervisor, formattedCommand, requiredResponse: false, responseDecoder: DecodeResponse);
+				PiccoloServiceType.Supervisor, formattedCommand, isProgrammingLockRequired: false, responseDecodingFunc: DecodeResponse);
 		}
 
 		#endregion

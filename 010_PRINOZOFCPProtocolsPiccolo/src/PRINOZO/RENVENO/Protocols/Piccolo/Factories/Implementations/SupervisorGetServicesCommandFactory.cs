@@ -65,7 +65,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// No response is required, so the command may complete without a reply, as with the
 			// other supervisor queries here.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType.Supervisor, formattedCommand,
-			                                                                 requiredResponse: false);
+			                                                                 isProgrammingLockRequired: false);
 		}
 
 		#endregion

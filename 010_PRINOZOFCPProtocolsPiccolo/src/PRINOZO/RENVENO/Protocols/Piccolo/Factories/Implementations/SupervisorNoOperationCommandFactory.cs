@@ -51,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			var formattedCommand = new[] {CommandCode};
 			_logger.Debug(() => Invariant($"Creating no operation command: {formattedCommand.ToHexString(" ")}."));
 			return new ExtendedPacketizationPiccoloCommandWithNullResponse(
-				PiccoloServiceType.Supervisor, formattedCommand, requiredResponse: false);
+				PiccoloServiceType.Supervisor, formattedCommand, isProgrammingLockRequired: false);
 		}
 
 		#endregion

@@ -44,7 +44,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			_logger.Debug(() => Invariant($"Creating reset services supervisor command: {formattedCommand.ToHexString(" ")}."));
 			// No response is required, so callers cannot rely on a reply to confirm the reset.
 			return new ExtendedPacketizationPiccoloCommandWithNullResponse(
-				PiccoloServiceType.Supervisor, formattedCommand, requiredResponse: false);
+				PiccoloServiceType.Supervisor, formattedCommand, isProgrammingLockRequired: false);
 		}
 
 		#endregion

@@ -58,7 +58,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// A response is required, so a missing reply will be treated as a failure rather than
 			// ignored.
 			return new ExtendedPacketizationPiccoloCommandWithNullResponse(
-				PiccoloServiceType.Programming, GetSubCommandBytes(commandBytes), requiredResponse: true);
+				PiccoloServiceType.Programming, GetSubCommandBytes(commandBytes), isProgrammingLockRequired: true);
 		}
 
 		#endregion

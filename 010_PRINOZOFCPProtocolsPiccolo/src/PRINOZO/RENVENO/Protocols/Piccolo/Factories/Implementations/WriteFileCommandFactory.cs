@@ -50,7 +50,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 		{
 			// The offset must fit the 24-bit field, so 0 to 0xFFFFFF; larger values throw instead
 			// of wrapping.
-			byteOffset.ThrowIfOutOfBounds(nameof(byteOffset), min: 0x00, max: 0xFFFFFF);
+			byteOffset.ThrowIfOutOfBounds(nameof(byteOffset), lowerBound: 0x00, upperBound: 0xFFFFFF);
 			// Length must also fit 24 bits and cannot be zero; a null data list throws
 			// NullReferenceException here rather than ArgumentNullException.
 			if (data.Count == 0 || data.Count > 0xFFFFFF)
@@ -74,7 +74,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			_logger.Debug(() => Invariant($"Creating write file command: {formattedCommand.ToHexString(" ")}."));
 			return new
 				ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType.Programming, formattedCommand,
-				                                                    requiredResponse: true);
+				                                                    isProgrammingLockRequired: true);
 		}
 
 		#endregion

@@ -57,8 +57,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 
 			_logger.Debug(() => Invariant($"Creating LPI Check Parameters command: {commandBuilder.Stream.ToHexString(" ")}."));
 			return new
-				ExtendedPacketizationPiccoloCommand<int>(PiccoloServiceType.Programming, commandBuilder.Stream, requiredResponse: true,
-				                                         responseDecoder: DecodeResponse);
+				ExtendedPacketizationPiccoloCommand<int>(PiccoloServiceType.Programming, commandBuilder.Stream, isProgrammingLockRequired: true,
+				                                         responseDecodingFunc: DecodeResponse);
 		}
 
 		#endregion

@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.RealTime
 			// The fixed 0x03 follows the command code, so both bytes are always 05 03.
 			IReadOnlyList<byte> formattedCommand = new byte[] {CommandCode, 0x03}; //Static values required by the aid.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(
-				PiccoloServiceType.Supervisor, formattedCommand, requiredResponse: false);
+				PiccoloServiceType.Supervisor, formattedCommand, isProgrammingLockRequired: false);
 		}
 
 		#endregion
