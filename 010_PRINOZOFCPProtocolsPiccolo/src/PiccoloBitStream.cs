@@ -31,6 +31,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         public void AppendBits(byte[] sourceBitValues, int sourceStartBitIndex, int bitCount) =>
             _stream.AppendBits(sourceBitValues, sourceStartBitIndex, bitCount);
 
+        /// <summary>Appends the eight bits of a byte, such as the command code in front of a request.</summary>
+        public void AppendByte(byte value) => _stream.AppendBits(new[] { value }, 0, 8);
+
         /// <summary>
         /// Sets the count of the first entry of each run of consecutive indices to the run's length and
         /// clears the others, at every level of the tree.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

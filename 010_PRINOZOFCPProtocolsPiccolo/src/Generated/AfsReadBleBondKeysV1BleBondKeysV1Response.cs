@@ -231,14 +231,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 : bytes.TakeRange(23, 23 + 2).ToArray();
 
             var bleBondKeysV1FrameLocal = AfsReadBleBondKeysV1BleBondKeysV1Frame.ArrayFromBytes(
-                (int)(lengthRead - 22) <= 0 ? Piccolo.PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(
+                (int)(lengthRead - 22) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(
                     bytes.Array,
                     bytes.Offset + 25,
                     (int)(lengthRead - 22)));
 
             remainingBytes = bytes.Count > Math.Max(3, lengthRead + 3)
                 ? bytes.Skip((int)Math.Max(3, lengthRead + 3))
-                : Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+                : PiccoloProtocolExtensions.EmptyByteArray;
 
             return (
                 lengthRead,

@@ -112,7 +112,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             out ArraySegment<byte> remainingBytes,
             PRINOZO.Common.Logging.ICategorizedLogger logger = null)
         {
-            remainingBytes = Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+            remainingBytes = PiccoloProtocolExtensions.EmptyByteArray;
             var response = new AfsReadBleBondKeysV1BaseResponse(responseFromAid, out remainingBytes);
             logger?.Debug($"Decoded {response}");
             return response;
@@ -131,8 +131,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Command not supported");
             }
 
-            Piccolo.PiccoloProtocolExtensions.ThrowIfOutOfBounds(offset, nameof(offset), 0, 16777215);
-            Piccolo.PiccoloProtocolExtensions.ThrowIfOutOfBounds(length, nameof(length), 0, 16777215);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(offset, nameof(offset), 0, 16777215);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(length, nameof(length), 0, 16777215);
 
             this._logger?.Debug(
                 string.Format(CultureInfo.InvariantCulture, "Creating AfsReadBleBondKeysV1(offset: {0}, length: {1})", offset, length));
@@ -190,7 +190,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             var offset = bytes.GetUInt24(5, true);
             var length = bytes.GetUInt24(8, true);
-            remainingBytes = bytes.Count > 11 ? bytes.Skip(11) : Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+            remainingBytes = bytes.Count > 11 ? bytes.Skip(11) : PiccoloProtocolExtensions.EmptyByteArray;
             return (
                 offset,
                 length);

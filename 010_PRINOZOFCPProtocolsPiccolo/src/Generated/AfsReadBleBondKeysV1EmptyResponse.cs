@@ -75,7 +75,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             remainingBytes = bytes.Count > Math.Max(3, lengthRead + 3)
                 ? bytes.Skip((int)Math.Max(3, lengthRead + 3))
-                : Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+                : PiccoloProtocolExtensions.EmptyByteArray;
         }
 
         /// <inheritdoc />

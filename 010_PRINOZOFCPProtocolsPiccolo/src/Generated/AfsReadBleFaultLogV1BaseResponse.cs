@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             this.Version = versionLocal;
             this.ResponseBytes = responseBytesLocal;
 
-            Piccolo.PiccoloProtocolExtensions.ThrowIfOutOfBounds(
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(
                 this.Version,
                 nameof(Version),
                 0,
@@ -160,7 +160,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ArraySegment<byte> bytes,
                 out ArraySegment<byte> remainingBytes)
         {
-            remainingBytes = Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+            remainingBytes = PiccoloProtocolExtensions.EmptyByteArray;
             var decoded = false;
             int? bytesDecoded = null;
 

@@ -138,22 +138,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             // The header checks read offsets 0..9 without a length guard, so a segment shorter
             // than 10 bytes cannot get past them.
-            if (bytes.GetUInt16(startByteOffset: 0, isBigEndian: true) != 32)
+            if (bytes.GetUInt16(byteIndex: 0, isBigEndian: true) != 32)
             {
                 throw new PiccoloProtocolCommandException("Unexpected exceptionGroup value", null);
             }
-            if (bytes.GetUInt16(startByteOffset: 2, isBigEndian: true) != 4)
+            if (bytes.GetUInt16(byteIndex: 2, isBigEndian: true) != 4)
             {
                 throw new PiccoloProtocolCommandException("Unexpected exceptionCode value", null);
             }
             // Each field falls back to zero (or false or null) when the segment is too short to
             // hold it, so a truncated record still parses as long as the header checks pass.
-            uint locFilename = bytes.Count < 8 ? 0 : bytes.GetUInt32(startByteOffset: 4, isBigEndian: true);
-            if (bytes.GetUInt16(startByteOffset: 8, isBigEndian: true) != 1)
+            uint locFilename = bytes.Count < 8 ? 0 : bytes.GetUInt32(byteIndex: 4, isBigEndian: true);
+            if (bytes.GetUInt16(byteIndex: 8, isBigEndian: true) != 1)
             {
                 throw new PiccoloProtocolCommandException("Unexpected qpExceptionType value", null);
             }
-            var locQperrorid = (QpErrorIds)(bytes.Count < 12 ? 0 : bytes.GetUInt16(startByteOffset: 10, isBigEndian: true));
+            var locQperrorid = (QpErrorIds)(bytes.Count < 12 ? 0 : bytes.GetUInt16(byteIndex: 10, isBigEndian: true));
             // Only bit 0 of byte 13 carries BootCountValid; the other bits are ignored on read and
             // written as zero.
             bool locBootcountvalid = bytes.Count >= 14 ? (bytes.Array[bytes.Offset + 13] & ((byte)1)) != (byte)0 : false;
@@ -161,19 +161,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             byte locExceptioncount = bytes.Count < 16 ? (byte)0 : bytes.Array[bytes.Offset + 15];
             // UpTime and OnTime are 24-bit values at offsets 17 and 21; the byte before each one
             // is padding and is not read.
-            uint locUptime = bytes.Count < 20 ? 0 : bytes.GetUInt24(startByteOffset: 17, isBigEndian: true);
-            uint locOntime = bytes.Count < 24 ? 0 : bytes.GetUInt24(startByteOffset: 21, isBigEndian: true);
+            uint locUptime = bytes.Count < 20 ? 0 : bytes.GetUInt24(byteIndex: 17, isBigEndian: true);
+            uint locOntime = bytes.Count < 24 ? 0 : bytes.GetUInt24(byteIndex: 21, isBigEndian: true);
             // Bytes 25..27 pack two 12-bit values: the upper 12 bits are MinVoltage and the lower
             // 12 bits are Voltage. Example: 0xABC123 gives MinVoltage 0xABC and Voltage 0x123.
-            var locQperrorrecordMinvoltageandvoltage = bytes.Count < 27 ? (ushort)0 : bytes.GetUInt24(startByteOffset: 25, isBigEndian: true);
+            var locQperrorrecordMinvoltageandvoltage = bytes.Count < 27 ? (ushort)0 : bytes.GetUInt24(byteIndex: 25, isBigEndian: true);
             ushort locMinvoltage = (ushort)((locQperrorrecordMinvoltageandvoltage & 16773120) >> 12);
             ushort locVoltage = (ushort)(locQperrorrecordMinvoltageandvoltage & 4095);
-            uint locQueue = bytes.Count < 32 ? 0 : bytes.GetUInt32(startByteOffset: 28, isBigEndian: true);
-            ushort locSignal = bytes.Count < 36 ? (ushort)0 : bytes.GetUInt16(startByteOffset: 34, isBigEndian: true);
+            uint locQueue = bytes.Count < 32 ? 0 : bytes.GetUInt32(byteIndex: 28, isBigEndian: true);
+            ushort locSignal = bytes.Count < 36 ? (ushort)0 : bytes.GetUInt16(byteIndex: 34, isBigEndian: true);
             // The last four bytes are seconds since DateTimeElementDefinition.UtcEpoch; a stored
             // zero reads back as null, and a record shorter than 40 bytes also yields null.
             // ToBytes writes null as zero, so null round-trips.
-            DateTimeOffset? locDatetime = bytes.Count < 40 ? (DateTimeOffset?)null : (DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(startByteOffset: 36, isBigEndian: true))) is var value && value == DateTimeElementDefinition.UtcEpoch ? (DateTimeOffset?)null : (DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(startByteOffset: 36, isBigEndian: true)));
+            DateTimeOffset? locDatetime = bytes.Count < 40 ? (DateTimeOffset?)null : (DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(byteIndex: 36, isBigEndian: true))) is var value && value == DateTimeElementDefinition.UtcEpoch ? (DateTimeOffset?)null : (DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(byteIndex: 36, isBigEndian: true)));
             return (filename: locFilename, qpErrorId: locQperrorid, bootCountValid: locBootcountvalid, bootCount: locBootcount, exceptionCount: locExceptioncount, upTime: locUptime, onTime: locOntime, minVoltage: locMinvoltage, voltage: locVoltage, queue: locQueue, signal: locSignal, dateTime: locDatetime);
        }
 

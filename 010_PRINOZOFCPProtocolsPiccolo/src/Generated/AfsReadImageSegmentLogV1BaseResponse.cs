@@ -3,6 +3,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -4,6 +4,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -197,12 +197,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     paramName: nameof(bondedDevicesBitmask),
                     message: FormattableString.Invariant($"Invalid data length of '{bondedDevicesBitmask.Count}'. The buffer should have at least 2 byte(s) and at most 2 byte(s)."));
             InternalBytes.AddRange(bondedDevicesBitmask);
-            InternalBytes.AddRange(percentConnectionTimePhone.ToBigEndianBytes(bytes: 1));
-            InternalBytes.AddRange(percentConnectionTimeMobileApp.ToBigEndianBytes(bytes: 1));
-            InternalBytes.AddRange(percentConnectionTimeOtherHa.ToBigEndianBytes(bytes: 1));
-            InternalBytes.AddRange(numDisconnects.ToBigEndianBytes(bytes: 1));
-            InternalBytes.AddRange(numStreamStartsBroadcast.ToBigEndianBytes(bytes: 1));
-            InternalBytes.AddRange(numStreamStartsNonBroadcast.ToBigEndianBytes(bytes: 1));
+            InternalBytes.AddRange(percentConnectionTimePhone.ToBigEndianBytes(1));
+            InternalBytes.AddRange(percentConnectionTimeMobileApp.ToBigEndianBytes(1));
+            InternalBytes.AddRange(percentConnectionTimeOtherHa.ToBigEndianBytes(1));
+            InternalBytes.AddRange(numDisconnects.ToBigEndianBytes(1));
+            InternalBytes.AddRange(numStreamStartsBroadcast.ToBigEndianBytes(1));
+            InternalBytes.AddRange(numStreamStartsNonBroadcast.ToBigEndianBytes(1));
             InternalBytes.Add(side);
             {
                 byte SizeCalculatorByte = 0;
@@ -235,7 +235,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             InternalBytes.AddRange(minimumUnusedStack);
             // The task id is written as one byte.
             InternalBytes.AddRange(((int)taskId).ToBigEndianBytes(bits: 1));
-            InternalBytes.AddRange(percentTimeStreaming.ToBigEndianBytes(bytes: 1));
+            InternalBytes.AddRange(percentTimeStreaming.ToBigEndianBytes(1));
 
             // Output shorter than 26 bytes is padded with zeros. The fields written above fill 23
             // bytes, so three zero bytes always follow them.

@@ -125,7 +125,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCfxExceptionCodes)_rawBytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx && 
+                if (exceptionGroup == ExceptionGroups.EzairoCfx && 
                     exceptionCode == EzairoCfxExceptionCodes.Double)
                 {
                     // Type identified, create concrete response
@@ -154,7 +154,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionGroup = (ExceptionGroups)_rawBytes.GetUInt16(1);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx)
+                if (exceptionGroup == ExceptionGroups.EzairoCfx)
                 {
                     // Type identified, create concrete response
                     return new DevGetExceptionV2CfxExceptionResponse(
@@ -178,7 +178,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCfxExceptionCodes)_rawBytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx && 
+                if (exceptionGroup == ExceptionGroups.EzairoCfx && 
                     exceptionCode == EzairoCfxExceptionCodes.InterimWatchdog)
                 {
                     // Type identified, create concrete response
@@ -204,7 +204,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionGroup = (ExceptionGroups)_rawBytes.GetUInt16(1);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3)
+                if (exceptionGroup == ExceptionGroups.EzairoCm3)
                 {
                     // Type identified, create concrete response
                     return new DevGetExceptionV2Cm3ExceptionResponse(
@@ -227,7 +227,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)_rawBytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.HardwareWatchdog)
                 {
                     // Type identified, create concrete response
@@ -251,7 +251,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)_rawBytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.NvmWriteError)
                 {
                     // Type identified, create concrete response
@@ -320,7 +320,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionType = (EzairoCm3QpExceptionTypes)_rawBytes.GetUInt16(9);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
                     exceptionType == EzairoCm3QpExceptionTypes.AssertionId)
                 {
@@ -346,7 +346,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionType = (EzairoCm3QpExceptionTypes)_rawBytes.GetUInt16(9);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
                     exceptionType == EzairoCm3QpExceptionTypes.ErrorId)
                 {
@@ -375,7 +375,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)_rawBytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException)
                 {
                     // Type identified, create concrete response
@@ -436,7 +436,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionType = (EzairoCm3QpExceptionTypes)bytes.GetUInt16(9);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
                     exceptionType == EzairoCm3QpExceptionTypes.AssertionId)
                 {
@@ -461,7 +461,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionType = (EzairoCm3QpExceptionTypes)bytes.GetUInt16(9);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
                     exceptionType == EzairoCm3QpExceptionTypes.ErrorId)
                 {
@@ -485,7 +485,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)bytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.HardwareWatchdog)
                 {
                     // Type identified, deserialize from bytes
@@ -508,7 +508,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)bytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.NvmWriteError)
                 {
                     // Type identified, deserialize from bytes
@@ -531,7 +531,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCm3ExceptionCodes)bytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3 && 
+                if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException)
                 {
                     // Type identified, deserialize from bytes
@@ -577,7 +577,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCfxExceptionCodes)bytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx && 
+                if (exceptionGroup == ExceptionGroups.EzairoCfx && 
                     exceptionCode == EzairoCfxExceptionCodes.Double)
                 {
                     // Type identified, deserialize from bytes
@@ -600,7 +600,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionCode = (EzairoCfxExceptionCodes)bytes.GetUInt16(3);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx && 
+                if (exceptionGroup == ExceptionGroups.EzairoCfx && 
                     exceptionCode == EzairoCfxExceptionCodes.InterimWatchdog)
                 {
                     // Type identified, deserialize from bytes
@@ -622,7 +622,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionGroup = (ExceptionGroups)bytes.GetUInt16(1);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cfx)
+                if (exceptionGroup == ExceptionGroups.EzairoCfx)
                 {
                     // Type identified, deserialize from bytes
                     _ = DevGetExceptionV2CfxExceptionResponse.FromBytes(
@@ -643,7 +643,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var exceptionGroup = (ExceptionGroups)bytes.GetUInt16(1);
 
                 // Check discriminating fields to identify type
-                if (exceptionGroup == ExceptionGroups.Cm3)
+                if (exceptionGroup == ExceptionGroups.EzairoCm3)
                 {
                     // Type identified, deserialize from bytes
                     _ = DevGetExceptionV2Cm3ExceptionResponse.FromBytes(

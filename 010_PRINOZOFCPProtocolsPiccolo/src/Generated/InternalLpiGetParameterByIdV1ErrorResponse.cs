@@ -1,3 +1,4 @@
+using PRINOZO.Common.Extensions.System;
 #pragma warning disable 1591
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

@@ -127,7 +127,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			if (bytes.Count < 3) throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for MmsAdaptiveTuningUponTriggerModalityV1");
 			if (bytes.Array[bytes.Offset] != (int)CmdId) throw new PiccoloProtocolCommandException("Unexpected cmdId value");
 
-			ushort length = ((IReadOnlyList<byte>)bytes).GetUInt16(bigEndian: true, offset: 1);
+			ushort length = ((IReadOnlyList<byte>)bytes).GetUInt16(isBigEndian: true, byteIndex: 1);
 			// This check only runs when length is over 12, so a record with no frame bytes is
 			// still accepted when it is short.
 			if (length > 12 && length + 3 > bytes.Count) throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field specifies for MmsAdaptiveTuningUponTriggerModalityV1");
@@ -141,9 +141,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bool dataVolatile = (bytes.Count >= 5 && (bytes.Array[bytes.Offset + 4] & 0x02) != 0);
 
 			byte bootCount = (byte)(bytes.Count < 5 ? 0x00 : ((byte)(bytes.Array[bytes.Offset + 4] & 0x7C) >> 2));
-			uint sequenceNumber = (uint)(bytes.Count < 9 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(bigEndian: true, offset: 5));
-			uint timestamp = (uint)(bytes.Count < 13 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(bigEndian: true, offset: 9));
-			ushort numberOfValidFrames = (ushort)(bytes.Count < 15 ? 0x0000 : ((IReadOnlyList<byte>)bytes).GetUInt16(bigEndian: true, offset: 13));
+			uint sequenceNumber = (uint)(bytes.Count < 9 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 5));
+			uint timestamp = (uint)(bytes.Count < 13 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 9));
+			ushort numberOfValidFrames = (ushort)(bytes.Count < 15 ? 0x0000 : ((IReadOnlyList<byte>)bytes).GetUInt16(isBigEndian: true, byteIndex: 13));
 			// The frames start at offset 15, after the 12 fixed bytes. The result is a view over
 			// the caller's array, not a copy.
 			var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12));

@@ -143,11 +143,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // shorter than the stated length makes the ArraySegment constructor throw.
             var frameBytes = length - 12 > 0
                 ? new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)
-                : Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+                : PiccoloProtocolExtensions.EmptyByteArray;
             
             // Anything past this record is handed back so the caller can decode the next record
             // from the same buffer; an exact fit gives an empty remainder.
-            remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : Piccolo.PiccoloProtocolExtensions.EmptyByteArray;
+            remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
             return (length,
                 lastAvailableRecord,
                 recordToFollow,

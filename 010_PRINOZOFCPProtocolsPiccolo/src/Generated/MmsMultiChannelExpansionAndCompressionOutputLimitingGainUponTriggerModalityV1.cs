@@ -94,12 +94,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             IReadOnlyList<byte> frameBytes)
         {
             var bytes = new List<byte>();
-            bytes.AddRange(233.ToBigEndianBytes(dataByteCount:1));
+            bytes.AddRange(233.ToBigEndianBytes(1));
             // The length counts every byte after the 3-byte header: 2 flag bytes, 4 + 4 + 2 bytes
             // of counters, then the frames. For example, 4 frame bytes give a length of 16 and a
             // 19-byte record.
             ushort lengthBytes = (ushort)(12 + frameBytes.Count);
-            bytes.AddRange(lengthBytes.ToBigEndianBytes(dataByteCount:2));
+            bytes.AddRange(lengthBytes.ToBigEndianBytes(2));
             byte temp = 0;
             if (lastAvailableRecord)
             {
@@ -129,9 +129,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // count.
             temp |= (byte)(bootCount << 2);
             bytes.Add(temp);
-            bytes.AddRange(sequenceNumber.ToBigEndianBytes(dataByteCount:4));
-            bytes.AddRange(timestamp.ToBigEndianBytes(dataByteCount:4));
-            bytes.AddRange(numberOfValidFrames.ToBigEndianBytes(dataByteCount:2));
+            bytes.AddRange(sequenceNumber.ToBigEndianBytes(4));
+            bytes.AddRange(timestamp.ToBigEndianBytes(4));
+            bytes.AddRange(numberOfValidFrames.ToBigEndianBytes(2));
             bytes.AddRange(frameBytes);
             if (bytes.Count < MinimumLength)
             {

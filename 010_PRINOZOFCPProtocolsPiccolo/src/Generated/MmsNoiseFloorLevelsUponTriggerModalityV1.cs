@@ -204,7 +204,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (bytes.Array![bytes.Offset + 0] != (byte)CmdId) throw new PiccoloProtocolCommandException("Unexpected cmdId value");
 
             // Length, Length(16)
-            var length = bytes.GetUInt16(1, bigEndian: true);
+            var length = bytes.GetUInt16(1, isBigEndian: true);
 
             // LastAvailableRecord, bool(1)
             // RecordToFollow, bool(1)
@@ -230,13 +230,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var bootCount = bytes.Count < 5 ? (byte)0 : (byte)((bytes.Array![bytes.Offset + 4] & 0x7C) >> 2);
 
             // SequenceNumber, UInt32(32)
-            var sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, bigEndian: true);
+            var sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, isBigEndian: true);
 
             // Timestamp, UInt32(32)
-            var timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, bigEndian: true);
+            var timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, isBigEndian: true);
 
             // NumberOfValidFrames, UInt16(16)
-            var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, bigEndian: true);
+            var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, isBigEndian: true);
 
             // FrameBytes, Modality(varies)
             var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array!, bytes.Offset + 15, length - 12);

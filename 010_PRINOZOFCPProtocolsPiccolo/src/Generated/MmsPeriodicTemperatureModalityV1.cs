@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using PRINOZO.Common.Extensions.System;
 
 // ReSharper disable All - Don't Recompile Me
 

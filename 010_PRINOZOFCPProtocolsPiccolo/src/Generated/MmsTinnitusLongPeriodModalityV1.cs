@@ -245,7 +245,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Unexpected cmdId value");
             }
 
-            ushort length = bytes.GetUInt16(1, bigEndian: true);
+            ushort length = bytes.GetUInt16(1, isBigEndian: true);
 
             // Byte 3 holds three flags in bits 0..2 and RequestId in bits 3..7, mirroring the
             // layout written by ToBytes.
@@ -263,11 +263,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             byte bootCount = bytes.Count < 5 ? (byte)0 : (byte)((bytes.Array[bytes.Offset + 4] & (uint)(0b0111_1100)) >> 2);
 
-            uint sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, bigEndian: true);
+            uint sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, isBigEndian: true);
 
-            uint timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, bigEndian: true);
+            uint timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, isBigEndian: true);
 
-            ushort numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, bigEndian: true);
+            ushort numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, isBigEndian: true);
 
             // Frame bytes are only demanded when length exceeds the 12 fixed bytes. A shorter
             // length yields empty frames, and the fixed fields are still read from whatever bytes

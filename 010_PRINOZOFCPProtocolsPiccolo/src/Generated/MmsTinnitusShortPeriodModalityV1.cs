@@ -242,7 +242,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Unexpected cmdId value");
             }
 
-            ushort length = bytes.GetUInt16(1, bigEndian: true);
+            ushort length = bytes.GetUInt16(1, isBigEndian: true);
 
             bool lastAvailableRecord = bytes.Count >= 4 && ((bytes.Array[bytes.Offset + 3] & (1 << 0)) != 0);
 
@@ -258,11 +258,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             byte bootCount = bytes.Count < 5 ? (byte)0 : (byte)((bytes.Array[bytes.Offset + 4] & (uint)(0b0111_1100)) >> 2);
 
-            uint sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, bigEndian: true);
+            uint sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, isBigEndian: true);
 
-            uint timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, bigEndian: true);
+            uint timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, isBigEndian: true);
 
-            ushort numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, bigEndian: true);
+            ushort numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, isBigEndian: true);
 
             // Frame bytes are only demanded when length exceeds the 12 fixed bytes. A shorter
             // length yields empty frames.

@@ -124,7 +124,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bytes.AddRange(e2eHeader);
 
 			// e2eCmdId
-			bytes.AddRange(((int)e2eCmdId).ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(((int)e2eCmdId).ToBigEndianBytes(1));
 
 			// e2ePayload
 			if (e2ePayload.Count != 8) throw new ArgumentOutOfRangeException(nameof(e2ePayload), Invariant($"Invalid data length of '{e2ePayload.Count}'. The buffer should have at least {8} byte(s) and at most {8} byte(s)."));

@@ -114,7 +114,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bytes.Add(setBitsToOneByte);
 
 			// controlFlags
-			bytes.AddRange(((int)controlFlags).ToBigEndianBytes(byteCount: 2));
+			bytes.AddRange(((int)controlFlags).ToBigEndianBytes(2));
 
 			return bytes;
 		}

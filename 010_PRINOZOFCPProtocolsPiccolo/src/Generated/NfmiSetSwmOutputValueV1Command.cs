@@ -103,10 +103,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bytes.Add(SubcmdId);
 
 			// pinNumber
-			bytes.AddRange(pinNumber.ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(pinNumber.ToBigEndianBytes(1));
 
 			// pinValue
-			bytes.AddRange(pinValue.ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(pinValue.ToBigEndianBytes(1));
 
 			return bytes;
 		}

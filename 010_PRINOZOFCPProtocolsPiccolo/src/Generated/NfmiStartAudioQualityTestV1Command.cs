@@ -101,7 +101,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bytes.Add(SubcmdId);
 
 			// blocks
-			bytes.AddRange(blocks.ToBigEndianBytes(byteCount: 3));
+			bytes.AddRange(blocks.ToBigEndianBytes(3));
 
 			return bytes;
 		}

@@ -104,19 +104,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			bytes.Add(SubcmdId);
 
 			// coilVoltage
-			bytes.AddRange(coilVoltage.ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(coilVoltage.ToBigEndianBytes(1));
 
 			// carrierMultiplier
-			bytes.AddRange(carrierMultiplier.ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(carrierMultiplier.ToBigEndianBytes(1));
 
 			// id
-			bytes.AddRange(id.ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(id.ToBigEndianBytes(1));
 
 			// role
-			bytes.AddRange(((int)role).ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(((int)role).ToBigEndianBytes(1));
 
 			// streamType
-			bytes.AddRange(((int)streamType).ToBigEndianBytes(byteCount: 1));
+			bytes.AddRange(((int)streamType).ToBigEndianBytes(1));
 
 			return bytes;
 		}

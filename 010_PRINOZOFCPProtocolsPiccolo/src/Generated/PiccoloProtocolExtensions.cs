@@ -161,7 +161,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         // Special int24 functions
         
-        public static int GetInt24(this IReadOnlyList<byte> bytes, int byteIndex, bool isBigEndian)
+        public static int GetInt24(this IReadOnlyList<byte> bytes, int byteIndex, bool isBigEndian = true)
         {
             var itemBytes = new List<byte>();
             itemBytes.AddRange(bytes.Skip(byteIndex).Take(3));
@@ -186,7 +186,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return itemBytes.GetInt(0, isBigEndian);
         }
         
-        public static uint GetUInt24(this IReadOnlyList<byte> bytes, int byteIndex, bool isBigEndian)
+        public static uint GetUInt24(this IReadOnlyList<byte> bytes, int byteIndex, bool isBigEndian = true)
         {
             var itemBytes = new List<byte>();
             itemBytes.AddRange(bytes.Skip(byteIndex).Take(3));
@@ -238,6 +238,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         }
         
         /// <summary>
+        /// The part of the segment after its first offset items, over the same array, so a caller can
+        /// tell from the Offset how much was consumed; past the end it is empty, as Enumerable.Skip is.
+        /// </summary>
+        public static ArraySegment<T> Skip<T>(this ArraySegment<T> segment, int offset)
+        {
+            var skipped = Math.Min(Math.Max(offset, 0), segment.Count);
+            return new ArraySegment<T>(segment.Array, segment.Offset + skipped, segment.Count - skipped);
+        }
+
+        /// <summary>The first count items of the segment (all of them if it is shorter), over the same array.</summary>
+        public static ArraySegment<T> Take<T>(this ArraySegment<T> segment, int count) =>
+            new ArraySegment<T>(segment.Array, segment.Offset, Math.Min(Math.Max(count, 0), segment.Count));
+
+        /// <summary>
         /// The index is relative to the segment's Offset. The result is a copy and does not share
         /// the source array.
         /// </summary>
@@ -267,7 +281,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         private static readonly List<int> _sortedBranchIds = new List<int>(new [] { 4,6,5,8,7,11,10,16,23,9,12,14,15,18,19,21,22,20 });
         
-        public static int CompareProtocolVersions(Version v1, Version v2)
+        public static int CompareProtocolVersions(this Version v1, Version v2)
         {
             var result = v1.Major.CompareTo(v2.Major);
             if (result != 0)

@@ -163,7 +163,7 @@ internal class RfSetControlFlagsV2aCommand : IRfSetControlFlagsV2aCommand, IIsSu
                        (bytes.Array![bytes.Offset + 3] & 0x01) != 0;
 
         var controlFlags = (RfSetControlFlagsV2aControlFlags)(bytes.Count >= 6 ?
-            bytes.GetUInt16(4, bigEndian: true) :
+            bytes.GetUInt16(4, isBigEndian: true) :
             0);
 
         // Skips the three header bytes plus the payload; with payload size 3 the remainder starts

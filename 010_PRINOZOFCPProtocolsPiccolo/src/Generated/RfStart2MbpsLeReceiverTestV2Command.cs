@@ -182,7 +182,7 @@ internal class RfStart2MbpsLeReceiverTestV2Command : IRfStart2MbpsLeReceiverTest
         // zero.
         var receiveTime = bytes.Count < 9 ?
             (uint)0 :
-            bytes.GetUInt32(5, bigEndian: true);
+            bytes.GetUInt32(5, isBigEndian: true);
 
         var phyMode = bytes.Count < 10 ?
             (byte)0 :

@@ -1,5 +1,6 @@
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
+using PRINOZO.Common.Logging;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {

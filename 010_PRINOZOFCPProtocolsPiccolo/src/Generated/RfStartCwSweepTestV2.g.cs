@@ -62,10 +62,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (!IsSupported)
                 throw new PiccoloProtocolCommandException("Command not supported");
     
-            power.ThrowIfOutOfBounds(nameof(power), minValueInclusive: (sbyte)-20, maxValueInclusive: (sbyte)6);
-            onTime.ThrowIfOutOfBounds(nameof(onTime), minValueInclusive: 0, maxValueInclusive: 2147483647);
-            offTime.ThrowIfOutOfBounds(nameof(offTime), minValueInclusive: 0, maxValueInclusive: 2147483647);
-            channels.ThrowIfOutOfBounds(nameof(channels), minValueInclusive: (byte)1, maxValueInclusive: (byte)40);
+            power.ThrowIfOutOfBounds(nameof(power), (sbyte)-20, (sbyte)6);
+            onTime.ThrowIfOutOfBounds(nameof(onTime), 0, 2147483647);
+            offTime.ThrowIfOutOfBounds(nameof(offTime), 0, 2147483647);
+            channels.ThrowIfOutOfBounds(nameof(channels), (byte)1, (byte)40);
             channelArray.ThrowIfNull(nameof(channelArray));
     
             _logger?.Debug($"Creating RfStartCwSweepTestV2(power: {power}, onTime: {onTime}, offTime: {offTime}, channels: {channels}, channelArray: {channelArray})");

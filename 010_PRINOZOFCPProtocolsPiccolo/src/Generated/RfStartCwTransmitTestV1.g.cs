@@ -60,10 +60,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (!IsSupported)
                 throw new PiccoloProtocolCommandException("Command not supported");
     
-            channel.ThrowIfOutOfBounds(nameof(channel), minValueInclusive: (byte)0, maxValueInclusive: (byte)39);
-            onTime.ThrowIfOutOfBounds(nameof(onTime), minValueInclusive: 0, maxValueInclusive: 2147483647);
-            transmitDelay.ThrowIfOutOfBounds(nameof(transmitDelay), minValueInclusive: 0, maxValueInclusive: 2147483647);
-            power.ThrowIfOutOfBounds(nameof(power), minValueInclusive: (sbyte)-20, maxValueInclusive: (sbyte)6);
+            channel.ThrowIfOutOfBounds(nameof(channel), (byte)0, (byte)39);
+            onTime.ThrowIfOutOfBounds(nameof(onTime), 0, 2147483647);
+            transmitDelay.ThrowIfOutOfBounds(nameof(transmitDelay), 0, 2147483647);
+            power.ThrowIfOutOfBounds(nameof(power), (sbyte)-20, (sbyte)6);
     
             _logger?.Debug($"Creating RfStartCwTransmitTestV1(channel: {channel}, onTime: {onTime}, transmitDelay: {transmitDelay}, power: {power})");
             return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(channel, onTime, transmitDelay, power), _isProgrammingLockRequired);

@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (!IsSupported)
                 throw new PiccoloProtocolCommandException("Command not supported");
     
-            iterations.ThrowIfOutOfBounds(nameof(iterations), minValueInclusive: (ushort)1, maxValueInclusive: (ushort)65535);
+            iterations.ThrowIfOutOfBounds(nameof(iterations), (ushort)1, (ushort)65535);
     
             _logger?.Debug($"Creating RfStartE2eAdvertisingChannelTestV1(iterations: {iterations})");
             return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(iterations), _isProgrammingLockRequired);

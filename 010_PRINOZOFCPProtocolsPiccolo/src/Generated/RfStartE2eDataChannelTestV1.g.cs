@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (!IsSupported)
                 throw new PiccoloProtocolCommandException("Command not supported");
     
-            iterations.ThrowIfOutOfBounds(nameof(iterations), minValueInclusive: (ushort)1, maxValueInclusive: (ushort)65535);
+            iterations.ThrowIfOutOfBounds(nameof(iterations), (ushort)1, (ushort)65535);
             channelMap.ThrowIfNull(nameof(channelMap));
             if (channelMap.Count != 5)
                 throw new ArgumentOutOfRangeException(nameof(channelMap), FormattableString.Invariant($"Invalid data length of '{channelMap.Count}'. The buffer should have at least 5 byte(s) and at most 5 byte(s)."));

@@ -1,3 +1,4 @@
+using PRINOZO.Common.Logging;
 #nullable enable
 #pragma warning disable 1587
 /// <summary>

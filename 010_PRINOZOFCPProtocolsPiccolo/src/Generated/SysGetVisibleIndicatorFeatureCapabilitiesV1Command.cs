@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             {
                 CmdId,
             };
-            bytes.AddRange(((int)EnumItemId).ToBigEndianBytes(bytesNo: 2));
+            bytes.AddRange(((int)EnumItemId).ToBigEndianBytes(2));
             return bytes;
         }
 

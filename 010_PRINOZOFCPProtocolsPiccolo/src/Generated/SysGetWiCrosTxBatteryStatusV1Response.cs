@@ -43,7 +43,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // The length byte counts only the payload after it: level plus flags.
             const byte requestLen = 2;
             bytes.Add(requestLen);
-            bytes.AddRange(level.ToBigEndianBytes(bytesNo: 1));
+            bytes.AddRange(level.ToBigEndianBytes(1));
             byte validFlags = 0;
             if (valid) validFlags |= 1;
             bytes.Add(validFlags);

@@ -70,12 +70,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             };
             // Only the low byte of the space id is written, so enum values above 255 lose their
             // high bits.
-            bytes.AddRange(((int)spaceId).ToBigEndianBytes(bytesNo: 1));
+            bytes.AddRange(((int)spaceId).ToBigEndianBytes(1));
             // The length is cast to ushort. With more than 65535 bytes it wraps while all of the
             // data is still appended.
             var length = (ushort)data.Count;
-            bytes.AddRange(length.ToBigEndianBytes(bytesNo: 2));
-            bytes.AddRange(address.ToBigEndianBytes(bytesNo: 4));
+            bytes.AddRange(length.ToBigEndianBytes(2));
+            bytes.AddRange(address.ToBigEndianBytes(4));
             bytes.AddRange(data);
             return bytes;
         }
