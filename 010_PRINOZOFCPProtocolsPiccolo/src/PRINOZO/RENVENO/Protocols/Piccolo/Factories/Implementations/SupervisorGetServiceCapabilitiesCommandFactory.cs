@@ -8,7 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 	using Common.ComponentFramework;
 	using Common.Extensions.System;
 	using Common.Logging;
-    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Supervisor.GetCapabilitiesV1 instead.", false)]
@@ -53,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// The reply is decoded into a set of integers, presumably the capability bit indices
 			// the queried service reports.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType.Supervisor, formattedCommand,
-			                                                                 requiredResponse: false);
+			                                                                 isProgrammingLockRequired: false);
 		}
 
 		#endregion

@@ -8,7 +8,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 	using Common.Extensions.System;
 	using Common.Logging;
 	using Capabilities;
-    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Supervisor.GetServicesV1 instead.", false)]
@@ -66,7 +65,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// No response is required, so the command may complete without a reply, as with the
 			// other supervisor queries here.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType.Supervisor, formattedCommand,
-			                                                                 requiredResponse: false);
+			                                                                 isProgrammingLockRequired: false);
 		}
 
 		#endregion

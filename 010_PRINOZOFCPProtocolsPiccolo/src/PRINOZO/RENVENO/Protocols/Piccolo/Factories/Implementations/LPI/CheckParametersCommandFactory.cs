@@ -7,9 +7,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 	using Common.ComponentFramework;
 	using Common.Extensions.System;
 	using Common.Logging;
-	using MetaDatabase.Basic;
 	using Factories.LPI;
-    using PRINOZO.FCP.Protocols.Extensions;
     using static System.FormattableString;
 
 	[Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.CheckParametersV1 instead.", false)]
@@ -59,8 +57,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 
 			_logger.Debug(() => Invariant($"Creating LPI Check Parameters command: {commandBuilder.Stream.ToHexString(" ")}."));
 			return new
-				ExtendedPacketizationPiccoloCommand<int>(PiccoloServiceType.Programming, commandBuilder.Stream, requiredResponse: true,
-				                                         responseDecoder: DecodeResponse);
+				ExtendedPacketizationPiccoloCommand<int>(PiccoloServiceType.Programming, commandBuilder.Stream, isProgrammingLockRequired: true,
+				                                         responseDecodingFunc: DecodeResponse);
 		}
 
 		#endregion
