@@ -9,6 +9,7 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
 using Xunit;
 
 namespace ProFit.Tests.Piccolo
@@ -65,6 +66,37 @@ namespace ProFit.Tests.Piccolo
             Assert.Null(noReply.DecodeResponse(new byte[] { 1, 5 }, out var rest));
             Assert.Equal(new byte[] { 1, 5 }, rest.ToArray());
             Assert.Throws<InvalidOperationException>(() => broken.DecodeResponse(new ArraySegment<byte>(new byte[] { 0 }), out _));
+        }
+
+        [Fact]
+        public void AnLpiReadRequestIsEncodedAsTheLpiDecoderReadsIt()
+        {
+            List<ProtocolElementRequest> Elements(params ushort[] indexes) => indexes.Select(i => new ProtocolElementRequest(i)).ToList();
+            var contexts = new List<ProtocolContextRequest>
+            {
+                new ProtocolContextRequest(1, new List<ProtocolGroupRequest>
+                {
+                    new ProtocolGroupRequest(0, new List<ProtocolParameterRequest>
+                    {
+                        new ProtocolParameterRequest(2, Elements(0, 1, 5)),
+                        new ProtocolParameterRequest(3, Elements()),
+                    }),
+                    new ProtocolGroupRequest(4, new List<ProtocolParameterRequest>()),
+                }),
+                new ProtocolContextRequest(2, new List<ProtocolGroupRequest>()),
+                new ProtocolContextRequest(300, new List<ProtocolGroupRequest>()),
+            };
+            var command = Resolved(new ReadParametersCommandFactory()).CreateCommand(contexts);
+            var all = new PiccoloReadBitStream();
+            all.EncodeAndAppendContexts(new List<ProtocolContextRequest>());
+
+            var decoded = new LpiBitstreamDecoder().DecodeGetOrCheckRequestsFromBitstream(command.CommandBytes.Skip(1).ToList());
+
+            Assert.Equal(0x45, command.CommandBytes[0]);
+            Assert.Equal("1(0(2(0 1 5) 3()) 4()) 2() 300()", string.Join(" ", decoded.Select(c =>
+                $"{c.Index}({string.Join(" ", c.Groups.Select(g => $"{g.Index}({string.Join(" ", g.Parameters.Select(p => $"{p.Index}({string.Join(" ", p.Elements.Select(e => e.Index))})"))})"))})")));
+            Assert.Equal(new byte[] { 0 }, all.Stream);
+            Assert.Empty(new LpiBitstreamDecoder().DecodeGetOrCheckRequestsFromBitstream(all.Stream));
         }
 
         /// <summary>The processor as the program's protocol factory creates it: programming payloads up to 493 bytes.</summary>
