@@ -184,18 +184,16 @@ namespace ProFit.Tests.Communications
         }
 
         /// <summary>
-        /// The BLE bond store the wireless programmer model keeps bonds in, on a database of the
-        /// shape its records read (the stock BleBonds.db is not in the sources).
+        /// The BLE bond store the wireless programmer model keeps bonds in, on a copy of the stock
+        /// BleBonds.db shipped beside the program (its version set as asked).
         /// </summary>
         private static SQLiteBleBondDataProvider CreateBondStore(int version)
         {
             var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "blebonds-" + Guid.NewGuid().ToString("N") + ".db");
+            System.IO.File.Copy(System.IO.Path.Combine(AppContext.BaseDirectory, "BleBonds.db"), path);
             using (var connection = new SQLite.SQLiteConnection(path))
             {
-                connection.Execute("CREATE TABLE DBVERSION (Version INTEGER)");
-                connection.Execute("INSERT INTO DBVERSION (Version) VALUES (?)", version);
-                connection.Execute("CREATE TABLE PROGRAMMER (IdentityAddress INTEGER, IdentityResolvingKey BLOB)");
-                connection.Execute("CREATE TABLE BOND (PatientID INTEGER, ProgrammerIdentityAddress INTEGER, IdentityAddress INTEGER, IdentityResolvingKey BLOB, LongTermKey BLOB, EncryptedDiversifier INTEGER, RandomValue BLOB, SerialNumber TEXT)");
+                connection.Execute("UPDATE DBVERSION SET Version = ?", version);
             }
             return new SQLiteBleBondDataProvider(new SQLiteConnectionProvider(path, false));
         }
