@@ -389,7 +389,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 Services.Programming.Afs.ReadBleFaultLogV1,
                 Services.Programming.Afs.EraseExceptionLogV1,
                 Services.Programming.Afs.ClearBleFaultLogV1,
-                Services.Programming.Device.RF.ClearBleFaultLogV1);
+                Services.Programming.Device.RF.ClearBleFaultLogV1,
+                Services.Programming.Afs.ReadExceptionTraceV1);
             // Everything in this list is exposed as a public command. The connection, the
             // transport and the processor are handed out as the same instances the protocol itself
             // uses.
@@ -604,7 +605,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 new DeviceFirmwareUpgradeGetScriptCapabilitiesCommandFactory();
 
             IDeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory deviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory =
-                new DeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory(MemoryBankProperties.Values.Select(x=>x.ID).AsReadOnlyCollection());
+                new DeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory(MemoryBankProperties.Values.Select(x=>(int)x.ID).AsReadOnlyCollection());
 
             return new CapabilityConstrainedContainer(
                 new IHasCapabilityBit[]

@@ -39,6 +39,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.ReceiverInC
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.UserInterface;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.RealTime;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.RealTime;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
@@ -483,7 +484,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             // currently means 0 through 10. Adding or removing a bank there changes which memory
             // blocks this command accepts.
             var deviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory = new DeviceFirmwareUpgradeGetNonvolatileMemoryBlockChecksumCommandFactory(
-                MemoryBankProperties.Values.Select(x => x.ID).AsReadOnlyCollection());
+                MemoryBankProperties.Values.Select(x => (int)x.ID).AsReadOnlyCollection());
 
             // Each firmware-upgrade command is built with the same factory instance that is
             // registered in the generic factory list below. Factory and command therefore share

@@ -25,6 +25,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _subscriptionCounters.Add(counter);
         }
 
+        /// <summary>Callers hand in the manager through its event interface; the manager class also counts its subscriptions.</summary>
+        public void AddSubscription(object manager) => AddSubscription((IEnsSubscriptionCounter<T>)manager);
+
         public SubscribeEventGroupIds GroupId { get; }
         public bool Subscribe { get; }
         public bool HasAny => _subscriptionCounters.Any();
@@ -93,7 +96,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			{
 				allEventCodes.Add(eventCode);
 			}
-            var validBitmap = allEventCodes.ToArray().GetBitmapMaskByEventCodes();
+            var validBitmap = PiccoloEventSubscriptionExtensionMethods.GetBitmapMaskByEventCodes(allEventCodes.ToArray());
             
             if (bitmap.Count > validBitmap.Count)
             {

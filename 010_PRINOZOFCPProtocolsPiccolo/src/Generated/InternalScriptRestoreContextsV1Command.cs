@@ -59,7 +59,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public IPiccoloCommand<INullResponse> CreateCommand(byte count, IReadOnlyList<byte> contextIndices)
         {
             // A count of zero is rejected, so at least one context must be named.
-            PiccoloProtocolExtensions.ThrowIfOutOfBounds(count, nameof(count), fromInclusive: (byte)1, toInclusive: (byte)255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(count, nameof(count), min: (byte)1, max: (byte)255);
             // Only null is checked here; the list length is never compared with count when
             // building the frame.
             contextIndices.ThrowIfNull(nameof(contextIndices));

@@ -59,7 +59,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             // Count must be between 1 and 255; it is not checked against the number of items in
             // the list.
-            PiccoloProtocolExtensions.ThrowIfOutOfBounds(count, nameof(count), fromInclusive: (byte)1, toInclusive: (byte)255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(count, nameof(count), min: (byte)1, max: (byte)255);
             contextIndices.ThrowIfNull(nameof(contextIndices));
 
             _logger?.Debug($"Creating ScriptRestoreContextsV2(count: {count}, contextIndices: {contextIndices})");

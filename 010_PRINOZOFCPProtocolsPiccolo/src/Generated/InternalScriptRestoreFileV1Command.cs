@@ -57,10 +57,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public IPiccoloCommand<INullResponse> CreateCommand(byte flags, uint filespec)
         {
-            PiccoloProtocolExtensions.ThrowIfOutOfBounds(flags, nameof(flags), fromInclusive: (byte)0, toInclusive: (byte)255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(flags, nameof(flags), min: (byte)0, max: (byte)255);
             // The upper bound 16777215 is 2^24 − 1, the largest value that fits in the three bytes
             // written for the file spec.
-            PiccoloProtocolExtensions.ThrowIfOutOfBounds(filespec, nameof(filespec), fromInclusive: (uint)0, toInclusive: (uint)16777215);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(filespec, nameof(filespec), min: (uint)0, max: (uint)16777215);
 
             _logger?.Debug($"Creating ScriptRestoreFileV1(flags: {flags}, filespec: {filespec})");
 

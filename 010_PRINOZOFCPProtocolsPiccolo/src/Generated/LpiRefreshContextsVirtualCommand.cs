@@ -53,7 +53,7 @@ public class LpiRefreshContextsVirtualCommand : ILpiRefreshContextsVirtualComman
         if (!_lpiRefreshContextsV2.IsSupported)
         {
             var converted = contextIndex
-                .Select(x => ThrowIfOutOfBounds(x, nameof(contextIndex), (ushort)0, byte.MaxValue))
+                .Select(x => PiccoloProtocolExtensions.ThrowIfOutOfBounds(x, nameof(contextIndex), (ushort)0, byte.MaxValue))
                 .Select(x => (byte)x)
                 .ToList();
 
@@ -71,7 +71,7 @@ public class LpiRefreshContextsVirtualCommand : ILpiRefreshContextsVirtualComman
         if (!_lpiRefreshContextsV2.IsSupported)
         {
             var converted = contextIndex
-                .Select(x => ThrowIfOutOfBounds(x, nameof(contextIndex), (ushort)0, byte.MaxValue))
+                .Select(x => PiccoloProtocolExtensions.ThrowIfOutOfBounds(x, nameof(contextIndex), (ushort)0, byte.MaxValue))
                 .Select(x => (byte)x)
                 .ToList();
 

@@ -39,7 +39,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var command = CreateCommand();
 
-            _logger?.Debug($"Executing {nameof(MmGetCapabilitiesV1)}()");
+            _logger?.Debug($"Executing MmGetCapabilitiesV1()");
 
             return _commandProcessor.ExecuteCommandAsync(command);
         }
@@ -51,7 +51,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Command not supported");
             }
 
-            _logger?.Debug($"Creating {nameof(MmGetCapabilitiesV1)}()");
+            _logger?.Debug($"Creating MmGetCapabilitiesV1()");
 
             // The reply is decoded by the shared set-of-ints command type, so this class defines
             // no response decoder.

@@ -38,7 +38,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var command = CreateCommand();
 
-            _logger?.Debug($"Executing {nameof(MmGetControlFlagsV1)}()");
+            _logger?.Debug($"Executing MmGetControlFlagsV1()");
 
             return _commandProcessor.ExecuteCommandAsync(command);
         }
@@ -73,7 +73,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Command not supported");
             }
 
-            _logger?.Debug($"Creating {nameof(MmGetControlFlagsV1)}()");
+            _logger?.Debug($"Creating MmGetControlFlagsV1()");
 
             // The request shares CmdId 27 with the other multimodal queries and differs only in
             // SubcmdId 3.

@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // CreateCommand throws here on an unsupported aid, so nothing is cached in that case.
             var command = CreateCommand();
 
-            _logger?.Debug($"Executing {nameof(MmGetModalityIdentifierCapabilitiesV1)}()");
+            _logger?.Debug($"Executing MmGetModalityIdentifierCapabilitiesV1()");
 
             var response = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 
@@ -74,7 +74,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Command not supported");
             }
 
-            _logger?.Debug($"Creating {nameof(MmGetModalityIdentifierCapabilitiesV1)}()");
+            _logger?.Debug($"Creating MmGetModalityIdentifierCapabilitiesV1()");
 
             return new ExtendedPacketizationPiccoloCommandReturningSetOfInts((PiccoloServiceType)ServiceId, ToBytes(), _isProgrammingLockRequired);
         }

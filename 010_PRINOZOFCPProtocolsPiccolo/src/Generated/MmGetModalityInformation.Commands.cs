@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var command = CreateCommand(modalityIdentifier);
 
-            _logger?.Debug($"Executing {nameof(MmGetModalityInformationV1)}(modalityIdentifier: {nameof(OperableModalityIdentifiers)}.{modalityIdentifier})");
+            _logger?.Debug($"Executing MmGetModalityInformationV1(modalityIdentifier: {nameof(OperableModalityIdentifiers)}.{modalityIdentifier})");
 
             return _commandProcessor.ExecuteCommandAsync(command);
         }
@@ -71,7 +71,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Command not supported");
             }
 
-            _logger?.Debug($"Creating {nameof(MmGetModalityInformationV1)}(modalityIdentifier: {nameof(OperableModalityIdentifiers)}.{modalityIdentifier})");
+            _logger?.Debug($"Creating MmGetModalityInformationV1(modalityIdentifier: {nameof(OperableModalityIdentifiers)}.{modalityIdentifier})");
 
             // The identifier is sent in the request, so each call returns information for one
             // modality only.

@@ -336,7 +336,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     var response = _internalCommand.DecodeResponse(responseFromAid, out remainingBytes);
                     // Unlike V1, V2 decoding throws on any return code other than SUCCESS, so a
                     // failed read never yields a response object.
-                    if(response.ReturnCode != MM_NUMBER_OF_RECORDS_AVAILABLE_RETURN_CODE.SUCCESS)
+                    if(response.ReturnCode != MmErrorCodes.Success)
                     {
                         throw new InvalidOperationException($"An error has occurred while reading records. Error code: {response.ReturnCode}");
                     }
@@ -384,7 +384,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     var response = _internalCommand.DecodeResponse(responseFromAid, out remainingBytes);
                     // The try variant applies the same return code check as the plain V2 command,
                     // so a failed read throws rather than returning.
-                    if(response.ReturnCode != MM_NUMBER_OF_RECORDS_AVAILABLE_RETURN_CODE.SUCCESS)
+                    if(response.ReturnCode != MmErrorCodes.Success)
                     {
                         throw new InvalidOperationException($"An error has occurred while reading records. Error code: {response.ReturnCode}");
                     }
@@ -541,7 +541,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     var response = _internalCommand.DecodeResponse(responseFromAid, out remainingBytes);
                     // Any code other than SUCCESS throws while decoding, so the caller never gets
                     // a request id for a start that failed.
-                    if(response.ReturnCode != MM_START_RECORDS_REQUEST_RETURN_CODE.SUCCESS)
+                    if(response.ReturnCode != MmErrorCodes.Success)
                     {
                         throw new InvalidOperationException($"An error has occurred while starting the records request. Error code: {response.ReturnCode}");
                     }

@@ -270,7 +270,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(
                 SubscribeEventGroupIds.UI,
-                isSubscribe: true,
+                subscribe: true,
                 _subscribeCommand, _logger);
             // The request is built before the lock is taken; only the commit runs under the shared
             // lock, keeping it ordered against other UI group commits.
@@ -285,7 +285,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(
                 SubscribeEventGroupIds.UI,
-                isSubscribe: false,
+                subscribe: false,
                 _subscribeCommand, _logger);
             request.AddSubscription(this);
 

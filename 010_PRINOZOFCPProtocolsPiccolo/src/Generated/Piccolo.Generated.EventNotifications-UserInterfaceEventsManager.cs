@@ -85,7 +85,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             // All selected event codes go into one request and are committed together in a single
             // command instead of one command per event.
-            var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(SubscribeEventGroupIds.UI, isSubscribe: true, _subscribeCommand, _logger);
+            var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(SubscribeEventGroupIds.UI, subscribe: true, _subscribeCommand, _logger);
 
             if (statusChanged)
             {
@@ -164,7 +164,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             // Unsubscribing a manager that was never used still creates it through its property
             // before it is added to the request.
-            var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(SubscribeEventGroupIds.UI, isSubscribe: false, _subscribeCommand, _logger);
+            var request = new EnsManagerSubscriptionRequest<UIGroupEventCode>(SubscribeEventGroupIds.UI, subscribe: false, _subscribeCommand, _logger);
 
             if (statusChanged)
             {

@@ -18,41 +18,41 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Both bounds are inclusive, and the value is returned unchanged so a call can be chained
         /// inside an expression.
         /// </summary>
-        public static short ThrowIfOutOfBounds(this short value, string parameterName, short lowerBound, short upperBound)
+        public static short ThrowIfOutOfBounds(this short value, string parameterName, short min, short max)
         {
-            if (value < lowerBound)
+            if (value < min)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {lowerBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {min}"));
             }
-            if (value > upperBound)
+            if (value > max)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {upperBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {max}"));
             }
             return value;
         }
         
-        public static ushort ThrowIfOutOfBounds(this ushort value, string parameterName, ushort lowerBound, ushort upperBound)
+        public static ushort ThrowIfOutOfBounds(this ushort value, string parameterName, ushort min, ushort max)
         {
-            if (value < lowerBound)
+            if (value < min)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {lowerBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {min}"));
             }
-            if (value > upperBound)
+            if (value > max)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {upperBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {max}"));
             }
             return value;
         }
         
-        public static uint ThrowIfOutOfBounds(this uint value, string parameterName, uint lowerBound, uint upperBound)
+        public static uint ThrowIfOutOfBounds(this uint value, string parameterName, uint min, uint max)
         {
-            if (value < lowerBound)
+            if (value < min)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {lowerBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {min}"));
             }
-            if (value > upperBound)
+            if (value > max)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {upperBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {max}"));
             }
             return value;
         }
@@ -70,15 +70,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return value;
         }
         
-        public static sbyte ThrowIfOutOfBounds(this sbyte value, string parameterName, sbyte lowerBound, sbyte upperBound)
+        public static sbyte ThrowIfOutOfBounds(this sbyte value, string parameterName, sbyte min, sbyte max)
         {
-            if (value < lowerBound)
+            if (value < min)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {lowerBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be less than {min}"));
             }
-            if (value > upperBound)
+            if (value > max)
             {
-                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {upperBound}"));
+                throw new ArgumentOutOfRangeException(parameterName, value, FormattableString.Invariant($"Value cannot be greater than {max}"));
             }
             return value;
         }

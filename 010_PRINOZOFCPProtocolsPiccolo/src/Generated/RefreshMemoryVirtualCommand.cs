@@ -29,7 +29,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public async Task RefreshMemoryAsync(byte index)
         {
-            await RefreshMemoryAsync(index, VolumeResetOption.None).ConfigureAwait(false);
+            await RefreshMemoryAsync(index, VolumeResetOption.ConfiguredByParameter).ConfigureAwait(false);
         }
 
         public async Task RefreshMemoryAsync(byte index, VolumeResetOption volumeResetOption)
@@ -48,14 +48,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public IPiccoloCommand<IUiExecFeatureV2Response> CreateRefreshMemoryCommand(byte index)
         {
-            return CreateRefreshMemoryCommand(index, VolumeResetOption.None);
+            return CreateRefreshMemoryCommand(index, VolumeResetOption.ConfiguredByParameter);
         }
 
         public IPiccoloCommand<IUiExecFeatureV2Response> CreateRefreshMemoryCommand(byte index, VolumeResetOption volumeResetOption)
         {
             // Memory indices are limited to 0..7; out-of-range values throw before any command is
             // built.
-            ThrowIfOutOfBounds(index, nameof(index), 0, 7);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(index, nameof(index), 0, 7);
             // The indicator and E2e are always inhibited; the volume option only adds a volume
             // flag on top.
             var flags = UiExecFeatureV2Flags.InhibitIndicator | UiExecFeatureV2Flags.InhibitE2e | ConvertVolumeResetOptionToFlags(volumeResetOption);
@@ -64,12 +64,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public async Task RefreshCurrentMemoryAsync()
         {
-            await RefreshCurrentMemoryAsync(VolumeResetOption.None).ConfigureAwait(false);
+            await RefreshCurrentMemoryAsync(VolumeResetOption.ConfiguredByParameter).ConfigureAwait(false);
         }
 
         public IPiccoloCommand<IUiExecFeatureV2Response> CreateRefreshCurrentMemoryCommand()
         {
-            return CreateRefreshCurrentMemoryCommand(VolumeResetOption.None);
+            return CreateRefreshCurrentMemoryCommand(VolumeResetOption.ConfiguredByParameter);
         }
 
         public async Task RefreshCurrentMemoryAsync(VolumeResetOption volumeResetOption)

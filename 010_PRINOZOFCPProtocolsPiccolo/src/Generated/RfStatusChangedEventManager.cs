@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Fixed at construction. OnEventReceived compares its byte value with each
 			// notification's EventId.
-			EventCode = PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode.StatusChanged;
+			EventCode = PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode.StatusChanged;
 		}
 		#endregion // Constructors
 
@@ -169,8 +169,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		{
 			// Request for the RF group with isSubscribe true, carrying this manager as its only
 			// counter.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.RF,
 					true, // isSubscribe
 					_subscribeCommand,
@@ -194,8 +194,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task UnsubscribeAsync()
 		{
 			// Same as SubscribeAsync, but with isSubscribe false.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.RF,
 					false, // isSubscribe
 					_subscribeCommand,

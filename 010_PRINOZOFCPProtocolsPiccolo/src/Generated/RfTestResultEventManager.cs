@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Fixed at construction. OnEventReceived compares its byte value with each
 			// notification's EventId.
-			EventCode = PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode.TestResult;
+			EventCode = PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode.TestResult;
 		}
 		#endregion // Constructors
 
@@ -240,8 +240,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task SubscribeAsync()
 		{
 			// Request for the RF group with isSubscribe true, holding just this manager's counter.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.RF,
 					true, // isSubscribe
 					_subscribeCommand,
@@ -264,8 +264,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task UnsubscribeAsync()
 		{
 			// Same as SubscribeAsync, but with isSubscribe false.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.RFGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.RF,
 					false, // isSubscribe
 					_subscribeCommand,

@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Fixed at construction. OnEventReceived compares its byte value with each
 			// notification's EventId.
-			EventCode = PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode.ControlsChanged;
+			EventCode = PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode.ControlsChanged;
 		}
 		#endregion // Constructors
 
@@ -155,8 +155,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		{
 			// Request for the SmartReminders group with isSubscribe true, holding only this
 			// manager.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
 					true, // isSubscribe
 					_subscribeCommand,
@@ -179,8 +179,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task UnsubscribeAsync()
 		{
 			// Same as SubscribeAsync, but with isSubscribe false.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
 					false, // isSubscribe
 					_subscribeCommand,

@@ -80,8 +80,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		{
 			// Both events go into one request, so the device receives a single subscribe call for
 			// the group.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
 					true, // isSubscribe
 					_subscribeCommand,
@@ -96,7 +96,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				// interface that the concrete class also implements.
 				request.AddSubscription(
 						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
-						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) StatusChanged);
+						PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>) StatusChanged);
 			}
 
 			if( controlsChanged )
@@ -105,7 +105,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 				request.AddSubscription(
 						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
-						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) ControlsChanged);
+						PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>) ControlsChanged);
 			}
 
 			// With both flags false, nothing is sent and the lock is never taken.
@@ -150,8 +150,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		{
 			// Mirrors SubscribeManyAsync with isSubscribe false. Both events are combined into one
 			// unsubscribe request.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
 					false, // isSubscribe
 					_subscribeCommand,
@@ -163,7 +163,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 				request.AddSubscription(
 						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
-						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) StatusChanged);
+						PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>) StatusChanged);
 			}
 
 			if( controlsChanged )
@@ -172,7 +172,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 				request.AddSubscription(
 						(PRINOZO.FCP.Protocols.Piccolo.Generated.IEnsSubscriptionCounter<
-						PRINOZO.FCP.Protocols.Piccolo.SmartRemindersGroupEventCode>) ControlsChanged);
+						PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>) ControlsChanged);
 			}
 
 			// With both flags false, nothing is sent and the lock is never taken.

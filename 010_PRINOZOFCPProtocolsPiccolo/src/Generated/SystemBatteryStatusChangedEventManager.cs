@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Fixed at construction. OnEventReceived compares its byte value with each
 			// notification's EventId.
-			EventCode = PRINOZO.FCP.Protocols.Piccolo.SystemGroupEventCode.BatteryStatusChanged;
+			EventCode = PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode.BatteryStatusChanged;
 		}
 		#endregion // Constructors
 
@@ -153,8 +153,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task SubscribeAsync()
 		{
 			// Request for the System group with isSubscribe true, holding only this manager.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SystemGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.System,
 					true, // isSubscribe
 					_subscribeCommand,
@@ -176,8 +176,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public async Task UnsubscribeAsync()
 		{
 			// Same as SubscribeAsync, but with isSubscribe false.
-			var request = new PRINOZO.FCP.Protocols.Piccolo.EnsManagerSubscriptionRequest<
-					PRINOZO.FCP.Protocols.Piccolo.SystemGroupEventCode>(
+			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
+					PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>(
 					Protocols.Piccolo.SubscribeEventGroupIds.System,
 					false, // isSubscribe
 					_subscribeCommand,

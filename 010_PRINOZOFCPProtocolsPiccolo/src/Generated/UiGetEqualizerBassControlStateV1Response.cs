@@ -24,10 +24,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             this._rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
             this.Flags = result.flags;
-            ThrowIfOutOfBounds(this.Flags, nameof(Flags), 0, 255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(this.Flags, nameof(Flags), 0, 255);
 
             this.Level = result.level;
-            ThrowIfOutOfBounds(this.Level, nameof(Level), 0, 255);
+            PiccoloProtocolExtensions.ThrowIfOutOfBounds(this.Level, nameof(Level), 0, 255);
         }
 
         public byte Length { get; }

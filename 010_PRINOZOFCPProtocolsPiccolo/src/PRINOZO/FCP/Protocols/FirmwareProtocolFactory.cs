@@ -326,7 +326,7 @@ namespace PRINOZO.FCP.Protocols
         private static Task ResetPiccoloServicesAsync(IPiccoloCommandProcessor commandProcessor, ICategorizedLogger logger)
         {
             // The command is limited to Piccolo version 3.
-            var command = new SupResetServicesV1Command(commandProcessor, supportedVersions: new System.Collections.Generic.HashSet<int> { (int)PiccoloVersions.Version3 }, logger: logger);
+            var command = new SupResetServicesV1Command(commandProcessor, capabilities: new System.Collections.Generic.HashSet<int> { (int)PiccoloVersions.Version3 }, logger: logger);
             return command.ResetServicesAsync();
         }
 
@@ -339,7 +339,7 @@ namespace PRINOZO.FCP.Protocols
         private static Task<Version> GetProtocolVersionAsync(IPiccoloCommandProcessor commandProcessor, ICategorizedLogger logger)
         {
             // Limited to Piccolo version 3, like the reset command.
-            IDevGetProtocolVersionV1Command command = new DevGetProtocolVersionV1Command(commandProcessor, supportedVersions: new System.Collections.Generic.HashSet<int> { (int)PiccoloVersions.Version3 }, logger: logger);
+            IDevGetProtocolVersionV1Command command = new DevGetProtocolVersionV1Command(commandProcessor, capabilities: new System.Collections.Generic.HashSet<int> { (int)PiccoloVersions.Version3 }, logger: logger);
             return command.GetProtocolVersionAsync();
         }
 

@@ -65,7 +65,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
             {
                 // The count must fit the ushort cast below; 0 is rejected and 65535 is the largest
                 // value allowed, so 70000 throws here.
-                numberOfRecordsToRead.Value.ThrowIfOutOfBounds(nameof(numberOfRecordsToRead), min: 1, max: ushort.MaxValue);
+                numberOfRecordsToRead.Value.ThrowIfOutOfBounds(nameof(numberOfRecordsToRead), lowerBound: 1, upperBound: ushort.MaxValue);
             }
 
             // The cast cannot overflow because of the bounds check above.

@@ -63,7 +63,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
             if (numberOfRecordsToRead.HasValue)
             {
                 // Limits the count to 1 through 65535 so the ushort cast below keeps its value.
-                numberOfRecordsToRead.Value.ThrowIfOutOfBounds(nameof(numberOfRecordsToRead), min: 1, max: ushort.MaxValue);
+                numberOfRecordsToRead.Value.ThrowIfOutOfBounds(nameof(numberOfRecordsToRead), lowerBound: 1, upperBound: ushort.MaxValue);
             }
 
             // The cast is lossless because of the bounds check above.

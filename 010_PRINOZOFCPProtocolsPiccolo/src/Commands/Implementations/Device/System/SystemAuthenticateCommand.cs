@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.System
         }
 
         // This calculates the response given the challenge and the stored secret
-        private static byte[] Encrypt(byte[] data, byte[] secretKey)
+        internal static byte[] Encrypt(byte[] data, byte[] secretKey)
         {
             if (data.Length != 16)
             {

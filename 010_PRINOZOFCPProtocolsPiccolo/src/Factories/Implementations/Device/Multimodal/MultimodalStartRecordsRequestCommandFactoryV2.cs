@@ -83,7 +83,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimo
             byte errorCode = source[1];
             if (errorCode != 0)
             {
-                throw new InvalidOperationException(FormattableString.Invariant($"Executing the {nameof(CommandEnum.CMD_ID_MM_START_RECORDS_REQUEST_V2)} command failed. The aid returned error code {errorCode}."));
+                throw new InvalidOperationException(FormattableString.Invariant($"Executing the CMD_ID_MM_START_RECORDS_REQUEST_V2 command failed. The aid returned error code {errorCode}."));
             }
 
             remainingBytes = responseFromAid.Skip(lengthFieldPlusOne);
