@@ -171,7 +171,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// counter.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.RF,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.RF,
 					true, // isSubscribe
 					_subscribeCommand,
 					_logger);
@@ -196,7 +196,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Same as SubscribeAsync, but with isSubscribe false.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.RF,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.RF,
 					false, // isSubscribe
 					_subscribeCommand,
 					_logger);

@@ -242,7 +242,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Request for the RF group with isSubscribe true, holding just this manager's counter.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.RF,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.RF,
 					true, // isSubscribe
 					_subscribeCommand,
 					_logger);
@@ -266,7 +266,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Same as SubscribeAsync, but with isSubscribe false.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.RFGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.RF,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.RF,
 					false, // isSubscribe
 					_subscribeCommand,
 					_logger);

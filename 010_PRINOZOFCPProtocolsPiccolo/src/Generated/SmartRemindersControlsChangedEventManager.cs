@@ -157,7 +157,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// manager.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.SmartReminders,
 					true, // isSubscribe
 					_subscribeCommand,
 					_logger);
@@ -181,7 +181,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Same as SubscribeAsync, but with isSubscribe false.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.SmartReminders,
 					false, // isSubscribe
 					_subscribeCommand,
 					_logger);

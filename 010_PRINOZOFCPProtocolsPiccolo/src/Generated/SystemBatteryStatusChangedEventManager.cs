@@ -155,7 +155,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Request for the System group with isSubscribe true, holding only this manager.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.System,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.System,
 					true, // isSubscribe
 					_subscribeCommand,
 					_logger);
@@ -178,7 +178,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// Same as SubscribeAsync, but with isSubscribe false.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SystemGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.System,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.System,
 					false, // isSubscribe
 					_subscribeCommand,
 					_logger);
