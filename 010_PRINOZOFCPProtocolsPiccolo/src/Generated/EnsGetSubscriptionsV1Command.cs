@@ -142,7 +142,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Subcommand available only when device is enrolled.
         /// Service command - no programming lock required.
         /// </remarks>
-        public static byte ServiceId { get; } = (byte)PiccoloServiceType.ENS;
+        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Programming;
         public static byte CmdId { get; } = 25;
         public static byte SubcmdId { get; } = 8;
     }

@@ -180,7 +180,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// Updates the AFS and ISS notification subscriptions.  Returns no result. Subcommand allowed without security (but unlock will override any state set in an unlocked state).  Subcommand available only when device is enrolled.
         /// Service command - no programming lock required.
         /// </remarks>
-        public static byte ServiceId { get; } = (byte)PiccoloServiceType.ENS;
+        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Programming;
         public static byte CmdId { get; } = 25;
         public static byte SubcmdId { get; } = 5;
     }

@@ -102,7 +102,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _logger?.Debug($"Creating ImuStartSensorModeRequestV1(sensorType: ImuSensorTypes.{sensorType}, sensorMode: ImuSensorModes.{sensorMode})");
 
             return new ExtendedPacketizationPiccoloCommand<byte>(
-                serviceType: (PiccoloServiceType)ServiceId,
+                service: (PiccoloServiceType)ServiceId,
                 ToBytes(sensorType, sensorMode),
                 _isProgrammingLockRequired,
                 ResponseDecoder);

@@ -97,7 +97,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _logger?.Debug($"Creating ImuStartSleepMonitoringV1()");
 
             return new ExtendedPacketizationPiccoloCommand<DevReturnCodes>(
-                serviceType: (PiccoloServiceType)ServiceId,
+                service: (PiccoloServiceType)ServiceId,
                 ToBytes(),
                 _isProgrammingLockRequired,
                 ResponseDecoder);

@@ -97,7 +97,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _logger?.Debug($"Creating ImuStartStreamV1(streamId: ImuStreamIds.{streamId})");
 
             return new ExtendedPacketizationPiccoloCommand<ImuStartStopStreamReturnCodes>(
-                serviceType: (PiccoloServiceType)ServiceId,
+                service: (PiccoloServiceType)ServiceId,
                 ToBytes(streamId),
                 _isProgrammingLockRequired,
                 ResponseDecoder);

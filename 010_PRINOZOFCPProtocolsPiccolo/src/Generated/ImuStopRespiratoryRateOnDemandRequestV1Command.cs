@@ -96,7 +96,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _logger?.Debug($"Creating ImuStopRespiratoryRateOnDemandRequestV1()");
 
             return new ExtendedPacketizationPiccoloCommand<byte>(
-                serviceType: (PiccoloServiceType)ServiceId,
+                service: (PiccoloServiceType)ServiceId,
                 ToBytes(),
                 _isProgrammingLockRequired,
                 ResponseDecoder);

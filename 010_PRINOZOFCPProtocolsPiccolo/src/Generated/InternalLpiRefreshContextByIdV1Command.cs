@@ -75,7 +75,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _logger?.Debug(FormattableString.Invariant($"Creating LpiRefreshContextByIdV1(contextId: {contextId}, all: {all})"));
             return new FCP.Protocols.Piccolo.Commands.Implementations.ExtendedPacketizationPiccoloCommand<IInternalLpiRefreshContextByIdV1Response>(
-                    (FCP.Protocols.Piccolo.Commands.PiccoloServiceType)ServiceId,
+                    (FCP.Protocols.Piccolo.PiccoloServiceType)ServiceId,
                     ToBytes(contextId, all),
                     _isProgrammingLockRequired,
                     this.ResponseDecoder);

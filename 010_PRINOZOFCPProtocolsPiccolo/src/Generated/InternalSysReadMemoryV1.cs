@@ -85,13 +85,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 $"Creating SysReadMemoryV1(spaceId: MemoryTargetIdsV1.{spaceId}, length: {length}, address: {address})");
 
             return new ExtendedPacketizationPiccoloCommand<byte[]>(
-                serviceId: (PiccoloServiceType) ServiceId,
-                payloadBytes: ToBytes(
+                service: (PiccoloServiceType) ServiceId,
+                commandBytes: ToBytes(
                     spaceId: spaceId,
                     length: length,
                     address: address),
                 isProgrammingLockRequired: _isProgrammingLockRequired,
-                responseDecoder: ResponseDecoder);
+                responseDecodingFunc: ResponseDecoder);
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public async Task RefreshContextByIdAsync(ushort contextId)
         {
-            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: contextId, refreshAllContexts: false)).ConfigureAwait(false);
+            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: contextId, all: false)).ConfigureAwait(false);
             // Throws if either the error flag is set or the code is anything other than Success,
             // so a reply that is inconsistent in either way is also rejected.
             if (response.Error || response.ErrorCode != LpiErrorCodes.Success)
@@ -37,7 +37,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public async Task RefreshAllContextsAsync()
         {
             // The context id is ignored when refreshAllContexts is set, so 0 is passed.
-            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: 0, refreshAllContexts: true)).ConfigureAwait(false);
+            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: 0, all: true)).ConfigureAwait(false);
             if (response.Error || response.ErrorCode != LpiErrorCodes.Success)
             {
                 throw new InvalidOperationException(FormattableString.Invariant($"The command resulted in an error: {response.ErrorCode}"));
@@ -46,7 +46,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public async Task<(bool Success, LpiErrorCodes ErrorCode)> TryRefreshContextByIdAsync(ushort contextId)
         {
-            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: contextId, refreshAllContexts: false)).ConfigureAwait(false);
+            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: contextId, all: false)).ConfigureAwait(false);
             // Success depends only on the error flag. The code is returned as well, so callers can
             // inspect a non-Success code that came without the flag.
             return (!response.Error, response.ErrorCode);
@@ -54,7 +54,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public async Task<(bool Success, LpiErrorCodes ErrorCode)> TryRefreshAllContextsByIdAsync()
         {
-            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: 0, refreshAllContexts: true)).ConfigureAwait(false);
+            var response = await _commandProcessor.ExecuteCommandAsync(_internalCommand.CreateCommand(contextId: 0, all: true)).ConfigureAwait(false);
             return (!response.Error, response.ErrorCode);
         }
     }

@@ -281,7 +281,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var response = _internalCommand.DecodeResponse(responseFromAid, out remainingBytes);
                 // An exception is raised only when the error flag is set and the code is not
                 // NoError. A flagged error with NoError counts as success.
-                if ((response.Error) && (response.ErrorCode != LpiErrorCodes.NoError))
+                if ((response.Error) && (response.ErrorCode != LpiErrorCodes.Success))
                 {
                     throw new InvalidOperationException(FormattableString.Invariant($"The command resulted in an error: {response.ErrorCode}"));
                 }

@@ -243,7 +243,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                                                      isSigned,
                                                      unchecked((sbyte)floatConversion),
                                                      parameterValue.GetUInt32(
-                                                         offset: 0, 
+                                                         byteIndex: 0, 
                                                          isBigEndian: true)));
         }
 
@@ -276,7 +276,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                                                           isSigned,
                                                           unchecked((sbyte)floatConversion),
                                                           parameterValue.GetUInt32(
-                                                              offset: 0, 
+                                                              byteIndex: 0, 
                                                               isBigEndian: true)));
         }
         
@@ -338,7 +338,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsNull(_internalCommand.CreateCommand(
                                                      contextId,
                                                      parameterId,
-                                                     isSigned: false,  // 7.2.1.1
+                                                     signed: false,  // 7.2.1.1
                                                      floatConversion: 0, // 7.2.1.1
                                                      parameterValue)); // UInt8 converts to UInt32
         }
@@ -366,7 +366,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsNull(_internalCommand.CreateCommand(
                                                      contextId,
                                                      parameterId,
-                                                     isSigned: false,  // 7.4.1
+                                                     signed: false,  // 7.4.1
                                                      floatConversion: 0, // 7.4.1
                                                      parameterValue));
         }
@@ -404,7 +404,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsNull(_internalCommand.CreateCommand(
                                                      contextId,
                                                      parameterId,
-                                                     isSigned: false, // 7.9.1
+                                                     signed: false, // 7.9.1
                                                      floatConversion: 0, // 7.9.1
                                                      (uint)(parameterValue ? 1 : 0)));
         }
@@ -487,7 +487,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsErrorCode(_internalCommand.CreateCommand(
                                                           contextId,
                                                           parameterId,
-                                                          isSigned: false,  // 7.2.1.1
+                                                          signed: false,  // 7.2.1.1
                                                           floatConversion: 0, // 7.2.1.1
                                                           parameterValue)); // UInt8 converts to UInt32
         }
@@ -513,7 +513,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsErrorCode(_internalCommand.CreateCommand(
                                                           contextId,
                                                           parameterId,
-                                                          isSigned: false,  // 7.4.1
+                                                          signed: false,  // 7.4.1
                                                           floatConversion: 0, // 7.4.1
                                                           parameterValue));
         }
@@ -545,7 +545,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return new WrappedCommandReturnsErrorCode(_internalCommand.CreateCommand(
                                                           contextId,
                                                           parameterId,
-                                                          isSigned: false, // 7.9.1
+                                                          signed: false, // 7.9.1
                                                           floatConversion: 0, // 7.9.1
                                                           (uint)(parameterValue ? 1 : 0)));
         }
@@ -589,7 +589,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 // The response is decoded first, so remainingBytes is set before the error check
                 // can throw.
                 var response = _internalCommand.DecodeResponse(responseFromAid, out remainingBytes);
-                if(response.ErrorCode != LpiErrorCodes.NO_ERROR) throw new InvalidOperationException($"The command resulted in an error: {response.ErrorCode}");
+                if(response.ErrorCode != LpiErrorCodes.Success) throw new InvalidOperationException($"The command resulted in an error: {response.ErrorCode}");
                 return null;
             }
 

@@ -121,9 +121,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             }
             _logger?.Debug($"Creating RfGetClientDeviceUidV1()");
             return new ExtendedPacketizationPiccoloCommand<IRfGetClientDeviceUidV1BaseResponse>(
-                    serviceId: (PiccoloServiceType) ServiceId,
-                    requestBytes: ToBytes(),
-                    programmingLockRequired: _isProgrammingLockRequired,
+                    service: (PiccoloServiceType) ServiceId,
+                    commandBytes: ToBytes(),
+                    isProgrammingLockRequired: _isProgrammingLockRequired,
                     ResponseDecoder
                 );
         }

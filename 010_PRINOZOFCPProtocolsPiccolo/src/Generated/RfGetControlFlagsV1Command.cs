@@ -127,9 +127,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             }
             _logger?.Debug($"Creating RfGetControlFlagsV1()");
             return new ExtendedPacketizationPiccoloCommand<IRfGetControlFlagsV1Response>(
-                    serviceId: (PiccoloServiceType) ServiceId,
-                    requestBytes: ToBytes(),
-                    programmingLockRequired: _isProgrammingLockRequired,
+                    service: (PiccoloServiceType) ServiceId,
+                    commandBytes: ToBytes(),
+                    isProgrammingLockRequired: _isProgrammingLockRequired,
                     ResponseDecoder
                 );
         }

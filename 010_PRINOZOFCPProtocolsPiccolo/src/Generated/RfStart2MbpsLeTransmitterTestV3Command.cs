@@ -58,7 +58,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         private readonly bool _isProgrammingLockRequired = true;
 
-        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Test;
+        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Programming;
 
         public static byte CmdId { get; } = 0x13;
 

@@ -55,7 +55,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public bool IsSupported { get; }
 
-        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Test;
+        public static byte ServiceId { get; } = (byte)PiccoloServiceType.Programming;
 
         public static byte CmdId { get; } = 0x13;
 

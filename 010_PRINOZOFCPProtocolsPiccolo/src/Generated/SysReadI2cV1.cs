@@ -90,15 +90,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 $"Creating SysReadI2cV1(registerAddress16Bits: {registerAddress16Bits}, subsystem: I2cSubsystems.{subsystem}, deviceAddress: {deviceAddress}, registerAddress: {registerAddress}, readLength: {readLength})");
 
             return new ExtendedPacketizationPiccoloCommand<ISysReadI2cV1Response>(
-                serviceId: (PiccoloServiceType) ServiceId,
-                payloadBytes: ToBytes(
+                service: (PiccoloServiceType) ServiceId,
+                commandBytes: ToBytes(
                     registerAddress16Bits: registerAddress16Bits,
                     subsystem: subsystem,
                     deviceAddress: deviceAddress,
                     registerAddress: registerAddress,
                     readLength: readLength),
                 isProgrammingLockRequired: _isProgrammingLockRequired,
-                responseDecoder: ResponseDecoder);
+                responseDecodingFunc: ResponseDecoder);
         }
 
         /// <summary>

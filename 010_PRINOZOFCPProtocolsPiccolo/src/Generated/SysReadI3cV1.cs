@@ -85,15 +85,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 $"Creating SysReadI3cV1(registerAddress16Bits: {registerAddress16Bits}, subsystem: I3cSubsystems.{subsystem}, device: I3cDeviceIdentifiers.{device}, registerAddress: {registerAddress}, readLength: {readLength})");
 
             return new ExtendedPacketizationPiccoloCommand<ISysReadI3cV1Response>(
-                serviceId: (PiccoloServiceType) ServiceId,
-                payloadBytes: ToBytes(
+                service: (PiccoloServiceType) ServiceId,
+                commandBytes: ToBytes(
                     registerAddress16Bits: registerAddress16Bits,
                     subsystem: subsystem,
                     device: device,
                     registerAddress: registerAddress,
                     readLength: readLength),
                 isProgrammingLockRequired: _isProgrammingLockRequired,
-                responseDecoder: ResponseDecoder);
+                responseDecodingFunc: ResponseDecoder);
         }
 
         /// <summary>

@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             if (!IsSupported) throw new PiccoloProtocolCommandException("Command not supported");
             _logger?.Debug(@"Creating UiGetLeaStreamingVolumeStateV1()");
-            return new ExtendedPacketizationPiccoloCommand<IUiGetLeaStreamingVolumeStateV1Response>((PiccoloServiceType)ServiceId, ToBytes(), _isProgrammingLockRequired, responseDecoder: ResponseDecoder);
+            return new ExtendedPacketizationPiccoloCommand<IUiGetLeaStreamingVolumeStateV1Response>((PiccoloServiceType)ServiceId, ToBytes(), _isProgrammingLockRequired, responseDecodingFunc: ResponseDecoder);
         }
 
         public static System.Collections.Generic.IReadOnlyList<byte> ToBytes()

@@ -87,7 +87,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 (PiccoloServiceType)ServiceId, 
                 ToBytes(), 
                 isProgrammingLockRequired: _isProgrammingLockRequired,
-                responseDecoder: ResponseDecoder);
+                responseDecodingFunc: ResponseDecoder);
         }
 
         /// <summary>

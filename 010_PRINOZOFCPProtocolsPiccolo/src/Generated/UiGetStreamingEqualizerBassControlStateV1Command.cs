@@ -86,7 +86,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 (PiccoloServiceType)ServiceId, 
                 ToBytes(), 
                 isProgrammingLockRequired: _isProgrammingLockRequired,
-                responseDecoder: ResponseDecoder);
+                responseDecodingFunc: ResponseDecoder);
         }
 
         public static IReadOnlyList<byte> ToBytes() => new List<byte> { CmdId, SubcmdId }.Concat(((int)ObjectId).ToBigEndianBytes(2)).ToList();

@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             // arguments are left at zero because only the index and the value format matter for
             // packing.
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new ByteElementDefinition(0, 0, 0, index, 8, byte.MinValue, byte.MaxValue, false)).ToList();
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 8, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 8, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             // bitsPerElement is narrowed to a byte for the definition but passed unchanged to the
             // command, so it must stay within 0..255 for the two to agree.
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new IntegerElementDefinition(0, 0, 0, index, (byte) bitsPerElement, true, int.MinValue, int.MaxValue, false, false)).ToList();
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: true, fractionalBitsPerElement: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: true, floatConversion: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new UnsignedIntegerElementDefinition(0, 0, 0, index, (byte) bitsPerElement, uint.MinValue, uint.MaxValue, false)).ToList();
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -78,7 +78,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new DoubleElementDefinition(0, 0, 0, index, double.MinValue, double.MaxValue, (byte) signBits, (byte) integerBits, (byte) fractionalBitsPerElement, false)).ToList();
             // The command receives the fractional bit count negated, for example 8 is sent as -8,
             // while the definition receives the positive count.
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: true, fractionalBitsPerElement: fractionalBitsPerElement * -1, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: true, floatConversion: fractionalBitsPerElement * -1, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -87,7 +87,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             // Booleans are packed one bit each, with the range 0..1.
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new BooleanElementDefinition(0, 0, 0, index, 0, 1, false)).ToList();
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 1, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 1, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -97,7 +97,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new DateTimeElementDefinition(0, 0, 0, index, false)).ToList();
             // Timestamps are written as 32 bits per element, so the command's bitsPerElement must
             // match the size the DateTimeElementDefinition packs.
-            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 32, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 32, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -109,7 +109,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             var definitions = Enumerable.Range(0, elementCount).Select<int, IElementDefinition>(index => new Utf8ElementDefinition(0, 0, 0, index, 8, byte.MinValue, byte.MaxValue, false)).ToList();
             // Each char is passed as a one-character string so the UTF-8 definition can encode it.
             // Characters that need more than one UTF-8 byte do not fit the 8-bit element size.
-            return factory.CreateCommand(contextId, parameterId, 0, elementCount, isStringCompatible: true, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 8, elementValues: BitpackElementValues(Enumerable.Select(parameterValue, e => char.ToString(e)).ToList(), definitions));
+            return factory.CreateCommand(contextId, parameterId, 0, elementCount, padWithZeros: true, isSigned: false, floatConversion: 0, bitsPerElement: 8, elementValues: BitpackElementValues(Enumerable.Select(parameterValue, e => char.ToString(e)).ToList(), definitions));
         }
 
         /// <summary>
@@ -121,7 +121,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new ByteElementDefinition(0, 0, 0, index, 8, byte.MinValue, byte.MaxValue, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 8, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 8, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -129,7 +129,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new IntegerElementDefinition(0, 0, 0, index, (byte) bitsPerElement, true, int.MinValue, int.MaxValue, false, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: true, fractionalBitsPerElement: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: true, floatConversion: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -137,7 +137,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new UnsignedIntegerElementDefinition(0, 0, 0, index, (byte) bitsPerElement, uint.MinValue, uint.MaxValue, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -148,7 +148,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
 
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new DoubleElementDefinition(0, 0, 0, index, double.MinValue, double.MaxValue, (byte) signBits, (byte) integerBits, (byte) fractionalBitsPerElement, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: true, fractionalBitsPerElement: fractionalBitsPerElement * -1, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: true, floatConversion: fractionalBitsPerElement * -1, bitsPerElement: bitsPerElement, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -156,7 +156,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new BooleanElementDefinition(0, 0, 0, index, 0, 1, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 1, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 1, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -164,7 +164,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(elementValues);
             var definitions = Enumerable.Range(elementIndex, elementCount).Select<int, IElementDefinition>(index => new DateTimeElementDefinition(0, 0, 0, index, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, isStringCompatible: false, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 32, elementValues: BitpackElementValues(elementValues, definitions));
+            return factory.CreateTryCommand(contextId, parameterId, elementIndex, elementCount, padWithZeros: false, isSigned: false, floatConversion: 0, bitsPerElement: 32, elementValues: BitpackElementValues(elementValues, definitions));
         }
 
         [Obsolete("Use myPiccoloProtocol.Services.Programming.Lpi.SetParameterArrayByIdV1 instead.")]
@@ -172,7 +172,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
         {
             var elementCount = (UInt16) Enumerable.Count(parameterValue);
             var definitions = Enumerable.Range(0, elementCount).Select<int, IElementDefinition>(index => new Utf8ElementDefinition(0, 0, 0, index, 8, byte.MinValue, byte.MaxValue, false)).ToList();
-            return factory.CreateTryCommand(contextId, parameterId, 0, elementCount, isStringCompatible: true, isSigned: false, fractionalBitsPerElement: 0, bitsPerElement: 8, elementValues: BitpackElementValues(Enumerable.Select(parameterValue, e => char.ToString(e)).ToList(), definitions));
+            return factory.CreateTryCommand(contextId, parameterId, 0, elementCount, padWithZeros: true, isSigned: false, floatConversion: 0, bitsPerElement: 8, elementValues: BitpackElementValues(Enumerable.Select(parameterValue, e => char.ToString(e)).ToList(), definitions));
         }
 
         /// <summary>
