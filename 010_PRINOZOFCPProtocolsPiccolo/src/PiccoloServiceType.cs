@@ -11,6 +11,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         None = 0,
 
         /// <summary>
+        /// No service (a polled header with nothing to send); the device reports busy with it too.
+        /// </summary>
+        Zero = None,
+        AcknowledgmentBusy = None,
+
+        /// <summary>
         /// Supervisor service.
         /// </summary>
         Supervisor = 1,
@@ -19,6 +25,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo
         /// Programming Service.
         /// </summary>
         Programming = 2,
+
+        /// <summary>
+        /// Names of the programming service used by file transfer, WiCros and audio status
+        /// commands (their generated commands send service id 2).
+        /// </summary>
+        Aft = Programming,
+        WiCros = Programming,
+        ProgrammingAndRealTime = Programming,
 
         /// <summary>
         /// Real time service.

@@ -9,6 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories
         /// Zero means no valid mode.
         /// </summary>
         Invalid = 0,
+        NoAccess = Invalid,
         Read = 1,
         Write = 2
     }

@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public Task EraseAsync(System.UInt16 fileId, FileTypeIds fileTypeId, System.Boolean readActivePartition, System.UInt32 offset, System.UInt32 length)
         {
             var command = CreateCommand(fileId, fileTypeId, readActivePartition, offset, length);
-            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.InactivePartition;
+            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.Inactive;
             this._logger?.Debug("Executing AfsEraseV1(fileId: {0}, fileTypeId: FileTypeIds.{1}, mode: AfsOpenModesV1.{2}, offset: {3}, length: {4})", fileId, fileTypeId, mode, offset, length);
             return this._commandProcessor.ExecuteCommandAsync(command);
         }
@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             PiccoloProtocolExtensions.ThrowIfOutOfBounds(offset, nameof(offset), (System.UInt32)0, (System.UInt32)16777215);
             PiccoloProtocolExtensions.ThrowIfOutOfBounds(length, nameof(length), (System.UInt32)0, (System.UInt32)16777215);
 
-            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.InactivePartition;
+            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.Inactive;
 
             this._logger?.Debug("Creating AfsEraseV1(fileId: {0}, fileTypeId: FileTypeIds.{1}, mode: AfsOpenModesV1.{2}, offset: {3}, length: {4})", fileId, fileTypeId, mode, offset, length);
             return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(fileId, fileTypeId, readActivePartition, offset, length), this._isProgrammingLockRequired);
@@ -66,7 +66,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             result.AddRange(fileId.ToBigEndianBytes(2));
             result.AddRange(((int)fileTypeId).ToBigEndianBytes(1));
 
-            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.InactivePartition;
+            var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.Inactive;
             result.AddRange(((int)mode).ToBigEndianBytes(1));
             result.AddRange((offset).ToBigEndianBytes(3));
             result.AddRange((length).ToBigEndianBytes(3));

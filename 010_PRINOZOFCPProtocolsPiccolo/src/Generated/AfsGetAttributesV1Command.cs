@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 
 			// The flag chooses the open mode: true reads the active partition or the failsafe
 			// copy, false reads the failsafe copy only.
-			var mode = readActivePartition ? AfsOpenModesV1.ReadActiveOrFailsafe : AfsOpenModesV1.ReadFailsafe;
+			var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.ReadInactive;
 			_logger?.Debug($"Executing AfsGetAttributesV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode})");
 
 			// CreateCommand throws before anything is sent if the device lacks the capability.
@@ -77,7 +77,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 			}
 
 			PiccoloProtocolExtensions.ThrowIfOutOfBounds(fileId, nameof(fileId), UInt16.MinValue, UInt16.MaxValue);
-			var mode = readActivePartition ? AfsOpenModesV1.ReadActiveOrFailsafe : AfsOpenModesV1.ReadFailsafe;
+			var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.ReadInactive;
 			_logger?.Debug($"Creating AfsGetAttributesV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode})");
 
 			// Decoding is tied to this instance so the response is logged with this command's
@@ -100,7 +100,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 			var bytes = new List<byte> { CmdId };
 			bytes.AddRange(fileId.ToBigEndianBytes(2));
 			bytes.AddRange(((Int32)fileTypeId).ToBigEndianBytes(1));
-			var mode = readActivePartition ? AfsOpenModesV1.ReadActiveOrFailsafe : AfsOpenModesV1.ReadFailsafe;
+			var mode = readActivePartition ? AfsOpenModesV1.Read : AfsOpenModesV1.ReadInactive;
 			bytes.AddRange(((Int32)mode).ToBigEndianBytes(1));
 
 			return bytes;
@@ -116,7 +116,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 			var fileId = bytes.GetUInt16(1, true);
 			FileTypeIds fileTypeId = (FileTypeIds)bytes.Array[bytes.Offset+3];
 			var mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-			var readActivePartition = mode == AfsOpenModesV1.ReadActiveOrFailsafe || mode.HasFlag(AfsOpenModesV1.None);
+			var readActivePartition = mode == AfsOpenModesV1.Read || mode.HasFlag(AfsOpenModesV1.None);
 
 			// Request is always 5 bytes; anything after it is returned as the rest.
 			remainingBytes = bytes.Count > 5

@@ -71,7 +71,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 					.Take(3);
 				// The third byte of a frame picks its type: log frames get their own decoder,
 				// every other value the default frame.
-				if (frameBytes.Count >= 3 && frameBytes.Array[frameBytes.Offset+2] == (Byte)AfsDirectoryTypeIdsV1.Log) {
+				if (frameBytes.Count >= 3 && frameBytes.Array[frameBytes.Offset+2] == (Byte)FileTypeIds.Log) {
 					frames.Add(new AfsGetDirectoryV1LogFrame(frameBytes));
 					handled = true;
 				}

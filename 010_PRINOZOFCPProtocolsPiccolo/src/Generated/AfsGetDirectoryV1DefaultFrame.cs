@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public static (ushort fileId, FileTypeIds fileTypeId) FromBytes(ArraySegment<byte> bytes)
         {
-            var fileId = bytes.GetUInt16(isBigEndian: true);
+            var fileId = bytes.GetUInt16(0, isBigEndian: true);
 
             // Any byte value is cast without validation, so unknown file types come through as
             // unnamed enum values.

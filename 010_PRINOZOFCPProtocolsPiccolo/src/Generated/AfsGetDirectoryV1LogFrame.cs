@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public static LogFileIds FromBytes(ArraySegment<byte> bytes)
         {
-            var fileId = bytes.GetUInt16(isBigEndian: true);
+            var fileId = bytes.GetUInt16(0, isBigEndian: true);
 
             // Unlike the default frame, this decoder rejects any entry whose type byte is not Log.
             if (bytes.Array[bytes.Offset + 2] != (byte) FileTypeIds.Log) throw new PiccoloProtocolCommandException("Unexpected fileTypeId value");

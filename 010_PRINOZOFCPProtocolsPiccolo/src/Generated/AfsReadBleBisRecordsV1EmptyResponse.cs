@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (bytes.Count < MinLengthInBytes)
             {
                 throw new ArgumentOutOfRangeException(nameof(bytes),
-                    $"Data contains less than the minimum number of bytes for {nameof(AfsReadBleBisRecordsV1)}");
+                    $"Data contains less than the minimum number of bytes for AfsReadBleBisRecordsV1");
             }
             // Start decoding struct fields
 

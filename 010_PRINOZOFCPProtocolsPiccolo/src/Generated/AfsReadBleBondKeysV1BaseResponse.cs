@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (_rawBytes.Count < 5)
             {
                 throw new ArgumentOutOfRangeException(nameof(_rawBytes),
-                    $"Data contains less than the minimum number of bytes for {nameof(AfsReadBleBondKeysV1)}");
+                    $"Data contains less than the minimum number of bytes for AfsReadBleBondKeysV1");
             }
             // Try to distinguish the value of field TNotification before complete decoding
             var r1TempTNotificationLinked = _rawBytes.Array[_rawBytes.Offset + 3];
@@ -124,7 +124,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             if (bytes.Count < lengthRead)
             {
-                throw new ArgumentOutOfRangeException(nameof(bytes), $"The aid returned insufficient data for {nameof(AfsReadBleBondKeysV1)}");
+                throw new ArgumentOutOfRangeException(nameof(bytes), $"The aid returned insufficient data for AfsReadBleBondKeysV1");
             }
 
             // The returned copy spans the larger of the variant's minimum and the length plus 3.

@@ -208,9 +208,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public static (uint LengthRead, uint StandbyPreventAllowed, uint StandbyPreventRequest, uint StandbyAllowAllowed, uint StandbyAllowRequest, string Filename, uint Location, uint ResetStatus, uint WatchdogResetCount, uint BodResetCount, uint WatchdogLr, uint WatchdogPc, uint AppHardfaultLr, uint AppHardfaultPc, uint LlCoreR0, uint LlCoreR1, uint LlCoreR2, uint LlCoreR3, uint LlCoreSp, uint LlCoreLr, uint LlCorePc, uint LlCorePsr, uint EccErrorCount, uint EccCorrectionCount, uint EccFirstEventAddress, uint EccStoredCount, uint MfiFault, ushort BleFaultLogCrc) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
         {
             if (bytes.Count < 3) throw new ArgumentOutOfRangeException(nameof(bytes), @"Data contains less than the minimum number of bytes for AfsReadBleFaultLogV1");
-            var lengthRead = bytes.GetUInt24(startIndex: 0);
+            var lengthRead = bytes.GetUInt24(byteIndex: 0);
             if (lengthRead < 0 || bytes.Count < lengthRead + 1) throw new ArgumentOutOfRangeException(nameof(bytes), @"The aid returned insufficient data for AfsReadBleFaultLogV1");
-            var version = bytes.GetUInt32(startIndex: 3);
+            var version = bytes.GetUInt32(byteIndex: 3);
             if (version != Version) throw new PiccoloProtocolCommandException("Unexpected version value");
             var standbyPreventAllowed = bytes.Count < 11 ? 0U : bytes.GetUInt32(7);
             var standbyPreventRequest = bytes.Count < 15 ? 0U : bytes.GetUInt32(11);
@@ -280,7 +280,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             sb.Append($", EccStoredCount: {EccStoredCount}");
             sb.Append($", MfiFault: {MfiFault}");
             sb.Append($", BleFaultLogCrc: {BleFaultLogCrc}");
-            sb.Append($", ResponseBytes: [{_rawBytes.Count}] {_rawBytes.ToHexString(glue: " ")}");
+            sb.Append($", ResponseBytes: [{_rawBytes.Count}] {_rawBytes.ToHexString(separator: " ")}");
             sb.Append(")");
             return sb.ToString();
         }

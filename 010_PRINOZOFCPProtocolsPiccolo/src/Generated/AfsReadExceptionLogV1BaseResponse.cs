@@ -85,7 +85,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     var exceptionType = (EzairoCm3QpExceptionTypes)((IReadOnlyList<byte>)data).GetUInt16(8);
                     if (section == 32 &&
                         exceptionCode == EzairoCm3ExceptionCodes.QpException &&
-                        exceptionType == EzairoCm3QpExceptionTypes.Assertion)
+                        exceptionType == EzairoCm3QpExceptionTypes.LineNumber)
                     {
                         frames.Add(new AfsReadExceptionLogV1QpAssertionRecordFrame(data));
                         frameHasBeenDecoded = true;

@@ -39,7 +39,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var command = this.CreateCommand(fileId, fileTypeId, readActivePartition, offset, length);
             // Reading the active partition uses open mode None; otherwise the Delta partition is
             // read.
-            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.Delta;
+            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.ReadInactive;
             this._logger?.Debug($"Executing AfsReadV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode}, offset: {offset}, length: {length})");
             return this._commandProcessor.ExecuteCommandAsync(command);
         }
@@ -77,7 +77,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // (16,777,215).
             offset.ThrowIfOutOfBounds(nameof(offset), 0U, 0xFFFFFFU);
             length.ThrowIfOutOfBounds(nameof(length), 0U, 0xFFFFFFU);
-            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.Delta;
+            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.ReadInactive;
             this._logger?.Debug($"Creating AfsReadV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode}, offset: {offset}, length: {length})");
             return new ExtendedPacketizationPiccoloCommand<Byte[]>((PiccoloServiceType)AfsReadV1Command.ServiceId, AfsReadV1Command.ToBytes(fileId, fileTypeId, readActivePartition, offset, length), this._isProgrammingLockRequired, this.ResponseDecoder);
         }
@@ -92,7 +92,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             
             bytes.AddRange(fileId.ToBigEndianBytes(2));
             bytes.AddRange(((Int32)fileTypeId).ToBigEndianBytes(1));
-            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.Delta;
+            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.ReadInactive;
             bytes.AddRange(((Int32)mode).ToBigEndianBytes(1));
             bytes.AddRange(offset.ToBigEndianBytes(3));
             bytes.AddRange(length.ToBigEndianBytes(3));

@@ -174,7 +174,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var InternalBytes = new List<byte>();
 
-            InternalBytes.AddRange(((uint)dateTime.Subtract(CommonParameters.DateTimeElementDefinition.UtcEpoch).TotalSeconds).ToBigEndianBytes(bits: 4));
+            InternalBytes.AddRange(((uint)dateTime.Subtract(CommonParameters.DateTimeElementDefinition.UtcEpoch).TotalSeconds).ToBigEndianBytes(wordSize: 4));
             {
                 byte SizeCalculatorByte = 0;
                 // The version and record type are ORed into one byte. Version 4 fits in the low 6
@@ -234,7 +234,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     message: FormattableString.Invariant($"Invalid data length of '{minimumUnusedStack.Count}'. The buffer should have at least 2 byte(s) and at most 2 byte(s)."));
             InternalBytes.AddRange(minimumUnusedStack);
             // The task id is written as one byte.
-            InternalBytes.AddRange(((int)taskId).ToBigEndianBytes(bits: 1));
+            InternalBytes.AddRange(((int)taskId).ToBigEndianBytes(wordSize: 1));
             InternalBytes.AddRange(percentTimeStreaming.ToBigEndianBytes(1));
 
             // Output shorter than 26 bytes is padded with zeros. The fields written above fill 23
@@ -292,7 +292,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             {
                 // The timestamp is a big-endian count of seconds from UtcEpoch, stored in bytes 0
                 // to 3. A segment shorter than 4 bytes yields DateTimeOffset.MinValue.
-                dateTime = CommonParameters.DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(index: 0, true));
+                dateTime = CommonParameters.DateTimeElementDefinition.UtcEpoch.AddSeconds(bytes.GetUInt32(byteIndex: 0, true));
             }
             else
             {
@@ -302,11 +302,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // with an index error rather than getting the default values that later fields use.
             // The low 6 bits must equal FormatVersionBle, 4.
             if (FormatVersionBle != (bytes.Array[bytes.Offset + 4] & 63))
-                throw new PiccoloProtocolCommandException(reason: "Unexpected formatVersionBle value");
+                throw new PiccoloProtocolCommandException(message: "Unexpected formatVersionBle value");
             // The top 2 bits of byte 4 hold the record type. The value is shifted down by 6 before
             // it is compared, so a startup record must carry type 0 in those bits.
             if (WirelessPerformanceLogRecordTypes.Startup != (WirelessPerformanceLogRecordTypes)((bytes.Array[bytes.Offset + 4] & 192) >> 6))
-                throw new PiccoloProtocolCommandException(reason: "Unexpected recordType value");
+                throw new PiccoloProtocolCommandException(message: "Unexpected recordType value");
             // Each field past byte 4 falls back to zero or an empty array when the segment ends
             // before it. The constructor checks still run on those defaults, so an empty byte list
             // then fails the two-byte length check.

@@ -46,7 +46,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var command = this.CreateCommand(fileId, fileTypeId, readActivePartition, offset, data);
             // Same mode mapping as in ToBytes, recomputed here only for the log line.
-            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteUpdate;
+            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteInactive;
             _logger?.Debug($"Executing AfsWriteV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode}, offset: {offset}, data: {data.ToHexString(" ")})");
 
             
@@ -69,7 +69,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Unlike AfsWriteFileV1, an empty buffer is accepted and an over-long one is not
             // rejected here.
             data.ThrowIfNull(nameof(data));
-            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteUpdate;
+            var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteInactive;
 
             _logger?.Debug($"Creating AfsWriteV1(fileId: {fileId}, fileTypeId: FileTypeIds.{fileTypeId}, mode: AfsOpenModesV1.{mode}, offset: {offset}, data: {data.ToHexString(" ")})");
 
@@ -95,7 +95,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                         
                 buffer.AddRange(((int)fileTypeId).ToBigEndianBytes( 1));
                 // ========================= AfsOpenMode (Bitlength: 8 | BitOffset: 32) ========================= 
-                var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteUpdate;
+                var mode = readActivePartition ? AfsOpenModesV1.None : AfsOpenModesV1.WriteInactive;
                         
                 // true selects None and false selects WriteUpdate; FromBytes reverses this
                 // mapping.

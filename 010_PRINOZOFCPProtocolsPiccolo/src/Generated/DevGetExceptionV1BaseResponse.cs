@@ -207,7 +207,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // The QP type is read from bytes 9-10, which is why QP records need at least 13 bytes.
             var qpExceptionCode = (EzairoCm3QpExceptionTypes)_rawBytes.GetUInt16(9);
 
-            if (exceptionGroup == 32 && exceptionCode == EzairoCm3ExceptionCodes.QpException && qpExceptionCode == EzairoCm3QpExceptionTypes.Assert)
+            if (exceptionGroup == 32 && exceptionCode == EzairoCm3ExceptionCodes.QpException && qpExceptionCode == EzairoCm3QpExceptionTypes.LineNumber)
             {
                 return new DevGetExceptionV1QpAssertionResponse(_rawBytes, out _);
             }
@@ -284,7 +284,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
                 // Each kind's own FromBytes validates its fields and sets remainingBytes, and it
                 // throws if the declared length is too short.
-                if (nextExceptionGroup == 32 && nextExceptionCode == EzairoCm3ExceptionCodes.QpException && nextQpExceptionCode == EzairoCm3QpExceptionTypes.Assert)
+                if (nextExceptionGroup == 32 && nextExceptionCode == EzairoCm3ExceptionCodes.QpException && nextQpExceptionCode == EzairoCm3QpExceptionTypes.LineNumber)
                 {
                     DevGetExceptionV1QpAssertionResponse.FromBytes(bytes, out remainingBytes);
                     foundUnion = true;

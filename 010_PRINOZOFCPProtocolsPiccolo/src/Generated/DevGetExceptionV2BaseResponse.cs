@@ -322,7 +322,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 // Check discriminating fields to identify type
                 if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
-                    exceptionType == EzairoCm3QpExceptionTypes.AssertionId)
+                    exceptionType == EzairoCm3QpExceptionTypes.LineNumber)
                 {
                     // Type identified, create concrete response
                     return new DevGetExceptionV2QpAssertionResponse(
@@ -438,7 +438,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 // Check discriminating fields to identify type
                 if (exceptionGroup == ExceptionGroups.EzairoCm3 && 
                     exceptionCode == EzairoCm3ExceptionCodes.QpException && 
-                    exceptionType == EzairoCm3QpExceptionTypes.AssertionId)
+                    exceptionType == EzairoCm3QpExceptionTypes.LineNumber)
                 {
                     // Type identified, deserialize from bytes
                     _ = DevGetExceptionV2QpAssertionResponse.FromBytes(
@@ -604,7 +604,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     exceptionCode == EzairoCfxExceptionCodes.InterimWatchdog)
                 {
                     // Type identified, deserialize from bytes
-                    _ = DevGetExceptionV2CfxInterimWatchdogResponse.FromBytes(
+                    DevGetExceptionV2CfxInterimWatchdogResponse.FromBytes(
                         bytes,
                         out remainingBytes);
 

@@ -132,7 +132,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			
 			public IPiccoloCommand<DfuErrors> CreateCommand(DfuRequestsV1 request)
 			{
-				return _internalCommand.CreateCommand(request);
+				return _internalCommand.CreateCommand(request, System.Array.Empty<byte>());
 			}
 			
 			private readonly IInternalDfuRequestV1Command _internalCommand;

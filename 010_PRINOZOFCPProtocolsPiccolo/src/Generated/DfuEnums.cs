@@ -32,6 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     public enum DfuErrors : int
     {
         None = 0x0,
+        NoError = None,
         NotReady = 0x1,
         BadParcelSequenceNumber = 0x2,
         WrongModeForParcelDelivery = 0x3,

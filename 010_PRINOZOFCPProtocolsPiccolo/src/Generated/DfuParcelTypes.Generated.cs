@@ -7,5 +7,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     {
         ControlParcel = 0x00,
         DataParcel = 0x01,
+        FinalDataParcel = 0x02,
     }
 }

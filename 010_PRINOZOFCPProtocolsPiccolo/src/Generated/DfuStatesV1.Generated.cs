@@ -8,6 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     public enum DfuStatesV1
     {
         Ready = 0,
+        AwaitingTransfer = Ready,
         Inspecting = 1,
         Erasing = 2,
         ReadyToDownload = 3,

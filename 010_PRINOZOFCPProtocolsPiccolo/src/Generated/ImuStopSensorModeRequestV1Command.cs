@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public Task<byte> StopSensorModeRequestAsync(ImuSensorTypes sensorType, ImuSensorModes sensorMode)
         {
             var command =  CreateCommand(sensorType,sensorMode);
-            _logger?.Debug($"Executing {nameof(ImuStopSensorModeRequestV1)}(sensorType: {nameof(ImuSensorTypes)}.{sensorType}, sensorMode: {nameof(ImuSensorModes)}.{sensorMode})");
+            _logger?.Debug($"Executing ImuStopSensorModeRequestV1(sensorType: {nameof(ImuSensorTypes)}.{sensorType}, sensorMode: {nameof(ImuSensorModes)}.{sensorMode})");
             return _commandProcessor.ExecuteCommandAsync(command, default);
         }
 
@@ -52,10 +52,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if(responseFromAid.Count < (1))
                 throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data in response to ImuStopSensorModeRequestV1");
             
-            if (responseFromAid.Count < 1) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for {nameof(ImuStopSensorModeRequestV1)}");
+            if (responseFromAid.Count < 1) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for ImuStopSensorModeRequestV1");
             var returnCode = responseFromAid.Array[responseFromAid.Offset + 0];
             
-            logger?.Debug($"Decoded {nameof(ImuStopSensorModeRequestV1)}Response(requestId: {returnCode})");
+            logger?.Debug($"Decoded ImuStopSensorModeRequestV1Response(requestId: {returnCode})");
             
             // Example: a 3-byte response yields the first byte as result and the last two as
             // remaining bytes.
@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public IPiccoloCommand<byte> CreateCommand(ImuSensorTypes sensorType, ImuSensorModes sensorMode)
         {
             if (!IsSupported) throw  new PiccoloProtocolCommandException($"Command not supported");
-            _logger?.Debug($"Creating {nameof(ImuStopSensorModeRequestV1)}(sensorType: {nameof(ImuSensorTypes)}.{sensorType}, sensorMode: {nameof(ImuSensorModes)}.{sensorMode})");
+            _logger?.Debug($"Creating ImuStopSensorModeRequestV1(sensorType: {nameof(ImuSensorTypes)}.{sensorType}, sensorMode: {nameof(ImuSensorModes)}.{sensorMode})");
             // _isProgrammingLockRequired is never assigned here, so it stays false.
             return new ExtendedPacketizationPiccoloCommand<byte>((PiccoloServiceType) ServiceId, ToBytes(sensorType ,sensorMode), _isProgrammingLockRequired, ResponseDecoder);
         }

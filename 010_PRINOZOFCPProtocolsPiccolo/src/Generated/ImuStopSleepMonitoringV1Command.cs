@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public Task<DevReturnCodes> StopSleepMonitoringAsync()
         {
             var command =  CreateCommand();
-            _logger?.Debug($"Executing {nameof(ImuStopSleepMonitoringV1)}()");
+            _logger?.Debug($"Executing ImuStopSleepMonitoringV1()");
             return _commandProcessor.ExecuteCommandAsync(command, default);
         }
 
@@ -49,14 +49,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if(responseFromAid.Count < (2))
                 throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data in response to ImuStopSleepMonitoringV1");
             
-            if (responseFromAid.Count < 2) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for {nameof(ImuStopSleepMonitoringV1)}");
+            if (responseFromAid.Count < 2) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for ImuStopSleepMonitoringV1");
             var dataLength = responseFromAid.Array[responseFromAid.Offset + 0];
             // A zero length or a buffer shorter than length plus one is rejected, so at least one
             // data byte is present.
-            if (dataLength < 1 || responseFromAid.Count < (dataLength +1) ) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for {nameof(ImuStopSleepMonitoringV1)}");
+            if (dataLength < 1 || responseFromAid.Count < (dataLength +1) ) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for ImuStopSleepMonitoringV1");
             var returnCode = (DevReturnCodes) (responseFromAid.Count >=2 ?  responseFromAid.Array[responseFromAid.Offset + 1] : default);
             
-            logger?.Debug($"Decoded {nameof(ImuStopSleepMonitoringV1)}Response(returnCode: {nameof(DevReturnCodes)}.{returnCode})");
+            logger?.Debug($"Decoded ImuStopSleepMonitoringV1Response(returnCode: {nameof(DevReturnCodes)}.{returnCode})");
             
             // Skips at least 2 bytes; example: length 3 in a 6-byte buffer skips 4 and leaves 2 as
             // remaining bytes.
@@ -68,7 +68,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public IPiccoloCommand<DevReturnCodes> CreateCommand()
         {
             if (!IsSupported) throw  new PiccoloProtocolCommandException($"Command not supported");
-            _logger?.Debug($"Creating {nameof(ImuStopSleepMonitoringV1)}()");
+            _logger?.Debug($"Creating ImuStopSleepMonitoringV1()");
             return new ExtendedPacketizationPiccoloCommand<DevReturnCodes>((PiccoloServiceType) ServiceId, ToBytes(), _isProgrammingLockRequired, ResponseDecoder);
         }
         

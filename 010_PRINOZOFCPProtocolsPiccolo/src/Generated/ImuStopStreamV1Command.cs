@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public Task<ImuStartStopStreamReturnCodes> StopStreamAsync(ImuStreamIds streamId)
         {
             var command =  CreateCommand(streamId);
-            _logger?.Debug($"Executing {nameof(ImuStopStreamV1)}(streamId: {nameof(ImuStreamIds)}.{streamId})");
+            _logger?.Debug($"Executing ImuStopStreamV1(streamId: {nameof(ImuStreamIds)}.{streamId})");
             return _commandProcessor.ExecuteCommandAsync(command, default);
         }
 
@@ -50,13 +50,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if(responseFromAid.Count < (2))
                 throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data in response to ImuStopStreamV1");
             
-            if (responseFromAid.Count < 2) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for {nameof(ImuStopStreamV1)}");
+            if (responseFromAid.Count < 2) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for ImuStopStreamV1");
             var dataLength = responseFromAid.Array[responseFromAid.Offset + 0];
             // Rejects a zero length or a buffer shorter than length plus one byte.
-            if (dataLength < 1 || responseFromAid.Count < (dataLength +1) ) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for {nameof(ImuStopStreamV1)}");
+            if (dataLength < 1 || responseFromAid.Count < (dataLength +1) ) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for ImuStopStreamV1");
             var returnCode = (ImuStartStopStreamReturnCodes) (responseFromAid.Count >=2 ?  responseFromAid.Array[responseFromAid.Offset + 1] : default);
             
-            logger?.Debug($"Decoded {nameof(ImuStopStreamV1)}Response(returnCode: {nameof(ImuStartStopStreamReturnCodes)}.{returnCode})");
+            logger?.Debug($"Decoded ImuStopStreamV1Response(returnCode: {nameof(ImuStartStopStreamReturnCodes)}.{returnCode})");
             
             // Example: length 1 in a 2-byte buffer consumes both bytes and leaves nothing
             // remaining.
@@ -68,7 +68,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public IPiccoloCommand<ImuStartStopStreamReturnCodes> CreateCommand(ImuStreamIds streamId)
         {
             if (!IsSupported) throw  new PiccoloProtocolCommandException($"Command not supported");
-            _logger?.Debug($"Creating {nameof(ImuStopStreamV1)}(streamId: {nameof(ImuStreamIds)}.{streamId})");
+            _logger?.Debug($"Creating ImuStopStreamV1(streamId: {nameof(ImuStreamIds)}.{streamId})");
             return new ExtendedPacketizationPiccoloCommand<ImuStartStopStreamReturnCodes>((PiccoloServiceType) ServiceId, ToBytes(streamId), _isProgrammingLockRequired, ResponseDecoder);
         }
         

@@ -100,6 +100,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public static (byte returnCode, ushort elementsRead, byte bitWidth, IReadOnlyList<byte> responseBytes) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
         {
+            remainingBytes = default;
             var found = false;
             int? parsedLength = null;
             // The error branch is tried first, and found stops the success branch from also

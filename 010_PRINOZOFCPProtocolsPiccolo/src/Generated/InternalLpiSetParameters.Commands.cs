@@ -43,7 +43,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // bitstream throws before anything is logged or sent.
             var command = CreateCommand(paramBitstream);
 
-            _logger?.Debug($"Executing {nameof(LpiSetParametersV1)}(paramBitstream: {paramBitstream.ToHexString(" ")})");
+            _logger?.Debug($"Executing LpiSetParametersV1(paramBitstream: {paramBitstream.ToHexString(" ")})");
 
             return _commandProcessor.ExecuteCommandAsync(command);
         }
@@ -59,7 +59,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // PiccoloProtocolCommandException even when the bitstream is null.
             paramBitstream.ThrowIfNull(nameof(paramBitstream));
 
-            _logger?.Debug($"Creating {nameof(LpiSetParametersV1)}(paramBitstream: {paramBitstream.ToHexString(" ")})");
+            _logger?.Debug($"Creating LpiSetParametersV1(paramBitstream: {paramBitstream.ToHexString(" ")})");
 
             return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(paramBitstream), _isProgrammingLockRequired);
         }

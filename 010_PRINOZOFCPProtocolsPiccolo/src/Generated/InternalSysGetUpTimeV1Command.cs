@@ -61,7 +61,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (responseFromAid.Count < 4)
                 throw new ArgumentOutOfRangeException(nameof(responseFromAid),
                     "Data contains less than the minimum number of bytes for SysGetUpTimeV1");
-            var time = responseFromAid.GetUInt32();
+            var time = responseFromAid.GetUInt32(0);
             logger?.Debug($"Decoded SysGetUpTimeV1Response(time: {time})");
             // With exactly four bytes the remainder is the shared empty array, not a zero-length
             // slice.

@@ -35,7 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public Task<ISet<int>> GetStreamCapabilitiesAsync()
         {
             var command =  CreateCommand();
-            _logger?.Debug($"Executing {nameof(IssGetStreamCapabilitiesV1)}()");
+            _logger?.Debug($"Executing IssGetStreamCapabilitiesV1()");
             return _commandProcessor.ExecuteCommandAsync(command, default);
         }
 
@@ -43,7 +43,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public IPiccoloCommand<ISet<int>> CreateCommand()
         {
             if (!IsSupported) throw  new PiccoloProtocolCommandException($"Command not supported");
-            _logger?.Debug($"Creating {nameof(IssGetStreamCapabilitiesV1)}()");
+            _logger?.Debug($"Creating IssGetStreamCapabilitiesV1()");
             return new ExtendedPacketizationPiccoloCommandReturningSetOfInts((PiccoloServiceType) ServiceId, ToBytes(), _isProgrammingLockRequired);
         }
         

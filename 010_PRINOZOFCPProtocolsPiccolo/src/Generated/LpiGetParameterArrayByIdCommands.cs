@@ -117,7 +117,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public IPiccoloCommand<string?> CreateReadParameterByIdAsStringCommand(ushort contextId, ushort parameterId)
         {
-            var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId);
+            var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, 0, 0);
             return new ExtendedPacketizationPiccoloCommand<string?>(
                 command.Service, command.CommandBytes, command.IsProgrammingLockRequired,
                 (ArraySegment<byte> response, out ArraySegment<byte> remaining) =>
@@ -130,7 +130,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public IPiccoloCommand<(bool HasParameter, string Value)> CreateTryReadParameterArrayAsStringCommand(ushort contextId, ushort parameterId)
         {
-            var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId);
+            var command = this._internalGetParameterArrayById.CreateCommand(contextId, parameterId, 0, 0);
             return new ExtendedPacketizationPiccoloCommand<(bool Success, string? Value)>(
                 command.Service, command.CommandBytes, command.IsProgrammingLockRequired,
                 (ArraySegment<byte> response, out ArraySegment<byte> remaining) =>
@@ -218,7 +218,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // Only ParameterNotFound is reported as a soft failure. Every other error code throws,
             // including in the "try" variants.
-            if (details.ReturnCode.HasFlag(ReturnCode.Error))
+            if ((details.ReturnCode & 1) != 0)
             {
                 var errorResponse = details.ToErrorResponse();
                 asTuple.ErrorCode = errorResponse.ErrorCode;

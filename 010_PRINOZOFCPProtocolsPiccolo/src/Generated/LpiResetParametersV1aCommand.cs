@@ -57,7 +57,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _logger?.Debug(FormattableString.Invariant($"Creating LpiResetParametersV1a(flags: {flags})"));
             return new FCP.Protocols.Piccolo.Commands.Implementations.ExtendedPacketizationPiccoloCommandWithNullResponse(
-                    (FCP.Protocols.Piccolo.Commands.PiccoloServiceType)ServiceId,
+                    (FCP.Protocols.Piccolo.PiccoloServiceType)ServiceId,
                     ToBytes(flags),
                     _isProgrammingLockRequired);
         }

@@ -79,7 +79,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _logger?.Debug(FormattableString.Invariant($"Creating LpiRestoreParameterArrayByIdV1(contextId: {contextId}, parameterId: {parameterId}, elementIndex: {elementIndex}, elementCount: {elementCount}, values: {values.ToHexString(" ")})"));
             return new FCP.Protocols.Piccolo.Commands.Implementations.ExtendedPacketizationPiccoloCommand<ILpiRestoreParameterArrayByIdV1Response>(
-                    (FCP.Protocols.Piccolo.Commands.PiccoloServiceType)ServiceId,
+                    (FCP.Protocols.Piccolo.PiccoloServiceType)ServiceId,
                     ToBytes(contextId, parameterId, elementIndex, elementCount, values),
                     _isProgrammingLockRequired,
                     this.ResponseDecoder);

@@ -150,10 +150,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 			// Only bit 0 is read. Any other bits set in the flag byte are ignored.
 			var toNfmi = (bytes.Array[bytes.Offset + 2] & (1 << 0)) != 0;
-			var e2eHeader = bytes.TakeRange(offset: 3, count: 9).ToArray();
+			var e2eHeader = bytes.TakeRange(start: 3, end: 9).ToArray();
 			if (e2eHeader.Length < 6) throw new ArgumentOutOfRangeException(nameof(e2eHeader), Invariant($"Bytes count is less than expected array length {6}."));
 			var e2eCmdId = (E2eCommandIds)bytes.Array[bytes.Offset + 9];
-			var e2ePayload = bytes.TakeRange(offset: 10, count: 18).ToArray();
+			var e2ePayload = bytes.TakeRange(start: 10, end: 18).ToArray();
 			if (e2ePayload.Length < 8) throw new ArgumentOutOfRangeException(nameof(e2ePayload), Invariant($"Bytes count is less than expected array length {8}."));
 
 			// Anything after the 18 command bytes is handed back to the caller. An input of

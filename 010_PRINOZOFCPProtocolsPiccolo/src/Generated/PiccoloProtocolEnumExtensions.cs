@@ -1862,10 +1862,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public static bool IsSupported(this LedPatterns e, ISet<int> sysGetLedPatternCapabilities)
         {
-            // Only the Zero pattern is listed. Every other value returns false.
+            // Only the Steady pattern is listed. Every other value returns false.
             switch (e)
             {
-            case LedPatterns.Zero: // = 0
+            case LedPatterns.Steady: // = 0
 
                     return sysGetLedPatternCapabilities.Contains(0);
 

@@ -70,6 +70,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             return value;
         }
         
+        /// <summary>The same check for a frame's own property, which has no parameter name to report.</summary>
+        public static byte ThrowIfOutOfBounds(this byte value, byte min, byte max) => value.ThrowIfOutOfBounds(nameof(value), min, max);
+
         public static sbyte ThrowIfOutOfBounds(this sbyte value, string parameterName, sbyte min, sbyte max)
         {
             if (value < min)

@@ -85,7 +85,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 const UiExecFeatureV2Flags FlagsWithoutE2e = UiExecFeatureV2Flags.InhibitIndicator | UiExecFeatureV2Flags.InhibitE2e;
 
                 var controlState = await this._uiSubSystem.GetControlStateV1.GetControlStateAsync(UiControlObjectIds.MicrophoneVolume).ConfigureAwait(false);
-                var microphoneVolume = new VolumeControlState(UserInterfaceControl.VolumeMicrophone, controlState);
+                var microphoneVolume = new VolumeControlState(UserInterfaceControl.MicrophoneVolume, controlState);
 
                 // Returning early here also keeps a repeated mute from overwriting the saved level
                 // with 0.

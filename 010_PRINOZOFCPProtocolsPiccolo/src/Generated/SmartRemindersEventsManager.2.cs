@@ -82,7 +82,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// the group.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.SmartReminders,
 					true, // isSubscribe
 					_subscribeCommand,
 					_logger);
@@ -152,7 +152,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// unsubscribe request.
 			var request = new PRINOZO.FCP.Protocols.Piccolo.Generated.EnsManagerSubscriptionRequest<
 					PRINOZO.FCP.Protocols.Piccolo.Generated.SmartRemindersGroupEventCode>(
-					Protocols.Piccolo.SubscribeEventGroupIds.SmartReminders,
+					Protocols.Piccolo.Generated.SubscribeEventGroupIds.SmartReminders,
 					false, // isSubscribe
 					_subscribeCommand,
 					_logger);

@@ -77,9 +77,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             if (!IsSupported)
                 throw new PiccoloProtocolCommandException("Command not supported");
-            // None is refused here; other values, including undefined ones, are passed through
+            // System (0) is refused here; other values, including undefined ones, are passed through
             // unchecked.
-            if (subsystem == SubsystemIdsV1.None)
+            if (subsystem == SubsystemIdsV1.System)
                 throw new ArgumentException(FormattableString.Invariant($"{subsystem} is not supported for this command."), nameof(subsystem));
             _logger?.Debug($"Creating SysSetSubsystemV1(subsystem: SubsystemIdsV1.{subsystem}, enable: {enable})");
             return new ExtendedPacketizationPiccoloCommandWithNullResponse((PiccoloServiceType)ServiceId, ToBytes(subsystem, enable), _isProgrammingLockRequired);

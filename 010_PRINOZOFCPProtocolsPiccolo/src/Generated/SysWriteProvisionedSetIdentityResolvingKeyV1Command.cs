@@ -145,7 +145,7 @@ byte[] sirk = (bytes.Count < 5 + 16) ? Array.Empty<byte>() : PiccoloProtocolExte
 // otherwise an empty segment.
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return sirk;
         }
     }

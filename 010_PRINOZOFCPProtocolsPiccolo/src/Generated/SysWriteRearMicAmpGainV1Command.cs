@@ -133,7 +133,7 @@ int ampGain;
 // For example, a 7-byte buffer leaves 7 - (3 + 3) = 1 trailing byte for the caller.
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return (InputSourceAmpGains)ampGain;
         }
     }

@@ -137,7 +137,7 @@ double filterGain;
             }
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return filterGain;
         }
     }

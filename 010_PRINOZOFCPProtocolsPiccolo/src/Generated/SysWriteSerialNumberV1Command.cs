@@ -131,7 +131,7 @@ serialNumberBytes.AddRange(System.Text.Encoding.UTF8.GetBytes(serialNumber));
 var serialNumberBytes = bytes.Skip(5).Take(20).ToArray();string serialNumber = System.Text.Encoding.UTF8.GetString(serialNumberBytes);
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return serialNumber;
         }
     }

@@ -133,7 +133,7 @@ int ampGain;
 // Bytes after the 3 + 3 frame are returned for the caller to parse next.
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return (InputSourceAmpGains)ampGain;
         }
     }

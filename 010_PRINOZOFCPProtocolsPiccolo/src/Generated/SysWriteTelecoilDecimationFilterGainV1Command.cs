@@ -139,7 +139,7 @@ double filterGain;
 // Bytes after the 3 + 4 frame are returned for the caller to parse next.
 remainingBytes = bytes.Count > payloadLength + 3
                 ? bytes.Skip(payloadLength + 3)
-                : new ArraySegment<byte>(PiccoloProtocolExtensions.EmptyByteArray);
+                : PiccoloProtocolExtensions.EmptyByteArray;
             return filterGain;
         }
     }

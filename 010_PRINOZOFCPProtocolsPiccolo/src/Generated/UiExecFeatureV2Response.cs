@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for UiExecFeatureV2");
             }
             var returnCode = (UiErrorCodes)bytes.Array[bytes.Offset];
-            if(returnCode != UiErrorCodes.NoError)
+            if(returnCode != UiErrorCodes.Success)
             {
                 throw new ArgumentOutOfRangeException(nameof(returnCode), FormattableString.Invariant($"Unexpected enum value {returnCode}"));
             }

@@ -1,5 +1,6 @@
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated;
 

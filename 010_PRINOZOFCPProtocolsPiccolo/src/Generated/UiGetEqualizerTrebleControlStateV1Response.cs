@@ -1,3 +1,4 @@
+using System.Text;
 using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated;
 

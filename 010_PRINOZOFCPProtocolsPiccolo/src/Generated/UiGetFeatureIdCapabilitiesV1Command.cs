@@ -1,6 +1,7 @@
 using Nito.AsyncEx;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.Common.Extensions.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated;
 

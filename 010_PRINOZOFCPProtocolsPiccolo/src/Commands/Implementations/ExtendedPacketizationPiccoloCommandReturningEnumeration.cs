@@ -19,10 +19,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
       PiccoloServiceType service,
       IReadOnlyList<byte> commandBytes,
       bool isProgrammingLockRequired,
-      int? fixedResponseLength = null)
+      int? responseDataLength = null)
       : base(service, commandBytes, isProgrammingLockRequired)
     {
-      _fixedResponseLength = fixedResponseLength;
+      _fixedResponseLength = responseDataLength;
     }
 
     public T DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)

@@ -8,8 +8,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// </summary>
   public class ExtendedPacketizationPiccoloCommandWithNullResponse : PiccoloCommand, IPiccoloCommand<INullResponse>
   {
-    public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
-      : base(service, commandBytes, isProgrammingLockRequired)
+    /// <remarks>A request that requires the device's acceptance (writes) takes the programming lock too.</remarks>
+    public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired = false, bool isRequestRequiringAcceptance = false)
+      : base(service, commandBytes, isProgrammingLockRequired || isRequestRequiringAcceptance)
     {
     }
 

@@ -7,12 +7,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal
     {
         HeartRate,
         SpO2,
-        Temperature
+        Temperature,
+        RECEIVER_R2 = SpO2,
+        RECEIVER_R3 = Temperature
     }
 
     public enum ReceiverSensorMode : byte
     {
         OnDemand,
-        Continuous
+        Continuous,
+        CMO_CONTINUOUS = Continuous
     }
 }

@@ -37,7 +37,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
                 Array.Resize(ref serialNumberAsBytes, MaxStringLengthInBytes);
             }
 
-            serialNumberAsBytes.Length.ThrowIfOutOfBounds(nameof(serialNumberAsBytes), exceptingMin: MaxStringLengthInBytes, exceptingMax: MaxStringLengthInBytes);
+            serialNumberAsBytes.Length.ThrowIfOutOfBounds(nameof(serialNumberAsBytes), lowerBound: MaxStringLengthInBytes, upperBound: MaxStringLengthInBytes);
             await command.WriteDeviceManufacturingDataAsync(DeviceManufacturingDataElement.SerialNumber, serialNumberAsBytes).ConfigureAwait(false);
         }
 
@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
             }
 
             // After padding, only input over 20 bytes fails this check.
-            circuitIdAsBytes.Length.ThrowIfOutOfBounds(nameof(circuitIdAsBytes), exceptingMin: MaxStringLengthInBytes, exceptingMax: MaxStringLengthInBytes);
+            circuitIdAsBytes.Length.ThrowIfOutOfBounds(nameof(circuitIdAsBytes), lowerBound: MaxStringLengthInBytes, upperBound: MaxStringLengthInBytes);
 
             await command.WriteDeviceManufacturingDataAsync(DeviceManufacturingDataElement.CircuitId, circuitIdAsBytes).ConfigureAwait(false);
         }
@@ -77,7 +77,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
             // bytes. For example, 1 becomes 00 00 00 01.
             nfmiDeviceId.ThrowIfOutOfBounds(nameof(nfmiDeviceId), 0, 1048575);
 
-            var nfmiDeviceIdAsBytes = nfmiDeviceId.ToBigEndianBytes(destinationSizeInBytes: 4);
+            var nfmiDeviceIdAsBytes = nfmiDeviceId.ToBigEndianBytes(wordSize: 4);
 
             await command.WriteDeviceManufacturingDataAsync(DeviceManufacturingDataElement.NfmiDeviceId, nfmiDeviceIdAsBytes).ConfigureAwait(false);
         }

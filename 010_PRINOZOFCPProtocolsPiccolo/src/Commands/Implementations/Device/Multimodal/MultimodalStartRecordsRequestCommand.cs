@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         {
             // A continuous request has no record limit, so the count is always null here.
             IPiccoloCommand<INullResponse> cmd = this._commandFactory.CreateCommand(modalityIdentifier,
-                isContinuous: true, startingSequenceNumber, numberOfRecordsToRead: null);
+                continuousResponses: true, startingSequenceNumber, numberOfRecordsToRead: null);
 
             // Cancellation applies only to waiting for the command to complete.
             _ = await this._commandProcessor.ExecuteCommandAsync(cmd, cancellationToken)
@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
 
             // The cast cannot overflow because of the bounds check above.
             IPiccoloCommand<INullResponse> cmd = this._commandFactory.CreateCommand(modalityIdentifier,
-                isContinuous: false, startingSequenceNumber, (ushort?)numberOfRecordsToRead);
+                continuousResponses: false, startingSequenceNumber, (ushort?)numberOfRecordsToRead);
 
             // The empty reply is discarded, but awaiting it lets failures and cancellation reach
             // the caller.

@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
         {
             // A continuous request has no record limit, so the count is always null here.
             IPiccoloCommand<int> cmd = this._commandFactory.CreateCommand(modalityIdentifier,
-                isContinuous: true, startingSequenceNumber, numberOfRecordsToRead: null);
+                continuousResponses: true, startingSequenceNumber, numberOfRecordsToRead: null);
 
             // Returns the processor's task directly, so the integer from the reply goes to the
             // caller unchanged.
@@ -68,7 +68,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Multimod
 
             // The cast is lossless because of the bounds check above.
             IPiccoloCommand<int> cmd = this._commandFactory.CreateCommand(modalityIdentifier,
-                isContinuous: false, startingSequenceNumber, (ushort?)numberOfRecordsToRead);
+                continuousResponses: false, startingSequenceNumber, (ushort?)numberOfRecordsToRead);
 
             // Not awaited here, so cancellation and errors appear only on the returned task.
             return this._commandProcessor.ExecuteCommandAsync(cmd, cancellationToken);
