@@ -7,8 +7,10 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Commands.Device.ReceiverInCanal;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.ReceiverInCanal;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
 using Xunit;
 
@@ -97,6 +99,19 @@ namespace ProFit.Tests.Piccolo
                 $"{c.Index}({string.Join(" ", c.Groups.Select(g => $"{g.Index}({string.Join(" ", g.Parameters.Select(p => $"{p.Index}({string.Join(" ", p.Elements.Select(e => e.Index))})"))})"))})")));
             Assert.Equal(new byte[] { 0 }, all.Stream);
             Assert.Empty(new LpiBitstreamDecoder().DecodeGetOrCheckRequestsFromBitstream(all.Stream));
+        }
+
+        [Fact]
+        public void AReceiverSensorStartCarriesTypeModeAndSampleCountAndOnlyTheHeartRateSensorMayRunContinuously()
+        {
+            var factory = Resolved(new StartReceiverSensorCommandFactory());
+
+            var heartRate = factory.CreateCommand(ReceiverSensorType.HeartRate, ReceiverSensorMode.Continuous, 300);
+
+            Assert.Equal(new byte[] { 0x05, 0x04, 0x00, 0x01, 0x01, 0x2C }, heartRate.CommandBytes.Skip(1));
+            Assert.Throws<InvalidOperationException>(() => factory.CreateCommand(ReceiverSensorType.SpO2, ReceiverSensorMode.Continuous, 1));
+            Assert.Throws<InvalidOperationException>(() => factory.CreateCommand(ReceiverSensorType.Temperature, ReceiverSensorMode.Continuous, 1));
+            Assert.Equal(0x02, factory.CreateCommand(ReceiverSensorType.Temperature, ReceiverSensorMode.OnDemand, 1).CommandBytes[3]);
         }
 
         /// <summary>The processor as the program's protocol factory creates it: programming payloads up to 493 bytes.</summary>
