@@ -12,6 +12,12 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
         FetchFittingPreferences,
         FetchFittingActions,
         FetchDataList,
+        ReadingClient,
+        ReadingClientHearingAids,
+        ReadingClientAppointments,
+        ReadingClientReminders,
+        ReadingClientProHearFields,
+        CreateTargetDatabase,
 
         ImportUsers,
         ImportClients,

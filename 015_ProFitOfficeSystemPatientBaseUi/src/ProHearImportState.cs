@@ -18,6 +18,10 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
 		/// <summary>
 		/// The cannot locate state.
 		/// </summary>
-		CannotLocate
+		CannotLocate,
+
+		CanStartImport,
+
+		Menu
 	}
 }

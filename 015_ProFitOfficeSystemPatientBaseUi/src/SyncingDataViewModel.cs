@@ -66,8 +66,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     if (status.Status == SyncStatus.SchemaError || status.Status == SyncStatus.GeneralError)
                     {
                         _syncStatusTimer.Stop();
-                        SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFit.Resources.UiStrings.ProFitStringEnums.ProFitPatientBaseStringKeys.ProHearImportErrorDialogDetails),
-                            PatientBaseTranslator.GetString(ProFit.Resources.UiStrings.ProFitStringEnums.ProFitPatientBaseStringKeys.ProHearImportErrorDialogTitle),
+                        SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys.ProHearImportErrorDialogDetails),
+                            PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys.ProHearImportErrorDialogTitle),
                             MessageBoxButtons.OK, CustomMessageBoxIcon.Error, "PatientBaseErrorDialog");
                         Dialog?.Close();
                     }

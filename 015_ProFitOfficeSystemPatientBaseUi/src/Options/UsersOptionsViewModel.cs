@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Ui.Overlays;
+using ProFit.OfficeSystem.PatientBase.Ui.UserManagement;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.OfficeSystem.PatientBase.Ui.Options

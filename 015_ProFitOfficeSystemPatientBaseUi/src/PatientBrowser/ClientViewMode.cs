@@ -18,6 +18,10 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 		/// <summary>
 		/// Displays the client profile
 		/// </summary>
-		Profile
+		Profile,
+
+		Searchable,
+
+		Disabled
 	}
 }
