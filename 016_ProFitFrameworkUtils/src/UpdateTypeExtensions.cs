@@ -1,6 +1,5 @@
 namespace ProFit.Framework.Utils;
 
-using PRINOZO.VirtualFitting.Services.Board;
 
 public static class UpdateTypeExtensions
 {

@@ -60,6 +60,8 @@ namespace ProFit.Framework.Components
         None,
         Right,
         Left,
-        Binaural
+        Binaural,
+        // Drawn like Binaural by the directional animation, which names it.
+        MirrorImage
     }
 }

@@ -48,6 +48,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         RemoteFeatureSupport = 0b1000_00000000,
         ZenrovioAssist = 0b10000_00000000,
         ABPlusConnectivity = 0b100000_00000000,
-        DisableProgramKeyCycling = 0b1000000_00000000
+        DisableProgramKeyCycling = 0b1000000_00000000,
+        ClassicA2DP = 0b10000000_00000000,
+        CommunicationE2E = 0b1_00000000_00000000
     }
 }

@@ -52,7 +52,7 @@ namespace ProFit.Controls.General.WPF.PhoneControl
     public class PhoneControl : ComboBox
     {
         private const string DefaultIsoCode = "US";
-        private const string FlagsSource = "pack://application:,,,/ProFit.Resources.GlobalResources;component/Flags.xaml";
+        private const string FlagsSource = "pack://application:,,,/ProFit.App;component/Flags.xaml";
 
         /// <summary>
         /// The list is parsed once per process and shared by every instance, so its items must stay
