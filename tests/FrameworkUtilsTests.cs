@@ -40,4 +40,20 @@ namespace ProFit.Tests.FrameworkUtils
             Assert.Throws<InvalidOperationException>(() => ((RICReceiverType)16).ToPrinozo(false));
         }
     }
+
+    /// <summary>
+    /// Whether an update path's kind drops the device connection, which the update flow reads to
+    /// know that it must reconnect.
+    /// </summary>
+    public class UpdateTypeExtensionsTests
+    {
+        [Fact]
+        public void OnlyAnUpdateThatIncludesFirmwareDisposesTheDeviceConnection()
+        {
+            Assert.True(UpdateTypes.Firmware.DisposesDeviceConnection());
+            Assert.True(UpdateTypes.ProductAndFirmware.DisposesDeviceConnection());
+            Assert.False((UpdateTypes.Product | UpdateTypes.Tier).DisposesDeviceConnection());
+            Assert.False(UpdateTypes.None.DisposesDeviceConnection());
+        }
+    }
 }

@@ -1,4 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.AEC;
