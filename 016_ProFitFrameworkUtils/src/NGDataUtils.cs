@@ -7,14 +7,11 @@ using PRINOZO.Common.DataAccess.Discovery;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 
-using PRINOZO.TeldeLia.Database.Model.Firmware;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
-using PRINOZO.TeldeLia.Utility;
 
 using PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Factory;
-using PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.ProductUpdate;
 
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
@@ -23,11 +20,9 @@ using ProFitStringEnums;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
-using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage.DataRecords;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Serialization;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
-using PRINOZO.TeldeLia.DataAccess.ProductUpdate;
 using VoicePhraseGeneration = PRINOZO.Common.DataAccess.VoiceIndicatorLanguage.VoicePhraseGeneration;
 
 

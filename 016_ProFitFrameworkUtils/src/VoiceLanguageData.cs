@@ -1,7 +1,6 @@
 using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Indicators;
-using ProFit.Framework.Translation;
 
 namespace ProFit.Framework.Utils
 {

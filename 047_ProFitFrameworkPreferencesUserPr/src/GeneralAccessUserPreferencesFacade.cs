@@ -150,8 +150,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public bool EnableRemoteCloudProgramming
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.EnableRemoteCloudProgramming); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.EnableRemoteCloudProgramming, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.RemoteCloudProgramming); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.RemoteCloudProgramming, value); }
         }
 
         public bool DefaultAutoOnOff
@@ -162,20 +162,20 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public bool DisplayLRRL
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayLRRL); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayLRRL, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.SupportLeftRaiseRightLowerUserControl); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.SupportLeftRaiseRightLowerUserControl, value); }
         }
 
         public bool DisplayDownUp
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.DisplayDownUp); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.DisplayDownUp, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.SupportDownUpUserControl); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.SupportDownUpUserControl, value); }
         }
 
         public bool DisplaySprinklerIncrease
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.DisplaySprinklerIncrease); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.DisplaySprinklerIncrease, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.SupportSprinklerIncreaseUserControl); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.SupportSprinklerIncreaseUserControl, value); }
         }
 
         public bool DisplayMaxOutputCurve
@@ -192,8 +192,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public bool MuteDevicesAutomatically
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.MuteDevicesAutomatically); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.MuteDevicesAutomatically, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.MuteDeviceAutomatically); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.MuteDeviceAutomatically, value); }
         }
 
         public bool ShowPatientNamesInToast
@@ -210,8 +210,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public bool EnableOneWayMemoryLinking
         {
-            get { return UserPrefManager.GetBoolPreference(UserPreference.EnableOneWayMemoryLinking); }
-            set { UserPrefManager.SetPendingBoolPreference(UserPreference.EnableOneWayMemoryLinking, value); }
+            get { return UserPrefManager.GetBoolPreference(UserPreference.OneWayMemoryLinking); }
+            set { UserPrefManager.SetPendingBoolPreference(UserPreference.OneWayMemoryLinking, value); }
         }
 
         public bool SaveFastData

@@ -112,11 +112,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         {
             add
             {
-                base.getMyDelegate(UserPreference.MuteDevicesAutomatically).m_handler += value;
+                base.getMyDelegate(UserPreference.MuteDeviceAutomatically).m_handler += value;
             }
             remove
             {
-                base.getMyDelegate(UserPreference.MuteDevicesAutomatically).m_handler -= value;
+                base.getMyDelegate(UserPreference.MuteDeviceAutomatically).m_handler -= value;
             }
         }
 
@@ -150,30 +150,30 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// </summary>
         public event UserPreferenceChangedEventHandler DisplayLRRLChanged
         {
-            add { getMyDelegate(UserPreference.DisplayLRRL).m_handler += value; }
+            add { getMyDelegate(UserPreference.SupportLeftRaiseRightLowerUserControl).m_handler += value; }
 
-            remove { getMyDelegate(UserPreference.DisplayLRRL).m_handler -= value; }
+            remove { getMyDelegate(UserPreference.SupportLeftRaiseRightLowerUserControl).m_handler -= value; }
         }
 
         public event UserPreferenceChangedEventHandler DisplayDownUpChanged
         {
-            add { getMyDelegate(UserPreference.DisplayDownUp).m_handler += value; }
+            add { getMyDelegate(UserPreference.SupportDownUpUserControl).m_handler += value; }
 
-            remove { getMyDelegate(UserPreference.DisplayDownUp).m_handler -= value; }
+            remove { getMyDelegate(UserPreference.SupportDownUpUserControl).m_handler -= value; }
         }
 
         public event UserPreferenceChangedEventHandler DisplaySprinklerIncreaseChanged
         {
-            add { getMyDelegate(UserPreference.DisplaySprinklerIncrease).m_handler += value; }
+            add { getMyDelegate(UserPreference.SupportSprinklerIncreaseUserControl).m_handler += value; }
 
-            remove { getMyDelegate(UserPreference.DisplaySprinklerIncrease).m_handler -= value; }
+            remove { getMyDelegate(UserPreference.SupportSprinklerIncreaseUserControl).m_handler -= value; }
         }
 
         public event UserPreferenceChangedEventHandler EnableOneWayMemoryLinkingChanged
         {
-            add { getMyDelegate(UserPreference.EnableOneWayMemoryLinking).m_handler += value; }
+            add { getMyDelegate(UserPreference.OneWayMemoryLinking).m_handler += value; }
 
-            remove { getMyDelegate(UserPreference.EnableOneWayMemoryLinking).m_handler -= value; }
+            remove { getMyDelegate(UserPreference.OneWayMemoryLinking).m_handler -= value; }
         }
 
         public event UserPreferenceChangedEventHandler ApplyAutoGainAdjustChanged
@@ -185,9 +185,9 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         public event UserPreferenceChangedEventHandler EnableRemoteCloudProgrammingChanged
         {
-            add { base.getMyDelegate(UserPreference.EnableRemoteCloudProgramming).m_handler += value; }
+            add { base.getMyDelegate(UserPreference.RemoteCloudProgramming).m_handler += value; }
 
-            remove { base.getMyDelegate(UserPreference.EnableRemoteCloudProgramming).m_handler -= value; }
+            remove { base.getMyDelegate(UserPreference.RemoteCloudProgramming).m_handler -= value; }
         }
 
         public event UserPreferenceChangedEventHandler EnableHardwareAccelerationChanged
