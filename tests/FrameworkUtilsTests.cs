@@ -40,4 +40,40 @@ namespace ProFit.Tests.FrameworkUtils
             Assert.Throws<InvalidOperationException>(() => ((RICReceiverType)16).ToPrinozo(false));
         }
     }
+
+    /// <summary>
+    /// Whether an update path's kind drops the device connection, which the update flow reads to
+    /// know that it must reconnect.
+    /// </summary>
+    public class UpdateTypeExtensionsTests
+    {
+        [Fact]
+        public void OnlyAnUpdateThatIncludesFirmwareDisposesTheDeviceConnection()
+        {
+            Assert.True(UpdateTypes.Firmware.DisposesDeviceConnection());
+            Assert.True(UpdateTypes.ProductAndFirmware.DisposesDeviceConnection());
+            Assert.False((UpdateTypes.Product | UpdateTypes.Tier).DisposesDeviceConnection());
+            Assert.False(UpdateTypes.None.DisposesDeviceConnection());
+        }
+    }
+
+    /// <summary>
+    /// The calling-code table that the phone control of the cloud invitation reads by name from the
+    /// global resources (the control itself needs WPF, which these tests do not load).
+    /// </summary>
+    public class GlobalResourcesTests
+    {
+        [Fact]
+        public void ThePhoneCodeTableHoldsTheControlsDefaultCountryWithItsCode()
+        {
+            var resources = typeof(UpdateTypes).Assembly.GetType("ProFit.Resources.GlobalResources.Resources");
+            var xml = (string)resources.GetProperty("PhoneCodes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+
+            var countries = System.Xml.Linq.XDocument.Parse(xml).Root.Elements("country").ToList();
+            var unitedStates = Assert.Single(countries, c => (string)c.Attribute("isoCode") == "US");
+            Assert.Equal("+1", (string)unitedStates.Attribute("code"));
+            Assert.Equal("true", (string)unitedStates.Attribute("default"));
+            Assert.All(countries, c => Assert.False(string.IsNullOrEmpty((string)c.Attribute("region"))));
+        }
+    }
 }
