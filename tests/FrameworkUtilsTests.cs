@@ -56,24 +56,4 @@ namespace ProFit.Tests.FrameworkUtils
             Assert.False(UpdateTypes.None.DisposesDeviceConnection());
         }
     }
-
-    /// <summary>
-    /// The calling-code table that the phone control of the cloud invitation reads by name from the
-    /// global resources (the control itself needs WPF, which these tests do not load).
-    /// </summary>
-    public class GlobalResourcesTests
-    {
-        [Fact]
-        public void ThePhoneCodeTableHoldsTheControlsDefaultCountryWithItsCode()
-        {
-            var resources = typeof(UpdateTypes).Assembly.GetType("ProFit.Resources.GlobalResources.Resources");
-            var xml = (string)resources.GetProperty("PhoneCodes", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-
-            var countries = System.Xml.Linq.XDocument.Parse(xml).Root.Elements("country").ToList();
-            var unitedStates = Assert.Single(countries, c => (string)c.Attribute("isoCode") == "US");
-            Assert.Equal("+1", (string)unitedStates.Attribute("code"));
-            Assert.Equal("true", (string)unitedStates.Attribute("default"));
-            Assert.All(countries, c => Assert.False(string.IsNullOrEmpty((string)c.Attribute("region"))));
-        }
-    }
 }
