@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
             // ModifyCharacteristicSubscriptionAsync can later set it to true, and nothing in this
             // class sets it back to false.
             _bondExists = isBonded;
-            DeviceIdentity = new BleDeviceIdentity(opaqueBleDeviceIdentifier: new OpaqueBleDeviceIdentifier(ZenvaTecProgrammerConnection.ZenvaTecOpaqueBleDeviceIdentifierVersion, _blePeripheral.UUID));
+            DeviceIdentity = new BleDeviceIdentity(opaqueBleDeviceIdentifier: new OpaqueBleDeviceIdentifier(ZenvaTecProgrammerConnection.ZenvaTecOpaqueBleDeviceIdentifierVersion, _blePeripheral.UUID, OpaqueBleDeviceIdentifierType.PerDeviceStatic));
         }
 
         public override event EventHandler<CharacteristicChangedEventArgs> CharacteristicChanged;
@@ -444,9 +444,9 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                 }
                 catch (TelririaProgrammerBluetoothException ex)
                 {
-                    // Errors of type BLEWrapperError0 during disconnect are swallowed without
+                    // Errors of type UnknownInternalError during disconnect are swallowed without
                     // logging. All other Telriria errors are logged but not rethrown.
-                    if (ex.Error != BLEErrorType.BLEWrapperError0)
+                    if (ex.Error != BLEErrorType.UnknownInternalError)
                     {
                         Log($"{DeviceAddress}: Caught exception during disconnect ({ex.Message})");
                     }
@@ -800,7 +800,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
             // The cast assumes that only BLECharacteristic instances raise this event. That holds
             // here, because the handler is attached only to characteristics taken from the
             // peripheral.
-            var characteristic = (BLECharacteristic)sender;
+            var characteristic = (Telriria.Programmer.BLECharacteristic)sender;
 
             var value = characteristic.Value;
             var characteristicUuid = characteristic.ID.ToDORMEREX2Uuid();

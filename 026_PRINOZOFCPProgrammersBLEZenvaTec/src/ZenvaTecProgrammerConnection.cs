@@ -109,7 +109,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
         {
             get
             {
-                return new BleDeviceDiscoverySettings(TimeSpan.FromSeconds(2), true, false, new int?(-72), new ushort?(186), true, BleIdentifierFilterOption.PublicBLEDeviceAddressOnly | BleIdentifierFilterOption.ProgrammableClassicalBluetoothDevicesOnly);
+                return new BleDeviceDiscoverySettings(TimeSpan.FromSeconds(2), true, false, new int?(-72), new ushort?(186), true, BleIdentifierFilterOption.NoIdentifierFiltering);
             }
         }
 
@@ -403,8 +403,8 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
 
             // Scan settings asking for exactly one of these identifier filters are refused before
             // any lock is taken.
-            if (bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.PublicBLEDeviceAddressOnly ||
-                bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.ResolvablePrivateBLEDeviceAddressOnly)
+            if (bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDevicesByIdentityResolvingKey ||
+                bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.FilterBlacklistedDevicesByIdentityResolvingKey)
             {
                 throw new InvalidOperationException("A1P doesn't support filtering by IRK.");
             }
@@ -464,8 +464,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                     TimeSpan totalScanDuration = bleScanSettings.DiscoveryDuration;
                     DateTime lastLoadPeripheralsRun = DateTime.MinValue;
                     bool isFilteringToPairedBondedDevicesOnly =
-                        bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.None ||
-                        bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.PublicBLEDeviceAddressOnly;
+                        bleScanSettings.FilterByDeviceIdentifierOption == BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses;
 
                     do
                     {
@@ -621,7 +620,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
         {
             // RSSI arrives as a double and is rounded, so -72.5 becomes -72 under banker's
             // rounding.
-            int rssi = (int)Math.Round(discoverEvent.Peripheral.RSSI); //The RSSI value is a Double.
+            int rssi = (int)Math.Round((double)discoverEvent.Peripheral.RSSI); //The RSSI value is a Double.
             var advertisements = discoverEvent.AdvertisementData;
 
             // Events arriving after the scan was cancelled are ignored.
@@ -656,7 +655,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
 
             // A null result means the advertisement failed the discovery settings and nothing is
             // recorded.
-            var discoveryInformation = adHandler.CreateDiscoveryInformationIfAdMeetsDiscoverySettings(ref advertisement, opaqueIdentityIfBonded, BleAdvertisingDeviceFilters.ConnectableDevicesOnly);
+            var discoveryInformation = adHandler.CreateDiscoveryInformationIfAdMeetsDiscoverySettings(ref advertisement, opaqueIdentityIfBonded, BleAdvertisingDeviceFilters.CheckedAdvertisingAddressAgainstAddressFilters);
             if (discoveryInformation == null)
             {
                 //The ad didn't meet the discovery settings.
