@@ -8,6 +8,8 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2;
+using PRINOZO.FCP.Programmers.BLE.ZenvaTec;
+using PRINOZO.FCP.Programmers.UserInterface;
 using PRINOZO.FCP.Programmers.BLE.Remote.Device;
 using PRINOZO.FCP.Programmers.BLE.Remote.Programmer;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
@@ -131,6 +133,37 @@ namespace ProFit.Tests.BleProgrammers
             var found = await connection.DiscoverDevicesAsync(discoveryDuration: TimeSpan.FromMilliseconds(200));
 
             Assert.Empty(found);
+        }
+
+        /// <summary>
+        /// The LEDs of a NOAHlink Wireless 2 follow the programmer UI states that its connections
+        /// report through the program's user interface component: connected shows green, an error red.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2LedsShowConnectedAndErrorStates()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-6");
+            var ui = connection.GetComponent<IProgrammerUserInterface>();
+
+            await ui.UpdateUserInterfaceStateAsync(ProgrammerUiState.Connected, ProgrammerUiState.Error, true);
+
+            var device = (CPDevice)connection.Programmer.Instance;
+            Assert.Equal(LedPattern.Green, device.LeftLed);
+            Assert.Equal(LedPattern.Red, device.RightLed);
+        }
+
+        /// <summary>
+        /// Job 8 over the ZenvaTec remote programmer: its detector always offers the one remote
+        /// programmer, which has no serial number of its own.
+        /// </summary>
+        [Fact]
+        public async Task ZenvaTecDetectorOffersTheRemoteProgrammer()
+        {
+            var found = await new ZenvaTecProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory("test"), null);
+
+            var programmer = Assert.Single(found);
+            Assert.Equal(ProgrammerType.ZenvaTec, programmer.ProgrammerType);
+            Assert.Equal("", programmer.Serial);
         }
 
         /// <summary>

@@ -1113,7 +1113,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
             DeviceIdentity resolvedDeviceIdentity = null;
             // The public flag changes how the store matches the address. Random addresses may be
             // resolved through an IRK rather than matched exactly.
-            if (IdentityStoreDictionary.TryGetValue(deviceAddress, addressType == BleDeviceAddressType.Public, out var cachedIdentity))
+            if (IdentityStoreDictionary.TryGetValue(deviceAddress, addressType != BleDeviceAddressType.Public, out var cachedIdentity))
             {
                 if (_cachedProgrammerIdentity != null)
                 {

@@ -144,8 +144,8 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
         }
 
         /// <summary>
-        /// FlashingGreen and SearchingForAids both map to Green, so the device cannot tell these
-        /// two states apart. Any value not listed throws ArgumentOutOfRangeException before
+        /// FlashingGreen, SearchingForAids, Connected and Communicating map to Green (the V2 LEDs show
+        /// the connection, not the communication, see the base class), Error to Red. Any value not listed throws ArgumentOutOfRangeException before
         /// anything is sent or cached.
         /// </summary>
         private static LedPattern GetNoahlinkWirelessLedPatternFromProgrammerLedPattern(ProgrammerLedPattern state)
@@ -155,8 +155,11 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                 case ProgrammerLedPattern.Off:
                     return Off;
                 case ProgrammerLedPattern.FlashingGreen:
+                case ProgrammerLedPattern.Connected:
+                case ProgrammerLedPattern.Communicating:
                     return Green;
                 case ProgrammerLedPattern.FlashingRed:
+                case ProgrammerLedPattern.Error:
                     return Red;
                 case ProgrammerLedPattern.FlashingYellow:
                     return Yellow;
