@@ -338,9 +338,9 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
             foreach (var pair in discoveredDevices.DiscoveredDevices)
             {
                 BleDeviceAddress pairKey = pair.Key;
-                // Only entries keyed with the ScanResponse address type are candidates for address
+                // Only entries keyed with a resolvable private address are candidates for address
                 // resolution. All other entries are returned as they are.
-                if (pairKey.Type != AddressType.ScanResponse)
+                if (pairKey.Type != BleDeviceAddressType.RandomResolvable)
                 {
                     continue;
                 }
@@ -356,7 +356,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                 // The entry's address is treated as a resolvable private address and looked up on
                 // the dongle. If it does not resolve, the entry is left unchanged.
                 var (resolved, resolvedAddress) = await Dongle.TryGetPeerRandomAddressFromIdentityAddressAsync(
-                    pairKey.Address.ToBLEAddr(AddressType.RandomPrivateResolvableAddress)).ConfigureAwait(false);
+                    pairKey.Address.ToBLEAddr(AddressType.Random)).ConfigureAwait(false);
                 if (!resolved)
                 {
                     continue;
@@ -386,7 +386,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                 }
 
                 var discoveryData = adFilter.CreateDiscoveryInformationIfAdMeetsDiscoverySettings(
-                    ref advertisement, deviceIdentity, BleAdvertisingDeviceFilters.DeviceIdentity);
+                    ref advertisement, deviceIdentity, BleAdvertisingDeviceFilters.CheckedAdvertisingAddressAgainstAddressFilters);
 
                 if (discoveryData == null)
                 {
@@ -454,7 +454,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
             // The lookup treats a non-public address as an identity address. When an identity is
             // found, the connection is made to its identity address as a public address, and the
             // cached keys are passed along.
-            if (IdentityStoreDictionary.TryGetValue(addressToConnect, isIdentityAddress: !isPublicDeviceAddress, out var identity))
+            if (IdentityStoreDictionary.TryGetValue(addressToConnect, !isPublicDeviceAddress, out var identity))
             {
                 // This log line writes the IRK in hex.
                 Logger.Info($"{SerialNumber} has a known identity cached for {addressToConnect}, identity address: {identity.IdentityAddress}, IRK: {identity.IdentityResolvingKey.ToHexString(" ")}");
@@ -552,13 +552,12 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
         /// </summary>
         private static BleDeviceDiscoverySettings GetDefaultWirelessDiscoverySettings => new BleDeviceDiscoverySettings(
             discoveryDuration: TimeSpan.FromSeconds(2),
-            endDiscoveryOnFirstResult: true,
+            endOnFirstResult: true,
             passiveDiscovery: false,
-            scanRSSIThreshold: DefaultRSSIThreshold,
-            companyIdToScanFor: 0x00BA,
-            scanForBtDevicesInUnconnectableNonScannableMode: true,
-            identifiersToIgnoreAndOrLookFor: BleIdentifierFilterOption.PermittingUnknownInDiscoveryResults,
-            countNonConnectableAdvertisementsTowardDiscoveryLimit: false
+            signalStrengthFilterThreshold: DefaultRSSIThreshold,
+            manufacturerSpecificAdvertisementDataCompanyId: 0x00BA,
+            excludePreviouslyBondedDevicesFromCompanyIdFilter: true,
+            identifierFilterMode: BleIdentifierFilterOption.NoIdentifierFiltering
         );
 
         #endregion
