@@ -55,6 +55,30 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// Job 8 through the Nordic programmer's detector: a dongle that is present but can't be
+        /// opened to read its serial number and firmware is skipped, not reported as a programmer.
+        /// </summary>
+        [Fact]
+        public async Task NordicDetectorSkipsADongleThatCannotBeOpened()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "profit-usb-" + Guid.NewGuid().ToString("N"));
+            AddUsbDevice(root, "1-1", "cafe", "4010", "D0N6LE02");
+            Environment.SetEnvironmentVariable("PROFIT_USB_SYSFS", root);
+            try
+            {
+                var found = await new PRINOZO.FCP.Programmers.BLE.Nordic.NordicProgrammerDetector()
+                    .DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory("test"), null);
+
+                Assert.Empty(found);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PROFIT_USB_SYSFS", null);
+                Directory.Delete(root, true);
+            }
+        }
+
+        /// <summary>
         /// A bonded hearing aid advertises under resolvable private addresses: the programmer's
         /// identity store finds its identity from such an address made with its key, and not from
         /// one made with another key.
