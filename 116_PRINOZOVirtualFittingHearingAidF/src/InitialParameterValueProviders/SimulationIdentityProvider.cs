@@ -15,13 +15,13 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
         public DeviceAddress MacAddress { get; }
 
         /// <summary>
-        /// Unused becomes Right. The serial number is the side's name, and the NFMI address is its
+        /// Unknown becomes Right. The serial number is the side's name, and the NFMI address is its
         /// numeric enum value. The MAC address is five 255 bytes followed by that value.
         /// Convert.ToByte throws if the value is outside 0..255.
         /// </summary>
-        public SimulationIdentityProvider(Side side = Side.Unused)
+        public SimulationIdentityProvider(Side side = Side.Unknown)
         {
-            this.Side = ((side == Side.Unused) ? Side.Right : side);
+            this.Side = ((side == Side.Unknown) ? Side.Right : side);
             this.SerialNumber = this.Side.ToString();
             this.NfmiAddress = (int)this.Side;
             this.MacAddress = new DeviceAddress(new List<byte>
@@ -40,9 +40,9 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
         /// example, 7 gives "7", 7 and 255-255-255-255-255-7. The side affects only the Side
         /// property.
         /// </summary>
-        public SimulationIdentityProvider(byte addressBaseValue, Side side = Side.Unused)
+        public SimulationIdentityProvider(byte addressBaseValue, Side side = Side.Unknown)
         {
-            this.Side = ((side == Side.Unused) ? Side.Right : side);
+            this.Side = ((side == Side.Unknown) ? Side.Right : side);
             this.SerialNumber = addressBaseValue.ToString(System.Globalization.CultureInfo.InvariantCulture);
             this.NfmiAddress = addressBaseValue;
             this.MacAddress = new DeviceAddress(new List<byte>
