@@ -70,13 +70,13 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         {
             AdaptiveTuningEnvironment.Omni, AdaptiveTuningEnvironment.OmniTinnitus, AdaptiveTuningEnvironment.OmniNoisyMusicVenue, AdaptiveTuningEnvironment.OmniMusic, AdaptiveTuningEnvironment.OmniSoftVoice, AdaptiveTuningEnvironment.OmniCalmSituation, AdaptiveTuningEnvironment.OmniSpeechInQuiet, AdaptiveTuningEnvironment.OmniSpeechInNoise, AdaptiveTuningEnvironment.OmniRestaurant, AdaptiveTuningEnvironment.FixedDirectional, AdaptiveTuningEnvironment.OmniLoudSituation, AdaptiveTuningEnvironment.OmniReverberantSpeech, AdaptiveTuningEnvironment.Telecoil, AdaptiveTuningEnvironment.OmniNoisyMusicVenueSpeech, AdaptiveTuningEnvironment.FixedDirectionalTinnitus, AdaptiveTuningEnvironment.FixedDirectionalNoisyMusicVenue, AdaptiveTuningEnvironment.FixedDirectionalMusic, AdaptiveTuningEnvironment.FixedDirectionalSoftVoice, AdaptiveTuningEnvironment.Streaming, AdaptiveTuningEnvironment.FixedDirectionalCalmSituation, AdaptiveTuningEnvironment.FixedDirectionalSpeechInQuiet, AdaptiveTuningEnvironment.FixedDirectionalSpeechInNoise, AdaptiveTuningEnvironment.FixedDirectionalRestaurant, AdaptiveTuningEnvironment.FixedDirectionalLoudSituation
         };
-        private static List<AdaptiveTuningEnvironment> _v2AdaptiveTuningEnvironmentsPiccolo = new List<AdaptiveTuningEnvironment>(AdaptiveTuningContextHelper.GetAdaptiveTuningEnvironments(AdaptiveTuningVersion.V2));
+        private static List<AdaptiveTuningEnvironment> _v2AdaptiveTuningEnvironmentsPiccolo = new List<AdaptiveTuningEnvironment>(AdaptiveTuning.GetAdaptiveTuningEnvironments(AdaptiveTuningVersion.V2));
 
         private class SingleAdaptiveTuningEnvironment
         {
             public SingleAdaptiveTuningEnvironment(AdaptiveTuningEnvironment environment, IParameterValueProviderFactory parameterValueProviderFactory, IDictionary<ParameterIdentifier, object> defaultParameters, IMecoAdaptiveTuningParameterIdentifierProvider mecoAdaptiveTuningParameterIdentifierProvider, bool isPiccolo)
             {
-                string environmentString = AdaptiveTuningContextHelper.AsString(environment, isPiccolo);
+                string environmentString = AdaptiveTuning.AsString(environment, isPiccolo);
                 GainToParameterIdentifierDictionary = new Dictionary<AdaptiveTuningGain, ParameterIdentifier>
                 {
                     { AdaptiveTuningGain.OffsetGainAtThresholdKneepoint1, mecoAdaptiveTuningParameterIdentifierProvider.GetOffsetGainAtThresholdKneepoint1Parameter(environmentString) },

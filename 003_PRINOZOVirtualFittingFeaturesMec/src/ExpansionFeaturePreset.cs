@@ -7,6 +7,8 @@ using PRINOZO.Common.Logging;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using Adjustments = PRINOZO.VirtualFitting.Features.Framework.Adjustments;
@@ -114,9 +116,9 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             {
                 this._privateExpansion = adjustmentFactory.CreateAdjustment<int>(
                     privateExpansionPositionMap,
-                    adjustmentTypeName: nameof(IMecoFeaturePreset),
-                    propertyName: "_privateExpansion",
-                    featurePresetIndex: presetIndex,
+                    interfaceName: nameof(IMecoFeaturePreset),
+                    adjustmentName: "_privateExpansion",
+                    presetIndex: presetIndex,
                     logger: loggerWithCategory);
             }
 
@@ -139,9 +141,9 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
                 this._privateExpansionWithUniqueTelecoilAdjustment = adjustmentFactory.CreateAdjustment<int>(
                     privateExpansionWithUniqueTelecoilParameterValueProviders,
                     privateExpansionWithUniqueTelecoilPositionMap,
-                    adjustmentTypeName: nameof(IMecoFeaturePreset),
-                    propertyName: "_privateExpansionWithUniqueTelecoilAdjustment",
-                    featurePresetIndex: presetIndex,
+                    interfaceName: nameof(IMecoFeaturePreset),
+                    adjustmentName: "_privateExpansionWithUniqueTelecoilAdjustment",
+                    presetIndex: presetIndex,
                     logger: loggerWithCategory);
             }
 
@@ -179,9 +181,9 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // map was passed.
             this._expansion = adjustmentFactory.CreateAdjustment<int>(parameterValueProviders,
                 expansionPositionMap,
-                adjustmentTypeName: nameof(IExpansionFeaturePreset),
-                propertyName: "_expansion",
-                featurePresetIndex: presetIndex,
+                interfaceName: nameof(IExpansionFeaturePreset),
+                adjustmentName: "_expansion",
+                presetIndex: presetIndex,
                 logger: categorizedLogger);
         }
 
@@ -250,8 +252,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // otherwise only the forward rules do.
             if (this._privateExpansionWithUniqueTelecoilAdjustment != null && !_areDependenciesResolvedAtLeastOnce)
             {
-                this._privateExpansionWithUniqueTelecoilAdjustment.DependsOn(this.Expansion, new UpdatePrivateExpansionWithUniqueTelecoilFromExpansionAdjustmentRule(this._environmentsFeaturePreset.Environment).IgnoreWhenDeserializing());
-                this._privateExpansionWithUniqueTelecoilAdjustment.DependsOn(this._environmentsFeaturePreset.Environment, new UpdatePrivateExpansionWithUniqueTelecoilFromEnvironmentAdjustmentRule(this._expansion).IgnoreWhenDeserializing());
+                this._privateExpansionWithUniqueTelecoilAdjustment.DependsOn(this.Expansion, new UpdatePrivateExpansionWithUniqueTelecoilFromExpansionAdjustmentRule(this._environmentsFeaturePreset.Environment, null).IgnoreWhenDeserializing());
+                this._privateExpansionWithUniqueTelecoilAdjustment.DependsOn(this._environmentsFeaturePreset.Environment, new UpdatePrivateExpansionWithUniqueTelecoilFromEnvironmentAdjustmentRule(this._expansion, null).IgnoreWhenDeserializing());
                 this.Expansion.DependsOn(this._privateExpansionWithUniqueTelecoilAdjustment, new UpdateExpansionFromPrivateExpansionWithUniqueTelecoilRule(this._environmentsFeaturePreset.Environment).IgnoreWhenNotDeserializing());
             }
             // Set last so that all registrations above happen in the first call only.

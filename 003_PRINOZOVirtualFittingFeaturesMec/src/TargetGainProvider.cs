@@ -82,14 +82,15 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             {
                 // Regeneration is lazy: several change events between calls cost only one
                 // generation on the next read.
-                _target = _targetGenerationService.GenerateTarget(_presetIndex, _inputLevelMap.Values.ToArray());
+                // Asked in the terms of the modeled 2cc gain it is compared with (ModeledResponseProvider).
+                _target = _targetGenerationService.GenerateTarget(_presetIndex, _inputLevelMap.Values.ToArray(), CouplerMode.TwoCc, LevelUnit.dBHL, InputStimulusType.PureTone);
                 _changed = false;
             }
 
-            // The full-band output spectrum is resampled onto the firmware model center
-            // frequencies, so the product channel's frequency range selects firmware-channel
-            // points.
-            var targetGain = _target[inputLevelCategory].GetOutputSpectrum(Bandwidth.Full).AdaptWithInterpolation(_modelCenterFrequencies);
+            // The output spectrum (a pure-tone target has one for every bandwidth) is resampled
+            // onto the firmware model center frequencies, so the product channel's frequency range
+            // selects firmware-channel points.
+            var targetGain = _target[inputLevelCategory].GetOutputSpectrum().AdaptWithInterpolation(_modelCenterFrequencies);
 
             var productChannel = _productChannels[productChannelIndex];
             // Averaged over model center frequencies that fall within the product channel's

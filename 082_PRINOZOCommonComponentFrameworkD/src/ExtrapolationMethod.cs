@@ -9,6 +9,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         LineFitWithMaximumLimit,
 
         /// <summary>Levels outside the range keep the interpolation's own continuation, unclamped.</summary>
-        None
+        None,
+
+        /// <summary>Levels outside the range follow the parabola through the three outermost bands on that side.</summary>
+        Quadratic
     }
 }

@@ -246,7 +246,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
             if (newDefinition == Definition) { return this; }
             // A single band gives no slope, so its one level is copied to every new frequency.
             if (Definition.Count == 1) { return new Spectrum(Enumerable.Repeat(Levels[ 0 ], newDefinition.Count).ToArray(newDefinition.Count), newDefinition, true); }
-            if (algorithm == InterpolationAlgorithm.AkimaSpline) { return AdaptWithInterpolationUsingAkima(newDefinition); }
+            if (algorithm == InterpolationAlgorithm.AkimaSpline) { return AdaptWithInterpolationUsingAkima(newDefinition, extrapolationMethod); }
 
             // Scales by band count so that a move onto a coarser or finer layout keeps summed
             // loudness: 30 bands onto 10 gives 10*log10(3), about +4.77 dB per band. It is added
@@ -376,7 +376,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
             return newValue;
         }
 
-        private Spectrum AdaptWithInterpolationUsingAkima(SpectrumDefinition newDefinition)
+        private Spectrum AdaptWithInterpolationUsingAkima(SpectrumDefinition newDefinition, ExtrapolationMethod extrapolationMethod)
         {
             // Extract and convert the frequencies to a double before continuing the operation
             var convertedFrequencies = new double[Count];
@@ -386,15 +386,35 @@ namespace PRINOZO.Common.ComponentFramework.Data
                 convertedFrequencies[i] = Convert.ToDouble(originalFrequencies[i]);
             }
 
-            // Uses the robust cubic spline from MathNet over all the bands; it ignores the
-            // extrapolation method, so values past the edges follow the spline.
+            // Uses the robust cubic spline from MathNet over all the bands; values past the edges
+            // follow the spline, unless Quadratic extrapolation is asked for (three bands or more).
             IInterpolation interp = Interpolate.CubicSplineRobust(convertedFrequencies, Values);
+            var quadratic = extrapolationMethod == ExtrapolationMethod.Quadratic && Count > 2;
 
             var spectrumFrequencies = newDefinition.Frequencies.ToList();
             var newValues = new List<double>(spectrumFrequencies.Count);
             for (var i = 0; i < spectrumFrequencies.Count; i++)
             {
-                newValues.Add(interp.Interpolate(Convert.ToDouble(spectrumFrequencies[i])));
+                var x = Convert.ToDouble(spectrumFrequencies[i]);
+                if (quadratic && (x < convertedFrequencies[0] || x > convertedFrequencies[Count - 1]))
+                {
+                    // Lagrange parabola through the three outermost bands on the side of x.
+                    var first = x < convertedFrequencies[0] ? 0 : Count - 3;
+                    double value = 0;
+                    for (var j = first; j < first + 3; j++)
+                    {
+                        var term = Levels[j];
+                        for (var k = first; k < first + 3; k++)
+                        {
+                            if (k != j) { term *= (x - convertedFrequencies[k]) / (convertedFrequencies[j] - convertedFrequencies[k]); }
+                        }
+                        value += term;
+                    }
+                    newValues.Add(value);
+                    continue;
+                }
+
+                newValues.Add(interp.Interpolate(x));
             }
 
             // This overload clones and validates the levels, so the count must match the new

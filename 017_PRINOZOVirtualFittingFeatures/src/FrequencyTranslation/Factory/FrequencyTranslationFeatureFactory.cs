@@ -80,7 +80,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Factory
             // this checks if FTDynamicEdgeMode has been defined
             if (parameterNames != null && parameterNames.Count == 5)
             {
-                var adaptiveTuningVersion = AdaptiveTuningContextHelper.GetAdaptiveTuningVersion(context);
+                var adaptiveTuningVersion = AdaptiveTuning.GetAdaptiveTuningVersion(context);
 
                 // Either the repository or its result may be missing, so the dictionary may be
                 // null; index 0 asks for the first factory setting set.

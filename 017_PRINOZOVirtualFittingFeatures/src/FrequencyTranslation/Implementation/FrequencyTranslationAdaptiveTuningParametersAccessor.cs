@@ -78,7 +78,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
             {
                 // The environment's context text selects which concrete parameter each identifier
                 // refers to, so every environment gets its own five parameters.
-                var adaptiveTuningContext = AdaptiveTuningContextHelper.AsString(environment);
+                var adaptiveTuningContext = AdaptiveTuning.AsString(environment, true);
 
                 var updateEnablePi = parameterIdentifierProvider.GetAdaptiveTuningNoiseReductionModeUpdateEnableParameterIdentifier(adaptiveTuningContext);
                 AdaptiveTuningNoiseReductionModeUpdateEnablePvp = parameterValueProviderFactory.CreateParameterValueProvider<bool>(updateEnablePi, ParameterPermission.ReadWrite);

@@ -100,8 +100,8 @@ public class StreamingMecoControls
 				MecoModelInputSource.Streaming,
 				channelConfiguration,
 				modelInputCollection,
-				null, // beQuietControls, streaming has no be quiet feature
-				0, //targetQuietMaximumOutput, streaming has no be quiet feature
+				null, // mpoBoostCurrentLimitsValues: streaming models no MPO boost
+				0, // mpoBoostOffsetInDecibels
 				changeInDbPerGainPosition,
 				defaultMaximumCompressionRatio,
 				positionMapForGains,
@@ -115,10 +115,10 @@ public class StreamingMecoControls
 				digitalParameterValuesQuantizer: digitalParameterValuesQuantizer,
 				parameterAvailabilityProvider,
 				parameterIdentifierProvider,
-				setupFlexibleGainAndOclThreshold: false,
+				isOutputReferredOclSupported: false,
 				logger,
 				mecoAdjustmentCreationHelper,
-				hasCompressionRatio3UpdatePriority: true)
+				isPiccolo: true) // the streaming feature is made for Piccolo platforms only
 	{
 		_digitalParameterValuesQuantizer = digitalParameterValuesQuantizer.ThrowIfNull(nameof(digitalParameterValuesQuantizer));
 
