@@ -169,6 +169,20 @@ namespace ProFit.Tests.ComponentFrameworkData
             Assert.Throws<NotSupportedException>(() => falling.InterpolateForFrequency(1414, InterpolationAlgorithm.AkimaSpline));
         }
 
+        // The frequency-translation bandwidth data is resampled with the Akima spline and quadratic extrapolation.
+        [Fact]
+        public void AkimaResamplingExtrapolatesAlongTheOutermostParabola()
+        {
+            var squares = new Spectrum(new[] { 1.0, 4.0, 9.0, 16.0, 25.0 }, new SpectrumDefinition(new[] { 1000, 2000, 3000, 4000, 5000 }));
+            var wider = new SpectrumDefinition(new[] { 500, 2000, 6000 });
+
+            var levels = squares.AdaptWithInterpolation(wider, InterpolationAlgorithm.AkimaSpline, ExtrapolationMethod.Quadratic).Levels;
+
+            Assert.Equal(0.25, levels[0], 6);
+            Assert.Equal(4.0, levels[1], 6);
+            Assert.Equal(36.0, levels[2], 6);
+        }
+
         [Fact]
         public void ParameterIdentifiersParseAndPrintEveryForm()
         {

@@ -24,6 +24,7 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.VirtualFitting.Features.MobileCatchAll;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -258,6 +259,29 @@ namespace ProFit.Tests.Features
             right.PositionMap[2].Enabled = false;
             left.Position = 2;
             Assert.Equal(1, right.Position);
+        }
+
+        // Job: dedicated music ties a channel's soft and moderate gain positions together (MusicFeaturePreset).
+        [Fact]
+        public void DedicatedMusicTiesModerateGainToSoftGain()
+        {
+            var wiring = new FeatureWiring();
+            var soft = wiring.CreateIntAdjustment("GainSoft", (0, 0), (1, 2), (2, 4));
+            var moderate = wiring.CreateIntAdjustment("GainModerate", (0, 0), (1, 2), (2, 4));
+            wiring.Deserialize(("GainSoft", 0), ("GainModerate", 0));
+            var dedicatedMusic = false;
+            var tie = new TieAveragePositionToSoftPositionRule(() => dedicatedMusic);
+            soft.DependsOn(moderate, tie);
+            moderate.DependsOn(soft, tie);
+
+            soft.Position = 1;
+            Assert.Equal(0, moderate.Position);
+
+            dedicatedMusic = true;
+            soft.Position = 2;
+            Assert.Equal(2, moderate.Position);
+            moderate.Position = 1;
+            Assert.Equal(1, soft.Position);
         }
 
         [Fact]
