@@ -121,7 +121,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
             // Only BTE earhooks have stored HA1-HA2 data. Every other shell or connector gets a
             // flat zero Broadband100 spectrum, which keeps this method from querying for rows that
             // would make it throw.
-            if (hearingAidConfiguration.ShellCode == ShellCode.BTE_U && bteConnector.IsEarhook())
+            if (hearingAidConfiguration.ShellCode == ShellCode.BTE && bteConnector.IsEarhook())
             {
                 const string query = @"SELECT
 					remd.DATA
@@ -206,12 +206,12 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
                 query += " AND fitDepth.NAME = ?";
                 parameters.Add(ToMelverexFitDepthName(fitDepth));
             }
-            else if (shellCode == ShellCode.RIC_U)
+            else if (shellCode == ShellCode.RIC)
             {
                 query += " AND receiverType.NAME = ?";
                 parameters.Add(ToMelverexRicReceiverTypeName(ricReceiverType));
             }
-            else if (shellCode == ShellCode.BTE_U)
+            else if (shellCode == ShellCode.BTE)
             {
                 query += " AND acousticOption.NAME = ?";
                 parameters.Add(ToMelverexBteConnectorName(bteConnector));
@@ -295,7 +295,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 
             // BTE styles are rejected before any arithmetic, so a measured RECD is never returned
             // for a BTE.
-            if (hearingAidConfiguration.Style.ToShellCode() == ShellCode.BTE_U)
+            if (hearingAidConfiguration.Style.ToShellCode() == ShellCode.BTE)
             {
                 throw new NotImplementedException("This logic needs to be implemented for BTEs once they are added to PRINOZO/Pro Fit.");
             }
@@ -377,7 +377,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
         {
             // The insert-to-mold value applies only to BTE. Other styles get flat zeros in
             // Broadband80, not Broadband100, so callers must not assume a fixed length.
-            if (hearingAidConfiguration.Style.ToShellCode() != ShellCode.BTE_U)
+            if (hearingAidConfiguration.Style.ToShellCode() != ShellCode.BTE)
             {
                 return new Spectrum(Enumerable.Repeat(0.0, SpectrumDefinition.Broadband80.Count), SpectrumDefinition.Broadband80);
             }
@@ -669,7 +669,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
             // vent, receiver and earpiece, then read through GetVentOut with TALNOMEX switched off.
             // Because that call goes through the Vent Out cache, this dictionary is also cached
             // separately.
-            if (hearingAidConfiguration.Style.ToShellCode() == ShellCode.RIC_U)
+            if (hearingAidConfiguration.Style.ToShellCode() == ShellCode.RIC)
             {
                 var ventOutCorrectionDictionary = new Dictionary<VentVectorRic, Spectrum>();
                 foreach (var ricVentVector in (VentVectorRic[])Enum.GetValues(typeof(VentVectorRic)))
@@ -746,20 +746,20 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
         private static string ToMelverexAcousticOptionName(ModelingVent modelingVent, Earbud earbud, Earpiece earpiece,
             Style style, RicReceiverType ricReceiverType, BteConnector bteConnector)
         {
-            if (style.ToShellCode() == ShellCode.RIC_U)
+            if (style.ToShellCode() == ShellCode.RIC)
             {
                 return VentVector.LookupVentVectorRic(earbud, modelingVent, earpiece, ricReceiverType).ToString();
             }
 
             // ITC_C is tested before the custom-product branch, so it takes the stock CIC vent
             // vector even if it also maps to the custom product type.
-            if (style.ToShellCode() == ShellCode.ITC_C)
+            if (style.ToShellCode() == ShellCode.ITC)
             {
                 return VentVector.LookupVentVectorStockCic(earbud).ToString();
             }
 
             // Melverex consolidated acoustic options so that ITC, ITE, and CIC share the same parameters
-            if (style.ToShellCode().ToProductType() == ProductType.Cor)
+            if (style.ToShellCode().ToProductType() == ProductType.Custom)
             {
 
                 if (modelingVent == ModelingVent.Occluded)
@@ -770,7 +770,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
                 return modelingVent.ToString();
             }
 
-            if (style.ToShellCode() == ShellCode.BTE_U)
+            if (style.ToShellCode() == ShellCode.BTE)
             {
                 return VentVector.LookupVentVectorBte(bteConnector, earpiece, modelingVent, earbud).ToString();
             }
