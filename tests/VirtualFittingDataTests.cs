@@ -90,6 +90,43 @@ namespace ProFit.Tests.VirtualFittingData
         }
 
         [Fact]
+        public void TheHighestInterfaceVersionOfTheFirmwareConfigurationIsRead()
+        {
+            Execute("OrionMelverexExport.db",
+                "CREATE TABLE SUPPORTED_FIRMWARE_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, FIRMWARE_CONFIGURATION_ID INTEGER)",
+                "CREATE TABLE SUPPORTED_LPI_VERSION (FIRMWARE_CONFIGURATION_ID INTEGER, LPI_VERSION_ID INTEGER)",
+                "CREATE TABLE FIRMWARE_CONFIGURATION (ID INTEGER, FIRMWARE_CONFIGURATION_STRING TEXT)",
+                "CREATE TABLE LPI_VERSION (ID INTEGER, LPI_VERSION_BIG_INT INTEGER)",
+                "INSERT INTO SUPPORTED_FIRMWARE_CONFIGURATION VALUES (7, 20), (7, 21)",
+                "INSERT INTO FIRMWARE_CONFIGURATION VALUES (20, 'A'), (21, 'B')",
+                "INSERT INTO SUPPORTED_LPI_VERSION VALUES (20, 1), (20, 2), (21, 3)",
+                "INSERT INTO LPI_VERSION VALUES (1, 65536), (2, 131072), (3, 196608)");
+
+            var provider = CreateBundle().GetRepository<PRINOZO.TeldeLia.DataAccess.ILogicalParameterInterfaceVersionDataProvider>();
+
+            Assert.Equal(131072, provider.GetLogicalParameterInterfaceVersionDataWithFirmwareConfig(ConfigurationId, "A").LogicalParameterInterfaceVersionInt64);
+            Assert.Null(provider.GetLogicalParameterInterfaceVersionDataWithFirmwareConfig(ConfigurationId, "C"));
+        }
+
+        [Fact]
+        public void AProductPictureFallsBackToTheGenericSetOfTheConfiguration()
+        {
+            Execute("MasterMelverexExport.db",
+                "CREATE TABLE HEARING_AID_CONFIGURATION_PICTURE_BINAURAL_SET (HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_PICTURE_BINAURAL_SET_ID INTEGER)",
+                "CREATE TABLE HEARING_AID_PICTURE_BINAURAL_SET (ID INTEGER, HEARING_AID_PICTURE_TYPE_ID INTEGER, LEFT_IMAGE BLOB, RIGHT_IMAGE BLOB)",
+                "INSERT INTO HEARING_AID_CONFIGURATION_PICTURE_BINAURAL_SET VALUES (1, 9)",
+                "INSERT INTO HEARING_AID_PICTURE_BINAURAL_SET VALUES (9, 3, x'0102', x'0304')");
+
+            var provider = CreateBundle().GetRepository<IProductResourceDataProvider>();
+
+            var setId = provider.GetProductImageSetId(ConfigurationId, PictureType.Standard, null);
+            Assert.Equal(9, setId);
+            Assert.Equal(new byte[] { 1, 2 }, provider.GetProductImageBytes(setId, Side.Left));
+            Assert.Equal(new byte[] { 3, 4 }, provider.GetProductImageBytes(setId, Side.Right));
+            Assert.Throws<ArgumentException>(() => provider.GetProductImageSetId(ConfigurationId, PictureType.Unknown, null));
+        }
+
+        [Fact]
         public void EnvironmentDefaultsAreReadPerPreset()
         {
             var environments = CreateBundle().GetRepository<IEnvironmentConfigurationProvider>().GetEnvironmentConfiguration(ConfigurationId);
