@@ -297,12 +297,12 @@ namespace ProFit.OfficeSystem
 
 			// The returned length is what the Data Length label shows, and a length of zero is
 			// taken to mean there is no stored data to display.
-			int iLength = OfficeSystemLibrary.Instance.Fetch(item, ref strTokenData, ref strItemData);
+			(strItemData, long iLength) = item.Fetch(true);
 
 			if(iLength == 0)
 				return;
 
-			this.Text				= item.FullDescription;
+			this.Text				= item.Description;
             this.lblLength.Text     = iLength.ToString( CultureInfo.InvariantCulture );
 			this.XmlTokenData.Text = strTokenData;
             this.XmlItemData.Text   = strItemData;

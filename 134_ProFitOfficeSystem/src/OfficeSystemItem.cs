@@ -102,6 +102,9 @@ namespace ProFit.OfficeSystem
 			}
 		}
 
+		/// <summary>True until the item is first saved: a new item has no record Id yet.</summary>
+		public bool IsNew => Id == null;
+
 		public virtual bool IsDirty
 		{
 			get
