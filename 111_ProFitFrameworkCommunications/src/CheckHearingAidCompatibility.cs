@@ -67,7 +67,7 @@ namespace ProFit.Framework.Communications
                 _firmwareConfiguration, otherHearingAidConfig, otherFirmwareConfig, _isDemoUnit, otherIsDemoUnit, _isScifAllowed, otherIsScifAllowed);
 
             // Any result other than OK means not compatible; the out value tells the caller why.
-            return result == BinauralCompatibilityResult.OK;
+            return result == BinauralCompatibilityResult.Compatible;
         }
 
         /// <summary>

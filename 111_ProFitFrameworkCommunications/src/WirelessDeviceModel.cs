@@ -112,7 +112,7 @@ public class WirelessDeviceModel : DeviceModel, IWirelessDeviceModel
         // remote fitting.
         get
         {
-            return CommunicationsManager.FittingSide == FittingSide.Both &&
+            return CommunicationsManager.FittingSide == FittingSide.Binaural &&
                    !CommunicationsManager.FittingType.IsDeviceUpdate() &&
                    CommunicationsManager.FittingType != FittingType.ResetToFactorySettings &&
                    CommunicationsManager.FittingType != FittingType.RemoteFitting &&

@@ -51,7 +51,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
 
                         // Discovered, Unsupported and power-cycle entries are cached as they are;
                         // all other statuses are kept only if the catalog accepts them.
-                        if (aidInfo.DiscoveryStatus == AidDiscoveryStatus.Discovered || aidInfo.DiscoveryStatus == AidDiscoveryStatus.Unsupported)
+                        if (aidInfo.DiscoveryStatus == AidDiscoveryStatus.Supported || aidInfo.DiscoveryStatus == AidDiscoveryStatus.Unsupported)
                         {
                             // Add tentative status for device discover and Unsupported devices. We don't need the other information.
                             aidInfoToAddOrUpdate = aidInfo;

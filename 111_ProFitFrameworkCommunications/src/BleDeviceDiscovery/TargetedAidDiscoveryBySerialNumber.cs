@@ -51,7 +51,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                         IWirelessAidDiscoveryData recordToSave = null;
 
                         //look for a match in incoming record first
-                        foreach (var fittingSide in FittingSide.Both.GetSingleDormerex2SideIterator())
+                        foreach (var fittingSide in FittingSide.Binaural.GetSingleDormerex2SideIterator())
                         {
                             // A null or empty target means that side is not sought and never
                             // blocks completion.
@@ -66,7 +66,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                         }
 
                         //now check for all targets handled
-                        foreach (var fittingSide in FittingSide.Both.GetSingleDormerex2SideIterator())
+                        foreach (var fittingSide in FittingSide.Binaural.GetSingleDormerex2SideIterator())
                         {
                             var sideTargeted = targetedSerialNumbers[fittingSide];
                             if (!string.IsNullOrEmpty(sideTargeted))

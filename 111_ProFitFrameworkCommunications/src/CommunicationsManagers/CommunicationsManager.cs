@@ -309,7 +309,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				ProgrammerStateMachine progSM = ProgrammerStateMachine;
 				// This is true only once the state machine supports both sides, so a one-sided
 				// start does not count as fully started.
-				return progSM != null && progSM.DeviceStateMachines.SupportedSide.Equals(FittingSide.Both);
+				return progSM != null && progSM.DeviceStateMachines.SupportedSide.Equals(FittingSide.Binaural);
 			}
 		}
 

@@ -126,7 +126,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
             {
                 // Both sides run in parallel, so the time spent stopping an old state machine is
                 // not added once per side.
-                Parallel.ForEach(FittingSide.Both.GetSingleDormerex2SideIterator(), singleSide =>
+                Parallel.ForEach(FittingSide.Binaural.GetSingleDormerex2SideIterator(), singleSide =>
                 {
                     // A side that is still executing keeps its state machine and no new one is
                     // made; only a finished one is stopped and replaced.
@@ -216,12 +216,12 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
         protected override void BeginDiscoveryShutdown()
         {
-            BeginShutdownWiredDiscovery(FittingSide.Both);
+            BeginShutdownWiredDiscovery(FittingSide.Binaural);
         }
 
         protected override Task WaitForDiscoveryShutdownCompleteAsync(CancellationToken cancellationToken = default)
         {
-            return WaitForWiredDiscoveryShutdownCompleteAsync(FittingSide.Both, false, cancellationToken);
+            return WaitForWiredDiscoveryShutdownCompleteAsync(FittingSide.Binaural, false, cancellationToken);
         }
 
         /// <summary>
@@ -238,7 +238,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
         /// </summary>
         public override Task StopAllDiscoveryAsync(CancellationToken cancellationToken)
         {
-            BeginShutdownWiredDiscovery(FittingSide.Both);
+            BeginShutdownWiredDiscovery(FittingSide.Binaural);
             return WaitForDiscoveryShutdownCompleteAsync(cancellationToken);
         }
 

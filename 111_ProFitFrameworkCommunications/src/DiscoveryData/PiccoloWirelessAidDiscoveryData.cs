@@ -71,7 +71,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
 
          try
          {
-            CrosDeviceType crosDeviceType = CrosDeviceType.NotSet;
+            CrosDeviceType crosDeviceType = CrosDeviceType.NotApplicable;
 
             Log.BleInfo($"Attempting to read from {nameof(IDeviceConfigurationGattCharacteristic)} on {wirelessConnection.DeviceAddress}");
 

@@ -178,7 +178,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
             // if a derived class or earlier step set that status, because ReadSerialNumberAsync
             // itself never changes it.
             await ReadSerialNumberAsync(wirelessConnection).ConfigureAwait(false);
-            if (DiscoveryStatus == AidDiscoveryStatus.Unknown)
+            if (DiscoveryStatus == AidDiscoveryStatus.Unrecognized)
             {
                 return;
             }
@@ -200,7 +200,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
                 AidSide = aidSide;
                 // The connection's side is preferred; the side reported by the aid is used only
                 // when the connection side is Unkn.
-                ConnectionSide = wirelessConnection.Side == Side.Unkn
+                ConnectionSide = wirelessConnection.Side == Side.Unknown
                     ? AidSide
                     : wirelessConnection.Side;
             }

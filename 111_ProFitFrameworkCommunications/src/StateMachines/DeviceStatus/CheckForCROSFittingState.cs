@@ -35,7 +35,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             // The CROS check applies only when both ears are fitted and the fitting is neither a
             // factory reset nor a device update. Otherwise the state goes straight to HAC
             // creation.
-            if (StateMachine.CommunicationsManager.FittingSide == FittingSide.Both
+            if (StateMachine.CommunicationsManager.FittingSide == FittingSide.Binaural
                 && StateMachine.CommunicationsManager.FittingType != FittingType.ResetToFactorySettings
                 && !FittingTypeExtensions.IsDeviceUpdate(StateMachine.CommunicationsManager.FittingType))
             {

@@ -438,7 +438,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             }
 
             // If requested, abort the other side in device fittings.
-            if (abortBothSides && CommunicationsManager.FittingSide == FittingSide.Both)
+            if (abortBothSides && CommunicationsManager.FittingSide == FittingSide.Binaural)
             {
                 // The other side's machine is aborted only if it is a wired one. The call is not
                 // awaited and leaves abortBothSides false, so it never aborts this side in turn.

@@ -148,7 +148,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 				DeviceModel.SetInitializationAborted(exception, false, hasUserBeenNotified);
 			}
 
-			if (abortBothSides && CommunicationsManager.FittingSide == FittingSide.Both
+			if (abortBothSides && CommunicationsManager.FittingSide == FittingSide.Binaural
 				&& ProgrammerStateMachine.DeviceStateMachines[Dormerex2Side.GetOtherSide()] is IWirelessDeviceStateMachine otherMachine)
 			{
 				_ = otherMachine.AbortFittingAsync(null, hasUserBeenNotified: hasUserBeenNotified);

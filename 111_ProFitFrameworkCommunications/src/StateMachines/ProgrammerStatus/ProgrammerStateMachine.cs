@@ -194,7 +194,7 @@ namespace ProFit.Framework.Communications.StateMachines.ProgrammerStatus
         /// </summary>
         private void OnDeviceStateMachineCompleting(object completedStateMachine, EventArgs e)
         {
-            foreach (var side in FittingSide.Both.GetSingleDormerex2SideIterator())
+            foreach (var side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
             {
                 lock (_deviceStateMachineCreationLock)
                 {

@@ -99,7 +99,7 @@ namespace ProFit.Framework.Communications.StateMachines.WirelessDiscovery
                             // skipped.
                             if (StateMachine.IsTargeted)
                             {
-                                foreach (var side in FittingSide.Both.GetSingleDormerex2SideIterator())
+                                foreach (var side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
                                 {
                                     string serialNumber = StateMachine.TargetedSerialNumbers[side];
                                     // An empty target serial for a side means that side is not
@@ -112,7 +112,7 @@ namespace ProFit.Framework.Communications.StateMachines.WirelessDiscovery
                                 }
 
                                 // set up targeted exit criteria
-                                foreach (var side in FittingSide.Both.GetSingleDormerex2SideIterator())
+                                foreach (var side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
                                 {
                                     var serialSid = StateMachine.TargetedSerialNumbers[side];
                                     var serialSidFound = StateMachine.TargetedSerialsFound[side];

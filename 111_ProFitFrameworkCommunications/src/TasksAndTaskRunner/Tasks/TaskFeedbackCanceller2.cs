@@ -51,7 +51,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
       // second await waits for it to finish.
       await await Application.Current.Dispatcher.InvokeAsync(async () =>
       {
-        if (_fittingSide == FittingSide.Both)
+        if (_fittingSide == FittingSide.Binaural)
         {
           (FeedbackCancellationResult leftResult, FeedbackCancellationResult rightResult) = await fbcService.InitializeFeedbackCancellerOnBothSidesAsync(
                                                                           cancellationToken,

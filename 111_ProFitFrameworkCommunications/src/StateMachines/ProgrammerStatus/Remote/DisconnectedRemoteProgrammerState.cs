@@ -33,7 +33,7 @@ namespace ProFit.Framework.Communications.StateMachines.ProgrammerStatus.Remote
             StateMachine.ProgrammerModel.SetProgrammerConnection(null);
 
             // Both sides are forced into disconnected mode here, whatever the fitting side is.
-            StateMachine.CommunicationsManager.ForceLiveDisconnectedMode(FittingSide.Both, false);
+            StateMachine.CommunicationsManager.ForceLiveDisconnectedMode(FittingSide.Binaural, false);
 
             StateMachine.StopDeviceStateMachines();
 
