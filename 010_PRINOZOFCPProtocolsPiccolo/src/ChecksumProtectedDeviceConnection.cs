@@ -238,15 +238,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 // read next using the size given in the header.
                 if (inErrorRecovery && !isHeaderRead)
                 {
-                    if (header.Service == PiccoloServiceType.AcknowledgmentBusy)
+                    if (header.Service == PiccoloServiceType.None)
                     {
                         Func<Task<byte[]>> readFunction = () => this.ReceiveAsync(headerByteCount, true, false, i2CAddress, allowLogging, cancellationToken);
 
                         // Polls header reads until the device stops reporting busy or the busy
                         // timeout passes, default 10 seconds.
-                        header = await PollingService.PollConnectionAsync(readFunction, this._delayService, this._timeAccess, this._deviceBusyTimeout, pollDelayTimeInMilliseconds: this._pollDelayTime, i2CAddress: i2CAddress, cancellationToken: cancellationToken).ConfigureAwait(false);
+                        header = await PollingService.PollConnectionAsync(readFunction, this._delayService, this._timeAccess, this._deviceBusyTimeout, pollDelayTime: this._pollDelayTime, i2CAddress: i2CAddress, cancellationToken: cancellationToken).ConfigureAwait(false);
 
-                        if (header.Service == PiccoloServiceType.AcknowledgmentBusy)
+                        if (header.Service == PiccoloServiceType.None)
                         {
                             throw new TimeoutException(
                                 FormattableString.Invariant(

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.AFS;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
@@ -179,7 +180,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 
             var response = await piccoloCommandProcessor.ExecuteCommandsAsync<INullResponse, DfuErrors>(setParameterCommand, confirmCommand).ConfigureAwait(false);
 
-            if (response.Item2 != DfuErrors.NoError)
+            if (response.Item2 != DfuErrors.None)
             {
                 _logger.Error($"Received DFU agent error code {response.Item2} from device {deviceNumber}; confirmation of the target firmware version failed.");
                 throw new InvalidOperationException($"Device {deviceNumber} returned an error code attempting to confirm image: {response.Item2}");
@@ -266,7 +267,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             {
                 return (true, currentFirmwareVersion);
             }
-            else if (dfuStatus.State == DfuStatesV1.AwaitingTransfer || dfuStatus.State == DfuStatesV1.UpdateComplete || dfuStatus.State == DfuStatesV1.RollbackComplete)
+            else if (dfuStatus.State == DfuStatesV1.Ready || dfuStatus.State == DfuStatesV1.UpdateComplete || dfuStatus.State == DfuStatesV1.RollbackComplete)
             {
                 return (false, currentFirmwareVersion);
             }

@@ -59,7 +59,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 {
                     await delayService.DelayAsync(deviceBusyPollDelay.Value, cancellationToken).ConfigureAwait(false);
 
-                    header = new PacketHeader(PiccoloServiceType.None, MsgMore: false);
+                    header = new PacketHeader(PiccoloServiceType.None, 0, isIncompleteMultiPacketTransmission: false);
                 }
 
                 // Taken after the read and any busy delay, so the next pacing is measured from the

@@ -80,12 +80,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                     completePayloadLock = await _completePayloadAsyncLock.LockAsync(cancellationToken).ConfigureAwait(false); // Grab the lock before the I2C bus is handed to polling to avoid emitting a zero service while still waiting for the lock.
                     SetConnectionState(true);
                     await _delayService.DelayAsync(_defaultPollingDelay, cancellationToken).ConfigureAwait(false); // Allow time for other clients to acquire highest priority on the bus if recently released.
-                    // The checksum error is ignored on the header, so polling keeps running;
-                    // payload reads below do check it.
-                    var header = (PacketHeader)await _connection.ReceiveAsync(3, ignoreChecksumError: true, maximumTimeout: null, additionalChecksumProtection: false, cancellationToken: cancellationToken).ConfigureAwait(false);
+                    // Read as a header: the checksum connection answers a busy or retry header itself.
+                    var header = (PacketHeader)await _connection.ReceiveAsync(3, isHeaderRead: true, cancellationToken: cancellationToken).ConfigureAwait(false);
                     // A zero service header means the device has nothing to send; the lock is
                     // released so senders can use the bus.
-                    if (header.Service != PiccoloServiceType.Zero)
+                    if (header.Service != PiccoloServiceType.None)
                     {
                         // After we read the header, don't allow poller to take the bus while we read the payload, it must follow.
                         await OnServiceResponseAvailableAsync(new RequestProcessingCompletedEventArgs(null, false, header)).ConfigureAwait(false);
@@ -204,8 +203,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 byte[] payload;
                 if (header.PayloadSize > 0)
                 {
-                    // Payload reads use full checksum checks, unlike the header read.
-                    payload = await _connection.ReceiveAsync((int)header.PayloadSize, ignoreChecksumError: false, maximumTimeout: null, additionalChecksumProtection: true, cancellationToken: cancellationToken).ConfigureAwait(false);
+                    payload = await _connection.ReceiveAsync((int)header.PayloadSize, isHeaderRead: false, cancellationToken: cancellationToken).ConfigureAwait(false);
                     _logger.DataFromAid(_connection.DeviceAddress, PiccoloSessionId, isHeader: false, payload.ToArray());
                 }
                 else

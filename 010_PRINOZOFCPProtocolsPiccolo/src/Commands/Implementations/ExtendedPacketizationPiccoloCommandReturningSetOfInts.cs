@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// </summary>
   public class ExtendedPacketizationPiccoloCommandReturningSetOfInts : PiccoloCommand, IPiccoloCommand<ISet<int>>
   {
-    public ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
+    public ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired = false)
       : base(service, commandBytes, isProgrammingLockRequired)
     {
     }

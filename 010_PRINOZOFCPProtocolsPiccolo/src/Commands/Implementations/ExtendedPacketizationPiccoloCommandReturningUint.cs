@@ -9,7 +9,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// </summary>
   public class ExtendedPacketizationPiccoloCommandReturningUint : PiccoloCommand, IPiccoloCommand<uint>
   {
-    public ExtendedPacketizationPiccoloCommandReturningUint(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
+    public ExtendedPacketizationPiccoloCommandReturningUint(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired = false)
       : base(service, commandBytes, isProgrammingLockRequired)
     {
     }

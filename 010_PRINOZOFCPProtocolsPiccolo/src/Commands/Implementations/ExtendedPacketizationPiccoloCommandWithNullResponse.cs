@@ -8,7 +8,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
   /// </summary>
   public class ExtendedPacketizationPiccoloCommandWithNullResponse : PiccoloCommand, IPiccoloCommand<INullResponse>
   {
-    public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired)
+    public ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType service, IReadOnlyList<byte> commandBytes, bool isProgrammingLockRequired = false)
       : base(service, commandBytes, isProgrammingLockRequired)
     {
     }

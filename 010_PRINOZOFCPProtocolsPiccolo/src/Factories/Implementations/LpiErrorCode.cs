@@ -7,17 +7,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
     public static class LpiErrorCodeExtensions
     {
         /// <summary>
-        /// These four codes mean that the context or parameter ID was not recognised; every other
+        /// These two codes mean that the context or parameter ID was not recognised; every other
         /// code, including NoError, returns false.
         /// </summary>
         public static bool IsLpiNotFoundError(this LpiErrorCode errorCode)
         {
             switch (errorCode)
             {
-                case LpiErrorCode.ErrorInvalidContextId:
-                case LpiErrorCode.ErrorInvalidParameterId:
-                case LpiErrorCode.ErrorUnknownContextId:
-                case LpiErrorCode.ErrorUnknownParameterId:
+                case LpiErrorCode.ContextNotFound:
+                case LpiErrorCode.ParameterNotFound:
                     return true;
             }
 
@@ -35,7 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
         {
             var commandResponseErrorField = errorCodeByte;
 
-            var hasResponseFrame = (byte) (commandResponseErrorField.BitGet(0, 0) == 1 ? 1 : 0);
+            var hasResponseFrame = (byte) ((commandResponseErrorField & 0x01) == 1 ? 1 : 0);
             if (hasResponseFrame == 1)
             {
                 return (LpiErrorCode) (((0xFC & commandResponseErrorField) >> 2));

@@ -25,10 +25,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 
         public IPiccoloCommand<INullResponse> CreateCommand(int fileId, FileType fileType, FileAccessMode accessMode)
         {
-            // The file ID must fit in 16 bits, and NoAccess is refused because there would be
+            // The file ID must fit in 16 bits, and Invalid (no access) is refused because there would be
             // nothing to open.
             fileId.ThrowIfOutOfBounds("fileId", 0x0000, 0xFFFF);
-            if (accessMode == FileAccessMode.NoAccess)
+            if (accessMode == FileAccessMode.Invalid)
             {
                 throw new ArgumentOutOfRangeException("accessMode",
                     $"Unsupported file access mode: '{accessMode}'.");

@@ -73,7 +73,7 @@ public class ReadDfuPackageControlParcelsFileCommandFactory : IReadDfuPackageCon
         _logger.Debug(() => $"Creating AfsReadDfuPackage command: {FixedCommandBytes.ToHexString(" ")}.");
 
         return new ExtendedPacketizationPiccoloCommand<byte[]>(
-            PiccoloServiceType.Aft,
+            PiccoloServiceType.Programming,
             FixedCommandBytes,
             false,
             DecodeResponseOfRawFileBytes);
@@ -115,7 +115,7 @@ public class ReadDfuPackageControlParcelsFileCommandFactory : IReadDfuPackageCon
 
         _logger.Debug(() => $"Creating AfsReadDfuPackage command: {commandBytes.ToHexString(" ")}.");
         return new ExtendedPacketizationPiccoloCommand<byte[]>(
-            PiccoloServiceType.Aft,
+            PiccoloServiceType.Programming,
             commandBytes,
             false,
             DecodeResponseOfRawFileBytes);

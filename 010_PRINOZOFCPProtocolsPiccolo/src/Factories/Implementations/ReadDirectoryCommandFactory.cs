@@ -68,9 +68,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
       private Dictionary<int, List<FileType>> DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
       {
          var responseAsReadOnlyList = (IReadOnlyList<byte>)responseFromAid;
-         // The first two bytes are the payload length, read through the shared GetShort helper and
-         // marked as consumed.
-         short payloadLength = responseAsReadOnlyList.GetShort(index: 0, markBytesAsConsumed: true);
+         // The first two bytes are the payload length, read big-endian.
+         short payloadLength = responseAsReadOnlyList.GetShort(0, true);
          // A payload must hold at least the two-byte file count, so anything shorter cannot be a
          // directory reply.
          if (payloadLength < 2)

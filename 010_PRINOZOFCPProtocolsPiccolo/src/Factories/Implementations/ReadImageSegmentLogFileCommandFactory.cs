@@ -73,11 +73,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
          // The command bytes are a static array shared by every command this factory creates.
          _logger.Debug(() => Invariant($"Creating AfsReadImageSegmentLog command: {FixedCommandBytes.ToHexString(" ")}."));
 
-         // Named arguments make clear that no team id is sent with this request.
+         // Named arguments make clear that no programming lock is required for this request.
          return new ExtendedPacketizationPiccoloCommand<IReadOnlyCollection<ImageSegmentLogFileRecord>>(
             PiccoloServiceType.Programming,
             FixedCommandBytes,
-            useTeamId: false,
+            isProgrammingLockRequired: false,
             responseDecodingFunc: DecodeImageSegmentLogFileRecords);
       }
 

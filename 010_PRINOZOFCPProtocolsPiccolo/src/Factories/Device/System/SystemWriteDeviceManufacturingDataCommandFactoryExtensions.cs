@@ -24,7 +24,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Device.System
             // The element is encoded as a signed 12-bit integer; the first two encoded bytes are
             // dropped and the rest reversed to get the byte order sent to the device.
             var dataBytes = ((ElementDefinition<int>)new IntegerElementDefinition(0, 0, 0, 0, 12, true, -2048, 2047, false, false))
-                                .EncodeValue(adcOffsetTrimValue)
+                                .EncodeValue(adcOffsetTrimValue, null)
                                 .Skip(2)
                                 .Reverse()
                                 .ToArray();

@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             var fileIdShort = (ushort)fileId;
             // Byte order sent: code, file id high then low, file type, partition byte, then the
             // 24-bit offset and the 24-bit count. The device expects this exact order.
-            var formattedCommand = new System.Collections.Generic.List<byte>
+            var formattedCommand = new global::System.Collections.Generic.List<byte>
             {
                 CommandCode,
                 fileIdShort.HighByte(),
@@ -65,7 +65,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.AFS
             out ArraySegment<byte> remainingBytes)
         {
             // Cast to a read-only list so the indexing and hex helpers can be used on the segment.
-            var remainingBytesView = (System.Collections.Generic.IReadOnlyList<byte>)responseFromAid;
+            var remainingBytesView = (global::System.Collections.Generic.IReadOnlyList<byte>)responseFromAid;
 
             if (remainingBytesView.Count < 2)
             {

@@ -4,7 +4,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
 
     using System;
     using global::System.Collections.Generic;
-    using global::System.Linq;
 
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;

@@ -4,7 +4,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
 
     using System;
     using global::System.Collections.Generic;
-    using global::System.Linq;
 
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
@@ -34,11 +33,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
 
         public IPiccoloCommand<AudioStatusFlags> CreateCommand()
         {
-            // This is the only command here that uses the ProgrammingAndRealTime service type.
+            // Sent on the Programming service, as GetStatusV1 (service 0x02) that replaces it.
             var command =
                 new ExtendedPacketizationPiccoloCommand<AudioStatusFlags>
                 (
-                    PiccoloServiceType.ProgrammingAndRealTime,
+                    PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
                     isProgrammingLockRequired: true,
                     DecodeResponse

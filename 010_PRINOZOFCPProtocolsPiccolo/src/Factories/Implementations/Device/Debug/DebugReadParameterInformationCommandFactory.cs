@@ -5,7 +5,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
     using System;
     using global::System.Collections;
     using global::System.Collections.Generic;
-    using global::System.Linq;
 
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
@@ -169,20 +168,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
             var             commandDomain = (ParameterDomain) intArray[0];
             var hasCalibration       = ((data[20] >> 6) & 1) != 0;
             
-            // Fields sit at fixed offsets: context ID at 2, parameter ID at 4, address at 6,
-            // sample increment at 10, minimum at 12 and maximum at 16.
+            // Fields sit at fixed offsets: context index at 2, group index at 4, parameter index
+            // at 6, element count at 10, minimum at 12 and maximum at 16.
             var result =
                 new ParameterDebugInformation
                 (
-                    parameterContextId : data.GetUInt16(2),
-                    parameterId        : data.GetUInt16(4),
-                    addressInMemory    : data.GetUInt16(6),
+                    contextIndex       : data.GetUInt16(2),
+                    groupIndex         : data.GetUInt16(4),
+                    parameterIndex     : data.GetUInt16(6),
                     isValueTypeParameter,
                     numberOfIntegerBits,
                     numberOfFractionalBits,
-                    sampleIncrement  : data.GetUInt16(10),
-                    minValue         : data.GetInt(12),
-                    maxValue         : data.GetInt(16),
+                    elementCount     : data.GetUInt16(10),
+                    minElementValue  : data.GetInt(12),
+                    maxElementValue  : data.GetInt(16),
                     (ParameterDirectionFlags) controlFlags,
                     commandDomain,
                     hasCalibration

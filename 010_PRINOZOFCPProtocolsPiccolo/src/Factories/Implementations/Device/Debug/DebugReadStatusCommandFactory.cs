@@ -2,7 +2,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Debug
 {
     using System;
     using global::System.Collections.Generic;
-    using global::System.Linq;
     using PRINOZO.Common.Extensions.System;
     using PRINOZO.FCP.Protocols.Piccolo.Commands;
     using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;

@@ -80,9 +80,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
                     $"{sequenceNumber}.");
             }
 
-            // Only the two data parcel kinds fit the single type bit written at bit 7 of the size
-            // byte.
-            if (parcelType != DfuParcelTypes.DataParcel && parcelType != DfuParcelTypes.FinalDataParcel)
+            // Only data parcels are written here; the type bit goes to bit 7 of the size byte.
+            if (parcelType != DfuParcelTypes.DataParcel)
             {
                 throw new ArgumentOutOfRangeException(
                     nameof(parcelType),

@@ -28,7 +28,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
         public override byte CommandCode => 2;
 
         public override int CapabilityBitIndex =>
-            AddressRange.GetBitCount(firstBit: 0, lastBit: 2);
+            AddressRange.GetBitCount(0, 2);
 
         protected override DeviceCommandType CommandType => DeviceCommandType.DeviceFirmwareUpgrade;
 

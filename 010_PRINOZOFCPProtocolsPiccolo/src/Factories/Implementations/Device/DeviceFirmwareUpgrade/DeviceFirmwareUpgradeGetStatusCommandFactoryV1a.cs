@@ -28,7 +28,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
         public override byte CommandCode => 2;
 
         public override int CapabilityBitIndex =>
-            AddressRange.GetBitCount(firstBit: 1, lastBit: 6);
+            AddressRange.GetBitCount(1, 6);
 
         protected override DeviceCommandType CommandType => DeviceCommandType.DeviceFirmwareUpgrade;
 

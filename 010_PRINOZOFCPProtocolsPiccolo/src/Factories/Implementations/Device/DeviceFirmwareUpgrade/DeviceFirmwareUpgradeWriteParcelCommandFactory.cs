@@ -121,7 +121,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
                 PiccoloServiceType.Programming,
                 commandBytes,
                 false,
-                responseDataLength: 1);
+                fixedResponseLength: 1);
         }
 
         /// <inheritdoc/>

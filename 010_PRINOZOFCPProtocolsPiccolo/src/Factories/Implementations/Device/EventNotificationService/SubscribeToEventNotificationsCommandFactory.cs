@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
             PiccoloEventGroupId eventGroupId,
             uint eventCodesBitmap)
         {
-            var sb = new System.Text.StringBuilder();
+            var sb = new global::System.Text.StringBuilder();
             sb.AppendLine($"Creating subscribe to events command: {commandBytes.ToHexString()}.");
             sb.AppendLine((subscriptionControl ? "Subscribing" : "Unsubscribing") +
                                                  " to event group ID " + Enum.GetName(typeof(PiccoloEventGroupId), eventGroupId) +

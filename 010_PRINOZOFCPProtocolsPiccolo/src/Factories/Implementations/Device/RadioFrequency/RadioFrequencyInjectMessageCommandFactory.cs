@@ -69,7 +69,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.RadioFr
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                 PiccoloServiceType.Programming,
                 GetSubCommandBytes(bytes),
-                isRequestRequiringAcceptance: true);
+                isProgrammingLockRequired: true);
         }
     }
 }

@@ -22,11 +22,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Receive
         public static readonly List<(ReceiverSensorType, ReceiverSensorMode)> ReceiverTypeAndModeBlacklist =
             new List<(ReceiverSensorType, ReceiverSensorMode)>
             {
-                // valid ReceiverType and ReceiverMode excluded combination is: R2, CMO_CONTINUOUS
-                (ReceiverSensorType.RECEIVER_R2, ReceiverSensorMode.CMO_CONTINUOUS),
+                // only the heart-rate sensor runs continuously: SpO2, Continuous is excluded
+                (ReceiverSensorType.SpO2, ReceiverSensorMode.Continuous),
 
-                // valid ReceiverType and ReceiverMode excluded combination is: R3, CMO_CONTINUOUS
-                (ReceiverSensorType.RECEIVER_R3, ReceiverSensorMode.CMO_CONTINUOUS)
+                // and so is Temperature, Continuous
+                (ReceiverSensorType.Temperature, ReceiverSensorMode.Continuous)
             };
 
         /// <summary>

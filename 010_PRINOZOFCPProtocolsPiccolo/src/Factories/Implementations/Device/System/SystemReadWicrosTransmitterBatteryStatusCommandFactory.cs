@@ -8,8 +8,8 @@ using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.System;
 namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 {
     /// <summary>
-    /// Deprecated factory for reading the transmitter's battery status. It uses the WiCros service
-    /// rather than Programming.
+    /// Deprecated factory for reading the transmitter's battery status, on the Programming service
+    /// (0x02) like GetWiCrosTxBatteryStatusV1.
     /// </summary>
     [Obsolete("Use myPiccoloProtocol.Services.Programming.Device.System.GetWiCrosTxBatteryStatusV1 instead.", false)]
     public class SystemReadWicrosTransmitterBatteryStatusCommandFactory
@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
         public IPiccoloCommand<(int Charge, bool KnownStatus)> CreateCommand()
         {
             return new ExtendedPacketizationPiccoloCommand<(int stateOfCharge, bool lowBatteryWarning)>(
-                    PiccoloServiceType.WiCros,
+                    PiccoloServiceType.Programming,
                     GetSubCommandBytes(),
                     true,
                     DecodeResponse);

@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
             return new ExtendedPacketizationPiccoloCommandWithNullResponse(
                                                     PiccoloServiceType.Programming,
                                                     GetSubCommandBytes(bytes),
-                                                    isRequestRequiringAcceptance: true);
+                                                    isProgrammingLockRequired: true);
         }
     }
 }

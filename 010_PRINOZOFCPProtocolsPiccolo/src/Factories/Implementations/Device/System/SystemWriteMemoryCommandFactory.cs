@@ -105,7 +105,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
                     new ExtendedPacketizationPiccoloCommandWithNullResponse(
                         PiccoloServiceType.Programming,
                         GetSubCommandBytes(bytes),
-                        isRequestRequiringAcceptance: true));
+                        isProgrammingLockRequired: true));
 
                 // For example, with 2-byte words a 100-byte chunk advances the address by 50. A
                 // final chunk that is not a whole number of words drops the remainder here.

@@ -59,7 +59,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
         /// This variant reports its capability through a bit count over bits 3 to 7 rather than a
         /// single fixed index.
         /// </summary>
-        public override int CapabilityBitIndex { get; } = AddressRange.GetBitCount(firstBit: 3, lastBit: 7);
+        public override int CapabilityBitIndex { get; } = AddressRange.GetBitCount(3, 7);
     }
 
     /// <summary>

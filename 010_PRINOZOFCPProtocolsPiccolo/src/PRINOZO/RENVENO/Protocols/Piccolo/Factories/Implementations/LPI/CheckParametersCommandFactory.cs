@@ -76,7 +76,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 			// Exactly two bytes are consumed; the result is read big-endian, so bytes 01 02 give
 			// 258.
 			remainingBytes = responseFromAid.Skip(2);
-			return responseFromAid.GetUInt16(requireBigEndian: true);
+			return ((IReadOnlyList<byte>)responseFromAid).GetUInt16(0, true);
 		}
 	}
 }
