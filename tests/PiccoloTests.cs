@@ -10,6 +10,11 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.FCP.Programmers.HiPro;
+using PRINOZO.FCP.Protocols;
+using WiredProgrammerBox;
 using Xunit;
 
 namespace ProFit.Tests.Piccolo
@@ -201,6 +206,130 @@ namespace ProFit.Tests.Piccolo
 
             public void Dispose()
             {
+            }
+        }
+    }
+
+    /// <summary>
+    /// Job 9 on a Piccolo hearing aid behind the HiPro programmer: the protocol made by the
+    /// program's protocol factory for its application id, over the wired packet transport and the
+    /// checksum-protected connection, and a command sent through it.
+    /// </summary>
+    [Collection("ProgrammersTests")]
+    public class PiccoloWiredTests
+    {
+        /// <summary>
+        /// The hearing aid on the I2C bus: it takes checksummed request packets, joins a request's
+        /// payloads, and answers the protocol version (0x03), firmware version (0x05), the
+        /// capability queries and event subscriptions; a polled header with service 0 says it has
+        /// nothing to send.
+        /// </summary>
+        private sealed class PiccoloAid : II2CDevice
+        {
+            private readonly Queue<(PiccoloServiceType Service, byte[] Payload)> _replies = new Queue<(PiccoloServiceType, byte[])>();
+            private readonly Dictionary<PiccoloServiceType, List<byte>> _requests = new Dictionary<PiccoloServiceType, List<byte>>();
+            private byte[] _pendingPayload;
+
+            public List<(PiccoloServiceType Service, byte[] Payload)> Requests { get; } = new List<(PiccoloServiceType, byte[])>();
+
+            public bool Write(byte address, byte[] data)
+            {
+                lock (_replies)
+                {
+                    var header = PacketHeader.Create(data);
+                    Assert.Equal(Checksum(data.Take(3)), data.Skip(3).Take(2));
+                    var payload = data.Skip(5).Take(header.PayloadSize).ToArray();
+                    if (payload.Length > 0)
+                    {
+                        Assert.Equal(Checksum(payload), data.Skip(5 + payload.Length).Take(2));
+                    }
+                    if (!_requests.TryGetValue(header.Service, out var request))
+                    {
+                        _requests[header.Service] = request = new List<byte>();
+                    }
+                    request.AddRange(payload);
+                    if (!header.IsIncompleteMultiPacketTransmission)
+                    {
+                        _requests.Remove(header.Service);
+                        Requests.Add((header.Service, request.ToArray()));
+                        _replies.Enqueue((header.Service, Answer(header.Service, request)));
+                    }
+                    return true;
+                }
+            }
+
+            public byte[] Read(byte address, int count)
+            {
+                lock (_replies)
+                {
+                    if (_pendingPayload != null)
+                    {
+                        var payload = _pendingPayload;
+                        _pendingPayload = null;
+                        return WithChecksum(payload);
+                    }
+                    if (_replies.Count == 0)
+                    {
+                        return WithChecksum(new byte[3]);
+                    }
+                    var (service, reply) = _replies.Dequeue();
+                    _pendingPayload = reply.Length > 0 ? reply : null;
+                    return WithChecksum(new PacketHeader(service, reply.Length).ToArray());
+                }
+            }
+
+            private static byte[] Answer(PiccoloServiceType service, List<byte> request)
+            {
+                byte[] Set(params int[] bits) => new byte[] { 2, (byte)bits.Where(b => b < 8).Sum(b => 1 << b), (byte)bits.Where(b => b >= 8).Sum(b => 1 << (b - 8)) };
+                if (service == PiccoloServiceType.Supervisor)
+                {
+                    return Set().Concat(Set()).ToArray();
+                }
+                switch (request[0])
+                {
+                    case 0x03: return new byte[] { 4, 3, 0, 7, 1 };
+                    case 0x05: return new byte[] { 7, 2, 1, 3, 0x01, 0x02 };
+                    case 0x19 when request[1] == 0x05: return new byte[0];
+                    case 0x21:
+                        // sixteen capability sets: the device's (second) with the protocol and
+                        // firmware versions, the event notifications' (seventh) with subscribing
+                        return Enumerable.Range(0, 16).SelectMany(i => i == 1 ? Set(3, 5) : i == 6 ? Set(5) : Set()).ToArray();
+                }
+                throw new InvalidOperationException($"Unexpected request {BitConverter.ToString(request.ToArray())}");
+            }
+
+            private static byte[] Checksum(IEnumerable<byte> bytes)
+            {
+                var checksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(bytes);
+                return new[] { (byte)(checksum >> 8), (byte)checksum };
+            }
+
+            private static byte[] WithChecksum(byte[] bytes) => bytes.Concat(Checksum(bytes)).ToArray();
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task TheFactoryMakesAPiccoloProtocolForItsApplicationIdAndACommandGoesThroughItToTheAid()
+        {
+            var aid = new PiccoloAid();
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, aid);
+            try
+            {
+                var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
+                using var programmerConnection = await programmer.OpenAsync(null, Logger.Common());
+                var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
+
+                using var protocol = (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
+                var firmwareVersion = await protocol.Services.Programming.Device.GetFirmwareVersionV1.GetFirmwareVersionAsync();
+
+                Assert.Equal(new Version(3, 0, 7, 1), protocol.Services.ProtocolVersion);
+                Assert.Equal(new FirmwareVersion(7, 2, 1, 3, 0x0102), firmwareVersion);
+                Assert.Contains(aid.Requests, r => r.Service == PiccoloServiceType.Programming && r.Payload.Take(2).SequenceEqual(new byte[] { 0x19, 0x05 }));
+                Assert.Equal(new byte[] { 0x05 }, aid.Requests.Last().Payload);
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
             }
         }
     }
