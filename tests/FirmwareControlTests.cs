@@ -24,7 +24,8 @@ namespace ProFit.Tests.FirmwareControl
     /// </summary>
     public sealed class FirmwareControlTests : IDisposable
     {
-        private static readonly FirmwareConfigurationVersion Configuration = new FirmwareConfigurationVersion(10, 3, 7, 1, 0);
+        /// <summary>A configuration of its own: the application cache keeps loaded metadata by configuration.</summary>
+        private static readonly FirmwareConfigurationVersion Configuration = new FirmwareConfigurationVersion(10, 3, 9, 1, 0);
 
         private readonly string _basePath = Path.Combine(Path.GetTempPath(), "ProFitFirmwareControlTests-" + Guid.NewGuid().ToString("N"));
 
@@ -71,7 +72,7 @@ namespace ProFit.Tests.FirmwareControl
                 },
             };
             FirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common)
-                .SerializeToFile(metadata, Path.Combine(directory, "10_3_7_1_0.md"));
+                .SerializeToFile(metadata, Path.Combine(directory, "10_3_9_1_0.md"));
             var reader = new VolumeReader();
             var discovery = new ManualCommandDiscoveryMechanism(new[] { new ManualDeviceComponentFactory(reader) });
 
