@@ -229,15 +229,29 @@ namespace ProFit.Tests.Piccolo
             private readonly Queue<(PiccoloServiceType Service, byte[] Payload)> _replies = new Queue<(PiccoloServiceType, byte[])>();
             private readonly Dictionary<PiccoloServiceType, List<byte>> _requests = new Dictionary<PiccoloServiceType, List<byte>>();
             private byte[] _pendingPayload;
+            private byte[] _lastHeader;
+            private bool _resendHeader;
 
             public List<(PiccoloServiceType Service, byte[] Payload)> Requests { get; } = new List<(PiccoloServiceType, byte[])>();
 
+            /// <summary>Replies whose header goes out with a broken checksum once, before the host asks again.</summary>
+            public int CorruptedHeaders { get; set; }
+
+            public int RetryRequests { get; private set; }
+
             public bool Write(byte address, byte[] data)
             {
-                lock (_replies)
+                lock (Requests)
                 {
                     var header = PacketHeader.Create(data);
                     Assert.Equal(Checksum(data.Take(3)), data.Skip(3).Take(2));
+                    if (header.Service == PiccoloServiceType.NegativeAcknowledgment)
+                    {
+                        // the host's retry request: the last header is sent again
+                        RetryRequests++;
+                        _resendHeader = true;
+                        return true;
+                    }
                     var payload = data.Skip(5).Take(header.PayloadSize).ToArray();
                     if (payload.Length > 0)
                     {
@@ -260,8 +274,13 @@ namespace ProFit.Tests.Piccolo
 
             public byte[] Read(byte address, int count)
             {
-                lock (_replies)
+                lock (Requests)
                 {
+                    if (_resendHeader)
+                    {
+                        _resendHeader = false;
+                        return WithChecksum(_lastHeader);
+                    }
                     if (_pendingPayload != null)
                     {
                         var payload = _pendingPayload;
@@ -274,7 +293,14 @@ namespace ProFit.Tests.Piccolo
                     }
                     var (service, reply) = _replies.Dequeue();
                     _pendingPayload = reply.Length > 0 ? reply : null;
-                    return WithChecksum(new PacketHeader(service, reply.Length).ToArray());
+                    _lastHeader = new PacketHeader(service, reply.Length).ToArray();
+                    var sent = WithChecksum(_lastHeader);
+                    if (CorruptedHeaders > 0)
+                    {
+                        CorruptedHeaders--;
+                        sent[4] ^= 0xFF;
+                    }
+                    return sent;
                 }
             }
 
@@ -326,6 +352,31 @@ namespace ProFit.Tests.Piccolo
                 Assert.Equal(new FirmwareVersion(7, 2, 1, 3, 0x0102), firmwareVersion);
                 Assert.Contains(aid.Requests, r => r.Service == PiccoloServiceType.Programming && r.Payload.Take(2).SequenceEqual(new byte[] { 0x19, 0x05 }));
                 Assert.Equal(new byte[] { 0x05 }, aid.Requests.Last().Payload);
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task AReplyHeaderWithABrokenChecksumIsAskedForAgainAndTheCommandStillCompletes()
+        {
+            var aid = new PiccoloAid();
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, aid);
+            try
+            {
+                var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
+                using var programmerConnection = await programmer.OpenAsync(null, Logger.Common());
+                var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
+                using var protocol = (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
+
+                aid.CorruptedHeaders = 1;
+                var firmwareVersion = await protocol.Services.Programming.Device.GetFirmwareVersionV1.GetFirmwareVersionAsync(true);
+
+                Assert.Equal(new FirmwareVersion(7, 2, 1, 3, 0x0102), firmwareVersion);
+                Assert.Equal(1, aid.RetryRequests);
             }
             finally
             {
