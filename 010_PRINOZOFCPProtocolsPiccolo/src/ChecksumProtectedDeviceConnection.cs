@@ -238,7 +238,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 // read next using the size given in the header.
                 if (inErrorRecovery && !isHeaderRead)
                 {
-                    if (header.Service == PiccoloServiceType.None)
+                    if (header.Service == PiccoloServiceType.AcknowledgmentBusy)
                     {
                         Func<Task<byte[]>> readFunction = () => this.ReceiveAsync(headerByteCount, true, false, i2CAddress, allowLogging, cancellationToken);
 
@@ -246,7 +246,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                         // timeout passes, default 10 seconds.
                         header = await PollingService.PollConnectionAsync(readFunction, this._delayService, this._timeAccess, this._deviceBusyTimeout, pollDelayTime: this._pollDelayTime, i2CAddress: i2CAddress, cancellationToken: cancellationToken).ConfigureAwait(false);
 
-                        if (header.Service == PiccoloServiceType.None)
+                        if (header.Service == PiccoloServiceType.AcknowledgmentBusy)
                         {
                             throw new TimeoutException(
                                 FormattableString.Invariant(

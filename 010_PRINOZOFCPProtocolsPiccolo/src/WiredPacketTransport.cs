@@ -84,7 +84,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                     var header = (PacketHeader)await _connection.ReceiveAsync(3, isHeaderRead: true, cancellationToken: cancellationToken).ConfigureAwait(false);
                     // A zero service header means the device has nothing to send; the lock is
                     // released so senders can use the bus.
-                    if (header.Service != PiccoloServiceType.None)
+                    if (header.Service != PiccoloServiceType.Zero)
                     {
                         // After we read the header, don't allow poller to take the bus while we read the payload, it must follow.
                         await OnServiceResponseAvailableAsync(new RequestProcessingCompletedEventArgs(null, false, header)).ConfigureAwait(false);

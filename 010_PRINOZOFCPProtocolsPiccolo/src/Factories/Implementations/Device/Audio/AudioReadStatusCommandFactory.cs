@@ -33,11 +33,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
 
         public IPiccoloCommand<AudioStatusFlags> CreateCommand()
         {
-            // Sent on the Programming service, as GetStatusV1 (service 0x02) that replaces it.
+            // This is the only command here that uses the ProgrammingAndRealTime service type.
             var command =
                 new ExtendedPacketizationPiccoloCommand<AudioStatusFlags>
                 (
-                    PiccoloServiceType.Programming,
+                    PiccoloServiceType.ProgrammingAndRealTime,
                     GetSubCommandBytes(),
                     isProgrammingLockRequired: true,
                     DecodeResponse

@@ -121,7 +121,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.DeviceF
                 PiccoloServiceType.Programming,
                 commandBytes,
                 false,
-                fixedResponseLength: 1);
+                responseDataLength: 1);
         }
 
         /// <inheritdoc/>
