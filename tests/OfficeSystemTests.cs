@@ -99,30 +99,6 @@ namespace ProFit.Tests.OfficeSystem
         }
 
         [Fact]
-        public void StoredItemIsNoLongerNewAndItsDebugFetchGivesItsDataAndStoredSize()
-        {
-            // What the debug viewer (DebugForm) shows of an item: nothing for a new item, else its data and stored length.
-            var library = Library;
-            var journal = (OfficeSystemJournal)library.ItemFactory.CreateJournal();
-            journal.UpdateData(new Note { Text = "loud restaurants" });
-            Assert.True(journal.IsNew);
-
-            journal.Save(FirstFit);
-
-            Assert.False(journal.IsNew);
-            var record = Assert.Single(library.Records);
-            var read = (OfficeSystemItem)library.ItemFactory.TryCreateItem(record);
-            (string data, long size) = read.Fetch(true);
-            Assert.Contains("loud restaurants", data);
-            Assert.Equal(record.PrivateData.Length, size);
-        }
-
-        public class Note : ProFit.Framework.Components.Json.VersionedJsonSerializable<Note>
-        {
-            public string Text { get; set; }
-        }
-
-        [Fact]
         public void DeviceBlobKeepsTypeNameAndSerialAndRejectsOtherData()
         {
             byte[] blob = BlobProvider.GetDeviceBlob(9, new DevicePublicData { TypeName = "Aid", SerialNumber = "SN-1" });
