@@ -195,7 +195,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BroadcastAccessories
             // The instrument provider is optional, so null may be passed here when it was not
             // injected.
             var hearingAidConfiguration = _hearingAidConfigurationFactory.CreateHearingAidConfiguration(hac, _instrumentProvider, null);
-            return hearingAidConfiguration.CrosDeviceType == CrosDeviceType.CrosTransmitter;
+            return hearingAidConfiguration.CrosDeviceType == CrosDeviceType.Transmitter;
         }
 
         #endregion

@@ -132,17 +132,17 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
             try
             {
-                Info(Logger, "Preparing device for module execution");
+                Logger.Info("Preparing device for module execution");
                 var timer = Stopwatch.StartNew();
                 await CaptureInitialValuesAsync().ConfigureAwait(false);
-                Info(Logger, "Initialization completed ({0})", timer.Elapsed);
+                Logger.Info("Initialization completed ({0})", timer.Elapsed);
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                Info(Logger, "Executing module");
+                Logger.Info("Executing module");
                 timer.Restart();
                 await ExecuteFeedbackCancellationAsync().ConfigureAwait(false);
-                Info(Logger, "Module execution completed ({0})", timer.Elapsed);
+                Logger.Info("Module execution completed ({0})", timer.Elapsed);
 
                 cancellationToken.ThrowIfCancellationRequested();
 
@@ -153,18 +153,18 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
                 cancellationToken.ThrowIfCancellationRequested();
 
-                Info(Logger, "Processing module results");
+                Logger.Info("Processing module results");
                 timer.Restart();
                 var isProcessInitializationResultsSuccessful = await ProcessFeedbackCancellationResults.ProcessInitializationResultsAsync(ProcessFeedbackCancellationResultsAdapter, result.FBCDiagnosticData).ConfigureAwait(false);
                 if (isProcessInitializationResultsSuccessful)
                 {
                     await WriteValuesAsync().ConfigureAwait(false);
                     result.Successful = true;
-                    Info(Logger, "Module results processed ({0})", timer.Elapsed);
+                    Logger.Info("Module results processed ({0})", timer.Elapsed);
                 }
                 else
                 {
-                    Info(Logger, "Failed to process module results, retrying");
+                    Logger.Info("Failed to process module results, retrying");
                     
                     // The retry strategy replaces the whole result. Diagnostics gathered on the
                     // first attempt, such as the noise generator level, are kept only if the
@@ -173,7 +173,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                     
                     if (!result.Successful)
                     {
-                        Info(Logger, "All attempts to process module results failed; resetting parameters to original values");
+                        Logger.Info("All attempts to process module results failed; resetting parameters to original values");
                         // On final failure the captured initial values are written back first. The
                         // reset of the calibration parameters is then staged, and both are
                         // committed together in one write.
@@ -222,7 +222,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                 }
                 catch
                 {
-                    Info(Logger, "Feedback Cancellation action failed");
+                    Logger.Info("Feedback Cancellation action failed");
                 }
             }
 
@@ -300,7 +300,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             var isMuted = await _isMutedStatusToggle.IsMutedAsync().ConfigureAwait(false);
             if (!isMuted)
             {
-                Debug(Logger, "Muting device");
+                Logger.Debug("Muting device");
                 // Unmuting is queued only when this call did the muting, so a device that was
                 // already muted stays muted afterwards.
                 CancelActions.Add(() => _isMutedStatusToggle.SetMuteStatusAsync(false));
@@ -309,12 +309,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
             // Memory 1 is reloaded before the DSP is stopped and before the initial values are
             // read, so the captured values come from a freshly loaded memory.
-            Debug(Logger, "Reloading memory 1 on device");
-            await LegacyRefreshMemoryCommand.RefreshMemoryAsync().ConfigureAwait(false);
+            Logger.Debug("Reloading memory 1 on device");
+            await LegacyRefreshMemoryCommand.RefreshMemoryAsync(0).ConfigureAwait(false);
 
             if (_isDspRunningStatusToggle.IsDspRunning)
             {
-                Debug(Logger, "Turning off DSP");
+                Logger.Debug("Turning off DSP");
                 // DSP processing is re-enabled on cleanup only when it was running here, so a
                 // device that had processing off before the call keeps it off.
                 CancelActions.Add(() => _isDspRunningStatusToggle.EnableProcessingAsync());
@@ -346,7 +346,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                 parameters = await ParameterAccess.ReadValuesAsync(Serializer.ParameterAssociations(InitialParameters)).ConfigureAwait(false);
             }
 
-            Debug(Logger, "Capturing initial values of parameters");
+            Logger.Debug("Capturing initial values of parameters");
 
             // The same read values are deserialized into both objects. This gives
             // InitialParameters the values to restore on failure and gives PostFbcParameters its

@@ -92,7 +92,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps
       var radioStatus = await readRfStatusCommand.ReadRadioFrequencyStatusAsync().ConfigureAwait(false);
       // The recovery flag decides the active image: no flag means main. LoadImageStep uses this
       // value to choose radio image segments.
-      sharedData.MainRadioImageActive = !radioStatus.HasFlag(RadioStatuses.DualImageIsRecoveryImageActive);
+      sharedData.MainRadioImageActive = !radioStatus.HasFlag(RadioStatuses.RecoveryFirmwareImageActive);
       var imageString = sharedData.MainRadioImageActive == true ? "Main" : "Recovery";
       _logger.Debug($"{imageString} radio image is active.");
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone
