@@ -1,5 +1,6 @@
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.Parameters.Interfaces;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Factory

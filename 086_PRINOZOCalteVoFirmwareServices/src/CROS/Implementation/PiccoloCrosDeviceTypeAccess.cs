@@ -58,8 +58,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
             var value = _digitalParameterAccess.ReadValue<string>(CrosTypeParameterIdentifier);
             return value switch
             {
-                "WiCrosTx" => CrosDeviceType.WiCrosTransmitter,
-                "WiCrosRx" => CrosDeviceType.BiCros,
+                "WiCrosTx" => CrosDeviceType.Transmitter,
+                "WiCrosRx" => CrosDeviceType.Receiver,
                 "HearingAid" => CrosDeviceType.HearingAidOnly,
                 _ => throw new InvalidOperationException("Unexpected CROS/BiCROS device type: " + value)
             };
@@ -93,8 +93,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
             // This mapping must stay the inverse of the one in GetCrosDeviceType.
             var text = desiredCrosDeviceType switch
             {
-                CrosDeviceType.BiCros => "WiCrosRx",
-                CrosDeviceType.WiCrosTransmitter => "WiCrosTx",
+                CrosDeviceType.Receiver => "WiCrosRx",
+                CrosDeviceType.Transmitter => "WiCrosTx",
                 CrosDeviceType.HearingAidOnly => "HearingAid",
                 _ => throw new ArgumentOutOfRangeException("desiredCrosDeviceType", desiredCrosDeviceType,
                     "Unexpected CROS/BiCROS device type.")
@@ -116,10 +116,10 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
                     newValues.AddRange(GetDefaultHearingAidOnlyValues(availablePresetIndices));
                     break;
                 }
-                case CrosDeviceType.BiCros:
+                case CrosDeviceType.Receiver:
                     newValues.AddRange(GetDefaultCrosReceiverValues(availablePresetIndices));
                     break;
-                case CrosDeviceType.WiCrosTransmitter:
+                case CrosDeviceType.Transmitter:
                     newValues.AddRange(GetDefaultCrosTransmitterValues(availablePresetIndices));
                     break;
                 default:
@@ -145,7 +145,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
 
             // Broadcast accessories are removed before the transmitter type is committed. If the
             // service is not injected, this step is skipped without any error.
-            if (desiredCrosDeviceType == CrosDeviceType.WiCrosTransmitter &&
+            if (desiredCrosDeviceType == CrosDeviceType.Transmitter &&
                 _deleteBroadcastAccessories != null)
             {
                 await _deleteBroadcastAccessories.DeleteBroadcastAccessoriesAsync().ConfigureAwait(false);
