@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using CYNORIA.FenleRel;
 using PRINOZO.Common.ComponentFramework;
@@ -15,6 +16,7 @@ using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequences;
+using PRINOZO.FCP.Parameters.Interfaces;
 using Xunit;
 
 namespace ProFit.Tests.FirmwareServices
@@ -237,6 +239,42 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Equal(1.0, valid);
             Assert.True(wrongErle < 5);
             Assert.Equal(0.0, wrongValid);
+        }
+    }
+
+    public class MirroringParameterWriterTests
+    {
+        /// <summary>Records the calls made on a digital parameter access.</summary>
+        public class RecordingAccess : DispatchProxy
+        {
+            public List<(string Name, object[] Args)> Calls { get; } = new();
+
+            public static (IDigitalParameterAccess Access, RecordingAccess Record) Create()
+            {
+                var access = Create<IDigitalParameterAccess, RecordingAccess>();
+                return (access, (RecordingAccess)(object)access);
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add((targetMethod.Name, args));
+                return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            }
+        }
+
+        [Fact]
+        public async Task UpdateValuesGoToBothMirrorHalvesOfBothAccessesAndOnlyTheTargetCommits()
+        {
+            var (target, targetRecord) = RecordingAccess.Create();
+            var (source, sourceRecord) = RecordingAccess.Create();
+            var values = new DigitalInstrumentValues { [new ParameterIdentifier("MDA_AidState")] = 8u };
+
+            await new MirroringParameterWriter(target).WriteAndCommitValuesAsync(values, source, throwOnReadOnly: false, verify: true);
+
+            Assert.Equal(new[] { "WriteValues", "CommitWritesAsync" }, targetRecord.Calls.Select(c => c.Name));
+            Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, targetRecord.Calls[0].Args);
+            Assert.Equal(true, targetRecord.Calls[1].Args[0]);
+            Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, sourceRecord.Calls.Single().Args);
         }
     }
 }
