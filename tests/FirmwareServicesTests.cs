@@ -17,6 +17,8 @@ using PRINOZO.FCP.FirmwareServices.ToneGeneration;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequences;
 using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.CalteVo.FirmwareServices.CROS.Implementation;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using Xunit;
 
 namespace ProFit.Tests.FirmwareServices
@@ -275,6 +277,46 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, targetRecord.Calls[0].Args);
             Assert.Equal(true, targetRecord.Calls[1].Args[0]);
             Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, sourceRecord.Calls.Single().Args);
+        }
+    }
+
+    public class CrosDeviceTypeTests
+    {
+        /// <summary>Answers reads of one stored CROS type text and records the writes.</summary>
+        public class CrosAid : DispatchProxy
+        {
+            public string CrosType { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "Contains":
+                        return false;
+                    case "ReadValuesAsync":
+                        return Task.FromResult(new DigitalInstrumentValues { [PiccoloCrosDeviceTypeAccess.CrosTypeParameterIdentifier] = CrosType });
+                    default:
+                        throw new NotSupportedException(targetMethod.Name);
+                }
+            }
+        }
+
+        [Fact]
+        public void PiccoloCrosTypeTextMapsToTheCrosRolesAndUnknownTextIsRejected()
+        {
+            var access = DispatchProxy.Create<IDigitalParameterAccess, CrosAid>();
+            var aid = (CrosAid)(object)access;
+            var crosAccess = new PiccoloCrosDeviceTypeAccess(DispatchProxy.Create<INfmiGetStatusV1Command, CrosAid>());
+            new DependencyResolvingContainer(new object[] { access }).BuildDependentCollection(new object[] { crosAccess }, null, null);
+
+            aid.CrosType = "WiCrosTx";
+            Assert.Equal(CrosDeviceType.Transmitter, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "WiCrosRx";
+            Assert.Equal(CrosDeviceType.Receiver, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "HearingAid";
+            Assert.Equal(CrosDeviceType.HearingAidOnly, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "Bimodal";
+            Assert.Throws<InvalidOperationException>(() => crosAccess.GetCrosDeviceType());
         }
     }
 }
