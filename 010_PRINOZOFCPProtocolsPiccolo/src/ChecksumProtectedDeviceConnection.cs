@@ -244,7 +244,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 
                         // Polls header reads until the device stops reporting busy or the busy
                         // timeout passes, default 10 seconds.
-                        header = await PollingService.PollConnectionAsync(readFunction, this._delayService, this._timeAccess, this._deviceBusyTimeout, pollDelayTimeInMilliseconds: this._pollDelayTime, i2CAddress: i2CAddress, cancellationToken: cancellationToken).ConfigureAwait(false);
+                        header = await PollingService.PollConnectionAsync(readFunction, this._delayService, this._timeAccess, this._deviceBusyTimeout, pollDelayTime: this._pollDelayTime, i2CAddress: i2CAddress, cancellationToken: cancellationToken).ConfigureAwait(false);
 
                         if (header.Service == PiccoloServiceType.AcknowledgmentBusy)
                         {

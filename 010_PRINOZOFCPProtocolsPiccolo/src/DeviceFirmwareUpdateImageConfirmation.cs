@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Device.AFS;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
