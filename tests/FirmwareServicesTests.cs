@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using CYNORIA.FenleRel;
 using PRINOZO.Common.ComponentFramework;
@@ -15,6 +16,9 @@ using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequences;
+using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.CalteVo.FirmwareServices.CROS.Implementation;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using Xunit;
 
 namespace ProFit.Tests.FirmwareServices
@@ -237,6 +241,82 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Equal(1.0, valid);
             Assert.True(wrongErle < 5);
             Assert.Equal(0.0, wrongValid);
+        }
+    }
+
+    public class MirroringParameterWriterTests
+    {
+        /// <summary>Records the calls made on a digital parameter access.</summary>
+        public class RecordingAccess : DispatchProxy
+        {
+            public List<(string Name, object[] Args)> Calls { get; } = new();
+
+            public static (IDigitalParameterAccess Access, RecordingAccess Record) Create()
+            {
+                var access = Create<IDigitalParameterAccess, RecordingAccess>();
+                return (access, (RecordingAccess)(object)access);
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                Calls.Add((targetMethod.Name, args));
+                return targetMethod.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+            }
+        }
+
+        [Fact]
+        public async Task UpdateValuesGoToBothMirrorHalvesOfBothAccessesAndOnlyTheTargetCommits()
+        {
+            var (target, targetRecord) = RecordingAccess.Create();
+            var (source, sourceRecord) = RecordingAccess.Create();
+            var values = new DigitalInstrumentValues { [new ParameterIdentifier("MDA_AidState")] = 8u };
+
+            await new MirroringParameterWriter(target).WriteAndCommitValuesAsync(values, source, throwOnReadOnly: false, verify: true);
+
+            Assert.Equal(new[] { "WriteValues", "CommitWritesAsync" }, targetRecord.Calls.Select(c => c.Name));
+            Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, targetRecord.Calls[0].Args);
+            Assert.Equal(true, targetRecord.Calls[1].Args[0]);
+            Assert.Equal(new object[] { values, MirroredParameterOption.MirrorToBothWhenAvailable, false }, sourceRecord.Calls.Single().Args);
+        }
+    }
+
+    public class CrosDeviceTypeTests
+    {
+        /// <summary>Answers reads of one stored CROS type text and records the writes.</summary>
+        public class CrosAid : DispatchProxy
+        {
+            public string CrosType { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "Contains":
+                        return false;
+                    case "ReadValuesAsync":
+                        return Task.FromResult(new DigitalInstrumentValues { [PiccoloCrosDeviceTypeAccess.CrosTypeParameterIdentifier] = CrosType });
+                    default:
+                        throw new NotSupportedException(targetMethod.Name);
+                }
+            }
+        }
+
+        [Fact]
+        public void PiccoloCrosTypeTextMapsToTheCrosRolesAndUnknownTextIsRejected()
+        {
+            var access = DispatchProxy.Create<IDigitalParameterAccess, CrosAid>();
+            var aid = (CrosAid)(object)access;
+            var crosAccess = new PiccoloCrosDeviceTypeAccess(DispatchProxy.Create<INfmiGetStatusV1Command, CrosAid>());
+            new DependencyResolvingContainer(new object[] { access }).BuildDependentCollection(new object[] { crosAccess }, null, null);
+
+            aid.CrosType = "WiCrosTx";
+            Assert.Equal(CrosDeviceType.Transmitter, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "WiCrosRx";
+            Assert.Equal(CrosDeviceType.Receiver, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "HearingAid";
+            Assert.Equal(CrosDeviceType.HearingAidOnly, crosAccess.GetCrosDeviceType());
+            aid.CrosType = "Bimodal";
+            Assert.Throws<InvalidOperationException>(() => crosAccess.GetCrosDeviceType());
         }
     }
 }
