@@ -348,6 +348,19 @@ namespace ProFit.Tests.Piccolo
             private static byte[] WithChecksum(byte[] bytes) => bytes.Concat(Checksum(bytes)).ToArray();
         }
 
+        /// <summary>The protocol as the program makes it for a wired Piccolo aid on the left side of the HiPro.</summary>
+        private static async Task<IPiccoloProtocol> OpenProtocolAsync(PRINOZO.FCP.Programmers.IProgrammerConnection programmerConnection)
+        {
+            var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
+            return (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
+        }
+
+        private static async Task<PRINOZO.FCP.Programmers.IProgrammerConnection> OpenProgrammerAsync()
+        {
+            var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
+            return await programmer.OpenAsync(null, Logger.Common());
+        }
+
         [Fact(Timeout = 60000)]
         public async Task TheFactoryMakesAPiccoloProtocolForItsApplicationIdAndACommandGoesThroughItToTheAid()
         {
@@ -356,11 +369,8 @@ namespace ProFit.Tests.Piccolo
             ProgrammingBox.SetDevice((int)Side.Left, aid);
             try
             {
-                var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
-                using var programmerConnection = await programmer.OpenAsync(null, Logger.Common());
-                var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
-
-                using var protocol = (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
+                using var programmerConnection = await OpenProgrammerAsync();
+                using var protocol = await OpenProtocolAsync(programmerConnection);
                 var firmwareVersion = await protocol.Services.Programming.Device.GetFirmwareVersionV1.GetFirmwareVersionAsync();
 
                 Assert.Equal(new Version(3, 0, 7, 1), protocol.Services.ProtocolVersion);
@@ -382,10 +392,8 @@ namespace ProFit.Tests.Piccolo
             ProgrammingBox.SetDevice((int)Side.Left, aid);
             try
             {
-                var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
-                using var programmerConnection = await programmer.OpenAsync(null, Logger.Common());
-                var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
-                using var protocol = (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
+                using var programmerConnection = await OpenProgrammerAsync();
+                using var protocol = await OpenProtocolAsync(programmerConnection);
 
                 aid.CorruptedHeaders = 1;
                 var firmwareVersion = await protocol.Services.Programming.Device.GetFirmwareVersionV1.GetFirmwareVersionAsync(true);
