@@ -157,7 +157,7 @@ namespace ProFit.Framework.Communications.Connection
 			// The application ID is read before any protocol is built. An aid whose ID is not a
 			// Piccolo one returns early with no protocol, no programming mode and no versions set.
 			ApplicationId = await _wiredDeviceConnection.IdentifyApplicationIdAsync(Logger.Common().BindCategory(this), identifyCommandFactory).ConfigureAwait(false);
-			if (!Protocol.IsPiccoloProtocolApplicationId(ApplicationId))
+			if (!PRINOZO.FCP.Protocols.Protocol.IsPiccoloProtocolApplicationId(ApplicationId))
 			{
 				return;
 			}
@@ -171,7 +171,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// A throw here is logged and treated like a refusal, so every failure to enter
 				// programming mode ends in the InvalidOperationException below.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: true, isWireless: false, cancellationToken: CancellationToken).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: true, cancellationToken: CancellationToken).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{

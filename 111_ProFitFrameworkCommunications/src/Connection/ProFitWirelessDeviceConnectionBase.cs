@@ -269,7 +269,7 @@ namespace ProFit.Framework.Communications.Connection
 				// As with the wired path, a non-Piccolo application ID returns with no protocol.
 				// Here the versions have not been set either, because they are assigned after this
 				// check.
-				if (!Protocol.IsPiccoloProtocolApplicationId(ApplicationId))
+				if (!PRINOZO.FCP.Protocols.Protocol.IsPiccoloProtocolApplicationId(ApplicationId))
 				{
 					return;
 				}
@@ -379,7 +379,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// Whether a ping error triggers an auto fault follows the constructor flag, which
 				// defaults to true.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: _reinitializeDeviceOnWirelessDisconnectionTimeout, isWireless: false).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: _reinitializeDeviceOnWirelessDisconnectionTimeout).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{
