@@ -171,7 +171,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// A throw here is logged and treated like a refusal, so every failure to enter
 				// programming mode ends in the InvalidOperationException below.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: true, cancellationToken: CancellationToken).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: true, isWireless: false, cancellationToken: CancellationToken).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{

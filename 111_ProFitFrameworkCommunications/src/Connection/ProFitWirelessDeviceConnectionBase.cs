@@ -379,7 +379,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// Whether a ping error triggers an auto fault follows the constructor flag, which
 				// defaults to true.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: _reinitializeDeviceOnWirelessDisconnectionTimeout).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: _reinitializeDeviceOnWirelessDisconnectionTimeout, isWireless: false).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{
