@@ -167,11 +167,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 
                 // Context files in DORMEREX format files always have same version, so we will select the first value
                 ContextFilesAfsMetadata = afsMetadataFiles
-                                          .Where(x => x.FileType == FileTypeIds.Context)
+                                          .Where(x => x.FileType == FileTypeIds.ContextData)
                                           .ToDictionary(x => x.Id, x => x);
 
                 AfsFilesMetadataExceptContexts = afsMetadataFiles
-                                                 .Where(x => x.FileType != FileTypeIds.Context)
+                                                 .Where(x => x.FileType != FileTypeIds.ContextData)
                                                  .GroupBy(x => x.FileType)
                                                  .ToDictionary(
                                                      x => x.Key,

@@ -261,7 +261,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
                 {
                     // The baseline is a little-endian short in 0.1 dB units, so 950 becomes 95.0.
                     // The offsets field is decoded only when this baseline exists.
-                    var receiverBaselineSensitivity = receiverSensitivityBaselineField.Value.GetShort(0, isLittleEndian: true) / 10.0;
+                    var receiverBaselineSensitivity = receiverSensitivityBaselineField.Value.GetShort(0, isBigEndian: false) / 10.0;
                     ReceiverBaselineSensitivity = receiverBaselineSensitivity;
 
                     var receiverSensitivityOffsetsField =
@@ -282,7 +282,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
                     field => field.DataAreaType == ReceiverDataAreaType.MicrophoneBaselineSensitivity);
                 if (microphoneSensitivityBaselineField != null)
                 {
-                    var microphoneBaselineSensitivity = microphoneSensitivityBaselineField.Value.GetShort(0, isLittleEndian: true) / 10.0;
+                    var microphoneBaselineSensitivity = microphoneSensitivityBaselineField.Value.GetShort(0, isBigEndian: false) / 10.0;
                     MicrophoneBaselineSensitivity = microphoneBaselineSensitivity;
 
                     var microphoneSensitivityOffsetsField =

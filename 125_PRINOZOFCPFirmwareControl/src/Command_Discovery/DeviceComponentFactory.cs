@@ -1,4 +1,5 @@
 using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
 using System;
 using System.Globalization;
 using System.Text;
@@ -20,6 +21,14 @@ namespace PRINOZO.FCP.FirmwareControl.Command_Discovery
         {
             // The second argument true is passed to every support check for the command types.
             AppendInfoIfMissing(logMessage, commandType => componentContainer.IsComponentSupported(commandType, true), "command", GetType().Name, requiredCommandTypes);
+        }
+
+        /// <summary>
+        /// Appends a message saying the component is not going to be supported because a required parameter is missing.
+        /// </summary>
+        protected void AppendInfoIfMissingParameters(StringBuilder logMessage, IContainsParameterName availableParameters, params ParameterIdentifier[] requiredParameters)
+        {
+            AppendInfoIfMissing(logMessage, availableParameters.Contains, "parameter", GetType().Name, requiredParameters);
         }
 
         /// <summary>

@@ -95,7 +95,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
             IReadOnlyList<IAfsReadDfuPackageV1BaseFrame> records = response.Frames;
             // Starting from PackageId means that until a begin block parcel is seen, none of the
             // end cases in the closing switch below can match.
-            DfuControlParcelsV1 expectedClosingParcelType = DfuControlParcelsV1.PackageId;
+            DfuControlParcelsV1 expectedClosingParcelType = DfuControlParcelsV1.BeginImagePackage;
             bool isOpenBeginCopyParcelForParsing = false;
             bool isOpenBeginDiffParcelForParsing = false;
             bool isOpenBeginWritePkg = false;
@@ -198,15 +198,15 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                 {
                     // A NoDfu parcel is skipped with only a warning. It still counts as one of the
                     // reported records.
-                    case DfuControlParcelsV1.NoDfu:
+                    case DfuControlParcelsV1.Empty:
                     {
-                        _logger.Warn($"A non-zero count of control parcels was returned by the aid, but we encountered a control parcel of type {DfuControlParcelsV1.NoDfu} at response frame index {frameIndex}.");
+                        _logger.Warn($"A non-zero count of control parcels was returned by the aid, but we encountered a control parcel of type {DfuControlParcelsV1.Empty} at response frame index {frameIndex}.");
                         frameIndex++;
                         expectedRecordCount--;
                         break;
                     }
 
-                    case DfuControlParcelsV1.PackageId:
+                    case DfuControlParcelsV1.BeginImagePackage:
                     {
                         // Only one begin package parcel is allowed in the log.
                         if (isBeginPackageParcelParsed)
@@ -241,7 +241,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                         break;
                     }
 
-                    case DfuControlParcelsV1.BookmarkId:
+                    case DfuControlParcelsV1.Bookmark:
                     {
                         // The follow flag is cleared first, so only the first bookmark after the
                         // begin package parcel counts as following it.
@@ -277,18 +277,18 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                         // The pairing checks run before the open flags change. This way the
                         // current frame is judged against the state left by the previous begin
                         // parcel.
-                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginCopyParcelForParsing, DfuControlParcelsV1.EndNVMBlockCopy);
-                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginDiffParcelForParsing, DfuControlParcelsV1.EndNVMBlockDiff);
-                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginWritePkg, DfuControlParcelsV1.EndNVMBlock);
+                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginCopyParcelForParsing, DfuControlParcelsV1.EndNvmBlockCopy);
+                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginDiffParcelForParsing, DfuControlParcelsV1.EndNvmBlockDiff);
+                        LogAndThrowExceptionIfMismatchedBeginEndBlockParcel(isOpenBeginWritePkg, DfuControlParcelsV1.EndNvmBlock);
 
                         // Now that the old mismatch logic is done... what's the next parcel?
 
-                        if (nextParcelType != DfuControlParcelsV1.BeginNVMBlockCopy &&
-                            nextParcelType != DfuControlParcelsV1.EndNVMBlockCopy &&
-                            nextParcelType != DfuControlParcelsV1.BeginNVMBlockDiff &&
-                            nextParcelType != DfuControlParcelsV1.EndNVMBlockDiff &&
-                            nextParcelType != DfuControlParcelsV1.BeginNVMBlock &&
-                            nextParcelType != DfuControlParcelsV1.EndNVMBlock)
+                        if (nextParcelType != DfuControlParcelsV1.BeginNvmBlockCopy &&
+                            nextParcelType != DfuControlParcelsV1.EndNvmBlockCopy &&
+                            nextParcelType != DfuControlParcelsV1.BeginNvmBlockDiff &&
+                            nextParcelType != DfuControlParcelsV1.EndNvmBlockDiff &&
+                            nextParcelType != DfuControlParcelsV1.BeginNvmBlock &&
+                            nextParcelType != DfuControlParcelsV1.EndNvmBlock)
                         {
                             // Parcel types this method does not handle are consumed without any
                             // effect on pairing.
@@ -297,20 +297,20 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                             break;
                         }
 
-                        if (nextParcelType == DfuControlParcelsV1.BeginNVMBlockCopy)
+                        if (nextParcelType == DfuControlParcelsV1.BeginNvmBlockCopy)
                         {
                             isOpenBeginCopyParcelForParsing = true;
-                            expectedClosingParcelType = DfuControlParcelsV1.EndNVMBlockCopy;
+                            expectedClosingParcelType = DfuControlParcelsV1.EndNvmBlockCopy;
                         }
-                        else if (nextParcelType == DfuControlParcelsV1.BeginNVMBlockDiff)
+                        else if (nextParcelType == DfuControlParcelsV1.BeginNvmBlockDiff)
                         {
                             isOpenBeginDiffParcelForParsing = true;
-                            expectedClosingParcelType = DfuControlParcelsV1.EndNVMBlockDiff;
+                            expectedClosingParcelType = DfuControlParcelsV1.EndNvmBlockDiff;
                         }
-                        else if (nextParcelType == DfuControlParcelsV1.BeginNVMBlock)
+                        else if (nextParcelType == DfuControlParcelsV1.BeginNvmBlock)
                         {
                             isOpenBeginWritePkg = true;
-                            expectedClosingParcelType = DfuControlParcelsV1.EndNVMBlock;
+                            expectedClosingParcelType = DfuControlParcelsV1.EndNvmBlock;
                         }
                         else
                         {
@@ -326,7 +326,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
 
                         switch (nextParcelType)
                         {
-                            case DfuControlParcelsV1.BeginNVMBlockCopy:
+                            case DfuControlParcelsV1.BeginNvmBlockCopy:
                             {
                                 var beginNvmBlockCopyFrame = currentParcel as IAfsReadDfuPackageV1BeginNvmBlockCopyFrame;
                                 if (beginNvmBlockCopyFrame == null)
@@ -342,7 +342,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                 break;
                             }
 
-                            case DfuControlParcelsV1.BeginNVMBlockDiff:
+                            case DfuControlParcelsV1.BeginNvmBlockDiff:
                             {
                                 var beginNvmBlockDiffFrame = currentParcel as IAfsReadDfuPackageV1BeginNvmBlockDiffFrame;
                                 if (beginNvmBlockDiffFrame == null)
@@ -362,7 +362,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                 break;
                             }
 
-                            case DfuControlParcelsV1.BeginNVMBlock:
+                            case DfuControlParcelsV1.BeginNvmBlock:
                             {
                                 var beginNvmBlockFrame = currentParcel as IAfsReadDfuPackageV1BeginNvmBlockFrame;
                                 if (beginNvmBlockFrame == null)
@@ -392,7 +392,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                             // type, which the mismatch checks have confirmed matches this frame.
                             switch (expectedClosingParcelType)
                             {
-                                case DfuControlParcelsV1.EndNVMBlockCopy:
+                                case DfuControlParcelsV1.EndNvmBlockCopy:
                                 {
                                     var endNvmBlockCopyFrame = currentParcel as IAfsReadDfuPackageV1EndNvmBlockCopyFrame;
                                     if (endNvmBlockCopyFrame == null)
@@ -418,7 +418,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                     break;
                                 }
 
-                                case DfuControlParcelsV1.EndNVMBlockDiff:
+                                case DfuControlParcelsV1.EndNvmBlockDiff:
                                 {
                                     var endNvmBlockDiffFrame = currentParcel as IAfsReadDfuPackageV1EndNvmBlockDiffFrame;
                                     if (endNvmBlockDiffFrame == null)
@@ -437,7 +437,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                     break;
                                 }
 
-                                case DfuControlParcelsV1.EndNVMBlock:
+                                case DfuControlParcelsV1.EndNvmBlock:
                                 {
                                     var endNvmBlockFrame = currentParcel as IAfsReadDfuPackageV1EndNvmBlockFrame;
                                     if (endNvmBlockFrame == null)

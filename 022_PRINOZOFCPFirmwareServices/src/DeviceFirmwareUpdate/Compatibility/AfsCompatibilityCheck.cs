@@ -60,8 +60,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
             // the parameter script below; context files use First because several may exist and
             // only one is checked.
             var getSourceVoiceDataFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.VoiceData)).Key, FileTypeIds.VoiceData);
-            var getSourceParameterScriptFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.ParameterScript)).Key, FileTypeIds.ParameterScript);
-            var getSourceContextFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.First(x => x.Value.Contains(FileTypeIds.ContextFile)).Key, FileTypeIds.ContextFile);
+            var getSourceParameterScriptFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.Script)).Key, FileTypeIds.Script);
+            var getSourceContextFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.First(x => x.Value.Contains(FileTypeIds.ContextData)).Key, FileTypeIds.ContextData);
             // The order here must match metadataFromManifest: index 0 voice data, 1 parameter
             // script, 2 context file, then the optional bond key and broadcast record files in the
             // order they are added.
@@ -79,7 +79,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
 
             var targetPackageManifest = targetFirmwarePackage.PackageManifest;
             var voiceDataFileManifestMetadata = targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.VoiceData].Single();
-            var parameterScriptFileManifestMetadata = targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.ParameterScript].Single();
+            var parameterScriptFileManifestMetadata = targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.Script].Single();
 
             metadataFromManifest.Add(voiceDataFileManifestMetadata);
             metadataFromManifest.Add(parameterScriptFileManifestMetadata);

@@ -31,7 +31,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap
         /// One instance is shared by every caller and every record, so it must never be mutated.
         /// </summary>
         private static PagedMemoryAttributes _sixteenBytePageHeadersAndFiveTwelveBytePages 
-            = new PagedMemoryAttributes(pageSize: 512, pageHeaderSize: 16);
+            = new PagedMemoryAttributes(pageSizeInBytes: 512, pageHeaderStructureSizeInBytes: 16);
         public static readonly Version LegacyImageSegmentRecordFormatVersion = new Version(1, 0);
         public static readonly Version SixteenBytePageHeaderAndFiveTwelveBytePageVersion = new Version(2, 0);
         /// <summary>

@@ -106,7 +106,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                 // configuration is used. A null configuration counts as allowing this fallback.
                 if ((parcelizerSettings?.EnableAutomaticIncrementalFallbackWhenResumingOnFirmwareWithDifferentialBug ?? true) && IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug)
                 {
-                    Logger.Info($"The device's most recent DFU agent error code was {DfuErrors.DFU_ERR_BAD_BITSTREAM} and it is in the firmware range which is vulnerable to a differential DFU bug. Differential DFU will be disabled.");
+                    Logger.Info($"The device's most recent DFU agent error code was {DfuErrors.BadBitstream} and it is in the firmware range which is vulnerable to a differential DFU bug. Differential DFU will be disabled.");
 
                     parcelizerSettings = new PackageParcelizationConfiguration
                     {

@@ -327,14 +327,14 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                     // Any single success in an async chain counts as progress and restarts the
                     // busy timeout clock. A chain that is partly accepted therefore never counts
                     // toward the timeout.
-                    if (usingAsyncParcelWrites && WriteCommandResponses.Any(x => x == DfuErrors.DfuNoError))
+                    if (usingAsyncParcelWrites && WriteCommandResponses.Any(x => x == DfuErrors.NoError))
                     {
                         // Always reset the start time to 'now' since a success response (to confirm the whole package was written) was received.
                         waitForAsyncParcelWriteToCompleteStartTimestamp = DateTimeOffset.UtcNow;
                     }
 
                     // Determine if all parcels were written successfully.
-                    if (WriteCommandResponses.All(x => x == DfuErrors.DfuNoError))
+                    if (WriteCommandResponses.All(x => x == DfuErrors.NoError))
                     {
                         // all parcels are written successfully, move to the next chain and reset the async parcel write response timestamp.
                         mostRecentWrittenSequenceNumber = firstChainParcelSequenceNumber;
@@ -356,7 +356,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                         continue;
                     }
 
-                    var firstError = WriteCommandResponses.FirstOrDefault(x => x != DfuErrors.DfuNoError);
+                    var firstError = WriteCommandResponses.FirstOrDefault(x => x != DfuErrors.NoError);
 
                     var isTargetStateFailedWriteParcelResponse = usingAsyncParcelWrites && firstError == DfuErrors.DevPrivateAsyncDfuNotExpectedParcelState;
                     // Backoff only grows when the busy chain is the one right after the last fully
@@ -483,7 +483,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             //Now see if we are in a "bad bitstream" scenario
             if (IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug &&
                 DeviceFirmwareUpdateImageParcelizerFactory.GetIsDifferentialDfuSupported() &&
-                AgentStatus.Error == DfuErrors.DfuBadBitstream &&
+                AgentStatus.Error == DfuErrors.BadBitstream &&
                 AgentStatus.State.IsInApplicationPackageTransferStage() &&
                 PackageInformation.DfuId == PackageId.ToMobileCompliantUInt())
             {
@@ -523,7 +523,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             // AwaitingImageConfirmation, and Prepare leads to AwaitingData. Each step waits for
             // its target state before the next request is sent.
             await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                DfuRequestsV1.RequestDfuPrepare, DfuStatesV1.DfuAwaitingData, cancellationToken).ConfigureAwait(false);
+                DfuRequestsV1.Prepare, DfuStatesV1.DfuAwaitingData, cancellationToken).ConfigureAwait(false);
             var remainingBytes = default(ArraySegment<byte>);
             // The cached package info is replaced with all-zero identifier fields, so the next
             // IsAgentStateResetRequiredForUpdatePackage sees a package mismatch unless the package

@@ -170,7 +170,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 				bool sendNewChainQuery = false;
 				foreach (var errorCode in results)
 				{
-					if (errorCode != DfuErrors.DFUNone)
+					if (errorCode != DfuErrors.None)
 					{
 						seenFirstError = true;
 						// The result order is taken to match the command order, so the failing

@@ -18,7 +18,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
             IDeviceFirmwareUpdateParcelData deviceFirmwareUpdateParcelData)
         {
             checksumTracker.AppendDataAndUpdateChecksum(
-            dataToAppend: deviceFirmwareUpdateParcelData.ParcelData);
+            data: deviceFirmwareUpdateParcelData.ParcelData);
 
             // The parcel checksum is appended high byte first, then low byte; swapping them
             // changes the running CRC.
@@ -29,7 +29,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
             };
 
             return checksumTracker.AppendDataAndUpdateChecksum(
-            dataToAppend: dataChecksumBytes);
+            data: dataChecksumBytes);
         }
     }
 }

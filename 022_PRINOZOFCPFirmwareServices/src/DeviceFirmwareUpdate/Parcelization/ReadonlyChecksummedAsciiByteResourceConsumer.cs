@@ -89,8 +89,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
         public async Task ReadBytesAsync(byte[] buffer, int offset, int count)
         {
             buffer.ThrowIfNull(nameof(buffer));
-            offset.ThrowIfOutOfBounds(nameof(offset), min: 0, max: buffer.Length - 1);
-            count.ThrowIfOutOfBounds(nameof(count), min: 1, max: buffer.Length);
+            offset.ThrowIfOutOfBounds(nameof(offset), lowerBound: 0, upperBound: buffer.Length - 1);
+            count.ThrowIfOutOfBounds(nameof(count), lowerBound: 1, upperBound: buffer.Length);
 
             // Reads may not go past the final NVM byte. Position only advances, so the stream can
             // be read once, front to back.

@@ -1,3 +1,4 @@
+using PRINOZO.Common.Logging;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;

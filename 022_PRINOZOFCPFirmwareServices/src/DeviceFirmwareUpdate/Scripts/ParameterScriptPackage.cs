@@ -32,11 +32,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
       _scriptElementsDictionary = scriptElementsDictionary ?? new Dictionary<DfuGetScriptOpcodes, IList<IParameterScriptElement>>();
 
       // Every Preservation Script package must have an "End Script" element at the end.
-      if (!_scriptElementsDictionary.ContainsKey(DfuGetScriptOpcodes.EndScript))
+      if (!_scriptElementsDictionary.ContainsKey(DfuGetScriptOpcodes.ScriptEndV1))
       {
         // Adding EndScript here means a package built with no elements still serializes to at
         // least the EndScript element.
-        _scriptElementsDictionary[DfuGetScriptOpcodes.EndScript] = new List<IParameterScriptElement> {new EndScriptElement()};
+        _scriptElementsDictionary[DfuGetScriptOpcodes.ScriptEndV1] = new List<IParameterScriptElement> {new EndScriptElement()};
       }
 
       _log = log ?? Logger.Common().BindCategory("DFU");
@@ -127,11 +127,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
     /// Every remaining enum value goes in the middle, with high-precedence ones and EndScript
     /// removed so none appears twice.
     /// </summary>
-    private static readonly List<DfuGetScriptOpcodes> _allOtherOpcodes = Enum.GetValues(typeof(DfuGetScriptOpcodes)).Cast<DfuGetScriptOpcodes>().Except(_highPrecedenceScriptOpcodes).Except(new[] { DfuGetScriptOpcodes.EndScript }).ToList();
+    private static readonly List<DfuGetScriptOpcodes> _allOtherOpcodes = Enum.GetValues(typeof(DfuGetScriptOpcodes)).Cast<DfuGetScriptOpcodes>().Except(_highPrecedenceScriptOpcodes).Except(new[] { DfuGetScriptOpcodes.ScriptEndV1 }).ToList();
     /// <summary>
     /// Order is high-precedence opcodes, then all others, then EndScript, so EndScript is always
     /// the final element written.
     /// </summary>
-    private static readonly List<DfuGetScriptOpcodes> _opcodesInPrecedenceOrder = _highPrecedenceScriptOpcodes.Concat(_allOtherOpcodes).Concat(new[] { DfuGetScriptOpcodes.EndScript }).ToList();
+    private static readonly List<DfuGetScriptOpcodes> _opcodesInPrecedenceOrder = _highPrecedenceScriptOpcodes.Concat(_allOtherOpcodes).Concat(new[] { DfuGetScriptOpcodes.ScriptEndV1 }).ToList();
   }
 }

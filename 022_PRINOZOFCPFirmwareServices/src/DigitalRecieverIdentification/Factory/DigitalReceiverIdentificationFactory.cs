@@ -1,3 +1,4 @@
+using PRINOZO.Common.Logging;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.Protocols.Piccolo;

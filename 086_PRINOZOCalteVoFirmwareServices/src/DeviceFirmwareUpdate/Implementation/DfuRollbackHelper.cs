@@ -874,11 +874,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 DfuRequestsV1? rollbackToUse;
 
                 // The V2 request is preferred when the device advertises both.
-                if (requests.ContainsKey(DfuRequestsV1.RollbackDeviceImageV2))
-                    rollbackToUse = DfuRequestsV1.RollbackDeviceImageV2;
+                if (requests.ContainsKey(DfuRequestsV1.RollbackV2))
+                    rollbackToUse = DfuRequestsV1.RollbackV2;
 
-                else if (requests.ContainsKey(DfuRequestsV1.RollbackDeviceImage))
-                    rollbackToUse = DfuRequestsV1.RollbackDeviceImage;
+                else if (requests.ContainsKey(DfuRequestsV1.Rollback))
+                    rollbackToUse = DfuRequestsV1.Rollback;
 
                 else
                     rollbackToUse = null;

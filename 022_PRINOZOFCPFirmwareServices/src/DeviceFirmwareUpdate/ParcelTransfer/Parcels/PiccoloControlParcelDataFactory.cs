@@ -55,17 +55,17 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             // here instead of being truncated later.
             _ = packageFormatVersion.Major.ThrowIfOutOfBounds(
                 nameof(packageFormatVersion),
-                minimum: byte.MinValue,
-                maximum: byte.MaxValue);
+                lowerBound: byte.MinValue,
+                upperBound: byte.MaxValue);
             _ = packageFormatVersion.Minor.ThrowIfOutOfBounds(
                 nameof(packageFormatVersion),
-                minimum: byte.MinValue,
-                maximum: byte.MaxValue);
+                lowerBound: byte.MinValue,
+                upperBound: byte.MaxValue);
             // The file id is written as two bytes, so it must fit 0..65535.
             _parameterScriptAfsFileId = parameterScriptFileId.ThrowIfOutOfBounds(
                 nameof(parameterScriptFileId),
-                minimum: ushort.MinValue,
-                maximum: ushort.MaxValue);
+                lowerBound: ushort.MinValue,
+                upperBound: ushort.MaxValue);
 
             // The package id is not range-checked; all 32 bits are written big-endian into bytes
             // 1..4.
@@ -75,7 +75,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateMaxDataLengthBookmarkControlParcelData(int sequenceNumber, ParcelDataByteLength bookmarkFrameMaxDataParcelLength)
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginDataBookmark);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.Bookmark);
             // The bookmark carries its own sequence number in the checksum slot, so it also
             // travels inside the payload, not only in the header.
             Array.Copy(sequenceNumber.ToBigEndianBytes(),
@@ -96,7 +96,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateBeginApplicationPackageControlParcelData()
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginAssetBlockPackageByte1234);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginImagePackage);
             // The casts cannot truncate because the constructor limited major and minor to 0..255;
             // e.g. version 2.7 gives bytes 9 = 0x02 and 10 = 0x07.
             controlParcelData[BeginPackageVersionAndTargetAddressIndex] = (byte)PackageFormatVersion.Major;
@@ -107,7 +107,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateEndDeviceFirmwareUpdateControlParcelData(int packageChecksum)
         {
-            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndPackage, packageChecksum);
+            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndImagePackage, packageChecksum);
         }
 
         /// <inheritdoc/>
@@ -117,7 +117,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             int targetMemorySpaceId,
             bool compressed = false)
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginNonvolatileMemBlock);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginNvmBlock);
             Array.Copy(nonVolatileMemoryBlockLength.ToBigEndianBytes(),
                        0,
                        controlParcelData,
@@ -134,13 +134,13 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateEndAssetMemoryBlockControlParcelData(int nonVolatileMemoryBlockChecksum)
         {
-            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndNonvolatileMemblock, nonVolatileMemoryBlockChecksum);
+            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndNvmBlock, nonVolatileMemoryBlockChecksum);
         }
 
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateBeginParameterScriptDataControlParcelData(int parameterScriptDataLength)
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginPsData);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginScript);
             Array.Copy(parameterScriptDataLength.ToBigEndianBytes(),
                        sourceIndex: 0,
                        controlParcelData,
@@ -155,7 +155,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         /// <inheritdoc/>
         public IDeviceFirmwareUpdateControlParcelData CreateEndParameterScriptDataControlParcelData(int parameterScriptDataChecksum)
         {
-            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndPsData, parameterScriptDataChecksum);
+            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndScript, parameterScriptDataChecksum);
         }
 
         public IDeviceFirmwareUpdateControlParcelData CreateBeginNonvolatileMemoryBlockCopyControlParcelData(
@@ -166,7 +166,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             // The id is written as one byte, so it is checked to be within 0..255 before building
             // the payload.
             _ = targetMemorySpaceId.ThrowIfOutOfBounds(nameof(targetMemorySpaceId), byte.MinValue, byte.MaxValue);
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginNonvolatileMemBlockCopy);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginNvmBlockCopy);
             Array.Copy(
                 bytesToCopy.ToBigEndianBytes(),
                 0,
@@ -186,7 +186,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
 
         public IDeviceFirmwareUpdateControlParcelData CreateEndNonvolatileMemoryBlockCopyControlParcelData(int nonVolatileMemoryBlockChecksum, uint sourceAddress)
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.EndNonvolatileMemBlockCopy);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.EndNvmBlockCopy);
             Array.Copy(
                 nonVolatileMemoryBlockChecksum.ToBigEndianBytes(),
                 0,
@@ -206,7 +206,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
 
         public IDeviceFirmwareUpdateControlParcelData CreateBeginParameterScriptPackageControlParcelData()
         {
-            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginPsPackageByte1234);
+            byte[] controlParcelData = CreateBlankControlParcelDataWithPackageId(DfuControlParcelsV1.BeginScriptPackage);
             controlParcelData[BeginPackageVersionAndTargetAddressIndex] = (byte)PackageFormatVersion.Major;
             controlParcelData[BeginPackageVersionAndTargetAddressIndex + 1] = (byte)PackageFormatVersion.Minor;
             return CreateControlParcelData(controlParcelData);
@@ -214,7 +214,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
 
         public IDeviceFirmwareUpdateControlParcelData CreateEndParameterScriptPackageControlParcelData(int parameterScriptPackageChecksum)
         {
-            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndPsPackage, parameterScriptPackageChecksum);
+            return CreateChecksumContainingControlParcel(DfuControlParcelsV1.EndScriptPackage, parameterScriptPackageChecksum);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
 
             // The checksum covers only the data bytes, not the header.
             ushort crCheck = (ushort)ChecksumGenerator.Common.GenerateChecksum(data);
-            DeviceFirmwareUpdateParcelHeader parcelHeader = new DeviceFirmwareUpdateParcelHeader(parcelMaxDataLength, DfuParcelTypes.Data, sequenceNumber);
+            DeviceFirmwareUpdateParcelHeader parcelHeader = new DeviceFirmwareUpdateParcelHeader(parcelMaxDataLength, DfuParcelTypes.DataParcel, sequenceNumber);
             DeviceFirmwareUpdateParcelData parcelData = new DeviceFirmwareUpdateParcelData(data, crCheck);
 
             return new DeviceFirmwareUpdateParcel(parcelHeader, parcelData);
@@ -137,7 +137,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             ushort parcelDataChecksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(controlParcelData.Take(MaximumControlParcelDataLength));
             var parcelHeader = new DeviceFirmwareUpdateParcelHeader(
                 ParcelDataByteLength.Sixteen,
-                DfuParcelTypes.Control,
+                DfuParcelTypes.ControlParcel,
                 sequenceNumber);
             IDeviceFirmwareUpdateParcelData parcelData = new DeviceFirmwareUpdateParcelData(
                 controlParcelData.Take(MaximumControlParcelDataLength).AsReadOnlyList(),
@@ -159,7 +159,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
             ushort parcelDataChecksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(controlParcelData.Take(MaximumControlParcelDataLength));
             var parcelHeader = new DeviceFirmwareUpdateParcelHeader(
                 ParcelDataByteLength.Sixteen,
-                DfuParcelTypes.Control,
+                DfuParcelTypes.ControlParcel,
                 sequenceNumber);
             IDeviceFirmwareUpdateParcelData parcelData = new DeviceFirmwareUpdateParcelData(
                 controlParcelData.Take(MaximumControlParcelDataLength).AsReadOnlyList(),
@@ -202,7 +202,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parce
         private IDeviceFirmwareUpdateParcel CreateControlParcel(int sequenceNumber, IDeviceFirmwareUpdateControlParcelData controlParcelData)
         {
             return new DeviceFirmwareUpdateParcel(
-                new DeviceFirmwareUpdateParcelHeader(_controlParcelDataFactory.MaximumParcelDataByteLength, DfuParcelTypes.Control, sequenceNumber),
+                new DeviceFirmwareUpdateParcelHeader(_controlParcelDataFactory.MaximumParcelDataByteLength, DfuParcelTypes.ControlParcel, sequenceNumber),
                 controlParcelData);
         }
     }

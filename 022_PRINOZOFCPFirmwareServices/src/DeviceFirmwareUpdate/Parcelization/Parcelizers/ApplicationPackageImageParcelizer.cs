@@ -100,8 +100,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
             return ParcelFactory.CreateBeginAssetMemoryBlockControlParcel(
                FirstSequenceNumber,
                dataLength: DataBlockAsset.LengthInBytes,   // Compression doesn't affect data length here due to NvmParcelDataEncoding.DataLengthAndChecksum
-               startMemoryAddress: DataBlockAsset.TargetAddress,
-               memoryId: (int)DataBlockAsset.TargetMemoryId,
+               targetAddress: DataBlockAsset.TargetAddress,
+               targetMemorySpaceId: (int)DataBlockAsset.TargetMemoryId,
                compressed: (NvmDataParcelEncodingMode == NvmParcelDataEncoding.Compressed));
         }
 

@@ -64,16 +64,16 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
             // firstSequenceNumber + 1. The order of these two calls fixes that numbering.
             IDeviceFirmwareUpdateParcel beginParcel = _parcelFactory.CreateBeginNonvolatileMemoryBlockCopyControlParcel(
                firstSequenceNumber++,
-               dataLength: _imageSegmentToParcelize.NonvolatileBlockLength,
-               startMemoryAddress: _imageSegmentToParcelize.TargetAddress,
-               memoryId: (int)_imageSegmentToParcelize.TargetMemoryId);
+               bytesToCopy: _imageSegmentToParcelize.NonvolatileBlockLength,
+               targetAddress: _imageSegmentToParcelize.TargetAddress,
+               targetMemorySpaceId: (int)_imageSegmentToParcelize.TargetMemoryId);
 
             // The end parcel carries the source address and the expected checksum of the block.
             // SourceAddress and DataBlockChecksum must have values, otherwise .Value throws.
             IDeviceFirmwareUpdateParcel endParcel = _parcelFactory.CreateEndNonvolatileMemoryBlockCopyControlParcel(
                firstSequenceNumber++,
-               dataChecksum: _imageSegmentToParcelize.DataBlockChecksum.Value,
-               sourceMemoryAddress: _imageSegmentToParcelize.SourceAddress.Value);
+               nonVolatileMemoryBlockChecksum: _imageSegmentToParcelize.DataBlockChecksum.Value,
+               sourceAddress: _imageSegmentToParcelize.SourceAddress.Value);
             parcels.Add(beginParcel);
             parcels.Add(endParcel);
 

@@ -10,7 +10,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
     {
         public int Length => 1;
 
-        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.End;
+        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.ScriptEndV1;
 
         public int EstimatedTargetScriptSizeInBytes => 1;
 

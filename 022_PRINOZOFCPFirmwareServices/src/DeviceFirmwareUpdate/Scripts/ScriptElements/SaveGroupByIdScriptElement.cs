@@ -15,7 +15,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
         /// <param name="groupId">The group identifier for the group to preserve.</param>
         /// <param name="log">The logger to use for logging.</param>
         public SaveGroupByIdScriptElement(int contextId, int groupId, ICategorizedLogger log) 
-            : base(DfuGetScriptOpcodes.SaveGroup, contextId, log, groupId)
+            : base(DfuGetScriptOpcodes.ScriptSaveGroupV1, contextId, log, groupId)
         {
         }
 

@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
 
 
         // <inheritdoc />
-        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.SaveMultipleGroups;
+        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.ScriptSaveGroupsV1;
 
         // <inheritdoc />
         public int ContextOrFileId => this._contextId;

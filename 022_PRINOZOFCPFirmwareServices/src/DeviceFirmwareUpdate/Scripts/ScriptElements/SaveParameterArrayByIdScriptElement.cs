@@ -22,7 +22,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
         /// <param name="elementCount">The quantity of elements (starting at <paramref name="elementIndex"/>) to save.</param>
         /// <param name="elementBitWidth">The number of bits per element.</param>
         public SaveParameterArrayByIdScriptElement(int contextId, int groupId, int parameterId, ICategorizedLogger log, int elementIndex, int elementCount, int elementBitWidth)
-            : base(DfuGetScriptOpcodes.SaveParameterArray, contextId, log, groupId, parameterId, elementIndex, elementCount)
+            : base(DfuGetScriptOpcodes.ScriptSaveParameterArrayV1, contextId, log, groupId, parameterId, elementIndex, elementCount)
         {
             // The element's bytes are the serialized read-array command, built once here and
             // reused on every write.

@@ -19,7 +19,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
         /// <param name="parameterId">The ID of the parameter to preserve during the update.</param>
         /// <param name="log">The logger to use for logging.</param>
         public SaveParameterByIdScriptElement(int contextId, int groupId, int parameterId, ICategorizedLogger log)
-            : base(DfuGetScriptOpcodes.SaveParameter, contextId, log, groupId, parameterId, 0, 1)
+            : base(DfuGetScriptOpcodes.ScriptSaveParameterV1, contextId, log, groupId, parameterId, 0, 1)
         {
             // The bytes are the serialized read-by-ID command, built once in the constructor.
             IReadParameterByIdCommandFactory commandFactory = new ReadParameterByIdCommandFactory();

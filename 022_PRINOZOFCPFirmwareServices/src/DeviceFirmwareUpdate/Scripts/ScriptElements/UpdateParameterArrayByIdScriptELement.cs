@@ -162,7 +162,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             var i = targetIndex;
 
             // Opcode
-            targetArray[i++] = (byte) DfuGetScriptOpcodes.UpdateParameterArrayWithID;
+            targetArray[i++] = (byte) DfuGetScriptOpcodes.ScriptUpdateParameterArrayV1;
 
             byte[] bytes;
 

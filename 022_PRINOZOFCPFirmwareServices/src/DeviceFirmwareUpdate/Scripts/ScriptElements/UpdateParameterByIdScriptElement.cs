@@ -114,7 +114,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             var i = targetIndex;
 
             // Opcode
-            targetArray[i++] = (byte) DfuGetScriptOpcodes.UpdateParameterWithID;
+            targetArray[i++] = (byte) DfuGetScriptOpcodes.ScriptUpdateParameterV1;
 
             byte[] bytes;
 

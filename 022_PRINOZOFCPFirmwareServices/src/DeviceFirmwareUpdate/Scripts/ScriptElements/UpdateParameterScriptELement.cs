@@ -137,11 +137,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             // a single value at index 0 uses the shorter single-value opcode.
             if (elementCount > 1 || elementIndex != 0)
             {
-                return DfuGetScriptOpcodes.UpdateParameterArrayWithID;
+                return DfuGetScriptOpcodes.ScriptUpdateParameterArrayV1;
             }
             else
             {
-                return DfuGetScriptOpcodes.UpdateParameterWithID;
+                return DfuGetScriptOpcodes.ScriptUpdateParameterV1;
             }
         }
 

@@ -132,7 +132,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
                 
                 // The compressed flag picks both the opcode byte and the factory's encoding, so
                 // the two always agree.
-                Opcode = compressed ? DfuGetScriptOpcodes.DFU_GET_UPDATE_PARAMS_CMP : DfuGetScriptOpcodes.DFU_GET_UPDATE_PARAMS;
+                Opcode = compressed ? DfuGetScriptOpcodes.ScriptUpdateCompressedParametersV1 : DfuGetScriptOpcodes.ScriptUpdateParametersV1;
                 _scriptOpcodeAndArguments[0] = (byte)Opcode;
                 // The length field holds only two bytes, so it can describe payloads of at most
                 // 65535 bytes; how a longer payload is truncated or rejected depends on

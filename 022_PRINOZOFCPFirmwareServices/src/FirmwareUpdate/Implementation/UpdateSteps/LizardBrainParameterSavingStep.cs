@@ -1,3 +1,4 @@
+using PRINOZO.Common.Logging;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters.MemoryModel;
