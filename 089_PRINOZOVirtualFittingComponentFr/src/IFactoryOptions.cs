@@ -27,6 +27,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         EnvironmentsFactoryOptions Environments { get; }
 
+        ExpansionFactoryOptions Expansion { get; }
+
         FittingConfigurationFactoryOptions FittingConfiguration { get; }
 
         FrequencyTranslationFactoryOptions FrequencyTranslation { get; }

@@ -314,7 +314,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Factory
             return new PositionMap<int>(parameterIdentifiers, indexedPositionItems);
         }
 
-        private static IPositionMap<int> CreatePositionMapThatNeedsParameterValuesExpanded(FeatureFactoryContext context, int presetIndex, string adjustmentName)
+        internal static IPositionMap<int> CreatePositionMapThatNeedsParameterValuesExpanded(FeatureFactoryContext context, int presetIndex, string adjustmentName)
         {
             ExpandPositionMapParameterValuesToMatchFirmwareChannelCount(context, adjustmentName);
             return CreatePositionMapForNonStringBasedIntAdjustment(context, presetIndex, adjustmentName);
@@ -379,7 +379,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Factory
         /// All position map helpers return null when the key is absent from the MECO data. Callers
         /// treat a null map as a switched-off setting.
         /// </summary>
-        private static IPositionMap<int> CreateIntPositionMap(FeatureFactoryContext context, string key, int? presetIndex = null)
+        internal static IPositionMap<int> CreateIntPositionMap(FeatureFactoryContext context, string key, int? presetIndex = null)
         {
             return context.PositionMapFactory.CreateNonStringBasedPositionMapIfExists<int>(
                                                       context.FeatureDataDictionary[MecoFeatureDataKey],
