@@ -24,6 +24,7 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.VirtualFitting.Features.MobileCatchAll;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using Xunit;
 
@@ -51,9 +52,9 @@ namespace ProFit.Tests.Features
         }
 
         public FeatureFactoryContext CreateContext(IReadOnlyDictionary<string, FeatureData> featureData, IHearingAidConfiguration hearingAidConfiguration,
-            FirmwareConfigurationVersion firmwareConfigurationVersion = null) =>
+            FirmwareConfigurationVersion firmwareConfigurationVersion = null, IFactoryOptions factoryOptions = null) =>
             new FeatureFactoryContext(featureData, null, hearingAidConfiguration, firmwareConfigurationVersion ?? new FirmwareConfigurationVersion(12, 1, 1, 1, 0), null, Presets, null, ParameterValueProviderFactory,
-                AdjustmentFactory, PositionMapFactory.Common, null, null, FactoryOptions.Fitting, Logger.Common());
+                AdjustmentFactory, PositionMapFactory.Common, null, null, factoryOptions ?? FactoryOptions.Fitting, Logger.Common());
 
         /// <summary>An int adjustment over one int parameter, its position map read from feature data as the features read it.</summary>
         public IIndexedAdjustment<int> CreateIntAdjustment(string parameterName, params (int Position, int Value)[] positions)
@@ -418,6 +419,36 @@ namespace ProFit.Tests.Features
                 preset.Environment.Position = EnvironmentName.Disabled;
             }
             Assert.Throws<InvalidOperationException>(() => feature.GetStarNormalPresetIndex());
+        }
+
+        [Fact]
+        public void ExpansionFeatureIsMadeForPatientOptionsAndItsPresetWritesTheExpansionOfThePosition()
+        {
+            var wiring = new FeatureWiring();
+            var meco = new Dictionary<string, FeatureData>
+            {
+                ["MECO"] = new FeatureData
+                {
+                    AdjustmentDataDictionary = new Dictionary<string, AdjustmentData>
+                    {
+                        ["Expansion"] = new AdjustmentData
+                        {
+                            PositionMapData = FeatureWiring.PositionMapDataFor("ER", "list:double", ApplicablePreset.OneParameterPerPreset, null, ("0", "1,1"), ("1", "1.5,1.5"), ("2", "2,3")),
+                        },
+                    },
+                    Capabilities = new Dictionary<string, string>(),
+                },
+            };
+            Assert.DoesNotContain(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(wiring.CreateContext(meco, new HearingAidConfiguration())),
+                f => f.ComponentType == typeof(IExpansionFeature));
+
+            var feature = CreateThroughDiscovery<IExpansionFeature>(wiring.CreateContext(meco, new HearingAidConfiguration(), factoryOptions: FactoryOptions.Patient));
+            wiring.Deserialize((new ParameterIdentifier("ER", 0), (object)new List<object> { 1.0, 1.0 }));
+            ReadOnlyModeledInstrumentValues written = null;
+            wiring.Orchestrator.SerializationTransactionCompleted += (_, e) => written = e.SerializedData;
+            feature.FeaturePresets[0].Expansion.Position = 2;
+
+            Assert.Equal(new object[] { 2.0, 3.0 }, ((System.Collections.IEnumerable)written[new ParameterIdentifier("ER", 0)]).Cast<object>());
         }
 
         private sealed class Raiser
