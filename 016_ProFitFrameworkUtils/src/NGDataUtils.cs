@@ -200,7 +200,7 @@ namespace ProFit.Framework.Utils
             // Only theoretical hearing aids are included, and these configurations carry no
             // catalog id.
             return HearingAidConfigurationFactory.Common.GetAllHearingAidConfigurationsForLpiVersion(
-                lpiVersion, theoreticalHearingAidsOnly: true, instrumentRepository: instrumentRepository);
+                lpiVersion, includeAllHardwareParameterSetStyles: true, dataProvider: instrumentRepository);
         }
 
         #endregion

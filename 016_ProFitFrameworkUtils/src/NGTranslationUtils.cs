@@ -479,16 +479,16 @@ namespace ProFit.Framework.Utils
         {
             MecoFastCompressorLabelOption? fastCompressorLabel = vha?.GetComponent<IMecoFeature>()?.FastCompressorLabel;
             // A missing MECO feature or a null hearing aid falls through to the generic compressor
-            // key, the same result as the None option.
+            // key, the same result as the DnnDualCompressor option.
             if (fastCompressorLabel.HasValue)
             {
                 switch (fastCompressorLabel.Value)
                 {
-                    case MecoFastCompressorLabelOption.Default:
+                    case MecoFastCompressorLabelOption.ConsonantEnhancement:
                         return ProFitStringKeys.CommonNoiseLabelStringKey;
-                    case MecoFastCompressorLabelOption.SecondChoice:
+                    case MecoFastCompressorLabelOption.DualCompressor:
                         return ProFitStringKeys.CommonImpulseNoisesStringKey;
-                    case MecoFastCompressorLabelOption.None:
+                    case MecoFastCompressorLabelOption.DnnDualCompressor:
                         return ProFitStringKeys.AdjustmentCategoryCompressorStringKey;
                 }
             }

@@ -353,7 +353,7 @@ namespace ProFit.Framework.Utils
         /// </summary>
         public static string GetGenericLocalizedMobileMemoryLabel(IVirtualHearingAid vha)
         {
-            if (vha is not null && !vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.Bluetooth))
+            if (vha is not null && !vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
             {
                 return string.Empty;
             }
@@ -403,7 +403,7 @@ namespace ProFit.Framework.Utils
             // Without Bluetooth, auto-streaming programs show telecoil active or inactive labels
             // depending on their environment. Other environments on those programs fall through to
             // the regular label.
-            if (!vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.Bluetooth))
+            if (!vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
             {
                 if (envName == EnvironmentName.Streaming && IsAutoStreamingPreset(vha, presetIndex))
                 {
