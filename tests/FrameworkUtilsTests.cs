@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Framework.Utils;
 using Xunit;
@@ -54,6 +56,25 @@ namespace ProFit.Tests.FrameworkUtils
             Assert.True(UpdateTypes.ProductAndFirmware.DisposesDeviceConnection());
             Assert.False((UpdateTypes.Product | UpdateTypes.Tier).DisposesDeviceConnection());
             Assert.False(UpdateTypes.None.DisposesDeviceConnection());
+        }
+    }
+
+    /// <summary>
+    /// The voice language the user chooses is stored by its platform-neutral id, and the list of
+    /// voice languages offered keeps one entry per id.
+    /// </summary>
+    public class VoiceLanguageDataTests
+    {
+        [Fact]
+        public void AVoiceLanguageIsKnownByItsLanguageWithoutSpacesOrHyphensAndItsGender()
+        {
+            var usFemale = new VoiceLanguageData(new VoiceSet(40, "US English", () => null, "Female", VoicePhraseGeneration.Gen2));
+            var sameVoiceInAnotherSet = new VoiceLanguageData(new VoiceSet(41, "US-English", () => null, "Female", VoicePhraseGeneration.Gen2));
+
+            Assert.Equal("USEnglish_Female", usFemale.PlatformNeutralID);
+            Assert.Single(new HashSet<VoiceLanguageData> { usFemale, sameVoiceInAnotherSet });
+            Assert.NotEqual(VoiceLanguageData.None, usFemale);
+            Assert.Equal("None", VoiceLanguageData.None.PlatformNeutralID);
         }
     }
 }
