@@ -115,12 +115,12 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                 else
                 {
                     if (SimpleCustomWpfMessageBox.Show(
-                        owner: Dialog,
+                        topMostDialogOwner: Dialog,
                         message:
                             PatientBaseTranslator.GetString(
                                 ProFitStringEnums.ProFitPatientBaseStringKeys.PatientBase_UpgradeChooseLegacyRestart),
-                        title: "",
-                        button: MessageBoxButtons.YesNo,
+                        caption: "",
+                        buttons: MessageBoxButtons.YesNo,
                         icon: CustomMessageBoxIcon.Question) == CustomMessageBoxResult.Yes)
                     {
                         // The upgraded database is made current before NeedsRestart is set, so the

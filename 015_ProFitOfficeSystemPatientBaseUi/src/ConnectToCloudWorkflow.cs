@@ -304,7 +304,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         {
             string resultMessage = PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.CancelCloudConnectHeader);
 
-            CustomMessageBoxResult result = SimpleCustomWpfMessageBox.Show(
+            string result = SimpleCustomWpfMessageBox.Show(
             PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.CancelCloudConnectMessage) + Environment.NewLine,
               resultMessage,
               Shared.Framework.MVVM.MessageBoxButtons.YesNo,

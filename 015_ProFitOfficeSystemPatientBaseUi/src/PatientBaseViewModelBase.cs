@@ -132,39 +132,39 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     return true;
                 case UserManagerResult.CouldNotConnect:
                     SimpleCustomWpfMessageBox.Show(
-                        owner: Dialog,
+                        topMostDialogOwner: Dialog,
                         message: PatientBaseTranslator.GetString(PatientBase_UserInformationCouldNotConnect),
-                        title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                        button: MessageBoxButtons.Ok,
+                        caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                        buttons: MessageBoxButtons.Ok,
                         icon: CustomMessageBoxIcon.Warning);
                     break;
                 case UserManagerResult.ErrorSavingInformation:
                     // Saving errors reuse the could-not-connect message.
                     SimpleCustomWpfMessageBox.Show(
-                        owner: Dialog,
+                        topMostDialogOwner: Dialog,
                         message: PatientBaseTranslator.GetString(PatientBase_UserInformationCouldNotConnect),
-                        title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                        button: MessageBoxButtons.Ok,
+                        caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                        buttons: MessageBoxButtons.Ok,
                         icon: CustomMessageBoxIcon.Warning);
                     break;
                 case UserManagerResult.UsernameAlreadyInUse:
                     SimpleCustomWpfMessageBox.Show(
-                        owner: Dialog,
+                        topMostDialogOwner: Dialog,
                         message: PatientBaseTranslator.GetString(PatientBase_UserInformationUsernameInUseMessage),
-                        title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                        button: MessageBoxButtons.Ok,
+                        caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                        buttons: MessageBoxButtons.Ok,
                         icon: CustomMessageBoxIcon.Warning);
                     break;
                 case UserManagerResult.UsernameDoesNotExist:
                     // The localized text takes the user name as argument {0}.
                     SimpleCustomWpfMessageBox.Show(
-                        owner: Dialog,
+                        topMostDialogOwner: Dialog,
                         message: string.Format(
                             CultureInfo.CurrentCulture,
                             PatientBaseTranslator.GetString(PatientBase_UserManagerUserDoesNotExist),
                             userName),
-                        title: PatientBaseTranslator.GetString(PatientBase_TitleError),
-                        button: MessageBoxButtons.Ok,
+                        caption: PatientBaseTranslator.GetString(PatientBase_TitleError),
+                        buttons: MessageBoxButtons.Ok,
                         icon: CustomMessageBoxIcon.Error);
                     break;
                 default:
@@ -183,10 +183,10 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         protected void ShowInvalidUserNameDialog()
         {
             SimpleCustomWpfMessageBox.Show(
-                owner: Dialog,
+                topMostDialogOwner: Dialog,
                 message: PatientBaseTranslator.GetString(PatientBase_UserInformationInvalidUsernameMessage),
-                title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                button: MessageBoxButtons.Ok,
+                caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                buttons: MessageBoxButtons.Ok,
                 icon: CustomMessageBoxIcon.Warning);
         }
 
@@ -200,10 +200,10 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         protected void ShowInvalidPasswordDialog(ProFitStringEnums.ProFitPatientBaseStringKeys passwordMessage)
         {
             SimpleCustomWpfMessageBox.Show(
-                owner: Dialog,
+                topMostDialogOwner: Dialog,
                 message: PatientBaseTranslator.GetString(passwordMessage),
-                title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                button: MessageBoxButtons.Ok,
+                caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                buttons: MessageBoxButtons.Ok,
                 icon: CustomMessageBoxIcon.Warning);
         }
 
@@ -228,10 +228,10 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         protected void ShowPasswordMismatchDialog()
         {
             SimpleCustomWpfMessageBox.Show(
-                owner: Dialog,
+                topMostDialogOwner: Dialog,
                 message: PatientBaseTranslator.GetString(PatientBase_UserInformationPasswordMismatchMessage),
-                title: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
-                button: MessageBoxButtons.Ok,
+                caption: UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MisMsgTitleUnavailable),
+                buttons: MessageBoxButtons.Ok,
                 icon: CustomMessageBoxIcon.Warning);
         }
     }

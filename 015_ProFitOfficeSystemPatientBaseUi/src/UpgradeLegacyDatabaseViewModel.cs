@@ -84,7 +84,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     SuccessfullyUpgradedDatabaseName = DataUtilities.ReplaceProblemCharsInStringDatabaseName(SuccessfullyUpgradedDatabaseName);
                 });
 
-                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.DatabasedUpgradedSqlServer), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.Success, string.Empty, Dialog as CustomWindow);
+                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.DatabasedUpgradedSqlServer), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.Success, string.Empty, Dialog);
                            
                 Dialog.Close();
             }
@@ -92,7 +92,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 BasicLogManager.GetLogger(this.GetType()).Error(String.Format(CultureInfo.InvariantCulture, "PatientBase - Error upgrading legacy database, exception={0}", ex));
 
-                SimpleCustomWpfMessageBox.Show("ERROR:  " + ex.Message, string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.Error, string.Empty, Dialog as CustomWindow);
+                SimpleCustomWpfMessageBox.Show("ERROR:  " + ex.Message, string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.Error, string.Empty, Dialog);
             }
 
             // Buttons are enabled again on failure so the user can retry or cancel; after success
