@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Security.Cryptography;
 using MineDex.OfficeSystem.RawDataProvider;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -17,7 +18,7 @@ namespace ProFit.Tests.OfficeSystem
     /// <summary>
     /// Job 7: session items saved through the office-system library into its store and read back
     /// as sessions, the rules that group stored records into sessions, the record blobs, and the
-    /// PatientBase data encryption.
+    /// PatientBase data encryption and action-data compression.
     /// </summary>
     public class OfficeSystemTests
     {
@@ -134,6 +135,31 @@ namespace ProFit.Tests.OfficeSystem
             string key = "64" + Convert.ToBase64String(new byte[48]);
 
             Assert.Throws<IndexOutOfRangeException>(() => new DataEncryptionService(new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = key }));
+        }
+
+        [Fact]
+        public void ActionDataIsStoredBZip2CompressedAndEarlierZipArchivedDataStillReads()
+        {
+            string data = Convert.ToBase64String(Enumerable.Range(0, 300).Select(i => (byte)(i % 7)).ToArray());
+
+            string stored = DataUtilities.CompressData(data);
+
+            Assert.NotEqual(data, stored);
+            Assert.Equal(data, DataUtilities.InflateData(stored));
+            Assert.Equal(string.Empty, DataUtilities.CompressData(" "));
+            // Data written by an earlier version: a zip archive holding the entry ActionData.
+            using (var zip = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
+                using (var entry = archive.CreateEntry("ActionData").Open())
+                {
+                    entry.Write(new byte[] { 1, 2, 3 });
+                }
+                Assert.Equal(Convert.ToBase64String(new byte[] { 1, 2, 3 }), DataUtilities.InflateData(Convert.ToBase64String(zip.ToArray())));
+            }
+            // Data in neither form is refused.
+            var refused = Assert.Throws<Exception>(() => DataUtilities.InflateData(Convert.ToBase64String(new byte[] { 9, 9, 9 })));
+            Assert.StartsWith("Could not inflate action data", refused.Message);
         }
 
         [Fact]
