@@ -35,5 +35,18 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         // and has no sound space. No configuration version of this source maps to them.
         G2V5,
         Raider,
+
+        // Platforms that only the firmware services (022) name: the DSP channel layouts (Olympia eight channels; Moxie,
+        // Legacy, Nx3009 sixteen; Ht3016, Ht31 twenty-four) and the V3 tone generation range TWH2s to LunaWsm, which
+        // holds Titanium. No configuration version of this source maps to them; their order is a guess.
+        Olympia,
+        Moxie,
+        Legacy,
+        Nx3009,
+        Ht3016,
+        Ht31,
+        TWH2s,
+        Titanium,
+        LunaWsm,
     }
 }

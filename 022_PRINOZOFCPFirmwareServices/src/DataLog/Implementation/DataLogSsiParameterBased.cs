@@ -154,7 +154,7 @@ namespace PRINOZO.FCP.FirmwareServices.DataLog.Implementation
             // Forcing device access bypasses the cache, so the stored reset time matches the
             // instrument's live counter.
             DigitalInstrumentValues aidTimeValues = await access
-                                                    .RefreshCachedValuesAsync(parametersToRead, forceAccess: true, verifySumIfApplicable: true)
+                                                    .RefreshCachedValuesAsync(parametersToRead, verify: true)
                                                     .ConfigureAwait(false);
 
             // Get "DataLogAidTime" [hours or max, seconds of max]

@@ -26,7 +26,7 @@ namespace PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation
         }
 
         /// <summary>
-        /// Picks the reader from the firmware platform. Marvin firmware gets the fixed-layout Roxo
+        /// Picks the reader from the firmware platform. Roxo firmware gets the fixed-layout Roxo
         /// reader, and every other platform gets the metadata-driven reader. The caller owns the
         /// returned reader and must dispose it.
         /// </summary>
@@ -37,7 +37,7 @@ namespace PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation
             var firmwareConfigurationCommand = _firmwareProtocol.GetComponent<IFirmwareConfigurationCommand>();
             var firmwareConfigurationVersion = firmwareConfigurationCommand.GetFirmwareConfigurationVersion();
 
-            if (Common.Definition.FirmwareStructures.FirmwarePlatform.Marvin == firmwareConfigurationVersion.FirmwarePlatform)
+            if (Common.Definition.FirmwareStructures.FirmwarePlatform.Roxo == firmwareConfigurationVersion.FirmwarePlatform)
                 return new RealTimeDataReaderForRoxo(_firmwareProtocol, _bufferVersion, _logger);
             else
                 return new RealTimeDataReader(_firmwareProtocol, _parameterAccess.Configuration.FirmwareMetadataProvider, _logger, _applicationCache);
@@ -50,7 +50,7 @@ namespace PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation
 
         /// <summary>
         /// Filled in by the component framework, not the constructor. It must be set before
-        /// BeginReading takes the non-Marvin branch.
+        /// BeginReading takes the non-Roxo branch.
         /// </summary>
         [NeedsDependency]
         private readonly IDigitalParameterAccessAndConfiguration _parameterAccess;

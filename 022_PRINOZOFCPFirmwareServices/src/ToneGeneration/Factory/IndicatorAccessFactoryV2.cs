@@ -126,12 +126,12 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Factory
         private static IDemoIndicatorGroup CreateDemoIndicatorGroup(string memoryBlockSuffix, PhrasePresentationType? presentationType = null, ICategorizedLogger logger = null)
         {
             return new CommonDemoIndicatorGroup(
-                toneGroup: new CommonToneDemoIndicatorV2(
-                    memoryBlockSuffix: memoryBlockSuffix,
+                toneIndicator: new CommonToneDemoIndicatorV2(
+                    indicatorName: memoryBlockSuffix,
                     logger: logger
                 ),
-                voiceGroup: new CommonVoiceDemoIndicatorV2(
-                    memoryBlockSuffix: memoryBlockSuffix,
+                voiceIndicator: new CommonVoiceDemoIndicatorV2(
+                    indicatorName: memoryBlockSuffix,
                     logger: logger,
                     presentationType: presentationType
                 )

@@ -91,7 +91,14 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 expectedLowBatteryPhrase,
                 expectedEmergencyManagementAlertSentPhrase,
                 expectedEmergencyManagementAlertDeliveredPhrase,
-                expectedEmergencyManagementAlertCanceledPhrase);
+                expectedEmergencyManagementAlertCanceledPhrase,
+                emergencyManagementAlertFailurePhrase,
+                volumeControlDefaultVolumePhrase,
+                volumeControlMaximumVolumePhrase,
+                volumeControlMinimumVolumePhrase,
+                volumeControlLouderPhrase,
+                volumeControlSofterPhrase,
+                phoneLeftBehindPhrase);
 
             foreach (var item in indexToPhrase)
             {
@@ -123,14 +130,14 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 // phrase address read from the address table.
                 int calculatedFirmwareChecksum = _calculateChecksumCommand.CalculateChecksum(
                     Common.Parameters.MemoryModel.MemoryIdentifier.Eeprom,
-                    @indicatorPhrasesMemoryBlock.Offset + validPhraseAddresses[@index],
+                    (int)(@indicatorPhrasesMemoryBlock.Offset + validPhraseAddresses[@index]),
                     numBytesInBlockForPhrase);
 
                 // The local checksum must see the bytes with the block's own word size and byte
                 // order, or it would not match the device's sum.
                 var endiannessAwareByteArray = new EndiannessAwareByteArray(
                     expectedPhraseDataCopyArray,
-                    @indicatorPhrasesMemoryBlock.BytesPerWord,
+                    (int)@indicatorPhrasesMemoryBlock.BytesPerWord,
                     @indicatorPhrasesMemoryBlock.IsBigEndian ? Endianness.BigEndian : Endianness.LittleEndian);
 
                 int userCalculatedXmlChecksum = ChecksumGenerator.Common.GenerateChecksum(endiannessAwareByteArray);

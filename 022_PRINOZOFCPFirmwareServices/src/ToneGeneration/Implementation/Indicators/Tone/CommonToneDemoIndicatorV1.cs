@@ -55,6 +55,16 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
         {}
 
         /// <summary>
+        /// Sine generator, unique tone and tone index are fixed values here; only the tone parameter
+        /// is read from the device.
+        /// </summary>
+        public CommonToneDemoIndicatorV1(Indicator indicator, ParameterIdentifier toneParameterId, bool isSineGenEnabled,
+            bool isUniqueToneEnabled, byte toneIndex, byte pulseCount = 0, ICategorizedLogger logger = null)
+                : this(indicator, toneParameterId, access => isSineGenEnabled, access => isUniqueToneEnabled, access => toneIndex,
+                    Enumerable.Empty<ParameterIdentifier?>(), pulseCount, null, logger)
+        {}
+
+        /// <summary>
         /// Only the tone itself is read directly here; the other values come from the readers
         /// chosen at construction.
         /// </summary>

@@ -8,6 +8,16 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
     public class MemoryChangeToneDemoIndicator : CommonToneDemoIndicatorV1
     {
         /// <summary>
+        /// The four parameters are those of the memory, named with its number as preset index.
+        /// </summary>
+        public MemoryChangeToneDemoIndicator(int memoryNumber, string toneParameterName, string sineGenerationParameterName,
+            string uniqueToneParameterName, string toneIndexParameterName, ICategorizedLogger logger = null)
+                : base(GetIndicator(memoryNumber), new ParameterIdentifier(toneParameterName, memoryNumber),
+                    new ParameterIdentifier(sineGenerationParameterName, memoryNumber), new ParameterIdentifier(uniqueToneParameterName, memoryNumber),
+                    new ParameterIdentifier(toneIndexParameterName, memoryNumber), logger: logger)
+        {}
+
+        /// <summary>
         /// Memory numbers 1 to 4 map to their own indicator; any other number, including 0 or a
         /// negative one, falls back to the generic memory-change indicator.
         /// </summary>

@@ -71,12 +71,12 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
         public CommonVoiceDemoIndicatorV1(Indicator indicator, PhrasePresentationType presentationType,
             ParameterIdentifier speechIndexParameterId,
             ParameterIdentifier speechLevelParameterId, ParameterIdentifier? isCueEnabledParameterId, ICategorizedLogger logger = null)
-            : base(indicator,
+            : base(indicator, new ParameterIdentifier?[] {
                 speechIndexParameterId,
                 speechLevelParameterId,
                 isCueEnabledParameterId,
                 CueIndexParameterId,
-                CueLevelParameterId,
+                CueLevelParameterId},
                 logger)
         {
             _presentationType = presentationType;

@@ -10,6 +10,17 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
     public class MemoryChangeVoiceDemoIndicator : CommonVoiceDemoIndicatorV1
     {
         /// <summary>
+        /// The speech and cue parameters are those of the memory, named with its number as preset
+        /// index; without cue toggling the cue parameter is left out.
+        /// </summary>
+        public MemoryChangeVoiceDemoIndicator(int memoryNumber, bool allowCueToggle, string speechIndexParameterName,
+            string speechLevelParameterName, string cueEnableParameterName, ICategorizedLogger logger = null)
+            : base(GetIndicator(memoryNumber), PhrasePresentationType.MemoryChange,
+                new ParameterIdentifier(speechIndexParameterName, memoryNumber), new ParameterIdentifier(speechLevelParameterName, memoryNumber),
+                allowCueToggle ? new ParameterIdentifier(cueEnableParameterName, memoryNumber) : (ParameterIdentifier?)null, logger)
+        {}
+
+        /// <summary>
         /// Memories 1 to 4 each have their own indicator; any other number uses the generic
         /// memory-change indicator.
         /// </summary>
