@@ -48,5 +48,9 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         TWH2s,
         Titanium,
         LunaWsm,
+
+        // The Piccolo platform from which the phrase service loads the phone-left-behind phrase (022); no configuration
+        // version of this source maps to it, so it stands last (a guess).
+        Rainier,
     }
 }

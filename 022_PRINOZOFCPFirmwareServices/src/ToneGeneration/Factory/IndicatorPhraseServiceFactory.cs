@@ -59,13 +59,13 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Factory
                 var provider = piccoloProtocol.Services.Programming.Afs;
                 
                 IIndicatorPhraseParameterProvider paramProvider = new IndicatorPhraseParameterProviderPiccolo(
-                    readCheck: provider.CheckV1,
-                    readInfo: provider.ReadV1,
-                    writeData: provider.WriteV1,
-                    getAttributes: provider.GetAttributesV1,
-                    parameterIdentifiers: new IndicatorPhraseParameterIdentifierProviderPiccolo(),
-                    voicePhraseGeneration: language,
-                    logger: factoryLogger
+                    afsCheck: provider.CheckV1,
+                    afsRead: provider.ReadV1,
+                    afsWrite: provider.WriteV1,
+                    afsGetAttributes: provider.GetAttributesV1,
+                    indicatorPhraseParameterIdentifierProvider: new IndicatorPhraseParameterIdentifierProviderPiccolo(),
+                    phraseGeneration: language,
+                    log: factoryLogger
                     );
 
                 return new IndicatorPhraseService(paramProvider, factoryLogger, context.FirmwarePlatform, _isMobileApplication);

@@ -93,17 +93,15 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
         private async Task<(IList<int> OffsetIntoVoiceIdentificationFile, IList<int> LengthList, IList<int> IDList)> ReadGlobalIndicatorPropertiesParametersAsync()
         {
-            // Errors are suppressed and implied values are included, so each parameter should
-            // still yield a list indexed by slot. The casts below expect List<int> values; any
-            // other type throws InvalidCastException.
+            // Each parameter should yield a list indexed by slot. The casts below expect
+            // List<int> values; any other type throws InvalidCastException.
             var values = await ParameterAccess.ReadValuesAsync(new[]
                 {
                     IndicatorPhraseParameterIdentifierProvider.IndicatorAddressParameterIdentifier,
                     IndicatorPhraseParameterIdentifierProvider.IndicatorLengthParameterIdentifier,
                     IndicatorPhraseParameterIdentifierProvider.IndicatorIdParameterIdentifier
                 },
-                suppressErrors: true,
-                includeImpliedValues: true)
+                verify: true)
                 .ConfigureAwait(false);
 
             var offsetIntoVoiceIdentificationFile = (List<int>)values[IndicatorPhraseParameterIdentifierProvider.IndicatorAddressParameterIdentifier];
@@ -180,7 +178,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 expectedChecksums.Add(GenerateExpectedChecksum(phrase));
                 var checksumCommand = _afsCheckCommand.CreateCommand(
                     VoiceIndicatorFileId,
-                    FileTypeIds.File,
+                    FileTypeIds.VoiceData,
                     true,
                     (uint)offsetsIntoVoiceIndicatorFile[phraseSlotIndex],
                     (uint)phrase.PhraseDataSizeInBytes);
@@ -278,7 +276,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 expectedChecksums.Add(GenerateExpectedChecksum(phrase));
                 var checksumCommand = _afsCheckCommand.CreateCommand(
                     VoiceIndicatorFileId,
-                    FileTypeIds.File,
+                    FileTypeIds.VoiceData,
                     true,
                     (uint)offsetsIntoVoiceIndicatorFile[phraseSlotIndex],
                     (uint)phrase.PhraseDataSizeInBytes);
@@ -338,14 +336,14 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                         index,
                         await _afsReadFileCommand.ReadAsync(
                             VoiceIndicatorFileId,
-                            FileTypeIds.File,
+                            FileTypeIds.VoiceData,
                             true,
                             (uint)addressList[index],
                             (uint)(addressList[index + 1] - addressList[index])).ConfigureAwait(false));
                 }
             }
 
-            var afsAttributes = await _afsGetFileAttributesCommand.GetAttributesAsync(VoiceIndicatorFileId, FileTypeIds.File, true).ConfigureAwait(false);
+            var afsAttributes = await _afsGetFileAttributesCommand.GetAttributesAsync(VoiceIndicatorFileId, FileTypeIds.VoiceData, true).ConfigureAwait(false);
             // GetDataToLoadPhrases changes addressList, idList and lengthList in place. The same
             // list instances are written back as parameters below, so the file write and the
             // parameter write describe the same layout. The file length reported by the device is
@@ -365,7 +363,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             // updated.
             await _afsWriteFileCommand.WriteAsync(
                 VoiceIndicatorFileId,
-                FileTypeIds.File,
+                FileTypeIds.VoiceData,
                 true,
                 (uint)dataOffset,
                 dataToLoad).ConfigureAwait(false);
@@ -377,11 +375,11 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 { IndicatorPhraseParameterIdentifierProvider.IndicatorAddressParameterIdentifier, addressList }
             };
 
-            ParameterAccess.WriteValues(valuesToWrite, commitWrites: true);
+            ParameterAccess.WriteValues(valuesToWrite);
             // When commitWrites is false, the written values are not committed by this method.
             if (commitWrites)
             {
-                await ParameterAccess.CommitWritesAsync(synchronous: true).ConfigureAwait(false);
+                await ParameterAccess.CommitWritesAsync(true).ConfigureAwait(false);
             }
         }
 
@@ -399,7 +397,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             var (mismatchedPhrases, offsetsIntoVoiceIndicatorFile, aidLengthList, ids) = await InternalCheckForSpecificInvalidPhraseIdsAsync(phrasesBySlotIndex)
                 .ConfigureAwait(false);
 
-            await _afsGetFileAttributesCommand.GetAttributesAsync(VoiceIndicatorFileId, FileTypeIds.File, true).ConfigureAwait(false);
+            await _afsGetFileAttributesCommand.GetAttributesAsync(VoiceIndicatorFileId, FileTypeIds.VoiceData, true).ConfigureAwait(false);
 
             // Build Write Commands
             var writeCommands = new List<IPiccoloCommand<INullResponse>>(mismatchedPhrases.Count);
@@ -481,7 +479,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
                 var writeCommand = _afsWriteFileCommand.CreateCommand(
                         VoiceIndicatorFileId,
-                        FileTypeIds.File,
+                        FileTypeIds.VoiceData,
                         true,
                         (uint)offsetIntoVoiceIndicatorFile,
                         data);
@@ -513,8 +511,8 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
 
                 // The length, id and address parameters are committed before the queued file
                 // writes are sent to the device.
-                _logicalParameterAccess.WriteValues(valuesToWrite, commitWrites: true);
-                await _logicalParameterAccess.CommitWritesAsync(synchronous: true).ConfigureAwait(false);
+                _logicalParameterAccess.WriteValues(valuesToWrite);
+                await _logicalParameterAccess.CommitWritesAsync(true).ConfigureAwait(false);
 
                 await _piccoloCommandProcessor.ExecuteCommandsOfSameResponseTypeAsync(writeCommands).ConfigureAwait(false);
             }
@@ -555,8 +553,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             if (phraseSize > phraseBlockSize)
             {
                 throw new InvalidDataException(
-                    FormattableString.Invariant($"Attempt to load invalid phrase with index {index}. Phrase has length {phraseSize}. " +
-                                                $"Max allowed length is {phraseBlockSize}."));
+                    FormattableString.Invariant($"Attempt to load invalid phrase with index {index}. Phrase has length {phraseSize}. Max allowed length is {phraseBlockSize}."));
             }
 
             // The buffer spans exactly up to the next slot's address and is zero-filled past the
@@ -607,8 +604,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             if (allIndexes.Min() < 0 || allIndexes.Max() >= MaxPhrasesCount)
             {
                 throw new ArgumentException(
-                    FormattableString.Invariant($"Phrases with indexes {string.Join(",", allIndexes.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. " +
-                                                $"All indexes should be not less than 0 and not greater than 7."),
+                    FormattableString.Invariant($"Phrases with indexes {string.Join(",", allIndexes.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. All indexes should be not less than 0 and not greater than 7."),
                     nameof(indexToPhrase));
             }
 
@@ -638,8 +634,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                     {
                         // Preset phrases cannot be empty. An error is raised if they are.
                         throw new ArgumentException(
-                            FormattableString.Invariant($"Phrases with indexes {string.Join(",", indexToPhrase.Keys.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. " +
-                                "4 optional phrases with indexes 0-3 and 4 required phrases with indexes 4-7 can be used here."),
+                            FormattableString.Invariant($"Phrases with indexes {string.Join(",", indexToPhrase.Keys.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. 4 optional phrases with indexes 0-3 and 4 required phrases with indexes 4-7 can be used here."),
                             nameof(indexToPhrase));
                     }
                 }
@@ -691,8 +686,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             else
             {
                 throw new ArgumentException(FormattableString.Invariant(
-                    $"Phrases with indexes {string.Join(",", indexToPhrase.Keys.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. " +
-                    "Only single phrase with index 0-3 or 4 optional phrases with indexes 0-3 with 4 required phrases with indexes 4-7 can be updated."),
+                    $"Phrases with indexes {string.Join(",", indexToPhrase.Keys.Select(x => x.ToString(CultureInfo.InvariantCulture)))} cannot be updated. Only single phrase with index 0-3 or 4 optional phrases with indexes 0-3 with 4 required phrases with indexes 4-7 can be updated."),
                     nameof(indexToPhrase));
             }
         }

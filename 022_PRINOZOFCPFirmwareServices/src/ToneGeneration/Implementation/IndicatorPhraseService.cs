@@ -164,7 +164,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 }
 
                 // Needs Rainier or later, not just any Piccolo platform.
-                if (_firmwarePlatform.IsAtLeast(FirmwarePlatform.Piccolo.Rainier))
+                if (_firmwarePlatform.IsAtLeast(FirmwarePlatform.Rainier))
                 {
                     _phoneLeftBehindPhrase = GetPhraseData("PhoneLeftBehind", voiceSetId);
                 }
@@ -316,7 +316,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                     _volumeControlSofterPhrase = GetPhraseData("Softer", voiceSetId);
                 }
 
-                if (_firmwarePlatform.IsAtLeast(FirmwarePlatform.Piccolo.Rainier))
+                if (_firmwarePlatform.IsAtLeast(FirmwarePlatform.Rainier))
                 {
                     _phoneLeftBehindPhrase = GetPhraseData("PhoneLeftBehind", voiceSetId);
                 }
@@ -453,7 +453,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             const int Tws = 30526;
             // The configuration id selects the default phrase list. Only the value in Tws is
             // handled; any other value throws before any write.
-            var ecosystem = await _parameterAccess.ReadValueAsync<int>(ManufacturerDataArea.Mda.HearingAidConfigurationId, true, true).ConfigureAwait(false);
+            var ecosystem = await _parameterAccess.ReadValueAsync<int>(TeldeLia.Parameters.ManufacturerDataArea.Mda.HearingAidConfigurationId, true, true).ConfigureAwait(false);
             string[] phraseDefaults;
             if (ecosystem == Tws)
             {
