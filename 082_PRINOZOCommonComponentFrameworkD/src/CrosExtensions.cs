@@ -48,7 +48,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         /// Only the three exact codes are accepted; null and anything else throw an
         /// ArgumentException.
         /// </summary>
-        public static CrosDeviceType FromPiccoloEnumString(string piccoloEnumString)
+        public static CrosDeviceType FromPiccoloEnumString(this string piccoloEnumString)
         {
             switch (piccoloEnumString)
             {

@@ -27,6 +27,7 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.CalteVo.FirmwareControl.SimCreation
 {
@@ -79,7 +80,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.SimCreation
             // Kept so the method still has a logger if it is called with null directly.
             logger = logger ?? Logger.Common();
 
-            var metadataProvider = ManufacturerDataArea.DefaultMdaSet.CreateForSimulation(commonDataPath,
+            IFirmwareMetadataProvider metadataProvider = ManufacturerDataArea.DefaultMdaSet.CreateForSimulation(commonDataPath,
                 logger.BindCategory(typeof(IFirmwareControl)));
 
             // The fixes wrap the provider before it reaches parameter access, so both parameter
@@ -93,12 +94,12 @@ namespace PRINOZO.CalteVo.FirmwareControl.SimCreation
 
             var parameterAccess = DigitalParameterAccess.Create(
                 protocol: protocol,
-                metadataProvider: metadataProvider,
-                nameResolver: PRINOZO.Common.Parameters.NameResolvers.DefaultParameterNameResolver.Common,
+                firmwareMetadataProvider: metadataProvider,
+                parameterNameResolver: PRINOZO.Common.Parameters.NameResolvers.DefaultParameterNameResolver.Common,
                 logger: logger.BindCategory(typeof(DigitalParameterAccess)),
                 valueTranslatorFactory: new InstrumentValueTranslatorFactory(),
                 parameterMapFactory: new ParameterMapFactory(),
-                firmwareConfigurationVersion: firmwareConfigurationVersion);
+                firmwareConfigVersion: firmwareConfigurationVersion);
 
             // Every simple parameter is given its default value, so the simulated device starts
             // from a complete, known state instead of an empty memory image.
@@ -115,10 +116,10 @@ namespace PRINOZO.CalteVo.FirmwareControl.SimCreation
 
             var firmwareControl = new PRINOZO.FCP.FirmwareControl.FirmwareControl(
                     protocol: protocol,
-                    commandDiscovery: new ReflectionCommandDiscoveryMechanism(includeTestFirmwareServices: false),
-                    metadataProvider: parameterAccess,
-                    serializerFactory: CompiledParameterSerializerFactory.Common,
-                    firmwareMetadataProvider: metadataProvider,
+                    commandDiscovery: new ReflectionCommandDiscoveryMechanism(),
+                    parameterProvider: parameterAccess,
+                    serializationMode: CompiledParameterSerializerFactory.Common,
+                    ssiMetadataProvider: metadataProvider,
                     writableDataPath: writableDataPath,
                     firmwareConfigurationVersion: firmwareConfigurationVersion,
                     firmwareControlCreationData: null,

@@ -18,6 +18,7 @@ using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration;
 using Generated = PRINOZO.FCP.Protocols.Piccolo.Generated;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 namespace PRINOZO.CalteVo.FirmwareServices.BroadcastAccessories
 {

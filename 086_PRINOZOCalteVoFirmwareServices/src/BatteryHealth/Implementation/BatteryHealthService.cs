@@ -15,6 +15,7 @@ using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 {

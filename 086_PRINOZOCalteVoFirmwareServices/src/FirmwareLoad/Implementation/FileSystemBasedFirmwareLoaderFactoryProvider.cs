@@ -23,7 +23,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
     {
         public override bool IsComponentSupportedFor(IDeviceContext context)
         {
-            Protocol protocol = context.FirmwareProtocol;
+            IProtocol protocol = context.FirmwareProtocol;
             var sb = new StringBuilder();
 
             // Every listed Piccolo command must be present; each missing one adds its own line to

@@ -29,7 +29,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Factory
     {
         public override bool IsComponentSupportedFor(IDeviceContext context)
         {
-            Protocol protocol = context.FirmwareProtocol;
+            IProtocol protocol = context.FirmwareProtocol;
             var sb = new StringBuilder();
 
             // Each check only appends a reason to sb, so all missing requirements are gathered and

@@ -142,7 +142,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration.Factory
             // Mirrored to NVM so the configuration survives a power cycle; nothing is sent until
             // the commit below.
             _digitalParameterAccess.WriteValues(values,
-                applyRamNvmMirroring: MirroredParameterOption.SetRamToNvmValue, disconnectListeners: true);
+                mirroredParameterOption: MirroredParameterOption.SetRamToNvmValue);
             return _digitalParameterAccess.CommitWritesAsync(true);
         }
     }
