@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;

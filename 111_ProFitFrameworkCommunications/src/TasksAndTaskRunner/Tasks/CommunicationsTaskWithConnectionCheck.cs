@@ -10,7 +10,6 @@ using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using ProFit.Framework.Communications.Interfaces;
 using System;
-using ComparisonResult = PRINOZO.Fitting.Services.FeedbackCancellation.FeedbackCancellationComparisonResult;
 using PRINOZO.Common.Logging;
 using PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation;
 using PRINOZO.FCP.Programmers.Connection;
