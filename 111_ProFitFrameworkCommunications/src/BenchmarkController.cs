@@ -179,14 +179,14 @@ namespace ProFit.Framework.Communications
             switch (communicationsManager.FittingSide)
             {
                 case FittingSide.BOTH:
-                    left = communicationsManager.GetDeviceModel(Side.LEFT);
-                    right = communicationsManager.GetDeviceModel(Side.RIGHT);
+                    left = communicationsManager.GetDeviceModel(Side.Left);
+                    right = communicationsManager.GetDeviceModel(Side.Right);
                     break;
-                case FittingSide.MONAURAL_LEFT:
-                    left = communicationsManager.GetDeviceModel(Side.LEFT);
+                case FittingSide.Left:
+                    left = communicationsManager.GetDeviceModel(Side.Left);
                     break;
-                case FittingSide.MONAURAL_RIGHT:
-                    right = communicationsManager.GetDeviceModel(Side.RIGHT);
+                case FittingSide.Right:
+                    right = communicationsManager.GetDeviceModel(Side.Right);
                     break;
                 default:
                     break;
@@ -203,14 +203,14 @@ namespace ProFit.Framework.Communications
 
             if (left != null && left.IsInLiveFitting)
             {
-                output += GetConnectedInstrumentDescription(communicationsManager, Side.LEFT);
+                output += GetConnectedInstrumentDescription(communicationsManager, Side.Left);
             }
 
             output += "  ";
 
             if (right != null && right.IsInLiveFitting)
             {
-                output += GetConnectedInstrumentDescription(communicationsManager, Side.RIGHT);
+                output += GetConnectedInstrumentDescription(communicationsManager, Side.Right);
             }
 
             WriteToLog(output);
@@ -236,14 +236,14 @@ namespace ProFit.Framework.Communications
 
             if (SimulatedLeftInstrument != null)
             {
-                output += GetSimulatedInstrumentDescription(FittingSide.MONAURAL_LEFT, SimulatedLeftInstrument);
+                output += GetSimulatedInstrumentDescription(FittingSide.Left, SimulatedLeftInstrument);
             }
 
             output += "  ";
 
             if (SimulatedRightInstrument != null)
             {
-                output += GetSimulatedInstrumentDescription(FittingSide.MONAURAL_RIGHT, SimulatedRightInstrument);
+                output += GetSimulatedInstrumentDescription(FittingSide.Right, SimulatedRightInstrument);
             }
 
             WriteToLog(output);

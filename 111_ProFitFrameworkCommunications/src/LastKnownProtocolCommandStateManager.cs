@@ -62,8 +62,8 @@ internal class LastKnownProtocolCommandStateManager : ILastKnownProtocolCommandS
         // The current tinnitus mute state is sent with the preset change so switching presets
         // keeps the tinnitus stimulus muted or unmuted as before.
         var task = new TaskActivatePreset(_side, presetIndex, IsTinnitusStimulusMuted
-            ? DefaultVolumeSetting.TinnitusSoundMuted
-            : DefaultVolumeSetting.TinnitusSoundNotMuted);
+            ? DefaultVolumeSetting.MicVolumeOnly
+            : DefaultVolumeSetting.AllAudio);
 
         await _taskRunner.ExecuteTaskAsync(task).ConfigureAwait(false);
 

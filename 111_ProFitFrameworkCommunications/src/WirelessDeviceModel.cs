@@ -86,8 +86,8 @@ public class WirelessDeviceModel : DeviceModel, IWirelessDeviceModel
         // The null check on the configuration comes first, which makes the .Value reads on the
         // nullable capabilities safe.
         _isBleButNotNfmi = startFittingAid.MarketedHearingAidConfiguration is not null &&
-                           connectivityCapabilities.Value.HasFlag(ConnectivityCapabilities.BluetoothLowEnergy) &&
-                           !connectivityCapabilities.Value.HasFlag(ConnectivityCapabilities.NearFieldMagneticInduction);
+                           connectivityCapabilities.Value.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromPC) &&
+                           !connectivityCapabilities.Value.HasFlag(ConnectivityCapabilities.EarToEarAudioStreaming);
 
         // The flag is set before the base call, so anything the base triggers already sees the
         // current value.

@@ -427,7 +427,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				var otherDeviceVHA = GetDeviceModel(side.OtherSide()).VirtualHearingAid;
 				EnvironmentName otherEnvironment = otherDeviceVHA?.GetPresetEnvironment(presetIndex);
 				if (otherDeviceVHA != null &&
-					thisEnvironment.EnvironmentType == EnvironmentType.TelecoilEnvironment &&
+					thisEnvironment.EnvironmentType == EnvironmentType.Telecoil &&
 					otherEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
 				{
 					// Do not force a refresh if we do not need it.
@@ -459,7 +459,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				}
 				else if (_pendingRefreshCommand == null &&
 						 otherDeviceVHA != null &&
-						 otherEnvironment.EnvironmentType == EnvironmentType.TelecoilEnvironment
+						 otherEnvironment.EnvironmentType == EnvironmentType.Telecoil
 						 && thisEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
 				{
 					_doNotMarkNextRefreshAsPending = true;
@@ -598,7 +598,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
 		public void ShowStandardDisconnectedMessage(FittingSide side)
 		{
-			if (side != FittingSide.None && side != FittingSide.Unknown)
+			if (side != FittingSide.None && side != FittingSide.Undefined)
 			{
 				foreach (IDeviceModel deviceModel in ProgrammerModel.DeviceModels.ViewFrom(side))
 				{
@@ -617,7 +617,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
 		public void HideStandardDisconnectedMessage(FittingSide side)
 		{
-			if (side != FittingSide.None && side != FittingSide.Unknown)
+			if (side != FittingSide.None && side != FittingSide.Undefined)
 			{
 				foreach (IDeviceModel deviceModel in ProgrammerModel.DeviceModels.ViewFrom(side))
 				{
@@ -683,7 +683,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 			{
 				errMsg = UITranslator.GetString(ProFitStringKeys.ID_RIGHT_DORMEREX_ERR_COMMUNICATION_WITH_RIGHT);
 			}
-			else if (side == FittingSide.Unknown || FittingSide.None == side)
+			else if (side == FittingSide.Undefined || FittingSide.None == side)
 			{
 				errMsg = UITranslator.GetString(ProFitStringKeys.ID_DORMEREX_ERROR_COMM_WITH_PROGRAMMER);
 			}
@@ -701,7 +701,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 		/// </summary>
 		public bool IsProgrammerConnected()
 		{
-			return ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.Idle
+			return ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.ConnectedButNotReady
 				   || ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.Ready;
 		}
 

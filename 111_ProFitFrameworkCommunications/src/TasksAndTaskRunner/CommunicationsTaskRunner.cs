@@ -56,7 +56,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
                 cancellationToken = linkedCancellation.Token;
                 // Tasks are single-use because their status and result stay on the task object
                 // after a run.
-                if (task.Status != CommunicationsTaskStatus.NotStarted)
+                if (task.Status != CommunicationsTaskStatus.None)
                 {
                     throw new InvalidOperationException("Reusing an previously executed task.");
                 }
@@ -133,7 +133,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
             using (var linkedCancellation = CancellationTokenSource.CreateLinkedTokenSource(_shutdownCancellationToken, cancellationToken))
             {
                 cancellationToken = linkedCancellation.Token;
-                if (task.Status != CommunicationsTaskStatus.NotStarted)
+                if (task.Status != CommunicationsTaskStatus.None)
                 {
                     throw new InvalidOperationException("Reusing an previously executed task.");
                 }

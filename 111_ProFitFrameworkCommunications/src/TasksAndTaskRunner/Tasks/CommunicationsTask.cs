@@ -72,7 +72,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 Exception = e;
                 // Cancellation is reported apart from other errors; a write failure caused by a
                 // lost connection then overrides both.
-                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Canceled : CommunicationsTaskStatus.Error;
+                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Aborted : CommunicationsTaskStatus.CompletedWithException;
                 if (CheckForDisconnection(taskDataProvider))
                 {
                     _log.Info($"The {GetType().Name} task did not complete as the aid was disconnected.");
@@ -83,7 +83,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             finally
             {
-                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.Error;
+                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.CompletedWithException;
                 // Keeps any status set in the catch or from outside, and only replaces Executing.
                 // Example: a body that returns normally ends as SuccessfullyCompleted.
                 Status = Status == CommunicationsTaskStatus.Executing ? statusOnSuccess : Status;
@@ -120,7 +120,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             {
                 _log.Error($"An exception occurred when executing {GetType().Name}", e);
                 Exception = e;
-                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Canceled : CommunicationsTaskStatus.Error;
+                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Aborted : CommunicationsTaskStatus.CompletedWithException;
                 if (CheckForDisconnection(taskDataProvider))
                 {
                     _log.Info($"The {GetType().Name} task did not complete as the aid was disconnected.");
@@ -130,7 +130,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             finally
             {
-                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.Error;
+                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.CompletedWithException;
                 Status = Status == CommunicationsTaskStatus.Executing ? statusOnSuccess : Status;
             }
         }

@@ -53,7 +53,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
       {
         [Side] = d => d.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected(),
         [_otherSide] = d => d.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected()
-      }.ToPair(taskDataProvider.GetDeviceModel(Side.LEFT), taskDataProvider.GetDeviceModel(Side.RIGHT), _timeoutCancellationSource.Token);
+      }.ToPair(taskDataProvider.GetDeviceModel(Side.Left), taskDataProvider.GetDeviceModel(Side.Right), _timeoutCancellationSource.Token);
 
       // Handlers are attached before the lock and the status check so a connected event raised in
       // between is not lost; the auto-reset event keeps it until the wait.

@@ -38,8 +38,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
       // Right is preferred when included. For Both, the right service drives the run and the left
       // service is passed to it.
       var fbcService = _fittingSide.IsSideIncluded(FittingSide.Right) ?
-          GetFeedbackCancellationService(Side.RIGHT, taskDataProvider) :
-          GetFeedbackCancellationService(Side.LEFT, taskDataProvider);
+          GetFeedbackCancellationService(Side.Right, taskDataProvider) :
+          GetFeedbackCancellationService(Side.Left, taskDataProvider);
 
       if (fbcService == null)
       {
@@ -55,7 +55,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         {
           (FeedbackCancellationResult leftResult, FeedbackCancellationResult rightResult) = await fbcService.InitializeFeedbackCancellerOnBothSidesAsync(
                                                                           cancellationToken,
-                                                                          GetFeedbackCancellationService(Side.LEFT, taskDataProvider)).ConfigureAwait(false);
+                                                                          GetFeedbackCancellationService(Side.Left, taskDataProvider)).ConfigureAwait(false);
 
           _results.Left = leftResult;
           _results.Right = rightResult;
