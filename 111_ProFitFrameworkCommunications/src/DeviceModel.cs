@@ -440,7 +440,7 @@ namespace ProFit.Framework.Communications
                 {
                     // The task is started without awaiting it, so this method returns while the
                     // reconnection tasks run on their own.
-                    mgr.BeginInvoke(() =>
+                    mgr.BeginInvoke.BeginInvoke(() =>
                     {
                         // launch an async task to perform the communications tasks seperately from Dispose()
                         // MUST NOT AWAIT in this context, or power down may not be closed!
@@ -601,19 +601,19 @@ namespace ProFit.Framework.Communications
             mhac.HearingAidController.FeatureStateChanged += HearingAidController_FeatureStateChanged;
 
             // Indicators
-            mhac.HearingAidController.GetComponent<IIndicatorPhraseLoadingService>()?.Apply(service =>
+            mhac.HearingAidController.GetComponent<IIndicatorPhraseLoadingService>()?.Tee(service =>
                     {
                         service.DownloadStarted += IndicatorPhraseServiceOnDownloadStarted;
                         service.DownloadComplete += IndicatorPhraseServiceOnDownloadComplete;
                     });
-            mhac.HearingAidController.VirtualHearingAid.GetComponent<IIndicatorsFeature>()?.Apply(feature =>
+            mhac.HearingAidController.VirtualHearingAid.GetComponent<IIndicatorsFeature>()?.Tee(feature =>
                     {
                         feature.SpeechLanguageDownloadStarted += IndicatorsFeatureOnSpeechLanguageDownloadStarted;
                         feature.SpeechLanguageDownloadComplete += IndicatorsFeatureOnSpeechLanguageDownloadComplete;
                     });
 
             // SCIF state
-            mhac.HearingAidController.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>()?.IsScifEnabled?.Apply(isScifEnabled =>
+            mhac.HearingAidController.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>()?.IsScifEnabled?.Tee(isScifEnabled =>
                 isScifEnabled.PositionChanged += IsScifEnabled_PositionChanged
             );
         }
@@ -719,7 +719,7 @@ namespace ProFit.Framework.Communications
                             // Check if an image switch is in progress before resetting
                             var taskGetDFUStatus = new TaskDFUGetFirmwareUpdateStatus(Side);
                             var success = await TaskRunner.ExecuteTaskAsync(taskGetDFUStatus).ConfigureAwait(false);
-                            resetOnExit |= success && TaskDFUGetFirmwareUpdateStatus.IsImageSwitchInProgress(taskGetDFUStatus.Result.DFUState);
+                            resetOnExit |= success && TaskDFUGetFirmwareUpdateStatus.IsImageSwitchInProgress(taskGetDFUStatus.Result.State);
                         }
                         if (resetOnExit)
                         {
@@ -948,12 +948,12 @@ namespace ProFit.Framework.Communications
             mhac.HearingAidController.FeatureStateChanged -= HearingAidController_FeatureStateChanged;
 
             // Indicators
-            mhac.HearingAidController.GetComponent<IIndicatorPhraseLoadingService>()?.Apply(service =>
+            mhac.HearingAidController.GetComponent<IIndicatorPhraseLoadingService>()?.Tee(service =>
             {
                 service.DownloadStarted -= IndicatorPhraseServiceOnDownloadStarted;
                 service.DownloadComplete -= IndicatorPhraseServiceOnDownloadComplete;
             });
-            mhac.HearingAidController.VirtualHearingAid.GetComponent<IIndicatorsFeature>()?.Apply(feature =>
+            mhac.HearingAidController.VirtualHearingAid.GetComponent<IIndicatorsFeature>()?.Tee(feature =>
             {
                 feature.SpeechLanguageDownloadStarted -= IndicatorsFeatureOnSpeechLanguageDownloadStarted;
                 feature.SpeechLanguageDownloadComplete -= IndicatorsFeatureOnSpeechLanguageDownloadComplete;
@@ -961,7 +961,7 @@ namespace ProFit.Framework.Communications
             ResetIndicatorCommunicationsTaskInProgress();
 
             // SCIF state
-            mhac.HearingAidController.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>()?.IsScifEnabled?.Apply(isScifEnabled =>
+            mhac.HearingAidController.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>()?.IsScifEnabled?.Tee(isScifEnabled =>
                 isScifEnabled.PositionChanged -= IsScifEnabled_PositionChanged
             );
         }
@@ -984,7 +984,7 @@ namespace ProFit.Framework.Communications
 
                     // If an image switch is in progress, the aid is flagged to be reset when the
                     // fitting is exited, and the creation is aborted.
-                    if (TaskDFUGetFirmwareUpdateStatus.IsImageSwitchInProgress(getFirmwareUpdateStatusTask.Result.DFUState))
+                    if (TaskDFUGetFirmwareUpdateStatus.IsImageSwitchInProgress(getFirmwareUpdateStatusTask.Result.State))
                     {
                         _resetOnFittingExit = true;
                         throw new Exception(@"Attempt to start a fitting when firmware update is in progress.");
