@@ -423,12 +423,12 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				FittingConnectionStatus.ConnectedInFitting &&
 				(int)thisVHA.FirmwareConfigurationVersion.FirmwarePlatform >= 8)
 			{
-				EnvironmentName thisEnvironment = thisVHA.GetPresetEnvironment(presetIndex);
+				EnvironmentName thisEnvironment = PresetUtils.GetPresetEnvironment(thisVHA, presetIndex);
 				var otherDeviceVHA = GetDeviceModel(side.OtherSide()).VirtualHearingAid;
-				EnvironmentName otherEnvironment = otherDeviceVHA?.GetPresetEnvironment(presetIndex);
+				EnvironmentName otherEnvironment = PresetUtils.GetPresetEnvironment(otherDeviceVHA, presetIndex);
 				if (otherDeviceVHA != null &&
 					thisEnvironment.EnvironmentType == EnvironmentType.Telecoil &&
-					otherEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
+					otherEnvironment.EnvironmentType == EnvironmentType.General)
 				{
 					// Do not force a refresh if we do not need it.
 					if (!_doNotMarkNextRefreshAsPending)
@@ -460,7 +460,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				else if (_pendingRefreshCommand == null &&
 						 otherDeviceVHA != null &&
 						 otherEnvironment.EnvironmentType == EnvironmentType.Telecoil
-						 && thisEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
+						 && thisEnvironment.EnvironmentType == EnvironmentType.General)
 				{
 					_doNotMarkNextRefreshAsPending = true;
 				}

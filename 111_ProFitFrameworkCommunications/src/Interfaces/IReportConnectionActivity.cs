@@ -11,7 +11,7 @@ namespace ProFit.Framework.Communications.Interfaces
         /// <summary>
         /// The second flag lets a caller change the write state without raising the change event.
         /// </summary>
-        void SetWriteInProgress(bool writeInProgress, bool suppressWriteInProgressChangedEvent);
+        void SetWriteInProgress(bool writeInProgress, bool suppressWriteInProgressChangedEvent = false);
         void UpdateFittingConnectionStatus(FittingConnectionStatus newStatus);
     }
 }

@@ -43,7 +43,7 @@ namespace ProFit.Framework.Communications.StateMachines.ProgrammerStatus
                 }
 
                 if (StateMachine.CommunicationsUI.DisplayProgrammerFailure(
-                        StateMachine.ProgrammerModel.ProgrammerInformation.DisplayName, true) == Zenrovio.Shared.Framework.MVVM.DialogResult.Yes)
+                        StateMachine.ProgrammerModel.ProgrammerInformation.DisplayName, true) == Shared.Framework.MVVM.DialogResult.Yes)
                 {
                     // The user accepted recovery, so ConnectToProgrammerState is entered in
                     // recovery mode: a delay, then a RecoveryFailed path if it fails.

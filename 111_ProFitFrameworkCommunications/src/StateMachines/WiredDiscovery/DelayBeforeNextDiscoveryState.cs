@@ -19,6 +19,8 @@ namespace ProFit.Framework.Communications.StateMachines.WiredDiscovery
     /// </summary>
     public class DelayBeforeNextDiscoveryState : WiredDiscoveryState
     {
+        private AsyncManualResetEvent _waitHandle;
+
         #region Constructor
 
         public DelayBeforeNextDiscoveryState(IWiredDiscoveryStateMachineWithDeviceData stateMachine)
