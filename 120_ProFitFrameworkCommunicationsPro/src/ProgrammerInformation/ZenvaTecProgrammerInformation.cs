@@ -41,7 +41,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInforma
         {
             // The programmer comes from the detector rather than the caller, so this overload
             // needs no hardware instance at hand.
-            _programmer = new ZenvaTecProgrammerDetector().DeserializeProgrammer();
+            _programmer = new ZenvaTecProgrammerDetector().DeserializeProgrammer(null);
             RuntimeConfiguration = runtimeConfiguration ?? new ZenvaTecRuntimeConfiguration(TeldeLiaDataPath.CommonInstance);
         }
 
