@@ -27,15 +27,11 @@ using ProFit.Framework.Communications.Interfaces;
 using System.Linq;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.Fitting.Services.FeedbackCancellation;
-using static PRINOZO.Fitting.Services.FeedbackCancellation.FeedbackCancellationComparisonResult;
-using PRINOZO.Fitting.Services.FeedbackCancellation.Implementation;
 using Newtonsoft.Json;
 using PRINOZO.Fitting.Services.DataLog;
-using static PRINOZO.FCP.Protocols.Piccolo.Generated.EndFlagValues;
 using ProFit.DataTracking;
 using Nito.AsyncEx;
 using System.Runtime.InteropServices.ComTypes;
-using static PRINOZO.FCP.Protocols.Versioning.IRequirementsProvider;
 using PRINOZO.VirtualFitting.Services;
 using PRINOZO.FCP.Programmers.NoahLinkWired;
 using PRINOZO.FCP.Programmers.BLE;
@@ -76,7 +72,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 Exception = e;
                 // Cancellation is reported apart from other errors; a write failure caused by a
                 // lost connection then overrides both.
-                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Canceled : CommunicationsTaskStatus.Error;
+                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Aborted : CommunicationsTaskStatus.CompletedWithException;
                 if (CheckForDisconnection(taskDataProvider))
                 {
                     _log.Info($"The {GetType().Name} task did not complete as the aid was disconnected.");
@@ -87,7 +83,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             finally
             {
-                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.Error;
+                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.CompletedWithException;
                 // Keeps any status set in the catch or from outside, and only replaces Executing.
                 // Example: a body that returns normally ends as SuccessfullyCompleted.
                 Status = Status == CommunicationsTaskStatus.Executing ? statusOnSuccess : Status;
@@ -124,7 +120,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             {
                 _log.Error($"An exception occurred when executing {GetType().Name}", e);
                 Exception = e;
-                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Canceled : CommunicationsTaskStatus.Error;
+                Status = e is OperationCanceledException ? CommunicationsTaskStatus.Aborted : CommunicationsTaskStatus.CompletedWithException;
                 if (CheckForDisconnection(taskDataProvider))
                 {
                     _log.Info($"The {GetType().Name} task did not complete as the aid was disconnected.");
@@ -134,7 +130,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             finally
             {
-                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.Error;
+                var statusOnSuccess = success ? CommunicationsTaskStatus.SuccessfullyCompleted : CommunicationsTaskStatus.CompletedWithException;
                 Status = Status == CommunicationsTaskStatus.Executing ? statusOnSuccess : Status;
             }
         }
