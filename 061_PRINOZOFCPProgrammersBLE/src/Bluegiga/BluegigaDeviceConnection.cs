@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -41,9 +42,9 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
         private static readonly HashSet<(CommandClassId, byte)> ConnectionRelatedEventIdentifiers =
             new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.Connection, (int)BluegigaIdentifiers.ConnectionMessageId.Disconnected),
-                (CommandClassId.Connection, (int)BluegigaIdentifiers.ConnectionMessageId.Status),
-                (CommandClassId.GattClient, (int)BluegigaIdentifiers.GattClientMessageId.AttributeValue)
+                (CommandClassId.Connection, (int)ConnectionEvent.Disconnected),
+                (CommandClassId.Connection, (int)ConnectionEvent.ConnectionStatus),
+                (CommandClassId.GattClient, (int)GattClientEvent.AttributeValue)
             };
 
         /// <summary>
@@ -292,7 +293,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 
         public DateTimeOffset ConnectionStartTime { get; }
 
-        public Side Side => Side.Ear;
+        public Side Side => Side.None;
 
         public bool IsWireless { get; set; }
 
@@ -334,7 +335,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
             {
                 // With bond key management enabled, the cached identity for this address is loaded
                 // up front so ConnectAsyncImplementation can restore its keys to the dongle.
-                _inMemoryIdentityCache.TryGetValue(address.Address, isRandomAddress: !(address.IsPublicAddress), out _lastKnownIdentity);
+                _inMemoryIdentityCache.TryGetValue(address.Address, isResolvablePrivateAddress: !(address.IsPublicAddress), out _lastKnownIdentity);
             }
             _currentParameters = connectionParameters.ThrowIfNull(nameof(connectionParameters));
 
@@ -604,7 +605,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
         {
             if (AllServiceUuidsAndHandlesDiscovered && !forceRefreshOfDiscoveredServices)
             {
-                return _gattClientCache.GetAllStoredServiceUuidsAndHandleRangeIfKnown().Select(x => x.serviceUuid).ToList();
+                return _gattClientCache.GetAllStoredServiceUuidsAndHandleRangeIfKnown().Select(x => x.uuid).ToList();
             }
             var discoveredServices = await DiscoverServicesInHandleRange(0x0001, 0xFFFF).ConfigureAwait(false);
 
@@ -1233,7 +1234,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
             {
                 return;
             }
-            if (commandClassAndCode.commandClass == CommandClassId.Connection && commandClassAndCode.commandCode == (byte)BluegigaIdentifiers.ConnectionMessageId.Disconnected)
+            if (commandClassAndCode.commandClass == CommandClassId.Connection && commandClassAndCode.commandCode == (byte)ConnectionEvent.Disconnected)
             {
                 var disconnectEvent = new DisconnectedEvent(in eventResponse);
                 // Disconnects for other connections on the dongle are ignored. When this instance
@@ -1258,7 +1259,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
                     }
                 } // else disregard if this isn't the current connection
             }
-            else if (commandClassAndCode.commandClass == CommandClassId.Connection && commandClassAndCode.commandCode == (byte)BluegigaIdentifiers.ConnectionMessageId.Status)
+            else if (commandClassAndCode.commandClass == CommandClassId.Connection && commandClassAndCode.commandCode == (byte)ConnectionEvent.ConnectionStatus)
             {
                 ConnectionStatusEvent connectionStatus = new ConnectionStatusEvent(eventResponse.Payload);
                 // Status events are shared by every connection on the adapter. Only those for this
@@ -1269,7 +1270,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
                     StatusFlags = connectionStatus.StatusFlags;
                 }
             }
-            else if (commandClassAndCode.commandClass == CommandClassId.GattClient && commandClassAndCode.commandCode == (byte)BluegigaIdentifiers.GattClientMessageId.AttributeValue)
+            else if (commandClassAndCode.commandClass == CommandClassId.GattClient && commandClassAndCode.commandCode == (byte)GattClientEvent.AttributeValue)
             {
                 AttClientAttributeValueEvent attributeValueResponse = new AttClientAttributeValueEvent(in eventResponse);
 

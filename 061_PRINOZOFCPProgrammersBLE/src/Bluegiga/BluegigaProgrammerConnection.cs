@@ -221,7 +221,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 		{
 			portName.ThrowIfNullOrEmpty(nameof(portName));
 
-			return new BleTransceiverInfo(portName, (string)ProgrammerType.Bluegiga, portName, BleTransceiverType.Usb);
+			return new BleTransceiverInfo(portName, (string)ProgrammerType.Bluegiga, portName, BleTransceiverType.Bluegiga);
 		}
 
 		protected override async Task<IReadOnlyCollection<IProgrammableDevice>> ScanForDevicesAsync(BleDeviceDiscoverySettings bleScanSettingsOverride = null, IProgress<IProgrammableDevice> deviceReporter = null, CancellationToken cancellationToken = default)
@@ -384,7 +384,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 			DiscoveryDuration = TimeSpan.FromSeconds(3),
 			ManufacturerSpecificAdvertisementDataCompanyId = 0xBA,
 			ExcludePreviouslyBondedDevicesFromCompanyIdFilter = true,
-			FilterByDeviceIdentifierOption = BleIdentifierFilterOption.IdentityAddress | BleIdentifierFilterOption.ResolvableAddress,
+			FilterByDeviceIdentifierOption = BleIdentifierFilterOption.NoIdentifierFiltering,
 			EndDiscoveryOnFirstResult = false,
 			OnlyReportUniqueDevicesOnce = false,
 			PassiveDiscovery = true,
@@ -548,7 +548,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 					// An address type of 0 is passed on unchanged. Any other type is treated as
 					// random and its subtype is read from the address.
 					var addressType = evt.AddressType == 0
-						? BleDeviceAddressType.USE_SUBTYPE_VALUE
+						? BleDeviceAddressType.Public
 						: evt.AdvertiserAddress.GetSubTypeOfRandomAddress();
 					var deviceInfo = new BleDeviceAddress(evt.AdvertiserAddress, addressType);
 
@@ -572,7 +572,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 						try
 						{
 							adsGroupedByTypeValue = BleAdvertisingData.ParseRawAdvertisingDataPayloadAsAdvertisingDataStructures(
-								evt.ScanResponseData.Data.ToArray());
+								evt.ScanResponseData.Data.ToArray(), false);
 						}
 						catch (Exception serializationEx)
 						{
@@ -824,7 +824,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 			// must stay in step.
 			for (var i = 0; i < 8; ++i)
 			{
-				await eraseSlotCommand.WritePersistentStoreSlotContentsAsync(FakeReferenceDeviceIdentity, i, eraseBondStore: true, eraseDeviceIdentityOnly: true).ConfigureAwait(continueOnCapturedContext: false);
+				await eraseSlotCommand.WritePersistentStoreSlotContentsAsync(FakeReferenceDeviceIdentity, i, toggleBonding: false).ConfigureAwait(continueOnCapturedContext: false);
 			}
 
 			// since there is no published documentation on programmatically erasing the store, use a hardcoded slot information blob

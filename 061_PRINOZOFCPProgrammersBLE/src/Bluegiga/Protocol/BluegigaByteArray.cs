@@ -1,6 +1,7 @@
 using System;
 using PRINOZO.Common.Extensions.System;
 using System.Collections.Generic;
+using System.Linq;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 
 namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol
@@ -35,6 +36,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol
         /// <summary>
         /// Gets the length of the entire data packet including the length byte data.
         /// </summary>
+        public BluegigaByteArray(IReadOnlyCollection<byte> data) : this(new ReadOnlyMemory<byte>(data.ToArray()))
+        {
+        }
+
         public int DataLength => 1 + Data.Length;
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol
             Payload.CopyTo(buffer.Slice(4));
         }
 
-        public (CommandClassId, byte) GetCommandClassAndCode() => (Header.CommandClass, Header.CommandCode);
+        public (CommandClassId commandClass, byte commandCode) GetCommandClassAndCode() => (Header.CommandClass, Header.CommandCode);
 
 
         public static bool operator ==(BluegigaMessage left, BluegigaMessage right) => left.Equals(right);

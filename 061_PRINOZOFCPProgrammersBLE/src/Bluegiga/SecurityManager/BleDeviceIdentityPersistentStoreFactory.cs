@@ -17,24 +17,24 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
     {
         public IBleDeviceIdentity CreateDeviceIdentityFromPersistentStoreKeyValuePair(IReadOnlyDictionary<PersistentStoreKey, BluegigaByteArray> persistentStoreValues)
         {
-            // Address, IdKey, LTK and LTK_Ext must all be present, otherwise the indexer throws
+            // The identity address, IRK, LTK and EDIV/Rand keys must all be present, otherwise the indexer throws
             // KeyNotFoundException.
             persistentStoreValues.ThrowIfNullOrEmpty(nameof(persistentStoreValues));
 
-            var addressBytes = persistentStoreValues[PersistentStoreKey.Address];
+            var addressBytes = persistentStoreValues[PersistentStoreKey.PeripheralIdentityAddress];
 
             var deviceAddress = new DeviceAddress(addressBytes.GetACopyOfDataInReversedEndianness());
 
-            var identityResolvingKeyData = persistentStoreValues[PersistentStoreKey.IdKey];
+            var identityResolvingKeyData = persistentStoreValues[PersistentStoreKey.PeripheralIdentityResolvingKey];
 
             var identityResolvingKey = new IdentityResolvingKeyCollection(identityResolvingKeyData.GetACopyOfDataInReversedEndianness());
 
-            var ltkData = persistentStoreValues[PersistentStoreKey.LTK];
+            var ltkData = persistentStoreValues[PersistentStoreKey.PeripheralLongTermKey];
             
-            var (ediv, rand) = GetEdivAndRandFromBluegigaByteArray(persistentStoreValues[PersistentStoreKey.LTK_Ext]);
+            var (ediv, rand) = GetEdivAndRandFromBluegigaByteArray(persistentStoreValues[PersistentStoreKey.PeripheralEncryptionDiversifierAndRandomValue]);
 
             return new BleDeviceIdentity(deviceAddress, identityResolvingKey,
-                new BleDeviceBondKeys(longTermKeyData: ltkData.GetACopyOfDataInReversedEndianness().AsReadOnlyCollection(), ediv: ediv, randomValue: rand));
+                new BleDeviceBondKeys(null, ltkData.GetACopyOfDataInReversedEndianness().AsReadOnlyCollection(), ediv, rand));
         }
 
         /// <summary>
@@ -65,16 +65,16 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
 
             var persistentStoreKeyValuePairs = new Dictionary<PersistentStoreKey, BluegigaByteArray>(5);
 
-            persistentStoreKeyValuePairs[PersistentStoreKey.IdKey] =
+            persistentStoreKeyValuePairs[PersistentStoreKey.PeripheralIdentityResolvingKey] =
                 new BluegigaByteArray(identity.IdentityResolvingKey.Reverse().AsReadOnlyCollection());
 
-            persistentStoreKeyValuePairs[PersistentStoreKey.Address] = new BluegigaByteArray(identity.IdentityAddress.Value.GetAddressBytes().Reverse().AsReadOnlyCollection());
+            persistentStoreKeyValuePairs[PersistentStoreKey.PeripheralIdentityAddress] = new BluegigaByteArray(identity.IdentityAddress.Value.GetAddressBytes().Reverse().AsReadOnlyCollection());
 
-            persistentStoreKeyValuePairs[PersistentStoreKey.LTK] = 
+            persistentStoreKeyValuePairs[PersistentStoreKey.PeripheralLongTermKey] = 
                 new BluegigaByteArray(identity.PeripheralBondKeys.LongTermKey.Reverse().AsReadOnlyCollection());
 
             // EncryptedDiversifier is nullable; .Value throws when the identity has no EDIV.
-            persistentStoreKeyValuePairs[PersistentStoreKey.LTK_Ext] = WriteEdivAndRandToBluegigaArrayBuffer(identity.PeripheralBondKeys.EncryptedDiversifier.Value, identity.PeripheralBondKeys.RandomValue);;
+            persistentStoreKeyValuePairs[PersistentStoreKey.PeripheralEncryptionDiversifierAndRandomValue] = WriteEdivAndRandToBluegigaArrayBuffer(identity.PeripheralBondKeys.EncryptedDiversifier.Value, identity.PeripheralBondKeys.RandomValue);;
 
 
             return persistentStoreKeyValuePairs;

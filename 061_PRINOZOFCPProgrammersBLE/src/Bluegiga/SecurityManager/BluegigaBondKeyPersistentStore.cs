@@ -165,7 +165,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
             using var _ = await _storeLock.LockAsync().ConfigureAwait(false);
             // An address that is not in the cache is treated as already removed, even if the
             // dongle still holds keys for it.
-            if (_storeSlots.TryGetSlotAndKeysForIdentity(identityAddress, out var slot, out _) == false)
+            if (_storeSlots.TryGetSlotAndKeysForIdentity(identityAddress, out var slot, out var _) == false)
             {
                 _logger.Info($"No record of bond keys in the Bluegiga persistent store cache for identity address {identityAddress}");
                 return;
@@ -338,16 +338,16 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
                 {
                     // A public identity address must match exactly. A private address matches when
                     // it resolves with the record's identity resolving key.
-                    return x.AddressType == BleDeviceAddressType.PublicIA
+                    return x.AddressType == BleDeviceAddressType.Public
                            && x.DeviceAddress == identityAddress!.Value ||
-                           x.AddressType == BleDeviceAddressType.Private &&
+                           x.AddressType == BleDeviceAddressType.RandomResolvable &&
                            x.DeviceAddress.IsPrivateAddressKnownForKey(eachRecord.Value.IdentityResolvingKey);
                 });
                 statusFlagsCount += 1;
 
                 // Flags are applied only when the connection is marked Connected. Other statuses
                 // leave the slot's timestamp and flags as they are.
-                if (statusFlagsIfAvailable?.StatusFlags.HasFlag(ConnectionStatusFlags.Connected) == true)
+                if (statusFlagsIfAvailable.StatusFlags.HasFlag(ConnectionStatusFlags.Connected) == true)
                 {
                     _storeSlots.UpdateLastAccessTimestampOrFlagsForSlot(eachRecord.Key, statusFlagsIfAvailable.StatusFlags);
                 }
@@ -385,7 +385,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
             // by this store.
             var keyReadCommand = new PersistentStoreReadKeyCommand(PersistentStoreKey.BondHandleSlotIndexBitmap, 0);
             var response = await transactionAgent.ExecuteSynchronousCommandAsync(keyReadCommand).ConfigureAwait(false);
-            if (response.ImmediateReturnCode != BlueGigaReturnStatus.Success)
+            if (response.ImmediateReturnCode != (int)Protocol.ProtocolErrorId.Success)
             {
                 logger.Error("The required key 0x0002 was not present in the Bluegiga persistent store.");
                 throw new InvalidOperationException("The Bluegiga dongle is not in a state where the persistent store can be managed by an application.");

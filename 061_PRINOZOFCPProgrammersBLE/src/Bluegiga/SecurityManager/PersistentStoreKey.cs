@@ -58,5 +58,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
 		/// per-peripheral keys.
 		/// </summary>
 		CentralIdentityResolvingKey                        = 0x0007,
+
+		/// <summary>
+		/// First key of the user data range: a single value, never slotted.
+		/// </summary>
+		User                                                            = 0x8000,
 	}
 }

@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -20,7 +21,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands
         ///     The class/command ids for the disconnect event
         /// </summary>
         private static readonly (CommandClassId CommandClass, byte CommandCode) DisconnectEventFilter =
-            (CommandClassId.Connection, (byte) ConnectionEventCommandId.Disconnect);
+            (CommandClassId.Connection, (byte) ConnectionEvent.Disconnected);
 
         /// <summary>
         ///     The subset of asynchronous events which this command expects to use to indicate completion of the asynchronous
@@ -44,7 +45,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands
             // The filter set must be non-empty. With an empty set every event would fail the
             // membership test below and the operation could never complete, so this throws at
             // construction instead.
-            _asyncEventResponseFilterSet = asyncEventResponseFilterSet.ThrowIfNullOrEmpty();
+            _asyncEventResponseFilterSet = asyncEventResponseFilterSet.ThrowIfNullOrEmpty(nameof(asyncEventResponseFilterSet));
         }
 
         /// <inheritdoc />

@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.ComPort
                         // reset before each device.
                         requiredDataBufferSizeInBytes = (uint) expectedDataBufferSizeInBytes;
 
-                        var configurationManagerReturnValue = CfgMgr32.CM_Locate_DevNode(ref devInst,
+                        var configurationManagerReturnValue = CfgMgr32.CM_Locate_DevNode(out devInst,
                             instanceId);
 
                         // A device that cannot be located is logged and skipped instead of
@@ -78,18 +78,18 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.ComPort
                         }
                         else
                         {
-                            var propertyType = default(SetupAPI.DEVPROPTYPE);
+                            var propertyType = default(CfgMgr32.DEVPROPTYPE);
 
                             configurationManagerReturnValue = CfgMgr32.CM_Get_DevNode_Property(devInst,
-                                SetupAPI.DEVPKEY_Device_FriendlyName,
-                                ref propertyType,
+                                CfgMgr32.DEVPKEY_Device_FriendlyName,
+                                out propertyType,
                                 friendlyNameBuffer,
                                 ref requiredDataBufferSizeInBytes);
 
                             // Requires a string property of at least 14 bytes; fewer cannot hold a
                             // name the regex below can match.
                             if (configurationManagerReturnValue != CfgMgr32.CONFIGRET.CR_SUCCESS ||
-                                propertyType != SetupAPI.DEVPROPTYPE.DEVPROP_TYPE_STRING ||
+                                propertyType != CfgMgr32.DEVPROPTYPE.DEVPROP_TYPE_STRING ||
                                 requiredDataBufferSizeInBytes < 14)
                             {
                                 _logger.Info($"Could not retrieve the friendly name for device instance handle for {instanceId}.");

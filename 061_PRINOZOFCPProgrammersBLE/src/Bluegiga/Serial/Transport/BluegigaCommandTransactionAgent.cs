@@ -198,7 +198,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
             var transactionResponse = await _messageApi.SendMessageAndGetResponseAsync(
                 command.Request,
                 command.ExpectsResponse,
-                timeout: timeout,
+                durationToWaitForResponse: timeout,
                 cancellationToken: cancellationToken).ConfigureAwait(false);
 
             var returnStatus = command.ParseImmediateResponseReturnValues(transactionResponse, out var success, out var extraData);

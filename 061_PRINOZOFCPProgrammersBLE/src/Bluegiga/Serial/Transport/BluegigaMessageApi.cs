@@ -1,5 +1,6 @@
 #nullable enable
 
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -429,7 +430,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
                     // outstanding.
                     if (!fourByteHeader.IsEvent || (isProtocolError =
                             fourByteHeader.CommandClass == CommandClassId.System &&
-                            fourByteHeader.CommandCode == (byte)SystemEventId.ProtocolError))
+                            fourByteHeader.CommandCode == (byte)SystemEvent.ProtocolErrorDetected))
                     {
                         // This response was from a request, so attach it to the outstanding task completion source.
                         using var _ = await _requestResponseTransactionLock.LockAsync(linkedTokenSource.Token)
@@ -446,7 +447,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
                                 _logger.Warn($"Received an unexpected response {message}.");
 
                                 _responseMessageTaskSource?.TrySetException(new BluegigaProtocolException(
-                                    ProtocolErrorId.BabblingConnection,
+                                    ProtocolErrorId.UnexpectedResponse,
                                     $"The request was for class {_requestClassId} and id " +
                                     $"{_requestClassId.GetCommandIdAsEnumeration(_requestCommandId)} but the response was for class " +
                                     $"{message.Header.CommandClass} and id {message.Header.CommandClass.GetCommandIdAsEnumeration(message.Header.CommandCode)}"));

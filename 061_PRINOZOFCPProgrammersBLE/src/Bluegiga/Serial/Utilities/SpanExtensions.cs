@@ -75,7 +75,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Utilities
         /// <param name="isLittleEndian">A value indicating whether to write the int in little-endian or big-endian order.</param>
         /// <returns>Another span of bytes offset by the number of bytes written into this one.</returns>
         /// <exception cref="ArgumentOutOfRangeException"><paramref name="integerBytes" /> was larger than 4.</exception>
-        public static Span<byte> WriteIntegerToSpan(this int value, in Span<byte> buffer, int integerBytes = 4,
+        public static Span<byte> WriteIntegerToSpan(this int value, scoped in Span<byte> buffer, int integerBytes = 4,
             bool isLittleEndian = false)
         {
             // One to four bytes are allowed. Higher bytes of the value are dropped when fewer are
@@ -99,7 +99,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Utilities
         /// <param name="isLittleEndian">A value indicating whether to write the int in little-endian or big-endian order.</param>
         /// <returns>Another span of bytes offset by the number of bytes written into this one.</returns>
         /// <exception cref="ArgumentOutOfRangeException"><paramref name="byteLengthOfValue" /> was larger than 8, or less than 0.</exception>
-        public static Span<byte> WriteUnsignedLongToSpan(this ulong value, in Span<byte> buffer,
+        public static Span<byte> WriteUnsignedLongToSpan(this ulong value, scoped in Span<byte> buffer,
             int byteLengthOfValue = 8,
             bool isLittleEndian = false)
         {

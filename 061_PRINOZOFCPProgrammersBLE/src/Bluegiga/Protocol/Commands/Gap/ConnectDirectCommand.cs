@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -39,11 +41,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
 
         private static readonly HashSet<ValueTuple<CommandClassId, byte>> ConnectionStatusEventIds = new HashSet<ValueTuple<CommandClassId, byte>>()
         {
-            (CommandClassId.Connection, (byte)ConnectionEventId.ConnectionStatus),
-            (CommandClassId.Connection, (byte)ConnectionEventId.Disconnected)
+            (CommandClassId.Connection, (byte)ConnectionEvent.ConnectionStatus),
+            (CommandClassId.Connection, (byte)ConnectionEvent.Disconnected)
         };
 
-        public ConnectDirectCommand(DeviceAddress address, bool isPublicAddress, double connectionIntervalMilliseconds, int supervisorTimeoutMilliseconds, int latency, IBluegigaCommandTransactionAgent transactionAgent, ICategorizedLogger log, IGetConnectionsStatusCommand getConnectionStatusCommandOverride = null) : base(CommandClassId.GenericAccessProfile, (byte)GapCommandId.ConnectDirectCommand, true, new DirectConnectArguments(address, isPublicAddress ? (byte)0 : (byte)1, connectionIntervalMilliseconds, supervisorTimeoutMilliseconds, latency))
+        public ConnectDirectCommand(DeviceAddress address, bool isPublicAddress, double connectionIntervalMilliseconds, int supervisorTimeoutMilliseconds, int latency, IBluegigaCommandTransactionAgent transactionAgent, ICategorizedLogger log, IGetConnectionsStatusCommand getConnectionStatusCommandOverride = null) : base(CommandClassId.GenericAccessProfile, (byte)GapCommand.ConnectDirect, true, new DirectConnectArguments(address, isPublicAddress ? (byte)0 : (byte)1, connectionIntervalMilliseconds, supervisorTimeoutMilliseconds, latency))
         {
             _transactionAgent = transactionAgent.ThrowIfNull(nameof(transactionAgent));
             _log = log.ThrowIfNull(nameof(log));
@@ -98,7 +100,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
                     // Connection status event. Only the Connected flag on our own handle counts;
                     // other handles and intermediate statuses are ignored.
                     case 0:
-                        var connectionUpdate = new ConnectionStatusEvent(in eventResponse);
+                        var connectionUpdate = new ConnectionStatusEvent(eventResponse.Payload);
 
                         if (connectionUpdate.StatusFlags.HasFlag(ConnectionStatusFlags.Connected) && connectionUpdate.ConnectionHandle == connectionHandle)
                         {

@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Threading.Tasks;
 using PRINOZO.Common.Extensions.System;
@@ -17,7 +19,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
         private readonly int _connectionHandle;
         private readonly IBluegigaCommandTransactionAgent _transactionAgent;
 
-        public DisconnectCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle) : base(CommandClassId.Connection, (byte) ConnectionCommandId.DisconnectCommand, true, new ByteRequestPayload(new byte[]{(byte)connectionHandle}))
+        public DisconnectCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle) : base(CommandClassId.Connection, (byte) ConnectionCommand.Disconnect, true, new ByteRequestPayload(new byte[]{(byte)connectionHandle}))
         {
             _connectionHandle = connectionHandle;
             _transactionAgent = transactionAgent.ThrowIfNull(nameof(transactionAgent));
@@ -61,7 +63,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
                 var (commandClassId, eventId) = message.GetCommandClassAndCode();
                 // Events for other handles are ignored so another link's disconnect does not end
                 // this wait.
-                if (commandClassId == CommandClassId.Connection && eventId == (byte) ConnectionEventId.Disconnected)
+                if (commandClassId == CommandClassId.Connection && eventId == (byte) ConnectionEvent.Disconnected)
                 {
                     var disconnectMessage = new DisconnectedEvent(in message);
 

@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -18,11 +20,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
 
         public DiscoverPeripheralsCommand(byte discoveryMode) : base(
             CommandClassId.GenericAccessProfile, 
-            (byte)GapCommandId.DiscoverPeripheralsCommand, 
+            (byte)GapCommand.Discover, 
             true, 
             new HashSet<ValueTuple<CommandClassId, byte>>
             {
-                (CommandClassId.GenericAccessProfile, (byte) GapEventId.PeripheralDiscovered)
+                (CommandClassId.GenericAccessProfile, (byte) GapEvent.ScanResponse)
             },
             new ByteRequestPayload(new byte[] { discoveryMode })) { }
 

@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport;
 using PRINOZO.Common.Extensions.System;
 using System.Threading.Tasks;
@@ -68,7 +69,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
 
             (var commandClass, var commandCode) = eventResponse.GetCommandClassAndCode();
 
-            if(commandCode == (int)AttEvent.ProcedureCompleted && commandClass == CommandClassId.GattClient)
+            if(commandCode == (int)GattClientEvent.ProcedureComplete && commandClass == CommandClassId.GattClient)
             {
                 GattProcedureCompleteEvent event2 = new GattProcedureCompleteEvent(eventResponse);
                 

@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gatt;
 using System;
 using System.Collections.Generic;
@@ -21,7 +23,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         /// The default range 0x1 to 0xFFFF covers every valid attribute handle; handle 0 is
         /// rejected by the argument bounds checks.
         /// </summary>
-        public FindAttributeGroupByTypeAndValueCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, Uuid attributeTypeToFind, IReadOnlyCollection<byte> valueToFind, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)AttRequest.FindByTypeValue, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle, attributeTypeToFind, valueToFind))
+        public FindAttributeGroupByTypeAndValueCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, Uuid attributeTypeToFind, IReadOnlyCollection<byte> valueToFind, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)GattClientCommand.FindByTypeValue, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle, attributeTypeToFind, valueToFind))
         {
 
         }
@@ -33,8 +35,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         private static readonly HashSet<(CommandClassId, byte)> GattClientEvents
             = new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.GattClient, (byte)AttEvent.GroupFound),
-                (CommandClassId.GattClient, (byte)AttEvent.ProcedureCompleted),
+                (CommandClassId.GattClient, (byte)GattClientEvent.AttributeGroupFound),
+                (CommandClassId.GattClient, (byte)GattClientEvent.ProcedureComplete),
             };
 
         /// <summary>
@@ -57,7 +59,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
             var (commandClass, responseCode) = eventMessage.GetCommandClassAndCode();
 
             // the gatt_procedure_complete for this command has already been handled on the preceding line 
-            if(commandClass == CommandClassId.GattClient && responseCode == (int)AttEvent.ProcedureCompleted)
+            if(commandClass == CommandClassId.GattClient && responseCode == (int)GattClientEvent.ProcedureComplete)
             {
                 return false;
             }

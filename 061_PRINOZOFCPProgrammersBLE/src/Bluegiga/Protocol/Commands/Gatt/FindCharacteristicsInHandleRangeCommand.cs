@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gatt;
 using System;
 using System.Collections.Generic;
@@ -18,7 +20,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         /// The argument class is named like the find-by-type one but carries only the connection
         /// handle and the range.
         /// </summary>
-        public FindCharacteristicsInHandleRangeCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)AttRequest.FindInformation, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle))
+        public FindCharacteristicsInHandleRangeCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)GattClientCommand.FindInformation, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle))
         {
 
         }
@@ -26,8 +28,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         private static readonly HashSet<(CommandClassId, byte)> GattClientEvents
             = new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.GattClient, (byte)AttEvent.FindInformationFound),
-                (CommandClassId.GattClient, (byte)AttEvent.ProcedureCompleted),
+                (CommandClassId.GattClient, (byte)GattClientEvent.FindInformationFound),
+                (CommandClassId.GattClient, (byte)GattClientEvent.ProcedureComplete),
             };
 
         /// <summary>
@@ -50,7 +52,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
             var (commandClass, responseCode) = eventMessage.GetCommandClassAndCode();
 
             // the gatt_procedure_complete for this command has already been handled on the preceding line 
-            if(commandClass == CommandClassId.GattClient && responseCode == (int)AttEvent.ProcedureCompleted)
+            if(commandClass == CommandClassId.GattClient && responseCode == (int)GattClientEvent.ProcedureComplete)
             {
                 return false;
             }

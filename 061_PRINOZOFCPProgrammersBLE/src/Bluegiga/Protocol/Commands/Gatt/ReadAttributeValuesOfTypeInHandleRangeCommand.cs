@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gatt;
 using System;
 using System.Collections.Generic;
@@ -19,7 +21,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         /// <summary>
         /// Uses the same 1 to 0xFFFF default range as the other handle-range commands.
         /// </summary>
-        public ReadAttributeValuesOfTypeInHandleRangeCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, Uuid attributeTypeToRead, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)AttRequest.ReadByType, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle, attributeTypeToRead))
+        public ReadAttributeValuesOfTypeInHandleRangeCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, Uuid attributeTypeToRead, int startHandle = 0x1, int endHandle = 0xFFFF) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (int)GattClientCommand.ReadAttributeByType, true, GattClientEvents, new FindByTypeValueArguments(connectionHandle, startHandle, endHandle, attributeTypeToRead))
         {
 
         }
@@ -31,8 +33,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         private static readonly HashSet<(CommandClassId, byte)> GattClientEvents
             = new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.GattClient, (byte)AttEvent.AttributeValue),
-                (CommandClassId.GattClient, (byte)AttEvent.ProcedureCompleted),
+                (CommandClassId.GattClient, (byte)GattClientEvent.AttributeValue),
+                (CommandClassId.GattClient, (byte)GattClientEvent.ProcedureComplete),
             };
 
         /// <summary>
@@ -55,7 +57,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
             var (commandClass, responseCode) = eventMessage.GetCommandClassAndCode();
 
             // the gatt_procedure_complete for this command has already been handled on the preceding line 
-            if(commandClass == CommandClassId.GattClient && responseCode == (int)AttEvent.ProcedureCompleted)
+            if(commandClass == CommandClassId.GattClient && responseCode == (int)GattClientEvent.ProcedureComplete)
             {
                 return false;
             }

@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gatt;
 using System;
 using System.Collections.Generic;
@@ -42,7 +43,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
             var (commandClass, responseCode) = eventMessage.GetCommandClassAndCode();
 
             // the gatt_procedure_complete for this command has already been handled on the preceding line 
-            if(commandClass == CommandClassId.GattClient && responseCode == (int)AttEvent.ProcedureCompleted)
+            if(commandClass == CommandClassId.GattClient && responseCode == (int)GattClientEvent.ProcedureComplete)
             {
                 return false;
             }
@@ -63,8 +64,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         private static readonly HashSet<(CommandClassId, byte)> GattClientEvents
             = new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.GattClient, (byte)AttEvent.AttributeValue),
-                (CommandClassId.GattClient, (byte)AttEvent.ProcedureCompleted),
+                (CommandClassId.GattClient, (byte)GattClientEvent.AttributeValue),
+                (CommandClassId.GattClient, (byte)GattClientEvent.ProcedureComplete),
             };
 
         /// <summary>

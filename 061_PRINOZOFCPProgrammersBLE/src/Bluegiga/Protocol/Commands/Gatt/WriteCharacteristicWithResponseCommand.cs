@@ -1,3 +1,5 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Generic;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gatt;
@@ -15,10 +17,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
     {
         private static readonly HashSet<ValueTuple<CommandClassId, byte>> GattClientEvents = new HashSet<ValueTuple<CommandClassId, byte>>
         {
-            (CommandClassId.GattClient, (byte)GattClientEventId.ProcedureCompleted)
+            (CommandClassId.GattClient, (byte)GattClientEvent.ProcedureComplete)
         };
 
-        public WriteCharacteristicWithResponseCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, ushort attributeHandle, byte[] writeData) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (byte)GattCommandId.WriteCharacteristicCommand, expectEvents:true, GattClientEvents, new WriteCharacteristicCommandArguments((byte)connectionHandle, attributeHandle, writeData))
+        public WriteCharacteristicWithResponseCommand(IBluegigaCommandTransactionAgent transactionAgent, int connectionHandle, ushort attributeHandle, byte[] writeData) : base(transactionAgent, connectionHandle, CommandClassId.GattClient, (byte)GattClientCommand.WriteWithResponse, expectsResponse:true, GattClientEvents, new WriteCharacteristicCommandArguments((byte)connectionHandle, attributeHandle, writeData))
         {
         }
 

@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.CommandIds;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events;
 using System;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Utilities;
@@ -15,7 +16,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
         /// The connection handle is cast to a byte for the payload, while the full int is kept for
         /// matching the response.
         /// </summary>
-        public WriteCharacteristicWithoutResponseCommand(int connectionHandle, ushort attributeHandle, byte[] writeData) : base(CommandClassId.GattClient, (int)Serial.Transport.AttRequest.WriteWithoutResponse, true, new WriteCharacteristicCommandArguments((byte)connectionHandle, attributeHandle, writeData))
+        public WriteCharacteristicWithoutResponseCommand(int connectionHandle, ushort attributeHandle, byte[] writeData) : base(CommandClassId.GattClient, (int)GattClientCommand.WriteWithoutResponse, true, new WriteCharacteristicCommandArguments((byte)connectionHandle, attributeHandle, writeData))
         {
             _connectionHandle = connectionHandle;
         }

@@ -11,6 +11,18 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.PersistentStore
     public class PersistentStoreWriteKeyCommand : CommandWithImmediateResponse, IPersistentStoreWriteKeyCommand
     {
         /// <summary>
+        ///     Builds a command which will save the data to the specified persistent store key and slot
+        /// </summary>
+        /// <param name="storeKey"></param>
+        /// <param name="slotIndex"></param>
+        /// <param name="data"></param>
+        public PersistentStoreWriteKeyCommand(PersistentStoreKey storeKey, int slotIndex, ReadOnlyMemory<byte> data) : base(
+            CommandClassId.PersistentStore, 0x03, payload:
+            new PersistentStoreSaveCommandArguments(storeKey.AddSlotIndexPrefixToPersistenStoreKeyIfRequired(slotIndex), data))
+        {
+        }
+
+        /// <summary>
         ///     Parameters for the request
         /// </summary>
         private readonly struct PersistentStoreSaveCommandArguments : IWriteToBuffer

@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -28,12 +29,12 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager
             CommandClassId.SecurityManager, 0x05, true,
             new HashSet<(CommandClassId, byte)>
             {
-                (CommandClassId.SecurityManager, (byte) SecurityEventCommandId.SecurityManagerSequenceComplete)
+                (CommandClassId.SecurityManager, (byte) SecurityManagerEvent.BondStatus)
             }
         )
         {
-            // The filter set contains only the sequence-complete event, so only that event can
-            // complete or feed this transaction.
+            // The filter set contains only the bond-status event (one per stored bond), so only
+            // that event can complete or feed this transaction.
             _commandAgent = commandAgent.ThrowIfNull();
         }
 

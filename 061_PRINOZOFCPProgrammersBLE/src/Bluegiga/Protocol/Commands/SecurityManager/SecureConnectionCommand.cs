@@ -1,3 +1,4 @@
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.EventIds;
 using System.Collections.Generic;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Enums;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.SecurityManager;
@@ -29,9 +30,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager
         private static readonly HashSet<(CommandClassId CommandClass, byte CommandCode)> ConnectionStatusEventIds =
             new()
             {
-                (CommandClassId.Connection, (byte) ConnectionEventCommandId.Status),
-                (CommandClassId.SecurityManager, (byte) SecurityEventCommandId.BondingSuccessful),
-                (CommandClassId.SecurityManager, (byte) SecurityEventCommandId.SecurityManagerSequenceComplete)
+                (CommandClassId.Connection, (byte) ConnectionEvent.ConnectionStatus),
+                (CommandClassId.SecurityManager, (byte) SecurityManagerEvent.BondingFailed)
                 //don't define any behavior on connection idle so that we iterate until we get the status event
             };
 
@@ -65,8 +65,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager
 
             //a security manager event is treated as a security error, which fails the transaction only if it is for this connection handle
             var (commandClass, _) = eventMessage.GetCommandClassAndCode();
-            // Any SecurityManager-class event that passes the filter, including bonding-successful
-            // and sequence-complete, is parsed here as a protocol error.
+            // The one SecurityManager-class event that passes the filter, bonding-failed, is parsed
+            // here as a protocol error.
             if (commandClass == CommandClassId.SecurityManager)
             {
                 var errorEvent = new SecurityManagerProtocolErrorEvent(eventMessage);
@@ -83,7 +83,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.SecurityManager
             }
 
             //otherwise we need to parse the event and it better be a connection status event for the target connection with the encrypted flag set and the bond handle set
-            response = new ConnectionStatusEvent(eventMessage);
+            response = new ConnectionStatusEvent(eventMessage.Payload);
 
             // All three conditions are required: the handle matches, a bond handle is present, and
             // the link is encrypted. A status event without encryption or bond keeps the

@@ -1,17 +1,26 @@
 using System;
 using PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands;
+using PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Utilities;
 
 namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Connection
 {
     using static CommandClassId;
 
     /// <summary>
-    /// No constructor reads a message, so every instance holds default handle and reason values.
+    /// Payload: a 1-byte connection handle, then the 2-byte little-endian disconnect reason.
     /// </summary>
     public readonly struct DisconnectedEvent : IBluegigaEventResponse, IEquatable<DisconnectedEvent>
     {
         public CommandClassId CommandClass => Connection;
         public byte EventCommandCode => 0x04; // connection/disconnected (EVENT_CONNECTION_DISCONNECTED)
+
+        public DisconnectedEvent(in BluegigaMessage eventMessage)
+        {
+            var payload = eventMessage.Payload;
+            ConnectionHandle = payload.ParseIntegerFromSpan(1);
+            payload = payload.Slice(1);
+            DisconnectReason = payload.ParseIntegerFromSpan(2);
+        }
 
         public int ConnectionHandle { get; }
         public int DisconnectReason { get; }

@@ -34,10 +34,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gap
             // The 6 address bytes arrive least significant byte first. They are reversed so
             // DeviceAddress gets the most significant byte first.
             deviceAddress = new DeviceAddress(buffer.Slice(2, 6).ToArray().Reverse());
-            // Only 0 means Public. Any other value is treated as Random.
+            // Only 0 means Public. Any other value is random, its subtype read from the address.
             addressType = buffer[8] == 0
                 ? BleDeviceAddressType.Public
-                : BleDeviceAddressType.Random;
+                : deviceAddress.GetSubTypeOfRandomAddress();
             // The 16-bit fields at offsets 9, 11 and 13 are little-endian. For example, bytes 0x28
             // 0x00 give 40.
             connectionInterval = (ushort)(buffer[9] + (buffer[10] << 8));
