@@ -9,9 +9,9 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless
     /// programmer opens in its legacy (Nibelung 1) mode. That connection's work stands on the first
     /// NOAHlink Wireless SDK, whose namespaces carry a hearing-aid manufacturer's name and which is not
     /// part of this build: no first-generation programmer can be reached, so opening one reports that
-    /// the programmer does not answer.
+    /// the programmer does not answer. No instance is ever made, so the class stays abstract.
     /// </summary>
-    public class NoahlinkWirelessProgrammerConnection
+    public abstract class NoahlinkWirelessProgrammerConnection : BleProgrammerConnection
     {
         public static Task<IBleProgrammerConnection> CreateAsync(BleTransceiverInfo transceiverInfo, ICategorizedLogger logger)
         {

@@ -56,7 +56,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless
                                                 "USB",
                                                 cpDevice.DeviceInfo.DeviceTypeName,
                                                 cpDevice.DeviceInfo.SerialNumber,
-                                                BleTransceiverType.NoahlinkWireless)
+                                                BleTransceiverType.NoahLinkWireless)
                                             {
                                                 UsesComPort = false,
                                                 LeaveTransceiverOpenWhileHostApplicationIsOpen = true,
