@@ -25,9 +25,9 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless
                 case BleAddressType.PublicIdentityAddress:
                     return BleDeviceAddressType.Unknown;
                 case BleAddressType.RandomStaticAddress:
-                    return BleDeviceAddressType.RandomStaticAddress;
+                    return BleDeviceAddressType.RandomStatic;
                 case BleAddressType.RandomPrivateNonresolvableAddress:
-                    return BleDeviceAddressType.RandomPrivateNonresolvableAddress;
+                    return BleDeviceAddressType.RandomNonResolvable;
             }
 
             throw new ArgumentOutOfRangeException(nameof(nlwAddressType));
