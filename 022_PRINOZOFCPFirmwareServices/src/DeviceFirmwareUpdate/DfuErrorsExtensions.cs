@@ -18,9 +18,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static bool GetIsPossibleDifferentialBitstreamContentError(this DfuErrors error) => error switch
         {
-            DfuErrors.DiffBsDblkNotFound => true,
-            DfuErrors.DiffBsDblkSize => true,
-            DfuErrors.DiffExecutionError => true,
+            DfuErrors.BadNvmTargetId => true,
+            DfuErrors.BadNvmAddress => true,
+            DfuErrors.BadBitstream => true,
             _ => false
         };
     }

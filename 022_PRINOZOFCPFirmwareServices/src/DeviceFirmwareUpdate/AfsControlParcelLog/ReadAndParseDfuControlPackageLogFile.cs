@@ -57,7 +57,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                 // The log is always read from offset 0, so the whole file is fetched in one
                 // request, never from a later position.
                 response = await _readPackageParcelsCommand.ReadDfuPackageAsync(
-                    firmwareLocation: 0,
+                    offset: 0,
                     length: byteLengthOfControlParcelRecords.ToMobileCompliantUInt()
                 ).ConfigureAwait(false);
             }
@@ -116,7 +116,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                 throw new MalformedDfuControlParcelPackageFileException(ex + "The DFU must be reset.", maximumControlParcelsToParse, true, response.ResponseBytes);
             }
 
-            MemoryTargetIdsV1 targetSpace = MemoryTargetIdsV1.Pram;
+            MemoryTargetIdsV1 targetSpace = MemoryTargetIdsV1.EzairoCfxPRam;
             uint targetLength = 0;
             uint segmentStart = 0;
 
@@ -337,7 +337,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                 dfuIdFromCurrentParcel = (int)beginNvmBlockCopyFrame.DfuId;
                                 targetLength = beginNvmBlockCopyFrame.Length;
                                 segmentStart = beginNvmBlockCopyFrame.TargetAddress;
-                                targetSpace = beginNvmBlockCopyFrame.TargetSpace;
+                                targetSpace = (MemoryTargetIdsV1)beginNvmBlockCopyFrame.TargetSpace;
 
                                 break;
                             }
@@ -357,7 +357,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                 // parcels use their addresses as they are.
                                 sourceAddress = beginNvmBlockDiffFrame.SourceAddress << 8;
                                 segmentStart = beginNvmBlockDiffFrame.TargetAddress << 8;
-                                targetSpace = beginNvmBlockDiffFrame.TargetSpace;
+                                targetSpace = (MemoryTargetIdsV1)beginNvmBlockDiffFrame.TargetSpace;
 
                                 break;
                             }
@@ -373,7 +373,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
                                 dfuIdFromCurrentParcel = (int)beginNvmBlockFrame.DfuId;
                                 targetLength = beginNvmBlockFrame.Length;
                                 segmentStart = beginNvmBlockFrame.TargetAddress;
-                                targetSpace = beginNvmBlockFrame.TargetSpace;
+                                targetSpace = (MemoryTargetIdsV1)beginNvmBlockFrame.TargetSpace;
                                 // A Compressed value of 1 is the only value that sets this flag.
                                 isBeginWrite = beginNvmBlockFrame.Compressed == 1;
                                 break;
@@ -450,7 +450,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.AfsControlParcelLog
 
                                     dfuImageSegmentControlParcelRecord =
                                         DfuImageSegmentControlParcelRecord.CreateFromBeginAndOptionalEndNvmDataControlParcels(dfuId, targetSpace, segmentStart, (int)targetLength,
-                                            isBeginWrite, hasEndControlParcelRecord: true, (int)blockCrc, controlParcelRecordIndex++);
+                                            isBeginWrite, wasMatchingEndNvmBlockParcelInLogFile: true, (int)blockCrc, controlParcelRecordIndex++);
 
                                     incrementalDfuImageSegmentControlParcelRecords.Add(dfuImageSegmentControlParcelRecord);
                                     break;

@@ -59,9 +59,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
             // Single throws unless exactly one directory entry holds voice data, and likewise for
             // the parameter script below; context files use First because several may exist and
             // only one is checked.
-            var getSourceVoiceDataFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.VoiceData)).Key, FileTypeIds.VoiceData);
-            var getSourceParameterScriptFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.Script)).Key, FileTypeIds.Script);
-            var getSourceContextFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.First(x => x.Value.Contains(FileTypeIds.ContextData)).Key, FileTypeIds.ContextData);
+            var getSourceVoiceDataFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.VoiceData)).Key, FileTypeIds.VoiceData, true);
+            var getSourceParameterScriptFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.Single(x => x.Value.Contains(FileTypeIds.Script)).Key, FileTypeIds.Script, true);
+            var getSourceContextFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand((ushort)_sourceDeviceAfsDirectory.First(x => x.Value.Contains(FileTypeIds.ContextData)).Key, FileTypeIds.ContextData, true);
             // The order here must match metadataFromManifest: index 0 voice data, 1 parameter
             // script, 2 context file, then the optional bond key and broadcast record files in the
             // order they are added.
@@ -91,24 +91,24 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
             // The bond key file is checked only when the source directory has GenericData at its
             // fixed id; the manifest must then hold exactly one GenericData entry with the same
             // id, or Single throws.
-            if (_sourceDeviceAfsDirectory.TryGetValue(BondKeyFileId, out var bondKeyFileDirectoryEntry) && bondKeyFileDirectoryEntry.Contains(FileTypeIds.GenericData))
+            if (_sourceDeviceAfsDirectory.TryGetValue(BondKeyFileId, out var bondKeyFileDirectoryEntry) && bondKeyFileDirectoryEntry.Contains(FileTypeIds.Custom))
             {
-                getSourceBondFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand(BondKeyFileId, FileTypeIds.GenericData);
+                getSourceBondFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand(BondKeyFileId, FileTypeIds.Custom, true);
                 allAfsAttributesCommands.Add(getSourceBondFileAttributesCommand);
 
-                metadataFromManifest.Add(targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.GenericData].Single(x => x.Id == BondKeyFileId));
+                metadataFromManifest.Add(targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.Custom].Single(x => x.Id == BondKeyFileId));
                 // Recorded right after the matching command is added, so this index also locates
                 // the bond key response in allAfsAttributesResults.
                 indexOfBondKeyFile = metadataFromManifest.Count - 1;
             }
 
             int? indexOfBisRecordFile = null;
-            if (_sourceDeviceAfsDirectory.TryGetValue(BroadcastRecordFildId, out var bisRecordFile) && bisRecordFile.Contains(FileTypeIds.GenericData))
+            if (_sourceDeviceAfsDirectory.TryGetValue(BroadcastRecordFildId, out var bisRecordFile) && bisRecordFile.Contains(FileTypeIds.Custom))
             {
-                getSourceBroadcastRecordFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand(BroadcastRecordFildId, FileTypeIds.GenericData);
+                getSourceBroadcastRecordFileAttributesCommand = _getFileAttributesCommandFactory.CreateCommand(BroadcastRecordFildId, FileTypeIds.Custom, true);
                 allAfsAttributesCommands.Add(getSourceBroadcastRecordFileAttributesCommand);
 
-                metadataFromManifest.Add(targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.GenericData].Single(x => x.Id == BroadcastRecordFildId));
+                metadataFromManifest.Add(targetPackageManifest.AfsFilesMetadataExceptContexts[FileTypeIds.Custom].Single(x => x.Id == BroadcastRecordFildId));
                 indexOfBisRecordFile = metadataFromManifest.Count - 1;
             }
 

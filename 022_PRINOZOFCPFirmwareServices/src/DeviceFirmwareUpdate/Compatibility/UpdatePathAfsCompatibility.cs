@@ -41,18 +41,18 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
             switch (afsFile)
             {
                 case PreservableFileCandidates.BondKeyFile:
-                    if (SourceDeviceAfsFileDirectory.TryGetValue(BondKeyFileId, out var fileEntry) && fileEntry.Contains(FileTypeIds.GenericData))
+                    if (SourceDeviceAfsFileDirectory.TryGetValue(BondKeyFileId, out var fileEntry) && fileEntry.Contains(FileTypeIds.Custom))
                     {
-                        fileInformation = (BondKeyFileId, FileTypeIds.GenericData);
+                        fileInformation = (BondKeyFileId, FileTypeIds.Custom);
                         return true;
                     }
                     
                     break;
                 
                 case PreservableFileCandidates.BroadcastRecordsFile:
-                    if (SourceDeviceAfsFileDirectory.TryGetValue(BroadcastRecordsFileId, out fileEntry) && fileEntry.Contains(FileTypeIds.GenericData))
+                    if (SourceDeviceAfsFileDirectory.TryGetValue(BroadcastRecordsFileId, out fileEntry) && fileEntry.Contains(FileTypeIds.Custom))
                     {
-                        fileInformation = (BroadcastRecordsFileId, FileTypeIds.GenericData);
+                        fileInformation = (BroadcastRecordsFileId, FileTypeIds.Custom);
                         return true;
                     }
 

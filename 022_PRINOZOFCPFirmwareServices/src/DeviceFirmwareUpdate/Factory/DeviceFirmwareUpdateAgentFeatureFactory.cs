@@ -40,14 +40,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
                 throw new InvalidOperationException("DeviceFirmwareUpdateAgentFeatureFactory does not support legacy devices.");
             }
 
-            // Both arguments are passed as null so the repository lookup gets no default provider
-            // and no usage-cost function.
-            const Func<IProductUpdateDataProvider>? GetDefaultDataProvider = null;
-            const Func<List<Type>, int>? GetDataProviderUsageCost = null;
-            
             // A null result means no IProductUpdateDataProvider repository exists, and the method
             // throws rather than building an agent without one.
-            var productUpdateDataProvider = context.DataAccess.GetRepository(GetDefaultDataProvider, GetDataProviderUsageCost);
+            var productUpdateDataProvider = context.DataAccess.GetRepository<IProductUpdateDataProvider>();
             
             if (productUpdateDataProvider is null)
             {
@@ -72,7 +67,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
             IDeviceFirmwareUpdatePackageAssetsProvider packageAssetsProvider =
                 new LocalDeviceFirmwareUpdatePackageAssetsProvider(getFittingCompatibilityCommand,
                     getFirmwareVersionCommand,
-                    directoryService, log: context.Log?.BindCategory(nameof(LocalDeviceFirmwareUpdatePackageAssetsProvider)));
+                    directoryService, logger: context.Log?.BindCategory(nameof(LocalDeviceFirmwareUpdatePackageAssetsProvider)));
             var afsSubservice = protocol.Services.Programming.Afs;
             var deviceSubservice = protocol.Services.Programming.Device;
             var hashNvmBlockV1 = deviceSubservice.DeviceFirmwareUpdate.HashNvmBlockV1;
@@ -93,8 +88,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
                 throw new InvalidOperationException("Piccolo AFS commands to get the AFS version and file attributes were not available.");
             }
 
-            // WriteParcelV1 is passed positionally, but the named writeParcelV1 argument is null,
-            // so parcel writes go through WriteParcelAsyncV1.
+            // WriteParcelV1 is passed positionally; WriteParcelAsyncV1 is the optional async
+            // parcel write.
             var agentFactory = new DeviceFirmwareUpdateAgentFactory(agentStatusReaderEventDecoder,
                 deviceSubservice.DeviceFirmwareUpdate.RequestV1, deviceSubservice.DeviceFirmwareUpdate.WriteParcelV1,
                 deviceSubservice.EventNotification.SubscribeV1,
@@ -110,9 +105,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
                 protocol.Services.Programming.Device.DeviceFirmwareUpdate.GetScriptCapabilitiesV1,
                 productUpdateDataProvider,
                 directoryService: context.DirectoryService,
-                writeParcelV1: null, writeParcelAsyncV1: deviceSubservice.DeviceFirmwareUpdate.WriteParcelAsyncV1,
-                readImageSegmentLogV1: afsReadImageSegmentLogV1Command, hashNvmBlockV1: hashNvmBlockV1,
-                readDfuPackageV1: afsReadPackageCommand);
+                optionalAsyncWriteParcelCommand: deviceSubservice.DeviceFirmwareUpdate.WriteParcelAsyncV1,
+                readImageSegmentLogFileCommand: afsReadImageSegmentLogV1Command, readDfuNonvolatileMemoryChecksumCommandFactory: hashNvmBlockV1,
+                readDfuPackageControlParcelFilesCommand: afsReadPackageCommand);
 
             return agentFactory;
         }

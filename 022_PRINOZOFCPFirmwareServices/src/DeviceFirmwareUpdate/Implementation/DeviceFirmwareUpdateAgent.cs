@@ -232,10 +232,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
 
                 await _applicationPackageParcelWriter.TransferPackageAsync(useAsyncParcelWriteIfAvailable,
                                                                            cancellationToken,
-                                                                           restartDownload: restartDownload,
+                                                                           restartPackageTransfer: restartDownload,
                                                                            delayBetweenWriteParcelCommands:  delayBetweenWriteParcelCommands,
                                                                            maximumCountOfParcelsToChain: _allowChainingWriteParcelCommands ? maximumCountOfParcelsToChain : 1,
-                                                                           packageTransferSettings: packageTransferSettings)
+                                                                           packageConfiguration: packageTransferSettings)
                                                                                .ConfigureAwait(false);
             }
         }
@@ -292,7 +292,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
             // An empty script or one whose last byte is not EndScript gets an EndScript byte
             // appended. Afterwards the list always has at least one element, so indexing [0] below
             // cannot fail. For example, an empty input becomes the single byte EndScript.
-            if (parameterScriptPackageDataBytes.Count < 1 || parameterScriptPackageDataBytes[parameterScriptPackageDataBytes.Count-1] != (byte)DfuGetScriptOpcodes.EndScript)
+            if (parameterScriptPackageDataBytes.Count < 1 || parameterScriptPackageDataBytes[parameterScriptPackageDataBytes.Count-1] != (byte)DfuGetScriptOpcodes.ScriptEndV1)
             {
                 _logger.Info($"The arbitrary bytes provided to {nameof(TransferArbitraryParameterScriptDataAndCompleteImageTransferAsync)} don't have " +
                     $"an EndScript opcode as the documentation requests. One will be added.");
@@ -300,7 +300,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 // A new list is built because the caller's read-only list is never modified.
                 var createEndScriptWithStuffAlreadyIn = new List<byte>(parameterScriptPackageDataBytes.Count + 1);
                 createEndScriptWithStuffAlreadyIn.AddRange(parameterScriptPackageDataBytes);
-                createEndScriptWithStuffAlreadyIn.Add((byte)DfuGetScriptOpcodes.EndScript);
+                createEndScriptWithStuffAlreadyIn.Add((byte)DfuGetScriptOpcodes.ScriptEndV1);
 
                 parameterScriptPackageDataBytes = createEndScriptWithStuffAlreadyIn;
             }
@@ -328,7 +328,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                     throw new ObjectDisposedException(nameof(DeviceFirmwareUpdateAgent));
                 }
 
-                await CreateScriptParcelWriterAndTransmitScriptAsync(new ArbitraryScriptElementCollectionScriptDataGenerator(arbitraryScript), cancellationToken, maximumCountOfParcelsToChain).ConfigureAwait(false);
+                await CreateScriptParcelWriterAndTransmitScriptAsync(new ArbitraryScriptElementCollectionScriptDataGenerator(new[] { arbitraryScript }), cancellationToken, maximumCountOfParcelsToChain).ConfigureAwait(false);
             }
         }
 
@@ -448,10 +448,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 try
                 {
                     // The request waits for the device to reach the
-                    // TargetConfirmationValidationFailed state; that state is the expected result
-                    // of a switch request here, not an error check.
-                    await _requestOperationAgent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.ImageSwitch,
-                        DfuStatesV1.TargetConfirmationValidationFailed).ConfigureAwait(false);
+                    // FinalizingUpdate state, where the switched-to target image awaits its
+                    // confirmation.
+                    await _requestOperationAgent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.UpdateFirmware,
+                        DfuStatesV1.FinalizingUpdate).ConfigureAwait(false);
                 }
                 finally
                 {

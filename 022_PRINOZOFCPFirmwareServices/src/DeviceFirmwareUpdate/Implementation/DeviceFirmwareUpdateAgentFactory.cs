@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -10,11 +11,16 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer.Parcels;
+using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.TeldeLia.DataAccess;
+using Dfu = PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
 {
@@ -201,6 +207,117 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
         public Task<IReadOnlyCollection<IDeviceFirmwareUpdatePackage>> GetAvailableFirmwarePackageAssetsAsync(bool onlyReturnEncryptedBuilds = true)
         {
             return _assetsProvider.GetAvailableFirmwarePackageAssetsAsync(onlyReturnEncryptedBuilds);
+        }
+
+        private static readonly ParameterIdentifier ParameterSetStyleIdentifier = new("System", "ParameterSetStyle");
+
+        /// <summary>
+        /// Reads what the source device reports (AFS directory, firmware and protocol versions,
+        /// package and script capabilities), checks the update path, and joins the request agent,
+        /// parcelizer factory and package writers over the Piccolo DFU commands into an update agent
+        /// for the package. Incremental (segment log) DFU is not requested here.
+        /// </summary>
+        public async Task<IDeviceFirmwareUpdateAgent> CreateDeviceFirmwareUpdateAgentForPackageAsync(
+            IDeviceFirmwareUpdatePackage updatePackage,
+            Dfu.ParcelDataByteLength applicationPackageMaxParcelLength = Dfu.ParcelDataByteLength.TwoFiftySix,
+            Dfu.ParcelDataByteLength parameterScriptPackageMaxParcelLength = Dfu.ParcelDataByteLength.TwoFiftySix,
+            PreservableFileCandidates fileMigrationCandidates = PreservableFileCandidates.All,
+            DeviceFirmwareUpdateConfiguration optionalConfiguration = null)
+        {
+            if (updatePackage == null)
+            {
+                throw new ArgumentNullException(nameof(updatePackage));
+            }
+
+            _parameterSetStyle = await _logicalParameterAccessAndConfiguration.ReadValueAsync<string>(ParameterSetStyleIdentifier).ConfigureAwait(false);
+            var sourceFirmwareVersion = await _firmwareVersionCommand.GetFirmwareVersionAsync().ConfigureAwait(false);
+            var protocolVersion = await _readProtocolVersionCommand.GetProtocolVersionAsync().ConfigureAwait(false);
+
+            var directory = await _getDirectoryCommand.GetDirectoryAsync().ConfigureAwait(false);
+            _sourceFirmwareAfsFilesDirectory = directory.Frames.OfType<IAfsGetDirectoryV1DefaultFrame>()
+                .GroupBy(frame => (int)frame.FileId)
+                .ToDictionary(group => group.Key, group => (IReadOnlyCollection<FileTypeIds>)group.Select(frame => frame.FileTypeId).ToList());
+
+            var afsCompatibilityCheck = _afsCompatibilityCheckMockOverride
+                ?? new AfsCompatibilityCheck(_sourceFirmwareAfsFilesDirectory, _afsGetVersionCommand, _afsGetAttributesCommand, _commandProcessor, sourceFirmwareVersion, _logger, _applicationCache);
+            var compatibility = await afsCompatibilityCheck.GetAreSourceAndTargetPackageAfsCompatibleAsync(updatePackage).ConfigureAwait(false);
+
+            // Files the caller does not want migrated count as not preservable.
+            if (!fileMigrationCandidates.HasFlag(PreservableFileCandidates.ContextFiles))
+            {
+                compatibility &= ~CompatibilityResults.ContextFiles;
+            }
+            if (!fileMigrationCandidates.HasFlag(PreservableFileCandidates.VoiceDataFile))
+            {
+                compatibility &= ~CompatibilityResults.VoiceDataFileCanBeSavedAndIsCompletelyCompatible;
+            }
+            if (!fileMigrationCandidates.HasFlag(PreservableFileCandidates.BondKeyFile)
+                || (sourceFirmwareVersion.FirmwarePlatform == FirmwarePlatform.Afton
+                    && updatePackage.BuildType == Serialization.FwiFile.FirmwareEncryptionType.Unencrypted
+                    && !AftonDevelopmentFirmwareBondKeyFileSaveChecks(sourceFirmwareVersion, updatePackage.FirmwareVersion)))
+            {
+                compatibility &= ~CompatibilityResults.BondKeyFile;
+            }
+            if (!fileMigrationCandidates.HasFlag(PreservableFileCandidates.BroadcastRecordsFile))
+            {
+                compatibility &= ~CompatibilityResults.BroadcastIsochronousStreamRecordsFile;
+            }
+
+            if (!compatibility.GetIsMinimumCompatibilityToPerformUpdateMet(fileMigrationCandidates.HasFlag(PreservableFileCandidates.VoiceDataFile)))
+            {
+                _logger.Error($"The AFS of source version {sourceFirmwareVersion} is not compatible with target package {updatePackage.PackageIdentifier:X}: {compatibility}.");
+                throw new InvalidOperationException($"The update from {sourceFirmwareVersion} to package {updatePackage.PackageIdentifier:X} is not compatible with the device's file system ({compatibility}).");
+            }
+            var updatePathCompatibility = new UpdatePathAfsCompatibility(_sourceFirmwareAfsFilesDirectory, compatibility);
+
+            var packageCapabilities = await _getPackageCapabilitiesCommand.GetPackageCapabilitiesAsync().ConfigureAwait(false);
+            var packageFormat = updatePackage.PackageManifest.GetMostRecentPackageFormatVersionInCommonWith(packageCapabilities.ToList())
+                ?? throw new InvalidOperationException($"The device supports none of the package formats of package {updatePackage.PackageIdentifier:X}.");
+            var scriptCapabilities = await _getScriptCapabilitiesCommand.GetScriptCapabilitiesAsync().ConfigureAwait(false);
+            var commonScriptCapabilities = updatePackage.PackageManifest.GetSupportedScriptOpcodesInCommonWith(scriptCapabilities.ToList());
+
+            var allowChainingWriteParcelCommands = protocolVersion >= ChainingFixupPiccoloProtocolVersionCutoff;
+            var isVulnerableToDifferentialBadBitstreamBug = protocolVersion < IncrementalDfuFirmwareBugFixedProtocolVersionCutoff;
+            var parameterScriptFileId = _sourceFirmwareAfsFilesDirectory.Single(entry => entry.Value.Contains(FileTypeIds.Script)).Key;
+
+            var parcelFactory = new PiccoloDeviceFirmwareUpdateParcelFactory(packageFormat.PackageFormatVersion, updatePackage.PackageIdentifier, parameterScriptFileId);
+            var imageParcelizerFactory = new DeviceFirmwareUpdateImageParcelizerFactory(_nonvolatileMemoryMapFactory,
+                parcelFactory,
+                updatePackage,
+                new Crc32ChecksumTracker(),
+                null,
+                _logger,
+                false,
+                applicationPackageMaxParcelLength,
+                parameterScriptPackageMaxParcelLength,
+                updatePathCompatibility,
+                optionalConfiguration?.ManualDifferenceBitstreamDataProvider,
+                _parameterSetStyle,
+                supportsSavingParameterArrayById: commonScriptCapabilities.Contains(DfuGetScriptCapabilities.ScriptSaveParameterArrayV1),
+                isSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug: isVulnerableToDifferentialBadBitstreamBug,
+                preferDifferentialDfuToIncrementalDfuWhenBothAreAnOption: optionalConfiguration?.PreferDifferentialDfuToIncrementalWhenBothAreAnOption ?? false);
+
+            var requestOperationAgent = new DeviceFirmwareUpdateRequestOperationAgent(_requestOperationCommand, _subscribeToEventNotificationsCommand,
+                _eventNotifier, _getPackageAndStatus, _deviceConnection, _logger);
+            var progressReporter = new DeviceFirmwareUpdateProgressReporter(updatePackage, _logger);
+            var parcelStreamWriter = new ParcelStreamWriter(_writeParcelCommand, _commandProcessor, _logger, _asyncWriteParcelCommand);
+            var packageWriterFactory = new PackageWriterFactory(imageParcelizerFactory, _getPackageAndStatus, requestOperationAgent,
+                progressReporter, parcelStreamWriter, _logger, isVulnerableToDifferentialBadBitstreamBug);
+
+            _logger.Info($"Creating the DFU agent for package {updatePackage.PackageIdentifier:X} from {sourceFirmwareVersion} (protocol {protocolVersion}), compatibility {compatibility}.");
+            return new DeviceFirmwareUpdateAgent(_deviceConnection,
+                updatePackage,
+                progressReporter,
+                requestOperationAgent,
+                packageWriterFactory,
+                updatePathCompatibility,
+                _logicalParameterAccessAndConfiguration,
+                commonScriptCapabilities,
+                _productUpdateDataProvider,
+                _logger,
+                allowChainingWriteParcelCommands: allowChainingWriteParcelCommands,
+                optionalConfiguration: optionalConfiguration,
+                directoryService: _directoryService);
         }
     }
 }

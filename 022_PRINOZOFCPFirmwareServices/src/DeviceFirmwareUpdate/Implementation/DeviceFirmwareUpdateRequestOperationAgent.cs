@@ -123,7 +123,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 _logger.Debug($"Requesting DFU operation {operation}; current state: {_lastStatus.State}");
                 // The agent's immediate reply only says whether it accepted the request; the work
                 // itself finishes later and is tracked through status events.
-                var errorCode = await _requestOperationCommand.RequestOperationAsync(operation).ConfigureAwait(false);
+                var errorCode = await _requestOperationCommand.RequestAsync(operation).ConfigureAwait(false);
                 if (errorCode != DfuErrors.NoError)
                 {
                     _logger.Error($"The DFU agent refused to commence operation {operation}, current state was {_lastStatus.State}, and agent returned immediate error code {errorCode}.");
@@ -301,23 +301,23 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 if (_unsubscribeFromDfuStatusEventsBeforeUpdate && enableAgentStatusEventSubscription)
                 {
                     _logger.Info("Subscribing to DFU status changed ENS events.");
-                    await _subscribeToEventNotificationsCommand.SubscribeToEventAsync(PiccoloDeviceFirmwareUpdateEventProvider.DeviceFirmwareUpdatePublisherId,
-                                                                                      PiccoloDeviceFirmwareUpdateEventProvider.DeviceFirmwareUpdateStatusChangedEventForSubscriptionOrActivation)
+                    await _subscribeToEventNotificationsCommand.SubscribeToDfuGroupEventsAsync(true,
+                                                                                      DFUGroupEventCode.StatusChanged)
                                                 .ConfigureAwait(false);
                     _subscribedToEvents = enableAgentStatusEventSubscription;
                 }
                 else if (_unsubscribeFromDfuStatusEventsBeforeUpdate && !enableAgentStatusEventSubscription)
                 {
                     _logger.Info("Unsubscribing to DFU status changed ENS events.");
-                    await _subscribeToEventNotificationsCommand.UnSubscribeToEventAsync(PiccoloDeviceFirmwareUpdateEventProvider.DeviceFirmwareUpdatePublisherId,
-                                                                                        PiccoloDeviceFirmwareUpdateEventProvider.DeviceFirmwareUpdateStatusChangedEventForSubscriptionOrActivation)
+                    await _subscribeToEventNotificationsCommand.SubscribeToDfuGroupEventsAsync(false,
+                                                                                        DFUGroupEventCode.StatusChanged)
                                                 .ConfigureAwait(false);
                     _subscribedToEvents = enableAgentStatusEventSubscription;
                 }
             }
 
             // read the status, since the updater may not be initialized
-            var getStatus = await _requestOperationCommand.GetStatusAsync().ConfigureAwait(false);
+            var getStatus = await _getPackageAndStatus.GetDeviceFirmwareUpgradeStatusAsync().ConfigureAwait(false);
             // Read on every call, even with no subscription change, so a status change missed
             // between events is not lost.
             _lastStatus = getStatus;
@@ -330,7 +330,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
         {
             // Only DFU status-changed events (group DeviceFirmwareUpdateV1, event id 1) are
             // handled; all other notifications on the shared notifier are ignored.
-            if (eventNotification.GroupId != PiccoloEventGroupId.DeviceFirmwareUpdateV1 ||
+            if (eventNotification.GroupId != PiccoloEventGroupId.DFU ||
                 eventNotification.EventId != 1)
             {
                 return;
@@ -340,7 +340,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
             // The argument bytes are copied into a new array before decoding; the decoder may set
             // the remaining bytes, which are not used.
             var status = ((ICanDecodeResponse<IDfuGetStatusV1aResponse>)_getPackageAndStatus).DecodeResponse(
-                new ArraySegment<byte>(eventNotification.ArgumentBytes.ToArray(eventNotification.ArgumentBytes.Count)), ref remainingBytes);
+                new ArraySegment<byte>(eventNotification.ArgumentBytes.ToArray(eventNotification.ArgumentBytes.Count)), out remainingBytes);
             _logger.Debug(() => $"Received DFU ENS status event: {status}");
             if (status.Error != DfuErrors.NoError)
             {

@@ -90,7 +90,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
             // looked up once per configuration version in its group.
             foreach (var availablePackageRowGrouping in allowedUpdatePathsFromDataAccess
                 .GroupBy(row => row.firmwareVersion,
-                    row => (fwConfigVersion: row.firmwareConfigurationVersion, lpiVersion: row.lpiVersion))
+                    row => (fwConfigVersion: row.firmwareConfigurationVersion, lpiVersion: row.logicalParameterInterfaceVersion))
                 .Distinct().ToList())
             {
                 var updatePathFirmwareVersion = availablePackageRowGrouping.Key;

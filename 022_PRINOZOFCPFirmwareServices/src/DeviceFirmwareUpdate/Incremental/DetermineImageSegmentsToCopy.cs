@@ -75,7 +75,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Incremental
             try
             {
                 // Zero values for both start and count are passed to request the log.
-                response = await _readImageSegmentLogFileCommand.ReadImageSegmentLogAsync(startFrameIndex: 0, frameCount: 0)
+                response = await _readImageSegmentLogFileCommand.ReadImageSegmentLogAsync(index: 0, numRecords: 0)
                     .ConfigureAwait(false);
             }
             catch (AfsReadImageSegmentMajorVersionException ex)
@@ -204,7 +204,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Incremental
 
             // Wrap each record in a Control Parcel for checksum scheduling.
             var commandsToExecute = imageSegmentsFromTierOneChecksum.Select(x =>
-                _checksumCommandFactory.CreateCommand(x.TargetMemoryId,
+                _checksumCommandFactory.CreateCommand((DfuNvmBlockTargetIdsV1)x.TargetMemoryId,
                 x.NonvolatileBlockLength.ToMobileCompliantUInt(),
                 x.SourceAddress.Value)).ToList<IPiccoloCommand<uint>>();
 

@@ -135,7 +135,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Incremental
 						// assets and parcels, deeper in the control flow.
 						KeyValuePair<INonvolatileMemoryDataBlockAsset, DfuImageSegmentControlParcelRecord> diffDfuLogFileNvmAsset = nvmDataImageSegmentsFromLogFile
 						                                                                                                            .Where(x => x.Value.CopyMode == ControlParcelNvmCopyMode.Differential)
-						                                                                                                            .FirstOrDefault(x => differentialDfuApplicationAssets?.Any(y => y.SourcePackageFileId
+						                                                                                                            .FirstOrDefault(x => differentialDfuApplicationAssets?.Any(y => y.IncrementalId
 						                                                                                                                                                                           == x.Key.IncrementalDfuAssetIdentifier.Value.ToMobileCompliantUInt()) != true);
 						// Key is null only when every differential record has a usable application
 						// asset. Otherwise resuming is refused, but the NVM data records are still

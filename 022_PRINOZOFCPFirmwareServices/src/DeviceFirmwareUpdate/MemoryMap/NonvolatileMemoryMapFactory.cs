@@ -156,14 +156,14 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap
 
             // These guards keep the hard-coded memory IDs in step with the generated enumeration,
             // so the dictionary keys and the casts below refer to the right memories.
-            if (!Enum.IsDefined(typeof(MemoryTargetIdsV1), (int)eepromTargetMemoryId) || eepromTargetMemoryId != (int)MemoryTargetIdsV1.eeprom)
+            if (!Enum.IsDefined(typeof(MemoryTargetIdsV1), (int)eepromTargetMemoryId) || eepromTargetMemoryId != (int)MemoryTargetIdsV1.EzairoEeprom)
             {
-                throw new InvalidOperationException($"The eeprom target memory ID value {eepromTargetMemoryId} did not match the Piccolo interface definition value for enumeration {MemoryTargetIdsV1.eeprom}");
+                throw new InvalidOperationException($"The eeprom target memory ID value {eepromTargetMemoryId} did not match the Piccolo interface definition value for enumeration {MemoryTargetIdsV1.EzairoEeprom}");
             }
 
-            if (!Enum.IsDefined(typeof(MemoryTargetIdsV1), (int)flashTargetMemoryId) || flashTargetMemoryId != (int)MemoryTargetIdsV1.flash)
+            if (!Enum.IsDefined(typeof(MemoryTargetIdsV1), (int)flashTargetMemoryId) || flashTargetMemoryId != (int)MemoryTargetIdsV1.EzairoFlash)
             {
-                throw new InvalidOperationException($"The eeprom target memory ID value {flashTargetMemoryId} did not match the Piccolo interface definition value for enumeration {MemoryTargetIdsV1.flash}");
+                throw new InvalidOperationException($"The eeprom target memory ID value {flashTargetMemoryId} did not match the Piccolo interface definition value for enumeration {MemoryTargetIdsV1.EzairoFlash}");
             }
 
             foreach (ImageSegment slot in firmwareImageDefinition.ImageSegments)
@@ -393,7 +393,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.MemoryMap
                 filePath,
                 data,
                 checksum,
-                shouldUseCompressedAppAssetCrc: imageSegment.CompressIfSupported,
+                compressDataPayload: imageSegment.CompressIfSupported,
                 imageSegment.IncrementalDfuSegmentId.HasValue ? (int?)imageSegment.IncrementalDfuSegmentId.Value : null,
                 imageSegment.IncrementalDfuHash.HasValue ? (int?)imageSegment.IncrementalDfuHash.Value : null);
         }

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.TeldeLia.DataAccess;
@@ -14,6 +15,20 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
     /// </summary>
     internal class ApplicationPackageWriter : PackageWriter
     {
+        public ApplicationPackageWriter(IDeviceFirmwareUpdateImageParcelizerFactory deviceFirmwareUpdateImageParcelizerFactory,
+                                        IDfuPackageAgentStatusReaderEventDecoder getPackageAndAgentStatus,
+                                        IDeviceFirmwareUpdateRequestOperationAgent requestOperationRunner,
+                                        IDeviceFirmwareUpdateProgressReporter updateProgressReporter,
+                                        IParcelStreamWriter parcelStreamWriter,
+                                        ICategorizedLogger logger,
+                                        bool isSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug,
+                                        PRINOZO.Common.ComponentFramework.Utils.IDelayService delayService = null)
+            : base(deviceFirmwareUpdateImageParcelizerFactory, getPackageAndAgentStatus, requestOperationRunner, updateProgressReporter,
+                   parcelStreamWriter, logger, delayService,
+                   isSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug: isSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug)
+        {
+        }
+
         public override async Task<bool> ReadIsPackageTransferCompleteAsync()
         {
             await ReadCurrentAgentStateFromDeviceAsync()
@@ -26,8 +41,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             // The package is complete from checksumming through package check, and in every
             // parameter script download state.
-            if (AgentStatus.State >= DfuStatesV1.DFU_STATE_CHECKSUMING && AgentStatus.State <= DfuStatesV1.DFU_STATE_PACKAGE_CHECK
-                || AgentStatus.State >= DfuStatesV1.DFU_STATE_PARAMETER_SCRIPT_DOWNLOAD_IS_NEXT && AgentStatus.State <= DfuStatesV1.DFU_STATE_PARAMETER_SCRIPT_DOWNLOAD_COMPLETE)
+            if (AgentStatus.State >= DfuStatesV1.ValidatingImagePackage && AgentStatus.State <= DfuStatesV1.ImagePackageValidated
+                || AgentStatus.State >= DfuStatesV1.DownloadingScriptPackage && AgentStatus.State <= DfuStatesV1.ScriptPackageValidated)
                 return true;
 
             return false;
@@ -45,17 +60,17 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             // Validation is only requested right after the download; from the package check state
             // the code goes straight to the parameter script request.
-            if (AgentStatus.State == DfuStatesV1.DFU_STATE_PACKAGE_DOWNLOAD_COMPLETE)
+            if (AgentStatus.State == DfuStatesV1.DownloadingImagePackage)
             {
                 Logger.Info("Attempting to validate the Application Package.");
                 await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                    DfuRequestsV1.DFU_REQUEST_VALIDATE,
-                    DfuStatesV1.DFU_STATE_PACKAGE_CHECK).ConfigureAwait(false);
+                    DfuRequestsV1.ValidateImagePackage,
+                    DfuStatesV1.ImagePackageValidated).ConfigureAwait(false);
             }
 
             await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                    DfuRequestsV1.DFU_REQUEST_REQUEST_PARAMETER_SCRIPT,
-                    DfuStatesV1.DFU_STATE_PARAMETER_SCRIPT_DOWNLOAD_IS_NEXT)
+                    DfuRequestsV1.DownloadScriptPackage,
+                    DfuStatesV1.DownloadingScriptPackage)
                 .ConfigureAwait(false);
 
             Logger.Info($"Application Package validation passed for package ID: {PackageId:X} and transitioned to the the Parameter Script Package download state.");
@@ -82,7 +97,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             if (!needsReset)
             {
-                if (AgentStatus.State.IsInParameterScriptPackageTransferStage() || AgentStatus.State == DfuStatesV1.DFU_STATE_PACKAGE_CHECK)
+                if (AgentStatus.State.IsInParameterScriptPackageTransferStage() || AgentStatus.State == DfuStatesV1.ImagePackageValidated)
                 {
                     Logger.Info($"The application package has already been completely transferred for package ID {PackageId}");
                     return (true, null);
@@ -143,7 +158,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             // Any failure ends in an exception. The agent is reset first unless a reset already
             // happened, so the next attempt starts clean.
-            var creatingParcelizerIsNotSuccess = errorCode != PackageParcelizerCreationError.Success;
+            var creatingParcelizerIsNotSuccess = errorCode != PackageParcelizerCreationError.None;
             if (creatingParcelizerIsNotSuccess)
             {
                 if (wasResetPerformed)
@@ -162,7 +177,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             // In these states all parcels are already on the device, so the next sequence number
             // points past the last parcel.
-            if (AgentStatus.State.IsInParameterScriptPackageTransferStage() || AgentStatus.State == DfuStatesV1.DFU_STATE_PACKAGE_CHECK)
+            if (AgentStatus.State.IsInParameterScriptPackageTransferStage() || AgentStatus.State == DfuStatesV1.ImagePackageValidated)
             {
                 nextApplicationPackageSequenceNumber = ImageParcelizer.TotalParcelCount;
             }

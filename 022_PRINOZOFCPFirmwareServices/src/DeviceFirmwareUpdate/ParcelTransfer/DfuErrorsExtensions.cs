@@ -10,20 +10,20 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
         /// </summary>
         public static bool GetIsUpdateAgentResetRequired(this DfuErrors errorCode)
         {
-            var needsReset = (errorCode == DfuErrors.SwLoadLddAppId)
-                          || (errorCode == DfuErrors.SwLoadLddHwVer)
-                          || (errorCode == DfuErrors.SwLoadLddSwVer)
-                          || (errorCode == DfuErrors.SwLoadLddDataChk)
-                          || (errorCode == DfuErrors.SwLoadLddInitProcess)
-                          || (errorCode == DfuErrors.SwLoadInitDeviceIdMismatch)
-                          || (errorCode == DfuErrors.SwLoadInitSoftwareVersionInconsistent)
-                          || (errorCode == DfuErrors.SwLoadInitDataInitFailed)
-                          || (errorCode == DfuErrors.AppPackageInvalidSequence)
-                          || (errorCode == DfuErrors.AppPackageParcelSize)
-                          || (errorCode == DfuErrors.AppPackageIncomplete)
-                          || (errorCode == DfuErrors.PsInitAppHeaderInvalid)
-                          || (errorCode == DfuErrors.PsInitTransferFailure)
-                          || (errorCode == DfuErrors.PsPackageIncomplete);
+            var needsReset = (errorCode == DfuErrors.BadDfuId)
+                          || (errorCode == DfuErrors.UnsupportedPackageVersion)
+                          || (errorCode == DfuErrors.UnsupportedPackageVersion)
+                          || (errorCode == DfuErrors.BadPackageCrc)
+                          || (errorCode == DfuErrors.PackageIntegrityFailed)
+                          || (errorCode == DfuErrors.BadDfuId)
+                          || (errorCode == DfuErrors.UnsupportedPackageVersion)
+                          || (errorCode == DfuErrors.NvmDataValidationFailed)
+                          || (errorCode == DfuErrors.BadParcelSequenceNumber)
+                          || (errorCode == DfuErrors.ParcelDataError)
+                          || (errorCode == DfuErrors.PackageIntegrityFailed)
+                          || (errorCode == DfuErrors.BadScriptFileId)
+                          || (errorCode == DfuErrors.ScriptDataValidationFailed)
+                          || (errorCode == DfuErrors.ScriptDataValidationFailed);
 
             return needsReset;
         }

@@ -14,9 +14,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
         /// </summary>
         public static bool IsInApplicationPackageTransferStage(this DfuStatesV1 upgradeState)
         {
-            var result = (upgradeState == DfuStatesV1.StartApp) ||
-                         (upgradeState == DfuStatesV1.DownloadApp) ||
-                         (upgradeState == DfuStatesV1.AppDownloaded);
+            var result = (upgradeState == DfuStatesV1.ReadyToDownload) ||
+                         (upgradeState == DfuStatesV1.DownloadingImagePackage) ||
+                         (upgradeState == DfuStatesV1.ImagePackageValidated);
 
             return result;
         }
@@ -27,9 +27,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
         /// </summary>
         public static bool IsInParameterScriptPackageTransferStage(this DfuStatesV1 upgradeState)
         {
-            var result = (upgradeState == DfuStatesV1.StartPs) ||
-                         (upgradeState == DfuStatesV1.DownloadPs) ||
-                         (upgradeState == DfuStatesV1.PsDownloaded);
+            var result = (upgradeState == DfuStatesV1.DownloadingScriptPackage) ||
+                         (upgradeState == DfuStatesV1.ValidatingScriptPackage) ||
+                         (upgradeState == DfuStatesV1.ScriptPackageValidated);
 
             return result;
         }

@@ -236,8 +236,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             {
                 // If the error occurs after the asset is transferred (such as package validation). We need to reset the package
                 // because it was likely a bad or corrupt package.
-                if (AgentStatus.State == DfuStatesV1.DfuStateError ||
-                    AgentStatus.State == DfuStatesV1.DfuStateValidationError)
+                if (AgentStatus.State == DfuStatesV1.UpdateFailed ||
+                    AgentStatus.State == DfuStatesV1.ImagePackageValidationFailed)
                 {
                     Logger.Warn($"Package validation failed for package ID: {PackageId:X}, resetting DFU agent.");
                     await ResetAgentStateAsync(cancellationToken).ConfigureAwait(false);
@@ -358,7 +358,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
                     var firstError = WriteCommandResponses.FirstOrDefault(x => x != DfuErrors.NoError);
 
-                    var isTargetStateFailedWriteParcelResponse = usingAsyncParcelWrites && firstError == DfuErrors.DevPrivateAsyncDfuNotExpectedParcelState;
+                    var isTargetStateFailedWriteParcelResponse = usingAsyncParcelWrites && firstError == DfuErrors.WrongModeForParcelDelivery;
                     // Backoff only grows when the busy chain is the one right after the last fully
                     // written chain, which means the device is still working on the previous async
                     // write. The growth stops once the window reaches 4096 ms. Starting from 16
@@ -405,7 +405,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                         // kind.
                         if (WasBadBitstreamErrorObservedOnLastPackageTransferAttempt)
                         {
-                            throw new BadBitstreamException($"The DFU agent on the device returned {DfuErrors.DevPrivateBadBitstream} in response to a DfuWriteParcel command, must retry with differential DFU disabled: {IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug}.", IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug);
+                            throw new BadBitstreamException($"The DFU agent on the device returned {DfuErrors.BadBitstream} in response to a DfuWriteParcel command, must retry with differential DFU disabled: {IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug}.", IsSourceFirmwareVulnerableToDifferentialDfuBadBitstreamBug);
                         }
                     }
 #pragma warning restore IDE0019 // Use Pattern Matching
@@ -499,10 +499,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
         protected async Task ResetAgentStateAsync(CancellationToken cancellationToken)
         {
             // Don't reset if the device is either attempting to reboot (target firmware) or already booted on the target firmware and can't be reset.
-            if (AgentStatus.State == DfuStatesV1.DfuAwaitingReset ||
-                AgentStatus.State == DfuStatesV1.DfuAwaitingReconnection ||
-                AgentStatus.State == DfuStatesV1.DfuAwaitingFirmwareConfirmation ||
-                AgentStatus.State == DfuStatesV1.DfuRestarting)
+            if (AgentStatus.State == DfuStatesV1.StartingTarget ||
+                AgentStatus.State == DfuStatesV1.ReconnectingTarget ||
+                AgentStatus.State == DfuStatesV1.FinalizingUpdate ||
+                AgentStatus.State == DfuStatesV1.RestartingTarget)
             {
                 Logger.Error("Cannot reset the DFU agent's state while running the target image when the target firmware image has not completed being confirmed." + Environment.NewLine + "\t" +
                     $"Current state: {AgentStatus.State}, Error (if any): {AgentStatus.Error}");
@@ -510,25 +510,25 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             }
 
             // The Initialization starting state does not need to be set, all others need reset.
-            if (AgentStatus.State != DfuStatesV1.DfuInitializationState)
+            if (AgentStatus.State != DfuStatesV1.Ready)
             {
                 await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                    DfuRequestsV1.RequestDfuFinish, DfuStatesV1.DfuInitializationState, cancellationToken).ConfigureAwait(false);
+                    DfuRequestsV1.Reset, DfuStatesV1.Ready, cancellationToken).ConfigureAwait(false);
             }
 
             // Reset the target package information since we're transitioning back to needing 'write image confirmation' (aka DfuPrepare) operation.
             await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                DfuRequestsV1.RequestDfuStart, DfuStatesV1.DfuAwaitingImageConfirmation, cancellationToken).ConfigureAwait(false);
+                DfuRequestsV1.Reset, DfuStatesV1.AwaitingTransfer, cancellationToken).ConfigureAwait(false);
             // The order is fixed: Finish leads to Initialization, Start leads to
             // AwaitingImageConfirmation, and Prepare leads to AwaitingData. Each step waits for
             // its target state before the next request is sent.
             await RequestOperationRunner.RequestOperationAndWaitForTargetStateTransitionAsync(
-                DfuRequestsV1.Prepare, DfuStatesV1.DfuAwaitingData, cancellationToken).ConfigureAwait(false);
+                DfuRequestsV1.Prepare, DfuStatesV1.ReadyToDownload, cancellationToken).ConfigureAwait(false);
             var remainingBytes = default(ArraySegment<byte>);
             // The cached package info is replaced with all-zero identifier fields, so the next
             // IsAgentStateResetRequiredForUpdatePackage sees a package mismatch unless the package
             // ID maps to zero.
-            PackageInformation = new DfuGetPackageInfoV1aResponse(new ArraySegment<byte>(DfuGetPackageInfoV1aResponse.ToBytes(0, 0, 0).ToArray()), ref remainingBytes);
+            PackageInformation = new DfuGetPackageInfoV1aResponse(new ArraySegment<byte>(DfuGetPackageInfoV1aResponse.ToBytes(0, 0, 0).ToArray()), out remainingBytes);
         }
 
         /// <summary>
@@ -548,7 +548,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             }
             // Any state ordered before AwaitingData means the agent has not been prepared for
             // data, so resuming is impossible. This relies on the enum order of DfuStatesV1.
-            if (AgentStatus.State < DfuStatesV1.DfuAwaitingData)
+            if (AgentStatus.State < DfuStatesV1.ReadyToDownload)
             {
                 return true;
             }
@@ -562,12 +562,12 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             // other state at or beyond AwaitingData forces a reset.
             switch (AgentStatus.State)
             {
-                case DfuStatesV1.DfuAwaitingData:
-                case DfuStatesV1.DfuReceivingData:
-                case DfuStatesV1.DfuFailure:
-                case DfuStatesV1.DfuValidating:
-                case DfuStatesV1.DfuValidationError:
-                case DfuStatesV1.DfuValidationComplete:
+                case DfuStatesV1.ReadyToDownload:
+                case DfuStatesV1.DownloadingImagePackage:
+                case DfuStatesV1.UpdateFailed:
+                case DfuStatesV1.ValidatingImagePackage:
+                case DfuStatesV1.ImagePackageValidationFailed:
+                case DfuStatesV1.ImagePackageValidated:
                     return false;
                 default:
                     return true;

@@ -23,6 +23,21 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
         private int _applicationPackageParcelCount;
 
+        public ParameterScriptPackageWriter(IParameterScriptPackageDataGenerator parameterScriptGenerator,
+                                            IVoiceDataFileMigration voiceFileDataMigration,
+                                            IDeviceFirmwareUpdateImageParcelizerFactory deviceFirmwareUpdateImageParcelizerFactory,
+                                            IDfuPackageAgentStatusReaderEventDecoder getPackageAndAgentStatus,
+                                            IDeviceFirmwareUpdateRequestOperationAgent requestOperationRunner,
+                                            IDeviceFirmwareUpdateProgressReporter updateProgressReporter,
+                                            IParcelStreamWriter parcelStreamWriter,
+                                            ICategorizedLogger logger)
+            : base(deviceFirmwareUpdateImageParcelizerFactory, getPackageAndAgentStatus, requestOperationRunner, updateProgressReporter,
+                   parcelStreamWriter, logger)
+        {
+            _parameterScriptGenerator = parameterScriptGenerator.ThrowIfNull(nameof(parameterScriptGenerator));
+            _voiceFileDataMigration = voiceFileDataMigration;
+        }
+
         /// <summary>
         /// Always false, so a transfer is never skipped as already complete and the script package
         /// is always sent again.
@@ -41,7 +56,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             // Waits for the device to reach PsDownloaded after the validate request; validation
             // counts as passed only once that state is reached.
             await RequestOperationRunner.
-                RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.PsValidate, DfuStatesV1.PsDownloaded, cancellationToken)
+                RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.ValidateScriptPackage, DfuStatesV1.ScriptPackageValidated, cancellationToken)
                 .ConfigureAwait(false);
 
             Logger.Info($"Parameter Script Package validation passed for package ID: {PackageId:X}, ready to switch to target image.");
@@ -73,9 +88,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             // part as 1000 of 1000 parcels.
             _applicationPackageParcelCount = 1000;
 
-            if ((AgentStatus.State != DfuStatesV1.AppDownloaded)
-             && (AgentStatus.State != DfuStatesV1.StartPs)
-             && (AgentStatus.State != DfuStatesV1.PsDownloaded))
+            if ((AgentStatus.State != DfuStatesV1.ImagePackageValidated)
+             && (AgentStatus.State != DfuStatesV1.DownloadingScriptPackage)
+             && (AgentStatus.State != DfuStatesV1.ScriptPackageValidated))
             {
                 Logger.Error($"The current DFU Agent state of {AgentStatus.State} is not one of the states we can transition to transferring the Parameter Script Package from.");
 
@@ -84,7 +99,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 
             var transitionToTransferState = true;
 
-            if (AgentStatus.State == DfuStatesV1.AppDownloaded)
+            if (AgentStatus.State == DfuStatesV1.ImagePackageValidated)
             {
                 Logger.Info("Preparing to transition to the Parameter Script Package transfer state.");
             }
@@ -92,7 +107,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
             {
                 // Only StartPs with sequence number zero means no parcel has been sent yet; a
                 // nonzero sequence number there still needs a restart to rewind.
-                if ((AgentStatus.State == DfuStatesV1.StartPs) && (PackageInformation.SequenceNumber == 0))
+                if ((AgentStatus.State == DfuStatesV1.DownloadingScriptPackage) && (PackageInformation.SequenceNumber == 0))
                 {
                     Logger.Info("The device is already at the parameter script download state; no additional transitions are required.");
 
@@ -109,7 +124,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                 // The same start request both moves on from AppDownloaded and rewinds from
                 // PsDownloaded or a partly sent StartPs.
                 await RequestOperationRunner.
-                    RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.PsStartTransfer, DfuStatesV1.StartPs, cancellationToken)
+                    RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.DownloadScriptPackage, DfuStatesV1.DownloadingScriptPackage, cancellationToken)
                     .ConfigureAwait(false);
 
                 Logger.Info("Transitioned to the Parameter Script Package transfer state.");

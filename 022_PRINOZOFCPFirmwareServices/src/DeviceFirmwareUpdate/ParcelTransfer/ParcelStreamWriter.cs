@@ -178,7 +178,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 						var seqNumber = prevFirstSeqNumberInChain.Value + offsetInChain;
 						// Only a full device queue in async mode allows a retry; any other error
 						// ends the transfer after this batch is reported.
-						if (asyncWriteParcelSupported && errorCode == DfuErrors.DFUParcelQueueFull)
+						if (asyncWriteParcelSupported && errorCode == DfuErrors.NotReadyForParcel)
 						{
 							sendNewChainQuery = true;
 							canSendParcelToStartNextChain = false;

@@ -120,7 +120,7 @@ public class ApplicationPackageContentParcelizersFactory : IApplicationPackageNv
         // count check near the end expects exactly this total.
         var applicationPackageParcelizers = new List<IContentParcelizer>((_applicationPackageAssets.Sum(kvp => kvp.Value.Count)) + 2)
         {
-            new BeginApplicationOrScriptPackageParcelizer(_parcelFactory, true, parcelLength: currentParcelDataLength, includeBookmarks: _supportBookmarks)
+            new BeginApplicationOrScriptPackageParcelizer(_parcelFactory, true, includeFirstBookmarkParcelDataLength: _supportBookmarks ? currentParcelDataLength : null)
         };
 
         // Sequence numbers continue from the parcels of the begin parcelizer, so the first block's

@@ -221,7 +221,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
             {
                 // Rounded up to a valid parcel length, so the tail is zero-padded. The checksum
                 // covers only the unpadded data.
-                var specialSizeDataArray = new byte[(int)remainingCountOfBytesToTransfer.GetMinimumParcelDataLengthRequiredForPayload()];
+                var specialSizeDataArray = new byte[(int)ParcelDataByteLengthExtensions.GetMinimumParcelDataLengthRequiredForPayload(remainingCountOfBytesToTransfer)];
                 //Copy into from where we are into the new array
                 Array.Copy(sourceArray, sourceArray.Length - remainingCountOfBytesToTransfer, specialSizeDataArray, 0, remainingCountOfBytesToTransfer);
                 //The rest is initialized to 0 already

@@ -24,7 +24,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
 
         public ArbitraryParameterScriptOpcodeAndDataScriptElement(DfuGetScriptOpcodes scriptOpcode, byte[] scriptData, int? estimatedTargetScriptSizeInBytes = null)
         {
-            _scriptOpcodeAndArguments = scriptData.ThrowIfNull(nameof(scriptData));
+            _scriptOpcodeAndArguments = ObjectExtensions.ThrowIfNull(scriptData, nameof(scriptData));
             Opcode = scriptOpcode;
             // When no estimate is given, the target size defaults to the byte count, so an
             // estimate larger than Length must be passed in explicitly.

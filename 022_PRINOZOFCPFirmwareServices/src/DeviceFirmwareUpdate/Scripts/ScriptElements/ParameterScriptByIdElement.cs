@@ -125,7 +125,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             /* DFU elements that don't support descendants (i.e. 'object' elements: FCGetContextObject and FCGetGetObject) have Context ID and Entity (Data) ID bytes whereas
             DFU elements that support descendutants (all others) have Context ID and Entity (Context) ID bytes
             The Entity ID is expected to be big endian so that's the same byte order in which we need to emit it */
-            int descendantEntityId = this.Opcode == DfuGetScriptOpcodes.FCGetContextObject ? this.GroupId.ThrowIfHasNoValue(nameof(this.GroupId)) : this.LogicalParameterId.ThrowIfHasNoValue(nameof(this.LogicalParameterId));
+            int descendantEntityId = this.Opcode == DfuGetScriptOpcodes.ScriptSaveGroupV1 ? this.GroupId.ThrowIfHasNoValue(nameof(this.GroupId)) : this.LogicalParameterId.ThrowIfHasNoValue(nameof(this.LogicalParameterId));
             // Packs the context ID into the high 16 bits and the entity ID into the low 16 bits,
             // then emits 4 bytes big-endian. For example, context 0x0102 with entity 0x0304 gives
             // 0x01020304, written as bytes 01 02 03 04. The ushort casts keep each half to 16

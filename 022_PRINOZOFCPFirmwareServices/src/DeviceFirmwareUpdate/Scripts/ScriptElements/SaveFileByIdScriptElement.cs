@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
         public FileTypeIds FileTypeId { get; }
         
         // <inheritdoc />
-        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.SaveFile;
+        public DfuGetScriptOpcodes Opcode => DfuGetScriptOpcodes.ScriptSaveContextV1;
 
         /// <inheritdoc />
         public void WriteScriptElementDataBytesToArray(byte[] targetArray, int targetIndex)

@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             }
 
             // Only the IDs are kept. Each one is written as two bytes in the data section.
-            this._parameterIdsToSave = parameters.Select(x => x.Id).AsList();
+            this._parameterIdsToSave = parameters.Select(x => (int)x.Id).AsList();
 
             // 8 bits per param for prodid definition
             // 8 bits per param for element count of 1 
