@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation;
+using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Protocols.Piccolo;
+using PRINOZO.FCP.Protocols.Piccolo.Commands;
+using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using Xunit;
+
+namespace ProFit.Tests.DeviceFirmwareUpdate
+{
+    /// <summary>
+    /// The DFU request agent over a device's update agent: a request is sent, the device answers
+    /// at once whether it accepts it, then reports its progress through DFU status events.
+    /// </summary>
+    public class DfuRequestOperationAgentTests
+    {
+        /// <summary>
+        /// Test stand-in of a hearing aid's DFU agent, answering the Piccolo DFU commands the
+        /// request agent uses and raising the status-changed events a real device sends.
+        /// </summary>
+        private sealed class DfuDevice : IDfuRequestV1Command, IEnsSubscribeV1Command, IPiccoloEventNotificationServiceNotifier, IDfuPackageAgentStatusReaderEventDecoder
+        {
+            private readonly Dictionary<DfuRequestsV1, DfuStatesV1> _outcomes;
+            private volatile IReadOnlyList<byte> _status;
+
+            public DfuDevice(DfuStatesV1 state, Dictionary<DfuRequestsV1, DfuStatesV1> outcomes)
+            {
+                _outcomes = outcomes;
+                _status = DfuGetStatusV1aResponse.ToBytes(true, false, false, state, DfuErrors.None);
+            }
+
+            public List<(bool Subscribe, SubscribeEventGroupIds Group)> Subscriptions { get; } = new();
+            public bool IsSupported => true;
+            public event EventHandler<IPiccoloEventNotification> PiccoloEventReceived;
+
+            public Task<DfuErrors> RequestAsync(DfuRequestsV1 request)
+            {
+                if (!_outcomes.TryGetValue(request, out var finalState))
+                {
+                    return Task.FromResult(DfuErrors.RequestDenied);
+                }
+
+                var startState = DecodeResponse(new ArraySegment<byte>(_status.ToArray()), out _).State;
+                _ = Task.Run(() =>
+                {
+                    Report(true, startState, DfuErrors.None);
+                    Report(false, finalState, finalState == DfuStatesV1.ImagePackageValidationFailed ? DfuErrors.PackageIntegrityFailed : DfuErrors.None);
+                });
+                return Task.FromResult(DfuErrors.None);
+            }
+
+            private void Report(bool requestInProgress, DfuStatesV1 state, DfuErrors error)
+            {
+                _status = DfuGetStatusV1aResponse.ToBytes(true, requestInProgress, false, state, error);
+                PiccoloEventReceived?.Invoke(this, new PiccoloEventNotification(PiccoloEventGroupId.DFU, 1, _status));
+            }
+
+            public Task<IDfuGetStatusV1aResponse> GetDeviceFirmwareUpgradeStatusAsync() =>
+                Task.FromResult(DecodeResponse(new ArraySegment<byte>(_status.ToArray()), out _));
+
+            public IDfuGetStatusV1aResponse DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes) =>
+                new DfuGetStatusV1aResponse(responseFromAid, out remainingBytes);
+
+            public Task SubscribeAsync(bool subscribe, SubscribeEventGroupIds groupId, IReadOnlyList<byte> bitmap)
+            {
+                Subscriptions.Add((subscribe, groupId));
+                return Task.CompletedTask;
+            }
+
+            public Task<IDfuGetPackageInfoV1aResponse> GetDeviceFirmwareUpgradePackageInformationAsync() => throw new NotSupportedException();
+            public IPiccoloCommand<DfuErrors> CreateCommand(DfuRequestsV1 request) => throw new NotSupportedException();
+            public IPiccoloCommand<INullResponse> CreateCommand(bool subscribe, SubscribeEventGroupIds groupId, IReadOnlyList<byte> bitmap) => throw new NotSupportedException();
+        }
+
+        public class WiredConnection : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
+        }
+
+        private static DeviceFirmwareUpdateRequestOperationAgent CreateAgent(DfuDevice device, bool unsubscribeBeforeUpdate = false) =>
+            new(device, device, device, device, DispatchProxy.Create<IDeviceConnection, WiredConnection>(), DiscardCategorizedLogger.Common,
+                TimeSpan.FromSeconds(10), unsubscribeBeforeUpdate);
+
+        [Fact]
+        public async Task APreparedAgentIsReadyToDownloadOnceTheDeviceReportsTheRequestDone()
+        {
+            var device = new DfuDevice(DfuStatesV1.Ready, new() { [DfuRequestsV1.Prepare] = DfuStatesV1.ReadyToDownload });
+            using var agent = CreateAgent(device, unsubscribeBeforeUpdate: true);
+            // A package writer first waits for pending work and reads the state, then requests.
+            Assert.Equal(DfuStatesV1.Ready, (await agent.WaitForDfuAgentToFinishPendingWorkAndReturnAgentStatusAsync()).State);
+
+            await agent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.Prepare, DfuStatesV1.ReadyToDownload);
+
+            var status = await agent.WaitForDfuAgentToFinishPendingWorkAndReturnAgentStatusAsync();
+            Assert.Equal(DfuStatesV1.ReadyToDownload, status.State);
+            Assert.False(status.RequestInProgress);
+            Assert.Contains((true, SubscribeEventGroupIds.DFU), device.Subscriptions);
+        }
+
+        [Fact]
+        public async Task ARequestTheDeviceRefusesOrThatEndsInAnotherStateFails()
+        {
+            var device = new DfuDevice(DfuStatesV1.DownloadingImagePackage,
+                new() { [DfuRequestsV1.ValidateImagePackage] = DfuStatesV1.ImagePackageValidationFailed });
+            using var agent = CreateAgent(device);
+            await agent.WaitForDfuAgentToFinishPendingWorkAndReturnAgentStatusAsync();
+
+            var refused = await Assert.ThrowsAsync<DfuAgentRequestedOperationFailedException>(() =>
+                agent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.UpdateFirmware, DfuStatesV1.FinalizingUpdate));
+            Assert.True(refused.InitialRequestReturnedAnError);
+            Assert.Equal(DfuErrors.RequestDenied, refused.ErrorCode);
+
+            var failed = await Assert.ThrowsAsync<DfuAgentRequestedOperationFailedException>(() =>
+                agent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.ValidateImagePackage, DfuStatesV1.ImagePackageValidated));
+            Assert.False(failed.InitialRequestReturnedAnError);
+            Assert.Equal(DfuStatesV1.ImagePackageValidationFailed, failed.FinalState);
+            Assert.Equal(DfuErrors.PackageIntegrityFailed, failed.ErrorCode);
+        }
+    }
+}
