@@ -3,7 +3,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
-using PRINOZO.VirtualFitting.Features.UserControls.Adjustments;
 using System;
 
 namespace PRINOZO.VirtualFitting.Features.UserControls.Implementation;

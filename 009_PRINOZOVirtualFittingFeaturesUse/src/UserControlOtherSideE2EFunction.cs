@@ -25,5 +25,18 @@ namespace PRINOZO.VirtualFitting.Features.UserControls
         public static UserControlOtherSideE2EFunction Volume { get; } = new UserControlOtherSideE2EFunction("Volume");
 
         public static UserControlOtherSideE2EFunction PowerOff { get; } = new UserControlOtherSideE2EFunction("PowerOff");
+
+        /// <summary>
+        /// The kind of the gesture functions this function follows on the other side, as
+        /// <see cref="UserControlFunctionTypeExtensions.ToUserControlFunctionType"/> names them.
+        /// </summary>
+        public UserControlFunctionType FunctionType =>
+            this == AccessoryStreamStartStop ? UserControlFunctionType.AccessoryStream
+            : this == TinnitusLevel ? UserControlFunctionType.Tinnitus
+            : this == Memory ? UserControlFunctionType.Memory
+            : this == Mute ? UserControlFunctionType.Mute
+            : this == Volume ? UserControlFunctionType.Volume
+            : this == PowerOff ? UserControlFunctionType.PowerOff
+            : UserControlFunctionType.None;
     }
 }

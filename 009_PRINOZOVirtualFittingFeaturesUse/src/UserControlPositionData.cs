@@ -2,7 +2,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
-using PRINOZO.VirtualFitting.Features.UserControls.Shared.PositionMaps;
 using System;
 using System.Collections.Generic;
 

@@ -178,7 +178,7 @@ public class UserControlPositionDataKey : StringEnumerationBase<UserControlPosit
     /// <param name="crosType">The desired CROS type of the melverex data</param>
     public string GetMelverexKeyForCrosType(CrosDeviceType crosType) => crosType switch
     {
-        CrosDeviceType.xTerm => ReceiverKey,
+        CrosDeviceType.Receiver => ReceiverKey,
         CrosDeviceType.Transmitter => TransmitterKey,
         _ => HearingAidKey,
     };

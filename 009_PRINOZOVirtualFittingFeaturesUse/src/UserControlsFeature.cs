@@ -324,7 +324,7 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Implementation
                 // A single push button without a volume control defaults the short press to
                 // Disabled. Each branch enables the chosen position before setting it, because the
                 // position map may have it disabled.
-                if (_circuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.NoVolumeControl &&
+                if (_circuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.None &&
                     _circuitConfiguration.SwitchType == SwitchType.SinglePushButton)
                 {
                     if (Gestures.TryGetValue(UserControlGesture.GestureShortPress, out var gestureAdjustment) &&

@@ -289,22 +289,22 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
             CircuitConfiguration circuitConfiguration = context.HearingAidConfiguration.CircuitConfiguration;
 
             return new UserControlsFeature(
-                gestureAdjustments: gestureAdjustmentObjects,
+                gestures: gestureAdjustmentObjects,
                 otherSideE2EAdjustments: otherSideE2EAdjustmentObjects,
-                positionData: positionDataObjects,
+                positionDataObjects: positionDataObjects,
                 tapSensitivityAdjustment: tapSensitivityAdjustment,
                 crosDeviceType: context.HearingAidConfiguration.CrosDeviceType,
                 forcesMemoryE2EForPhoneStreaming: forcesMemoryE2EForPhoneStreaming,
                 t2RemoteAdjustment: t2RemoteAdjustment,
                 isPiccolo: context.FirmwareConfigurationVersion.FirmwarePlatform.IsPiccolo(),
                 connectivityCapabilities: context.HearingAidConfiguration.ConnectivityCapabilities,
-                version: context.FirmwareConfigurationVersion,
+                firmwareConfigurationVersion: context.FirmwareConfigurationVersion,
                 circuitConfiguration: circuitConfiguration,
-                userControlsForceE2ECapability: userControlsForceE2ECapability,
-                t2RemoteControlType: t2RemoteControlType,
-                privateAdaptiveTuningE2ESet: privateAdaptiveTuningE2ESet,
-                phoneCallContextualUiEnabled: phoneCallContextualUiEnabled,
-                privateE2ESetAdjustment: privateE2ESet);
+                functionsWhereE2EShouldBeForcedOn: userControlsForceE2ECapability,
+                supportedT2RemoteType: t2RemoteControlType,
+                privateAdaptiveTuningE2ESyncEnabled: privateAdaptiveTuningE2ESet,
+                phoneCallContextualUIEnabled: phoneCallContextualUiEnabled,
+                privateE2eContextualUiSyncEnabled: privateE2ESet);
         }
 
         #endregion
@@ -366,10 +366,10 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
 
                     var gestureAdjustment = new GestureAdjustment(
                         userControlGesture: new UserControlGesture(userControlGesture),
-                        functionAdjustment: functionAdjustment,
+                        gestureAdjustment: functionAdjustment,
                         earToEarAdjustment: e2eAdjustment,
                         enableAdjustment: enableAdjustment,
-                        labelKey: headerLabelKey);
+                        catStringKeyOverride: headerLabelKey);
 
                     gestureAdjustments[gestureAdjustment.UserControlGesture] = gestureAdjustment;
 
@@ -390,10 +390,10 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
 
                         var gestureAdjustmentForTx = new GestureAdjustment(
                             userControlGesture: new UserControlGesture((string)userControlGesture + Transmitter),
-                            functionAdjustment: functionAdjustmentForTx,
+                            gestureAdjustment: functionAdjustmentForTx,
                             earToEarAdjustment: e2eAdjustmentForTx,
                             enableAdjustment: null,
-                            labelKey: null);
+                            catStringKeyOverride: null);
 
                         gestureAdjustments[gestureAdjustmentForTx.UserControlGesture] = gestureAdjustmentForTx;
                     }
@@ -611,7 +611,7 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
             // a hearing aid is moved between CROS/no-CROS.
             if (!featureData.AdjustmentDataDictionary.ContainsKey(positionMapKey))
             {
-                positionMapKey = key.GetMelverexKeyForCrosType(CrosDeviceType.Normal);
+                positionMapKey = key.GetMelverexKeyForCrosType(CrosDeviceType.HearingAidOnly);
             }
 
             // Unlike the IfExists calls, this uses the non-optional creator. The key chosen above,
@@ -645,7 +645,7 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
             // a hearing aid is moved between CROS/no-CROS.
             if (!featureData.AdjustmentDataDictionary.ContainsKey(positionMapKey))
             {
-                positionMapKey = key.GetMelverexKeyForCrosType(CrosDeviceType.Normal);
+                positionMapKey = key.GetMelverexKeyForCrosType(CrosDeviceType.HearingAidOnly);
             }
 
             positionData.PositionMap = positionMapFactory.CreateStringBasedPositionMap<UserControlFunction>(featureData, positionMapKey, presetConfiguration);

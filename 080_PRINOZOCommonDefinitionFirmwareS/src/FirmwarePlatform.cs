@@ -52,5 +52,11 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         // The Piccolo platform from which the phrase service loads the phone-left-behind phrase (022); no configuration
         // version of this source maps to it, so it stands last (a guess).
         Rainier,
+
+        // Platforms the user controls (009, 048) compare with: from Tortuga the extended press of a button is its
+        // medium press, from Sabik short and extended press act together. No configuration version of this source maps
+        // to them; they stand last (a guess), so every platform here is below them.
+        Tortuga,
+        Sabik,
     }
 }

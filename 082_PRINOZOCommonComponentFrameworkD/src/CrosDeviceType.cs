@@ -22,6 +22,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Ganymede = 10,
         PiccoloCABridge = 11,
         MockWithHEData = 12,
+        CrosIT = 13,
 
         /// <summary>The spellings most callers use for <see cref="Transmitter"/> and <see cref="Receiver"/>.</summary>
         Cros = Transmitter,

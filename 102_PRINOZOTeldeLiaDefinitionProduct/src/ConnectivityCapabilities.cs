@@ -50,6 +50,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         ABPlusConnectivity = 0b100000_00000000,
         DisableProgramKeyCycling = 0b1000000_00000000,
         ClassicA2DP = 0b10000000_00000000,
-        CommunicationE2E = 0b1_00000000_00000000
+        CommunicationE2E = 0b1_00000000_00000000,
+        ReceiverMirroring = 0b10_00000000_00000000
     }
 }
