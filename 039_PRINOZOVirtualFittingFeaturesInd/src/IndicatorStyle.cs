@@ -30,5 +30,15 @@ namespace PRINOZO.VirtualFitting.Features.Indicators
         public static IndicatorStyle VolumeControlScheme2TwoBeeps { get; } = new IndicatorStyle("VolumeControlScheme2TwoBeeps");
 
         public static IndicatorStyle VolumeControlScheme2FourBeeps { get; } = new IndicatorStyle("VolumeControlScheme2FourBeeps");
+
+        /// <summary>
+        /// Speech for the spoken style, tone for every other (a tone, a warble tone or volume control beeps).
+        /// </summary>
+        public IndicatorStyleCategory Category => this == Speech ? IndicatorStyleCategory.Speech : IndicatorStyleCategory.Tone;
+
+        /// <summary>
+        /// Whether the style plays one tone of the indicator's own frequency (a tone, with or without post cue).
+        /// </summary>
+        public bool IsPureTone => this == Tone || this == ToneWithPostCue;
     }
 }

@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
         [NeedsDependency(Required = false)] protected readonly ITinnitusFeature TinnitusFeature;
         [NeedsDependency(Required = false)] protected readonly IUserControlsFeature UserControlsFeature;
         [NeedsBinauralDependency(Required = false)] protected readonly IUserControlsFeature OtherSideUserControlsFeature;
-        [NeedsDependency] protected readonly MirrorChangesSuppression.IMirrorChangesSuppressor MirrorChangesSuppressor;
+        [NeedsDependency] protected readonly Framework.MirrorChangesSuppression.IMirrorChangesSuppressor MirrorChangesSuppressor;
         [NeedsBinauralDependency(Required = false)] protected readonly IIndicatorsFeature OtherSideIndicatorsFeature;
         [NeedsBinauralDependency(Required = false)] protected readonly IEnvironmentsFeature _otherSideEnvironmentsFeature;
         [NeedsBinauralDependency(Required = false)] protected readonly IPatientInformationFeature _otherSidePatientInformationFeature;

@@ -61,6 +61,11 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
         public override bool SupportsInputReferredSpeechIndicators => false;
 
+        /// <summary>
+        /// These aids keep no indicators of a CROS transmitter, so there is none for any event.
+        /// </summary>
+        public override IIndicator GetTransmitterIndicator(IndicatorEvent indicator) => null;
+
         #endregion
 
         #region Framework overrides

@@ -9,7 +9,6 @@
     using PRINOZO.VirtualFitting.Features.Framework;
     using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
     using PRINOZO.VirtualFitting.Features.Framework.Data;
-    using PRINOZO.VirtualFitting.Features.Framework.Manipulators;
     using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
     using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
     using PRINOZO.VirtualFitting.Features.Indicators.Implementation;
