@@ -863,7 +863,7 @@ namespace ProFit.Application.FittingLogicCore
             foreach (var instrument in instrumentsWithActualVirtualHearingAids)
             {
                 // Has firmware that does not support the icon
-                bool hasFirmwareWithoutSupport = instrument.FirmwareVersion != null && instrument.FirmwareVersion.FirmwarePlatform == FirmwarePlatform.EncodedAudio && instrument.FirmwareVersion.CompareTo(FirmwareVersion.Parse("10.0.1.0.0")) < 0;
+                bool hasFirmwareWithoutSupport = instrument.FirmwareVersion != null && instrument.FirmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart && instrument.FirmwareVersion.CompareTo(FirmwareVersion.Parse("10.0.1.0.0")) < 0;
 
                 // Is configured for LE audio
                 IAccessoriesLEAudioFeature leAudio = instrument.VirtualHearingAid?.GetComponent<IAccessoriesLEAudioFeature>();

@@ -330,7 +330,7 @@ namespace ProFit.Application.TechnicalToolbox
             ExportModelCentersCommand = new ExportVisibleCurvesCommand(this, modelCenters);
             // These exports are only created for the Hp4Em platform and later. On older platforms
             // the four command properties below stay null, so bindings to them must allow null.
-            if (instrument.VirtualHearingAid.FirmwareConfigurationVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Hp4Em))
+            if (instrument.VirtualHearingAid.FirmwareConfigurationVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Tesla))
             {
                 var teslaModelCenters = new[] { 100, 156, 469, 781, 1094, 1406, 1718, 2031, 2344, 2654, 2969, 3281, 3594, 3906, 4219, 4531, 4844, 5156, 5625, 6250, 6875, 7500, 8125, 8750, 9375, 10000 };
                 ExportTeslaModelCentersCommand = new ExportVisibleCurvesCommand(this, teslaModelCenters);

@@ -41,7 +41,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Factory
             // Both conditions are needed; CreateComponent indexes the dictionary by this key
             // without checking.
             return context.FeatureDataDictionary.ContainsKey(AccessoriesFeatureDataKey) &&
-                   context.FirmwareConfigurationVersion.FirmwarePlatform.IsAtMost(FirmwarePlatform.Tavil);
+                   context.FirmwareConfigurationVersion.FirmwarePlatform.IsAtMost(FirmwarePlatform.Lamarr);
         }
 
         public override Type ComponentType => typeof(IAccessoriesFeature);

@@ -65,7 +65,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Factory
             }
 
             var hasData = context.FeatureDataDictionary.ContainsKey(AccessoriesFeatureDataKey);
-            var isPlatformSupported = context.FirmwareConfigurationVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.ELO);
+            var isPlatformSupported = context.FirmwareConfigurationVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Mozart);
             // Both list keys must be present, because CreateComponent reads them through the
             // indexer and would throw KeyNotFoundException without them.
             var hasAdjustments = hasData && context.FeatureDataDictionary[AccessoriesFeatureDataKey].AdjustmentDataDictionary.ContainsKey(BroadcastDeviceListAdjustmentKey);

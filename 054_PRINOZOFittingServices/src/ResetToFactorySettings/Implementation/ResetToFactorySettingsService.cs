@@ -874,7 +874,7 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
 
             bool applyAftonBondKeyClearCommandWorkaround = false;
 
-            if (firmwareVersion.FirmwarePlatform == FirmwarePlatform.Platform_Joliet)
+            if (firmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart)
             {
                 // Firmware Configuration Version <= 20.1.0.13 in joliet requires a hand crafted clear bond keys command instead of using the provided command.
                 // We need to clear out bond keys themselves as well as delete certain data from afs and also deleting the programmer bond at the end...

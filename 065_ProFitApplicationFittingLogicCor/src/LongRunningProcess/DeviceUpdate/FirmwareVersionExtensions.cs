@@ -20,9 +20,9 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate
             // of listening for the MS Classic-like message we didn't earlier on.
             //
             // PP's MS Fw is lacking the manual agent reset in the 8.5.0.0.0 thru 8.5.0.1.0 range.
-            return version.FirmwarePlatform == FirmwarePlatform.MarvinAgent
+            return version.FirmwarePlatform == FirmwarePlatform.Mozart
                    && version < FirmwareVersion.Parse("10.2.0.10.0") ||
-                   version.FirmwarePlatform == FirmwarePlatform.HermesAgent
+                   version.FirmwarePlatform == FirmwarePlatform.Lamarr
                    && version < FirmwareVersion.Parse("8.5.0.2.0");
         }
     }

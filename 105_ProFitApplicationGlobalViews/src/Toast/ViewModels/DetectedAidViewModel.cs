@@ -474,7 +474,7 @@ public abstract class DetectedAidViewModel<T> : PropertyChangedViewModel, IDetec
             {
                 // The aid is flagged not ready when it is not branded by the suite or has no
                 // firmware platform.
-                if (!IsBrandedBySuite || FirmwareInformation.FirmwareConfiguration.FirmwarePlatform == PRINOZO.Common.Definition.FirmwareStructures.FirmwarePlatform.None)
+                if (!IsBrandedBySuite || FirmwareInformation.FirmwareConfiguration.FirmwarePlatform == PRINOZO.Common.Definition.FirmwareStructures.FirmwarePlatform.Unknown)
                 {
                     string errorMessage = UITranslator.GetString(ProFitStringKeys.DIALOG_MESSAGE_DISCOVERING_HEARING_AID);
                     AddIssue(errorMessage, IssueType.Error);
