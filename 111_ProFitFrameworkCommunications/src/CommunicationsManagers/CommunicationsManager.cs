@@ -423,12 +423,12 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				FittingConnectionStatus.ConnectedInFitting &&
 				(int)thisVHA.FirmwareConfigurationVersion.FirmwarePlatform >= 8)
 			{
-				EnvironmentName thisEnvironment = thisVHA.GetPresetEnvironment(presetIndex);
+				EnvironmentName thisEnvironment = PresetUtils.GetPresetEnvironment(thisVHA, presetIndex);
 				var otherDeviceVHA = GetDeviceModel(side.OtherSide()).VirtualHearingAid;
-				EnvironmentName otherEnvironment = otherDeviceVHA?.GetPresetEnvironment(presetIndex);
+				EnvironmentName otherEnvironment = PresetUtils.GetPresetEnvironment(otherDeviceVHA, presetIndex);
 				if (otherDeviceVHA != null &&
-					thisEnvironment.EnvironmentType == EnvironmentType.TelecoilEnvironment &&
-					otherEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
+					thisEnvironment.EnvironmentType == EnvironmentType.Telecoil &&
+					otherEnvironment.EnvironmentType == EnvironmentType.General)
 				{
 					// Do not force a refresh if we do not need it.
 					if (!_doNotMarkNextRefreshAsPending)
@@ -459,8 +459,8 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 				}
 				else if (_pendingRefreshCommand == null &&
 						 otherDeviceVHA != null &&
-						 otherEnvironment.EnvironmentType == EnvironmentType.TelecoilEnvironment
-						 && thisEnvironment.EnvironmentType == EnvironmentType.OmnidirectionalEnvironment)
+						 otherEnvironment.EnvironmentType == EnvironmentType.Telecoil
+						 && thisEnvironment.EnvironmentType == EnvironmentType.General)
 				{
 					_doNotMarkNextRefreshAsPending = true;
 				}
@@ -598,7 +598,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
 		public void ShowStandardDisconnectedMessage(FittingSide side)
 		{
-			if (side != FittingSide.None && side != FittingSide.Unknown)
+			if (side != FittingSide.None && side != FittingSide.Undefined)
 			{
 				foreach (IDeviceModel deviceModel in ProgrammerModel.DeviceModels.ViewFrom(side))
 				{
@@ -617,7 +617,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
 		public void HideStandardDisconnectedMessage(FittingSide side)
 		{
-			if (side != FittingSide.None && side != FittingSide.Unknown)
+			if (side != FittingSide.None && side != FittingSide.Undefined)
 			{
 				foreach (IDeviceModel deviceModel in ProgrammerModel.DeviceModels.ViewFrom(side))
 				{
@@ -683,7 +683,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 			{
 				errMsg = UITranslator.GetString(ProFitStringKeys.ID_RIGHT_DORMEREX_ERR_COMMUNICATION_WITH_RIGHT);
 			}
-			else if (side == FittingSide.Unknown || FittingSide.None == side)
+			else if (side == FittingSide.Undefined || FittingSide.None == side)
 			{
 				errMsg = UITranslator.GetString(ProFitStringKeys.ID_DORMEREX_ERROR_COMM_WITH_PROGRAMMER);
 			}
@@ -701,7 +701,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 		/// </summary>
 		public bool IsProgrammerConnected()
 		{
-			return ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.Idle
+			return ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.ConnectedButNotReady
 				   || ProgrammerStateMachine.ProgrammerStatus == ProgrammerConnectionStatus.Ready;
 		}
 
