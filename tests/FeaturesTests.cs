@@ -26,6 +26,7 @@ using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
+using PRINOZO.VirtualFitting.Features.Accessories;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -387,6 +388,19 @@ namespace ProFit.Tests.Features
             Assert.DoesNotContain(ParameterIdentifier.Parse("TNRThreshodEnvelopeShift"), feature.Parameters);
             var unknown = wiring.CreateContext(new Dictionary<string, FeatureData>(), new HearingAidConfiguration(), new FirmwareConfigurationVersion(12, 1, 1, 1, 0));
             Assert.DoesNotContain(new ReflectionFeatureDiscoveryMechanism().SupportedComponentFactories(unknown), f => f.ComponentType == typeof(IMobileCatchAllFeature));
+        }
+
+        [Fact]
+        public void SlotAccessoriesFeatureIsOfferedUpToLamarrAndLeftToLEAudioFromMozart()
+        {
+            var wiring = new FeatureWiring();
+            var data = new Dictionary<string, FeatureData> { ["Accessories"] = new FeatureData() };
+            bool Offered(FirmwareConfigurationVersion version) => new ReflectionFeatureDiscoveryMechanism()
+                .SupportedComponentFactories(wiring.CreateContext(data, new HearingAidConfiguration(), version))
+                .Any(f => f.ComponentType == typeof(IAccessoriesFeature));
+
+            Assert.True(Offered(new FirmwareConfigurationVersion(20, 1, 0, 13, 0)));
+            Assert.False(Offered(new FirmwareConfigurationVersion(21, 0, 0, 9, 0)));
         }
 
         [Fact]
