@@ -4,7 +4,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 {
     public static class PatientTypeHelper
     {
-        public static PatientType GetPatientType(int ageInMonths)
+        public static PatientType GetPatientType(this int ageInMonths)
         {
             var patientType = PatientType.Adult;
             // Integer division floors the age to whole years, so 239 months is 19 years and counts
@@ -14,7 +14,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             return patientType;
         }
 
-        public static int GetDslioAgeInMonths(DateTime birthdate)
+        public static int GetDslioAgeInMonths(this DateTime birthdate)
         {
             // Age in months from the current clock, rounded half away from zero and never below 1,
             // so a birthdate today or in the future gives 1.

@@ -25,6 +25,7 @@ namespace PRINOZO.VirtualFitting.HearingAid
         FirmwareConfigurationVersion FirmwareConfigurationVersion { get; }
         ILogicalParameterInterfaceVersion LogicalParameterInterfaceVersion { get; }
         int ManufacturingVariationPackageId { get; }
+        VirtualHearingAidCreationData VirtualHearingAidCreationData { get; }
 
         void SetPatientData(IPatientData patientData);
         void SetTargetPreferences(ITargetPreferences targetPreferences);

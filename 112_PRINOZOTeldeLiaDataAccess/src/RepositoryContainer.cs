@@ -14,7 +14,7 @@ namespace PRINOZO.Common.DataAccess
     /// dependencies on each other, and on the data access logger, are resolved when the container
     /// is built.
     /// </summary>
-    public class RepositoryContainer
+    public class RepositoryContainer : IEnumerable<object>
     {
         private static RepositoryContainer _default;
 
@@ -36,6 +36,13 @@ namespace PRINOZO.Common.DataAccess
         /// The repositories of the bundle, as the private objects of a device's command set.
         /// </summary>
         public object[] ToArray() => _repositories.ToArray();
+
+        /// <summary>
+        /// The repositories of the bundle, as the components the virtual hearing aid resolves its features against.
+        /// </summary>
+        public IEnumerator<object> GetEnumerator() => _repositories.GetEnumerator();
+
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 
         /// <summary>
         /// Returns the repository that implements T, or null when the bundle holds none.

@@ -1,4 +1,12 @@
 using PRINOZO.Common.Extensions.System;
+using System.Collections.Generic;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Utils;
+using PRINOZO.Common.Logging;
+using PRINOZO.VirtualFitting.Features.Framework.Data;
+using PRINOZO.VirtualFitting.Features.Framework.Discovery;
+using PRINOZO.VirtualFitting.Services.Framework.Data;
+using PRINOZO.VirtualFitting.Services.Framework.Discovery;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -16,6 +24,27 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
     /// </summary>
     public class UnmodeledVirtualHearingAidFactory : VirtualHearingAidFactoryBase, IVirtualHearingAidFactory
     {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="UnmodeledVirtualHearingAidFactory"/> class; what is not given
+        /// falls back to the defaults of <see cref="VirtualHearingAidFactoryBase"/>.
+        /// </summary>
+        public UnmodeledVirtualHearingAidFactory(
+            ICommonDataPath commonDataPath,
+            RepositoryContainer dataAccess,
+            FeatureDiscoveryMechanism featureDiscoveryMechanism = null,
+            VirtualFittingServiceDiscoveryMechanism serviceDiscoveryMechanism = null,
+            ComponentDiscoveryMechanism<ComponentFactory<EAModelCreationContext>, EAModelCreationContext> eaModelDiscoveryMechanism = null,
+            IReadOnlyDictionary<string, FeatureData> featureData = null,
+            IReadOnlyDictionary<string, ServiceData> serviceData = null,
+            IApplicationCache applicationCache = null,
+            Logger logger = null,
+            IDirectoryService directoryService = null,
+            IFactoryOptions options = null)
+            : base(commonDataPath, dataAccess, featureDiscoveryMechanism, serviceDiscoveryMechanism, eaModelDiscoveryMechanism,
+                featureData, serviceData, applicationCache, logger, directoryService, options)
+        {
+        }
+
         ///<summary>
         /// Gets a value indicating whether to use the electroacoustic model or default to the classic model.
         ///</summary>

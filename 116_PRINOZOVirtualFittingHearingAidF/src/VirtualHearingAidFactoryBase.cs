@@ -117,6 +117,26 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
             _providedFactoryOptions = factoryOptions;
         }
 
+        /// <summary>
+        /// A factory that builds aids the way the creation data describes: from its feature and service factories and
+        /// data, with its data sources and options.
+        /// </summary>
+        protected VirtualHearingAidFactoryBase(VirtualHearingAidCreationData virtualHearingAidCreationData)
+            : this(
+                virtualHearingAidCreationData.CommonDataPath,
+                virtualHearingAidCreationData.RepositoryContainer,
+                new ManualFeatureDiscoveryMechanism(virtualHearingAidCreationData.FeatureFactories),
+                new ManualVirtualFittingServiceDiscoveryMechanism(virtualHearingAidCreationData.ServiceFactories),
+                virtualHearingAidCreationData.ModelDiscoveryMechanism,
+                virtualHearingAidCreationData.FeatureDataDictionary,
+                virtualHearingAidCreationData.ServiceDataDictionary,
+                virtualHearingAidCreationData.ApplicationCache,
+                virtualHearingAidCreationData.Logger,
+                virtualHearingAidCreationData.DirectoryService,
+                virtualHearingAidCreationData.ServiceFactoryContext.FactoryOptions)
+        {
+        }
+
         public IVirtualHearingAid CreateVirtualHearingAid(
             IHearingAidConfigurationKey hearingAidConfigurationKey,
             IInitialParameterValueProvider initialParameterValueProvider,
@@ -325,7 +345,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
                 // A parameter is reported only if the acoustic map knows its name and its anchored
                 // acoustic property is None. Names absent from the map are never reported.
                 if (paramNameToDefinitionMap.ParamNameToDefinitionMap.ContainsKey(registeredParameter.Name) && 
-                    paramNameToDefinitionMap.ParamNameToDefinitionMap[registeredParameter.Name].AnchoredAcousticProperty == AnchoredAcousticProperty.None)
+                    paramNameToDefinitionMap.ParamNameToDefinitionMap[registeredParameter.Name].AnchoredAcousticProperty == AnchoredAcousticProperty.Acoustic)
                 {
                     paramsStringBuilder.AppendLine(registeredParameter.ToString());
                 }
@@ -512,13 +532,13 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
             var isSupportedResult = repository.IsConfigurationSupported(hearingAidConfigurationKey.HearingAidConfigurationId, firmwareConfigurationVersion);
             switch (isSupportedResult)
             {
-                case ConfigurationSupportResult.FirmwareIsNotSupported:
+                case ConfigurationSupportResult.NotSupported:
                     // Neither throw is reached for any other support result, so the method simply
                     // returns.
                     throw new FirmwareConfigurationVersionIsNotSupportedException(
                         $"FirmwareConfiguration {firmwareConfigurationVersion} is not supported for HearingAidConfigurationId {hearingAidConfigurationKey.HearingAidConfigurationId}.",
                         firmwareConfigurationVersion);
-                case ConfigurationSupportResult.ConfigurationIsNotSupported:
+                case ConfigurationSupportResult.InvalidConfiguration:
                     throw new InvalidDataException($"HearingAidConfigurationId {hearingAidConfigurationKey.HearingAidConfigurationId} is not supported.");
             }
         }

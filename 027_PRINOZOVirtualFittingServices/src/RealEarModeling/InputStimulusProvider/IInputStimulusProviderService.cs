@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider
             int inputLevel,
             InputStimulusType inputStimulusType,
             SpectrumDefinition outputSpectrumDefinition,
-            Bandwidth bandwidth=Bandwidth.ThirdOctaveBand);
+            Bandwidth bandwidth=Bandwidth.ThirdOctave);
 
         /// <summary>
         /// Given a raw spectrum input stimulus and a preset index, create an interpolated stimulus along 
