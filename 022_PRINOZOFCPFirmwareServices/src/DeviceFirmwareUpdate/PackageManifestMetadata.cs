@@ -160,7 +160,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
                 SupportsIntegrityChecks = capabilities.IntegrityChecksEnabled;
 
                 // Quirk: MSL builds v13.0.*.0.0 and v14.0.*.0.0 don't have integrity check/DeleteFilesInPartition capabilities
-                if (FirmwareVersion.FirmwarePlatform == FirmwarePlatform.Msl && FirmwareVersion.CompareTo(AftonIntegrityCheckBugWorkaroundCutoffVersion) < 0)
+                if (FirmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart && FirmwareVersion.CompareTo(AftonIntegrityCheckBugWorkaroundCutoffVersion) < 0)
                     SupportsIntegrityChecks = true;
 
                 var afsMetadataFiles = ReadAfsFileMetadataFromXml(xmlFile);

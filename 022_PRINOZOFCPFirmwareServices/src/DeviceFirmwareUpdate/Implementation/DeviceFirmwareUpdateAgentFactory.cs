@@ -86,7 +86,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
         private static bool AftonDevelopmentFirmwareBondKeyFileSaveChecks(FirmwareVersion sourceFirmwareVersion,
                                                                           FirmwareVersion targetFirmwareVersion)
         {
-            if (sourceFirmwareVersion.FirmwarePlatform != FirmwarePlatform.Afton)
+            if (sourceFirmwareVersion.FirmwarePlatform != FirmwarePlatform.Mozart)
             {
                 return false;
             }
@@ -252,7 +252,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 compatibility &= ~CompatibilityResults.VoiceDataFileCanBeSavedAndIsCompletelyCompatible;
             }
             if (!fileMigrationCandidates.HasFlag(PreservableFileCandidates.BondKeyFile)
-                || (sourceFirmwareVersion.FirmwarePlatform == FirmwarePlatform.Afton
+                || (sourceFirmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart
                     && updatePackage.BuildType == Serialization.FwiFile.FirmwareEncryptionType.Unencrypted
                     && !AftonDevelopmentFirmwareBondKeyFileSaveChecks(sourceFirmwareVersion, updatePackage.FirmwareVersion)))
             {

@@ -34,8 +34,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
         private readonly ICategorizedLogger _categorizedLogger;
         private static readonly IList<FirmwarePlatform> _supportedFirmwarePlatforms = new List<FirmwarePlatform>
         {
-            FirmwarePlatform.G23,
-            FirmwarePlatform.Afton,
+            FirmwarePlatform.Lamarr,
+            FirmwarePlatform.Mozart,
         };
 
         /// <summary>

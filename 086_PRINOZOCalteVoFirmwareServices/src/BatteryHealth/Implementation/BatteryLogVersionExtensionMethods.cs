@@ -23,7 +23,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 
             // The checks rely on ascending thresholds; each one only runs once the version is
             // known to be at least the previous threshold.
-            if (firmwareVersion.FirmwarePlatform == FirmwarePlatform.G23)
+            if (firmwareVersion.FirmwarePlatform == FirmwarePlatform.Lamarr)
             {
                 if (firmwareVersion < _firmwareVersion_G23)
                 {
@@ -45,7 +45,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
             }
 
             // Relies on enum order, so any platform declared after Afton is treated like Afton.
-            if (firmwareVersion.FirmwarePlatform >= FirmwarePlatform.Afton)
+            if (firmwareVersion.FirmwarePlatform >= FirmwarePlatform.Mozart)
             {
                 // A platform at or after Afton but a version below 10.0 matches neither branch and
                 // reaches the throw.

@@ -67,7 +67,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
         {
             // Only one firmware platform carries the known rollback bug; every other platform is
             // reported as unaffected, so the range check below is never reached for them.
-            if (version.FirmwarePlatform != FirmwarePlatform.PiccoloProtocolV5)
+            if (version.FirmwarePlatform != FirmwarePlatform.Lamarr)
                 return false;
 
             // Half-open range: a version equal to the broken cutoff counts as affected, while a
@@ -86,7 +86,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
         /// </summary>
         private static bool AreVersionsCompatibleForDfuAgentRollback(FirmwareVersion versionOne, FirmwareVersion versionTwo)
         {
-            if (versionOne.FirmwarePlatform != FirmwarePlatform.PiccoloProtocolV5)
+            if (versionOne.FirmwarePlatform != FirmwarePlatform.Lamarr)
                 return true;
 
             // A version equal to the cutoff counts as new. For example, 8.4.0.7.0 paired with
@@ -477,7 +477,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 // must disconnect first, clear the bond keys, from the bonded connection
                 // then reconnect and carry on -- this is only done if we need to do a reboot into the inactive
                 // partition, and skip the setup step if configured by the calling application
-                if (skipMozartClearBondReinitReconnectSetupStep == false &&  sourceVersion.FirmwarePlatform == FirmwarePlatform.PiccoloProtocolV6)
+                if (skipMozartClearBondReinitReconnectSetupStep == false &&  sourceVersion.FirmwarePlatform == FirmwarePlatform.Mozart)
                 {
                     // Clearing the bonds replaces the connection, the protocol and the
                     // programmable device. Everything below this point uses the returned objects.
@@ -833,13 +833,13 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
             {
                 ((IComponentContainer) protocol).GetComponent<IDeviceFirmwareUpdateImageConfirmation>();
 
-                if (clearBondKeys && inactiveFwVersion.FirmwarePlatform != FirmwarePlatform.PiccoloProtocolV5)
+                if (clearBondKeys && inactiveFwVersion.FirmwarePlatform != FirmwarePlatform.Lamarr)
                 {
                     categorizedLogger.Info($"Clearing the bond key file in the inactive partition for a Mozart device.");
 
                     // Inactive firmware at or below the cutoff gets its bond file overwritten with
                     // 0xFF bytes directly. Newer firmware uses the clear-bond command instead.
-                    if (inactiveFwVersion.FirmwarePlatform == FirmwarePlatform.PiccoloProtocolV6 &&
+                    if (inactiveFwVersion.FirmwarePlatform == FirmwarePlatform.Mozart &&
                         inactiveFwVersion.CompareTo(_mozartFirmwareCutoffWhichRequiresInactivePartitionBondKeyErase) <= 0)
                     {
                         // clear bonding keys now, because we should be ready to reboot next

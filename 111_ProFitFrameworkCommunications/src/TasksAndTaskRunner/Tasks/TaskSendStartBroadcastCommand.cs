@@ -28,7 +28,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             // The argument is 0 for H2Rtk firmware up to and including 10.0.0.23.123, or for any
             // firmware from 10.1.0.1.0 up to but not including 10.1.0.7.0. All other versions get
             // 255. For example, 10.1.0.6.9 gets 0 and 10.1.0.7.0 gets 255.
-            var doNotBeep = (firmwareVersion.FirmwarePlatform == FirmwarePlatform.H2Rtk && firmwareVersion.CompareTo(FirmwareVersion.Parse("10.0.0.23.123")) <= 0) ||
+            var doNotBeep = (firmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart && firmwareVersion.CompareTo(FirmwareVersion.Parse("10.0.0.23.123")) <= 0) ||
                            (firmwareVersion.CompareTo(FirmwareVersion.Parse("10.1.0.1.0")) >= 0 && firmwareVersion.CompareTo(FirmwareVersion.Parse("10.1.0.7.0")) < 0)
                 ? (byte)0
                 : byte.MaxValue;

@@ -57,7 +57,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 // gets 0x00, because the 10.1 range does not check the platform. A device on
                 // 10.1.0.7.0 gets 0xFF.
                 byte variant = (
-                                (firmwareVersion.FirmwarePlatform == PRINOZO.Common.Definition.FirmwareStructures.FirmwarePlatform.Piccolo2P) &&
+                                (firmwareVersion.FirmwarePlatform == PRINOZO.Common.Definition.FirmwareStructures.FirmwarePlatform.Mozart) &&
                                 (firmwareVersion.CompareTo(PRINOZO.Common.Definition.FirmwareStructures.FirmwareVersion.Parse("10.0.0.23.123")) <= 0)
                                )
                                ||
