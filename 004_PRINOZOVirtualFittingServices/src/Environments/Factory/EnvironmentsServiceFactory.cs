@@ -9,7 +9,6 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Factory
     using System.Linq;
     using PRINOZO.Common.Extensions.System;
 	using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-	using PRINOZO.VirtualFitting.StatelessServices;
 
 	/// <summary>
 	/// Factory for the <see cref="IEnvironmentsService"/>.

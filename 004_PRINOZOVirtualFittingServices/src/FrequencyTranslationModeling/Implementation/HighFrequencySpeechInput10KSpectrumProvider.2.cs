@@ -3,7 +3,7 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implement
     /// <summary>
     /// Provides default spectrum for high-frequency speech: 10KSpeech
     /// </summary>
-    public class HighFrequencySpeechInput10KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase
+    public partial class HighFrequencySpeechInput10KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase
     {
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.VirtualFitting.Services.Framework.Frequency.Implementation;
 
 #pragma warning disable SA1633 // File must have header.
 

@@ -1,6 +1,5 @@
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
-using PRINOZO.VirtualFitting.Features.PureToneAverage;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 

@@ -2,6 +2,7 @@ using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using System.Linq;
+using PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices;
 
 namespace PRINOZO.VirtualFitting.Services.IndicatorFrequency.Implementation
 {

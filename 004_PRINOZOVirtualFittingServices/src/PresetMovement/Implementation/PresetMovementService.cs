@@ -25,6 +25,7 @@ using PRINOZO.VirtualFitting.Features.PresetLinking;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Binaural.Framework;
+using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 
 namespace PRINOZO.VirtualFitting.Services.PresetMovement.Implementation
 {

@@ -1,4 +1,5 @@
 using System;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Parameters;

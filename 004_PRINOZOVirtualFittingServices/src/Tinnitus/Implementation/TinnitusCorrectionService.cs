@@ -6,7 +6,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.Features.Parameters;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.Services.Framework;

@@ -5,7 +5,6 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.VirtualFitting.Features.Framework.Features.Parameters;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;

@@ -20,7 +20,6 @@ using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulas;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.NativeTargets;
-using Environment = PRINOZO.VirtualFitting.ComponentFramework.Data.Environment;
 
 namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation
 {

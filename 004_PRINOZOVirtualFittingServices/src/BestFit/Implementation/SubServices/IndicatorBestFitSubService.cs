@@ -12,7 +12,6 @@ using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Features.Indicators.Implementation;
-using PRINOZO.VirtualFitting.Features.Levels;
 using PRINOZO.VirtualFitting.Features.Meco;
 
 namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices

@@ -5,7 +5,6 @@ using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.UserControls.Implementation;
-using PRINOZO.VirtualFitting.HearingAid.Features;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,7 +5,7 @@ using PRINOZO.VirtualFitting.Features.AEC.Implementation.Rules;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using System;
-using static PRINOZO.VirtualFitting.Services.Environments.Implementation.SubServices.EnvironmentChangeAdjustmentHelper;
+using static PRINOZO.VirtualFitting.Services.Environments.EnvironmentChangeAdjustmentHelper;
 
 namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubServices
 {

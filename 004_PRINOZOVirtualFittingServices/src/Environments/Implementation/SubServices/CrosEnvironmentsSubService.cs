@@ -3,7 +3,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.CROS;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using System.Collections.Generic;
-using static PRINOZO.VirtualFitting.Services.Environments.Implementation.SubServices.EnvironmentChangeAdjustmentHelper;
+using static PRINOZO.VirtualFitting.Services.Environments.EnvironmentChangeAdjustmentHelper;
 
 namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubServices
 {

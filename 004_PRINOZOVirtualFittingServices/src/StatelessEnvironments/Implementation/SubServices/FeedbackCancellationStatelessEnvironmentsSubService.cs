@@ -6,7 +6,6 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
-using PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.EnvironmentSubServices.Framework;
 
 namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.SubServices
 {

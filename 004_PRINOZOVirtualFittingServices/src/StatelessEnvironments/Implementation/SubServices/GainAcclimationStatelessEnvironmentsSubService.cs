@@ -5,7 +5,6 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
-using PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.EnvironmentSubServices.Framework;
 
 namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.SubServices
 {

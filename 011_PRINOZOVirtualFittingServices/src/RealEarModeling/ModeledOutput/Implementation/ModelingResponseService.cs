@@ -517,7 +517,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             }
         }
 
-        public (AudiogramSpectrum threshold, AudiogramSpectrum uncomfortableLoudness) GetAudiometerLimitsHLdB()
+        public (AudiogramSpectrum spontaneous, AudiogramSpectrum standard) GetAudiometerLimitsHLdB()
         {
             var modelInputReceiverData = _electroAcousticModel.GetComponent<IModelInputReceiverData>();
             if (modelInputReceiverData == null)

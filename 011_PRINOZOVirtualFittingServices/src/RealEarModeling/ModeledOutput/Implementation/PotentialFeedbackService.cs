@@ -69,7 +69,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         private const bool LimitByFullOnGain = true;
         private const double LimitForFeedbackPotential = 0.5;
         private const double LimitForSufficientGainMargin = -6;
-        private const CouplerMode Coupler = CouplerMode.Cc2;
+        private const CouplerMode Coupler = CouplerMode.TwoCc;
 
         #region Public
         public bool IsPresetCapableOfProducingFeedback(int presetIndex)

@@ -5,7 +5,6 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.ComponentFramework.Data.Immutable;
 using InputGainKneepoints = PRINOZO.VirtualFitting.ComponentFramework.Data.InputGainKneepoints;
 using Kneepoint = PRINOZO.VirtualFitting.ComponentFramework.Data.Kneepoint;
 

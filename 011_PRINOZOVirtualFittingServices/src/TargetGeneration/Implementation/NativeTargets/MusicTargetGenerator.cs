@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.Common.Extensions.System.Collections;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.Common.ComponentFramework;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.Common.Extensions.System.Collections;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.PatientInfo;

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.EAModel;
+using PRINOZO.Common.EAModel.Inputs;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.AcousticOptions;
+using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.FittingConfiguration;
+using PRINOZO.VirtualFitting.Features.Meco;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
+using PRINOZO.VirtualFitting.Features.UserControls;
+using PRINOZO.VirtualFitting.Features.VolumeControl;
+using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
+using PRINOZO.VirtualFitting.Services.TargetGeneration;
+
+namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
+{
+    /// <summary>
+    /// The gain parameters at the three threshold kneepoints (soft, moderate, loud) of a preset.
+    /// </summary>
+    public interface ITargetMatchParameterIdentifierProvider
+    {
+        ParameterIdentifier GetGainAtThresholdKneepoint1Parameter(int presetIndex);
+
+        ParameterIdentifier GetGainAtThresholdKneepoint2Parameter(int presetIndex);
+
+        ParameterIdentifier GetGainAtThresholdKneepoint3Parameter(int presetIndex);
+    }
+}
