@@ -14,7 +14,7 @@ namespace PRINOZO.Common.DataAccess
     /// dependencies on each other, and on the data access logger, are resolved when the container
     /// is built.
     /// </summary>
-    public class RepositoryContainer
+    public class RepositoryContainer : IComponentAvailability
     {
         private static RepositoryContainer _default;
 
@@ -52,5 +52,12 @@ namespace PRINOZO.Common.DataAccess
         {
             return GetRepository<T>() ?? throw new InvalidOperationException($"The {nameof(RepositoryContainer)} provided does not contain an {typeof(T).Name} instance.");
         }
+
+        /// <summary>
+        /// Whether the bundle holds a repository that implements T; a bundle hides none.
+        /// </summary>
+        public bool Contains<T>(bool includeHidden = false) where T : class => GetRepository<T>() != null;
+
+        public bool Contains(Type componentType, bool includeHidden = false) => _repositories.Any(componentType.IsInstanceOfType);
     }
 }

@@ -41,7 +41,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                 // byte index from BootAddressRange is not used for them.
                 if (systemDataArea.BytesPerWord == 2)
                 {
-                    addressRange = new AddressRange(2, 2, AddressUnit.Words);
+                    addressRange = new AddressRange(2, 2, AddressUnit.Byte);
                 }
             }
             else
@@ -97,10 +97,10 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
         {
             if (maxBootAddress > GetMaximumValue(2))
             {
-                return new AddressRange(1, 3, AddressUnit.Words);
+                return new AddressRange(1, 3, AddressUnit.Byte);
             }
 
-            return new AddressRange(0, 2, AddressUnit.Words);
+            return new AddressRange(0, 2, AddressUnit.Byte);
         }
 
         private static void AddRoxoSdaChecksumParameters(MemoryBlock systemDataAreaBlock)

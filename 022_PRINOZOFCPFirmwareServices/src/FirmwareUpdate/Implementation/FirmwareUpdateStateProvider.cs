@@ -47,15 +47,12 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                 // The lambda captures lizardBrain, so its FirmwareConfigurationVersion is read
                 // when the factory runs, not when the state is created.
                 sourceMemoryBlockFactory = () => MemoryBlockAndParameterAccess.Create(
-                    accessConfiguration: parameterAccessConfiguration,
+                    parameterAccessConfiguration: parameterAccessConfiguration,
                     logger: _logger,
-                    metadataProvider: parameterAccessConfiguration.FirmwareMetadataProvider,
-                    parameterDefinitions: null,
-                    categoryBase: "MemoryBlockAndParameterAccess",
-                    skipMetadataValidation: false,
+                    overrideFirmwareMetadataProvider: parameterAccessConfiguration.FirmwareMetadataProvider,
+                    useCaseName: "MemoryBlockAndParameterAccess",
                     conflictResolverFactory: null,
-                    schemaProperties: null,
-                    firmwareConfigurationVersion: lizardBrain.FirmwareConfigurationVersion);
+                    firmwareConfigVersion: lizardBrain.FirmwareConfigurationVersion);
             }
             else if (targetConfigurationVersion.FirmwarePlatform.IsAtLeast((FirmwarePlatform)8))
             {
@@ -63,18 +60,15 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                 // brain configuration version and resolve name conflicts against the currently
                 // active BLE image and section.
                 sourceMemoryBlockFactory = () => MemoryBlockAndParameterAccess.Create(
-                    accessConfiguration: parameterAccessConfiguration,
+                    parameterAccessConfiguration: parameterAccessConfiguration,
                     logger: _logger,
-                    metadataProvider: parameterAccessConfiguration.FirmwareMetadataProvider,
-                    parameterDefinitions: null,
-                    categoryBase: "MemoryBlockAndParameterAccess",
-                    skipMetadataValidation: false,
+                    overrideFirmwareMetadataProvider: parameterAccessConfiguration.FirmwareMetadataProvider,
+                    useCaseName: "MemoryBlockAndParameterAccess",
                     conflictResolverFactory: new DefaultParameterNameConflictResolverFactory(
                         parameterAccessConfiguration.Protocol,
                         lizardBrainActiveBleApplicationImage,
                         lizardBrainActiveBleParameterSection),
-                    schemaProperties: null,
-                    firmwareConfigurationVersion: lizardBrainConfigurationVersion);
+                    firmwareConfigVersion: lizardBrainConfigurationVersion);
             }
             else
             {
@@ -99,31 +93,25 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                 targetLogicalParameterInterfaceVersion,
                 sourceMemoryBlockFactory,
                 () => MemoryBlockAndParameterAccess.Create(
-                    accessConfiguration: parameterAccessConfiguration,
+                    parameterAccessConfiguration: parameterAccessConfiguration,
                     logger: _logger,
-                    metadataProvider: DecorateMetadataProvider(parameterAccessConfiguration.FirmwareMetadataProvider, lizardBrain),
-                    parameterDefinitions: null,
-                    categoryBase: "MemoryBlockAndParameterAccess",
-                    skipMetadataValidation: false,
+                    overrideFirmwareMetadataProvider: DecorateMetadataProvider(parameterAccessConfiguration.FirmwareMetadataProvider, lizardBrain),
+                    useCaseName: "MemoryBlockAndParameterAccess",
                     conflictResolverFactory: new DefaultParameterNameConflictResolverFactory(
                         parameterAccessConfiguration.Protocol,
                         sourceAndTargetActiveBleApplicationImage,
                         sourceAndTargetActiveBleParameterSection),
-                    schemaProperties: null,
-                    firmwareConfigurationVersion: sourceConfigurationVersion),
+                    firmwareConfigVersion: sourceConfigurationVersion),
                 () => MemoryBlockAndParameterAccess.Create(
-                    accessConfiguration: parameterAccessConfiguration,
+                    parameterAccessConfiguration: parameterAccessConfiguration,
                     logger: _logger,
-                    metadataProvider: DecorateMetadataProvider(parameterAccessConfiguration.FirmwareMetadataProvider, lizardBrain),
-                    parameterDefinitions: null,
-                    categoryBase: "MemoryBlockAndParameterAccess",
-                    skipMetadataValidation: false,
+                    overrideFirmwareMetadataProvider: DecorateMetadataProvider(parameterAccessConfiguration.FirmwareMetadataProvider, lizardBrain),
+                    useCaseName: "MemoryBlockAndParameterAccess",
                     conflictResolverFactory: new DefaultParameterNameConflictResolverFactory(
                         parameterAccessConfiguration.Protocol,
                         sourceAndTargetActiveBleApplicationImage,
                         sourceAndTargetActiveBleParameterSection),
-                    schemaProperties: null,
-                    firmwareConfigurationVersion: targetConfigurationVersion));
+                    firmwareConfigVersion: targetConfigurationVersion));
         }
 
         /// <summary>

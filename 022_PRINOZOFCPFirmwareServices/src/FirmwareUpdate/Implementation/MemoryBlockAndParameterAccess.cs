@@ -159,7 +159,8 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 				bufferManager,
 				parameterProjectionProvider,
 				definitionStorage,
-				logger)
+				logger,
+				null)
 		{
 			// A typed copy of the storage is kept because this class needs the members specific to
 			// memory blocks, such as AvailableMemoryBlocks and DualImageBlockRelationships.
@@ -423,13 +424,13 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 			{
 				foreach (var pair in memoryBlockValues)
 				{
-					// Byte data that is not already endianness-aware is treated as big-endian. Any
+					// Byte data that is not already endianness-aware is treated as big-endian words of the block's size. Any
 					// value that is not a byte sequence fails the cast below.
 					var data = pair.Value as EndiannessAwareByteArray;
 
 					if (data == null)
 					{
-						data = new EndiannessAwareByteArray((IEnumerable<byte>) pair.Value, endianness: Endianness.BigEndian);
+						data = new EndiannessAwareByteArray((IEnumerable<byte>) pair.Value, _definitionStorage.DefinitionFor<EndiannessAwareByteArray>(ParameterMap[pair.Key].PreferNonVolatile).MinValue.WordSize, Endianness.BigEndian);
 					}
 
 					var blockKey = ParameterMap[pair.Key];

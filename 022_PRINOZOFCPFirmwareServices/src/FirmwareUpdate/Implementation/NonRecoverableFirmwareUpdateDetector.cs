@@ -196,7 +196,9 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                     targetConfigurationVersion,
                     targetLpiVersion,
                     lizardBrainVersion,
-                    _parameterAccess.Configuration);
+                    _parameterAccess.Configuration,
+                    null,
+                    null);
                 // Mirrored writes go to the source access of this path's state, so they use the
                 // source configuration version.
                 var mirroringWriter = new MirroringParameterWriter(updateState.SourceParameterAccess);
@@ -211,10 +213,8 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                     _targetFirmwareImageProvider,
                     _parameterAccess,
                     targetConfigurationVersion,
-                    isFailedOverInUpdateMode: false,
-                    isFailedFirmwareUpdate: isFailedFirmwareUpdate,
-                    isCleanupOnly: false,
-                    preservedDataProvider: PreservedSassiDataCache);
+                    isRecoveryFromFailedUpdate: isFailedFirmwareUpdate,
+                    sassiImagePreservationData: PreservedSassiDataCache);
                 firmwareUpdaters.Add(
                     new FirmwareUpdater(
                         path.Urgency,

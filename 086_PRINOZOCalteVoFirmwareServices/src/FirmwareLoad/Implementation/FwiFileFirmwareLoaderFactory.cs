@@ -166,7 +166,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
                 // and normally exist.
                 throw new ArgumentException(FormattableString.Invariant($"Directory does not exist {path}."), nameof(path));
             }
-            foreach (var currentPath in _directoryService.EnumerateDirectories(path: path, searchPattern: null, recursive: false))
+            foreach (var currentPath in _directoryService.EnumerateDirectories(path: path, pattern: null, searchSubdirectories: false))
             {
                 // A subdirectory whose name does not parse as a firmware version is skipped
                 // entirely, and so is one whose version is already cached. Matching subdirectories

@@ -18,6 +18,7 @@ using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation;
+using HearingAidConfigurationFactory = PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.HearingAidConfigurationFactory;
 
 namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Factory
 {
@@ -82,7 +83,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Factory
                 TargetFirmwareImageKeyProvider.Common,
                 firmwareImageStyleSelectorFactory);
 
-            ITargetFirmwareImageProvider firmwareImageProvider = new TargetFirmwareImageProvider(
+            IFirmwareImageProvider firmwareImageProvider = new TargetFirmwareImageProvider(
                 protocol,
                 firmwareImageConditionsFactory);
 
@@ -93,7 +94,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Factory
             log.Info("Creating product-aware firmware update detector.");
 
             // Stays null below Platform8, and the detector receives null as its
-            // lizardBrainFirmwareImageProvider in that case.
+            // latestLizardBrainImageProvider in that case.
             IBluetoothFirmwareImageProvider lizardBrainFirmwareImageProvider = null;
             if (firmwareConfigVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Platform8))
             {
@@ -124,7 +125,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Factory
                 firmwareImageProvider,
                 context.DataAccess.GetRepositoryOrThrowIfMissing<IInstrumentConfigurationProvider>(),
                 parameterSetValueProviderFactory,
-                lizardBrainFirmwareImageProvider: lizardBrainFirmwareImageProvider,
+                latestLizardBrainImageProvider: lizardBrainFirmwareImageProvider,
                 hearingAidConfigurationFactory: hearingAidConfigurationFactory);
         }
     }

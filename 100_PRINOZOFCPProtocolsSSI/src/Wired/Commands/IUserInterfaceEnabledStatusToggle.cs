@@ -2,5 +2,6 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands
 {
     public interface IUserInterfaceEnabledStatusToggle : IUserInterfaceEnabledStatus
     {
+        new bool IsUserInterfaceEnabled { get; set; }
     }
 }

@@ -137,12 +137,12 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DecryptionM
             };
 
             this._parameterAccess.WriteValues(decryptionInputData, MirroredParameterOption.UpdateLocalValueIgnoreOnDevice, true);
-            await this._parameterAccess.CommitWritesAsync(allowMergeMemoryCommands: true).ConfigureAwait(false);
+            await this._parameterAccess.CommitWritesAsync().ConfigureAwait(false);
 
             await this.ExecuteSubprogramAsync(
-                    timeout: TimeSpan.FromMilliseconds(byteBufferBigEndian.Length),
-                    maxDelayForDeviceStateUpdate: TimeSpan.FromSeconds(30),
-                    busyStatusDelay: TimeSpan.FromMilliseconds(50))
+                    expectedExecutionTime: TimeSpan.FromMilliseconds(byteBufferBigEndian.Length),
+                    timeout: TimeSpan.FromSeconds(30),
+                    timeBetweenCompletionChecks: TimeSpan.FromMilliseconds(50))
                 .ConfigureAwait(false);
         }
 

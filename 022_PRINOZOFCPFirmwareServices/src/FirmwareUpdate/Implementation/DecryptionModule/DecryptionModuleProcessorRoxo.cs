@@ -171,19 +171,16 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DecryptionM
             };
 
             _parameterAccess.WriteValues(decryptionInputData, MirroredParameterOption.UpdateLocalValueIgnoreOnDevice, true);
-            await _parameterAccess.CommitWritesAsync(allowMergeMemoryCommands: true).ConfigureAwait(false);
+            await _parameterAccess.CommitWritesAsync().ConfigureAwait(false);
 
-            // Timeout grows by one millisecond per frame byte.
+            // The expected execution time grows by one millisecond per frame byte.
             await ExecuteSubprogramAsync(
-                    timeout: TimeSpan.FromMilliseconds(byteBufferBigEndian.Length),
-                    maxDelayForDeviceStateUpdate: TimeSpan.FromSeconds(30),
-                    busyStatusDelay: TimeSpan.FromMilliseconds(50))
+                    expectedExecutionTime: TimeSpan.FromMilliseconds(byteBufferBigEndian.Length),
+                    timeout: TimeSpan.FromSeconds(30),
+                    timeBetweenCompletionChecks: TimeSpan.FromMilliseconds(50))
                 .ConfigureAwait(false);
 
-            var result = await _parameterAccess.ReadValueAsync<RoxoDecryptReturnCode>(
-                    DecryptionResultParameter,
-                    updateValueFromDevice: true,
-                    ensureDeviceIsUpdated: true)
+            var result = await _parameterAccess.RefreshCachedValueAsync<RoxoDecryptReturnCode>(DecryptionResultParameter)
                 .ConfigureAwait(false);
 
             // A key checksum failure on a data frame resends an empty frame; a failure on a key or

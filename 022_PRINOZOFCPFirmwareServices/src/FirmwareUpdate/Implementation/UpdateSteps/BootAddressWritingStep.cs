@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Parameters.Interfaces;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps {
     /// <summary>
@@ -44,7 +45,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             // S1 devices do not have a checksum for the settings memory block, so calculating and writing this value is unnecessary:
             if (parameterAccess.Contains(_checksumParameter)) {
                 // the checksum is a plain sum of the contributors, masked to the 16 bits that are written
-                long checksumLong = (await parameterAccess.ReadValueAsync<List<int>>(_checksumContributorsParameter, isCacheable: true).ConfigureAwait(false)).Sum(x => x);
+                long checksumLong = (await parameterAccess.ReadValueAsync<List<int>>(_checksumContributorsParameter).ConfigureAwait(false)).Sum(x => x);
                 // Only the low 16 bits of the sum are kept, e.g. contributors 40000 and 30000 sum
                 // to 70000, which is written as 4464.
                 instrumentValues[_checksumParameter] = checksumLong & 0xFFFF;

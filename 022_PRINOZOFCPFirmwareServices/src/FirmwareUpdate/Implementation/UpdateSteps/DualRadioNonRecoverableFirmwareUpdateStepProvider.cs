@@ -17,7 +17,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
                 new StopDeviceProcessingStep()
             };
 
-            var images = context.TargetFirmwareImageProvider.CreateBluetoothFirmwareImages(
+            var images = ((IBluetoothFirmwareImageProvider)context.TargetFirmwareImageProvider).CreateBluetoothFirmwareImages(
                 context.ProtocolDataPath,
                 context.GlobalFirmwareUpdateDataPath,
                 context.TargetVersion);

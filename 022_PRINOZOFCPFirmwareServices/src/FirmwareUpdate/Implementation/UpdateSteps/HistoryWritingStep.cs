@@ -6,6 +6,7 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Parameters.Interfaces;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
 {
@@ -54,7 +55,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             _logger.Info("Updating firmware update history parameters");
 
             var sourceFirmwareVersion = updateState.SourceVersion;
-            var historyPointer = await parameterAccess.ReadValueAsync<int>(_historyPointerParameter, isCacheable: true).ConfigureAwait(false);
+            var historyPointer = await parameterAccess.ReadValueAsync<int>(_historyPointerParameter).ConfigureAwait(false);
             var elementIndex = historyPointer;
 
             // The history is a ring of eight entries, indices 0 to 7; an out-of-range pointer
@@ -65,12 +66,12 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             }
 
             var deviceValues = new DigitalInstrumentValues();
-            var majorReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_majorReleaseNumberParameter, isCacheable: true).ConfigureAwait(false);
-            var minorReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_minorReleaseNumberParameter, isCacheable: true).ConfigureAwait(false);
+            var majorReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_majorReleaseNumberParameter).ConfigureAwait(false);
+            var minorReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_minorReleaseNumberParameter).ConfigureAwait(false);
 
             if (parameterAccess.Contains(_branchReleaseNumberParameter))
             {
-                var branchReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_branchReleaseNumberParameter, isCacheable: true).ConfigureAwait(false);
+                var branchReleaseNumber = await parameterAccess.ReadValueAsync<List<byte>>(_branchReleaseNumberParameter).ConfigureAwait(false);
                 // With a branch parameter the version fields each have their own list: program in
                 // branch, milestone in major, revision in minor.
                 branchReleaseNumber[elementIndex] = Convert.ToByte(sourceFirmwareVersion.Program);
@@ -91,9 +92,9 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
                 deviceValues.Add(_minorReleaseNumberParameter, minorReleaseNumber);
             }
 
-            var year = await parameterAccess.ReadValueAsync<List<int>>(_yearParameter, isCacheable: true).ConfigureAwait(false);
-            var month = await parameterAccess.ReadValueAsync<List<int>>(_monthParameter, isCacheable: true).ConfigureAwait(false);
-            var day = await parameterAccess.ReadValueAsync<List<int>>(_dayParameter, isCacheable: true).ConfigureAwait(false);
+            var year = await parameterAccess.ReadValueAsync<List<int>>(_yearParameter).ConfigureAwait(false);
+            var month = await parameterAccess.ReadValueAsync<List<int>>(_monthParameter).ConfigureAwait(false);
+            var day = await parameterAccess.ReadValueAsync<List<int>>(_dayParameter).ConfigureAwait(false);
             
             // UTC is used, so the recorded day can differ from local time near midnight.
             var today = _currentTimeAccess.UtcNow;

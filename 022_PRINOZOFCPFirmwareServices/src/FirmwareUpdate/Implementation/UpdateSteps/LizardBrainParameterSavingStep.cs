@@ -46,13 +46,13 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             // the restoring step later relies on.
             var parametersToReadFromSource = GetParametersToCopyToLizardBrain(updateState, _sassiPreseverationData);
             var newLizardBrainValues = await sourceParameterAccess.ReadValuesAsync(
-                parametersToReadFromSource, useMirrorIfAvailable: true, allowStale: true).ConfigureAwait(false);
+                parametersToReadFromSource).ConfigureAwait(false);
 
             if (_requiresAdcThreshCalculation)
             {
                 _logger.Debug("Updating ADC Threshold...");
                 var adcParam = new Common.ComponentFramework.Data.ParameterIdentifier("WI_AdcRssiThresh");
-                var adcThresh = await sourceParameterAccess.ReadValueAsync<byte>(adcParam, useMirrorIfAvailable: true, allowStale: true).ConfigureAwait(false);
+                var adcThresh = await sourceParameterAccess.ReadValueAsync<byte>(adcParam).ConfigureAwait(false);
                 // The threshold written is two less than the source value, for example 40 becomes
                 // 38. A source value below 2 gives a negative result.
                 newLizardBrainValues["WI_REG_ADC_THRESH_RSSI_Non_Streaming"] = adcThresh - 2;

@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             IFirmwareImage targetImage;
             if (isBluetoothCapable)
             {
-                var images = context.TargetFirmwareImageProvider.CreateBluetoothFirmwareImages(context.ProtocolDataPath, context.GlobalFirmwareUpdateDataPath, context.TargetVersion);
+                var images = ((IBluetoothFirmwareImageProvider)context.TargetFirmwareImageProvider).CreateBluetoothFirmwareImages(context.ProtocolDataPath, context.GlobalFirmwareUpdateDataPath, context.TargetVersion);
 
                 // The new Bluetooth image goes into the inactive section first; the next step
                 // switches it to active.

@@ -38,7 +38,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 			{
 				// ---------- Preserve device state ----------
 				new StopDeviceProcessingStep(updateProgress: FirmwareUpdateProgress.StopDevice),
-				new DeviceBackupStep(context.MainImagePreserverationData),
+				new DeviceBackupStep(context.MainImagePreserverationData, context.IsFailureRecoverySupported),
 				new LizardBrainParameterSavingStep(context.SassiImagePreservationData),
 			};
 
@@ -72,20 +72,20 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 			result.Add(new MultiImageLoadingStep(
 				() => lizardBrainBluetoothImages.GetRecoveryBluetoothActivationImagesAsync(),
 				sourceBufferManager,
-				description: "Activating the recovery Bluetooth image. Deactivating the main Bluetooth image."));
+				progress: null, stepDescription: "Activating the recovery Bluetooth image. Deactivating the main Bluetooth image."));
 
 			result.Add(new ImageLoadingStep(
 				() => lizardBrainBluetoothImages.GetApplicationActivationImageAsync(),
 				sourceBufferManager,
-				description: "Activating the lizard brain."));
+				progress: null, stepDescription: "Activating the lizard brain."));
 
 			// The reboot and reconnect put the device into the lizard brain before any target
 			// image is written.
 			result.Add(new DeviceRebootStep(false));
-			result.Add(new DeviceReconnectingStep(recoverySupportImportance: true));
-			result.Add(new StopDeviceProcessingStep(updateMustComplete: false));
+			result.Add(new DeviceReconnectingStep(useRecoveryAddress: true));
+			result.Add(new StopDeviceProcessingStep());
 
-			var targetImages = context.TargetFirmwareImageProvider.CreateBluetoothFirmwareImages(context.ProtocolDataPath, context.GlobalFirmwareUpdateDataPath, context.TargetVersion);
+			var targetImages = ((IBluetoothFirmwareImageProvider)context.TargetFirmwareImageProvider).CreateBluetoothFirmwareImages(context.ProtocolDataPath, context.GlobalFirmwareUpdateDataPath, context.TargetVersion);
 
 			// NFMI image is only written when the protocol supports such a radio.
 			if (context.FirmwareProtocol.HasNearFieldMagneticInductionRadio())
@@ -129,12 +129,12 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 					return images;
 				},
 				lizardBrainBufferManager,
-				description: "Activating the Bluetooth and main application images and deactivating the recovery image.");
+				progress: null, stepDescription: "Activating the Bluetooth and main application images and deactivating the recovery image.");
 
 			var parameterOverwritingStep = new ImageLoadingStep(
 				() => targetImages.GetOverwriteableApplicationParametersImageAsync(),
 				lizardBrainBufferManager,
-				description: "Writing NP5 parameters in lizard brain area.");
+				progress: null, stepDescription: "Writing NP5 parameters in lizard brain area.");
 
 			// ---------- Compute EA Model ----------
 			var electroAcousticModelCreatingStep = new ProxyElectroAcousticModelCreatingStep(new
@@ -155,8 +155,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 			if (targetImages.ContainsRsl10LpDspWedgeImage())
 			{
 				result.Add(new DeviceRebootStep(false));
-				result.Add(new DeviceReconnectingStep(recoverySupportImportance: false));
-				result.Add(new StopDeviceProcessingStep(updateMustComplete: false));
+				result.Add(new DeviceReconnectingStep(useRecoveryAddress: false));
+				result.Add(new StopDeviceProcessingStep());
 
 				result.Add(new ImageLoadingStep(
 					() => targetImages.GetRsl10LpDspWedgeImage(),

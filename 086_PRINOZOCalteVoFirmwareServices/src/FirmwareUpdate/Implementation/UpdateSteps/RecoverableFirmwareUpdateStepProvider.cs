@@ -122,7 +122,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
             if (isFailureRecoverySupported)
                 bootAddress = new BootAddressWritingStep(null);
 
-            steps.AddIfConditionMet(new WirelessDiscoveryMdaUpdatingStep(), _ => context.FirmwareProtocol.IsBluetoothCapable());
+            steps.AddIfConditionMet(new WirelessDiscoveryMdaUpdatingStep(false), _ => context.FirmwareProtocol.IsBluetoothCapable());
 
             // The same proxy instance is shared with the restoring and post-processing steps, so
             // they see the model this step creates.
@@ -141,7 +141,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
             steps.Add(new HistoryWritingStep());
             steps.Add(new CleanUpStep());
 
-            steps.Add(new DeviceRebootStep());
+            steps.Add(new DeviceRebootStep(true));
 
             // Registered for every update, whether or not recovery is supported.
             context.StepDependencies.Add(new BootAddressProvider());

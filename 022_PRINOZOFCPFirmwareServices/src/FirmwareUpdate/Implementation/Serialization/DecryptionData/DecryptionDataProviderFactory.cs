@@ -23,7 +23,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
         public IDecryptionDataProvider CreateDataProvider(string filepath)
         {
             filepath.ThrowIfNullOrWhiteSpace(nameof(filepath));
-            if (!_directoryService.FileExists(filepath, tryEncryptedFile: true))
+            if (!_directoryService.FileExists(filepath, checkEncryptedVersion: true))
             {
                 return null;
             }

@@ -3,11 +3,10 @@ using PRINOZO.Common.Parameters.MemoryModel;
 
 namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.FirmwareImage
 {
-    public interface IBluetoothFirmwareImages
+    /// <summary>The image set of a Bluetooth device; its main firmware image is the set's own.</summary>
+    public interface IBluetoothFirmwareImages : IFirmwareImage
     {
-        FirmwareEncryptionType EncryptionType { get; }
         IFirmwareImageConditions ImageConditions { get; }
-        Task<IObjectFile> GetImageAsync();
         Task<IObjectFile> GetBluetoothImageAsync();
         Task<IObjectFile> GetRecoveryBluetoothImageAsync();
         Task<IObjectFile> GetApplicationActivationImageAsync();

@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
             string path = Path.Combine(dataDirectory, DefaultCollectionEntityFileName);
             // Resolves the path to the encrypted form of the file when one exists.
             path = ProtectedDirectoryService.FindEncryptedFilePath(path);
-            TargetFirmwareCollectionEntity collectionEntity = _firmwareCollectionSerializer.DeserializeFromFile(path, dataDirectory, null, directoryService: ProtectedDirectoryService, overrideCache: _applicationCache);
+            TargetFirmwareCollectionEntity collectionEntity = _firmwareCollectionSerializer.DeserializeFromFile(path, ProtectedDirectoryService);
             return collectionEntity.TargetFirmwareVersions;
         }
 

@@ -33,9 +33,8 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
         {
             var filepath = Path.Combine(globalFirmwareUpdateAssetDataDirectory, _defaultFileName);
 
-            // With the throw flag set, the existence check may raise on its own; the explicit
-            // throw covers a false return.
-            if (!_directoryService.FileExists(filepath, throwExceptionIfNotExists: true))
+            // The existence check accepts the encrypted form too; a false return throws.
+            if (!_directoryService.FileExists(filepath, checkEncryptedVersion: true))
             {
                 throw new FileNotFoundException("Unable to find style to circuit code mapping file.", filepath);
             }
