@@ -72,7 +72,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
 
             // This is a hack since PICCOLO does not write the LB CRC at the end of the LB block if MDA protection is
             // enabled
-            if (platform == FirmwarePlatform.Piccolo)
+            if (platform.IsPiccolo())
             {
                 // Extra block on Piccolo so that the region written under MDA protection is also
                 // covered, since the lizard brain CRC is not at the block end there.

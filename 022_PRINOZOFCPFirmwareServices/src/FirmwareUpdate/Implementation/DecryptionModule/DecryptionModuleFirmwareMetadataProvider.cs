@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DecryptionM
                     memoryBank = metadata.MemoryBanks.Single(bank => bank.Name == MemoryIdentifier.Xram.Name);
                     break;
 
-                case FirmwarePlatform.Galteto1:
+                case FirmwarePlatform.Mersenne:
                     memoryBank = metadata.MemoryBanks.Single(bank => bank.Name == MemoryIdentifier.Pram.Name);
                     break;
 

@@ -67,7 +67,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DecryptionM
                         refreshStatusCommand,
                         isBusyStatusCommand);
 
-                case FirmwarePlatform.Galteto1:
+                case FirmwarePlatform.Mersenne:
                     return new DecryptionModuleProcessorGalteto1(
                         decryptionModuleFileContent,
                         decryptionModuleFileFormat,

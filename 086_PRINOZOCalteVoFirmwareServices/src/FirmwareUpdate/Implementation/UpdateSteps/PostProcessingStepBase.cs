@@ -138,7 +138,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 			FirmwareConfigurationVersion targetFirmwareConfigVersion, int family, InstrumentValues targetParameterValues)
 		{
 			// applies to galteto1 products only
-			if (targetFirmwareConfigVersion.FirmwarePlatform == FirmwarePlatform.Galteto1)
+			if (targetFirmwareConfigVersion.FirmwarePlatform == FirmwarePlatform.Mersenne)
 			{
 				// setting only for TWO hardware
 				if ((family == 758) || (family == 759))
