@@ -47,8 +47,8 @@ namespace PRINOZO.App.NetProxy
                                               .Select(p => new PRINOZO.FCP.Programmers.NoahLinkWired.NoahLinkWiredProgrammerInfo(p.Name, p.SerialNumber, p.ComPort))
                                               .ToArray(),
                                           () => new NoahLinkI2C2Controller(),
-                                          // The DSL I/O library that IDslioManagedWrapper wraps is not held by this source.
-                                          null,
+                                          // The DSL I/O library's stand-in (stubs/DSLIOManaged): it reports the library missing.
+                                          () => new PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged.DslioManagedWrapper(),
                                           () => ConnectHiPro(logger),
                                           eventStream,
                                           message => logger.Debug(message),
