@@ -23,7 +23,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
     /// in the Melverex database.
     /// </summary>
     public class SQLiteAcousticViewConversionDataProvider : TeldeLia.DataAccess.SQLite.MelverexSQLiteDataProviderBaseBase,
-        IAcousticViewConversionDataProvider
+        IAcousticViewConversionDataProvider, IVersionDataProvider
     {
         private const string Ha1ToHa2CouplerDifferenceCacheName = "Ha1ToHa2CouplerDifference";
         private const string ResidualCavityCorrectionCacheName = "ResidualCavityCorrection";
@@ -84,10 +84,9 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
         }
 
         /// <summary>
-        /// Reads the single contract major version from EXPORT_VERSION. Nothing else in this class
-        /// uses it.
+        /// Reads the single contract major version from EXPORT_VERSION.
         /// </summary>
-        private int GetRealEarDataExportVersion()
+        public int GetCodeContractVersion()
         {
             const string query = @"SELECT exportVersion.CODE_CONTRACT_MAJOR_VERSION
 							FROM EXPORT_VERSION exportVersion";

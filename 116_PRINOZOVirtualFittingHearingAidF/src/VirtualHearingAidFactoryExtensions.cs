@@ -100,7 +100,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
             // Serialization happens once per enumeration, before any clone is built, so every
             // clone in one pass starts from the same snapshot, variable preset included.
             // Enumerating the result twice serializes again and builds fresh clones.
-            var sourceModeledInstrumentValues = serializationOrchestrator.Serialize(includeVariablePreset: true);
+            var sourceModeledInstrumentValues = serializationOrchestrator.Serialize(includeValuesNotToBeWrittenToAnAid: true);
             var initialParameterValueProvider = new SimulationSpecifiedValueInitialParameterValueProvider(sourceModeledInstrumentValues);
 
             // Clones are created lazily, one per MoveNext; for example, Take(2) on a count of 5
