@@ -35,6 +35,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         MecoFeatureFactoryOptions Meco { get; }
 
+        MusicFeatureFactoryOptions Music { get; }
+
         PatientInformationFactoryOptions PatientInformation { get; }
 
         TinnitusFactoryOptions Tinnitus { get; }
