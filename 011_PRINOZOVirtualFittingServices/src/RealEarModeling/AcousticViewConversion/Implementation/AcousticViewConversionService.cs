@@ -32,7 +32,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
 
         public FittingSpectrum ConvertToRealEarAidedResponse(FittingSpectrum fittingSpectrum, FittingFormulaName fittingFormulaName, bool isNonAcousticInput = false, ISpectrumCalculation spectrumCalculation = null)
         {
-            return ConvertToAcousticView(fittingSpectrum, CouplerMode.RealEar, LevelUnit.Level, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
+            return ConvertToAcousticView(fittingSpectrum, CouplerMode.RealEar, LevelUnit.dBSPL, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
         }
 
         public FittingSpectrum ConvertToRealEarInsertionGain(FittingSpectrum fittingSpectrum, FittingFormulaName fittingFormulaName, bool isNonAcousticInput = false, ISpectrumCalculation spectrumCalculation = null)
@@ -42,12 +42,12 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
 
         public FittingSpectrum ConvertToTwoCCResponse(FittingSpectrum fittingSpectrum, FittingFormulaName fittingFormulaName, bool isNonAcousticInput = false, ISpectrumCalculation spectrumCalculation = null)
         {
-            return ConvertToAcousticView(fittingSpectrum, CouplerMode.TwoCC, LevelUnit.Level, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
+            return ConvertToAcousticView(fittingSpectrum, CouplerMode.TwoCc, LevelUnit.dBSPL, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
         }
 
         public FittingSpectrum ConvertToTwoCCGain(FittingSpectrum fittingSpectrum, FittingFormulaName fittingFormulaName, bool isNonAcousticInput = false, ISpectrumCalculation spectrumCalculation = null)
         {
-            return ConvertToAcousticView(fittingSpectrum, CouplerMode.TwoCC, LevelUnit.Gain, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
+            return ConvertToAcousticView(fittingSpectrum, CouplerMode.TwoCc, LevelUnit.Gain, fittingFormulaName, isNonAcousticInput, spectrumCalculation);
         }
 
         public FittingSpectrum ConvertToAcousticView(FittingSpectrum sourceFittingSpectrum, CouplerMode targetCouplerMode, LevelUnit targetLevelUnit, FittingFormulaName fittingFormulaName, bool isNonAcousticInput = false, ISpectrumCalculation spectrumCalculation = null)
@@ -64,9 +64,9 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             }
 
             //2cc SPL
-            if (sourceFittingSpectrum.CouplerMode == CouplerMode.TwoCC && sourceFittingSpectrum.LevelUnit == LevelUnit.Level)
+            if (sourceFittingSpectrum.CouplerMode == CouplerMode.TwoCc && sourceFittingSpectrum.LevelUnit == LevelUnit.dBSPL)
             {
-                if (targetCouplerMode == CouplerMode.TwoCC)
+                if (targetCouplerMode == CouplerMode.TwoCc)
                 {
                     return TwoCCResponseToTwoCCGain(sourceFittingSpectrum, spectrumCalculation);
                 }
@@ -80,9 +80,9 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             }
 
             //2cc Gain
-            if (sourceFittingSpectrum.CouplerMode == CouplerMode.TwoCC && sourceFittingSpectrum.LevelUnit == LevelUnit.Gain)
+            if (sourceFittingSpectrum.CouplerMode == CouplerMode.TwoCc && sourceFittingSpectrum.LevelUnit == LevelUnit.Gain)
             {
-                if (targetCouplerMode == CouplerMode.TwoCC)
+                if (targetCouplerMode == CouplerMode.TwoCc)
                 {
                     return TwoCCGainToTwoCCResponse(sourceFittingSpectrum, spectrumCalculation);
                 }
@@ -221,7 +221,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                _acousticOptionsFeature.Earpiece.GetEarpiece(_hearingAidConfiguration.ShellCode),
                                                                                _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(), 
                                                                                _acousticOptionsFeature.BteConnector.GetBteConnector(), 
-                                                                               _hearingAidConfiguration);
+                                                                               _hearingAidConfiguration, false, 0, 0);
             }
 
             // A null definition returns the vent curve at its own resolution. The other correction
@@ -268,7 +268,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                     _acousticOptionsFeature.Earpiece.GetEarpiece(_hearingAidConfiguration.ShellCode),
                                     _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(),
                                     _acousticOptionsFeature.BteConnector.GetBteConnector(),
-                                    _hearingAidConfiguration);
+                                    _hearingAidConfiguration, false, 0, 0);
             }
 
             if (outputDefinition != null)
@@ -406,7 +406,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             {
                 spectrumCalculation.SetResult(resultSpectrum, "2cc SPL");
             }
-            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCC, fittingSpectrum.InputStimulusType, LevelUnit.Gain);
+            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCc, fittingSpectrum.InputStimulusType, LevelUnit.Gain);
         }
 
         private static FittingSpectrum TwoCCGainToTwoCCResponse(FittingSpectrum fittingSpectrum, ISpectrumCalculation spectrumCalculation)
@@ -420,7 +420,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                 spectrumCalculation.TrackCalculationWithResult("2cc SPL", "Add", adaptedInputSpectrum, resultSpectrum);
             }
 
-            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCC, fittingSpectrum.InputStimulusType, LevelUnit.Level);
+            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCc, fittingSpectrum.InputStimulusType, LevelUnit.dBSPL);
         }
 
         /// <summary>
@@ -482,7 +482,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                 }
             }
 
-            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.RealEar, fittingSpectrum.InputStimulusType, LevelUnit.Level);
+            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.RealEar, fittingSpectrum.InputStimulusType, LevelUnit.dBSPL);
         }
 
         /// <summary>
@@ -536,7 +536,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                 spectrumCalculation.SetResult(resultSpectrum, "Real ear SPL");
             }
 
-            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.RealEar, fittingSpectrum.InputStimulusType, LevelUnit.Level);
+            return new FittingSpectrum(resultSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.RealEar, fittingSpectrum.InputStimulusType, LevelUnit.dBSPL);
         }
 
         private FittingSpectrum RealEarGainToTwoCCResponse(FittingSpectrum fittingSpectrum, IPatientData patientData, bool isNonAcousticInput, FittingFormulaName fittingFormulaName, ISpectrumCalculation spectrumCalculation)
@@ -564,7 +564,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             var inputFittingSpectrum = fittingSpectrum.GetOutputSpectrum(fittingSpectrum.Bandwidth);
             var adaptedInputSpectrum = fittingSpectrum.InputSpectrum.AdaptWithInterpolation(inputFittingSpectrum.Definition);
 
-            return new FittingSpectrum(inputFittingSpectrum - adaptedInputSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCC, fittingSpectrum.InputStimulusType, LevelUnit.Gain);
+            return new FittingSpectrum(inputFittingSpectrum - adaptedInputSpectrum, fittingSpectrum.InputSpectrum, fittingSpectrum.InputLevel, CouplerMode.TwoCc, fittingSpectrum.InputStimulusType, LevelUnit.Gain);
         }
 
         private FittingSpectrum TwoCCResponseToRealEarGain(FittingSpectrum fittingSpectrum, IPatientData patientData, bool isNonAcousticInput, FittingFormulaName fittingFormulaName, ISpectrumCalculation spectrumCalculation)
@@ -620,7 +620,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             }
             else
             {
-                cavityCorrectionSpectrum = _acousticViewConversionDataProvider.GetResidualCavityCorrection(_acousticOptionsFeature.GetFitDepth(), _acousticOptionsFeature.GetBteConnector(), _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(), _hearingAidConfiguration);
+                cavityCorrectionSpectrum = _acousticViewConversionDataProvider.GetResidualCavityCorrection(_acousticOptionsFeature.GetFitDepth(), _acousticOptionsFeature.GetBteConnector(), _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(), _hearingAidConfiguration, false, 0, 0);
             }
 
             return cavityCorrectionSpectrum.AdaptWithInterpolation(outputDefinition);
@@ -649,7 +649,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                 // Average-only requests use empty formula options, so no stored patient canal
                 // lengths or measured values enter the curve.
                 var earMoldCanalLengths = useAverageDataOnly
-                                              ? new FittingFormulaOptions(fittingFormulaOptionsClassList: null, dsL5InputSpectrumDefinition: null)
+                                              ? new FittingFormulaOptions(serializableTypesOverride: null, spectrumDefinitionOverride: null)
                                               : _fittingFormulaOptions;
                 
                 insertRecdSpectrum = _acousticViewConversionDataProvider.GetInsertRealEarCouplerDifference(fittingFormula,
@@ -657,7 +657,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                                             _notifyingPatientData.Gender,
                                                                                                             _hearingAidConfiguration,
                                                                                                             _acousticOptionsFeature.GetBteConnector(),
-                                                                                                            earMoldCanalLengths);
+                                                                                                            earMoldCanalLengths, false, 0, 0);
             }
 
             return insertRecdSpectrum.AdaptWithInterpolation(outputDefinition);
@@ -685,14 +685,14 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
             else
             {
                 var earMoldCanalLengths = useAverageDataOnly
-                                              ? new FittingFormulaOptions(fittingFormulaOptionsClassList: null, dsL5InputSpectrumDefinition: null)
+                                              ? new FittingFormulaOptions(serializableTypesOverride: null, spectrumDefinitionOverride: null)
                                               : _fittingFormulaOptions;
 
                 resultSpectrum = _acousticViewConversionDataProvider.GetRealEarUnaidedGain(_hearingAidConfiguration,
                                                                                            fittingFormula,
                                                                                            _notifyingPatientData.Birthdate,
                                                                                            _notifyingPatientData.Gender,
-                                                                                           earMoldCanalLengths);
+                                                                                           earMoldCanalLengths, false, 0, 0);
             }
 
             return resultSpectrum.AdaptWithInterpolation(outputDefinition);
@@ -723,7 +723,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                  earpiece,
                                                                                  ricReceiverType,
                                                                                  _acousticOptionsFeature.BteConnector.GetBteConnector(),
-                                                                                 _hearingAidConfiguration);
+                                                                                 _hearingAidConfiguration, false, 0, 0);
             return ventOutSpectrum.AdaptWithInterpolation(outputDefinition);
         }
 
@@ -737,7 +737,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                earpiece,
                                                                                ricReceiverType,
                                                                                _acousticOptionsFeature.BteConnector.GetBteConnector(),
-                                                                               _hearingAidConfiguration);
+                                                                               _hearingAidConfiguration, false, 0, 0);
             return ventInSpectrum.AdaptWithInterpolation(outputDefinition);
         }
 
@@ -751,7 +751,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(),
                                                                                _acousticOptionsFeature.BteConnector.GetBteConnector(),
                                                                                _hearingAidConfiguration,
-                                                                               useModifedAcousticOptionsV1Dictionaries: true,
+                                                                               useTalnomexBasedAcousticModeling: true,
                                                                                talnomexBasedAcousticModelingVersionNumber: talnomexBasedAcousticModelingVersionNumber,
                                                                                talnomexBasedAcousticModelingIndex: talnomexBasedAcousticModelingIndex);
             return ventInSpectrum.AdaptWithInterpolation(outputDefinition);
@@ -765,7 +765,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
                                                                                  _acousticOptionsFeature.RicReceiverType.GetRicReceiverType(),
                                                                                  _acousticOptionsFeature.BteConnector.GetBteConnector(),
                                                                                  _hearingAidConfiguration,
-                                                                                 useModifedAcousticOptionsV1Dictionaries: true,
+                                                                                 useTalnomexBasedAcousticModeling: true,
                                                                                  talnomexBasedAcousticModelingVersionNumber: talnomexBasedAcousticModelingVersionNumber,
                                                                                  talnomexBasedAcousticModelingIndex: talnomexBasedAcousticModelingIndex);
 
