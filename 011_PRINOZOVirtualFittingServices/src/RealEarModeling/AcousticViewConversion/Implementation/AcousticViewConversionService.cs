@@ -700,7 +700,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion
         private Spectrum GetHa1ToHa2CouplerDifference(SpectrumDefinition outputDefinition)
         {
             // required condition for HA1 to HA2 difference curve
-            if (_hearingAidConfiguration.ShellCode != ShellCode.TedBte)
+            if (_hearingAidConfiguration.ShellCode != ShellCode.BTE)
             {
                 return new Spectrum(outputDefinition);
             }
