@@ -43,36 +43,7 @@ namespace ProFit.Tests.CalteVoFirmwareServices
         [Fact]
         public async Task APrePiccoloAidWithoutTheProductFamilyParameterIsRefusedWhenItsConfigurationIsRead()
         {
-            var directory = Path.Combine(_basePath, "Assets", "FirmwareMetadata");
-            Directory.CreateDirectory(directory);
-            var metadata = new FirmwareMetadata
-            {
-                FirmwareConfigurationVersion = Configuration,
-                MemoryBanks = new List<MemoryBank>
-                {
-                    new MemoryBank
-                    {
-                        Name = MemoryIdentifier.Eeprom.Name, SizeInBytes = 64, WordSize = 2,
-                        MemoryBlocks = new List<MemoryBlock>
-                        {
-                            new MemoryBlock
-                            {
-                                Name = "EEPROM_Memory1", Offset = 4, SizeInWords = 8, BitsPerWord = 16,
-                                Parameters = new List<FirmwareParameter>
-                                {
-                                    new FirmwareParameter
-                                    {
-                                        Name = "Enable", WordOffset = 1, IntegerBits = 1, ParameterType = ParameterType.Bool, TranslatorName = "IdentityTranslator",
-                                        Elements = new List<ParameterElement> { new ParameterElement { Mask = 0x0001, ScaleFactor = 1, Min = 0, Max = 1 } },
-                                    },
-                                },
-                            },
-                        },
-                    },
-                },
-            };
-            FirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common)
-                .SerializeToFile(metadata, Path.Combine(directory, "10_3_9_2_0.md"));
+            ProFit.Tests.FirmwareControl.FirmwareControlTests.WriteSimulatorMetadata(_basePath, Configuration, "10_3_9_2_0.md");
             var discovery = new ManualCommandDiscoveryMechanism(new DeviceComponentFactory[] { new HearingAidConfigurationAccessFactory() });
             var products = new RepositoryContainer(new object[] { DispatchProxy.Create<IInstrumentConfigurationProvider, UnusedConfigurationProvider>() }, DiscardCategorizedLogger.Common);
 

@@ -40,14 +40,14 @@ namespace ProFit.Tests.FirmwareControl
             public IDigitalParameterAccess Access => _access;
         }
 
-        [Fact]
-        public void TheSimulatorsFirmwareControlHoldsTheParameterAccessAndResolvesTheDiscoveredComponents()
+        /// <summary>Writes the one-parameter metadata (EEPROM_Memory1.Enable) the simulator tests load, as file name under basePath's metadata folder.</summary>
+        internal static void WriteSimulatorMetadata(string basePath, FirmwareConfigurationVersion configuration, string fileName)
         {
-            var directory = Path.Combine(_basePath, "Assets", "FirmwareMetadata");
+            var directory = Path.Combine(basePath, "Assets", "FirmwareMetadata");
             Directory.CreateDirectory(directory);
             var metadata = new FirmwareMetadata
             {
-                FirmwareConfigurationVersion = Configuration,
+                FirmwareConfigurationVersion = configuration,
                 MemoryBanks = new List<MemoryBank>
                 {
                     new MemoryBank
@@ -72,7 +72,13 @@ namespace ProFit.Tests.FirmwareControl
                 },
             };
             FirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common)
-                .SerializeToFile(metadata, Path.Combine(directory, "10_3_9_1_0.md"));
+                .SerializeToFile(metadata, Path.Combine(directory, fileName));
+        }
+
+        [Fact]
+        public void TheSimulatorsFirmwareControlHoldsTheParameterAccessAndResolvesTheDiscoveredComponents()
+        {
+            WriteSimulatorMetadata(_basePath, Configuration, "10_3_9_1_0.md");
             var reader = new VolumeReader();
             var discovery = new ManualCommandDiscoveryMechanism(new[] { new ManualDeviceComponentFactory(reader) });
 
