@@ -811,7 +811,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                 var mirrorFrequencyRule = new MirrorPositionForExpectedSchemesRule<int>(
                     VolumeControlSchemeAdjustment, IndicatorVolumeControlScheme.Scheme2,
                     OtherSideIndicatorsFeature.VolumeControlSchemeAdjustment, IndicatorVolumeControlScheme.Scheme1,
-                    rule: null);
+                    ruleToIgnore: null);
 
                 vcIncreaseIndicator.Frequency.DependsOn(privateVcIncreaseIndicator.Frequency, mirrorFrequencyRule);
             }
@@ -824,7 +824,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                 var mirrorFrequencyRule = new MirrorPositionForExpectedSchemesRule<int>(
                     VolumeControlSchemeAdjustment, IndicatorVolumeControlScheme.Scheme2,
                     OtherSideIndicatorsFeature.VolumeControlSchemeAdjustment, IndicatorVolumeControlScheme.Scheme1,
-                    rule: null);
+                    ruleToIgnore: null);
 
                 vcDecreaseIndicator.Frequency.DependsOn(privateVcDecreaseIndicator.Frequency, mirrorFrequencyRule);
             }

@@ -231,6 +231,13 @@ namespace PRINOZO.VirtualFitting.Features.Indicators
         public static IndicatorEvent CrosStreamStop { get; } = new("CrosStreamStop");
         public static IndicatorEvent GenericFail { get; } = new("GenericFail");
         /// <summary>
+        /// A CROS transmitter's own indicators, stored apart from the receiver's (the feature data keys that
+        /// begin with "PrivateTransmitter"); CueLevelData matches their strings with nameof.
+        /// </summary>
+        public static IndicatorEvent PrivateTransmitterLowBattery { get; } = new("PrivateTransmitterLowBattery");
+        public static IndicatorEvent PrivateTransmitterMute { get; } = new("PrivateTransmitterMute");
+        public static IndicatorEvent PrivateTransmitterPowerOff { get; } = new("PrivateTransmitterPowerOff");
+        /// <summary>
         /// The four EmergencyManagement events are listed in FallManagementIndicators and grouped
         /// by GetGroupId through a nameof switch, so their strings must stay equal to their
         /// property names.

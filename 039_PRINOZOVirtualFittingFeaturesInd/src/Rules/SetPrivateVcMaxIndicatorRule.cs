@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             _indicatorsFeature = indicatorsFeature.ThrowIfNull(nameof(indicatorsFeature));
         }
 
-        public void Apply(bool isDeserializing, bool updateEnabled, bool updateFrequency, bool updateLevel)
+        public void Apply(bool isDeserializing, bool integralProperties, bool nonIntegralProperties, bool levelProperty)
         {
             if (isDeserializing) return;
 
@@ -50,9 +50,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
 
             // Each flag lets the caller copy only the property that changed; the style is always
             // written.
-            if (updateEnabled) _privateVcMax.SetEnabledAdjustmentPositionAndState(indicatorToSpy.Enabled.Position, isUpdatingDependentOnRequester: false);
-            if (updateFrequency) _privateVcMax.Frequency.TrySetPosition(indicatorToSpy.Frequency.Position);
-            if (updateLevel) _privateVcMax.Level.TrySetPosition(indicatorToSpy.Level.As<IAdjustment<int>>().Position);
+            if (integralProperties) _privateVcMax.SetEnabledAdjustmentPositionAndState(indicatorToSpy.Enabled.Position, isDeserializing: false);
+            if (nonIntegralProperties) _privateVcMax.Frequency.TrySetPosition(indicatorToSpy.Frequency.Position);
+            if (levelProperty) _privateVcMax.Level.TrySetPosition(indicatorToSpy.Level.As<IAdjustment<int>>().Position);
 
             _privateVcMax.IndicatorStyle.TrySetPosition(style);
         }
@@ -64,7 +64,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             {
                 // With the increase indicator in charge, the visible maximum indicator is reset:
                 // disabled, 1000 Hz, default tone level, scheme 2.
-                _vcMax.SetEnabledAdjustmentPositionAndState(false, isUpdatingDependentOnRequester: false);
+                _vcMax.SetEnabledAdjustmentPositionAndState(false, isDeserializing: false);
                 _vcMax.Frequency.TrySetPosition(1000);
                 _vcMax.Level.TrySetPosition(_indicatorsFeature.GetDefaultLevels(_vcMax)
                                                               .ToneLevel);
@@ -72,7 +72,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             }
 
             var indicatorToUpdate = isVcIncreaseIndicator ? _vcIncrease : _vcMax;
-            indicatorToUpdate.SetEnabledAdjustmentPositionAndState(_privateVcMax.Enabled.Position, isUpdatingDependentOnRequester: false);
+            indicatorToUpdate.SetEnabledAdjustmentPositionAndState(_privateVcMax.Enabled.Position, isDeserializing: false);
             indicatorToUpdate.Frequency.TrySetPosition(_privateVcMax.Frequency.Position);
             indicatorToUpdate.Level.TrySetPosition(_privateVcMax.Level.As<IAdjustment<int>>()
                                                                 .Position);

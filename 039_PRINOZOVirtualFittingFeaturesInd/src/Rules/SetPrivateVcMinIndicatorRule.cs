@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             _indicatorsFeature = indicatorsFeature.ThrowIfNull(nameof(indicatorsFeature));
         }
 
-        public void Apply(bool isDeserializing, bool updateEnabled, bool updateFrequency, bool updateLevel)
+        public void Apply(bool isDeserializing, bool integralProperties, bool nonIntegralProperties, bool levelProperty)
         {
             if (isDeserializing) return;
 
@@ -50,9 +50,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
 
             // Each flag lets the caller copy only the property that changed; the style is always
             // written.
-            if (updateEnabled) _privateVcMin.SetEnabledAdjustmentPositionAndState(indicatorToSpy.Enabled.Position, isUpdatingDependentOnRequester: false);
-            if (updateFrequency) _privateVcMin.Frequency.TrySetPosition(indicatorToSpy.Frequency.Position);
-            if (updateLevel) _privateVcMin.Level.TrySetPosition(indicatorToSpy.Level.As<IAdjustment<int>>().Position);
+            if (integralProperties) _privateVcMin.SetEnabledAdjustmentPositionAndState(indicatorToSpy.Enabled.Position, isDeserializing: false);
+            if (nonIntegralProperties) _privateVcMin.Frequency.TrySetPosition(indicatorToSpy.Frequency.Position);
+            if (levelProperty) _privateVcMin.Level.TrySetPosition(indicatorToSpy.Level.As<IAdjustment<int>>().Position);
 
             _privateVcMin.IndicatorStyle.TrySetPosition(style);
         }
@@ -64,7 +64,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             {
                 // With the decrease indicator in charge, the visible minimum indicator is reset:
                 // disabled, 1000 Hz, default tone level, scheme 2.
-                _vcMin.SetEnabledAdjustmentPositionAndState(false, isUpdatingDependentOnRequester: false);
+                _vcMin.SetEnabledAdjustmentPositionAndState(false, isDeserializing: false);
                 _vcMin.Frequency.TrySetPosition(1000);
                 _vcMin.Level.TrySetPosition(_indicatorsFeature.GetDefaultLevels(_vcMin)
                                                               .ToneLevel);
@@ -72,7 +72,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             }
 
             var indicatorToUpdate = isVcDecreaseIndicator ? _vcDecrease : _vcMin;
-            indicatorToUpdate.SetEnabledAdjustmentPositionAndState(_privateVcMin.Enabled.Position, isUpdatingDependentOnRequester: false);
+            indicatorToUpdate.SetEnabledAdjustmentPositionAndState(_privateVcMin.Enabled.Position, isDeserializing: false);
             indicatorToUpdate.Frequency.TrySetPosition(_privateVcMin.Frequency.Position);
             indicatorToUpdate.Level.TrySetPosition(_privateVcMin.Level.As<IAdjustment<int>>()
                                                                 .Position);

@@ -13,6 +13,7 @@ using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.ParameterTransformations;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
 {

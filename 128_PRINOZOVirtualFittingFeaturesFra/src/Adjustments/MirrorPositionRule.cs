@@ -23,7 +23,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
 
         protected IMirrorChangesSuppressor? MirrorChangesSuppressor { get; }
 
-        public MirrorPositionRule(IMirrorChangesSuppressor? mirrorChangesSuppressor)
+        public MirrorPositionRule(IMirrorChangesSuppressor? mirrorChangesSuppressor = null)
         {
             MirrorChangesSuppressor = mirrorChangesSuppressor;
         }
