@@ -58,10 +58,10 @@ namespace ProFit.Tests.ProductDefinition
             Directory.Delete(_commonDataPath, true);
         }
 
-        private void AddConfiguration(int rowId, int configurationId, Style style, int output, int gain, int circuitId, int marketingStyleId)
+        private void AddConfiguration(int rowId, int configurationId, Style style, int output, int gain, int circuitId, int marketingStyleId, int ricReceiverTypes = 1)
         {
             Execute("MasterMelverexExport.db",
-                FormattableString.Invariant($"INSERT INTO HEARING_AID_CONFIGURATION VALUES ({rowId}, {configurationId}, 1, 1, {(int)style}, {output}, {gain}, 'M', 9, {(int)ConnectivityCapabilities.BluetoothProgrammingFromMobile}, 1, 630, 3, 20, {circuitId}, 1, 1, 0, 1)"),
+                FormattableString.Invariant($"INSERT INTO HEARING_AID_CONFIGURATION VALUES ({rowId}, {configurationId}, 1, 1, {(int)style}, {output}, {gain}, 'M', 9, {(int)ConnectivityCapabilities.BluetoothProgrammingFromMobile}, 1, 630, 3, 20, {circuitId}, 1, {ricReceiverTypes}, 0, 1)"),
                 FormattableString.Invariant($"INSERT INTO MARKETED_HEARING_AID_CONFIGURATION VALUES ({rowId}, 1, 1, {marketingStyleId}, NULL, 1, 1, 1, 1, NULL, 0)"));
         }
 
@@ -156,6 +156,25 @@ namespace ProFit.Tests.ProductDefinition
             Assert.Equal("Standard", supported.HardwareParameterSetStyle);
             AssertRejectedByTheFactory<InvalidDataException>(() => HearingAidConfigurationFactory.Common.CreateHearingAidConfiguration(
                 new HearingAidConfigurationKey(ConfigurationId, CrosDeviceType.None, Side.Left, "Programmable"), bundle, new FreshCache()));
+        }
+
+        [Fact]
+        public void ReceiverChangeCandidatesShareProfileTierAndStyleAndCarryTheirReceiverTypes()
+        {
+            // Stock, stock with mic and the CtOpen fit flag, which names no receiver type.
+            AddConfiguration(3, ConfigurationId + 2, Style.RIC312, 115, 50, circuitId: 2, marketingStyleId: 1, ricReceiverTypes: 0x19);
+            var bundle = CreateBundle();
+            var provider = bundle.GetRepository<IAcousticOptionsSelectionDataProvider>();
+
+            var candidates = provider.GetReceiverChangeCandidateConfigurations(ConfigurationId);
+            var sameCircuit = provider.GetReceiverChangeCandidateConfigurations(ConfigurationId, filterCircuitConfigurations: true);
+
+            Assert.Equal(new[] { ConfigurationId, ConfigurationId + 2 }, candidates.Select(c => c.HearingAidConfigurationId).OrderBy(id => id));
+            Assert.Equal(new[] { PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.Stock, PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.StockWithMic },
+                candidates.Single(c => c.Matrix == new Matrix(115, 50)).ReceiverTypes);
+            Assert.Equal(ConfigurationId, sameCircuit.Single().HearingAidConfigurationId);
+            Assert.Equal(candidates.Single(c => c.HearingAidConfigurationId == ConfigurationId + 2).ReceiverTypes,
+                bundle.GetRepository<PRINOZO.VirtualFitting.DataAccess.IRicReceiverDataProvider>().GetSupportedRicReceiverTypes(ConfigurationId + 2));
         }
 
         [Fact]

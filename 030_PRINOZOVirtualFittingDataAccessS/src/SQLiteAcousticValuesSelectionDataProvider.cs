@@ -5,8 +5,6 @@ using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Serialization;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.DataAccess.SQLite;
-using PRINOZO.TeldeLia.Definition.FirmwareStructures;
-using PRINOZO.TeldeLia.Definition.HardwareConstants;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using System.Diagnostics.CodeAnalysis;
