@@ -122,11 +122,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         {
             get
             {
-                return UserPrefManager.GetBoolPreference (UserPreferencesManager.PreferenceSource.Current, UserPreference.ABR_Use_nHL);
+                return UserPrefManager.GetBoolPreference (UserPreferencesManager.PreferenceSource.Active, UserPreference.DSLv5UsenHL);
             }
             set
             {
-                UserPrefManager.SetPendingBoolPreference (UserPreference.ABR_Use_nHL, value);
+                UserPrefManager.SetPendingBoolPreference (UserPreference.DSLv5UsenHL, value);
             }
         }
 
@@ -150,24 +150,24 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         {
             get
             {
-                return UserPrefManager.GetIntPreference (UserPreferencesManager.PreferenceSource.Current, UserPreference.TransducerType);
+                return UserPrefManager.GetIntPreference (UserPreferencesManager.PreferenceSource.Active, UserPreference.DSLv5Audiometry);
             }
 
             set
             {
-                UserPrefManager.SetPendingIntPreference (UserPreference.TransducerType, value);
+                UserPrefManager.SetPendingIntPreference (UserPreference.DSLv5Audiometry, value);
             }
         }
 
         /// <summary>
-        /// This returns the "Audiometry" table from the TransducerType data set preference, or null
+        /// This returns the "Audiometry" table from the DSLv5Audiometry data set preference, or null
         /// if that table is absent.
         /// </summary>
         public DataTable TransducerTypeOptions
         {
             get
             {
-                DataSet transducerOptions = UserPrefManager.GetDatasetPreference (UserPreference.TransducerType);
+                DataSet transducerOptions = UserPrefManager.GetDatasetPreference (UserPreference.DSLv5Audiometry);
                 return transducerOptions.Tables["Audiometry"];
             }
         }
@@ -405,12 +405,12 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
                 return _nHLeHLConversion;
             }
 
-            // Assigning the data set also queues its XML as a pending TestCalibrationnHLeHL
+            // Assigning the data set also queues its XML as a pending DSLv5nHLeHLConversion
             // preference. Changing _nHLeHLConversion directly skips that step.
             set
             {
                 _nHLeHLConversion = value;
-                UserPrefManager.SetPendingXmlPreference (UserPreference.TestCalibrationnHLeHL,
+                UserPrefManager.SetPendingXmlPreference (UserPreference.DSLv5nHLeHLConversion,
                     _nHLeHLConversion.GetXml ());
             }
         }
@@ -420,7 +420,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         #region Helper Functions
 
         /// <summary>
-        /// This loads the TestCalibrationnHLeHL XML preference into a data set. A "Conversion"
+        /// This loads the DSLv5nHLeHLConversion XML preference into a data set. A "Conversion"
         /// table with at least one row holding every Left/Right column is expected. The snapshot is
         /// taken only after the load, so it reflects the stored values.
         /// </summary>
@@ -431,8 +431,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
             XmlParserContext context = new XmlParserContext(null, null, string.Empty,
                XmlSpace.None);
             string modalityConversion = UserPrefManager.GetXmlPreference(
-             UserPreferencesManager.PreferenceSource.Current,
-             UserPreference.TestCalibrationnHLeHL);
+             UserPreferencesManager.PreferenceSource.Active,
+             UserPreference.DSLv5nHLeHLConversion);
 
             XmlReaderSettings settings = new XmlReaderSettings ();
             XmlReader textReader = XmlReader.Create(new StringReader(modalityConversion), settings, context);

@@ -14,55 +14,55 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 
         #region Change Event Firing
         /// <summary>
-        /// Handlers are attached to the shared per-preference delegate for TransducerType instead
+        /// Handlers are attached to the shared per-preference delegate for DSLv5Audiometry instead
         /// of to a field on this object.
         /// </summary>
         public event UserPreferenceChangedEventHandler TransducerTypeChanged
         {
             add
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.TransducerType);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5Audiometry);
                 myDelegate.m_handler += value;
             }
             remove
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.TransducerType);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5Audiometry);
                 myDelegate.m_handler -= value;
             }
         }
 
         /// <summary>
-        /// Subscribers are notified through the ABR_Use_nHL preference delegate.
+        /// Subscribers are notified through the DSLv5UsenHL preference delegate.
         /// </summary>
         public event UserPreferenceChangedEventHandler ABR_nHL_eHLChanged
         {
             add
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.ABR_Use_nHL);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5UsenHL);
                 myDelegate.m_handler += value;
             }
             remove
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.ABR_Use_nHL);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5UsenHL);
                 myDelegate.m_handler -= value;
             }
         }
 
         #region nHLeHL
         /// <summary>
-        /// Subscribers are notified through the TestCalibrationnHLeHL preference delegate, the same
+        /// Subscribers are notified through the DSLv5nHLeHLConversion preference delegate, the same
         /// preference the conversion XML is written to.
         /// </summary>
         public event UserPreferenceChangedEventHandler nHLeHLConversionChanged
         {
             add
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.TestCalibrationnHLeHL);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5nHLeHLConversion);
                 myDelegate.m_handler += value;
             }
             remove
             {
-                MyUserPreferenceDelegate myDelegate = getMyDelegate (UserPreference.TestCalibrationnHLeHL);
+                MyDelegate myDelegate = getMyDelegate (UserPreference.DSLv5nHLeHLConversion);
                 myDelegate.m_handler -= value;
             }
         }
