@@ -598,6 +598,27 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
       erle = erle + timeConstant * (erleOfCurrentSample - erle);
     }
 
+    /// <summary>
+    /// Echo return loss enhancement in dB of this error signal against the desired signal, over
+    /// numberOfElements samples from firstElement, without the smoothing of FloatCalculateERLE.
+    /// </summary>
+    public void FloatCalculateInstantERLEdB(
+      uint numberOfElements,
+      uint firstElement,
+      Vecfun desiredSignal,
+      ref float erledB)
+    {
+      float desiredPower = 0;
+      float errorPower = 0;
+      for (uint i = firstElement; i < firstElement + numberOfElements; i++)
+      {
+        desiredPower += desiredSignal.array[i] * desiredSignal.array[i];
+        errorPower += array[i] * array[i];
+      }
+
+      erledB = 10 * (float)Math.Log10((desiredPower + LC_EPSILON) / (errorPower + LC_EPSILON));
+    }
+
     public void FloatdB10(
       uint numberOfElements,
       Vecfun source)

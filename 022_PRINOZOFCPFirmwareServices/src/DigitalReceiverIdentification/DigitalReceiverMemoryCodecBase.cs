@@ -52,7 +52,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
             const int recvDataOffset = 0x11;
 
             var rawHeaderBytes = await ReadSystemMemoryCommand
-                .ReadMemoryAsync(MemoryTargetIdsV1.Eeprom, recvDataOffset, (ushort)startingOffset)
+                .ReadMemoryAsync(MemoryTargetIdsV1.RicNvm, recvDataOffset, (ushort)startingOffset)
                 .ConfigureAwait(false);
             var keyword = rawHeaderBytes.GetUInt16(0);
             // Any other keyword is treated as an absent or unprogrammed data area and aborts the

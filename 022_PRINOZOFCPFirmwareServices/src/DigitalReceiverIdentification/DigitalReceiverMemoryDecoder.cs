@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
             var header = await ReadReceiverDataAreaHeaderAsync().ConfigureAwait(false);
 
             var rawTlvValues = await ReadSystemMemoryCommand
-                        .ReadMemoryAsync(MemoryTargetIdsV1.Eeprom, (ushort)(header.DataLength - header.DataStartOffset),
+                        .ReadMemoryAsync(MemoryTargetIdsV1.RicNvm, (ushort)(header.DataLength - header.DataStartOffset),
                             (ushort)header.DataStartOffset)
                         .ConfigureAwait(false);
 

@@ -112,7 +112,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
             var rdaData = await ReadSystemMemoryCommand.ReadMemoryAsync(
                 MemoryTargetIdsV1.RicNvm,
                 (ushort)header.DataLength,
-                offset: 0)
+                address: 0)
                 .ConfigureAwait(false);
 
             var rdaFieldRangesByType = BuildRdaFieldRangeLookup(rdaData, (int)header.DataStartOffset);
@@ -170,7 +170,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
 
             await _writeSystemMemoryCommand.WriteMemoryAsync(
                 MemoryTargetIdsV1.RicNvm,
-                offset: 0,
+                address: 0,
                 buffer.ToArray()).ConfigureAwait(false);
         }
 
@@ -183,7 +183,7 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
         {
             var currentOffset = offset;
             // The capacity is only an estimate that assumes 5-byte minimum records.
-            var resultsByType = new Dictionary<ReceiverDataAreaType, (int, int)>(receiverData.Length/5 + 1);
+            var resultsByType = new Dictionary<ReceiverDataAreaType, (int start, int end)>(receiverData.Length/5 + 1);
 
             // At least 5 bytes are needed for a key, a length and one value byte. A shorter tail,
             // including a trailing zero-length record, is ignored.

@@ -37,12 +37,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             // isInitialEntryToExecute telling the two apart.
             this.RetryAdapter =
                 new RetryAdapter<FeedbackCancellationParametersGaltetoJMA>(
-                    executeInternalAsync: (isInitialEntryToExecute, cancellationToken) => ExecuteInternalAsync(isInitialEntryToExecute, cancellationToken),
+                    retry: (isInitialEntryToExecute, cancellationToken) => ExecuteInternalAsync(isInitialEntryToExecute, cancellationToken),
                     parameterAccess: () => ParameterAccess,
                     serializer: () => Serializer,
                     initialParameters: InitialParameters,
-                    isSecondAttempt: () => SecondAttempt,
-                    setIsSecondAttempt: x => SecondAttempt = x,
+                    getSecondAttempt: () => SecondAttempt,
+                    setSecondAttempt: x => SecondAttempt = x,
                     noiseGeneratorLevelAccess: NoiseGeneratorLevelAccess);
 
             // This first result reader is replaced further down, before the constructor returns.

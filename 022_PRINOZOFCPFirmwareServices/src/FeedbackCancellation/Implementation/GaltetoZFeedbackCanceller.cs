@@ -52,11 +52,11 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             // set at read time.
             ReadCalculationResultAdapter = new ReadCalculationResultAdapter
                                             (
-                                                getOmniNormalization: () => PostFbcParameters.CalFBCStaticFilterNormalization,
-                                                getOmniStaticFilter: () => PostFbcParameters.CalFBCStaticFilter,
-                                                getDirNormalization: () => PostFbcParameters.CalDirFBCStaticFilterNormalization,
-                                                getDirStaticFilter: () => PostFbcParameters.CalDirFBCStaticFilter,
-                                                getMinimumMicGap: () => 0,
+                                                calFBCStaticFilterNormalization: () => PostFbcParameters.CalFBCStaticFilterNormalization,
+                                                calFBCStaticFilter: () => PostFbcParameters.CalFBCStaticFilter,
+                                                calDirFBCStaticFilterNormalization: () => PostFbcParameters.CalDirFBCStaticFilterNormalization,
+                                                calDirFBCStaticFilter: () => PostFbcParameters.CalDirFBCStaticFilter,
+                                                calDir2FBCStaticFilterNormalization: () => 0,
                                                 null,
                                                 null,
                                                 null,

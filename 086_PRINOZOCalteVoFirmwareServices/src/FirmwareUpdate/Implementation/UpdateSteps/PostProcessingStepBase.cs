@@ -106,7 +106,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 				}
 				else
 				{
-					unknownParameterValues = parameterDefaultsValueProvider.GetDigitalParameterSetValues(unknownParameters, targetConfigurationVersion, targetElectroAcousticModel);
+					unknownParameterValues = parameterDefaultsValueProvider.GetDigitalParameterSetValues(unknownParameters, targetConfigurationVersion, targetElectroAcousticModel, null);
 				}
 
 				foreach (var item in unknownParameterValues)
