@@ -230,14 +230,14 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation
 
             // FirstOrDefault returns 0 when no level is in the Maximum category. So 0 means "no
             // maximum requested" and cannot itself be asked for as a maximum level.
-            int maximumOutputLevel = inputLevels.FirstOrDefault(key => FittingSpectrum.GetInputLevelCategory(key) == InputLevelCategory.Maximum);
+            int maximumOutputLevel = inputLevels.FirstOrDefault(key => FittingSpectrum.GetInputLevelCategory(key) == InputLevelCategory.Max);
             bool isMaximumInputContained = maximumOutputLevel != 0;
 
             // This must be added before the maximum target is generated, because the calculation
             // record is passed to the maximum provider below and filled there.
             if (targetCalculations != null && isMaximumInputContained)
             {
-                targetCalculations.Add(InputLevelCategory.Maximum, SpectrumCalculation.CreateTarget(maximumOutputLevel, inputStimulusType));
+                targetCalculations.Add(InputLevelCategory.Max, SpectrumCalculation.CreateTarget(maximumOutputLevel, inputStimulusType));
             }
 
             // An environment override bypasses the preset lookup, so the preset index is not used
@@ -251,7 +251,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation
             // output spectrum goes to the gain generator as the ceiling. It is produced even when
             // no maximum level was requested.
             FittingSpectrum maximumTarget = _maximumTargetProvider.GenerateMaximumTarget(
-                couplerMode, patientData, fittingFormula, isNonAcousticEnvironment, targetCalculations != null && isMaximumInputContained ? targetCalculations[InputLevelCategory.Maximum] : null);
+                couplerMode, patientData, fittingFormula, isNonAcousticEnvironment, targetCalculations != null && isMaximumInputContained ? targetCalculations[InputLevelCategory.Max] : null);
 
             // The dictionary is checked after the maximum target is made, so an unsupported
             // formula still costs one maximum calculation before this throws.
@@ -263,7 +263,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation
             // Maximum levels are removed first; only soft, moderate and loud levels go to the gain
             // generator.
             IReadOnlyList<int> remainingLevelsForTargetGeneration = GetGainLevelsNeededForTargetGeneration(
-                inputLevels.Where(x => FittingSpectrum.GetInputLevelCategory(x) != InputLevelCategory.Maximum).ToList(), 
+                inputLevels.Where(x => FittingSpectrum.GetInputLevelCategory(x) != InputLevelCategory.Max).ToList(), 
                 fittingFormula);
 
             if (targetCalculations != null)

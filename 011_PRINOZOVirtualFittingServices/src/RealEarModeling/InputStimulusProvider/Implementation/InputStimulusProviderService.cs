@@ -169,7 +169,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
                 default(InputStimulusType), 
                 fittingFormula,
                 environment,
-                Bandwidth.Hz100,
+                Bandwidth.HundredHz,
                 rawInputStimulus.Definition, 
                 true, rawInputStimulus);
         }
@@ -181,10 +181,10 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
         {
             return GetInputStimulusInternal(
                 inputLevel,
-                InputStimulusType.Ltass,
+                InputStimulusType.Speech,
                 fittingFormula,
                 environment,
-                Bandwidth.Hz100,
+                Bandwidth.HundredHz,
                 rawInputStimulus.Definition,
                 true, rawInputStimulus);
         }
@@ -217,10 +217,10 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
             } else {
                 // FirstOrDefault returns 0 when no level of a category exists, so a level of 0 is
                 // treated below as "no soft level".
-                var soft = inputLevels.FirstOrDefault(level => level.GetInputLevelCategory() == InputLevelCategory.Soft);
-                var conv = inputLevels.FirstOrDefault(level => level.GetInputLevelCategory() == InputLevelCategory.Conv);
-                var loud = inputLevels.FirstOrDefault(level => level.GetInputLevelCategory() == InputLevelCategory.Loud);
-                var veryloud = inputLevels.FirstOrDefault(level => level.GetInputLevelCategory() == InputLevelCategory.VeryLoud);
+                var soft = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Soft);
+                var conv = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Moderate);
+                var loud = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Loud);
+                var veryloud = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Max);
 
                 var softOffset = GetSoftLevelOffset(environment);
                 // The soft offset is used only if the raised level still falls in the soft
@@ -228,7 +228,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
                 // than 5 above the soft one; e.g. soft 50, offset 5, conv 65 gives 55 when 55 is
                 // still soft.
                 var shouldApplySoftOffset = soft != 0
-                    && (soft + softOffset).GetInputLevelCategory() == InputLevelCategory.Soft
+                    && FittingSpectrum.GetInputLevelCategory(soft + softOffset) == InputLevelCategory.Soft
                     && (inputLevels.Count == 1 || (conv != 0 && conv - soft > 5));
 
                 // When applyLevelOffsets is false the soft level is still filtered down to one,
@@ -237,7 +237,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
 
                 // Every non-soft level passes through, so if the shifted soft level equals one of
                 // them, the Add below throws on the duplicate key.
-                var notSoft = inputLevels.Where(level => level.GetInputLevelCategory() != InputLevelCategory.Soft).ToList();
+                var notSoft = inputLevels.Where(level => FittingSpectrum.GetInputLevelCategory(level) != InputLevelCategory.Soft).ToList();
 
                 // Only the first soft level is kept, and it is keyed by its shifted value; callers
                 // must look up the returned dictionary by the shifted level, not the one they
@@ -304,7 +304,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
         {
             // The music spectrum only replaces LTASS; other stimulus types under the music formula
             // still fall through to the flat spectrum.
-            if (fittingFormula == FittingFormulaName.Music && inputStimulusType == InputStimulusType.Ltass)
+            if (fittingFormula == FittingFormulaName.Music && inputStimulusType == InputStimulusType.Speech)
             {
                 // Any bandwidth other than third-octave, including 100 Hz, uses the 100 Hz table.
                 return bandwidth != Bandwidth.ThirdOctave 
@@ -312,7 +312,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.InputStimulusProvider.
                     : _inputStimulusDataProvider.GetMusicSpectrumThirdOctaveBandwidthAtLevel(inputLevel).AdaptWithInterpolation(outputDefinition, InterpolationAlgorithm.Linear);
             }
 
-            if (inputStimulusType == InputStimulusType.Ltass)
+            if (inputStimulusType == InputStimulusType.Speech)
                 return bandwidth != Bandwidth.ThirdOctave
                     ? _inputStimulusDataProvider.GetLtass100HzBandwidthAtLevel(inputLevel).AdaptWithInterpolation(outputDefinition, InterpolationAlgorithm.Linear)
                     : _inputStimulusDataProvider.GetLtassThirdOctaveBandwidthAtLevel(inputLevel).AdaptWithInterpolation(outputDefinition, InterpolationAlgorithm.Linear);

@@ -81,7 +81,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // Headroom is subtracted from saturation, while plumbing gain and the speech-clarity
             // offset are added; the sum is spline-interpolated back onto the model's input grid.
             var combinedReceiverData = (systemSaturation - systemSaturationEffect + plumbingEffect + hearClear2Effect)
-                .AdaptWithInterpolation(ModelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.Spline);
+                .AdaptWithInterpolation(ModelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.AkimaSpline);
 
             return combinedReceiverData;
 

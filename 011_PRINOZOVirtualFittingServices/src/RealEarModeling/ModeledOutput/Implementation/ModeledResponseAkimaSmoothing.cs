@@ -113,7 +113,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             var resultsDefinition = new SpectrumDefinition(destinationFrequencies);
             // Both curves are built on the same destination grid so their values line up index by
             // index with the frequencies.
-            var spectrumModeledResponse = sourceSpectrum.AdaptWithInterpolation(resultsDefinition, InterpolationAlgorithm.Akima);
+            var spectrumModeledResponse = sourceSpectrum.AdaptWithInterpolation(resultsDefinition, InterpolationAlgorithm.AkimaSpline);
 
             var interpolatedOriginalValues = new double[destinationFrequencies.Count];
             var smoothedValues = smoothedVersion.ValuesList;

@@ -486,15 +486,15 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             {
                 // The very soft result is cached per preset on the MSG definition. It is read as
                 // 2cc coupler SPL, the same coupler as the MSG spectra.
-                const int vsInputConditionIndex = (int)InputLevelCategory.VerySoft;
+                const int vsInputConditionIndex = (int)InputLevelCategory.Soft;
                 verySoftSpectrum = _modelingResponseService
                     .GetModeledResponse(presetIndex, 
                                         new[] { vsInputConditionIndex }, 
-                                        CouplerMode.Cc2,
-                                        LevelUnit.Spl,
+                                        CouplerMode.TwoCc,
+                                        LevelUnit.dBSPL,
                                         InputStimulusType.Data, 
                                         false)
-                    .First(m => FittingSpectrum.GetInputLevelCategory(m.Key) == InputLevelCategory.VerySoft)
+                    .First(m => FittingSpectrum.GetInputLevelCategory(m.Key) == InputLevelCategory.Soft)
                     .Value
                     .AdaptWithInterpolation(_maxStableGainService.MaxStableGainSpectrumDefinition, InterpolationAlgorithm.Linear);
                 _verySoftGainSpectrums[presetIndex] = verySoftSpectrum;

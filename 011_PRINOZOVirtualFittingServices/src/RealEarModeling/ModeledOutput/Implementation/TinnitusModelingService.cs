@@ -112,7 +112,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             var modeledIn2ccValues = TinnitusModel.GetModeledTinnitusStimulusIn2cc(presetIndex);
 
             // If asking 2cc data, return here.
-            if (couplerMode == CouplerMode.TwoCC)
+            if (couplerMode == CouplerMode.TwoCc)
             {
                 return modeledIn2ccValues;
             }
@@ -135,7 +135,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             var levelIn2cc = TinnitusModel.GetStimulusLevelIn2cc(presetIndex, bandIndex);
 
             // If asking 2cc data, return here.
-            if (couplerMode == CouplerMode.TwoCC)
+            if (couplerMode == CouplerMode.TwoCc)
             {
                 return levelIn2cc;
             }
@@ -314,7 +314,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // The fixed 50 input level, Soft stimulus and 64-band resolution must match those in
             // GetAcousticLevelsIn2ccMode, or the round trip is not symmetric.
             var stimulus = new FittingSpectrum(spectrumIn2cc, Bandwidth.SixtyFourBands,
-                spectrumInRealEar, 50, CouplerMode.TwoCC,
+                spectrumInRealEar, 50, CouplerMode.TwoCc,
                 InputStimulusType.Soft, LevelUnit.NominalDeciBelSoundPressureLevel);
 
             var stimulusConverted = _acousticViewConversionService.ConvertToRealEarAidedResponse(stimulus,

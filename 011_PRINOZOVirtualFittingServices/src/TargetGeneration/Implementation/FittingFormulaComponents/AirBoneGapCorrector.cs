@@ -66,7 +66,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
       var legacyLimitedSpectrumDefinition = new SpectrumDefinition(_legacySpectrumDefinition.Frequencies.Where(f => f >= lowFreq && f <= highFreq));
 
       //Interpolate air-bone between and around measured OSM frequencies for a smoother gap.
-      airBoneDifference = airBoneDifference.AdaptWithInterpolation(legacyLimitedSpectrumDefinition, InterpolationAlgorithm.Exponential, ExtrapolationMethod.Constant);
+      airBoneDifference = airBoneDifference.AdaptWithInterpolation(legacyLimitedSpectrumDefinition, InterpolationAlgorithm.Exponential, ExtrapolationMethod.HorizontalExtension);
       commonFrequencies = airBoneDifference.Frequencies.ToList();
       
       //Define the frequency range of the airBoneDifference from range and determine frequencies for the gap.

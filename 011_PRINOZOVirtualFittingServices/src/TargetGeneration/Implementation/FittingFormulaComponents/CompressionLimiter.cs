@@ -25,8 +25,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
     {
       // First throws unless each of these three categories is present. Any other input levels are
       // dropped from the result.
-      var quietTarget = input.First(kvp => FittingSpectrum.GetInputLevelCategory(kvp.Key) == InputLevelCategory.SoftPlus).Value;
-      var moderateTarget = input.First(kvp => FittingSpectrum.GetInputLevelCategory(kvp.Key) == InputLevelCategory.ModerateTarget).Value;
+      var quietTarget = input.First(kvp => FittingSpectrum.GetInputLevelCategory(kvp.Key) == InputLevelCategory.Soft).Value;
+      var moderateTarget = input.First(kvp => FittingSpectrum.GetInputLevelCategory(kvp.Key) == InputLevelCategory.Moderate).Value;
       var loudTarget = input.First(kvp => FittingSpectrum.GetInputLevelCategory(kvp.Key) == InputLevelCategory.Loud).Value;
 
       var soft65Definition = quietTarget.GetOutputSpectrum().Definition;
@@ -48,7 +48,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
       {
         const string calculationName = "Compression limited";
         // The indexer throws if either category is missing from a non-null dictionary.
-        targetCalculations[InputLevelCategory.SoftPlus].SetResult(soft65, calculationName);
+        targetCalculations[InputLevelCategory.Soft].SetResult(soft65, calculationName);
         targetCalculations[InputLevelCategory.Loud].SetResult(soft55, calculationName);
       }
 

@@ -39,9 +39,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 throw new NotSupportedException($"Fitting formula {fittingFormulaName} is not supported for music high frequency roll off");
             }
 
-            var inputLevel50Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Inputlevel50);
-            var inputLevel65Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Inputlevel65);
-            var inputLevel80Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Inputlevel80);
+            var inputLevel50Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Soft);
+            var inputLevel65Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Moderate);
+            var inputLevel80Target = input.Values.FirstOrDefault(r => r.InputLevelCategory == InputLevelCategory.Loud);
 
             var results =new Dictionary<int, FittingSpectrum>();
 

@@ -54,7 +54,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             // For LTASS input the gain limit must run in the stimulus view, so conversion happens
             // twice: first to the coupler mode keeping each spectrum's own level unit, and again
             // into the requested unit after limiting.
-            if (inputStimulusType == InputStimulusType.LongTermAverageSpeechSpectrum) {
+            if (inputStimulusType == InputStimulusType.Speech) {
                 var lTASS60Results = inputResults.Select(keyValuePair=>{
                                                    return _acousticViewConversionService.ConvertToAcousticView(keyValuePair.Value, couplerMode, keyValuePair.Value.LevelUnit,
                                                                                                         fittingFormulaName, isNonAcoustic, null);

@@ -57,7 +57,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 				// Targets are brought to SPL with no coupler mode before they are compared with
 				// the vent curve. After the adjustment they are converted back with the caller's
 				// coupler mode.
-				dictionary.Add(item.Key, _acousticViewConversionService.ConvertToAcousticView(value, CouplerMode.NotSpecified, LevelUnit.SplDb, fittingFormulaName, nonAcousticEnvironment, null));
+				dictionary.Add(item.Key, _acousticViewConversionService.ConvertToAcousticView(value, CouplerMode.NotSpecified, LevelUnit.dBSPL, fittingFormulaName, nonAcousticEnvironment, null));
 			}
 			IReadOnlyDictionary<int, FittingSpectrum> input2 = ConvertTargets(dictionary, fittingFormulaName, targetCalculations);
 			Dictionary<int, FittingSpectrum> dictionary2 = new Dictionary<int, FittingSpectrum>();
@@ -137,7 +137,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 		{
 			// The vent-in response is treated as a wideband pure-tone input at the moderate level
 			// and spectrum, resampled to the target grid.
-			FittingSpectrum input = new FittingSpectrum(_acousticViewConversionService.GetVentIn(outputDefinition), Bandwidth.Wideband, inputSpectrum.AdaptWithInterpolation(outputDefinition), inputLevel, CouplerMode.Input, InputStimulusType.PureTone, LevelUnit.SplDb);
+			FittingSpectrum input = new FittingSpectrum(_acousticViewConversionService.GetVentIn(outputDefinition), Bandwidth.Wideband, inputSpectrum.AdaptWithInterpolation(outputDefinition), inputLevel, CouplerMode.Input, InputStimulusType.PureTone, LevelUnit.dBSPL);
 			Spectrum outputSpectrum = _acousticViewConversionService.ConvertToTwoCCGain(input, fittingFormulaName).GetOutputSpectrum();
 			Spectrum microphoneLocationEffect = GetMicrophoneLocationEffect(outputDefinition);
 			// Subtracts the microphone location effect for the current fit depth, so the vent

@@ -134,7 +134,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                     Bandwidth.ThirdOctave,
                     realEarOneThirdOctaveBandInputStimulus[fittingTarget.Key],
                     fittingTarget.Key,
-                    CouplerMode.RealEarInsertionGain,
+                    CouplerMode.Insertion,
                     InputStimulusType.Pediatric,
                     LevelUnit.SplSpec);
 

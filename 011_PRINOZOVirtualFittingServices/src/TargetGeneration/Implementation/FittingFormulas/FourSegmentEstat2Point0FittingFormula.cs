@@ -162,7 +162,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             {
                 // Each native spectrum is paired with the stimulus for its own input level; this
                 // indexer throws if the eStat target returns a level that has no stimulus.
-                var fittingSpectrum = new FittingSpectrum(spectrum.Value, Bandwidth.Third, inputStimuli[spectrum.Key], spectrum.Key);
+                var fittingSpectrum = new FittingSpectrum(spectrum.Value, Bandwidth.ThirdOctave, inputStimuli[spectrum.Key], spectrum.Key);
                 estatFittingTargets.Add(spectrum.Key, fittingSpectrum);
             }
 
@@ -171,7 +171,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 const string name = "eStat Native target";
                 foreach (var spectrum in estatFittingTargets.Values)
                 {
-                    targetCalculations[spectrum.InputLevelCategory].SetResult(spectrum.GetOutputSpectrum(Bandwidth.Third), name);
+                    targetCalculations[spectrum.InputLevelCategory].SetResult(spectrum.GetOutputSpectrum(Bandwidth.ThirdOctave), name);
                 }
             }
 

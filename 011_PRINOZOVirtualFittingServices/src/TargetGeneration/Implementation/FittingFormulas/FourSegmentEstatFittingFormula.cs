@@ -166,7 +166,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 // requested coupler, unit and stimulus happens only at the end of the chain.
                 FittingSpectrum fittingSpec = new FittingSpectrum(
                     pair.Value,
-                    Bandwidth.OneThird,
+                    Bandwidth.ThirdOctave,
                     inputStimuli[pair.Key],
                     pair.Key,
                     CouplerMode.EightCm3,
@@ -182,7 +182,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 
                 foreach (FittingSpectrum fittingSpec in fittingSpectrums.Values)
                 {
-                    targetCalculations[fittingSpec.InputLevelCategory].SetResult(fittingSpec.GetOutputSpectrum(Bandwidth.OneThird), comment);
+                    targetCalculations[fittingSpec.InputLevelCategory].SetResult(fittingSpec.GetOutputSpectrum(Bandwidth.ThirdOctave), comment);
                 }
             }
 

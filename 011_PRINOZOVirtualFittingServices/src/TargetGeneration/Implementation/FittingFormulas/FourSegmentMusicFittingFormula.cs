@@ -198,7 +198,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
          // so this list and the indexers must change together.
          var thirdOctaveBandwidthInputStimulus = _inputStimulusProviderService
                                                 .GetThirdOctaveBandwidthInputStimulus(new[] {50, 65, 80},
-                                                                                      InputStimulusType.Native,
+                                                                                      InputStimulusType.Speech,
                                                                                       0,
                                                                                       FittingFormulaName,
                                                                                       _frequencySetConverter.OutputDefinition,
@@ -225,31 +225,31 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             {
                50,
                new FittingSpectrum(soft,
-                                   Bandwidth.Clinical2Cc,
+                                   Bandwidth.ThirdOctave,
                                    lowThirdOctaveBand,
                                    50,
-                                   CouplerMode.GroundReference2Cc,
-                                   InputStimulusType.Native,
+                                   CouplerMode.TwoCc,
+                                   InputStimulusType.Speech,
                                    LevelUnit.DbSpl)
             },
             {
                65,
                new FittingSpectrum(moderate,
-                                   Bandwidth.Clinical2Cc,
+                                   Bandwidth.ThirdOctave,
                                    highThirdOctaveBand,
                                    65,
-                                   CouplerMode.GroundReference2Cc,
-                                   InputStimulusType.Native,
+                                   CouplerMode.TwoCc,
+                                   InputStimulusType.Speech,
                                    LevelUnit.DbSpl)
             },
             {
                80,
                new FittingSpectrum(loud,
-                                   Bandwidth.Clinical2Cc,
+                                   Bandwidth.ThirdOctave,
                                    averageThirdOctaveBand,
                                    80,
-                                   CouplerMode.GroundReference2Cc,
-                                   InputStimulusType.Native,
+                                   CouplerMode.TwoCc,
+                                   InputStimulusType.Speech,
                                    LevelUnit.DbSpl)
             }
          };
@@ -263,7 +263,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             foreach (var fittingSpectrum in musicNativeTargetDictionary.Values)
             {
                targetCalculations[fittingSpectrum.InputLevelCategory]
-                  .SetResult(fittingSpectrum.GetOutputSpectrum(Bandwidth.Clinical2Cc), formula);
+                  .SetResult(fittingSpectrum.GetOutputSpectrum(Bandwidth.ThirdOctave), formula);
             }
          }
 

@@ -120,10 +120,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 // Native targets are always third-octave, 2cc-coupler and dB SPL; later steps and
                 // the view converter convert from this fixed starting point.
                 var fittingSpectrum = new FittingSpectrum(spectrum: targetPair.Value,
-                                                          bandwidth: Bandwidth.ThirdOctaveBand,
+                                                          bandwidth: Bandwidth.ThirdOctave,
                                                           inputSpectrum: inputStimuli[targetPair.Key],
                                                           inputLevel: targetPair.Key,
-                                                          nativeCouplerMode: CouplerMode.Coupler2Cc,
+                                                          nativeCouplerMode: CouplerMode.TwoCc,
                                                           inputStimulusType: inputStimulusType,
                                                           nativeLevelUnit: LevelUnit.DbSpl);
                 nalNonLinearNativeFittingTargets.Add(targetPair.Key, fittingSpectrum);
@@ -138,7 +138,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 {
                     // Records the native result for each category before any corrections, so later
                     // steps can log their changes against it.
-                    targetCalculations[fittingSpectrum.InputLevelCategory].SetResult(fittingSpectrum.GetOutputSpectrum(Bandwidth.ThirdOctaveBand), comment);
+                    targetCalculations[fittingSpectrum.InputLevelCategory].SetResult(fittingSpectrum.GetOutputSpectrum(Bandwidth.ThirdOctave), comment);
                 }
             }
 

@@ -95,7 +95,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 var unconvertedFittingSpectrum = new FittingSpectrum(kvp.Value, Bandwidth.ThirdOctave,
                                                                      unconvertedInputStimulus[kvp.Key], kvp.Key,
                                                                      CouplerMode.Gauge, InputStimulusType.Noise,
-                                                                     LevelUnit.SPLDB);
+                                                                     LevelUnit.dBSPL);
                 unconvertedFittingSpectrums.Add(kvp.Key, unconvertedFittingSpectrum);
             }
             // targetCalculations is optional. When present it must already hold an entry for every

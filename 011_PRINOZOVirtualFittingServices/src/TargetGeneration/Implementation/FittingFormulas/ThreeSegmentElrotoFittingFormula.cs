@@ -128,7 +128,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 // Native insertion-gain targets are wrapped as real-ear, live, health-level
                 // spectra in third-octave bands, so the conversion below knows which view they
                 // start from.
-                var nativeFittingTarget = new FittingSpectrum(insertionGainTarget.Value, Bandwidth.Third, inputStimuli[insertionGainTarget.Key], insertionGainTarget.Key, CouplerMode.RealEar, InputStimulusType.Live, LevelUnit.HealthLevel);
+                var nativeFittingTarget = new FittingSpectrum(insertionGainTarget.Value, Bandwidth.ThirdOctave, inputStimuli[insertionGainTarget.Key], insertionGainTarget.Key, CouplerMode.RealEar, InputStimulusType.Live, LevelUnit.HealthLevel);
                 // Converts each insertion-gain target to a real-ear aided response, the view the
                 // processing chain expects as its input.
                 var targetPure = _acousticViewConversionService.ConvertToRealEarAidedResponse(nativeFittingTarget, this.FittingFormulaName, true);
@@ -180,7 +180,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 // Each result is rebuilt as a third-octave fitting spectrum with the
                 // environment-aware stimulus, while keeping its coupler mode, stimulus type and
                 // level unit.
-                var fittingTarget = new FittingSpectrum(target.Value.GetOutputSpectrum(Bandwidth.Third), Bandwidth.Third, inputStimuli[target.Key], target.Key, target.Value.CouplerMode, target.Value.InputStimulusType, target.Value.LevelUnit);
+                var fittingTarget = new FittingSpectrum(target.Value.GetOutputSpectrum(Bandwidth.ThirdOctave), Bandwidth.ThirdOctave, inputStimuli[target.Key], target.Key, target.Value.CouplerMode, target.Value.InputStimulusType, target.Value.LevelUnit);
                 fittingTargets.Add(target.Key, fittingTarget);
             }
 

@@ -117,7 +117,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                 200,
                 CouplerMode.TwoCc,
                 InputStimulusType.Speech,
-                LevelUnit.Spl);
+                LevelUnit.dBSPL);
             // The false flag is passed as a fixed value; isNonAcousticEnvironment is not consulted
             // anywhere in this method.
             return _acousticViewConversionService.ConvertToAcousticView(

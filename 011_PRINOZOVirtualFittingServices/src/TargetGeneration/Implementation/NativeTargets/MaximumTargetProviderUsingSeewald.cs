@@ -117,7 +117,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                 200,
                 CouplerMode.TwoCc,
                 InputStimulusType.Speech,
-                LevelUnit.Spl);
+                LevelUnit.dBSPL);
             // The false flag is fixed; isNonAcousticEnvironment does not change the result.
             return _acousticViewConversionService.ConvertToAcousticView(
                 result,

@@ -129,10 +129,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // per-frequency normalizing offsets are added point by point. Both spectra must
             // therefore share the same definition.
             var audiogramForNormalizingAdaptedTo3kHzSpectralValues = audiogramForNormalizingAdaptedToSpectralItemsFrequencies.AdaptWithInterpolation(
-                    threeKhzNormalizingSpectrum.Definition, InterpolationAlgorithm.LinearInterpolation) + threeKhzNormalizingSpectrum;
+                    threeKhzNormalizingSpectrum.Definition, InterpolationAlgorithm.Linear) + threeKhzNormalizingSpectrum;
 
             var audiogramForNormalizingAdaptedToSpectralPlusThreeKhzNormalizingFrequencies = audiogramForNormalizingAdaptedTo3kHzSpectralValues.AdaptWithInterpolation(
-                    _modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.LinearInterpolation);
+                    _modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.Linear);
 
             // The normalized curve is wrapped as a wideband insert-coupler spectrum in dB SPL at
             // level 50. This lets it be re-expressed in 100 Hz narrow bands.
@@ -144,10 +144,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                     50,
                     CouplerMode.Insert,
                     InputStimulusType.ToneSpeechWeighted,
-                    LevelUnit.SplDb);
+                    LevelUnit.dBSPL);
             // The 100 Hz bands are regrouped into 16 bands of 500 Hz so that the thresholds line
             // up index for index with gs and teq.
-            var audiogram_insertion_500hz = Get500HzSpectrumFrom100HzSpectrum(audiogram_insertion_SPL2.GetOutputSpectrum(Bandwidth.NarrowBand100Hz));
+            var audiogram_insertion_500hz = Get500HzSpectrumFrom100HzSpectrum(audiogram_insertion_SPL2.GetOutputSpectrum(Bandwidth.HundredHz));
             var p1_copy = new[]
                               {
                                   0.0329639994290784,

@@ -225,8 +225,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                 thresholdSpectrum =
                     thresholdSpectrum.AdaptWithInterpolation(
                         _nativeNalNl1FittingFormula.NalNl1AudiometricSpectrumDefinition,
-                        InterpolationAlgorithm.LinearInterpolation,
-                        ExtrapolationMethod.Constant);
+                        InterpolationAlgorithm.Linear,
+                        ExtrapolationMethod.HorizontalExtension);
             }
             else
             {

@@ -85,7 +85,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             {
                 // When adapting, thresholds are resampled onto the NL1 audiometric frequencies;
                 // values outside the measured range are held flat at the nearest edge value.
-                airConductionThresholdsThisSide = airConductionThresholdsThisSide.AdaptWithInterpolation(_nativeNalNl1FittingFormula.NalNl1AudiometricSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.FlatExtension);
+                airConductionThresholdsThisSide = airConductionThresholdsThisSide.AdaptWithInterpolation(_nativeNalNl1FittingFormula.NalNl1AudiometricSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
             }
 
             ExtendCategorizedLogger.Debug(_categorizedLogger, System.FormattableString.Invariant($"NL1 this side audiogram {airConductionThresholdsThisSide.ToString("f3")}"));
@@ -95,7 +95,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // is not.
             Spectrum airConductionThresholdsOtherSide = otherSideAudiogram == null
                 ? airConductionThresholdsThisSide
-                : _audiogramSpectrumConverter.ToSpectrum(otherSideAudiogram).AdaptWithInterpolation(_nativeNalNl1FittingFormula.NalNl1AudiometricSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.FlatExtension);
+                : _audiogramSpectrumConverter.ToSpectrum(otherSideAudiogram).AdaptWithInterpolation(_nativeNalNl1FittingFormula.NalNl1AudiometricSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 
             ExtendCategorizedLogger.Debug(_categorizedLogger, System.FormattableString.Invariant($"NL1 other side audiogram {airConductionThresholdsOtherSide.ToString("f3")}"));
 

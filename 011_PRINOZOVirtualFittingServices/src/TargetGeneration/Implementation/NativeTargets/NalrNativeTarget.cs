@@ -63,7 +63,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                 throw new InvalidOperationException("Audiogram at 500, 1k and 2k must have valid data points");
             }
 
-            var airConductionThresholds = _audiogramSpectrumConverter.ToSpectrum(audiometricThreshold).AdaptWithInterpolation(AudiogramSpectrum.SpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.FlatExtension);
+            var airConductionThresholds = _audiogramSpectrumConverter.ToSpectrum(audiometricThreshold).AdaptWithInterpolation(AudiogramSpectrum.SpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 
             ExtendCategorizedLogger.Debug(_categorizedLogger, FormattableString.Invariant($"Nalr audiogram {airConductionThresholds.ToString("f3")}"));
 

@@ -65,7 +65,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // Dropped points are refilled by linear interpolation on the full third-octave grid,
             // with flat extension at the ends, so the result always covers every third-octave
             // frequency.
-            return new Spectrum(dictionary.Values, new SpectrumDefinition(dictionary.Keys)).AdaptWithInterpolation(new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.FlatExtension);
+            return new Spectrum(dictionary.Values, new SpectrumDefinition(dictionary.Keys)).AdaptWithInterpolation(new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
         }
 
         public Spectrum GetSpeechOGramTarget(Spectrum airConductionThresholds, int inputLevel)
@@ -103,7 +103,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // its frequency set can vary between calls.
             if (_adaptToNalNativeSpectrumDefinition)
             {
-                spectrum = spectrum.AdaptWithInterpolation(new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.FlatExtension);
+                spectrum = spectrum.AdaptWithInterpolation(new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
             }
 
             return spectrum;
