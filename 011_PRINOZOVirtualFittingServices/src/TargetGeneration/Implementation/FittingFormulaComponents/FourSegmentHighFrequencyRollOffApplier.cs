@@ -72,7 +72,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             foreach (var fittingSpectrumKVP in input)
             {
                 var fittingSpectrum = fittingSpectrumKVP.Value;
-                var spectrum = fittingSpectrum.GetOutputSpectrum(Bandwidth.Exact);
+                var spectrum = fittingSpectrum.GetOutputSpectrum(fittingSpectrum.Bandwidth);
                 var frequencies = spectrum.Definition.Frequencies.ToList();
                 var spectrumDefinition = spectrum.Definition;
                 // Expand frequency list to include the roll off start frequency
@@ -80,7 +80,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 {
                     frequencies.Add(roundOffStart);
                     frequencies = frequencies.OrderBy(f => f).ToList();
-                    spectrum = spectrum.AdaptWithInterpolation(new SpectrumDefinition(frequencies), InterpolationAlgorithm.Cubic, ExtrapolationMethod.HorizontalExtension);
+                    spectrum = spectrum.AdaptWithInterpolation(new SpectrumDefinition(frequencies), InterpolationAlgorithm.PiecewiseCubicHermiteInterpolation, ExtrapolationMethod.HorizontalExtension);
                 }
                 var computedResult = new Dictionary<int, double>();
                 foreach (var frequency in frequencies)
@@ -100,7 +100,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 
                 // Maps back to the original band definition, which drops the inserted start band
                 // while its shape stays in the interpolation.
-                var roundOffAppliedSpectrum = new Spectrum(computedResult.Values, new SpectrumDefinition(computedResult.Keys)).AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.HorizontalExtension);
+                var roundOffAppliedSpectrum = new Spectrum(computedResult.Values, new SpectrumDefinition(computedResult.Keys)).AdaptWithInterpolation(spectrumDefinition, InterpolationAlgorithm.PiecewiseCubicHermiteInterpolation, ExtrapolationMethod.HorizontalExtension);
                 _categorizedLogger.Debug($"High frequency roll off applied {fittingSpectrumKVP.Key}", roundOffAppliedSpectrum);
                 var processedFittingSpectrum = new FittingSpectrum(fittingSpectrum, roundOffAppliedSpectrum);
                 // The calculation map is optional, but when it is given it must hold every input

@@ -48,7 +48,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             {
                 var spectrum = fittingSpectrumKVP.Value;
                 var twoCCGain = _acousticViewConversionService.ConvertToTwoCCGain(spectrum, fittingFormulaName, isNonAcousticEnvironment, targetCalculations?[spectrum.InputLevelCategory]);
-                var twoCCGainExact = twoCCGain.GetOutputSpectrum(Bandwidth.Exact);
+                var twoCCGainExact = twoCCGain.GetOutputSpectrum(twoCCGain.Bandwidth);
                 var twoCcGainExactCollection = twoCCGainExact.ValuesList.ToList();
                 // Needs at least two bands. Example: 12 dB at the lowest band and 8 dB at the next
                 // gives 8 dB, while 5 dB at the lowest band stays 5 dB.

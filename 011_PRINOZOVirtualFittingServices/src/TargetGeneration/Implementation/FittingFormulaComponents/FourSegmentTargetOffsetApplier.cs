@@ -32,7 +32,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 
             // The grid comes from the first entry's wideband spectrum. Every other entry must
             // share it for the addition to line up.
-            var definition = input.First().Value.GetOutputSpectrum(Bandwidth.Wideband).Definition;
+            var definition = input.First().Value.GetOutputSpectrum().Definition;
 
             // Providing an override skips the preset lookup, so presetIndex is not used in that
             // case.

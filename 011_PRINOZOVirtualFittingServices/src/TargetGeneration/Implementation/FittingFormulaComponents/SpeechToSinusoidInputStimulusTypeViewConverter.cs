@@ -61,7 +61,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             var convertedToAcoustic = inputResults
                 .Select(keyValuePair => _acousticViewConversionService.ConvertToAcousticView(
                     keyValuePair.Value, keyValuePair.Value.CouplerMode,
-                    LevelUnit.DbSplPerBand, fittingFormulaName, isNonAcoustic))
+                    LevelUnit.dBSPL, fittingFormulaName, isNonAcoustic))
                 .ToDictionary(spectrum => spectrum.InputLevel);
 
             var (inputLevelSoft, softInputResults) =
@@ -99,8 +99,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             var sinusoidInputs = _inputStimulusProviderService.GetThirdOctaveBandwidthInputStimulus(
                 inputResults.Keys.AsArray(), InputStimulusType.Sinusoid, presetIndex,
                 fittingFormulaName,
-                bandsDefinition: softSpectrumDefinition,
-                applyPreset: !isNonAcoustic);
+                outputSpectrumDefinition: softSpectrumDefinition,
+                includeMicrophoneLocationEffectInInput: !isNonAcoustic);
 
             var result = ToSinusoidOutputResults(inputStimulusType,
                 convertedToAcoustic,

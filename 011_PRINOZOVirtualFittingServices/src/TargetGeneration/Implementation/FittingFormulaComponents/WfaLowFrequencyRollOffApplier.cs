@@ -80,7 +80,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             var correctedInputs = new Dictionary<int, FittingSpectrum>();
             foreach (var presetInput in input)
             {
-                var dahlList = presetInput.Value.GetOutputSpectrum(Bandwidth.Dahl);
+                var dahlList = presetInput.Value.GetOutputSpectrum(presetInput.Value.Bandwidth);
 
                 // Every frequency of the Dahl output spectrum is copied, so the corrected spectrum
                 // keeps exactly the same set of frequency keys.
