@@ -5,13 +5,12 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
     using Common.ComponentFramework;
     using Common.ComponentFramework.Data;
     using Common.Definition.FirmwareStructures;
-    using Common.Definition.SoftwareStructures;
+    using Common.EAModel.AcousticTranslations;
     using Common.Extensions.System;
     using Common.Logging;
     using Common.Parameters;
     using Common.Parameters.Translators;
     using TeldeLia.Parameters.ManufacturerDataArea;
-    using VirtualFitting.ComponentFramework.Logging;
 
     /// <summary>An implementation of an initial parameter value provider that returns MDA defaults</summary>
     public class MdaDefaultInitialParameterValueProvider : IInitialParameterValueProvider
