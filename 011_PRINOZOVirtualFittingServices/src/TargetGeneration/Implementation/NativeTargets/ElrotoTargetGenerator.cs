@@ -89,8 +89,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             };
 
             // Averages the clamped thresholds, limiting each value to -10..130 first.
-            _pureToneAverage = roundedAndLimited.GetPureToneAverage(average: 3,
-                action: doubleValue => doubleValue.LimitByUpperBound(130.0).LimitByLowerBound(-10.0));
+            _pureToneAverage = roundedAndLimited.GetPureToneAverage(numberOfPoints: 3,
+                doubleConversionFunction: doubleValue => doubleValue.LimitByUpperBound(130.0).LimitByLowerBound(-10.0));
 
             // All four flags are reset on every call so that grades from an earlier call cannot
             // carry over.
