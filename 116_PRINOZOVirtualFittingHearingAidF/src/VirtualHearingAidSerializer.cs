@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.DataAccess;
-using PRINOZO.Common.Dependency;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
@@ -19,10 +18,8 @@ using PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders;
 using PRINOZO.VirtualFitting.HearingAid.Factory.Sessions;
 using PRINOZO.Common.Parameters.NameResolvers;
 using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
-using PRINOZO.Common.Parameters.InstrumentValues;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.Common.Logging;
-using PRINOZO.VirtualFitting.Features.AdvancedRemoteSupport.Data;
 
 
 namespace PRINOZO.VirtualFitting.HearingAid.Factory
@@ -219,7 +216,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
             // instead of being rebuilt with partial data.
             if (fwVersion.FirmwarePlatform.IsPiccolo())
             {
-                if (key.Side == Side.Unspecified || key.HardwareParameterSetStyle == null)
+                if (key.Side == Side.Unknown || key.HardwareParameterSetStyle == null)
                     throw new InvalidOperationException("This serialized session is no longer valid because Piccolo products now require Side and HardwareParameterSetStyle to be serialized.");
             }
 
