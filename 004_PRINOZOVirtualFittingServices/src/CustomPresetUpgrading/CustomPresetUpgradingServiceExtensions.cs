@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // Edge Mode presets are identified by intent and acoustic environment, so the
             // environment and parent professional preset index are passed as null.
             return upgradeService.IsCustomPresetUpgradeRequired(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.EdgeMode,
                 presetParameterValues: presetParameterValues,
@@ -57,7 +57,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // This uses the same argument set as IsEdgeModeCustomPresetUpgradeRequired, so a check
             // and an upgrade with equal inputs refer to the same preset.
             return upgradeService.UpgradeCustomPresetAsync(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.EdgeMode,
                 presetParameterValues: presetParameterValues,
@@ -83,7 +83,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // Environmental presets are keyed by environment alone; there is no parent
             // professional preset, and the Edge Mode identifiers do not apply.
             return upgradeService.IsCustomPresetUpgradeRequired(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.Environmental,
                 presetParameterValues: presetParameterValues,
@@ -113,7 +113,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // This mirrors IsEnvironmentCustomPresetUpgradeRequired with the same nulls, so the
             // check and the upgrade address the same preset kind.
             return upgradeService.UpgradeCustomPresetAsync(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.Environmental,
                 presetParameterValues: presetParameterValues,
@@ -140,7 +140,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // Standard presets are the only kind that pass both an environment and a parent
             // professional preset index. The Edge Mode identifiers stay null.
             return upgradeService.IsCustomPresetUpgradeRequired(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.Standard,
                 presetParameterValues: presetParameterValues,
@@ -171,7 +171,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading
             // These arguments match IsStandardCustomPresetUpgradeRequired, so a preset that this
             // method reports as needing an upgrade is upgraded with the same keys.
             return upgradeService.UpgradeCustomPresetAsync(
-                logicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
+                customPresetLogicalParameterInterfaceVersion: customPresetLogicalParameterInterfaceVersion,
                 customPresetValues: customPresetValues,
                 customPresetType: CustomPresetType.Standard,
                 presetParameterValues: presetParameterValues,

@@ -299,7 +299,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation
         /// </summary>
         /// <param name="customPresetLpiv">The custom preset's logical parameter interface version.</param>
         /// <returns>A bool for the determination.</returns>
-        protected static bool IsSourceDeviceLpiVersionG23orYellowstone(LogicalParameterInterfaceVersion customPresetLpiv)
+        protected static bool IsSourceDeviceLpiVersionG23orYellowstone(ILogicalParameterInterfaceVersion customPresetLpiv)
         {
             LogicalParameterInterfaceVersion g23 = new LogicalParameterInterfaceVersion("0.1.0.0.0");
             LogicalParameterInterfaceVersion yellowstone = new LogicalParameterInterfaceVersion("0.2.5.1.0");

@@ -20,7 +20,7 @@ namespace PRINOZO.VirtualFitting.Services.FullOnGain.Implementation
     public class FullOnGainParameterService : IFullOnGainParameterService
     {
         private static FullOnGainParameterService _common;
-        public static IFullOnGainParameterService Common => _common.LazyInit();
+        public static IFullOnGainParameterService Common => ThreadSafe.LazyInit(ref _common);
 
         public ModeledInstrumentValues LoadFullOnGainParameters(
             IVirtualHearingAid virtualHearingAid,

@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             var audiogramSpl = audiogram.ToInterpolatedSpectrum().AdaptWithInterpolation(
                 noiseBandSpectrumDefinition,
                 InterpolationAlgorithm.Linear,
-                ExtrapolationMethod.UseLastValue);
+                ExtrapolationMethod.HorizontalExtension);
 
             // Maps the threshold to a 0 to 6 dB boost that grows as the threshold falls. Example:
             // a value of 40 gives (100-40)/100*6 = 3.6 dB; 100 or above gives 0.
@@ -74,7 +74,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             var adaptedHLtoSpl = HearingLossToSoundPressureLevelConverter.HearingLossToSoundPressureLevelForInsertEarphones.AdaptWithInterpolation(
                 noiseBandSpectrumDefinition,
                 InterpolationAlgorithm.Linear,
-                ExtrapolationMethod.UseNearestValue);
+                ExtrapolationMethod.HorizontalExtension);
 
             var audiogramShapedNoiseLevelsSpl = audiogramSpl
                 + adaptedHLtoSpl

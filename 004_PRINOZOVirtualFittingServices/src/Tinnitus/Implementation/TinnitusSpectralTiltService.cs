@@ -4,7 +4,7 @@ namespace PRINOZO.VirtualFitting.Services.Tinnitus.Implementation
     using Features.Framework.Adjustments;
     using Features.Tinnitus;
     using Framework;
-    using Framework.Serialization;
+    using Features.Framework.Serialization;
     using Common.ComponentFramework;
     using Common.ComponentFramework.Utils;
     using Common.Logging;
@@ -25,6 +25,7 @@ namespace PRINOZO.VirtualFitting.Services.Tinnitus.Implementation
     using YAXLib.Enums;
     using Newtonsoft.Json;
     using ProtoBuf;
+    using JetBrains.Annotations;
 
     /// <summary>
     /// Keeps an acoustic target per preset and band, and moves tinnitus band positions so the

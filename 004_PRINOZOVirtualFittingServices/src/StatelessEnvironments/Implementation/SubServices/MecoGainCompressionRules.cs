@@ -189,7 +189,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
                     // One product channel can map to several firmware channels; each firmware
                     // channel receives the same offset as a separate pending change.
                     int offsetValueForChannel = offsetsForCurrentCategory[productChannel.Index];
-                    int[] pysicalChannelIndexes = productChannel.FirmwareChannelIndexes;
+                    IReadOnlyList<int> pysicalChannelIndexes = productChannel.FirmwareChannelIndexes;
                     foreach (int physicalChannelIndex in pysicalChannelIndexes)
                     {
                         pendingOffsetChanges.Add((gainCategory, physicalChannelIndex, offsetValueForChannel));

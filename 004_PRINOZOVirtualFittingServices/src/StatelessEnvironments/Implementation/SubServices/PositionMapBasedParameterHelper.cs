@@ -15,7 +15,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
 	public static class PositionMapBasedParameterHelper
 	{
 		public static void ApplyPositionMapToParameters<T>(
-			IPositionMap<T> positionMap,
+			this IPositionMap<T> positionMap,
 			T positionKey,
 			int destinationPresetIndex,
 			string destinationPresetContext,
