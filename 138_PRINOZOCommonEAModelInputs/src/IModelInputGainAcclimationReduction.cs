@@ -5,7 +5,7 @@ namespace PRINOZO.Common.EAModel.Inputs
     /// </summary>
     public interface IModelInputGainAcclimationReduction : IModelChangeNotifier
     {
-        bool GainAcclimationReductionAppliedInModeling { get; }
+        bool GainAcclimationReductionAppliedInModeling { get; set; }
 
         double[] GetReductionValues();
     }

@@ -161,7 +161,7 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
 
         private void PerformExperienceLevelTransition(GainExperience oldPosition, GainExperience newPosition)
         {
-            Spectrum positionChangeCurve = _spectrumCalculator.GetPositionChangeSpectrum(oldPosition, newPosition);
+            Spectrum positionChangeCurve = _spectrumCalculator.GetTwoDecibelGranularityPositionChangeSpectrum(oldPosition, newPosition);
             // Direction comes from the mapped ints, e.g. Familiar(2) to Experienced(3) gives 1, so
             // gain is increasing. The lookup throws if newPosition is not one of the four mapped
             // levels.

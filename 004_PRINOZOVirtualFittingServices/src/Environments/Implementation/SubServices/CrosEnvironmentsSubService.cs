@@ -84,12 +84,12 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 
 					// The lambda captures targetCrosMode after the star fallback, so an unmapped
 					// environment copies the main normal memory's mode.
-					ExecutePositionChangeAction(crosModeTargetAdjustment, (a) => a.Position = targetCrosMode);
+					crosModeTargetAdjustment.ExecutePositionChangeAction((a) => a.Position = targetCrosMode);
 				}
 
 				// This runs even when positions are not allowed to change, so the lock always
 				// follows the environment.
-				UpdateAdjustmentEnabledStateIfNeeded(crosModeTargetAdjustment, !isCrosModeFixed);
+				crosModeTargetAdjustment.UpdateAdjustmentEnabledStateIfNeeded(!isCrosModeFixed);
 			}
 
 			#endregion

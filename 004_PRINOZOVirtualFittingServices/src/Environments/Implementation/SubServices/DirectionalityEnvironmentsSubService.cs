@@ -145,14 +145,14 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 						// Directionality Plus is disabled while its positions stay enabled and
 						// unstruck, so false remains shown as a valid setting.
 						EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, false);
-						EnvironmentChangeAdjustmentHelper.UpdatePositionEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, true, toStrikethrough: false);
+						EnvironmentChangeAdjustmentHelper.UpdatePositionEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, true, positionEnabled: true);
 					}
 					else
 					{
 						// Positions are struck through, but the adjustment stays enabled and then
 						// takes the normal memory's value.
 						EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, true);
-						EnvironmentChangeAdjustmentHelper.UpdatePositionEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, true, toStrikethrough: true);
+						EnvironmentChangeAdjustmentHelper.UpdatePositionEnabledStateIfNeeded(targetDirectionalityPlusAdjustment, true, positionEnabled: false);
 						if (allowPositionChanges)
 						{
 							var starNormalDirectionalityPlusValue = GetDirectionalityPlusAdjustment(starNormalPresetIndex).Position;
