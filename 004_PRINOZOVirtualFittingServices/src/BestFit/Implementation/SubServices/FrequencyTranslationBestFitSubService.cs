@@ -268,7 +268,7 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
     /// </summary>
     private int GetBestFitBandwidthPosition(FrequencyTranslationAudiogramCandidacy binauralCandidacy, PatientAgeGroup patientAgeGroup)
     {
-      if (binauralCandidacy == FrequencyTranslationAudiogramCandidacy.NotACandidate)
+      if (binauralCandidacy == FrequencyTranslationAudiogramCandidacy.None)
         return 0;
 
       var side = _fittingConfigurationFeature.Side.Position.AsEnum();
