@@ -35,6 +35,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
             return result;
         }
 
+        public SpectrumDefinition(params int[] frequencies) : this((IEnumerable<int>)frequencies) { }
+
         /// <summary>
         /// Duplicates are dropped and the order of the input does not matter, e.g. {1000, 250,
         /// 1000} gives keys 250, 1000.

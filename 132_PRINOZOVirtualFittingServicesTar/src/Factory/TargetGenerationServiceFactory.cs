@@ -287,7 +287,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Factory
                     airBoneGapCorrector,
                     binauralCorrectionApplier,
                     new RealEarSplTargetInsertionGainNonNegativeCorrector(logger),
-                    new FrequencySetConverter(_threeSegmentFrequencySetConverterSpectrumDefinition, logger, ExtrapolationMethod.Linear),
+                    new FrequencySetConverter(_threeSegmentFrequencySetConverterSpectrumDefinition, logger, ExtrapolationMethod.None),
                     new ThreeSegmentTargetVentInteractionMinimizer(logger, targetGenerationOptions),
                     new ThreeSegmentTargetOffsetApplier(),
                     speechTargetViewConverter));

@@ -134,7 +134,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.WindowsImplementation
             // The UCL target is always built in this fixed coupler, whatever couplerMode the
             // caller asks for; conversion to couplerMode happens only at the end, so the offset
             // step always sees the same coupler.
-            CouplerMode invariantUclCouplerMode = CouplerMode.Hiaa2Cc_2;
+            CouplerMode invariantUclCouplerMode = CouplerMode.TwoCc;
             IAudiogram audiogram = this._patientInformationFeature.GetAudiogramForSide(side);
             Spectrum uncomfortableLevelThresholds = audiogram.GetUncomfortableLevelsForDslv5();
             // Bone conduction is optional. When no values are entered it stays null and is passed
@@ -195,12 +195,12 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.WindowsImplementation
             // conversion below knows its source view.
             var finalOutput = new FittingSpectrum(
                 offsetApplied,
-                Bandwidth.Fullband,
+                Bandwidth.ThirdOctave,
                 new Spectrum(offsetApplied.Definition),
                 200,
                 invariantUclCouplerMode,
-                InputStimulusType.PureToneImmittance,
-                LevelUnit.Db);
+                InputStimulusType.PureTone,
+                LevelUnit.dBSPL);
 
             this._categorizedLogger.Debug("Max target generation complete for " + side);
 
@@ -209,7 +209,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.WindowsImplementation
             return this._acousticViewConversionService.ConvertToAcousticView(
                 finalOutput,
                 couplerMode,
-                LevelUnit.Db,
+                LevelUnit.dBSPL,
                 fittingFormula,
                 isNonAcousticEnvironment,
                 spectrumCalculation);

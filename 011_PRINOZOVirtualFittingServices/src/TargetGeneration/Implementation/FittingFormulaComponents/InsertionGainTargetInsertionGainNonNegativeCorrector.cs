@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
         private readonly ICategorizedLogger _categorizedLogger;
         private readonly bool _skipRuleApplication;
 
-        public InsertionGainTargetInsertionGainNonNegativeCorrector(Logger logger, bool skipRuleApplication)
+        public InsertionGainTargetInsertionGainNonNegativeCorrector(Logger logger, bool skipRuleApplication = false)
         {
             _categorizedLogger = logger.ThrowIfNull(nameof(logger)).BindCategory(this);
             _skipRuleApplication = skipRuleApplication;

@@ -112,7 +112,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // level 200, so the conversion below starts from the 2cc form.
             var result = new FittingSpectrum(
                 maximumPossibleTarget,
-                Bandwidth.Standard,
+                Bandwidth.ThirdOctave,
                 new Spectrum(maximumPossibleTarget.Definition),
                 200,
                 CouplerMode.TwoCc,
