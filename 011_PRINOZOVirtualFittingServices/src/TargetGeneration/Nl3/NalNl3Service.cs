@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.ComponentFramework.Data.Gain;
 using NALNL3;
 using System;
 using System.Collections.Generic;
@@ -30,7 +29,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl3
             var otherMeasures = CreateAudiometricThresholds(otherAirConductionThresholds, otherBoneConductionThresholds);
             var measures = new AudiometricMeasures(thisMeasures, otherMeasures);
             // The second ear is fitted with no device, so the targets are for one aided ear.
-            var devices = new Devices(new HearingAid(), new NoDevice());
+            var devices = new Devices(new NALNL3.HearingAid(), new NoDevice());
             var targetsResult = NL3.GenerateRealEarTargets(user, trgtParams, measures, devices);
 
             // Only the left-ear targets are read, so the "this" thresholds must be the ones the
