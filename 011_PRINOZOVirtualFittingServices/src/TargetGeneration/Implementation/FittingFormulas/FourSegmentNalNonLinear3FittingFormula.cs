@@ -113,9 +113,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                     bandwidth: Bandwidth.ThirdOctave,
                     inputSpectrum: inputStimuli[targetPair.Key],
                     inputLevel: targetPair.Key,
-                    nativeCouplerMode: CouplerMode.TwoCc,
+                    couplerMode: CouplerMode.TwoCc,
                     inputStimulusType: inputStimulusType,
-                    nativeLevelUnit: LevelUnit.DbSpl);
+                    levelUnit: LevelUnit.DbSpl);
                 nalNonLinearNativeFittingTargets.Add(targetPair.Key, fittingSpectrum);
             }
 
@@ -195,11 +195,11 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             IReadOnlyDictionary<int, FittingSpectrum> lowFrequencyRuleAppliedTarget = _lowFrequencyRuleApplier.CreateLowFrequencyRuleAppliedTarget(targetOffsetAppliedTarget, FittingFormulaName, presetIndex, targetCalculations, environmentOverride);
 
             // The maximum target is applied only here, at view conversion, after every adjustment.
-            return _targetViewConverter.ConvertFittingSpectrumsToSpecifiedView(spectraToConvert: lowFrequencyRuleAppliedTarget,
+            return _targetViewConverter.ConvertFittingSpectrumsToSpecifiedView(inputResults: lowFrequencyRuleAppliedTarget,
                                                                                couplerMode: couplerMode,
                                                                                levelUnit: levelUnit,
                                                                                inputStimulusType: inputStimulusType,
-                                                                               maxTarget: maxTarget,
+                                                                               maximumLevel: maxTarget,
                                                                                presetIndex: presetIndex,
                                                                                fittingFormulaName: FittingFormulaName,
                                                                                targetCalculations: targetCalculations,
