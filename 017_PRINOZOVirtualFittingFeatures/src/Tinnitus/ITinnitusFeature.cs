@@ -10,7 +10,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
     /// Definition of the tinnitus stimulus of one hearing aid: its level controls shared by all presets and the
     /// custom stimulus measured for the wearer.
     /// </summary>
-    public interface ITinnitusFeature : IHasFeaturePresets<ITinnitusFeaturePreset>, IFeature
+    public interface ITinnitusFeature : IHasFeaturePresets<ITinnitusFeaturePreset>, IFeature, IModelInputTinnitusStimulus
     {
         /// <summary>
         /// Raised when a change of reserve output, attenuation limit or step size is complete.

@@ -11,7 +11,6 @@ using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
-using PRINOZO.VirtualFitting.Services.RealEarModeling.TinnitusStimulusConversion;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -215,7 +214,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
 
             var stimulus = new FittingSpectrum(spectrumInRealEar, Bandwidth.SixtyFourBands,
                 spectrumIn2cc, 50, CouplerMode.RealEar,
-                InputStimulusType.Soft, LevelUnit.NominalDeciBelSoundPressureLevel);
+                InputStimulusType.Soft, LevelUnit.dBSPL);
 
             // Requires the optional conversion service; it throws NullReferenceException when none
             // was injected.
@@ -258,8 +257,8 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         {
             // These handlers are never removed, so the service lives as long as those sources do.
             _modelInputTinnitusStimulus.ModelChanged += (sender, args) => ModelChanged?.Invoke(sender, args);
-            // Patient data changes carry no source, so they are reported as Unknown.
-            _notifyingPatientData.Changed += (sender, args) => ModelChanged?.Invoke(sender, new ModelChangedEventArgs(MecoModelInputSource.Unknown));
+            // Patient data changes carry no source, so they are reported as Global.
+            _notifyingPatientData.Changed += (sender, args) => ModelChanged?.Invoke(sender, new ModelChangedEventArgs(MecoModelInputSource.Global));
 
             if (_electroAcousticModel != null)
             {
@@ -315,7 +314,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // GetAcousticLevelsIn2ccMode, or the round trip is not symmetric.
             var stimulus = new FittingSpectrum(spectrumIn2cc, Bandwidth.SixtyFourBands,
                 spectrumInRealEar, 50, CouplerMode.TwoCc,
-                InputStimulusType.Soft, LevelUnit.NominalDeciBelSoundPressureLevel);
+                InputStimulusType.Soft, LevelUnit.dBSPL);
 
             var stimulusConverted = _acousticViewConversionService.ConvertToRealEarAidedResponse(stimulus,
                     _fittingConfigurationFeature.GetFittingFormulaForPreset(presetIndex));
