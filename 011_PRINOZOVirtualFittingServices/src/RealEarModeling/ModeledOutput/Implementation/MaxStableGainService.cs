@@ -184,21 +184,21 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
                 // and the canceller setting is not consulted.
                 maxStableGainTypes.Add(!midFrequencyManagementIsEnabled
                     ? MaxStableGainType.GetType(MaxStableGainDirectionality.Directional, canEnableFbc)
-                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Directional, midFrequencyManagementEnabled: midFrequencyManagementIsOn));
+                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Directional, mfmEnabledState: midFrequencyManagementIsOn));
             }
 
             if (omniOnly)
             {
                 maxStableGainTypes.Add(!midFrequencyManagementIsEnabled
                     ? MaxStableGainType.GetType(MaxStableGainDirectionality.Omni, canEnableFbc)
-                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Omni, midFrequencyManagementEnabled: midFrequencyManagementIsOn));
+                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Omni, mfmEnabledState: midFrequencyManagementIsOn));
             }
 
             if (immersionIsOn)
             {
                 maxStableGainTypes.Add(!midFrequencyManagementIsEnabled
                     ? MaxStableGainType.GetType(MaxStableGainDirectionality.Immersion, canEnableFbc)
-                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Immersion, midFrequencyManagementEnabled: midFrequencyManagementIsOn));
+                    : MaxStableGainType.GetType(MaxStableGainDirectionality.Immersion, mfmEnabledState: midFrequencyManagementIsOn));
             }
 
             return maxStableGainTypes;
@@ -284,12 +284,12 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             if (maxStableGainType == null || !maxStableGainType.IsMidFrequencyManagementType)
                 return null;
 
-            var mfmOnMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, midFrequencyManagementEnabled: true);
+            var mfmOnMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, mfmEnabledState: true);
             var mfmOnSpectrum = GetSingleFbcModeSpectrum(mfmOnMsg, fullOnGainLimit, presetIndex, couplerMode);
             if (maxStableGainType.IsMidFrequencyManagementOn)
                 return mfmOnSpectrum;
 
-            var mfmOffMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, midFrequencyManagementEnabled: false);
+            var mfmOffMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, mfmEnabledState: false);
             var mfmOffSpectrum = GetSingleFbcModeSpectrum(mfmOffMsg, fullOnGainLimit, presetIndex, couplerMode);
             if (mfmOnSpectrum == null || mfmOffSpectrum == null)
                 return null;
@@ -356,7 +356,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // the call above; if that cache has no entry for it, no spectrum is produced.
             if (maxStableGainType.IsFeedbackCancellerOn)
             {
-                var fbcOffMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, canEnableFeedbackCanceller: false);
+                var fbcOffMsg = MaxStableGainType.GetType(maxStableGainType.MicSource, fbcEnabledState: false);
 
                 if (!_acousticModeledMsgSpectrums.TryGetValue(fbcOffMsg, out var fbcOffSpectrum))
                     return null;

@@ -199,11 +199,11 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             inputLevels.ThrowIfNull(nameof(inputLevels)).ThrowIfHasDuplicate(nameof(inputLevels));
 
             //if generatingInputLevels/SettingSolutions, force inputLevels for Non-ACII to get responses from 1 through 120
-            IList<int> gainInputLevels = generatingInputResponses ? inputLevels.AsList() : inputLevels.Where(level => FittingSpectrum.GetInputLevelCategory(level) != InputLevelCategory.NonAcousticInput).OrderBy(l => l).ToList();
+            IList<int> gainInputLevels = generatingInputResponses ? inputLevels.AsList() : inputLevels.Where(level => FittingSpectrum.GetInputLevelCategory(level) != InputLevelCategory.Max).OrderBy(l => l).ToList();
             // The first non-acoustic level in the list, if any, is the requested max-output level;
             // zero from FirstOrDefault means none was requested, so a level of 0 cannot itself ask
             // for max output.
-            int maxOutputLevel = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.NonAcousticInput);
+            int maxOutputLevel = inputLevels.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Max);
             bool isMaxOutputRequested = !generatingInputResponses && maxOutputLevel != 0;
             // When max output is not requested, 120 is still used as the level for building the
             // max-output limit spectrum, because every gain response is clipped against it.
@@ -232,7 +232,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // third-octave stimulus fetched next is used to convert the model output back to
             // third-octave levels. Both must be fetched with identical arguments so their level
             // keys match.
-            IReadOnlyDictionary<int, Spectrum> inputStimulus100HzBandwidthsClipped = _inputStimulusProviderService.GetInputStimulus(gainInputLevels.AsReadOnlyList(), inputStimulusType, environment, fittingFormulaOfModelInputSource, inputSpectrumDefinition, Bandwidth.OneHundredHertz, inputInexIncludeMicrophoneLocEffect, generatingInputResponses);
+            IReadOnlyDictionary<int, Spectrum> inputStimulus100HzBandwidthsClipped = _inputStimulusProviderService.GetInputStimulus(gainInputLevels.AsReadOnlyList(), inputStimulusType, environment, fittingFormulaOfModelInputSource, inputSpectrumDefinition, Bandwidth.HundredHz, inputInexIncludeMicrophoneLocEffect, generatingInputResponses);
             Dictionary<int, Spectrum> tempDict = new Dictionary<int, Spectrum>();
             foreach (KeyValuePair<int, Spectrum> kvp in inputStimulus100HzBandwidthsClipped)
             {
@@ -307,7 +307,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             inputLevelAndThirdOctaveBandwidthSpectra.ThrowIfNullOrEmpty(nameof(inputLevelAndThirdOctaveBandwidthSpectra));
             // Same rule as the list-based overload: the first non-acoustic key selects max output,
             // and 120 is used as the limit level when none is present.
-            int maxOutputLevel = inputLevelAndThirdOctaveBandwidthSpectra.Keys.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.NonAcousticInput);
+            int maxOutputLevel = inputLevelAndThirdOctaveBandwidthSpectra.Keys.FirstOrDefault(level => FittingSpectrum.GetInputLevelCategory(level) == InputLevelCategory.Max);
             bool isMaxOutputRequested = maxOutputLevel != 0;
             maxOutputLevel = isMaxOutputRequested ? maxOutputLevel : 120;
 
@@ -324,12 +324,12 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             {
                 // Caller spectra are first resampled to the model's input frequencies, holding the
                 // end values beyond their range, so any frequency grid can be supplied.
-                Spectrum thirdOctaveSpect = inputLevelAndThirdOctaveBandwidthSpectra[level].AdaptWithInterpolation(_modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes);
+                Spectrum thirdOctaveSpect = inputLevelAndThirdOctaveBandwidthSpectra[level].AdaptWithInterpolation(_modelSpectrumProvider.GetInputSpectrumDefinition(), InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
                 inputStimulusThirdOctaveBandwidths.Add(level, thirdOctaveSpect);
                 // The 100 Hz bandwidth input is derived from the third-octave spectrum by treating
                 // it as bands of noise, which is why this overload always models BandsOfNoise.
                 FittingSpectrum oneHundredHzSpect = new FittingSpectrum(thirdOctaveSpect, thirdOctaveSpect, level, couplerMode, InputStimulusType.BandsOfNoise, levelUnit);
-                inputStimulus100HzBandwidthsClipped.Add(level, oneHundredHzSpect.GetOutputSpectrum(Bandwidth.OneHundredHertz));
+                inputStimulus100HzBandwidthsClipped.Add(level, oneHundredHzSpect.GetOutputSpectrum(Bandwidth.HundredHz));
             }
 
             return CalculateLimitedAndSmoothedGainResponses(
@@ -418,7 +418,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             List<int> full = new List<int> {200};
             // The 200 level is non-acoustic, so this call returns the max-output curve in SPL,
             // whose peak is reported as fullOnGain.
-            int fullOnGain = Convert.ToInt32(Math.Round(GetModeledResponse(modelInputSource, full, couplerMode, LevelUnit.SoundPressureLevel, inputStimulusType, true)[200].GetMaxValue(), MidpointRounding.AwayFromZero));
+            int fullOnGain = Convert.ToInt32(Math.Round(GetModeledResponse(modelInputSource, full, couplerMode, LevelUnit.dBSPL, inputStimulusType, true)[200].GetMaxValue(), MidpointRounding.AwayFromZero));
             // Example: maxOutput 30 and a 500 Hz gain of 22.4 give 7.6, rounded to a referenceTest
             // of 8.
             int referenceTest = Convert.ToInt32(Math.Round(maxOutput - gain500Hz, MidpointRounding.AwayFromZero));
@@ -523,7 +523,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             if (modelInputReceiverData == null)
                 throw new InvalidOperationException("No model input receiver data found");
 
-            Spectrum systemSaturation = modelInputReceiverData.SystemSaturation.AdaptWithInterpolation(AudiometerFrequencies, InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes);
+            Spectrum systemSaturation = modelInputReceiverData.SystemSaturation.AdaptWithInterpolation(AudiometerFrequencies, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
             Spectrum maxTwoCcSplFromSystemSaturation = _acousticViewConversionService.ConvertTwoCCSPLToRealEarSplForAudiometer(systemSaturation, AudiometerFrequencies);
             // The SPL is lowered by 3 dB before converting to hearing level, which keeps test
             // tones below the saturation-derived ceiling.
@@ -567,15 +567,15 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             InputLevelCategory inputLevelCategory = FittingSpectrum.GetInputLevelCategory(inputLevel);
             switch (inputLevelCategory)
             {
-                case InputLevelCategory.SoftInput:
+                case InputLevelCategory.Soft:
                     // In music mode each category maps to the only level modeled for it, matching
                     // the 50/65/80 set used in GetModeledInputsResponse.
                     return 50;
-                case InputLevelCategory.ModerateInput:
+                case InputLevelCategory.Moderate:
                     return 65;
-                case InputLevelCategory.LoudInput:
+                case InputLevelCategory.Loud:
                     return 80;
-                case InputLevelCategory.NonAcousticInput:
+                case InputLevelCategory.Max:
                     return inputLevel;
                 default:
                     throw new NotSupportedException("Unsupported Input Level Category " + inputLevelCategory);
@@ -617,24 +617,24 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             SubscribeToPositionChangedThatAffectsAllPresetsForModelChange(_acousticOptionsFeature.FitDepth);
             SubscribeToPositionChangedThatAffectsAllPresetsForModelChange(_acousticOptionsFeature.RicReceiverType);
             // Acoustic option, patient, measured real-ear and formula changes affect every source,
-            // so they are recorded as Any.
-            if (_acousticOptionsFeature != null) _acousticOptionsFeature.ModelChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+            // so they are recorded as Global.
+            if (_acousticOptionsFeature != null) _acousticOptionsFeature.ModelChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
 
-            _notifyingPatientData.Changed += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+            _notifyingPatientData.Changed += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
             if (_measuredRealEarDataFeature != null)
             {
-                _measuredRealEarDataFeature.ModelChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+                _measuredRealEarDataFeature.ModelChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
             }
             // Fitting formula options only change the model while the DSL i/o v5 formula is
             // active, so other formulas ignore them.
-            _fittingFormulaOptions.ModelChanged += (sender, args) => { if (_fittingConfigurationFeature.FittingFormula.Position == FittingFormulaName.Dslio5Rule) _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any); };
+            _fittingFormulaOptions.ModelChanged += (sender, args) => { if (_fittingConfigurationFeature.FittingFormula.Position == FittingFormulaName.Dslio5Rule) _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global); };
             _fittingConfigurationFeature.FittingFormula.PositionChanged += (sender, args) =>
             {
                 // A switch into or out of DSL i/o v5 changes the model, because its option changes
                 // only count while it is active.
                 if (args.OldPosition == FittingFormulaName.Dslio5Rule || args.NewPosition == FittingFormulaName.Dslio5Rule)
                 {
-                    _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+                    _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
                 }
             };
 
@@ -653,7 +653,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         private void SubscribeToPositionChangedThatAffectsAllPresetsForModelChange<T>(IAdjustment<T> adjustment)
         {
             // Optional adjustments may be null; they are then skipped without subscribing.
-            if (adjustment != null) adjustment.PositionChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+            if (adjustment != null) adjustment.PositionChanged += (sender, args) => _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
         }
 
         #endregion
@@ -691,10 +691,10 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             {
                 // The max-output entry is added after overlap correction so it never limits or is
                 // limited by the gain levels.
-                gainResponsesWithCorrectedOverlaps.Add(maxOutputLevel, new FittingSpectrum(maxOutputFittingSpectrum, maxOutputFittingSpectrum.GetOutputSpectrum().AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes)));
+                gainResponsesWithCorrectedOverlaps.Add(maxOutputLevel, new FittingSpectrum(maxOutputFittingSpectrum, maxOutputFittingSpectrum.GetOutputSpectrum().AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension)));
             }
 
-            return gainResponsesWithCorrectedOverlaps.Select(x => new KeyValuePair<int, Spectrum>(x.Key, x.Value.GetOutputSpectrum().AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes))).ToDictionary();
+            return gainResponsesWithCorrectedOverlaps.Select(x => new KeyValuePair<int, Spectrum>(x.Key, x.Value.GetOutputSpectrum().AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension))).ToDictionary();
         }
 
         private IDictionary<int, FittingSpectrum> ApplyResponseSmoothing(IDictionary<int, FittingSpectrum> inputResponses, MecoModelInputSource modelInputSource, IDictionary<int, ISpectrumCalculation> spectrumCalculations)
@@ -705,7 +705,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
                 IntermediateModelData intermediateModelData = new IntermediateModelData();
                 // A fresh intermediate data object per level keeps smoothing of one level from
                 // carrying state into the next.
-                Spectrum gainResponseWithSmoothing = _responseSmoothingCalculation.ProcessTowardsEar(inputResponse.Value.GetOutputSpectrum(), modelInputSource, ref intermediateModelData).AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes);
+                Spectrum gainResponseWithSmoothing = _responseSmoothingCalculation.ProcessTowardsEar(inputResponse.Value.GetOutputSpectrum(), modelInputSource, ref intermediateModelData).AdaptWithInterpolation(ModeledResponseSpectrumDefinition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
 
                 finalOutput.Add(inputResponse.Key, new FittingSpectrum(inputResponse.Value, gainResponseWithSmoothing));
                 if (spectrumCalculations != null)
@@ -745,11 +745,11 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             Spectrum maxOutputBaseSpectrum = _inputStimulusProviderService.GetInputStimulus(new[] { 90 }, InputStimulusType.PureTone, environment, fittingFormula, maxOutput.Definition, Bandwidth.ThirdOctave, !environment.IsNonAcousticEnvironment, false).Values.First();
             // The max-output spectrum starts as 2cc SPL; it is converted only when real-ear is
             // requested, and any other coupler mode stays in 2cc.
-            FittingSpectrum maxOutputFittingSpectrum = new FittingSpectrum(maxOutput, Bandwidth.ThirdOctave, maxOutputBaseSpectrum, maxOutputLevel, CouplerMode.Ear2Cc, InputStimulusType.PureTone, LevelUnit.SoundPressureLevel);
+            FittingSpectrum maxOutputFittingSpectrum = new FittingSpectrum(maxOutput, Bandwidth.ThirdOctave, maxOutputBaseSpectrum, maxOutputLevel, CouplerMode.TwoCc, InputStimulusType.PureTone, LevelUnit.dBSPL);
 
             if (couplerMode == CouplerMode.RealEar)
             {
-                maxOutputFittingSpectrum = _acousticViewConversionService.ConvertToAcousticView(maxOutputFittingSpectrum, couplerMode, LevelUnit.SoundPressureLevel, fittingFormula, environment.IsNonAcousticEnvironment, spectrumCalculation);
+                maxOutputFittingSpectrum = _acousticViewConversionService.ConvertToAcousticView(maxOutputFittingSpectrum, couplerMode, LevelUnit.dBSPL, fittingFormula, environment.IsNonAcousticEnvironment, spectrumCalculation);
                 if (spectrumCalculation != null)
                 {
                     spectrumCalculation.SetResult(maxOutputFittingSpectrum.GetOutputSpectrum(), "Convert to view");
@@ -761,7 +761,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         private IDictionary<int, FittingSpectrum> ConvertToGain(IDictionary<int, FittingSpectrum> input, LevelUnit levelUnit, MecoModelInputSource modelInputSource, IDictionary<int, ISpectrumCalculation> spectrumCalculations)
         {
             // SPL needs no conversion, and an empty input is returned as is.
-            if (!input.Any() || levelUnit == LevelUnit.SoundPressureLevel) return input;
+            if (!input.Any() || levelUnit == LevelUnit.dBSPL) return input;
             IMecoControls mecoControlsForRequestedModelInputSource = _mecoControlsDictionary[modelInputSource];
             Dictionary<int, FittingSpectrum> resultsInRequestedUnit = new Dictionary<int, FittingSpectrum>(input.Count);
             foreach (KeyValuePair<int, FittingSpectrum> inputItems in input)
@@ -792,7 +792,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             if (inputStimulusType == InputStimulusType.PureTone)
             {
                 IEnumerable<Tone> toneCollection = inputStimulus100HzBandwidth.Select(kvp => new Tone(kvp));
-                Spectrum generatedResponse = FullModelCalculation.ProcessTonesIndependentlyTowardsEar(toneCollection, modelInputSource);
+                var generatedResponse = FullModelCalculation.ProcessTonesIndependentlyTowardsEar(toneCollection, modelInputSource);
                 outputStimulus100HzBandwidthMinusMaxOutput = new Spectrum(generatedResponse, inputStimulus100HzBandwidth.Definition);
             }
             else
@@ -808,23 +808,23 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
 
             // The model's 100 Hz bandwidth output is re-expressed as third-octave levels against
             // the third-octave input.
-            Spectrum thirdOctaveMinusMaxOutput = new FittingSpectrum(outputStimulus100HzBandwidthMinusMaxOutput, Bandwidth.OneHundredHertz, inputStimulusThirdOctaveBandwidth, inputLevel, CouplerMode.Ear2Cc, inputStimulusType, LevelUnit.SoundPressureLevel).GetOutputSpectrum();
+            Spectrum thirdOctaveMinusMaxOutput = new FittingSpectrum(outputStimulus100HzBandwidthMinusMaxOutput, Bandwidth.HundredHz, inputStimulusThirdOctaveBandwidth, inputLevel, CouplerMode.TwoCc, inputStimulusType, LevelUnit.dBSPL).GetOutputSpectrum();
             if (spectrumCalculation != null && inputStimulusType != InputStimulusType.PureTone)
             {
                 Spectrum thirdOctaveMinusMaxOutputMinus100HzBandwidthMinusMaxOutput = thirdOctaveMinusMaxOutput - outputStimulus100HzBandwidthMinusMaxOutput;
                 spectrumCalculation.TrackCalculationWithResult("Third Octave Conversion", "Subtract", thirdOctaveMinusMaxOutputMinus100HzBandwidthMinusMaxOutput, thirdOctaveMinusMaxOutput);
             }
 
-            FittingSpectrum thirdOctaveMinusMaxOutputFittingSpectrum = new FittingSpectrum(thirdOctaveMinusMaxOutput, Bandwidth.ThirdOctave, inputStimulusThirdOctaveBandwidth, inputLevel, CouplerMode.Ear2Cc, inputStimulusType, LevelUnit.SoundPressureLevel);
+            FittingSpectrum thirdOctaveMinusMaxOutputFittingSpectrum = new FittingSpectrum(thirdOctaveMinusMaxOutput, Bandwidth.ThirdOctave, inputStimulusThirdOctaveBandwidth, inputLevel, CouplerMode.TwoCc, inputStimulusType, LevelUnit.dBSPL);
             
-            FittingSpectrum gainResponse2cc = _acousticViewConversionService.ConvertToAcousticView(thirdOctaveMinusMaxOutputFittingSpectrum, couplerMode, LevelUnit.SoundPressureLevel, _mecoControlsDictionary[modelInputSource].GetCurrentFittingFormula(), _mecoControlsDictionary[modelInputSource].GetCurrentEnvironment().IsNonAcousticEnvironment, spectrumCalculation);
-            if (couplerMode != CouplerMode.Ear2Cc && spectrumCalculation != null)
+            FittingSpectrum gainResponse2cc = _acousticViewConversionService.ConvertToAcousticView(thirdOctaveMinusMaxOutputFittingSpectrum, couplerMode, LevelUnit.dBSPL, _mecoControlsDictionary[modelInputSource].GetCurrentFittingFormula(), _mecoControlsDictionary[modelInputSource].GetCurrentEnvironment().IsNonAcousticEnvironment, spectrumCalculation);
+            if (couplerMode != CouplerMode.TwoCc && spectrumCalculation != null)
             {
                 spectrumCalculation.SetResult(gainResponse2cc.GetOutputSpectrum(), "Convert 2cc SPL to Real Ear SPL");
             }
 
             Spectrum gainResponse = gainResponse2cc.GetOutputSpectrum();
-            Spectrum maxOutputAdapted = maxOutputFittingSpectrum.GetOutputSpectrum().AdaptWithInterpolation(gainResponse.Definition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HoldExtremes);
+            Spectrum maxOutputAdapted = maxOutputFittingSpectrum.GetOutputSpectrum().AdaptWithInterpolation(gainResponse.Definition, InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
             // Each frequency takes the lower of gain response and max output, so the response
             // never exceeds the max-output limit.
             Spectrum gainResponseLimitedByMaxOutput = Spectrum.SelectMinValues(gainResponse, maxOutputAdapted);
@@ -851,19 +851,19 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             int loudLevel = 0;
             foreach (KeyValuePair<int, FittingSpectrum> inputLevelAndResponse in limitedAndSmoothedResponses)
             {
-                if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.SoftInput)
+                if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.Soft)
                 {
                     softResponse = inputLevelAndResponse.Value;
                     soft = softResponse.GetOutputSpectrum();
                     softLevel = inputLevelAndResponse.Key;
                 }
-                else if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.ModerateInput)
+                else if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.Moderate)
                 {
                     moderateResponse = inputLevelAndResponse.Value;
                     moderate = moderateResponse.GetOutputSpectrum();
                     moderateLevel = inputLevelAndResponse.Key;
                 }
-                else if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.LoudInput)
+                else if (inputLevelAndResponse.Value.InputLevelCategory == InputLevelCategory.Loud)
                 {
                     loudResponse = inputLevelAndResponse.Value;
                     loud = loudResponse.GetOutputSpectrum();
@@ -875,7 +875,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // the capped moderate then cap soft. In gain, higher levels are capped by softer ones,
             // so moderate is capped first. A response set with neither soft nor moderate makes
             // this line throw.
-            if ((softResponse?.LevelUnit ?? moderateResponse.LevelUnit) == LevelUnit.SoundPressureLevel)
+            if ((softResponse?.LevelUnit ?? moderateResponse.LevelUnit) == LevelUnit.dBSPL)
             {
                 moderate = LimitResponse(spectrumCalculations, moderate, loud, moderateLevel, "Overlap with loud", "Limited");
                 soft = LimitResponse(spectrumCalculations, soft, moderate, softLevel, "Overlap with moderate", "Limited");
@@ -953,16 +953,16 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             InputLevelCategory inputLevelCategory = FittingSpectrum.GetInputLevelCategory(inputLevel);
             switch (inputLevelCategory)
             {
-                case InputLevelCategory.SoftInput:
+                case InputLevelCategory.Soft:
                     mecoAdjustmentList = mecoControlsOnClone.GainSoft;
                     break;
-                case InputLevelCategory.ModerateInput:
+                case InputLevelCategory.Moderate:
                     mecoAdjustmentList = mecoControlsOnClone.GainModerate;
                     break;
-                case InputLevelCategory.LoudInput:
+                case InputLevelCategory.Loud:
                     mecoAdjustmentList = mecoControlsOnClone.GainLoud;
                     break;
-                case InputLevelCategory.NonAcousticInput:
+                case InputLevelCategory.Max:
                     mecoAdjustmentList = mecoControlsOnClone.MaxOutput;
                     break;
                 default:
@@ -987,7 +987,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             // next use.
             _cachedClonedVha = null; // Invalidation
 
-            _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Any);
+            _mecoModelSourcesThatHaveChanged.Add(MecoModelInputSource.Global);
         }
     }
 }
