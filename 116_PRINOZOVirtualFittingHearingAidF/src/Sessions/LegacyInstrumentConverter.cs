@@ -1,6 +1,5 @@
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
-using PRINOZO.Common.Parameters.InstrumentValues;
 using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Parameters.PhysicalDefinitions;
 using PRINOZO.Common.Serialization;
@@ -8,7 +7,6 @@ using PRINOZO.Common.Serialization.Parameters;
 using PRINOZO.Common.Serialization.Parameters.Compiled;
 using PRINOZO.Common.Parameters.PhysicalDefinitions.Entity;
 using PRINOZO.Common.Parameters.NameResolvers;
-using PRINOZO.Common.Parameters.Translation;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders;
 using System.IO;
@@ -17,7 +15,6 @@ using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Parameters.Conversion;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.VirtualFitting.Features.AdvancedRemoteSupport.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.DataAccess.DataUnits;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -26,12 +23,7 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.Common.Logging;
 using System;
 using PRINOZO.VirtualFitting.ComponentFramework.Utils;
-using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea.Entities;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.Common.Serialization.Xml.Entities;
-using PRINOZO.Common.Serialization.Parameters.Entities;
-using PRINOZO.Common.Serialization.Parameters.Entities.Compiled;
-using PRINOZO.VirtualFitting.Features.Meco.Serialization;
 using PRINOZO.VirtualFitting.Features.Meco;
 
 namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
@@ -169,7 +161,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
                 new SpecifiedParameterDefinitionMapProvider(_firmwareMetadataProvider, _quantizableParametersProvider.GetQuantizableParameterNames(),
                     null, _applicationCacheOverride, null, _logger),
                 entitiesWrapper.ConfigurationVersion,
-                name: "ParameterQuantizer",
+                useCaseName: "ParameterQuantizer",
                 logger: _logger,
                 firmwareMetadataProvider: _firmwareMetadataProvider);
 
@@ -234,9 +226,9 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
                     $"Cannot find HearingAidConfiguration with IDs of: (ProductFamilyID): {hearingAidConfigurationIdsProvider.ProductFamilyID}, " +
                     $"(StyleID): {hearingAidConfigurationIdsProvider.StyleID}, (MatrixOutput/Gain): {hearingAidConfigurationIdsProvider.MatrixOutput}/{hearingAidConfigurationIdsProvider.MatrixGain}, " +
                     $"(CircuitFeaturePackageID): {hearingAidConfigurationIdsProvider.CircuitFeaturePackageID}");
-            // Legacy records carry no side, so the key is always created with Side.Unspecified.
+            // Legacy records carry no side, so the key is always created with Side.Unknown.
             return new MarketedHearingAidConfigurationKey(hac.CatalogId, hac.MasterMarketingLineId,
-                hac.HearingAidConfigurationId, crosDeviceType, Side.Unspecified);
+                hac.HearingAidConfigurationId, crosDeviceType, Side.Unknown);
         }
     }
 }

@@ -2,7 +2,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Sessions.Entities;
 using PRINOZO.TeldeLia.Parameters.Conversion;
 using PRINOZO.TeldeLia.Parameters.Transformations;
 using System.Collections.Generic;
