@@ -3,7 +3,6 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
     using System.Collections.Generic;
     using System.Linq;
     using Common.ComponentFramework.Data;
-    using Common.Definition.SoftwareStructures;
     using Common.EAModel;
     using Common.EAModel.AcousticTranslations;
     using Common.Extensions.System;
