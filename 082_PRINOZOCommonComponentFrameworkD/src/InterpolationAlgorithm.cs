@@ -9,6 +9,13 @@ namespace PRINOZO.Common.ComponentFramework.Data
         LogX,
         AkimaSpline,
         Weighted,
-        PiecewiseCubicHermiteInterpolation
+        PiecewiseCubicHermiteInterpolation,
+
+        /// <summary>Cubic Hermite through the bands, each tangent the slope between its two neighbours.</summary>
+        CatmullRomSplines,
+
+        // How these two shape the curve is given nowhere: they take the straight line, as Linear does.
+        Exponential,
+        CompressionRatioShaping
     }
 }

@@ -366,6 +366,15 @@ namespace PRINOZO.Common.ComponentFramework.Data
                 return CubicSpline.InterpolatePchipSorted(Definition.Frequencies.Select(f => (double)f).ToArray(), Values.ToArray()).Interpolate(newFrequency);
             }
 
+            if (algorithm == InterpolationAlgorithm.CatmullRomSplines)
+            {
+                // Catmull-Rom tangents: the slope between the two neighbours of each band, one-sided at the ends.
+                var x = Definition.Frequencies.Select(f => (double)f).ToArray();
+                var y = Values.ToArray();
+                var tangents = x.Select((_, k) => (y[Math.Min(k + 1, x.Length - 1)] - y[Math.Max(k - 1, 0)]) / (x[Math.Min(k + 1, x.Length - 1)] - x[Math.Max(k - 1, 0)])).ToArray();
+                return CubicSpline.InterpolateHermiteSorted(x, y, tangents).Interpolate(newFrequency);
+            }
+
             if (algorithm == InterpolationAlgorithm.Weighted)
             {
                 // This would only be a valid option when the range falls within an existing spectrum

@@ -10,6 +10,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         NoResponse,
         MaskedNoResponse,
         Estimated,
-        AssumedNoResponse
+        AssumedNoResponse,
+        NoResponsePlaceholder,
+        NotApplicable
     }
 }

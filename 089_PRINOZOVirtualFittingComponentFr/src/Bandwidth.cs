@@ -6,6 +6,18 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     public enum Bandwidth
     {
         ThirdOctave,
-        HundredHz
+        HundredHz,
+
+        /// <summary>
+        /// The spellings callers use for the broad third-octave bandwidth that a fitting spectrum
+        /// stores and converts to <see cref="HundredHz"/> narrow bands (vent interaction minimizers,
+        /// Music and NAL-NL2 maximum targets, 065's target views).
+        /// </summary>
+        Full = ThirdOctave,
+        Wideband = ThirdOctave,
+        Standard = ThirdOctave,
+
+        /// <summary>The WFA formula's spelling for <see cref="HundredHz"/>, the one bandwidth named in hertz.</summary>
+        Hertz = HundredHz
     }
 }

@@ -7,6 +7,18 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     {
         RealEar,
         TwoCc,
-        Insertion
+        Insertion,
+        Gauge,
+        EightCm3,
+        AcSim2Cc,
+        Passthrough,
+        Input,
+        NotSpecified,
+
+        /// <summary>The spelling the NAL-NL1 formula and the tinnitus tables use for <see cref="RealEar"/>.</summary>
+        Ear = RealEar,
+
+        /// <summary>The spelling the Music native target uses for <see cref="Insertion"/> (its insertion SPL audiogram).</summary>
+        Insert = Insertion
     }
 }

@@ -52,6 +52,28 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         }
 
         /// <summary>
+        /// Constructor for native targets given in dB SPL, the unit the other native targets are tagged with
+        /// </summary>
+        public FittingSpectrum(
+            Spectrum spectrum,
+            Bandwidth bandwidth,
+            Spectrum inputSpectrum,
+            int inputLevel,
+            CouplerMode couplerMode,
+            InputStimulusType inputStimulusType)
+            : this(spectrum, bandwidth, inputSpectrum, inputLevel, couplerMode, inputStimulusType, LevelUnit.dBSPL)
+        {
+        }
+
+        /// <summary>
+        /// Constructor for native targets that name no view: each enum's default (real ear, speech, dB SPL)
+        /// </summary>
+        public FittingSpectrum(Spectrum spectrum, Bandwidth bandwidth, Spectrum inputSpectrum, int inputLevel)
+            : this(spectrum, bandwidth, inputSpectrum, inputLevel, default(CouplerMode), default(InputStimulusType))
+        {
+        }
+
+        /// <summary>
         /// Constructor
         /// </summary>
         public FittingSpectrum(

@@ -8,6 +8,15 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Speech,
         Sinusoid,
         PinkNoise,
+        Noise,
+        Broadband,
+        NativeTarget,
+        Chirp60,
+        Pediatric,
+        Calibrated,
+        Live,
+        ToneSpeechWeighted,
+        Off,
 
         /// <summary>The spelling several callers use for <see cref="Sinusoid"/>.</summary>
         PureTone = Sinusoid

@@ -8,6 +8,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         dBSPL,
         dBHL,
         Gain,
+        SplSpec,
+        HealthLevel,
 
         /// <summary>The spelling most feature files use for <see cref="dBSPL"/>.</summary>
         DbSpl = dBSPL

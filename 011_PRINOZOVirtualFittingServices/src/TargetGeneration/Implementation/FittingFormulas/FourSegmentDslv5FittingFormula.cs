@@ -96,7 +96,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                         FittingFormulaName,
                         dslFullSpectrumDefinition,
                         !isNonAcousticEnvironment,
-                        giveAllLevelsIfNAL: true,
+                        applyLevelOffsets: true,
                         environmentOverride: environmentOverride);
 
             IReadOnlyDictionary<int, Spectrum> dslv5FittingTargets;
@@ -110,8 +110,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                         presetIndex,
                         FittingFormulaName,
                         dslFullSpectrumDefinition,
-                        applyRealEarTransforms: false,
-                        giveAllLevelsIfNAL: true,
+                        includeMicrophoneLocationEffectInInput: false,
+                        applyLevelOffsets: true,
                         environmentOverride: environmentOverride);
 
                 dslv5FittingTargets = _dslv5NativeTarget.GenerateTarget(side, thirdOctaveBandInputStimulus, patientData);

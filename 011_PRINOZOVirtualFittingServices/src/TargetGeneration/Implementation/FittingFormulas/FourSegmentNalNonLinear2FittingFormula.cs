@@ -177,10 +177,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             return _inputStimulusProviderService.GetThirdOctaveBandwidthInputStimulus(inputLevels: inputLevels,
                                                                                       inputStimulusType: InputStimulusType.NativeTarget,
                                                                                       presetIndex: presetIndex,
-                                                                                      targetFormula: FittingFormulaName,
-                                                                                      outputDefinition: _frequencySetConverter.OutputDefinition,
-                                                                                      includeHeadphoneAdaptation: !useReferencePressureExposure,
-                                                                                      checkLimits: true,
+                                                                                      fittingFormula: FittingFormulaName,
+                                                                                      outputSpectrumDefinition: _frequencySetConverter.OutputDefinition,
+                                                                                      includeMicrophoneLocationEffectInInput: !useReferencePressureExposure,
+                                                                                      applyLevelOffsets: true,
                                                                                       environmentOverride: environmentOverride);
         }
 

@@ -153,7 +153,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             var isNonAcousticEnvironment = environmentOverride?.IsNonAcousticEnvironment ?? _environmentsFeature.FeaturePresets[presetIndex].Environment.Position.IsNonAcousticEnvironment;
             // The environment shapes the stimulus only when requested and the environment is
             // acoustic; a non-acoustic environment always yields the plain live stimulus.
-            return _inputStimulusProviderService.GetThirdOctaveBandwidthInputStimulus(inputLevels, InputStimulusType.Live, presetIndex, FittingFormulaName, _frequencySetConverter.OutputDefinition, useEnvironment && !isNonAcousticEnvironment, useFeature: true, environmentOverride);
+            return _inputStimulusProviderService.GetThirdOctaveBandwidthInputStimulus(inputLevels, InputStimulusType.Live, presetIndex, FittingFormulaName, _frequencySetConverter.OutputDefinition, useEnvironment && !isNonAcousticEnvironment, applyLevelOffsets: true, environmentOverride);
         }
 
         private IReadOnlyDictionary<int, FittingSpectrum> PerformProcessing(Side side, int presetIndex, IPatientData patientData, int binauralCorrection, double airBoneGapCorrectionPercentage, CouplerMode couplerMode, LevelUnit levelUnit, InputStimulusType inputStimulusType, Spectrum maxTarget, Dictionary<int, FittingSpectrum> nativeFittingTargets, IDictionary<InputLevelCategory, ISpectrumCalculation> targetCalculations, EnvironmentName environmentOverride = null)
