@@ -8,6 +8,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         ThirdOctave,
         HundredHz,
 
+        /// <summary>The tinnitus channels' own bands; <c>FittingSpectrum</c> stores only the two bandwidths above.</summary>
+        SixtyFourBands,
+
         /// <summary>
         /// The spellings callers use for the broad third-octave bandwidth that a fitting spectrum
         /// stores and converts to <see cref="HundredHz"/> narrow bands (vent interaction minimizers,

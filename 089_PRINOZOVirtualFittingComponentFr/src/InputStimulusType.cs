@@ -17,6 +17,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Live,
         ToneSpeechWeighted,
         Off,
+        BandsOfNoise,
+        Data,
+        Soft,
 
         /// <summary>The spelling several callers use for <see cref="Sinusoid"/>.</summary>
         PureTone = Sinusoid
