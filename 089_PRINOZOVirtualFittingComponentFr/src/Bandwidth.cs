@@ -14,11 +14,13 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         /// <summary>
         /// The spellings callers use for the broad third-octave bandwidth that a fitting spectrum
         /// stores and converts to <see cref="HundredHz"/> narrow bands (vent interaction minimizers,
-        /// Music and NAL-NL2 maximum targets, 065's target views).
+        /// Music and NAL-NL2 maximum targets, 065's target views, 054's real-time provider, 004's gain acclimation).
         /// </summary>
         Full = ThirdOctave,
         Wideband = ThirdOctave,
         Standard = ThirdOctave,
+        Broadband = ThirdOctave,
+        BroadbandResults = ThirdOctave,
 
         /// <summary>The WFA formula's spelling for <see cref="HundredHz"/>, the one bandwidth named in hertz.</summary>
         Hertz = HundredHz

@@ -14,6 +14,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Passthrough,
         Input,
         NotSpecified,
+        InSitu,
+        CouplerMounted,
 
         /// <summary>The spelling the NAL-NL1 formula and the tinnitus tables use for <see cref="RealEar"/>.</summary>
         Ear = RealEar,

@@ -10,8 +10,12 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Gain,
         SplSpec,
         HealthLevel,
+        Db50Vsl,
 
         /// <summary>The spelling most feature files use for <see cref="dBSPL"/>.</summary>
-        DbSpl = dBSPL
+        DbSpl = dBSPL,
+
+        /// <summary>The gain-acclimation soft-sounds provider's spelling for <see cref="dBSPL"/>.</summary>
+        Spl = dBSPL
     }
 }

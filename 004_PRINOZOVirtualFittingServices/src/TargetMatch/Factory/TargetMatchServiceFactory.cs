@@ -42,7 +42,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Factory
                     // instance.
                     var targetMatchFrequencyProvider = new TargetMatchFrequencyProvider10K(context.ChannelConfiguration);
                     targetMatchAlgorithm = new ThreeGain24ChannelTargetMatchAlgorithm(
-                        functions: new TwentyFourChannelTargetMatchFunctions(
+                        targetMatchFunctions: new TwentyFourChannelTargetMatchFunctions(
                             targetMatchFrequencyProvider: targetMatchFrequencyProvider,
                             targetMatchDeltaCalculator: new ThreeGainTargetMatchDeltaCalculator(targetMatchFrequencyProvider, context.ChannelConfiguration),
                             gainLimitProvider: dataCacheRepository,

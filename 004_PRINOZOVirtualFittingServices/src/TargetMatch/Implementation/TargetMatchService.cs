@@ -406,8 +406,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         {
             var targetPreferences = new TargetPreferences(_targetPreferences.BinauralCorrection, _targetPreferences.AirBoneGapCorrectionPercentage);
             var patientData = new PatientData(_patientData.Birthdate, _patientData.Gender);
-            _categorizedLogger.Info(FormattableString.Invariant($"Creating VHA clone for target match. BC: {_targetPreferences.BinauralCorrection} ABG: {_targetPreferences.AirBoneGapCorrectionPercentage} " +
-                                                                     $"Birthdate: {_patientData.Birthdate} Gender: {_patientData.Gender}"));
+            _categorizedLogger.Info(FormattableString.Invariant($"Creating VHA clone for target match. BC: {_targetPreferences.BinauralCorrection} ABG: {_targetPreferences.AirBoneGapCorrectionPercentage} Birthdate: {_patientData.Birthdate} Gender: {_patientData.Gender}"));
 
             return MecoVirtualHearingAidFactory.CreateClonedVirtualHearingAid(
                 _hearingAidConfiguration.ToHearingAidConfigurationKey(),

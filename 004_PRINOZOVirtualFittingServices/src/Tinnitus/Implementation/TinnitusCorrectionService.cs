@@ -58,7 +58,7 @@ namespace PRINOZO.VirtualFitting.Services.Tinnitus.Implementation
 
                 //Because vfitx and hiiaf files have passed a complete round trip with band 12 not being maxed out, 
                 //it can be assumed that the stimulus level at band 12 is not over the LDL.
-                var tone12Level = _tinnitusModelingService.GetStimulusLevel(preset.PresetIndex, 12);
+                var tone12Level = _tinnitusModelingService.GetStimulusLevel(preset.PresetIndex, 12, CouplerMode.TwoCc);
 
                 //extend the tone with same level at bands 13,14,and 15.
                 TinnitusTargetMatchService.SetTinnitusBandAdjustmentUsingDigitalValue(preset, 13, _tinnitusModelingService.GetDigitalStimulusLevel(tone12Level, 13), presetModelInput.TinnitusTherapySubBandShaping.AsArray());
