@@ -129,7 +129,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
                 }
                 else if (indicator.IndicatorType == IndicatorEvent.TuningAssistantActivateODAT
                     && (userControlFunctionType == UserControlFunctionType.TuningAssistantActivateODAT || shouldEnableAllAffectedIndicators)
-                    && !_hearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.Ble))
+                    && !_hearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
                 {
                     //Not controlled by UserControlFeature
                     //Only set the indicator for non ble aids.
