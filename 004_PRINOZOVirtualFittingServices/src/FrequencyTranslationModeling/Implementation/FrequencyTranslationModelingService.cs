@@ -163,11 +163,10 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implement
             // Response comes back keyed by input level, so it is read with the same constant used
             // in the payload.
             var responseDictionary = _modelingResponseService.GetModeledResponse(
-                payload: payload, 
+                inputLevelAndThirdOctaveBandwidthSpectra: payload, 
                 presetIndex: presetIndex, 
                 couplerMode: couplerMode, 
-                levelUnit: levelUnit, 
-                useCustomInputStimulus: true);
+                levelUnit: levelUnit);
 
             return responseDictionary[ModeledHighFrequencyInputLevel];
         }

@@ -50,7 +50,7 @@ namespace PRINOZO.VirtualFitting.Services.PresetLinking.Factory
         /// <summary>
         /// Built in OnDependenciesResolved; must exist before GetAdjustmentChangeAction is called.
         /// </summary>
-        private List<Func<int, IIndexedAdjustment>> _adjustmentsToForceAbsolute;
+        private List<Func<int, object>> _adjustmentsToForceAbsolute;
 
         private readonly IEnumerable<IHasFeaturePresets<IFeaturePreset>> _availableFeatures;
 
@@ -240,7 +240,7 @@ namespace PRINOZO.VirtualFitting.Services.PresetLinking.Factory
         {
             // Optional features may be null; the null-conditional then yields null, which never
             // matches, so those entries are ignored.
-            _adjustmentsToForceAbsolute = new List<Func<int, IIndexedAdjustment>>
+            _adjustmentsToForceAbsolute = new List<Func<int, object>>
             {
                 // FTE Bandwidth
                 (i) => _frequencyTranslationFeature?.FeaturePresets[i].FrequencyTranslationBandwidth,
