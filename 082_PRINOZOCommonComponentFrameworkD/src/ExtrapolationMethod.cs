@@ -12,6 +12,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         None,
 
         /// <summary>Levels outside the range follow the parabola through the three outermost bands on that side.</summary>
-        Quadratic
+        Quadratic,
+
+        /// <summary>Target match's spelling for <see cref="HorizontalExtension"/>.</summary>
+        Horizontal = HorizontalExtension
     }
 }

@@ -16,6 +16,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // How these two shape the curve is given nowhere: they take the straight line, as Linear does.
         Exponential,
-        CompressionRatioShaping
+        CompressionRatioShaping,
+
+        /// <summary>Target match's spelling: cubic read as <see cref="PiecewiseCubicHermiteInterpolation"/>.</summary>
+        Cubic = PiecewiseCubicHermiteInterpolation
     }
 }

@@ -21,6 +21,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Ear = RealEar,
 
         /// <summary>The spelling the Music native target uses for <see cref="Insertion"/> (its insertion SPL audiogram).</summary>
-        Insert = Insertion
+        Insert = Insertion,
+
+        /// <summary>Target match's spelling for <see cref="TwoCc"/>.</summary>
+        Coupled2cc = TwoCc
     }
 }

@@ -15,5 +15,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         SpeechModerate = Moderate,
         SpeechLoud = Loud,
         Quiet = Soft,
+
+        /// <summary>Target match's spelling for the maximum-output level (<see cref="Max"/>).</summary>
+        MPO = Max,
     }
 }

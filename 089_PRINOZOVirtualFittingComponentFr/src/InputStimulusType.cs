@@ -22,6 +22,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Soft,
 
         /// <summary>The spelling several callers use for <see cref="Sinusoid"/>.</summary>
-        PureTone = Sinusoid
+        PureTone = Sinusoid,
+
+        /// <summary>Target match's spelling for <see cref="PinkNoise"/>.</summary>
+        Pink = PinkNoise
     }
 }

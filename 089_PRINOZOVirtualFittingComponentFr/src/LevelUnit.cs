@@ -16,6 +16,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         DbSpl = dBSPL,
 
         /// <summary>The gain-acclimation soft-sounds provider's spelling for <see cref="dBSPL"/>.</summary>
-        Spl = dBSPL
+        Spl = dBSPL,
+
+        /// <summary>Target match's spellings for <see cref="dBSPL"/> (its 2cc model responses and music target).</summary>
+        DB = dBSPL,
+        SPL = dBSPL
     }
 }

@@ -44,7 +44,7 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Factory
             {
 	            // Once the EnvironmentsService entry exists, its AdditionalData must contain this
 	            // key, because the indexer gives no default for a missing key.
-	            setMemories2Through4ToDisabledOnCustoms = serviceData["EnvironmentsService"].AdditionalData["SetMemories234ToDisabledOnCustoms"].ToBoolean();
+	            setMemories2Through4ToDisabledOnCustoms = Convert.ToBoolean(serviceData["EnvironmentsService"].AdditionalData["SetMemories234ToDisabledOnCustoms"]);
             }
 
             // With no EnvironmentsService entry in the service data, the flag stays false.

@@ -242,18 +242,18 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation
                         var fittingFormula = isEnvironmentChangeToDedicatedMusic
                             ? FittingFormulaName.Music
                             : _fittingConfigurationFeature.GetFittingFormulaForPreset(targetPresetIndex);
-                        ITarget generatedTarget = _targetGenerationService.GenerateTargetForFittingFormula(fittingFormula, targetPresetIndex);
+                        ITarget generatedTarget = _targetGenerationService.GenerateTargetForFittingFormula(fittingFormula, targetPresetIndex, new List<int> { 50, 65, 80, 200 }, CouplerMode.InSitu, LevelUnit.Db50Vsl, InputStimulusType.Soft);
 
                         if (maintainGainAcclimationState)
                         {
                             using (BeginStoreGainAcclimationTransaction())
                             {
-                                _targetMatchService.MatchResponseToTarget(targetPresetIndex, generatedTarget, TargetMatchPurpose.TargetMatchOnly);
+                                _targetMatchService.MatchResponseToTarget(targetPresetIndex, generatedTarget, TargetMatchPurpose.TargetMatchOnly, TargetMatchContext.Monaural);
                             }
                         }
                         else
                         {
-                            _targetMatchService.MatchResponseToTarget(targetPresetIndex, generatedTarget, TargetMatchPurpose.TargetMatchOnly);
+                            _targetMatchService.MatchResponseToTarget(targetPresetIndex, generatedTarget, TargetMatchPurpose.TargetMatchOnly, TargetMatchContext.Monaural);
                         }
                     }
 

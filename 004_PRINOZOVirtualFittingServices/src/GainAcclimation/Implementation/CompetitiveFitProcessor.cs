@@ -85,7 +85,7 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
 
             // Matching uses the purpose that keeps the experience level, so the acclimation
             // reduction is not reset by switching formulas.
-            _targetMatchService.MatchResponseToTarget(presetIndex, target, TargetMatchPurpose.TargetMatchWithoutExperienceLevelReset);
+            _targetMatchService.MatchResponseToTarget(presetIndex, target, TargetMatchPurpose.TargetMatchWithoutExperienceLevelReset, TargetMatchContext.Monaural);
         }
 
         private ITarget GetTarget(FittingFormulaName fittingFormula, int presetIndex)
@@ -95,7 +95,7 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
 
             try
             {
-                return _targetGenerationService.GenerateTargetForFittingFormula(fittingFormula, presetIndex, inputLevels);
+                return _targetGenerationService.GenerateTargetForFittingFormula(fittingFormula, presetIndex, inputLevels, CouplerMode.InSitu, LevelUnit.Db50Vsl, InputStimulusType.Soft);
             }
             catch
             {

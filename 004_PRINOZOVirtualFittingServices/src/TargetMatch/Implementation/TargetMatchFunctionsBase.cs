@@ -1111,7 +1111,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         private static ITarget GetMusicTargetIn2CCGain(ITargetGenerationService targetGenerationService, int presetIndex)
         {
             // This builds a music target at 50, 65 and 80 dB inputs, in 2cc SPL.
-            var target = targetGenerationService.GenerateTargetForFittingFormula(FittingFormulaName.Music, presetIndex, new List<int> { 50, 65, 80 }, CouplerMode.Coupled2cc, LevelUnit.SPL);
+            var target = targetGenerationService.GenerateTargetForFittingFormula(FittingFormulaName.Music, presetIndex, new List<int> { 50, 65, 80 }, CouplerMode.Coupled2cc, LevelUnit.SPL, InputStimulusType.Speech);
             return target;
         }
 
@@ -1154,7 +1154,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         /// <returns>the <see cref="double" />.</returns>
         protected static double GetMaxVolumeControlGain(IVolumeControlFeature volumeControlFeature)
         {
-            var volumeControlTable = volumeControlFeature as IVolumeControlTableAccess;
+            var volumeControlTable = volumeControlFeature;
             var volumeControlGainMaximum = volumeControlFeature.Gain.PositionMap.FindMaxEnabledPosition();
             var volumeControlTableIndex = volumeControlFeature.GetGainParameterValueForPosition(volumeControlGainMaximum);
             // The gain parameter value for the top enabled position indexes the volume control

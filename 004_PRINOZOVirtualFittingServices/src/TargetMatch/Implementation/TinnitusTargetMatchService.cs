@@ -85,7 +85,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             // Preset linking is suppressed while several presets are matched, so that each write
             // is not copied to the linked presets. When _ignorePresetLinking is set, the caller is
             // already matching each linked preset itself, so only this preset is matched.
-            using (_presetLinkingSuppression.BeginPresetLinkingSuppressionTransaction(checkAudiogramConfiguration: false, checkSharedValues: true))
+            using (_presetLinkingSuppression.BeginPresetLinkingSuppressionTransaction(false, true))
             {
                 MatchTinnitusBandsUsingAudiogramInternal(presetIndex);
 
@@ -197,7 +197,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         /// <param name="tinnitusStimulusMode">The current canned noise algorithm.</param>
         private void SetTinnitusBandLevelsUsingCannedNoiseAlgorithm(TinnitusStimulusMode tinnitusStimulusMode, Int32 presetIndex)
         {
-            Side side = _fittingConfigurationFeature.Side.Position.AsEnum<Side>();
+            Side side = _fittingConfigurationFeature.Side.Position.AsEnum();
             AudiogramSpectrum? audiogramAirConductionSpectrum = _patientInformationFeature.GetAudiogramForSide(side)?.AirConductionThresholds;
 
             ITinnitusFeaturePreset tinnitusFeaturePreset = _tinnitusFeature.FeaturePresets[presetIndex];
@@ -216,7 +216,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
 
             if (audiogramAirConductionSpectrum != null && !has500Threshold)
             {
-                audiogramAirConductionSpectrum = audiogramAirConductionSpectrum.WithMissingPointsEstimated();
+                audiogramAirConductionSpectrum = audiogramAirConductionSpectrum.WithMissingPointsEstimated(_fittingConfigurationFeature.FittingFormula.Position);
                 has500Threshold = audiogramAirConductionSpectrum.HasThresholdsAtFrequencies(500, 1000, 2000);
             }
 
@@ -241,7 +241,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
 
                 IReadOnlyList<Double> stimulusLevelsInDecibelsSPL = TinnitusWhiteNoiseTarget.GetStimulusLevelsInDecibelsSpl(whiteNoisePureToneAverage, tinnitusFeaturePreset, _acousticOptionsFeature);
 
-                String levels = String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(v => v.ToString("f3", formatProvider: CultureInfo.InvariantCulture)));
+                String levels = String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(v => v.ToString("f3", CultureInfo.InvariantCulture)));
                 _categorizedLogger.Debug(Invariant($"White noise levels {levels} for preset {presetIndex}"));
 
                 if (TinnitusModeSpectralSlopes.TryGetValue(tinnitusStimulusMode, out Int32 slope))
@@ -256,7 +256,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
 
                 SetStimulusLevels(stimulusLevelsInDecibelsSPL, tinnitusFeaturePreset);
 
-                levels = String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(v => v.ToString("f3", formatProvider: CultureInfo.InvariantCulture)));
+                levels = String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(v => v.ToString("f3", CultureInfo.InvariantCulture)));
                 _categorizedLogger.Debug(Invariant($"Adjusted levels {levels} for preset {presetIndex}"));
 
                 // The tilt baseline is reset after the new levels are written and before any tilt
@@ -273,10 +273,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             //Enabling the bands adjustment moved to the end of this method so that tilting could still be performed on disabled bands.
             if (TinnitusModeSpectralSlopes.TryGetValue(tinnitusStimulusMode, out Int32 tiltSlope))
             {
-                // A negative slope tilts toward higher frequencies and a positive one toward lower
-                // frequencies. The loop runs one tilt step per unit of slope, so red noise (-6)
-                // takes six steps and pink noise (-3) takes three.
-                SpectralTiltDirection spectralTiltDirection = tiltSlope < 0 ? SpectralTiltDirection.TowardHigherFrequencies : SpectralTiltDirection.TowardLowerFrequencies;
+                // A negative slope (falling toward the higher frequencies) tilts toward bass and a
+                // positive one toward treble. The loop runs one tilt step (1 dB per octave) per unit
+                // of slope, so red noise (-6) takes six steps and pink noise (-3) takes three.
+                SpectralTiltDirection spectralTiltDirection = tiltSlope < 0 ? SpectralTiltDirection.TowardBass : SpectralTiltDirection.TowardTreble;
                 for (Int32 i = 0; i < Math.Abs(tiltSlope); ++i)
                 {
                     TiltToward(presetIndex, spectralTiltDirection);
@@ -324,7 +324,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             // identified by their position in this list.
             IList<IReadOnlyList<Int32>> frequencyGroupBandIndices = _channelConfiguration.TinnitusFineTuningSubGroupChannels.SelectToList(a => a.TinnitusProductChannelIndexes);
 
-            IEnumerable<Int32> frequencyGroupsWithAcceptableValues = _tinnitusStimulusValidation.GetFrequencyGroupsWithAcceptableCustomMeasurements(_tinnitusAcousticStimulusService, frequencyGroupBandIndices);
+            IEnumerable<Int32> frequencyGroupsWithAcceptableValues = _tinnitusStimulusValidation.GetFrequencyGroupsWithAcceptableCustomMeasurements(_tinnitusFeature.CustomStimulusSubFeature, frequencyGroupBandIndices);
 
             if (!frequencyGroupsWithAcceptableValues.Any())
             {
@@ -376,14 +376,14 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         /// <param name="presetIndex">The preset index to modify.</param>
         private void SetTinnitusBandLevelsUsingAudiogramShape(Int32 presetIndex)
         {
-            Side side = _fittingConfigurationFeature.Side.Position.AsEnum<Side>();
+            Side side = _fittingConfigurationFeature.Side.Position.AsEnum();
             AudiogramSpectrum audiogramAirConduction = _patientInformationFeature.GetAudiogramForSide(side).AirConductionThresholds;
 
             ITinnitusFeaturePreset tinnitusFeaturePreset = _tinnitusFeature.FeaturePresets[presetIndex];
 
             IReadOnlyList<Double> stimulusLevelsInDecibelsSPL = _tinnitusAudiogramShapedTarget.GetStimulusLevelsInDecibelsSpl(tinnitusFeaturePreset, audiogramAirConduction, true);
 
-            _categorizedLogger.Debug(Invariant($"Audiogram shaped stimulus levels being set {String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(t => t.ToString("f3", formatProvider: CultureInfo.InvariantCulture)))}"));
+            _categorizedLogger.Debug(Invariant($"Audiogram shaped stimulus levels being set {String.Join(",", stimulusLevelsInDecibelsSPL.SelectToArray(t => t.ToString("f3", CultureInfo.InvariantCulture)))}"));
 
             SetStimulusLevels(stimulusLevelsInDecibelsSPL, tinnitusFeaturePreset);
         }
@@ -573,7 +573,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
                 }
                 else
                 {
-                    using (_presetLinkingSuppression.BeginPresetLinkingSuppressionTransaction(checkAudiogramConfiguration: false, checkSharedValues: true))
+                    using (_presetLinkingSuppression.BeginPresetLinkingSuppressionTransaction(false, true))
                     {
                         MatchTinnitusBandsUsingAudiogramInternal(preset.PresetIndex);
                     }

@@ -19,7 +19,7 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
         {
             // Only the BestFit context fits to the target. Every other context only verifies the
             // current response against it.
-            var purpose = targetMatchContext == TargetMatchContext.BestFit ? TargetMatchPurpose.Fitting : TargetMatchPurpose.Verification;
+            var purpose = targetMatchContext == TargetMatchContext.BestFit ? TargetMatchPurpose.TargetMatchDuringBestFit : TargetMatchPurpose.TargetMatchOnly;
             _targetMatchService.MatchResponseToTarget(presetIndex, target, purpose, targetMatchContext, binauralSyncKey);
         }
 
@@ -32,7 +32,7 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
                 return;
             }
 
-            var purpose = targetMatchContext == TargetMatchContext.BestFit ? TargetMatchPurpose.Fitting : TargetMatchPurpose.Verification;
+            var purpose = targetMatchContext == TargetMatchContext.BestFit ? TargetMatchPurpose.TargetMatchDuringBestFit : TargetMatchPurpose.TargetMatchOnly;
             _targetMatchService.MatchResponseToTarget(MecoModelInputSource.Streaming, target, purpose, targetMatchContext, binauralSyncKey);
         }
     }

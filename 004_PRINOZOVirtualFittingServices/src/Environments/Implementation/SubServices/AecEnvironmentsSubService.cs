@@ -1,4 +1,5 @@
 using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.AEC;
 using PRINOZO.VirtualFitting.Features.AEC.Implementation.Rules;
@@ -170,13 +171,13 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 					// A null default leaves the current position untouched, but the enabled state
 					// is still updated below.
 					if (speechInNoiseTargetValue.HasValue)
-						ExecutePositionChangeAction(speechInNoiseTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(speechInNoiseTargetValue.Value));
+						EnvironmentChangeAdjustmentHelper.ExecutePositionChangeAction(speechInNoiseTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(speechInNoiseTargetValue.Value));
 				}
 
 				// Enabling comes after the position change, so a setting can be moved to 0 and
 				// then locked there.
 				var isSpeechInNoiseSupported = IsSpeechInNoiseGainReductionSupported(targetEnvironment);
-				UpdateAdjustmentEnabledStateIfNeeded(speechInNoiseTargetAdjustment, isSpeechInNoiseSupported);
+				EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(speechInNoiseTargetAdjustment, isSpeechInNoiseSupported);
 			}
 
 			var machineGainReductionTargetAdjustment = GetMachineGainReductionAdjustment(targetPresetIndex);
@@ -190,11 +191,11 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 						GetMachineGainReductionAdjustment(starNormalPresetIndex).Position);
 
 					if (machineNoiseTargetValue.HasValue)
-						ExecutePositionChangeAction(machineGainReductionTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(machineNoiseTargetValue.Value));
+						EnvironmentChangeAdjustmentHelper.ExecutePositionChangeAction(machineGainReductionTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(machineNoiseTargetValue.Value));
 				}
 
 				var isMachineNoiseSupported = AreMachineAndWindGainReductionSupported(targetEnvironment);
-				UpdateAdjustmentEnabledStateIfNeeded(machineGainReductionTargetAdjustment, isMachineNoiseSupported);
+				EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(machineGainReductionTargetAdjustment, isMachineNoiseSupported);
 			}
 
 			var windNoiseGainReductionTargetAdjustment = GetWindNoiseGainReductionAdjustment(targetPresetIndex);
@@ -209,11 +210,11 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 						GetWindNoiseGainReductionAdjustment(starNormalPresetIndex).Position);
 
 					if (windNoiseTargetValue.HasValue)
-						ExecutePositionChangeAction(windNoiseGainReductionTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(windNoiseTargetValue.Value));
+						EnvironmentChangeAdjustmentHelper.ExecutePositionChangeAction(windNoiseGainReductionTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(windNoiseTargetValue.Value));
 				}
 
 				var isWindNoiseSupported = AreMachineAndWindGainReductionSupported(targetEnvironment);
-				UpdateAdjustmentEnabledStateIfNeeded(windNoiseGainReductionTargetAdjustment, isWindNoiseSupported);
+				EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(windNoiseGainReductionTargetAdjustment, isWindNoiseSupported);
 			}
 
 			var transientNoiseTargetAdjustment = GetTransientNoiseReductionAdjustment(targetPresetIndex);
@@ -227,11 +228,11 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 						GetTransientNoiseReductionAdjustment(starNormalPresetIndex).Position);
 
 					if (transientNoiseTargetValue.HasValue)
-						ExecutePositionChangeAction(transientNoiseTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(transientNoiseTargetValue.Value));
+						EnvironmentChangeAdjustmentHelper.ExecutePositionChangeAction(transientNoiseTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(transientNoiseTargetValue.Value));
 				}
 
 				var isTransientSupported = IsTransientNoiseReductionLevelSupported(targetEnvironment);
-				UpdateAdjustmentEnabledStateIfNeeded(transientNoiseTargetAdjustment, isTransientSupported);
+				EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(transientNoiseTargetAdjustment, isTransientSupported);
 			}
 
 			var musicGainAdaptationTargetAdjustment = GetMusicGainAdaptationAdjustment(targetPresetIndex);
@@ -246,11 +247,11 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 						GetMusicGainAdaptationAdjustment(starNormalPresetIndex).Position);
 
 					if (musicAdaptationTargetValue.HasValue)
-						ExecutePositionChangeAction(musicGainAdaptationTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(musicAdaptationTargetValue.Value));
+						EnvironmentChangeAdjustmentHelper.ExecutePositionChangeAction(musicGainAdaptationTargetAdjustment, (adj) => adj.SetClosestEnabledPosition(musicAdaptationTargetValue.Value));
 				}
 
 				var isMusicAdaptationSupported = IsMusicGainAdaptationStrengthSupported(targetEnvironment);
-				UpdateAdjustmentEnabledStateIfNeeded(musicGainAdaptationTargetAdjustment, isMusicAdaptationSupported);
+				EnvironmentChangeAdjustmentHelper.UpdateAdjustmentEnabledStateIfNeeded(musicGainAdaptationTargetAdjustment, isMusicAdaptationSupported);
 			}
 		}
 
