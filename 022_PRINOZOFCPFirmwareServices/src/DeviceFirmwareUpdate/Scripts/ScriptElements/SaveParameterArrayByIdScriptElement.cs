@@ -3,6 +3,7 @@ using System.Linq;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Protocols.Piccolo.Factories;
 using PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI;
+using PRINOZO.FCP.Protocols.Piccolo.Factories.LPI;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 
 namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElements
