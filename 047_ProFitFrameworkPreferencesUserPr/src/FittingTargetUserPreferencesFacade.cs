@@ -21,8 +21,8 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
 		[WeakEvent("_FittingTargetsChanged")]
 		public event FittingTargetsChangedEventHandler FittingTargetsChanged
 		{
-			add { _FittingTargetsChanged = WeakMulticastDelegate<FittingTargetsChangedEventHandler>.Add(_FittingTargetsChanged, value); }
-			remove { _FittingTargetsChanged = WeakMulticastDelegate<FittingTargetsChangedEventHandler>.Remove(_FittingTargetsChanged, value); }
+			add { WeakMulticastDelegate<FittingTargetsChangedEventHandler>.Add(ref _FittingTargetsChanged, value); }
+			remove { WeakMulticastDelegate<FittingTargetsChangedEventHandler>.Remove(ref _FittingTargetsChanged, value); }
 		}
 
 		#endregion Events

@@ -156,7 +156,7 @@ namespace MineDex.OfficeSystem.Standalone
         {
             using (Stream noahAudiogramStream = new MemoryStream())
             {
-                AudiogramManager.SerializeLegacyAudiogramState(chosenAudiogram, noahAudiogramStream);
+                AudiogramManager.SerializeLegacyAudiogramState(chosenAudiogram, noahAudiogramStream, true);
                 XmlDocument audiogramDocXml = new XmlDocument();
                 noahAudiogramStream.Seek(0, SeekOrigin.Begin);
                 audiogramDocXml.Load(noahAudiogramStream);
