@@ -16,6 +16,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         GeriatricAdult,
         PediatricAdult,
         Pediatric,
+        // The pediatric groups the directionality best fit rules name (pre-school, buffered pre-school, school age).
+        PediatricPreSchoolNormal,
+        PediatricPreSchoolBuffered,
+        PediatricSchoolAgeNormal,
         Teen = Teenager,
         NotAChild = Adult
     }

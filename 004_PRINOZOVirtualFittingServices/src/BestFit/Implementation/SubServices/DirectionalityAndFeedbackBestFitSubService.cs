@@ -98,7 +98,7 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
             if (_directionalityFeature != null && directionalityFeaturePreset is IDirectionalityFeaturePresetInternalAccess directionalityFeaturePresetInternalAccess)
             {
                 directionalityFeaturePreset.ResetDnnDirectionalityToDefaultPosition();
-                directionalityFeaturePreset.IsDnnBasedSpatialAwarenessEnabled?.TrySetPosition(directionalityFeaturePresetInternalAccess.GetDefaultDnnBasedSpatialAwarenessPosition(calledFromBestFit: true));
+                directionalityFeaturePreset.IsDnnBasedSpatialAwarenessEnabled?.TrySetPosition(directionalityFeaturePresetInternalAccess.GetDefaultDnnBasedSpatialAwarenessPosition(ignoreFrequencyTranslation: true));
             }
 
             // Runs for every supported age group, after the directionality settings.

@@ -21,11 +21,11 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
 
         private void InitializeFeatureAdjustments(PatientAgeGroup patientAgeGroup)
         {
-            // None leaves memory four as it is. Child and Teen take it out of the rotation, and
+            // Unknown leaves memory four as it is. Child and Teen take it out of the rotation, and
             // Adult puts it in. Any other value throws, so a new age group must be added here.
             switch (patientAgeGroup)
             {
-                case PatientAgeGroup.None:
+                case PatientAgeGroup.Unknown:
                     break;
                 case PatientAgeGroup.Child:
                     SetIncludeMemoryFourInRotationAdjustment(false);

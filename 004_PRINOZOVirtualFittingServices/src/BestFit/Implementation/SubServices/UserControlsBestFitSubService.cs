@@ -58,9 +58,9 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
                 }
             }
 
-            // Any specific age group turns off touch-tone remote control and rotate gestures. None
+            // Any specific age group turns off touch-tone remote control and rotate gestures. Unknown
             // leaves them unchanged.
-            if (patientAgeGroup != PatientAgeGroup.None)
+            if (patientAgeGroup != PatientAgeGroup.Unknown)
             {
                 // TrySetPosition is used because the adjustment may reject the value. The null
                 // check covers devices that do not have the adjustment.
