@@ -14,5 +14,11 @@ namespace PRINOZO.VirtualFitting.Features.UserControls
         /// </summary>
         public static bool IsTransmitterSpecificGesture(this UserControlGesture gesture) =>
             ((string)gesture).EndsWith("Transmitter", StringComparison.Ordinal);
+
+        /// <summary>
+        /// Whether the gesture is the extended press, of the aid or of the transmitter of a CROS receiver.
+        /// </summary>
+        public static bool IsExtendedPress(this UserControlGesture gesture) =>
+            ((string)gesture).StartsWith("GestureExtendedPress", StringComparison.Ordinal);
     }
 }

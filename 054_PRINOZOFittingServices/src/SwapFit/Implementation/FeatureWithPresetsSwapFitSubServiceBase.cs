@@ -1,8 +1,10 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.HearingAid;
 
 namespace PRINOZO.Fitting.Services.SwapFit.Implementation
@@ -23,6 +25,27 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation
 
         [NeedsDependency]
         protected IEnvironmentsFeature EnvironmentsFeature { get; }
+
+        /// <summary>
+        /// Calls <paramref name="copyPreset"/> with each destination preset of <paramref name="feature"/> and the index
+        /// of the source preset to copy from. During a receiver change the source is this aid's own clone, so every
+        /// preset copies from its own index; otherwise only the presets that the preset map supports are visited.
+        /// </summary>
+        protected void ForEachSupportedPreset<TFeaturePreset>(IHasFeaturePresets<TFeaturePreset> feature, Action<TFeaturePreset, int> copyPreset, bool isDuringReceiverChange, IReadOnlyList<PresetMapping> presetMap)
+            where TFeaturePreset : IFeaturePreset
+        {
+            foreach (var destinationPreset in feature.FeaturePresets)
+            {
+                if (isDuringReceiverChange)
+                {
+                    copyPreset(destinationPreset, destinationPreset.PresetIndex);
+                }
+                else if (IsFeaturePresetSupported(destinationPreset.PresetIndex, presetMap))
+                {
+                    copyPreset(destinationPreset, GetPresetMapping(presetMap, destinationPreset.PresetIndex).SourceIndex);
+                }
+            }
+        }
 
         private bool IsFeaturePresetSupported(int presetIndex, IReadOnlyList<PresetMapping> presetMap)
         {

@@ -8,7 +8,7 @@ using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using PRINOZO.VirtualFitting.HearingAid;
 using System;
 using System.Collections.Generic;
-using static PRINOZO.Fitting.Services.SwapFit.Implementation.SwapFitExtensions;
+using static PRINOZO.Fitting.Services.SwapFit.SwapFitExtensions;
 
 namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices;
 

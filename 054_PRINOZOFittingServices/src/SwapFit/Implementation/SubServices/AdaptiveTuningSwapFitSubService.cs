@@ -1,7 +1,7 @@
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.HearingAid;
-using static PRINOZO.Fitting.Services.SwapFit.Implementation.SwapFitExtensions;
+using static PRINOZO.Fitting.Services.SwapFit.SwapFitExtensions;
 
 namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices;
 

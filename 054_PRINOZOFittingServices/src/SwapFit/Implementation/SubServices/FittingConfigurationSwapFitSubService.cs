@@ -57,24 +57,24 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
             var destCompatibility = _fittingConfigurationFeature.ScifCompatibility;
 
             // If this aid cannot use SCIF, the flag is left untouched.
-            if (destCompatibility == ScifCompatibility.Incompatible ||
-                (destCompatibility == ScifCompatibility.Conditional && _fittingConfigurationFeature.IsScifAllowed == false))
+            if (destCompatibility == ScifCompatibility.Unsupported ||
+                (destCompatibility == ScifCompatibility.RequiresBrandingFromSuite && _fittingConfigurationFeature.IsScifAllowed == false))
             {
                 return;
             }
 
-            bool sourceLacksScif = sourceCompatibility == ScifCompatibility.Incompatible ||
-                                   (sourceCompatibility == ScifCompatibility.Conditional && sourceFeature.IsScifAllowed == false);
+            bool sourceLacksScif = sourceCompatibility == ScifCompatibility.Unsupported ||
+                                   (sourceCompatibility == ScifCompatibility.RequiresBrandingFromSuite && sourceFeature.IsScifAllowed == false);
 
             // A source with no usable SCIF gives no value to copy. A conditional destination that
             // allows SCIF is then switched on, and a fully compatible one is switched off.
-            if (sourceLacksScif && destCompatibility == ScifCompatibility.Conditional && _fittingConfigurationFeature.IsScifAllowed == true)
+            if (sourceLacksScif && destCompatibility == ScifCompatibility.RequiresBrandingFromSuite && _fittingConfigurationFeature.IsScifAllowed == true)
             {
                 _fittingConfigurationFeature.IsScifEnabled.SetPositionEvenIfDisabled(true);
                 return;
             }
 
-            if (sourceLacksScif && destCompatibility == ScifCompatibility.Compatible)
+            if (sourceLacksScif && destCompatibility == ScifCompatibility.FullySupported)
             {
                 _fittingConfigurationFeature.IsScifEnabled.SetPositionEvenIfDisabled(false);
                 return;

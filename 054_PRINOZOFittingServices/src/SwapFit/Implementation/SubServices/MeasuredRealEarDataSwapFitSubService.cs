@@ -35,7 +35,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
             var sourceMeasuredRealEarDataFeature = sourceVirtualHearingAid.GetComponent<IMeasuredRealEarDataFeature>();
             // Measured data is transferred only to version 3 destinations, so any other type
             // always ends up on the clearing path below.
-            bool destinationSupportsModelOptimization = _measuredRealEarDataFeature.SupportedAcousticModelOptimizationType == AcousticModelOptimizationType.ModelOptimizationVersion3;
+            bool destinationSupportsModelOptimization = _measuredRealEarDataFeature.SupportedAcousticModelOptimizationType == AcousticModelOptimizationType.AcousticModelOptimizationV3;
             if (sourceMeasuredRealEarDataFeature != null)
             {
                 var sourceAcousticOptions = sourceVirtualHearingAid.GetComponent<IAcousticOptionsFeature>().CaptureCurrentChoices();
