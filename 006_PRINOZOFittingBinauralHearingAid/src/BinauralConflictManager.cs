@@ -177,7 +177,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         /// Ear-to-ear support and the firmware platform are read from the left aid only, so both
         /// aids are expected to match on these.
         /// </summary>
-        internal bool SupportsEarToEarControl => this.LeftAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EarToEarMonitored);
+        internal bool SupportsEarToEarControl => this.LeftAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EarToEarControl);
 
         internal FirmwarePlatform FirmwarePlatform => this.LeftAid.FirmwareConfigurationVersion.FirmwarePlatform;
 
@@ -572,7 +572,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
 
             var masterSide = getMasterSide.Invoke(leftAdjustment, rightAdjustment);
 
-            if (masterSide != Side.NoSide)
+            if (masterSide != Side.None)
             {
                 this.SetSlaveVhaAdjustmentPositionToMatchMaster(masterSide, getAdjustmentToAccessFromVha);
             }

@@ -53,7 +53,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
             // not copied from either side.
             _manager.TurnOnBoolAdjustment(DirectionalityE2E);
             _manager.AutoResolveBoolVhaPresetAdjustmentPositionsAsTrue(ImmersionDirectionalityEnabledAdjustment);
-            _manager.AutoResolveVhaPresetAdjustmentPositionsBySpecialRule(ResolvePresetConflicts);
+            _manager.AutoResolveVhaPresetAdjustmentPositionsBySpecialRule(ResolvePresetConflicts, sideToCopyIntoFirstFitDevice);
         }
 
         public void Resolve(Side sideChosen)

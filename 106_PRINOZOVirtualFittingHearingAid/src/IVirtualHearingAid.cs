@@ -12,7 +12,7 @@ namespace PRINOZO.VirtualFitting.HearingAid
     /// The virtual hearing aid: the container of a hearing aid's features and services, with its configuration,
     /// electroacoustic model and parameter serialization.
     /// </summary>
-    public interface IVirtualHearingAid : IComponentContainer
+    public interface IVirtualHearingAid : IComponentContainer, ICanAddDynamicComponents
     {
         /// <summary>Raised when a transaction begun by a matrix change is disposed.</summary>
         event EventHandler<EventArgs> HearingAidConfigurationChangeComplete;

@@ -11,13 +11,11 @@ namespace PRINOZO.App.HearingAid
     using Common.ComponentFramework;
     using Common.ComponentFramework.Data;
     using Common.Parameters.FirmwareMetadataProvider;
-    using Common.Definition.FirmwareStructures.Parameters.Primitives;
     using Common.Logging;
     using Common.Serialization;
     using TeldeLia.Definition.ProductStructures;
     using VirtualFitting.ComponentFramework.Data;
     using VirtualFitting.Features.FittingConfiguration;
-    using VirtualFitting.Features.FittingServices;
     using VirtualFitting.HearingAid;
     using VirtualFitting.HearingAid.Factory;
 

@@ -1,0 +1,40 @@
+namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
+{
+    /// <summary>
+    /// Names the setting a conflict is about. Only compared by name; no file gives numbers.
+    /// </summary>
+    public enum AdjustmentName
+    {
+        ApplePhoneCallStreamingEqualizerAdjustment,
+        AutomaticLevelChangeEnabled,
+        BroadcastAutoStartStopAdjustment,
+        BroadcastMicrophoneAttenuationLevelAdjustment,
+        DirectionalityMode,
+        DirectionalitySwitching,
+        DirectionalityTimeConstants,
+        EnvironmentName,
+        FavoriteButtonAction,
+        GlobalAccessoryStreamingMicAttenuation,
+        IndicatorEnabled,
+        IndicatorFrequency,
+        IndicatorPhrase,
+        IndicatorPreCueEnabled,
+        IndicatorStyle,
+        IsLedEnabledAdjustment,
+        MemoryFourInRotation,
+        MiniRemoteMicStreamingEqualizerAdjustment,
+        NuanceStreamingEqualizerAdjustment,
+        NuanceTableMicStreamingMicAttenuation,
+        OtherEqualizerAdjustment,
+        OtherMicrophoneAttenuationLevelAdjustment,
+        PhoneEqualizerAdjustment,
+        PhoneMicStreamingMicAttenuation,
+        RemoteMicStreamingEqualizerAdjustment,
+        SpeechLanguage,
+        TvStreamerBroadcastEqualizerAdjustment,
+        TvStreamingEqualizerAdjustment,
+        VolumeControlScheme,
+        ZenrovioUnicastEqualizerAdjustment,
+        ZenrovioUnicastMicrophoneAttenuationLevelAdjustment,
+    }
+}

@@ -1,0 +1,29 @@
+namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
+{
+    /// <summary>
+    /// The group a conflict is shown under. Only compared by name; no file gives numbers.
+    /// </summary>
+    public enum PairingConflictCategory
+    {
+        ApplePhoneCallStreamingSound,
+        BroadcastAccessoryAutoStart,
+        BroadcastAccessoryMicReduction,
+        Directionality,
+        Indicators,
+        Memories,
+        MicrophoneSettingsPerMemory,
+        MiniRemoteMic,
+        NuanceTableMic,
+        OtherAccessoryEqualizer,
+        OtherAccessoryMicReduction,
+        PhoneEqualizer,
+        PhoneStreamingEqualizer,
+        PhoneStreamingSound,
+        RemoteControl,
+        RemoteMicStreaming,
+        TVStreaming,
+        TvStreamerAccessoryEqualizer,
+        ZenrovioUnicastAccessoryEqualizer,
+        ZenrovioUnicastAccessoryMicReduction,
+    }
+}
