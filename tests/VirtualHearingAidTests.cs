@@ -108,7 +108,7 @@ namespace ProFit.Tests.HearingAid
                 },
             }));
 
-        private static VirtualHearingAidCreationData CreationData(FeatureWiring wiring, IReadOnlyDictionary<string, FeatureData> featureData,
+        internal static VirtualHearingAidCreationData CreationData(FeatureWiring wiring, IReadOnlyDictionary<string, FeatureData> featureData,
             IInitialParameterValueProvider initialValues)
         {
             var access = new ParameterPropertyAndQuantizationAccessWrapper(new NoParameterProperties());
@@ -120,7 +120,7 @@ namespace ProFit.Tests.HearingAid
                 null, null, null, access, initialValues, ApplicationCache.Common, Logger.Common());
         }
 
-        private static VirtualHearingAid CreateAid(FeatureWiring wiring, VirtualHearingAidCreationData creationData) =>
+        internal static VirtualHearingAid CreateAid(FeatureWiring wiring, VirtualHearingAidCreationData creationData) =>
             new VirtualHearingAid(new IFeature[0], new IStatelessVirtualFittingService[0], new IVirtualFittingService[0], null, null, new object[0],
                 wiring.FeatureOrchestrator, new ModelChangedEventSuppressor(), new TargetChangedEventSuppressor(), CrosReceiver, Firmware, null, 0,
                 wiring.Presets, new NoChannels(), null, null, creationData, ApplicationCache.Common, Logger.Common());

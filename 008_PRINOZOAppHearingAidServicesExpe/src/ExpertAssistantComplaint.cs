@@ -14,7 +14,7 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant
         private readonly ExpertAssistantFilter _filter;
         private readonly ExpertAssistantComplaintFilter[] _complaintFilters;
 
-        public ExpertAssistantComplaint(string nameStringKey, IReadOnlyList<IExpertAssistantAction> actions, ExpertAssistantAudioFile audioFile, ExpertAssistantFilter filter, ExpertAssistantComplaintFilter[] filters = null)
+        public ExpertAssistantComplaint(string nameStringKey, IReadOnlyList<IExpertAssistantAction> actions, ExpertAssistantAudioFile audioFile, ExpertAssistantFilter filter, params ExpertAssistantComplaintFilter[] filters)
         {
             this.NameStringKey = nameStringKey;
             this.Actions = actions;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances;
 using PRINOZO.Resources;
-using PRINOZO.VirtualFitting.HearingAid.Definition.DeviceOptions;
 
 namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Complaints
 {

@@ -6,7 +6,7 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Complaints
     using PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances;
     using PRINOZO.Common.ComponentFramework.Data;
     using PRINOZO.Resources;
-    using PRINOZO.VirtualFitting.HearingAid.Definition.HearingAid.Processing.DigitalNoiseReduction.SpeechMusicNoiseReduction;
+    using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 
     /// <summary>
     ///     Contains logic for making a <see cref="SpeechWafflesOrWaiversComplaintFactory" />

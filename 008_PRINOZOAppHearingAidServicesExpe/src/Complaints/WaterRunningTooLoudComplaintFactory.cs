@@ -6,6 +6,7 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Complaints
     using PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances;
     using PRINOZO.Common.ComponentFramework.Data;
     using PRINOZO.Resources;
+    using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 
     /// <summary>
     /// Contains logic for making a <see cref="WaterRunningTooLoudComplaintFactory"/>

@@ -35,13 +35,13 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR110GainSoftDecrease;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR110GainSoftDecrease.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
         public string UndoStringKey => 
-            DORMEREX2StringKeys.ExpertAssistantSR110GainSoftDecreaseUndo;
+            DORMEREX2StringKeys.ExpertAssistantSR110GainSoftDecreaseUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

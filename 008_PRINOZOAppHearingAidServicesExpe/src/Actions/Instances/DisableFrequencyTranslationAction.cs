@@ -1,6 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.StandardizedFields;
 using PRINOZO.Resources;
+using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 using PRINOZO.VirtualFitting.Features.FrequencyTranslation;
 using PRINOZO.VirtualFitting.HearingAid;
 
@@ -38,12 +38,12 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningTheFrequencyTranslationOffDescriptionLabel;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningTheFrequencyTranslationOffDescriptionLabel.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
-        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningTheFrequencyTranslationOffUndo;
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningTheFrequencyTranslationOffUndo.ToString();
         
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

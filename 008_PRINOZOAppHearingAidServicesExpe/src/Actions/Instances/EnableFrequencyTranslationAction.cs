@@ -1,6 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.StandardizedFields;
 using PRINOZO.Resources;
+using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 using PRINOZO.VirtualFitting.Features.AEC;
 using PRINOZO.VirtualFitting.Features.FrequencyTranslation;
 using PRINOZO.VirtualFitting.HearingAid;
@@ -39,12 +39,12 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningOnFrequencyTranslationDescriptionLabel;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningOnFrequencyTranslationDescriptionLabel.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
-        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningOnFrequencyTranslationUndo;
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR101TurningOnFrequencyTranslationUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

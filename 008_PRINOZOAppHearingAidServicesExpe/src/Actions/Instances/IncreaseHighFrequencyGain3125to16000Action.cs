@@ -32,12 +32,12 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR102Gain3125Increase;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR102Gain3125Increase.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
-        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR102Gain3125IncreaseUndo;
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR102Gain3125IncreaseUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

@@ -33,12 +33,12 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR108GainLoudIncrease;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR108GainLoudIncrease.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
-        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR108GainLoudIncreaseUndo;
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR108GainLoudIncreaseUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.Features.NC;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.Resources;
 
@@ -36,13 +35,13 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR109IncreaseNoiseRemovalQuiet;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR109IncreaseNoiseRemovalQuiet.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
         public string UndoStringKey =>
-            DORMEREX2StringKeys.ExpertAssistantSR109IncreaseNoiseRemovalQuietUndo;
+            DORMEREX2StringKeys.ExpertAssistantSR109IncreaseNoiseRemovalQuietUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

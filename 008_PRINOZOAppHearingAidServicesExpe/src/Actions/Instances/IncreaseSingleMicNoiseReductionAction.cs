@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.Features.SMNR;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.Resources;
 
@@ -37,13 +36,13 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// Gets the resource key that describes this action
         /// </summary>
         public string NameStringKey =>
-            DORMEREX2StringKeys.ExpertAssistantSR112IncreaseNoiseRemovalSmnrDescriptionLabel;
+            DORMEREX2StringKeys.ExpertAssistantSR112IncreaseNoiseRemovalSmnrDescriptionLabel.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
         public string UndoStringKey =>
-            DORMEREX2StringKeys.ExpertAssistantSR112IncreaseNoiseRemovalSmnrUndo;
+            DORMEREX2StringKeys.ExpertAssistantSR112IncreaseNoiseRemovalSmnrUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

@@ -35,13 +35,13 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncrease;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncrease.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
         public string UndoStringKey =>
-            DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncreaseUndo;
+            DORMEREX2StringKeys.ExpertAssistantSR110GainSoftIncreaseUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

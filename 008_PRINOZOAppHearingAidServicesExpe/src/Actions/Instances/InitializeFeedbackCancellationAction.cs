@@ -34,12 +34,12 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// <summary>
         /// Gets the resource key that describes this action
         /// </summary>
-        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR104FeedbackCancellationFeaturePossiblyPoorPerformanceDescriptionLabel;
+        public string NameStringKey => DORMEREX2StringKeys.ExpertAssistantSR104FeedbackCancellationFeaturePossiblyPoorPerformanceDescriptionLabel.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
-        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR104FeedbackCancellationFeaturePossiblyPoorPerformanceUndo;
+        public string UndoStringKey => DORMEREX2StringKeys.ExpertAssistantSR104FeedbackCancellationFeaturePossiblyPoorPerformanceUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.

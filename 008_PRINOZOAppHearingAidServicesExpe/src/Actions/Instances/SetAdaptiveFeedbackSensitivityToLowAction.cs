@@ -1,7 +1,6 @@
 using System;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
-using PRINOZO.Common.ComponentFramework.StandardizedFields;
 using PRINOZO.Resources;
 
 namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
@@ -38,13 +37,13 @@ namespace PRINOZO.App.HearingAid.Services.ExpertAssistant.Actions.Instances
         /// Gets the resource key that describes this action
         /// </summary>
         public string NameStringKey => 
-            DORMEREX2StringKeys.ExpertAssistantSR106FeedbackCancellationFeatureIncreaseThreshold;
+            DORMEREX2StringKeys.ExpertAssistantSR106FeedbackCancellationFeatureIncreaseThreshold.ToString();
 
         /// <summary>
         /// Gets resource key that describes this action undo in past tense.
         /// </summary>
         public string UndoStringKey => 
-            DORMEREX2StringKeys.ExpertAssistantSR106FeedbackCancellationFeatureIncreaseThresholdUndo;
+            DORMEREX2StringKeys.ExpertAssistantSR106FeedbackCancellationFeatureIncreaseThresholdUndo.ToString();
 
         /// <summary>
         /// Determine whether the action can be applied to the virtual hearing aid.
