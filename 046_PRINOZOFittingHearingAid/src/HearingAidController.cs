@@ -564,7 +564,7 @@ namespace PRINOZO.Fitting.HearingAid
                     {
                         // The current-memory refresh carries the volume reset and runs together
                         // with the all-contexts refresh in one ExecuteCommandsAsync call.
-                        var refreshContextsCommand = piccolo.VirtualCommands.RefreshMemory.CreateRefreshCurrentMemoryCommand(VolumeResetOption.SetToDefaultVolume);
+                        var refreshContextsCommand = piccolo.VirtualCommands.RefreshMemory.CreateRefreshCurrentMemoryCommand(VolumeResetOption.ForceResetLevel);
                         var refreshAllContextsCommand = piccolo.Services.Programming.Lpi.RefreshContextsV1.CreateRefreshAllContextsCommand();
 
                         await piccolo.CommandProcessor.ExecuteCommandsAsync(
@@ -581,7 +581,7 @@ namespace PRINOZO.Fitting.HearingAid
                     // Without Piccolo, only the current memory is refreshed, and the volume choice
                     // is passed as an option instead of picking between two command sets.
                     VolumeResetOption volumeResetOption =
-                        changeVolumeToDefaultLevel ? VolumeResetOption.SetToDefaultVolume : VolumeResetOption.DoNotChangeVolume;
+                        changeVolumeToDefaultLevel ? VolumeResetOption.ForceResetLevel : VolumeResetOption.ForceMaintainLevel;
                     await RefreshMemoryCommand.RefreshCurrentMemoryAsync(volumeResetOption).ConfigureAwait(false);
                 }
             }

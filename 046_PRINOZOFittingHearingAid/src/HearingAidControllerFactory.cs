@@ -19,7 +19,6 @@ using PRINOZO.FCP.FirmwareControl;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.Parameters.Interfaces;
-using PRINOZO.FCP.Parameters.PhysicalModel.Parameters.Entity;
 using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Fitting.Services.Framework;

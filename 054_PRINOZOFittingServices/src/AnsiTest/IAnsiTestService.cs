@@ -2,7 +2,6 @@ namespace PRINOZO.Fitting.Services.AnsiTest
 {
     using System.Threading.Tasks;
     using Common.ComponentFramework.Data;
-    using Common.ComponentFramework.Data.Instruments;
     using Framework;
     using System;
     using VirtualFitting.ComponentFramework.Data;

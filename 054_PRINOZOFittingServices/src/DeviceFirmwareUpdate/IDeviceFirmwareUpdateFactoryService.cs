@@ -8,13 +8,13 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate
     public interface IDeviceFirmwareUpdateFactoryService : IDeviceFirmwareUpdatePackageAssetsProvider, IFittingService
     {
         /// <summary>
-        /// Both parcel lengths default to ParcelDataByteLength.Max, and the application package and
+        /// Both parcel lengths default to ParcelDataByteLength.TwoFiftySix (the largest), and the application package and
         /// parameter script package can be limited separately.
         /// </summary>
         Task<IDeviceFirmwareUpdateService> GetDeviceFirmwareUpdateServiceAsync(
             IDeviceFirmwareUpdatePackage updatePackage,
-            ParcelDataByteLength applicationPackageMaxParcelLength = ParcelDataByteLength.Max, 
-            ParcelDataByteLength parameterScriptPackageMaxParcelLength = ParcelDataByteLength.Max, 
+            ParcelDataByteLength applicationPackageMaxParcelLength = ParcelDataByteLength.TwoFiftySix, 
+            ParcelDataByteLength parameterScriptPackageMaxParcelLength = ParcelDataByteLength.TwoFiftySix, 
             DeviceFirmwareUpdateConfiguration configuration = null
             );
         

@@ -6,7 +6,6 @@ using PRINOZO.Common.EAModel.Inputs;
 using PRINOZO.Common.EAModel.Inputs.Implementation;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.Common.Parameters.LogicalModel.Implementation;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.Fitting.Services.Framework;
@@ -31,7 +30,7 @@ namespace PRINOZO.Fitting.Services.FeedbackCancellation
     /// <summary>
     /// The interface for the Feedback Cancellation Initialization Service API.
     /// </summary>
-    public interface IFeedbackCancellationInitializationService
+    public partial interface IFeedbackCancellationInitializationService
     {
         /// <summary>
         /// To check whether directional mic is present. <see cref="IFeedbackCancellationInitializationService.HasDirectionalMic"/>.

@@ -21,43 +21,12 @@ namespace PRINOZO.Fitting.Services.FeedbackCancellation
         Directional
     }
 
-    public interface IFeedbackCancellationInitializationService : IFittingService
+    /// <summary>
+    /// The members that stand in both declarations of this interface are kept in
+    /// FeedbackCancellationInitializationService.cs.
+    /// </summary>
+    public partial interface IFeedbackCancellationInitializationService : IFittingService
     {
-        Task ClearFeedbackCancellationSettingsAsync();
-
-        Task<FeedbackCancellationResult> InitializeFeedbackCancellerOnThisSideAsync(CancellationToken cancellationToken);
-
-        /// <summary>
-        /// Returns one result per side as a tuple. The other side is reached through its own
-        /// service instance.
-        /// </summary>
-        Task<(FeedbackCancellationResult thisDeviceResult, FeedbackCancellationResult otherDeviceResult)> InitializeFeedbackCancellerOnBothSidesAsync(CancellationToken cancellationToken, IFeedbackCancellationInitializationService otherSideFeedbackCancellationInitializationService);
-
-        /// <summary>
-        /// Reports the state of the initialization on this device.
-        /// </summary>
-        FeedbackCancellerInitializationState DeviceInitializationState { get; }
-
         event EventHandler<FeedbackCancellationProgressEventArgs> ProgressChanged;
-
-        bool HasDirectionalMic { get; }
-
-        FeedbackCancellerDiagnosticData FeedbackCancellerDiagnosticData { get; }
-
-        /// <summary>
-        /// The bulk delay is set only when needed, as the method name states, and
-        /// DisableFBCBulkDelayParameterAsync turns it off.
-        /// </summary>
-        Task SetFBCBulkDelayParameterIfNecessaryAsync();
-
-        Task DisableFBCBulkDelayParameterAsync();
-    }
-
-    internal interface IInternalFeedbackCancellationService
-    {
-        /// <summary>
-        /// treatAsRetry and side let internal callers re-run initialization for one ear.
-        /// </summary>
-        Task<FeedbackCancellationResult> InitializeFeedbackCancellerInternalAsync(CancellationToken cancellationToken, bool treatAsRetry, Side side);
     }
 }

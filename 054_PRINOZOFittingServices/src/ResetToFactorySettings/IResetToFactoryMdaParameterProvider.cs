@@ -3,7 +3,6 @@ using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using System.Collections.Generic;
-using PRINOZO.VirtualFitting.HearingAid.Factory.ManufacturingDataProvider;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Parameters.Translators.ToneStructure;
 using PRINOZO.FCP.Parameters.Interfaces;

@@ -1,7 +1,6 @@
 namespace PRINOZO.Fitting.Services.AccessoryPairing.Implementation
 {
     using Common.ComponentFramework.Data;
-    using Common.ComponentFramework.Data.Parameters;
     using Common.EAModel;
     using Common.EAModel.AcousticTranslations;
     using Common.Extensions.System;
@@ -86,7 +85,7 @@ namespace PRINOZO.Fitting.Services.AccessoryPairing.Implementation
         /// <returns>A task.</returns>
         public async Task RefreshCachedAccessoryParametersAsync()
         {
-            InstrumentValues accessoryParameters = await _digitalParameterAccess.RefreshCachedValuesAsync(_bleAccessoriesSubFeatureServiceAccess.AccessoryServiceAccessParameterIdentifiers, true, true).ConfigureAwait(false);
+            DigitalInstrumentValues accessoryParameters = await _digitalParameterAccess.RefreshCachedValuesAsync(_bleAccessoriesSubFeatureServiceAccess.AccessoryServiceAccessParameterIdentifiers, true, true).ConfigureAwait(false);
             ModeledInstrumentValues modeledAccessoryParameters = accessoryParameters.ToModeledValues(_eaModel);
             // Pairing-status events raised while this runs count toward the current poll.
             _serializationOrchestrator.Deserialize(modeledAccessoryParameters);

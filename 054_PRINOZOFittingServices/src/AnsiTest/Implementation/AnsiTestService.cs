@@ -41,8 +41,6 @@ using PRINOZO.VirtualFitting.Services.BestFit;
 using PRINOZO.VirtualFitting.Services.FullOnGain;
 using PRINOZO.VirtualFitting.Services.FullOnGain.Implementation;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
-using PRINOZO.FCP.Protocols.Commands.Dimension;
-using PRINOZO.VirtualFitting.Features.Framework.ValueMaps;
 
 namespace PRINOZO.Fitting.Services.AnsiTest.Implementation
 {

@@ -9,7 +9,6 @@ using PRINOZO.Common.EAModel;
 using PRINOZO.Common.EAModel.Inputs;
 using PRINOZO.Common.EAModel.Inputs.Implementation;
 using PRINOZO.Common.Parameters.MemoryModel;
-using PRINOZO.Common.Parameters.Translators.ToneStructure.Implementation;
 using PRINOZO.Fitting.Services.DataLog;
 using PRINOZO.Fitting.Services.DataLog.GlobalData;
 using PRINOZO.TeldeLia.EAModel.Inputs.Factory;

@@ -1,4 +1,5 @@
 using System;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Fitting.Services.Correction.Implementation;
 using PRINOZO.Fitting.Services.Framework;

@@ -8,7 +8,6 @@ namespace PRINOZO.Fitting.Services.CustomPresetCreation.Implementation
     using PRINOZO.Fitting.Services.Framework;
     using PRINOZO.FCP.Parameters.Interfaces;
     using PRINOZO.FCP.Protocols.Piccolo.Generated;
-    using PRINOZO.FCP.Protocols.Piccolo.Utility;
     using PRINOZO.Fitting.HearingAid;
     using PRINOZO.TeldeLia.Definition.ProductStructures;
     using PRINOZO.TeldeLia.DataAccess;

@@ -109,8 +109,8 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
         /// <inheritdoc/>
         public async Task<IDeviceFirmwareUpdateService> GetDeviceFirmwareUpdateServiceAsync(
             IDeviceFirmwareUpdatePackage updatePackage,
-            ParcelDataByteLength applicationPackageMaxParcelLength = ParcelDataByteLength.Bytes_256,
-            ParcelDataByteLength parameterScriptPackageMaxParcelLength = ParcelDataByteLength.Bytes_256,
+            ParcelDataByteLength applicationPackageMaxParcelLength = ParcelDataByteLength.TwoFiftySix,
+            ParcelDataByteLength parameterScriptPackageMaxParcelLength = ParcelDataByteLength.TwoFiftySix,
             DeviceFirmwareUpdateConfiguration configuration = null)
         {
             // Checked before any agent is created, so a null package never leaves a created agent

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;
 using JetBrains.Annotations;

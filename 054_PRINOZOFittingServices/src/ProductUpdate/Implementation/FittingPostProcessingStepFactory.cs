@@ -9,6 +9,7 @@ using PRINOZO.Common.Serialization.Parameters;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
+using PRINOZO.Fitting.HearingAid;
 using JetBrains.Annotations;
 using static System.FormattableString;
 

@@ -1,6 +1,5 @@
 using PRINOZO.Fitting.Services.Framework;
 using PRINOZO.Fitting.Services.RealTime.Implementation;
-using PRINOZO.VirtualFitting.Services.RealEarModeling.Factory;
 using System;
 
 namespace PRINOZO.Fitting.Services.RealTime.Factory

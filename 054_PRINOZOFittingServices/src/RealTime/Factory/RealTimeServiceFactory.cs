@@ -2,7 +2,6 @@ using System;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Fitting.Services.Framework;
 using PRINOZO.Fitting.Services.RealTime.Implementation;
-using PRINOZO.VirtualFitting.Services.RealEarModeling.Factory;
 
 namespace PRINOZO.Fitting.Services.RealTime.Factory
 {

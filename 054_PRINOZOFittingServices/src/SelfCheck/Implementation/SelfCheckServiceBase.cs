@@ -253,7 +253,7 @@ namespace PRINOZO.Fitting.Services.SelfCheck.Implementation
                 };
 
             ISerializer<TSelfCheckServiceEntity> selfCheckServiceEntitySerializer =
-                serializationStrategy.GetSerializer<TSelfCheckServiceEntity>(typeof(TSelfCheckServiceEntity));
+                serializationStrategy.GetSerializer<TSelfCheckServiceEntity>(new[] { typeof(TSelfCheckServiceEntity) });
 
             selfCheckServiceEntitySerializer.Serialize(serviceEntity, target);
         }
@@ -261,7 +261,7 @@ namespace PRINOZO.Fitting.Services.SelfCheck.Implementation
         public void Deserialize(Stream source, ISerializationStrategy serializationStrategy)
         {
             ISerializer<TSelfCheckServiceEntity> selfCheckServiceEntitySerializer =
-                serializationStrategy.GetSerializer<TSelfCheckServiceEntity>(typeof(TSelfCheckServiceEntity));
+                serializationStrategy.GetSerializer<TSelfCheckServiceEntity>(new[] { typeof(TSelfCheckServiceEntity) });
 
             TSelfCheckServiceEntity serviceEntity = selfCheckServiceEntitySerializer.Deserialize(source);
             IsBaselineAttempted = serviceEntity.IsBaselineAttempted;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Parameters.LiveParameters;
 using PRINOZO.Common.DataAccess.VoiceIndicatorLanguage;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration;

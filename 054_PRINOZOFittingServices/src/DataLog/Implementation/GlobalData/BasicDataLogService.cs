@@ -649,7 +649,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
                 return;
 
             // If we're ever disabling data logging, check to see if data logging was enabled previously first.
-            if (await _digitalParameterAccess.ReadValueAsync<bool>(dataLogParameter.Value, withCaching: true, withValidation: true).ConfigureAwait(false))
+            if (await _digitalParameterAccess.ReadValueAsync<bool>(dataLogParameter.Value, verify: true).ConfigureAwait(false))
             {
                 await ClearDataLogAsync().ConfigureAwait(false);
             }

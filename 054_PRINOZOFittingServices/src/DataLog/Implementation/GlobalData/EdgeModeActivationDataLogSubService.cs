@@ -20,7 +20,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
     /// Holds adaptive-mode activation counts and derives the average activation time from the
     /// logged activation durations.
     /// </summary>
-    public class EdgeModeActivationDataLogSubService : IEdgeModeActivationDataLogSubService
+    public class EdgeModeActivationDataLogSubService : IEdgeModeActivationDataLogSubService, IDataLogGlobalDataSubService
     {
         #region Fields, Properties & Events
 

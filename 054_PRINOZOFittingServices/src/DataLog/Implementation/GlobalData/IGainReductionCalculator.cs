@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
+namespace PRINOZO.Fitting.Services.DataLog.Implementation.PresetData
 {
     public interface IGainReductionCalculator
     {

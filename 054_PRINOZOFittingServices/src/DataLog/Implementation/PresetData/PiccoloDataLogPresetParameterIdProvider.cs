@@ -1,6 +1,5 @@
 using System.Globalization;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Fitting.Services.Framework.DataLog;
 
 namespace PRINOZO.Fitting.Services.DataLog.Implementation.PresetData
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Fitting.Services.DataLogging.Implementation;
 
 namespace PRINOZO.Fitting.Services.DataLog.Implementation.PresetData
 {

@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.EventProcessor;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using System;
 

@@ -3,7 +3,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
-using PRINOZO.Common.Parameters.LogicalModel.Instantiation;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.TeldeLia.Definition.ProductStructures;

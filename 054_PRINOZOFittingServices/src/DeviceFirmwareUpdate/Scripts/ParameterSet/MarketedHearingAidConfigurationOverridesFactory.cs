@@ -3,7 +3,6 @@ using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
-using PRINOZO.Common.Parameters.LogicalModel.Container;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
