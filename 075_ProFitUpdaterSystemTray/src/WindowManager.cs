@@ -7,6 +7,7 @@ using Zenrovio.Shared.Controls.WPF;
 using System.Windows;
 
 using Window = System.Windows.Window;
+using UpdaterConfiguration = ProFit.Framework.Configuration.UpdaterConfiguration;
 
 namespace ProFitUpdater.SystemTray;
 

@@ -1,4 +1,3 @@
-using JR.Utils.GUI.Forms;
 using ProFit.Framework.Components;
 using System.Net.Http;
 using System.IO.Pipes;

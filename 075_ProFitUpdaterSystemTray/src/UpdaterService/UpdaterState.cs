@@ -1,6 +1,5 @@
 using ProFit.Framework.Components;
 
-using ProFit.Framework.Enums;
 
 namespace ProFitUpdater.SystemTray.UpdaterService
 {

@@ -524,7 +524,7 @@ namespace ProFitUpdater.SystemTray.UpdaterView
                 }
 
                 var downloadManager = new DownloadManager();
-                downloadManager.DownloadComplete += DownloadManager_DownloadCompleted;
+                downloadManager.DownloadCompleted += DownloadManager_DownloadCompleted;
                 downloadManager.DownloadProgress += DownloadManager_DownloadProgress;
                 downloadManager.DownloadError += DownloadManager_DownloadError;
 
