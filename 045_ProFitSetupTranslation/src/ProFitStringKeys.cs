@@ -404,6 +404,8 @@ public enum ProFitStringKeys
     CheckForUpdatesView_TotalPercentText,
     CheckForUpdatesView_TryAgain,
     CheckForUpdatesView_UpdateAvailable,
+    CheckForUpdatesViewModel_InstallerNotFound,
+    CheckForUpdatesViewModel_RestartUpdate,
     Children,
     CicPaired_AssistiveDeviceRemote,
     CicPaired_RemoteMicrophone,
