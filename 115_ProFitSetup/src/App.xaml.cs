@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Threading;
 using log4net;
 using log4net.Config;
-using ProFit.Framework.UnhandledExceptions.ViewModel;
+using ProFit.Framework.UnhandledExceptions;
 using ProFit.Setup.InstallProcess;
 using ProFit.Setup.Translation;
 using ProFit.Setup.ViewModel;
@@ -19,7 +19,7 @@ namespace ProFit.Setup
     /// <summary>
     /// Interaction logic for App.xaml
     /// </summary>
-    public partial class App : Application
+    public partial class App : System.Windows.Application
     {
         private string _previousResolutionFailure;
         /// <summary>

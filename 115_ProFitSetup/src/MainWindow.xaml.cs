@@ -83,10 +83,10 @@ namespace ProFit.Setup
             ApplicationResourceManager.LoadResources(_setupViewModel.Manufacturer.Skin, true, null);
 
             // load the resource dictionary so our styles work
-            var resDict = Application.LoadComponent(new Uri("ProFit.Setup;component/setup.xaml", UriKind.Relative)) as ResourceDictionary;
+            var resDict = System.Windows.Application.LoadComponent(new Uri("ProFit.Setup;component/setup.xaml", UriKind.Relative)) as ResourceDictionary;
             // The dictionary is merged after the skin resources are loaded, so on a key clash the
             // setup styles win.
-            Application.Current.Resources.MergedDictionaries.Add(resDict);
+            System.Windows.Application.Current.Resources.MergedDictionaries.Add(resDict);
 
             SetupViewModel.AddManufacturerLogoToApplicationResources();
                        
@@ -470,7 +470,7 @@ namespace ProFit.Setup
         /// Sets the given property to the new value and fires the property changed event
         /// if the property is actually changed
         /// </summary>
-        protected bool SetProperty<T>(ref T stored, T newValue, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)
+        protected bool SetProperty<T>(ref T stored, T newValue, [System.Runtime.CompilerServices.CallerMemberName] string changedProperty = null)
         {
             // Uses object.Equals, so two nulls count as equal and raise no event.
             if (Equals(stored, newValue))
@@ -479,7 +479,7 @@ namespace ProFit.Setup
             }
 
             stored = newValue;
-            OnPropertyChanged(propertyName);
+            OnPropertyChanged(changedProperty);
             return true;
         }
 

@@ -12,7 +12,7 @@ using ProFit.Setup.Translation;
 
 namespace ProFit.Setup.Setup_Log_Files
 {
-    public class SetupLogFilesViewModel : Zenrovio.Shared.Framework.MVVM.NotifyPropertyChanged
+    public class SetupLogFilesViewModel : Zenrovio.Shared.Framework.MVVM.BaseNotifyPropertyChanged
     {
         public EventHandler Closed;
 

@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using RegistryKey = Microsoft.Win32.RegistryKey;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -102,8 +102,8 @@ namespace ProFit.Setup.ViewModel
 
         public static void AddManufacturerLogoToApplicationResources()
         {
-            var logo = ((DrawingGroup)Application.Current.Resources["toolbarLogo"]).Clone();
-            Application.Current.Resources.Add("manufacturerLogo", logo);
+            var logo = ((DrawingGroup)System.Windows.Application.Current.Resources["toolbarLogo"]).Clone();
+            System.Windows.Application.Current.Resources.Add("manufacturerLogo", logo);
         }
 
         public void SetupModel_InstallStepEvent(Object sender, EventArgs e)
@@ -442,7 +442,7 @@ namespace ProFit.Setup.ViewModel
             }
             else if (RebootRequired)
             {
-                new PromptWindow(InstallerTranslator.GetString(ProFitInstallerStringKeys.CompletedAndRebooting)) { Owner = Application.Current.MainWindow }.Show();
+                new PromptWindow(InstallerTranslator.GetString(ProFitInstallerStringKeys.CompletedAndRebooting)) { Owner = System.Windows.Application.Current.MainWindow }.Show();
             }
         }
 

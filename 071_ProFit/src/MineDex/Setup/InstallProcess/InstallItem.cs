@@ -5,11 +5,12 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using log4net;
 using Microsoft.Win32;
-using MineDex.Setup.Translation;
+using ProFit.Setup.Translation;
 
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 /// <summary>
 /// One install step backed by its XML element; most properties read or write attributes on that

@@ -1,6 +1,6 @@
 using System;
 
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 /// <summary>
 /// Carries the size of a finished step; the single-argument constructor shows progress by default.

@@ -1,4 +1,4 @@
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 /// <summary>
 /// Advertise flags built as one-character strings.

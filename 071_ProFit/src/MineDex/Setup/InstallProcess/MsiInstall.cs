@@ -2,9 +2,10 @@ using System;
 using System.ComponentModel;
 using System.IO;
 using log4net;
-using MineDex.Setup.Translation;
+using ProFit.Setup.Translation;
+using ProFit.Setup.Uninstall;
 
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 public class MsiInstall
 {

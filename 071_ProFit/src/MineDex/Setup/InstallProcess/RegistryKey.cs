@@ -1,6 +1,6 @@
 using System.Text;
 
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 /// <summary>
 /// A registry key entry; Remove is parsed with bool.Parse, so the attribute must read "true" or

@@ -1,7 +1,7 @@
 using System.Text;
 using Microsoft.Win32;
 
-namespace MineDex.Setup.InstallProcess;
+namespace ProFit.Setup.InstallProcess;
 
 /// <summary>
 /// One registry value from a step's RegistryEntries element; Name and Value are empty strings when

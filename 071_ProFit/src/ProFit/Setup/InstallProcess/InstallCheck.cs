@@ -222,7 +222,7 @@ namespace ProFit.Setup.InstallProcess
                     // and leave the result false.
                     foreach (RegistryView registryView in registryViews)
                     {
-                        using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                        using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                         {
                             using (var sk = baseKey?.OpenSubKey("SOFTWARE\\Zenrovio\\ProFit\\Manufacturers\\" + mfg))
                             {
@@ -251,7 +251,7 @@ namespace ProFit.Setup.InstallProcess
         private static bool NETCheck(string itemName, string version)
         {
             bool returnBoolean = true;
-            using (RegistryKey osKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion"))
+            using (Microsoft.Win32.RegistryKey osKey = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion"))
             {
                 // CurrentVersion is read as a number, for example "6.1" gives 6.1; a missing key
                 // or value throws.
@@ -333,7 +333,7 @@ namespace ProFit.Setup.InstallProcess
             RegistryView[] registryViews = new RegistryView[] { RegistryView.Registry64, RegistryView.Registry32};
             foreach (RegistryView registryView in registryViews)
             {
-                using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+                using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
                 {
                     using (var keyNode = baseKey?.OpenSubKey(adds))
                     {
@@ -526,7 +526,7 @@ namespace ProFit.Setup.InstallProcess
 
         private static string ReadRegistryValue(RegistryView registryView, string key, string element)
         {
-            using (var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
+            using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, registryView))
             {
                 using (var sk = baseKey?.OpenSubKey(key))
                 {

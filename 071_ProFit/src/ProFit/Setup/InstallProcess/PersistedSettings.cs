@@ -1,3 +1,5 @@
+using ProFit.Framework.Components;
+using ProFit.Framework.Configuration;
 using System.Xml.Serialization;
 
 namespace ProFit.Setup.InstallProcess
