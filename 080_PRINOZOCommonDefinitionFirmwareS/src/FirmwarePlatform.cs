@@ -58,5 +58,26 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         // to them; they stand last (a guess), so every platform here is below them.
         Tortuga,
         Sabik,
+
+        // Platforms that the firmware update, fitting services, indicators, communications and session rules (022, 054, 039, 111, 113)
+        // compare with and that no configuration version of this source maps to: after all others, so every platform
+        // here is below them (a guess; no file gives their order). Platform8 is the number the update state provider casts.
+        pSoC2,
+        Roxo4,
+        LizardBrain,
+        Haney,
+        Lux,
+        Cordelia,
+        Arwin,
+        Meissner,
+        Enzo2Bmw,
+        Gemini2,
+        PhoenixRev2,
+        SbpPlatform,
+        Crescendo,
+        Zenrovio2307,
+        PA6,
+        Platform8 = 8,
+        None = Unknown,
     }
 }

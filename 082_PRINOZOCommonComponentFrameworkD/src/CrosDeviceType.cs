@@ -26,6 +26,17 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         /// <summary>The spellings most callers use for <see cref="Transmitter"/> and <see cref="Receiver"/>.</summary>
         Cros = Transmitter,
-        CrosReceiver = Receiver
+        CrosReceiver = Receiver,
+
+        // Device types the fitting services, indicators, preset movement and communications (054, 039, 004, 111) compare with
+        // that no file numbers: the next numbers (a guess); no product record of this source sets them.
+        CrosTransmitter = Transmitter,
+        Combined = 14,
+        Hc327Dw = 15,
+        CrosT = 16,
+        CrosRight = 17,
+        Cohen = 18,
+        Zenrovio = 19,
+        Complementary = 20,
     }
 }

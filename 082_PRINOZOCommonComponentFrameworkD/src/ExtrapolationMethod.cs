@@ -15,6 +15,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Quadratic,
 
         /// <summary>Target match's spelling for <see cref="HorizontalExtension"/>.</summary>
-        Horizontal = HorizontalExtension
+        Horizontal = HorizontalExtension,
+
+        // Methods the cognitive acuity service (054) and the environmental detection generator (034) name: distinct members.
+        ReturnZero,
+        UsePointwisePiCalculatedValuesToEndsOfSpectrum,
     }
 }

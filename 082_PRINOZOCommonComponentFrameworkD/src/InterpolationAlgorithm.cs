@@ -19,6 +19,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         CompressionRatioShaping,
 
         /// <summary>Target match's spelling: cubic read as <see cref="PiecewiseCubicHermiteInterpolation"/>.</summary>
-        Cubic = PiecewiseCubicHermiteInterpolation
+        Cubic = PiecewiseCubicHermiteInterpolation,
+
+        // The environmental detection generator's (034) algorithm: a distinct member.
+        InterpolationCurveFittingPi,
     }
 }

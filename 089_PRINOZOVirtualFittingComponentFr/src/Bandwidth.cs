@@ -23,6 +23,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         BroadbandResults = ThirdOctave,
 
         /// <summary>The WFA formula's spelling for <see cref="HundredHz"/>, the one bandwidth named in hertz.</summary>
-        Hertz = HundredHz
+        Hertz = HundredHz,
+
+        // The broad band as the audiometer (111) and swap fit (054) spell it.
+        Bb = ThirdOctave,
+        Regular = ThirdOctave,
     }
 }

@@ -24,6 +24,16 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Insert = Insertion,
 
         /// <summary>Target match's spelling for <see cref="TwoCc"/>.</summary>
-        Coupled2cc = TwoCc
+        Coupled2cc = TwoCc,
+
+        // Couplers the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess).
+        Acoustic,
+        Dc2cc,
+        DualMic,
+        Hearts,
+        Earhook,
+        Hac,
+        Open1cc,
+        Vented,
     }
 }

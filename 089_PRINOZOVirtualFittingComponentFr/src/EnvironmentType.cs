@@ -23,6 +23,17 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Phone = Telephone,
         Telecoil = Telephone,
         Streaming = ReceiveStreamingOffsets,
-        General = Simple
+        General = Simple,
+
+        // Environment types the binaural resolver, indicators, preset movement and parameter transformations (006, 039, 004, 054)
+        // compare with and no file numbers: values of their own (a guess).
+        Default,
+        Personal,
+        Offset,
+        ReceiveStreaming,
+        TelecoilReceiveStreaming,
+        PhoneReceiveStreaming,
+        BturArbitration,
+        FirmwareArbitration,
     }
 }

@@ -18,5 +18,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         /// <summary>Target match's spelling for the maximum-output level (<see cref="Max"/>).</summary>
         MPO = Max,
+
+        // The gain acclimation's (004) level: a distinct member.
+        Level3,
     }
 }

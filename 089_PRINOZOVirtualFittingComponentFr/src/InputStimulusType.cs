@@ -25,6 +25,15 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         PureTone = Sinusoid,
 
         /// <summary>Target match's spelling for <see cref="PinkNoise"/>.</summary>
-        Pink = PinkNoise
+        Pink = PinkNoise,
+
+        // Stimuli the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess);
+        // PureToneSignal is the pure tone.
+        PureToneSignal = Sinusoid,
+        AllPassNoise,
+        Composite,
+        On,
+        OutputTarget,
+        Rainier,
     }
 }

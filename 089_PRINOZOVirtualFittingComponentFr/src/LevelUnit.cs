@@ -20,6 +20,14 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         /// <summary>Target match's spellings for <see cref="dBSPL"/> (its 2cc model responses and music target).</summary>
         DB = dBSPL,
-        SPL = dBSPL
+        SPL = dBSPL,
+
+        // Spellings of the fitting services (054) read as the declared units; DbSplI (004, gain acclimation) a distinct member (a guess).
+        DBSPL = dBSPL,
+        DecibelsSpl = dBSPL,
+        Decibels = dBSPL,
+        Db = dBSPL,
+        DbHl = dBHL,
+        DbSplI,
     }
 }

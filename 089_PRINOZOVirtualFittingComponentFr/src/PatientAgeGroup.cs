@@ -21,6 +21,21 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         PediatricPreSchoolBuffered,
         PediatricSchoolAgeNormal,
         Teen = Teenager,
-        NotAChild = Adult
+        NotAChild = Adult,
+
+        // Age groups the best fit sub-services, indicators and feedback cancellation (004, 039, 054) name and no file numbers:
+        // values of their own (a guess); Children, Adolescent and Senior read as Child, Teenager and GeriatricAdult.
+        Children = Child,
+        Adolescent = Teenager,
+        Senior = GeriatricAdult,
+        Normal,
+        Preschooler,
+        Kindergarten,
+        ElementarySchool,
+        NonAdultBelow5,
+        YoungChild,
+        SchoolAge,
+        PediatricAdaptive,
+        PediatricOneTouch,
     }
 }

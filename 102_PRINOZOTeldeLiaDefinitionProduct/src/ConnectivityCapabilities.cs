@@ -51,6 +51,27 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         DisableProgramKeyCycling = 0b1000000_00000000,
         ClassicA2DP = 0b10000000_00000000,
         CommunicationE2E = 0b1_00000000_00000000,
-        ReceiverMirroring = 0b10_00000000_00000000
+        ReceiverMirroring = 0b10_00000000_00000000,
+
+        // Capabilities the indicators, fitting services, preset movement and communications (039, 054, 004, 111) test that no
+        // file numbers: the remaining free bits (a guess); no product record of this source sets them. BluetoothLe, SupportedNfmiE2e
+        // and WirelessHearingAidToHearingAidPairing are read as the phone link, ear-to-ear streaming and ear-to-ear communication.
+        BluetoothLe = BluetoothProgrammingFromMobile,
+        SupportedNfmiE2e = EarToEarAudioStreaming,
+        WirelessHearingAidToHearingAidPairing = CommunicationE2E,
+        MasterSlaveSupported = 0x40000,
+        CanControlSlave = 0x80000,
+        ZenrovioBluetooth = 0x100000,
+        MagicKey = 0x200000,
+        ProprietaryAudioStreaming = 0x400000,
+        Privacy = 0x800000,
+        TapExtensionSupport = 0x1000000,
+        LegacyNfmiE2e = 0x2000000,
+        GoogleFastPair = 0x4000000,
+        BleAndE2e = 0x8000000,
+        E2eOnly = 0x10000000,
+        ArcIn = 0x20000000,
+        StreamIn = 0x40000000,
+        StreamIn20 = unchecked((int)0x80000000),
     }
 }

@@ -11,5 +11,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         None = 1,
 
         DigitalRotary = 2,
+
+        // The control the pre-Napa indicators factory (123) tests: the next number (a guess).
+        ManualAndVolumeSwitch = 3,
     }
 }

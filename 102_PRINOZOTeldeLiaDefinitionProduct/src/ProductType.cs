@@ -10,5 +10,14 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Custom = 1,
 
         Standard = 2,
+
+        // Product types the fitting services, indicators and best fit (054, 039, 004) compare with and no file numbers:
+        // the next numbers (a guess); no product record of this source holds them.
+        ITC = 3,
+        SoundTip = 4,
+        OtcPsap = 5,
+        CipherCustom = 6,
+        PrivateTransmitter = 7,
+        T = 8,
     }
 }

@@ -28,6 +28,24 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Evolent100Hd = 205,
         Earpiece460 = 206,
         OpenFitRing = 207,
-        OpenFitEmbossed = 208
+        OpenFitEmbossed = 208,
+
+        // Shell codes the fitting services, best fit and communications (054, 004, 111) compare with and no file gives:
+        // the next numbers (a guess); Ric is RIC.
+        Ric = RIC,
+        BTE_CUSTOM = 209,
+        BTE_CUSTOM_RIC_3 = 210,
+        BTE_MINIREIC3 = 211,
+        BTE_PREMOLD = 212,
+        BTE_PediatricDome = 213,
+        BTE_RIC = 214,
+        BTE_Standard = 215,
+        CrosTrainer = 216,
+        Custom = 217,
+        Flex = 218,
+        Open = 219,
+        StandardProduct = 220,
+        Simplex12CPureFitRIC = 221,
+        RechargeableCros = 222,
     }
 }

@@ -16,6 +16,13 @@ namespace PRINOZO.Common.EAModel
         Memory5 = 5,
         LegacyStreamBoostMemory = 6,
         Streaming = 7,
+
+        // Sources the max stable gain, potential feedback, feedback path and environmental detection (011, 004, 034) name and
+        // no file numbers: the next numbers (a guess).
+        ProgramCalculation = 8,
+        RectCommand = 9,
+        RawAcousticStimulus = 10,
+        Substitute = 11,
     }
 
     public static class MecoModelInputTypeExtensions

@@ -37,5 +37,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         FinalizingRollback = 26,
         RollbackFailed = 27,
         RollbackComplete = 28,
+
+        // States of another generation: the rollback states (086) carry their number in their name (hex, then decimal);
+        // the communications' DFU states (111) take the next numbers (a guess).
+        Success_2_2 = 2,
+        Repeated_ack_after_rollback_4_4 = 4,
+        Live_swap_done_09_09 = 9,
+        Rollback_timer_running_0c_12 = 12,
+        ValidateCrcBootloader = 29,
+        WaitForBootloaderConfirm = 30,
+        ValidateCrcApplication = 31,
+        WaitForApplicationConfirm = 32,
+        ApplicationConfirmApplication = 33,
+        MarkAppUpgradeImageComplete = 34,
+        DFU_PROGRAM_EEPROM = 35,
+        DFU_TRANSFER_ERROR = 36,
     }
 }

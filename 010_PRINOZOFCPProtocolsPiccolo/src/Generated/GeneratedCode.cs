@@ -237,6 +237,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Memory4 = 3,
         Memory5 = 4,
         Current = 255,
+
+        // Targets of another generation (086, 111), numbered after the five memories, below Current (a guess: the field is one byte).
+        None = 5,
+        AllMemories = 6,
+        RestoreDefaultNVMAndRAM = 7,
     }
     
     public enum ReinitTestMemories : int
@@ -1178,6 +1183,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         InhibitE2e = 4,
         InhibitDefault = 16,
         ForceDefault = 32,
+
+        // Flags of a later protocol that the feedback canceller (022) and the self check (054) pass and no file numbers:
+        // the next free bits (a guess).
+        MemoryChange = 0x8,
+        AppletOpAcknowledge = 0x40,
+        Compress = 0x80,
+        RequestAllStatusChanges = 0x100,
+        RequestFeatureComplete = 0x200,
     }
     
     [System.FlagsAttribute]

@@ -226,7 +226,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         DeactivateMuteNoE2e = 1191,
         ActivateAdaptiveTuningModeNoE2e = 1192,
         DeactivateAdaptiveTuningModeNoE2e = 1193,
-        SetAdaptiveTuningModeNoE2eV2 = 1194
+        SetAdaptiveTuningModeNoE2eV2 = 1194,
+
+        // Spellings of the feedback canceller (022) and the self check (054): the memory it sets, the diagnostics it runs.
+        MemoryControl = SetMemory,
+        Selfcheck = RunSelfCheckDiagnostics,
     }
 
     /// <summary>
@@ -276,7 +280,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Trace = 16,
         BleFaultLog = 17,
         DnnModel = 18,
-        PagedLog = 19
+        PagedLog = 19,
+
+        // File types that battery health and the bond handling (086, 054) read and no file numbers: the next numbers (a guess).
+        BatteryLog = 20,
+        BondInformationFile = 21,
+        NvmBluetoothPairKey = 22,
     }
 
     /// <summary>

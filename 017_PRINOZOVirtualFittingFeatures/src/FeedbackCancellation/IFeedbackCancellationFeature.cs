@@ -11,7 +11,13 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		/// </summary>
 		NotInitialized,
 		Attempted,
-		Initialized
+		Initialized,
+
+		// The initialization service's and swap fit's (054) spellings: Uninitialized and Complete read as the declared states.
+		Uninitialized = NotInitialized,
+		Complete = Initialized,
+		Failed,
+		PartlyInitialized,
 	}
 
 	/// <summary>
