@@ -126,7 +126,10 @@ namespace ProFit.Tests.OfficeSystem
             Assert.Null(service.DecryptFromStorage(null));
             // The salt comes from the company id: the same key under another company reads nothing.
             var other = new DataEncryptionService(new EncryptionInfo { Id = Guid.NewGuid(), EncryptionKey = company.EncryptionKey });
-            Assert.ThrowsAny<CryptographicException>(() => other.DecryptFromStorage(stored));
+            // (a wrong key is refused by the padding check, or, once in about 256 times, reads other text)
+            string readByOther = null;
+            try { readByOther = other.DecryptFromStorage(stored); } catch (CryptographicException) { }
+            Assert.NotEqual("Jane Doe", readByOther);
         }
 
         [Fact]
