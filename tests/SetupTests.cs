@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using System.Xml.Linq;
 using ProFit.Setup.InstallProcess;
 using Xunit;
@@ -28,6 +29,30 @@ namespace ProFit.Tests
             Assert.Equal(InstallItem.State.Complete, Run("0").InstallState);
             Assert.Equal(InstallItem.State.Fail, Run("1").InstallState);
             Assert.Equal("z_Step", ProgramArgumentMode.Instance.FailedInstaller);
+        }
+
+        /// <summary>
+        /// The install loop's zip worker hands each ZipOnly step to SoftwareInstall and counts it installed when
+        /// it ends InstallCompleted: the archive is unpacked into the step's install location.
+        /// </summary>
+        [Fact]
+        public void ZipOnlyStepUnpacksIntoItsInstallLocation()
+        {
+            var folder = Directory.CreateTempSubdirectory("profit-setup-").FullName;
+            var zip = Path.Combine(folder, "Step.zip");
+            using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
+            using (var writer = new StreamWriter(archive.CreateEntry("Step.txt").Open()))
+            {
+                writer.Write("installed");
+            }
+            var item = new InstallItem(new XElement("Feature", new XAttribute("Name", "Zip"), new XAttribute("ExecType", "ZipOnly"),
+                new XAttribute("Exec", zip))) { InstallLocation = Path.Combine(folder, "ProFit") };
+
+            new SoftwareInstall(item).Execute();
+
+            Assert.Equal(InstallItem.State.InstallCompleted, item.InstallState);
+            Assert.Equal("installed", File.ReadAllText(Path.Combine(folder, "ProFit", "Step.txt")));
+            Directory.Delete(folder, true);
         }
     }
 }

@@ -29,6 +29,7 @@ namespace ProFit.Setup.ViewModel
 
     using ProFit.Setup.Translation;
     using Microsoft.Win32;
+    using RegistryKey = Microsoft.Win32.RegistryKey;
     using System.Threading;
     using System.Windows.Threading;
     #endregion

@@ -308,8 +308,8 @@ public class InstallItem : INotifyPropertyChanged
     }
 
     /// <summary>
-    /// Defaults to Media; Enum.IsDefined is case-sensitive, so only the exact names "Target" or
-    /// "Media" are used.
+    /// Defaults to Media; Enum.IsDefined is case-sensitive, so only the exact names "Target",
+    /// "Media" or "Local" are used.
     /// </summary>
     public InstallItem.ExecLocation ExecutableLocation
     {
@@ -497,6 +497,8 @@ public class InstallItem : INotifyPropertyChanged
     {
         Target,
         Media,
+        // 115's install loop: a step run from the machine itself, re-registered on rollback.
+        Local,
     }
 
     public enum SoftwareInstallType
@@ -506,6 +508,9 @@ public class InstallItem : INotifyPropertyChanged
         Reg,
         Zip,
         Test,
+        // 115's install loop: the shortcuts step, an MSI package; a zip step run by the loop's zip worker.
+        ZeroTouch,
+        ZipOnly,
     }
 
     public enum State
@@ -516,5 +521,13 @@ public class InstallItem : INotifyPropertyChanged
         Reboot,
         Fail,
         Exception,
+        // 115's install loop and SetupModel: its own states, and the states the steps set under its names.
+        UninstallCompleted,
+        Abort,
+        None,
+        NotInstalled = Pending,
+        InstallCompleted = Complete,
+        Success = Complete,
+        Failed = Fail,
     }
 }

@@ -7,7 +7,7 @@ using log4net;
 namespace ProFit.Setup.InstallProcess
 {
     /// <summary>
-    /// Runs one install step by its ExecType: an MSI package through Windows Installer (MsiInstall), an
+    /// Runs one install step by its ExecType: an MSI package (Msi, ZeroTouch) through Windows Installer (MsiInstall), an
     /// executable (ExeInstall), only its registry entries (Reg), or a zip archive unpacked into the
     /// install location (Zip); a Test step runs nothing. It prompts for the step's disk when the file
     /// is not there, copies the file off removable media first, and passes the steps' events on.
@@ -57,6 +57,7 @@ namespace ProFit.Setup.InstallProcess
                 switch (InstallData.InstallType)
                 {
                     case InstallItem.SoftwareInstallType.Msi:
+                    case InstallItem.SoftwareInstallType.ZeroTouch:
                         var msi = new MsiInstall(InstallData);
                         msi.DebugMode(InstallData.DebugMode);
                         if (_rollback)
@@ -81,6 +82,7 @@ namespace ProFit.Setup.InstallProcess
                         InstallData.InstallState = new RegistryEntries().RunRegistryKeys(InstallData) ? InstallItem.State.Complete : InstallItem.State.Fail;
                         break;
                     case InstallItem.SoftwareInstallType.Zip:
+                    case InstallItem.SoftwareInstallType.ZipOnly:
                         InstallData.InstallState = InstallItem.State.Executing;
                         CacheInstaller();
                         ZipFile.ExtractToDirectory(InstallData.Executable, InstallData.InstallLocation, true);

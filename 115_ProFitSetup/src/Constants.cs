@@ -1,0 +1,10 @@
+namespace ProFit.Setup
+{
+    /// <summary>
+    /// The installer's shared constants; written from its callers (the install loop's polling waits).
+    /// </summary>
+    public static class Constants
+    {
+        public const int FiveHundredMillisecond = 500;
+    }
+}

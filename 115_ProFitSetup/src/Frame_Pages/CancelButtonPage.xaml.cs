@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+namespace ProFit.Setup.Frame_Pages
+{
+    /// <summary>
+    /// The buttons while the install runs: Cancel only, routed to the window's cancel command, which
+    /// disables the button named "Cancel". Written from its callers, SetupViewModel and MainWindow.
+    /// </summary>
+    public partial class CancelButtonPage : Page
+    {
+        public CancelButtonPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
