@@ -20,7 +20,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Utils
         /// <param name="newReceiverMatrix">The Output and Gain for the new Receiver.</param>
         /// <param name="newReceiverHasInwardMic">True when the new Receiver includes Inward Mic; otherwise, False.</param>
         /// <returns>IHearingAidConfiguration instance</returns>
-        public static IHearingAidConfiguration CreateReceiverChangeSupportedConfiguration(IHearingAidConfiguration existingHearingAidConfiguration, IInstrumentConfigurationProvider instrumentConfigurationProvider, Matrix newReceiverMatrix, bool newReceiverHasInwardMic)
+        public static IHearingAidConfiguration CreateReceiverChangeSupportedConfiguration(this IHearingAidConfiguration existingHearingAidConfiguration, IInstrumentConfigurationProvider instrumentConfigurationProvider, Matrix newReceiverMatrix, bool newReceiverHasInwardMic)
         {
             existingHearingAidConfiguration.ThrowIfNull("existingHearingAidConfiguration");
             instrumentConfigurationProvider.ThrowIfNull("instrumentConfigurationProvider");

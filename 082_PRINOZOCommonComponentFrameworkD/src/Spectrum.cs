@@ -317,7 +317,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         private double GetInterpolatedValue(InterpolationAlgorithm algorithm, ExtrapolationMethod extrapolationMethod, int previous, int next, int newFrequency, int lowFrequency, int highFrequency)
         {
             // This straight-line estimate is used for extrapolation and for Linear and LogX;
-            // Weighted replaces it with its own linear blend later on.
+            // Weighted replaces it with its own linear blend later on. InterpolationCurveFittingPi
+            // is this piecewise line between bands, and UsePointwisePiCalculatedValuesToEndsOfSpectrum
+            // carries it on past the outer bands.
             var newValue = InterpolationHelper(previous, this[previous], next, this[next], newFrequency, algorithm == InterpolationAlgorithm.LogX).Level;
 
             // Perform extrapolations and weighted interpolations

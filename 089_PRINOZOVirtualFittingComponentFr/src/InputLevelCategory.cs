@@ -19,7 +19,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         /// <summary>Target match's spelling for the maximum-output level (<see cref="Max"/>).</summary>
         MPO = Max,
 
-        // The gain acclimation's (004) level: a distinct member.
-        Level3,
+        // The gain acclimation's (004) level: its 65 dB (moderate) target.
+        Level3 = Moderate,
     }
 }

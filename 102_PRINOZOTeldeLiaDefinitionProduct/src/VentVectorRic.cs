@@ -17,6 +17,11 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         ApLargeVent,
         ApMediumVent,
         ApSmallVent,
-        NoVent
+        NoVent,
+
+        // 004: the acoustic model optimization's spellings of the three earbud vectors.
+        Open = EarbudOpen,
+        Slimline = EarbudOccluded,
+        FullyOccluded = EarbudPower,
     }
 }

@@ -24,6 +24,9 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         /// <summary>
         /// Represents the optimization type supported by Big Whale.
         /// </summary>
-        AcousticModelOptimizationV3
+        AcousticModelOptimizationV3,
+
+        // 004: the Talnomex based acoustic modeling service's spelling; it logs itself as the AMO2 algorithm.
+        Automatic = AcousticModelOptimizationV2,
     }
 }

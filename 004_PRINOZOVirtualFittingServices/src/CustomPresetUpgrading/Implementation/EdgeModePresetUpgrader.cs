@@ -195,7 +195,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation
             int? edgeModeIntentIdentifier,
             int? edgeModeAcousticEnvironmentIdentifier)
         {
-            if (customPresetType != CustomPresetType.Edge)
+            if (customPresetType != CustomPresetType.EdgeMode)
             {
                 throw new ArgumentOutOfRangeException(
                     nameof(customPresetType),

@@ -88,12 +88,11 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
                 // throws, since only exceptions from the call itself are caught.
                 target = _targetGenerationService?.GenerateTarget(
                     inputStimulusType: InputStimulusType.OutputTarget,
-                    preset: preset,
+                    presetIndex: preset,
                     couplerMode: CouplerMode.Open1cc,
-                    output: new[] { 65 },
-                    unit: LevelUnit.DbSplI,
-                    originalDb: 0,
-                    environment: null);
+                    inputLevels: new[] { 65 },
+                    levelUnit: LevelUnit.DbSplI,
+                    environmentOverride: null);
             }
             catch
             {

@@ -38,7 +38,7 @@ namespace PRINOZO.VirtualFitting.Services.PresetMovement.Factory
             {
                 generatedParameterIdentifiers = new List<ParameterIdentifier>
                 {
-                    new ParameterIdentifier("UserInterface", MemoryEnableParameterName, OutputType.Feature),
+                    new ParameterIdentifier("UserInterface", MemoryEnableParameterName),
                     new ParameterIdentifier("Memory1", "AdaptiveTuningAutoEnable")
                 };
 
@@ -46,8 +46,8 @@ namespace PRINOZO.VirtualFitting.Services.PresetMovement.Factory
                 // memory.
                 achievingTargetPresetTimeParameterIdentifiers = new Dictionary<ParameterIdentifier, object>
                 {
-                    { new ParameterIdentifier("UserInterface", MemoryEnableParameterName, OutputType.Firmware), true },
-                    { new ParameterIdentifier("BleConfiguration", "WirelessMemoryEnable", OutputType.Firmware), true }
+                    { new ParameterIdentifier("UserInterface", MemoryEnableParameterName), true },
+                    { new ParameterIdentifier("BleConfiguration", "WirelessMemoryEnable"), true }
                 };
 
                 parameterIdentifierConverter = new PresetMovementParameterIdentifierConverterPiccolo();
@@ -56,13 +56,13 @@ namespace PRINOZO.VirtualFitting.Services.PresetMovement.Factory
             {
                 generatedParameterIdentifiers = new List<ParameterIdentifier>
                 {
-                    new ParameterIdentifier(MemoryEnableParameterName, OutputType.Feature)
+                    new ParameterIdentifier(MemoryEnableParameterName)
                 };
 
                 achievingTargetPresetTimeParameterIdentifiers = new Dictionary<ParameterIdentifier, object>
                 {
-                    { new ParameterIdentifier(MemoryEnableParameterName, OutputType.Firmware), true },
-                    { new ParameterIdentifier("MemoryInWirelessBitmaskEnable", OutputType.Firmware), true }
+                    { new ParameterIdentifier(MemoryEnableParameterName), true },
+                    { new ParameterIdentifier("MemoryInWirelessBitmaskEnable"), true }
                 };
 
                 parameterIdentifierConverter = new PresetMovementParameterIdentifierConverterSsi();

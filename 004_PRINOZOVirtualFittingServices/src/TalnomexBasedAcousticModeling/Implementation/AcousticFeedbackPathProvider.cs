@@ -47,9 +47,9 @@ namespace PRINOZO.VirtualFitting.Services.TalnomexBasedAcousticModeling.Implemen
 					.ProcessTowardsEar(new Spectrum(feedbackTone), MecoModelInputSource.RawAcousticStimulus, ref intermediateOutput);
 				// Only the entry at freq is read back, so each pass contributes one point to the
 				// result.
-				feedbackPathSpectrum[freq] = InterpolatedFbcOffOmni120PointSpectrum[freq] + feedbackPathSpectrum[freq];					
+				var feedbackPathLevel = InterpolatedFbcOffOmni120PointSpectrum[freq] + feedbackPathSpectrum[freq];
 				{
-					FeedbackPathComponents.Add(new Tone(freq, feedbackPathSpectrum[freq]));
+					FeedbackPathComponents.Add(new Tone(freq, feedbackPathLevel));
 				}
 			}
 			

@@ -128,9 +128,9 @@ namespace PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticMode
                 modelPredictionResult.VentOutCorrection,
                 residual,
                 bonePhones,
-                inTheEarNotDetected: wearDetectionResult == WearDetectionResult.NotInTheEar,
-                unreliable: unreliableMeasurementResult == UnreliableMeasurementResult.UnreliableMeasurement,
-                leakDetected: leakDetectionResult == LeakDetectionResult.MoreOpen);
+                WearDetectionFlagged: wearDetectionResult == WearDetectionResult.NotInTheEar,
+                UnreliableMeasurementFlagged: unreliableMeasurementResult == UnreliableMeasurementResult.UnreliableMeasurement,
+                LeakDetectionFlagged: leakDetectionResult == LeakDetectionResult.MoreOpen);
         }
 
         /// <inheritdoc />
@@ -206,7 +206,7 @@ namespace PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticMode
 
             var spectrumDefinition = receiverSensitivity.Definition;
 
-            var talnomexConstantSpectrum = new Spectrum(values: Enumerable.Repeat(talnomexConstant, spectrumDefinition.Count), spectrumDefinition);
+            var talnomexConstantSpectrum = new Spectrum(frequencyLevels: Enumerable.Repeat(talnomexConstant, spectrumDefinition.Count), spectrumDefinition);
 
             return receiverSensitivity + talnomexConstantSpectrum;
         }

@@ -117,7 +117,7 @@ namespace PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticMode
                 frequencyResponseBandlimited.Add(larray1);
             }
 
-            var frequencyResponseBl = Vector<double>.Build.Dense(frequencyResponseBandlimited.ToArray());
+            var frequencyResponseBl = MathNet.Numerics.LinearAlgebra.Vector<double>.Build.Dense(frequencyResponseBandlimited.ToArray());
 
             var recdModel    = _predictionModelDataProvider.GetRecdPredictionData();
             var ventInModel  = _predictionModelDataProvider.GetVentInPredictionData();

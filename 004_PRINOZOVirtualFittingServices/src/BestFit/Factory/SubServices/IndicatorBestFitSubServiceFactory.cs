@@ -3,6 +3,7 @@ using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices;
 using PRINOZO.VirtualFitting.Services.Framework;
+using PRINOZO.VirtualFitting.Services.IndicatorFrequency.Implementation;
 
 namespace PRINOZO.VirtualFitting.Services.BestFit.Factory.SubServices
 {

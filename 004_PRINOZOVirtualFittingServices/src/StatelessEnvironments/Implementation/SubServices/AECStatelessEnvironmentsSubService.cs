@@ -74,7 +74,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
                 // The map is passed in as well as the environment, so the default level can depend
                 // on the positions this device supports.
                 var defaultNoiseReductionLevel = AecEnvironmentsSubService.GetDefaultSpeechInNoiseReductionLevel(
-                    environmentName, _monauralNoiseReductionPositionMap);
+                    environmentName, _monauralNoiseReductionPositionMap, null);
                 if (defaultNoiseReductionLevel.HasValue)
                 {
                     _monauralNoiseReductionPositionMap.ApplyPositionMapToParameters(defaultNoiseReductionLevel.Value,
@@ -88,7 +88,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
             {
                 // This lookup takes only the environment, so its result is not limited to the
                 // positions the map offers.
-                var defaultMachineLevel = AecEnvironmentsSubService.GetDefaultMachineGainReductionLevel(environmentName);
+                var defaultMachineLevel = AecEnvironmentsSubService.GetDefaultMachineGainReductionLevel(environmentName, null);
                 if (defaultMachineLevel.HasValue)
                 {
                     _machineNoiseGainReductionPositionMap.ApplyPositionMapToParameters(defaultMachineLevel.Value,
@@ -101,7 +101,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
             {
                 // Like the speech-in-noise level, the wind default is chosen against the map's
                 // supported positions.
-                var defaultWindLevel = AecEnvironmentsSubService.GetDefaultWindGainReductionLevel(environmentName, _windNoiseGainReductionPositionMap);
+                var defaultWindLevel = AecEnvironmentsSubService.GetDefaultWindGainReductionLevel(environmentName, _windNoiseGainReductionPositionMap, null);
                 if (defaultWindLevel.HasValue)
                 {
                     _windNoiseGainReductionPositionMap.ApplyPositionMapToParameters(defaultWindLevel.Value,
@@ -112,7 +112,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
             //Transient Noise Reduction Levels
             if (_transientNoiseReductionPositionMap != null)
             {
-                var defaultNoiseReductionLevel = AecEnvironmentsSubService.GetDefaultTransientNoiseReductionLevel(environmentName);
+                var defaultNoiseReductionLevel = AecEnvironmentsSubService.GetDefaultTransientNoiseReductionLevel(environmentName, null);
                 if (defaultNoiseReductionLevel.HasValue)
                 {
                     _transientNoiseReductionPositionMap.ApplyPositionMapToParameters(defaultNoiseReductionLevel.Value,

@@ -143,7 +143,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             if (!_fullOnGainSpectrums.TryGetValue((couplerMode, spectrumDefinition), out var fullOnGainSpectrum))
             {
                 fullOnGainSpectrum = _modelingResponseService
-                    .GetFullOnGainResponse(couplerMode, makeEarmoldOutput: false)
+                    .GetFullOnGainResponse(couplerMode)
                     .AdaptWithInterpolation(spectrumDefinition);
                 _fullOnGainSpectrums[(couplerMode, spectrumDefinition)] = fullOnGainSpectrum;
             }
@@ -372,7 +372,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             if (couplerMode == CouplerMode.Dc2cc)
             {
                 var inputSpectrum = _inputStimulusProviderService.GetAcousticInputStimulus(50, InputStimulusType.Rainier, msgSpectrum.Definition, Bandwidth.Full);
-                var dc2CCData = new FittingSpectrum(msgSpectrum, inputSpectrum);
+                var dc2CCData = new FittingSpectrum(msgSpectrum, Bandwidth.Full, inputSpectrum, 50);
                 var calc = _acousticViewConversionService.ConvertToRealEarInsertionGain(
                     dc2CCData, _fittingConfigurationFeature.FittingFormula.Position, false, null);
                 msgSpectrum = calc.GetOutputSpectrum();
