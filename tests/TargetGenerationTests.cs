@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.ComponentFramework.Utils;
+using PRINOZO.Common.DataAccess;
+using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Serialization;
+using PRINOZO.TeldeLia.DataAccess;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticModelOptimizationV3.Implementation;
+using PRINOZO.VirtualFitting.Services.Framework;
+using PRINOZO.VirtualFitting.Services.Framework.Data;
+using PRINOZO.VirtualFitting.Services.TargetGeneration;
+using PRINOZO.VirtualFitting.Services.TargetGeneration.Factory;
+using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
+using Xunit;
+
+namespace ProFit.Tests.TargetGeneration
+{
+    /// <summary>
+    /// Target generation as 132's factory makes it, the eStat multiplier-bias offsets (built in and from the
+    /// files in Documents), and the deconvolution of the acoustic model optimization.
+    /// </summary>
+    public class TargetGenerationTests : IDisposable
+    {
+        private static readonly FirmwareConfigurationVersion Firmware = new FirmwareConfigurationVersion(12, 1, 1, 1, 0);
+
+        /// <summary>The eStat offset tables' band layout.</summary>
+        private static readonly SpectrumDefinition EstatBands = new SpectrumDefinition(150, 160, 200, 250, 315, 400, 500, 630, 750, 800, 1000, 1250, 1500,
+            1600, 2000, 2500, 3000, 3150, 4000, 5000, 6000, 6300, 8000, 9400);
+
+        private readonly string _documents = Path.Combine(Path.GetTempPath(), "ProFitTargetGenerationTests-" + Guid.NewGuid().ToString("N"));
+
+        public TargetGenerationTests() => Directory.CreateDirectory(_documents);
+
+        public void Dispose() => Directory.Delete(_documents, true);
+
+        /// <summary>The product database's maximum MECO gains: 24 channels of 40 dB; nothing else is asked.</summary>
+        public class MaximumGains : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IMatrixDefiningParameterValuesProvider.GetMaximumMecoGainParameterValues)
+                    ? Enumerable.Repeat(40d, 24).ToArray()
+                    : throw new NotSupportedException(targetMethod.Name);
+        }
+
+        /// <summary>A feature the factory only looks for; any call fails the test.</summary>
+        public class Unused : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => throw new NotSupportedException(targetMethod.Name);
+        }
+
+        /// <summary>The file system with Documents moved to the test's folder.</summary>
+        public class DocumentsInTestFolder : DispatchProxy
+        {
+            public string Documents { get; set; }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IDirectoryService.GetMyDocumentsDirectory)
+                    ? Documents
+                    : targetMethod.Invoke(DirectoryService.Common, args);
+        }
+
+        private IDirectoryService Documents()
+        {
+            var directoryService = DispatchProxy.Create<IDirectoryService, DocumentsInTestFolder>();
+            ((DocumentsInTestFolder)(object)directoryService).Documents = _documents;
+            return directoryService;
+        }
+
+        /// <summary>A target at each input level: 60 dB out for 40 dB in on every band (20 dB gain).</summary>
+        private static Dictionary<int, FittingSpectrum> Target(params int[] inputLevels) => inputLevels.ToDictionary(level => level,
+            level => new FittingSpectrum(new Spectrum(60, EstatBands), Bandwidth.ThirdOctave, new Spectrum(40, EstatBands), level, CouplerMode.EightCm3,
+                InputStimulusType.Chirp60, LevelUnit.dBSPL));
+
+        private static double[] Levels(IReadOnlyDictionary<int, FittingSpectrum> target, int inputLevel, params int[] frequencies) =>
+            frequencies.Select(f => target[inputLevel].GetOutputSpectrum()[f]).ToArray();
+
+        [Fact]
+        public void FactoryMakesTheTargetGenerationServiceOfAnAidWithEnvironments()
+        {
+            var context = new VirtualFittingServiceFactoryContext(new HearingAidConfiguration(), Firmware, null, null, null,
+                new IFeature[] { DispatchProxy.Create<IEnvironmentsFeature, Unused>() }, new Dictionary<string, ServiceData>(),
+                new RepositoryContainer(new object[] { DispatchProxy.Create<IMatrixDefiningParameterValuesProvider, MaximumGains>() }, DiscardCategorizedLogger.Common),
+                null, Logger.Common(), null, ApplicationCache.Common, FactoryOptions.Fitting);
+            var factory = new TargetGenerationServiceFactory();
+
+            Assert.True(factory.IsComponentSupportedFor(context));
+            Assert.IsAssignableFrom<ITargetGenerationService>(factory.CreateComponent(context));
+        }
+
+        [Fact]
+        public void EstatOffsetsMoveEachGainByItsMultiplierAndBiasAndLeaveOtherLevels()
+        {
+            var applied = new EstatOffsetApplier(Logger.Common(), Documents()).CreateOffsetAppliedTarget(Target(40, 100), FittingFormulaName.Estat, 0, null);
+
+            // 40 dB: 150 Hz moves by 0.5 * 20 - 5, 1000 Hz by 0.1 * 20 - 7; 100 dB has no row.
+            Assert.Equal(new[] { 65d, 55d }, Levels(applied, 40, 150, 1000), new ToleranceComparer());
+            Assert.Equal(new[] { 60d, 60d }, Levels(applied, 100, 150, 1000));
+        }
+
+        [Fact]
+        public void OffsetFilesInDocumentsReplaceEveryBuiltInRowAndRefuseShortRows()
+        {
+            File.WriteAllLines(Path.Combine(_documents, "EStatMultiplierOffsets.csv"), new[] { "level,values", "65," + string.Join(",", Enumerable.Repeat("0.5", 24)) });
+            File.WriteAllLines(Path.Combine(_documents, "EStatBiasOffsets.csv"), new[] { "65," + string.Join(",", Enumerable.Repeat("-2", 24)) });
+
+            var applied = new EstatOffsetApplier(Logger.Common(), Documents()).CreateOffsetAppliedTarget(Target(40, 65), FittingFormulaName.Estat, 0, null);
+
+            Assert.Equal(new[] { 68d, 68d }, Levels(applied, 65, 150, 9400), new ToleranceComparer());
+            Assert.Equal(new[] { 60d, 60d }, Levels(applied, 40, 150, 9400));
+
+            File.WriteAllLines(Path.Combine(_documents, "EStatBiasOffsets.csv"), new[] { "65,-2,-2" });
+            Assert.Throws<FormatException>(() => new EstatOffsetApplier(Logger.Common(), Documents()).CreateOffsetAppliedTarget(Target(65), FittingFormulaName.Estat, 0, null));
+        }
+
+        [Fact]
+        public void DeconvolutionTakesTheStimulusOutOfTheResponse()
+        {
+            var random = new Random(7);
+            var stimulus = Enumerable.Range(0, 64).Select(_ => random.NextDouble() - 0.5).ToArray();
+            var impulse = new double[64];
+            impulse[0] = 1;
+            impulse[3] = -0.5;
+            impulse[10] = 0.25;
+            // The response is the stimulus circularly convolved with the impulse response.
+            var response = Enumerable.Range(0, 64).Select(n => Enumerable.Range(0, 64).Sum(k => impulse[k] * stimulus[(n - k + 64) % 64])).ToArray();
+
+            var deconvolved = ResponseDeconvolutionHelper.DeconvolveImpulseResponse(stimulus, response);
+
+            Assert.Equal(impulse, deconvolved, new ToleranceComparer());
+            Assert.Equal(new[] { 0d, 156.25, 312.5 }, ResponseDeconvolutionHelper.GetDeconvolutionFrequencySet(64, 20000).Take(3));
+        }
+
+        private sealed class ToleranceComparer : IEqualityComparer<double>
+        {
+            public bool Equals(double x, double y) => Math.Abs(x - y) < 1e-6;
+
+            public int GetHashCode(double obj) => 0;
+        }
+    }
+}
