@@ -376,6 +376,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		TvStreamer			= 7,
 		RemoteMicrophone	= 8,
 		MicrophonePod		= 9,
+
+		// 054 (LE audio device service): the names it gives the same categories.
+		AndroidDevice = Android,
+		IosDevice = Ios,
+		RemoteMic = RemoteMicrophone,
+		MicPod = MicrophonePod
 	}
 
 	public enum PairedDeviceCategoryDefaultSet

@@ -24,6 +24,12 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         /// <summary>
         /// Represents the optimization type supported by Big Whale.
         /// </summary>
-        AcousticModelOptimizationV3
+        AcousticModelOptimizationV3,
+
+        // 054 (fitting services): the vent recommendation's Custom is the vent correction vector optimization (V1); the
+        // feedback canceller's Naive and RefEarSAMO no file numbers or places: the next numbers.
+        Custom = AcousticModelOptimizationV1,
+        Naive = 4,
+        RefEarSAMO = 5
     }
 }

@@ -15,7 +15,11 @@ namespace PRINOZO.Fitting.Services.ReceiverChange
     public enum ComponentStateAfterReceiverChange
     {
         FullyCompatible,
-        InvalidFeatureAndServices
+        InvalidFeatureAndServices,
+
+        // The names the receiver change gives the same two results.
+        Unchanged = FullyCompatible,
+        Changed = InvalidFeatureAndServices
     }
 
     public interface IReceiverChangeFittingService : IFittingService

@@ -14,6 +14,9 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
         Scanner = Disable,
         Enabled = EnableInBondableMode,
         TemporarilyDisabled = DisableAndRetainExistingE2EConnections,
-        E2eEnabled = DisableAndRetainExistingE2EConnections
+        E2eEnabled = DisableAndRetainExistingE2EConnections,
+
+        // 054 (LE audio device service): pairing mode, the bondable state.
+        EnabledAndDiscoverable = EnableInBondableMode
     }
 }

@@ -290,7 +290,7 @@ namespace PRINOZO.Fitting.Services.SelfCheck.Implementation
                     new DigitalInstrumentValues { [_selfCheckTimeStampParameter] = newTimeStamp }, MirroredParameterOption.Queue, true);
 
                 // Committed and flashed so the time stamp is stored on the device.
-                await DigitalParameterAccess.CommitWritesAsync(writeFlashAfterCommit: true).ConfigureAwait(false);
+                await DigitalParameterAccess.CommitWritesAsync().ConfigureAwait(false);
             }
         }
 

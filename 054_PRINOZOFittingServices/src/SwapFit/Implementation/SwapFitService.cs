@@ -22,7 +22,6 @@ using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-using PRINOZO.VirtualFitting.Features.FittingVariation;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.MirrorChangesSuppression;
@@ -171,7 +170,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation
                     await _receiverChangeFittingService.ChangeReceiverAsync(destinationMatrix,
                                                                             firmwareControl,
                                                                             acousticOptionChoices,
-                                                                            isSwapfitting: true)
+                                                                            skipSwapFitStep: true)
                                                        .ConfigureAwait(false);
                 }
                 else
@@ -365,7 +364,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation
             // The target comes from the source aid's modeled output rather than its formula, so
             // the destination reproduces what the patient actually heard.
             ITarget sourceTarget = GetTargetFromSourceAidResponse(sourceVirtualHearingAid, presetMapping.SourceIndex, presetMapping.DestinationIndex);
-            _bestFitService.ApplyBestFitAndEnvironmentSingle(presetMapping.DestinationIndex, sourceTarget, TargetMatchContext.SwapFit, isSwapfitting: true);
+            _bestFitService.ApplyBestFitAndEnvironmentSingle(presetMapping.DestinationIndex, sourceTarget, TargetMatchContext.SwapFit, skipMemoryOffset: true);
         }
 
         private void TargetMatchDestinationAid(IVirtualHearingAid sourceVirtualHearingAid, IReadOnlyList<PresetMapping> presetMap)
@@ -384,7 +383,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation
             var starNormalPresetIndex = _environmentsFeature.GetStarNormalPresetIndex();
             // The streaming target is generated from the formula at 50, 65 and 80 input levels
             // plus 200 for the maximum output. It is matched last, after every per-preset match.
-            ITarget streamingTarget = _targetGenerationService.GenerateTargetForFittingFormula(fittingFormulaName, starNormalPresetIndex, new List<int>(new[] {50, 65, 80, 200}), CouplerMode.Hearts, LevelUnit.DBSPL, inputStimulusType: InputStimulusType.Speech, environment: EnvironmentName.Streaming);
+            ITarget streamingTarget = _targetGenerationService.GenerateTargetForFittingFormula(fittingFormulaName, starNormalPresetIndex, new List<int>(new[] {50, 65, 80, 200}), CouplerMode.Hearts, LevelUnit.DBSPL, inputStimulusType: InputStimulusType.Speech, environmentOverride: EnvironmentName.Streaming);
             _targetMatchBestFitSubService.ApplyStreamingTargetMatch(streamingTarget, TargetMatchContext.SwapFit, BinauralSynchronizationKey);
         }
 

@@ -11,6 +11,10 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation
         None = 0,
         Tier = 0b00000001,
         Product = 0b00000010,
-        Firmware = 0b00000100
+        Firmware = 0b00000100,
+
+        // 054 (product update): FirmwareUpdate is Firmware; PlatformUpdate, which no file numbers, the next free bit.
+        FirmwareUpdate = Firmware,
+        PlatformUpdate = 0b00001000
     }
 }
