@@ -158,7 +158,7 @@ namespace PRINOZO.Fitting.HearingAid
             // bindings.
             virtualHearingAid.VirtualHearingAidCreationData.ParameterPropertyAndQuantizationAccess.UpdateAccess(digitalParameterAccess);
             virtualHearingAid.VirtualHearingAidCreationData.UpdateInitialParameterValueProvider(initialParameterValueProvider);
-            // ignoreInitialDeviceConfiguration is false here. The caller-supplied
+            // notifyServicesAboutCorrectingParameters is false here. The caller-supplied
             // pendingParameterValues are used as given, and this overload never generates them.
             var hearingAidController = new HearingAidController(firmwareControl, 
                 virtualHearingAid, 
@@ -169,7 +169,7 @@ namespace PRINOZO.Fitting.HearingAid
                 modelDependentComponentDiscoveryMechanism, 
                 logger,
                 hearingAidControllerData,
-                ignoreInitialDeviceConfiguration: false,
+                notifyServicesAboutCorrectingParameters: false,
                 shouldAutoCommitInitialChanges: shouldAutoCommitInitialChanges);
             // Services that need async setup are initialized sequentially before the controller is
             // returned, so callers never receive a half-initialized controller.
@@ -274,7 +274,7 @@ namespace PRINOZO.Fitting.HearingAid
                 modelDependentComponentDiscoveryMechanism, 
                 logger,
                 hearingAidControllerData,
-                ignoreInitialDeviceConfiguration: true,
+                notifyServicesAboutCorrectingParameters: true,
                 shouldAutoCommitInitialChanges: shouldAutoCommitInitialChanges);
             await InitializeServicesAsync(hearingAidController).ConfigureAwait(false);
             return hearingAidController;
@@ -365,7 +365,7 @@ namespace PRINOZO.Fitting.HearingAid
                 modelDependentComponentDiscoveryMechanism, 
                 logger,
                 hearingAidControllerData,
-                ignoreInitialDeviceConfiguration: false);
+                notifyServicesAboutCorrectingParameters: false);
             await InitializeServicesAsync(hearingAidController).ConfigureAwait(false);
             return hearingAidController;
         }
@@ -459,7 +459,7 @@ namespace PRINOZO.Fitting.HearingAid
                 modelDependentComponentDiscoveryMechanism, 
                 logger,
                 hearingAidControllerData,
-                ignoreInitialDeviceConfiguration: false);
+                notifyServicesAboutCorrectingParameters: false);
             await InitializeServicesAsync(hearingAidController).ConfigureAwait(false);
             return hearingAidController;
         }

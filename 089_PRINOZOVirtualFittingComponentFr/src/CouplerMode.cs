@@ -35,5 +35,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Hac,
         Open1cc,
         Vented,
+
+        // 054 (ANSI test): the coupler of its reference test gain, which no file gives: a distinct member.
+        Gain,
     }
 }

@@ -10,5 +10,8 @@ namespace PRINOZO.Common.DataAccess.VoiceIndicatorLanguage
         Gen2 = 2,
         StageTwo = 3,
         SsiLanguage_Reserved4 = 4,
+
+        // 054 (pre-napa speech language loading): the generation its voice sets carry; no file numbers it: the next number.
+        UpdateVoiceSet = 5,
     }
 }

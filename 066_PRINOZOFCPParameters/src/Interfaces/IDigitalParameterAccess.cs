@@ -10,7 +10,8 @@ namespace PRINOZO.FCP.Parameters.Interfaces
     /// they are committed to the device or rolled back.
     /// </summary>
     public interface IDigitalParameterAccess : IParameterMetadataProvider,
-                                               IParameterValueIsOutOfRangeNotifier, IDigitalParameterValuesQuantizer
+                                               IParameterValueIsOutOfRangeNotifier, IDigitalParameterValuesQuantizer,
+                                               IParameterPropertyAndQuantizationAccess
     {
         DigitalInstrumentValues ReadValues(bool verify = true, bool preferVolatileWhenAvailable = true);
 

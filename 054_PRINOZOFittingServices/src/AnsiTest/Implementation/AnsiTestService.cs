@@ -6,6 +6,7 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel;
+using PRINOZO.Common.EAModel.AcousticTranslations;
 using PRINOZO.Common.EAModel.Inputs;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
@@ -23,6 +24,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.AEC;
 using PRINOZO.VirtualFitting.Features.AudioInput;
 using PRINOZO.VirtualFitting.Features.Directionality;
+using DirectionalityMode = PRINOZO.VirtualFitting.Features.Directionality.DirectionalityMode;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.Framework;
@@ -657,7 +659,7 @@ namespace PRINOZO.Fitting.Services.AnsiTest.Implementation
                     // contexts are refreshed, so the aid uses the full on gain volume from the
                     // parameter file.
                     var t_piccolo = _hearingAidController.FirmwareControl.Piccolo;
-                    var t_reset_current_memory = t_piccolo.VirtualCommands.RefreshMemory.CreateRefreshCurrentMemoryCommand(VolumeResetOption.InternalAndExternalControl); ;
+                    var t_reset_current_memory = t_piccolo.VirtualCommands.RefreshMemory.CreateRefreshCurrentMemoryCommand(VolumeResetOption.ForceResetLevel); ;
                     var t_broadcast_context_refresh = t_piccolo.Services.Programming.Lpi.RefreshContextsV1.CreateRefreshAllContextsCommand();
                     // Both commands go in one batch so the reset and the refresh reach the device
                     // together.
@@ -940,6 +942,15 @@ namespace PRINOZO.Fitting.Services.AnsiTest.Implementation
 
             // These writes are not committed here; they rely on a later commit.
             _digitalParameterAccess.WriteValues(writeableGtkDivs, MirroredParameterOption.MatchValueInverse, true);
+        }
+
+        /// <summary>
+        /// The low frequency roll-off of the telecoil memories during the reference test is given in no file: refused
+        /// (a stand-in, so the live reference test ends with this exception).
+        /// </summary>
+        private Task ApplyLowFrequencyRollOffInTelecoilMemoriesAsync()
+        {
+            throw new NotSupportedException("The low frequency roll-off of the telecoil memories is not part of this source.");
         }
 
         /// <summary>

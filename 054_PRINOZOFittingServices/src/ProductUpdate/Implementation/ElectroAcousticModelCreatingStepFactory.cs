@@ -73,7 +73,7 @@ namespace PRINOZO.Fitting.Services.ProductUpdate.Implementation
 				_hearingAidControllerData
 					.FirmwareControl
 					.GetComponent<IFirmwareConfigurationCommand>()
-					.GetFirmwareConfigurationVersion(useVolatileReadWhenAvailable: false);
+					.GetFirmwareConfigurationVersion(forceRead: true);
 
 			var step = new ElectroAcousticModelCreatingStep(
 					new DefaultModelInputFactory(_hearingAidControllerData.DataAccess),

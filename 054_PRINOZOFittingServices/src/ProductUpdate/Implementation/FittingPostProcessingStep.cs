@@ -150,7 +150,7 @@ namespace PRINOZO.Fitting.Services.ProductUpdate.Implementation
 						_targetHearingAidConfiguration)));
 
 			// Generic way of writing to target device; do not use a protocol command (like) FCP Param Updater/HC for this.
-			targetDeviceAccess.WriteValues(fittingValues, MirroredParameterOption.CommitToImmediate, verify: true);
+			targetDeviceAccess.WriteValues(fittingValues, MirroredParameterOption.CommitToImmediate);
 			// Writes are staged by WriteValues and reach the device only on this commit, so both
 			// calls must stay paired and ordered.
 			await targetDeviceAccess.CommitWritesAsync(verify: true).ConfigureAwait(false);

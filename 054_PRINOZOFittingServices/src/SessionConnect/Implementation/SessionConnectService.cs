@@ -189,7 +189,7 @@ namespace PRINOZO.Fitting.Services.SessionConnect.Implementation
             {
                 // Snapshot of the source aid as a single-side serialization; parameters are
                 // removed from it before it is deserialized into this aid.
-                var readOnlyModeledInstrumentValues = sourceHearingAidController.VirtualHearingAid.SerializationOrchestrator.Serialize(isBinauralSerialization: false);
+                var readOnlyModeledInstrumentValues = sourceHearingAidController.VirtualHearingAid.SerializationOrchestrator.Serialize();
                 // The list is copied so the per-call additions below never change the shared
                 // static list.
                 var aidIsKingParameters = _aidIsKingParameters.ToList();

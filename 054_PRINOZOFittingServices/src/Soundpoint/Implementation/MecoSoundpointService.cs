@@ -156,7 +156,7 @@ namespace PRINOZO.Fitting.Services.Soundpoint.Implementation
                 patientData,
                 targetPreferences,
                 modeledValueMapper,
-                _digitalParameterAccess ?? _virtualHearingAidCreationData.ParameterPropertyAndQuantizationAccess,
+                (IParameterPropertyAndQuantizationAccess)_digitalParameterAccess ?? _virtualHearingAidCreationData.ParameterPropertyAndQuantizationAccess,
                 GetType().Name);
         }
 

@@ -64,10 +64,10 @@ namespace PRINOZO.Fitting.Services.SpeechLanguageLoading.Implementation
 
                 // Update device and navigator
                 voiceLanguage = new VoiceSet(
-                    language.Name,
-                    null,
                     speechSetIdentifier,
-                    _partProvider.GetVoicePhraseList(speechSetIdentifier),
+                    language.Name,
+                    () => _partProvider.GetVoicePhraseList(speechSetIdentifier),
+                    null,
                     ErroneousVoicePhraseGeneration.UpdateVoiceSet);
 
                 // UpdateVoiceSet is synchronous and runs on the thread pool so the commit path is

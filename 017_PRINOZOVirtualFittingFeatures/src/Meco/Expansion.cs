@@ -1,0 +1,11 @@
+namespace PRINOZO.VirtualFitting.Features.Meco
+{
+    /// <summary>
+    /// Positions of the expansion adjustment (written from its caller, the ANSI test service of 054): Off is position 0,
+    /// the position the Meco best fit gives the youngest children and the theatre environment.
+    /// </summary>
+    public enum Expansion
+    {
+        Off = 0
+    }
+}
