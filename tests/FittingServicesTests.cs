@@ -8,9 +8,16 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.Fitting.Services.Framework;
+using PRINOZO.Fitting.Services.ParameterTransformations.Factory;
 using PRINOZO.Fitting.Services.SelfCheck.Implementation;
 using PRINOZO.Fitting.Services.Tinnitus;
+using PRINOZO.Fitting.Services.VentRecommendation;
+using PRINOZO.Fitting.Services.VentRecommendation.Factory;
+using PRINOZO.Fitting.Services.VentRecommendation.Implementation;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
+using PRINOZO.VirtualFitting.Services.Framework.Data;
 using Xunit;
 
 namespace ProFit.Tests.FittingServices
@@ -72,6 +79,98 @@ namespace ProFit.Tests.FittingServices
             Assert.Equal(50, "2".ToSelfCheckGrade().ToPercent());
             Assert.Equal(100, "3".ToSelfCheckGrade().ToPercent());
             Assert.Equal(-1, "0".ToSelfCheckGrade().ToPercent());
+        }
+
+        /// <summary>Answers each member by name (a property by its getter, get_X) from Values, else with the default.</summary>
+        public class Answers : DispatchProxy
+        {
+            public Dictionary<string, Func<object[], object>> Values { get; } = new();
+
+            public static T Create<T>(params (string Member, Func<object[], object> Answer)[] answers)
+            {
+                var proxy = DispatchProxy.Create<T, Answers>();
+                foreach (var answer in answers)
+                {
+                    ((Answers)(object)proxy).Values[answer.Member] = answer.Answer;
+                }
+
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (Values.TryGetValue(targetMethod.Name, out var answer))
+                {
+                    return answer(args);
+                }
+
+                return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+            }
+        }
+
+        private static FittingServiceFactoryContext Context(IHearingAidConfiguration configuration, FirmwareConfigurationVersion version,
+            IEnumerable<PRINOZO.VirtualFitting.Features.Framework.IFeature> features, IReadOnlyDictionary<string, ServiceData> serviceData) =>
+            new FittingServiceFactoryContext(configuration, version, null, null, null,
+                Array.Empty<PRINOZO.VirtualFitting.Services.Framework.IVirtualFittingService>(), features, serviceData, null, PRINOZO.Common.Logging.Logger.Common(), null);
+
+        private class MeasuredData : IVentRecommendationDataProvider, IVentRecommendationMachineLearningDataProvider
+        {
+            // Two candidate vent sizes; the second weighs channel n by n, so it predicts the larger vent effect.
+            public IReadOnlyList<IReadOnlyList<double>> PredictionModelValues { get; } =
+                Enumerable.Range(0, 21).Select(row => (IReadOnlyList<double>)new double[] { 1, row }).ToList();
+
+            public IReadOnlyList<double> PredictionModelBiasValues { get; } = new double[] { 10, -10 };
+
+            public Task<IReadOnlyList<double>> GetFeedbackCancellerStimulusAsync() => Task.FromResult<IReadOnlyList<double>>(new double[1]);
+
+            public Task<IReadOnlyList<double>> GetMicrophoneResponseToFeedbackCancellerStimulusAsync() => Task.FromResult<IReadOnlyList<double>>(new double[1]);
+
+            public Spectrum GetMaxStableGain() => new Spectrum(Enumerable.Range(100, 26).Select(i => (double)i), SpectrumDefinition.WolaChannelCentersWithEndpoints);
+        }
+
+        [Fact]
+        public async Task VentRecommendationPicksTheLargestPredictedVentEffectAndKnowsWhenTheAidAlreadyUsesIt()
+        {
+            var ventVectorIndex = 1;
+            var optimization = Answers.Create<IAcousticModelOptimizationV1SubFeature>(("get_IsMeasuredVentCorrectionEnabled", _ => true), ("get_MeasuredVentVectorIndex", _ => ventVectorIndex));
+            var feature = Answers.Create<IMeasuredRealEarDataFeature>(("get_SupportedAcousticModelOptimizationType", _ => AcousticModelOptimizationType.Custom),
+                                                                        ("get_AcousticModelOptimizationSubFeature", _ => optimization));
+            var configuration = Answers.Create<IHearingAidConfiguration>(("get_Side", _ => Side.Left));
+            var context = Context(configuration, new FirmwareConfigurationVersion(20, 1, 1, 1, 0), new[] { feature }, null);
+            var factory = new VentRecommendationServiceFactory();
+            Assert.True(factory.IsComponentSupportedFor(context));
+            var service = (IVentRecommendationService)factory.CreateComponent(context);
+            DependencyResolver.Resolve(new object[] { service }, new object[] { feature, configuration });
+            var data = new MeasuredData();
+            CoherenceCalculationFunction coherence = (stimulus, response) => Enumerable.Repeat(0.25, 2048).ToList();
+
+            var optimized = await service.DetermineVentOutRecommendationOnThisSideAsync(new VentAlgorithmCandidateService(data, data), coherence);
+            ventVectorIndex = 0;
+            var notOptimized = await service.DetermineVentOutRecommendationOnThisSideAsync(new VentAlgorithmCandidateService(data, data), coherence);
+
+            Assert.Equal((1, true), (optimized.VentCorrectionVectorIndex, optimized.IsCurrentVentOutModelingAlreadyOptimized));
+            Assert.Equal((1, false), (notOptimized.VentCorrectionVectorIndex, notOptimized.IsCurrentVentOutModelingAlreadyOptimized));
+        }
+
+        [Fact]
+        public void AppleChangeNotificationRaisesTheProgramVersionOnlyWhenMemoriesAreEnabledOrDisabled()
+        {
+            var version = new ParameterIdentifier("HIP_ProgramDataVersion");
+            var context = Context(null, new FirmwareConfigurationVersion(8, 1, 1, 1, 0), Array.Empty<PRINOZO.VirtualFitting.Features.Framework.IFeature>(),
+                new Dictionary<string, ServiceData> { ["AppleChangeNotificationParameterTransformingService"] = new ServiceData() });
+            var factory = new AppleChangeNotificationParameterTransformingServiceFactory();
+            Assert.True(factory.IsComponentSupportedFor(context));
+            var service = (IParameterTransformingFittingService)factory.CreateComponent(context);
+            var access = Answers.Create<IDigitalParameterAccess>(("get_AvailableSimpleParameterNames", _ => new[] { version }),
+                                                                 ("ReadValues", args => new DigitalInstrumentValues { [version] = 6 }));
+            DependencyResolver.Resolve(new object[] { service }, new object[] { access });
+
+            var memoryEnabled = service.TransformParameters(new ReadOnlyModeledInstrumentValues { [new ParameterIdentifier("MemoryEnable", 2)] = true });
+            var gainChanged = service.TransformParameters(new ReadOnlyModeledInstrumentValues { [new ParameterIdentifier("GTK1", 2)] = 3 });
+
+            Assert.Equal(2, memoryEnabled.Count);
+            Assert.Equal(7, memoryEnabled[version]);
+            Assert.False(gainChanged.ContainsKey(version));
         }
     }
 }

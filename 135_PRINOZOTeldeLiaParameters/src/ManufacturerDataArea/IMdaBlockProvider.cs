@@ -49,5 +49,6 @@ namespace PRINOZO.TeldeLia.Parameters.ManufacturerDataArea
         int TalnomexBasedAcousticModelingVersionNumber { get; }
         int TalnomexBasedAcousticModelingIndex { get; }
         bool IsTalnomexBasedAcousticModelingEnabled { get; }
+        bool IsScifAllowed { get; }
     }
 }
