@@ -28,5 +28,11 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
 
         // 004: the Talnomex based acoustic modeling service's spelling; it logs itself as the AMO2 algorithm.
         Automatic = AcousticModelOptimizationV2,
+
+        // 054 (fitting services): the vent recommendation's Custom is the vent correction vector optimization (V1); the
+        // feedback canceller's Naive and RefEarSAMO no file numbers or places: the next numbers.
+        Custom = AcousticModelOptimizationV1,
+        Naive = 4,
+        RefEarSAMO = 5
     }
 }
