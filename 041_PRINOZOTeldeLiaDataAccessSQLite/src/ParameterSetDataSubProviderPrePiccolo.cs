@@ -384,7 +384,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 			// value wins. Each cache holds at most two configuration and firmware pairs.
 			IConcurrentCache<Tuple<IHearingAidConfiguration, FirmwareConfigurationVersion>, IAnchoredInstrumentElementValues> upspAndParameterPaths =
 				_applicationCache.GetCache<Tuple<IHearingAidConfiguration, FirmwareConfigurationVersion>, IAnchoredInstrumentElementValues>(cacheName,
-					maxCacheSize: 2);
+					capacity: 2);
 			try
 			{
 				// The database is only queried when this configuration and firmware pair is not
@@ -416,22 +416,22 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 						hearingAidConfigurationId: 21001,
 						crosDeviceType: instrumentConfiguration.CrosDeviceType,
 						side: Side.Right,
-						uSBCommEnclosureSerialNumber: null,
+						hardwareParameterSetStyle: instrumentConfiguration.HardwareParameterSetStyle,
 						productProfile: "Turkey Plus",
 						tier: Tier.Flagship,
 						style: Style.ITE,
 						matrix: new Matrix(115, 50),
-						genericBtCode: "M",
-						legacyRicType: 87,
+						matrixPowerLevel: "M",
+						legacyDesignGroupId: instrumentConfiguration.LegacyDesignGroupId,
 						connectivityCapabilities: instrumentConfiguration.ConnectivityCapabilities,
 						isRechargeable: instrumentConfiguration.IsRechargeable,
 						legacyProductFamilyId: 1140,
 						legacyCircuitFeaturePackageId: 2401,
 						circuitConfiguration: instrumentConfiguration.CircuitConfiguration,
 						allowedRicReceiverTypes: instrumentConfiguration.AllowedRicReceiverTypes,
-						sortName: "Tulum",
+						programReleased: instrumentConfiguration.ProgramReleased,
 						tierSortOrder: instrumentConfiguration.TierSortOrder,
-						isRelicIncluded: false);
+						isHearingProtection: instrumentConfiguration.IsHearingProtection);
 				}
 				else
 				{

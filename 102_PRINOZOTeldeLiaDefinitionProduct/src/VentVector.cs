@@ -95,6 +95,15 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         }
 
         /// <summary>
+        /// The BTE vent vectors: no file of this source names them (BTE styles are not fitted here),
+        /// so this refuses every lookup.
+        /// </summary>
+        public static Enum LookupVentVectorBte(BteConnector bteConnector, Earpiece earpiece, ModelingVent modelingVent, Earbud earbud)
+        {
+            throw new NotSupportedException($"No BTE vent vector is known for {bteConnector}, {earpiece}, {modelingVent}, {earbud}.");
+        }
+
+        /// <summary>
         /// Reads a vent vector index (as the instrument stores it) by the table of the shell code:
         /// RIC, stock CIC, or custom. Any other shell code or index gives unknown options.
         /// </summary>

@@ -3,6 +3,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
     using System.Collections.Generic;
     using System.Linq;
     using PRINOZO.Common.ComponentFramework.Data;
+    using PRINOZO.Common.Parameters.MemoryModel.Entity;
 
     /// <summary>Represents extensions to the <see cref="ILogicalParameterCodec"/>.</summary>
     public static class LogicalParameterCodecExtensions
@@ -60,6 +61,29 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             }
 
             return quantizedValues;
+        }
+
+        /// <summary>
+        /// Decodes the values of the given elements, which stand in <paramref name="data"/> in the order given, by element key.
+        /// </summary>
+        /// <param name="logicalParameterCodec">Specifies the <see cref="ILogicalParameterCodec"/> to decode with.</param>
+        /// <param name="data">Specifies the encoded element values.</param>
+        /// <param name="elementKeys">Specifies the keys of the encoded elements, in the order of their values.</param>
+        /// <param name="elementDefinitionStorage">Specifies the <see cref="IElementDefinitionStorage"/> holding the definitions of the elements.</param>
+        /// <returns>Returns the decoded value of each element.</returns>
+        public static IDictionary<ElementKey, object> DecodeElementValues(this ILogicalParameterCodec logicalParameterCodec, byte[] data, IEnumerable<ElementKey> elementKeys, IElementDefinitionStorage elementDefinitionStorage)
+        {
+            var keys = elementKeys.ToList();
+            var definitions = keys.Select(key => elementDefinitionStorage.GetDefinitionFor(key)).ToList();
+            var decoded = logicalParameterCodec.DecodeParameters(data, definitions);
+            var values = new Dictionary<ElementKey, object>(keys.Count);
+
+            for (var i = 0; i < keys.Count; i++)
+            {
+                values[keys[i]] = decoded[definitions[i]].DecodedValue;
+            }
+
+            return values;
         }
     }
 }
