@@ -227,6 +227,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         CurrentBoot = 0,
         Partition1 = 1,
         Partition2 = 2,
+
+        // The spellings the DFU rollback helper (086) uses for these partitions.
+        ActivePartition = CurrentBoot,
+        First = Partition1,
+        Second = Partition2,
     }
     
     public enum ReinitTargetMemoriesV1 : int
@@ -566,6 +571,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Partition2 = 2,
         Inactive = 3,
         Active = 4,
+
+        // The spellings the DFU rollback helper (086) uses for these partitions.
+        FirstPartition = Partition1,
+        SecondPartition = Partition2,
     }
     
     public enum ShutdownReasons : int

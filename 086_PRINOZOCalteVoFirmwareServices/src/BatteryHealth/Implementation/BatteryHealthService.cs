@@ -28,6 +28,9 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
     {
         private const ushort BatteryLogVolumeId = 16981;
 
+        // The log is read whole: from its start, as far as the command's 24-bit length reaches.
+        private const uint WholeLogLength = 0xFFFFFF;
+
         private readonly IDevGetInactiveFirmwareVersionV1Command _inactiveFirmwareVersionV1Command;
         private readonly IDevGetFirmwareVersionV1Command _activeFirmwareVersionV1Command;
         private readonly IAfsReadV1Command _readLogCommand;
@@ -80,7 +83,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
             _categorizedLogger.Info("Reading Battery Log from the aid...");
             // The same volume and file type are read again with an extra false argument for the
             // inactive partition.
-            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog).ConfigureAwait(false);
+            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, true, 0, WholeLogLength).ConfigureAwait(false);
 
             // Read
             var lifetimeHoursForAid = await ReadLifetimeHoursForAid().ConfigureAwait(false);
@@ -121,7 +124,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 
             var inactiveBatteryLogVersion = inactiveVersion.GetBatteryLogVersion();
 
-            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, false).ConfigureAwait(false);
+            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, false, 0, WholeLogLength).ConfigureAwait(false);
 
             _categorizedLogger.Info("Evaluating Pre DFU Battery Health...");
 

@@ -728,7 +728,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
             }
 
             var (deviceConnection2, protocol2) = 
-                await ConnectAndGetProtocolAsync(programmableDevice, categorizedLogger, maxConnectionAttempts: maxConnectionAttempts,
+                await ConnectAndGetProtocolAsync(programmableDevice, categorizedLogger, initialConnectionMaxAttempts: maxConnectionAttempts,
                     cancellationToken: cancellationToken).ConfigureAwait(false);
 
             // Prefers the identity from the new connection, and falls back to the one read before

@@ -31,8 +31,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.ProductInitialization.Implementation
 
             // RAM values are mirrored into NVM so the initial settings persist after power loss.
             _digitalParameterAccess.WriteValues(digitalInstrumentValues,
-                   applyRamNvmMirroring: MirroredParameterOption.SetRamToNvmValue,
-                                                disconnectListeners: true);
+                   mirroredParameterOption: MirroredParameterOption.SetRamToNvmValue);
             // Nothing reaches the device until this commit; the write call only stages values.
             await _digitalParameterAccess.CommitWritesAsync(true).ConfigureAwait(false);
         }
