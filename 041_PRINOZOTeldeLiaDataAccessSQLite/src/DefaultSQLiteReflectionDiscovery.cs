@@ -12,7 +12,7 @@ namespace PRINOZO.Common.DataAccess.Discovery
     /// <summary>
     /// Builds the data access bundle from the types of this assembly: every repository provider that
     /// supports the context contributes its component, and every data provider of a
-    /// "*.DataAccess.SQLite" namespace (a class implementing a provider interface) is created when its constructor can be served from the context.
+    /// "*.DataAccess.SQLite" namespace (a class implementing a provider interface) that no repository provider contributes is created when its constructor can be served from the context.
     /// Data providers whose dependencies nothing in the bundle fulfils are left out.
     /// </summary>
     public class DefaultSQLiteReflectionDiscovery
@@ -47,6 +47,7 @@ namespace PRINOZO.Common.DataAccess.Discovery
             var dataProviders = types
                 .Where(type => type.Namespace != null && type.Namespace.EndsWith(".DataAccess.SQLite", StringComparison.Ordinal)
                                && !typeof(RepositoryProvider).IsAssignableFrom(type)
+                               && repositories.All(repository => repository.GetType() != type)
                                && type.GetInterfaces().Any(implemented => implemented.Name.EndsWith("Provider", StringComparison.Ordinal)))
                 .Select(type => Create(type, context, logger))
                 .Where(dataProvider => dataProvider != null)

@@ -90,6 +90,19 @@ namespace PRINOZO.CalteVo.FirmwareControl
             _activeBleApplicationImageParameterKey = new ParameterKey(BankName, BleRamNvmInformationBlockName, ActiveBleApplicationImageParameterName);
             _activeBleParameterSectionParameterKey = new ParameterKey(BankName, BleRamNvmInformationBlockName, ActiveBleParameterSectionParameterName);
         }
+
+        /// <summary>
+        ///	Initializes a new instance of the <see cref = "SimulationParameterDefinitionStorage" /> class.
+        /// </summary>
+        /// <param name="parameterDefinitionStorage">The Parameter Definition Storage that holds the actual definitions.</param>
+        /// <param name="activeBleApplicationImage">Active BLE application image.</param>
+        /// <param name="activeBleParameterSection">Active BLE parameter section.</param>
+        public SimulationParameterDefinitionStorage(IParameterDefinitionStorage parameterDefinitionStorage,
+                                                    SimulatorDefaultImageSelectSize activeBleApplicationImage,
+                                                    SimulatorDefaultSupportSize activeBleParameterSection)
+            : this(parameterDefinitionStorage, (Int32)activeBleApplicationImage, (Int32)activeBleParameterSection)
+        {
+        }
         #endregion Constructors
 
         #region Public members

@@ -154,7 +154,12 @@ namespace PRINOZO.FCP.Parameters.ParameterMapping
             /// <summary>
             ///     The resolver hides inactive parameters completely.
             /// </summary>
-            Hide
+            Hide,
+
+            /// <summary>
+            ///     The spelling the mobile simulator (084) uses: every name distinct, the inactive variants prefixed.
+            /// </summary>
+            ParameterNamesMustBeDistinct = Prefix
         }
     }
 }

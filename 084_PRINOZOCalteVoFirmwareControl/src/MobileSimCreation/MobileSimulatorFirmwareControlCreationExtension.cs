@@ -40,6 +40,7 @@ using PRINOZO.FCP.Parameters.ParameterMapping;
 using PRINOZO.TeldeLia.DataAccess.SQLite.ConnectionProvider;
 using PRINOZO.Common.Parameters.NameResolvers;
 using PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 
 namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
 {
@@ -61,7 +62,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
         {
             get
             {
-                return new ManualCommandDiscoveryMechanism(componentsToUse: new List<DeviceComponentFactory>() {
+                return new ManualCommandDiscoveryMechanism(availableComponents: new List<DeviceComponentFactory>() {
                     new HearingAidConfigurationAccessFactory(),
                     new FirmwareVersionProviderFactory() });
             }
@@ -128,7 +129,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
             var protocol = new SimulatedProtocol(firmwareConfigurationVersion, logger);
             try
             {
-                var metadataProvider = ManufacturerDataArea.DefaultMdaSet.CreateForSimulation(commonDataPath, logger.BindCategory(typeof(IFirmwareControl)));
+                IFirmwareMetadataProvider metadataProvider = ManufacturerDataArea.DefaultMdaSet.CreateForSimulation(commonDataPath, logger.BindCategory(typeof(IFirmwareControl)));
                 metadataProvider = AddMetadataProviderFixes(metadataProvider);
 
                 var nameResolver = DefaultParameterNameResolver.Common;
@@ -157,7 +158,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
                 var dpa = DigitalParameterAccessFactory.Common.Create(
                         protocol: protocol,
                         parameterMap: parameterMap,
-                        parameterDefinitionStorage: parameterDefinitionStorage,
+                        definitionStorage: parameterDefinitionStorage,
                         configuration: dpaConfiguration,
                         firmwareConfigurationVersion: firmwareConfigurationVersion);
 
@@ -165,9 +166,9 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
                 return new PRINOZO.FCP.FirmwareControl.FirmwareControl(
                         protocol: protocol,
                         commandDiscovery: generalCommandDiscovery,
-                        metadataProvider: dpa,
-                        serializerFactory: new ReflectionParameterSerializerFactory(),
-                        firmwareMetadataProvider: metadataProvider,
+                        parameterProvider: dpa,
+                        serializationMode: new ReflectionParameterSerializerFactory(),
+                        ssiMetadataProvider: metadataProvider,
                         writableDataPath: writableDataPath,
                         firmwareConfigurationVersion: firmwareConfigurationVersion,
                         firmwareControlCreationData: null,
