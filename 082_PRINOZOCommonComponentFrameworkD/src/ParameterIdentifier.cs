@@ -413,6 +413,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
             // Convert.ToByte throws OverflowException on a negative number such as "NvmMemory-1".
             return success ? Convert.ToByte(presetNumberOneIndexed) : NoPreset;
         }
+
+        // The tone and noise generator parameters the volume-control tone demo indicator (022) names; each stands
+        // under its own name (a guess: no file gives their names otherwise).
+        public static readonly ParameterIdentifier SineGenerator_01_Enable = new ParameterIdentifier("SineGenerator_01_Enable");
+        public static readonly ParameterIdentifier SineGenerator_01_Frequency = new ParameterIdentifier("SineGenerator_01_Frequency");
+        public static readonly ParameterIdentifier NoiseGenerator_01_User_Preset = new ParameterIdentifier("NoiseGenerator_01_User_Preset");
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto;
 
 namespace PRINOZO.Common.EAModel.SharedCalculations
 {
@@ -6,7 +7,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
     /// Runs the omni and directional adaptive-filter predictions and works out the stable-gain
     /// curves and their validity flags.
     /// </summary>
-    public class MsgPred_EstimateMSG
+    public partial class MsgPred_EstimateMSG
     {
         /// <summary>
         /// Maximum absolute value for impulse response valid check.

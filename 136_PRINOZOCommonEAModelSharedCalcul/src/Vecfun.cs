@@ -417,6 +417,30 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
     }
 
     /// <summary>
+    /// Adds numberOfElements values from firstElement into sum; the caller must set it to zero first.
+    /// </summary>
+    public void FloatSum(uint numberOfElements, uint firstElement, ref float sum)
+    {
+      uint lastElement = Math.Min(numberOfElements + firstElement, GetLength);
+      for (uint i = firstElement; i < lastElement; i++)
+      {
+        sum = sum + array[i];
+      }
+    }
+
+    /// <summary>
+    /// Adds value to numberOfElements values from firstElement, as FloatScale multiplies them.
+    /// </summary>
+    public void FloatAddValue(uint numberOfElements, uint firstElement, float value)
+    {
+      uint lastElement = Math.Min(numberOfElements + firstElement, GetLength);
+      for (uint i = firstElement; i < lastElement; i++)
+      {
+        array[i] += value;
+      }
+    }
+
+    /// <summary>
     /// Accumulates into sumSqr; the caller must set it to zero first.
     /// </summary>
     public void FloatSumSqr(uint numberOfElements, ref float sumSqr)
@@ -687,6 +711,25 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
         }
       }
       return belowMaxValue && nonZeroSample;
+    }
+
+    /// <summary>
+    /// As the check above, and every value is also at least stimulusMin.
+    /// </summary>
+    public Boolean FloatCheckVector(
+      uint numberOfElements,
+      float absoluteMaximumValue,
+      float stimulusMin,
+      float nonZeroValue)
+    {
+      for (uint i = 0; i < numberOfElements; i++)
+      {
+        if (array[i] < stimulusMin)
+        {
+          return false;
+        }
+      }
+      return FloatCheckVector(numberOfElements, absoluteMaximumValue, nonZeroValue);
     }
 
     public Boolean FloatCheckAllZeroVector(

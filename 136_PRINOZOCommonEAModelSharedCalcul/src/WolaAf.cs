@@ -9,7 +9,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
   /// Frequency-domain adaptive echo filter with one complex coefficient vector per tap per
   /// sub-band.
   /// </summary>
-  public class WolaAf
+  public partial class WolaAf
   {
     public double echoReturnLoss;
     const float LC_SMOOTHING_TIMECONSTANT = 0.00955f;
@@ -174,13 +174,13 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
           coefficientsUpdate.complexMatrix[i].ComplexRealScale(adaptationSpeed, coefficientsUpdate.complexMatrix[i]);
         }
 
-        coefficients.Add(GetNumberOfTaps, firstCoefficientToUpdate, coefficientsUpdate, coefficients);
+        AddUpdateToTapsToUpdate(coefficientsUpdate);
 
         if (roundCoefYesNo)
         {
           for (uint i = 0; i < coefficients.GetNumberOfVectors; i++)
           {
-            coefficients.complexMatrix[i].ComplexRoundTwoBits(LC_MAX_COEF_VALUE, LC_COEF_BITS);
+            coefficients.complexMatrix[i].ComplexRoundTwoBits(LC_MAX_COEF_VALUE, coefficientBits);
           }
         }
       }

@@ -22,5 +22,27 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         ScriptStoreCompressedParametersV1a = 0x0E,
         ScriptRestoreParametersV1a = 0x0F,
         ScriptRestoreContextsV2 = 0x10,
+
+        // Capabilities of another generation that the DFU parameter scripts (022) name: the capability of the generated
+        // opcode their script element writes (a save's capability is its restore half, as ScriptRestoreFileV1 for the
+        // file save; an update's its store half); the one no opcode gives takes the next number (a guess).
+        SaveFileById = ScriptRestoreFileV1,
+        SaveParameterToAfs = ScriptSaveParameterV1,
+        SaveParameterInContextById = ScriptSaveParameterV1,
+        SaveParameterArrayByIdToAfs = ScriptSaveParameterArrayV1,
+        SaveParameterArrayInContextById = ScriptSaveParameterArrayV1,
+        SaveArrayUnencoded = ScriptSaveParameterArrayV1,
+        SaveParameterListToAfs = ScriptRestoreParametersV1,
+        SaveParameters = ScriptRestoreParametersV1,
+        SaveGroupByIdToAfs = ScriptRestoreGroupV1,
+        SaveGroupListToAfsByContextId = ScriptRestoreGroupsV1,
+        SaveContextToAfsByTargetIndex = ScriptRestoreContextsV1,
+        SaveContextListToAfsByTargetIndices = ScriptRestoreContextsV2,
+        UpdateDevicePropertyValue = ScriptUpdateParameterV1,
+        UpdateDevicePropertyWithElementIndex = ScriptUpdateParameterArrayV1,
+        SetNextAfsBitstreamLpiScript = ScriptStoreParametersV1,
+        SetNextAfsBitstreamLz4LpiScript = ScriptStoreCompressedParametersV1,
+        CompressedWriteLpiContext = ScriptStoreCompressedParametersV1,
+        UpdateParameterArrayByIdWithOrValue = 0x11,
     }
 }

@@ -29,5 +29,28 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         ScriptRestoreGroupsV1 = 0xE5,
         ScriptRestoreParametersV1 = 0xE6,
         ScriptRestoreContextsV2 = 0xE7,
+
+        // Opcodes of another generation that the DFU parameter scripts (022) name. Where the name gives the meaning they
+        // are the generated opcodes the script elements write (the file save as SaveFileByIdScriptElement's, the context
+        // saves by target index V1 with one-byte and V2 with two-byte indices); the others take the next numbers (a guess).
+        Afs_SaveFileById = ScriptSaveContextV1,
+        DfuGetScriptOpcodeSaveFileById = ScriptSaveContextV1,
+        SaveParameterInContextById = ScriptSaveParameterV1,
+        SaveParameterArrayInContextById = ScriptSaveParameterArrayV1,
+        CompressedWriteLpiContext = ScriptUpdateCompressedParametersV1,
+        SaveVectorsWithOpID = ScriptSaveContextsV1,
+        SaveVectorsWithOpIDv2 = ScriptSaveContextsV2,
+        Context_SaveByTargetIndexEx = ScriptSaveContextsV1,
+        CreateCheckPointToResumeSourceContextByIds = ScriptSaveContextsV2,
+        UserConfigurationBlockCrc = 0xE8,
+        MemorySet32Bit = 0xE9,
+        RestartCalculationsAndAudio = 0xEA,
+        Nop = 0xEB,
+        GetParameterValueAddressAndSize = 0xEC,
+        WriteParameterValuesWithShifts = 0xED,
+        WriteParameterValues = 0xEE,
+        StartImage = 0xEF,
+        ToneGlideMultiChannel = 0xF0,
+        ToneSteadyStateMultiChannel = 0xF1,
     }
 }

@@ -26,6 +26,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		/// </summary>
 		RicNvm = 10,
 		WearLevel = 11,
+
+		// The radio's firmware flash that the differential DFU (022) names: the BLE radio's nonvolatile memory.
+		RadioFlashFirmware = BleNvm,
 	}
 
 	/// <summary>

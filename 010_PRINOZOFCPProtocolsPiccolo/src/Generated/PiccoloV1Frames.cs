@@ -286,6 +286,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         BatteryLog = 20,
         BondInformationFile = 21,
         NvmBluetoothPairKey = 22,
+
+        // The AFS file of a logical parameter context that the DFU scripts (022) save by id: the context data file.
+        AfsLogicParameters = ContextData,
     }
 
     /// <summary>

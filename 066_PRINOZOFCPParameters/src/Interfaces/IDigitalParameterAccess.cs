@@ -40,5 +40,30 @@ namespace PRINOZO.FCP.Parameters.Interfaces
         void InvalidateCachedVolatileMemory();
 
         DigitalInstrumentValues GetDefaultValuesFor(IEnumerable<ParameterIdentifier> parameterIdentifiers);
+
+        /// <summary>Reads a parameter's value; false, with the default value, when the aid does not have it.</summary>
+        bool TryReadValue<T>(ParameterIdentifier parameterIdentifier, out T value)
+        {
+            value = default;
+            if (!Contains(parameterIdentifier))
+            {
+                return false;
+            }
+
+            value = this.ReadValue<T>(parameterIdentifier);
+            return true;
+        }
+
+        /// <summary>Writes a parameter's value (held until committed); false when the aid does not have it or it is read-only.</summary>
+        bool TryWriteValue(ParameterIdentifier parameterIdentifier, object value)
+        {
+            if (!Contains(parameterIdentifier) || IsReadOnly(parameterIdentifier))
+            {
+                return false;
+            }
+
+            WriteValues(new DigitalInstrumentValues { [parameterIdentifier] = value });
+            return true;
+        }
     }
 }

@@ -62,5 +62,9 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
         /// A D/AY/MO/YR.
         /// </summary>
         DateTime = 9,
+
+        // The type the Tesla feedback canceller's firmware provider (022) gives the stimulus parameter it adds; the
+        // next number (a guess: no file numbers it).
+        Personalized = 10,
     }
 }

@@ -340,7 +340,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential
                 var buildTypeCondition = segment.Conditions?.FirstOrDefault(x => x.Id?.Equals("build", StringComparison.OrdinalIgnoreCase) ?? false);
                 // Segments whose offset is not aligned for differential DFU are never offered as
                 // candidates.
-                if (!segment.Offset.GetIsAddressAlignedForDifferentialDfu())
+                if (!NonvolatileMemoryDataAsset.GetIsAddressAlignedForDifferentialDfu(segment.Offset))
                 {
                     continue;
                 }

@@ -160,7 +160,7 @@ public class LocalDevelopmentBitStreamDataProvider : IDifferentialDfuBitStreamDa
             return null;
         }
         IReadOnlyCollection<IDeviceFirmwareUpdatePackage> sourceFirmwareReleaseHeatSinkCortexDeBundles = _sourceFirmwareVersion.CreateUpdatePackagesFromLocalFirmwareUpdateAssetsPathForVersion(firmwareReleaseLocation!,
-                doDecompressCompleteProgrammingCohesiveUpdateFile: true,
+                preferEmptyVoiceDataFile: false,
                 directoryService: _directoryService);
 
         // Find the packages that match the types in common between the parameter sets.
@@ -191,8 +191,8 @@ public class LocalDevelopmentBitStreamDataProvider : IDifferentialDfuBitStreamDa
         // reuse it without reading the parameter again.
         if (string.IsNullOrEmpty(_parameterSetStyle))
         {
-            _parameterSetStyle = await _digitalParameterAccess.ReadValueAsync<string>(new(nameof(ParameterNamespaces.System),
-                nameof(ParameterNamespaces.System.Parameters.ParameterSetStyle)), true, true).ConfigureAwait(false);
+            _parameterSetStyle = await _digitalParameterAccess.ReadValueAsync<string>(new(PRINOZO.Common.Parameters.ContextId.System.ToString(),
+                nameof(PRINOZO.Common.Parameters.ParameterId.ParameterSetStyle)), true, true).ConfigureAwait(false);
         }
         // The source memory map is built with the common package format version and the parameter
         // set style, so its assets are laid out the same way as the target's.
@@ -427,10 +427,9 @@ public class LocalDevelopmentBitStreamDataProvider : IDifferentialDfuBitStreamDa
         var deFileBytes = directoryService.ReadAllBytes(deFilePathToTry);
         using var completeDecryptedBytesStream = new MemoryStream(deFileBytes);
         using var deflatedAsciiStreamBytes = new ReadonlyChecksummedAsciiByteResourceConsumer(completeDecryptedBytesStream);
-        // The buffer is sized from the consumer's reported length, and the count returned by the
-        // read is discarded.
+        // The buffer is sized from the consumer's reported length.
         var decodedBytesFromAscii = new byte[deflatedAsciiStreamBytes.Length];
-        _ = await deflatedAsciiStreamBytes.ReadBytesAsync(decodedBytesFromAscii, 0, deflatedAsciiStreamBytes.Length).ConfigureAwait(false);
+        await deflatedAsciiStreamBytes.ReadBytesAsync(decodedBytesFromAscii, 0, deflatedAsciiStreamBytes.Length).ConfigureAwait(false);
         return decodedBytesFromAscii;
     }
 }

@@ -298,7 +298,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
                     // The major MDA version comes from the source device's own values. A mismatch
                     // with the known default major version stops the DFU before any script is
                     // produced.
-                    int mdaSoftwareVersionMajorOnDevice = (int)sourceManufacturerValues[ZenrovioManufacturerDataArea.Mda.VersionMajor];
+                    int mdaSoftwareVersionMajorOnDevice = (int)sourceManufacturerValues[Mda.VersionMajor];
 
                     int mdaSwVersionMajorFromSitePackage = (int)MdaDefaults.Common.VersionMajor;
 
@@ -427,11 +427,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
                 ParameterIdentifier eachId = default;
                 // A key that has no identifier of its own falls back to the parameter-level key
                 // with element index -1. A key that resolves neither way is dropped without error.
-                if (elementDefinitionStorage.TryGetParameterIdentifier(eachKey, ref eachId))
+                if (elementDefinitionStorage.TryGetParameterIdentifier(eachKey, out eachId))
                 {
                     mdaParameterIdentifier.Add(eachId);
                 }
-                else if (elementDefinitionStorage.TryGetParameterIdentifier(new ElementKey(eachKey.ContextIndex, eachKey.GroupIndex, eachKey.ParameterIndex, -1), ref eachId))
+                else if (elementDefinitionStorage.TryGetParameterIdentifier(new ElementKey(eachKey.ContextIndex, eachKey.GroupIndex, eachKey.ParameterIndex, -1), out eachId))
                 {
                     mdaParameterIdentifier.Add(eachId);
                 }
@@ -551,7 +551,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
                 // Both the parameter identifier and the logical parameter must resolve from the
                 // parameter-level key. If either is missing, generation stops with
                 // KeyNotFoundException.
-                if (!TargetElementDefinitionStorage.TryGetParameterIdentifier(lookupKey, ref paramId)
+                if (!TargetElementDefinitionStorage.TryGetParameterIdentifier(lookupKey, out paramId)
                     || !TargetElementDefinitionStorage.TryGetParameterDefinitionFor(lookupKey, out ILogicalParameter existingParameter))
                 {
                     _log.Error($"Could not locate the target LPI parameter for definition key {eachDefinition.DefinitionKey}.");

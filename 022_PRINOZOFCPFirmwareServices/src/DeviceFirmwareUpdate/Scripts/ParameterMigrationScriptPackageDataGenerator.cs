@@ -81,14 +81,12 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
             var safeParametersFromSourceDevice = _digitalParameterAccess.AvailableSimpleParameterNames.Where(x=>_volatileSourceContextListSorted.BinarySearch(x.Context) >= 0);
             
             // Only parameters whose context is not in the volatile list are read, because the
-            // volatile ones are removed with Except. Throttling is off, and an incomplete read
-            // throws instead of returning partial values.
-            var sourceDeviceValues = await _digitalParameterAccess.ReadValuesAsync(_digitalParameterAccess.AvailableSimpleParameterNames.Except(safeParametersFromSourceDevice),
-                disableReadThrottling:true, throwIfNotComplete:true).ConfigureAwait(false);
+            // volatile ones are removed with Except.
+            var sourceDeviceValues = await _digitalParameterAccess.ReadValuesAsync(_digitalParameterAccess.AvailableSimpleParameterNames.Except(safeParametersFromSourceDevice)).ConfigureAwait(false);
             
             // The parameter set style must have been read. The cast throws if its value is not a
             // string.
-            var parameterSetStyle = (string)sourceDeviceValues[new ParameterIdentifier(StockParameterContext.System.ToString(), nameof(StockParameterName.ParameterSetStyle))];
+            var parameterSetStyle = (string)sourceDeviceValues[new ParameterIdentifier(PRINOZO.Common.Parameters.ContextId.System.ToString(), nameof(PRINOZO.Common.Parameters.ParameterId.ParameterSetStyle))];
 
             var targetParameterSetStyle = _getMigrationParameterSet.GetTargetImageParameterSetStyleOverrideIfRequired(parameterSetStyle);
             // A null or empty override keeps the style read from the device.

@@ -62,10 +62,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
         MigrationHelpers.GetNewParameterIdentifiersInTargetFirmware(sourceFirmwareMetadata.Definition, targetFirmwareMetadata.Definition),
         sourceDeviceAfsDirectory,
         _log,
-        changedParametersFilterOverrides: null,
-        regenerateOnlyTheseParameterIdentifiers: null,
-        parameterScriptLogFileDirectory: optionalConfiguration?.ParameterScriptLogFileDirectory,
-        parameterScriptLogPrefix: optionalConfiguration?.ParameterScriptLogPrefix,
+        scriptLogDirectory: optionalConfiguration?.ParameterScriptLogFileDirectory,
+        scriptLogPrefix: optionalConfiguration?.ParameterScriptLogPrefix,
         directoryService: _directoryService);
 
       // The outer generator wraps the inner one and supplies the values from
@@ -81,8 +79,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
         updateDataProvider,
         _log,
         preservationSet,
-        parameterScriptLogFileDirectory: optionalConfiguration?.ParameterScriptLogFileDirectory,
-        parameterScriptLogPrefix: optionalConfiguration?.ParameterScriptLogPrefix,
+        scriptLogDirectory: optionalConfiguration?.ParameterScriptLogFileDirectory,
+        scriptLogPrefix: optionalConfiguration?.ParameterScriptLogPrefix,
         directoryService: _directoryService);
     }
 

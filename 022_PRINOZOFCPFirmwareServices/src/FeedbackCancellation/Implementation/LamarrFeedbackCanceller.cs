@@ -161,10 +161,10 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                 // increment the Noise Generation Level
                 if (isRetry && NoiseGeneratorLevelAccess != null)
                 {
-                    // The raised level is force-written before the stimulus is read, so
+                    // The raised level is written and committed before the stimulus is read, so
                     // ExtractStimulusAsync scales by the new level.
                     NoiseGeneratorLevelAccess.IncreaseNoiseLevel();
-                    await NoiseGeneratorLevelAccess.WriteCurrentValueAsync(force: true).ConfigureAwait(false);
+                    await NoiseGeneratorLevelAccess.WriteCurrentValueAsync(commitWrite: true).ConfigureAwait(false);
                     cancellationToken.ThrowIfCancellationRequested();
                 }
 
@@ -412,16 +412,16 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
                 DoubleVector omniIr = null;
                 DoubleVector dirIr = null;
-                Talnomex.GetImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, outputs.MeasuredRearOmniResponse, ref omniIr, ref dirIr);
+                Talnomex.GetImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, outputs.MeasuredRearOmniResponse, out omniIr, out dirIr);
                 // Index 0 holds the omni estimate and index 1 the directional estimate. Index 1
                 // stays 0.0 when there is no directional mic, and ValidateImpulseResponse then
                 // reads only index 0.
                 var evm = new[] { 0.0, 0.0 }; // Error EstDB index 0=omni, 1=directional
                 var measNoiseDb = new[] { 0.0, 0.0 };
-                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, omniIr, ref evm[0], ref measNoiseDb[0]);
+                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, omniIr, out evm[0], out measNoiseDb[0]);
                 if (hasDirectionalMic)
                 {
-                    Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredRearOmniResponse, dirIr, ref evm[1], ref measNoiseDb[1]);
+                    Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredRearOmniResponse, dirIr, out evm[1], out measNoiseDb[1]);
                 }
 
                 // copy impulse response to result
@@ -542,10 +542,10 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                                                   mvdrVecRawRear,
                                                   out var filterCoefficientsOmni,
                                                   out var filterCoefficientsDirectional);
-                outputs.FilterCoefficientsOmni = filterCoefficientsOmni;
+                outputs.FilterCoefficientsOmni = filterCoefficientsOmni.Value;
                 if (hasDirectionalMic)
                 {
-                    outputs.FilterCoefficientsDirectional = filterCoefficientsDirectional;
+                    outputs.FilterCoefficientsDirectional = filterCoefficientsDirectional.Value;
                 }
 
                 ExtendCategorizedLogger.Info(Logger, "Performing sub-band coefficient calculations completed ({0}).", cSubbandCoeffTimer.Elapsed);
@@ -718,7 +718,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                 // finally block even if entering fails partway. Nothing is queued if the device
                 // was already in programming mode.
                 CancelActions.Add(() => _piccoloProtocolServices.Programming.Device.ExitProgrammingModeAsync());
-                if (!await _piccoloProtocolServices.Programming.Device.EnterProgrammingModeAsync().ConfigureAwait(continueOnCapturedContext: false))
+                if (!await _piccoloProtocolServices.Programming.Device.EnterProgrammingModeAsync(false).ConfigureAwait(continueOnCapturedContext: false))
                 {
                     throw new InvalidOperationException("Programming Mode could not be enabled.");
                 }
@@ -745,7 +745,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
             // mute the device.
             ExtendCategorizedLogger.Debug(Logger, $"Muting {side} device");
-            await _piccoloVirtualCommands.SetMicrophoneMuteAsync(isMuted: true).ConfigureAwait(false);
+            await _piccoloVirtualCommands.SetMicrophoneMuteAsync(isMuting: true).ConfigureAwait(false);
         }
 
         private async Task<byte> GetActiveMemoryIndex()
@@ -769,7 +769,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             // restore the initial mute state
             ExtendCategorizedLogger.Debug(Logger, $"Restoring mute state - Muted = {_initialMuteState}");
             await _piccoloVirtualCommands
-                  .SetMicrophoneMuteAsync(isMuted: _initialMuteState)
+                  .SetMicrophoneMuteAsync(isMuting: _initialMuteState)
                   .ConfigureAwait(false);
         }
 
@@ -829,7 +829,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                               {
                                   _appletRunningTaskSource?.TrySetCanceled();
                                   _appletRunningTaskSource = null;
-                                  return CompletedTaskProvider.Task;
+                                  return Task.CompletedTask;
                               });
 
             _piccoloEventNotifier.PiccoloEventReceived += PiccoloEventNotifier_PiccoloEventReceived;
@@ -847,7 +847,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             }
 
             // acknowledge that the applet has completed
-            await _piccoloProtocolServices.Programming.Device.UserInterface.ExecFeatureV2.ExecFeatureAsync(UiExecFeatureV2Flags.AppletOpAcknowledge).ConfigureAwait(false);
+            await _piccoloProtocolServices.Programming.Device.UserInterface.ExecFeatureV2.ExecFeatureAsync(UiExecFeatureV2Flags.AppletOpAcknowledge, FeatureIds.DoNothing, 0).ConfigureAwait(false);
         }
 
         private void PiccoloEventNotifier_PiccoloEventReceived(object sender, IPiccoloEventNotification e)
@@ -943,12 +943,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             Talnomex.CalculateMaxStableGainOmni(outputs.FrontOmniImpulseResponse,
                 outputs.BulkDelay + fifoOffset,
                 outputs.FilterCoefficientsOmni,
-                ref sharedResult1,
-                ref sharedResult2,
-                ref fbcOffOmniCurve120Int,
-                ref fbcOnOmniCurve120Int,
-                ref fbcOffOmniCurve24,
-                ref fbcOnOmniCurve24,
+                out sharedResult1,
+                out sharedResult2,
+                out fbcOffOmniCurve120Int,
+                out fbcOnOmniCurve120Int,
+                out fbcOffOmniCurve24,
+                out fbcOnOmniCurve24,
                 outputs.WolaDbScale,
                 nTaps);
 

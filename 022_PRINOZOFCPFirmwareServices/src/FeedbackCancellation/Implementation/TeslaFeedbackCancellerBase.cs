@@ -105,11 +105,11 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                             MirroredParameterOption.NoCheckInvalidMirrorParameter, false);
                         if (isInitialEntryToExecute)
                         {
-                            await ResetAllFeedbackCancellationParameters(initialWrite: true, disableAutoDelay: false).ConfigureAwait(false);
+                            await ResetAllFeedbackCancellationParameters(true, false).ConfigureAwait(false);
                         }
                         // Writes are committed immediately, so the restored values reach the
                         // device before the cancel actions in the finally block run.
-                        await ParameterAccess.CommitWritesAsync(forceImmediateWrites: true).ConfigureAwait(false);
+                        await ParameterAccess.CommitWritesAsync(true).ConfigureAwait(false);
                     }
                 }
 
@@ -149,16 +149,15 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                     ParameterAccess.Configuration.ValueTranslatorFactory,
                     ParameterAccess.Configuration.ParameterMapFactory,
                     ParameterAccess.Configuration.ParameterNameConflictResolver,
-                    connectionPriority: "DPA");
+                    useCaseName: "DPA");
 
                 ParameterIdentifier stimulusParamId = new ParameterIdentifier("FBC_Stimulus");
 
-                // The cache is refreshed with blocking and throwing enabled, so the read below
-                // never uses stale values; a device error aborts the run.
-                await paramAccesseTemp.RefreshCachedValuesAsync(new[] { stimulusParamId }, blocking: true, throwException: true)
+                // The cache is refreshed from the device, so the read below never uses stale values.
+                await paramAccesseTemp.RefreshCachedValuesAsync(new[] { stimulusParamId })
                     .ConfigureAwait(false);
 
-                var stimulus = await paramAccesseTemp.ReadValueAsync<IEnumerable<double>>(stimulusParamId, blocking: true, throwException: true).ConfigureAwait(false);
+                var stimulus = await paramAccesseTemp.ReadValueAsync<IEnumerable<double>>(stimulusParamId).ConfigureAwait(false);
 
                 var noiseGeneratorLevel = NoiseGeneratorLevelAccess.NoiseGeneratorLevel;
                 outputs.Success &= ValidateNoiseGeneratorLevel(noiseGeneratorLevel);
@@ -218,7 +217,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
                 var sbjParam = Serializer.ParameterAssociations(PostFbcParameters);
 
-                var values = await ParameterAccess.RefreshCachedValuesAsync(sbjParam.AsList(), blocking: true, throwException: true).ConfigureAwait(false);
+                var values = await ParameterAccess.RefreshCachedValuesAsync(sbjParam.AsList()).ConfigureAwait(false);
 
                 Serializer.DeserializeParametersInto(values.ToDictionary(pd => pd.Key, pd => pd.Value), PostFbcParameters);
 
@@ -255,12 +254,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
                 DoubleVector frontOmniImpulseResponse = default;
                 DoubleVector rearOmniImpulseResponse = default;
-                Talnomex.GetImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, outputs.MeasuredRearOmniResponse, ref frontOmniImpulseResponse, ref rearOmniImpulseResponse);
+                Talnomex.GetImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, outputs.MeasuredRearOmniResponse, out frontOmniImpulseResponse, out rearOmniImpulseResponse);
 
                 var erledB = new double[2];
                 var erlelogPerPowerRatio = new double[2];
-                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, frontOmniImpulseResponse, ref erledB[0], ref erlelogPerPowerRatio[0]);
-                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredRearOmniResponse, rearOmniImpulseResponse, ref erledB[1], ref erlelogPerPowerRatio[1]);
+                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredFrontOmniResponse, frontOmniImpulseResponse, out erledB[0], out erlelogPerPowerRatio[0]);
+                Talnomex.EvaluateImpulseResponse(outputs.Stimulus, outputs.MeasuredRearOmniResponse, rearOmniImpulseResponse, out erledB[1], out erlelogPerPowerRatio[1]);
                 outputs.FrontOmniImpulseResponse = frontOmniImpulseResponse;
                 outputs.RearOmniImpulseResponse = rearOmniImpulseResponse;
                 outputs.BulkDelay = Talnomex.EstimateBulkDelayCentroid(frontOmniImpulseResponse);
@@ -306,8 +305,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                     mvdrFront, mvdrRear,
                     out ComplexMatrix filterCoefficientsOmni, out ComplexMatrix filterCoefficientsDirectional);
 
-                outputs.FilterCoefficientsOmni = filterCoefficientsOmni;
-                outputs.FilterCoefficientsDirectional = filterCoefficientsDirectional;
+                outputs.FilterCoefficientsOmni = filterCoefficientsOmni.Value;
+                outputs.FilterCoefficientsDirectional = filterCoefficientsDirectional.Value;
 
                 Logger.Info("Performing sub-band coefficient calculations completed ({0}).", timer.Elapsed);
             }
@@ -349,8 +348,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             DoubleVector FbcOffOmniCurve24 = default;
             DoubleVector FbcOnOmniCurve24 = default;
             Talnomex.CalculateMaxStableGainOmni(outputs.FrontOmniImpulseResponse, outputs.BulkDelay + fifoOffset, outputs.FilterCoefficientsOmni,
-                ref fbcOffIntermediate, ref fbcOnIntermediate, ref FbcOffOmniCurve120,
-                ref FbcOnOmniCurve120, ref FbcOffOmniCurve24, ref FbcOnOmniCurve24, outputs.WolaDbScale, nTaps);
+                out fbcOffIntermediate, out fbcOnIntermediate, out FbcOffOmniCurve120,
+                out FbcOnOmniCurve120, out FbcOffOmniCurve24, out FbcOnOmniCurve24, outputs.WolaDbScale, nTaps);
 
             // The 24-band curves are trimmed by one element, so each curve must come back from the
             // calculation with at least one element.

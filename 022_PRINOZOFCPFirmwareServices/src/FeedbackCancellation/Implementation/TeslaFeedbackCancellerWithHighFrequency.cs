@@ -29,13 +29,13 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             // second-attempt flag through delegates, so it sees the current values at retry time.
             this.Retry = new CommonRetry<FeedbackCancellationParametersTeslaWithHighFrequency>();
             this.RetryAdapter = new RetryAdapter<FeedbackCancellationParametersTeslaWithHighFrequency>(
-                invoke: (isInitialEntryToExecute, cancellationToken) => { return ExecuteInternalAsync(isInitialEntryToExecute, cancellationToken, Side.Left); },
-                getParameterAccess: () => { return ParameterAccess; },
-                getSerializer: () => { return Serializer; },
+                retry: (isInitialEntryToExecute, cancellationToken) => { return ExecuteInternalAsync(isInitialEntryToExecute, cancellationToken, Side.Left); },
+                parameterAccess: () => { return ParameterAccess; },
+                serializer: () => { return Serializer; },
                 initialParameters: InitialParameters,
                 getSecondAttempt: () => { return SecondAttempt; },
                 setSecondAttempt: x => SecondAttempt = x,
-                noiseLevelAccess: NoiseGeneratorLevelAccess);
+                noiseGeneratorLevelAccess: NoiseGeneratorLevelAccess);
         }
 
         protected override ParameterIdentifier[] GetMaxStableGainParameterIdentifiers()

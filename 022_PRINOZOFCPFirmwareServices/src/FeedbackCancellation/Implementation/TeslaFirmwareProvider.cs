@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             // reuse an instance that has already been augmented.
             feedbackCancellerInitializaton.Parameters.Add(new FirmwareParameter()
                 {
-                    Name = nameof(FeedbackCancellationParametersTeslaWithHighFrequency.FBC_Stimulus),
+                    Name = "FBC_Stimulus",
                     IntegerBits = 15,
                     SignBits = 1,
                     ParameterType = ParameterType.Personalized,

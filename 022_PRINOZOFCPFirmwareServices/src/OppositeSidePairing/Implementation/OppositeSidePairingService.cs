@@ -400,7 +400,7 @@ namespace PRINOZO.FCP.FirmwareServices.OppositeSidePairing.Implementation
 			if (otherSidePairingInformation is OppositeSidePairingService otherSideOppositeSidePairingService)
 			{
 				result = await otherSideOppositeSidePairingService
-						.TryPairWithAsync(this)
+						.TryPairWithAsync((IPairingInformation)this)
 						.ConfigureAwait(false);
 			}
 

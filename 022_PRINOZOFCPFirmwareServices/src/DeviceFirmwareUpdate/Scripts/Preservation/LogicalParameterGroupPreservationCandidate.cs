@@ -86,12 +86,12 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
 		{
 			// The key is made of the context index, group index and parameter index, in that
 			// order.
-			var key = new ElementKey(Ancestor.Index, SourceDefinition.Index, parameter.Index);
+			var key = new ElementKey(Ancestor.Index, SourceDefinition.Index, parameter.Index, -1);
 
 			ParameterIdentifier parameterIdentifier = default;
 			// A missing identifier or definition is logged and then thrown, which stops preparing
 			// the whole group.
-			if(!SourceLogicalFirmwareMetadata.Instantiation.TryGetParameterIdentifier(key, ref parameterIdentifier))
+			if(!SourceLogicalFirmwareMetadata.Instantiation.TryGetParameterIdentifier(key, out parameterIdentifier))
 			{
 				Logger.Error($"Could not look up a parameter identifier for element key {key}");
 				throw new KeyNotFoundException($"Could not look up a parameter identifier for element key {key}");

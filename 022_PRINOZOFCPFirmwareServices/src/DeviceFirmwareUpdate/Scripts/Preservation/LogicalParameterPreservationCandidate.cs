@@ -7,6 +7,7 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.LogicalDefinitions;
@@ -80,7 +81,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             _sourceParameterDefinition = sourceParameterInstantiation.ThrowIfNull(nameof(sourceParameterInstantiation));
             SourceContext = SourceLogicalFirmwareMetadata.Definition.Contexts.Single(ctx => ctx.Index == _sourceParameterDefinition.DefinitionKey.ContextIndex);
             _sourceDefinitionLookupKey =
-                new ElementKey(SourceContext.Index, SourceDefinition.ParameterGroup.Index, SourceDefinition.Index);
+                new ElementKey(SourceContext.Index, SourceDefinition.ParameterGroup.Index, SourceDefinition.Index, -1);
 
             // With no target definition or no usable target context, preparation is skipped
             // entirely and the parameter is left out of migration.
@@ -105,7 +106,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             }
 
             _targetDefinitionLookupKey =
-                new ElementKey(TargetContext.Index, TargetDefinition.ParameterGroup.Index, TargetDefinition.Index);
+                new ElementKey(TargetContext.Index, TargetDefinition.ParameterGroup.Index, TargetDefinition.Index, -1);
 
             // A caller-supplied override wins over any preservation selection and blocks both
             // saving and updating.
@@ -190,7 +191,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             }
             else
             {
-                var targetDefinitionLookupKey = new ElementKey(TargetContext.Index, TargetDefinition.ParameterGroup.Index, TargetDefinition.Index);
+                var targetDefinitionLookupKey = new ElementKey(TargetContext.Index, TargetDefinition.ParameterGroup.Index, TargetDefinition.Index, -1);
                 if (!TargetLogicalFirmwareMetadata.Instantiation.TryGetParameterIdentifier(targetDefinitionLookupKey,
                         out ParameterIdentifier parameterIdentifier))
                 {

@@ -212,7 +212,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             List<IParameterScriptElement> scriptElements = new List<IParameterScriptElement>();
             // Context saves are added first, but the returned map is grouped by opcode, so this
             // order holds only among elements sharing an opcode.
-            scriptElements.AddRange(factory.CreateSaveContextScriptElements(_contexts.Select(x => x.Id).ToArray()));
+            scriptElements.AddRange(factory.CreateSaveContextScriptElements(_contexts.Select(x => (int)x.Id).ToArray()));
             if (logMigrationSets && _directoryService.DirectoryExists(_migrationSetLogDirectory) == false)
             {
                 _log.Info($"Attempting to create DFU parameter script migration log directory {_migrationSetLogDirectory}");
@@ -244,7 +244,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             foreach (var groups in _groupInSpecificContext.GroupBy(x => x.Ancestor.Id))
             {
                 scriptElements.AddRange(factory.CreateSaveGroupsByIdScriptElement(groups.Key,
-                    groups.Select(x => x.Id).ToArray()));
+                    groups.Select(x => (int)x.Id).ToArray()));
                 if (logMigrationSets)
                 {
                     foreach (var g in groups)

@@ -4,6 +4,7 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
+using PRINOZO.Common.Parameters.LogicalDefinitions;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElements;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
@@ -74,11 +75,16 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                 }
 
                 // We know the alternative would always have minor version 1, so no need to take devices on MDA Minor version 2 into account.
+                // The variation ID is a range of the MDA's bits, one bit an element.
+                var (variationIdBitIndex, variationIdBitCount) = PiccoloMdaElementBitRange.Of(nameof(Mda.ManufacturingVariationPackageId));
                 var variationIdSaveElement = new SaveParameterArrayByIdScriptElement(
                     (int)Centaurus.MfgDataSet,
                     (int)Centaurus.MfgSetId,
                     (int)DfuMdaParId.Variation_Id,
-                    _logger);
+                    _logger,
+                    variationIdBitIndex,
+                    variationIdBitCount,
+                    1);
 
                 parameterScriptData.AddScriptElement(variationIdSaveElement);
             }
@@ -133,9 +139,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                         x is IHasFileTypeId hasFileTypeId &&
                         hasFileTypeId.FileTypeId == fileIds.fileType &&
                         x is IParameterScriptByIdElement paramerterScriptElement &&
-                        paramerterScriptElement.ContextOrFileId == fileIds.sourceFileId) != true)
+                        paramerterScriptElement.ContextOrFileId == fileIds.fileId) != true)
                 {
-                    parameterScriptData.AddScriptElement(new SaveFileByIdScriptElement(fileIds.sourceFileId, fileIds.fileType));
+                    parameterScriptData.AddScriptElement(new SaveFileByIdScriptElement(fileIds.fileId, fileIds.fileType));
                 }
             }
         }

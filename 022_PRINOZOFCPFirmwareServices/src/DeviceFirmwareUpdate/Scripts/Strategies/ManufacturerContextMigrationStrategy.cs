@@ -121,11 +121,12 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies
                     this._sourceMdaGroupCandidate.TargetDefinition,
                     this._log,
                     new byte[this._largestKnownMdaLength],
-                    new AddressRange(0, this._largestKnownMdaLength));
+                    new AddressRange(0, this._largestKnownMdaLength),
+                    false);
 
             // Zeroes the whole buffer so any bits not written by the target values below read back
             // as zero instead of the placeholder contents.
-            this._targetGroupBufferReaderWriter.WriteBytesToBuffer(Enumerable.Repeat(0, this._largestKnownMdaLength).Select(x => (byte)x).ToArray(), 0, this._largestKnownMdaLength);
+            this._targetGroupBufferReaderWriter.WriteBytesToBuffer(Enumerable.Repeat(0, this._largestKnownMdaLength).Select(x => (byte)x).ToArray(), 0, this._largestKnownMdaLength, 0);
 
             var codec = new NonCompressedLogicalParameterCodec(this._log.ParentLogger);
             this._logicalElementAccess = logicalElementAccessOptionalInstance
@@ -167,7 +168,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies
                         this._log.Info($"No MDA target values need to be updated, and the ManufacturerDataArea parameter will be saved using the opcode {DfuGetScriptOpcodes.SaveParameterInContextById}.");
                         return new SaveParametersInContextByIdScriptElement(
                             this._sourceMdaGroupCandidate.Ancestor.Id,
-                            this._sourceMdaGroupCandidate.SourceDefinition.Parameters[851]);
+                            new[] { this._sourceMdaGroupCandidate.SourceDefinition.Parameters[851] });
                     }
 
                     // This is a fallback when saving a single parameter by id is not supported. It

@@ -532,7 +532,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             bool foundBD = false;
 
             bulkDelay = LC_MIN_BULKDELAY;
-            foundBD = feedbackPath.FloatCheckVector(feedbackPath.GetLength, stimulusMax: 2.0f);
+            foundBD = feedbackPath.FloatCheckVector(feedbackPath.GetLength, 2.0f, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
             if (foundBD)
             {
                 // Estimate the max index and value
@@ -613,7 +613,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             bool BD_found = false;
 
             // The check always covers 160 taps, whatever nTaps is.
-            BD_found = h.FloatCheckVector(160, stimulusMax: 2.0f);
+            BD_found = h.FloatCheckVector(160, 2.0f, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
             // Check that Filters have a length - ie incomplete microphone measurements can occur
             if (h.GetLength != nTaps)
             {
@@ -693,7 +693,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                 }
 
                 // Safety checks
-                lcStimulusIsOK = stimulus.FloatCheckVector(stimulus.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
+                lcStimulusIsOK = stimulus.FloatCheckVector(stimulus.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
             }
             // Scale stimulus if signal is too low (Ref: Summit - Design Specification)
             bool isSignalLevelScaled = false;
@@ -725,8 +725,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                         0, ref lcIndex);
 
                     // Safety checks
-                    lcOmniResponseIsOK = omniResponse.FloatCheckVector(omniResponse.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
-                    lcOmniResponseZero = omniResponse.FloatCheckAllZeroVector(omniResponse.GetLength, zeroThreshold: 6.1035156e-05f);
+                    lcOmniResponseIsOK = omniResponse.FloatCheckVector(omniResponse.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
+                    lcOmniResponseZero = omniResponse.FloatCheckAllZeroVector(omniResponse.GetLength, 6.1035156e-05f);
                 }
             }
 
@@ -738,8 +738,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                         0, ref lcIndex);
 
                     // Safety checks
-                    lcDirResponseIsOK = dirResponse.FloatCheckVector(dirResponse.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
-                    lcDirResponseZero = dirResponse.FloatCheckAllZeroVector(dirResponse.GetLength, zeroThreshold: 6.1035156e-05f);
+                    lcDirResponseIsOK = dirResponse.FloatCheckVector(dirResponse.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
+                    lcDirResponseZero = dirResponse.FloatCheckAllZeroVector(dirResponse.GetLength, 6.1035156e-05f);
                 }
             }
 
@@ -752,7 +752,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                     calibrationResponsedBv.DoubleSet(calibrationResponsedB[INDEX_OF_OUTPUTCALIBRATION], N_CALIBRATION_DATA, 0, ref lcIndex);
 
                     // Safety checks
-                    lcCalibrationResponseIsOK = calibrationResponsedBv.FloatCheckVector(N_CALIBRATION_DATA, stimulusMax: LC_MAX_CALIBRATION_VALUE, stimulusMin: 0.0f);
+                    lcCalibrationResponseIsOK = calibrationResponsedBv.FloatCheckVector(N_CALIBRATION_DATA, LC_MAX_CALIBRATION_VALUE, stimulusMin: 0.0f, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
                     if ((lcCalibrationResponseIsOK) && (calibrationResponsedB.GetLength(0) > 1))
                     {
                         if (calibrationResponsedB[1].Length == N_CALIBRATION_DATA)
@@ -820,7 +820,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                 }
 
                 // Safety checks
-                lcStimulusIsOK = stimulus.FloatCheckVector(stimulus.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
+                lcStimulusIsOK = stimulus.FloatCheckVector(stimulus.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
             }
             // Scale stimulus if signal is too low (Ref: Summit - Design Specification)
             bool isSignalLevelScaled = false;
@@ -846,8 +846,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                         0, ref lcIndex);
 
                     // Safety checks
-                    lcOmniResponseIsOK = omniResponse.FloatCheckVector(omniResponse.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
-                    omniResponse.FloatCheckAllZeroVector(omniResponse.GetLength, zeroThreshold: 6.1035156e-05f);
+                    lcOmniResponseIsOK = omniResponse.FloatCheckVector(omniResponse.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
+                    omniResponse.FloatCheckAllZeroVector(omniResponse.GetLength, 6.1035156e-05f);
                 }
             }
 
@@ -859,8 +859,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                                                   (uint)(stimulusAndMeasuredResponse[INDEX_OF_FRONT_DIPOLE_RESPONSE].Length), 0, ref lcIndex);
 
                     // Safety checks
-                    lcFrontDipoleOK = frontDipoleResponse.FloatCheckVector(frontDipoleResponse.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
-                    frontDipoleResponse.FloatCheckAllZeroVector(frontDipoleResponse.GetLength, zeroThreshold: 6.1035156e-05f);
+                    lcFrontDipoleOK = frontDipoleResponse.FloatCheckVector(frontDipoleResponse.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
+                    frontDipoleResponse.FloatCheckAllZeroVector(frontDipoleResponse.GetLength, 6.1035156e-05f);
                 }
             }
 
@@ -872,8 +872,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                                               (uint)(stimulusAndMeasuredResponse[INDEX_OF_REAR_DIPOLE_RESPONSE].Length), 0, ref lcIndex);
 
                     // Safety checks
-                    lcRearDipoleOK = rearDipoleResponse.FloatCheckVector(rearDipoleResponse.GetLength, stimulusMax: LC_MAX_STIMULUS_VALUE);
-                    rearDipoleResponse.FloatCheckAllZeroVector(rearDipoleResponse.GetLength, zeroThreshold: 6.1035156e-05f);
+                    lcRearDipoleOK = rearDipoleResponse.FloatCheckVector(rearDipoleResponse.GetLength, LC_MAX_STIMULUS_VALUE, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
+                    rearDipoleResponse.FloatCheckAllZeroVector(rearDipoleResponse.GetLength, 6.1035156e-05f);
                 }
             }
 
@@ -884,7 +884,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                     calibrationResponsedBv.DoubleSet(calibrationResponsedB[INDEX_OF_OUTPUTCALIBRATION], N_CALIBRATION_DATA, 0, ref lcIndex);
 
                     // Safety checks
-                    lcCalibrationResponseIsOK = calibrationResponsedBv.FloatCheckVector(N_CALIBRATION_DATA, stimulusMax: LC_MAX_CALIBRATION_VALUE, stimulusMin: 0.0f);
+                    lcCalibrationResponseIsOK = calibrationResponsedBv.FloatCheckVector(N_CALIBRATION_DATA, LC_MAX_CALIBRATION_VALUE, stimulusMin: 0.0f, MsgPred_EstimateMSG.LC_NONZERO_VALUE);
                     if ((lcCalibrationResponseIsOK) & (calibrationResponsedB.GetLength(0) > 1))
                     {
                         if (calibrationResponsedB[1].Length == N_CALIBRATION_DATA)

@@ -141,12 +141,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Proxi
                 feedbackPath.Add(methodCalls.OmniFeedbackPathVector.array);
                 // A non-zero front path means the dipole layout was used, so front and rear are
                 // reported together.
-                if (!methodCalls.FrontFeedbackPathVector.FloatCheckAllZeroVector(methodCalls.FrontFeedbackPathVector.GetLength)) 
+                if (!methodCalls.FrontFeedbackPathVector.FloatCheckAllZeroVector(methodCalls.FrontFeedbackPathVector.GetLength, PRINOZO.Common.EAModel.SharedCalculations.MsgPred_EstimateMSG.LC_NONZERO_VALUE)) 
                 {
                     feedbackPath.Add(methodCalls.FrontFeedbackPathVector.array);
                     feedbackPath.Add(methodCalls.RearFeedbackPathVector.array);
                 }
-                else if (!methodCalls.DirectionalFeedbackPathVector.FloatCheckAllZeroVector(methodCalls.FrontFeedbackPathVector.GetLength))
+                else if (!methodCalls.DirectionalFeedbackPathVector.FloatCheckAllZeroVector(methodCalls.FrontFeedbackPathVector.GetLength, PRINOZO.Common.EAModel.SharedCalculations.MsgPred_EstimateMSG.LC_NONZERO_VALUE))
                 {
                     feedbackPath.Add(methodCalls.DirectionalFeedbackPathVector.array);
                 }
@@ -160,7 +160,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation.Proxi
             /// </summary>
             private static MaxStableGainValidity LF_DetermineValidity(bool[] successValue)
             {
-                var OverallSuccessResult = new OverallSuccess(successValue);
+                var OverallSuccessResult = new PRINOZO.Common.EAModel.SharedCalculations.OverallSuccess(successValue);
                 if (!OverallSuccessResult.Valid())
                 {
                     return MaxStableGainValidity.Invalid; 

@@ -99,7 +99,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps
                     connection,
                     appId,
                     ZenrovioBleUuids.PiccoloAccessPoint1CharacteristicUuid,
-                    fetchMetadata: true,
+                    resetPiccoloServices: false,
                     logger: _logger)
                 .AwaitSynchronously();
         }
@@ -125,18 +125,15 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps
             if (programmerConnection.ProgrammerType.IsBleProgrammer())
             {
                 deviceDiscoverySettings = new BleDeviceDiscoverySettings(
-                    scanDuration: TimeSpan.FromSeconds(2),
-                    enableDuplicateDataComparison: false,
-                    enableZenrovioAdvertisementParsing: true,
-                    deviceSignalStrengthTargetInDecibels: -62,
-                    mangoAdvertisementEnbled: default,
-                    applicationBleCompatibilityValidationRequired: true,
-                    identifierFilterOption: default,
-                    enablePeripheralIdPacketTypeSupport: false,
-                    deviceAddressesToDiscover: new HashSet<DeviceAddress> { connectionAddress },
-                    piccoloLeftEarIdentifiersToDiscover: default,
-                    identifiersToDiscover: default,
-                    enabledSsiBroadcastModes: default);
+                    discoveryDuration: TimeSpan.FromSeconds(2),
+                    passiveDiscovery: false,
+                    endOnFirstResult: false,
+                    signalStrengthFilterThreshold: -62,
+                    manufacturerSpecificAdvertisementDataCompanyId: null,
+                    excludePreviouslyBondedDevicesFromCompanyIdFilter: false,
+                    identifierFilterMode: BleIdentifierFilterOption.DiscoverWhitelistedDeviceAddresses,
+                    onlyReportUniqueDevicesOnce: false,
+                    deviceAddressFilterSet: new HashSet<DeviceAddress> { connectionAddress });
             }
 
             // The timeout is checked only after a device has been found. If discovery keeps

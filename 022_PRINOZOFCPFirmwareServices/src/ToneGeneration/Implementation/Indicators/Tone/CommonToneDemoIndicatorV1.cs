@@ -70,17 +70,59 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
         /// </summary>
         protected override DemoIndicatorParametersV1 CreateDemoIndicatorParameters()
         {
+            TryGetToneGenMasterEnableValue(ParameterAccess, out var isToneDemoEnabled);
+            TryGetToneGenSinewaveEnableValue(ParameterAccess, out var isSineGenEnabled);
+            TryGetToneGeneratorToneIndexAndChannel(ParameterAccess, isSineGenEnabled, out var toneIndex, out _);
             return new DemoIndicatorParametersV1(freq => DspChannelMap.DspChannelSet.ChannelIndexForFrequency(freq))
             {
                 Tone = ReadParameterOrSingleElement<PRINOZO.Common.ComponentFramework.Data.Tone>(ParameterAccess, _toneParameterId, _elementIndex),
-                IsSineGeneratorEnabled = _isSineGenEnabledFunc(),
+                IsSineGeneratorEnabled = isSineGenEnabled,
                 IsUniqueToneIndicatorEnabled = _isUniqueToneEnabledFunc(),
-                ToneIndex = (byte)_toneIndexFunc(),
+                ToneIndex = (byte)toneIndex,
                 PulseCount = _pulseCount,
-                IsIndicatorEnabled = true,
+                IsIndicatorEnabled = isToneDemoEnabled,
                 IsToneIndicatorEnabled = true
             };
         }
+
+        // The tone generator reads and settings a derived indicator may take from other parameters (the volume-control
+        // indicator reads the sine and noise generators). Here the master enable is on, the sine generator and tone
+        // index come from the readers chosen at construction, the channel follows the tone's frequency, and neither
+        // the tone index nor the channel can be set.
+        protected virtual bool TryGetToneGenMasterEnableValue(IDigitalParameterAccess access, out bool isToneDemoEnabled)
+        {
+            isToneDemoEnabled = true;
+            return true;
+        }
+
+        protected virtual bool TryGetToneGenSinewaveEnableValue(IDigitalParameterAccess access, out bool isSineGenEnabled)
+        {
+            isSineGenEnabled = _isSineGenEnabledFunc();
+            return true;
+        }
+
+        protected virtual bool TryGetToneGeneratorToneIndexAndChannel(IDigitalParameterAccess access, bool isSineGenEnabled, out int toneIndex, out int channel)
+        {
+            toneIndex = _toneIndexFunc();
+            channel = 0;
+            return true;
+        }
+
+        protected virtual bool TryGetMaximumToneIndex(IDigitalParameterAccess access, bool isSinegenEnabled, out int maximumToneIndex)
+        {
+            maximumToneIndex = 0;
+            return false;
+        }
+
+        protected virtual bool TrySetToneIndex(IDigitalParameterAccess access, int toneIndex) => false;
+
+        protected virtual bool TryGetMaximumChannel(IDigitalParameterAccess access, out int maximumChannel)
+        {
+            maximumChannel = 0;
+            return false;
+        }
+
+        protected virtual bool TrySetChannel(IDigitalParameterAccess access, int channel) => false;
 
         /// <summary>
         /// With no element index the whole parameter is read as T; otherwise it is read as a list

@@ -1,5 +1,7 @@
 using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Logging;
+using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.FCP.Parameters.Interfaces;
 
 namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone
@@ -10,6 +12,17 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
     /// </summary>
     public class VolumeControlToneDemoIndicator : CommonToneDemoIndicatorV1
     {
+        /// <summary>
+        /// The form the V1 indicator factory calls: the indicator, its tone and tone index parameters (the group is
+        /// offered only where the aid has both) and whether the aid has the third generation of indicators, which no
+        /// read here depends on. The unique tone is on.
+        /// </summary>
+        public VolumeControlToneDemoIndicator(Indicator indicator, ParameterIdentifier toneParameterId, ParameterIdentifier toneIndexParameterId,
+            bool hasGen3Indicators, ICategorizedLogger logger = null)
+                : base(indicator, toneParameterId, access => true, access => true, access => 0,
+                    new ParameterIdentifier?[] { toneIndexParameterId }, logger: logger)
+        {}
+
         protected override bool TryGetToneGenMasterEnableValue(IDigitalParameterAccess access, out bool isToneDemoEnabled)
         {
             // There is no master enable parameter to read here, so the demo is always reported as
