@@ -14,6 +14,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         DirectionalityTimeConstants,
         EnvironmentName,
         FavoriteButtonAction,
+        GestureAdjustments,
         GlobalAccessoryStreamingMicAttenuation,
         IndicatorEnabled,
         IndicatorFrequency,

@@ -21,6 +21,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         PhoneStreamingSound,
         RemoteControl,
         RemoteMicStreaming,
+        SetButtonAssignment,
         TVStreaming,
         TvStreamerAccessoryEqualizer,
         ZenrovioUnicastAccessoryEqualizer,
