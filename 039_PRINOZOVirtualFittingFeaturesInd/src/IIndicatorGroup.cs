@@ -1,11 +1,13 @@
 using System;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 
 namespace PRINOZO.VirtualFitting.Features.Indicators
 {
     /// <summary>
-    /// The tone and speech levels of the indicators of one group, changed together.
+    /// The tone and speech levels of the indicators of one group, changed together; stored with the session and in
+    /// undo states.
     /// </summary>
-    public interface IIndicatorGroup
+    public interface IIndicatorGroup : ISerializable
     {
         event EventHandler ToneLevelChanged;
 

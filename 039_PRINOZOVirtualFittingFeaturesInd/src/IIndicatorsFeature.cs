@@ -33,6 +33,11 @@ namespace PRINOZO.VirtualFitting.Features.Indicators
 
         IAdjustment<bool> IsLedEnabled { get; }
 
+        /// <summary>
+        /// The level groups of the indicators; the views and the undo serializer (the global group) read them.
+        /// </summary>
+        Dictionary<IndicatorGroupId, IIndicatorGroup> IndicatorGroups { get; }
+
         bool SupportsInputReferredSpeechIndicators { get; }
 
         IIndicator GetTransmitterIndicator(IndicatorEvent indicator);

@@ -11,8 +11,6 @@ namespace PRINOZO.VirtualFitting.Features.Indicators
 
         IDictionary<IndicatorKey, IIndicator> AllIndicatorsWithIndicatorKeys { get; }
 
-        Dictionary<IndicatorGroupId, IIndicatorGroup> IndicatorGroups { get; }
-
         bool IsIndicatorStyleMirrorRunning(IndicatorKey indicatorKey);
     }
 }

@@ -693,7 +693,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
                 UserControlsFeature.EarToEarAdjustmentChanged += (sender, args) =>
                 {
-                    if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.SmartSwitch)
+                    if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.Memory)
                     {
                         var isEarToEar = UserControlsFeature.IsUserControlEarToEarSet(args.ChangedAdjustment.Position.ToUserControlFunctionType());
                         _presetIndicatorsDependOnMethodOfControlRule.ApplyUserControl(isEarToEar, _deserializationNotifier?.IsDeserializing ?? false);
@@ -729,16 +729,16 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
         /// </summary>
         private void OtherSideE2EFunctionChanged(object sender, OtherSideE2EFunctionChangedEventArgs args)
         {
-            if (args.ChangedFunction.FunctionType == UserControlFunctionType.SmartSwitch)
+            if (args.ChangedFunction.FunctionType == UserControlFunctionType.Memory)
             {
                 var isEarToEar = OtherSideUserControlsFeature.IsUserControlEarToEarSet(args.ChangedFunction.FunctionType);
                 _presetIndicatorsDependOnMethodOfControlRule.ApplyUserControl(isEarToEar, _deserializationNotifier?.IsDeserializing ?? false);
                 return;
             }
 
-            if (args.ChangedFunction.FunctionType == UserControlFunctionType.VolumeControl)
+            if (args.ChangedFunction.FunctionType == UserControlFunctionType.Volume)
             {
-                var isEarToEar = OtherSideUserControlsFeature.IsUserControlEarToEarSet(UserControlFunctionType.VolumeControl);
+                var isEarToEar = OtherSideUserControlsFeature.IsUserControlEarToEarSet(UserControlFunctionType.Volume);
                 _volumeIndicatorsDependOnMethodOfControlRule.ApplyUserControl(isEarToEar, _deserializationNotifier?.IsDeserializing ?? false);
                 return;
             }
@@ -860,12 +860,12 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             {
                 UserControlsFeature.IntentChanged += (sender, args) =>
                 {
-                    if (args.OldUserControlFunctionType == UserControlFunctionType.VolumeControl)
+                    if (args.OldUserControlFunctionType == UserControlFunctionType.Volume)
                     {
                         _volumeIndicatorsDependOnMethodOfControlRule.ApplyUserControl(false, args.IsDeserilaizing);
                     }
 
-                    if (args.NewUserControlFunctionType == UserControlFunctionType.VolumeControl)
+                    if (args.NewUserControlFunctionType == UserControlFunctionType.Volume)
                     {
                         _volumeIndicatorsDependOnMethodOfControlRule.ApplyUserControl(true, args.IsDeserilaizing);
                     }
@@ -890,7 +890,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
                 if (_volumeControlFeature.AttenuationLimit != null)
                 {
-                    _volumeControlFeature.AttenuationLimit.PositionChanged += (sender, e) => volumeIndicatorsDependOnVolumeControlLevelsRule.Apply(_volumeControlFeature.ReserveGain, e);
+                    _volumeControlFeature.AttenuationLimit.PositionChanged += (sender, e) => volumeIndicatorsDependOnVolumeControlLevelsRule.Apply(_volumeControlFeature.AttenuationLimit, e);
                 }
             }
         }
@@ -926,12 +926,12 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             {
                 UserControlsFeature.IntentChanged += (sender, args) =>
                 {
-                    if (args.OldUserControlFunctionType == UserControlFunctionType.TinnitusControl)
+                    if (args.OldUserControlFunctionType == UserControlFunctionType.Tinnitus)
                     {
                         enableTinnitusIndicatorsRule.ApplyUserControlChanged(false, args.IsDeserilaizing);
                     }
 
-                    if (args.NewUserControlFunctionType == UserControlFunctionType.TinnitusControl)
+                    if (args.NewUserControlFunctionType == UserControlFunctionType.Tinnitus)
                     {
                         enableTinnitusIndicatorsRule.ApplyUserControlChanged(true, args.IsDeserilaizing);
                     }
@@ -939,9 +939,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
                 UserControlsFeature.OtherSideE2EFunctionChanged += (sender, args) =>
                 {
-                    if (args.ChangedFunction.FunctionType == UserControlFunctionType.TinnitusControl && OtherSideUserControlsFeature != null)
+                    if (args.ChangedFunction.FunctionType == UserControlFunctionType.Tinnitus && OtherSideUserControlsFeature != null)
                     {
-                        var isEnabled = OtherSideUserControlsFeature.IsUserControlEarToEarSet(UserControlFunctionType.TinnitusControl);
+                        var isEnabled = OtherSideUserControlsFeature.IsUserControlEarToEarSet(UserControlFunctionType.Tinnitus);
                         enableTinnitusIndicatorsRule.ApplyUserControlChanged(isEnabled, _deserializationNotifier?.IsDeserializing ?? false);
                     }
                 };
@@ -1000,12 +1000,12 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             {
                 UserControlsFeature.IntentChanged += (sender, args) =>
                 {
-                    if (args.OldUserControlFunctionType == UserControlFunctionType.BalanceControl)
+                    if (args.OldUserControlFunctionType == UserControlFunctionType.Balance)
                     {
                         _balanceIndicatorsDependOnMethodOfControlRule.ApplyUserControl(false, args.IsDeserilaizing);
                     }
 
-                    if (args.NewUserControlFunctionType == UserControlFunctionType.BalanceControl)
+                    if (args.NewUserControlFunctionType == UserControlFunctionType.Balance)
                     {
                         _balanceIndicatorsDependOnMethodOfControlRule.ApplyUserControl(true, args.IsDeserilaizing);
                     }

@@ -918,7 +918,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             {
                 UserControlsFeature.IntentChanged += (sender, args) =>
                 {
-                    var hasMemChangeIntentChanged = args.NewUserControlFunctionType == UserControlFunctionType.MemoryChange || args.OldUserControlFunctionType == UserControlFunctionType.MemoryChange;
+                    var hasMemChangeIntentChanged = args.NewUserControlFunctionType == UserControlFunctionType.Memory || args.OldUserControlFunctionType == UserControlFunctionType.Memory;
                     if (hasMemChangeIntentChanged)
                     {
                         // The second argument is true for user control changes and false for
@@ -929,7 +929,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
                 UserControlsFeature.EarToEarAdjustmentChanged += (sender, args) =>
                 {
-                    if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.MemoryChange
+                    if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.Memory
                         && !DoesExistAtLeastOneOtherSameTypeUserControlEarToEarEnabled(args.ChangedAdjustment))
                     {
                         _enableMemoryChangeIndicatorsRule.Apply(_deserializationNotifier?.IsDeserializing ?? false, true);
@@ -957,7 +957,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
         {
             // Assumes _enableMemoryChangeIndicatorsRule was created; it stays null without
             // environments, patient information or hearing aid configuration.
-            if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.MemoryChange
+            if (args.ChangedAdjustment.Position.ToUserControlFunctionType() == UserControlFunctionType.Memory
                 && !DoesExistAtLeastOneOtherSameTypeUserControlEarToEarEnabled(args.ChangedAdjustment))
             {
                 _enableMemoryChangeIndicatorsRule.Apply(_deserializationNotifier?.IsDeserializing ?? false, true);
@@ -976,9 +976,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
         {
             // Memory change indicators are updated only when neither side still has a memory
             // change control.
-            if (args.OldUserControlFunctionType == UserControlFunctionType.MemoryChange &&
-                !UserControlsFeature.IsUserControlTypeEnabled(UserControlFunctionType.MemoryChange) &&
-                !OtherSideUserControlsFeature.IsUserControlTypeEnabled(UserControlFunctionType.MemoryChange))
+            if (args.OldUserControlFunctionType == UserControlFunctionType.Memory &&
+                !UserControlsFeature.IsUserControlTypeEnabled(UserControlFunctionType.Memory) &&
+                !OtherSideUserControlsFeature.IsUserControlTypeEnabled(UserControlFunctionType.Memory))
             {
                 _enableMemoryChangeIndicatorsRule.Apply(args.IsDeserilaizing, true);
             }

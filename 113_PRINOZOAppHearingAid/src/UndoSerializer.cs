@@ -53,7 +53,7 @@ namespace PRINOZO.App.HearingAid
             // that follow only prune entries from this map.
             UndoEntityV1 undoEntity = new UndoEntityV1
             {
-                ParameterValues = source.SerializationOrchestrator.Serialize(excludeInputParams: false).ToAnchoredValues(),
+                ParameterValues = source.SerializationOrchestrator.Serialize(includeValuesNotToBeWrittenToAnAid: true).ToAnchoredValues(),
             };
 
             // The feature is optional; without it no feedback-cancellation parameters are pruned.

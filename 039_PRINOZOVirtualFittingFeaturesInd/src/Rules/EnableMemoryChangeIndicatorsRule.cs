@@ -107,7 +107,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             }
 
             var isAudioStreamingSupported = _hearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.ProprietaryAudioStreaming)
-                                            || _hearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.Ble);
+                                            || _hearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile);
             // With no user controls feature, each user control source counts as false.
             var isTouchTunePreferenceEnabled = _userControlsFeature?.IsTouchToneRemoteControlEnabled?.Position ?? false;
 

@@ -34,10 +34,14 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
             };
         }
 
-        public void ApplyForceDefaults(bool isDeserializing = false)
+        public void ApplyForceDefaults(bool isDeserializing = false, bool shouldSkipRemoteControlCheck = false)
         {
-            // Sets the cues from the current state without checking whether anything changed.
-            Apply(TinnitusStimulusEnabled() && UserControlHasTinnitusIntent(), isDeserializing);
+            // Sets the cues from the current state without checking whether anything changed. Skipping the remote
+            // control check leaves the touch tone remote (the last intent check) out.
+            var userControlHasTinnitusIntent = shouldSkipRemoteControlCheck
+                ? _userControlFunctions.Take(_userControlFunctions.Count - 1).Any(f => f())
+                : UserControlHasTinnitusIntent();
+            Apply(TinnitusStimulusEnabled() && userControlHasTinnitusIntent, isDeserializing);
         }
 
         /// <summary>
