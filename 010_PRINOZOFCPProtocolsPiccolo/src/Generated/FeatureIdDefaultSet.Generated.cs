@@ -236,5 +236,18 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// This is a separate code from SetAdaptiveTuningModeNoE2e, which is 1098.
         /// </summary>
         SetAdaptiveTuningModeNoE2eV2 = 1194,
+
+        // Default sets the LE-audio accessories factory (017) reads by name from the favorite button's parameter; no
+        // file numbers them: None is DoNothing, the others take the numbers after the highest (a guess).
+        None = DoNothing,
+        Clock = 1195,
+        FindMyAid = 1196,
+        TurnOffOtherActiveClassFeatures = 1197,
+        MicOnOffControl = 1198,
+        WirelessAdaptiveMicOnOffControl = 1199,
+        TinnitusProgramOnOffControl = 1200,
+        MarkRunOnCurrentProgram = 1201,
+        MarkRunOnNewProgram = 1202,
+        JumpToMemory1 = 1203,
     }
 }
