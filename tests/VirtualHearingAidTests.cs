@@ -52,7 +52,7 @@ namespace ProFit.Tests.HearingAid
         }
 
         /// <summary>Parameter access of the test: values pass unquantized, no parameter has properties.</summary>
-        private sealed class NoParameterProperties : IParameterPropertyAndQuantizationAccess
+        internal sealed class NoParameterProperties : IParameterPropertyAndQuantizationAccess
         {
             public DigitalInstrumentValues QuantizeValues(DigitalInstrumentValues parameterValues) => parameterValues;
             public DigitalInstrumentValues GetQuantumValues(IEnumerable<ParameterIdentifier> parameterIdentifiers) => new DigitalInstrumentValues();
@@ -66,7 +66,7 @@ namespace ProFit.Tests.HearingAid
         }
 
         /// <summary>A product with no channels: the features of these tests read none.</summary>
-        private sealed class NoChannels : IChannelConfiguration
+        internal sealed class NoChannels : IChannelConfiguration
         {
             public IReadOnlyList<IProductChannel> MecoProductChannels => new IProductChannel[0];
             public IReadOnlyList<IChannel> MecoFirmwareChannels => new IChannel[0];
