@@ -394,7 +394,7 @@ namespace ProFit.Tests.Features
         public void SlotAccessoriesFeatureIsOfferedUpToLamarrAndLeftToLEAudioFromMozart()
         {
             var wiring = new FeatureWiring();
-            var data = new Dictionary<string, FeatureData> { ["Accessories"] = new FeatureData() };
+            var data = new Dictionary<string, FeatureData> { ["Accessories"] = new FeatureData { AdjustmentDataDictionary = new Dictionary<string, AdjustmentData>() } };
             bool Offered(FirmwareConfigurationVersion version) => new ReflectionFeatureDiscoveryMechanism()
                 .SupportedComponentFactories(wiring.CreateContext(data, new HearingAidConfiguration(), version))
                 .Any(f => f.ComponentType == typeof(IAccessoriesFeature));
