@@ -331,10 +331,13 @@ namespace ProFit.Tests.Piccolo
                     case 0x03: return new byte[] { 4, 3, 0, 7, 1 };
                     case 0x05: return new byte[] { 7, 2, 1, 3, 0x01, 0x02 };
                     case 0x19 when request[1] == 0x05: return new byte[0];
+                    // a feature request (user interface, exec feature V2): success and the request id
+                    case 0x12 when request[1] == 0x0B: return new byte[] { 0x00, 0x07 };
                     case 0x21:
                         // sixteen capability sets: the device's (second) with the protocol and
-                        // firmware versions, the event notifications' (seventh) with subscribing
-                        return Enumerable.Range(0, 16).SelectMany(i => i == 1 ? Set(3, 5) : i == 6 ? Set(5) : Set()).ToArray();
+                        // firmware versions, the event notifications' (seventh) with subscribing,
+                        // the user interface's (fifteenth) with the V2 feature command
+                        return Enumerable.Range(0, 16).SelectMany(i => i == 1 ? Set(3, 5) : i == 6 ? Set(5) : i == 14 ? Set(12) : Set()).ToArray();
                 }
                 throw new InvalidOperationException($"Unexpected request {BitConverter.ToString(request.ToArray())}");
             }
@@ -377,6 +380,31 @@ namespace ProFit.Tests.Piccolo
                 Assert.Equal(new FirmwareVersion(7, 2, 1, 3, 0x0102), firmwareVersion);
                 Assert.Contains(aid.Requests, r => r.Service == PiccoloServiceType.Programming && r.Payload.Take(2).SequenceEqual(new byte[] { 0x19, 0x05 }));
                 Assert.Equal(new byte[] { 0x05 }, aid.Requests.Last().Payload);
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
+            }
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task AFeatureCommandCarriesOneFlagsByteAsItsLengthSaysAndItsReplyIsParsed()
+        {
+            var aid = new PiccoloAid();
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, aid);
+            try
+            {
+                using var programmerConnection = await OpenProgrammerAsync();
+                using var protocol = await OpenProtocolAsync(programmerConnection);
+
+                var reply = await protocol.Services.Programming.Device.UserInterface.ExecFeatureV2.ExecFeatureAsync(
+                    PRINOZO.FCP.Protocols.Piccolo.Generated.UiExecFeatureV2Flags.InhibitIndicator, PRINOZO.FCP.Protocols.Piccolo.Generated.FeatureIds.MuteTinnitusV1, 1);
+
+                // length 4: one flags byte, the feature id (1083, the tinnitus mute) and its argument
+                Assert.Equal(new byte[] { 0x12, 0x0B, 0x04, 0x01, 0x04, 0x3B, 0x01 }, aid.Requests.Last().Payload);
+                Assert.Equal(PRINOZO.FCP.Protocols.Piccolo.Generated.UiErrorCodes.Success, reply.ReturnCode);
+                Assert.Equal(7, reply.RequestId);
             }
             finally
             {

@@ -66,7 +66,7 @@ namespace ProFit.Framework.Utils
             return _catalogId;
         }
         
-        public static IMarketedHearingAidConfiguration GetMarketedConfiguration(IMarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey)
+        public static IMarketedHearingAidConfiguration GetMarketedConfiguration(this IMarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey)
         {
             return MarketedHearingAidConfigurationFactory.Common.CreateMarketedHearingAidConfiguration(marketedHearingAidConfigurationKey, RepositoryContainer);
         }

@@ -137,13 +137,10 @@ namespace ProFit.RemoteProgramming.Data
 
         /// <summary>
         /// Lazy, so the serializer is only built when a footprint is first read or written; unknown
-        /// and null-valued properties are dropped, and keys match case-insensitively.
+        /// properties are ignored and keys match case-insensitively (the serializer's defaults).
         /// </summary>
         [JsonIgnore()]
-        private readonly Lazy<ISerializer<DigitalInstrumentValues>> _serializer = new Lazy<ISerializer<DigitalInstrumentValues>>(() => new JsonSerializer<DigitalInstrumentValues>(
-            captureUnknownProperties: false,
-            captureNullValuedProperties: false,
-            ignoreCase: true));
+        private readonly Lazy<ISerializer<DigitalInstrumentValues>> _serializer = new Lazy<ISerializer<DigitalInstrumentValues>>(() => new JsonSerializer<DigitalInstrumentValues>());
 
     }
 }

@@ -86,13 +86,10 @@ namespace ProFit.RemoteProgramming.Data
         public string RightLogicalParameterInterfaceVersion { get; set; }
 
         /// <summary>
-        /// Created on first use; unknown and null-valued properties are dropped, and names match
-        /// case-insensitively.
+        /// Created on first use; unknown properties are ignored and names match case-insensitively
+        /// (the serializer's defaults).
         /// </summary>
         [JsonIgnore()]
-        private readonly Lazy<ISerializer<DigitalInstrumentValues>> _serializer = new Lazy<ISerializer<DigitalInstrumentValues>>(() => new JsonSerializer<DigitalInstrumentValues>(
-            captureUnknownProperties: false,
-            captureNullValuedProperties: false,
-            ignoreCase: true));
+        private readonly Lazy<ISerializer<DigitalInstrumentValues>> _serializer = new Lazy<ISerializer<DigitalInstrumentValues>>(() => new JsonSerializer<DigitalInstrumentValues>());
     }
 }

@@ -163,6 +163,10 @@ namespace ProFit.Framework.Preferences.UserPreferences
         /// <summary>
         /// No member has 105 or 106.
         /// </summary>
-        SRPVideoBackgroundBlur = 107
+        SRPVideoBackgroundBlur = 107,
+
+        // Preferences the controller creation (111) reads and no file numbers: the next numbers (a guess).
+        appAudiologySpace = 108,
+        appPrefsFitLevelPercentageMPO = 109
     }
 }

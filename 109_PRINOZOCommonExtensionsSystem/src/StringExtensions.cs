@@ -131,5 +131,22 @@ namespace PRINOZO.Common.Extensions.System
             var indent = new string('\t', level);
             return string.Join(Environment.NewLine, text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Select(line => indent + line));
         }
+
+        /// <summary>
+        /// A hash of the text that is the same in every process and run (unlike <see cref="string.GetHashCode()"/>): the
+        /// 64-bit FNV-1a hash of its UTF-16 code units. The BLE bond store (111) keys patients by it.
+        /// </summary>
+        public static long GetStableHashCode(this string text)
+        {
+            unchecked
+            {
+                var hash = (long)14695981039346656037UL;
+                foreach (var c in text)
+                {
+                    hash = (hash ^ c) * 1099511628211L;
+                }
+                return hash;
+            }
+        }
     }
 }

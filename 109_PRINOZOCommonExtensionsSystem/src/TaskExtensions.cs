@@ -50,5 +50,14 @@ namespace PRINOZO.Common.Extensions.System
         {
             return task.WaitAsync(timeout, cancellationToken);
         }
+
+        /// <summary>
+        /// As <see cref="WithTimeout(Task, TimeSpan)"/>, also ending when the token is cancelled (the form the
+        /// communications tasks of 111 call).
+        /// </summary>
+        public static Task WithTimeout(this Task task, global::System.Threading.CancellationToken cancellationToken, TimeSpan timeout)
+        {
+            return task.WaitAsync(timeout, cancellationToken);
+        }
     }
 }

@@ -178,7 +178,7 @@ namespace ProFit.Framework.Communications
             // leaves its slot empty, and the two slots are separated by two spaces.
             switch (communicationsManager.FittingSide)
             {
-                case FittingSide.BOTH:
+                case FittingSide.Binaural:
                     left = communicationsManager.GetDeviceModel(Side.Left);
                     right = communicationsManager.GetDeviceModel(Side.Right);
                     break;

@@ -12,6 +12,9 @@ namespace ProFit.Framework.Communications
         ProgrammingInProgress,
         Error,
         Unknown,
-        Recovery
+        Recovery,
+
+        // The device model's spelling of the fitting state.
+        InFitting = Fitting
     }
 }

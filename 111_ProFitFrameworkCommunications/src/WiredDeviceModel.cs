@@ -81,7 +81,7 @@ public class WiredDeviceModel : DeviceModel, IWiredDeviceModel
         IDigitalParameterAccess digitalParameterAccess = FirmwareControl.GetComponent<IDigitalParameterAccess>();
         SetParameterValueIsOutOfRangeNotifier(digitalParameterAccess);
 
-        ParameterAccessor = await ParameterAccessorFactory.CreateDirectParameterAccessorAsync(digitalParameterAccess).ConfigureAwait(false);
+        ParameterAccessor = await ParameterAccessorFactory.CreateDirectParameterAccessorAsync(digitalParameterAccess, IsLegacyInspireProduct).ConfigureAwait(false);
 
         // An aid that is not final-programmed is refused after its state has been assigned; the
         // exception carries a translated message.

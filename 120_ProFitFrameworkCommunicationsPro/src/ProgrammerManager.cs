@@ -12,6 +12,7 @@ using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using ProFit.RemoteProgramming.Interfaces;
 using ProFitStringEnums;
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
@@ -292,7 +293,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement
                                                    UITranslator.GetString(ProFitStringKeys.DiscontinuedProgrammerDeletedMessageBody),
                                                    MessageBoxButtons.OK,
                                                    CustomMessageBoxIcon.None,
-                                                   ImageResourcesKeys.ResourceString_EmptyString,
+                                                   string.Empty,
                                                    null);
                 });
                 // Discontinued entries are removed after the loop, because removing them while

@@ -74,6 +74,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public bool ForceDirectionalityCheck { get; }
 
+        public MuteBits MuteBits => MuteBits.None;
+
         /// <summary>
         /// Converts the supplied values to a collection of bytes for this command.
         ///

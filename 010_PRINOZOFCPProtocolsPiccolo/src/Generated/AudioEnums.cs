@@ -89,5 +89,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         ForceDirectionalityCheck = 0x2,
         InhibitAudioOutput = 0x200,
         InhibitDtmfDetection = 0x400,
+
+        // The live fitting mode the wired state machine (111) sets: the next free bit (a guess).
+        LiveFittingMode = 0x4,
     }
 }

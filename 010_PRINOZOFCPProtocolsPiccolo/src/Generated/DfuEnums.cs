@@ -60,5 +60,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         SourceImageFailedToBoot = 0x1D,
         BadBitstream = 0x1E,
         ImageNotScanned = 0x1F,
+
+        // Spellings of the firmware update tasks (111): the validation failure they name; the functional-state error takes
+        // the next number (a guess).
+        NvmDataValidationError = NvmDataValidationFailed,
+        SendTwoArgFailed = 0x20,
     }
 }

@@ -21,5 +21,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         ValidateScriptPackage = 11,
         RollbackV2 = 12,
         ScanImagePackage = 13,
+
+        // Requests the firmware update tasks (111) name: the package transfer they mean; the functional-state check takes
+        // the next number (a guess).
+        TransferApplicationPackageV1 = DownloadImagePackage,
+        DfuCheckFunctionalState = 14,
     }
 }

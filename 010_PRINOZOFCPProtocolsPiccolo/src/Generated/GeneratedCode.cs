@@ -426,6 +426,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// 1025 read as V2 flags shows ForceReset plus an unnamed bit.
         /// </summary>
         InhibitLeAudioBroadcast = 1024,
+
+        // Spellings of the communications tasks (111): the broadcast they stop; the mute write they ask for takes the next
+        // free bit (a guess).
+        StopBroadcasting = InhibitLeAudioBroadcast,
+        WriteTxMutesAndClips = 2,
     }
     
     public enum RfStatsIsoConnectionTypes : int
@@ -1144,6 +1149,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Success = 0,
         InvalidFeatureId = 1,
         InvalidIndicatorId = 2,
+
+        // The spelling of the communications tasks (111).
+        NoError = Success,
     }
     
     public enum UiEventReturnCodes : int
@@ -1191,6 +1199,24 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Compress = 0x80,
         RequestAllStatusChanges = 0x100,
         RequestFeatureComplete = 0x200,
+
+        // Flags of a later protocol that the communications tasks (111) pass and no file numbers: the next free bits,
+        // the store-to-memory spellings as one flag (a guess).
+        Store = 0x400,
+        WriteToNv = Store,
+        SaveStateFlag = Store,
+        Execute = 0x800,
+        Immediate = 0x1000,
+        AbsoluteVolumeForceApply = 0x2000,
+        RetrieveCurrentState = 0x4000,
+        ApplyDevice = 0x8000,
+        ChannelLeft = 0x10000,
+        AlwaysSchedule = 0x20000,
+        OptionalChecksrEnabling = 0x40000,
+        GenerateTfi = 0x80000,
+        TfiPersistent = 0x100000,
+        CommitChanges = 0x200000,
+        IsSoundSubjectVolumeMute = 0x400000,
     }
     
     [System.FlagsAttribute]
@@ -1221,6 +1247,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         ForceUserControlDemo = 2,
         InhibitUi = 256,
+
+        // Spellings of the user-control demo task (111): the demo mode it enters; the resume it clears takes the next free
+        // bit (a guess).
+        FifoMode = ForceUserControlDemo,
+        WirelessControlSelectResume = 4,
     }
     
     [System.FlagsAttribute]

@@ -19,6 +19,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         [GenerateDataProvider(Name = nameof(ForceDirectionalityCheck), Description = "Force BTE Directionality Check Sound Level.")]
         bool ForceDirectionalityCheck { get; }
         /// <summary>
+        /// The mute states a later protocol reports here (the fitting-entry task of 111 reads them); this frame carries
+        /// none, so they read as None.
+        /// </summary>
+        MuteBits MuteBits { get; }
+        /// <summary>
         /// Raw response bytes.
         /// </summary>
         IReadOnlyList<byte> GetBytes();

@@ -18,6 +18,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         byte RequestId { get; }
 
         /// <summary>
+        /// The entry data a later protocol returns for a state request (the fitting-entry task of 111 reads them); this
+        /// frame carries none, so they read as zero.
+        /// </summary>
+        byte EntryData0 { get; }
+        byte EntryData1 { get; }
+
+        /// <summary>
         /// Raw response bytes.
         /// </summary>
         IReadOnlyList<byte> GetBytes();

@@ -439,6 +439,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		None = 0x0000,
 		InhibitAutoSleep = 0x0002,
 		DisableAutoSleep = 0x0004,
+
+		// Flags the wireless and remote connections (111) set: the unnamed bit 0x0001, then the next free bit (a guess).
+		DisableAutoSleepReset = 0x0001,
+		InterruptEnabledBitMask = 0x0008,
 	}
 
 	/// <summary>

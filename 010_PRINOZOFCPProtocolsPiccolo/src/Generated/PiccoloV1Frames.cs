@@ -231,6 +231,23 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         // Spellings of the feedback canceller (022) and the self check (054): the memory it sets, the diagnostics it runs.
         MemoryControl = SetMemory,
         Selfcheck = RunSelfCheckDiagnostics,
+
+        // Spellings of the communications tasks (111) for the features they plainly mean (the memory, volumes and mutes they
+        // set, the broadcast they start and stop); the relative volume they read takes the next number (a guess).
+        CurrentProgramValue = SetMemory,
+        MicrophoneAbsoluteVolume = SetMicVolume,
+        MICMUTE = SetMicVolume,
+        SystemSetVolume = SetVolumeNoIndicator,
+        MuteTinnitusV1 = SetTinnitusMute,
+        SetTinnitusLevelV1 = SetTinnitusVolumeNoIndicator,
+        NoMuteToggleTaskMap = MuteTinnitusAndSetUnmuteVolume,
+        ASHALIGHTPLAINMICMUTE = SetAshaStreamingVolumeNoIndicator,
+        LEALIGHTPLAINMICMUTE = SetLeaStreamingVolumeNoIndicator,
+        LEAUDIOLIGHTPLAINMICMUTE = SetLeAudioStreamingVolumeNoIndicator,
+        LA_BIX_Start = StartBroadcastStreamingNoE2e,
+        FieldTestStartStreaming = StartBroadcastStreamingNoE2e,
+        LA_BIX_Stop = StopBroadcastStreamingNoE2e,
+        MicrophoneRelativeVolume = 1195,
     }
 
     /// <summary>

@@ -84,7 +84,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             result.Add(0x0B);
             byte length = 0x04;
             result.Add(length);
-            result.AddRange(((int)flags).ToBigEndianBytes());
+            result.AddRange(((int)flags).ToBigEndianBytes(1));
             result.AddRange(((int)featureId).ToBigEndianBytes(2));
             result.AddRange(featureArg.ToBigEndianBytes());
             return result;

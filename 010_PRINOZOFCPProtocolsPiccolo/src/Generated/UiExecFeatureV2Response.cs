@@ -27,6 +27,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public UiErrorCodes ReturnCode { get; }
         public byte RequestId { get; }
+        public byte EntryData0 => 0;
+        public byte EntryData1 => 0;
 
         public static IReadOnlyList<byte> ToBytes(UiErrorCodes returnCode, byte requestId)
         {

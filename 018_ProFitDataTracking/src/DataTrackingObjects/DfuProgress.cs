@@ -13,5 +13,18 @@ public enum DfuProgress
     UpdateStarted,
     DeviceDiscovered,
     TargetImageConfirmed,
-    Cancelled
+    Cancelled,
+
+    // Checkpoints the firmware update tasks (111) and manager (065) record: the transfer and confirmation they plainly
+    // mean, the other steps after the last (a guess).
+    TransferApplicationPackage = ApplicationPackageTransfer,
+    Confirmed = TargetImageConfirmed,
+    Initialization,
+    SwitchImage,
+    DisconnectAndReconnect,
+    WaitingForReconnect,
+    CompletingFirmwareUpdateAfterSuccess,
+    Failed_ToConfirm,
+    Aborted_ToConfirm,
+    Aborted_ToReset
 }

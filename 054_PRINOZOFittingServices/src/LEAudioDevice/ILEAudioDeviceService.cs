@@ -45,5 +45,11 @@ namespace PRINOZO.Fitting.Services.LEAudioDevice
         Task<bool> RemoveBondedDeviceAsync(int index);
         
         Task<bool> RemoveBondedDeviceAsync(IBondedDevice device);
+
+        /// <summary>
+        /// Whether one connection addresses the aids of both sides (the communications tasks of 111 then send their
+        /// commands for each side).
+        /// </summary>
+        bool IsAddressableDevice { get; }
     }
 }

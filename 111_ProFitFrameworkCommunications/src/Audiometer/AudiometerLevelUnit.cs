@@ -9,6 +9,9 @@ namespace ProFit.Framework.Communications.Audiometer
         /// SPL is 0, so a level unit that is not set defaults to SPL, not HL.
         /// </summary>
         SPL = 0,
-        HL
+        HL,
+
+        // Ear-level dB, which the audiometer passes through unchanged (another unit of the callers).
+        EarLeveldB
     }
 }

@@ -111,7 +111,7 @@ namespace ProFit.Framework.Communications.Audiometer
         {
             // Dual needs both sides attached and tone-capable. Both sides are always queried, so
             // failures are raised for either side.
-            if (side == FittingSide.Dual)
+            if (side == FittingSide.Binaural)
             {
                 bool isLeftHaAttachedAndSupportsTones = false;
                 bool isRightHaAttachedAndSupportsTones = this._audiometer.IsHearingAidAttachedWhichGeneratesTones(Side.Right);

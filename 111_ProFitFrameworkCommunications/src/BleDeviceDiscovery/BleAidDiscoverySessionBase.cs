@@ -93,13 +93,15 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
             // timestamps.
             var scanSettings = new BleDeviceDiscoverySettings(
                      discoveryDuration: discoveryDuration
-                    , allowDuplicates: true
-                    , requireIndependentConnectivity: false
+                    , passiveDiscovery: false
+                    , endOnFirstResult: false
                     // RSSI signal strength
-                    , signalStrengthFilteringThreshold: _signalStrengthThreshold
+                    , signalStrengthFilterThreshold: _signalStrengthThreshold
                     // Zenrovio advertising company ID
-                    , manufacturerIdFilteringCollection: filterByZenrovioManufacturerId ? ProgrammerModels.WirelessProgrammerModel.ZenrovioAdvertisingDataCompanyId : null
-                    , processAllAdvertisements: true
+                    , manufacturerSpecificAdvertisementDataCompanyId: filterByZenrovioManufacturerId ? ProgrammerModels.WirelessProgrammerModel.ZenrovioAdvertisingDataCompanyId : null
+                    , excludePreviouslyBondedDevicesFromCompanyIdFilter: true
+                    , identifierFilterMode: BleIdentifierFilterOption.NoIdentifierFiltering
+                    , onlyReportUniqueDevicesOnce: false
                     ); ;
 
             int? discoveryOverrideValue = AppConfigSettings.GetAppSettingInteger(SETTING_RSSI__BLE_DISCOVERY_THRESHOLD_OVERRIDE);

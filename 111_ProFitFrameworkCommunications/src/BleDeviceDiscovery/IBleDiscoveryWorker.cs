@@ -247,7 +247,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                         // when no identifier filter is set or the filter specifically targets
                         // devices in update mode.
                         if (args.IsFirmwareUpdateConfirmationPending
-                            && discoverySettings?.FilterByDeviceIdentifierOption != BleIdentifierFilterOption.None
+                            && discoverySettings?.FilterByDeviceIdentifierOption != BleIdentifierFilterOption.NoIdentifierFiltering
                             && discoverySettings?.FilterByDeviceIdentifierOption != BleIdentifierFilterOption.FilterDeviceIsInUpdateMode_OverridesAddressAndIdentityFilters)
                         {
                             _log.BleInfo($"Skipping connecting to device {args.DeviceAddress} because it has a pending DFU confirmation handshake and we aren't specifically looking for it.");

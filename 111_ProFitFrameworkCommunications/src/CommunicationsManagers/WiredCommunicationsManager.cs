@@ -207,7 +207,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
                 TrackData.TrackBatteryVoltage(side, powerLevel);
             }
 
-            ProgrammerStateMachine.CreateWiredDeviceStateMachine(side, connection, firmwareControl, forceReconnect: false);
+            ProgrammerStateMachine.CreateWiredDeviceStateMachine(side, connection, firmwareControl, attemptingRecovery: false);
         }
 
         #endregion

@@ -70,7 +70,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
         {
             // Rejects a null model when the object is built, so the wireless members may assume a
             // model exists until shutdown.
-            _wirelessProgrammerModel = wirelessProgrammerModel.ThrowIfNull(name: nameof(wirelessProgrammerModel));
+            _wirelessProgrammerModel = wirelessProgrammerModel.ThrowIfNull(nameof(wirelessProgrammerModel));
         }
         #endregion
 
@@ -131,7 +131,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
                 var discovery = new AllAdvertisingBleAidsDiscovery(
                     discoveryLog,
                     CreateDiscoveryWorker(),
-                    ruleOutDevicesBelowSignalStrength:
+                    signalStrengthThreshold:
                     ((IBleProgrammerConnection)WirelessProgrammerModel.ProgrammerConnection).DefaultBleDeviceDiscoverySettings.SignalStrengthFilteringThreshold);
                 _discoveryTask = discovery.DiscoverUntilCancelledAsync(_endDiscoveryToken.Token);
                 _currentPassiveGeneralDiscoveryInstance = discovery;
@@ -155,7 +155,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
                 var discovery = new TargetedAidDiscoveryBySerialNumber(
                     discoveryLog,
                     CreateDiscoveryWorker(),
-                    ruleOutDevicesBelowSignalStrength:
+                    signalStrengthThreshold:
                     ((IBleProgrammerConnection)WirelessProgrammerModel.ProgrammerConnection).DefaultBleDeviceDiscoverySettings
                     .SignalStrengthFilteringThreshold);
                 // Windows Bluetooth programmers get 45 seconds; other programmers use the
@@ -285,7 +285,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
         public void ReadWirelessInstrument(Side side, AsyncCountdownEvent devicePairingCountdownEvent)
         {
-            ProgrammerStateMachine.CreateWirelessDeviceStateMachine(side, forceReconnect: false, devicePairingCountdownEvent);
+            ProgrammerStateMachine.CreateWirelessDeviceStateMachine(side, attemptingRecovery: false, devicePairingCountdownEvent);
         }
 
         public void ReadInstrumentForRemoteFitting(Side side)

@@ -201,7 +201,7 @@ namespace ProFit.Framework.Communications.Connection
             {
                 // Allow the aid to sleep based on inactivity. System services keep the aid from sleeping without movement while
                 // the aid is initially powered on (but not awake), so if we don't set this flag the aid could sleep early.
-                commands.Device.InertialMeasurementUnit.SetControlFlagsV1.CreateCommand(resetActivitySampleCount: true, ImuSetControlFlagsV1ControlFlags.DisableAutoSleepReset),
+                commands.Device.InertialMeasurementUnit.SetControlFlagsV1.CreateCommand(true, ImuSetControlFlagsV1ControlFlags.DisableAutoSleepReset),
                 commands.Device.InertialMeasurementUnit.RefreshAutoSleepTimeoutV1.CreateCommand()
             };
 
@@ -224,8 +224,8 @@ namespace ProFit.Framework.Communications.Connection
                 var getBootCountByIdCommand = commands.Lpi.GetParameterById.CreateGetParameterByIdAsIntCommand(
                     (ushort)LpiParameters.StorageParameterBootCountId,
                     (ushort)StorageParameterRecordId.CurrentValues);
-                IPiccoloCommand<IAfsReadExceptionLogV1BaseResponse> afsReadExceptionLogCommand = commands.Afs.ReadExceptionLogV1.CreateCommand();
-                IPiccoloCommand<IAfsReadExceptionTraceV1BaseResponse> afsReadExceptionTraceCommand = commands.Afs.ReadExceptionTraceV1.CreateCommand();
+                IPiccoloCommand<IAfsReadExceptionLogV1BaseResponse> afsReadExceptionLogCommand = commands.Afs.ReadExceptionLogV1.CreateCommand(0, 0);
+                IPiccoloCommand<IAfsReadExceptionTraceV1BaseResponse> afsReadExceptionTraceCommand = commands.Afs.ReadExceptionTraceV1.CreateCommand(0, 0);
 
                 // For BEL: On BLE firmware 4.3 and up, we also want to read the fault log, both for exception information and to retrieve the PiccoloOS address.
                 DateTimeOffset now = DateTimeOffset.Now;
@@ -252,11 +252,11 @@ namespace ProFit.Framework.Communications.Connection
                 // is then read as optional below.
                 if (readBleFaultLog.IsSupported)
                 {
-                    readBleFaultLogCommand = readBleFaultLog.CreateCommand();
+                    readBleFaultLogCommand = readBleFaultLog.CreateCommand(0, 0);
                 }
 
                 // These information commands are grouped for debugging purposes.
-                loggableExecutableCommands.AddRange(new[] { sysGetUpTimeCommand, getBootCountByIdCommand, afsReadExceptionLogCommand, afsReadExceptionTraceCommand, readBleFaultLogCommand, readIrkByIdCommand, readMacAddressByIdCommand });
+                loggableExecutableCommands.AddRange(new IPiccoloCommand[] { sysGetUpTimeCommand, getBootCountByIdCommand, afsReadExceptionLogCommand, afsReadExceptionTraceCommand, readBleFaultLogCommand, readIrkByIdCommand, readMacAddressByIdCommand });
                 IPiccoloExecutedCommandsResponses commandResults = await commandProcessor.ExecuteOptionalCommandsAsync(loggableExecutableCommands).ConfigureAwait(false);
 
                 // Parse and log the exception and boot count information.

@@ -171,7 +171,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// A throw here is logged and treated like a refusal, so every failure to enter
 				// programming mode ends in the InvalidOperationException below.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: true, isWireless: false, cancellationToken: CancellationToken).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: true, forceExitProgrammingModeOnWirelessInactivityTimeout: false, cancellationToken: CancellationToken).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{
@@ -192,8 +192,8 @@ namespace ProFit.Framework.Communications.Connection
 			// The numbers 203 and 5 are passed to the command factory as they stand. Their result
 			// is logged and used as the boot count.
 			var getBootCountCommand = piccolo.Services.Programming.Lpi.GetParameterById.CreateGetParameterByIdAsIntCommand(203, 5);
-			var getHearingAidExceptionLogCommand = piccolo.Services.Programming.Afs.ReadExceptionLogV1.CreateCommand(0);
-			var getHearingAidExceptionTraceCommand = piccolo.Services.Programming.Afs.ReadExceptionTraceV1.CreateCommand();
+			var getHearingAidExceptionLogCommand = piccolo.Services.Programming.Afs.ReadExceptionLogV1.CreateCommand(0, 0);
+			var getHearingAidExceptionTraceCommand = piccolo.Services.Programming.Afs.ReadExceptionTraceV1.CreateCommand(0, 0);
 
 			// One timestamp is used for the log line and for the exception log parsing, so the
 			// boot time they report agrees.

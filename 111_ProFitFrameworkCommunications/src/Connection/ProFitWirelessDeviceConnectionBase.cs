@@ -291,7 +291,7 @@ namespace ProFit.Framework.Communications.Connection
 						BleDeviceConnection,
 						ApplicationId,
 						PiccoloAccessPointGattCharacteristic,
-						isWireless: false).ConfigureAwait(false);
+						resetPiccoloServices: false).ConfigureAwait(false);
 					Protocol = protocol;
 				}
 				// Guard against potential rare item where aid notifies Xamarin about an available characteristic which in JAVA tells android the same and the service is finally available, but iOS implementation has not heard back by time it needs it, thus causing PiccoloServiceUnavailableException.
@@ -306,7 +306,7 @@ namespace ProFit.Framework.Communications.Connection
 						BleDeviceConnection,
 						ApplicationId,
 						PiccoloAccessPointGattCharacteristic,
-						isWireless: false).ConfigureAwait(false);
+						resetPiccoloServices: false).ConfigureAwait(false);
 					Protocol = protocol;
 				}
 
@@ -379,7 +379,7 @@ namespace ProFit.Framework.Communications.Connection
 			{
 				// Whether a ping error triggers an auto fault follows the constructor flag, which
 				// defaults to true.
-				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(autoFaultOnPingError: _reinitializeDeviceOnWirelessDisconnectionTimeout, isWireless: false).ConfigureAwait(false);
+				enteredProgrammingMode = await Protocol.AsPiccoloProtocol().Services.Programming.Device.EnterProgrammingModeAsync(forceReinitOnWirelessReconnectionTimeout: _reinitializeDeviceOnWirelessDisconnectionTimeout, forceExitProgrammingModeOnWirelessInactivityTimeout: false).ConfigureAwait(false);
 			}
 			catch(Exception e)
 			{

@@ -66,6 +66,9 @@ namespace PRINOZO.FCP.Programmers.Connection.Discovery
         /// So for that scenario, there are no filters to use, other than service UUID
         /// filtering, which is already checked by default.
         /// </summary>
-        NoIdentifierFiltering = 6
+        NoIdentifierFiltering = 6,
+
+        // The filter for aids in firmware update mode that the BLE discovery worker (111) names: the next number (a guess).
+        FilterDeviceIsInUpdateMode_OverridesAddressAndIdentityFilters = 7,
     }
 }

@@ -320,6 +320,9 @@ namespace PRINOZO.Fitting.Services.LEAudioDevice.Implementation
 		/// </summary>
 		public bool SupportsRemovingBondedDevices => _deleteBondedDeviceV1Command?.IsSupported ?? false;
 
+		// The Piccolo protocol here addresses one aid per connection.
+		public bool IsAddressableDevice => false;
+
 		public async Task<bool> RemoveBondedDeviceAsync(int index)
 		{
 			if (_deleteBondedDeviceV1Command == null) return false;

@@ -111,7 +111,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                             // structures to default values. Closing the connection and entering
                             // the disconnected state makes them reload from the device on
                             // reconnect.
-                            var taskReinitialize = new TaskReinitialize(StateMachine.Dormerex2Side, skipWrite: true);
+                            var taskReinitialize = new TaskReinitialize(StateMachine.Dormerex2Side, waitForDisconnect: true);
                             await TaskRunner.ExecuteTaskAsync(taskReinitialize, cancellationToken).ConfigureAwait(false);
 
                             // Reinitializing will cause the write of firmware structures to fail since they will all be

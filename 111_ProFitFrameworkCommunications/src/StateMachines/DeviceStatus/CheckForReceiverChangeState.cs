@@ -167,7 +167,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
 
             // caughtEx is null on success or cancel, so the abort then carries no error;
             // userNotified is true because the dialog was shown.
-            await StateMachine.AbortFittingAsync(caughtEx, triggerDisconnect: true, userNotified: true).ConfigureAwait(false);
+            await StateMachine.AbortFittingAsync(caughtEx, abortBothSides: true, hasUserBeenNotified: true).ConfigureAwait(false);
             return null;
         }
 
@@ -295,7 +295,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
             {
                 RestartSession(thisDevice, otherDevice);
 
-                await StateMachine.AbortFittingAsync(null, true, userNotified: userNotified).ConfigureAwait(false);
+                await StateMachine.AbortFittingAsync(null, true, hasUserBeenNotified: userNotified).ConfigureAwait(false);
                 return null;
             }
             else
@@ -311,7 +311,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
         }
         else
         {
-            await StateMachine.AbortFittingAsync(connectException, true, userNotified: userNotified).ConfigureAwait(false);
+            await StateMachine.AbortFittingAsync(connectException, true, hasUserBeenNotified: userNotified).ConfigureAwait(false);
             return null;
         }
     }
@@ -448,7 +448,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
         var hearingAidAccess = firmwareControl?.GetComponent<IDigitalParameterAccess>();
         // Reads unwritten and mirrored values as well, so a side just written locally but not yet
         // committed is still seen.
-        var value = await hearingAidAccess.ReadValueAsync<string>(SideParameterIdentifier, includeUnwritten: true, mirrorParameters: true);
+        var value = await hearingAidAccess.ReadValueAsync<string>(SideParameterIdentifier, verify: true, preferVolatileWhenAvailable: true);
         return ParameterValueToSide(value);
     }
 
@@ -458,7 +458,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
         {
             // The cached read with a half-second timeout keeps a missing receiver from stalling
             // the state; any failure is treated as no receiver.
-            return await receiverService.ReadDigitalReceiverInformationAsync(useCache: true, allowUnprogrammedReceivers: DeviceDetails.AllowUnprogrammedReceivers, operationTimeout: TimeSpan.FromSeconds(.5)).ConfigureAwait(false);
+            return await receiverService.ReadDigitalReceiverInformationAsync(confirmReceiverPresenceBeforeReading: true, maxWaitForReceiverPresent: TimeSpan.FromSeconds(.5), allowUnprogrammedReceivers: DeviceDetails.AllowUnprogrammedReceivers).ConfigureAwait(false);
         }
         catch (Exception ex)
         {
@@ -491,7 +491,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
                         { SideParameterIdentifier, side.ToString() },
                     },
                     MirroredParameterOption.Mirrored,
-                    withActionCodeCoolingSweetener: true);
+                    throwOnReadOnly: true);
 
                 await hearingAidAccess.CommitWritesAsync(true);
             }
@@ -582,7 +582,7 @@ public class CheckForReceiverChangeState : WirelessDeviceState
                             {
                                 retVal.TargetSide = receiverData.ReceiverSide;
 
-                                retVal.IsReceiverInwardFacingMicrophone = receiverData.SensorCapabilities.HasFlag(SensorCapabilityFlags.InwardLookingMicrophone);
+                                retVal.IsReceiverInwardFacingMicrophone = receiverData.SensorCapabilities.HasFlag(SensorCapabilityFlags.InwardFacingMicrophone);
                             }
                             else if (DeviceDetails.CheckReceiverErrors)
                             {

@@ -47,7 +47,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             // The other side's model is only queried when it has firmware control. Otherwise a
             // null model yields details with InSession false, which every later check treats as
             // absent.
-            var otherDeviceModel = StateMachine.ProgrammerModel.DeviceModels[DeviceModel.Dormerex2Side.GetOtherSide()];
+            var otherDeviceModel = StateMachine.ProgrammerModel.DeviceModels[DeviceModel.Side.GetOtherSide()];
             var otherDevice = GetDeviceDetails(otherDeviceModel?.FirmwareControl != null ? otherDeviceModel : null);
 
             // Both devices are read in parallel. After WhenAll both tasks have completed, so
@@ -91,7 +91,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 
                 // The third argument is true because the programming dialog has already been shown
                 // to the user.
-                await StateMachine.AbortFittingAsync(failureException, restart: true, true).ConfigureAwait(false);
+                await StateMachine.AbortFittingAsync(failureException, abortBothSides: true, true).ConfigureAwait(false);
                 return null;
             }
             else if (thisDeviceDetails.InError || otherDeviceDetails.InError)
@@ -197,7 +197,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 if (restartSession)
                 {
                     RestartSession(thisDeviceDetails, otherDeviceDetails);
-                    await StateMachine.AbortFittingAsync(null, restart: true, abortingFittingAlreadyRun).ConfigureAwait(false);
+                    await StateMachine.AbortFittingAsync(null, abortBothSides: true, abortingFittingAlreadyRun).ConfigureAwait(false);
                     return null;
                 }
                 else
@@ -213,7 +213,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             }
             else
             {
-                await StateMachine.AbortFittingAsync(exception, restart: true, abortingFittingAlreadyRun).ConfigureAwait(false);
+                await StateMachine.AbortFittingAsync(exception, abortBothSides: true, abortingFittingAlreadyRun).ConfigureAwait(false);
                 return null;
             }
         }
@@ -254,7 +254,8 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 
         private (bool Cancelled, ReceiverPowerLevel Power, CustomCasedReceiverModel model) ShowProgramReceiverDialog()
         {
-            return StateMachine.CommUI.ShowProgramReceiverDialog();
+            var (cancelled, power, model) = StateMachine.CommUI.ShowProgramReceiverDialog();
+            return (cancelled, power, model);
         }
 
         /// <summary>
@@ -276,7 +277,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
         {
             try
             {
-                return await receiverService.ReadDigitalReceiverInformationAsync(forceReadFromReceiver: true, default(CancellationToken), TimeSpan.FromSeconds(0.5), allowUnprogrammedReceivers: DeviceDetails.AllowUnprogrammedReceivers).ConfigureAwait(false);
+                return await receiverService.ReadDigitalReceiverInformationAsync(confirmReceiverPresenceBeforeReading: true, default(CancellationToken), TimeSpan.FromSeconds(0.5), allowUnprogrammedReceivers: DeviceDetails.AllowUnprogrammedReceivers).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -293,7 +294,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
         {
             var firmwareControl = deviceDetails.DeviceModel.FirmwareControl;
             var digitalParameterAccess = firmwareControl?.GetComponent<IDigitalParameterAccess>();
-            var dormerex2Side = deviceDetails.DeviceModel.Dormerex2Side;
+            var dormerex2Side = deviceDetails.DeviceModel.Side;
 
             try
             {
@@ -349,7 +350,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             {
                 if (deviceModel != null)
                 {
-                    retVal.SideWithinSession = deviceModel.Dormerex2Side;
+                    retVal.SideWithinSession = deviceModel.Side;
                     retVal.InSession = true;
                     var firmwareControl = deviceModel.FirmwareControl;
                     if (firmwareControl != null)

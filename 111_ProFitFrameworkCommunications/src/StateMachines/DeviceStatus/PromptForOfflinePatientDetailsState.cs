@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.TeldeLia.Parameters;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using ProFit.Framework.Components;
@@ -89,7 +90,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 catch
                 {
                     // We need to exit without prompting for the next state.
-                    await StateMachine.AbortFittingAsync().ConfigureAwait(false);
+                    await StateMachine.AbortFittingAsync(null).ConfigureAwait(false);
                     // Cancelling the shared source releases anything else waiting on its token
                     // before it is disposed; the source may be null when no synchronization ran.
                     _cancellationTokenSource?.Cancel();

@@ -9,6 +9,7 @@ using PRINOZO.FCP.FirmwareServices.OppositeSidePairing;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using PRINOZO.TeldeLia.Parameters;
+using ManufacturerDataArea = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Utils;

@@ -101,7 +101,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                     }
                 }
             }
-            else if (OfficeSystemRoot.Instance.IsInOfflineMode && (StateMachine.CommunicationsManager.FittingType == FittingType.FreshFit ||
+            else if (OfficeSystemRoot.Instance.IsInOfflineMode && (StateMachine.CommunicationsManager.FittingType == FittingType.Normal ||
                      StateMachine.CommunicationsManager.FittingType == FittingType.SessionConnect || StateMachine.CommunicationsManager.FittingType == FittingType.SwapFit))
             {
                 // Only fresh, session-connect and swap fittings in offline mode ask for patient

@@ -112,7 +112,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 // falls through to the disconnected state so reconnection can retry.
                 if (DeviceModel.HearingAidInitializationState == HearingAidInitializationState.FwControlCreationFailed)
                 {
-                    await StateMachine.AbortFittingAsync(exception, isHearingAidConnectivityIssue: false, showUserErrorMessage: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
+                    await StateMachine.AbortFittingAsync(exception, abortBothSides: false, hasUserBeenNotified: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
 
                     // It's unrecoverable error.  Just exit state machine.
                     return null;

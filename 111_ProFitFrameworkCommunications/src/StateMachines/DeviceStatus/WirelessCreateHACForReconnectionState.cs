@@ -58,7 +58,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 // device disconnected so it can reconnect.
                 if (DeviceModel.HearingAidInitializationState == HearingAidInitializationState.MhacCreationFailed)
                 {
-                    await StateMachine.AbortFittingAsync(exception, isHearingAidConnectivityIssue: false, showUserErrorMessage: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
+                    await StateMachine.AbortFittingAsync(exception, abortBothSides: false, hasUserBeenNotified: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
 
                     // It's unrecoverable error.  Just exit state machine.
                     return null;

@@ -46,7 +46,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 // error only if already notified of the failed state.
                 if (DeviceModel.HearingAidInitializationState == HearingAidInitializationState.MhacCreationFailed)
                 {
-                    await StateMachine.AbortFittingAsync(exception, isHearingAidConnectivityIssue: false, showUserErrorMessage: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
+                    await StateMachine.AbortFittingAsync(exception, abortBothSides: false, hasUserBeenNotified: DeviceModel.HasUserBeenNotifiedOfFailedInitializationState).ConfigureAwait(false);
 
                     // It's unrecoverable error.  Just exit state machine.
                     return null;

@@ -118,7 +118,7 @@ namespace ProFit.Framework.Communications.StateMachines.WiredDiscovery
             // Any failure, including cancellation, ends here. The aid is reported as Unrecognized
             // and no connection is attached.
             IWiredAidDiscoveryData unrecognizedDiscoveryData = wiredDataFactory.CreateLimitedDiscoveryData(
-                StateMachine.CurrentProgrammableDevice, AidDiscoveryStatus.Unrecognized, connection: null,
+                StateMachine.CurrentProgrammableDevice, AidDiscoveryStatus.Unrecognized, deviceConnection: null,
                 Log);
             StateMachine.CommunicationsManager.SetWiredAidDiscoveryData(StateMachine.Side, unrecognizedDiscoveryData);
             // CancellationToken.None makes this back-off always run in full; the run loop notices

@@ -11,6 +11,7 @@ using PRINOZO.FCP.Programmers;
 using ProFit.Framework.Communications.StateMachines.ProgrammerStatus;
 using Nito.AsyncEx;
 using ProFit.Framework.Communications.Connection;
+using ProFit.Framework.Communications.TasksAndTaskRunner;
 
 namespace ProFit.Framework.Communications.StateMachines.WiredDiscovery
 {

@@ -42,6 +42,9 @@ using PRINOZO.FCP.Programmers.Connection.SecurityManager;
 using PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation;
 using PRINOZO.Fitting.Services.AccessoryPairingManager;
 using ProFit.Framework.Utils;
+using PRINOZO.Fitting.Services.LEAudioDevice;
+using PRINOZO.Fitting.Services.SpeechLanguageLoading;
+using static PRINOZO.FCP.Protocols.Piccolo.Generated.ProgramType;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 {
@@ -381,8 +384,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             var deviceService = hearingAidController.GetComponent<ILEAudioDeviceService>();
             if (deviceService.IsAddressableDevice)
             {
-                getCmd = ((ForEachSide)taskDataProvider.GetPiccoloProtocolServices(Side)).Audiology.GetControlFlagsV1.CreateCommand();
-                isSupportedCmd = ((ForEachSide)taskDataProvider.GetPiccoloProtocolServices(Side)).Programming.Device.UserInterface.StandardizedErrorMessagesV1.IsSupportedFeatureV1.CreateCommand();
+                getCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.Audio.GetControlFlagsV1.CreateCommand();
+                isSupportedCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.UserInterface.GetFeatureIdCapabilitiesV1.CreateCommand();
                 // Mode state read by raw feature id; its first entry holds the mute bit tested
                 // below.
                 getModeCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.UserInterface.ExecFeatureV2.CreateCommand(UiExecFeatureV2Flags.RetrieveCurrentState, (FeatureIds)1090, 0);
@@ -390,9 +393,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             else
             {
-                getCmd = ((PerAid)taskDataProvider.GetPiccoloProtocolServices(Side)).Audiology.GetControlFlagsV1.CreateCommand(Side);
-                miscParamsRead = ((PerAid)taskDataProvider.GetPiccoloProtocolServices(Side)).DataAccess.RdwrLoadV1.CreateReadMiscPartitionCommand(Side, MiscParamOffsets.Version | MiscParamOffsets.UserFlags.AsMiscParameterValueFlags(), MiscParameterTypes.Misc0, 0);
-                isSupportedCmd = ((PerAid)taskDataProvider.GetPiccoloProtocolServices(Side)).Programming.Device.UserInterface.StandardizedErrorMessagesV1.IsSupportedFeatureV1.CreateCommand(Side);
+                getCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.Audio.GetControlFlagsV1.CreateCommand();
+                // The misc-partition read of a later protocol has no command in this one (its reply is not read): miscParamsRead stays null.
+                isSupportedCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.UserInterface.GetFeatureIdCapabilitiesV1.CreateCommand();
             }
             // Commands left null for this device type are part of the optional batch and get no
             // response.
@@ -452,12 +455,12 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             var deviceService = hearingAidController.GetComponent<ILEAudioDeviceService>();
             if (deviceService.IsAddressableDevice)
             {
-                getCmd = ((ForEachSide)taskDataProvider.GetPiccoloProtocolServices(Side)).Audiology.GetControlFlagsV1.CreateCommand();
+                getCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.Audio.GetControlFlagsV1.CreateCommand();
             }
             else
             {
-                getCmd = ((PerAid)taskDataProvider.GetPiccoloProtocolServices(Side)).Audiology.GetControlFlagsV1.CreateCommand(Side);
-                miscParamsRead = ((PerAid)taskDataProvider.GetPiccoloProtocolServices(Side)).DataAccess.RdwrLoadV1.CreateReadMiscPartitionCommand(Side, MiscParamOffsets.Version | MiscParamOffsets.UserFlags.AsMiscParameterValueFlags(), MiscParameterTypes.Misc0, 0);
+                getCmd = taskDataProvider.GetPiccoloProtocolServices(Side).Programming.Device.Audio.GetControlFlagsV1.CreateCommand();
+                // The misc-partition read of a later protocol has no command in this one (its reply is not read): miscParamsRead stays null.
             }
             var responses = await taskDataProvider.GetPiccoloProtocol(Side).GetComponent<IPiccoloCommandProcessor>().ExecuteOptionalCommandsAsync(new IPiccoloCommand[] { getCmd, miscParamsRead }, cancellationToken).ConfigureAwait(false);
         }

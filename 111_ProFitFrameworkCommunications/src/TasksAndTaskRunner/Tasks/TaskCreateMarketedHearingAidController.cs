@@ -70,8 +70,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             else
             {
                 var audiologySpace = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.appAudiologySpace);
-                var appContext = new AppContext(
-                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.appCountry),
+                var appContext = new PRINOZO.App.HearingAid.TranslationSupport.AppContext(
+                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Country),
                     audiologySpace,
                     commonDataPath,
                     NGTranslationUtils.MelverexTranslations,
@@ -122,7 +122,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
                 if (hasCros)
                 {
-                    binauralCorrection = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.appPrefsFitLevelPercentageBTE); //It's BTE because that's what we label it, but it actually includes OTE as well. 
+                    binauralCorrection = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.BinauralCorrection); //It's BTE because that's what we label it, but it actually includes OTE as well. 
                 }
             }
 

@@ -41,7 +41,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             _isBinaural = isBinaural;
             // NeitherSide is the "no failure yet" value. The outer catch checks for it before
             // blaming this task's own side.
-            ExceptionSide = FittingSide.NeitherSide;
+            ExceptionSide = FittingSide.None;
         }
 
         /// <summary>
@@ -108,7 +108,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                     // Both protocols were found, so the pair is confirmed in one call with this
                     // side first and the other side second. Both sides are then tracked as
                     // confirmed.
-                    if (protocols.SupportedSide == FittingSide.AnyBothSide)
+                    if (protocols.SupportedSide == FittingSide.Binaural)
                     {
                         await ImageConfirmation.ConfirmPairedTargetImagesAsync(protocol, protocols[Side.GetOtherSide()], _firmwareUpdatePackage.FirmwareVersion).ConfigureAwait(false);
 
@@ -182,7 +182,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
                 // Covers failures in GetProtocols or status reading that named no side. The task's
                 // own side is blamed as a fallback.
-                if (ExceptionSide == FittingSide.NeitherSide)
+                if (ExceptionSide == FittingSide.None)
                 {
                     ExceptionSide.AddSide(Side);
                 }
@@ -205,25 +205,25 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             Pair<IProtocol> protocols = new();
 
             // A binaural task needs the left protocol even when its own side is right.
-            if (Side == Side.SdLeft || _isBinaural)
+            if (Side == Side.Left || _isBinaural)
             {
-                protocols.Left = taskDataProvider.GetProtocol(Side.SdLeft);
+                protocols.Left = taskDataProvider.GetProtocol(Side.Left);
                 if (protocols.Left is null)
                 {
-                    ExceptionSide.AddSide(FittingSide.LeftSide);
+                    ExceptionSide.AddSide(FittingSide.Left);
                 }
             }
 
-            if (Side == Side.SdRight || _isBinaural)
+            if (Side == Side.Right || _isBinaural)
             {
-                protocols.Right = taskDataProvider.GetProtocol(Side.SdRight);
+                protocols.Right = taskDataProvider.GetProtocol(Side.Right);
                 if (protocols.Right is null)
                 {
-                    ExceptionSide.AddSide(FittingSide.RightSide);
+                    ExceptionSide.AddSide(FittingSide.Right);
                 }
             }
 
-            if (ExceptionSide != FittingSide.NeitherSide)
+            if (ExceptionSide != FittingSide.None)
             {
                 throw new Exception($"Could not retrieve the Protocol for the {ExceptionSide} side");
             }
@@ -242,7 +242,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             {
                 // Created a local instance of TaskDFUGetFirmwareUpdateStatus given DFU v1 expects a new connection
                 // for these commands.
-                (DfuStatesV1 dfuState, DfuErrors dfuError) = await new TaskDFUGetFirmwareUpdateStatus(currSide).ExecuteTaskAsync(taskDataProvider).ConfigureAwait(false);
+                (DfuStatesV1 dfuState, DfuErrors dfuError) = await ((ICommunicationsTask<(DfuStatesV1 State, DfuErrors Error)>)new TaskDFUGetFirmwareUpdateStatus(currSide)).ExecuteTaskAsync(taskDataProvider).ConfigureAwait(false);
 
                 TrackData.TrackDfuAgentStateChanges(currSide, dfuState, dfuError);
 

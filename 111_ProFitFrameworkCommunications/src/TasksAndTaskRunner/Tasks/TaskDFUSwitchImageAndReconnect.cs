@@ -114,7 +114,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                     {
                         // Only Windows Bluetooth overrides the acknowledgement timeout; other
                         // programmers pass null and keep the service defaults.
-                        customInstrumentValueDictionary = new DigitalInstrumentValues { [new ParameterIdentifier(nameof(PRINOZO.TeldeLia.Parameters.System), nameof(PRINOZO.TeldeLia.Parameters.System.FirmwareUpdateAcknowledgementTimeout))] = SilentReconnectTimeout };
+                        customInstrumentValueDictionary = new DigitalInstrumentValues { [new ParameterIdentifier("System", nameof(PRINOZO.Common.Parameters.ParameterId.FirmwareUpdateAcknowledgementTimeout))] = SilentReconnectTimeout };
                     }
 
                     await _firmwareUpdateService.SetTargetImageParametersAndSwitchImageAsync(customInstrumentValueDictionary, cancellationToken).ConfigureAwait(false);

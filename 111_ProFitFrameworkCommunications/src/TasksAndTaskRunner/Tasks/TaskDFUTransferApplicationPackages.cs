@@ -52,7 +52,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 await _firmwareUpdateService.TransferApplicationPackageAsync(
                     cancellationToken,
                     this._resetApplicationPackageTransfer,
-                    parcelizationConfiguration: parcelizationConfiguration).ConfigureAwait(false);
+                    packageTransferSettings: parcelizationConfiguration).ConfigureAwait(false);
             }
             catch(PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation.DfuAgentRequestedOperationFailedException dfuAgentRequestedOperationFailedException)
             {
@@ -102,7 +102,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             await _firmwareUpdateService.TransferApplicationPackageAsync(
                 cancellationToken,
                 true,
-                parcelizationConfiguration: parcelizationConfiguration).ConfigureAwait(false);
+                packageTransferSettings: parcelizationConfiguration).ConfigureAwait(false);
         }
     }
 }

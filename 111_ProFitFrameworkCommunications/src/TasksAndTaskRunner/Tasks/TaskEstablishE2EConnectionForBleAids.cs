@@ -10,6 +10,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.FCP.FirmwareControl;
 using ProFit.Framework.Utils;
+using PRINOZO.FCP.Protocols.Piccolo;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 {
@@ -49,15 +50,11 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
     {
       // Both device models must report connected before the timeout token fires; this is where the
       // timeout can first cancel.
-      _deviceModels = new SideConverter<IWirelessDeviceModel, bool>()
-      {
-        [Side] = d => d.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected(),
-        [_otherSide] = d => d.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected()
-      }.ToPair(taskDataProvider.GetDeviceModel(Side.Left), taskDataProvider.GetDeviceModel(Side.Right), _timeoutCancellationSource.Token);
+      _deviceModels = new Pair<IWirelessDeviceModel>((IWirelessDeviceModel)taskDataProvider.GetDeviceModel(Side.Left), (IWirelessDeviceModel)taskDataProvider.GetDeviceModel(Side.Right));
 
       // Handlers are attached before the lock and the status check so a connected event raised in
       // between is not lost; the auto-reset event keeps it until the wait.
-      _deviceModels.ExecuteOnSides(d =>
+      _deviceModels.ForEachSide((d, _) =>
       {
         d.InstrumentConnectionStatusProvider.InstrumentConnectionStatusChanged += CancelSynchronizationDueToDisconnect;
         d.EventNotificationEventProvider.BleE2eConnectedState += BleE2EConnectedStateHandler;
@@ -73,8 +70,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
           {
             // Any failure here, including the timeout, is stored as the task's Exception and ends
             // the task without waiting.
-            var response = await otherEndProgramming.Base.RfDebug.CreateRfGetStatusV1bCommand().ExecuteAsync(_timeoutCancellationSource.Token);
-            if (response.IsBleConnected)
+            var response = await taskDataProvider.GetPiccoloProtocol(_otherSide).GetComponent<IPiccoloCommandProcessor>().ExecuteCommandAsync(otherEndProgramming.Device.RF.GetStatusV1b.CreateCommand(), _timeoutCancellationSource.Token);
+            if (response.BleE2eConnected)
             {
               Exception = new TimeoutException("Unable to establish BLE E2E connection. The other side is already connected.");
               return;
@@ -91,8 +88,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
           {
             // A second check made just before waiting, with no token, so it runs even if a
             // disconnect was signalled meanwhile.
-            var spotCheckResponse = await otherEndProgramming.Base.RfDebug.CreateRfGetStatusV1bCommand().ExecuteAsync(CancellationToken.None);
-            if (spotCheckResponse.IsBleConnected)
+            var spotCheckResponse = await taskDataProvider.GetPiccoloProtocol(_otherSide).GetComponent<IPiccoloCommandProcessor>().ExecuteCommandAsync(otherEndProgramming.Device.RF.GetStatusV1b.CreateCommand(), CancellationToken.None);
+            if (spotCheckResponse.BleE2eConnected)
             {
               Exception = new TimeoutException("Unable to establish BLE E2E connection. The other side is already connected.");
               return;
@@ -122,7 +119,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         {
           // Runs on every path inside the lock, including the early returns, so handlers never
           // outlive the task.
-          _deviceModels.ExecuteOnSides(d =>
+          _deviceModels.ForEachSide((d, _) =>
           {
             d.EventNotificationEventProvider.BleE2eConnectedState -= BleE2EConnectedStateHandler;
             d.InstrumentConnectionStatusProvider.InstrumentConnectionStatusChanged -= CancelSynchronizationDueToDisconnect;

@@ -28,7 +28,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
     /// Base side is NONE because the sides handled come from the fitting side; with the default
     /// None, no service is found and the task does nothing.
     /// </summary>
-    public TaskFeedbackCanceller2(FittingSide side = FittingSide.None) : base(Side.NONE)
+    public TaskFeedbackCanceller2(FittingSide side = FittingSide.None) : base(Side.None)
     {
       _fittingSide = side;
       _results = new Pair<FeedbackCancellationResult>();   
@@ -49,7 +49,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
       // The service calls run on the WPF dispatcher. The outer await gets the inner task and the
       // second await waits for it to finish.
-      await await Application.Current.Dispatcher.InvokeAsync(async () =>
+      await await System.Windows.Application.Current.Dispatcher.InvokeAsync(async () =>
       {
         if (_fittingSide == FittingSide.Binaural)
         {

@@ -20,9 +20,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
     {
       RICReceiverType receiverType = (receiverData == null || receiverData.ReceiverType == 0) ? RICReceiverType.StockReceiver : RICReceiverType.CustomReceiver;
       var sensorFlags = receiverData?.SensorCapabilities ?? SensorCapabilityFlags.None;
-      if (sensorFlags.HasFlag(SensorCapabilityFlags.RemoteMicrophone))
+      if (sensorFlags.HasFlag(SensorCapabilityFlags.InwardFacingMicrophone))
       {
-        receiverType = RICReceiverType.StockReceiverWithMic;
+        receiverType = RICReceiverType.StockWithMicReceiver;
       }
 
       return receiverType;
@@ -35,11 +35,11 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
     {
       return digitalType switch
       {
-        RICReceiverType.NoReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.Unknown,
+        RICReceiverType.Unknown => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.Unknown,
         RICReceiverType.StockReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.Stock,
         RICReceiverType.CustomReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.CustomAP,
-        RICReceiverType.NonApReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.CustomHealthable,
-        RICReceiverType.StockReceiverWithMic => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.StockWithMic
+        RICReceiverType.CustomHealthableReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.CustomHealthable,
+        RICReceiverType.StockWithMicReceiver => PRINOZO.VirtualFitting.ComponentFramework.Data.RicReceiverType.StockWithMic
       };
     }
   }
@@ -109,7 +109,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         // 115 and gain 50.
         var res = new ReceiverTaskIdResults(
           ReceiverTypeHelper.Parse(receiverData), matrix?.Output ?? 0,
-          matrix?.Gain ?? 0, receiverData?.ReceiverSide ?? Side.NONE,
+          matrix?.Gain ?? 0, receiverData?.ReceiverSide ?? Side.None,
           receiverData?.CableSize, status, 0, 0,
           receiverSensi, micSensi);
 

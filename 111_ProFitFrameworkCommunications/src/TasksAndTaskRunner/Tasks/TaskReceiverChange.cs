@@ -59,7 +59,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             {
                 ComponentStateAfterReceiverChange = await receiverChangeService.ChangeReceiverAsync(
                     _destinationMatrix, firmwareControl, _acousticOptionChoices, binauralSyncKey: _binauralSyncKey,
-                    suppressMirrorChanges: _suppressMirrorChanges).ConfigureAwait(false);
+                    suppressMirrorChangesForSwapFitStep: _suppressMirrorChanges).ConfigureAwait(false);
             }
             finally
             {

@@ -47,7 +47,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 IBleProgrammableDevice? bleProgrammableDevice = null;
                 // A NoahLink transceiver discovers by the stored connection address; other
                 // transceivers discover by the identity resolving key with default settings.
-                if (connection.BleTransceiverInformation.BLETransceiverType == BleTransceiverType.NoahLink)
+                if (connection.BleTransceiverInformation.BLETransceiverType == BleTransceiverType.NoahLinkWireless)
                 {
                     var programmableDevice = await connection.DiscoverDeviceAsync(deviceModel.LiveFittingInfo
                         .LiveDeviceIdentity.DeviceConnectionAddress, null, cancellationToken).ConfigureAwait(false);

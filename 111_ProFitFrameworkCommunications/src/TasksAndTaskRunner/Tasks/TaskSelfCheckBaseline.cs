@@ -45,7 +45,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             // Confirm baseline stored correctly
             if (service.IsBaselineAttempted && !service.IsBaselineCaptured)
             {
-                throw new SelfDiagnosticsFailException(Side.ToFittingSide(), "Self Diagnostics Baseline operations failed.");
+                throw new SelfDiagnosticsFailException(Side.ToFittingSide(), "Self Diagnostics Baseline operations failed.", null);
             }
         }
     }

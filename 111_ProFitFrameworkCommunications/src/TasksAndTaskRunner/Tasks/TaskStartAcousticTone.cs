@@ -30,7 +30,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         /// </summary>
         public static bool IsDeviceModelSupported(IDeviceModel deviceModel)
         {
-            return deviceModel.FirmwareControl?.IsComponentSupported<IAcousticToneGenerator>(throwExceptionIfFirmwareControlDisposed: false) ?? false;
+            return deviceModel.FirmwareControl?.IsComponentSupported<IAcousticToneGenerator>() ?? false;
         }
 
         public TaskStartAcousticTone(Side side, int frequency, double level, bool isPulsed) : base(side)

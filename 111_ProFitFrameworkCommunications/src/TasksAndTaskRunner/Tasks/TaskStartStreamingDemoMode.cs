@@ -37,7 +37,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             // This passes enableChecksr: false. The stop task sends the same command with true. On
             // firmware without SetControlFlagsV2a the command stays null and the processor
             // receives it as an optional command.
-            IPiccoloCommand<INullResponse> setRfControlFlagsCommand = progServ.Device.RF.SetControlFlagsV2a.IsSupported ? progServ.Device.RF.SetControlFlagsV2a.CreateCommand(enableChecksr: false, RfSetControlFlagsV2aControlFlags.WriteTxMutesAndClips) : null;
+            IPiccoloCommand<INullResponse> setRfControlFlagsCommand = progServ.Device.RF.SetControlFlagsV2a.IsSupported ? progServ.Device.RF.SetControlFlagsV2a.CreateCommand(setBitsToOne: false, RfSetControlFlagsV2aControlFlags.WriteTxMutesAndClips) : null;
 
             // Get mic and stream mute states
             IPiccoloCommand<IUiGetMicrophoneVolumeStateV1Response> getMicMuteCommand = progServ.Device.UserInterface.GetMicrophoneVolumeStateV1.CreateCommand();
@@ -79,12 +79,12 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             // the levels are captured in the same batch as the demo start.
             var result = await
                 commandProcessor.ExecuteOptionalCommandsAsync(
-                    setRfControlFlagsCommand: setRfControlFlagsCommand,
+                    setRfControlFlagsCommand,
                     getMicMuteCommand,
                     getAshaStreamMuteCommand,
                     getLeaStreamMuteCommand,
                     getLeAudioStreamMuteCommand,
-                    optionalExecFeatureCommand: execFeatureStartStreaming, cancellationToken)
+                    execFeatureStartStreaming, cancellationToken)
                             .ConfigureAwait(false);
 
             // Item1 is the RF flag command, which has a null response, so the mute levels begin at

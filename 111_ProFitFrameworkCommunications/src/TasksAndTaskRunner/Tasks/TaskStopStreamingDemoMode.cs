@@ -48,7 +48,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
             // This passes enableChecksr: true, which reverses the false sent when the demo
             // started.
-            IPiccoloCommand<INullResponse> setRfControlFlagsCommand = progServ.Device.RF.SetControlFlagsV2a.IsSupported ? progServ.Device.RF.SetControlFlagsV2a.CreateCommand(enableChecksr: true, RfSetControlFlagsV2aControlFlags.WriteTxMutesAndClips) : null;
+            IPiccoloCommand<INullResponse> setRfControlFlagsCommand = progServ.Device.RF.SetControlFlagsV2a.IsSupported ? progServ.Device.RF.SetControlFlagsV2a.CreateCommand(setBitsToOne: true, RfSetControlFlagsV2aControlFlags.WriteTxMutesAndClips) : null;
 
             IDeviceSubService deviceSubService = protocol.Services.Programming.Device;
 

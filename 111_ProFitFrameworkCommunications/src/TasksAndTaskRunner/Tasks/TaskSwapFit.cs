@@ -50,7 +50,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                     // With commitChanges: false, the settings are copied but not committed. A null
                     // source passes a null virtual hearing aid.
                     await swapFitService.CopySettingsFromAsync(_mhacSource?.HearingAidController.VirtualHearingAid, firmwareControl, _newMatrix, _acousticOptionChoices,
-                                                               commitChanges: false, bilateralProgramGroupConfigKey: _binauralSyncKey).ConfigureAwait(false);
+                                                               isDuringReceiverChange: false, binauralSyncKey: _binauralSyncKey).ConfigureAwait(false);
                 }
                 finally
                 {

@@ -12,7 +12,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         #region Constructor
 
         public TaskVerifyProgrammerConnected()
-            : base(Common.ComponentFramework.Data.Side.Both)
+            : base(PRINOZO.Common.ComponentFramework.Data.Side.Both)
         {
         }
 

@@ -23,7 +23,7 @@ namespace ProFit.Framework.Communications.StateMachines.ProgrammerStatus.Remote
                     // Could still be reconnecting. Once the connection is rebuilt, it will attempt to restore the programmer connection with the RestoreRemoteProgrammerConnectionState,
                     // So we don't need to do anything else.
                     StateMachine.ProgrammerStatus = StateMachine.RemoteSessionConnectionManager.IsReconnecting
-                        ? ProgrammerConnectionStatus.NotOpenedBuildingConnection
+                        ? ProgrammerConnectionStatus.Connecting
                         : ProgrammerConnectionStatus.Ready;
 
                     // Falling into the below line with quick reconnections will cause the ConnectionVerified to be set to false due to the

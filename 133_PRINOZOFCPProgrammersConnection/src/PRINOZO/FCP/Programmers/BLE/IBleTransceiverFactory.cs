@@ -31,6 +31,9 @@ namespace PRINOZO.FCP.Programmers.BLE
         Bluegiga = 4,
         NoahlinkWireless2 = 5,
         ZenvaTec = 6,
-        WindowsBluetooth = 7
+        WindowsBluetooth = 7,
+
+        // The HCI transceiver the wireless reconnection (111) names: the next number (a guess).
+        Bthci = 8,
     }
 }
