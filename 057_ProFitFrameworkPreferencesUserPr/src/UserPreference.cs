@@ -165,8 +165,10 @@ namespace ProFit.Framework.Preferences.UserPreferences
         /// </summary>
         SRPVideoBackgroundBlur = 107,
 
-        // Preferences the controller creation (111) reads and no file numbers: the next numbers (a guess).
+        // Preferences the controller creation (111) reads and no file numbers: the next numbers (a guess); the reset to
+        // factory settings (111) names the same target preference.
         appAudiologySpace = 108,
-        appPrefsFitLevelPercentageMPO = 109
+        appPrefsFitLevelPercentageMPO = 109,
+        TargetPreference = appPrefsFitLevelPercentageMPO
     }
 }
