@@ -65,17 +65,17 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate
 
             return HearingAidControllerFactory.Common.CreateForSimulation(
                 hearingAidConfigurationKey: hearingAidConfigurationKey,
-                dataPath: _creationData.VirtualHearingAidFactory.CommonDataPath,
+                commonDataPath: _creationData.VirtualHearingAidFactory.CommonDataPath,
                 virtualHearingAidFactory: _creationData.VirtualHearingAidFactory,
-                mdaValueProvider: _mdaValueProvider,
+                defaultMdaValueProvider: _mdaValueProvider,
                 patientData: _creationData.PatientData,
                 targetPreferences: _creationData.TargetPreferences,
-                valueTranslatorFactory: _logicalParameterAccessConfiguration.ValueTranslatorFactory,
+                customTranslatorFactory: _logicalParameterAccessConfiguration.ValueTranslatorFactory,
                 firmwareConfigurationVersion: firmwareConfigurationVersion,
                 logger: _logger.ParentLogger,
-                fittingServiceDiscovery: _creationData.FittingServiceDiscovery,
-                firmwareMetadataProvider: _logicalParameterAccessConfiguration.FirmwareMetadataProvider,
-                newDirectoryService: _directoryService,
+                fittingServiceDiscoveryMechanism: _creationData.FittingServiceDiscovery,
+                logicalFirmwareMetadataProvider: _logicalParameterAccessConfiguration.FirmwareMetadataProvider,
+                directoryService: _directoryService,
                 manufacturingVariationPackageId: manufacturingVariationPackageId);
         }
     }

@@ -21,6 +21,11 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
 
         private readonly ISimulationIdentityProvider _simulationIdentity;
 
+        /// <summary>
+        /// The identity the controller factory gives a simulation when none is named: the right aid's.
+        /// </summary>
+        public static SimulationValuesNotInFactorySettingProvider Common { get; } = new SimulationValuesNotInFactorySettingProvider(new SimulationIdentityProvider(Side.Right));
+
         public SimulationValuesNotInFactorySettingProvider(ISimulationIdentityProvider simulationIdentity)
         {
             _simulationIdentity = simulationIdentity.ThrowIfNull(nameof(simulationIdentity));

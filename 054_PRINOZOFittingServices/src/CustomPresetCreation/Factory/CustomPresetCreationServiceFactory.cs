@@ -25,10 +25,9 @@ namespace PRINOZO.Fitting.Services.CustomPresetCreation.Factory
         {
             var parameterIdentifierProvider = new CustomPresetParameterIdentifierProvider(
                 context.PresetConfiguration);
-            // Built with no stateless sub-services, so the preset service gets only what this bare
-            // instance provides.
+            // No override: the service builds its own default sub-services.
             var statelessService = new StatelessEnvironmentsService(
-                statelessSubServices: null);
+                subServicesOverride: null);
             return new CustomPresetCreationService(
                 context.Logger,
                 context.PresetConfiguration,

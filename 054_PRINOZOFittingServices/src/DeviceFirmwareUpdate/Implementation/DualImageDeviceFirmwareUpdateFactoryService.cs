@@ -6,6 +6,7 @@ using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareControl;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts;
 using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu;
@@ -167,9 +168,9 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
                                                                 _fittingConfigurationFeature,
                                                                 _logger,
                                                                 configuration,
-                                                                directoryService: _directoryService,
-                                                                isDualSession: isDualSessionMode,
-                                                                upgradePathSpecificOverridesFactory: _upgradePathSpecificOverridesFactory);
+                                                                directoryServiceOverride: _directoryService,
+                                                                isPcFittingSessionType: isDualSessionMode,
+                                                                pathSpecificOverridesFactory: _upgradePathSpecificOverridesFactory);
             }
             catch
             {

@@ -194,11 +194,10 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
 
             if (isPiccolo)
             {
-                // The package ID is read with a deep mirror read so the value comes from the
-                // device. It stays 0 on non-Piccolo aids, and 0 disables the variation lookups
-                // below.
+                // The package ID is read verified from the device. It stays 0 on non-Piccolo aids,
+                // and 0 disables the variation lookups below.
                 manufacturingVariationPackageId = await digitalParameterAccess.ReadValueAsync<int>(
-                    Mda.ManufacturingVariationPackageId, readRequired: true, deeplyMirrorRead: true).ConfigureAwait(false);
+                    Mda.ManufacturingVariationPackageId, true, true).ConfigureAwait(false);
                 ExtendCategorizedLogger.Debug(catLogger, $"Manufacturing variation package ID: {manufacturingVariationPackageId}");
             }
 
@@ -809,8 +808,8 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
 
                 InstrumentValues values = (InstrumentValues)await digitalParameterAccess.ReadValuesAsync(
                     new[] { bondKeysParam, pairedDeviceTypeParameterIdentifier },
-                    readRequired: true,
-                    deeplyMirrorRead: true
+                    true,
+                    true
                 ).ConfigureAwait(false);
 
                 EndiannessAwareByteArray bondKeys = (EndiannessAwareByteArray)values[bondKeysParam];
@@ -1197,10 +1196,10 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                 ITarget target = hearingAidController.GetComponent<ITargetGenerationService>().GenerateTarget(starNormalId, new[] { 50, 65, 80, 200 }, CouplerMode.Vented, LevelUnit.DbHl, InputStimulusType.On, 3);
 
                 // 3) Apply the Best Fit algorithm on the new factory programmed mod targets, to adjust for lower gains and make it a bit softer.
-                hearingAidController.GetComponent<IBestFitService>().ApplyBestFit(target);
+                hearingAidController.GetComponent<IBestFitService>().ApplyBestFitAndInitializeEnvironmentsToDefaults(target, TargetMatchContext.Monaural);
 
                 // First, iterate through preset 1(Index 0) - 3(Index 2) that are enabled through InitializeFeatures and initialize those presets
-                hearingAidController.GetComponent<IBestFitService>().ApplyBestFitForFeaturePresetsWithEnabledEnvironment(target);
+                hearingAidController.GetComponent<IBestFitService>().ApplyBestFitAndEnvironmentsAll(target, TargetMatchContext.Monaural);
 
                 InitializeThresholdsForDisabledEnvironments(
                     hearingAidController,
@@ -1248,10 +1247,10 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                 IBestFitService bestFitService = hearingAidController.GetComponent<IBestFitService>();
                 // The environments are first initialized to defaults together with Best Fit, and
                 // then Best Fit is applied to all presets.
-                bestFitService.ApplyBestFitAndInitializeEnvironmentsToDefaults(target2, preferences: BestFitPreferences.Default);
+                bestFitService.ApplyBestFitAndInitializeEnvironmentsToDefaults(target2, TargetMatchContext.Monaural, preferences: BestFitPreferences.Default);
 
                 // Second, iterate through preset 1(Index 0) - 8(Index 7)
-                bestFitService.ApplyBestFitAndEnvironmentsAll(target2, preferences: BestFitPreferences.Default);
+                bestFitService.ApplyBestFitAndEnvironmentsAll(target2, TargetMatchContext.Monaural, preferences: BestFitPreferences.Default);
             }
 
             // Order is no longer important for these because all these features are less dependant on the result of 2-Best Fit result.
@@ -1447,7 +1446,7 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
 
             // If needed, we can make the property settable from a service that calls ResetToFactorySettings
             IInitialParameterValueProvider thresholdParameterValueProvider = thresholdParameterValueProviderOverride
-                                                                             ?? new ThresholdKneepointSimulatingInitialParameterValueProvider();
+                                                                             ?? new ThresholdKneepointSimulatingInitialParameterValueProvider(ThresholdKneepointGenerator.Common);
 
             IDigitalParameterAccess digitalParameterAccess = liveAid.GetComponent<IDigitalParameterAccess>();
 
@@ -1536,7 +1535,7 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                     return;
                 }
 
-                var gain = mecoFeature.FeaturePresets.First().FindClosestPositionForGain(15d);
+                var gain = mecoFeature.FeaturePresets.First().FindClosestPositionForGain(15d, 0);
 
                 foreach (var feature in mecoFeature.FeaturePresets)
                 {

@@ -434,8 +434,8 @@ namespace PRINOZO.Fitting.Services.SessionConnect.Implementation
             // There are two providers. One holds the target-device identifiers and one holds the
             // session identifiers. The session data may hold pairing values under either set, and
             // both are checked below.
-            var targetDeviceOppositeSidePairingParameters = new OppositeSidePairingParameterProvider(isTargetDevice: true);
-            var sessionOppositeSidePairingParameters = new OppositeSidePairingParameterProvider(isTargetDevice: false);
+            var targetDeviceOppositeSidePairingParameters = new OppositeSidePairingParameterProvider(false, false);
+            var sessionOppositeSidePairingParameters = new OppositeSidePairingParameterProvider(true, false);
             // Aids with the LegacyNfmiE2e capability need an opposite-side NFMI ID in the session.
             // The IRK and bond-key checks further down are skipped for them.
             bool isAftonAid = sourceSessionHearingAidController.VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.LegacyNfmiE2e);

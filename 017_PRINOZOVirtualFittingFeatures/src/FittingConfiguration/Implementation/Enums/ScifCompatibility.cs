@@ -14,6 +14,9 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.En
 		/// <summary>
 		/// The spelling several callers use for <see cref="Unsupported"/>.
 		/// </summary>
-		None = Unsupported
+		None = Unsupported,
+		// 054: the names the reset and session-connect services use
+		Optional = RequiresBrandingFromSuite,
+		Required = FullySupported
 	}
 }

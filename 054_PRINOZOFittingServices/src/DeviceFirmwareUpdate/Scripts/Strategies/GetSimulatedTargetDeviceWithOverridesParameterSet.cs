@@ -12,6 +12,7 @@ using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Strategies;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
@@ -40,6 +41,37 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Scripts.Strategies
         private readonly IManufacturingVariationDataProvider _manufacturingVariationDataProvider;
         private readonly RepositoryContainer _repositoryContainer;
         private readonly IHearingAidConfigurationFactory _hearingAidConfigurationFactory;
+
+        /// <summary>
+        /// The multi-tone migration and the interface versions come from the source and target
+        /// logical metadata; the variation data comes from the repository container.
+        /// </summary>
+        public GetSimulatedTargetDeviceWithOverridesParameterSet(
+            ILogicalEntityPreservationSet parametersToPreserve,
+            LogicalMetadataAndDeviceConfiguration sourceMetadataAndConfiguration,
+            LogicalMetadataAndDeviceConfiguration targetMetadataAndConfiguration,
+            ITargetImageSimulatedConfigurationParametersGenerator targetFirmwareParameterSetGenerator,
+            ISimulatedHearingAidControllerFactory simulatedHearingAidControllerFactory,
+            RepositoryContainer repositoryContainer,
+            ICategorizedLogger log,
+            DigitalInstrumentValues targetDeviceValueOverrides = null,
+            IFirmwareUpgradePathSpecificParameterOverrides optionalUpgradePathSpecificOverrides = null)
+            : base(new MultiToneParameterMigration(sourceMetadataAndConfiguration.LogicalParameterMetadata, targetMetadataAndConfiguration.LogicalParameterMetadata, log),
+                   sourceMetadataAndConfiguration.LogicalParameterMetadata.Definition.LogicalParameterInterfaceVersion,
+                   targetMetadataAndConfiguration.LogicalParameterMetadata.Definition.LogicalParameterInterfaceVersion,
+                   log,
+                   targetDeviceValueOverrides)
+        {
+            _parametersToPreserve = parametersToPreserve.ThrowIfNull(nameof(parametersToPreserve));
+            _sourceMetadataAndConfiguration = sourceMetadataAndConfiguration;
+            _targetMetadataAndConfiguration = targetMetadataAndConfiguration;
+            _targetFirmwareParameterSetGenerator = targetFirmwareParameterSetGenerator.ThrowIfNull(nameof(targetFirmwareParameterSetGenerator));
+            _simulatedHearingAidControllerFactory = simulatedHearingAidControllerFactory.ThrowIfNull(nameof(simulatedHearingAidControllerFactory));
+            _repositoryContainer = repositoryContainer.ThrowIfNull(nameof(repositoryContainer));
+            _optionalUpgradePathSpecificOverrides = optionalUpgradePathSpecificOverrides;
+            _manufacturingVariationDataProvider = repositoryContainer.GetRepository<IManufacturingVariationDataProvider>();
+            _hearingAidConfigurationFactory = HearingAidConfigurationFactory.Common;
+        }
 
         public override ScriptParameterSet GetDfuMigrationParameterSet(DigitalInstrumentValues sourceDeviceValues, DigitalInstrumentValues targetFirmwareDefaults)
         {
@@ -233,9 +265,9 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Scripts.Strategies
 
             var sourceConfiguration = _hearingAidConfigurationFactory.CreateHearingAidConfiguration(_sourceMetadataAndConfiguration.HearingAidConfiguration, _repositoryContainer);
             var isSupportedVariationPackageIdAndAffectedParameters = _manufacturingVariationDataProvider.GetIsVariationPackageSupportedAndAffectedParameters(sourceConfiguration, variationPackageId);
-            var affectedParameters = isSupportedVariationPackageIdAndAffectedParameters.parameterIdentifiers;
+            var affectedParameters = isSupportedVariationPackageIdAndAffectedParameters.Parameters;
 
-            if (isSupportedVariationPackageIdAndAffectedParameters.isSupported)
+            if (isSupportedVariationPackageIdAndAffectedParameters.IsSupported)
             {
                 return false;
             }
@@ -382,7 +414,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Scripts.Strategies
                             // If it has element ranges, we need to migrate them and write these into the source's native storage.
                             // The logical model code will convert back to BEast interface values, then the FFU migration normal processing
                             // will finally convert back into native storage from the BEast interface value before evaluating the metadata.
-                            if (_parametersToPreserve.TryGetParameterElementRangesSelectedForPreservation(eachContext, eachParameter, ref preservedElementRanges))
+                            if (_parametersToPreserve.TryGetParameterElementRangesSelectedForPreservation(eachContext, eachParameter, out preservedElementRanges))
                             {
                                 // Preserved source elements are merged into the current target
                                 // value, so the target keeps its own values outside the preserved
