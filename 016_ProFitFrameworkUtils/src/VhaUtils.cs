@@ -1,12 +1,10 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.DataAccess;
-using PRINOZO.VirtualFitting.HearingAid.Framework;
 using PRINOZO.VirtualFitting.Services.Framework.Discovery;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.App.HearingAid.PC;
 using ProFit.Framework.Configuration;
-using PRINOZO.Fitting.Framework;
 using PRINOZO.Common.ComponentFramework.Data;
 
 namespace ProFit.Framework.Utils
