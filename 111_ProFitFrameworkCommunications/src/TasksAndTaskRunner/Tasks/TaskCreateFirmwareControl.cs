@@ -3,6 +3,14 @@ using PRINOZO.FCP.FirmwareControl;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Programmers.Connection;
+using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
+using PRINOZO.Common.Serialization.Parameters.Compiled;
+using PRINOZO.FCP.Parameters;
+using PRINOZO.FCP.Parameters.LogicalAccess;
+using PRINOZO.FCP.Protocols.Piccolo;
+using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
+using PRINOZO.TeldeLia.ComponentFramework.Data;
+using ProFit.Framework.Components;
 using ProFit.Framework.Communications.DirectParameterAccess;
 using System;
 using System.Collections.Generic;
@@ -41,19 +49,17 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
         protected override async Task ExecuteTaskImplAsync(ICommunicationsTaskDataProvider taskDataProvider, CancellationToken cancellationToken)
         {
-            var deviceModel = taskDataProvider.GetDeviceModel(Side);
+            var protocol = taskDataProvider.GetProtocol(Side);
+            var isPiccolo = protocol is IPiccoloProtocol;
 
-            USD.Device.PID pid = deviceModel.CommunicationsManager.AidPID;
-            GenericProtocol protocol = USD.Helpers.ZenrovioProtocolHelpers.ConvertProtocolFromInt(
-                    USD.DeviceIDs.GetProtocol(deviceModel.DeviceID)
-                    ).Value;
-
-            // Passes CancellationToken.None, so cancelling this task does not stop the firmware
-            // control from loading once it has started.
-            FirmwareControl = await new DeviceFirmwareControlLoader(taskDataProvider.ProgrammerConnection, CancellationToken.None)
-                .LoadGenericFirmwareControlWithMatchingAidPeripheralControlAsync(pid, Side, protocol).ConfigureAwait(false);
+            // Cancelling this task does not stop the firmware control from loading once it has started.
+            FirmwareControl = isPiccolo
+                ? await FirmwareControlFactory.Common.CreateFirmwareControlAsync(protocol, CompiledParameterSerializerFactory.Common, false, FittingSessionType.PC,
+                    LogicalParameterAccessFactory.Common, ZenrovioWritableDataPath.CommonInstance, TeldeLiaDataPath.CommonInstance).ConfigureAwait(false)
+                : await FirmwareControlFactory.Common.CreateFirmwareControlForSsiAsync(protocol, new DefaultFirmwareMetadataProvider(TeldeLiaDataPath.CommonInstance),
+                    CompiledParameterSerializerFactory.Common, false, FittingSessionType.PC, DigitalParameterAccessFactory.Common, ZenrovioWritableDataPath.CommonInstance).ConfigureAwait(false);
             IDigitalParameterAccess digitalParameterAccess = FirmwareControl.GetComponent<IDigitalParameterAccess>();
-            DirectParameterAccess = await DeviceConnectionHelpers.CreateParameterAccessorAsync(taskDataProvider.ProfitResourceModel, deviceModel, taskDataProvider.PatientDataProvider, taskDataProvider.ProgrammerConnection, CancellationToken.None).ConfigureAwait(false);
+            DirectParameterAccess = await ParameterAccessorFactory.CreateDirectParameterAccessorAsync(digitalParameterAccess, !isPiccolo).ConfigureAwait(false);
             // Runs only after FirmwareControl is assigned, because the accessor it reads from
             // comes from that control.
             SetInstrumentAddress(digitalParameterAccess);

@@ -1,7 +1,11 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
+using PRINOZO.Common.Serialization.Parameters.Compiled;
 using PRINOZO.FCP.FirmwareControl;
+using PRINOZO.FCP.Parameters.LogicalAccess;
+using PRINOZO.TeldeLia.ComponentFramework.Data;
+using ProFit.Framework.Components;
 using ProFit.Framework.Communications.Connection;
 using System;
 using System.Threading;
@@ -28,7 +32,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 
         protected override async Task ExecuteTaskImplAsync(ICommunicationsTaskDataProvider taskDataProvider, CancellationToken cancellationToken)
         {
-            FirmwareControl = await new DeviceFirmwareControlLoader(_connection.ProgrammerConnection, cancellationToken).LoadGenericFirmwareControlAsync().ConfigureAwait(false);
+            // No fitting session: the aid is not put into programming mode.
+            FirmwareControl = await FirmwareControlFactory.Common.CreateFirmwareControlAsync(_connection.Protocol, CompiledParameterSerializerFactory.Common, false, null,
+                LogicalParameterAccessFactory.Common, ZenrovioWritableDataPath.CommonInstance, TeldeLiaDataPath.CommonInstance).ConfigureAwait(false);
         }
 
         public override bool IsWriteTask => false;
