@@ -62,6 +62,8 @@ namespace ProFit.Framework.Components
         Left,
         Binaural,
         // Drawn like Binaural by the directional animation, which names it.
-        MirrorImage
+        MirrorImage,
+        // 111 (and 042, 052, 065, 096): the name those callers give a fitting of both sides.
+        BothSides = Binaural
     }
 }

@@ -10,7 +10,7 @@ using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
-using ProFit.Framework.Components;
+using ZenrovioWritableDataPath = ProFit.Framework.Components.ZenrovioWritableDataPath;
 using ProFit.Framework.Communications.DirectParameterAccess;
 using System;
 using System.Collections.Generic;

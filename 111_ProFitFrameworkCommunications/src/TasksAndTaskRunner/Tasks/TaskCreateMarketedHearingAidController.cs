@@ -64,8 +64,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                         _vha,
                         _mhac.HearingAidController.GetPendingParameterValues(),
                         patientData,
-                        targetPreferences,
-                        userInterfaceSupportsHearingMaskLevel: userInterfaceSupportsHearingMaskLevel);
+                        targetPreferences);
             }
             else
             {
@@ -95,8 +94,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                     vhaFactory,
                     patientData,
                     targetPreferences,
-                    fittingServiceDiscoveryMechanism,
-                    userInterfaceSupportsHearingMaskLevel: userInterfaceSupportsHearingMaskLevel);
+                    fittingServiceDiscoveryMechanism);
             }
 
             return Task.FromResult(mhac);

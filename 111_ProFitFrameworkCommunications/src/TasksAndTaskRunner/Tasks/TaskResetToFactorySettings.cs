@@ -196,9 +196,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
         /// <param name="e">Event Args of data included from the event.</param>
         private void ResetService_ProgressChanged(object? sender, ResetToFactorySettingsProgressEventArgs e)
         {
-            // Only the SaveCompleted stage is logged as a success; other progress stages are just
+            // Only the completed stage is logged as a success; other progress stages are just
             // forwarded.
-            if (e.ResetToFactorySettingsProgress == ResetToFactorySettingsProgress.SaveCompleted)
+            if (e.ResetToFactorySettingsProgress == ResetToFactorySettingsProgress.ResetToFactorySettingsComplete)
             {
                 var log = BasicLogManager.GetLogger(GetType());
 

@@ -15,6 +15,7 @@ using PRINOZO.VirtualFitting.Services.CustomPresetUpgrading;
 using PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using ProFit.RemoteProgramming.Data;
+using Common = PRINOZO.Common;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
 {
