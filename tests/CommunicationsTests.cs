@@ -244,3 +244,104 @@ namespace ProFit.Tests.Communications
         }
     }
 }
+
+namespace ProFit.Tests.Communications
+{
+    using PRINOZO.Common.Logging;
+    using PRINOZO.FCP.Programmers;
+    using PRINOZO.FCP.Programmers.HiPro;
+    using PRINOZO.FCP.Protocols.Piccolo;
+    using ProFit.Framework.Communications.FittingInterfacesAndTypes;
+    using ProFit.Framework.Communications.ProgrammerManagement;
+    using ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInformation;
+    using ProFit.Framework.Communications.TasksAndTaskRunner;
+    using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
+    using ProFit.Tests.Piccolo;
+    using PRINOZO.VirtualFitting.ComponentFramework.Data;
+    using WiredProgrammerBox;
+
+    /// <summary>
+    /// Job 8/9 through the communications root: the active programmer the program builds for a HiPro
+    /// creates the communications manager and its task runner; a task runs through the runner to a
+    /// Piccolo aid on the HiPro's left channel.
+    /// </summary>
+    [Collection("ProgrammersTests")]
+    public class CommunicationsTaskRunnerTests
+    {
+        /// <summary>The host's side of the UI: every question gets its default answer (no UI in the tests).</summary>
+        public class SilentUi : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+        }
+
+        private sealed class Patients : IPatientDataProvider
+        {
+            public string PatientName => "Test";
+            public bool IsBirthDateEstimated => false;
+            public IPatientData GetPatientData() => null;
+        }
+
+        private sealed class StatusUpdater : IProgrammerStatusUpdater
+        {
+            public void UpdateProgrammerConnectionStatus(IProgrammerInformation programmerInfo, ProgrammerConnectionStatus status) { }
+        }
+
+        private sealed class Invoker : IBeginInvoke
+        {
+            public bool InvokeRequired => false;
+            public T InvokeNow<T>(Func<T> method) => method();
+            public void InvokeNow(Action method) => method();
+            public IAsyncResult BeginInvoke(Action method) => Task.Run(method);
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task ATaskIsRefusedUntilTheProgrammerIsReadyThenItsFeatureCommandReachesTheAid()
+        {
+            var aid = new PiccoloWiredTests.PiccoloAid();
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, aid);
+            ActiveProgrammer programmer = null;
+            IProFitDeviceConnection connection = null;
+            try
+            {
+                var hiPro = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(CommunicationsTaskRunnerTests)), null));
+                programmer = new ActiveProgrammer(new HiProProgrammerInformation(hiPro), DispatchProxy.Create<ICommunicationsUI, SilentUi>(), new Patients(),
+                    new StatusUpdater(), new Invoker(), DispatchProxy.Create<ICommunicationsServiceProviderFactory, SilentUi>(), () => null);
+                var manager = programmer.CommunicationsManager;
+
+                var early = new TaskMuteTinnitusOnly(Side.Left, true);
+                Assert.False(await manager.TaskRunner.ExecuteTaskAsync(early));
+                Assert.Equal(CommunicationsTaskStatus.None, early.Status);
+
+                programmer.Startup();
+                while (manager.ProgrammerStateMachine.ProgrammerStatus != ProgrammerConnectionStatus.Ready)
+                {
+                    await Task.Delay(50);
+                }
+
+                // The aid's connection, as wired discovery opens it and the device model takes it.
+                var detect = new TaskDetectWiredDevices(Side.Left);
+                Assert.True(await manager.TaskRunner.ExecuteTaskAsync(detect, default));
+                connection = await ((IProFitConnectionFactory)manager.ProgrammerModel).CreateProFitWiredConnectionAsync(
+                    (PRINOZO.FCP.Programmers.Connection.IWiredDeviceConnection)await detect.Result.OpenAsync());
+                await manager.GetDeviceModel(Side.Left).DeviceConnectionManager.UpdateConnectionAsync(connection);
+
+                var mute = new TaskMuteTinnitusOnly(Side.Left, true);
+                Assert.True(await manager.TaskRunner.ExecuteTaskAsync(mute));
+
+                Assert.Equal(CommunicationsTaskStatus.SuccessfullyCompleted, mute.Status);
+                // length 4: the flags byte (the execute and store flags lie above its eight bits), the
+                // tinnitus mute (1083) and its argument, 1 to mute
+                Assert.Equal(new byte[] { 0x12, 0x0B, 0x04, 0x00, 0x04, 0x3B, 0x01 }, aid.Requests.Last().Payload);
+            }
+            finally
+            {
+                // the aid's connection is closed by its owner, as wired discovery closes the one it opened
+                connection?.Dispose();
+                programmer?.BeginShutdown();
+                ProgrammingBox.Attached = false;
+            }
+        }
+    }
+}

@@ -239,13 +239,14 @@ namespace ProFit.Tests.Piccolo
         /// capability queries and event subscriptions; a polled header with service 0 says it has
         /// nothing to send.
         /// </summary>
-        private sealed class PiccoloAid : II2CDevice
+        internal sealed class PiccoloAid : II2CDevice
         {
             private readonly Queue<(PiccoloServiceType Service, byte[] Payload)> _replies = new Queue<(PiccoloServiceType, byte[])>();
             private readonly Dictionary<PiccoloServiceType, List<byte>> _requests = new Dictionary<PiccoloServiceType, List<byte>>();
             private byte[] _pendingPayload;
             private byte[] _lastHeader;
             private bool _resendHeader;
+            private bool _identifying;
 
             public List<(PiccoloServiceType Service, byte[] Payload)> Requests { get; } = new List<(PiccoloServiceType, byte[])>();
 
@@ -258,6 +259,12 @@ namespace ProFit.Tests.Piccolo
             {
                 lock (Requests)
                 {
+                    if (data.Length == 1 && data[0] == 0x05)
+                    {
+                        // the identify command, before any packet: the reply is the application id
+                        _identifying = true;
+                        return true;
+                    }
                     var header = PacketHeader.Create(data);
                     Assert.Equal(Checksum(data.Take(3)), data.Skip(3).Take(2));
                     if (header.Service == PiccoloServiceType.NegativeAcknowledgment)
@@ -291,6 +298,11 @@ namespace ProFit.Tests.Piccolo
             {
                 lock (Requests)
                 {
+                    if (_identifying)
+                    {
+                        _identifying = false;
+                        return new byte[] { (byte)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, 0 };
+                    }
                     if (_resendHeader)
                     {
                         _resendHeader = false;
@@ -321,23 +333,65 @@ namespace ProFit.Tests.Piccolo
 
             private static byte[] Answer(PiccoloServiceType service, List<byte> request)
             {
-                byte[] Set(params int[] bits) => new byte[] { 2, (byte)bits.Where(b => b < 8).Sum(b => 1 << b), (byte)bits.Where(b => b >= 8).Sum(b => 1 << (b - 8)) };
                 if (service == PiccoloServiceType.Supervisor)
                 {
                     return Set().Concat(Set()).ToArray();
                 }
-                switch (request[0])
+                // the commands of one request, answered in turn
+                var reply = new List<byte>();
+                for (var at = 0; at < request.Count;)
                 {
-                    case 0x03: return new byte[] { 4, 3, 0, 7, 1 };
-                    case 0x05: return new byte[] { 7, 2, 1, 3, 0x01, 0x02 };
-                    case 0x19 when request[1] == 0x05: return new byte[0];
+                    var (length, answer) = AnswerCommand(request, at);
+                    reply.AddRange(answer);
+                    at += length;
+                }
+                return reply.ToArray();
+            }
+
+            /// <summary>A capability set: its length, then the bits, eight to a byte.</summary>
+            private static byte[] Set(params int[] bits)
+            {
+                var set = new byte[Math.Max(2, bits.DefaultIfEmpty(0).Max() / 8 + 1) + 1];
+                set[0] = (byte)(set.Length - 1);
+                foreach (var bit in bits)
+                {
+                    set[1 + bit / 8] |= (byte)(1 << (bit % 8));
+                }
+                return set;
+            }
+
+            /// <summary>The length of the command at <paramref name="at"/> and the aid's answer to it.</summary>
+            private static (int Length, byte[] Answer) AnswerCommand(List<byte> request, int at)
+            {
+                var rest = request.Count - at;
+                switch (request[at])
+                {
+                    case 0x03: return (1, new byte[] { 4, 3, 0, 7, 1 });
+                    case 0x05: return (1, new byte[] { 7, 2, 1, 3, 0x01, 0x02 });
+                    // fitting compatibility: six bytes
+                    case 0x06: return (1, new byte[] { 6, 1, 2, 3, 4, 5, 6 });
+                    // programming mode: granted
+                    case 0x08: return (3, new byte[] { 0 });
+                    // up time: 60 seconds
+                    case 0x10 when request[at + 1] == 27: return (2, new byte[] { 0, 0, 0, 60 });
+                    case 0x19 when request[at + 1] == 0x05: return (rest, new byte[0]);
                     // a feature request (user interface, exec feature V2): success and the request id
-                    case 0x12 when request[1] == 0x0B: return new byte[] { 0x00, 0x07 };
+                    case 0x12 when request[at + 1] == 0x0B: return (3 + (request[at + 2] & 0x0F), new byte[] { 0x00, 0x07 });
                     case 0x21:
-                        // sixteen capability sets: the device's (second) with the protocol and
-                        // firmware versions, the event notifications' (seventh) with subscribing,
-                        // the user interface's (fifteenth) with the V2 feature command
-                        return Enumerable.Range(0, 16).SelectMany(i => i == 1 ? Set(3, 5) : i == 6 ? Set(5) : i == 14 ? Set(12) : Set()).ToArray();
+                        // sixteen capability sets: the file system's (first) with the exception log
+                        // and trace reads, the device's (second) with the protocol and firmware
+                        // versions, fitting compatibility and programming mode, the event
+                        // notifications' (seventh) with subscribing, the system's (fourteenth) with
+                        // the up time, the user interface's (fifteenth) with the V2 feature command,
+                        // the logical parameters' (sixteenth) with reading a parameter by id
+                        return (rest, Enumerable.Range(0, 16).SelectMany(i => i == 0 ? Set(21, 22) : i == 1 ? Set(3, 5, 6, 8) : i == 6 ? Set(5)
+                            : i == 13 ? Set(27) : i == 14 ? Set(12) : i == 15 ? Set(17) : Set()).ToArray());
+                    // the exception trace: none
+                    case 0x27: return (11, new byte[] { 0, 0, 2, 0, 0 });
+                    // the exception log: no records
+                    case 0x32: return (9, new byte[] { 0, 0, 0, 0, 1, 0 });
+                    // a parameter by id: the value 3
+                    case 0x51: return (5, new byte[] { 0, 0, 0, 0, 3 });
                 }
                 throw new InvalidOperationException($"Unexpected request {BitConverter.ToString(request.ToArray())}");
             }

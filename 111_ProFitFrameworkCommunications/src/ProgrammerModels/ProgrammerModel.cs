@@ -21,7 +21,7 @@ namespace ProFit.Framework.Communications.ProgrammerModels
 	/// Shared base for wired, wireless and remote programmer models. It tracks every device
 	/// connection it creates so a programmer change can cancel and drop all of them together.
 	/// </summary>
-	public abstract class ProgrammerModel : IProgrammerModel, IProFitConnectionFactory
+	public abstract class ProgrammerModel : IProgrammerModel, IProFitConnectionFactory, IProgrammerModelConfiguration
 	{
 		private readonly IDeviceModelFactory _deviceModelFactory;
 		protected readonly Logger _log = Logger.Common();
