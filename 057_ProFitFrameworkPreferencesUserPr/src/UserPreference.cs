@@ -165,10 +165,9 @@ namespace ProFit.Framework.Preferences.UserPreferences
         /// </summary>
         SRPVideoBackgroundBlur = 107,
 
-        // Preferences the controller creation (111) reads and no file numbers: the next numbers (a guess); the reset to
-        // factory settings (111) names the same target preference.
-        appAudiologySpace = 108,
-        appPrefsFitLevelPercentageMPO = 109,
-        TargetPreference = appPrefsFitLevelPercentageMPO
+        // The controller creation and the reset to factory settings (111) read the air-bone gap correction percentage of
+        // their target preferences under these names.
+        appPrefsFitLevelPercentageMPO = AirboneGapCorrection,
+        TargetPreference = AirboneGapCorrection
     }
 }

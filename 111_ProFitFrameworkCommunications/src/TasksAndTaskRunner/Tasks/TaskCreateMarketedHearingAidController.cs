@@ -68,9 +68,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             }
             else
             {
-                var audiologySpace = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.appAudiologySpace);
+                var audiologySpace = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Locale);
                 var appContext = new PRINOZO.App.HearingAid.TranslationSupport.AppContext(
-                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Country),
+                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.TargetAudience),
                     audiologySpace,
                     commonDataPath,
                     NGTranslationUtils.MelverexTranslations,
