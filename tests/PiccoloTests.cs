@@ -226,6 +226,144 @@ namespace ProFit.Tests.Piccolo
     }
 
     /// <summary>
+    /// The hearing aid on the I2C bus: it takes checksummed request packets, acknowledges each
+    /// packet of a request but the last with an empty reply, joins the request's payloads, and
+    /// answers the protocol version (0x03), firmware version (0x05), the capability queries and
+    /// event subscriptions; event notifications it raises follow the reply; a polled header with
+    /// service 0 says it has nothing to send. Aids of the other tests answer more commands.
+    /// </summary>
+    internal class PiccoloAid : II2CDevice
+    {
+        private readonly Queue<(PiccoloServiceType Service, byte[] Payload)> _replies = new Queue<(PiccoloServiceType, byte[])>();
+        private readonly List<byte[]> _events = new List<byte[]>();
+        private readonly Dictionary<PiccoloServiceType, List<byte>> _requests = new Dictionary<PiccoloServiceType, List<byte>>();
+        private byte[] _pendingPayload;
+        private byte[] _lastHeader;
+        private bool _resendHeader;
+
+        public List<(PiccoloServiceType Service, byte[] Payload)> Requests { get; } = new List<(PiccoloServiceType, byte[])>();
+
+        /// <summary>Replies whose header goes out with a broken checksum once, before the host asks again.</summary>
+        public int CorruptedHeaders { get; set; }
+
+        public int RetryRequests { get; private set; }
+
+        public bool Write(byte address, byte[] data)
+        {
+            lock (Requests)
+            {
+                var header = PacketHeader.Create(data);
+                Assert.Equal(Checksum(data.Take(3)), data.Skip(3).Take(2));
+                if (header.Service == PiccoloServiceType.NegativeAcknowledgment)
+                {
+                    // the host's retry request: the last header is sent again
+                    RetryRequests++;
+                    _resendHeader = true;
+                    return true;
+                }
+                var payload = data.Skip(5).Take(header.PayloadSize).ToArray();
+                if (payload.Length > 0)
+                {
+                    Assert.Equal(Checksum(payload), data.Skip(5 + payload.Length).Take(2));
+                }
+                if (!_requests.TryGetValue(header.Service, out var request))
+                {
+                    _requests[header.Service] = request = new List<byte>();
+                }
+                request.AddRange(payload);
+                if (header.IsIncompleteMultiPacketTransmission)
+                {
+                    _replies.Enqueue((header.Service, new byte[0]));
+                    return true;
+                }
+                _requests.Remove(header.Service);
+                Requests.Add((header.Service, request.ToArray()));
+                _replies.Enqueue((header.Service, Answer(header.Service, request)));
+                _events.ForEach(e => _replies.Enqueue((PiccoloServiceType.EventNotification, e)));
+                _events.Clear();
+                return true;
+            }
+        }
+
+        public byte[] Read(byte address, int count)
+        {
+            lock (Requests)
+            {
+                if (_resendHeader)
+                {
+                    _resendHeader = false;
+                    return WithChecksum(_lastHeader);
+                }
+                if (_pendingPayload != null)
+                {
+                    var payload = _pendingPayload;
+                    _pendingPayload = null;
+                    return WithChecksum(payload);
+                }
+                if (_replies.Count == 0)
+                {
+                    return WithChecksum(new byte[3]);
+                }
+                var (service, reply) = _replies.Dequeue();
+                _pendingPayload = reply.Length > 0 ? reply : null;
+                _lastHeader = new PacketHeader(service, reply.Length).ToArray();
+                var sent = WithChecksum(_lastHeader);
+                if (CorruptedHeaders > 0)
+                {
+                    CorruptedHeaders--;
+                    sent[4] ^= 0xFF;
+                }
+                return sent;
+            }
+        }
+
+        /// <summary>An event notification (its group, id and payload, the payload's length first) sent after the reply.</summary>
+        protected void Notify(PiccoloEventGroupId group, byte id, IEnumerable<byte> payload) => _events.Add(new[] { (byte)group, id }.Concat(payload).ToArray());
+
+        /// <summary>A capability set as the aid answers it: its length, then the bits of the supported commands.</summary>
+        protected static byte[] Set(params int[] bits)
+        {
+            var set = new byte[Math.Max(2, bits.DefaultIfEmpty().Max() / 8 + 1) + 1];
+            set[0] = (byte)(set.Length - 1);
+            Array.ForEach(bits, bit => set[1 + bit / 8] |= (byte)(1 << bit % 8));
+            return set;
+        }
+
+        /// <summary>
+        /// Sixteen capability sets: the device's (second) with the protocol and firmware versions,
+        /// the event notifications' (seventh) with subscribing, the user interface's (fifteenth)
+        /// with the V2 feature command.
+        /// </summary>
+        protected virtual byte[] Capabilities(int set) => set == 1 ? Set(3, 5) : set == 6 ? Set(5) : set == 14 ? Set(12) : Set();
+
+        protected virtual byte[] Answer(PiccoloServiceType service, List<byte> request)
+        {
+            if (service == PiccoloServiceType.Supervisor)
+            {
+                return Set().Concat(Set()).ToArray();
+            }
+            switch (request[0])
+            {
+                case 0x03: return new byte[] { 4, 3, 0, 7, 1 };
+                case 0x05: return new byte[] { 7, 2, 1, 3, 0x01, 0x02 };
+                case 0x19 when request[1] == 0x05: return new byte[0];
+                // a feature request (user interface, exec feature V2): success and the request id
+                case 0x12 when request[1] == 0x0B: return new byte[] { 0x00, 0x07 };
+                case 0x21: return Enumerable.Range(0, 16).SelectMany(Capabilities).ToArray();
+            }
+            throw new InvalidOperationException($"Unexpected request {BitConverter.ToString(request.ToArray())}");
+        }
+
+        protected static byte[] Checksum(IEnumerable<byte> bytes)
+        {
+            var checksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(bytes);
+            return new[] { (byte)(checksum >> 8), (byte)checksum };
+        }
+
+        private static byte[] WithChecksum(byte[] bytes) => bytes.Concat(Checksum(bytes)).ToArray();
+    }
+
+    /// <summary>
     /// Job 9 on a Piccolo hearing aid behind the HiPro programmer: the protocol made by the
     /// program's protocol factory for its application id, over the wired packet transport and the
     /// checksum-protected connection, and a command sent through it.
@@ -233,132 +371,14 @@ namespace ProFit.Tests.Piccolo
     [Collection("ProgrammersTests")]
     public class PiccoloWiredTests
     {
-        /// <summary>
-        /// The hearing aid on the I2C bus: it takes checksummed request packets, joins a request's
-        /// payloads, and answers the protocol version (0x03), firmware version (0x05), the
-        /// capability queries and event subscriptions; a polled header with service 0 says it has
-        /// nothing to send.
-        /// </summary>
-        private sealed class PiccoloAid : II2CDevice
-        {
-            private readonly Queue<(PiccoloServiceType Service, byte[] Payload)> _replies = new Queue<(PiccoloServiceType, byte[])>();
-            private readonly Dictionary<PiccoloServiceType, List<byte>> _requests = new Dictionary<PiccoloServiceType, List<byte>>();
-            private byte[] _pendingPayload;
-            private byte[] _lastHeader;
-            private bool _resendHeader;
-
-            public List<(PiccoloServiceType Service, byte[] Payload)> Requests { get; } = new List<(PiccoloServiceType, byte[])>();
-
-            /// <summary>Replies whose header goes out with a broken checksum once, before the host asks again.</summary>
-            public int CorruptedHeaders { get; set; }
-
-            public int RetryRequests { get; private set; }
-
-            public bool Write(byte address, byte[] data)
-            {
-                lock (Requests)
-                {
-                    var header = PacketHeader.Create(data);
-                    Assert.Equal(Checksum(data.Take(3)), data.Skip(3).Take(2));
-                    if (header.Service == PiccoloServiceType.NegativeAcknowledgment)
-                    {
-                        // the host's retry request: the last header is sent again
-                        RetryRequests++;
-                        _resendHeader = true;
-                        return true;
-                    }
-                    var payload = data.Skip(5).Take(header.PayloadSize).ToArray();
-                    if (payload.Length > 0)
-                    {
-                        Assert.Equal(Checksum(payload), data.Skip(5 + payload.Length).Take(2));
-                    }
-                    if (!_requests.TryGetValue(header.Service, out var request))
-                    {
-                        _requests[header.Service] = request = new List<byte>();
-                    }
-                    request.AddRange(payload);
-                    if (!header.IsIncompleteMultiPacketTransmission)
-                    {
-                        _requests.Remove(header.Service);
-                        Requests.Add((header.Service, request.ToArray()));
-                        _replies.Enqueue((header.Service, Answer(header.Service, request)));
-                    }
-                    return true;
-                }
-            }
-
-            public byte[] Read(byte address, int count)
-            {
-                lock (Requests)
-                {
-                    if (_resendHeader)
-                    {
-                        _resendHeader = false;
-                        return WithChecksum(_lastHeader);
-                    }
-                    if (_pendingPayload != null)
-                    {
-                        var payload = _pendingPayload;
-                        _pendingPayload = null;
-                        return WithChecksum(payload);
-                    }
-                    if (_replies.Count == 0)
-                    {
-                        return WithChecksum(new byte[3]);
-                    }
-                    var (service, reply) = _replies.Dequeue();
-                    _pendingPayload = reply.Length > 0 ? reply : null;
-                    _lastHeader = new PacketHeader(service, reply.Length).ToArray();
-                    var sent = WithChecksum(_lastHeader);
-                    if (CorruptedHeaders > 0)
-                    {
-                        CorruptedHeaders--;
-                        sent[4] ^= 0xFF;
-                    }
-                    return sent;
-                }
-            }
-
-            private static byte[] Answer(PiccoloServiceType service, List<byte> request)
-            {
-                byte[] Set(params int[] bits) => new byte[] { 2, (byte)bits.Where(b => b < 8).Sum(b => 1 << b), (byte)bits.Where(b => b >= 8).Sum(b => 1 << (b - 8)) };
-                if (service == PiccoloServiceType.Supervisor)
-                {
-                    return Set().Concat(Set()).ToArray();
-                }
-                switch (request[0])
-                {
-                    case 0x03: return new byte[] { 4, 3, 0, 7, 1 };
-                    case 0x05: return new byte[] { 7, 2, 1, 3, 0x01, 0x02 };
-                    case 0x19 when request[1] == 0x05: return new byte[0];
-                    // a feature request (user interface, exec feature V2): success and the request id
-                    case 0x12 when request[1] == 0x0B: return new byte[] { 0x00, 0x07 };
-                    case 0x21:
-                        // sixteen capability sets: the device's (second) with the protocol and
-                        // firmware versions, the event notifications' (seventh) with subscribing,
-                        // the user interface's (fifteenth) with the V2 feature command
-                        return Enumerable.Range(0, 16).SelectMany(i => i == 1 ? Set(3, 5) : i == 6 ? Set(5) : i == 14 ? Set(12) : Set()).ToArray();
-                }
-                throw new InvalidOperationException($"Unexpected request {BitConverter.ToString(request.ToArray())}");
-            }
-
-            private static byte[] Checksum(IEnumerable<byte> bytes)
-            {
-                var checksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(bytes);
-                return new[] { (byte)(checksum >> 8), (byte)checksum };
-            }
-
-            private static byte[] WithChecksum(byte[] bytes) => bytes.Concat(Checksum(bytes)).ToArray();
-        }
-
         /// <summary>The protocol as the program makes it for a wired Piccolo aid on the left side of the HiPro.</summary>
-        private static async Task<IPiccoloProtocol> OpenProtocolAsync(PRINOZO.FCP.Programmers.IProgrammerConnection programmerConnection)
+        internal static async Task<IPiccoloProtocol> OpenProtocolAsync(PRINOZO.FCP.Programmers.IProgrammerConnection programmerConnection)
         {
             var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
             return (IPiccoloProtocol)await FirmwareProtocolFactory.Common.CreateProtocolAsync(device, (int)PRINOZO.FCP.Protocols.ApplicationId.PiccoloWired, null, false);
         }
 
-        private static async Task<PRINOZO.FCP.Programmers.IProgrammerConnection> OpenProgrammerAsync()
+        internal static async Task<PRINOZO.FCP.Programmers.IProgrammerConnection> OpenProgrammerAsync()
         {
             var programmer = Assert.Single(await new HiProProgrammerDetector().DiscoverHardwareProgrammersAsync(Logger.Common().BindCategory(nameof(PiccoloWiredTests)), null));
             return await programmer.OpenAsync(null, Logger.Common());

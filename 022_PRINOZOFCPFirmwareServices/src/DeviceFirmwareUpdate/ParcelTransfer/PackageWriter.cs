@@ -558,8 +558,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                 return true;
             }
 
-            // Only these states allow resuming, including the failure and validation states. Any
-            // other state at or beyond AwaitingData forces a reset.
+            // Only these states allow resuming, including the failure and validation states and the
+            // script package's stages, which both writers resume from. Any other state at or beyond
+            // AwaitingData forces a reset.
             switch (AgentStatus.State)
             {
                 case DfuStatesV1.ReadyToDownload:
@@ -568,6 +569,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
                 case DfuStatesV1.ValidatingImagePackage:
                 case DfuStatesV1.ImagePackageValidationFailed:
                 case DfuStatesV1.ImagePackageValidated:
+                case var state when state.IsInParameterScriptPackageTransferStage():
                     return false;
                 default:
                     return true;
