@@ -298,7 +298,7 @@ namespace ProFit.Tests.Communications
         [Fact(Timeout = 60000)]
         public async Task ATaskIsRefusedUntilTheProgrammerIsReadyThenItsFeatureCommandReachesTheAid()
         {
-            var aid = new PiccoloWiredTests.PiccoloAid();
+            var aid = new PiccoloAid();
             ProgrammingBox.Attached = true;
             ProgrammingBox.SetDevice((int)Side.Left, aid);
             ActiveProgrammer programmer = null;
