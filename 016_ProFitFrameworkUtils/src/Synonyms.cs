@@ -152,6 +152,9 @@ namespace ProFit.Framework.Utils
 		/// <summary>
 		/// The "fast" compressor label
 		/// </summary>
-		FastCompressorLabel
+		FastCompressorLabel,
+
+		// 065: the feedback canceller's name
+		FeedbackCanceller = FeedbackCancellerName,
 	}
 }

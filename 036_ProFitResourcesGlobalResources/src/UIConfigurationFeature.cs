@@ -49,5 +49,9 @@ namespace ProFit.Resources.GlobalResources
         QuickFitFineTuningWorkflowOverride,
         ExpandFineTuningTablesByDefault,
         GraphDisplayComboOnUpperGraphs,
+
+        // 065: its names (bone conduction points; tinnitus at most read-only)
+        ShowBoneConductionThresholds = UseBCAudiogramPointsByDefault,
+        Tinnitus = TinnitusReadOnly,
     }
 }

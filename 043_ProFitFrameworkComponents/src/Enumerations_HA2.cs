@@ -64,6 +64,22 @@ namespace ProFit.Framework.Components
         // Drawn like Binaural by the directional animation, which names it.
         MirrorImage,
         // 111 (and 042, 052, 065, 096): the name those callers give a fitting of both sides.
-        BothSides = Binaural
+        BothSides = Binaural,
+
+        // 065: the names the fitting logic gives these sides
+        Both = Binaural,
+        Bilateral = Binaural,
+        BILATERAL = Binaural,
+        FittingSideCombo = Binaural,
+        LEFT = Left,
+        LeftOnly = Left,
+        LeftSide = Left,
+        RIGHT = Right,
+        RightOnly = Right,
+        RightSide = Right,
+        Neither = None,
+        NoSides = None,
+        Unknown = Undefined,
+        Unspecified = Undefined,
     }
 }

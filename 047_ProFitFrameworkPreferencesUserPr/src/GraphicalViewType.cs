@@ -16,7 +16,13 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         [SavableUserPreference("REIG")]
         RealEarResponse,
         [SavableUserPreference("SIG")]
-        SimulatedInsertionGain
+        SimulatedInsertionGain,
+
+        // 065: the graph display's views (ear SPL or HL, gain or hearing level) no file numbers: the next numbers
+        EarSplGain,
+        EarSplHl,
+        HlPlGain,
+        HlPlHl,
     }
     #endregion
 }

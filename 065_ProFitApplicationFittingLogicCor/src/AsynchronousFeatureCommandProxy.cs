@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
 using PRINOZO.Common.ComponentFramework.Data;

@@ -15,14 +15,12 @@ using PRINOZO.VirtualFitting.Services;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
 using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 
 using Shared.Framework.Components;
 
-using ProFitStringEnums.Clients;
 
 namespace ProFit.Application.FittingLogicCore
 {

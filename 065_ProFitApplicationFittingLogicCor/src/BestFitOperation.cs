@@ -10,8 +10,6 @@ using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.VirtualFitting.Features.AcousticIntent;
-using PRINOZO.VirtualFitting.Features.Stimulus;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.Common.ComponentFramework;
 using ProFit.DataTracking;

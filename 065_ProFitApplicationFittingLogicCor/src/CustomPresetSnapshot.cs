@@ -16,7 +16,6 @@ using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
 using ProFit.RemoteProgramming.Data;
 using ProFit.RemoteProgramming.Interfaces;
-using ProFit.RemoteProgramming.ProfitServicesV4Api;
 
 namespace ProFit.Application.FittingLogicCore
 {

@@ -5,7 +5,6 @@ using ProFit.Framework.Communications;
 using PRINOZO.VirtualFitting.Features.DataLog;
 using PRINOZO.VirtualFitting.Features.Directionality;
 using PRINOZO.Fitting.Services.DataLog;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;

@@ -1,4 +1,5 @@
 using System;
+using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingLogicCore
 {

@@ -1,4 +1,3 @@
-using ProFit.Application.FittingLogicCore.Undo;
 
 namespace ProFit.Application.FittingLogicCore
 {

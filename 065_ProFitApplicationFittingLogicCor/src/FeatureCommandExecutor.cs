@@ -1,9 +1,8 @@
 using System;
-using ProFit.Application.FittingLogicCore.Undo;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using ProFit.Framework.Undo;
 using ProFit.Framework.Utils;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using ProFit.Application.FittingLogicCore.Undo;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
@@ -8,9 +7,6 @@ using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Utils;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Undo;
-using PRINOZO.FCP.Exceptions;
-using Zenrovio.Shared.Framework.Utils;
-using PRINOZO.FCP.Protocols.FCPFittingInstrument;
 
 namespace ProFit.Application.FittingLogicCore
 {

@@ -26,12 +26,11 @@ namespace ProFit.Application.FittingLogicCore
     using ProFit.DataTracking;
     using ProFit.DataTracking.DataTrackingObjects;
     using ProFit.Framework.Communications;
-    using ProFit.Framework.Communications.DeviceManagement;
     using ProFit.Framework.Communications.FittingInterfacesAndTypes;
     using ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInformation;
     using ProFit.Framework.Components;
+    using IBeginInvoke = ProFit.Framework.Components.IBeginInvoke;
     using ProFit.Framework.Preferences.UserPreferencesLogicCore;
-    using ProFit.Framework.ProFit.Framework.Preferences.UserPreferencesLogicCore.FittingSessionLogic;
     using ProFit.Framework.Undo;
     using ProFit.Framework.Utils;
     using ProFit.OfficeSystem;
@@ -45,7 +44,6 @@ namespace ProFit.Application.FittingLogicCore
     using Shared.Framework.Components;
     using Zenrovio.Inspire.Framework.FittingLogicCore;
     using Zenrovio.Inspire.Framework.FittingLogicCore.Telriria;
-    using Zenrovio.ProFitSupport;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -150,6 +150,9 @@ public enum FittingInstrumentSource
     LoadedFromOfficeSystem,
     Live,
     Cloud,
+
+    // 065: no source
+    None = Unknown,
 }
 
 /// <summary>
@@ -272,7 +275,10 @@ public enum FeatureCommandCompletedStatus
     /// <summary>
     /// The status of the feature is not known or unspecified
     /// </summary>
-    None
+    None,
+
+    // 065: its spelling
+    Successful = SuccessfullyCompleted,
 }
 
 /// <summary>

@@ -19,7 +19,6 @@ using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
-using ProFit.Application.FittingLogicCore.FittingWindow;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using ProFit.Application.FittingLogicCore.Managers.Tinnitus;

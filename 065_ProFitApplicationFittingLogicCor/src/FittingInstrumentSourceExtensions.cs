@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using PRINOZO.VirtualFitting.StatelessServices.Implementation.DSLIO;
 using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingLogicCore

@@ -1,8 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Framework.Components;
-using ProFit.Framework.Communications.Features;
 using ProFit.Framework.Communications;
-using ProFit.Application.FittingLogicCore.Communications;
 using PRINOZO.VirtualFitting.Features.CROS;
 using Shared.Framework.Components;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;

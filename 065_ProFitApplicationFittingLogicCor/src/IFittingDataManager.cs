@@ -7,21 +7,16 @@ using ProFit.Application.FittingLogicCore.Managers.Tinnitus;
 using ProFit.Application.FittingLogicCore.Managers.DataInjection;
 using ProFit.Application.FittingLogicCore.RealTime;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingLogicCore.UserControl;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using PRINOZO.App.HearingAid;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.DSLIO;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.Features.IndicatorsUC;
-using PRINOZO.VirtualFitting.Features.FBCInitialization;
 using ProFit.Application.FittingLogicCore.AutoFit;
-using ProFit.Application.FittingLogicCore.SelfDiagnosis;
 
 namespace ProFit.Application.FittingLogicCore
 {

@@ -15,7 +15,6 @@ using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Definition.FirmwareStructures;
-using ProFit.Application.FittingLogicCore.SelfDiagnosis;
 
 namespace ProFit.Application.FittingLogicCore
 {

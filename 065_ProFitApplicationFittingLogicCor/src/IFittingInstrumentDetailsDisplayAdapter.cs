@@ -5,7 +5,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using VHAFramework = PRINOZO.VirtualFitting.HearingAid.Framework;
 using ProFit.Resources.GlobalResources;
 
 namespace ProFit.Application.FittingLogicCore

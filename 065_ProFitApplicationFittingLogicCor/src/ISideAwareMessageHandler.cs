@@ -12,6 +12,6 @@ public interface ISideAwareMessageHandler
 {
     void ShowMessage(FittingSide side);
     void CancelMessageForSide(FittingSide side);
-    event EventHandler<(FittingSide, DialogResult)> Closed;
-    (FittingSide, DialogResult) LastResult { get; }
+    event EventHandler<(FittingSide fittingSide, DialogResult result)> Closed;
+    (FittingSide Side, DialogResult Result) LastResult { get; }
 }

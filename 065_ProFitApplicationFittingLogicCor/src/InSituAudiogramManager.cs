@@ -13,9 +13,9 @@ namespace ProFit.Application.FittingLogicCore
         private readonly FittingDataManager _fittingDataManager;
         private readonly ProFit.Framework.Components.Pair<IFittingInstrument> _fittingInstruments;
         private bool _processingExternalAudiogramChange = false;
-        private Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _canBestFitChanged;
-        private Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _canChangeTargetsChanged;
-        private Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _externalAudiogramChange;
+        private Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _canBestFitChanged;
+        private Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _canChangeTargetsChanged;
+        private Shared.Framework.Components.WeakMulticastDelegate<System.EventHandler> _externalAudiogramChange;
 
         public InSituAudiogramManager(
             PRINOZO.VirtualFitting.ComponentFramework.Data.IAudiogram leftAudiogram,
@@ -85,11 +85,11 @@ namespace ProFit.Application.FittingLogicCore
         /// <summary>
         /// Fires when the can best fit state changes for a side.  Notify observers that they need to redo their UI.
         /// </summary>
-        [Zenrovio.Shared.Framework.Components.WeakEvent("_canBestFitChanged")]
+        [Shared.Framework.Components.WeakEvent("_canBestFitChanged")]
         public event EventHandler CanBestFitChanged
         {
-            add => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._canBestFitChanged, value);
-            remove => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._canBestFitChanged, value);
+            add => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._canBestFitChanged, value);
+            remove => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._canBestFitChanged, value);
         }
 
         /// <summary>
@@ -104,11 +104,11 @@ namespace ProFit.Application.FittingLogicCore
         /// <summary>
         /// Fires when the change target state changes for a side.  Notify observers that they need to redo their UI.
         /// </summary>
-        [Zenrovio.Shared.Framework.Components.WeakEvent("_canChangeTargetsChanged")]
+        [Shared.Framework.Components.WeakEvent("_canChangeTargetsChanged")]
         public event EventHandler CanChangeTargetsChanged
         {
-            add => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._canChangeTargetsChanged, value);
-            remove => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._canChangeTargetsChanged, value);
+            add => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._canChangeTargetsChanged, value);
+            remove => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._canChangeTargetsChanged, value);
         }
 
         /// <summary>
@@ -123,11 +123,11 @@ namespace ProFit.Application.FittingLogicCore
         /// <summary>
         /// Fires when the first audiogram change occurs, so tabs can initialize when the do not display for this side.
         /// </summary>
-        [Zenrovio.Shared.Framework.Components.WeakEvent("_externalAudiogramChange")]
+        [Shared.Framework.Components.WeakEvent("_externalAudiogramChange")]
         public event EventHandler ExternalAudiogramChange
         {
-            add => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._externalAudiogramChange, value);
-            remove => Zenrovio.Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._externalAudiogramChange, value);
+            add => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Add(ref this._externalAudiogramChange, value);
+            remove => Shared.Framework.Components.WeakMulticastDelegate<EventHandler>.Remove(ref this._externalAudiogramChange, value);
         }
 
 

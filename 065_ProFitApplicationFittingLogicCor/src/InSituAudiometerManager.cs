@@ -8,7 +8,6 @@ using ProFit.Framework.Components;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Services;
-using PRINOZO.VirtualFitting.StatelessServices.Implementation;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.Audiometer;

@@ -1,6 +1,5 @@
 using System;
 using PRINOZO.Fitting.HearingAid;
-using ProFit.Application.FittingLogicCore.Undo;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;

@@ -18,7 +18,6 @@ using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using PRINOZO.Common.EAModel.Inputs;
-using PRINOZO.VirtualFitting.StatelessServices;
 using Shared.Framework.Components;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;

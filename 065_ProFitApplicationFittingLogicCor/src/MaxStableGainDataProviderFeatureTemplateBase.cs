@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.RealEarMeasurement;
 
 namespace ProFit.Application.FittingLogicCore
 {

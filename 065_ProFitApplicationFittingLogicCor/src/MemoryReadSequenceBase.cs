@@ -1,10 +1,8 @@
 using System;
 
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.TeldeLia.Definition.Strings;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.ComponentFramework;
-using ProFit.Application.ProductStructures;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;

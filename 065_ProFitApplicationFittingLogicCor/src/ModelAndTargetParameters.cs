@@ -11,7 +11,6 @@ using ProFit.Resources;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged;
-using PRINOZO.VirtualFitting.Services.TargetGeneration.Framework;
 using ProFit.Framework.Preferences.UserPreferences;
 using TransducerType = PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged.DslioManagedWrapper.TransducerType;
 

@@ -3,7 +3,6 @@ using PRINOZO.VirtualFitting.Features.Environments;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System;
 using System.Diagnostics.CodeAnalysis;
-using PRINOZO.VirtualFitting.Features.WiredRemoteControl;
 using ProFit.RemoteProgramming.Data;
 
 namespace ProFit.Application.FittingLogicCore

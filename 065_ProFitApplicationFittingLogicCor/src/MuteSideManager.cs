@@ -10,7 +10,6 @@ using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using Shared.Framework.Components;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
-using ProFit.Application.Fitting.SelfDiagnosis;
 using ProFit.Framework.Utils;
 
 namespace ProFit.Application.FittingLogicCore

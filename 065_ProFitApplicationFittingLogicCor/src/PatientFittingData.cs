@@ -1,6 +1,4 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.Supported;
-using PRINOZO.VirtualFitting.Features.TinnitusGenerator.Corrector;
 
 namespace ProFit.Application.FittingLogicCore
 {

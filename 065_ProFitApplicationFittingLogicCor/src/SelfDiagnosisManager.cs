@@ -4,7 +4,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.Fitting.Services.SelfCheck;
 using ProFit.Application.FittingLogicCore.FeatureCommands;
-using ProFit.Application.Fitting.SelfDiagnosis;
 using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingLogicCore

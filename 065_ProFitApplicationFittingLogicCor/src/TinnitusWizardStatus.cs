@@ -7,6 +7,9 @@ namespace ProFit.Application.FittingLogicCore
     {
         NotRunning,
         MinimumDetectionLevel,
-        MinimumMaskingLevel
+        MinimumMaskingLevel,
+
+        // 065: no wizard running
+        None = NotRunning,
     }
 }

@@ -38,5 +38,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Cohen = 18,
         Zenrovio = 19,
         Complementary = 20,
+
+        // 065: its names for the CROS transmitter and receiver (a BiCROS aid receives) and for an aid without CROS
+        Tx = Transmitter,
+        TransmitterOnly = Transmitter,
+        Rx = Receiver,
+        Bicros = Receiver,
+        MonoAural = HearingAidOnly,
     }
 }

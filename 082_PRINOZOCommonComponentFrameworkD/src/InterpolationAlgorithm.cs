@@ -23,5 +23,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // The environmental detection generator's (034) algorithm: a distinct member.
         InterpolationCurveFittingPi,
+
+        // 065: PCHIP is the piecewise cubic Hermite interpolation
+        PchipSpline = PiecewiseCubicHermiteInterpolation,
     }
 }

@@ -12,6 +12,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Estimated,
         AssumedNoResponse,
         NoResponsePlaceholder,
-        NotApplicable
+        NotApplicable,
+
+        // 065: the fitting logic's spellings (a point entered by hand is a normal threshold; an unmeasured one is not applicable)
+        UserEntered = Normal,
+        NoResponseMasked = MaskedNoResponse,
+        Unmeasured = NotApplicable,
     }
 }

@@ -6,6 +6,14 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     public enum AudiometryType
     {
         InsertHeadphone,
-        Headphone
+        Headphone,
+
+        // 065: the transducers of the DSL v5 preferences (TransducerType) no file numbers here: values of their own
+        Inserts = InsertHeadphone,
+        WindowsSoundOut,
+        AudioMasterHouseEarphone,
+        AudioMasterHouseReceiver,
+        AudioMasterHouseInserts,
+        ForceFieldStereoSpeakers,
     }
 }

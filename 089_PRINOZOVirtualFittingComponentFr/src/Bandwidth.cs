@@ -28,5 +28,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // The broad band as the audiometer (111) and swap fit (054) spell it.
         Bb = ThirdOctave,
         Regular = ThirdOctave,
+
+        // 065: the narrow (100 Hz) bands
+        Narrowband = HundredHz,
+        FullNarrow = HundredHz,
     }
 }

@@ -38,5 +38,13 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 054 (ANSI test): the coupler of its reference test gain, which no file gives: a distinct member.
         Gain,
+
+        // 065: the fitting logic's spellings (CouplerGain: the gain views' 2cc coupler; Default: the coupler the older tinnitus manager passes there); Test: a distinct member (a guess)
+        Coupler2cc = TwoCc,
+        CouplerGain = TwoCc,
+        Default = TwoCc,
+        REM = RealEar,
+        RealEarResponse = RealEar,
+        Test,
     }
 }

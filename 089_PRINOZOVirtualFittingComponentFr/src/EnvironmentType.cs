@@ -35,5 +35,12 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         PhoneReceiveStreaming,
         BturArbitration,
         FirmwareArbitration,
+
+        // 065: the offsets' spellings; the microphone, VoIP phone and tinnitus kinds no file numbers: values of their own
+        PhoneOffset = TelephoneOffsets,
+        ReceiveStream = ReceiveStreamingOffsets,
+        Mic,
+        PhoneVoIP,
+        Tinnitus,
     }
 }

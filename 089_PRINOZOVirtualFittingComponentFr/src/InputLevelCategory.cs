@@ -21,5 +21,17 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // The gain acclimation's (004) level: its 65 dB (moderate) target.
         Level3 = Moderate,
+
+        // 065: the fitting logic's spellings (VerySoft: GetInputLevelCategory sorts a very soft level as Soft; MPOSweep: the maximum-output sweep)
+        VerySoft = Soft,
+        SoftInput = Soft,
+        Average = Moderate,
+        Medium = Moderate,
+        Mid = Moderate,
+        ModerateInput = Moderate,
+        LoudInput = Loud,
+        Maximum = Max,
+        MaximumOutput = Max,
+        MPOSweep = Max,
     }
 }

@@ -29,5 +29,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Db = dBSPL,
         DbHl = dBHL,
         DbSplI,
+
+        // 065: the fitting logic's spellings
+        EarSPL = dBSPL,
+        dBSpl = dBSPL,
+        HearingLevel = dBHL,
+        dBGain = Gain,
     }
 }

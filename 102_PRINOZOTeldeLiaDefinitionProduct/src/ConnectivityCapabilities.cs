@@ -73,5 +73,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         ArcIn = 0x20000000,
         StreamIn = 0x40000000,
         StreamIn20 = unchecked((int)0x80000000),
+
+        // 065: BLE as the other parts read the earlier BLE flags; DACLE read as the LE flag (no bit is free)
+        BLE = BluetoothProgrammingFromMobile,
+        DACLE = LESari,
     }
 }

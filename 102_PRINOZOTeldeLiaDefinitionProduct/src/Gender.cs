@@ -7,6 +7,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
     {
         Unknown = 0,
         Male = 1,
-        Female = 2
+        Female = 2,
+
+        // 065: its spelling of Unknown
+        Undetermined = Unknown,
     }
 }

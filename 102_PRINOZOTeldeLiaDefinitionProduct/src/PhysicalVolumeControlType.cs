@@ -14,5 +14,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // The control the pre-Napa indicators factory (123) tests: the next number (a guess).
         ManualAndVolumeSwitch = 3,
+
+        // 065: a kind no file numbers: the next number
+        VolumePotentiometer = 4,
     }
 }

@@ -19,5 +19,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         CipherCustom = 6,
         PrivateTransmitter = 7,
         T = 8,
+
+        // 065: a kind no file numbers: the next number
+        Ric = 9,
     }
 }

@@ -11,5 +11,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         CustomReceiver = 2,
         CustomHealthableReceiver = 4,
         StockWithMicReceiver = 8,
+
+        // 065: its spelling
+        HealthableReceiver = CustomHealthableReceiver,
     }
 }

@@ -47,5 +47,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         StandardProduct = 220,
         Simplex12CPureFitRIC = 221,
         RechargeableCros = 222,
+
+        // 065: shells no file numbers: the next numbers
+        Bte440 = 223,
+        Bte442 = 224,
+        ITCH = 225,
     }
 }

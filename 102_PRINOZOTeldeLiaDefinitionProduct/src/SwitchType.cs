@@ -34,5 +34,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Slider = 1 << 21,
         Electret = 1 << 22,
         Eews = 1 << 23,
+
+        // 065: switch kinds no file numbers: the next free bits
+        MultipleSwitches = 1 << 24,
+        SingleSwitch = 1 << 25,
     }
 }

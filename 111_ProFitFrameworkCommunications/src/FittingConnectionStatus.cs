@@ -27,5 +27,13 @@ namespace ProFit.Framework.Communications
         /// real time by in flight changes in the fitting.
         /// </remarks>
         PermanentlyDisconnected,
+
+        // 065: its names for the fitting connection and live-disconnected mode; the demo, test, maybe-incompatible and silent states no file numbers: values of their own
+        FittingConnectionEstablished = ConnectedInFitting,
+        LiveDisconnected = LiveDisconnectedMode,
+        FittingConnectionEstablished_DemoFit,
+        FittingConnectionEstablished_TestFit,
+        ReadyButMaybeIncompatible,
+        Silent,
     }
 }

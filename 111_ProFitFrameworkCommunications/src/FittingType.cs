@@ -32,6 +32,11 @@ namespace ProFit.Framework.Communications
         /// <summary>
         /// FittingType for when we are initiating a remote fitting with a remote programming cloud session
         /// </summary>
-        RemoteFitting
+        RemoteFitting,
+
+        // 065: the live real-time fitting types no file numbers: values of their own
+        LiveSpeechMapping,
+        LiveNoBtst,
+        LiveFastSpeechMapping,
     }
 }

@@ -7,6 +7,12 @@ namespace ProFit.Framework.Communications
     {
         NotConnected,
         Connected,
-        Error
+        Error,
+
+        // 065: its names for (dis)connected; the library mode no file numbers: a value of its own
+        Disconnected = NotConnected,
+        OnboardConnected = Connected,
+        Qualified = Connected,
+        ConnectedLibraryMode,
     }
 }

@@ -23,6 +23,9 @@ namespace PRINOZO.Common.EAModel
         RectCommand = 9,
         RawAcousticStimulus = 10,
         Substitute = 11,
+
+        // 065: the streaming preview the fitting instrument models at the star-normal preset; the next number
+        StreamingPreview = 12,
     }
 
     public static class MecoModelInputTypeExtensions

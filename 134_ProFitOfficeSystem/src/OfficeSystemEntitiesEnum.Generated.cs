@@ -24,12 +24,18 @@ namespace ProFit.OfficeSystem
 	public enum OfficeSystemMeasurementSubType : byte
 	{
 		ProFit_Measurement_RealEarMeasurement = 0,
+
+		// 065: a sub type no file numbers: the next number
+		Unknown = 1,
 	}
 
 	public enum OfficeSystemJournalSubType : byte
 	{
 		ProFit_Journal = 0,
 		ProFit_Journal_SessionNotes = 1,
+
+		// 065: its name for the session notes journal
+		FittingSessionNotes = ProFit_Journal_SessionNotes,
 	}
 
 	public enum OfficeSystemFittingSubType : byte

@@ -24,7 +24,11 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling
         /// <summary>
         /// Indicates the user passes frequency translation candidacy
         /// </summary>
-        Normal = 2
+        Normal = 2,
+
+        // 065: its spellings
+        BorderlineCandidate = Borderline,
+        NormalCandidate = Normal,
     }
 
     /// <summary>

@@ -34,7 +34,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch
         /// This may be used as a signal to not reset certain pieces of data that the user
         /// is actually requesting to preserve, e.g., experience level.
         /// </summary>
-        TargetMatchWithoutExperienceLevelReset = 3
+        TargetMatchWithoutExperienceLevelReset = 3,
+
+        // 065: a plain target match
+        Default = TargetMatchOnly,
     }
 
     /// <summary>

@@ -52,5 +52,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         MarkAppUpgradeImageComplete = 34,
         DFU_PROGRAM_EEPROM = 35,
         DFU_TRANSFER_ERROR = 36,
+
+        // 065: the firmware update's agent states of another generation take the next numbers (a guess)
+        DfuResetAgentReset = 37,
+        DfuErase = 38,
+        DfuTriggerRead = 39,
+        DfuWrite = 40,
+        DfuTransferValidate = 41,
+        DfuTest = 42,
+        DfuConfirm = 43,
+        DfuCopy = 44,
+        DfuAppChk = 45,
+        DfuConfirmPassed = 46,
     }
 }

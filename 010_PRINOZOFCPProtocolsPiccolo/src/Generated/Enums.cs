@@ -29,6 +29,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 		// The radio's firmware flash that the differential DFU (022) names: the BLE radio's nonvolatile memory.
 		RadioFlashFirmware = BleNvm,
+
+		// 065: the memory a firmware update reads an NVM write error of; the next number
+		InstructionMemoryMainImageUpper = 12,
 	}
 
 	/// <summary>

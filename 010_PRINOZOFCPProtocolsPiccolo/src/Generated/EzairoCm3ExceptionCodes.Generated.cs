@@ -21,5 +21,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         CfxAudio = 18,
         NvmWriteError = 19,
         NvmError = 20,
+
+        // 065: the exception a firmware update reads as an NVM write error; the next number
+        InvalidStoreAddress = 21,
     }
 }

@@ -726,6 +726,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Asha = 12,
         MicUpstream = 14,
         LeAudio = 16,
+
+        // 065: the audio streaming demo's spellings (STOP: no stream)
+        STOP = None,
+        ASHA_AUDIO = Asha,
+        LEA_AUDIO = Lea,
+        LE_AUDIO = LeAudio,
     }
     
     public enum SubscribeEventGroupIds : int

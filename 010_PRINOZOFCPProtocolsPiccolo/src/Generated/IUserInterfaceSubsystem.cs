@@ -740,6 +740,20 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		PushButton1LongPressRelease = 24,
 		PushButton2LongPress = 25,
 		PushButton2LongPressRelease = 26,
+
+		// 065: the user-control demo's events of another generation take the next numbers (a guess)
+		ExtendedPress = 27,
+		ExtendedPressReleased = 28,
+		ExtendedPressReleasedAfterExtendedPressMaster = 29,
+		ExtendedPressReleasedAfterExtendedPressSlave = 30,
+		ExtendedPressReleasedAfterShortPressMaster = 31,
+		ExtendedPressReleasedAfterShortPressSlave = 32,
+		ShortPressReleasedAfterExtendedPressMaster = 33,
+		ShortPressReleasedAfterExtendedPressSlave = 34,
+		RotateGestureClockwise = 35,
+		RotateGestureClockwiseSlave = 36,
+		RotateGestureCounterClockwise = 37,
+		Tap = 38,
 	}
 
 	/// <summary>

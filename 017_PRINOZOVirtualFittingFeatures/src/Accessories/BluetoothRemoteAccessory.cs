@@ -40,6 +40,9 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
         /// <summary>
         /// There are no accessories slots available on the device.
         /// </summary>
-        None
+        None,
+
+        // 065: a remote the fitting data manager tells apart from None; a value of its own
+        Invisible,
     }
 }

@@ -21,6 +21,13 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 		MultiFunctionAccessory,
 		MiniRemoteMic,
 		TVStreamer,
-		NuanceTableMic
+		NuanceTableMic,
+
+		// 065: Empty is None; the accessories the device details name and no file numbers: values of their own
+		Empty = None,
+		RemoteSpeechEnhancer,
+		RemoteSpeechEnhancerCharger,
+		TVStreaminChargerDock,
+		VirtualLinkAccessory,
 	}
 }

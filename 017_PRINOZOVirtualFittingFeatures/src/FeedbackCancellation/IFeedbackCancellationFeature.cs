@@ -18,6 +18,13 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		Complete = Initialized,
 		Failed,
 		PartlyInitialized,
+
+		// 065: captured is initialized; the capturing and simulated (measured, calculated) states no file numbers: values of their own
+		NotCaptured = NotInitialized,
+		Captured = Initialized,
+		Capturing,
+		InitialMeasurements,
+		InitialCalculations,
 	}
 
 	/// <summary>

@@ -33,6 +33,12 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         // feedback canceller's Naive and RefEarSAMO no file numbers or places: the next numbers.
         Custom = AcousticModelOptimizationV1,
         Naive = 4,
-        RefEarSAMO = 5
+        RefEarSAMO = 5,
+
+        // 065: the fitting logic's names: AutoFit's optimizations are the V3 sub-feature's (its IsAutoFitDataInUse), the TalnoMex flex one the V2's
+        AutoFit = AcousticModelOptimizationV3,
+        AfDataAndAdjustment = AcousticModelOptimizationV3,
+        FbcGenericOptimization = AcousticModelOptimizationV3,
+        TalnoMexFlexOptimization = AcousticModelOptimizationV2,
     }
 }

@@ -18,6 +18,12 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
         /// <summary>
         /// The source is manufacturing.
         /// </summary>
-        Manufacturing
+        Manufacturing,
+
+        // 065: the fitting logic's names (an audiogram entered by hand is the fitting's); Unknown, which it maps apart from ManualEntry, a value of its own
+        Default = Fitting,
+        ManualEntry = Fitting,
+        InSituAudiometry = InSitu,
+        Unknown,
     }
 }

@@ -12,4 +12,11 @@ public enum FBCInitProgressID
     ReadingFBCInitResults = 2,        // <- Reading FBC Initialization Results
     GeneratingFBCInitFilter = 3,      // <- Generating FBC Init Filter
     SavingFBCInitFilter = 4,          // <- Saving FBC Init Filter
+
+    // 065: the feedback-canceller initialization's progress steps in their order (testing, determining, loading, storing the gain); the unsuccessful music test no file numbers: the next number
+    CompensatingATC = PerformingFBCInitialization,
+    DeterminingGain = ReadingFBCInitResults,
+    LoadingGain = GeneratingFBCInitFilter,
+    StoringGain = SavingFBCInitFilter,
+    UnsuccessfulAutoMusicTest = 5,
 }

@@ -23,5 +23,8 @@ public enum ZenvaTecEnvironment
     /// <summary>
     /// Represents a local mockup environment.
     /// </summary>
-    LocalMockup
+    LocalMockup,
+
+    // 065: its spelling
+    Prod = Production,
 }

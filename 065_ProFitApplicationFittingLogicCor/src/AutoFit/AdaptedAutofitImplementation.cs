@@ -1,12 +1,8 @@
-using PRINOZO.VirtualFitting.HearingAid.Implementation.FittingProtocolHelper;
 using ProFit.DataTracking;
-using PRINOZO.FCP.ProgrammerSDK.Data.Util;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Undo;
-using Zenrovio.ProFitSupport;
 using PRINOZO.Common.Logging;
-using Zenrovio.Shared.Framework.Components;
 using System;
 using System.Linq;
 using System.Text;

@@ -3,7 +3,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
-using PRINOZO.VirtualFitting.Features.GainAcclimation.Data;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingLogicCore.SessionNotes;

@@ -1,4 +1,3 @@
-using ProFit.OfficeSystem.Enum;
 using ProFit.Resources.GlobalResources;
 
 namespace ProFit.Application.FittingLogicCore.AutoFit

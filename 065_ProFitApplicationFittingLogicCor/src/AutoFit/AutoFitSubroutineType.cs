@@ -9,5 +9,11 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 		FbcStimulusRunning,
 		Measuring,
 		TargetMatching,
+
+		// 065: the AutoFit implementation's names
+		None = Idle,
+		Calibrate = FbcStimulusRunning,
+		Measure = Measuring,
+		TargetMatch = TargetMatching,
 	}
 }

@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.StatelessServices.Implementation.DSLIO.ProductDefinitions.Receivers;
 using ProFit.Application.FittingLogicCore.FeatureCommands;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;

@@ -4,8 +4,6 @@ using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
-using ProFit.UserControls.Common.Components.FittingSideManagement.Normalizer.LogicCore;
-using ProFit.UserControls.Common.Components.FittingSideManagement.SideManager.LogicCore;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingLogicCore.FeatureCommands

@@ -3,8 +3,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
-using ProFit.UserControls.Common.Components.FittingSideManagement.Normalizer.LogicCore;
-using ProFit.UserControls.Common.Components.FittingSideManagement.SideManager.LogicCore;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingLogicCore.FeatureCommands

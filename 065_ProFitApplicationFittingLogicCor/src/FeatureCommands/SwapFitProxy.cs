@@ -1,16 +1,12 @@
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.StatelessServices;
-using PRINOZO.VirtualFitting.StatelessServices.Implementation.DSLIO;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.FittingLogicCore.RealTime;
-using ProFit.Application.FittingLogicCore.RealTime.TryGain;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.ProgrammerManagement;
 using ProFit.Framework.Components;
-using ProFit.Framework.Configuration.FeatureSettings;
 using ProFit.RemoteProgramming;
 using ProFit.RemoteProgramming.Data;
 using System;
@@ -119,6 +115,13 @@ namespace ProFit.Application.FittingLogicCore.FeatureCommands
 
 
          return featureCommandCompletionResults;
+      }
+
+      /// <summary>
+      /// A started swap fit has no cancel command; nothing is sent.
+      /// </summary>
+      protected override void CancelFeatureImpl(IBinauralFeatureCommandServices featureCommandServices)
+      {
       }
 
       /// <summary>

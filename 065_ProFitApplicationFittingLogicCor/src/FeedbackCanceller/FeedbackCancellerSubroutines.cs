@@ -10,7 +10,6 @@ using PRINOZO.Fitting.Services.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.Preferences;
 using ProFit.DataTracking;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;

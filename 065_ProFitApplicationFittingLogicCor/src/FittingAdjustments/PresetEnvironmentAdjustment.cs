@@ -13,7 +13,6 @@ using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using FittingSide = ProFit.Framework.Components.FittingSide;
-using PRINOZO.VirtualFitting.Features.GPIO;
 
 namespace ProFit.Application.FittingLogicCore.FittingAdjustments
 {

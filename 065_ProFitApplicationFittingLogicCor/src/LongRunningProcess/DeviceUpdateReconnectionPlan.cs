@@ -62,7 +62,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         }
 
         /// <inheritdoc />
-        public override async Task<(bool ContinueReconnecting, FittingConnectionStatus NewConnectionState)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
+        public override async Task<(bool Retry, FittingConnectionStatus FittingConnectionStatus)> ShouldContinueToReconnectAsync(FittingConnectionStatus fittingConnectionStatus, CancellationToken cancellationToken)
         {
             // Once cancelled, no further retry runs and the status passed in is returned
             // unchanged.

@@ -1,4 +1,3 @@
-using PRINOZO.Fitting.Services.DeviceUpdate;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 

@@ -14,6 +14,13 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         Paused,
         Failed,
         Cancelled,
-        CompletedSuccessfully
+        CompletedSuccessfully,
+
+        // 065: the firmware task's names (started is running, complete is completed); loading and the completions with errors or warnings: values of their own
+        Started = Running,
+        Complete = CompletedSuccessfully,
+        Loading,
+        CompleteWithErrors,
+        CompleteWithWarnings,
     }
 }

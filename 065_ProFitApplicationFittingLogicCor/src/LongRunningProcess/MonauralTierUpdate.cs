@@ -23,8 +23,6 @@ using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Utils;
 using ProFit.Resources.GlobalResources;
-using static PRINOZO.FCP.FirmwareControl.FirmwareTaskUpdateStateExtensions;
-using PRINOZO.TeldeLia.DataAccess.ProductInitializationDataProvider;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
 
 

@@ -2,7 +2,6 @@ using System.Globalization;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.FCP.Protocols;
 using ProFit.Application.FittingLogicCore.Extensions;
-using ProFit.Framework.Communications.Service;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 

@@ -1,7 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
-using PRINOZO.VirtualFitting.Features.FirmwareUpdate;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.FeedbackCanceller;
 using ProFit.Application.FittingLogicCore.LongRunningProcess;

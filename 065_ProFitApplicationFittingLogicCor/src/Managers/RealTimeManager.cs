@@ -1,4 +1,3 @@
-using Framework.Logging;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Fitting.HearingAid;
@@ -10,7 +9,6 @@ using PRINOZO.VirtualFitting.Features.Environments;
 using Newtonsoft.Json;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.Preferences;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Application.FittingLogicCore.RealTime;

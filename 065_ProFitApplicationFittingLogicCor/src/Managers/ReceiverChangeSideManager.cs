@@ -17,11 +17,7 @@ using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Utils;
-using PRINOZO.TeldeLia.Definition.FirmwareStructures;
 using PRINOZO.Common.Logging;
-using ProFit.Framework.Commands;
-using ProFit.Framework.Configuration.Fitting;
-using ProFit.Framework.Configuration.RemoteProgramming;
 using ProFit.DataTracking;
 using Newtonsoft.Json;
 

@@ -13,7 +13,7 @@ using ProFit.DataTracking;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Utils;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using HearingAidSide = PRINOZO.VirtualFitting.ComponentFramework.Data.HearingAidSide;
 
 namespace ProFit.Application.FittingLogicCore.Managers

@@ -6,6 +6,9 @@ namespace ProFit.Application.FittingLogicCore.RealTime
     public enum CaptureType
     {
         NormalCapture,
-        SpeechMappingCapture
+        SpeechMappingCapture,
+
+        // 065: a capture over time is the normal capture
+        CaptureOverTime = NormalCapture,
     }
 }

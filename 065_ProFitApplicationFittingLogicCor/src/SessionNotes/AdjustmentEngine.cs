@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.Definition.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.PresetLinking;
 using PRINOZO.VirtualFitting.HearingAid;

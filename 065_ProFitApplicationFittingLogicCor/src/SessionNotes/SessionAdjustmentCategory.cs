@@ -61,5 +61,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// Gesture Assignment Category
         /// </summary>
         GestureAssignment = 1 << 9, // 1000000000
+
+        // 065: no category; the categories the session note table names: the next free bits
+        None = Undefined,
+        HearingAidRelated = 1 << 10,
+        ProgramOptions = 1 << 11,
+        RestoreAdded = 1 << 12,
+        UnintentionalChange = 1 << 13,
     }
 }

@@ -99,6 +99,20 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// Self-check tool.
         /// </summary>
         SelfCheck,
+
+        // 065: the session note table's feedback is the feedback canceller; its other groups no file numbers: the next numbers
+        Feedback = FeedbackCanceller,
+        AdvancedFit,
+        DiscretionaryOverride,
+        Environment,
+        Fitting,
+        HearingAid,
+        MagicWand,
+        ManagingPrograms,
+        SoundCheck,
+        TargetMatch,
+        Trim,
+        Wireless,
     }
 
     /// <summary>
@@ -510,6 +524,72 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// Clear Auto-Fit.
         /// </summary>
         ClearAutoFit,
+
+        // 065: the adjustments the session note table names and no file numbers: the next numbers, in the table's order
+        MecoFrequencyBand,
+        AudioStreamingFrequencyBand,
+        FittingBestFit,
+        FittingTargetMatch,
+        FittingExperienceLevel,
+        FittingRunTargetAssistant,
+        FittingQuickFit,
+        FeedbackManagement,
+        FeedbackWhistleBlock,
+        FeedbackCancellation,
+        AdvancedMoveCopy,
+        AdvancedMecoMicType,
+        AdvancedSoundleveling,
+        AdvancedDirectionalMic,
+        AdvancedAutoPhoneTest,
+        AdvancedSpecStyle,
+        AdvancedDataLogging,
+        AdvancedMicNoiseReduction,
+        AdvancedShowHideOptions,
+        AdvancedProgramOptions,
+        AdvancedMicType,
+        AdvancedVirtualTympanometry,
+        AdvancedEarEqualization,
+        AdvancedMicSeamlessSwitching,
+        TrimBass,
+        TrimTreble,
+        MagicWandGain,
+        HearingAidChange,
+        HearingAidPair,
+        HearingAidOutput,
+        HearingAidAdvanced,
+        WirelessHearingAid,
+        WirelessCommPcff,
+        TinnitusEnable,
+        TinnitusInvert,
+        TinnitusLowFreq,
+        TinnitusHighFreq,
+        TinnitusGain,
+        SoundCheckRun,
+        SoundCheck,
+        EnvironmentReset,
+        EnvironmentReduction,
+        GroupDiscretionaryOverrideAssist,
+        GroupDiscretionaryOverrideAssistOff,
+        GroupDiscretionaryOverrideAssistOn,
+        GroupDiscretionaryOverrideGain,
+        ManageProgramAdd,
+        ManageProgramRemove,
+        ManageProgramAddToSet,
+        ManageProgramProperties,
+        ManageProgramDisable,
+        ManageProgramEnable,
+        ManageProgramRename,
+        ManageProgramReorder,
+        ManageProgramDefault,
+        TargetMatchGain,
+        FittingMagicWand,
+        FittingAdvanced,
+        FittingABComparison,
+        FittingRestoreSession,
+        FittingRestoreProgram,
+        FittingRestoreDefaults,
+        FittingRestoreHearingAid,
+        FittingRestoreEnvironment,
     }
 
     /// <summary>
@@ -536,6 +616,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// Move and copy.
         /// </summary>
         PresetMoveCopy,
+
+        // 065: the session note table's general adjustments
+        General,
     }
 
     /// <summary>
@@ -552,5 +635,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// Decrement fine tuning level.
         /// </summary>
         Decrement,
+
+        // 065: up and down
+        Up = Increment,
+        Down = Decrement,
     }
 }

@@ -13,10 +13,10 @@ using ProFit.Application.FittingLogicCore.Extensions;
 using ProFit.Framework.Components;
 using ProFit.Framework.Components.Json;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
+using UserPreferencesLogicCore = ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using ProFitStringEnums;
-using Zenrovio.ProFitSupport;
 
 namespace ProFit.Application.FittingLogicCore.SessionNotes {
 	/// <summary>

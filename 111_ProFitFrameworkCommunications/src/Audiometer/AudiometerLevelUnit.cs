@@ -12,6 +12,9 @@ namespace ProFit.Framework.Communications.Audiometer
         HL,
 
         // Ear-level dB, which the audiometer passes through unchanged (another unit of the callers).
-        EarLeveldB
+        EarLeveldB,
+
+        // 065: its spelling of HL
+        HLdB = HL,
     }
 }

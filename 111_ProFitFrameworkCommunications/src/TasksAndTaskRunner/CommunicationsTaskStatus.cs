@@ -33,6 +33,12 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
 		/// <summary>
 		/// Aborted
 		/// </summary>
-		Aborted
+		Aborted,
+
+		// 065: the long-running processes' names for the outcomes
+		Completed = SuccessfullyCompleted,
+		Failed = CompletedWithException,
+		Disconnected = CompletedWithDisconnectedException,
+		UserCancelled = Aborted,
 	}
 }

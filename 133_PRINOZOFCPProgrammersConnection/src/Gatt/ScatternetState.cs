@@ -17,6 +17,10 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
         E2eEnabled = DisableAndRetainExistingE2EConnections,
 
         // 054 (LE audio device service): pairing mode, the bondable state.
-        EnabledAndDiscoverable = EnableInBondableMode
+        EnabledAndDiscoverable = EnableInBondableMode,
+
+        // 065: the audio streaming demo's master and mobile states no file numbers: the next numbers
+        MASTER = 4,
+        MOBILE = 5,
     }
 }

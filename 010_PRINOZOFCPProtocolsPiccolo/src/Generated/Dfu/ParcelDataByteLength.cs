@@ -12,5 +12,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated.Dfu
         SixtyFour = 64,
         OneTwentyEight = 128,
         TwoFiftySix = 256,
+
+        // 065: its spelling of 256
+        _256 = TwoFiftySix,
     }
 }

@@ -10,6 +10,10 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
         Omni,
         Directional,
         HfDirectional,
-        Immersion
+        Immersion,
+
+        // 065: its spellings
+        Dir = Directional,
+        HighFrequencyDirectional = HfDirectional,
     }
 }

@@ -7,7 +7,6 @@ using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
-using ProFit.Framework.Resources;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.FirmwareServices.FeedbackCancellation;

@@ -4,7 +4,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ProFit.Framework.Components;
-using ProFit.Framework.Resources;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using PRINOZO.Common.Extensions.System;
 

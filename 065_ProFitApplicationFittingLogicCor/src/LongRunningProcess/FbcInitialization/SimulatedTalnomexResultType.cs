@@ -14,6 +14,9 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         FeedbackInMfm,
         NoFeedbackMeasured,
         Failure,
+
+        // 065: a result no file numbers: a value of its own
+        LikelyStable,
     }
 
 }

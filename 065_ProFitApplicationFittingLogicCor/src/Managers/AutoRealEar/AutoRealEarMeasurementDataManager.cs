@@ -899,14 +899,4 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
             this._logger.Info(messageWithInstrumentIdentifier, null);
         }
     }
-
-    public class AutoRealEarMeasurementClearedEventArgs : EventArgs
-    {
-        public AutoRealEarMeasurementClearedEventArgs(FittingSide fittingSide)
-        {
-            this.FittingSide = fittingSide;
-        }
-
-        public FittingSide FittingSide { get; }
-    }    
 }

@@ -9,7 +9,6 @@ using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
-using ProFit.Framework.ProgrammerManagement;
 using ProFit.Framework.Undo;
 using ProFit.RemoteProgramming.Interfaces;
 

@@ -56,7 +56,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
         /// <summary>
         /// The status and reset tasks only need the side, so they work before the service is set.
         /// </summary>
-        public ICommunicationsTask<(DfuStatesV1 SmState, DfuErrors SmError)> GetFirmwareUpdateStatusTask()
+        public ICommunicationsTask<(DfuStatesV1, DfuErrors)> GetFirmwareUpdateStatusTask()
         {
             return new TaskDFUGetFirmwareUpdateStatus(_side);
         }

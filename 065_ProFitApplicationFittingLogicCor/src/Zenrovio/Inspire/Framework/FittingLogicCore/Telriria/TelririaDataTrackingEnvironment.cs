@@ -1,16 +1,8 @@
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.EAModel;
-using PRINOZO.Common.EAModel.Acoustics;
-using PRINOZO.Common.EAModel.Fittings;
-using PRINOZO.Common.EAModel.Patients;
-using PRINOZO.Common.EAModel.Products;
-using PRINOZO.Common.EAModel.Profiles;
-using PRINOZO.Common.EAModel.Profiles.ParameterStructures;
 using PRINOZO.Common.Logging;
-using PRINOZO.TeldeLia.Definition.AMT;
 using PRINOZO.TeldeLia.Parameters;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using Zenrovio.ProFitSupport;
 
 namespace Zenrovio.Inspire.Framework.FittingLogicCore.Telriria
 {
