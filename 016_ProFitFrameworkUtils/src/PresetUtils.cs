@@ -31,13 +31,13 @@ namespace ProFit.Framework.Utils
         /// A null device yields an empty sequence rather than null, so callers can enumerate the
         /// result directly.
         /// </summary>
-        public static IEnumerable<int> GetProductIndicesForInstrument(IVirtualHearingAid? vha) => vha?.PresetConfiguration.ProductPresets ?? new List<int>();
+        public static IEnumerable<int> GetProductIndicesForInstrument(this IVirtualHearingAid? vha) => vha?.PresetConfiguration.ProductPresets ?? new List<int>();
         /// <summary>
         /// Union removes duplicates and keeps first-seen order. For example, {0,1,2} and {1,3} give
         /// {0,1,2,3}. When only the first device is present, its list is copied as is, so any
         /// duplicates in it are kept.
         /// </summary>
-        public static IEnumerable<int> GetVisiblePresetIndicesForAllInstruments(IVirtualHearingAid? vha1, IVirtualHearingAid? vha2)
+        public static IEnumerable<int> GetVisiblePresetIndicesForAllInstruments(this IVirtualHearingAid? vha1, IVirtualHearingAid? vha2)
         {
             var visiblePresets = new List<int>();
 
@@ -56,10 +56,10 @@ namespace ProFit.Framework.Utils
             return visiblePresets;
         }
 
-        public static IEnumerable<int> GetVisiblePresetIndicesForInstrument(IVirtualHearingAid vha)
+        public static IEnumerable<int> GetVisiblePresetIndicesForInstrument(this IVirtualHearingAid vha)
             => vha.PresetConfiguration.FittingPresets;
 
-        public static bool ContainsVisiblePresetIndex(IVirtualHearingAid vha, int index)
+        public static bool ContainsVisiblePresetIndex(this IVirtualHearingAid vha, int index)
             => GetVisiblePresetIndicesForInstrument(vha).Any(mem => mem == index);
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace ProFit.Framework.Utils
         /// {0,1,2,3} minus auto-streaming {3} gives {0,1,2}. The two devices are then combined the
         /// same way as visible programs.
         /// </summary>
-        public static IEnumerable<int> GetBasePresetIndicesForAllInstruments(IVirtualHearingAid? vha1, IVirtualHearingAid? vha2)
+        public static IEnumerable<int> GetBasePresetIndicesForAllInstruments(this IVirtualHearingAid? vha1, IVirtualHearingAid? vha2)
         {
             var basePresets = new List<int>();
 
@@ -89,7 +89,7 @@ namespace ProFit.Framework.Utils
         /// Mobile (custom) programs count as editable only when cloud support is on. With it off,
         /// only fitting programs are returned.
         /// </summary>
-        public static IEnumerable<int> GetAllEditablePresets(bool cloudSupportEnabled, IVirtualHearingAid vha)
+        public static IEnumerable<int> GetAllEditablePresets(this bool cloudSupportEnabled, IVirtualHearingAid vha)
         {
             var editablePresets = vha.PresetConfiguration.FittingPresets.ToList();
             if (cloudSupportEnabled)
@@ -139,7 +139,7 @@ namespace ProFit.Framework.Utils
         /// that entry's switch is on. Indexing happens only after the Contains check, so an unknown
         /// index returns false instead of failing.
         /// </summary>
-        public static bool IsPresetEnabled(IVirtualHearingAid? vha, int presetIndex)
+        public static bool IsPresetEnabled(this IVirtualHearingAid? vha, int presetIndex)
         {
             var presetEnabled = vha?.GetComponent<IPresetEnabledFeature>();
             return (presetEnabled != null) &&
@@ -150,7 +150,7 @@ namespace ProFit.Framework.Utils
         /// <summary>
         /// Custom programs are the ones in the mobile list. A null device has none.
         /// </summary>
-        public static bool IsCustomPreset(IVirtualHearingAid? vha, int presetIndex)
+        public static bool IsCustomPreset(this IVirtualHearingAid? vha, int presetIndex)
         {
             if (vha == null)
             {
@@ -164,7 +164,7 @@ namespace ProFit.Framework.Utils
             return vha?.GetComponent<IPresetEnabledFeature>().IsCustomPresetInRotation?.Enabled == true;
         }
 
-        public static bool IsFittingPreset(IVirtualHearingAid? vha, int presetIndex)
+        public static bool IsFittingPreset(this IVirtualHearingAid? vha, int presetIndex)
         {
             if (vha == null)
             {
@@ -212,7 +212,7 @@ namespace ProFit.Framework.Utils
         /// The environment is read from the adjustment's current Position. The result is null when
         /// the device or its environments feature is absent.
         /// </summary>
-        public static EnvironmentName? GetPresetEnvironment(IVirtualHearingAid? vha, int presetIndex)
+        public static EnvironmentName? GetPresetEnvironment(this IVirtualHearingAid? vha, int presetIndex)
         {
             return GetEnvironmentsFeaturePreset(vha!, presetIndex)?.Environment?.Position;
         }
@@ -241,7 +241,7 @@ namespace ProFit.Framework.Utils
             }
         }
 
-        public static int GetStarNormalPresetIndex(IVirtualHearingAid vha) => GetEnvironmentsFeature(vha).GetStarNormalPresetIndex();
+        public static int GetStarNormalPresetIndex(this IVirtualHearingAid vha) => GetEnvironmentsFeature(vha).GetStarNormalPresetIndex();
 
         /// <summary>
         /// Counts programs whose environment is Normal. It returns 0 when there is no device or no
@@ -306,17 +306,17 @@ namespace ProFit.Framework.Utils
             return vha.GetComponent<IAudioInputFeature>().FeaturePresets[presetIndex];
         }
 
-        public static IAdjustment<bool>? GetIsPresetLinkedAdjustment(IVirtualHearingAid? vha, int presetIndex)
+        public static IAdjustment<bool>? GetIsPresetLinkedAdjustment(this IVirtualHearingAid? vha, int presetIndex)
         {
             return vha?.GetComponent<IPresetLinkingFeature>()?.FeaturePresets[presetIndex]?.IsPresetLinked;
         }
 
-        public static IEnumerable<int>? GetLinkedPresetIndexes(IVirtualHearingAid? vha)
+        public static IEnumerable<int>? GetLinkedPresetIndexes(this IVirtualHearingAid? vha)
         {
             return vha?.GetComponent<IPresetLinkingFeature>()?.GetLinkedPresetIndexes();
         }
 
-        public static bool IsOneWayPresetLinkingActive(IVirtualHearingAid? vha)
+        public static bool IsOneWayPresetLinkingActive(this IVirtualHearingAid? vha)
         {
             return vha?.GetComponent<IPresetLinkingFeature>()?.IsOneWayPresetLinkingActive.Position == true;
         }
@@ -331,7 +331,7 @@ namespace ProFit.Framework.Utils
             return vha?.GetComponent<IPresetLinkingFeature>()?.HasAtLeastTwoLinkedPresets == true;
         }
 
-        public static string GetLocalizedCurrentEnvironmentName(IVirtualHearingAid vha, int presetIndex)
+        public static string GetLocalizedCurrentEnvironmentName(this IVirtualHearingAid vha, int presetIndex)
         {
             // The device is treated as sender-side streaming when its ear-to-ear phone streaming
             // mode is Transmitter. A missing mode counts as not transmitting.
@@ -339,7 +339,7 @@ namespace ProFit.Framework.Utils
             return GetLocalizedCurrentEnvironmentName(vha, presetIndex, isSenderSideStreaming);
         }
 
-        public static string GetLocalizedCurrentEnvironmentName(IVirtualHearingAid vha, int presetIndex, bool isSenderSideStreaming = false)
+        public static string GetLocalizedCurrentEnvironmentName(this IVirtualHearingAid vha, int presetIndex, bool isSenderSideStreaming = false)
         {
             // When the program has no environment, an empty string is returned instead of null.
             EnvironmentName? currPreset = GetPresetEnvironment(vha, presetIndex);

@@ -168,6 +168,25 @@ namespace ProFit.Framework.Preferences.UserPreferences
         // The controller creation and the reset to factory settings (111) read the air-bone gap correction percentage of
         // their target preferences under these names.
         appPrefsFitLevelPercentageMPO = AirboneGapCorrection,
-        TargetPreference = AirboneGapCorrection
+        TargetPreference = AirboneGapCorrection,
+
+        // The fitting-target facade (047) monitors these; no file gives their stored numbers: the next after the highest.
+        AdvancedPitchTarget = 108,
+        RememberMostRecentAdvancedPitchSetting = 109,
+        LoudnessTarget = 110,
+        FormulaDSLv5ButtonValue = 111,
+        FormulaDSLv5DefaultValue = 112,
+        FormulaDSLv5NALButtonValue = 113,
+        FormulaDSLv5NALDefaultValue = 114,
+        FormulaDSLv5PassivEarSidedButtonValue = 115,
+        FormulaDSLv5PassivEarSidedDefaultValue = 116,
+        FormulaDSLv5PermanentSidedButtonValue = 117,
+
+        // ...and the formula preferences under their short names.
+        FormulaDSL = FittingFormulaDSLIO5,
+        FormulaNALR = FittingFormulaNALR,
+        DefaultFormula = DefaultFittingFormula,
+        ShowFFNL2 = FittingFormulaNALNL2,
+        ShowFFNL3 = FittingFormulaNALNL3
     }
 }
