@@ -31,7 +31,7 @@ namespace ProFit.Framework.Utils
             return $"[{EscapeMarkdown(linkText)}][{name}]\n\n[{name}]: {url}{hoverText}";
         }
 
-        public static string EscapeMarkdown(string input)
+        public static string EscapeMarkdown(this string input)
         {
             // Null and empty input are returned as they are, so callers may get null back.
             if (string.IsNullOrEmpty(input))

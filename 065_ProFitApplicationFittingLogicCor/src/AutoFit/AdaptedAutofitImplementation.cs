@@ -240,7 +240,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 					// The cache is restored before the spectra are written back to the managers,
 					// so the cached state matches the model it describes.
 					resultCache.SafeUpdateSides(rollbackOperationData.SupportedSide, (result, side) => rollbackOperationData[side].ApplyToResult(result));
-					rollbackOperationData.ForEachSide((data, side) => data.AcousticModelSpectra.ApplyToManager(_dataManagers[side]));
+					rollbackOperationData.ForEachSide((data, side) => data.AcousticModelSpectra.ApplyToManager(_dataManagers[side], isFromRetrievedSession: false));
 				}
 				else
 				{
@@ -411,7 +411,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 				fi.VirtualHearingAid.GetComponent<IAcousticModelOptimizationV3Service>();
 
 			AutoFitResult GenerateResultSimulated(IAcousticModelOptimizationV3Service service) =>
-				service.GenerateAutoFitResult(receiverSensitivity: null);
+				service.GenerateAutoFitResult(deviceSpecificReceiverSensitivity: null);
 		}
 
 		public FittingSide ProcessAutoFitResults(IReadOnlyPair<AutoFitResult> resultPair, IAutoFitResultCache resultCache)

@@ -194,7 +194,7 @@ public class BinauralAutoFitResultCache : IAutoFitResultCache
     /// The checks are ordered by precedence: NotRun, then Disconnected, then NotCompleted, then
     /// anomaly-derived. The first match wins.
     /// </summary>
-    public IReadOnlyPair<AutoFitResultState?> ResultStates => Pair.CreateWithSides(_resultPair.SupportedSide,
+    public IReadOnlyPair<AutoFitResultState?> ResultStates => Pair.CreateWithSides<AutoFitResultState?>(_resultPair.SupportedSide,
                                                                   side =>
                                                                   {
                                                                       AdaptedAutoFitResult result = _resultPair[side];

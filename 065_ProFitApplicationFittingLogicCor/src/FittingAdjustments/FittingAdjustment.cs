@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
 namespace ProFit.Application.FittingLogicCore.FittingAdjustments
 {

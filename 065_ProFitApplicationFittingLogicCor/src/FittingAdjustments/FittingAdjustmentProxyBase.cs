@@ -99,7 +99,7 @@ public class FittingAdjustmentProxyBase<T, TPositionMapProxy, TPositionItemProxy
             {
                 // Raised before the change while RealAdjustment.Position still holds the old
                 // value; this event is raised even when the new value equals the old one.
-                PositionChangeAttempted?.Invoke(this, new(RealAdjustment.Position, value, isModeled: false));
+                PositionChangeAttempted?.Invoke(this, new(RealAdjustment.Position, value));
 
                 // Store off the min and max before setting the position, so we can correctly calculate if the min
                 // and max have changed afterwards

@@ -247,7 +247,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                     }
                 }
             }
-            else if (newAdjustmentContext.Details.Feature != FeatureId.ProgramAssignment)
+            else if (newAdjustmentContext.Details.Feature != SessionNotesFeature.ProgramAssignment)
             {
                 // Features need to be compared independently between each fitting side because each side could
                 // have had the adjustment applied under different circumstances such as preset or preset linking
@@ -456,12 +456,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                             SessionAdjustmentModel newOne = new SessionAdjustmentModel(
                                 feature: counterpart.Feature,
                                 side: FittingSide.Both,
-                                adjustmentName: counterpart.Description,
-                                normalizedAdjustmentName: counterpart.DescriptionNormalized,
-                                dormerex2FeatureNames: counterpart.DORMEREX2Names,
+                                description: counterpart.Description,
+                                descriptionNormalized: counterpart.DescriptionNormalized,
+                                dormerex2Names: counterpart.DORMEREX2Names,
                                 programIndex: counterpart.ProgramIndex,
                                 programName: string.Join(" / ", programNames.Distinct()),
-                                normalizedProgramName: string.Join(" / ", programNamesNormalized.Distinct()),
+                                programNameNormalized: string.Join(" / ", programNamesNormalized.Distinct()),
                                 isLinked: counterpart.IsLinked || adjustment.IsLinked);
 
                             combinedAdjustments[counterpartIndex] = newOne;
@@ -675,12 +675,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
             return new SessionAdjustmentModel(
                 feature: Details.Feature,
                 side: Side.ToFittingSide(),
-                adjustmentName: Description,
-                normalizedAdjustmentName: DescriptionNormalized,
-                dormerex2FeatureNames: GetNormalizedFeatureAdjustmentNames(),
+                description: Description,
+                descriptionNormalized: DescriptionNormalized,
+                dormerex2Names: GetNormalizedFeatureAdjustmentNames(),
                 programIndex: ProgramIndex,
                 programName: ProgramName,
-                normalizedProgramName: ProgramNameNormalized,
+                programNameNormalized: ProgramNameNormalized,
                 isLinked: _isLinked);
         }
 

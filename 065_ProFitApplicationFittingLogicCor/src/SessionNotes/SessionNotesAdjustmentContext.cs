@@ -112,8 +112,8 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                     {
                         var sideString = side switch
                         {
-                            Side.Left => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_LeftEar),
-                            Side.Right => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar),
+                            PRINOZO.Common.ComponentFramework.Data.Side.Left => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_LeftEar),
+                            PRINOZO.Common.ComponentFramework.Data.Side.Right => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar),
                             _ => "zUnknown"
                         };
 

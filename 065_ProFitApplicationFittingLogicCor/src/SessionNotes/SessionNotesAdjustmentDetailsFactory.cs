@@ -1079,12 +1079,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                         new BeforeAfterSessionNotesAdjustmentDetails
                         (
                             feature: attributes.Feature,
-                            description: description.Description,
-                            normalizedDescription: description.NormalizedDescription,
+                            localizedAdjustmentName: description.Description,
+                            normalizedAdjustmentName: description.NormalizedDescription,
                             resetByCategory: attributes.ResetByCategory,
                             resetByCategoryFunc: attributes.ResetByCategoryFunc,
                             category: attributes.Category,
-                            systemId: presetIndex,
+                            presetIndex: presetIndex,
                             alwaysNote: attributes.AlwaysNote,
                             linkable: attributes.Linkable
                         ),
@@ -1092,15 +1092,15 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                         new UpDownSessionNotesAdjustmentDetails
                         (
                             feature: attributes.Feature,
-                            description: description.Description,
-                            normalizedDescription: description.NormalizedDescription,
+                            localizedAdjustmentName: description.Description,
+                            normalizedAdjustmentName: description.NormalizedDescription,
                             resetByCategory: attributes.ResetByCategory,
                             resetByCategoryFunc: attributes.ResetByCategoryFunc,
                             category: attributes.Category,
-                            systemId: presetIndex,
+                            presetIndex: presetIndex,
                             alwaysNote: attributes.AlwaysNote,
                             linkable: attributes.Linkable,
-                            deltaLabelKey: attributes.DeltaLabelKey,
+                            deltaLabelStringKey: attributes.DeltaLabelKey,
                             deltaMultiplier: attributes.DeltaMultiplier
                         ),
                     SessionNotesAdjustmentType.PresetMoveCopy =>
@@ -1109,12 +1109,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                         new SessionNotesAdjustmentDetails
                         (
                             feature: attributes.Feature,
-                            description: description.Description,
-                            normalizedDescription: description.NormalizedDescription,
+                            localizedAdjustmentName: description.Description,
+                            normalizedAdjustmentName: description.NormalizedDescription,
                             resetByCategory: attributes.ResetByCategory,
                             resetByCategoryFunc: attributes.ResetByCategoryFunc,
                             category: attributes.Category,
-                            systemId: presetIndex,
+                            presetIndex: presetIndex,
                             alwaysNote: attributes.AlwaysNote,
                             linkable: attributes.Linkable
                         ),

@@ -113,6 +113,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         TargetMatch,
         Trim,
         Wireless,
+
+        // 065 (SessionNotes): the feature the adjustment engine leaves untracked; no table entry sets it
+        ProgramAssignment,
     }
 
     /// <summary>

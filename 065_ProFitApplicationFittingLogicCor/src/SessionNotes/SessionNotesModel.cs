@@ -514,7 +514,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes {
 					{
 						productNames[side],
 						serialNumbers[side],
-						_instrumentDetailsDisplayAdapters[side]?.GetFirmwareVersion(abbreviated: true),
+						_instrumentDetailsDisplayAdapters[side]?.GetFirmwareVersion(simplified: true),
 					};
 				stringBuilder.AppendLine(ToBodyString(ToMultiComponentString(originalStringComponents), asMarkdown));
 				var receiverStringComponents = new List<string>
