@@ -75,17 +75,17 @@ namespace ProFit.DataTracking
                 (DataTrackingConstants.KEY__AUTOFIT_OPERATION_LEAK_DETECTION_FLAGGED, data.LeakDetectionFlaggedSide.ToString()),
                 (DataTrackingConstants.KEY__AUTOFIT_OPERATION_UNRELIABLE_MEASUREMENT_FLAGGED, data.UnreliableMeasurementFlaggedSide.ToString()),
                 (DataTrackingConstants.KEY__AUTOFIT_OPERATION_WEAR_MATCHES_LEAK, (data.WearDetectionFlaggedSide == data.LeakDetectionFlaggedSide).ToString(CultureInfo.InvariantCulture)),
-                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RECD_INSERT, PerSide(data.CurvesData, curves => curves?.RealEarCouplerDifferenceInsert)),
-                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RESIDUAL_CAVITY_CORRECTION, PerSide(data.CurvesData, curves => curves?.ResidualCavityCorrection)),
-                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_VENT_IN_CORRECTION, PerSide(data.CurvesData, curves => curves?.VentInCorrection)),
-                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_VENT_OUT_CORRECTION, PerSide(data.CurvesData, curves => curves?.VentOutCorrection)),
-                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RECEIVER_SENSITIVITY, PerSide(data.ReceiverSensitivity, sensitivity => sensitivity)));
+                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RECD_INSERT, AutoFitSpectraPerSide(data.CurvesData, curves => curves?.RealEarCouplerDifferenceInsert)),
+                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RESIDUAL_CAVITY_CORRECTION, AutoFitSpectraPerSide(data.CurvesData, curves => curves?.ResidualCavityCorrection)),
+                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_VENT_IN_CORRECTION, AutoFitSpectraPerSide(data.CurvesData, curves => curves?.VentInCorrection)),
+                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_VENT_OUT_CORRECTION, AutoFitSpectraPerSide(data.CurvesData, curves => curves?.VentOutCorrection)),
+                (DataTrackingConstants.KEY__AUTOFIT_OPERATION_RECEIVER_SENSITIVITY, AutoFitSpectraPerSide(data.ReceiverSensitivity, sensitivity => sensitivity)));
         }
 
         /// <summary>
         /// One value a side, e.g. "Left: [1, 2]; Right: [3, 4]"; a side without a value is left out.
         /// </summary>
-        private static string PerSide<T>(IReadOnlyPair<T> pair, Func<T, Spectrum> value)
+        private static string AutoFitSpectraPerSide<T>(IReadOnlyPair<T> pair, Func<T, Spectrum> value)
         {
             var parts = new List<string>();
             pair?.ForEachSide((item, side) =>
