@@ -81,5 +81,8 @@ namespace ProFit.Framework.Components
         NoSides = None,
         Unknown = Undefined,
         Unspecified = Undefined,
+
+        // 065 (Managers): the real-time manager's name for both sides (its resume side)
+        Monaural = Binaural,
     }
 }

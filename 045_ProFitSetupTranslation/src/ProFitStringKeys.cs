@@ -3327,5 +3327,14 @@ public enum ProFitStringKeys
     watermark_MicIsMuted,
     watermark_Offline,
     watermark_String_26,
-    watermark_String_29
+    watermark_String_29,
+
+    // 065 (Managers): the acoustic-option change warning's keys
+    sFittingChangeDataWarningMessage1ProccessPlural,
+    sFittingChangeDataWarningMessage1ProcessSingular,
+    sOptionChangeAcousticOptionDataWarningTitle,
+    sOptionChangeContinueDataWarningCancelButton,
+    sOptionChangeContinueDataWarningOKButton,
+    sOptionChangeContinueUndoDataWarningCancelButton,
+    sOptionChangeFittingOptionDataWarningTitle,
 }

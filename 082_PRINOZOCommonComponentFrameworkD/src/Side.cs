@@ -9,6 +9,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         None = Unknown,
         Left = 1,
         Right = 2,
-        Both = 3
+        Both = 3,
+
+        // 065 (Managers): the real-time manager's fallback side for a forced monaural side
+        Monaural = 4
     }
 }

@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingLogicCore.Indicators
             IndicatorGroup = indicatorGroup;
 
             Label = IndicatorGroup.ToLabel();
-            NormalizedLabel = IndicatorGroup.ToLabel( normalizeLabel: true );
+            NormalizedLabel = IndicatorGroup.ToLabel( normalized: true );
 
             IndicatorAttributes = indicatorAttributes;
         }

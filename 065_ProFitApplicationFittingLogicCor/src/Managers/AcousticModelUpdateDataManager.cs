@@ -2,6 +2,7 @@ using System;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 
 namespace ProFit.Application.FittingLogicCore.Managers
@@ -283,7 +284,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
             // gives a response for another input source.
             var ieType = instrument.CurrentPresetIndex.ToMecoModelInputSource();
             var acousticFittingInformation = instrument.VirtualHearingAid.GetComponent<IModelingResponseService>()
-                .GetModeledResponse(ieType, new[] { averageInputLevel });
+                .GetModeledResponse(ieType, new[] { averageInputLevel }, CouplerMode.RealEar, LevelUnit.dBSPL, InputStimulusType.Speech);
             return acousticFittingInformation[averageInputLevel];
         }
     }

@@ -353,11 +353,11 @@ namespace ProFit.Application.FittingLogicCore.Managers
         {
             add
             {
-                _selectedAcousticOptionChanged += value;
+                WeakMulticastDelegate<EventHandler<AcousticOptionChangedArgs>>.Add(ref _selectedAcousticOptionChanged, value);
             }
             remove
             {
-                _selectedAcousticOptionChanged -= value;
+                WeakMulticastDelegate<EventHandler<AcousticOptionChangedArgs>>.Remove(ref _selectedAcousticOptionChanged, value);
             }
         }
 
@@ -369,11 +369,11 @@ namespace ProFit.Application.FittingLogicCore.Managers
         {
             add
             {
-                _instrumentBound += value;
+                WeakMulticastDelegate<EventHandler>.Add(ref _instrumentBound, value);
             }
             remove
             {
-                _instrumentBound -= value;
+                WeakMulticastDelegate<EventHandler>.Remove(ref _instrumentBound, value);
             }
         }
 

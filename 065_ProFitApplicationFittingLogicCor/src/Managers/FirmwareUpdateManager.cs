@@ -130,7 +130,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
                             {
                                 // determine what updates are possible for the connected fittingInstrument
                                 var mha = NGDataUtils.GetMarketedConfiguration(fittingInstrument.MarketedHearingAidController.MarketedHearingAidConfigurationKey);
-                                var allowedPath = mha.GetNextFirmwareUpdatePath(fittingInstrument.FirmwareVersion);
+                                var allowedPath = NGDataUtils.GetNextFirmwareUpdatePath(mha, fittingInstrument.FirmwareVersion);
                                 // if an upgrade is possible find the matching DFU package
                                 if (allowedPath != null)
                                 {

@@ -1,5 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.RealTime;
 using PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation;
@@ -24,6 +25,8 @@ namespace ProFit.Application.FittingLogicCore.Managers
 {
     public class RealTimeManager : IDisposable, IRealTimeManager
     {
+        private static readonly ICategorizedLogger Log = Logger.Common().BindCategory(nameof(RealTimeManager));
+
         static RealTimeManager()
         {
             // When debugging the amount of points we are sending to costs is significant when stepping in the code so lower our read speed.
@@ -444,7 +447,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
 
                 if (fittingInstrument.TinnitusManager.IsStimulusEnabledInAnyPreset())
                 {
-                    await fittingInstrument.TinnitusManager.TinnitusPlayPauseManager.StartGlobalTinnitusPauseAsync(isRealTimeRequest: false).ConfigureAwait(false);
+                    await fittingInstrument.TinnitusManager.TinnitusPlayPauseManager.StartGlobalTinnitusPauseAsync(false).ConfigureAwait(false);
                 }
 
                 // One token source is shared by both sides, so StopAllRealTimeRequests cancels
@@ -546,11 +549,11 @@ namespace ProFit.Application.FittingLogicCore.Managers
         {
             add
             {
-                _realTimeSupportedSideChanged = WeakMulticastDelegate<EventHandler>.Add(_realTimeSupportedSideChanged, value);
+                WeakMulticastDelegate<EventHandler>.Add(ref _realTimeSupportedSideChanged, value);
             }
             remove
             {
-                _realTimeSupportedSideChanged = WeakMulticastDelegate<EventHandler>.Remove(_realTimeSupportedSideChanged, value);
+                WeakMulticastDelegate<EventHandler>.Remove(ref _realTimeSupportedSideChanged, value);
             }
         }
 
@@ -561,11 +564,11 @@ namespace ProFit.Application.FittingLogicCore.Managers
         {
             add
             {
-                _realTimeDataAvailable = WeakMulticastDelegate<RealTimeDataAvailableHandler>.Add(_realTimeDataAvailable, value);
+                WeakMulticastDelegate<RealTimeDataAvailableHandler>.Add(ref _realTimeDataAvailable, value);
             }
             remove
             {
-                _realTimeDataAvailable = WeakMulticastDelegate<RealTimeDataAvailableHandler>.Remove(_realTimeDataAvailable, value);
+                WeakMulticastDelegate<RealTimeDataAvailableHandler>.Remove(ref _realTimeDataAvailable, value);
             }
         }
         private WeakMulticastDelegate<RealTimeDataAvailableHandler> _realTimeDataAvailable;

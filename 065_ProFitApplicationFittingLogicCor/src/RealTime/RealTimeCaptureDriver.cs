@@ -300,11 +300,11 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 // are dropped. The X axis can then be shorter than the band-level arrays, which is
                 // why Y data is later cut with Take to the X length.
                 result = fi.VirtualHearingAid.ChannelConfiguration.RealTimeDataChannels.Where(band => band.IgnoredDuringFrequencyLowering == false)                    
-                    .Select(band => band.DisplayCenterFrequency).ToArray();
+                    .Select(band => (double)band.DisplayCenterFrequency).ToArray();
             }
             else
             {
-                result = fi.VirtualHearingAid.ChannelConfiguration.RealTimeDataChannels.Select(band => band.DisplayCenterFrequency).ToArray();
+                result = fi.VirtualHearingAid.ChannelConfiguration.RealTimeDataChannels.Select(band => (double)band.DisplayCenterFrequency).ToArray();
             }
             return result;
         }
@@ -384,7 +384,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             {
                 // The X axis here uses all bands. It is recomputed at the end of capture with
                 // frequency translation taken into account.
-                GetRealTimeCaptureData(side).XDataPoints = _fittingDataManager.Instruments[side].VirtualHearingAid.ChannelConfiguration.RealTimeDataChannels.Select(band => band.DisplayCenterFrequency).ToArray();
+                GetRealTimeCaptureData(side).XDataPoints = _fittingDataManager.Instruments[side].VirtualHearingAid.ChannelConfiguration.RealTimeDataChannels.Select(band => (double)band.DisplayCenterFrequency).ToArray();
                 // Per-side buffers are reset here, so samples from an earlier capture never enter
                 // this average.
                 _uIRealTimeCapturePoints[side].Clear();

@@ -41,7 +41,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             if (_realTimeCaptureManager.IsCaptureOverTimeActive)
             {
                 // End a "capture over time" if one is active when Undo is called
-                _realTimeCaptureManager.SetCaptureOverTimeActive(false);
+                _realTimeCaptureManager.SetCaptureOverTimeActive(false, null);
             }
 
             _realTimeCaptureManager.CompositeDataCollection = realTimeCaptureCollection;

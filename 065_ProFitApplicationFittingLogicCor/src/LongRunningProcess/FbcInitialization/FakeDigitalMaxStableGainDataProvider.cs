@@ -232,7 +232,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         private Spectrum GetVerySoftSpectrum(int presetIndex)
         {
             // Asks for the modeled response of microphone 1 only.
-            var vsisModeledResponse = _modelingResponseService.GetModeledResponse(presetIndex, new[] { 1 });
+            var vsisModeledResponse = _modelingResponseService.GetModeledResponse(presetIndex, new[] { 1 }, CouplerMode.Test, LevelUnit.Gain, InputStimulusType.Speech);
             var vsisMic1Spectrum =
                 vsisModeledResponse.First(m => FittingSpectrum.GetInputLevelCategory(m.Key) == InputLevelCategory.VerySoft)
                     .Value;

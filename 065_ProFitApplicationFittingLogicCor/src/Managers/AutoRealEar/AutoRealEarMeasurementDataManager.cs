@@ -316,7 +316,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
                 return;
             }
 
-            this.CachePriorVisitIfApplicable(thisSession.IsSimulation, thisSession.SessionTimestampUtc);
+            this.CachePriorVisitIfApplicable(thisSession.IsSimulation, thisSession.CreateDateUtc);
         }
 
         /// <summary>
@@ -342,7 +342,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
                     s =>
                     {
                         if (s.RealEarMeasurements?[this._instrument.Side]?.SubType == OfficeSystemMeasurementSubType.Unknown &&
-                            s.SessionTimestampUtc < (sessionTimestampFilter ?? DateTime.MaxValue))
+                            s.CreateDateUtc < (sessionTimestampFilter ?? DateTime.MaxValue))
                         {
                             return s.IsSimulation == isOrWasSimulation;
                         }
@@ -363,7 +363,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
                     // search goes on with the next one.
                     try
                     {
-                        if (priorVisit.RealEarMeasurements[this._instrument.Side].TryGetJsonValue<string>("Hash", ref hashStr))
+                        if (priorVisit.RealEarMeasurements[this._instrument.Side].TryGetJsonValue<string>("Hash", out hashStr))
                         {
                             // Ordinal comparison, so the hash must match exactly, including case.
                             if (string.Equals(hashStr, this.RealEarUnaidedGainAndModelErrorHash, StringComparison.Ordinal))
@@ -398,7 +398,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
 
         public void ExecuteTargetMatch()
         {
-            this._instrument.BestFitter.TargetMatchAll();
+            this._instrument.BestFitter.TargetMatchAll(false, null);
         }
 
         public void ClearAutoRealEarMeasurement()

@@ -16,7 +16,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.Tinnitus
             var innerTransactions = new Pair<AsyncDisposableTransaction>(null, null);
             // ViewFrom(onSide) limits the loop to the requested side or sides. An ear outside that
             // view keeps its null slot in innerTransactions.
-            await tinnitusPlayPauseManagers.ViewFrom(onSide).ForEachSideAsync(async (manager, side) => innerTransactions[side] = await manager.GetTinnitusPauseTransactionAsync(isSwapfit: false).ConfigureAwait(false)).ConfigureAwait(false);
+            await tinnitusPlayPauseManagers.ViewFrom(onSide).ForEachSideAsync(async (manager, side) => innerTransactions[side] = await manager.GetTinnitusPauseTransactionAsync(false).ConfigureAwait(false)).ConfigureAwait(false);
             return new AsyncDisposableTransaction(async () =>
             {
                 var returnedTasks = new List<Task>();

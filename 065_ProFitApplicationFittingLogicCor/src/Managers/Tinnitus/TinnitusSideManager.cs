@@ -86,7 +86,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.Tinnitus
                 // With the Tinnitus UI configuration feature on, this side is at most read-only.
                 // If no editable preset has a stimulus enabled, the early return skips filling the
                 // preset dictionary and subscribing to transactions.
-                if (GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.Tinnitus))
+                if (UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.Tinnitus))
                 {
                     if (!IsStimulusEnabledInAnyPreset())
                     {

@@ -644,7 +644,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
                     }
                     else if ( CurrentTask != null && CurrentTask.Status == CommunicationsTaskStatus.Failed )
                     {
-                        isDisconnected = await deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync( setModeToDisconnected: true ).ConfigureAwait( false ) != InstrumentConnectionStatus.Connected;
+                        isDisconnected = await deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync( sync: true ).ConfigureAwait( false ) != InstrumentConnectionStatus.Connected;
                         if ( !( ex is OperationCanceledException ) && !( ex.InnerException is OperationCanceledException ) && !isDisconnected )
                         {
                             _logger.Error( "DFU task ended with an exception", ex );
@@ -1016,7 +1016,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
                 }
                 catch ( Exception ex )
                 {
-                    var isAlreadyDisconnected = await _fittingInstrument.CommServices.CommunicationsManager.GetDeviceModel( _side ).InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync( setModeToDisconnected: true ).ConfigureAwait( false ) != InstrumentConnectionStatus.Connected;
+                    var isAlreadyDisconnected = await _fittingInstrument.CommServices.CommunicationsManager.GetDeviceModel( _side ).InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync( sync: true ).ConfigureAwait( false ) != InstrumentConnectionStatus.Connected;
                     // A resume that fails is never retried automatically; it either pauses on a
                     // disconnect or counts toward the retry limit.
                     HandleFirmwareUpdateExceptions( false, isAlreadyDisconnected );
