@@ -6,6 +6,11 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
+using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
+using PRINOZO.TeldeLia.DataAccess.SQLite;
+using PRINOZO.TeldeLia.Parameters.Conversion;
+using PRINOZO.TeldeLia.Parameters.Transformations;
+using PRINOZO.TeldeLia.Parameters.Transformations.Implementation;
 
 namespace PRINOZO.Common.DataAccess.Discovery
 {
@@ -115,6 +120,14 @@ namespace PRINOZO.Common.DataAccess.Discovery
             if (parameter.ParameterType == typeof(ICategorizedLogger))
             {
                 return logger;
+            }
+
+            // The parameter set provider (not its two sub-providers, which it makes itself) reads its sets through a
+            // converter over the product's MDA map and firmware metadata under the common data path.
+            if (parameter.ParameterType == typeof(IParameterConverter) && parameter.Member.DeclaringType == typeof(ParameterSetDataProvider))
+            {
+                return new ParameterConverter(new MdaParameterMapProvider(context.CommonDataPath), new DefaultFirmwareMetadataProvider(context.CommonDataPath),
+                    new ManualLogicalTransformationRuleCollection(Enumerable.Empty<ILogicalParameterTransformRule>()));
             }
 
             if (parameter.ParameterType == typeof(int?) && parameter.Name == "catalogId")

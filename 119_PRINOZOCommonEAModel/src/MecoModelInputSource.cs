@@ -18,11 +18,12 @@ namespace PRINOZO.Common.EAModel
         Streaming = 7,
 
         // Sources the max stable gain, potential feedback, feedback path and environmental detection (011, 004, 034) name and
-        // no file numbers: the next numbers (a guess).
+        // no file numbers: the next numbers (a guess). The environmental detection and threshold kneepoint generators run the
+        // level detector with Substitute, whose stages look it up among the presets: the first memory stands in (a guess).
         ProgramCalculation = 8,
         RectCommand = 9,
         RawAcousticStimulus = 10,
-        Substitute = 11,
+        Substitute = Memory1,
     }
 
     public static class MecoModelInputTypeExtensions

@@ -107,7 +107,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration
     /// <summary>
     /// Generates the gain targets of the presets of a hearing aid from the audiogram and the chosen fitting formula.
     /// </summary>
-    public interface ITargetGenerationService
+    public interface ITargetGenerationService : IStatelessVirtualFittingService
     {
         /// <summary>
         /// Raised when the targets change, for one preset or (preset index null) for all.

@@ -5,7 +5,7 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
 {
     /// <summary>
     /// Serializer of the values of exactly type <typeparamref name="T"/>, under one type key; a
-    /// list of them reads back as a <typeparamref name="T"/> array.
+    /// list of them reads back as a list of <typeparamref name="T"/> (what the list-valued parameter value providers take).
     /// </summary>
     public abstract class ParameterValueElementSerializerBase<T> : IParameterValueElementSerializer
     {
@@ -27,11 +27,10 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
 
         public object ConvertEnumerable(IEnumerable<object> elements, int count)
         {
-            var result = new T[count];
-            var index = 0;
+            var result = new List<T>(count);
             foreach (var element in elements)
             {
-                result[index++] = (T)element;
+                result.Add((T)element);
             }
 
             return result;

@@ -26,6 +26,7 @@ namespace PRINOZO.Common.EAModel.Implementation.Factory
                 [ModelCalculationType.MicrophoneInput] = new InputStageLevel(),
                 [ModelCalculationType.ReceiverOutput] = new ReceiverOutputLevel(),
                 [ModelCalculationType.MicrophoneCalibration] = new MicrophoneCalibrationFourSegmentCalculation(),
+                [ModelCalculationType.CompressionThreshold] = new MECOThresholdFourSegment(),
                 [ModelCalculationType.GainAtCompressionThresholdEtc] = new GainAtCompressionThresholdFourSegmentAcousticToDigitalDifference(),
                 [ModelCalculationType.HiOutputLevelMinOclThresholdDbspl] = new HiOutputLevelMinOCLThresholdFourSegment_dBSPL(),
                 [ModelCalculationType.AcousticMaximumStableOmniFBCOff] = new AcousticMaxStableGainOmniOff(),

@@ -27,6 +27,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
     public class MecoFeature :
         FeatureWithPresetsBase<IMecoFeaturePreset>,
         IMecoFeature,
+        IModelInputMeco,
+        IModelInputEqualizer,
         IHasAdjustmentAffectedByTargetMatch,
         IMaximumMecoGainProvider,
         IOclProvider,

@@ -1,3 +1,4 @@
+using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.Common.ComponentFramework.Data;
 
 namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
@@ -6,7 +7,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
     /// Judges, per preset, whether the modeled gain comes close to the maximum stable gain, and sets the gain margin
     /// impacted settings (mid frequency management, fast compressor channel mask) from it.
     /// </summary>
-    public interface IPotentialFeedbackService
+    public interface IPotentialFeedbackService : IStatelessVirtualFittingService
     {
         bool DoesFeedbackPotentialExistForPreset(int presetIndex);
 

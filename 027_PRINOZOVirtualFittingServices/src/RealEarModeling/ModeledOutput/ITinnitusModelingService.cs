@@ -1,3 +1,4 @@
+using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 
@@ -7,7 +8,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
     /// Modeled levels of the tinnitus stimulus, per preset and band, and the conversion of band levels between the
     /// digital parameter values and acoustic levels.
     /// </summary>
-    public interface ITinnitusModelingService
+    public interface ITinnitusModelingService : IStatelessVirtualFittingService
     {
         Spectrum GetModeledTinnitusStimulus(int presetIndex, CouplerMode couplerMode);
 
