@@ -64,14 +64,13 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                         _vha,
                         _mhac.HearingAidController.GetPendingParameterValues(),
                         patientData,
-                        targetPreferences,
-                        userInterfaceSupportsHearingMaskLevel: userInterfaceSupportsHearingMaskLevel);
+                        targetPreferences);
             }
             else
             {
-                var audiologySpace = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.appAudiologySpace);
+                var audiologySpace = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Locale);
                 var appContext = new PRINOZO.App.HearingAid.TranslationSupport.AppContext(
-                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Country),
+                    UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.TargetAudience),
                     audiologySpace,
                     commonDataPath,
                     NGTranslationUtils.MelverexTranslations,
@@ -95,8 +94,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                     vhaFactory,
                     patientData,
                     targetPreferences,
-                    fittingServiceDiscoveryMechanism,
-                    userInterfaceSupportsHearingMaskLevel: userInterfaceSupportsHearingMaskLevel);
+                    fittingServiceDiscoveryMechanism);
             }
 
             return Task.FromResult(mhac);
