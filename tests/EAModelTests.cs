@@ -42,9 +42,12 @@ namespace ProFit.Tests.EAModel
 
         private readonly string _commonDataPath = Directory.CreateTempSubdirectory().FullName;
 
-        public FourSegmentModelTests()
+        public FourSegmentModelTests() => WriteProductData(_commonDataPath);
+
+        /// <summary>The product's master and segment exports, as described above, under the common data path.</summary>
+        internal static void WriteProductData(string commonDataPath)
         {
-            var productData = Directory.CreateDirectory(Path.Combine(_commonDataPath, "ZenrovioProductData")).FullName;
+            var productData = Directory.CreateDirectory(Path.Combine(commonDataPath, "ZenrovioProductData")).FullName;
             Execute(Path.Combine(productData, "MasterMelverexExport.db"),
                 "CREATE TABLE PROGRAM (ID INTEGER, NAME TEXT)",
                 "CREATE TABLE HEARING_AID_CONFIGURATION (ID INTEGER, AID_STORAGE_HEARING_AID_CONFIGURATION_ID INTEGER, RELEASE_PROGRAM_ID INTEGER)",
@@ -69,7 +72,7 @@ namespace ProFit.Tests.EAModel
             Directory.Delete(_commonDataPath, true);
         }
 
-        private static void Execute(string file, params string[] statements)
+        internal static void Execute(string file, params string[] statements)
         {
             using (var connection = new SQLite.SQLiteConnection(file))
             {
@@ -78,6 +81,15 @@ namespace ProFit.Tests.EAModel
                     connection.Execute(statement);
                 }
             }
+        }
+
+        /// <summary>The acoustic parameter source under the common data path: the parameters the model translates.</summary>
+        internal static void WriteAcousticParameters(string commonDataPath, params AcousticParamNameDefinition[] definitions)
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(commonDataPath, "AcousticParameters")).FullName;
+            new DataUnitSerializer<List<AcousticParamNameDefinition>>(AcousticParametersDataUnitDefinition.Common,
+                    new GpbSerializer<List<AcousticParamNameDefinition>>(), DiscardCategorizedLogger.Common).WithEncryption()
+                .SerializeToFile(definitions.ToList(), Path.Combine(folder, AcousticParamNameToDefinitionMapFactory.AcousticParameterMappingFileName));
         }
 
         private static Spectrum Flat(double level) => new Spectrum(Enumerable.Repeat(level, Grid.Count), Grid);
@@ -141,14 +153,7 @@ namespace ProFit.Tests.EAModel
         [Fact]
         public void ToneLevelParameterTranslatesThroughTheModel()
         {
-            var folder = Directory.CreateDirectory(Path.Combine(_commonDataPath, "AcousticParameters")).FullName;
-            new DataUnitSerializer<List<AcousticParamNameDefinition>>(AcousticParametersDataUnitDefinition.Common,
-                    new GpbSerializer<List<AcousticParamNameDefinition>>(), DiscardCategorizedLogger.Common).WithEncryption()
-                .SerializeToFile(new List<AcousticParamNameDefinition>
-                    {
-                        new AcousticParamNameDefinition("SineGeneratorTone", AcousticTranslatorType.ToneLevelTranslator, AnchoredAcousticProperty.Digital),
-                    },
-                    Path.Combine(folder, AcousticParamNameToDefinitionMapFactory.AcousticParameterMappingFileName));
+            WriteAcousticParameters(_commonDataPath, new AcousticParamNameDefinition("SineGeneratorTone", AcousticTranslatorType.ToneLevelTranslator, AnchoredAcousticProperty.Digital));
             var model = CreateModel(LinearMeco());
             var generator = model.GetComponent<IAcousticValuePairGenerator>();
 

@@ -33,20 +33,25 @@ namespace ProFit.Tests.ParameterSetData
         private static readonly ParameterIdentifier PhoneAlertTones = new ParameterIdentifier("IndicatorPhoneLeftBehindAlert", "ToneCount");
         private readonly string _commonDataPath = Path.Combine(Path.GetTempPath(), "parameter-sets-" + Guid.NewGuid().ToString("N"));
 
+        /// <summary>The tables of the parameter values export; the segment export holds the configuration tables too.</summary>
+        internal static readonly string[] Schema =
+        {
+            "CREATE TABLE IF NOT EXISTS HEARING_AID_CONFIGURATION (ID INTEGER, AID_STORAGE_HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_DESIGN_CONFIGURATION_ID INTEGER)",
+            "CREATE TABLE IF NOT EXISTS HEARING_AID_DESIGN_CONFIGURATION (ID INTEGER, HEARING_AID_DESIGN_ID INTEGER)",
+            "CREATE TABLE IF NOT EXISTS HARDWARE_PARAMETER_SET_STYLE (ID INTEGER, NAME TEXT)",
+            "CREATE TABLE IF NOT EXISTS HEARING_AID_DESIGN_HARDWARE_PARAMETER_SET_STYLE (ID INTEGER, HEARING_AID_DESIGN_ID INTEGER, HARDWARE_PARAMETER_SET_STYLE_ID INTEGER)",
+            "CREATE TABLE IF NOT EXISTS PARAMETER_SET_KEYS (ID INTEGER, PARAMETER_SET_IDS TEXT)",
+            "CREATE TABLE IF NOT EXISTS MANUFACTURING_VARIATION_PACKAGE (ID INTEGER, AID_STORAGE_MANUFACTURING_VARIATION_PACKAGE_ID INTEGER)",
+            "CREATE TABLE IF NOT EXISTS DYNAMIC_HEARING_AID_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_DESIGN_HARDWARE_PARAMETER_SET_STYLE_ID INTEGER, PARAMETER_SET_KEYS_ID INTEGER, EAR_SIDE_ID INTEGER, CROS_DEVICE_TYPE_ID INTEGER, MANUFACTURING_VARIATION_PACKAGE_ID INTEGER)",
+            "CREATE TABLE IF NOT EXISTS PARAMETER_SET (ID INTEGER, PARAMETER_SET_USE_CASE_ID INTEGER, MIN_FIRMWARE_CONFIGURATION_BIG_INT INTEGER, MAX_FIRMWARE_CONFIGURATION_BIG_INT INTEGER, TAG TEXT, DATA BLOB)",
+        };
+
         public ParameterSetDataTests()
         {
             Directory.CreateDirectory(Path.Combine(_commonDataPath, "ZenrovioProductData"));
             using var connection = new SQLite.SQLiteConnection(Path.Combine(_commonDataPath, "ZenrovioProductData", "ParameterValuesMelverexExport.db"));
-            foreach (var statement in new[]
+            foreach (var statement in Schema.Concat(new[]
             {
-                "CREATE TABLE HEARING_AID_CONFIGURATION (ID INTEGER, AID_STORAGE_HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_DESIGN_CONFIGURATION_ID INTEGER)",
-                "CREATE TABLE HEARING_AID_DESIGN_CONFIGURATION (ID INTEGER, HEARING_AID_DESIGN_ID INTEGER)",
-                "CREATE TABLE HARDWARE_PARAMETER_SET_STYLE (ID INTEGER, NAME TEXT)",
-                "CREATE TABLE HEARING_AID_DESIGN_HARDWARE_PARAMETER_SET_STYLE (ID INTEGER, HEARING_AID_DESIGN_ID INTEGER, HARDWARE_PARAMETER_SET_STYLE_ID INTEGER)",
-                "CREATE TABLE PARAMETER_SET_KEYS (ID INTEGER, PARAMETER_SET_IDS TEXT)",
-                "CREATE TABLE MANUFACTURING_VARIATION_PACKAGE (ID INTEGER, AID_STORAGE_MANUFACTURING_VARIATION_PACKAGE_ID INTEGER)",
-                "CREATE TABLE DYNAMIC_HEARING_AID_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, HEARING_AID_DESIGN_HARDWARE_PARAMETER_SET_STYLE_ID INTEGER, PARAMETER_SET_KEYS_ID INTEGER, EAR_SIDE_ID INTEGER, CROS_DEVICE_TYPE_ID INTEGER, MANUFACTURING_VARIATION_PACKAGE_ID INTEGER)",
-                "CREATE TABLE PARAMETER_SET (ID INTEGER, PARAMETER_SET_USE_CASE_ID INTEGER, MIN_FIRMWARE_CONFIGURATION_BIG_INT INTEGER, MAX_FIRMWARE_CONFIGURATION_BIG_INT INTEGER, TAG TEXT, DATA BLOB)",
                 "INSERT INTO HEARING_AID_CONFIGURATION VALUES (1, 31007, 2)",
                 "INSERT INTO HEARING_AID_DESIGN_CONFIGURATION VALUES (2, 3)",
                 "INSERT INTO HARDWARE_PARAMETER_SET_STYLE VALUES (4, 'Standard'), (5, 'Power')",
@@ -55,7 +60,7 @@ namespace ProFit.Tests.ParameterSetData
                 // ids are stored as deltas.
                 "INSERT INTO PARAMETER_SET_KEYS VALUES (8, '10,2,1'), (9, '11')",
                 "INSERT INTO DYNAMIC_HEARING_AID_CONFIGURATION VALUES (1, 6, 8, 1, 1, 0), (1, 7, 9, 1, 1, 0)",
-            })
+            }))
             {
                 connection.Execute(statement);
             }
@@ -75,7 +80,10 @@ namespace ProFit.Tests.ParameterSetData
             Directory.Delete(_commonDataPath, true);
         }
 
-        private static void AddParameterSet(SQLite.SQLiteConnection connection, int id, int useCase, long minimumFirmware, long maximumFirmware,
+        internal static void AddParameterSet(SQLite.SQLiteConnection connection, int id, int useCase, long minimumFirmware, long maximumFirmware,
+            params (ParameterIdentifier Parameter, object Value)[] values) => AddParameterSet(connection, id, useCase, minimumFirmware, maximumFirmware, null, values);
+
+        internal static void AddParameterSet(SQLite.SQLiteConnection connection, int id, int useCase, long minimumFirmware, long maximumFirmware, string tag,
             params (ParameterIdentifier Parameter, object Value)[] values)
         {
             var set = new AnchoredInstrumentValues();
@@ -84,7 +92,7 @@ namespace ProFit.Tests.ParameterSetData
                 set[value.Parameter] = value.Value;
             }
 
-            connection.Execute("INSERT INTO PARAMETER_SET VALUES (?, ?, ?, ?, NULL, ?)", id, useCase, minimumFirmware, maximumFirmware,
+            connection.Execute("INSERT INTO PARAMETER_SET VALUES (?, ?, ?, ?, ?, ?)", id, useCase, minimumFirmware, maximumFirmware, tag,
                 new GpbSerializer<AnchoredInstrumentValues>().SerializeToBytes(set));
         }
 

@@ -13,9 +13,10 @@ namespace PRINOZO.Common.Extensions.System
             return LazyInitializer.EnsureInitialized(ref target);
         }
 
+        /// <summary>A factory that gives null (nothing to hold yet) leaves the field empty, to be asked again.</summary>
         public static T LazyInit<T>(ref T target, Func<T> valueFactory) where T : class
         {
-            return LazyInitializer.EnsureInitialized(ref target, valueFactory);
+            return target ?? Interlocked.CompareExchange(ref target, valueFactory(), null) ?? target;
         }
     }
 }
