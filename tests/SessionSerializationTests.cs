@@ -36,8 +36,8 @@ namespace ProFit.Tests.SessionSerialization
 {
     /// <summary>
     /// The product data of one Piccolo aid (configuration, firmware and interface versions, channels, feature data,
-    /// factory settings) under a common data path, and its virtual hearing aid as the factory family makes it through
-    /// 020's discovery mechanisms.
+    /// factory settings) under a common data path, and its virtual hearing aid as the factory family makes it with
+    /// 020's feature discovery.
     /// </summary>
     internal sealed class PiccoloAidProduct : IDisposable
     {
@@ -145,9 +145,9 @@ namespace ProFit.Tests.SessionSerialization
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
                     ("FittingConfiguration.OtherHaLongTermKey", new List<int> { 0 }), ("FittingConfiguration.OtherHaRandomNumber", new List<int> { 0 }),
-                    // No audiogram yet (every threshold the empty code), uncomfortable levels measured at 100 dB HL.
+                    // No audiogram yet: every level is the empty code.
                     ("Manufacturer.AirConductionThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.BoneConductionThresholds", Enumerable.Repeat(64, 11).ToList()),
-                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(22, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
+                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
                     ("Manufacturer.BoneConductionNoResponses", Enumerable.Repeat(false, 11).ToList()), ("Manufacturer.AudiogramAclSource", 0),
                     ("Manufacturer.AudiogramBclSource", 0), ("Manufacturer.AudiogramUclSource", 0), ("Manufacturer.PediatricGroup", 0), ("Manufacturer.PatientName", "Patient"),
                     ("Manufacturer.MeasuredRealEarUnaidedGain", Enumerable.Repeat(0, 24).ToList()), ("Manufacturer.MeasuredModelError", Enumerable.Repeat(0, 24).ToList()));
@@ -160,13 +160,13 @@ namespace ProFit.Tests.SessionSerialization
 
         /// <summary>
         /// The factory the program makes aids with: the product databases' repositories, 020's feature discovery and
-        /// the given service discovery (020's by default).
+        /// the given service discovery.
         /// </summary>
-        public VirtualHearingAidFactory CreateFactory(IFactoryOptions options = null, VirtualFittingServiceDiscoveryMechanism services = null)
+        public VirtualHearingAidFactory CreateFactory(VirtualFittingServiceDiscoveryMechanism services)
         {
             var productData = new DefaultSQLiteReflectionDiscovery(CommonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(CommonDataPath));
-            return new VirtualHearingAidFactory(CommonDataPath, productData, new PCFeatureDiscoveryMechanism(), services ?? new PCVirtualFittingServiceDiscoveryMechanism(),
-                serviceData: new Dictionary<string, ServiceData>(), options: options);
+            return new VirtualHearingAidFactory(CommonDataPath, productData, new PCFeatureDiscoveryMechanism(), services,
+                serviceData: new Dictionary<string, ServiceData>());
         }
 
         /// <summary>A new aid from the configuration's factory settings.</summary>
@@ -286,7 +286,7 @@ namespace ProFit.Tests.SessionSerialization
             using var product = new PiccoloAidProduct();
             // The aid's features only: the virtual-fitting services, once the aid's values are first set, take the average
             // real-ear coupler difference from the NAL library, which is not held here.
-            var factory = product.CreateFactory(services: new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
+            var factory = product.CreateFactory(new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
             var aid = product.CreateAid(factory);
             aid.GetComponent<IPatientInformationFeature>().PatientName = "Ada";
             var session = Answers.Create<IMarketedHearingAidController>(("get_MarketedHearingAidConfigurationKey", _ => PiccoloAidProduct.Key),
