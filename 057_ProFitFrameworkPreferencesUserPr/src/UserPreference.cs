@@ -187,6 +187,13 @@ namespace ProFit.Framework.Preferences.UserPreferences
         FormulaNALR = FittingFormulaNALR,
         DefaultFormula = DefaultFittingFormula,
         ShowFFNL2 = FittingFormulaNALNL2,
-        ShowFFNL3 = FittingFormulaNALNL3
+        ShowFFNL3 = FittingFormulaNALNL3,
+
+        // The model and target parameters (065) watch the binaural correction, the ABR mode and the transducer of each side
+        // under these names; one stored preference holds each (the transducer type is one for both sides).
+        BinauralCorrectionOn = BinauralCorrection,
+        ABR_Use_nHL = DSLv5UsenHL,
+        DSLv5_Left_TransducerID = DSLv5Audiometry,
+        DSLv5_Right_TransducerID = DSLv5Audiometry
     }
 }

@@ -91,7 +91,8 @@ namespace ProFit.Application.FittingLogicCore
 
             // Target levels 50, 65, 80 and 200 are passed as given; an override replaces
             // generation entirely and may return null.
-            ITarget target = usingTargetOverride ? _generateTargetOverride() : tgs.GenerateTarget(starNormalPresetIndex, new[] { 50, 65, 80, 200 });
+            ITarget target = usingTargetOverride ? _generateTargetOverride() : tgs.GenerateTarget(starNormalPresetIndex, new[] { 50, 65, 80, 200 },
+                fi.ModelAndTargetParameters.Coupler, fi.ModelAndTargetParameters.LevelUnit, fi.ModelAndTargetParameters.InputStimulus);
 
             // Returns before subscribing or opening a transaction, so an invalid target leaves no
             // undo entry and no dangling handler.

@@ -661,7 +661,7 @@ namespace ProFit.Application.FittingLogicCore
 			await _fittingInstrument
 				.SideCommServices
 				.GetInterface<IFittingInstrumentActivatePresetServices>()
-				.AttemptActivateCurrentPresetAsync()
+				.AttemptActivateCurrentPresetAsync(null)
 				.ConfigureAwait(false);
 		}
 

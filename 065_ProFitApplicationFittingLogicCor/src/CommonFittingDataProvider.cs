@@ -24,6 +24,7 @@ using ProFit.Resources;
 using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using PRINOZO.Common.ComponentFramework;
 using System.Windows;
 using System.Windows.Media;
@@ -172,7 +173,7 @@ namespace ProFit.Application.FittingLogicCore
         /// <summary>
         ///  Compare all AC, BC and UCL of 2 audiograms and check for weak strong. 
         /// </summary>
-        public static bool IsEntireTranslatedAudiogramSideEqual(IAudiogram itemA, IAudiogram itemB)
+        public static bool IsEntireTranslatedAudiogramSideEqual(this IAudiogram itemA, IAudiogram itemB)
         {
             // Two null audiograms pass these checks and are then dereferenced below, so callers
             // are expected to pass at least one non-null audiogram.

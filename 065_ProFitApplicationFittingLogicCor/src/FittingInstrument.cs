@@ -723,7 +723,7 @@ namespace ProFit.Application.FittingLogicCore
                 {
                     NGMemoryEnvironmentAdjustmentProxy_Standard = PresetEnvironmentAdjustment.Create(this,
                         PresetUtils.GetEnvironmentsAdjustment(vha, presetIndex), presetIndex,
-                        PresetAdjustmentFilter.Standard),
+                        PresetAdjustmentFilter.Standard, true),
                     NGPhoneOffsetAdjustment_PhoneOffsetsOnly = PhoneOffsetAdjustment.Create(this,
                             PresetUtils.GetEnvironmentsAdjustment(vha, presetIndex), presetIndex,
                             PresetAdjustmentFilter.PhoneOffsetsOnly)

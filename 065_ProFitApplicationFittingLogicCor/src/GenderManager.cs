@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingLogicCore
 
       // This assignment runs outside the lock when SetGender is called, but inside it when
       // GetGender calls it.
-      _Gender = OfficeSystemManager.CurrentRoot.CurrentClient.Gender;
+      _Gender = (Gender)OfficeSystemManager.CurrentRoot.CurrentClient.Gender;
       return true;
     }
 

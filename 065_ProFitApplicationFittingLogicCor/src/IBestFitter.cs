@@ -30,7 +30,7 @@ namespace ProFit.Application.FittingLogicCore
         /// <summary>
         /// A binaural guid is passed only when the fit is binaural. It is null for a monaural fit.
         /// </summary>
-        void BestFitAll(bool isBinauralBestFit, Guid? binauralGuid);
+        void BestFitAll(bool isBinauralBestFit, Guid? binauralGuid = null);
         void BestFitSimulationInitialize(bool isBinaural, Guid? binauralGuid, PatientAgeGroup patientAgeGroup);
         void BestFitSingle(bool isBinauralBestFit, Guid? binauralGuid);
         Task ExitTestModeDuringReadAsync();

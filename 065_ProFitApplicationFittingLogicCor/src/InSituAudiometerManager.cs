@@ -999,7 +999,7 @@ namespace ProFit.Application.FittingLogicCore
 
         private bool IsSideLiveOrCloud(Side side)
         {
-            VirtualHearingAid ha = Instruments[side].VirtualHearingAid;
+            var ha = Instruments[side].VirtualHearingAid;
             if (ha != null)
             {
                 return Instruments[side].Source.IsLiveOrCloud();

@@ -543,9 +543,9 @@ namespace ProFit.Application.FittingLogicCore
 
             List<Tuple<FittingSide, string>> info = new List<Tuple<FittingSide, string>>();
 
-            bool rightHasTinnitus = rightInstrument?.IsComponentSupported(typeof(ITinnitusFeature), includeSubComponents: false) == true
+            bool rightHasTinnitus = rightInstrument?.IsComponentSupported(typeof(ITinnitusFeature), includeHidden: false) == true
                 && includeTinnitus;
-            bool leftHasTinnitus = leftInstrument?.IsComponentSupported(typeof(ITinnitusFeature), includeSubComponents: false) == true
+            bool leftHasTinnitus = leftInstrument?.IsComponentSupported(typeof(ITinnitusFeature), includeHidden: false) == true
                 && includeTinnitus;
 
             bool rightHasT2Remote = IsT2RemoteControlEnabled(rightInstrument) && includeT2RemoteControl;
@@ -765,7 +765,7 @@ namespace ProFit.Application.FittingLogicCore
                             {
                                 if (maxStableGainDataProvider.DoesFeedbackExistForPreset(visiblePresetIndex))
                                 {
-                                    info.Add(new Tuple<FittingSide, string>(side.ToFittingSide(), side.ToFittingSide().GetCommonSideString(includeDashes: false, sideStringPlural: SideStringPluralOption.Binaural)));
+                                    info.Add(new Tuple<FittingSide, string>(side.ToFittingSide(), side.ToFittingSide().GetCommonSideString(pluralOption: SideStringPluralOption.Binaural)));
                                     break;
                                 }
                             }
@@ -832,7 +832,7 @@ namespace ProFit.Application.FittingLogicCore
 
                     if (!powerOffIsEnabled && !panelPowerOffIsEnabled)
                     {
-                        yield return new Tuple<FittingSide, string>(instrument.Side.ToFittingSide(), instrument.Side.ToFittingSide().GetCommonSideString(includeDashes: false, sideStringPlural: SideStringPluralOption.Binaural));
+                        yield return new Tuple<FittingSide, string>(instrument.Side.ToFittingSide(), instrument.Side.ToFittingSide().GetCommonSideString(pluralOption: SideStringPluralOption.Binaural));
                     }
                 }
             }
@@ -841,7 +841,7 @@ namespace ProFit.Application.FittingLogicCore
         public List<Tuple<FittingSide, string>> GetSelfCheckSafeModeWarningInfo()
         {
             List<Tuple<FittingSide, string>> sidesInSafeMode = _instruments.Where(x => x.MarketedHearingAidController?.HearingAidController?.GetComponent<ISelfCheckService>()?.IsMicrophoneInSafeMode == true)
-                .Select(x => new Tuple<FittingSide, string>(x.Side.ToFittingSide(), x.Side.ToFittingSide().GetCommonSideString(includeDashes: false, sideStringPlural: SideStringPluralOption.Binaural))).ToList();
+                .Select(x => new Tuple<FittingSide, string>(x.Side.ToFittingSide(), x.Side.ToFittingSide().GetCommonSideString(pluralOption: SideStringPluralOption.Binaural))).ToList();
             return sidesInSafeMode;
         }
 
@@ -1034,7 +1034,7 @@ namespace ProFit.Application.FittingLogicCore
 
             if (!sidesToWarn.IsNone)
             {
-                sideResults.AddRange(_instruments.ViewFrom(sidesToWarn.Side).Select(fi => new Tuple<FittingSide,string>(fi.Side.ToFittingSide(), fi.Side.ToFittingSide().GetCommonSideString(includeDashes: false, sideStringPlural: SideStringPluralOption.Binaural))));
+                sideResults.AddRange(_instruments.ViewFrom(sidesToWarn.Side).Select(fi => new Tuple<FittingSide,string>(fi.Side.ToFittingSide(), fi.Side.ToFittingSide().GetCommonSideString(pluralOption: SideStringPluralOption.Binaural))));
             }
 
             return sideResults;

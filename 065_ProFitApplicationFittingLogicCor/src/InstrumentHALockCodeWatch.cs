@@ -81,7 +81,7 @@ namespace ProFit.Application.FittingLogicCore
         private void UpdateLockedStatus()
         {
             var lockedStatus = false;
-            foreach (var side in SideHelper.BinauralSingleSideIterator)
+            foreach (Side side in SideHelper.BinauralSingleSideIterator)
             {
                 // Only live aids count; cloud or disconnected aids never mark the pair as locked.
                 if (_instruments[side]?.Source != FittingInstrumentSource.Live) continue;

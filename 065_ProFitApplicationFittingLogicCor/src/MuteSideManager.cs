@@ -110,8 +110,8 @@ namespace ProFit.Application.FittingLogicCore
         [WeakEvent("_muteEnabledChanged")]
         public event EventHandler MuteEnabledChanged
         {
-            add { _muteEnabledChanged = WeakMulticastDelegate.Add(_muteEnabledChanged, value); }
-            remove { _muteEnabledChanged = WeakMulticastDelegate.Remove(_muteEnabledChanged, value); }
+            add { WeakMulticastDelegate<EventHandler>.Add(ref _muteEnabledChanged, value); }
+            remove { WeakMulticastDelegate<EventHandler>.Remove(ref _muteEnabledChanged, value); }
         }
 
         /// <summary>
@@ -158,8 +158,8 @@ namespace ProFit.Application.FittingLogicCore
         [WeakEvent("_muteActiveChanged")]
         public event EventHandler MuteActiveChanged
         {
-            add { _muteActiveChanged = WeakMulticastDelegate.Add(_muteActiveChanged, value); }
-            remove { _muteActiveChanged = WeakMulticastDelegate.Remove(_muteActiveChanged, value); }
+            add { WeakMulticastDelegate<EventHandler>.Add(ref _muteActiveChanged, value); }
+            remove { WeakMulticastDelegate<EventHandler>.Remove(ref _muteActiveChanged, value); }
         }
 
         /// <summary>

@@ -61,8 +61,8 @@ namespace ProFit.Application.FittingLogicCore
         [WeakEvent("_statusChanged")]
         public event EventHandler StatusChanged
         {
-            add { _statusChanged = WeakMulticastDelegate.Add(_statusChanged, value); }
-            remove { _statusChanged = WeakMulticastDelegate.Remove(_statusChanged, value); }
+            add { WeakMulticastDelegate<EventHandler>.Add(ref _statusChanged, value); }
+            remove { WeakMulticastDelegate<EventHandler>.Remove(ref _statusChanged, value); }
         }
 
         private void OnStatusChanged()

@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         SpectrumDefinition DSLv5InputSpectrumDefinition { get; }
 
-        Spectrum NormalizedHearingLossToEstimatedHearingLossTransform { get; }
+        Spectrum NormalizedHearingLossToEstimatedHearingLossTransform { get; set; }
 
         RealEarCouplerDifferenceType RealEarCouplerDifferenceType { get; set; }
 
@@ -28,6 +28,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Spectrum RealEarUnaidedGain { get; set; }
 
         PatientType PatientType { get; set; }
+
+        bool IsAudiometryTypeInitialized { get; }
 
         AudiometryType AudiometryType { get; set; }
 

@@ -1,5 +1,6 @@
 using System;
 using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Services.Framework;
 using System.Collections.Generic;
@@ -122,5 +123,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration
         ITarget GenerateTargetForFittingFormula(FittingFormulaName fittingFormula, int presetIndex, IReadOnlyList<int> inputLevels,
             CouplerMode couplerMode, LevelUnit levelUnit, InputStimulusType inputStimulusType, int? binauralCorrectionOverride = null,
             EnvironmentName environmentOverride = null);
+
+        /// <summary>
+        /// The audiogram's thresholds in SPL for the given coupler; null where the formula gives none.
+        /// </summary>
+        Spectrum GetSplThresholds(CouplerMode couplerMode);
     }
 }

@@ -18,7 +18,7 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
             // A side without a virtual hearing aid yields null; a missing parameter accessor
             // counts as branded.
-            return fittingInstruments.Convert(i => i.VirtualHearingAid != null
+            return fittingInstruments.Convert<IStartFittingAid>(i => i.VirtualHearingAid != null
                 ? new StartFittingAidFromVirtualHearingAid(i.VirtualHearingAid, i.MarketedHearingAidController.MarketedHearingAidConfigurationKey, deviceModels[i.Side].ParameterAccessor?.IsBrandedBySuite != false)
                 : null);
         }

@@ -83,7 +83,7 @@ namespace ProFit.Application.FittingLogicCore.FeatureCommands
             {
                 // A cancel is logged at debug level and reported as Canceled, not Failed. No
                 // exception is added to the results.
-                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug();
+                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug(1);
                 completeEventArgsInfo.CompletedStatus = FeatureCommandCompletedStatus.Canceled;
                 completeEventArgsInfo.Description = _side == Side.Right
                                                         ? UITranslator.GetString(ProFitStringKeys.ProFit_Right_Ear_Self_Test_Cancelled)

@@ -5,7 +5,9 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using System.Threading.Tasks;
+using ProFit.Framework.Components;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 
 namespace ProFit.Framework.Communications.TasksAndTaskRunner
@@ -25,6 +27,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
         // Because the communications tasks implement only methods from the APM pattern (Begin.../End...) we use this dictionary to link
         // the device agent instance to the created tasks.
         private readonly Dictionary<Task, ICommunicationsTask> _startedTasks = new Dictionary<Task, ICommunicationsTask>();
+
+        // The cancellation of each started task that can be cancelled (the feedback canceller initialization).
+        private readonly Dictionary<Task, CancellationTokenSource> _cancellations = new Dictionary<Task, CancellationTokenSource>();
 
         /// <summary> Constructs the device agent. </summary>
         internal FeatureCommandAgent(ICommunicationsTaskRunner taskRunner, Side side)
@@ -86,6 +91,28 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
 
         public void EndSelfCheckClear(IAsyncResult result) => EndTask<TaskSelfCheckClear>(result);
 
+        /// <summary>
+        /// Starts the feedback canceller initialization of the given side (or both); CancelFBCInitialization stops it
+        /// through the token it runs with.
+        /// </summary>
+        public IAsyncResult BeginPerformFBCInitialization(FittingSide side)
+        {
+            var task = new TaskFeedbackCanceller2(side);
+            var cancellation = new CancellationTokenSource();
+            var asyncTask = TaskRunner.ExecuteTaskAsync(task, cancellation.Token);
+            _startedTasks.Add(asyncTask, task);
+            _cancellations[asyncTask] = cancellation;
+            return asyncTask;
+        }
+
+        public void CancelFBCInitialization(IAsyncResult result)
+        {
+            if (result is Task asyncTask && _cancellations.TryGetValue(asyncTask, out var cancellation))
+            {
+                cancellation.Cancel();
+            }
+        }
+
 
         #endregion
 
@@ -98,6 +125,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
         {
             // Clear the list of started tasks.
             _startedTasks.Clear();
+            _cancellations.Clear();
         }
 
         /// <summary>

@@ -19,5 +19,11 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
         int MoveChannelsBelowMaxStableGain(int presetIndex);
 
         Spectrum GetHighestFeedbackPotentialSpectrum(int presetIndex);
+
+        Spectrum GetFeedbackPotentialSpectrumForMode(MaxStableGainDirectionality maxStableGainDirectionality, int presetIndex);
+
+        Spectrum GetFeedbackPotentialSpectrumForType(MaxStableGainType msgType, int presetIndex);
+
+        MaxStableGainType GetMaxStableGainTypeWithHighestFeedbackPotential(int presetIndex);
     }
 }
