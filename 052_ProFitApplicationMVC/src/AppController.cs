@@ -10,7 +10,6 @@ using ProFit.Application.FittingLogicCore.AutoFit;
 using ProFit.Application.MVC.Controllers;
 using ProFit.Application.MVC.ModelHelpers;
 using ProFit.Application.MVC.ModelHelpers.FittingConditions;
-using ProFit.Configuration;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.DataTracking;
 using ProFit.Framework.Communications;
@@ -18,12 +17,12 @@ using ProFit.Framework.Communications.CatalogOverride;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.ProgrammerManagement;
 using ProFit.Framework.Components;
+using IBeginInvoke = ProFit.Framework.Components.IBeginInvoke;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
-using ProFit.RemoteProgramming.Utils;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
 
@@ -944,8 +943,7 @@ namespace ProFit.Application.MVC
 
         #region Properties
 
-        [DebuggerStepThrough]
-        public bool IsNullView => ActiveView is NullView;
+        public bool IsNullView { [DebuggerStepThrough] get => ActiveView is NullView; }
 
         public bool AreWeInACloudConnectedFitting()
         {

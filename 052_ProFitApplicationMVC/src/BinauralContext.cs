@@ -3,7 +3,6 @@ using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
-using ProFit.Application.FittingLogicCore.Improvements;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Framework.Components;
 

@@ -1,5 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Communications;
+using FittingInterfacesAndTypes = ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.ProgrammerManagement;
 using ProFit.Framework.Components;

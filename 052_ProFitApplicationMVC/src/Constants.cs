@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Linq;
 
-using PRINOZO.Fitting.HearingAid.Services;
 
 using ProFit.Framework.UnhandledExceptions;
 

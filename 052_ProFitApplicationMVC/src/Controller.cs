@@ -1,5 +1,4 @@
 using ProFit.Framework.Components;
-using Zenrovio.Shared.Framework.Components;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Preferences.UserPreferences;
-using Zenrovio.Shared.Framework.Components;
 
 using Audiogram = PRINOZO.VirtualFitting.ComponentFramework.Data.Audiogram;
 using AudiogramPoint = PRINOZO.VirtualFitting.ComponentFramework.Data.AudiogramPoint;

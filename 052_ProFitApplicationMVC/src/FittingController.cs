@@ -5,8 +5,7 @@ using System.Linq;
 using System.Windows.Media;
 using System.Windows.Threading;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.TtSupport;
-using ProFit.Application.FittingLogicCore.Managers.VoiceIndicatorsDownloadManager;
+using static ProFit.Application.FittingLogicCore.Managers.VoiceIndicatorsDownloadManager;
 using ProFit.Application.MVC.Controllers;
 using ProFit.Application.MVC.ModelHelpers.FittingConditions;
 using ProFit.Framework.Communications;
@@ -27,7 +26,6 @@ using CrosDeviceType = PRINOZO.Common.ComponentFramework.Data.CrosDeviceType;
 using FittingFormulaName = PRINOZO.VirtualFitting.ComponentFramework.Data.FittingFormulaName;
 
 using ProFit.Controls.CustomMessageCore;
-using ProFit.ProductSelection.Data.NGProductSelection.Deserialization;
 
 namespace ProFit.Application.MVC
 {

@@ -1,4 +1,3 @@
-using ProFit.Shared.Threading;
 
 namespace ProFit.Application.MVC
 {

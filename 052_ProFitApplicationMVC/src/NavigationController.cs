@@ -1,5 +1,5 @@
 using ProFit.Framework.Components;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
 using System;
 using System.Collections.Generic;

@@ -15,8 +15,6 @@ using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.RemoteProgramming.Data;
 
-using Is = ProFit.Resources.GlobalResources.Is;
-using Not = ProFit.Resources.GlobalResources.Not;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Utils;
 using ProFit.Application.MVC.Controllers;

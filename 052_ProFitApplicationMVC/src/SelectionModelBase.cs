@@ -8,6 +8,7 @@ using System.ComponentModel;
 using System.Linq;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Framework.Components;
+using Shared.Framework.Components;
 
 namespace ProFit.Application.MVC
 {

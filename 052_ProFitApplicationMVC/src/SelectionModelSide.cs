@@ -7,7 +7,6 @@ using ProFit.OfficeSystem;
 using ProFit.ProductSelection;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.ProductSelection.Data;
-using ProFit.ProductSelection.Interfaces;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;

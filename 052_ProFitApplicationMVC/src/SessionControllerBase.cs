@@ -23,7 +23,6 @@ using ProFit.RemoteProgramming.Interfaces;
 using ProFitStringEnums;
 
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.Shared.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
 
 using PRINOZO.Common.ComponentFramework.Data;
@@ -31,9 +30,6 @@ using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Common.Parameters;
-using PRINOZO.Platform.CompositeDataSource.Fitting;
-using PRINOZO.Platform.DataSource.XML.Data.ProgrammerFiles;
-using PRINOZO.Platform.Debugging;
 using PRINOZO.TeldeLia.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.TeldeLia.Parameters;

@@ -1,7 +1,5 @@
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences;
-using ProFit.Framework.Preferences.Splash;
-using ProFit.Framework.UI;
 using ProFit.Application.FittingLogicCore;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using Shared.Framework.Components;

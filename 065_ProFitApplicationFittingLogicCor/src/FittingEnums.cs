@@ -87,6 +87,15 @@ public enum BestFitPromptConditions : byte
     /// Both bits set, which equals 3.
     /// </summary>
     ManualAndAutomaticGainAcclimation = ManualGainAcclimation | AutomaticGainAcclimation,
+
+    // 052: the prompt conditions the MVC fitting model and contexts name (the switches are the acclimation modes they test)
+    ManualSwitch = ManualGainAcclimation,
+    AutomaticSwitch = AutomaticGainAcclimation,
+    NeverPrompt = 1 << 2,
+    NeedsApplySettings = 1 << 3,
+    ShouldBePrompted = 1 << 4,
+    GainAboveRecommended = 1 << 5,
+    InputOutputAppliedOrUsersGainIsDifferent = 1 << 6,
 }
 
 /// <summary>

@@ -5,7 +5,6 @@ using System.IO;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using PRINOZO.App.HearingAid.Helpers;
 using PRINOZO.App.Resources.Images;
 using PRINOZO.App.Resources.Main;
 using PRINOZO.Common.ComponentFramework.Data;

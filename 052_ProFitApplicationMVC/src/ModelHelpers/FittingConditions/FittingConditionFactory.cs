@@ -7,7 +7,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.Interfaces;
-using ProProxy;
 using System;
 using System.Linq;
 

@@ -1,0 +1,9 @@
+namespace ProFit.Application.MVC
+{
+    /// <summary>
+    /// Welcome view bound to WelcomeModel and WelcomeController (written from its callers: the view factory and WelcomeController).
+    /// </summary>
+    public interface IWelcomeView : IView<WelcomeModel, WelcomeController, WelcomeViewType>
+    {
+    }
+}
