@@ -81,5 +81,10 @@ namespace ProFit.Framework.Components
         NoSides = None,
         Unknown = Undefined,
         Unspecified = Undefined,
+
+        // 052: members the MVC controllers and models name (no side loaded is None; none selected next after the highest)
+        NotSet = Undefined,
+        NoneLoaded = None,
+        NoneSelected = 6,
     }
 }

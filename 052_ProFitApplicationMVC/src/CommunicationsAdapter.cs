@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Globalization;
 using System.Threading.Tasks;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Communications;
@@ -30,6 +31,28 @@ namespace ProFit.Application.MVC
 
         [Export]
         public ICommunicationsManager CommunicationsManager { get; }
+
+        /// <summary>
+        /// The adapter over one communications manager: a side adapter for each side's device model, whose connection
+        /// status and initial-read events it forwards (written from the factory that calls it and from Dispose, which
+        /// undoes it), and the remote devices of the cloud session the application holds.
+        /// </summary>
+        public CommunicationsAdapter(ICommunicationsManager communicationsManager, ICommunicationsController commController, ICommunicationsUI communicationsUi, IBeginInvoke beginInvoke)
+        {
+            CommunicationsManager = communicationsManager.ThrowIfNull("communicationsManager");
+            _commController = commController;
+            _communicationsUi = communicationsUi;
+            _beginInvoke = beginInvoke;
+            _log = BasicLogManager.GetLogger(typeof(CommunicationsAdapter));
+            _remoteDevicesInformationProvider = new ProFit.Framework.Communications.RemoteDeviceConnection.RemoteDevicesInformationProvider(AppController.Instance.CloudRemoteSessionManager);
+            _sideCommServices = new Pair<SideCommunicationsAdapter>(new SideCommunicationsAdapter(communicationsManager.GetDeviceModel(Side.Left)),
+                new SideCommunicationsAdapter(communicationsManager.GetDeviceModel(Side.Right)));
+            foreach (SideCommunicationsAdapter s in _sideCommServices)
+            {
+                s.InstrumentConnectionStatusChanged += SideServices_InstrumentConnectionStatusChanged;
+                s.InitialReadCompleteChanged += SideServices_InitialReadCompleteChanged;
+            }
+        }
 
         /// <summary>
         /// Unsubscribes from each ear before disposing it, so a late event cannot reach a disposed

@@ -398,6 +398,21 @@ namespace ProFit.Application.MVC
         
         /// <summary>Auto Fit Settings dialog.</summary>
         AutoFitSettingsDialog = 74,
+
+        // 052: the views the view-kind extensions test for (no file gives their numbers: next after the highest)
+        NoahLinkPairing = 75,
+        MusicFineTuning = 76,
+        RefineFitting = 77,
+        AcousticOptionsSpeechInNoise = 78,
+        AcousticOptionsMemory = 79,
+        AcousticOptionsFocus = 80,
+        AcousticOptionsMusic = 81,
+        Streaming = 82,
+        StreamingTvConnector = 83,
+        StreamingRemoteMicrophone = 84,
+        StreamingTableMicrophone = 85,
+        UserControlsRight = 86,
+        UserControlsLeft = 87,
     }
 
     /// <summary>

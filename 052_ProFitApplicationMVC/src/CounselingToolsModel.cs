@@ -113,7 +113,7 @@ namespace ProFit.Application.MVC
             var points = new AudiogramPoint[SpectrumDefinition.Audiogram11.Count];
             for (int i = 0; i < points.Length; i++)
             {
-                points[i] = new AudiogramPoint(SpectrumDefinition.Audiogram11[i]);
+                points[i] = new AudiogramPoint(SpectrumDefinition.Audiogram11[i], 0);
             }
 
             return new AudiogramSpectrum(points);
@@ -301,7 +301,7 @@ namespace ProFit.Application.MVC
                     // rest of the file is not loaded.
                     var presetType = (AudiogramPresetType)Enum.Parse(typeof(AudiogramPresetType), presetName);
 
-                    _audiogramPresets.Add(presetType, new AudiogramPreset(TranslatePresetAudiogramName(presetType), audiogram, presetType));
+                    _audiogramPresets.Add(presetType, new AudiogramPreset(TranslatePresetAudiogramName(presetType), audiogram, presetType, false));
                 }
 
             }

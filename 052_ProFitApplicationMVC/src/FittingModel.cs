@@ -1120,10 +1120,10 @@ namespace ProFit.Application.MVC
                 return false;
             }
 
-            DORMEREX2StringKeys stringKey = default;
+            PRINOZO.Resources.DORMEREX2StringKeys stringKey = default;
             // The default string key is only an output slot. The result is false when the movement
             // service is absent.
-            return leftVha.GetComponent<IPresetMovementService>()?.ValidateBeforeCrossDeviceCopy(rightVha, ref stringKey) == true;
+            return leftVha.GetComponent<IPresetMovementService>()?.ValidateBeforeCrossDeviceCopy(rightVha, out stringKey) == true;
         }
 
         private void RunCopy(IVirtualHearingAid destinationVha, IVirtualHearingAid sourceVha, int presetIndex)

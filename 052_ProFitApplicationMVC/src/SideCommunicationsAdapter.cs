@@ -147,7 +147,7 @@ public class SideCommunicationsAdapter :
         }
         else
         {
-            BasicLogManager.GetLogger(typeof(FeatureCommandExecutor)).SwallowedExceptionDebug();
+            BasicLogManager.GetLogger(typeof(FeatureCommandExecutor)).SwallowedExceptionDebug(message, ex);
         }
     }
 }

@@ -25,6 +25,11 @@ namespace ProFit.Application.MVC
         public PRINOZO.App.HearingAid.IMarketedHearingAidController MarketedHearingAidController { get; private set; }
         public PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid VirtualHearingAid { get; private set; }
 
+        protected SideContext(FittingModel state)
+        {
+            State = state;
+        }
+
         #region ISideFittingContext Implementation
 
         public abstract Side Side { get; }
@@ -375,8 +380,8 @@ namespace ProFit.Application.MVC
                 BestFitter.GetSessionNotesFeatureForBestFitMode(bestFitMode),
                 BestFitter.GetUndoTextStringKeyForBestFitMode(bestFitMode),
                 SessionAdjustmentCategory.Automatic,
-                sourceCategories: sessionNotesSourceCategories,
-                currentPresetIndex: currentPresetIndex), this.Side.ToFittingSide());
+                category: sessionNotesSourceCategories,
+                presetIndex: currentPresetIndex), this.Side.ToFittingSide());
 
             using (FittingInstrument.CreateEventTransaction(new EventTransactionContext(TransactionType.ResetToDefaults)
             {

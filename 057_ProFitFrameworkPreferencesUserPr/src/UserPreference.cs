@@ -187,6 +187,10 @@ namespace ProFit.Framework.Preferences.UserPreferences
         FormulaNALR = FittingFormulaNALR,
         DefaultFormula = DefaultFittingFormula,
         ShowFFNL2 = FittingFormulaNALNL2,
-        ShowFFNL3 = FittingFormulaNALNL3
+        ShowFFNL3 = FittingFormulaNALNL3,
+
+        // 052: members the MVC controllers and models name (the two target preferences the session deserializer reads)
+        EarSelectDefaultChan1 = BinauralCorrection,
+        MainDefaultChan1 = AirboneGapCorrection,
     }
 }

@@ -65,6 +65,17 @@ public enum BestFitMode
     /// during the remaining Best Fit operations.
     /// </summary>
     ExitTestModeDuringRead,
+
+    // 052: members the MVC controllers and models name (the target-match and initial modes by their other names; the rest next after the highest)
+    TargetMatchAll = TargetFitAll,
+    TargetMatchSingle = TargetFitSingle,
+    TargetMatchTinnitus = TargetFitTinnitus,
+    Initial = BestFitInitialize,
+    Reset = 8,
+    Reset_BBA = 9,
+    DataLogUpdate = 10,
+    Programs = 11,
+    ProgramWithAudioStreaming = 12,
 }
 
 /// <summary>
@@ -162,6 +173,15 @@ public enum FittingInstrumentSource
 
     // 065: no source
     None = Unknown,
+
+    // 052: members the MVC controllers and models name
+    Simulated = ChosenFromSimulation,
+    Simulation = ChosenFromSimulation,
+    Virtual = ChosenFromSimulation,
+    OfficeSystem = LoadedFromOfficeSystem,
+    RemoteProgrammer = Cloud,
+    Changeable = Live,
+    NotLoaded = Unknown,
 }
 
 /// <summary>
@@ -195,7 +215,15 @@ public enum AudiogramMode
     /// </summary>
     None,
     InSitu,
-    Regular
+    Regular,
+
+    // 052: members the MVC controllers and models name (the office-system, patient and all-systems modes the composer and serializer set: next after the highest)
+    NotSet = None,
+    Undefined = None,
+    Traditional = Regular,
+    OfficeSystem = 3,
+    Patient = 4,
+    EnableAllSystemsMode = 5,
 }
 
 public enum FittingAudiogramCurveType
@@ -225,7 +253,11 @@ public enum AudiogramConflictResolution
     /// <summary>
     /// Indicates that the resulting value of the conflict resolution was unknown.
     /// </summary>
-    DoNotResolve
+    DoNotResolve,
+
+    // 052: members the MVC controllers and models name
+    UseAudiogramOnDevice = UseInstrument,
+    UseOfficeSystemAudiogram = UseOfficeSystem,
 }
 
 /// <summary>

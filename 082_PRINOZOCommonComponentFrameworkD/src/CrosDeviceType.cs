@@ -45,5 +45,11 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Rx = Receiver,
         Bicros = Receiver,
         MonoAural = HearingAidOnly,
+
+        // 052: members the MVC controllers and models name
+        Unspecified = NotApplicable,
+        LocalCros = 21,
+        Opposite = 22,
+        PartialCROS = 23,
     }
 }

@@ -9,6 +9,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
         None = Unknown,
         Left = 1,
         Right = 2,
-        Both = 3
+        Both = 3,
+
+        // 052: members the MVC controllers and models name
+        LEFT = Left,
+        RIGHT = Right,
     }
 }

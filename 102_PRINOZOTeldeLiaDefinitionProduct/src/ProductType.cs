@@ -22,5 +22,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 065: a kind no file numbers: the next number
         Ric = 9,
+
+        // 052: members the MVC controllers and models name
+        Stock = Standard,
     }
 }

@@ -35,5 +35,9 @@ namespace ProFit.Framework.Communications
         FittingConnectionEstablished_TestFit,
         ReadyButMaybeIncompatible,
         Silent,
+
+        // 052: members the MVC controllers and models name
+        InFitting = ConnectedInFitting,
+        Disconnected = PermanentlyDisconnected,
     }
 }

@@ -38,5 +38,12 @@ namespace ProFit.Framework.Communications
         LiveSpeechMapping,
         LiveNoBtst,
         LiveFastSpeechMapping,
+
+        // 052: members the MVC controllers and models name
+        NewLive = Normal,
+        Remote = RemoteFitting,
+        Retrieved = 10,
+        UpdateFitting = 11,
+        TwoPartEasyTuneUpdate = 12,
     }
 }

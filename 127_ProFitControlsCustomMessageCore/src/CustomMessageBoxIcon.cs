@@ -16,5 +16,9 @@ namespace ProFit.Controls.CustomMessageCore
         Question,
         Stop,
         Warning,
+
+        // 052: members the MVC controllers and models name
+        BadOperation,
+        Checkmark,
     }
 }

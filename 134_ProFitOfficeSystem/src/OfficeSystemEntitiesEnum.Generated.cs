@@ -19,6 +19,13 @@ namespace ProFit.OfficeSystem
 		ProFit_HearingAidSimulation = 1,
 		ProFit_HearingAidWithoutFitting = 2,
 		ProFit_HearingAidNone = 3,
+
+	    // 052: members the MVC controllers and models name
+	    Id = ProFit_HearingAid,
+	    NG1Serial = ProFit_HearingAid,
+	    NG1VirtualSerial = ProFit_HearingAidSimulation,
+	    NotFit = ProFit_HearingAidWithoutFitting,
+	    NotSelected = ProFit_HearingAidNone,
 	}
 
 	public enum OfficeSystemMeasurementSubType : byte
@@ -36,12 +43,20 @@ namespace ProFit.OfficeSystem
 
 		// 065: its name for the session notes journal
 		FittingSessionNotes = ProFit_Journal_SessionNotes,
+
+	    // 052: members the MVC controllers and models name
+	    None = ProFit_Journal,
+	    SessionNotes = ProFit_Journal_SessionNotes,
+	    BackupOnly = 2,
 	}
 
 	public enum OfficeSystemFittingSubType : byte
 	{
 		ProFit_Fitting = 0,
 		ProFit_Fitting_Draft = 1,
+
+	    // 052: members the MVC controllers and models name
+	    ActiveDraft = ProFit_Fitting_Draft,
 	}
 
 	public enum OfficeSystemClientInformationSubType : byte

@@ -25,5 +25,8 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
         ManualEntry = Fitting,
         InSituAudiometry = InSitu,
         Unknown,
+
+        // 052: members the MVC controllers and models name
+        Manual = ManualEntry,
     }
 }

@@ -61,5 +61,10 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         /// unused power of two.
         /// </summary>
         AllExceptSessionNotes = FittingDataChangedSupression | Dormerex2EventSupression | Undo,
+
+        // 052: members the MVC controllers and models name (whole transactions: undo, session notes and both suppressions)
+        ResetToDefaults = All,
+        PresetMoveCopy = All,
+        EditEvent = All,
     }
 }

@@ -68,5 +68,10 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         ProgramOptions = 1 << 11,
         RestoreAdded = 1 << 12,
         UnintentionalChange = 1 << 13,
+
+        // 052: members the MVC controllers and models name
+        Targets = TargetMatch,
+        AudioStreaming = TargetMatchStreaming,
+        Automatic = 1 << 14,
     }
 }

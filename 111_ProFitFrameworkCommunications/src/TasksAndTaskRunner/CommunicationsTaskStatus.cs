@@ -40,5 +40,8 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
 		Failed = CompletedWithException,
 		Disconnected = CompletedWithDisconnectedException,
 		UserCancelled = Aborted,
+
+	    // 052: members the MVC controllers and models name
+	    Succeeded = SuccessfullyCompleted,
 	}
 }

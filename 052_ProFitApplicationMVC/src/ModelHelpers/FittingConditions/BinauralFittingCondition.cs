@@ -21,6 +21,16 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
         public IReadOnlyPair<MonauralFittingCondition> FittingConditions => _fittingConditions;
 
         /// <summary>
+        /// Joins the two sides' conditions (right first, as its callers pass them); the audiogram composer and initial
+        /// save model are the ones the sides share, taken from whichever side has a condition.
+        /// </summary>
+        public BinauralFittingCondition(MonauralFittingCondition right, MonauralFittingCondition left)
+            : base((right ?? left).AudiogramComposer, (right ?? left).InitialSessionSaveModel)
+        {
+            _fittingConditions = new Pair<MonauralFittingCondition>(left, right);
+        }
+
+        /// <summary>
         /// Forwards to each side that has a condition; a missing side is skipped rather than
         /// treated as an error.
         /// </summary>
