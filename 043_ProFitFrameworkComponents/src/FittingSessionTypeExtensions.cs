@@ -12,7 +12,7 @@ namespace ProFit.Framework.Components
         /// With the defaults, only isSimulated is given and the result is an active, non-draft
         /// session.
         /// </summary>
-        public static FittingSessionType GetFittingSessionType(bool isSimulated, bool isActive = true, bool isDraft = false)
+        public static FittingSessionType GetFittingSessionType(this bool isSimulated, bool isActive = true, bool isDraft = false)
         {
             if (isActive)
             {

@@ -3327,5 +3327,8 @@ public enum ProFitStringKeys
     watermark_MicIsMuted,
     watermark_Offline,
     watermark_String_26,
-    watermark_String_29
+    watermark_String_29,
+
+    // 052: the undo text key of the instrument copy (FittingController)
+    A49AC88B_5E28_4537_A287_A1CE9AD439F0,
 }

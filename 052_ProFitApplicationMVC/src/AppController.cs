@@ -23,6 +23,7 @@ using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
+using ProFit.RemoteProgramming.Utils;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
 

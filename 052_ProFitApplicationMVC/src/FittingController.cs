@@ -293,7 +293,7 @@ namespace ProFit.Application.MVC
                 var eventTransaction = new EventTransactionContext(TransactionType.PresetMoveCopy);
                 eventTransaction.SessionNotesAdjustmentContext = new PresetMoveCopySessionNotesAdjustmentContext(
                     new PresetMoveCopySessionNotesAdjustmentDetails(
-                        SessionAdjustmentCategory.PresetCopy), destinationSide.ToFittingSide(), presetSource: presetIndex);
+                        SessionAdjustmentCategory.PresetCopy), destinationSide.ToFittingSide(), copyMoveFromIndex: presetIndex, copyMoveToIndex: null);
                 eventTransaction.UndoText = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys
                     .A49AC88B_5E28_4537_A287_A1CE9AD439F0);
 
@@ -312,7 +312,7 @@ namespace ProFit.Application.MVC
                     // The presets changed between the start of the action and the copy. The user
                     // is alerted with the side prefix, and the transaction is marked so that
                     // disposing it drops the partial change.
-                    CurrentView.AlertToMemoryEnvironmentChangeFailure($"{sidePrefix}: {e.MessageStringKey.GetDormerex2String()}");
+                    CurrentView.AlertToMemoryEnvironmentChangeFailure($"{sidePrefix}: {NGTranslationUtils.GetDormerex2String(e.MessageStringKey)}");
                     // something unexpected - user has changed mems between initiating action on digital side
                     // and back to our side - abort the copy process
                     eventTransaction.UndoOperation = UndoOperation.DiscardChange;

@@ -81,7 +81,7 @@ public class FittingInstrumentCommunicationsAdapter :
         // skipped to keep the check short.
         if (_deviceModel.IsCurrentlyConnectedInstrumentInFitting)
         {
-            bool isConnected = (await _deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync(includeBatteryVoltage: false) ==
+            bool isConnected = (await _deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync() ==
                                 InstrumentConnectionStatus.Connected);
             _log.Debug($"Hearing aid connection verification result: {isConnected}");
             return isConnected;
@@ -103,7 +103,7 @@ public class FittingInstrumentCommunicationsAdapter :
             // change during this call triggers the forced mode.
             bool wasConnected = _deviceModel.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected();
             // The customer could have removed the side from their charger right before a live exit takes place, thus we must check...
-            await _deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync(includeBatteryVoltage: true);
+            await _deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync();
             if (wasConnected &&
                 !_deviceModel.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected() &&
                 _deviceModel.IsInLiveDisconnectedMode)

@@ -341,7 +341,7 @@ namespace ProFit.Application.MVC
                         if (instrument.AutoRealEarMeasurementDataManager.TryGetGraphAndLegendPathsForCurrentInstrumentState(
                             out graphPngFilePath,
                             out legendPngFilePath,
-                            createValidPaths: false))
+                            requireFilesExist: false))
                         {
                             File.WriteAllBytes(graphPngFilePath, graphPngFile);
                             File.WriteAllBytes(legendPngFilePath, legedPngFile);
@@ -1384,8 +1384,7 @@ namespace ProFit.Application.MVC
         /// </summary>
         private bool SupportedBySide(FittingSide side, FittingFeatures feature)
         {
-            SideHelper sideHelper = side.GetSideHelper();
-            foreach (Side fittingSide in sideHelper.SingleDormerex2SideIterator)
+            foreach (Side fittingSide in side.GetSingleDormerex2SideIterator())
             {
                 if (SupportedByFittingInstrument(FittingInstruments[fittingSide], feature))
                 {
@@ -1638,7 +1637,7 @@ namespace ProFit.Application.MVC
             // models serve both sides.
             IReadOnlyPair<IDeviceModel> selectedInstruments = FittingInstruments.First().FittingDataManager.CommServices.CommunicationsManager.ProgrammerModel.DeviceModels;
 
-            IPair<IStartFittingAid> startFittingAids = FittingInstruments.Convert(
+            IPair<IStartFittingAid> startFittingAids = FittingInstruments.Convert<IStartFittingAid>(
                 i =>
                 i.VirtualHearingAid == null
                     ? null
@@ -1709,7 +1708,7 @@ namespace ProFit.Application.MVC
                     {
                         if (session.RealEarMeasurements[side] == null)
                         {
-                            session.Add(OfficeSystemLibrary.Instance.ItemFactory.CreateMeasurement(side));
+                            session.Add(OfficeSystemLibrary.Instance.ItemFactory.CreateMeasurement(side, OfficeSystemMeasurementSubType.ProFit_Measurement_RealEarMeasurement));
                         }
 
                         session.RealEarMeasurements[side].UpdateData(autoRemModel);

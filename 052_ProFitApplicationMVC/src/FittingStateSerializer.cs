@@ -664,9 +664,9 @@ namespace ProFit.Application.MVC
             {
                 HearingAidInfoLogger.LogHearingAidConfiguration(
                     config,
-                    loopWetness: true,
-                    firmwareConfigVersion: mhac.HearingAidController.VirtualHearingAid.FirmwareConfigurationVersion,
-                    appendLine: block.AppendLine,
+                    includeSide: true,
+                    fwConfig: mhac.HearingAidController.VirtualHearingAid.FirmwareConfigurationVersion,
+                    logMessage: block.AppendLine,
                     fittingProgress: feature.FittingProgress);
             }
         }

@@ -24,6 +24,7 @@ using ProFitStringEnums;
 
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
@@ -292,7 +293,7 @@ namespace ProFit.Application.MVC
             }
 
             IReadOnlyList<CustomPresetUpdateInfo> cloudDataToSave =
-                FittingController.Model.GetCloudDataToSave(doNotDuplicateMessage: true);
+                FittingController.Model.GetCloudDataToSave(includeCurrentPreset: true);
             if (cloudDataToSave == null || !cloudDataToSave.Any())
                 return;
 
@@ -347,7 +348,7 @@ namespace ProFit.Application.MVC
                     if (!System.Windows.Application.Current.Dispatcher
                         .Invoke(() =>
                             AppController.Instance.GeneralDialogService.PromptForCloudSaveErrorRetry(
-                                saveDescription: UITranslator.GetString(ProFitStringKeys.CUSTOM_PROGRAMS)))
+                                dialogTitle: UITranslator.GetString(ProFitStringKeys.CUSTOM_PROGRAMS), errorMessage: null))
                     )
                     {
                         BasicLogManager.GetLogger(this.GetType()).Info("User canceled saving custom programs.");
@@ -379,7 +380,7 @@ namespace ProFit.Application.MVC
 
                     if (System.Windows.Application.Current.Dispatcher.Invoke(() =>
                         AppController.Instance.GeneralDialogService.PromptForCloudSaveErrorRetry(
-                            isDuringSessionExit: isDuringSessionExit)))
+                            null, null, isExitingSession: isDuringSessionExit)))
                     {
                         BasicLogManager.GetLogger(this.GetType())
                             .Info("Cancelling save attempt and navigating to the TeleHear screen.");
@@ -735,11 +736,9 @@ namespace ProFit.Application.MVC
             Pair<IVirtualHearingAid> postAdjustmentSnapshot = null;
 
             using (var exitContext = AppController.Instance.InitializeSessionExitContext(false, allowCancel: true,
-                onlyPromptBefore: true,
-                new SessionExitPrompt(
+                exitPrompt: new SessionExitPrompt(
                     UITranslator.GetString(ProFitStringKeys.UNSAVED_CHANGES_WARNING_TITLE),
-                    UITranslator.GetString(ProFitStringKeys.UNSAVED_CHANGES_WARNING_MESSAGE)),
-                screenTitle: UITranslator.GetString(ProFitStringKeys.UNSAVED_CHANGES_WARNING_TITLE)))
+                    UITranslator.GetString(ProFitStringKeys.UNSAVED_CHANGES_WARNING_MESSAGE))))
             {
                 try
                 {
@@ -824,9 +823,7 @@ namespace ProFit.Application.MVC
                 {
                     IFittingInstrument instrument = FittingController.Model.FittingDataManager.Instruments[side];
                     IVirtualHearingAid sourceVha = instrument.VirtualHearingAid;
-                    VirtualHearingAidFactory factory = new VirtualHearingAidFactory(TeldeLiaDataPath.CommonInstance, NGDataUtils.RepositoryContainer, featureDiscoveryMechanism: null,
-                        virtualFittingServiceDiscoveryMechanism: null, discoveryMechanism: null, preloadedComponents: null, preloadedServices: null, applicationCache: null,
-                        logger: null, serializationService: null, options: VhaUtils.CreateFactoryOptions());
+                    VirtualHearingAidFactory factory = new VirtualHearingAidFactory(TeldeLiaDataPath.CommonInstance, NGDataUtils.RepositoryContainer, options: VhaUtils.CreateFactoryOptions());
                     TargetPreferences targetPreferences = new TargetPreferences(instrument.ModelAndTargetParameters.BinauralCorrection, instrument.ModelAndTargetParameters.AirBoneGapCorrectionPercentage);
                     // The copy is seeded from the current serialized parameter values, so it is
                     // independent of the live hearing aid that is restored next.
@@ -962,7 +959,7 @@ namespace ProFit.Application.MVC
                     if (!isValid)
                         newAudiogram[side] = newAudiogram[side].AddEstimatedPoints(validationMode);
 
-                    FittingController.Model.FittingDataManager.SetMainAudiogram(newAudiogram[side], side, AudiogramMode.Traditional);
+                    FittingController.Model.FittingDataManager.SetMainAudiogram(newAudiogram[side], side, AudiogramMode.Traditional, true);
 
                     // With a partial CROS device, the side's audiogram is also written to the
                     // other side.
@@ -971,7 +968,7 @@ namespace ProFit.Application.MVC
                         Side otherSide = side.OtherSide();
 
                         FittingController.Model.FittingDataManager.SetMainAudiogram(newAudiogram[side],
-                            otherSide, AudiogramMode.Traditional);
+                            otherSide, AudiogramMode.Traditional, true);
                     }
                     isAudiogramInvalid |= !isValid;
                 });
