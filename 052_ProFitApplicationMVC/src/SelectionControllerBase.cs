@@ -76,9 +76,9 @@ namespace ProFit.Application.MVC
             e.Cancel = true;
       }
 
-      private void SelectionManagerSide_StateChanged(object sender, EventArgs e)
+      private void SelectionManagerSide_StateChanged(object sender, Side e)
       {
-         SelectionChanged?.Invoke(this, e);
+         SelectionChanged?.Invoke(this, EventArgs.Empty);
       }
 
       public bool SidesValid => LeftValid && RightValid;

@@ -56,7 +56,7 @@ namespace ProFit.Application.MVC
       /// selection, updated on later changes, and set to null with the owner told when the product
       /// selection is cleared.
       /// </summary>
-      private void SelectionSide_StateChanged(object sender, EventArgs e)
+      private void SelectionSide_StateChanged(object sender, Side e)
       {
          if (_selectionSide.HasSelection)
          {
