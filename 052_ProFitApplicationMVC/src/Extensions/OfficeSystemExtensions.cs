@@ -1,6 +1,7 @@
 using PRINOZO.App.HearingAid;
 using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Common.Definition.FirmwareStructures;
+using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem;
