@@ -84,5 +84,10 @@ namespace ProFit.Framework.Components
 
         // 065 (Managers): the real-time manager's name for both sides (its resume side)
         Monaural = Binaural,
+
+        // 052: members the MVC controllers and models name (no side loaded is None; none selected next after the highest)
+        NotSet = Undefined,
+        NoneLoaded = None,
+        NoneSelected = 6,
     }
 }

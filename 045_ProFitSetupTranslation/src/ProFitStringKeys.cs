@@ -3337,4 +3337,7 @@ public enum ProFitStringKeys
     sOptionChangeContinueDataWarningOKButton,
     sOptionChangeContinueUndoDataWarningCancelButton,
     sOptionChangeFittingOptionDataWarningTitle,
+
+    // 052: the undo text key of the instrument copy (FittingController)
+    A49AC88B_5E28_4537_A287_A1CE9AD439F0,
 }

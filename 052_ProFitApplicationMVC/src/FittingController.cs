@@ -5,8 +5,7 @@ using System.Linq;
 using System.Windows.Media;
 using System.Windows.Threading;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.TtSupport;
-using ProFit.Application.FittingLogicCore.Managers.VoiceIndicatorsDownloadManager;
+using static ProFit.Application.FittingLogicCore.Managers.VoiceIndicatorsDownloadManager;
 using ProFit.Application.MVC.Controllers;
 using ProFit.Application.MVC.ModelHelpers.FittingConditions;
 using ProFit.Framework.Communications;
@@ -27,7 +26,6 @@ using CrosDeviceType = PRINOZO.Common.ComponentFramework.Data.CrosDeviceType;
 using FittingFormulaName = PRINOZO.VirtualFitting.ComponentFramework.Data.FittingFormulaName;
 
 using ProFit.Controls.CustomMessageCore;
-using ProFit.ProductSelection.Data.NGProductSelection.Deserialization;
 
 namespace ProFit.Application.MVC
 {
@@ -295,7 +293,7 @@ namespace ProFit.Application.MVC
                 var eventTransaction = new EventTransactionContext(TransactionType.PresetMoveCopy);
                 eventTransaction.SessionNotesAdjustmentContext = new PresetMoveCopySessionNotesAdjustmentContext(
                     new PresetMoveCopySessionNotesAdjustmentDetails(
-                        SessionAdjustmentCategory.PresetCopy), destinationSide.ToFittingSide(), presetSource: presetIndex);
+                        SessionAdjustmentCategory.PresetCopy), destinationSide.ToFittingSide(), copyMoveFromIndex: presetIndex, copyMoveToIndex: null);
                 eventTransaction.UndoText = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys
                     .A49AC88B_5E28_4537_A287_A1CE9AD439F0);
 
@@ -314,7 +312,7 @@ namespace ProFit.Application.MVC
                     // The presets changed between the start of the action and the copy. The user
                     // is alerted with the side prefix, and the transaction is marked so that
                     // disposing it drops the partial change.
-                    CurrentView.AlertToMemoryEnvironmentChangeFailure($"{sidePrefix}: {e.MessageStringKey.GetDormerex2String()}");
+                    CurrentView.AlertToMemoryEnvironmentChangeFailure($"{sidePrefix}: {NGTranslationUtils.GetDormerex2String(e.MessageStringKey)}");
                     // something unexpected - user has changed mems between initiating action on digital side
                     // and back to our side - abort the copy process
                     eventTransaction.UndoOperation = UndoOperation.DiscardChange;

@@ -15,8 +15,6 @@ using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.RemoteProgramming.Data;
 
-using Is = ProFit.Resources.GlobalResources.Is;
-using Not = ProFit.Resources.GlobalResources.Not;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Utils;
 using ProFit.Application.MVC.Controllers;
@@ -78,9 +76,9 @@ namespace ProFit.Application.MVC
             e.Cancel = true;
       }
 
-      private void SelectionManagerSide_StateChanged(object sender, EventArgs e)
+      private void SelectionManagerSide_StateChanged(object sender, Side e)
       {
-         SelectionChanged?.Invoke(this, e);
+         SelectionChanged?.Invoke(this, EventArgs.Empty);
       }
 
       public bool SidesValid => LeftValid && RightValid;

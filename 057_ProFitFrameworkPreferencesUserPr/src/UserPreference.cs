@@ -194,6 +194,10 @@ namespace ProFit.Framework.Preferences.UserPreferences
         BinauralCorrectionOn = BinauralCorrection,
         ABR_Use_nHL = DSLv5UsenHL,
         DSLv5_Left_TransducerID = DSLv5Audiometry,
-        DSLv5_Right_TransducerID = DSLv5Audiometry
+        DSLv5_Right_TransducerID = DSLv5Audiometry,
+
+        // 052: members the MVC controllers and models name (the two target preferences the session deserializer reads)
+        EarSelectDefaultChan1 = BinauralCorrection,
+        MainDefaultChan1 = AirboneGapCorrection,
     }
 }

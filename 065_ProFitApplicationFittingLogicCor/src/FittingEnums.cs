@@ -65,6 +65,17 @@ public enum BestFitMode
     /// during the remaining Best Fit operations.
     /// </summary>
     ExitTestModeDuringRead,
+
+    // 052: members the MVC controllers and models name (the target-match and initial modes by their other names; the rest next after the highest)
+    TargetMatchAll = TargetFitAll,
+    TargetMatchSingle = TargetFitSingle,
+    TargetMatchTinnitus = TargetFitTinnitus,
+    Initial = BestFitInitialize,
+    Reset = 8,
+    Reset_BBA = 9,
+    DataLogUpdate = 10,
+    Programs = 11,
+    ProgramWithAudioStreaming = 12,
 }
 
 /// <summary>
@@ -87,6 +98,15 @@ public enum BestFitPromptConditions : byte
     /// Both bits set, which equals 3.
     /// </summary>
     ManualAndAutomaticGainAcclimation = ManualGainAcclimation | AutomaticGainAcclimation,
+
+    // 052: the prompt conditions the MVC fitting model and contexts name (the switches are the acclimation modes they test)
+    ManualSwitch = ManualGainAcclimation,
+    AutomaticSwitch = AutomaticGainAcclimation,
+    NeverPrompt = 1 << 2,
+    NeedsApplySettings = 1 << 3,
+    ShouldBePrompted = 1 << 4,
+    GainAboveRecommended = 1 << 5,
+    InputOutputAppliedOrUsersGainIsDifferent = 1 << 6,
 }
 
 /// <summary>
@@ -153,6 +173,15 @@ public enum FittingInstrumentSource
 
     // 065: no source
     None = Unknown,
+
+    // 052: members the MVC controllers and models name
+    Simulated = ChosenFromSimulation,
+    Simulation = ChosenFromSimulation,
+    Virtual = ChosenFromSimulation,
+    OfficeSystem = LoadedFromOfficeSystem,
+    RemoteProgrammer = Cloud,
+    Changeable = Live,
+    NotLoaded = Unknown,
 }
 
 /// <summary>
@@ -186,7 +215,15 @@ public enum AudiogramMode
     /// </summary>
     None,
     InSitu,
-    Regular
+    Regular,
+
+    // 052: members the MVC controllers and models name (the office-system, patient and all-systems modes the composer and serializer set: next after the highest)
+    NotSet = None,
+    Undefined = None,
+    Traditional = Regular,
+    OfficeSystem = 3,
+    Patient = 4,
+    EnableAllSystemsMode = 5,
 }
 
 public enum FittingAudiogramCurveType
@@ -216,7 +253,11 @@ public enum AudiogramConflictResolution
     /// <summary>
     /// Indicates that the resulting value of the conflict resolution was unknown.
     /// </summary>
-    DoNotResolve
+    DoNotResolve,
+
+    // 052: members the MVC controllers and models name
+    UseAudiogramOnDevice = UseInstrument,
+    UseOfficeSystemAudiogram = UseOfficeSystem,
 }
 
 /// <summary>
