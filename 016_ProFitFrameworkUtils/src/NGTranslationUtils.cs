@@ -311,7 +311,7 @@ namespace ProFit.Framework.Utils
         /// <param name="vha">The configured virtual hearing aid.</param>
         /// <returns>The marketed product name of the configuration.</returns>
         public static string GetMarketedProductName(
-            IMarketedHearingAidConfiguration marketedHearingAidConfiguration,
+            this IMarketedHearingAidConfiguration marketedHearingAidConfiguration,
             IVirtualHearingAid vha)
         {
             // A hearing aid without a fitting configuration feature gets neither the demo nor the

@@ -74,6 +74,7 @@ public class PCFittingServiceDiscoveryMechanism : FittingServiceDiscoveryMechani
             new FeedbackCancellationSwapFitSubServiceFactory(),
             new FittingConfigurationSwapFitSubServiceFactory(),
             new FrequencyTranslationSwapFitSubServiceFactory(),
+            new HearingAidStateServiceFactory(),
             new GainAcclimationSwapFitSubServiceFactory(),
             new IndicatorPhraseLoadingServiceFactory(),
             new IndicatorsSwapFitSubServiceFactory(),

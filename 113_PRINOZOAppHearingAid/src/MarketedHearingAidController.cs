@@ -70,10 +70,18 @@ namespace PRINOZO.App.HearingAid
         /// <summary>
         /// Replaces the stored key with a fresh read from the device after a configuration change.
         /// It assumes the firmware control still has IHearingAidConfigurationAccess; otherwise the
-        /// chained call throws.
+        /// chained call throws. A controller with no device (made from a saved fitting) takes the
+        /// key of the marketed configuration the change put in place.
         /// </summary>
         private void VirtualHearingAidOnHearingAidConfigurationChangeComplete(object sender, EventArgs e)
         {
+            if (this.HearingAidController.FirmwareControl == null &&
+                this.HearingAidController.VirtualHearingAid.HearingAidConfiguration is IMarketedHearingAidConfiguration changedConfiguration)
+            {
+                _marketedHearingAidConfigurationKey = changedConfiguration.ToMarketedHearingAidConfigurationKey();
+                return;
+            }
+
             _marketedHearingAidConfigurationKey = this.HearingAidController.FirmwareControl
                                                       .GetComponent<IHearingAidConfigurationAccess>()
                                                       .ReadHearingAidConfigurationKey();

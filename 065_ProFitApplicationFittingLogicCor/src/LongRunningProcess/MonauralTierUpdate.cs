@@ -9,11 +9,14 @@ using PRINOZO.Common.EAModel.AcousticTranslations;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareControl;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.SwapFit;
+using PRINOZO.TeldeLia.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Services.AcousticOptionsSelection;
 using Nito.AsyncEx;
@@ -204,12 +207,17 @@ internal class MonauralTierUpdate: IMonauralLongRunningProcess
 
     private async Task<IMarketedHearingAidController> CreateTargetMarketedHearingAidController(IMarketedHearingAidConfigurationKey targetMhacKey)
     {
-        var serializedMhac = _fittingInstrument.MHAController.HearingAidController
-            .MarketedHearingAidController.WriteToMarketedHearingAidString();
+        var sessionSerializer = new FittingSessionSerializer(XmlSerializationStrategy.Common, null);
+        var serializedMhac = sessionSerializer.SerializeToString(_fittingInstrument.MarketedHearingAidController);
 
         // The current fitting is round-tripped through its serialized string, so the configuration
         // change works on a separate controller and not on the live one.
-        var incomingMhac = MarketedHearingAidControllerFactory.CreateGenericMarketedHearingAidControllerFromHearingAidString(serializedMhac);
+        var incomingMhac = sessionSerializer.DeserializeFromString(serializedMhac,
+            VhaUtils.CreateVhaFactory(TeldeLiaDataPath.CommonInstance, NGDataUtils.RepositoryContainer),
+            _fittingInstrument.VirtualHearingAid.GetComponent<INotifyingPatientData>(),
+            _fittingInstrument.VirtualHearingAid.GetComponent<INotifyingTargetPreferences>(),
+            TeldeLiaDataPath.CommonInstance,
+            fittingServiceDiscoveryMechanism: DiscoveryMechanism.GetFittingServiceDiscoveryMechanism());
         var hearingAidStateService = ((IComponentContainer)incomingMhac.HearingAidController)
             .GetComponent<IHearingAidStateService>();
 
