@@ -94,9 +94,9 @@ namespace PRINOZO.App.HearingAid
 
             _pendingConfiguration = null;
 
-            using (((ITransactionalMatrixChangeListener)_virtualHearingAid).BeginHearingAidConfigurationUpdateTransaction(newConfiguration))
-            {
-            }
+            // Nothing else depends on the configuration here, so the transaction ends at once; its end
+            // tells listeners the change is complete (the marketed controller takes the new key).
+            ((ITransactionalMatrixChangeListener)_virtualHearingAid).BeginHearingAidConfigurationUpdateTransaction(newConfiguration).Dispose();
 
             return Task.CompletedTask;
         }
