@@ -124,13 +124,6 @@ namespace ProFit.DataTracking
             }
         }
 
-        public static void TrackCurrentTinnitusLevels(string feature, List<int> bandLevels, int presetIndex)
-        {
-            Track(feature,
-                ("Memory Index", presetIndex.ToString(CultureInfo.InvariantCulture)),
-                ("Band Levels", JoinValues(bandLevels?.Select(l => l.ToString(CultureInfo.InvariantCulture)))));
-        }
-
         public static void TrackAutoRealEarMeasurementData(AutoRealEarMeasurementData? left, AutoRealEarMeasurementData? right)
         {
             foreach (var (side, data) in new[] { ("Left", left), ("Right", right) })
