@@ -62,6 +62,13 @@ namespace ProFit.DataTracking
             TinnitusTargetMatchCalled("Right", stimulusShape, presetIndex);
         }
 
+        public static void TrackCurrentTinnitusLevels(string feature, List<int> bandLevels, int presetIndex)
+        {
+            Track(feature,
+                ("Memory", presetIndex.ToString(CultureInfo.InvariantCulture)),
+                ("Band Levels", string.Join(",", bandLevels ?? new List<int>())));
+        }
+
         private static void TinnitusTargetMatchCalled(string side, string stimulusShape, int presetIndex)
         {
             Track(DataTrackingConstants.FEATURE__TINNITUS_TARGETMATCH,
