@@ -96,5 +96,8 @@ namespace Zenrovio.AudiogramModule.Data
 
     public enum PointStatus
     {
+        // 105 (audiogram editor points): the numbers of the record's TPointStatus.
+        Active = 2,
+        NoResponse = 4
     }
 }

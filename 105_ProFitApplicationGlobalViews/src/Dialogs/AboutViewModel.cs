@@ -11,7 +11,6 @@ using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.MVVM.ApplicationCommands;
 
 using ProFitStringEnums;
 

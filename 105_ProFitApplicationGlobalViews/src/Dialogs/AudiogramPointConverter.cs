@@ -3,6 +3,7 @@ using ProFit.Framework.Components;
 using System;
 using System.Globalization;
 using System.Windows.Data;
+using AudiogramDialog = ProFitStringEnums.ProFitStringKeys;
 
 namespace ProFit.Application.GlobalViews.Dialogs
 {

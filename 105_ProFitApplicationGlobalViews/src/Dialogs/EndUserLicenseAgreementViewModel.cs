@@ -31,11 +31,11 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 // GetString falls back through parent cultures to the neutral resources, and it
                 // returns null if no resource has the key.
-                LicenseText = Resources.ResourceManager.GetString("EULA_SyleVo", cultureInfo);
+                LicenseText = Properties.Resources.ResourceManager.GetString("EULA_SyleVo", cultureInfo);
             }
             else
             {
-                LicenseText = Resources.ResourceManager.GetString("EULA", cultureInfo);
+                LicenseText = Properties.Resources.ResourceManager.GetString("EULA", cultureInfo);
             }
         }
 

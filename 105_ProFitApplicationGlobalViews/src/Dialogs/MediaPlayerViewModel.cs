@@ -9,6 +9,7 @@ using Zenrovio.Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
 using ProFit.Framework.Components;
 using Shared.Framework.MVVM;
+using CommonStrings = ProFitStringEnums.ProFitStringKeys;
 using System.Text;
 
 namespace ProFit.Application.GlobalViews.Dialogs

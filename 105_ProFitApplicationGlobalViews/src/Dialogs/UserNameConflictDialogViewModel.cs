@@ -189,7 +189,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return _continueCommand ?? (_continueCommand = new DelegateCommand(obj =>
                 {
-                    Result = DialogResult.Continue;
+                    Result = DialogResult.No;
 
                     TrackData.TrackNameConflictAction(ConflictSide, HasStandardDevice ? "Continue" : "Yes");
                     CloseCommandExecuted?.Invoke(this, EventArgs.Empty);
@@ -204,7 +204,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
         /// </summary>
         public ICommand ResetHearingAidCommand => _resetHearingAidCommand ?? (_resetHearingAidCommand = new DelegateCommand(obj =>
         {
-            Result = DialogResult.Reset;
+            Result = DialogResult.Yes;
 
             // Reset is tracked with the same label in both variants.
             TrackData.TrackNameConflictAction(ConflictSide, "Reset");

@@ -8,6 +8,7 @@ using ProFit.OfficeSystem;
 using ProFit.Controls.CustomMessageCore;
 using Zenrovio.Shared.Framework.MVVM;
 using static ProFitStringEnums.ProFitStringKeys;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.GlobalViews.RenewalCode
 {
@@ -71,7 +72,7 @@ namespace ProFit.Application.GlobalViews.RenewalCode
             if (_renewalStatus.WhyInvalid == RenewalInvalidState.None)
             {
                 IsErrorMessageVisible = false;
-                DialogResult = DialogResult.Ok;
+                DialogResult = DialogResult.OK;
                 // PerformClose must be set by the owning window before OK or Cancel runs,
                 // otherwise this call throws.
                 PerformClose();

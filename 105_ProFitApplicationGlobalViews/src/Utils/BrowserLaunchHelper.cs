@@ -21,9 +21,9 @@ namespace ProFit.Application.GlobalViews.Utils
 			{
 				try
 				{
-					using (log.CreateBlock(LogLevel.INFO, ("Browsing").MakeSummaryString()))
+					using (var block = log.CreateBlock(LogLevel.INFO, ("Browsing").MakeSummaryString()))
 					{
-						log.AppendLine(url);
+						block.AppendLine(url);
 					}
 
 					// The URL is passed as one quoted argument so spaces or ampersands in it are
@@ -41,7 +41,7 @@ namespace ProFit.Application.GlobalViews.Utils
 					string title = UITranslator.GetString(ProFitStringKeys.GVM_UnableToLaunchBrowser_Title);
 					string body = UITranslator.GetString(ProFitStringKeys.GVM_UnableToLaunchBrowser_Body);
 
-					ProFit.Controls.CustomMessageCore.SimpleCustomWpfMessageBox.Show(header:title, message:body);
+					ProFit.Controls.CustomMessageCore.SimpleCustomWpfMessageBox.Show(headerMessage:title, message:body, caption:string.Empty);
 				}
 			}
 			else
@@ -49,7 +49,7 @@ namespace ProFit.Application.GlobalViews.Utils
 				string title = UITranslator.GetString(ProFitStringKeys.GVM_NoInternetBrowseConnection_Title);
 				string body = UITranslator.GetString(ProFitStringKeys.GVM_NoInternetBrowseConnection_Body);
 
-				ProFit.Controls.CustomMessageCore.SimpleCustomWpfMessageBox.Show(header:title, message:body);
+				ProFit.Controls.CustomMessageCore.SimpleCustomWpfMessageBox.Show(headerMessage:title, message:body, caption:string.Empty);
 			}
 		}
 	}

@@ -21,7 +21,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             // The left side maps to OnTransmitter and every other side to OnNotTransmitter; by
             // default that is Hidden versus Visible.
-            if ((Side)value == Side.FIT_LEFT_SIDE)
+            if ((Side)value == Side.Left)
                 // *** Use for LEFT audiogram ***
                 return OnTransmitter;
             else

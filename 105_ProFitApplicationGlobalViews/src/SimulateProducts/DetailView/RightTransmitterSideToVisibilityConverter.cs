@@ -21,7 +21,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             // The right side maps to OnTransmitter and every other side to OnNotTransmitter; by
             // default that is Hidden versus Visible.
-            if ((Side)value == Side.FIT_RIGHT_SIDE)
+            if ((Side)value == Side.Right)
                 // *** Use for RIGHT audiogram ***
                 return OnTransmitter;
             else
