@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using ProFit.Application.FittingViews.Graphing;
 using ProFit.OfficeSystem.Interface;
 using Zenrovio.AudiogramModule.Data;
-using Zenrovio.ProFitSupport;
 
 namespace ProFit.Application.GlobalViews.AudiogramEditor
 {

@@ -1,7 +1,6 @@
 using System;
 using PRINOZO.Common.Extensions.System;
 using ProFit.Application.GlobalViews.Cloud.RemoteCare;
-using ProFit.Application.GlobalViews.CustomControls;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
@@ -12,8 +11,6 @@ using ProFit.OfficeSystem;
 using ProFit.RemoteProgramming.Enums;
 using ProFit.RemoteProgramming.Interfaces;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.MVVM.ApplicationCommands.ProgrammerCommands;
-using Zenrovio.Shared.Framework.MVVM.ApplicationCommands.ProgrammerCommands.CustomProgrammerCommands;
 
 using ProFitStringEnums;
 

@@ -30,7 +30,6 @@ using ProFit.Framework.WaveForm;
 using ProFit.OfficeSystem;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
-using Zenrovio.ProFitSupport;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
 

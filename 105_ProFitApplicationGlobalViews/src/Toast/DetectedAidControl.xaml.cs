@@ -1,4 +1,3 @@
-using ProFit.Application.GlobalViews.Behaviors;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -8,7 +8,6 @@ using ProFit.RemoteProgramming.Data.Enums;
 using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.MVVM.Extensions;
 using ProFit.RemoteProgramming.Interfaces;
 
 namespace ProFit.Application.GlobalViews.Cloud.ResetPassword

@@ -1,4 +1,3 @@
-using ProFit.Application.FittingViews.BodyOfLog;
 using ProFit.Application.FittingViews.Graphing;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;

@@ -13,6 +13,13 @@ namespace Shared.Framework.Components
     {
         #region Construction
         /// <summary>
+        /// Marks an event as listened to weakly without naming a target (the form 065 and 105 use).
+        /// </summary>
+        public WeakEventAttribute()
+        {
+        }
+
+        /// <summary>
         /// Initializes a new instance of a WeakEventAttribute.
         /// </summary>
         /// <param name="weakEventTarget">The name of the parameter that the event can listen to weakly.</param>
