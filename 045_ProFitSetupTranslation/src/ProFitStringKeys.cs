@@ -3340,4 +3340,24 @@ public enum ProFitStringKeys
 
     // 052: the undo text key of the instrument copy (FittingController)
     A49AC88B_5E28_4537_A287_A1CE9AD439F0,
+
+    // 105 (global views): the programmer selection, renewal prompt, media player and audiogram dialog keys
+    ProgrammerSelectionControl_ReceivedSerialNumber,
+    ProgrammerSelectionControl_RemoteProgramming,
+    RenewalCodePrompt_AccountNumber,
+    RenewalCodePrompt_CancelMessage,
+    RenewalCodePrompt_DaysLeftInRegistration,
+    RenewalCodePrompt_EnterRenewalCode,
+    RenewalCodePrompt_ExpiredCode,
+    RenewalCodePrompt_InvalidRenewalCode,
+    RenewalCodePrompt_NewInstallCancelMessage,
+    RenewalCodePrompt_Title,
+    MediaPlayerView_UnableToRecordMessage,
+    String_Error,
+    MediaPlayerView_Scenario_Name_Format,
+    MediaPlayerView_RecordingCompletedMessage1,
+    MediaPlayerView_RecordingCompletedMessage2,
+    MediaPlayerView_RecordingCompletedMessage3,
+    Generic_Info,
+    AudiogramPointConverter_UnmeasuredString,
 }
