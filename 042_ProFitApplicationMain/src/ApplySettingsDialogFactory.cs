@@ -4,11 +4,9 @@ using ProFit.Application.GlobalViews.Dialogs;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.Main.Commands;
 using ProFit.Application.MVC;
-using ProFit.Framework.Communications.Enum;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem;
-using ProFit.Application.Main.ToastModels.ApplySettings;
 using System.Windows.Automation;
 using System.Threading.Tasks;
 

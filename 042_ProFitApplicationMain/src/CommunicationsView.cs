@@ -13,25 +13,14 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.Common.Logging;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.BestFit;
-using PRINOZO.VirtualFitting.Features.Demonstration;
-using PRINOZO.VirtualFitting.Features.Diagnostics;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-using PRINOZO.VirtualFitting.Features.HearingAidPlatform;
 
 using PRINOZO.VirtualFitting.Features.PatientInfo;
-using PRINOZO.VirtualFitting.Features.RealEarMeasurement;
-using PRINOZO.VirtualFitting.Features.RemoteFirstFit;
 
-using PRINOZO.VirtualFitting.Features.TargetProgramming;
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Extensions;
-using ProFit.Application.FittingViews.CommunicationViews;
-using ProFit.Application.FittingViews.CommunicationViews.ViewModels;
 using ProFit.Application.GlobalViews.Toast;
-using ProFit.Application.GlobalViews.Toast.Fitting;
-using ProFit.Application.GlobalViews.Toast.Fitting.Items;
 
 using ProFit.Application.Main.StartFittingStateMachine;
 using ProFit.Application.MVC;
@@ -39,25 +28,18 @@ using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.BleDeviceDiscovery;
 using ProFit.Framework.Communications.Exceptions;
-using ProFit.Framework.Communications.FirmwareManagement;
-using ProFit.Framework.Communications.FirmwareUpdate;
 using ProFit.Framework.Communications.Interfaces;
-using ProFit.Framework.Communications.PreferencesIntf;
 using ProFit.Framework.Communications.ProgrammerModels;
 using ProFit.Framework.Communications.RemoteDeviceConnection;
 
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
-using ProFit.Framework.DeviceLockService.Data;
-using ProFit.Framework.IO;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using ProFit.RemoteProgramming.Interfaces;
-using ProFit.RemoteProgramming.Interfaces.Service;
 using ProFitStringEnums;
 using Shared.Framework.Components;
 using Shared.Framework.MVVM;
-using Zenrovio.ProFitSupport;
 using Zenrovio.Shared.Controls.WPF;
  #endregion
 

@@ -1,7 +1,5 @@
 using PRINOZO.App.HearingAid;
 using ProFit.Application.MVC;
-using ProFit.Framework.Controller;
-using ProFit.Framework.Utils.Logging;
 
 namespace ProFit.Application.Main
 {

@@ -4,14 +4,15 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Text;
 
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
+using IIsActive = ProFit.Controls.General.WPF.IIsActive;
+using IEventTransactionManager = ProFit.Application.FittingViews.IEventTransactionManager;
 using Zenrovio.Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
 using PRINOZO.App.HearingAid;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Logging;
-using PRINOZO.TeldeLia.Definition.ProductStructures.RealTime;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.LongRunningProcess;
@@ -342,7 +343,7 @@ namespace ProFit.Application.Main
         /// The blocking context is always acquired with both boolean options of the view's overload
         /// set to false. The caller releases the block by disposing the result.
         /// </summary>
-        public IDisposable AcquireUIBlockingContext(UIActionCategory uiActionCategory, Shared.Framework.MVVM.IButtonViewModel releaseButtonViewModel = null)
+        public IDisposable AcquireUIBlockingContext(UIActionCategory uiActionCategory, Zenrovio.Shared.Framework.MVVM.IButtonViewModel releaseButtonViewModel = null)
         {
             return ProFitController.Instance.View.AcquireUIBlockingContext(uiActionCategory, false, false, releaseButtonViewModel);
         }

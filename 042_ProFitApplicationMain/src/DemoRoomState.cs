@@ -1,8 +1,5 @@
 using ProFit.Application.MVC;
-using ProFit.Application.MVC.Decorators;
 using ProFit.Framework.Undo;
-using Shared.Controls.WPF.Graphing;
-using Shared.Controls.WPF.Graphing.Curves;
 using System.Collections.Generic;
 using System.Linq;
 using System.Printing;

@@ -8,7 +8,6 @@ using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using static PRINOZO.Common.EAModel.MecoModelInputTypeExtensions;
 using SideIce = PRINOZO.Common.ComponentFramework.Data.Side;
-using ICeSpectrumDefinition = PRINOZO.Common.ComponentFramework.Data.ISpectrumGridDefinition;
 using MecoModelInputSource = PRINOZO.Common.EAModel.MecoModelInputSource;
 using SpectrumIce = PRINOZO.Common.ComponentFramework.Data.Spectrum;
 using SpectrumDefinition = PRINOZO.Common.ComponentFramework.Data.SpectrumDefinition;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using ProFit.Application.FittingViews;
 using ProFit.Application.MVC;
-using ProFit.Application.GlobalViews.Support;
 using ProFit.Framework.Components;
 using Shared.Framework.Components;
 

@@ -1,4 +1,3 @@
-using ProFit.Application.MVC.Decorators;
 
 namespace ProFit.Application.Main
 {

@@ -1,5 +1,4 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Data.Entities;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid;

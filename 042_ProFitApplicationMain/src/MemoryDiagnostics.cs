@@ -30,7 +30,7 @@ namespace ProFit.Application.Main
         private Label PrivateMemory;
         private Label label7;
         private Label GDIHandles;
-        private Timer timer1;
+        private System.Windows.Forms.Timer timer1;
 
 		public MemoryDiagnostics()
 		{

@@ -55,9 +55,9 @@ using ProFit.RemoteProgramming.Data.Interfaces;
 using ProFit.RemoteProgramming.Interfaces;
 using ProFit.RemoteProgramming.Utils;
 using ProFit.Resources.GlobalResources;
-using Zenrovio.ProFitSupport;
 using Zenrovio.Shared.Controls.WPF;
 using ProFitController = ProFit.Application.Main.ProFitController;
+using IBeginInvoke = ProFit.Framework.Components.IBeginInvoke;
 
 #pragma warning disable S101 // Types should be named in PascalCase
 
@@ -810,7 +810,7 @@ namespace ProFit.Application.Main
         }
 
         #region Session Controller creation
-        public override FittingController CreateFittingController(SessionControllerBase parent, ICommunicationsServiceProvider commServices)
+        public override FittingController CreateFittingController(SessionControllerBase parent, ProFit.Framework.Communications.FittingInterfacesAndTypes.ICommunicationsServiceProvider commServices)
         {
             return new ProFitFittingController(parent, commServices);
         }

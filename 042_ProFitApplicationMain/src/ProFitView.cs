@@ -23,6 +23,7 @@ namespace ProFit.Application.Main
     using Shared.Framework.Components;
     using Zenrovio.Shared.Controls.WPF;
     using Zenrovio.Shared.Framework.MVVM;
+    using CursorType = Zenrovio.Shared.Controls.WPF.CursorType;
 
     public class ProFitView : IDialogOwner, System.Windows.Forms.IWin32Window, ITopMostDialogOwner
     {

@@ -1,7 +1,6 @@
 using ProFit.Application.MVC;
 using ProFit.Helpers.SoundEnvironments;
 using ProFit.Helpers.SoundEnvironments.FMOD;
-using FMOD = FMODWrapper;
 
 namespace ProFit.Application.Main
 {
@@ -34,7 +33,7 @@ namespace ProFit.Application.Main
 
         #endregion
 
-        public static FMOD.FMODEventSystem FMODEventSystem
+        public static FMODWrapper.FMODEventSystem FMODEventSystem
         {
             get { return SoundEnvironmentManagerBase.Instance.FMODEventSystem; }
         }

@@ -8,9 +8,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.Main.CounselingLogic.RealTimeData.Transitioning;
 using ProFit.Application.MVC;
-using ProFit.Controls.Graphs;
 using ProFit.Framework.Components;
 
 using Zenrovio.Shared.Controls.WPF;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ProFit.Application.Main.Patterns;
 using ProFit.Application.MVC;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.Main.Controls.ControlGroup;
 using System.Windows.Controls;
 
 namespace ProFit.Application.Main

@@ -13,14 +13,13 @@ using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.Tinnitus;
 using ProFit.Framework.Communications.Audiometer;
+using IAudiometerManager = ProFit.Framework.Communications.Audiometer.IAudiometerManager;
 using ProFit.Framework.Preferences.UserPreferences;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using ProFit.Controls.General.WPF;
 using Side = PRINOZO.Common.ComponentFramework.Data.Side;
 using System.Windows;
-using ProFit.Framework.Components.Patterns;
-using ProFit.Application.Main.Decorators;
 using ProFit.Application.Main.Patterns;
 
 namespace ProFit.Application.Main

@@ -138,6 +138,9 @@ public enum FittingGraphType
     VerificationReport,
 
     AcousticModelUpdated,
+
+    // 042: the graph type of a provider given none
+    Unspecified,
 }
 
 /// <summary>

@@ -7,8 +7,6 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Logging;
-using PRINOZO.Common.Utils.Threading.Tasks;
-using ProFit.Application.GlobalViews.Helpers.DispatcherExtensions;
 using ProFit.Application.GlobalViews.TopLevelView;
 using ProFit.Application.GlobalViews.VideoChat;
 using ProFit.Application.Main.Dialogs;

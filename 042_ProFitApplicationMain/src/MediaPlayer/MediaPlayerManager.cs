@@ -16,7 +16,6 @@ using System.Linq;
 using System.Windows.Automation;
 using System.Windows.Input;
 using System.Windows.Threading;
-using ProFitStringEnums = ProFit.Framework.Components.ProFitStringEnums;
 
 namespace ProFit.Application.Main.MediaPlayer
 {

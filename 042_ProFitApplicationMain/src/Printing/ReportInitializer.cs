@@ -1,5 +1,4 @@
 using ProFit.Application.MVC;
-using ProFit.Framework.Components.Preferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.Main.Directors.Wpf;

@@ -5,7 +5,6 @@ using ProFit.Application.FittingLogicCore.RealTime;
 using ProFit.Application.FittingViews;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
-using ProFit.Application.Main.Controllers;
 using ProFit.Framework.Components;
 using ProFit.DataTracking;
 using ProFit.DataTracking.DataTrackingObjects;

@@ -1,5 +1,4 @@
 using PRINOZO.Common.Extensions.System;
-using ProFit.Application.Main.FittingSession.TaskModels;
 using ProFit.Application.Main.StartFittingStateMachine.States;
 using PRINOZO.Common.ComponentFramework;
 using System;

@@ -10,7 +10,6 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.Main.StartFittingStateMachine.States;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
-using ProFit.Application.MVC.ViewModels.ApplicationWindowModels;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Exceptions;
 using ProFit.Framework.Communications.Interfaces;

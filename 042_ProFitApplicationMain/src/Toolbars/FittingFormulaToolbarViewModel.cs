@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ProFit.Application.MVC;
-using ProFit.Application.MVC.FittingModel;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingLogicCore.EventTransactions;
@@ -25,7 +24,6 @@ using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.ComponentFramework.Data.Compare;
 
 using ProFitStringEnums;
 

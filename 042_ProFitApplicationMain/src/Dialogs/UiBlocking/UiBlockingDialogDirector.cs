@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using ProFit.Application.Main.Directors;
-using ProFit.Application.Main.Utils;
 using ProFit.Application.MVC;
 using Zenrovio.Shared.Controls.WPF;
 

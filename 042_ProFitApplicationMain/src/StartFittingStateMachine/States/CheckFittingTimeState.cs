@@ -4,7 +4,6 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
 using ProFit.Framework.Communications;

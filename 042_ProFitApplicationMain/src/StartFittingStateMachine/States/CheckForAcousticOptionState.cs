@@ -10,7 +10,6 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingViews;

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using PRINOZO.Common.Logging;
-using PRINOZO.TeldeLia.Audiogram;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.HearingAid;

@@ -1,5 +1,4 @@
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.OfficeSystem;
 
 namespace ProFit.Application.Main.StartFittingStateMachine.States;

@@ -2,7 +2,6 @@ using PRINOZO.App.HearingAid;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using Nito.AsyncEx;
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.ModelHelpers.FittingConditions;
 using ProFit.Framework.Communications;

@@ -1,13 +1,11 @@
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.TeldeLia.DataAccess;
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.DiscoveryData;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.RemoteDeviceConnection;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.Interfaces;
 using ProFit.Framework.Utils;
 using ProFit.RemoteProgramming;
 using ProFit.RemoteProgramming.Interfaces;

@@ -1,4 +1,3 @@
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.ModelHelpers;
 using ProFit.Framework.Communications;

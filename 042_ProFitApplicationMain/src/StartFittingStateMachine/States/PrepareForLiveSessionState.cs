@@ -1,4 +1,3 @@
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.Framework.Communications;
 
 namespace ProFit.Application.Main.StartFittingStateMachine.States;

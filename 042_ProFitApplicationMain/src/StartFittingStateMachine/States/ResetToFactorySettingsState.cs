@@ -1,4 +1,3 @@
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using ProFit.Framework.Communications.Connection;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;

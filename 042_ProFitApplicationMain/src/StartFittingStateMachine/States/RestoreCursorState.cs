@@ -1,4 +1,3 @@
-using ProFit.Application.Main.StartFittingStateMachine.Interfaces;
 using Zenrovio.Shared.Controls.WPF;
 
 namespace ProFit.Application.Main.StartFittingStateMachine.States;

@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.TeldeLia.Helpers.Parameters;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
 using PRINOZO.VirtualFitting.Features.PatientInfo;

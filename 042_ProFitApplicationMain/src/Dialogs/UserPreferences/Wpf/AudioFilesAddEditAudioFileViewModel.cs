@@ -8,7 +8,6 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
     using System.Linq;
     using System.Windows.Input;
     using Microsoft.Win32;
-    using Behaviors;
     using Zenrovio.Shared.Framework.MVVM;
     using Framework.Components;
     using ProFit.Controls.CustomMessageCore;

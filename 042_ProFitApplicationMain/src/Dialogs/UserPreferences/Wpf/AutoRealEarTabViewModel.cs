@@ -11,8 +11,6 @@ using ProFit.Application.FittingViews.AutoRealEar.Gallavia;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.UserPreferences.Model;
-using ProFit.Framework.Preferences.UserPreferences.View;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;

@@ -7,7 +7,6 @@ using System.Text;
 using System.Windows;
 using System.Windows.Input;
 using Zenrovio.Shared.Framework.MVVM;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 
