@@ -204,8 +204,8 @@ namespace ProFit.Application.Main
                 {
                     // Real time is restarted for both sides, whichever sides were running before
                     // the switch.
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.LeftSide);
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.RightSide);
+                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Left);
+                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Right);
                 }
                 ProFitController.Instance.View.RestoreCursor(Zenrovio.Shared.Controls.WPF.CursorType.Busy);
             }

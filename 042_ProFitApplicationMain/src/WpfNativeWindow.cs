@@ -86,10 +86,10 @@ namespace ProFit.Application.Main
                         {
                             BasicLogManager.GetLogger("")
                                 .Info(
-                                    description: "Bug 165039. Inspire is minimized and we are trying to show a dialog. Attempting to restore the Inspire window ...");
+                                    message: "Bug 165039. Inspire is minimized and we are trying to show a dialog. Attempting to restore the Inspire window ...");
                             w.WindowState = WindowState.Normal;
                             BasicLogManager.GetLogger("")
-                                .Info(description: "Restore succeeded!");
+                                .Info(message: "Restore succeeded!");
                         }
                     }
 

@@ -67,6 +67,14 @@ namespace ProFit.Framework.Components
             return TranslatorInstance.GetString(stringKey);
         }
 
+        /// <summary>
+        /// An internal message string, looked up by its key's name.
+        /// </summary>
+        public static string GetString(ProFitStringEnums.ProFitStringInt enumKey)
+        {
+            return TranslatorInstance.GetString(enumKey.ToString());
+        }
+
         public static string GetNormalizedString(string stringKey)
         {
             return NormalizedTranslatorInstance.GetString(stringKey);

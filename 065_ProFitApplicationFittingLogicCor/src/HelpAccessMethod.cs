@@ -9,6 +9,11 @@ namespace ProFit.Application.FittingLogicCore
         /// </summary>
         Button,
         Menu,
-        Direct
+        Direct,
+
+        // 042: the ways the main application's windows and help entry points name
+        Normal,
+        HelpType,
+        TopLevelMenu,
     }
 }

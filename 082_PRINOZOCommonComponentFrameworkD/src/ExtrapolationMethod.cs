@@ -20,5 +20,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // Methods the cognitive acuity service (054) and the environmental detection generator (034) name: distinct members.
         ReturnZero,
         UsePointwisePiCalculatedValuesToEndsOfSpectrum,
+
+        // 042: edge values copied outward are the horizontal extension
+        Replicating = HorizontalExtension,
     }
 }

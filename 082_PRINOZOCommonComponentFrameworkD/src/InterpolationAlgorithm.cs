@@ -26,5 +26,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 065: PCHIP is the piecewise cubic Hermite interpolation
         PchipSpline = PiecewiseCubicHermiteInterpolation,
+
+        // 042: a straight line between the two neighbours is the linear interpolation
+        LineTwoNeighbours = Linear,
     }
 }

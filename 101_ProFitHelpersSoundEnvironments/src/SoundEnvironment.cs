@@ -15,5 +15,8 @@ namespace ProFit.Helpers.SoundEnvironments
         SoundCalibration = 5,
         HearingLossSimulator = 6,
         SpeechMapping = 7,
+
+        // 042: no environment is the undefined one
+        None = Undefined,
     }
 }

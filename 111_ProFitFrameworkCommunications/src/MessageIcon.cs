@@ -8,6 +8,9 @@ namespace ProFit.Framework.Communications
         Error,
         Warning,
         Exclamation,
-        None
+        None,
+
+        // 042: the icon the main application's message provider maps
+        Information,
     }
 }

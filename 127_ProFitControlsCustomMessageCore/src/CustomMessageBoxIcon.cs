@@ -16,5 +16,10 @@ namespace ProFit.Controls.CustomMessageCore
         Question,
         Stop,
         Warning,
+
+        // 042: members the main application's dialogs and prompts name
+        Critical,
+        CMB_INFORMATION,
+        Alert,
     }
 }

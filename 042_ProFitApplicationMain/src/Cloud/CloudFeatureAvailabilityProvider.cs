@@ -17,7 +17,7 @@ namespace ProFit.Application.Main.Cloud
             // Supported only when the configuration allows remote programming and the office
             // system is neither offline nor launched standalone.
             IsCloudRemoteProgrammingSupported = UIConfigurationManager
-                .SupportsUIConfigurationFeature(UIConfigurationFeature.RemoteProgrammingCapable)
+                .SupportsUIConfigurationFeature(UIConfigurationFeature.RemoteCloudProgramming)
                 && !OfficeSystem.OfficeSystemRoot.Instance.IsInOfflineMode
                 && !OfficeSystem.OfficeSystemRoot.Instance.IsLaunchedAsStandalone;
 

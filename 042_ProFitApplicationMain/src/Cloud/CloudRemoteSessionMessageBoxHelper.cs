@@ -22,12 +22,8 @@ public static class CloudRemoteSessionMessageBoxHelper
         var closeButton = UITranslator.GetString(ProFitStringKeys.OK);
 
         // The result is discarded, because this dialog offers only an OK button.
-        _ = SimpleCustomWpfMessageBox.ShowWithCustomButtons(supportMessage, problem, closeButton, leftBtnVisible: true,
-                                               icon: CustomMessageBoxIcon.Critical,
-                                               dontAskAgainText: "",
-                                               owner: null,
-                                               showDontAskAgain: false,
-                                               helpUrl: null);
+        _ = SimpleCustomWpfMessageBox.ShowWithCustomButtons(supportMessage, problem, closeButton, true,
+                                               CustomMessageBoxIcon.Critical);
     }
 
 	public static bool ShowEndRemoteSessionInitiationConfirmation()
@@ -124,13 +120,9 @@ public static class CloudRemoteSessionMessageBoxHelper
         var yes = yesButton ?? UITranslator.GetString(ProFitStringKeys.Yes);
         var no = noButton ?? UITranslator.GetString(ProFitStringKeys.No);
         var canceled = SimpleCustomWpfMessageBox.ShowWithCustomButtons(confirmation, title,
-                                                                       yes, leftBtnVisible: true,
-                                                                       no, rightBtnVisible: false,
-                                                                       icon: CustomMessageBoxIcon.None,
-                                                                       dontAskAgainText: "",
-                                                                       owner: null,
-                                                                       showDontAskAgain: false,
-                                                                       helpUrl: null);
+                                                                       yes, isButton1Default: true,
+                                                                       no, isButton2Default: false,
+                                                                       icon: CustomMessageBoxIcon.None);
         // The box returns the text of the clicked button, so confirmation means an ordinal match
         // with the yes text. Closing the box any other way counts as a refusal.
         return string.Equals(canceled, yes, StringComparison.Ordinal);
@@ -143,12 +135,8 @@ public static class CloudRemoteSessionMessageBoxHelper
     {
         var buttonText = UITranslator.GetString(ProFitStringKeys.OK);
         return SimpleCustomWpfMessageBox.ShowWithCustomButtons(error, title,
-                                                              buttonText, leftBtnVisible: true,
-                                                              icon: CustomMessageBoxIcon.Critical,
-                                                              dontAskAgainText: "",
-                                                              owner: null,
-                                                              showDontAskAgain: false,
-                                                              helpUrl: null);
+                                                              buttonText, true,
+                                                              CustomMessageBoxIcon.Critical);
     }
 
     #endregion

@@ -1,6 +1,7 @@
 using ProFit.Application.GlobalViews.Dialogs;
 using ProFit.Framework.WaveForm;
 using ProFit.Helpers.SoundEnvironments.FMOD;
+using FMODWrapper;
 
 namespace ProFit.Application.Main.MediaPlayer
 {

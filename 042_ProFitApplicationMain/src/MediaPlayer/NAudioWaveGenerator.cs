@@ -49,7 +49,7 @@ namespace ProFit.Application.Main.MediaPlayer
                 float[] sampleData = new float[Math.Max(1, audioFileReader.WaveFormat.SampleRate / 10)]; // .1 second samples
 
                 int numRead;
-                while ((numRead = audioFileReader.Read(sampleData, 0, sampleData.Length)) > 0)
+                while ((numRead = audioFileReader.Read(sampleData.AsSpan())) > 0)
                 {
                     var maximum = int.MinValue;
                     var minimum = int.MaxValue;

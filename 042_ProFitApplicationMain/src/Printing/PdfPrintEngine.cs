@@ -184,6 +184,19 @@ namespace ProFit.Application.Main.Printing
 		}
 
 		/// <summary>
+		/// The bitmap as a PDF image, handed over as PNG (the form this PDF library reads images in).
+		/// </summary>
+		private static XImage ToXImage(BitmapSource bitmapSource)
+		{
+			var encoder = new PngBitmapEncoder();
+			encoder.Frames.Add(BitmapFrame.Create(bitmapSource));
+			var pngStream = new MemoryStream();
+			encoder.Save(pngStream);
+			pngStream.Position = 0;
+			return XImage.FromStream(pngStream);
+		}
+
+		/// <summary>
 		/// Converts a stream of Bitmaps to an Stream of Pdf pages.
 		/// </summary>
 		/// <param name="bitmapSources">The bitmapSources to convert to pdf.</param>
@@ -203,7 +216,7 @@ namespace ProFit.Application.Main.Printing
 
 					using (XGraphics gfx = XGraphics.FromPdfPage(page))
 					{
-						using (XImage image = XImage.FromBitmapSource(bitmapSource))
+						using (XImage image = ToXImage(bitmapSource))
 						{
 							// Render the pages as is - consumers of the pdf file will need to select
 							// their own desired landscape/portrait rendering.

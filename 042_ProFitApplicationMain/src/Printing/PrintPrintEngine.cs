@@ -3,6 +3,7 @@ using ProFit.Application.Main.Managers;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;

@@ -3,6 +3,7 @@ using ProFit.Application.FittingViews.Reports;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;

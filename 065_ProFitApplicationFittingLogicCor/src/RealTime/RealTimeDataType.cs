@@ -10,6 +10,11 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         /// </summary>
         Input,
         Output,
-        InputAndGain
+        InputAndGain,
+
+        // 042: the display modes a real-time view item is named by
+        CurrentLevel,
+        Spectrum,
+        FrequencyTranslation,
     }
 }

@@ -196,7 +196,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
 
                                         SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringKeys.IDS_PRO_ERROR),
                                             UITranslator.GetString(ProFitStringKeys.IDS_PRO_USER_PREFERENCES_ERROR_INVALID_AUDIO_FILE),
-                                            Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+                                            Shared.Framework.MVVM.MessageBoxButtons.OK,
                                             CustomMessageBoxIcon.Information);
                                     }
                                 }
@@ -341,7 +341,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             SimpleCustomWpfMessageBox.Show(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.IDS_PRO_MEDIA_PLAYGROUND_ADD_AUDIO_MESSAGE_BOX),
                 displayName),
                UITranslator.GetString(ProFitStringKeys.IDS_PRO_MEDIA_PLAYGROUND_ADD_AUDIO_MESSAGE_BOX_TITLE),
-               Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+               Shared.Framework.MVVM.MessageBoxButtons.OK,
                CustomMessageBoxIcon.Information);
         }
 
@@ -390,7 +390,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
         {
             SimpleCustomWpfMessageBox.Show(message,
             UITranslator.GetString(ProFitStringKeys.IDS_PRO_WARNING),
-            Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+            Shared.Framework.MVVM.MessageBoxButtons.OK,
             CustomMessageBoxIcon.Warning);
         }
 

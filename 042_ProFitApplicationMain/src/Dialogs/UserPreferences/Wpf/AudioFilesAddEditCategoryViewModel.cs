@@ -176,7 +176,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             SimpleCustomWpfMessageBox.Show(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.IDS_PRO_USER_PREFERENCES_DUPLICATE_CATEGORY_NAME), 
                 categoryName),
                UITranslator.GetString(ProFitStringKeys.IDS_PRO_USER_PREFERENCES_DUPLICATE_CATEGORY_NAME_TITLE),
-               Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+               Shared.Framework.MVVM.MessageBoxButtons.OK,
                CustomMessageBoxIcon.Information);
         }
     }

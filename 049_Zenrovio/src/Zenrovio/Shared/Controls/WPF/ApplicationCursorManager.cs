@@ -41,6 +41,15 @@ namespace Zenrovio.Shared.Controls.WPF
         }
 
         /// <summary>
+        /// The latest request already shows over all those before it, so OverrideAll sets the
+        /// cursor as SetCursor(cursorType) does.
+        /// </summary>
+        public static void SetCursor(CursorType cursorType, CursorBehavior behavior)
+        {
+            SetCursor(cursorType);
+        }
+
+        /// <summary>
         /// Removes the latest request of this type and every request made after it; a type that
         /// was never set changes nothing.
         /// </summary>

@@ -19,6 +19,7 @@ namespace Zenrovio.Shared.Controls.WPF
 
         public static readonly DependencyProperty CaptionTextProperty = Register<string>(nameof(CaptionText), null);
         public static readonly DependencyProperty ShowCaptionTextProperty = Register(nameof(ShowCaptionText), true);
+        public static readonly DependencyProperty ShowTitleProperty = Register(nameof(ShowTitle), true);
         public static readonly DependencyProperty CaptionTextMarginProperty = Register(nameof(CaptionTextMargin), new Thickness());
         public static readonly DependencyProperty CaptionMenuMarginProperty = Register(nameof(CaptionMenuMargin), new Thickness());
         public static readonly DependencyProperty TitleMarginProperty = Register(nameof(TitleMargin), new Thickness());
@@ -53,6 +54,7 @@ namespace Zenrovio.Shared.Controls.WPF
         public bool ShowSystemMenu { get => (bool)GetValue(ShowSystemMenuProperty); set => SetValue(ShowSystemMenuProperty, value); }
         public string CaptionText { get => (string)GetValue(CaptionTextProperty); set => SetValue(CaptionTextProperty, value); }
         public bool ShowCaptionText { get => (bool)GetValue(ShowCaptionTextProperty); set => SetValue(ShowCaptionTextProperty, value); }
+        public bool ShowTitle { get => (bool)GetValue(ShowTitleProperty); set => SetValue(ShowTitleProperty, value); }
         public Thickness CaptionTextMargin { get => (Thickness)GetValue(CaptionTextMarginProperty); set => SetValue(CaptionTextMarginProperty, value); }
         public Thickness CaptionMenuMargin { get => (Thickness)GetValue(CaptionMenuMarginProperty); set => SetValue(CaptionMenuMarginProperty, value); }
         public Thickness TitleMargin { get => (Thickness)GetValue(TitleMarginProperty); set => SetValue(TitleMarginProperty, value); }
@@ -76,7 +78,12 @@ namespace Zenrovio.Shared.Controls.WPF
         /// </summary>
         public bool SupportsFadeAnimation { get; set; } = true;
 
-        public bool IsModal { get; private set; }
+        public bool IsModal { get; set; }
+
+        /// <summary>
+        /// Whether a modal window may dim what lies behind it; the style reads it.
+        /// </summary>
+        public bool IsModalBackgroundAllowed { get; set; } = true;
 
         /// <summary>
         /// Marks the window as shown modally: its owner is disabled while it shows.
