@@ -55,9 +55,9 @@ using ProFit.RemoteProgramming.Data.Interfaces;
 using ProFit.RemoteProgramming.Interfaces;
 using ProFit.RemoteProgramming.Utils;
 using ProFit.Resources.GlobalResources;
-using Zenrovio.ProFitSupport;
 using Zenrovio.Shared.Controls.WPF;
 using ProFitController = ProFit.Application.Main.ProFitController;
+using IBeginInvoke = ProFit.Framework.Components.IBeginInvoke;
 
 #pragma warning disable S101 // Types should be named in PascalCase
 
@@ -678,13 +678,13 @@ namespace ProFit.Application.Main
                 renewalCodePromptViewModel.PerformClose = delegate { dialog.PerformClose(); };
                 dialog.ShowDialog();
 
-                // OK and Retry continue the launch; Exit and Abort stop it. Any other result also
+                // OK and Retry continue the launch; Cancel (the licence or its grace period has ended) and Abort stop it. Any other result also
                 // continues.
                 if (renewalCodePromptViewModel.DialogResult == Shared.Framework.MVVM.DialogResult.OK || renewalCodePromptViewModel.DialogResult == Shared.Framework.MVVM.DialogResult.Retry)
                 {
                     // Continue to the main launch process
                 }
-                else if (renewalCodePromptViewModel.DialogResult == Shared.Framework.MVVM.DialogResult.Exit)
+                else if (renewalCodePromptViewModel.DialogResult == Shared.Framework.MVVM.DialogResult.Cancel)
                 {
                     // Stop the main launch process (caller will handle system exit)
                     return false;
@@ -810,7 +810,7 @@ namespace ProFit.Application.Main
         }
 
         #region Session Controller creation
-        public override FittingController CreateFittingController(SessionControllerBase parent, ICommunicationsServiceProvider commServices)
+        public override FittingController CreateFittingController(SessionControllerBase parent, ProFit.Framework.Communications.FittingInterfacesAndTypes.ICommunicationsServiceProvider commServices)
         {
             return new ProFitFittingController(parent, commServices);
         }

@@ -1,7 +1,6 @@
 using ProFit.Application.MVC;
 using ProFit.Helpers.SoundEnvironments;
 using ProFit.Helpers.SoundEnvironments.FMOD;
-using FMOD = FMODWrapper;
 
 namespace ProFit.Application.Main
 {
@@ -34,7 +33,7 @@ namespace ProFit.Application.Main
 
         #endregion
 
-        public static FMOD.FMODEventSystem FMODEventSystem
+        public static FMODWrapper.FMODEventSystem FMODEventSystem
         {
             get { return SoundEnvironmentManagerBase.Instance.FMODEventSystem; }
         }
@@ -205,8 +204,8 @@ namespace ProFit.Application.Main
                 {
                     // Real time is restarted for both sides, whichever sides were running before
                     // the switch.
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.LeftSide);
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.RightSide);
+                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Left);
+                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Right);
                 }
                 ProFitController.Instance.View.RestoreCursor(Zenrovio.Shared.Controls.WPF.CursorType.Busy);
             }

@@ -20,5 +20,10 @@ namespace ProFit.Controls.CustomMessageCore
         // 052: members the MVC controllers and models name
         BadOperation,
         Checkmark,
+
+        // 042: members the main application's dialogs and prompts name
+        Critical,
+        CMB_INFORMATION,
+        Alert,
     }
 }
