@@ -1,6 +1,5 @@
 using System;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.ProFitSupport;
 using ProFit.Application.MVC;
 using ProFit.Application.GlobalViews.Toast;
 using System.Linq;

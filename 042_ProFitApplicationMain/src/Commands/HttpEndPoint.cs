@@ -1,3 +1,5 @@
+using ProFit.Application.Main.Commands.Navigation;
+
 namespace ProFit.Application.Main.Commands
 {
     /// <summary>

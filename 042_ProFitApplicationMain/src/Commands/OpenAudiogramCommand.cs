@@ -1,13 +1,12 @@
 using ProFit.Application.Main.Commands;
+using ProFitStringEnums;
 using ProFit.Application.MVC;
 using ProFit.DataTracking;
 using ProFit.OfficeSystem;
 using ProFit.Framework.Components;
-using ProFit.Framework.UserMessage;
 using ProFit.Resources.GlobalResources;
 using System.Windows;
 using ProFit.Application.GlobalViews.Dialogs;
-using Zenrovio.Shared.Framework.Components.DialogService;
 using Zenrovio.Shared.Controls.WPF;
 
 namespace ProFit.Application.Main.Commands

@@ -3,8 +3,6 @@ using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Resources.GlobalResources;
 using ProFit.OfficeSystem;
-using ProFit.OfficeSystem.Data;
-using Zenrovio.ProFitSupport;
 using System;
 using ProFit.Framework.Configuration;
 

@@ -5,12 +5,10 @@ using System.Windows.Controls;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.ExperienceManager;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.Utility;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
-using Ft = ProFit.Application.FittingTools;
 using PRINOZO.Common.ComponentFramework.Data;
 using System;
 

@@ -3,7 +3,6 @@ using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.Utility;
 
 namespace ProFit.Application.Main.Directors
 {

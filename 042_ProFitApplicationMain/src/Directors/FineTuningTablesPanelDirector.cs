@@ -6,15 +6,10 @@ using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FittingGraphs;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.FineTuning.TablesView;
-using ProFit.Application.FittingTools;
-using ProFit.Application.FittingViews.Utility;
 using ProFit.Application.MVC;
-using ProFit.ControlsLibrary.General.WPF.Controls;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using PRINOZO.Common.ComponentFramework.Data;
-using WPFMCGraphControl;
-using WPFCurveList = ProFit.Application.FittingViews.FittingGraphs.WPFCurveList;
 
 namespace ProFit.Application.Main.Directors
 {

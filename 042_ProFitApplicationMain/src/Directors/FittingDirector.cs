@@ -1,6 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.FrequencyRangeSelection;
@@ -10,8 +10,6 @@ using ProFit.Application.Main.Dialogs;
 using ProFit.Application.Main.Patterns;
 using ProFit.Application.Main.Windows;
 using ProFit.Application.CounselingTools;
-using ProFit.Application.Main.Decorators;
-using ProFit.Application.Main.DataContextServices;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;

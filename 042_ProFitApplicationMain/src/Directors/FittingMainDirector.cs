@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenrovio.Shared.Framework.Components.WPF;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.FrequencyRangeSelection;
@@ -9,12 +8,10 @@ using ProFit.Application.GlobalViews;
 using ProFit.Application.MVC;
 using ProFit.Application.Main.Patterns;
 using ProFit.Application.Main.Windows;
-using ProFit.Application.Main.Decorators;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using System.ComponentModel.Composition;
-using ProFit.Application.Main.DataContextServices;
 
 namespace ProFit.Application.Main.Directors
 {

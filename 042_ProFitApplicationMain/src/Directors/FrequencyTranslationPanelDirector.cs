@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FrequencyTranslation;
-using ProFit.Application.FittingViews.Utility;
 using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
 using ProFit.Application.FittingLogicCore;

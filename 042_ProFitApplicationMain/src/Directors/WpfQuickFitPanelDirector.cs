@@ -1,10 +1,8 @@
 using System.ComponentModel.Composition.Hosting;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingTools;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.QuickFit;
-using ProFit.Application.FittingViews.Utility;
 using ProFit.Framework.Components;
 
 namespace ProFit.Application.Main.Directors

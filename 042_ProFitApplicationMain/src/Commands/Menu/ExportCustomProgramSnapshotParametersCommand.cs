@@ -1,9 +1,7 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Data.DeviceValueDefinitions;
 using Microsoft.Win32;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;
-using ProFit.Framework.UnhandledExceptions.ExtensionMethods;
 using Zenrovio.Shared.Framework.MVVM;
 using System;
 using System.Collections;

@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Application.GlobalViews.Toast;
-using ProFit.Application.Main.Misc.StartFittingTasks;
 using ProFit.Application.MVC;
 using ProFit.DataTracking;
 using ProFit.Framework.Communications;
@@ -9,7 +8,7 @@ using ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInformation
 using ProFit.Framework.Components;
 using ProFit.Resources;
 using System.Threading.Tasks;
-using static ProFit.Resources.Translator.ProFitStringEnums;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

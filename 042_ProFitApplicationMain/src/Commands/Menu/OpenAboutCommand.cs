@@ -1,6 +1,7 @@
 namespace ProFit.Application.Main.Commands.Menu
 {
     using Application.MVC;
+    using ProFitStringEnums;
     using Framework.Components;
     using Resources.GlobalResources;
 

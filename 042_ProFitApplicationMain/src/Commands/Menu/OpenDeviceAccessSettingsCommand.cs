@@ -3,7 +3,7 @@ using ProFit.Application.MVC;
 using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Resources;
-using ProFit.Resources.Translator;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

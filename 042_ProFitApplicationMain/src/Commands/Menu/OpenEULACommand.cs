@@ -1,6 +1,7 @@
 namespace ProFit.Application.Main.Commands.Menu
 {
     using Framework.Components;
+    using ProFitStringEnums;
     using Resources.GlobalResources;
     using Application.GlobalViews.Dialogs;
 

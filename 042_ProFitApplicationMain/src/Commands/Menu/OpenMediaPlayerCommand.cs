@@ -1,7 +1,7 @@
 using ProFit.Framework.Components;
 using ProFit.Application.Main.MediaPlayer;
 using ProFit.Resources;
-using ProFit.Resources.Translator;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

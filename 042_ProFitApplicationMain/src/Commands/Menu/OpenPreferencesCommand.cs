@@ -1,4 +1,5 @@
 using System;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

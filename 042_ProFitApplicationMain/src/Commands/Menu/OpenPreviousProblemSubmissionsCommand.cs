@@ -1,4 +1,5 @@
 using ProFit.Framework.UnhandledExceptions.ReportAProblem;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

@@ -1,7 +1,7 @@
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Resources;
-using static ProFit.Resources.Translator.ProFitStringEnums;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {

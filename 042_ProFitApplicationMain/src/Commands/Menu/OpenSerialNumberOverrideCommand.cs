@@ -1,7 +1,7 @@
 using ProFit.Application.GlobalViews.SerialNumberOverride;
 using ProFit.Framework.Components;
 using ProFit.Resources;
-using ProFit.Resources.Translator;
+using ProFitStringEnums;
 using System.Windows;
 
 namespace ProFit.Application.Main.Commands.Menu

@@ -1,7 +1,6 @@
 using PRINOZO.FCP.Programmers;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.MVC;
-using ProFit.Application.TechnicalToolbox.Views.ProgrammerTest;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Interfaces;
@@ -15,7 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
-using static ProFit.Resources.Translator.ProFitStringEnums;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {
@@ -32,7 +31,7 @@ namespace ProFit.Application.Main.Commands.Menu
 
         public override string Caption
         {
-            get { return $"{Framework.Components.UITranslator.GetString(Resources.Translator.ProFitStringEnums.ProFitStringKeys.ProFit_SetToShipMode)}..."; }
+            get { return $"{Framework.Components.UITranslator.GetString(ProFitStringKeys.ProFit_SetToShipMode)}..."; }
         }
 
         public override bool IsAvailableOutsideSupportedContext => true;

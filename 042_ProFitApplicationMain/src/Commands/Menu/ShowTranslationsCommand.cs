@@ -1,4 +1,3 @@
-using PRINOZO.Common.ComponentFramework.Utilities;
 using ProFit.Application.Main.Dialogs.ShowTranslations;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;

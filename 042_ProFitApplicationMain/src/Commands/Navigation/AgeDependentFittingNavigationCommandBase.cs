@@ -1,4 +1,4 @@
-using UTranslator = PRINOZO.Common.ComponentFramework.Locale.UITranslator;
+using UTranslator = ProFit.Framework.Components.UITranslator;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Application.GlobalViews.Utils;
 using ProFit.Application.GlobalViews.Navigation;

@@ -1,6 +1,6 @@
 using System.Linq;
 using System.Threading.Tasks;
-using ProFit.ProFitStringEnums;
+using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.GlobalViews.Utils;

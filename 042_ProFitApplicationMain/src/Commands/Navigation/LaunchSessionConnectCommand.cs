@@ -1,8 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
-using ProFit.ProFitStringEnums;
+using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
-using ProFit.Application.GlobalViews.Extensions;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.GlobalViews.Utils;
 using ProFit.Application.MVC;

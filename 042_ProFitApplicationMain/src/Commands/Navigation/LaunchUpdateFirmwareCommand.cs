@@ -1,15 +1,13 @@
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
 
-using ProFit.ProFitStringEnums;
+using ProFitStringEnums;
 
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.GlobalViews.Extensions;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.GlobalViews.Toast.ViewModels;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
-using ProFit.Application.MVC.Controllers.GlobalPreferences;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.DataTracking;
 using ProFit.Framework.Communications;

@@ -1,13 +1,11 @@
-using ProFit.ProFitStringEnums;
+using ProFitStringEnums;
 
 using System.Linq;
 using System.Threading.Tasks;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.GlobalViews.Extensions;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
-using ProFit.Application.MVC.Controllers.GlobalPreferences;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Connection;

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToAccessoriesCommand()
-            : base(MainViewIds.Control, FittingFeatures.ControlAccessory, FittingFeatures.ControlAccessoryControlDevice)
+            : base(FittingViewId.Accessories, FittingFeatures.ControlAccessory, FittingFeatures.ControlAccessoryControlDevice)
         {
         }
 

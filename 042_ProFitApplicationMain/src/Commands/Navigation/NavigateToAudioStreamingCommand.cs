@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToAudioStreamingCommand()
-            : base(MainViewIds.AudioStreaming, FittingFeatures.AudioStreaming)
+            : base(FittingViewId.AudioStreaming, FittingFeatures.AudioStreaming)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToAudiometerCommand()
-            : base(MainViewIds.Audiometer)
+            : base(FittingViewId.Audiometer)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToAutoFitCommand()
-            : base(MainViewIds.AutoFit, FittingFeatures.BlueTooth_UAF)
+            : base(FittingViewId.AutoFit, FittingFeatures.BlueTooth_UAF)
         {
         }
 

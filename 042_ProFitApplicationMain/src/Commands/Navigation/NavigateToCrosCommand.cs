@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToCrosCommand()
-            : base(MainViewIds.Cros, FittingFeatures.Cros)
+            : base(FittingViewId.CrosBiCros, FittingFeatures.Cros)
         {
         }
 

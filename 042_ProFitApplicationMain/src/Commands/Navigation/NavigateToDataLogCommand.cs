@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToDataLogCommand()
-            : base(MainViewIds.DataLog, FittingFeatures.DsDataLog)
+            : base(FittingViewId.DataLog, FittingFeatures.DsDataLog)
         {
         }
 

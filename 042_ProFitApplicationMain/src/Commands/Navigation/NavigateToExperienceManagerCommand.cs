@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToExperienceManagerCommand()
-            : base(MainViewIds.Emap)
+            : base(FittingViewId.Experience)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToFeedbackCancellerCommand()
-            : base(MainViewIds.NotchTuning, FittingFeatures.NotchTuning)
+            : base(FittingViewId.FeedbackCanceller, FittingFeatures.NotchTuning)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToFittingSummaryCommand()
-            : base(MainViewIds.FittingSummary)
+            : base(FittingViewId.FittingSummary)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToFrequencyLoweringCommand()
-            : base(MainViewIds.WxSpeech, FittingFeatures.WxSpeechPlus)
+            : base(FittingViewId.FrequencyLowering, FittingFeatures.WxSpeechPlus)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToHearingAidTestCommand()
-            : base(MainViewIds.HearingAidTest)
+            : base(FittingViewId.HearingAidTest)
         {
         }
 

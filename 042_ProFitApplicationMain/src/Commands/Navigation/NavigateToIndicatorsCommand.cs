@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToIndicatorsCommand()
-            : base(MainViewIds.Indicators)
+            : base(FittingViewId.Indicators)
         {
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Configuration;
 using System.Diagnostics;
 using System.Threading.Tasks;
-using ProFit.ProFitStringEnums;
+using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFit.DataTracking;

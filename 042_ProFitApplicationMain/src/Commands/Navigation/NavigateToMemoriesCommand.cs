@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToMemoriesCommand()
-            : base(MainViewIds.Memories)
+            : base(FittingViewId.Memories)
         {
         }
 

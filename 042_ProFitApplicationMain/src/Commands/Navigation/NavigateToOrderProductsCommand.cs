@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using ProFitStringEnums;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -10,9 +11,7 @@ using ProFit.DataTracking;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 using ProFit.OfficeSystem;
-using ProFit.OfficeSystem.Data;
 using ProFit.Resources.GlobalResources;
-using Zenrovio.ProFitSupport;
 using Zenrovio.Shared.Controls.WPF;
 using Newtonsoft.Json;
 using System.Configuration;

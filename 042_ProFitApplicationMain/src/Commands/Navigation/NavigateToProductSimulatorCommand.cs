@@ -1,4 +1,5 @@
 using ProFit.Application.MVC;
+using ProFitStringEnums;
 using ProFit.Resources.GlobalResources;
 using ProFit.Framework.Components;
 using ProFit.DataTracking;

@@ -1,4 +1,5 @@
 using System.Windows;
+using ProFitStringEnums;
 using ProFit.Resources.GlobalResources;
 using ProFit.Framework.Components;
 using ProFit.DataTracking;

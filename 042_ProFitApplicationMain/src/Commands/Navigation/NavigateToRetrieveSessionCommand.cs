@@ -1,4 +1,5 @@
 using ProFit.Application.MVC;
+using ProFitStringEnums;
 using ProFit.OfficeSystem;
 using System;
 using ProFit.Resources.GlobalResources;

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToSelfCheckCommand()
-            : base(MainViewIds.SelfCheck, FittingFeatures.SelfCheck)
+            : base(FittingViewId.SelfCheck, FittingFeatures.SelfCheck)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToSessionNotesCommand()
-            : base(MainViewIds.SessionNotes)
+            : base(FittingViewId.SessionNotes)
         {
         }
 

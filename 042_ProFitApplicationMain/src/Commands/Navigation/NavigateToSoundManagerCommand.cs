@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToSoundManagerCommand()
-            : base(MainViewIds.SoundManager)
+            : base(FittingViewId.SoundManager)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToSpeechMappingCommand()
-            : base(MainViewIds.SpeechMapping, FittingFeatures.SpeechMapping)
+            : base(FittingViewId.SpeechMapping, FittingFeatures.SpeechMapping)
         {
         }
 

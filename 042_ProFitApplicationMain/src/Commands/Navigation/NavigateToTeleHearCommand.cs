@@ -16,7 +16,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToTeleHearCommand()
-            : base(MainViewIds.TeleHear)
+            : base(FittingViewId.TeleHear)
         {
             // Subscribes only when the cloud provider exists and supports remote programming. If
             // support is absent at construction time, enable and disable changes are never

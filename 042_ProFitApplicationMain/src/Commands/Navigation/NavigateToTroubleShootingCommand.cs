@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToTroubleShootingCommand()
-            : base(MainViewIds.TroubleShooting)
+            : base(FittingViewId.Troubleshooting)
         {
         }
 

@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToUserControlsAssignUserControlsCommand()
-            : base(MainViewIds.UserControls)
+            : base(FittingViewId.UserControlsAssignUserControls)
         {
         }
 

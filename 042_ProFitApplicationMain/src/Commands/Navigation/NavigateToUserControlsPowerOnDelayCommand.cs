@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToUserControlsPowerOnDelayCommand()
-            : base(MainViewIds.UserControls_POD)
+            : base(FittingViewId.UserControlsPowerOnDelay)
         {
         }
 

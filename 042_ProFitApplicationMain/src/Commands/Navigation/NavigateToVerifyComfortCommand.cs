@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToVerifyComfortCommand()
-            : base(MainViewIds.VerifyComfort, FittingFeatures.VerifyAndComfort)
+            : base(FittingViewId.VerifyComfort, FittingFeatures.VerifyAndComfort)
         {
         }
 

@@ -1,6 +1,7 @@
 namespace ProFit.Application.Main.Commands.Tools
 {
     using Application.FittingLogicCore;
+    using ProFitStringEnums;
     using Application.MVC;
     using Framework.Components;
     using Resources.GlobalResources;
@@ -12,7 +13,6 @@ namespace ProFit.Application.Main.Commands.Tools
     using Application.FittingLogicCore.EventTransactions;
     using Framework.Preferences.UserPreferences;
     using Framework.Preferences.UserPreferencesLogicCore;
-    using Services;
     using Application.FittingLogicCore.SessionNotes;
     using Zenrovio.Shared.Framework.MVVM;
 

@@ -6,10 +6,9 @@ using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
-using Zenrovio.ProFitSupport.Framework.Components.SessionLogger;
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.Shared.Framework.Components;
 using System;
+using Shared.Framework.Components;
 using System.Collections.Generic;
 using System.ComponentModel.Composition.Hosting;
 using System.Linq;
@@ -17,7 +16,6 @@ using System.Windows;
 using System.Windows.Controls;
 using PRINOZO.VirtualFitting.Features.PresetLinking;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.VirtualFitting.HearingAid.ConfigurationData;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 
 namespace ProFit.Application.Main.Directors.Wpf

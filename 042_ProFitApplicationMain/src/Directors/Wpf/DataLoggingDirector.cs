@@ -5,16 +5,13 @@ using System.Text;
 using System.Windows;
 using Zenrovio.Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Exceptions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Controls.CustomMessageCore;
-using ProFit.Application.Main.Simulation;
 using ProFit.Application.MVC;
-using ProFit.Controls.General.WPF.CustomControls.RangedControls;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.Application.FittingViews.DataLogging;
@@ -25,9 +22,7 @@ using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using PRINOZO.Fitting.Services.DataLog;
 using System.Windows.Controls;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
-using PRINOZO.TeldeLia.Definition.ProductStructures.AccessoryUserSettings;
 using PRINOZO.Common.EAModel;
-using ProFit.Framework.Utils.Enums;
 using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Directors.Wpf

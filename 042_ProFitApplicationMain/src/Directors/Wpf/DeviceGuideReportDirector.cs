@@ -1,4 +1,3 @@
-using PRINOZO.Common.Collections;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
 using ProFit.Application.FittingLogicCore;
@@ -20,7 +19,6 @@ using ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserControls;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessories;
 using ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection;
-using ProFit.Application.Main.ViewStates;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;

@@ -14,7 +14,6 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using IndicatorViewModel = ProFit.Application.FittingViews.Indicators.IndicatorViewModel;
 
 namespace ProFit.Application.Main.Directors.Wpf
 {

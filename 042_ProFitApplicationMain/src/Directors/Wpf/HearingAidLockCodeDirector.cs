@@ -3,7 +3,6 @@ using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.HearingAidLockCode;
 using ProFit.Application.Main.Dialogs;
 using ProFit.DataTracking;
-using ProFit.Framework.Components.ManualCommandLibrary;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System.Windows;
 using ProFit.Framework.Components;

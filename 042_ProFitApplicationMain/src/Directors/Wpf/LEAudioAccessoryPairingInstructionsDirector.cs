@@ -6,9 +6,7 @@ using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.WirelessConfiguration;
 using ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.LEAudioAccessoryViews;
 using ProFit.Application.Main.Dialogs;
-using ProFit.Application.Main.Pairing;
 using ProFit.Application.MVC;
-using ProFit.Framework.Communications.Bluetooth;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
 

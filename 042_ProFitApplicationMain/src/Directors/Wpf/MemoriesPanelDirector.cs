@@ -5,7 +5,6 @@ using System.Windows.Controls;
 
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.Memories;
-using ProFit.Application.Java.Fitting;
 
 namespace ProFit.Application.Main.Directors.Wpf
 {

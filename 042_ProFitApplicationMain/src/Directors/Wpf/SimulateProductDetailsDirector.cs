@@ -1,7 +1,6 @@
 using ProFit.Application.GlobalViews.SimulateProducts.DetailView;
 using ProFit.Application.MVC;
 using System.Windows.Controls;
-using CommonProductsUtils = ProFit.Application.GlobalViews.SimulateProducts.CommonProductsUtils;
 
 namespace ProFit.Application.Main.Directors.Wpf
 {

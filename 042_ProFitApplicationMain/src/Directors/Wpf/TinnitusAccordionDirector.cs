@@ -6,10 +6,8 @@ using System.Windows.Controls;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.Overlay;
 using ProFit.Application.FittingViews.Tinnitus;
 using ProFit.Application.MVC;
-using ProFit.Framework.Communications.DataAccess;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 

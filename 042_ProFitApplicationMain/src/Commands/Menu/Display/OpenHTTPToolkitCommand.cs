@@ -1,7 +1,6 @@
 using ProFit.Application.Main.Windows;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
-using ProFit.Resources.TranslatorResource;
 using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu.Display

@@ -9,7 +9,6 @@ using Shared.Framework.MVVM;
 using ProFit.Application.FittingLogicCore.AutoFit;
 using System.Threading.Tasks;
 using System.Windows.Controls;
-using ProFit.Application.GlobalViews.Toast.ViewModel;
 using ProFit.Application.GlobalViews.Toast;
 
 namespace ProFit.Application.Main.Commands.Menu.Tools

@@ -1,13 +1,11 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
-using ProFit.Application.Debug;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.FeedbackCanceller.AcousticModelOptimization.ClearTalnomexBasedModeling;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Resources.GlobalResources;
-using ProFit.Resources.TranslatorResource;
 using ProFitStringEnums;
 using Shared.Framework.MVVM;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
-using ProFit.Resources.TranslatorResource;
 using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu.Tools

@@ -1,9 +1,7 @@
 using PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.Enums;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.Features;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
-using ProFit.Resources.TranslatorResource;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
 using System;
