@@ -53,5 +53,18 @@ namespace ProFit.Resources.GlobalResources
         // 065: its names (bone conduction points; tinnitus at most read-only)
         ShowBoneConductionThresholds = UseBCAudiogramPointsByDefault,
         Tinnitus = TinnitusReadOnly,
+
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; None and the TeleHear portal take the next numbers)
+        None = 39,
+        UITeleHearPortalAccess = 40,
+        DSLv5InstrumentSupport = AboutDSLv5,
+        Help = InspireHelp,
+        OnDemand = AudiologyOnDemand,
+        ProFitAiAssistant = GenAIProFitAssistant,
+        UIConfigurationFeatureScifMode = ScifMode,
+        UIOrderOnlineAccess = OnlineOrdering,
+        UIResourcesAccess = Resources,
+        UIServiceRequestAccess = ServiceRequest,
+        ZenrovioRx = SmartphoneCompatibility,
     }
 }

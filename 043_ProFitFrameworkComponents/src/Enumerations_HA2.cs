@@ -35,6 +35,17 @@ namespace ProFit.Framework.Components
         /// </summary>
         AllInternal = All & ~(NavigationExternal | MenuHelp),
         AllInternalExcludingClose = AllInternal & ~Close,
+
+        // 042 Commands/Directors: names the commands and directors use (None is Undefined; the rest take the next free bits)
+        None = Undefined,
+        GeneralNavigationCommands = 0x2000,
+        NavigateAway = 0x4000,
+        FittingAction = 0x8000,
+        AllwaysEnabled = 0x10000,
+        Window = 0x20000,
+        ShowMenu = 0x40000,
+        NeedsAudiogram = 0x80000,
+        LiveFitting = 0x100000,
     }
 
     public enum FittingSessionType

@@ -3337,4 +3337,12 @@ public enum ProFitStringKeys
     sOptionChangeContinueDataWarningOKButton,
     sOptionChangeContinueUndoDataWarningCancelButton,
     sOptionChangeFittingOptionDataWarningTitle,
+
+    // 042 Commands/Directors: names the commands and directors use (keys no translation file gives)
+    TPST_Button_TalnoMex,
+    TPST_DslIOTitle,
+    TPST_EnvmSoundFormScreen_EnvmFrmTitle2,
+    TPST_FittingFormulaConflictTitle,
+    TPST_Information,
+    TPST_RightClickTalnomexModeText,
 }

@@ -6,6 +6,14 @@ namespace ProFit.Application.MVC
     public enum SelectionViewType
     {
         HASelect,
-        HADetails
+        HADetails,
+
+        // 042 Commands/Directors: names the commands and directors use (HearingAidSelection is HASelect; the rest take the next numbers)
+        BookStyleSelection,
+        InitialView,
+        OrderPromptView,
+        SelectAid,
+        SelectRimConfiguration,
+        HearingAidSelection = HASelect,
     }
 }

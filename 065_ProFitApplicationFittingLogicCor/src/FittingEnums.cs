@@ -138,6 +138,19 @@ public enum FittingGraphType
     VerificationReport,
 
     AcousticModelUpdated,
+
+    // 042 Commands/Directors: names the commands and directors use (Normal is Standard, AcousticModelUpdate is AcousticModelUpdated; the rest take the next numbers)
+    AdjustmentBinding,
+    AutoFitPrescription,
+    Combined,
+    Gain,
+    MaxStableGain,
+    REM,
+    SFilterGraph,
+    TCG,
+    VerifyLoudness,
+    Normal = Standard,
+    AcousticModelUpdate = AcousticModelUpdated,
 }
 
 /// <summary>

@@ -37,5 +37,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         SchoolAge,
         PediatricAdaptive,
         PediatricOneTouch,
+
+        // 042 Commands/Directors: names the commands and directors use (the pediatric subtitles' age groups)
+        InfantAgeGroup = Infant,
+        PediatricAgeGroup = Pediatric,
+        GeriatricAgeGroup = GeriatricAdult,
     }
 }

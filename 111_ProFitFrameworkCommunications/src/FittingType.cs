@@ -38,5 +38,14 @@ namespace ProFit.Framework.Communications
         LiveSpeechMapping,
         LiveNoBtst,
         LiveFastSpeechMapping,
+
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; the rest take the next numbers)
+        Monaural,
+        PaperLess,
+        Interpretation,
+        FW = UpdateFirmware,
+        FWT = UpdateTier,
+        RESET_TO_FACTORY_PROGRAM = ResetToFactorySettings,
+        CA = SessionConnect,
     }
 }
