@@ -22,6 +22,21 @@ namespace ProFit.DataTracking
             Track(DataTrackingConstants.FEATURE__TOAST_ACTION_TAKEN, (DataTrackingConstants.KEY__TOAST_ACTION, action));
         }
 
+        public static void TrackToastDiscoveredDevices(int count)
+        {
+            Track(DataTrackingConstants.FEATURE__TOAST, (DataTrackingConstants.KEY__TOAST_DISCOVERED_DEVICES, count.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        public static void TrackToastDiscoveredLegacyDevices(int count)
+        {
+            Track(DataTrackingConstants.FEATURE__TOAST, (DataTrackingConstants.KEY__TOAST_DISCOVERED_LEGACY_DEVICES, count.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        public static void TrackToastDisplayedProgrammerCount(int count)
+        {
+            Track(DataTrackingConstants.FEATURE__TOAST, (DataTrackingConstants.KEY__TOAST_DISPLAYED_PROGRAMMERS, count.ToString(CultureInfo.InvariantCulture)));
+        }
+
         public static void ResetToFactorySource(string source)
         {
             Track(DataTrackingConstants.FEATURE__RESET_TO_FACTORY, (DataTrackingConstants.KEY__RESET_TO_FACTORY_SOURCE, source));

@@ -54,9 +54,10 @@ namespace ProFit.Resources.GlobalResources
         ShowBoneConductionThresholds = UseBCAudiogramPointsByDefault,
         Tinnitus = TinnitusReadOnly,
 
-        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; None and the TeleHear portal take the next numbers)
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; None, the TeleHear portal and the wireless certificates take the next numbers)
         None = 39,
         UITeleHearPortalAccess = 40,
+        WirelessCertificates = 41,
         DSLv5InstrumentSupport = AboutDSLv5,
         Help = InspireHelp,
         OnDemand = AudiologyOnDemand,

@@ -95,5 +95,11 @@ namespace ProFit.Framework.Components
 
         // 065 (Managers): the real-time manager's name for both sides (its resume side)
         Monaural = Binaural,
+
+        // 042 Commands/Directors: names the commands and directors use (halves are the sides; FittingSelf takes the next number)
+        FittingSelf = 6,
+        LeftHalf = Left,
+        RightHalf = Right,
+        LeftAndRight = Binaural,
     }
 }

@@ -3345,4 +3345,16 @@ public enum ProFitStringKeys
     TPST_FittingFormulaConflictTitle,
     TPST_Information,
     TPST_RightClickTalnomexModeText,
+
+    // 042 Directors: keys the directors read under another version's key class (PM2ProFitStringConversion)
+    UIMessages_AudiogramSelectedShowsPatientIsGeriatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_AudiogramSelectedShowsPatientIsInfantAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_AudiogramSelectedShowsPatientIsPediatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_Geriatric,
+    UIMessages_IncompatibleCircuits,
+    UIMessages_IncompatibleMemories,
+    UIMessages_Infant,
+    UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning,
+    UIMessages_Pediatric,
+    UI_FunctionTitlebar_Main,
 }

@@ -47,7 +47,10 @@ namespace ProFit.Application.MVC
         /// <summary>
         /// The hearing loss simulator
         /// </summary>
-        HearingLossSimulator
+        HearingLossSimulator,
+
+        // 042 Commands/Directors: names the commands and directors use
+        CounselingTools = 1,
     }
 
     /// <summary>
@@ -60,7 +63,10 @@ namespace ProFit.Application.MVC
         DoNothing,
         Dispose,
         Close,
-        CloseAndDispose
+        CloseAndDispose,
+
+        // 042 Commands/Directors: names the commands and directors use
+        ExplicitCall = 5,
     }
 
     /// <summary>

@@ -9,6 +9,10 @@ namespace ProFit.Application.MVC
     {
         Failed,
         Cancelled,
-        Succeeded
+        Succeeded,
+
+        // 042 Commands/Directors: names the commands and directors use (another version's names of the declared states)
+        Success = Succeeded,
+        TaskCanceled = Cancelled,
     }
 }

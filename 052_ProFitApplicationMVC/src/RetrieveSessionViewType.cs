@@ -6,5 +6,9 @@ namespace ProFit.Application.MVC
     public enum RetrieveSessionViewType
     {
         Standard,
+
+        // 042 Commands/Directors: names the commands and directors use (the one retrieve-session view)
+        Default = Standard,
+        RetrieveSession = Standard,
     }
 }

@@ -5,6 +5,9 @@ namespace ProFit.Application.MVC
     /// </summary>
     public enum WelcomeViewType
     {
-        Standard = 0
+        Standard = 0,
+
+        // 042 Commands/Directors: names the commands and directors use (the one welcome view)
+        WelcomeView = Standard,
     }
 }

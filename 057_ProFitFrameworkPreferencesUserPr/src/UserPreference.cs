@@ -187,6 +187,12 @@ namespace ProFit.Framework.Preferences.UserPreferences
         FormulaNALR = FittingFormulaNALR,
         DefaultFormula = DefaultFittingFormula,
         ShowFFNL2 = FittingFormulaNALNL2,
-        ShowFFNL3 = FittingFormulaNALNL3
+        ShowFFNL3 = FittingFormulaNALNL3,
+
+        // 042 Commands/Directors: names the commands and directors use (no file gives their numbers: next after the highest)
+        ConnectionType = 118,
+        UseRealEarFile = 119,
+        UserInterfaceExperience = 120,
+        RightClickTalnomexInformationMessageDisplayed = 121,
     }
 }

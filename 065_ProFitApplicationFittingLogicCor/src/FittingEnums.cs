@@ -65,6 +65,10 @@ public enum BestFitMode
     /// during the remaining Best Fit operations.
     /// </summary>
     ExitTestModeDuringRead,
+
+    // 042 Commands/Directors: names the commands and directors use
+    DSLio = 8,
+    GainsAndGlobalGain = 9,
 }
 
 /// <summary>
@@ -87,6 +91,11 @@ public enum BestFitPromptConditions : byte
     /// Both bits set, which equals 3.
     /// </summary>
     ManualAndAutomaticGainAcclimation = ManualGainAcclimation | AutomaticGainAcclimation,
+
+    // 042 Commands/Directors: names the commands and directors use
+    OboardEudl = 0x4,
+    PromptForBestFitOverwriteIfAlreadyPerformed = 0x8,
+    PromptForTargetAvailability = 0x10,
 }
 
 /// <summary>
@@ -166,6 +175,12 @@ public enum FittingInstrumentSource
 
     // 065: no source
     None = Unknown,
+
+    // 042 Commands/Directors: names the commands and directors use (an aid through a programmer is live; the rest take the next numbers)
+    LocalSurrogate = 5,
+    OfflineFile = 6,
+    SProgrammer = Live,
+    Aid = Live,
 }
 
 /// <summary>

@@ -45,5 +45,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Rx = Receiver,
         Bicros = Receiver,
         MonoAural = HearingAidOnly,
+
+        // 042 Commands/Directors: names the commands and directors use
+        RemoteTransmitter = 21,
+        LeftTransmitter = 22,
     }
 }

@@ -46,5 +46,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         REM = RealEar,
         RealEarResponse = RealEar,
         Test,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Normal = 11,
+        Speckmeca = 12,
     }
 }

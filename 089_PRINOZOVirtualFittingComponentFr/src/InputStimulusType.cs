@@ -35,5 +35,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         On,
         OutputTarget,
         Rainier,
+
+        // 042 Commands/Directors: names the commands and directors use
+        NoInput = Off,
     }
 }

@@ -8,5 +8,8 @@ namespace ProFit.Application.FittingViews
 		/// </summary>
 		GraphContextMenu,
 		UpperGraphsControl,
+
+		// 042 Commands/Directors: names the commands and directors use (the graph control bar is the upper graphs' control)
+		GraphControlBarMenu = UpperGraphsControl,
 	}
 }

@@ -7,6 +7,9 @@ namespace ProFit.Framework.Communications
     {
         FittingWaitDialog,
         CommBusyWaitDialog,
-        NoMessageWaitDialog
+        NoMessageWaitDialog,
+
+        // 042 Commands/Directors: names the commands and directors use
+        ProgrammerTest = 3,
     }
 }

@@ -17,5 +17,8 @@ namespace PRINOZO.App.HearingAid
         IncompatibleCrosStyle = 6,
         IncompatibleCrosDirectionality = 7,
         IncompatibleInwardFacingMicrophone = 8,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Ok = Compatible,
     }
 }

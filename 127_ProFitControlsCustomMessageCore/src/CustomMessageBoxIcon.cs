@@ -16,5 +16,8 @@ namespace ProFit.Controls.CustomMessageCore
         Question,
         Stop,
         Warning,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Battery_20 = 9,
     }
 }

@@ -7,6 +7,10 @@ namespace ProFit.Framework.UnhandledExceptions.ReportAProblem
     {
         ExperiencingAnIssue,
         LogFilesSent,
-        PreviousSubmissions
+        PreviousSubmissions,
+
+        // 042 Commands/Directors: names the commands and directors use (the first step is the problem's details; the contact step takes the next number)
+        SubmissionContactDetails = 3,
+        ProblemDetails = ExperiencingAnIssue,
     }
 }

@@ -1,4 +1,5 @@
 using ProFit.OfficeSystem;
+using ProFit.Framework.Components;
 using ProFit.Application.MVC;
 
 namespace ProFit.Application.Main.Commands

@@ -1,4 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
+using ProFitStringEnums;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews;
@@ -133,11 +134,11 @@ namespace ProFit.Application.Main.Directors
             // Spans two grid rows of the host layout.
             Grid.SetRowSpan(FittingScreenView, 2);
 
-            _circuitsIncompatibleContent = CreateFullScreenTextBlock(UITranslator.GetString(PM2ProFitStringConversion.UIMessages_IncompatibleCircuits));
+            _circuitsIncompatibleContent = CreateFullScreenTextBlock(UITranslator.GetString(ProFitStringKeys.UIMessages_IncompatibleCircuits));
             _nonFittingGraphCircuitsIncompatibleContent = new IncompatibleCircuitsView();
-            _memoriesIncompatibleContent = CreateFullScreenTextBlock(UITranslator.GetString(PM2ProFitStringConversion.UIMessages_IncompatibleMemories));
+            _memoriesIncompatibleContent = CreateFullScreenTextBlock(UITranslator.GetString(ProFitStringKeys.UIMessages_IncompatibleMemories));
             _nonFittingGraphMemoriesIncompatibleContent = new IncompatibleMemoriesView();
-            _musicFineTuningNotSupportedContent = CreateFullScreenTextBlock(UITranslator.GetString(PM2ProFitStringConversion.UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning));
+            _musicFineTuningNotSupportedContent = CreateFullScreenTextBlock(UITranslator.GetString(ProFitStringKeys.UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning));
             ForceDirectorToListenToInstrumentChanged();
 
             _PopulatedMainAppForm = true;
@@ -875,15 +876,15 @@ namespace ProFit.Application.Main.Directors
         /// </summary>
         static Dictionary<PatientAgeGroup, string> PediatricSubTitles = new Dictionary<PatientAgeGroup, string>
         {
-            { PatientAgeGroup.InfantAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_Infant) },
-            { PatientAgeGroup.PediatricAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_Pediatric) },
-            { PatientAgeGroup.GeriatricAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_Geriatric) }
+            { PatientAgeGroup.InfantAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_Infant) },
+            { PatientAgeGroup.PediatricAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_Pediatric) },
+            { PatientAgeGroup.GeriatricAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_Geriatric) }
         };
         static Dictionary<PatientAgeGroup, string> PediatricSubTitleToolTips = new Dictionary<PatientAgeGroup, string>
         {
-            { PatientAgeGroup.InfantAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_AudiogramSelectedShowsPatientIsInfantAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) },
-            { PatientAgeGroup.PediatricAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_AudiogramSelectedShowsPatientIsPediatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) },
-            { PatientAgeGroup.GeriatricAgeGroup, UITranslator.GetString(PM2ProFitStringConversion.UIMessages_AudiogramSelectedShowsPatientIsGeriatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) }
+            { PatientAgeGroup.InfantAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_AudiogramSelectedShowsPatientIsInfantAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) },
+            { PatientAgeGroup.PediatricAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_AudiogramSelectedShowsPatientIsPediatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) },
+            { PatientAgeGroup.GeriatricAgeGroup, UITranslator.GetString(ProFitStringKeys.UIMessages_AudiogramSelectedShowsPatientIsGeriatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen) }
         };
 
         protected class DataContextAndAssociatedServiceProvider

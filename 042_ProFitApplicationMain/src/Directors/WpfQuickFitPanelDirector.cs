@@ -1,3 +1,4 @@
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FittingGraphs;

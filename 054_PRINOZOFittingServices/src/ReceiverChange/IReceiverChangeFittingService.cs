@@ -19,7 +19,10 @@ namespace PRINOZO.Fitting.Services.ReceiverChange
 
         // The names the receiver change gives the same two results.
         Unchanged = FullyCompatible,
-        Changed = InvalidFeatureAndServices
+        Changed = InvalidFeatureAndServices,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Invalid = InvalidFeatureAndServices,
     }
 
     public interface IReceiverChangeFittingService : IFittingService

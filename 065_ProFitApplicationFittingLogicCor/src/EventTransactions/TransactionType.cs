@@ -61,5 +61,9 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         /// unused power of two.
         /// </summary>
         AllExceptSessionNotes = FittingDataChangedSupression | Dormerex2EventSupression | Undo,
+
+        // 042 Commands/Directors: names the commands and directors use
+        ClearAutoRealEar = 0x10,
+        AutoLooping = 0x20,
     }
 }

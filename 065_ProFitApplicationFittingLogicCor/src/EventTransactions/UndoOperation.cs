@@ -20,5 +20,8 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         /// If a someone records data at some point in the long running task, but decides to roll it back, we will push this event onto the stack for noting.
         /// </summary>
         Rollback,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Cancel = 3,
     }
 }

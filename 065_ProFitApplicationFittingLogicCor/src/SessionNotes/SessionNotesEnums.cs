@@ -593,6 +593,11 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         FittingRestoreDefaults,
         FittingRestoreHearingAid,
         FittingRestoreEnvironment,
+
+        // 042 Commands/Directors: names the commands and directors use
+        MeasuredRealEar = 145,
+        REM_ContinueWithPriorResults = 146,
+        REM_FromUnaidedRealEarWizard = 147,
     }
 
     /// <summary>

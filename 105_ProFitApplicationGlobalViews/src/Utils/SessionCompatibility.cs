@@ -11,5 +11,8 @@ namespace ProFit.Application.GlobalViews.Utils
         IncompatibleCros,
         SwapFit,
         SessionConnect,
+
+        // 042 Commands/Directors: names the commands and directors use
+        SideCompatible_StyleIncompatible = 4,
     }
 }

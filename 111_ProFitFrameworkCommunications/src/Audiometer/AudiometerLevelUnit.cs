@@ -16,5 +16,8 @@ namespace ProFit.Framework.Communications.Audiometer
 
         // 065: its spelling of HL
         HLdB = HL,
+
+        // 042 Commands/Directors: names the commands and directors use
+        DbHL = HL,
     }
 }

@@ -33,7 +33,7 @@ namespace ProFit.Application.Main.Commands.Menu
         /// </summary>
         protected override GraphDisplayModeChange DisplayMode =>
             new GraphDisplayModeChange(
-                graphDisplayType: GraphDisplayType.FrequencyGain,
-                couplerMode: CouplerMode.Acoustic);
+                graphDisplayTypeChange: GraphDisplayType.FrequencyGain,
+                couplerChange: CouplerMode.Acoustic);
     }
 }

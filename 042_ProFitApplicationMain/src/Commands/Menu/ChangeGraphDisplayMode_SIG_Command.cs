@@ -33,7 +33,7 @@ namespace ProFit.Application.Main.Commands.Menu
         /// </summary>
         protected override GraphDisplayModeChange DisplayMode =>
             new GraphDisplayModeChange(
-                graphDisplayType: GraphDisplayType.FrequencyGain,
-                couplerMode: CouplerMode.Speckmeca);
+                graphDisplayTypeChange: GraphDisplayType.FrequencyGain,
+                couplerChange: CouplerMode.Speckmeca);
     }
 }

@@ -33,7 +33,7 @@ namespace ProFit.Application.Main.Commands.Menu
         /// </summary>
         protected override GraphDisplayModeChange DisplayMode =>
             new GraphDisplayModeChange(
-                graphDisplayType: GraphDisplayType.FrequencyOutput,
-                couplerMode: CouplerMode.Speckmeca);
+                graphDisplayTypeChange: GraphDisplayType.FrequencyOutput,
+                couplerChange: CouplerMode.Speckmeca);
     }
 }

@@ -28,8 +28,8 @@ namespace ProFit.Application.Main.Commands.Menu
         /// </summary>
         protected override GraphDisplayModeChange DisplayMode =>
             new GraphDisplayModeChange(
-                graphDisplayType: GraphDisplayType.FrequencyGain,
-                showingDeviceGain: true);
+                graphDisplayTypeChange: GraphDisplayType.FrequencyGain,
+                showDeviceGain: true);
 
         /// <summary>
         /// Gets the new display mode.
@@ -41,8 +41,8 @@ namespace ProFit.Application.Main.Commands.Menu
             // Execute both call this, so each evaluates against the current IsChecked. IsChecked
             // itself still compares against DisplayMode, where device gain is always true.
             return new GraphDisplayModeChange(
-                graphDisplayType: GraphDisplayType.FrequencyGain,
-                showingDeviceGain: !this.IsChecked);
+                graphDisplayTypeChange: GraphDisplayType.FrequencyGain,
+                showDeviceGain: !this.IsChecked);
         }
     }
 }

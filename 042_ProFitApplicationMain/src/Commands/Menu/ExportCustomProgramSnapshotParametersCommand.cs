@@ -1,4 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
+using Shared.Framework.MVVM;
 using Microsoft.Win32;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;

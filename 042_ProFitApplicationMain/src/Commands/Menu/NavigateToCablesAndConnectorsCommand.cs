@@ -1,6 +1,7 @@
 namespace ProFit.Application.Main.Commands.Menu
 {
     using Framework.Components;
+    using Shared.Framework.MVVM;
     using ProFitStringEnums;
     using Framework.Configuration;
     using Resources.GlobalResources;

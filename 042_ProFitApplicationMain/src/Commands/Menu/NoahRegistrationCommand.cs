@@ -1,4 +1,5 @@
 using ProFit.Controls.CustomMessageCore;
+using Shared.Framework.MVVM;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.OfficeSystem.Noah4;

@@ -41,7 +41,7 @@ namespace ProFit.Application.Main.Commands.Menu
         /// wireless certificates.
         /// </summary>
         public override bool IsAvailable => DeviceAccessSettingsViewModel.UnrestrictedReadRuleEnabled()
-            || GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(GlobalResources.UIConfigurationFeature.WirelessCertificates);
+            || Resources.GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(Resources.GlobalResources.UIConfigurationFeature.WirelessCertificates);
 
         public override bool CanExecute(object parameter)
         {

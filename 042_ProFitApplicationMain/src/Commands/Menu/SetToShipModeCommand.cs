@@ -1,4 +1,5 @@
 using PRINOZO.FCP.Programmers;
+using Shared.Framework.MVVM;
 using ProFit.Application.GlobalViews.Toast;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;

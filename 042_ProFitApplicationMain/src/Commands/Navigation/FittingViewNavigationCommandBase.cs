@@ -12,7 +12,7 @@ namespace ProFit.Application.Main.Commands.Navigation
 
         public abstract FittingViewType ViewType { get; }
 
-        public FittingViewNavigationCommandBase(FittingViewId viewId, FittingFeatures[] fittingFeatures)
+        public FittingViewNavigationCommandBase(FittingViewId viewId, params FittingFeatures[] fittingFeatures)
         {
             ViewId = viewId;
             _featuresToCheck = fittingFeatures;

@@ -1,4 +1,5 @@
 using Zenrovio.Shared.Controls.WPF;
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 
 using ProFitStringEnums;

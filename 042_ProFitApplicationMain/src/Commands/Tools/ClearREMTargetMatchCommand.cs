@@ -1,6 +1,7 @@
 namespace ProFit.Application.Main.Commands.Tools
 {
     using Application.FittingLogicCore;
+    using Shared.Framework.MVVM;
     using ProFitStringEnums;
     using Application.MVC;
     using Framework.Components;

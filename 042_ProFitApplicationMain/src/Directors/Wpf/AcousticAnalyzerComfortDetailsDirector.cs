@@ -22,7 +22,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 
 
         public AcousticAnalyzerComfortDetailsDirector(WPFFittingDialog parentDialog)
-            : base(parentDialog, false)
+            : base(parentDialog)
         {
             // A way to identify view in process dump (for GCP Multi-monitor Detection)
             parentDialog.SetValue(AutomationProperties.AutomationIdProperty, "EnvironmentManagerComfortDialog");

@@ -1,4 +1,5 @@
 using System;
+using ProFitStringEnums;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Globalization;
@@ -52,7 +53,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             get
             {
-                return UITranslator.GetString(PM2ProFitStringConversion.UI_FunctionTitlebar_Main);
+                return UITranslator.GetString(ProFitStringKeys.UI_FunctionTitlebar_Main);
             }
         }
 

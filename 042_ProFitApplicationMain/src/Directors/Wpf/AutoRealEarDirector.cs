@@ -116,7 +116,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             if (_initialTargetLevelMediumIsNone)
             {
                 _targetTabUserPreferencesFacade.TargetLevelMedium = 65;
-                UserPreferencesManagerProxy.Manager.CommitPendingUpdates();
+                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
             }
 
             _transactionContext = new EventTransactionContext(TransactionType.AutoLooping);
@@ -211,7 +211,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             if (_initialTargetLevelMediumIsNone)
             {
                 _targetTabUserPreferencesFacade.TargetLevelMedium = -1;
-                UserPreferencesManagerProxy.Manager.CommitPendingUpdates();
+                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
             }
 
             // Per-side containers are disposed even for sides never created, so both Pair entries

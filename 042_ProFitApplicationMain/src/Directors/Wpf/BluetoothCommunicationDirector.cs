@@ -1,4 +1,5 @@
 using ProFit.Controls.CustomMessageCore;
+using Shared.Framework.MVVM;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.BluetoothCommunication;
 using ProFit.Application.MVC;
@@ -27,7 +28,7 @@ namespace ProFit.Application.Main.Directors.Wpf
                         UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.FittingBothEarsNotSupportedByDeviceText) :
                     UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.FittingOneEarNotSupportedByDeviceText),
                     UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.FittingFeatureNotSupportedText),
-                    Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.Ok,
+                    MessageBoxButtons.Ok,
                     CustomMessageBoxIcon.Information);
 
                 // In the aborted case _view and _viewModel remain null; Hide checks for this.

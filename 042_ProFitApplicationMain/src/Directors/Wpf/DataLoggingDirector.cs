@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Shared.Framework.MVVM;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Text;

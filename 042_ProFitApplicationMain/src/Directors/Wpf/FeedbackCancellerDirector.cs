@@ -1,4 +1,5 @@
 using System;
+using Shared.Framework.MVVM;
 using System.ComponentModel.Composition.Hosting;
 using System.Windows;
 using PRINOZO.Common.ComponentFramework.Data;

@@ -258,7 +258,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             // Sides that FeatureSupportedSide leaves out produce no pages at all, not even the
             // summary page.
-            if (!ReportDirector.FeatureSupportedSide.IsSideIncluded(side))
+            if (!FeatureSupportedSide.IsSideIncluded(side))
             {
                 return;
             }
@@ -297,7 +297,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             // built here.
             container.ComposeExportedValue<ICurrentSideProvider>(
                 "InnerSideProvider",
-                new DummySideProvider { CurrentSide = ReportDirector.FeatureSupportedSide });
+                new DummySideProvider { CurrentSide = FeatureSupportedSide });
 
             // The real-ear and auto-fit graphs are both built for the star normal preset, not for
             // each program.

@@ -1,4 +1,5 @@
 using System;
+using ProFit.Application.FittingLogicCore;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Windows;

@@ -1,4 +1,5 @@
 using ProFit.Application.FittingViews.ScifMode;
+using Shared.Framework.MVVM;
 using ProFit.Application.Main.Dialogs;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;

@@ -143,7 +143,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             // This throws if the current communications view is not a CommunicationsView, because
             // the cast yields null.
-            var communicationsUI = ProFit.Application.MVC.ProFitController.Instance.CommunicationsController.CurrentView as CommunicationsView;
+            var communicationsUI = ProFitController.Instance.CommunicationsController.CurrentView as CommunicationsView;
             var startFitAidReadOnlyPair = Controller.Model.CreateStartFittingAidsForContinuationFitting();
             communicationsUI.StartContinuationFitting(FittingType.PaperLess, FittingType.Interpretation, startFitAidReadOnlyPair);
         }

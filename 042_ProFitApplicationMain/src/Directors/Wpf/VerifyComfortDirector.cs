@@ -1,4 +1,5 @@
 using System;
+using Shared.Framework.MVVM;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
@@ -533,7 +534,7 @@ namespace ProFit.Application.Main.Directors.Wpf
                 SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.String_FIT_MONAURAL_ONLY),
                     UITranslator.GetString(ProFitStringEnums.ProFitStringKeys
                         .String_FITTINGFEATURE_VERIFY_COMFORT),
-                    Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK,
+                    MessageBoxButtons.OK,
                     CustomMessageBoxIcon.None,
                     string.Empty,
                     null);

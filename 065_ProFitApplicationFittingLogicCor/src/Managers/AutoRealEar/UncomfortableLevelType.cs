@@ -12,6 +12,10 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
 
         Measured,
 
-        Predicted
+        Predicted,
+
+        // 042 Commands/Directors: names the commands and directors use
+        DSLIOv5 = 3,
+        NL2 = 4,
     }
 }

@@ -11,6 +11,10 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion
         AdditionalConfigurationOptions,
         BooleanAdjustments,
         ContextualUIAdjustments,
-        PowerOnDelay
+        PowerOnDelay,
+
+        // 042 Commands/Directors: names the commands and directors use
+        EquipmentSelfTest = 7,
+        NotShown = 8,
     }
 }

@@ -17,6 +17,9 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.En
 		None = Unsupported,
 		// 054: the names the reset and session-connect services use
 		Optional = RequiresBrandingFromSuite,
-		Required = FullySupported
+		Required = FullySupported,
+
+		// 042 Commands/Directors: names the commands and directors use
+		MatchedFeatureSetOnly = 3,
 	}
 }

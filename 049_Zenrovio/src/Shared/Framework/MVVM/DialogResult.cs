@@ -53,5 +53,8 @@ namespace Shared.Framework.MVVM
         /// </summary>
         /// <filterpriority>1</filterpriority>
         No = 0x00000007,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Ok = OK,
     }
 }
