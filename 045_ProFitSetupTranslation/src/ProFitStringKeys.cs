@@ -3360,4 +3360,24 @@ public enum ProFitStringKeys
     MediaPlayerView_RecordingCompletedMessage3,
     Generic_Info,
     AudiogramPointConverter_UnmeasuredString,
+
+    // 042 Commands/Directors: names the commands and directors use (keys no translation file gives)
+    TPST_Button_TalnoMex,
+    TPST_DslIOTitle,
+    TPST_EnvmSoundFormScreen_EnvmFrmTitle2,
+    TPST_FittingFormulaConflictTitle,
+    TPST_Information,
+    TPST_RightClickTalnomexModeText,
+
+    // 042 Directors: keys the directors read under another version's key class (PM2ProFitStringConversion)
+    UIMessages_AudiogramSelectedShowsPatientIsGeriatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_AudiogramSelectedShowsPatientIsInfantAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_AudiogramSelectedShowsPatientIsPediatricAgeGroupAgeGroupSelectionCanBeChangedOnTheFittingSummaryScreen,
+    UIMessages_Geriatric,
+    UIMessages_IncompatibleCircuits,
+    UIMessages_IncompatibleMemories,
+    UIMessages_Infant,
+    UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning,
+    UIMessages_Pediatric,
+    UI_FunctionTitlebar_Main,
 }

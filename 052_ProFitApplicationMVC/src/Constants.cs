@@ -46,7 +46,10 @@ namespace ProFit.Application.MVC
         /// <summary>
         /// The hearing loss simulator
         /// </summary>
-        HearingLossSimulator
+        HearingLossSimulator,
+
+        // 042 Commands/Directors: names the commands and directors use
+        CounselingTools = 1,
     }
 
     /// <summary>
@@ -59,7 +62,10 @@ namespace ProFit.Application.MVC
         DoNothing,
         Dispose,
         Close,
-        CloseAndDispose
+        CloseAndDispose,
+
+        // 042 Commands/Directors: names the commands and directors use
+        ExplicitCall = 5,
     }
 
     /// <summary>
@@ -116,7 +122,104 @@ namespace ProFit.Application.MVC
         FallManagement,
 
         // Discrete from WPF Product Features Set
-        CloudProgramming
+        CloudProgramming,
+
+        // 042 Commands/Directors: the features the commands and directors test (another version's names joined to the declared ones where the
+        //  same view is meant; the rest take the next numbers)
+        AccInstrument,
+        AccessFeatures,
+        AcousticTraumaRelief,
+        Amplification,
+        AsymmetricAidSimulation,
+        Audiometer,
+        AutomaticYourVoice,
+        BackupCurrentFitting,
+        BasicButtons,
+        BatContinue,
+        BatteryPerformance,
+        BinauralFitting,
+        BinauralToggle,
+        CalculationWindow,
+        ControlAccessory,
+        ControlAccessoryControlDevice,
+        CopyFitting,
+        Directionality,
+        DisplayDialog,
+        EMapSyncModeTracking,
+        EnvmSupportScreen,
+        FeedbackCancellation,
+        FeedbackCancellerInitialization,
+        FittingGuide,
+        FittingSide,
+        FocusSettings,
+        FreqTransposition,
+        FullScreenMode,
+        GainAcclimation,
+        Gains,
+        GoTo,
+        HearingAidLoading,
+        HearingLossSimulator,
+        HideModelWindow,
+        InSituMeasurements,
+        ListeningScenarios,
+        LiveRealEarMeasurement,
+        LiveSpeechMapping,
+        LocalContextExtensions,
+        MPO,
+        MeasuredRealEarSpeech,
+        MemoryCopy,
+        MemoryCustomization,
+        MiclabInstrument,
+        MinimumVolume,
+        Modifications,
+        NoiseManager,
+        OneTouch,
+        OptionsSettings,
+        PCODSafetyWarning,
+        PackageInstrumentDeviceComponent,
+        Page1,
+        PerceptionModeler,
+        PerceptionModelerMultiStateSearch,
+        PersonalizeAndSaveSettings,
+        PhaseCancellationSimulation,
+        Print,
+        ProFitButtons,
+        ProfitCOD,
+        ProgramDropDown,
+        QuickFitStreaming,
+        RealTime,
+        RealTimeAccessory,
+        RealTimeCapture,
+        RecWavPlay,
+        RecordSpeech,
+        RemoteFitting,
+        ResetCommand,
+        Save,
+        SelfCheckAdjustment,
+        SessionNotes,
+        SessionNotesFullview,
+        SharedButtons,
+        ShowPairedDeviceSettingsButton,
+        SideButtons,
+        SpiralRealEarTest,
+        StartCounseling,
+        StartTutorial,
+        TestBoxButtons,
+        TesterButtons,
+        TinnitusCustomStimulusPrompt,
+        TinnitusNarrowbandNoise,
+        TinnitusStimulus,
+        ToolBox,
+        VentOptimization,
+        VerifyAndComfort,
+        VisualCueOverlay,
+        VolumeControl,
+        WindSensitivity,
+        DsDataLog = DataLog,
+        NotchTuning = FeedbackCanceller,
+        BlueTooth_UAF = AutoFit,
+        WxSpeechPlus = FrequencyTranslation,
+        SelfCheck = SelfDiagnosis,
     }
 
     /// <summary>
@@ -413,6 +516,34 @@ namespace ProFit.Application.MVC
         StreamingTableMicrophone = 85,
         UserControlsRight = 86,
         UserControlsLeft = 87,
+
+        // 042 Commands/Directors: the views the commands and directors name (another version's names joined to the
+        // declared ones; the rest take numbers after 052's own block, 75 to 87)
+        TroubleShooting = 88,
+        SpeechMapping = 89,
+        SoundManager = 90,
+        HearingAidTest = 91,
+        SelfCheckOutOfCharger = 92,
+        ControlAccessoryTool = 93,
+        ControlAccessoryControlDeviceTool = 94,
+        CERTIFICATION_DATA_TRANSFER_LOGIC = 95,
+        NormalFine = FineTuning,
+        InitialFit = QuickFit,
+        Emap = ExperienceManager,
+        Cros = CrosBiCros,
+        Tinnitus = TinnitusAccordion,
+        DataLogging = DataLog,
+        SelfCheck = SelfDiagnosis,
+        FV3_UpdateFirmware = UpdateFirmware,
+        FV4_UpdateTier = UpdateTier,
+        FrequencyLowering = FrequencyTranslation,
+        AudioStreamingTool = AudioStreaming,
+        FeedbackCancellerTool = FeedbackCanceller,
+        SessionNotesTool = SessionNotes,
+        VerifyAndComfort = VerifyComfort,
+        InstrumentIndicators = Indicators,
+        ScifModeView = ScifMode,
+        BluetoothCommunicationView = BluetoothCommunication,
     }
 
     /// <summary>

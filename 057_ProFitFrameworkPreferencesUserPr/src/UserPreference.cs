@@ -199,5 +199,11 @@ namespace ProFit.Framework.Preferences.UserPreferences
         // 052: members the MVC controllers and models name (the two target preferences the session deserializer reads)
         EarSelectDefaultChan1 = BinauralCorrection,
         MainDefaultChan1 = AirboneGapCorrection,
+
+        // 042 Commands/Directors: names the commands and directors use (no file gives their numbers: next after the highest)
+        ConnectionType = 118,
+        UseRealEarFile = 119,
+        UserInterfaceExperience = 120,
+        RightClickTalnomexInformationMessageDisplayed = 121,
     }
 }

@@ -76,6 +76,10 @@ public enum BestFitMode
     DataLogUpdate = 10,
     Programs = 11,
     ProgramWithAudioStreaming = 12,
+
+    // 042 Commands/Directors: names the commands and directors use
+    DSLio = 8,
+    GainsAndGlobalGain = 9,
 }
 
 /// <summary>
@@ -107,6 +111,11 @@ public enum BestFitPromptConditions : byte
     ShouldBePrompted = 1 << 4,
     GainAboveRecommended = 1 << 5,
     InputOutputAppliedOrUsersGainIsDifferent = 1 << 6,
+
+    // 042 Commands/Directors: names the commands and directors use
+    OboardEudl = 0x4,
+    PromptForBestFitOverwriteIfAlreadyPerformed = 0x8,
+    PromptForTargetAvailability = 0x10,
 }
 
 /// <summary>
@@ -161,6 +170,19 @@ public enum FittingGraphType
 
     // 042: the graph type of a provider given none
     Unspecified,
+
+    // 042 Commands/Directors: names the commands and directors use (Normal is Standard, AcousticModelUpdate is AcousticModelUpdated; the rest take the next numbers)
+    AdjustmentBinding,
+    AutoFitPrescription,
+    Combined,
+    Gain,
+    MaxStableGain,
+    REM,
+    SFilterGraph,
+    TCG,
+    VerifyLoudness,
+    Normal = Standard,
+    AcousticModelUpdate = AcousticModelUpdated,
 }
 
 /// <summary>
@@ -185,6 +207,12 @@ public enum FittingInstrumentSource
     RemoteProgrammer = Cloud,
     Changeable = Live,
     NotLoaded = Unknown,
+
+    // 042 Commands/Directors: names the commands and directors use (an aid through a programmer is live; the rest take the next numbers)
+    LocalSurrogate = 5,
+    OfflineFile = 6,
+    SProgrammer = Live,
+    Aid = Live,
 }
 
 /// <summary>

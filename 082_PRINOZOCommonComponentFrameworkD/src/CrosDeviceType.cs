@@ -51,5 +51,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         LocalCros = 21,
         Opposite = 22,
         PartialCROS = 23,
+
+        // 042 Commands/Directors: names the commands and directors use
+        RemoteTransmitter = 21,
+        LeftTransmitter = 22,
     }
 }

@@ -25,5 +25,8 @@ namespace ProFit.Controls.CustomMessageCore
         Critical,
         CMB_INFORMATION,
         Alert,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Battery_20 = 9,
     }
 }

@@ -1,9 +1,9 @@
+using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.Utility;
 
 namespace ProFit.Application.Main.Directors
 {

@@ -66,5 +66,9 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         ResetToDefaults = All,
         PresetMoveCopy = All,
         EditEvent = All,
+
+        // 042 Commands/Directors: names the commands and directors use
+        ClearAutoRealEar = 0x10,
+        AutoLooping = 0x20,
     }
 }

@@ -23,5 +23,8 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
 
         // 052: members the MVC controllers and models name
         DiscardChange = Rollback,
+
+        // 042 Commands/Directors: names the commands and directors use
+        Cancel = 3,
     }
 }

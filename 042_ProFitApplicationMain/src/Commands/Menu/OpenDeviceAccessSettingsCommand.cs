@@ -3,7 +3,7 @@ using ProFit.Application.MVC;
 using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Resources;
-using ProFit.Resources.Translator;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Commands.Menu
 {
@@ -41,7 +41,7 @@ namespace ProFit.Application.Main.Commands.Menu
         /// wireless certificates.
         /// </summary>
         public override bool IsAvailable => DeviceAccessSettingsViewModel.UnrestrictedReadRuleEnabled()
-            || GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(GlobalResources.UIConfigurationFeature.WirelessCertificates);
+            || Resources.GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(Resources.GlobalResources.UIConfigurationFeature.WirelessCertificates);
 
         public override bool CanExecute(object parameter)
         {

@@ -1,20 +1,18 @@
 using System.Collections.Generic;
+using Shared.Framework.MVVM;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Text;
 using System.Windows;
 using Zenrovio.Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.Shared.Framework.Components;
+using Shared.Framework.Components;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Common.ComponentFramework.Exceptions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Controls.CustomMessageCore;
-using ProFit.Application.Main.Simulation;
 using ProFit.Application.MVC;
-using ProFit.Controls.General.WPF.CustomControls.RangedControls;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.Application.FittingViews.DataLogging;
@@ -25,9 +23,7 @@ using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using PRINOZO.Fitting.Services.DataLog;
 using System.Windows.Controls;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
-using PRINOZO.TeldeLia.Definition.ProductStructures.AccessoryUserSettings;
 using PRINOZO.Common.EAModel;
-using ProFit.Framework.Utils.Enums;
 using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Directors.Wpf

@@ -11,7 +11,6 @@ using System.Windows;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using ProFit.Application.CompanyView.Sessions;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using ProFit.Application.FittingViews;
@@ -20,9 +19,7 @@ using ProFit.Application.FittingViews.FittingGraphs.ViewModels;
 using ProFit.Application.FittingViews.Graphing;
 using ProFit.Application.FittingViews.Reports;
 using ProFit.Application.FittingViews.Reports.FittingReport;
-using ProFit.Application.FittingViews.UserControls.ReportControls.ViewModelCommands.Type;
 using ProFit.Application.Main.FittingViewsServices;
-using ProFit.Application.Main.Views.GlobalInformation.NotesModification;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
@@ -261,7 +258,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             // Sides that FeatureSupportedSide leaves out produce no pages at all, not even the
             // summary page.
-            if (!ReportDirector.FeatureSupportedSide.IsSideIncluded(side))
+            if (!FeatureSupportedSide.IsSideIncluded(side))
             {
                 return;
             }
@@ -300,7 +297,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             // built here.
             container.ComposeExportedValue<ICurrentSideProvider>(
                 "InnerSideProvider",
-                new DummySideProvider { CurrentSide = ReportDirector.FeatureSupportedSide });
+                new DummySideProvider { CurrentSide = FeatureSupportedSide });
 
             // The real-ear and auto-fit graphs are both built for the star normal preset, not for
             // each program.

@@ -1,4 +1,5 @@
 using System;
+using ProFit.Application.FittingLogicCore;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Windows;
@@ -14,7 +15,6 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using IndicatorViewModel = ProFit.Application.FittingViews.Indicators.IndicatorViewModel;
 
 namespace ProFit.Application.Main.Directors.Wpf
 {
