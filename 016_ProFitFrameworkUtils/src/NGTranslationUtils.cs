@@ -114,7 +114,7 @@ namespace ProFit.Framework.Utils
         /// </summary>
         /// <param name="key">The key.</param>
         /// <returns>The Melverex translated string for the key in the current language, or the string key if the string is not found.</returns>
-        public static string GetMelverexString(string key)
+        public static string GetMelverexString(this string key)
         {
             return GetString(k => MelverexTranslations.GetString(k), key);
         }

@@ -1,11 +1,23 @@
+using PRINOZO.App.HearingAid;
+using PRINOZO.App.HearingAid.TranslationSupport;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
+using PRINOZO.Common.Logging;
+using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
+using PRINOZO.Common.Parameters.NameResolvers;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.OppositeSidePairing;
+using PRINOZO.TeldeLia.ComponentFramework.Data;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.TeldeLia.Parameters.ManufacturerDataArea;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.MVC.ModelHelpers.FittingConditions;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
+using ProFit.Framework.Preferences.UserPreferences;
+using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using ProFit.ProductSelection;
@@ -173,6 +185,52 @@ namespace ProFit.Application.MVC
                 await service.Left.TryPairWithAsync(service.Right)
                         .ConfigureAwait(false);
             }
+        }
+
+        /// <summary>
+        /// Builds the simulated hearing aid controller of the product selected on the side, with the patient's data and the
+        /// target preferences as a live aid gets them (the binaural correction where the side is part of a CROS system).
+        /// </summary>
+        private IMarketedHearingAidController CreateHAC(Side side)
+        {
+            var selection = SelectionManager.Selections[side].GetSelectedHearingAidSelectionConfiguration();
+            var repositoryContainer = NGDataUtils.RepositoryContainer;
+            var commonDataPath = TeldeLiaDataPath.CommonInstance;
+            var binauralCorrection = GetCrosDeviceTypeForSide(side) != CrosDeviceType.None
+                ? UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.BinauralCorrection)
+                : 0;
+            var targetPreferences = new TargetPreferences(binauralCorrection, UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.appPrefsFitLevelPercentageMPO));
+
+            var appContext = new PRINOZO.App.HearingAid.TranslationSupport.AppContext(
+                UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.TargetAudience),
+                UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.Locale),
+                commonDataPath,
+                NGTranslationUtils.MelverexTranslations,
+                NGTranslationUtils.Dormerex2Translations);
+            var vhaFactory = VhaUtils.CreateVhaFactory(commonDataPath, repositoryContainer,
+                new AppVirtualFittingServiceReflectionDiscoveryMechanism(appContext, DiscoveryMechanism.GetVirtualFittingServiceDiscoveryMechanism()));
+
+            var mdaBlockProvider = new MdaBlockProvider(commonDataPath, ((Logger)Logger.Common()).BindCategory(typeof(SelectionModel)));
+            var defaultMdaValueProvider = new SimulationDefaultMdaValueProvider(
+                new SimulationMdaVersionProvider(mdaBlockProvider, commonDataPath, new DefaultFirmwareMetadataProvider(commonDataPath)),
+                mdaBlockProvider,
+                new CompositeParameterNameResolver(new IParameterNameResolver[]
+                {
+                    DefaultParameterNameResolver.Common,
+                    FullyQualifiedParameterNameResolver.Common
+                }));
+
+            return new MarketedHearingAidControllerFactory().CreateForSimulation(
+                SelectionManager.Selections[side].SelectedInstrumentConfig.MarketedHearingAidConfiguration.ToMarketedHearingAidConfigurationKey(),
+                commonDataPath,
+                vhaFactory,
+                defaultMdaValueProvider,
+                PatientDataProvider.Instance.GetPatientData(),
+                targetPreferences,
+                new InstrumentValueTranslatorFactory(),
+                selection.FirmwareConfiguration,
+                fittingServiceDiscoveryMechanism: new AppFittingServiceReflectionDiscoveryMechanism(appContext, DiscoveryMechanism.GetFittingServiceDiscoveryMechanism()),
+                side: side);
         }
 
         /// <summary>

@@ -111,9 +111,7 @@ namespace ProFit.ProductSelection.Data
 				// Get the configurations from the provider.
 				var marketedHearingAidConfigurations = MarketedHearingAidConfigurationFactory.Common.GetAllMarketingConfigurationsForCatalog(
 					catalogId,
-					_instrumentConfigurationProvider,
-					forPortableIndicatorOnly: true,
-					cachedOnly: !includeHidden);
+					_instrumentConfigurationProvider);
 
 				// Create a list to track our configurations.
 				var result = new List<ProductSelectionConfiguration>(marketedHearingAidConfigurations.Count);

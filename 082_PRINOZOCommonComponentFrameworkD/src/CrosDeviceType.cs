@@ -51,5 +51,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         LocalCros = 21,
         Opposite = 22,
         PartialCROS = 23,
+
+        // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
+        NormalReceiver = HearingAidOnly,
     }
 }

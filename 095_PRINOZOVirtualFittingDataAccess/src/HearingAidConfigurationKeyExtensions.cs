@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.TeldeLia.DataAccess;
@@ -19,6 +21,17 @@ namespace PRINOZO.VirtualFitting.DataAccess
         {
             return dataAccess.GetRepositoryOrThrowIfMissing<IFirmwareConfigurationDataProvider>()
                 .GetDefaultFirmwareConfigurationForSimulation(hearingAidConfigurationKey.HearingAidConfigurationId)?.FirmwareConfiguration;
+        }
+
+        /// <summary>
+        /// The firmware configurations mapped to the hearing aid configuration (097's product selection offers them).
+        /// </summary>
+        public static IReadOnlyList<FirmwareConfigurationVersion> GetMappedFirmwareConfigurationVersions(this IHearingAidConfigurationKey hearingAidConfigurationKey,
+            RepositoryContainer dataAccess)
+        {
+            return dataAccess.GetRepositoryOrThrowIfMissing<IFirmwareConfigurationDataProvider>()
+                .GetAllFirmwareConfigurationsMappedToHearingAidConfiguration(hearingAidConfigurationKey.HearingAidConfigurationId)
+                .Select(record => record.FirmwareConfiguration).ToList();
         }
 
         /// <summary>

@@ -212,7 +212,7 @@ namespace ProFit.ProductSelection
 		private void LoadProductButtons_Standard()
 		{
 			List<int> listOfFirstReadGroupIds = FirstReadTracker.GetListOfFirstReadGroupIdsReadByThisMachine();
-			List<ProductSelectionConfiguration> configArray = ProductSelectionDataManager.Common.DataProvider.GetInitialConfigurationGroupings(m_catalogID, false, listOfFirstReadGroupIds);
+			IReadOnlyList<ProductSelectionConfiguration> configArray = ProductSelectionDataManager.Common.DataProvider.GetInitialConfigurationGroupings(m_catalogID, false, listOfFirstReadGroupIds);
 			foreach (ProductSelectionConfiguration config in configArray)
 			{
 				string groupText = config.ProductGroupText;
@@ -270,7 +270,7 @@ namespace ProFit.ProductSelection
 			m_productGroups.Add(group);
 
 			List<int> listOfFirstReadGroupIds = FirstReadTracker.GetListOfFirstReadGroupIdsReadByThisMachine();
-			List<ProductSelectionConfiguration> configArray = ProductSelectionDataManager.Common.DataProvider.GetInitialConfigurationGroupings(m_catalogID, true, listOfFirstReadGroupIds);
+			IReadOnlyList<ProductSelectionConfiguration> configArray = ProductSelectionDataManager.Common.DataProvider.GetInitialConfigurationGroupings(m_catalogID, true, listOfFirstReadGroupIds);
 			foreach (ProductSelectionConfiguration config in configArray)
 			{
 				int itemID = config.ProductItemId;

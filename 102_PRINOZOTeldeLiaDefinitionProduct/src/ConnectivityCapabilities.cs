@@ -77,5 +77,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 065: BLE as the other parts read the earlier BLE flags; DACLE read as the LE flag (no bit is free)
         BLE = BluetoothProgrammingFromMobile,
         DACLE = LESari,
+
+        // 097: the wired-programming capability under the product selection's name (no bit is free)
+        SignatureWired = WiredProgramming,
     }
 }

@@ -212,7 +212,12 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		StockWithMicReceiver = 0x0008,
 		// Open receiver types that make open the default fit of a RIC.
 		CtOpen = 0x0010,
-		TotalOpenPC = 0x0020
+		TotalOpenPC = 0x0020,
+
+		// 062: receiver types of its product selection no file numbers: the next free bits
+		RIC = 0x0040,
+		RIC_3 = 0x0080,
+		SIRECT_3 = 0x0100,
 	}
 
 	/// <summary>

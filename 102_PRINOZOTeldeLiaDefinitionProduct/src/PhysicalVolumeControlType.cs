@@ -17,5 +17,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 065: a kind no file numbers: the next number
         VolumePotentiometer = 4,
+
+        // 097: the product selection's name for the digital control
+        Digital = DigitalRotary,
     }
 }

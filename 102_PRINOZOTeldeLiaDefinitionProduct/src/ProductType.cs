@@ -25,5 +25,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 052: members the MVC controllers and models name
         Stock = Standard,
+
+        // 097: the kind whose acoustic options show earpiece pictures; no file numbers it: the next number
+        Bte = 10,
     }
 }

@@ -14,5 +14,17 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 065: its spelling
         HealthableReceiver = CustomHealthableReceiver,
+
+        // 097/062: the product selection's names for the declared receivers; RITE_ClosedFit (the closed custom fit) is the
+        // custom receiver, None the unset type; RIC, RIC_3 and SIRECT_3 (062) no file numbers: the next numbers
+        Stock = StockReceiver,
+        Custom = CustomReceiver,
+        CustomHighReliability = CustomHealthableReceiver,
+        StockWithMic = StockWithMicReceiver,
+        RITE_ClosedFit = CustomReceiver,
+        None = Unknown,
+        RIC = 9,
+        RIC_3 = 10,
+        SIRECT_3 = 11,
     }
 }

@@ -52,5 +52,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Bte440 = 223,
         Bte442 = 224,
         ITCH = 225,
+
+        // 097/062: the product selection's names: the shell offering receiver types is the RIC, the one without the BTE
+        C2569 = RIC,
+        PRIMAX_PLATFORM = RIC,
+        C2568 = BTE,
     }
 }

@@ -15,6 +15,7 @@ namespace ProFit.OfficeSystem
 
 		IEnumerable<IOfficeSystemItem> Items { get; }
 		IReadOnlyPair<IOfficeSystemHearingAid> HearingAids { get; }
+		IReadOnlyPair<IOfficeSystemHearingAid> HearingAidsNotFit { get; }
 		IReadOnlyPair<IOfficeSystemFitting> Fittings { get; }
 		IReadOnlyPair<IOfficeSystemMeasurement> RealEarMeasurements { get; }
 		IOfficeSystemJournal Journal { get; }
@@ -24,9 +25,12 @@ namespace ProFit.OfficeSystem
 		bool IsDirty { get; }
 		bool IsSimulation { get; }
 		bool IsDraft { get; }
+		bool IsLegacy { get; }
+		bool IsOverwritable { get; }
 
 		void Add(IOfficeSystemItem item);
 		void Save(string userDescription, DateTime sessionTimestampUtc);
+		void SaveJournal(string userDescription, DateTime sessionTimestampUtc);
 		void Clone();
 		void StageFastViewData(byte[] fastViewData);
 	}

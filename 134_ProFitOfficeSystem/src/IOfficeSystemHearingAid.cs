@@ -9,8 +9,8 @@ namespace ProFit.OfficeSystem
 	{
 		OfficeSystemHearingAidSubType SubType { get; }
 		Side Side { get; }
-		string ProductName { get; }
-		string SerialNumber { get; }
+		string ProductName { get; set; }
+		string SerialNumber { get; set; }
 		bool IsSimulation { get; }
 	}
 }

@@ -6,6 +6,10 @@ namespace ProFit.RemoteProgramming.Enums
         CommunicationsError,
         RefreshTokenInvalid,
         PasswordExpired,
-        InternetConnectionLost
+        InternetConnectionLost,
+
+        // 023 (EnumExtensions): appended, the next numbers after the highest declared
+        NotLoggedIn,
+        SubscriptionAlreadyInUse
     }
 }

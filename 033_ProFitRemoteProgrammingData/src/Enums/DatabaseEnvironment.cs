@@ -15,5 +15,13 @@ namespace ProFit.RemoteProgramming.Data.Enums
         ChinaIntegration = 7,
         ChinaStage = 8,
         ChinaProduction= 9,
+
+        // 023 (EnumExtensions.GetDisplayText): the same environments under the names its display texts give them
+        NexusDev = EngageDevelopment,
+        NexusIntegration = EngageIntegration,
+        NexusQualityAssurance = EngageQualityAssurance,
+        NexusStage = EngageStage,
+        NexusProduction = EngageProduction,
+        ChinaDev = ChinaDevelopment,
     }
 }

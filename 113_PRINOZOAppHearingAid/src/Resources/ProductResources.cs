@@ -71,6 +71,15 @@ namespace PRINOZO.App.Resources.Main
             return _productResourceDataProvider.GetProductImageSetId(hearingAidConfigurationId, pictureType, hardwareParameterSetStyle);
         }
 
+        /// <summary>
+        /// Gets the id of the configuration's picture set shown in the acoustic options: its product picture set (the generic
+        /// set where it has none), or 0. The product data holds no picture set per BTE connector, so every connector shows it.
+        /// </summary>
+        public int GetAcousticOptionProductImageSetId(IHearingAidConfiguration hearingAidConfiguration, BteConnector bteConnector)
+        {
+            return GetProductImageSetId(hearingAidConfiguration.HearingAidConfigurationId, PictureType.ProductPicture, hearingAidConfiguration.HardwareParameterSetStyle);
+        }
+
         private static string Translate(ITranslations translations, string stringKey)
         {
             return string.IsNullOrEmpty(stringKey) ? string.Empty : translations.GetString(stringKey);

@@ -34,6 +34,9 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 
 		public IReadOnlyPair<IOfficeSystemHearingAid> HearingAids => BySide<IOfficeSystemHearingAid>(item => item.Side);
 
+		/// <summary>The hearing aids of the sides that hold no fitting.</summary>
+		public IReadOnlyPair<IOfficeSystemHearingAid> HearingAidsNotFit => BySide<IOfficeSystemHearingAid>(item => item.Side, side => Fittings[side] == null);
+
 		public IReadOnlyPair<IOfficeSystemFitting> Fittings => BySide<IOfficeSystemFitting>(item => item.Side);
 
 		public IReadOnlyPair<IOfficeSystemMeasurement> RealEarMeasurements => BySide<IOfficeSystemMeasurement>(item => item.Side);
@@ -64,6 +67,16 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 
 		public bool IsSimulation => HearingAids.Any(aid => aid.IsSimulation);
 
+		/// <summary>A session read from a record of the legacy format (an item not saved again since).</summary>
+		public bool IsLegacy => _items.OfType<IOfficeSystemXmlItem>().Any(item => item.Id != null && item.IsLegacy);
+
+		/// <summary>
+		/// A stored session that is saved in place: not legacy, and of today unless the office system allows updates of prior
+		/// days' sessions.
+		/// </summary>
+		public bool IsOverwritable => !IsNew && !IsLegacy
+		                              && (OfficeSystemRoot.Instance.AllowsPriorDaySessionUpdates || CreateDateUtc.ToLocalTime().Date == DateTime.Today);
+
 		public bool IsDraft => Fittings.Any(fitting => fitting.SubType == OfficeSystemFittingSubType.ProFit_Fitting_Draft);
 
 		public void Add(IOfficeSystemItem item)
@@ -88,6 +101,18 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 			}
 		}
 
+		/// <summary>Saves only the journal under the given timestamp, with the description.</summary>
+		public void SaveJournal(string userDescription, DateTime sessionTimestampUtc)
+		{
+			if (Journal == null)
+				return;
+
+			if (userDescription != null)
+				Journal.UserDescription = userDescription;
+
+			Journal.Save(sessionTimestampUtc);
+		}
+
 		/// <summary>Detaches every item from its record, so the next save stores a new session.</summary>
 		public void Clone()
 		{
@@ -105,9 +130,9 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 				target.FastViewData = fastViewData;
 		}
 
-		private Pair<T> BySide<T>(Func<T, PRINOZO.Common.ComponentFramework.Data.Side> sideOf) where T : class, IOfficeSystemItem
+		private Pair<T> BySide<T>(Func<T, PRINOZO.Common.ComponentFramework.Data.Side> sideOf, Func<PRINOZO.Common.ComponentFramework.Data.Side, bool> sideFilter = null) where T : class, IOfficeSystemItem
 		{
-			var items = _items.OfType<T>().ToList();
+			var items = _items.OfType<T>().Where(item => sideFilter == null || sideFilter(sideOf(item))).ToList();
 			return new Pair<T>(items.FirstOrDefault(item => sideOf(item) == PRINOZO.Common.ComponentFramework.Data.Side.Left),
 			                   items.FirstOrDefault(item => sideOf(item) == PRINOZO.Common.ComponentFramework.Data.Side.Right));
 		}
