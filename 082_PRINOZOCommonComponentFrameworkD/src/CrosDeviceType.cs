@@ -55,5 +55,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // 042 Commands/Directors: names the commands and directors use
         RemoteTransmitter = 21,
         LeftTransmitter = 22,
+
+        // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
+        NormalReceiver = HearingAidOnly,
     }
 }
