@@ -127,7 +127,7 @@ namespace ProFit.Application.Main
         {
             if (_failedRecoverySides.Count == 2)
             {
-                _recoveryAttemptedSide = FittingSide.Both;
+                _recoveryAttemptedSide = FittingSide.Binaural;
             }
             if (_failedRecoverySides.Contains(FittingSide.Left) && _failedRecoverySides.Count == 1)
             {
@@ -256,24 +256,24 @@ namespace ProFit.Application.Main
             {
                 // Check two different cases when both sides are being attempted.
                 // Case 1: both sides succeeded
-                if (_recoveryAttemptedSide == FittingSide.Both && _successfulRecoverySides.Count == 2)
+                if (_recoveryAttemptedSide == FittingSide.Binaural && _successfulRecoverySides.Count == 2)
                 {
                     return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoteProgramming_Both_Sides_Connection_Successfully_Regained_No_Text_HIF_Device_No_PFS2_Text);
                 }
                 // Case 2: only one side was attempted initially and succeeded, but the other was added later and succeeded as well
                 else if (_recoveryAttemptedSide == FittingSide.Right || 
-                        (_recoveryAttemptedSide == FittingSide.Both && _successfulRecoverySides.Contains(FittingSide.Right)))
+                        (_recoveryAttemptedSide == FittingSide.Binaural && _successfulRecoverySides.Contains(FittingSide.Right)))
                 {
                     return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoteProgramming_Right_Side_Connection_Successfully_Regained_No_Text_HIF_Device_No_PFS2_Text);
                 }
                 else if (_recoveryAttemptedSide == FittingSide.Left ||
-                            (_recoveryAttemptedSide == FittingSide.Both && _successfulRecoverySides.Contains(FittingSide.Left)))
+                            (_recoveryAttemptedSide == FittingSide.Binaural && _successfulRecoverySides.Contains(FittingSide.Left)))
                 {
                     return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoteProgramming_Left_Side_Connection_Successfully_Regained_No_Text_HIF_Device_No_PFS2_Text);
                 }
             }
             //Now considering some tricky cases
-            if (_recoveryAttemptedSide == FittingSide.Both)
+            if (_recoveryAttemptedSide == FittingSide.Binaural)
             {
                 if (_failedRecoverySides.Count == 2)
                 {

@@ -621,7 +621,7 @@ namespace ProFit.Application.Main
             {
                 // Wired discovery is stopped on each single side. The second argument is true only
                 // for sides that the starting aids support.
-                foreach (FittingSide side in FittingSideExtensions.GetSingleSideIterator(FittingSide.Both))
+                foreach (FittingSide side in FittingSideExtensions.GetSingleSideIterator(FittingSide.Binaural))
                 {
                     wiredCommunicationsManager.StopWiredDiscovery(
                         side, startFittingAids.SupportedSide.IsSideIncluded(side));
@@ -682,7 +682,7 @@ namespace ProFit.Application.Main
             // A remote session always starts for both sides with the ClientConnect fitting type.
             this.StartFittingStateMachine =
                 new StartFittingStateMachine.StartFittingStateMachine(communicationsManager.ProgrammerModel, 
-                    communicationsManager, this, FittingSide.Both, remoteDevicesInformationProvider, 
+                    communicationsManager, this, FittingSide.Binaural, remoteDevicesInformationProvider, 
                     FittingType.ClientConnect, beginInvoke);
         }
 

@@ -659,14 +659,14 @@ namespace ProFit.Application.Main
 		/// <summary>
 		/// Checks to see if we are the side set in the
 		/// <see cref="GraphingData.CurrentSide"/>, or if the current
-		/// side is <see cref="FittingSide.BothSides"/>.
+		/// side is <see cref="FittingSide.Binaural"/>.
 		/// </summary>
 		protected bool IsCurrentSide
 		{
 			get
 			{
 				// BothSides makes every decorator current.
-				return GraphingData.CurrentSide == FittingSide.BothSides || GraphingData.CurrentSide == Side;
+				return GraphingData.CurrentSide == FittingSide.Binaural || GraphingData.CurrentSide == Side;
 			}
 		}
 

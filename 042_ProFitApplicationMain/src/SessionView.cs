@@ -43,7 +43,7 @@ namespace ProFit.Application.Main
             // Both means the right and left mask types do not agree, and Right or Left means that
             // side's mask type is invalid. Any other value shows nothing. The session goes on
             // either way because this is only a warning.
-            if (invalidSide == FittingSide.Both)
+            if (invalidSide == FittingSide.Binaural)
             {
                 SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringKeys.SessionScreenRightLeftMaskTypesDoNotAgree_txt), UITranslator.GetString(ProFitStringKeys.Warning_txt), MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
             }

@@ -262,7 +262,7 @@ namespace ProFit.Application.Main
             UpperGraphsViewModel.MemoryButtonsExplicitlyEnabledSide = oldUpperGraphsViewModel.MemoryButtonsExplicitlyEnabledSide;
             // The binaural setting is copied only when the old view supported both sides.
             // Otherwise the new view model keeps its own default.
-            if (oldUpperGraphsViewModel.FeatureSupportedSide == FittingSide.Both)
+            if (oldUpperGraphsViewModel.FeatureSupportedSide == FittingSide.Binaural)
             {
                 UpperGraphsViewModel.SetIsBinauralSupported(oldUpperGraphsViewModel.IsBinauralSupported);
             }
@@ -284,7 +284,7 @@ namespace ProFit.Application.Main
         {
             // Binaural selection is enabled only when the feature covers both sides and value is
             // true. The non-short-circuit & gives the same result here as && for bool operands.
-            UpperGraphsViewModel.SetIsBinauralSupported(UpperGraphsViewModel.FeatureSupportedSide == FittingSide.Both & value);
+            UpperGraphsViewModel.SetIsBinauralSupported(UpperGraphsViewModel.FeatureSupportedSide == FittingSide.Binaural & value);
         }
 
         public void SetTinnitusCuesMediator(ITinnitusCuesMediator mediator)
@@ -1046,7 +1046,7 @@ namespace ProFit.Application.Main
 
         /// <summary>
         /// Only the view model for the given side receives the managers. A call with
-        /// FittingSide.Both matches neither branch here.
+        /// FittingSide.Binaural matches neither branch here.
         /// </summary>
         public void SetAudiometerManager(InSituAudiometerManager sideAudiometerManager, FittingSide side, InSituAudiometerManager oppositeSideAudiometerManager)
         {

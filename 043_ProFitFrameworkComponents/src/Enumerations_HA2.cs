@@ -74,37 +74,8 @@ namespace ProFit.Framework.Components
         Binaural,
         // Drawn like Binaural by the directional animation, which names it.
         MirrorImage,
-        // 111 (and 042, 052, 065, 096): the name those callers give a fitting of both sides.
-        BothSides = Binaural,
-
-        // 065: the names the fitting logic gives these sides
-        Both = Binaural,
-        Bilateral = Binaural,
-        BILATERAL = Binaural,
-        FittingSideCombo = Binaural,
-        LEFT = Left,
-        LeftOnly = Left,
-        LeftSide = Left,
-        RIGHT = Right,
-        RightOnly = Right,
-        RightSide = Right,
-        Neither = None,
-        NoSides = None,
-        Unknown = Undefined,
-        Unspecified = Undefined,
-
-        // 065 (Managers): the real-time manager's name for both sides (its resume side)
-        Monaural = Binaural,
-
-        // 052: members the MVC controllers and models name (no side loaded is None; none selected next after the highest)
-        NotSet = Undefined,
-        NoneLoaded = None,
+        // 052: none selected; 042 (Commands/Directors): the fitting of the patient's own aids. The next numbers.
         NoneSelected = 6,
-
-        // 042 Commands/Directors: names the commands and directors use (halves are the sides; FittingSelf takes the next number)
-        FittingSelf = 6,
-        LeftHalf = Left,
-        RightHalf = Right,
-        LeftAndRight = Binaural,
+        FittingSelf = 7,
     }
 }

@@ -61,7 +61,7 @@ namespace ProFit.Application.MVC
             base.ManageSideSwitch();
 
             var newContext = GetNewContext(Memento);
-            var inactiveContext = newContext.Side == PRINOZO.Common.ComponentFramework.Data.Side.LEFT 
+            var inactiveContext = newContext.Side == PRINOZO.Common.ComponentFramework.Data.Side.Left 
                 ? Memento._RightContext
                 : Memento._LeftContext;
 

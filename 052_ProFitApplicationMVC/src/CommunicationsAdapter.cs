@@ -176,7 +176,7 @@ namespace ProFit.Application.MVC
 
             // Live disconnected mode is forced once for all dropped ears together, only after
             // every check has finished.
-            if(disconnectedSide.Side != FittingSide.NotSet)
+            if(disconnectedSide.Side != FittingSide.Undefined)
             {
                 _log.Debug($"Entering Live Disconnected Mode for side(s): {disconnectedSide.Side}");
                 CommunicationsManager.ForceLiveDisconnectedMode(disconnectedSide.Side);

@@ -90,7 +90,7 @@ namespace ProFit.Application.MVC
             {
                 try
                 {
-                    await CommServices.GetInterface<FittingInterfacesAndTypes.IFittingServices>().TerminateFittingAsync(FittingSide.Both, shuttingDown);
+                    await CommServices.GetInterface<FittingInterfacesAndTypes.IFittingServices>().TerminateFittingAsync(FittingSide.Binaural, shuttingDown);
                 }
                 catch (Exception ex)
                 {

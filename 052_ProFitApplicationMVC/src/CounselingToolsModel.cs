@@ -389,8 +389,8 @@ namespace ProFit.Application.MVC
 	    {
 	        FittingAudiogram officeAudiogram = null;
 
-	        var instanceAudiogram = new Pair<IAudiogram>(AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.LEFT),
-	            AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.RIGHT));
+	        var instanceAudiogram = new Pair<IAudiogram>(AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Left),
+	            AudiogramManager.Instance.CurrentOfficeSystemAudiogramForSide(Side.Right));
 
 	        // An office chart is used when either ear has one. The missing ear is passed on as
 	        // null.

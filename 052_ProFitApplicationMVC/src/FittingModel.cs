@@ -215,7 +215,7 @@ namespace ProFit.Application.MVC
                 CurrentContext = BinauralContext;
                 SupportedSide = FittingSide.Binaural;
 
-                _crosTransmitterSide = FittingSide.NoneLoaded;
+                _crosTransmitterSide = FittingSide.None;
                 _showCrosTransmitterData = false;
 
                 // For a cloud-sourced left device, the cloud flags are taken from the left device
@@ -258,7 +258,7 @@ namespace ProFit.Application.MVC
             }
             else
             {
-                _crosTransmitterSide = FittingSide.NoneLoaded;
+                _crosTransmitterSide = FittingSide.None;
 
                 if (RightContext.IsValidContext)
                 {
@@ -953,7 +953,7 @@ namespace ProFit.Application.MVC
             {
                 return true;
             }
-            if (side == FittingSide.NoneLoaded || side == FittingSide.NoneSelected)
+            if (side == FittingSide.None || side == FittingSide.NoneSelected)
             {
                 return true;
             }
@@ -967,7 +967,7 @@ namespace ProFit.Application.MVC
 
             // Pair.SupportedSide is derived from which entries are non-null. It is NoneLoaded only
             // when every side returned null from the side-message lookup.
-            if (sideMessage.SupportedSide != FittingSide.NoneLoaded)
+            if (sideMessage.SupportedSide != FittingSide.None)
             {
                 StringBuilder msgSB = new StringBuilder();
 

@@ -37,7 +37,7 @@ namespace ProFit.Application.MVC
         /// <summary>
         /// Starts as both sides; Dispose sets it to None.
         /// </summary>
-        private FittingSide _CurrentSide = FittingSide.BothSides;
+        private FittingSide _CurrentSide = FittingSide.Binaural;
         private WeakMulticastDelegate<EventHandler> _SideChanged;
 
         public SelectionModel()
@@ -158,7 +158,7 @@ namespace ProFit.Application.MVC
             
             IPair<MonauralFittingCondition> fittingConditions = new Pair<MonauralFittingCondition>();
             // The sides run in parallel and each writes only its own slot of the pair.
-            Parallel.ForEach(FittingSide.BothSides.RemoveSide(CrosTransmitterSide).GetDormerex2SingleSideIterator(), (side) => 
+            Parallel.ForEach(FittingSide.Binaural.RemoveSide(CrosTransmitterSide).GetDormerex2SingleSideIterator(), (side) => 
                                                                                     fittingConditions[side] = retrievedSession == null ? (!SelectionManager.Selections[side].HasSelection ? null : new SimulatedInstrumentFittingCondition(CreateHAC(side), side, audiogramComposer))
                                                                                              : (retrievedSession.Fittings[side] == null ? null : new LoadedFromOfficeSystemFittingCondition(retrievedSession, side, audiogramComposer)));
             // All also holds when neither side has a condition, so that case is logged as
@@ -180,7 +180,7 @@ namespace ProFit.Application.MVC
         private static async Task PairSimulatedInstrumentsAsync(IHearingAidController rightHAC, IHearingAidController leftHAC)
         {
             var service = new Pair<IOppositeSidePairingService>(rightHAC?.GetComponent<IOppositeSidePairingService>(), leftHAC?.GetComponent<IOppositeSidePairingService>());
-            if (service.SupportedSide == FittingSide.BothSides)
+            if (service.SupportedSide == FittingSide.Binaural)
             {
                 await service.Left.TryPairWithAsync(service.Right)
                         .ConfigureAwait(false);

@@ -21,7 +21,7 @@ namespace ProFit.Application.MVC
    {
       private readonly ManagerT _SelectionManager;
 
-      private FittingSide _CurrentSide = FittingSide.Unknown;
+      private FittingSide _CurrentSide = FittingSide.Undefined;
 
       private IPair<ISelectionModelSide> _selectionModelSides;
 

@@ -134,7 +134,7 @@ namespace ProFit.Application.MVC
                 var marketedProductNames = supportedFittingInstrumentSummaries.GetAbbreviatedMarketedProductNames();
                 var serialNumbers = supportedFittingInstrumentSummaries.GetSerialNumbers();
                 
-                foreach (var side in NGConvertUtils.GetDormerex2SingleSideIterator(FittingSide.Bilateral))
+                foreach (var side in NGConvertUtils.GetDormerex2SingleSideIterator(FittingSide.Binaural))
                 {
                     if (OfficeSystemFittingSession.HearingAids[side] == null &&
                         OfficeSystemFittingSession.HearingAidsNotFit[side] == null)

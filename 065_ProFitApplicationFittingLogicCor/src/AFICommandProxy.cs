@@ -240,7 +240,7 @@ namespace ProFit.Application.FittingLogicCore
                 case FBCInitProgressID.DeterminingGain:
                     // Both aids report DeterminingGain separately, so once both have been seen the
                     // text names both sides rather than alternating between left and right.
-                    if (_initializingAidSide.Side == FittingSide.Both)
+                    if (_initializingAidSide.Side == FittingSide.Binaural)
                         sideIndicator = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SIDE_BOTH);
 
                     progress = GetTranslatorString(ProFitStringEnums.ProFitStringKeys.AFIFBCProgressDeterminingGain, FeatureName, sideIndicator);
@@ -272,7 +272,7 @@ namespace ProFit.Application.FittingLogicCore
 
             switch (side)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     sideIndicator = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SIDE_BOTH);
                     break;
 

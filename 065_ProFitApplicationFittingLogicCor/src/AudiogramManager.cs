@@ -687,7 +687,7 @@ namespace ProFit.Application.FittingLogicCore
 
 		private void OnAudiogramAdded()
 		{
-			_AudiogramAdded?.Invoke(this, new AudiogramEventArgs(ActionChangedType.Add, _currentAudiograms?.Left, _currentAudiograms?.Right, FittingSide.Both));
+			_AudiogramAdded?.Invoke(this, new AudiogramEventArgs(ActionChangedType.Add, _currentAudiograms?.Left, _currentAudiograms?.Right, FittingSide.Binaural));
 		}
 
 		private void OnAudiogramRemoved()
@@ -695,7 +695,7 @@ namespace ProFit.Application.FittingLogicCore
 			// Clearing sets the pair itself to null, which is why the other handlers use
 			// null-conditional access.
 			SetCurrentAudiograms(null);
-			_AudiogramRemoved?.Invoke(this, new AudiogramEventArgs(ActionChangedType.Remove, null, null, FittingSide.Both));
+			_AudiogramRemoved?.Invoke(this, new AudiogramEventArgs(ActionChangedType.Remove, null, null, FittingSide.Binaural));
 		}
 
 		private void OnAudiogramUpdated()

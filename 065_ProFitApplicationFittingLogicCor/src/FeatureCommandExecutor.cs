@@ -239,7 +239,7 @@ namespace ProFit.Application.FittingLogicCore
             // Unspecified means both sides: if both are valid it stays Unspecified, otherwise it
             // narrows to the one valid side, for example only the left connected gives Left, and
             // neither gives None.
-            if (side == FittingSide.Unspecified)
+            if (side == FittingSide.Undefined)
             {
 
                 bool sideLeftSupportsFeature = IsSideValidForFeature(PRINOZO.Common.ComponentFramework.Data.Side.Left);
@@ -247,7 +247,7 @@ namespace ProFit.Application.FittingLogicCore
 
                 if (sideLeftSupportsFeature && sideRightSupportsFeature)
                 {
-                    return FittingSide.Unspecified;
+                    return FittingSide.Undefined;
                 }
                 else if (sideLeftSupportsFeature)
                 {

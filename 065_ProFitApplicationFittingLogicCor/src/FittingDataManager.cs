@@ -825,7 +825,7 @@ namespace ProFit.Application.FittingLogicCore
 
                 // A side that is not being set keeps None as its desired mode. For a single side,
                 // that side's mode is passed first and None is passed for the other side.
-                if (side == FittingSide.Both)
+                if (side == FittingSide.Binaural)
                 {
                     leftDesiredMode  = DoInSituAudiogramSet(Side.Left);
                     rightDesiredMode = DoInSituAudiogramSet(Side.Right);
@@ -839,9 +839,9 @@ namespace ProFit.Application.FittingLogicCore
                     rightDesiredMode = DoInSituAudiogramSet(side.ToSide());
                 }
 
-                if (side == FittingSide.Both)
+                if (side == FittingSide.Binaural)
                 {
-                    DoUpdateInSituAudiogramManagerOfBestFit(FittingSide.Both, leftDesiredMode, rightDesiredMode);
+                    DoUpdateInSituAudiogramManagerOfBestFit(FittingSide.Binaural, leftDesiredMode, rightDesiredMode);
                 }
                 else
                 {

@@ -227,8 +227,8 @@ namespace ProFit.Application.FittingLogicCore
         {
             switch (side)
             {
-                case ProFit.Framework.Components.FittingSide.LeftOnly:
-                case ProFit.Framework.Components.FittingSide.RightOnly:
+                case ProFit.Framework.Components.FittingSide.Left:
+                case ProFit.Framework.Components.FittingSide.Right:
                     {
                         PRINOZO.Common.ComponentFramework.Data.Side side2 = side.ToSide();
                         var audiogram = new PRINOZO.VirtualFitting.ComponentFramework.Data.Audiogram(this.PrimaryInSituAudiogram.AudiogramForSide(side2));
@@ -242,7 +242,7 @@ namespace ProFit.Application.FittingLogicCore
                         this.UpdateInSituBestFitState(side2, InSituBestFitState.CurrentlyUsingBestFit, false);
                         break;
                     }
-                case ProFit.Framework.Components.FittingSide.Both:
+                case ProFit.Framework.Components.FittingSide.Binaural:
                     {
                         var audiogramLeft = new PRINOZO.VirtualFitting.ComponentFramework.Data.Audiogram(this.PrimaryInSituAudiogram.AudiogramForSide(PRINOZO.Common.ComponentFramework.Data.Side.Left));
                         var leftAC = this.PrimaryInSituAudiogram.AudiogramForSide(PRINOZO.Common.ComponentFramework.Data.Side.Left);
@@ -253,7 +253,7 @@ namespace ProFit.Application.FittingLogicCore
                         // side is fitted with both new audiograms in place.
                         this._fittingDataManager.SetMainAudiogram(audiogramLeft, PRINOZO.Common.ComponentFramework.Data.Side.Left, audiogramMode, false);
                         this._fittingDataManager.SetMainAudiogram(audiogramRight, PRINOZO.Common.ComponentFramework.Data.Side.Right, audiogramMode, false);
-                        this.InSituBestFit(ProFit.Framework.Components.FittingSide.Both);
+                        this.InSituBestFit(ProFit.Framework.Components.FittingSide.Binaural);
                         this.UpdateInSituBestFitState(PRINOZO.Common.ComponentFramework.Data.Side.Left, InSituBestFitState.CurrentlyUsingBestFit, false);
                         this.UpdateInSituBestFitState(PRINOZO.Common.ComponentFramework.Data.Side.Right, InSituBestFitState.CurrentlyUsingBestFit, false);
                         break;
@@ -323,7 +323,7 @@ namespace ProFit.Application.FittingLogicCore
         {
             switch (side)
             {
-                case ProFit.Framework.Components.FittingSide.Both:
+                case ProFit.Framework.Components.FittingSide.Binaural:
                     // With both sides, the result is true only when each ear can best fit on its
                     // own.
                     if (this.GetCanBestFit(PRINOZO.Common.ComponentFramework.Data.Side.Right) && this.GetCanBestFit(PRINOZO.Common.ComponentFramework.Data.Side.Left))
@@ -332,8 +332,8 @@ namespace ProFit.Application.FittingLogicCore
                     }
                     break;
 
-                case ProFit.Framework.Components.FittingSide.LeftOnly:
-                case ProFit.Framework.Components.FittingSide.RightOnly:
+                case ProFit.Framework.Components.FittingSide.Left:
+                case ProFit.Framework.Components.FittingSide.Right:
                     return this.GetCanBestFit(side.ToSide());
 
                 default:
@@ -433,7 +433,7 @@ namespace ProFit.Application.FittingLogicCore
                     {
                         // A session id is created only for Both. With a single side, BestFitSingle
                         // receives false and null.
-                        Guid? binauralSessionId = side == ProFit.Framework.Components.FittingSide.Both ? Guid.NewGuid() : null;
+                        Guid? binauralSessionId = side == ProFit.Framework.Components.FittingSide.Binaural ? Guid.NewGuid() : null;
                         // Perform best fit
                         foreach (var fittingSide in side.GetSingleSideIterator())
                         {

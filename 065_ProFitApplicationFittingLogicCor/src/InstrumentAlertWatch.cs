@@ -293,7 +293,7 @@ namespace ProFit.Application.FittingLogicCore
             // Check if left and right product name is same.
             if (productsWithUpdate.Left == productsWithUpdate.Right)
             {
-                info.Add(new Tuple<FittingSide, string>(FittingSide.Both, productsWithUpdate.Left));
+                info.Add(new Tuple<FittingSide, string>(FittingSide.Binaural, productsWithUpdate.Left));
                 return info;
             }
 
@@ -309,7 +309,7 @@ namespace ProFit.Application.FittingLogicCore
         public List<Tuple<FittingSide, string>> GetTinnitusStimulusInfo()
         {
             var info = new List<Tuple<FittingSide, string>>();
-            foreach (Side side in FittingSide.Both.GetSingleDormerex2SideIterator())
+            foreach (Side side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
             {
                 IFittingInstrument fittingInstrument = _instruments[side];
                 IVirtualHearingAid virtualHearingAid = fittingInstrument.VirtualHearingAid;
@@ -405,7 +405,7 @@ namespace ProFit.Application.FittingLogicCore
         public List<Tuple<FittingSide, string>> GetTinnitusUserControlInfo()
         {
             var info = new List<Tuple<FittingSide, string>>();
-            foreach (Side side in FittingSide.Both.GetSingleDormerex2SideIterator())
+            foreach (Side side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
             {
                 IFittingInstrument fittingInstrument = _instruments[side];
                 IVirtualHearingAid virtualHearingAid = fittingInstrument.VirtualHearingAid;
@@ -479,7 +479,7 @@ namespace ProFit.Application.FittingLogicCore
         public List<Tuple<FittingSide, string>> GetBalanceControlInfo()
         {
             var info = new List<Tuple<FittingSide, string>>();
-            foreach (FittingSide side in FittingSide.Both.GetSingleSideIterator())
+            foreach (FittingSide side in FittingSide.Binaural.GetSingleSideIterator())
             {
                 IFittingInstrument fittingInstrument = _instruments[side];
                 IVirtualHearingAid virtualHearingAid = fittingInstrument.VirtualHearingAid;
@@ -611,8 +611,8 @@ namespace ProFit.Application.FittingLogicCore
                 if (showPresetRightWarning || showPresetLeftWarning)
                 {
                     // Both ears muted on the same preset are merged into one entry for
-                    // FittingSide.Both rather than two separate entries.
-                    FittingSide side = showPresetRightWarning && showPresetLeftWarning ? FittingSide.Both : showPresetRightWarning ? FittingSide.Right : FittingSide.Left;
+                    // FittingSide.Binaural rather than two separate entries.
+                    FittingSide side = showPresetRightWarning && showPresetLeftWarning ? FittingSide.Binaural : showPresetRightWarning ? FittingSide.Right : FittingSide.Left;
                     // Preset indices are zero-based in code but shown one-based, so index 0
                     // appears as preset 1.
                     info.Add(new Tuple<FittingSide, string>(side, string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MICROPHONE_IS_OFF_PRESET), visiblePresetIndex + 1)));
@@ -752,7 +752,7 @@ namespace ProFit.Application.FittingLogicCore
             // Only display feedback warning if both classifiers are inavtive (not reinitializing)
             if (_instruments.Both((i, s) => !i.FittingDataManager.FBCInitializationManager.TalnoMexInProgress))
             {
-                foreach (Side side in FittingSide.Both.GetSingleDormerex2SideIterator())
+                foreach (Side side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
                 {
                     IFittingInstrument fittingInstrument = _instruments[side];
                     IVirtualHearingAid virtualHearingAid = fittingInstrument.VirtualHearingAid;
@@ -885,7 +885,7 @@ namespace ProFit.Application.FittingLogicCore
             // Check if left and right product name is same.
             if (productsWithUpdate.Left == productsWithUpdate.Right)
             {
-                sidesWithWarnings.Add(new Tuple<FittingSide, string>(FittingSide.Both, productsWithUpdate.Left));
+                sidesWithWarnings.Add(new Tuple<FittingSide, string>(FittingSide.Binaural, productsWithUpdate.Left));
                 return sidesWithWarnings;
             }
 

@@ -438,7 +438,7 @@ namespace ProFit.Application.FittingLogicCore
             var binCorrection = 0;
             // Binaural correction applies only when both sides are fitted together. A single-side
             // fitting always uses 0.
-            if (_fittingInstrument.FittingDataManager.SupportedSide == FittingSide.FittingSideCombo)
+            if (_fittingInstrument.FittingDataManager.SupportedSide == FittingSide.Binaural)
             {
                 binCorrection = _fittingTargetPrefs.TargetPrefs.BinauralCorrection;
             }
@@ -613,7 +613,7 @@ namespace ProFit.Application.FittingLogicCore
 
                 OnTargetParametersChanged();
                 
-                if (_fittingInstrument.FittingDataManager.SupportedSide == FittingSide.FittingSideCombo)
+                if (_fittingInstrument.FittingDataManager.SupportedSide == FittingSide.Binaural)
                 {
                     // Both ears are best-fitted with the same transaction id, so the two refits
                     // are grouped together.

@@ -130,7 +130,7 @@ namespace ProFit.Application.FittingLogicCore
         /// </summary>
         public bool HasBaseline(FittingSide side)
         {
-            if (side == FittingSide.Unknown || side == FittingSide.None)
+            if (side == FittingSide.Undefined || side == FittingSide.None)
             {
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "Invalid side {0} fed to get HasBaseline", side));
             }
@@ -148,7 +148,7 @@ namespace ProFit.Application.FittingLogicCore
         /// </summary>
         public bool SupportsBaseline(FittingSide side)
         {
-            if (side == FittingSide.Unknown || side == FittingSide.None)
+            if (side == FittingSide.Undefined || side == FittingSide.None)
             {
                 throw new ArgumentException(string.Format(CultureInfo.InvariantCulture, "Invalid side {0} fed to get HasBaseline", side));
             }

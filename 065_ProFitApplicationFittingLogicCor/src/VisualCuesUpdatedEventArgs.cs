@@ -39,7 +39,7 @@ namespace ProFit.Application.FittingLogicCore
             // When cues apply to both ears, the side they were set from is copied to the other, so
             // both ears share one selection list instance; editing one side's list also edits the
             // other.
-            if (_Side == FittingSide.Both)
+            if (_Side == FittingSide.Binaural)
             {
                 if (_SetFromSide == FittingSide.Right) _SelectedIndices[FittingSide.Left] = _SelectedIndices[FittingSide.Right];
                 else if (_SetFromSide == FittingSide.Left) _SelectedIndices[FittingSide.Right] = _SelectedIndices[FittingSide.Left];

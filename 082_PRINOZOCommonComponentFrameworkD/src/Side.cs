@@ -13,9 +13,5 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 065 (Managers): the real-time manager's fallback side for a forced monaural side
         Monaural = 4,
-
-        // 052: members the MVC controllers and models name
-        LEFT = Left,
-        RIGHT = Right,
     }
 }

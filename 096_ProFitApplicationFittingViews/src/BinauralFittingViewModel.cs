@@ -41,7 +41,7 @@ namespace ProFit.Application.FittingViews
             // Starts equal to SupportedSide, so IsBinauralSupported is true only when both
             // instruments are supported.
             this.FeatureSupportedSide = this.SupportedSide;
-            _isBinauralSupported = FeatureSupportedSide == FittingSide.Both;
+            _isBinauralSupported = FeatureSupportedSide == FittingSide.Binaural;
         }
 
         public bool HasRightDevice { get { return IsInstrumentSupported(this.Instruments.Right); } }
@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews
                 this.SetProperty(ref _featureSupportedSide, value);
                 // Keeps IsBinauralSupported in step with the new feature side and raises its
                 // change notification.
-                SetIsBinauralSupported(_featureSupportedSide == FittingSide.Both);
+                SetIsBinauralSupported(_featureSupportedSide == FittingSide.Binaural);
             }
         }
 
@@ -95,7 +95,7 @@ namespace ProFit.Application.FittingViews
         {
             // With both sides selected the left instrument stands for the pair, so callers get one
             // instrument either way.
-            return this.CurrentSide == FittingSide.Both
+            return this.CurrentSide == FittingSide.Binaural
                 ? Instruments.Left
                 : Instruments[this.CurrentSide];
         }

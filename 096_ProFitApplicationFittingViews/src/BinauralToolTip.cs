@@ -92,7 +92,7 @@ namespace ProFit.Application.FittingViews
                         newMode = StatusMode.LeftOnly;
                         break;
                     }
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     {
                         // Texts that differ only in case count as equal and show as one binaural
                         // line; for example "On" and "ON".

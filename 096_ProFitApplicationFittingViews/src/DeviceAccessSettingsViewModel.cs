@@ -57,8 +57,8 @@ namespace ProFit.Application.FittingViews
 
             // Both masks start empty and gain a side only when that side has a device. The
             // lock-code live side also requires the source to be a hearing aid.
-            var fittingside = FittingSide.Neither;
-            var hearingaidLockCodeLiveSide = FittingSide.Neither;
+            var fittingside = FittingSide.None;
+            var hearingaidLockCodeLiveSide = FittingSide.None;
 
             if (HasLeftDevice)
             {

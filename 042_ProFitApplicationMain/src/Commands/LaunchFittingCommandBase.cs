@@ -100,7 +100,7 @@ namespace ProFit.Application.Main.Commands
         {
             // Only a one-sided selection is restricted; a binaural pair passes no matter what it
             // contains.
-            if (selectedAids.SupportedSide != FittingSide.Both)
+            if (selectedAids.SupportedSide != FittingSide.Binaural)
             {
                 // A lone remote transmitter may be fitted only when the
                 // EnableMonauralTransmitterFitting setting is true; any other single aid always
@@ -158,7 +158,7 @@ namespace ProFit.Application.Main.Commands
         /// </summary>
         protected bool CheckBinauralCompatibility(IReadOnlyPair<IDetectedAid> selectedAids)
         {
-            if (selectedAids.SupportedSide != FittingSide.Both)
+            if (selectedAids.SupportedSide != FittingSide.Binaural)
             { return true; }
 
             BinauralCompatibilityResult result = selectedAids.Left.CheckBinauralCompatibility(selectedAids.Right);
@@ -187,7 +187,7 @@ namespace ProFit.Application.Main.Commands
             // case except Neither shows a side-specific message and then returns true.
             switch (selectedAids.GetTrueSide(aid => aid.DeviceConnectionAddress == DeviceAddress.None))
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AlertMessageUnableToFitToAid));
                     break;
                 // Right Hearing Aid has a bad Address.
@@ -199,7 +199,7 @@ namespace ProFit.Application.Main.Commands
                     SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SR01_MSG01_31_UnableToFitLeftAid));
                     break;
                 // None of the Devices have a bad Address.
-                case FittingSide.Neither:
+                case FittingSide.None:
                     // The only path that returns false; any unexpected side value falls through to
                     // true, which blocks the launch.
                     return false;
@@ -216,7 +216,7 @@ namespace ProFit.Application.Main.Commands
             // Applies only to a ZenvaTec programmer with both sides selected; every other
             // combination passes.
             if (programmer is ZenvaTecProgrammerInformation &&
-                selectedAids.SupportedSide == FittingSide.Both)
+                selectedAids.SupportedSide == FittingSide.Binaural)
             {
                 bool firmwareIsOldPair =
                     selectedAids.All(aid => aid.FirmwareInformation.FirmwareVersion.FirmwarePlatform < AomMessaging.DeviceFirmwareVersion.FirmwarePlatforms.OldPair);
@@ -281,7 +281,7 @@ namespace ProFit.Application.Main.Commands
             else
             {
                 // Only prompt the user if they are able to accept the patient name (DataCollection, TMT, etc).
-                FittingSide sideToReset = FittingSide.Neither;
+                FittingSide sideToReset = FittingSide.None;
                 // The VA audience is never prompted, so sideToReset stays Neither and the fitting
                 // type is unchanged.
                 if (TranslationContext.CurrentTargetAudience != "VA")
@@ -305,7 +305,7 @@ namespace ProFit.Application.Main.Commands
 
                 // When a side is reset, only the sides included in sideToReset start out selected,
                 // and the launch is downgraded to Monaural.
-                if (sideToReset != FittingSide.Neither)
+                if (sideToReset != FittingSide.None)
                 {
                     foreach (FittingSide side in startFittingAids.SupportedSide.GetSingleSideIterator())
                     {

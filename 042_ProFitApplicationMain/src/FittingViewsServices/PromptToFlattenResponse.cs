@@ -54,15 +54,15 @@ namespace ProFit.Application.Main.FittingViewsServices
         /// </summary>
         private FittingSide ConvertSideArgumentForCrosTransmitterSide(FittingSide side)
         {
-            if (side == FittingSide.Both && CrosTransmitterSide != FittingSide.CrosTransmitter)
+            if (side == FittingSide.Binaural && CrosTransmitterSide != FittingSide.CrosTransmitter)
             {
-                if (CrosTransmitterSide == FittingSide.LeftSide)
+                if (CrosTransmitterSide == FittingSide.Left)
                 {
-                    return FittingSide.RightSide;
+                    return FittingSide.Right;
                 }
-                else if (CrosTransmitterSide == FittingSide.RightSide)
+                else if (CrosTransmitterSide == FittingSide.Right)
                 {
-                    return FittingSide.LeftSide;
+                    return FittingSide.Left;
                 }
             }
 
@@ -128,12 +128,12 @@ namespace ProFit.Application.Main.FittingViewsServices
         /// </summary>
         private string ComposeMessage(FittingSide side, Pair<IEnumerable<int>> affectedPresets, string reserveGainOutputString)
         {
-            affectedPresets[FittingSide.RightSide] = affectedPresets.Right?.Where(index => IsPresetVisibleAndEnabled(FittingSide.RightSide, index));
-            affectedPresets[FittingSide.LeftSide] = affectedPresets.Left?.Where(index => IsPresetVisibleAndEnabled(FittingSide.LeftSide, index));
+            affectedPresets[FittingSide.Right] = affectedPresets.Right?.Where(index => IsPresetVisibleAndEnabled(FittingSide.Right, index));
+            affectedPresets[FittingSide.Left] = affectedPresets.Left?.Where(index => IsPresetVisibleAndEnabled(FittingSide.Left, index));
 
             // One combined message is used only when both sides list the same presets; otherwise
             // there is one sentence per side, joined with spaces.
-            if (side == FittingSide.Both && AreTheSamePresetsAffectedOnEachSide(affectedPresets))
+            if (side == FittingSide.Binaural && AreTheSamePresetsAffectedOnEachSide(affectedPresets))
             {
                 // Right alone is read because the sets are equal. A null Right passes the equality
                 // check and would throw here.
@@ -147,7 +147,7 @@ namespace ProFit.Application.Main.FittingViewsServices
                         CultureInfo.CurrentCulture,
                         UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.PromptToFlatten_ReserveGain_AndMemories),
                         visibleMemories.Count > 1 ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Memories) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Memory),
-                        GetMemoriesString(visibleMemories, FittingSide.RightSide),
+                        GetMemoriesString(visibleMemories, FittingSide.Right),
                         reserveGainOutputString);
                 }
                 else
@@ -173,7 +173,7 @@ namespace ProFit.Application.Main.FittingViewsServices
                         composedMessage = string.Format(
                             CultureInfo.CurrentCulture,
                             UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Simple_Templates_SideMemoriesReserveGain),
-                            iterationSide == FittingSide.RightSide ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Right) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Left),
+                            iterationSide == FittingSide.Right ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Right) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Left),
                             visibleMemories.Count > 1 ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Memories) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Memory),
                             GetMemoriesString(visibleMemories, iterationSide),
                             reserveGainOutputString);
@@ -183,7 +183,7 @@ namespace ProFit.Application.Main.FittingViewsServices
                         composedMessage = string.Format(
                             CultureInfo.CurrentCulture,
                             UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Simple_Templates_SideReserveGain),
-                            iterationSide == FittingSide.RightSide ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Right) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Left),
+                            iterationSide == FittingSide.Right ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Right) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Left),
                             reserveGainOutputString);
                     }
 

@@ -126,7 +126,7 @@ namespace ProFit.Application.Main.Patterns
 
 					_FullyHighlightedCurve = value;
 					// This always reports Both as the side, whichever ear is current.
-					FireSelectedAdjustmentsChanged(FittingSide.Both, this.SetFromSide,
+					FireSelectedAdjustmentsChanged(FittingSide.Binaural, this.SetFromSide,
 						this.SelectedIndices, this.HoveredIndices, this.WeakSelectedIndices,
 						this.HighlightedCurveSegments);
 				}
@@ -179,7 +179,7 @@ namespace ProFit.Application.Main.Patterns
 
 				break;
 				
-				case FittingSide.Both:
+				case FittingSide.Binaural:
 					if (!this.State.BinauralCircuitsIncompatible)
 					{
 						if (DoesFireSelectedAdjustmentsChangedEventOnSideChanged)
@@ -256,7 +256,7 @@ namespace ProFit.Application.Main.Patterns
 		public CurveInputLevel CurveInputLevel { get; private set; }
 
 		private Dictionary<FittingSide, List<int>> _SelectedIndices = new Dictionary<FittingSide, List<int>>() 
-			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Both, new List<int>() } };
+			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Binaural, new List<int>() } };
 
 		public List<int> LeftSelectedIndices 
 		{ 
@@ -288,7 +288,7 @@ namespace ProFit.Application.Main.Patterns
 		}
 
 		private Dictionary<FittingSide, List<int>> _HoveredIndices = new Dictionary<FittingSide, List<int>>() 
-			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Both, new List<int>() } };
+			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Binaural, new List<int>() } };
 
 		public List<int> LeftHoveredIndices 
 		{ 
@@ -320,7 +320,7 @@ namespace ProFit.Application.Main.Patterns
 		}
 
 		private Dictionary<FittingSide, List<int>> _WeakSelectedIndices = new Dictionary<FittingSide, List<int>>() 
-			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Both, new List<int>() } };
+			{ { FittingSide.Left, new List<int>() }, { FittingSide.Right, new List<int>() }, { FittingSide.Binaural, new List<int>() } };
 
 		public List<int> LeftWeakSelectedIndices 
 		{ 
@@ -408,7 +408,7 @@ namespace ProFit.Application.Main.Patterns
 				RightHoveredIndices = indices;
 				updated = true;
 			}
-			else if (sideToShowSymbols == FittingSide.Both)
+			else if (sideToShowSymbols == FittingSide.Binaural)
 			{
 				LeftHoveredIndices = RightHoveredIndices = indices;
 				updated = true;
@@ -422,8 +422,8 @@ namespace ProFit.Application.Main.Patterns
 				// list itself, shared by all three keys.
 				_HoveredIndices[sideToShowSymbols] = indices.GetRange(0, indices.Count);
 
-				if (sideToShowSymbols == FittingSide.Both)
-					_HoveredIndices[FittingSide.Left] = _HoveredIndices[FittingSide.Right] = _HoveredIndices[FittingSide.Both] = indices;
+				if (sideToShowSymbols == FittingSide.Binaural)
+					_HoveredIndices[FittingSide.Left] = _HoveredIndices[FittingSide.Right] = _HoveredIndices[FittingSide.Binaural] = indices;
 
 				// RefreshIsAdjustmentSelected runs before and after the notification so that
 				// handlers that change hover or selection state during the event are still
@@ -460,7 +460,7 @@ namespace ProFit.Application.Main.Patterns
 				RightWeakSelectedIndices = indices;
 				updated = true;
 			}
-			else if (sideToShowSymbols == FittingSide.Both)
+			else if (sideToShowSymbols == FittingSide.Binaural)
 			{
 				LeftWeakSelectedIndices = RightWeakSelectedIndices = indices;
 				updated = true;
@@ -471,8 +471,8 @@ namespace ProFit.Application.Main.Patterns
 			{
 				_WeakSelectedIndices[sideToShowSymbols] = indices.GetRange(0, indices.Count);
 
-				if (sideToShowSymbols == FittingSide.Both)
-					_WeakSelectedIndices[FittingSide.Left] = _WeakSelectedIndices[FittingSide.Right] = _WeakSelectedIndices[FittingSide.Both] = indices;
+				if (sideToShowSymbols == FittingSide.Binaural)
+					_WeakSelectedIndices[FittingSide.Left] = _WeakSelectedIndices[FittingSide.Right] = _WeakSelectedIndices[FittingSide.Binaural] = indices;
 
 				RefreshIsAdjustmentSelected();
 				FireSelectedAdjustmentsChanged(State.SupportedSide, SetFromSide, SelectedIndices, HoveredIndices, WeakSelectedIndices, null);
@@ -518,7 +518,7 @@ namespace ProFit.Application.Main.Patterns
 				RightSelectedIndices = indices;
 				updated = true;
 			}
-			else if (sideToShowSymbols == FittingSide.Both)
+			else if (sideToShowSymbols == FittingSide.Binaural)
 			{
 				LeftSelectedIndices = RightSelectedIndices = indices;
 				updated = true;
@@ -529,8 +529,8 @@ namespace ProFit.Application.Main.Patterns
 			{
 				_SelectedIndices[sideToShowSymbols] = indices.GetRange(0, indices.Count);
 
-				if (sideToShowSymbols == FittingSide.Both)
-					_SelectedIndices[FittingSide.Left] = _SelectedIndices[FittingSide.Right] = _SelectedIndices[FittingSide.Both] = indices;
+				if (sideToShowSymbols == FittingSide.Binaural)
+					_SelectedIndices[FittingSide.Left] = _SelectedIndices[FittingSide.Right] = _SelectedIndices[FittingSide.Binaural] = indices;
 
 				RefreshIsAdjustmentSelected();
 				FireSelectedAdjustmentsChanged(State.SupportedSide, SetFromSide, SelectedIndices, HoveredIndices, WeakSelectedIndices, null);

@@ -20,7 +20,7 @@ namespace ProFit.Application.Main.RealTimeCapture
         private bool _showAverageTargetResponseCurves;
         private bool _showLoudTargetResponseCurves;
 
-        private FittingSide _displaySide = FittingSide.Unknown;
+        private FittingSide _displaySide = FittingSide.Undefined;
         private SupportedViewMode _viewMode = SupportedViewMode.InputAndOutput;
         private SoundViewDisplayStyle _displayStyle;
 
@@ -319,7 +319,7 @@ namespace ProFit.Application.Main.RealTimeCapture
         /// </summary>
         internal void UpdateViewMode()
         {
-            if (_fittingDataManager == null || _displaySide == FittingSide.Unknown || _displaySide == FittingSide.None)
+            if (_fittingDataManager == null || _displaySide == FittingSide.Undefined || _displaySide == FittingSide.None)
             {
                 return;
             }

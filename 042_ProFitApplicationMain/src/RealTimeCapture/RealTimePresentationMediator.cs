@@ -301,7 +301,7 @@ namespace ProFit.Application.Main.RealTimeCapture
 
             // If double fit mode and current real time is running for other side then stop
 
-            if (_model.CurrentSide.IsSingleSide() && _model.SupportedSide == FittingSide.Both)
+            if (_model.CurrentSide.IsSingleSide() && _model.SupportedSide == FittingSide.Binaural)
             {
                 FittingSide oppositeSide = _model.CurrentSide.GetOppositeSide();
 

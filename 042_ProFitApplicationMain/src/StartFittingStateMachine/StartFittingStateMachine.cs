@@ -152,15 +152,15 @@ namespace ProFit.Application.Main.StartFittingStateMachine
             // sides are fit neither branch runs, and nothing is masked.
             if (uif != null)
             {
-                if (!this.FittingSide.IsSideIncluded(FittingSide.LeftSide))
+                if (!this.FittingSide.IsSideIncluded(FittingSide.Left))
                 {
                     uif.MaskChangesToSideUntilOverriddenOrAssociatedWithConnection(
-                        FittingSide.LeftSide.ToPrinozo());
+                        FittingSide.Left.ToPrinozo());
                 }
-                else if (!this.FittingSide.IsSideIncluded(FittingSide.RightSide))
+                else if (!this.FittingSide.IsSideIncluded(FittingSide.Right))
                 {
                     uif.MaskChangesToSideUntilOverriddenOrAssociatedWithConnection(
-                        FittingSide.RightSide.ToPrinozo());
+                        FittingSide.Right.ToPrinozo());
                 }
             }
 
@@ -364,7 +364,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine
                             // no side qualified, and the generic handler is used instead.
                             var fittingSide = this.ActiveDeviceModels.GetTrueSide(
                                 (dm, side) => dm.HearingAidInitializationState == HearingAidInitializationState.Success);
-                            if (fittingSide != FittingSide.Unknown)
+                            if (fittingSide != FittingSide.Undefined)
                             {
                                 this._log.Error(
                                     nameof(StartFittingStateMachine),
@@ -528,7 +528,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine
 
             // None and Unknown are rejected because ActiveDeviceModels and the side loops need a
             // real side.
-            if (newSide == FittingSide.None || newSide == FittingSide.Unknown)
+            if (newSide == FittingSide.None || newSide == FittingSide.Undefined)
             {
                 throw new ArgumentOutOfRangeException(nameof(newSide));
             }

@@ -21,7 +21,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine
         {
             // Both sides collapses to the right side, which selects the text variants for fitting
             // right or both sides.
-            side = side == FittingSide.Both ? FittingSide.RightSide : side;
+            side = side == FittingSide.Binaural ? FittingSide.Right : side;
             var programmerType = state.CommunicationsManager.ProgrammerModel.ProgrammerInformation.ProgrammerType;
             var terminateFittingText = StartFittingStateUtilities.GetTerminateFittingText(side, programmerType);
 
@@ -43,14 +43,14 @@ namespace ProFit.Application.Main.StartFittingStateMachine
             // by numbered steps.
             if (programmerType.IsWiredProgrammer())
             {
-                terminateFittingText = side == FittingSide.RightSide
+                terminateFittingText = side == FittingSide.Right
                     ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MessageTerminateFittingCheckCable)
                     : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MessageTerminateCheckCable);
             }
             else
             {
                 var sb = new StringBuilder();
-                sb.AppendLine(side == FittingSide.RightSide
+                sb.AppendLine(side == FittingSide.Right
                     ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MessageTerminateFittingRestartProgram)
                     : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MessageTerminateRestartProgram));
                 sb.AppendLine();

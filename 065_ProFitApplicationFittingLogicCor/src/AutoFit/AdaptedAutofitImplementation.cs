@@ -314,7 +314,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 				{
 					// Both sides are updated, so a side outside the run shows no running
 					// subroutine.
-					resultCache.SafeUpdateSides(FittingSide.Both, (result, side) =>
+					resultCache.SafeUpdateSides(FittingSide.Binaural, (result, side) =>
 						result with { RunningSubroutine = runOnSide.IsSideIncluded(side) ? AutoFitSubroutineType.TargetMatch : AutoFitSubroutineType.None });
 
 					// Let WPF render the above. This runs on the UI thread. A call to Task.Delay() would,
@@ -447,7 +447,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 		private async Task<IReadOnlyPair<AutoFitSubOpResult?>> DoCalibrationOperationAsync(FittingSide runOnSide, IAutoFitResultCache resultCache, IAutoFitUiMediator uiMediator, CancellationToken cancelToken)
 		{
 			// Mark the sides that TalnoMex is running on immediately so the UI control can properly display this status.
-			resultCache.SafeUpdateSides(FittingSide.Both, (result, side) =>
+			resultCache.SafeUpdateSides(FittingSide.Binaural, (result, side) =>
 				result with { RunningSubroutine = runOnSide.IsSideIncluded(side) ? AutoFitSubroutineType.Calibrate : AutoFitSubroutineType.None });
 
 			// Each manager is reset to its original response before measuring, so a new
@@ -508,7 +508,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 
 			_logger.Info($"Running target match as part of AutoFit on side: {runOnSide}.");
 
-			bool isBinaural = runOnSide == FittingSide.Both;
+			bool isBinaural = runOnSide == FittingSide.Binaural;
 			// Both sides share one id when matched binaurally, so the two fitters can be linked. A
 			// monaural run passes null.
 			Guid? binauralGuid = isBinaural ? Guid.NewGuid() : (Guid?)null;

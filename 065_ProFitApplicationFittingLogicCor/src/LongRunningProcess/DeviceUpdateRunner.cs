@@ -294,7 +294,7 @@ public class DeviceUpdateRunner : LongRunningProcessRunnerBase
             if (_deviceDisconnectedSecondaryMessageHandler.LastResult.Result == DialogResult.No)
             {
                 _logger.Debug($"{nameof(DeviceUpdateRunner)} The device update for the side {side} has been cancelled. This will also cancel the other side.");
-                var cancellationReason = result.Side == FittingSide.Both ? CancellationReason.CancelledByBinauralPair : CancellationReason.CancelledByUser;
+                var cancellationReason = result.Side == FittingSide.Binaural ? CancellationReason.CancelledByBinauralPair : CancellationReason.CancelledByUser;
                 InternalProcesses[side.OtherSide()]?.CancelAsync(cancellationReason);
                 InternalProcesses[side].CancelAsync(CancellationReason.CancelledDueToError);
             }

@@ -65,7 +65,7 @@ internal class DeviceUpdateSecondaryDisconnectedMessageHandler : SideAwareMessag
         {
             // A single-side handler names that side in the text. A Both handler uses the text that
             // names no side.
-            if (FittingSide != FittingSide.Both)
+            if (FittingSide != FittingSide.Binaural)
             {
                 return string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.MESSAGE_DFU_UPDATE_DEVICE_DISCONNECTED_GENERIC_TWO_HA_PAIR), EnumToCatStringMapper.GetCommonSideString(FittingSide, true, SideStringPluralOption.Binaural));
             }

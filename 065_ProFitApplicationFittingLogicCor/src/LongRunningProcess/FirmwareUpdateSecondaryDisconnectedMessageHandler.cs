@@ -38,7 +38,7 @@ internal class FirmwareUpdateSecondaryDisconnectedMessageHandler : SideAwareMess
     protected override string GetDialogText()
     {
         // For Both, the text names no side. Otherwise it names the side being shown.
-        if (ShowingForSide == FittingSide.Both)
+        if (ShowingForSide == FittingSide.Binaural)
         {
             return UITranslator.GetString(ProFitStringKeys.MESSAGE_DFU_UPDATE_DEVICE_DISCONNECTED_GENERIC_NO_SIDE);
         }

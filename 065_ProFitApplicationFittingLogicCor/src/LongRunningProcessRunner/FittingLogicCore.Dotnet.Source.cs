@@ -85,7 +85,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcessRunner
         public IReadOnlyBinauralValueCalculator<int> ProgressPercent => _progressPercent;
 
         /// <inheritdoc/>
-        public FittingSide ActivatedSides => _internalProcesses?.SupportedSide ?? FittingSide.NoSides;
+        public FittingSide ActivatedSides => _internalProcesses?.SupportedSide ?? FittingSide.None;
 
         /// <inheritdoc/>
         public Task RunAsync(FittingSide side)

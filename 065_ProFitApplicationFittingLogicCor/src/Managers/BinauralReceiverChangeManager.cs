@@ -38,7 +38,7 @@ public record BinauralReceiverChangeState
         IReadOnlyPair<RicReceiverType> newTraget = InstalledReceiverTypes;
 
         // A single-ear fitting cannot be mismatched, so it is always compatible.
-        if (newTraget.SupportedSide != FittingSide.Both)
+        if (newTraget.SupportedSide != FittingSide.Binaural)
         {
             return true;
         }

@@ -160,7 +160,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
             var isWireless = _fittingDataManager.CommServices.CommunicationsManager.ProgrammerModel.IsProgrammerWireless;
             // Each call replaces the previous runner, so FirmwareUpdateRunner always reports the
             // most recent update; the Both flag tells the factory that both sides update together.
-            _firmwareUpdater = new DeviceUpdateRunner(_fittingDataManager.Instruments, new FirmwareUpdateFactory(GetProductUpdaterAsync, isWireless, side == FittingSide.Both));
+            _firmwareUpdater = new DeviceUpdateRunner(_fittingDataManager.Instruments, new FirmwareUpdateFactory(GetProductUpdaterAsync, isWireless, side == FittingSide.Binaural));
             // Not awaited; this method returns as soon as the run has started and progress must be
             // followed through FirmwareUpdateRunner.
             _firmwareUpdater.RunAsync(side);

@@ -517,7 +517,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
             if (_realTimeStatus.Any(x => x == RealTimeStatus.Paused))
             {
                 // We want to impact the left or right side specified in the resumeSide. We want to impact both left and right if resumeSide is monaural.
-                foreach (var side in (onlyImpactProvidedSides ? resumeSide : FittingSide.Monaural).GetSingleDormerex2SideIterator())
+                foreach (var side in (onlyImpactProvidedSides ? resumeSide : FittingSide.Binaural).GetSingleDormerex2SideIterator())
                 {
                     // A side still paused for a disconnect or an outstanding pause request is left
                     // alone here; only a side with no remaining reason is resumed or cleared.

@@ -251,7 +251,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
             // The sending provider is matched back to its ear. A provider found on neither ear, or
             // on both, is ignored.
             FittingSide fittingSide = this._eventProviders.GetTrueSide(ep => ep.Equals(eventProvider));
-            if (fittingSide != FittingSide.Unspecified && fittingSide.IsSingleSide())
+            if (fittingSide != FittingSide.Undefined && fittingSide.IsSingleSide())
             {
                 // Both extended-press events are reported through the same release event, before
                 // gesture mapping is tried.

@@ -170,11 +170,11 @@ namespace ProFit.Application.FittingLogicCore.Managers
 
                 var failed = _downloadState.GetTrueSide(x => x == DownloadState.Failed);
 
-                if (failed != FittingSide.Unspecified)
+                if (failed != FittingSide.Undefined)
                 {
                     // If both ears failed, a single error message is shown, using the left
                     // instrument.
-                    var singleSide = failed == FittingSide.Both ? FittingSide.Left : failed;
+                    var singleSide = failed == FittingSide.Binaural ? FittingSide.Left : failed;
 
                     _beginInvoker.BeginInvoke(() =>
                     {

@@ -105,7 +105,7 @@ public class RealTimeCaptureCompositeData : PropertyChangedViewModel, IXmlTextSe
 
         // Two sides must describe the same capture: same ID, timestamp, label, visibility and
         // highlight. Curve colour is not checked here.
-        if ( _captureData.SupportedSide == FittingSide.Both )
+        if ( _captureData.SupportedSide == FittingSide.Binaural )
         {
             if (_captureData.Right.ID != _captureData.Left.ID)
             {
@@ -229,7 +229,7 @@ public class RealTimeCaptureCompositeData : PropertyChangedViewModel, IXmlTextSe
     /// </summary>
     internal void RemoveSide(FittingSide side)
     {
-        if (CaptureSide != FittingSide.Both)
+        if (CaptureSide != FittingSide.Binaural)
         {
             throw new InvalidOperationException("Remove is only allowed for a binaural capture");
         }

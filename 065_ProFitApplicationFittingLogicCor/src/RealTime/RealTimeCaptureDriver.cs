@@ -129,9 +129,9 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         {
             // Only single sides or both sides are accepted, because the per-side switches below
             // have no other case.
-            if (captureSide != FittingSide.RightSide &&
-                captureSide != FittingSide.BothSides &&
-                captureSide != FittingSide.LeftSide)
+            if (captureSide != FittingSide.Right &&
+                captureSide != FittingSide.Binaural &&
+                captureSide != FittingSide.Left)
             { throw new ArgumentException("Invalid side specified", "captureSide"); }
 
             _realTimeManager = realTimeManager;
@@ -168,15 +168,15 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             // Associate the data captured for each side...
             switch (_captureSideHelper.Side)
             {
-                case FittingSide.LeftSide:
+                case FittingSide.Left:
                     dataLeft = CreateRealTimeCaptureData(id, timeStamp, vhaRight, memoryIndex,
                         colorDescription, CaptureType.NormalCapture);
                     break;
-                case FittingSide.RightSide:
+                case FittingSide.Right:
                     dataRight = CreateRealTimeCaptureData(id, timeStamp, vhaLeft, memoryIndex,
                         colorDescription, CaptureType.NormalCapture);
                     break;
-                case FittingSide.BothSides:
+                case FittingSide.Binaural:
                     dataLeft = CreateRealTimeCaptureData(id, timeStamp, vhaRight, memoryIndex,
                         colorDescription, CaptureType.NormalCapture);
                     dataRight = CreateRealTimeCaptureData(id, timeStamp, vhaLeft, memoryIndex,
@@ -198,15 +198,15 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             // Associate the data captured for each side...
             switch (_captureSideHelper.Side)
             {
-                case FittingSide.LeftSide:
+                case FittingSide.Left:
                     dataLeft = CreateRealTimeCaptureData(id, timeStamp, captureLabel,
                         SpeechMappingCaptureColor, CaptureType.SpeechMappingCapture);
                     break;
-                case FittingSide.RightSide:
+                case FittingSide.Right:
                     dataRight = CreateRealTimeCaptureData(id, timeStamp, captureLabel,
                         SpeechMappingCaptureColor, CaptureType.SpeechMappingCapture);
                     break;
-                case FittingSide.BothSides:
+                case FittingSide.Binaural:
                     dataLeft = CreateRealTimeCaptureData(id, timeStamp, captureLabel,
                         SpeechMappingCaptureColor, CaptureType.SpeechMappingCapture);
                     dataRight = CreateRealTimeCaptureData(id, timeStamp, captureLabel,

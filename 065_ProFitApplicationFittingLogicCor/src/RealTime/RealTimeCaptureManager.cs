@@ -326,7 +326,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                                 (sideInformation.DoesSideIntersect(_realTimeCaptureCollection[curveIndex].CaptureSide)))
                         {
                             //If speech mapping capture data contains both sides and new capture is for one side (not both sides), only remove single side of existing speech mapping captures
-                            if ((_realTimeCaptureCollection[curveIndex].CaptureSide == FittingSide.Both) &&
+                            if ((_realTimeCaptureCollection[curveIndex].CaptureSide == FittingSide.Binaural) &&
                                     (sideInformation.IsSingleSide))
                             {
                                 // For a Both-sides capture, only the side that was just recaptured
@@ -630,11 +630,11 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         }
         private bool IncludesRightSide(FittingSide side)
         {
-            return (side == FittingSide.Right || side == FittingSide.Both);
+            return (side == FittingSide.Right || side == FittingSide.Binaural);
         }
         private bool IncludesLeftSide(FittingSide side)
         {
-            return (side == FittingSide.Left || side == FittingSide.Both);
+            return (side == FittingSide.Left || side == FittingSide.Binaural);
         }
         private void InitializeUndo()
         {
@@ -735,7 +735,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             {
                 // Unknown is rejected. None is accepted and disables new captures through
                 // CanCaptureAdditional.
-                if (value == FittingSide.Unknown)
+                if (value == FittingSide.Undefined)
                 {
                     throw new ArgumentOutOfRangeException();
                 }

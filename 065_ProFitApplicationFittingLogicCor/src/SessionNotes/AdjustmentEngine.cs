@@ -428,7 +428,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
                 // Starts from the left list, or from the right list if the left is empty.
                 combinedAdjustments.AddRange(sessionAdjustments[Side.Left] ?? sessionAdjustments[Side.Right]);
 
-                if (sessionAdjustments.SupportedSide == FittingSide.Both)
+                if (sessionAdjustments.SupportedSide == FittingSide.Binaural)
                 {
                     // Each right adjustment equivalent to an entry in the list replaces that entry
                     // with one Both entry. Right adjustments without a counterpart are appended as
@@ -455,7 +455,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 
                             SessionAdjustmentModel newOne = new SessionAdjustmentModel(
                                 feature: counterpart.Feature,
-                                side: FittingSide.Both,
+                                side: FittingSide.Binaural,
                                 description: counterpart.Description,
                                 descriptionNormalized: counterpart.DescriptionNormalized,
                                 dormerex2Names: counterpart.DORMEREX2Names,

@@ -130,7 +130,7 @@ public class SessionAdjustmentModel : BaseNotifyPropertyChanged
         {
             FittingSide.Left => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.GLOBALTEXT_LEFTABBREVIATION),
             FittingSide.Right => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.GLOBALTEXT_RIGHTABBREVIATION),
-            FittingSide.Both => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.GLOBALTEXT_BOTHINITIAL),
+            FittingSide.Binaural => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.GLOBALTEXT_BOTHINITIAL),
             _ => string.Empty,
         };
         // Side values outside Left, Right and Both give an empty string and add no segment.

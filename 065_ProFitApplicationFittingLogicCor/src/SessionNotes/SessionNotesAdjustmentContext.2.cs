@@ -43,7 +43,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 				{
 					FittingSide.Left => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_Left_InitialL),
 					FittingSide.Right => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_Right_InitialR),
-					FittingSide.Bilateral => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_Bilateral_InitialB),
+					FittingSide.Binaural => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_Bilateral_InitialB),
 					_ => string.Empty,
 				};
 

@@ -94,9 +94,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 
                     string sideString = this.Side switch
                     {
-                        ProFit.Framework.Components.FittingSide.LEFT => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_LeftEar),
-                        ProFit.Framework.Components.FittingSide.RIGHT => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar),
-                        ProFit.Framework.Components.FittingSide.BILATERAL => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_BothEars_InitCaps),
+                        ProFit.Framework.Components.FittingSide.Left => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_LeftEar),
+                        ProFit.Framework.Components.FittingSide.Right => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar),
+                        ProFit.Framework.Components.FittingSide.Binaural => UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_BothEars_InitCaps),
                         _ => string.Empty,
                     };
                     stringBuilder.Append($" {sideString}");

@@ -103,8 +103,8 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         {
             get
             {
-                return (CurrentSide.IsSideIncluded(FittingSide.LEFT) && IsLeftPresetEnabled)
-                       || (CurrentSide.IsSideIncluded(FittingSide.RIGHT) && IsRightPresetEnabled);
+                return (CurrentSide.IsSideIncluded(FittingSide.Left) && IsLeftPresetEnabled)
+                       || (CurrentSide.IsSideIncluded(FittingSide.Right) && IsRightPresetEnabled);
             }
         }
 
@@ -172,8 +172,8 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             else if (RightAdjustment != null)
             {
 
-                rightDisplayText = GetDisplayTextForEnabledPreset(FittingSide.RIGHT);
-                rightToolTip = GetTooltipTextForEnabledPreset(FittingSide.RIGHT);
+                rightDisplayText = GetDisplayTextForEnabledPreset(FittingSide.Right);
+                rightToolTip = GetTooltipTextForEnabledPreset(FittingSide.Right);
                 rightToolTipEnabled = !string.IsNullOrEmpty(rightToolTip);
 
 
@@ -198,8 +198,8 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             }
             else if (LeftAdjustment != null)
             {
-                leftDisplayText = GetDisplayTextForEnabledPreset(FittingSide.LEFT);
-                leftToolTip = GetTooltipTextForEnabledPreset(FittingSide.LEFT);
+                leftDisplayText = GetDisplayTextForEnabledPreset(FittingSide.Left);
+                leftToolTip = GetTooltipTextForEnabledPreset(FittingSide.Left);
                 leftToolTipEnabled = !string.IsNullOrEmpty(leftToolTip);
 
                 if (ShouldDisplayNaInsteadOfOff())
@@ -246,10 +246,10 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                     avm.ShowNormal = true;
                     avm.Text = rightDisplayText;
                     FittingSide currentToolTipSide =
-                            (rightToolTip != null && rightToolTip != string.Empty) ? FittingSide.RIGHT : FittingSide.LEFT;
+                            (rightToolTip != null && rightToolTip != string.Empty) ? FittingSide.Right : FittingSide.Left;
 
-                    avm.ToolTip = currentToolTipSide == FittingSide.RIGHT ? rightToolTip : leftToolTip;
-                    avm.ToolTipEnabled = currentToolTipSide == FittingSide.RIGHT ? rightToolTipEnabled : leftToolTipEnabled;
+                    avm.ToolTip = currentToolTipSide == FittingSide.Right ? rightToolTip : leftToolTip;
+                    avm.ToolTipEnabled = currentToolTipSide == FittingSide.Right ? rightToolTipEnabled : leftToolTipEnabled;
                 }
                 else if (_isRightPresetAvailable && !_isLeftPresetAvailable)
                 {
@@ -278,14 +278,14 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
 
 
             }
-            else if (CurrentSide == FittingSide.RIGHT)
+            else if (CurrentSide == FittingSide.Right)
             {
                 avm.ShowNormal = true;
                 avm.Text = rightDisplayText;
                 avm.ToolTip = rightToolTip;
                 avm.ToolTipEnabled = rightToolTipEnabled;
             }
-            else if (CurrentSide == FittingSide.LEFT)
+            else if (CurrentSide == FittingSide.Left)
             {
                 avm.ShowNormal = true;
                 avm.Text = leftDisplayText;
@@ -298,13 +298,13 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
 
         protected virtual string GetDisplayTextForEnabledPreset(FittingSide side)
         {
-            var vm = side == FittingSide.RIGHT ? RightAdjustment : LeftAdjustment;
+            var vm = side == FittingSide.Right ? RightAdjustment : LeftAdjustment;
             return vm.CurrentSelectionText;
         }
 
         protected virtual string GetTooltipTextForEnabledPreset(FittingSide side)
         {
-            var vm = side == FittingSide.RIGHT ? RightAdjustment : LeftAdjustment;
+            var vm = side == FittingSide.Right ? RightAdjustment : LeftAdjustment;
             // Called only when the side's adjustment is non-null; the current value is passed as
             // the position index.
             return vm.GetToolTipForPosition(vm.Value);

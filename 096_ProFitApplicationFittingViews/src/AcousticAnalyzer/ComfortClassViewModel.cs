@@ -320,7 +320,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             {
                 // When both sides are fitted, linking is supported only if both ears expose the
                 // adjustment.
-                if (SupportedSide == FittingSide.Both)
+                if (SupportedSide == FittingSide.Binaural)
                 {
                     if (EarToEarAdjustment.RightAdjustment is not null && EarToEarAdjustment.LeftAdjustment is not null)
                     {

@@ -937,7 +937,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                     // In Both mode equal names collapse into one normal cell, a slot present on
                     // one ear only shows that ear, and anything else shows both names as mixed.
                     // Two empty names count as equal and give a normal cell with empty text.
-                    if (this.CurrentSide == FittingSide.Both)
+                    if (this.CurrentSide == FittingSide.Binaural)
                     {
                         if (rightEnvironmentName == leftEnvironmentName)
                         {

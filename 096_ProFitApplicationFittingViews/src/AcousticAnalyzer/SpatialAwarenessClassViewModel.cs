@@ -63,7 +63,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         {
             var enable = (bool)parameter;
 
-            if (SupportedSide == FittingSide.BothSides)
+            if (SupportedSide == FittingSide.Binaural)
             {
                 // In case of binaural fitting, it can only be enabled if both instruments support it.
                 if (!InstrumentSupportsDnnSpatialAwareness(LeftFI) || !InstrumentSupportsDnnSpatialAwareness(RightFI))
@@ -299,7 +299,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         /// </summary>
         internal bool InstrumentSupportsDnnSpatialAwareness(IFittingInstrument fi)
         {
-            if (SupportedSide != FittingSide.BothSides)
+            if (SupportedSide != FittingSide.Binaural)
             {
                 return AcousticAnalyzerAdjustmentHelpers.GetAdjustmentFromType<bool>(AdjustmentClassType.SpatialAdaptation, fi.VirtualHearingAid, 0) != null;
             }

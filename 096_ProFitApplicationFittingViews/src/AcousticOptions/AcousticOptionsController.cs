@@ -314,7 +314,7 @@ public class AcousticOptionsController : IDisposable
         var doRefreshWarningText =
             isStateDetermined &&
             installedReceiverType != Receiver.Unknown &&
-            _context.FittingDataManager.SupportedSide != FittingSide.Both &&
+            _context.FittingDataManager.SupportedSide != FittingSide.Binaural &&
             incorrectReceiverType;
 
         deviceViewModel.MicToStandardCableText = doRefreshWarningText
@@ -408,13 +408,13 @@ public class AcousticOptionsController : IDisposable
 
         // Only when both ears are pending do they share a fresh sync key; a single-side update
         // passes null, so the device controllers can tell a binaural change from a monaural one.
-        var binauralSyncKey = deviceControllers.SupportedSide == FittingSide.Both
+        var binauralSyncKey = deviceControllers.SupportedSide == FittingSide.Binaural
             ? Guid.NewGuid() : default(Guid?);
 
         // IsInitial indicates that the receiver is part of the initial binaural presentation from BFPro (a Receiver X
         // programming, not a standalone receiver change). On this initial presentation, we need to disable mirroring
         // receivers since it would override properly selected options from BFPro.
-        bool suppressMirrorChanges = ViewModel.IsInitial && deviceControllers.SupportedSide == FittingSide.Both;
+        bool suppressMirrorChanges = ViewModel.IsInitial && deviceControllers.SupportedSide == FittingSide.Binaural;
 
         // Right is awaited before Left, so the two sides' receiver changes run one after the
         // other, never at the same time.

@@ -157,7 +157,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			if (AcousticOptionsSupported)
 			{
 				// Go through every side, match the side visually bound in this control, and build the status text and tags.
-                var statusText = GetSidedStatusText(FittingSide.Both);
+                var statusText = GetSidedStatusText(FittingSide.Binaural);
 				string statusTag = UITranslator.GetString(ProFitStringKeys.AcousticCOupler_455_Status);
 				Status = new BinauralToolTip(CurrentSide, statusTag, statusText.Left, statusText.Right, CrosTransmitterSide);
 			}
@@ -225,7 +225,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
 			// After a receiver change both ears may differ, so the whole pair is rebuilt rather
 			// than merged.
-			Status.TextPair = GetSidedStatusText(FittingSide.Both);
+			Status.TextPair = GetSidedStatusText(FittingSide.Binaural);
 		}
 
 		private void OnSupportedFittingFeaturesChanged(object sender, EventArgs e)
@@ -255,7 +255,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             {
                 switch ((FittingSide)value)
                 {
-                    case FittingSide.Both:
+                    case FittingSide.Binaural:
                         return OnBinaural;
                     case FittingSide.Left:
                         return OnLeft;
@@ -321,7 +321,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 				case FittingSide.Right:
 					Instruments[fittingSide.ToSide()].ModelAndTargetParameters.FittingFormula = fittingFormula.Position;
 					break;
-				case FittingSide.Both:
+				case FittingSide.Binaural:
 					// Binaural selection writes the same formula position to both ears.
 					Instruments[Side.Left].ModelAndTargetParameters.FittingFormula = fittingFormula.Position;
 					Instruments[Side.Right].ModelAndTargetParameters.FittingFormula = fittingFormula.Position;

@@ -52,7 +52,7 @@ internal static class AdjustmentBindingUtilities
     {
         return side switch
         {
-            FittingSide.Both => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Common_Both),
+            FittingSide.Binaural => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Common_Both),
             FittingSide.Right => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Common_Right),
             FittingSide.Left => UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Common_Left),
             _ => string.Empty,

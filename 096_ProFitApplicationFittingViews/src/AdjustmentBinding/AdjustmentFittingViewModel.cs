@@ -200,7 +200,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             // models were already created.
             switch (optionVMs.SupportedSide)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     var lrVM = viewModelFactory.CreateBinauralOptionAdjustmentViewModel(optionVMs, mediator);
 
                     if (lrVM == null)
@@ -208,7 +208,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                         return null;
                     }
 
-                    binauralVM.CurrentSide = FittingSide.Both;
+                    binauralVM.CurrentSide = FittingSide.Binaural;
 
                     binauralVM.ActiveAdjustment = lrVM;
                     binauralVM.RightAdjustment = optionVMs.Right;
@@ -329,9 +329,9 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
             // NonDefaultSide Both means both sides have a view model. Then the combined model is
             // active, and the single-side models stay reachable for disposal.
-            if (booleanVMs.NonDefaultSide == FittingSide.Both)
+            if (booleanVMs.NonDefaultSide == FittingSide.Binaural)
             {
-                vm.CurrentSide = FittingSide.Both;
+                vm.CurrentSide = FittingSide.Binaural;
                 vm.ActiveAdjustment = viewModelFactory.CreateBinauralBooleanAdjustmentViewModel(mediator, booleanVMs.Right, booleanVMs.Left);
                 vm.RightAdjustment = booleanVMs.Right;
                 vm.LeftAdjustment = booleanVMs.Left;
@@ -432,9 +432,9 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
             var vm = new BinauralNullableBooleanAdjustmentCompositeViewModel();
 
-            if (booleanVMs.NonDefaultSide == FittingSide.Both)
+            if (booleanVMs.NonDefaultSide == FittingSide.Binaural)
             {
-                vm.CurrentSide = FittingSide.Both;
+                vm.CurrentSide = FittingSide.Binaural;
                 vm.ActiveAdjustment = viewModelFactory.CreateBinauralBooleanAdjustmentViewModel(mediator, booleanVMs.Right, booleanVMs.Left);
                 vm.RightAdjustment = booleanVMs.Right;
                 vm.LeftAdjustment = booleanVMs.Left;
@@ -531,7 +531,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             var udVM = new UpDownBinauralAdjustmentViewModel();
 
-            if (adjustmentVMs.NonDefaultSide == FittingSide.Both)
+            if (adjustmentVMs.NonDefaultSide == FittingSide.Binaural)
             {
                 // The combined up/down model gets the transaction manager and both side models,
                 // and it becomes the active one.
@@ -571,7 +571,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         /// </summary>
         protected virtual bool ShouldApplyChangesBinaurally()
         {
-            return CurrentSide == FittingSide.Both;
+            return CurrentSide == FittingSide.Binaural;
         }
 
         #endregion

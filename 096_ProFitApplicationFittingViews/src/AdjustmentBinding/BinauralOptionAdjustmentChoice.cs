@@ -61,7 +61,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
                 // Both previews on both ears, a single side previews there and clears the other,
                 // None clears both; other values change nothing but still raise the change.
-                if (value == FittingSide.Both)
+                if (value == FittingSide.Binaural)
                 {
                     this.OptionAdjustmentMediator.SetSelectionPreviewed(value, this.Position, true);
                 }
@@ -72,7 +72,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 }
                 else if (value == FittingSide.None)
                 {
-                    this.OptionAdjustmentMediator.SetSelectionPreviewed(FittingSide.Both, this.Position, false);
+                    this.OptionAdjustmentMediator.SetSelectionPreviewed(FittingSide.Binaural, this.Position, false);
                 }
 
                 this.OptionAdjustmentMediator.ApplyChangesBinaurally = applyBinaural;

@@ -111,7 +111,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
                 // The try and catch below return an empty string if the choice's ToolTip getter
                 // throws.
-                OptionAdjustmentChoice<T> selectedChoice = (_availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Bilateral) ?? isEqual);
+                OptionAdjustmentChoice<T> selectedChoice = (_availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Binaural) ?? isEqual);
                 try
                 {
                     return selectedChoice != null ? selectedChoice.ToolTip : string.Empty;
@@ -134,7 +134,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 OptionAdjustmentChoice<T> rightToolTip = _rightChoices.First(o => o.IsSelected);
                 OptionAdjustmentChoice<T> isEqual = (leftToolTip != null && leftToolTip.Name == rightToolTip.Name) ? leftToolTip : null;
 
-                OptionAdjustmentChoice<T> selectedChoice = (_availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Bilateral) ?? isEqual);
+                OptionAdjustmentChoice<T> selectedChoice = (_availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Binaural) ?? isEqual);
                 return selectedChoice == null ? string.Empty : selectedChoice.Name;
             }
         }
@@ -154,7 +154,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             get
             {
-                return _availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Bilateral);
+                return _availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Binaural);
             }
             set
             {
@@ -337,7 +337,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             {
                 sourceChoices = _rightChoices.Cast<NGIOptionAdjustmentChoice<T>>();
                 getName = sourceChoice => sourceChoice.Name;
-                getSide = sourceChoice => FittingSide.Bilateral;
+                getSide = sourceChoice => FittingSide.Binaural;
             }
             else
             {
@@ -398,7 +398,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             get
             {
-                return _availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Bilateral);
+                return _availableChoices.FirstOrDefault(o => o.IsSelected && o.Side == FittingSide.Binaural);
             }
             // The legacy interface only reads the selection. Setting it always throws.
             set { throw new InvalidOperationException(@"This setter is obsolete. Use NGIOptionAdjustmentChoice SelectedChoice instead."); }

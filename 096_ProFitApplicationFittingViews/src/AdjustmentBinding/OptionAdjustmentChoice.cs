@@ -294,7 +294,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                     return UITranslator.GetString(ProFitStringKeys.Common_LeftProp);
                 case FittingSide.Right:
                     return UITranslator.GetString(ProFitStringKeys.Common_RightProp);
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     return UITranslator.GetString(ProFitStringKeys.Common_BothProp);
                 default:
                     return string.Empty;

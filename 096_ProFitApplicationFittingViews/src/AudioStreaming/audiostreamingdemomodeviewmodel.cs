@@ -163,7 +163,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
             {
                 // The side-specific texts appear only when both ears support it. If neither side
                 // is streaming, the text says right side.
-                if (_audioStreamingDemoManager.SupportedSide == FittingSide.Both)
+                if (_audioStreamingDemoManager.SupportedSide == FittingSide.Binaural)
                 {
                     bool isLeft = _audioStreamingDemoManager.IsStreamingLeft;
                     bool isRight = _audioStreamingDemoManager.IsStreamingRight;

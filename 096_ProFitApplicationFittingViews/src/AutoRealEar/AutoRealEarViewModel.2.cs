@@ -731,7 +731,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                 // The binaural wording is used when both sides have data or when only one side is
                 // supported. The monaural wording names the single side, and any value other than
                 // Left is shown as Right.
-                var howUserCanContinueMessage = sidesStatus == FittingSide.Both || SupportedSide != FittingSide.Both
+                var howUserCanContinueMessage = sidesStatus == FittingSide.Binaural || SupportedSide != FittingSide.Binaural
                    ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AutoRealEarTool_BinauralREMExistsCanContinue)
                    : string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AutoRealEarTool_MonauralREMExistsCanContinue),
                        sidesStatus == FittingSide.Left

@@ -328,7 +328,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
 
     public override bool AllowSideChange
     {
-        get => (State == SetupStep && !HasToolBeenLaunched && !ContinueWithExistingData) || (State == ManualAdjustStep && REMTargetMatchSide == FittingSide.Both);
+        get => (State == SetupStep && !HasToolBeenLaunched && !ContinueWithExistingData) || (State == ManualAdjustStep && REMTargetMatchSide == FittingSide.Binaural);
     }
 
     #endregion

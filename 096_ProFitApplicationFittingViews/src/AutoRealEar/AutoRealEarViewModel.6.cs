@@ -281,7 +281,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                         AutoRealEarHelper.LogMessage(FormattableString.Invariant($"{nameof(AutoRealEarViewModel)}.{nameof(RemTool_AidedOperation_AreMeasurementsWithinTolerance)}: Sides outside tolerance: {badSides}."));
                         // (PROFIT-9011) Prompt the user about the sides that are out of tolerance.
                         string dialogResult = SimpleCustomWpfMessageBox.Show(
-                            badSides.Side == FittingSide.Both ? base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE] : string.Format(CultureInfo.InvariantCulture, base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE], badSides.Side.GetSideText()),
+                            badSides.Side == FittingSide.Binaural ? base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE] : string.Format(CultureInfo.InvariantCulture, base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE], badSides.Side.GetSideText()),
                             base.T[ProFitStringKeys.CONFIRM_SAVE_TITLE],
                             MessageBoxButtons.YesNo,
                             CustomMessageBoxIcon.Warning);
@@ -435,7 +435,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             if (!outOfToleranceSides.IsNone)
             {
                 // Prompt the user to continue processing or abort measurements
-                string dialogResult = SimpleCustomWpfMessageBox.Show(outOfToleranceSides.Side == FittingSide.Both ?
+                string dialogResult = SimpleCustomWpfMessageBox.Show(outOfToleranceSides.Side == FittingSide.Binaural ?
                                                                      T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE] :
                                                                      string.Format(CultureInfo.InvariantCulture, T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE], outOfToleranceSides.Side.GetSideText()),
                                                                      T[ProFitStringKeys.CONFIRM_SAVE_TITLE],

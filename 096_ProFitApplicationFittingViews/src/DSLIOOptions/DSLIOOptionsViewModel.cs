@@ -282,7 +282,7 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
             base.OnSideChanged(e);
 
             //If the user is attempting to switch sides than that means we want to edit them individually.
-            if (CurrentSide != FittingSide.Both)
+            if (CurrentSide != FittingSide.Binaural)
             {
                 // Unchecking binaural apply keeps edits on one ear from being copied to the other.
                 DSLv5Options.ApplyBinauarally = false;

@@ -635,7 +635,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         internal DataLoggingSideDifferences GetDataLoggingSideDifferences(FittingSide side)
         {
             //we can assume app shows data on a single side if it is not binaural.
-            if (side == FittingSide.Both)
+            if (side == FittingSide.Binaural)
             {
                 IFittingInstrument leftFittingInstrument = GetInstrument(Side.Left);
                 IFittingInstrument rightFittingInstrument = GetInstrument(Side.Right);
@@ -755,7 +755,7 @@ namespace ProFit.Application.FittingViews.DataLogging
 
         protected override bool ShouldApplyChangesBinaurally()
         {
-            return SupportedSide == FittingSide.Both;
+            return SupportedSide == FittingSide.Binaural;
         }
 
         private bool ShouldCancelDataLoggingEnabledChange(FittingSide side, bool position, int? presetIndex)

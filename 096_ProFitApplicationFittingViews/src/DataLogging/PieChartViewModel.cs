@@ -97,7 +97,7 @@ namespace ProFit.Application.FittingViews.DataLogging
             {
                 // The chart is active when both ears are selected or when its own side includes
                 // the selected ear.
-                return CurrentSide == FittingSide.Both || Side.IsSideIncluded(CurrentSide);
+                return CurrentSide == FittingSide.Binaural || Side.IsSideIncluded(CurrentSide);
             }
         }
 
@@ -107,9 +107,9 @@ namespace ProFit.Application.FittingViews.DataLogging
             {
                 // A merged chart for both ears shows the selected ear's label; unmatched
                 // combinations give null.
-                if (Side == FittingSide.Both)
+                if (Side == FittingSide.Binaural)
                 {
-                    if (CurrentSide == FittingSide.Both)
+                    if (CurrentSide == FittingSide.Binaural)
                     {
                         return ProFit.Framework.Components.UITranslator.GetString(ProFitStringKeys.Both);
                     }
@@ -139,9 +139,9 @@ namespace ProFit.Application.FittingViews.DataLogging
         {
             get
             {
-                if (Side == FittingSide.Both)
+                if (Side == FittingSide.Binaural)
                 {
-                    if (CurrentSide == FittingSide.Both)
+                    if (CurrentSide == FittingSide.Binaural)
                     {
                         return ProFit.Framework.Components.UITranslator.GetString(ProFitStringKeys.BothAbbreviated);
                     }

@@ -42,8 +42,8 @@ namespace ProFit.Application.FittingViews.DataLogging
         {
             SideHelper sideHelper = new SideHelper();
 
-            if (RightSideEnabled) { sideHelper.Add(FittingSide.RIGHT); }
-            if (LeftSideEnabled) { sideHelper.Add(FittingSide.LEFT); }
+            if (RightSideEnabled) { sideHelper.Add(FittingSide.Right); }
+            if (LeftSideEnabled) { sideHelper.Add(FittingSide.Left); }
 
             return sideHelper.Side;
         }

@@ -333,19 +333,19 @@ namespace ProFit.Application.FittingViews.DataLogging
 
         public Framework.Components.FittingSide Side
         {
-            get => Framework.Components.FittingSide.Both;
+            get => Framework.Components.FittingSide.Binaural;
             set => _ = value;
         }
 
         public Framework.Components.FittingSide SelectedSide
         {
-            get => Framework.Components.FittingSide.Both;
+            get => Framework.Components.FittingSide.Binaural;
             set => _ = value;
         }
 
         public Framework.Components.FittingSide SidePreviewed
         {
-            get => Framework.Components.FittingSide.Both;
+            get => Framework.Components.FittingSide.Binaural;
             set => _ = value;
         }
 

@@ -131,7 +131,7 @@ public class FirmwareUpdateSideInfoViewModel : DeviceUpdateSideInfoViewModel
             {
                 return UITranslator.GetString(ProFitResources.FailedBootUntilFixed);
             }
-            else if (firmwareUpdateRunner.ActivatedSides == FittingSide.Both)
+            else if (firmwareUpdateRunner.ActivatedSides == FittingSide.Binaural)
             {
                 // if this side is not the stuck one, but we are in recovery mode it means the other stuck ear has STILL not been fixed.
 
@@ -249,8 +249,8 @@ public class FirmwareUpdateViewModel : LongRunningProcessViewModel<FirmwareUpdat
         {
             // Wireless programmers in this group roughly double their time for two sides. For
             // example, one side takes 4 to 5 minutes and both take 7 to 13.
-            minTime = SideIncluded == FittingSide.Both ? 7 : 4;
-            maxTime = SideIncluded == FittingSide.Both ? 13 : 5;
+            minTime = SideIncluded == FittingSide.Binaural ? 7 : 4;
+            maxTime = SideIncluded == FittingSide.Binaural ? 13 : 5;
         }
         else if ((programmerType == ProgrammerType.Speedport) || (programmerInformation.ProgrammerSubType == "HiPro2") || (programmerType == ProgrammerType.VirtualWired))
         {
@@ -259,14 +259,14 @@ public class FirmwareUpdateViewModel : LongRunningProcessViewModel<FirmwareUpdat
         }
         else if (programmerType == ProgrammerType.NoahlinkWired)
         {
-            minTime = SideIncluded == FittingSide.Both ? 7 : 4;
-            maxTime = SideIncluded == FittingSide.Both ? 8 : 5;
+            minTime = SideIncluded == FittingSide.Binaural ? 7 : 4;
+            maxTime = SideIncluded == FittingSide.Binaural ? 8 : 5;
         }
         else
         {
             // default to slow
-            minTime = SideIncluded == FittingSide.Both ? 30 : 15;
-            maxTime = SideIncluded == FittingSide.Both ? 32 : 16;
+            minTime = SideIncluded == FittingSide.Binaural ? 30 : 15;
+            maxTime = SideIncluded == FittingSide.Binaural ? 32 : 16;
         }
     }
 }

@@ -21,7 +21,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
         /// Changing the side re-applies the mirror transform, so a right-ear gauge is drawn as a
         /// horizontal flip of the left-ear one.
         /// </summary>
-        public static readonly DependencyProperty SideProperty = DependencyProperty.Register("Side", typeof(FittingSide), typeof(AutoAccProgressControl), new FrameworkPropertyMetadata(FittingSide.Both, (o, e) => { (o as AutoAccProgressControl).UpdateOrientationForSide(); }));
+        public static readonly DependencyProperty SideProperty = DependencyProperty.Register("Side", typeof(FittingSide), typeof(AutoAccProgressControl), new FrameworkPropertyMetadata(FittingSide.Binaural, (o, e) => { (o as AutoAccProgressControl).UpdateOrientationForSide(); }));
 
         /// <summary>
         /// The side currently shown.

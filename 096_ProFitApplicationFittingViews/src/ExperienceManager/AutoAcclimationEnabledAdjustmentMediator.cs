@@ -57,7 +57,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 _sessionNotesDetails,
                 BooleanAdjustments,
                 isSelected,
-                ApplyChangesBinaurally() ? FittingSide.Both : side,
+                ApplyChangesBinaurally() ? FittingSide.Binaural : side,
                 CalculateUndoText(isSelected, BooleanAdjustments[side.ForceMonaural(Side.Right)].Position),
                 this);
         }

@@ -419,12 +419,12 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             // Both ears are reset only when the view shows both sides and the other ear is
             // actively timing (countdown or wear-only). Otherwise only this ear is reset, even if
             // the other ear has a feature.
-            if (otherSidesFeature != null &&_parentViewModel.CurrentSide == FittingSide.Both)
+            if (otherSidesFeature != null &&_parentViewModel.CurrentSide == FittingSide.Binaural)
             {
                 if (otherSidesFeature.State == AutomaticGainAcclimationState.TimingWearOnly || 
                     otherSidesFeature.State == AutomaticGainAcclimationState.TimingCountdown)
                 {
-                    sideToReset = FittingSide.Both;
+                    sideToReset = FittingSide.Binaural;
                 }
             }
 
@@ -438,7 +438,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             using (_parentViewModel.EventTransactionManager.CreateEventTransactionForFittingSide(context, sideToReset))
             {
                 _automaticGainAcclimationSubFeature.Reset();
-                if (sideToReset == FittingSide.Both)
+                if (sideToReset == FittingSide.Binaural)
                 {
                     otherSidesFeature.Reset();
                 }

@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                     return;
                 }
 
-                if (filteredSide == FittingSide.Both)
+                if (filteredSide == FittingSide.Binaural)
                 {
                     BasicLogManager.GetLogger(this.GetType()).Info($"Experience Level --> {position}".MakeSummaryString());
                     base.SetSelected(filteredSide, position);

@@ -93,7 +93,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 } 
                 // The pair is read with Both and Right as its two keys; the shared header text
                 // comes first.
-                _PushButtonToolTip = new BinauralToolTip(sideHelper.Side, UITranslator.GetString(ProFitStringKeys.ExperienceManager_GainCompensation_ToolTip), toolTips.GetValue(FittingSide.Both), toolTips.GetValue(FittingSide.Right), this.CrosTransmitterSide);
+                _PushButtonToolTip = new BinauralToolTip(sideHelper.Side, UITranslator.GetString(ProFitStringKeys.ExperienceManager_GainCompensation_ToolTip), toolTips.GetValue(FittingSide.Binaural), toolTips.GetValue(FittingSide.Right), this.CrosTransmitterSide);
                 return _PushButtonToolTip;
             }
         }

@@ -464,7 +464,7 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
       // both successes give Bilateral.
       Side = left?.Successful == true
         ? right?.Successful == true
-          ? FittingSide.Bilateral
+          ? FittingSide.Binaural
           : FittingSide.Left
         : right?.Successful == true
           ? FittingSide.Right

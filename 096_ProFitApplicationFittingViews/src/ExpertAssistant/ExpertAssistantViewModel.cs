@@ -198,7 +198,7 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
         protected override void SetActive()
         {
             _fittingModel.PresetChanged += OnFittingModelPresetChanged;
-            OnFittingModelPresetChanged(_fittingModel.CurrentPresetIndex, Framework.Components.FittingSide.Both);
+            OnFittingModelPresetChanged(_fittingModel.CurrentPresetIndex, Framework.Components.FittingSide.Binaural);
             ((Framework.Undo.UndoManager)GlobalFittingData.Instance.UndoMgr).UndoStackChanged += OnUndoStackChanged;
 
             base.SetActive();

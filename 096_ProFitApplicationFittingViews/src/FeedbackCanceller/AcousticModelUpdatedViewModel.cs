@@ -190,7 +190,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             // disappear.
             _legendItems.Clear();
             var uniqueItems = new List<LegendItemWrapper>();
-            foreach (var side in FittingSide.Both.GetSingleDormerex2SideIterator())
+            foreach (var side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
             {
                 foreach (var legendItemWrapper in GetLegendItems(side))
                 {

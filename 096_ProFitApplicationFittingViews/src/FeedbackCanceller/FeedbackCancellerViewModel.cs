@@ -1051,7 +1051,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             // The runner is cancelled for both sides whatever side was targeted.
             // FBCInitializationCancelling stays true until ExecuteTalnoMexAsync finishes.
-            await FBCInitializationManager.TalnomexRunner.CancelAsync(FittingSide.Both);
+            await FBCInitializationManager.TalnomexRunner.CancelAsync(FittingSide.Binaural);
 
             _logger.Info(FormattableString.Invariant($"TalnoMex cancelled on {this._fbcInitializationSide}").MakeSummaryString());
         }
@@ -1181,7 +1181,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             // The shared test steps are labelled for both ears only when both ears are running.
             // Other steps are labelled with the side that reported them.
-            var fittingSide = _binauralReportingProgressIds.Contains(progress.Id) && this._fbcInitializationSide == FittingSide.Both ? FittingSide.Both : side.ToFittingSide();
+            var fittingSide = _binauralReportingProgressIds.Contains(progress.Id) && this._fbcInitializationSide == FittingSide.Binaural ? FittingSide.Binaural : side.ToFittingSide();
 
             string sideCode;
             switch (fittingSide)

@@ -323,12 +323,12 @@ namespace ProFit.Application.FittingViews.FineTuning
         {
             if (PreviewedAdjustmentCommand != null && PreviewedAdjustmentCommand.Adjustment == adjustmentVM)
             {
-                VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, PreviewedAdjustmentCommand.Side, FittingSide.Unknown, SelectedFrequencies, PreviewedAdjustmentCommand.IncreaseIncluded, PreviewedAdjustmentCommand.DecreaseIncluded);
+                VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, PreviewedAdjustmentCommand.Side, FittingSide.Undefined, SelectedFrequencies, PreviewedAdjustmentCommand.IncreaseIncluded, PreviewedAdjustmentCommand.DecreaseIncluded);
                 VisualCuesServiceProvider?.ClearSelectionWhenGraphLosesFocus(adjustment, false);
             }
             else
             {
-                VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, FittingSide.Unknown, new List<int>());
+                VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, FittingSide.Undefined, new List<int>());
                 VisualCuesServiceProvider?.ClearSelectionWhenGraphLosesFocus(adjustment, true);
             }
         }
@@ -357,7 +357,7 @@ namespace ProFit.Application.FittingViews.FineTuning
                 // prefixes map to themselves.
                 foreach (var adjustment in TranslateAdjustmentPrefix(activeInfo.AdjustmentPrefix))
                 {
-                    VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, activeInfo.Side, FittingSide.Unknown, SelectedFrequencies, showIncreaseDecreaseButtons, showIncreaseDecreaseButtons);
+                    VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, activeInfo.Side, FittingSide.Undefined, SelectedFrequencies, showIncreaseDecreaseButtons, showIncreaseDecreaseButtons);
                     VisualCuesServiceProvider?.ClearSelectionWhenGraphLosesFocus(adjustment, false);
                 }
             }
@@ -365,7 +365,7 @@ namespace ProFit.Application.FittingViews.FineTuning
             {
                 foreach (var adjustment in TranslateAdjustmentPrefix(activeInfo.AdjustmentPrefix))
                 {
-                    VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, FittingSide.Unknown, new List<int>());
+                    VisualCuesServiceProvider?.SetSelectedAdjustmentIndices(adjustment, FittingSide.Undefined, new List<int>());
                     VisualCuesServiceProvider?.ClearSelectionWhenGraphLosesFocus(adjustment, true);
                 }
             }

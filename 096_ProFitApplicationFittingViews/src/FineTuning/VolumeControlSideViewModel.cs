@@ -103,7 +103,7 @@ namespace ProFit.Application.FittingViews.FineTuning
             var loGainAdjustments = new List<AdjustmentInfo<int>> { new AdjustmentInfo<int>(_GainAdjustment, string.Empty) };
             // In a binaural fitting that is not E2E, the other ear's gain is driven together with
             // this one, but only when both ears agree on whether the range is adjustable.
-            if (Parent.CurrentSide == FittingSide.Both && !Parent.IsThisAnE2eFitting())
+            if (Parent.CurrentSide == FittingSide.Binaural && !Parent.IsThisAnE2eFitting())
             {
                 VolumeControlSideViewModel otherSideVC = Parent.GetOtherSideViewModel(this);
                 if (IsVCRangeAdjustable == otherSideVC.IsVCRangeAdjustable)

@@ -62,7 +62,7 @@ namespace ProFit.Application.FittingViews.FineTuning
         /// ears have different range types or when binaural differences were rejected.
         /// </summary>
         public bool ReserveGainAndStepSizeCannotBeAdjustedBinaurally =>
-           CurrentSide == FittingSide.Both && (LeftRangeType != RightRangeType || BinauralDifferencesNotSupported);
+           CurrentSide == FittingSide.Binaural && (LeftRangeType != RightRangeType || BinauralDifferencesNotSupported);
 
         public bool BinauralDifferencesNotSupported
         {
@@ -193,7 +193,7 @@ namespace ProFit.Application.FittingViews.FineTuning
         {
             // The lambda is evaluated whenever the factory asks, not when the factory is built, so
             // it always sees the current side and ear to ear state.
-            return new StepSizeOptionAdjustmentViewModelFactory(_volumeControlFeatures, () => CurrentSide == FittingSide.Both && !IsThisAnE2eFitting());
+            return new StepSizeOptionAdjustmentViewModelFactory(_volumeControlFeatures, () => CurrentSide == FittingSide.Binaural && !IsThisAnE2eFitting());
         }
 
         protected override void RefreshAdjustmentViewModels()
@@ -252,7 +252,7 @@ namespace ProFit.Application.FittingViews.FineTuning
 
             // This method must handle the case of a single side where the Volume slider is binaural.
             // We must check the other side to know which side could be affected, or if both need to be flattened.
-            if (side.IsSingleSide() && SupportedSide == FittingSide.Both)
+            if (side.IsSingleSide() && SupportedSide == FittingSide.Binaural)
             {
                 // A single-side change is widened to both sides when changes are applied
                 // binaurally, when the other side's volume is linked ear to ear, or when every
@@ -264,7 +264,7 @@ namespace ProFit.Application.FittingViews.FineTuning
                     SupportedInstruments.All(x => 
                         x.VirtualHearingAid.GetComponent<IVolumeControlFeature>().CanControlBinauralVolumeWithBluetooth()))
                 {
-                    sideToCheckAgainstReserveGain = FittingSide.Both;
+                    sideToCheckAgainstReserveGain = FittingSide.Binaural;
                 }
             }
 
@@ -487,7 +487,7 @@ namespace ProFit.Application.FittingViews.FineTuning
         // The application needs to change both sides even if one of the sides is disabled when CurrentVCRangeAdjustableSide is set to Both
         protected override bool ShouldApplyChangesBinaurally()
         {
-            return CurrentVCRangeAdjustableSide == FittingSide.Both;
+            return CurrentVCRangeAdjustableSide == FittingSide.Binaural;
         }
 
         /// <summary>

@@ -147,11 +147,11 @@ namespace ProFit.Application.FittingViews.FittingFormulaConflict
             HeaderText = UITranslator.GetString(ProFitStringKeys.DifferentFittingFormulasInCurrentFitting);
             // With one conflicting side the header names that side; with both, the generic header
             // set above stays.
-            if (ConflictSide == FittingSide.LeftSide)
+            if (ConflictSide == FittingSide.Left)
             {
                 HeaderText = UITranslator.GetString(ProFitStringKeys.WouldYouLikeToResetTheLeadFittingFormulaWithTheDefault);
             }
-            else if (ConflictSide == FittingSide.RightSide)
+            else if (ConflictSide == FittingSide.Right)
             {
                 HeaderText = UITranslator.GetString(ProFitStringKeys.WouldYouLikeToResetTheLagFittingFormulaWithTheDefault);
             }
@@ -159,11 +159,11 @@ namespace ProFit.Application.FittingViews.FittingFormulaConflict
             string defaultFFString = UITranslator.GetString(ProFitStringKeys.DefaultFittingFormulaForNewPatients);
             // Both formulas are listed only when both sides conflict with different formulas;
             // otherwise one side stands for both.
-            bool isConflictingDifference = ConflictSide == FittingSide.Bilateral &&
-                _conflictingFFs.GetValue(FittingSide.RightSide) != _conflictingFFs.GetValue(FittingSide.LeftSide);
+            bool isConflictingDifference = ConflictSide == FittingSide.Binaural &&
+                _conflictingFFs.GetValue(FittingSide.Right) != _conflictingFFs.GetValue(FittingSide.Left);
             // The left side is preferred for labels when it is in conflict; otherwise the right
             // side is used.
-            FittingSide side_default = ConflictSide.IsSideIncluded(FittingSide.LeftSide) ? FittingSide.LeftSide : FittingSide.RightSide;
+            FittingSide side_default = ConflictSide.IsSideIncluded(FittingSide.Left) ? FittingSide.Left : FittingSide.Right;
             if (isConflictingDifference)
             {
                 var lag = _fittingConfigurations.Right.FittingFormula;

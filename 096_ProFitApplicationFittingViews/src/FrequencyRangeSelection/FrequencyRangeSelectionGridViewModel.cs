@@ -58,7 +58,7 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         public FrequencyRangeMapping FrequencyRangeMapping
         {
             get {
-                if (_currentSideProvider.CurrentSide == FittingSide.Both)
+                if (_currentSideProvider.CurrentSide == FittingSide.Binaural)
                     return FrequencyRangeMappingSides.First();
                 return FrequencyRangeMappingSides[_currentSideProvider.CurrentSide];
             }

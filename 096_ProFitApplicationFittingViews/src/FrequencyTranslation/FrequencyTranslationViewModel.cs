@@ -229,8 +229,8 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
                 // With both sides shown and both expected to change, each proxy fires once. The
                 // counting synchronizer was built for two calls, so the first call returns here
                 // and only the second one falls through to show a single message.
-                if (CurrentSide == FittingSide.Both
-                 && _expectedSideForFrequencyTranslationChange == FittingSide.Both
+                if (CurrentSide == FittingSide.Binaural
+                 && _expectedSideForFrequencyTranslationChange == FittingSide.Binaural
                  && !_synchronizer.CallCountReached())
                 {
                     return; //Expected - we need to wait for both adjustments to fire
@@ -319,7 +319,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             // with a fitting configuration.
             var fi = SupportedInstruments.First();
             var isWirelessPaired = fi.VirtualHearingAid.GetComponent<FittingConfigurationFeature>().WirelessConfiguration.IsAidPaired();
-            var isOneAid = SupportedSide != FittingSide.Both && isWirelessPaired;
+            var isOneAid = SupportedSide != FittingSide.Binaural && isWirelessPaired;
 
             return !isOneAid || !IsBnrEnabled(fi);
         }
@@ -560,7 +560,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             // appears only if that side lacks support. Otherwise the main panel is shown.
             if (rightSideSupportsFT != leftSideSupportsFT)
             {
-                if (this.CurrentSide == FittingSide.Both)
+                if (this.CurrentSide == FittingSide.Binaural)
                 {
                     this.CircuitsIncompatibleMsgVisible = true;
                     this.RightAidNotAvailableMsgVisible = false;
@@ -660,7 +660,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             // Proxy_PositionChanged then gives the single-side message for None.
             if (newPosition == false && presetIndex == CurrentMemoryIndexProvider.CurrentMemoryIndex)
             {
-                if (CurrentSide == FittingSide.Both)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     // With both sides shown, the recorded side is the one whose stored position
                     // still differs from the requested off state. That is, it is the aid that is

@@ -64,8 +64,8 @@ namespace ProFit.Application.FittingViews.GainAcclimation
             LeftSideViewModel = new AutoAccSingleSideDesignTimeViewModel();
             RightSideViewModel = new AutoAccSingleSideDesignTimeViewModel();
 
-            CurrentSide = FittingSide.Both;
-            SupportedSide = FittingSide.Both;
+            CurrentSide = FittingSide.Binaural;
+            SupportedSide = FittingSide.Binaural;
             CrosTransmitterSide = FittingSide.Right;
         }
 

@@ -243,7 +243,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
         /// </summary>
         private FittingSide EnabledSideFilter(FittingSide side)
         {
-            if (CurrentSide == FittingSide.Both)
+            if (CurrentSide == FittingSide.Binaural)
             {
                 var fs = _autoAccFeatures[side];
                 var ofs = _autoAccFeatures[side.OtherSide()];

@@ -22,8 +22,8 @@ namespace ProFit.Application.FittingViews.GainAcclimation
 
             // Both sides with the transmitter on the right lets the designer show the two ear
             // columns at once.
-            CurrentSide = FittingSide.Both;
-            SupportedSide = FittingSide.Both;
+            CurrentSide = FittingSide.Binaural;
+            SupportedSide = FittingSide.Binaural;
             CrosTransmitterSide = FittingSide.Right;
         }
 

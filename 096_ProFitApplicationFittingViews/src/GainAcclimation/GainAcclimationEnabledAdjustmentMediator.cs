@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                 }
                 // A single-ear change is wrapped in a binaural event transaction; a Both change
                 // goes to the base directly.
-                if (actualSide != FittingSide.Both)
+                if (actualSide != FittingSide.Binaural)
                 {
                     using (_eventTransactionManager.CreateBinauralEventTransaction(() => string.Empty))
                     {

@@ -37,8 +37,8 @@ namespace ProFit.Application.FittingViews.GainAcclimation
             LeftSideViewModel = new ManualAcclimationSingleSideDesignTimeViewModel();
             RightSideViewModel = new ManualAcclimationSingleSideDesignTimeViewModel();
 
-            CurrentSide = FittingSide.Both;
-            SupportedSide = FittingSide.Both;
+            CurrentSide = FittingSide.Binaural;
+            SupportedSide = FittingSide.Binaural;
             CrosTransmitterSide = FittingSide.Right;
         }
 

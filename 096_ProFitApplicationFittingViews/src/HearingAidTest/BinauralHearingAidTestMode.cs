@@ -75,7 +75,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                 return _rightMode;
             }
 
-            if (currentSide == ProFit.Framework.Components.FittingSide.Both)
+            if (currentSide == ProFit.Framework.Components.FittingSide.Binaural)
             {
                 if (_leftMode == _rightMode)
                 {
@@ -103,7 +103,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
         {
             // The indicator appears only in the binaural view, and only for a single left or right
             // marker.
-            if (currentSide != ProFit.Framework.Components.FittingSide.Both || !indicatorSide.IsSingleSide())
+            if (currentSide != ProFit.Framework.Components.FittingSide.Binaural || !indicatorSide.IsSingleSide())
             {
                 return false;
             }

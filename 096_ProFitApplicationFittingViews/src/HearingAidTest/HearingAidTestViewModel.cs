@@ -77,7 +77,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
         {
             // This only applies in a binaural view where user gain is on one ear and full-on or
             // reference test gain is on the other.
-            if ((CurrentSide == FittingSide.Both) && IsUserGain && (IsFullOnGain || IsReferenceTestGain))
+            if ((CurrentSide == FittingSide.Binaural) && IsUserGain && (IsFullOnGain || IsReferenceTestGain))
             {
                 // If the left ear holds the non-user-gain mode, user gain must be on the right, so
                 // the view switches to the right. Otherwise it switches to the left.

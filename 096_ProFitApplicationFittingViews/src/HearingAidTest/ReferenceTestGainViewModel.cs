@@ -212,7 +212,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
         {
             // With Both selected, this reads true if either ear is 1:1, so the 1:1 and 3:1 options
             // can both read checked when the ears differ.
-            get => CurrentSide != FittingSide.Both ? _referenceGainCompressionMap[CurrentSide] == ReferenceGainCompression.OneToOne : (_referenceGainCompressionMap.Left == ReferenceGainCompression.OneToOne || _referenceGainCompressionMap.Right == ReferenceGainCompression.OneToOne);
+            get => CurrentSide != FittingSide.Binaural ? _referenceGainCompressionMap[CurrentSide] == ReferenceGainCompression.OneToOne : (_referenceGainCompressionMap.Left == ReferenceGainCompression.OneToOne || _referenceGainCompressionMap.Right == ReferenceGainCompression.OneToOne);
             set
             {
                 SetReferenceGainCompression(CurrentSide, ReferenceGainCompression.OneToOne);
@@ -221,7 +221,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
         }
         public bool IsThreeToOneChecked
         {
-            get => CurrentSide != FittingSide.Both ? _referenceGainCompressionMap[CurrentSide] == ReferenceGainCompression.ThreeToOne : (_referenceGainCompressionMap.Left == ReferenceGainCompression.ThreeToOne || _referenceGainCompressionMap.Right == ReferenceGainCompression.ThreeToOne);
+            get => CurrentSide != FittingSide.Binaural ? _referenceGainCompressionMap[CurrentSide] == ReferenceGainCompression.ThreeToOne : (_referenceGainCompressionMap.Left == ReferenceGainCompression.ThreeToOne || _referenceGainCompressionMap.Right == ReferenceGainCompression.ThreeToOne);
             set
             {
                 SetReferenceGainCompression(CurrentSide, ReferenceGainCompression.ThreeToOne);

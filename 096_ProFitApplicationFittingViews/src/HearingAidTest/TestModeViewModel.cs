@@ -379,7 +379,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                 // combined "right/left" label.
                 switch (testedInstruments)
                 {
-                    case FittingSide.Both:
+                    case FittingSide.Binaural:
                         leftOrRight = $"{UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AdvancedPopup_Right_Small)}/{UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AdvancedPopup_Left_Small)}";
                         proFitStringKeys = ProFitStringEnums.ProFitStringKeys.MediView_FittingViewModel_ExitConfirmation_UserSettingsForBoth;
                         break;

@@ -266,7 +266,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     /// force-enableable entries that are not forced on are hidden.
     /// </summary>
     private bool IsCompositeIndicatorAvailable(CompositeIndicatorViewModel compositeIndicatorViewModel) {
-        if (compositeIndicatorViewModel.AvailableSide == FittingSide.LeftOnly) {
+        if (compositeIndicatorViewModel.AvailableSide == FittingSide.Left) {
             // Left Only indicators cannot be trusted - won't show up on reports, cannot be changed from multibundle, etc.
             return false;
         }
@@ -351,7 +351,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     /// </summary>
     private string BuildIndicatorDowloadDialogMessage(string positionString, FittingSide side) {
         string text;
-        if (side != FittingSide.Both) {
+        if (side != FittingSide.Binaural) {
             var sideString = side == FittingSide.Left ? UITranslator.GetString(RIGHT_CAPS) : UITranslator.GetString(LEFT_CAPS);
             text = string.Format(System.Globalization.CultureInfo.InvariantCulture,
                                  UITranslator.GetString(INDICATOR_DOWNLOAD_WARNING_SINGLE_SIDE_MESSAGE),

@@ -91,7 +91,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
 
     public bool ExistsOnSide(FittingSide side)
     {
-        if (side == FittingSide.LeftAndRight)
+        if (side == FittingSide.Binaural)
         {
             return ExistsOnSide(FittingSide.Left) || ExistsOnSide(FittingSide.Right);
         }
@@ -130,7 +130,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
     /// mixed.
     /// </summary>
     public bool ProgramEnvironmentNamesAreMixed =>
-        SupportedSide == FittingSide.LeftAndRight && LeftProgramEnvironmentName != RightProgramEnvironmentName;
+        SupportedSide == FittingSide.Binaural && LeftProgramEnvironmentName != RightProgramEnvironmentName;
 
     public bool IsPresetRelatedIndicator => _indicatorAttributes.IsPresetRelatedIndicator;
 
@@ -318,7 +318,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
                    {
                        FittingSide.Right => IsRightEnabled ? displayString : string.Empty,
                        FittingSide.Left => IsLeftEnabled ? displayString : string.Empty,
-                       FittingSide.LeftAndRight => IsLeftEnabled || IsRightEnabled ? displayString : string.Empty,
+                       FittingSide.Binaural => IsLeftEnabled || IsRightEnabled ? displayString : string.Empty,
                        _ => throw new InvalidOperationException($"Unexpected state for {nameof(CurrentSide)}: {CurrentSide}")
                    };
         }
@@ -374,7 +374,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
     /// <summary>
     /// Wake indicators are locked against manual changes on both sides.
     /// </summary>
-    public FittingSide PreventManualChangesForSide => IndicatorEvent == IndicatorEvent.T2Wake ? FittingSide.LeftAndRight : FittingSide.None;
+    public FittingSide PreventManualChangesForSide => IndicatorEvent == IndicatorEvent.T2Wake ? FittingSide.Binaural : FittingSide.None;
 
     public IndicatorStyle IndicatorType
     {
@@ -614,7 +614,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
     /// </summary>
     protected override bool ShouldApplyChangesBinaurally()
     {
-        if (SupportedSide == FittingSide.LeftAndRight)
+        if (SupportedSide == FittingSide.Binaural)
         {
             return IsRightEnabled && IsLeftEnabled;
         }
@@ -741,7 +741,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
 
     private bool IndicatorSidesPositionsShouldMatch(IReadOnlyPair<IIndicator> indicators)
     {
-        if (indicators.SupportedSide != FittingSide.LeftAndRight)
+        if (indicators.SupportedSide != FittingSide.Binaural)
         {
             return false;
         }

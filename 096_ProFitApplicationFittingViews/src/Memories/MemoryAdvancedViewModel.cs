@@ -177,7 +177,7 @@ namespace ProFit.Application.FittingViews.Memories
             if (IncludeCustomMemoryInRotationAdjustmentContext != null)
             {
                 // The image is shown only when both ears are fitted.
-                IncludeCustomMemoryInRotationAdjustmentContext.NeverShowImage = !(CurrentSide == FittingSide.Both);
+                IncludeCustomMemoryInRotationAdjustmentContext.NeverShowImage = !(CurrentSide == FittingSide.Binaural);
             }
 
             // Old link view models are disposed before the list is cleared so their adjustment
@@ -464,7 +464,7 @@ namespace ProFit.Application.FittingViews.Memories
         {
             get
             {
-                if (CurrentSide != FittingSide.Both)
+                if (CurrentSide != FittingSide.Binaural)
                 {
                     return InstrumentIsSinglePreset(Instruments[CurrentSide]);
                 }
@@ -481,7 +481,7 @@ namespace ProFit.Application.FittingViews.Memories
             {
                 // True only with both ears fitted when one ear has a single memory and the other
                 // does not.
-                return (CurrentSide == FittingSide.Both)
+                return (CurrentSide == FittingSide.Binaural)
                     && !(InstrumentIsSinglePreset(RightFI) == InstrumentIsSinglePreset(LeftFI));
             }
         }
@@ -693,7 +693,7 @@ namespace ProFit.Application.FittingViews.Memories
             bool isDestinationMemorySiched = false;
             // The sibling check applies only when both ears are fitted and both are
             // Bluetooth-to-mobile devices; otherwise isDestinationMemorySiched stays false.
-            if (SupportedSide == FittingSide.Both && IsBluetoothToMobileDevice(LeftFI) && IsBluetoothToMobileDevice(RightFI))
+            if (SupportedSide == FittingSide.Binaural && IsBluetoothToMobileDevice(LeftFI) && IsBluetoothToMobileDevice(RightFI))
             {
                 isDestinationMemorySiched = AreDevicesValidForOperation(copyMoveToSelectedIndex);
             }
@@ -720,7 +720,7 @@ namespace ProFit.Application.FittingViews.Memories
                     UndoText = UITranslator.GetString(undoKey)
                 };
 
-                if (copyMoveSide.Side == FittingSide.Both)
+                if (copyMoveSide.Side == FittingSide.Binaural)
                 {
                     using (EventTransactionManager.CreateBinauralEventTransaction(context))
                     {

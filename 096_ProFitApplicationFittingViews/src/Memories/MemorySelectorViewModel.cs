@@ -13,7 +13,7 @@ namespace ProFit.Application.FittingViews.Memories
     {
         private string? rightLabel;
         private string? leftLabel;
-        private FittingSide currentSide = FittingSide.Unknown;
+        private FittingSide currentSide = FittingSide.Undefined;
         private bool isChecked;
         private int memoryIndex;
         private bool isCustomPreset;
@@ -178,7 +178,7 @@ namespace ProFit.Application.FittingViews.Memories
         /// <summary>
         /// Gets a value indicating whether the instrument supports the selected side.
         /// </summary>
-        public bool IsEnabled => this.CurrentSide.IsSideIncluded(this.SupportedSide) || this.SupportedSide.IsSideIncluded(this.CurrentSide) || this.CurrentSide == FittingSide.Unknown;
+        public bool IsEnabled => this.CurrentSide.IsSideIncluded(this.SupportedSide) || this.SupportedSide.IsSideIncluded(this.CurrentSide) || this.CurrentSide == FittingSide.Undefined;
 
         /// <summary>
         /// Gets the tool tip for memory selector.

@@ -256,14 +256,14 @@ namespace ProFit.Application.FittingViews.RealTime
         private void RealTimeProvider_Mediator_RealTimeRunningChanged(object sender, EventArgs e)
         {
             // When we turn off the real time we want to clear the data display views.
-            if (!this._realTimeProvider.Mediator_RealTimeRunningSide.IsSideIncluded(Side.LEFT))
+            if (!this._realTimeProvider.Mediator_RealTimeRunningSide.IsSideIncluded(Side.Left))
             {
                 // A side that is no longer running has its meter reset to 0 so that a stale level
                 // is not left on screen; a side that is still running keeps its value.
                 this.LeftInputMonitorValue = 0;
             }
 
-            if (!this._realTimeProvider.Mediator_RealTimeRunningSide.IsSideIncluded(Side.RIGHT))
+            if (!this._realTimeProvider.Mediator_RealTimeRunningSide.IsSideIncluded(Side.Right))
             {
                 this.RightInputMonitorValue = 0;
             }
@@ -300,12 +300,12 @@ namespace ProFit.Application.FittingViews.RealTime
 
             switch (e.Side)
             {
-                case Side.LEFT:
+                case Side.Left:
                     // A missing RealTimeData payload is shown as 0 rather than leaving the
                     // previous level displayed.
                     this.LeftInputMonitorValue = e.RealTimeData?.InputLevelInDbSpl ?? 0;
                     break;
-                case Side.RIGHT:
+                case Side.Right:
                     this.RightInputMonitorValue = e.RealTimeData?.InputLevelInDbSpl ?? 0;
                     break;
             }
@@ -354,11 +354,11 @@ namespace ProFit.Application.FittingViews.RealTime
 
             // Only the meter for the ear that leaves the view is cleared. For any other side value
             // both meters keep their levels.
-            if (this.CurrentSide == FittingSide.LEFT)
+            if (this.CurrentSide == FittingSide.Left)
             {
                 this.RightInputMonitorValue = 0;
             }
-            else if (this.CurrentSide == FittingSide.RIGHT)
+            else if (this.CurrentSide == FittingSide.Right)
             {
                 this.LeftInputMonitorValue = 0;
             }
@@ -404,7 +404,7 @@ namespace ProFit.Application.FittingViews.RealTime
             {
                 // The left meter is shown only when a left device exists and the left side is not
                 // a CROS transmitter.
-                return this.HasLeftDevice && !this.ViewModelContext.CurrentSideProvider.CrosTransmitterSide.IsSideIncluded(FittingSide.LEFT)
+                return this.HasLeftDevice && !this.ViewModelContext.CurrentSideProvider.CrosTransmitterSide.IsSideIncluded(FittingSide.Left)
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             }
@@ -421,7 +421,7 @@ namespace ProFit.Application.FittingViews.RealTime
             get
             {
                 // Same rule as the left meter, applied to the right side.
-                return this.HasRightDevice && !this.ViewModelContext.CurrentSideProvider.CrosTransmitterSide.IsSideIncluded(FittingSide.RIGHT)
+                return this.HasRightDevice && !this.ViewModelContext.CurrentSideProvider.CrosTransmitterSide.IsSideIncluded(FittingSide.Right)
                     ? Visibility.Visible
                     : Visibility.Collapsed;
             }

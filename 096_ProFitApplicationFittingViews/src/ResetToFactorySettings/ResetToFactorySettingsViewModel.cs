@@ -236,7 +236,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
 
         public bool DisplayBinauralToggleButton => IsBinauralSupported;
 
-        public bool IsBinauralSupported => SupportedSide == FittingSide.LeftAndRight;
+        public bool IsBinauralSupported => SupportedSide == FittingSide.Binaural;
 
         readonly IResetToFactorySettingsCommunicationsServicesProvider _resetToFactorySettingsCommunicationsServices;
 

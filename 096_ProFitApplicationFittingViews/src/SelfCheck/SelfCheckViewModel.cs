@@ -176,7 +176,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 			};
 			// The overwrite prompt appears only when the current side already has a baseline.
 			// Answering No returns before any state is changed or tracked.
-			if (this.SelfCheckManager.HasBaseline(this.CurrentSide) && SimpleCustomWpfMessageBox.Show(SelfCheckViewModel.CreateMessage(this.CurrentSide, this.SelfCheckManager.HasBaseline(FittingSide.RightOnly), this.SelfCheckManager.HasBaseline(FittingSide.LeftOnly)), UITranslator.GetString(ProFitStringKeys.SETBASELINE_TITLE), MessageBoxButtons.YesNo, CustomMessageBoxIcon.Warning, "", (ITopMostDialogOwner) null) == CustomMessageBoxResult.No)
+			if (this.SelfCheckManager.HasBaseline(this.CurrentSide) && SimpleCustomWpfMessageBox.Show(SelfCheckViewModel.CreateMessage(this.CurrentSide, this.SelfCheckManager.HasBaseline(FittingSide.Right), this.SelfCheckManager.HasBaseline(FittingSide.Left)), UITranslator.GetString(ProFitStringKeys.SETBASELINE_TITLE), MessageBoxButtons.YesNo, CustomMessageBoxIcon.Warning, "", (ITopMostDialogOwner) null) == CustomMessageBoxResult.No)
 				return;
 			// This is set before Begin so the completed and error handlers know a baseline, not a
 			// diagnostic, was run.
@@ -315,7 +315,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		{
 			// Each row gives one upload item per side included in the current side. A side without
 			// a result is reported as "fail".
-			if (sideHelper.IsSideIncluded(FittingSide.LeftOnly))
+			if (sideHelper.IsSideIncluded(FittingSide.Left))
 				selfCheckResultItemList.Add(new SelfCheckResultItem()
 				{
 					Item = this.GetSelfCheckItemNameFromDescription(selfCheckResult.Description),
@@ -323,7 +323,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 					SelfCheckState = selfCheckResult.HasLeftResult ? this.GetSelfCheckState(selfCheckResult.LeftResult) : "fail",
 					SerialNumber = this.Instruments.Left.SerialNumber
 				});
-			if (sideHelper.IsSideIncluded(FittingSide.RightOnly))
+			if (sideHelper.IsSideIncluded(FittingSide.Right))
 				selfCheckResultItemList.Add(new SelfCheckResultItem()
 				{
 					Item = this.GetSelfCheckItemNameFromDescription(selfCheckResult.Description),
@@ -528,11 +528,11 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_BOTH_MESSAGE);
 		}
-		else if (rightSideHasBaseline && (currentSide == FittingSide.RightOnly || currentSide == FittingSide.BinauralFitting))
+		else if (rightSideHasBaseline && (currentSide == FittingSide.Right || currentSide == FittingSide.BinauralFitting))
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_RIGHT_MESSAGE);
 		}
-		else if (leftSideHasBaseline && (currentSide == FittingSide.LeftOnly || currentSide == FittingSide.BinauralFitting))
+		else if (leftSideHasBaseline && (currentSide == FittingSide.Left || currentSide == FittingSide.BinauralFitting))
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_LEFT_MESSAGE);
 		}

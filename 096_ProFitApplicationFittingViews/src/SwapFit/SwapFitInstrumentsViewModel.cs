@@ -109,7 +109,7 @@ namespace ProFit.Application.FittingViews.SwapFit
         /// </summary>
         private static bool IsThereMoreThanOneInstrumentRepresentedByCollection(ObservableCollection<InstrumentInfoViewModel> collection)
         {
-            return collection.Count != 0 && (collection.Count != 1 || collection[0].Side == ProFitBase.FittingSide.Bilateral);
+            return collection.Count != 0 && (collection.Count != 1 || collection[0].Side == ProFitBase.FittingSide.Binaural);
         }
 
         private void AddSavedSessionHearingAidData()
@@ -152,7 +152,7 @@ namespace ProFit.Application.FittingViews.SwapFit
             // one or two rows.
             if (AreInstrumentProductLinesAndStylesEqualForOpposingSides(rightInstrument, leftInstrument))
             {
-                collection.Add(InstrumentInfoViewModel.GetInstrumentInfo(rightInstrument, ProFitBase.FittingSide.Bilateral));
+                collection.Add(InstrumentInfoViewModel.GetInstrumentInfo(rightInstrument, ProFitBase.FittingSide.Binaural));
             }
             else
             {
@@ -190,7 +190,7 @@ namespace ProFit.Application.FittingViews.SwapFit
             // pair becomes one Bilateral row built from the right-side data.
             if (AreMhacProductLinesAndStylesEqualForOpposingSides(rightData, leftData))
             {
-                collection.Add(InstrumentInfoViewModel.GetInstrumentInfo(rightData, ProFitBase.FittingSide.Bilateral));
+                collection.Add(InstrumentInfoViewModel.GetInstrumentInfo(rightData, ProFitBase.FittingSide.Binaural));
             }
             else
             {

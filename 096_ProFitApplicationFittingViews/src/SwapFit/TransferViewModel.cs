@@ -360,7 +360,7 @@ namespace ProFit.Application.FittingViews.SwapFit
             _hasTransferCompleted = false;
             HasTransferStarted = false;
             // A zero percentage with an unknown side clears the progress display for both ears.
-            _updateProgress.Invoke(0, FittingSide.Unknown);
+            _updateProgress.Invoke(0, FittingSide.Undefined);
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
 
                 var vizSides = new SideHelper(left);
                 FittingSide visibleSides = vizSides.GetIntersection(right);
-                if (memoryLinkingStyle != FittingSide.Both)
+                if (memoryLinkingStyle != FittingSide.Binaural)
                 {
                     // When the linking style names one side, only the side opposite that style can
                     // remain visible.
@@ -53,7 +53,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
 
                 // The button is hidden only when the intersection still covers both sides. Any
                 // single-side or empty result makes it visible.
-                return visibleSides != FittingSide.Both ? OnTrue : OnFalse;
+                return visibleSides != FittingSide.Binaural ? OnTrue : OnFalse;
             }
             else
             {

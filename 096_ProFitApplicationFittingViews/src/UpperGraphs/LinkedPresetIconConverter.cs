@@ -33,7 +33,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
             {
                 var minSides = new SideHelper((FittingSide)values[0]);
                 var intersection = minSides.GetIntersection((FittingSide)values[1]);
-                if ((FittingSide)values[2] != FittingSide.Both)
+                if ((FittingSide)values[2] != FittingSide.Binaural)
                 {
                     // For example, Both and Both with a third value of Right gives OtherSide of
                     // Right intersected with Both. That is Left, so the left icon is shown.

@@ -196,8 +196,8 @@ public class UserControlsViewModel : AdjustmentFittingViewModel
     #region Bindings
 
     
-    public string LeftUserControlLabel => GetUserControlString(Side.LEFT);
-    public string RightUserControlLabel => GetUserControlString(Side.RIGHT);
+    public string LeftUserControlLabel => GetUserControlString(Side.Left);
+    public string RightUserControlLabel => GetUserControlString(Side.Right);
 
     /// <summary>
     /// Sides may be switched separately unless the aids talk ear-to-ear; incompatible circuits

@@ -560,7 +560,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             // In a binaural fitting every listed pair gets a placeholder for the side lacking the
             // accessory, so a one-sided accessory shows an empty cell instead of null.
             // GetPairCount has already run on the nulls above, so this does not change the sort.
-            if (SupportedSide == FittingSide.Both)
+            if (SupportedSide == FittingSide.Binaural)
             {
                 foreach (Pair<AccessoryPairingModel> pair in accessoryPairListing)
                 {
@@ -662,7 +662,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
 
         private bool IsSideSupported(FittingSide side)
         {
-            return SupportedSide == FittingSide.Both || side == SupportedSide;
+            return SupportedSide == FittingSide.Binaural || side == SupportedSide;
         }
 
         private void Unpair(Side side, IBluetoothStreamingAccessory accessory)
@@ -853,7 +853,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 .ThenBy(f => f.Left?.DeviceSlotIndex ?? f.Right?.DeviceSlotIndex ?? 0)
                 .ToList();
 
-            if (SupportedSide == FittingSide.Both)
+            if (SupportedSide == FittingSide.Binaural)
             {
                 foreach (Pair<RemotePairingModel> pair in remotePairingListing)
                 {
@@ -1050,7 +1050,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                     // In a binaural fitting, once this side's new accessory is already on the
                     // other aid, the shared token is cancelled so the other side's still-running
                     // attempt stops.
-                    if (SupportedSide == FittingSide.Both && (!newStreaming.IsNullOrNone() || !newRemote.IsNullOrNone()))
+                    if (SupportedSide == FittingSide.Binaural && (!newStreaming.IsNullOrNone() || !newRemote.IsNullOrNone()))
                     {
                         IAccessoriesFeature otherSideAccessoriesFeature = AccessoriesFeatures[otherSideInstrument.Side];
                         bool shouldStopScan = false;

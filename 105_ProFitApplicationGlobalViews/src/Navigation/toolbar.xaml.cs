@@ -91,7 +91,7 @@ namespace ProFit.Application.GlobalViews.Navigation
 			// Both ears select the binaural wording, and any single side selects the monaural
 			// wording.
 			Content = string.Format(System.Globalization.CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.ConnectionGeneralDeviceReadRuleNotEqualAlertMessageFormat),
-			 side == FittingSide.Both ? UITranslator.GetString(ProFitStringKeys.General_Binaural) : UITranslator.GetString(ProFitStringKeys.General_Monaural));
+			 side == FittingSide.Binaural ? UITranslator.GetString(ProFitStringKeys.General_Binaural) : UITranslator.GetString(ProFitStringKeys.General_Monaural));
 
 			Commands.Add(navViewModel.OpenDeviceAccessSettingsCommand);
 		}

@@ -17,7 +17,7 @@ namespace ProFit.Application.Main.Commands.Navigation
             // Return to rim configuration only when a product selection session has no invalid
             // side; otherwise go back to choosing the aid.
             var selectionViewToReturnTo = AppController.Instance.SessionController is SelectProductsSessionController selectProductsSessionController &&
-                                          selectProductsSessionController.SelectionController.InvalidSide == FittingSide.Neither
+                                          selectProductsSessionController.SelectionController.InvalidSide == FittingSide.None
                 ? SelectionViewType.SelectRimConfiguration
                 : SelectionViewType.SelectAid;
 

@@ -100,7 +100,7 @@ namespace ProFit.Application.Main.Commands.Navigation
             {
                 // The dialog receives whether both sides were selected and whether only the style
                 // differs, so it can word the error for a side match with a style mismatch.
-                AppController.Instance.GeneralDialogService.DisplayIncompatibleSessionError(selectedAids.SupportedSide == FittingSide.Both, sessionCompatibility == SessionCompatibility.SideCompatible_StyleIncompatible);
+                AppController.Instance.GeneralDialogService.DisplayIncompatibleSessionError(selectedAids.SupportedSide == FittingSide.Binaural, sessionCompatibility == SessionCompatibility.SideCompatible_StyleIncompatible);
 
                 return Task.FromResult(false);
             }

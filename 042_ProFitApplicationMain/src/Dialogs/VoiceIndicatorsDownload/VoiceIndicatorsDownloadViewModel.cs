@@ -258,7 +258,7 @@ namespace ProFit.Application.Main.Dialogs.VoiceIndicatorsDownload
 
             // The general wording is replaced by the side-specific one when just one ear is
             // affected; Both keeps the general text.
-            if (side != FittingSide.Both)
+            if (side != FittingSide.Binaural)
             {
                 var sideString = side == FittingSide.Left ? UITranslator.GetString(ProFitStringKeys.IDS_PRO_PREFERENCES_LEFT) :
                     UITranslator.GetString(ProFitStringKeys.IDS_PRO_PREFERENCES_RIGHT);

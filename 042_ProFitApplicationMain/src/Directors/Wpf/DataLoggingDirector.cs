@@ -108,8 +108,8 @@ namespace ProFit.Application.Main.Directors.Wpf
                 // single side is selected. Moving between data-logging directors keeps the side
                 // the user chose.
                 if (Controller.GetMostRecentlyCreatedCompatibleDirector(this) is DataLoggingDirector == false &&
-                    Controller.Model.SupportedSide == FittingSide.Both &&
-                    Controller.Model.CurrentSide != FittingSide.Both)
+                    Controller.Model.SupportedSide == FittingSide.Binaural &&
+                    Controller.Model.CurrentSide != FittingSide.Binaural)
                 {
                     _IsSwitchToBinauralRequiredOnNextShow = true;
                 }
@@ -135,7 +135,7 @@ namespace ProFit.Application.Main.Directors.Wpf
                 // this director's first show.
                 if (_IsSwitchToBinauralRequiredOnNextShow == true)
                 {
-                    Controller.Model.CurrentSide = FittingSide.Both;
+                    Controller.Model.CurrentSide = FittingSide.Binaural;
                     _IsSwitchToBinauralRequiredOnNextShow = false;
                 }
 
@@ -182,7 +182,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             // adds nothing, so with no logs at all, datesAreValid stays true and no warning
             // appears.
             if ((Controller.Model.CurrentSide == FittingSide.Left) ||
-                (Controller.Model.CurrentSide == FittingSide.Both))
+                (Controller.Model.CurrentSide == FittingSide.Binaural))
             {
                 if (State.LeftContext.FittingInstrument.DataLogSideManager.DataLogService != null)
                 {
@@ -192,7 +192,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             }
 
             if ((Controller.Model.CurrentSide == FittingSide.Right) ||
-                (Controller.Model.CurrentSide == FittingSide.Both))
+                (Controller.Model.CurrentSide == FittingSide.Binaural))
             {
                 if (State.RightContext.FittingInstrument.DataLogSideManager.DataLogService != null)
                 {

@@ -34,7 +34,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             // "InnerSideProvider", so it shows accessories for left and right regardless of the
             // side chosen on the screen; only the CROS transmitter side is copied from the screen.
             AttributedModelServices.ComposeExportedValue<ICurrentSideProvider>(_Container, "InnerSideProvider", new DummySideProvider() {
-                CurrentSide = FittingSide.LeftAndRight,
+                CurrentSide = FittingSide.Binaural,
                 CrosTransmitterSide = this.FittingScreenViewModel.CrosTransmitterSide
             });
             // Registers the controller itself so parts in the child container can import it

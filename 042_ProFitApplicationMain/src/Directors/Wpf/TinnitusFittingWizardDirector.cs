@@ -145,7 +145,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             _sideThatWasActiveUponEnteringTinnitusWizard = State.CurrentSide; 
             // currently the wizard is forced to cover both sides then when saving tinnitus changes are applied to all supported sides
             // we need to set the current side back to what it was when we enter/exit the tinnitus wizard only
-            if (State.SupportedSide == FittingSide.Both)
+            if (State.SupportedSide == FittingSide.Binaural)
             {
                 if (FeatureSupportedSide.IsSingleSide())
                     State.CurrentSide = FeatureSupportedSide; //when we're a single side, the best choice is to reset the current side to the one device that has tinnitus

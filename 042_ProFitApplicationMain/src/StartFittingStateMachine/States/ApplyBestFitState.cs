@@ -28,7 +28,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
         {
             // The empty Guid is used only when both sides are fit, so both sides share one
             // identifier; single-sided fits pass null.
-            var binauralGuidForInitialFit = StateMachine.FittingSide == FittingSide.Both
+            var binauralGuidForInitialFit = StateMachine.FittingSide == FittingSide.Binaural
                 ? default(Guid) : (Guid?)null;
 
             foreach (var side in StateMachine.FittingSide.GetSingleSideIterator())
@@ -41,7 +41,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                     ?? false;
 
                 // get applied best fit based on the side
-                var appliedBestFit = side == FittingSide.LeftSide
+                var appliedBestFit = side == FittingSide.Left
                     ? StateMachine.Flags.Contains(StartFittingStateSignals.ApplyBestFitLeft)
                     : StateMachine.Flags.Contains(StartFittingStateSignals.ApplyBestFitRight);
 
@@ -59,7 +59,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
                     // The flag for this side is cleared once applied, so a later pass does not
                     // apply best fit again on this side.
-                    if (side == FittingSide.LeftSide)
+                    if (side == FittingSide.Left)
                     {
                         StateMachine.Flags.Remove(StartFittingStateSignals.ApplyBestFitLeft);
                     }

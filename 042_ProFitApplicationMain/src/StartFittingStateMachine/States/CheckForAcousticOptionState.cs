@@ -284,7 +284,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
             // The prompt is shown only when auto fit is enabled on at least one such side.
             if (autoFitManager.AutoFitResultCache.AutoFitEnabledSide.Intersect(ifmToStockSide) != FittingSide.None)
             {
-                var message = supportedSide == FittingSide.Both ? UITranslator.GetString(ProFitStringKeys.ClearAutoFitBothDialogMessage) : UITranslator.GetString(ProFitStringKeys.ClearAutoFitSingleDialogMessage);
+                var message = supportedSide == FittingSide.Binaural ? UITranslator.GetString(ProFitStringKeys.ClearAutoFitBothDialogMessage) : UITranslator.GetString(ProFitStringKeys.ClearAutoFitSingleDialogMessage);
 
                 var result = System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {

@@ -66,12 +66,12 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
             if (sideAutoPathOnly != FittingSide.None && CommUI.PromptToLaunchAutoPathForNewPediatricGroup(officeSystemPatientAgeGroup))
             {
                 // Both counts as left and right, so a binaural fitting sets both flags.
-                if (sideAutoPathOnly == FittingSide.Both || sideAutoPathOnly == FittingSide.Left)
+                if (sideAutoPathOnly == FittingSide.Binaural || sideAutoPathOnly == FittingSide.Left)
                 {
                     this.StateMachine.Flags.Add(StartFittingStateSignals.ApplyBestFitLeft);
                 }
 
-                if (sideAutoPathOnly == FittingSide.Both || sideAutoPathOnly == FittingSide.Right)
+                if (sideAutoPathOnly == FittingSide.Binaural || sideAutoPathOnly == FittingSide.Right)
                 {
                     this.StateMachine.Flags.Add(StartFittingStateSignals.ApplyBestFitRight);
                 }

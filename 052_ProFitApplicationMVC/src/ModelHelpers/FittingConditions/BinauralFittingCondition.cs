@@ -120,7 +120,7 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
                             return false;
                         }
                         break;
-                    case FittingSide.BothSides:
+                    case FittingSide.Binaural:
                         if (!_fittingConditions.Left.IsAudiometerAllowedAsDefaultView &&
                             !_fittingConditions.Right.IsAudiometerAllowedAsDefaultView)
                         {

@@ -95,7 +95,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
                         OnProgressChanged(MonauralFbcProgressId.InProgress);
 
                         // We are starting the host task
-                        ExecutionTask = Task.Run(() => _binauralFbcDelegate(_instrument, FittingSide.Both,
+                        ExecutionTask = Task.Run(() => _binauralFbcDelegate(_instrument, FittingSide.Binaural,
                             CancelSource.Token));
                         // Set only after ExecutionTask is assigned, so the non-host never binds to
                         // a null task.
@@ -372,7 +372,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
 
         private Task<IReadOnlyPair<FeedbackCancellationResult>> BothSidesExecuteDelegate_Async()
         {
-            return _binauralFbcDelegate(_instrument, FittingSide.Both, CancelSource.Token);
+            return _binauralFbcDelegate(_instrument, FittingSide.Binaural, CancelSource.Token);
         }
 
         private Task<IReadOnlyPair<FeedbackCancellationResult>> MonauralExecuteDelegate_Async()

@@ -48,7 +48,7 @@ public abstract class AffectedFeatureCheckerBase
         foreach (IAffectedFeature affectedFeature in _affectedFeatures)
         {
             FittingSide sidesToClear = affectedFeature.GetSidesToClearFeatureData(affectedSides);
-            if (sidesToClear != FittingSide.Neither)
+            if (sidesToClear != FittingSide.None)
             {
                 _featuresToClear.Add(new ClearableFeature(affectedFeature, sidesToClear));
             }

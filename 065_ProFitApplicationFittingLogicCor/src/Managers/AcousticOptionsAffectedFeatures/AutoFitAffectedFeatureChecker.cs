@@ -32,7 +32,7 @@ public class AutoFitAffectedFeatureChecker : AffectedFeatureCheckerBase
         // When the affected sides equal every side that has a virtual hearing aid, the message
         // names both sides, so a single-aid fitting reads as "all sides" rather than one ear.
         FittingSide trueSide = _instruments.GetTrueSide(fi => fi.VirtualHearingAid is not null);
-        string message = (clearSides == trueSide ? FittingSide.Both : clearSides).FormatPluralSideString
+        string message = (clearSides == trueSide ? FittingSide.Binaural : clearSides).FormatPluralSideString
             (UITranslator.GetString(ProFitStringKeys.AffectAllSidesMessage), UITranslator.GetString(ProFitStringKeys.AffectAllSideMessage), SideStringStyle.CapitalizeFirstLetter, SideStringPluralOption.Implicit);
         string caption = UITranslator.GetString(ProFitStringKeys.FittingDataLabel_FOTGAutoFit);
         List<WPFMessageBoxButton> buttonList =

@@ -57,7 +57,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.DataInjection
                 UndoText = "Load File"
             };
 
-            using (_eventTransactionManager.CreateTransactionOnSide(context, FittingSide.Both))
+            using (_eventTransactionManager.CreateTransactionOnSide(context, FittingSide.Binaural))
             {
                 try
                 {
@@ -89,7 +89,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.DataInjection
                 UndoText = "Clear Injected Data"
             };
 
-            using (_eventTransactionManager.CreateTransactionOnSide(context, FittingSide.Both))
+            using (_eventTransactionManager.CreateTransactionOnSide(context, FittingSide.Binaural))
             {
                 foreach (var adapter in _adapters)
                 {

@@ -67,7 +67,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding.AdjustmentMediators
 
                 // A Both request always goes through one binaural transaction, whatever the
                 // binaural setting says.
-                if (ApplyChangesBinaurally() || side == FittingSide.Both)
+                if (ApplyChangesBinaurally() || side == FittingSide.Binaural)
                 {
                     using (_eventTransactionManager.CreateBinauralEventTransaction(eventTransactionContext))
                     {

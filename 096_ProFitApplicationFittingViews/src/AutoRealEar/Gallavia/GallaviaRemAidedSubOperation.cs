@@ -86,7 +86,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
             FittingSide[] measurementSides = new[] { Tool.MeasureSide };
 
             // Check for Verifit or Verifit2 and both sides
-            if (Tool.IsModel("Verifit") && Tool.MeasureSide == FittingSide.Bilateral)
+            if (Tool.IsModel("Verifit") && Tool.MeasureSide == FittingSide.Binaural)
             {
                 // Swap orders of measurement, left then right
                 measurementSides = new[] { FittingSide.Left, FittingSide.Right };

@@ -1779,7 +1779,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
         {
             // Both sides are used only when the pair is binaurally compatible and both current
             // presets are visible. Otherwise only CurrentSide is used.
-            if (SupportedSide == FittingSide.Both)
+            if (SupportedSide == FittingSide.Binaural)
             {
                 // Check if binaurally incompatible then use the preset index to determine if it's supported
                 if (!ViewModelContext.BinauralCompatibilityProvider.IsBinaurallyIncompatible &&
@@ -1787,7 +1787,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
                     PresetUtils.ContainsVisiblePresetIndex(ViewModelContext.LeftInstrument.VirtualHearingAid, ViewModelContext.LeftInstrument.CurrentPresetIndex))
                 {
                     //Binaurally compatible a pair can exist that has the same programs
-                    return FittingSide.Both;
+                    return FittingSide.Binaural;
                 }
 
                 return CurrentSide;

@@ -325,7 +325,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             // Outside CROS, a binaural descriptor uses the left device's circuit configuration.
             // This assumes both sides share the same switch type when a gesture is marked Both.
-            FittingSide fittingSide = IsCrosFitting ? Instruments.GetTrueSide(fi => fi.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.Receiver) : side == FittingSide.Both ? FittingSide.Left : side;
+            FittingSide fittingSide = IsCrosFitting ? Instruments.GetTrueSide(fi => fi.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.Receiver) : side == FittingSide.Binaural ? FittingSide.Left : side;
             // Instruments[fittingSide] must resolve to a device with a virtual hearing aid. There
             // is no null check here.
             return Instruments[fittingSide].VirtualHearingAid.HearingAidConfiguration.CircuitConfiguration;
@@ -550,9 +550,9 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// </summary>
         private void BuildIndicatorsControlViewModels()
         {
-            bool hasVolumeIndicatorsEnabled = SupportsVolume() && IndicatorSoundsControlViewModelBase.DeviceHasVolumeIndicatorsEnabled(Instruments, FittingSide.Both);
-            bool hasTinnitusIndicatorsEnabled = SupportsTinnitus() && IndicatorSoundsControlViewModelBase.DeviceHasTinnitusIndicatorsEnabled(Instruments, FittingSide.Both);
-            bool hasBalanceIndicatorsEnabled = SupportsBalance() && IndicatorSoundsControlViewModelBase.DeviceHasBalanceIndicatorsEnabled(Instruments, FittingSide.Both);
+            bool hasVolumeIndicatorsEnabled = SupportsVolume() && IndicatorSoundsControlViewModelBase.DeviceHasVolumeIndicatorsEnabled(Instruments, FittingSide.Binaural);
+            bool hasTinnitusIndicatorsEnabled = SupportsTinnitus() && IndicatorSoundsControlViewModelBase.DeviceHasTinnitusIndicatorsEnabled(Instruments, FittingSide.Binaural);
+            bool hasBalanceIndicatorsEnabled = SupportsBalance() && IndicatorSoundsControlViewModelBase.DeviceHasBalanceIndicatorsEnabled(Instruments, FittingSide.Binaural);
             // This sequence is deferred, so every Any() call below re-queries the instruments' LED
             // adjustments.
             IEnumerable<IAdjustment<bool>> visualIndicatorAdjustments = Instruments
@@ -739,7 +739,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                 var bothSides = leftGestures.Any(x => (x.SelectedFunction == gesture.SelectedFunction || (x.SelectedFunction.IsSprinkler() && gesture.SelectedFunction.IsSprinkler())) && (x.GestureType.IsGestureSimilar(gesture.GestureType) || (x.GestureType == UserControlGesture.GestureRotate && gesture.GestureType == UserControlGesture.GestureRotate)));
                 var descriptor = new UserControlAttributes
                 {
-                    Side = bothSides ? FittingSide.Both : FittingSide.Right,
+                    Side = bothSides ? FittingSide.Binaural : FittingSide.Right,
                     Function = gesture.SelectedFunction,
                     Gesture = gesture.GestureType
                 };
@@ -783,7 +783,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
             IEnumerable<string> nonEmptyDescriptors =
                 descriptors
                     .Select(
-                        d => d.Side == FittingSide.Both ? binauralDelegate(d) : oneSideDelegate(d))
+                        d => d.Side == FittingSide.Binaural ? binauralDelegate(d) : oneSideDelegate(d))
                     .Where(d => !string.IsNullOrEmpty(d));
 
             // Paragraphs are separated by a blank line. For example, two descriptors give "A",
@@ -1516,7 +1516,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                         prefixString = DeviceGuideTranslator.GetString(ProFitStringKeys.DeviceGuideMainPage_PowerOffWhenListeningLeft);
                         break;
 
-                    case FittingSide.Both:
+                    case FittingSide.Binaural:
                     default:
                         prefixString = DeviceGuideTranslator.GetString(ProFitStringKeys.DeviceGuideMainPage_PowerOffWhenListeningBoth);
                         break;
@@ -1536,7 +1536,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                         prefixString = DeviceGuideTranslator.GetString(ProFitStringKeys.DeviceGuideMainPage_PowerOffWhenListeningLeftFootswitch);
                         break;
 
-                    case FittingSide.Both:
+                    case FittingSide.Binaural:
                     default:
                         prefixString = DeviceGuideTranslator.GetString(ProFitStringKeys.DeviceGuideMainPage_PowerOffWhenListeningBothFootswitch);
                         break;
@@ -1556,7 +1556,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
             {
                 // Both single sides are enumerated so a power-off gesture on either ear enables
                 // the section.
-                var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+                var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                     .SelectMany(side => GetGestures(side));
                 return gestures.Any(x => x.SelectedFunction.IsPowerOff());
             }
@@ -1669,7 +1669,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             if (SelectionManager?.Functions.Any(x => x.FunctionType == UserControlFunctionType.AccessoryStreamStartStop) == true)
             {
-                var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+                var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                     .SelectMany(side => GetGestures(side));
                 return gestures.Any(gesture => gesture.SelectedFunction.IsAccessoryStreamStartStop());
             }
@@ -1780,7 +1780,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
             // instrument must have a virtual hearing aid with that component.
             var supportsFittingInstrument = Instruments.ViewFrom(SupportedSide).Any(fi => fi.VirtualHearingAid.GetComponent<IUserControlsFeature>().Gestures.Values.Any(gesture => gesture.Supports(UserControlFunctionType.AccessoryVolume)));
 
-            var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+            var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                 .SelectMany(side => GetGestures(side));
             // The remote-initiated flag forces the accessory-volume section to be attempted even
             // without a matching function or gesture. The builder still drops it if no text
@@ -1794,7 +1794,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             if (SelectionManager?.Functions.Any(function => function.FunctionType == UserControlFunctionType.PersonalVoiceAssistant) == true)
             {
-                var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+                var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                                              .SelectMany(side => GetGestures(side));
                 return gestures.Any(gesture => gesture.SelectedFunction.IsPersonalVoiceAssistant());
             }
@@ -1880,7 +1880,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             if (SelectionManager?.Functions.Any(function => function.FunctionType == UserControlFunctionType.AdaptiveTuningAssistant) == true)
             {
-                var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+                var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                                              .SelectMany(side => GetGestures(side));
                 return gestures.Any(gesture => gesture.SelectedFunction.IsAdaptiveTuningAssistant());
             }
@@ -1999,7 +1999,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             if (SelectionManager?.Functions.Any(function => function.FunctionType == UserControlFunctionType.OfflineMode) == true)
             {
-                var gestures = FittingSide.Both.GetSingleDormerex2SideIterator()
+                var gestures = FittingSide.Binaural.GetSingleDormerex2SideIterator()
                                              .SelectMany(side => GetGestures(side));
                 return gestures.Any(gesture => gesture.SelectedFunction.IsOfflineMode());
             }
@@ -2333,7 +2333,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                     sb.AppendLine();
                 }
 
-                if (fittingSide == FittingSide.Both)
+                if (fittingSide == FittingSide.Binaural)
                 {
                     sb.Append(DeviceGuideTranslator.GetString(ProFitStringKeys.ProFit_Level_PressPhoneAuto_Both));
                 }

@@ -78,7 +78,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 				// to the Right text, so the format argument is never left empty.
 				switch (FeatureSupportedSide)
 				{
-					case FittingSide.Both:
+					case FittingSide.Binaural:
 						ordinalTextStr = DeviceGuidePageViewModel.DeviceGuideTranslator.GetString(ProFitStringKeys.Both_id_0_2217);
 						break;
 

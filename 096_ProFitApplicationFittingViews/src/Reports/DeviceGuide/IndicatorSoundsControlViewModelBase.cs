@@ -93,22 +93,22 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// Each of these static checks is true when any enabled indicator of the event family
         /// exists on any side within the given side.
         /// </summary>
-        public static bool DeviceHasVolumeIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Both)
+        public static bool DeviceHasVolumeIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Binaural)
         {
             return DeviceHasIndicatorsEnabled(ev => ev.IsVolumeControlIndicator, instruments, side);
         }
 
-        public static bool DeviceHasAllVolumeIndicatorsAsSpeech(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Both)
+        public static bool DeviceHasAllVolumeIndicatorsAsSpeech(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Binaural)
         {
             return DeviceIndicatorIsSpeech(ev => ev.IsVolumeControlIndicator, instruments, side);
         }
 
-        public static bool DeviceHasTinnitusIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Both)
+        public static bool DeviceHasTinnitusIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Binaural)
         {
             return DeviceHasIndicatorsEnabled(ev => ev.IsTinnitusIndicator, instruments, side);
         }
 
-        public static bool DeviceHasBalanceIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Both)
+        public static bool DeviceHasBalanceIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments, FittingSide side = FittingSide.Binaural)
         {
             return DeviceHasIndicatorsEnabled(ev => ev.IsBalanceIndicator, instruments, side);
         }
@@ -117,7 +117,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// Only sides whose indicator exists and whose Enabled position equals the given value
         /// count; a missing indicator or a null Enabled never matches.
         /// </summary>
-        protected bool EitherSideHasAdjustmentSetToPosition(IndicatorEvent ev, bool position, FittingSide side = FittingSide.Both)
+        protected bool EitherSideHasAdjustmentSetToPosition(IndicatorEvent ev, bool position, FittingSide side = FittingSide.Binaural)
         {
             return side.GetSingleDormerex2SideIterator().Any(
                 singleSide =>
@@ -131,7 +131,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// Returns the translated label of the first side, in iterator order, whose indicator style
         /// is Speech, and null when no side has one.
         /// </summary>
-        protected string GetSpeechIndicatorStringIfAvailable(IndicatorEvent ev, FittingSide side = FittingSide.Both)
+        protected string GetSpeechIndicatorStringIfAvailable(IndicatorEvent ev, FittingSide side = FittingSide.Binaural)
         {
             string speechStringIfAvailable = null;
             foreach (var singleSide in side.GetSingleDormerex2SideIterator())
@@ -190,7 +190,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 
         private static bool DeviceHasIndicatorsEnabled(
             Func<IndicatorEvent, bool> filterByEvent, IReadOnlyPair<IFittingInstrument> instruments,
-            FittingSide side = FittingSide.Both)
+            FittingSide side = FittingSide.Binaural)
         {
             // A side whose instrument or hearing-aid chain is null gives null indicators and is
             // counted as false.
@@ -208,7 +208,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 
         private static bool DeviceIndicatorIsSpeech(
             Func<IndicatorEvent, bool> filterByEvent, IReadOnlyPair<IFittingInstrument> instruments,
-            FittingSide side = FittingSide.Both)
+            FittingSide side = FittingSide.Binaural)
         {
             return side.GetSingleSideIterator()
                 .Any(singleSide =>
@@ -248,7 +248,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                             return i?.Enabled?.Position == true;
                         }) == true);
 
-            BothSideSupportVolume = VolumeSide == FittingSide.Both;
+            BothSideSupportVolume = VolumeSide == FittingSide.Binaural;
         }
 
         private static IVolumeControlFeature GetVolumeControlFeature(IFittingInstrument fi)

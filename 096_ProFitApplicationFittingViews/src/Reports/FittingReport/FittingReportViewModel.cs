@@ -313,7 +313,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         }
 
         private static LabelAndValue GetLabelAndValueForNullableBooleanViewModel(
-            string label, BinauralNullableBooleanAdjustmentCompositeViewModel nullableBooleanViewModel, FittingSide side = FittingSide.Both)
+            string label, BinauralNullableBooleanAdjustmentCompositeViewModel nullableBooleanViewModel, FittingSide side = FittingSide.Binaural)
         {
             var labelAndValue = new LabelAndValue
             {
@@ -342,7 +342,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         }
 
         private static LabelAndValue GetLabelAndValueForBooleanViewModel(
-            string label, BinauralBooleanAdjustmentCompositeViewModel booleanViewModel, FittingSide side = FittingSide.Both)
+            string label, BinauralBooleanAdjustmentCompositeViewModel booleanViewModel, FittingSide side = FittingSide.Binaural)
         {
             var labelAndValue = new LabelAndValue
             {
@@ -365,14 +365,14 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         private static bool TryGetBooleanAdjustmentViewModel(
             BinauralNullableBooleanAdjustmentCompositeViewModel booleanViewModel,
             out INullableBooleanAdjustmentViewModel adjustmentViewModel,
-            FittingSide side = FittingSide.Both)
+            FittingSide side = FittingSide.Binaural)
         {
             adjustmentViewModel = null;
 
             // Sides outside the three cases leave the result null, so the method returns false.
             switch (side)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     adjustmentViewModel = booleanViewModel.ActiveAdjustment;
                     break;
                 case FittingSide.Left:
@@ -389,13 +389,13 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         private static bool TryGetBooleanAdjustmentViewModel(
             BinauralBooleanAdjustmentCompositeViewModel booleanViewModel,
             out IBooleanAdjustmentViewModel adjustmentViewModel,
-            FittingSide side = FittingSide.Both)
+            FittingSide side = FittingSide.Binaural)
         {
             adjustmentViewModel = null;
 
             switch (side)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     adjustmentViewModel = booleanViewModel.ActiveAdjustment;
                     break;
                 case FittingSide.Left:
@@ -412,13 +412,13 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         private static bool TryGetOptionAdjustmentViewModel(
             BinauralOptionAdjustmentCompositeViewModel booleanViewModel,
             out IOptionAdjustmentViewModel adjustmentViewModel,
-            FittingSide side = FittingSide.Both)
+            FittingSide side = FittingSide.Binaural)
         {
             adjustmentViewModel = null;
 
             switch (side)
             {
-                case FittingSide.Both:
+                case FittingSide.Binaural:
                     adjustmentViewModel = booleanViewModel.ActiveAdjustment;
                     break;
                 case FittingSide.Left:

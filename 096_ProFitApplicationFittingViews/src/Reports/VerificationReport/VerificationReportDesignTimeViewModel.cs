@@ -212,7 +212,7 @@ namespace ProFit.Application.FittingViews.Reports.VerificationReport
         public FittingSide Side
         {
             // Both is used here, while the device sample reports Right.
-            get { return FittingSide.Both; }
+            get { return FittingSide.Binaural; }
         }
     }
 }

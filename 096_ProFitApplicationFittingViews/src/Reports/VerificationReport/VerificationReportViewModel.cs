@@ -185,9 +185,9 @@ namespace ProFit.Application.FittingViews.Reports.VerificationReport
             if ((AcousticOptionsToolTipProvider != null)
                 && AcousticOptionsToolTipProvider.AcousticOptionsSupported)
             {
-                // Only FittingSide.Both selects the right-hand text; every other side value uses
+                // Only FittingSide.Binaural selects the right-hand text; every other side value uses
                 // the left text.
-                return _side != FittingSide.Both ? AcousticOptionsToolTipProvider.Status.LeftText : AcousticOptionsToolTipProvider.Status.RightText;
+                return _side != FittingSide.Binaural ? AcousticOptionsToolTipProvider.Status.LeftText : AcousticOptionsToolTipProvider.Status.RightText;
             }
 
             return string.Empty;

@@ -494,7 +494,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 		{
 			// When both ears are edited together, a tilt button is enabled if either ear has bands
 			// that can still move in that direction.
-			var side = this.CurrentSide == FittingSide.Both ? FittingSide.Both : commandSide;
+			var side = this.CurrentSide == FittingSide.Binaural ? FittingSide.Binaural : commandSide;
 			return this._tinnitusSpectralTiltServices.ViewFrom(side)
 				.Any(ts => ts.SomeBandsCanTilt(this.CurrentMemoryIndexProvider.CurrentMemoryIndex, tiltDirection));
 		}
@@ -507,7 +507,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 
 		private void ExecuteTiltCommand(SpectralTiltDirection tiltDirection, FittingSide commandSide)
 		{
-			var side = this.CurrentSide == FittingSide.Both ? FittingSide.Both : commandSide;
+			var side = this.CurrentSide == FittingSide.Binaural ? FittingSide.Binaural : commandSide;
 
 			try
 			{
@@ -516,7 +516,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				// When both ears are edited together but the other ear's stimulus is Off in this
 				// program, the tilt is applied to the clicked ear only. Its side name is then used
 				// for both the undo text and the tracking.
-				if (side == FittingSide.Both)
+				if (side == FittingSide.Binaural)
 				{
 					var otherSideTinnitusFeature = this._tinnitusFeatures[commandSide.OtherSide()];
 					if (otherSideTinnitusFeature.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex].TinnitusStimulusMode.Position
@@ -818,7 +818,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this.StimulusMode?.LeftAdjustment?.SelectedChoice?.ID?.ToString()?.Replace("AudiogramShaped", "Audiogram shaped")
 					   ?.Replace("WhiteNoise", "White Noise");
 
-			if (this.StimulusMode?.CurrentSide == FittingSide.Both && configuredPresetName == sideSelectionPresetName)
+			if (this.StimulusMode?.CurrentSide == FittingSide.Binaural && configuredPresetName == sideSelectionPresetName)
 			{
 				TrackData.TrackTinnitusStimulusSelection("Binaural", configuredPresetName);
 			}

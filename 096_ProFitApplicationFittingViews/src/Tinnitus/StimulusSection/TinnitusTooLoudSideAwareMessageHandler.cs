@@ -62,7 +62,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
             {
                 // A single side puts the translated side name into the format string; Both uses a
                 // fixed text with no arguments.
-                if (ShowingForSide != FittingSide.Both)
+                if (ShowingForSide != FittingSide.Binaural)
                 {
                     return String.Format(CultureInfo.InvariantCulture,
                         IUITranslator.GetString(
@@ -80,11 +80,11 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
             {
                 // For Both, identical names are shown once; otherwise right comes before left,
                 // e.g. "Quiet / Music". Binaural gets no name.
-                string perSide = ShowingForSide == FittingSide.Both ? (_environmentName.Left == _environmentName.Right ? _environmentName.Left : _environmentName.Right + " / " + _environmentName.Left) // Add the left side if shown separately
+                string perSide = ShowingForSide == FittingSide.Binaural ? (_environmentName.Left == _environmentName.Right ? _environmentName.Left : _environmentName.Right + " / " + _environmentName.Left) // Add the left side if shown separately
                     : ShowingForSide == FittingSide.Binaural ? String.Empty : _environmentName[ShowingForSide];
 
                 // We do use the indices in the following line so we do need to " + 1" them.
-                if (ShowingForSide != FittingSide.Both)
+                if (ShowingForSide != FittingSide.Binaural)
                 {
                     // Preset indices are zero-based, so +1 gives the number the user sees, e.g.
                     // index 2 is shown as preset 3.

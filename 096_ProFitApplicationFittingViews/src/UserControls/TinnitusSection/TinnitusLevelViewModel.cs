@@ -102,8 +102,8 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
         /// The not-available message appears only when the side being viewed has no tinnitus
         /// feature. A binaural view shows neither message.
         /// </summary>
-        public bool LeftAidNotAvailableMsgVisible => CurrentSide == FittingSide.LEFT && _tinnitusFeatures.Left == null;
-        public bool RightAidNotAvailableMsgVisible => CurrentSide == FittingSide.RIGHT && _tinnitusFeatures.Right == null;
+        public bool LeftAidNotAvailableMsgVisible => CurrentSide == FittingSide.Left && _tinnitusFeatures.Left == null;
+        public bool RightAidNotAvailableMsgVisible => CurrentSide == FittingSide.Right && _tinnitusFeatures.Right == null;
         public bool ShowTinnitusControls => !LeftAidNotAvailableMsgVisible && !RightAidNotAvailableMsgVisible;
         public ICurrentMemoryIndexProvider CurrentPresetIndexProvider { get; }
 
@@ -433,9 +433,9 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
         #endregion
 
         #region Values Shared by Left and Right DualSlider
-        public string RightRangeLabel => GetRangeLabelsForSide(FittingSide.RIGHT);
+        public string RightRangeLabel => GetRangeLabelsForSide(FittingSide.Right);
 
-        public string LeftRangeLabel => GetRangeLabelsForSide(FittingSide.LEFT);
+        public string LeftRangeLabel => GetRangeLabelsForSide(FittingSide.Left);
 
         /// <summary>
         /// The range label is shown only when both the attenuation limit and the reserve output

@@ -35,7 +35,7 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
       return SessionNotesEventTransactionContextFactory.CreateEventTransactionContext(_sessionNotesDetails,
                                                                                       OptionAdjustments,
                                                                                       position,
-                                                                                      ApplyChangesBinaurally() && CanBeSelectedBinaurally(position) ? FittingSide.Both : side,
+                                                                                      ApplyChangesBinaurally() && CanBeSelectedBinaurally(position) ? FittingSide.Binaural : side,
                                                                                       CalculateUndoText(position,
                                                                                                          OptionAdjustments[
                                                                                                                           side.ForceMonaural(

@@ -54,7 +54,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
            
                 ProductSelectionManager = model.SelectionManager;
                 Model = model;
-                Model.CurrentSide = FittingSide.Both;
+                Model.CurrentSide = FittingSide.Binaural;
                 LeftProductSelectionSide = ProductSelectionManager.Selections.Left;
                 RightProductSelectionSide = ProductSelectionManager.Selections.Right;
 
@@ -283,7 +283,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
 
                 // A cross-over pair is always shown as both ears together, so the side view is
                 // reset to Both whenever the transmitter choice changes.
-                Model.CurrentSide = FittingSide.Both;
+                Model.CurrentSide = FittingSide.Binaural;
                 OnPropertyChanged("CrosTransmitterRightSideChecked");
                 OnPropertyChanged("ShowAudiogramWarning");
                 OnPropertyChanged("AllowSideChange");
@@ -312,7 +312,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                     CrosTransmitterSide = Side.None;
                 }
 
-                Model.CurrentSide = FittingSide.Both;
+                Model.CurrentSide = FittingSide.Binaural;
                 OnPropertyChanged("CrosTransmitterLeftSideChecked");
                 OnPropertyChanged("ShowAudiogramWarning");
                 OnPropertyChanged("AllowSideChange");
@@ -1256,7 +1256,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
 
         public FittingSide SupportedSide
         {
-            get { return FittingSide.Both; }
+            get { return FittingSide.Binaural; }
         }
 
         public FittingSide CurrentSide
@@ -1291,7 +1291,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             if (_sidesAreChanging) return;
 
-            SidesAreLinked = (Model.CurrentSide == FittingSide.Both) 
+            SidesAreLinked = (Model.CurrentSide == FittingSide.Binaural) 
                 && (ProductSelectionManager.SelectedProductGroupLeft.SelectedProductItemLeft == ProductSelectionManager.SelectedProductGroupRight.SelectedProductItemRight)
                 && (LeftViewModel.SelectedStyle != null && RightViewModel.SelectedStyle != null && LeftViewModel.SelectedStyle.Text == RightViewModel.SelectedStyle.Text);
         }
@@ -1335,7 +1335,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                 // this branch a second time, and a pair that stays incompatible falls through to
                 // clearing one ear instead of looping.
                 if (_productChangeDueToMatrixChangeOccurred &&
-                    Model.CurrentSide == FittingSide.Both)
+                    Model.CurrentSide == FittingSide.Binaural)
                 {
                     var leftSide = LeftViewModel.LeftMatrices;
                     // The last entry is taken as the fallback matrix. An empty matrix list would

@@ -15,7 +15,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             // Both sides gives -1, which puts that element behind; any other side gives 1. A value
             // that is not a FittingSide throws.
-            return (FittingSide)value == FittingSide.Both // => primary on both
+            return (FittingSide)value == FittingSide.Binaural // => primary on both
                 ? -1
                 : 1;
         }

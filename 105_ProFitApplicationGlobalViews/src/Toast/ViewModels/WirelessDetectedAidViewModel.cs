@@ -371,7 +371,7 @@ namespace ProFit.Application.GlobalViews.Toast.ViewModels
 
                 bool HasIssue()
                 {
-                    if (dataPair.SupportedSide != FittingSide.Both)
+                    if (dataPair.SupportedSide != FittingSide.Binaural)
                     {
                         return false;
                     }

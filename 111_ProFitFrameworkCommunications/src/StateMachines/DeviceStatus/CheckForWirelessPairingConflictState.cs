@@ -125,7 +125,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 
                 // Both pairing services must be present, and the left must not already be paired
                 // with the right, before pairing proceeds.
-                var continueWireless = pairingServices.SupportedSide == FittingSide.BothSides;
+                var continueWireless = pairingServices.SupportedSide == FittingSide.Binaural;
 
                 if (continueWireless)
                 {
@@ -266,7 +266,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
             var leftIsPaired = pairingServices.Left != null && await pairingServices.Left.IsPairedAsync().ConfigureAwait(false);
             var rightIsPaired = pairingServices.Right != null && await pairingServices.Right.IsPairedAsync().ConfigureAwait(false);
 
-            if (fittingSide == FittingSide.BothSides)
+            if (fittingSide == FittingSide.Binaural)
             {
                 if (!leftIsPaired && !rightIsPaired)
                 {
@@ -295,7 +295,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 
             if (StateMachine.CommUI.IsInFittingSession)
             {
-                isMonaurallyPairedBinauralSession = StateMachine.CommUI.SupportedSide == FittingSide.BothSides;
+                isMonaurallyPairedBinauralSession = StateMachine.CommUI.SupportedSide == FittingSide.Binaural;
             }
 
             // We have been asked in the past to not pair iPHAP.

@@ -94,10 +94,10 @@ namespace ProFit.Application.Main.Commands.Menu.Tools
             // and enabled only for eligible sides.
             var viewModel = new ClearTalnomexBasedAcousticModelingViewModel(() => dialog.PerformClose())
             {
-                RightSideAvailable = sidesEligibleForReset.IsSideIncluded(FittingSide.RightHalf),
-                LeftSideAvailable = sidesEligibleForReset.IsSideIncluded(FittingSide.LeftHalf),
-                RightSideEnabled = sidesEligibleForReset.IsSideIncluded(FittingSide.RightHalf),
-                LeftSideEnabled = sidesEligibleForReset.IsSideIncluded(FittingSide.LeftHalf)
+                RightSideAvailable = sidesEligibleForReset.IsSideIncluded(FittingSide.Right),
+                LeftSideAvailable = sidesEligibleForReset.IsSideIncluded(FittingSide.Left),
+                RightSideEnabled = sidesEligibleForReset.IsSideIncluded(FittingSide.Right),
+                LeftSideEnabled = sidesEligibleForReset.IsSideIncluded(FittingSide.Left)
             };
             view.DataContext = viewModel;
             dialog.Content = view;

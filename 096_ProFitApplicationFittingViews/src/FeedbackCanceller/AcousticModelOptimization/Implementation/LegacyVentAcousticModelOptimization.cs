@@ -109,7 +109,7 @@ internal class LegacyVentAcousticModelOptimization : IAcousticModelOptimizationI
     internal static bool QueryUserApplyTargetMatch(FittingSide sideWithRecommendation, IBasicLog logger)
     {
         // Any value other than Both or Left, including None, is shown as Right.
-        var sideToken = (sideWithRecommendation == FittingSide.Both) ? UITranslator.GetString(IL104.StringConstants.Both) 
+        var sideToken = (sideWithRecommendation == FittingSide.Binaural) ? UITranslator.GetString(IL104.StringConstants.Both) 
             : (sideWithRecommendation == FittingSide.Left) ? UITranslator.GetString(IL104.StringConstants.Left) 
             : UITranslator.GetString(IL104.StringConstants.Right);
         var title = UITranslator.GetString(IL104.StringConstants.optimizing_both_not_allowed_header_01);
@@ -168,7 +168,7 @@ internal class LegacyVentAcousticModelOptimization : IAcousticModelOptimizationI
 
         //Run Services
         _logger.Info($"Starting {ventRecommendationSide} vent recommendation service.");
-        if (ventRecommendationSide == FittingSide.Both)
+        if (ventRecommendationSide == FittingSide.Binaural)
         {
             var leftService = ventRecommendationServices.Left;
             var rightService = ventRecommendationServices.Right;

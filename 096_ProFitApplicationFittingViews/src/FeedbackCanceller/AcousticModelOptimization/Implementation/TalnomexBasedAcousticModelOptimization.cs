@@ -181,7 +181,7 @@ internal class TalnomexBasedAcousticModelOptimization : IAcousticModelOptimizati
         }
 
         //Run Services
-        if (applicableSides == FittingSide.Both)
+        if (applicableSides == FittingSide.Binaural)
         {
             _logger.Info("Retrieving acoustic modeling recommendation for both sides.");
             var binauralRecommendation = _talnomexBasedAcousticModelingServices[Side.Left].GetBinauralAcousticModelRecommendation( _talnomexBasedAcousticModelingServices[Side.Right]);

@@ -251,7 +251,7 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
 
             var userControl = new UserControlAttributes
             {
-                Side = isGestureBinaural ? FittingSide.Both : FittingSide.Right,
+                Side = isGestureBinaural ? FittingSide.Binaural : FittingSide.Right,
                 Function = gesture.SelectedFunction,
                 Gesture = gesture.GestureType,
             };
@@ -296,7 +296,7 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
         // empty string for controls that need no text.
         IEnumerable<string> capabilityStrings = descriptors.Select(d =>
         {
-            return d.Side == FittingSide.Both ? binauralDelegate(d) : oneSideDelegate(d);
+            return d.Side == FittingSide.Binaural ? binauralDelegate(d) : oneSideDelegate(d);
         }).Where(d => !string.IsNullOrEmpty(d)).Distinct();
 
         // Entries are separated by a blank line, for example "A\n\nB".
@@ -366,14 +366,14 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
     /// For the requested side of a specific instrument in a Device Guide report, return the associated <see cref="CircuitConfiguration"/>.
     /// </summary>
     /// <remarks>
-    /// <see cref="BinauralFittingViewModel.Instruments"/> is indexible by <see cref="ProFit.Framework.Components.FittingSide"/> and does not support <see cref="ProFit.Framework.Components.FittingSide.Both"/>.
+    /// <see cref="BinauralFittingViewModel.Instruments"/> is indexible by <see cref="ProFit.Framework.Components.FittingSide"/> and does not support <see cref="ProFit.Framework.Components.FittingSide.Binaural"/>.
     /// Since all Cros based device behave the same way, we always use the transmitter for a Cros device.
     /// </remarks>
     public CircuitConfiguration GetNonCrosTransmitterCircuitConfigurationForSide(FittingSide side)
     {
         // Convert 'both' to left since both sides are the same.
         var actualSide = IsCrosFitting ? Instruments.GetTrueSide(fi => fi.CrosDeviceType == CrosDeviceType.Transmitter) :
-            side == FittingSide.Both ? FittingSide.Left : side;
+            side == FittingSide.Binaural ? FittingSide.Left : side;
 
         // Instruments cannot be indexed by Both; for CROS the transmitter side is used whatever
         // side was asked for.
@@ -389,7 +389,7 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
     /// 1. side (Left, Right, or Both) <br />
     /// 2. function <br />
     /// 3. gesture <br />.
-    /// Based on item.Side is Left or Right (a single side), or the sides are binaural (FittingSide.Both).
+    /// Based on item.Side is Left or Right (a single side), or the sides are binaural (FittingSide.Binaural).
     /// </remarks>
     public delegate string CreateStringsDelegate(UserControlAttributes item);
 }

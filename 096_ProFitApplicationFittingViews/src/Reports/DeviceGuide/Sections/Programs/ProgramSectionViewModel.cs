@@ -274,7 +274,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.Programs
                     sb.AppendLine();
                 }
                 // If this is for both sides, don't print the side spelled out
-                if (autoSide == FittingSide.Both)
+                if (autoSide == FittingSide.Binaural)
                 {
                     sb.Append(DeviceGuideTranslator.GetString(ProFitStringKeys.Inspire_Main_Dialogs_FittingGuide_AccessAutoEnvironments));
                 }

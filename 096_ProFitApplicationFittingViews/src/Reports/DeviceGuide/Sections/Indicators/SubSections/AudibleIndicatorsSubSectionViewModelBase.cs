@@ -100,7 +100,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
     /// any such events enabled, then this function evaluates to `true`.
     /// </summary>
     public static bool DeviceHasVolumeIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments,
-                                                       FittingSide side = FittingSide.Both)
+                                                       FittingSide side = FittingSide.Binaural)
     {
         return DeviceHasIndicatorsEnabled(ev => ev.IsVolumeControlIndicator, instruments, side);
     }
@@ -110,19 +110,19 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
     /// Despite the name, this does not require all of them to be speech.
     /// </summary>
     public static bool DeviceHasAllVolumeIndicatorsAsSpeech(IReadOnlyPair<IFittingInstrument> instruments,
-                                                            FittingSide side = FittingSide.Both)
+                                                            FittingSide side = FittingSide.Binaural)
     {
         return DeviceIndicatorIsSpeech(ev => ev.IsVolumeControlIndicator, instruments, side);
     }
 
     public static bool DeviceHasTinnitusIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments,
-                                                          FittingSide side = FittingSide.Both)
+                                                          FittingSide side = FittingSide.Binaural)
     {
         return DeviceHasIndicatorsEnabled(ev => ev.IsTinnitusIndicator, instruments, side);
     }
 
     public static bool DeviceHasBalanceIndicatorsEnabled(IReadOnlyPair<IFittingInstrument> instruments,
-                                                         FittingSide side = FittingSide.Both)
+                                                         FittingSide side = FittingSide.Binaural)
     {
         return DeviceHasIndicatorsEnabled(ev => ev.IsBalanceIndicator, instruments, side);
     }
@@ -135,7 +135,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
     /// indicator <paramref name="ev"/> enabled state set to <paramref name="position"/>.
     /// </summary>
     protected bool EitherSideHasAdjustmentSetToPosition(IndicatorEvent ev, bool position,
-                                                        FittingSide side = FittingSide.Both)
+                                                        FittingSide side = FittingSide.Binaural)
     {
         // Any() stops at the first side that matches. A missing instrument, feature or indicator
         // counts as no match, so an empty side never makes this true.
@@ -156,7 +156,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
     /// The first non-<c>null</c> qualifying result from the left or right side is returned.  If none indicator
     /// qualifies as a speech indicator, function will return <c>null</c>.
     /// </summary>
-    protected string GetSpeechIndicatorStringIfAvailable(IndicatorEvent ev, FittingSide side = FittingSide.Both)
+    protected string GetSpeechIndicatorStringIfAvailable(IndicatorEvent ev, FittingSide side = FittingSide.Binaural)
     {
         string result = null;
 
@@ -186,7 +186,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
 
     private static bool DeviceHasIndicatorsEnabled(Func<IndicatorEvent, bool> filterByEvent,
                                                    IReadOnlyPair<IFittingInstrument> instruments,
-                                                   FittingSide side = FittingSide.Both)
+                                                   FittingSide side = FittingSide.Binaural)
     {
         // This iterator is indexed straight into the pair, while the instance helpers go through
         // the PRINOZO iterator and ToFittingSide.
@@ -201,7 +201,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
 
     private static bool DeviceIndicatorIsSpeech(Func<IndicatorEvent, bool> filterByEvent,
                                                 IReadOnlyPair<IFittingInstrument> instruments,
-                                                FittingSide side = FittingSide.Both)
+                                                FittingSide side = FittingSide.Binaural)
     {
         return side.GetSingleSideIterator().Any(singleSide =>
         {
@@ -232,7 +232,7 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
             var indicators = GetIndicatorsFilteredByEvent(inst, ev => ev.IsVolumeControlIndicator);
             return indicators?.Any(i => i?.Enabled?.Position ?? false) == true;
         });
-        BothSideSupportVolume = VolumeSide == FittingSide.Both;
+        BothSideSupportVolume = VolumeSide == FittingSide.Binaural;
     }
 
     private static IVolumeControlFeature GetVolumeControlFeature(IFittingInstrument fi)

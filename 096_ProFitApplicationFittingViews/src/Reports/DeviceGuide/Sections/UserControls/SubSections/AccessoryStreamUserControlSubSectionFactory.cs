@@ -23,7 +23,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
         /// </summary>
         public override bool IsSupported => (SelectionManager != null
                                 && SelectionManager.Functions.Any(x => x.FunctionType == PRINOZO.VirtualFitting.Features.UserControls.UserControlFunctionType.AccessoryStreaming) == true
-                                && FittingSide.LeftAndRight.GetSingleDormerex2SideIterator()
+                                && FittingSide.Binaural.GetSingleDormerex2SideIterator()
                                                               .SelectMany(side => GetGestures(side))
                                                               .Any(gesture => gesture.SelectedFunction.IsAccessoryStreamStartStop()));
 

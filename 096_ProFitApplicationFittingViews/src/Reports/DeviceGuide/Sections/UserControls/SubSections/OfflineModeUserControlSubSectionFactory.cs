@@ -31,7 +31,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
                 {
                     // The section is offered only when the function exists in the selection list
                     // and at least one gesture on either side actually has offline mode assigned.
-                    return FittingSide.BothSides.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(gesture => gesture.SelectedFunction.IsOfflineMode());
+                    return FittingSide.Binaural.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(gesture => gesture.SelectedFunction.IsOfflineMode());
                 }
 
                 return false;

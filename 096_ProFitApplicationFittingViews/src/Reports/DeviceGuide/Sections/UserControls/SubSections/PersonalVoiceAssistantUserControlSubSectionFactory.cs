@@ -34,7 +34,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
                 {
                     // Both conditions must hold so a function offered by the device but not
                     // assigned to any gesture adds no section.
-                    return FittingSide.BothSides.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(gesture => gesture.SelectedFunction.IsPersonalVoiceAssistant());
+                    return FittingSide.Binaural.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(gesture => gesture.SelectedFunction.IsPersonalVoiceAssistant());
                 }
 
                 return false;

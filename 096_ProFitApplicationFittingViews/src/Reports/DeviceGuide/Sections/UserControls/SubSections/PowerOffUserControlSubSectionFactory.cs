@@ -32,7 +32,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
                 {
                     // The section appears only when power off is both available and assigned to
                     // some gesture.
-                    return FittingSide.BothSides.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(x => x.SelectedFunction.IsPowerOff());
+                    return FittingSide.Binaural.GetSingleDormerex2SideIterator().SelectMany(GetGestures).Any(x => x.SelectedFunction.IsPowerOff());
                 }
 
                 return false;
