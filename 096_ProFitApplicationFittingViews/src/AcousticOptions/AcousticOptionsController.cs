@@ -6,7 +6,6 @@ using PRINOZO.Fitting.Services;
 using PRINOZO.Fitting.Services.ReceiverChange;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-using PRINOZO.VirtualFitting.Features.FittingConfiguration.Definition;
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore.Extensions;
 using ProFit.Application.FittingLogicCore.Managers;

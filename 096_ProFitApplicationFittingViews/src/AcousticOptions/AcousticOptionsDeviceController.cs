@@ -14,10 +14,6 @@ namespace ProFit.Application.FittingViews.AcousticOptions
     using ProFit.Application.FittingLogicCore.Extensions;
     using ProFit.Application.FittingLogicCore.FittingAdjustments;
     using ProFit.Application.FittingLogicCore.Managers;
-    using ProFit.Application.FittingLogicCore.Services.DataTrackingHandlers;
-    using ProFit.Application.FittingViews.Common.DataTracking;
-    using ProFit.Application.FittingViews.Common.TaskGenerators;
-    using ProFit.Common.Definition.ProductStructures;
     using ProFit.Controls.General.WPF;
     using ProFit.DataTracking;
     using ProFit.Framework.Communications;
@@ -28,7 +24,6 @@ namespace ProFit.Application.FittingViews.AcousticOptions
     using ProFit.Framework.Configuration;
     using ProFit.Framework.Preferences.UserPreferencesLogicCore;
     using ProFit.Framework.Undo;
-    using ProFit.Framework.Undo.ChangeObjects;
     using ProFit.ProductSelection;
 
     /// <summary>

@@ -12,23 +12,17 @@ using System.Resources;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using PRINOZO.VirtualFitting.Features.FittingConfiguration.AcousticCouplerCompensation;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.MVC;
-using ProFit.Controls.General.WPF.Adjustments;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
-using ProFit.Application.FittingLogicCore.FittingFormula;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.FittingFormula;
-using ProFit.Application.UILogic;
-using ProFit.Framework.TerminologyLoading;
 using ProFit.Controls.General.WPF;
-using ProFit.Application.FittingLogicCore.ChannelDataPresenters;
 using ProFit.Resources.GlobalResources;
 
 namespace ProFit.Application.FittingViews.AcousticOptions

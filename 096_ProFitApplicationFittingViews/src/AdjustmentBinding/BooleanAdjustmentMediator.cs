@@ -9,7 +9,6 @@ using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using IU = ProFit.Framework.Components.UITranslator;
 using ProFitStringEnums;
-using ProFit.Application.FittingLogicCore.SessionNotes.Data;
 
 namespace ProFit.Application.FittingViews.AdjustmentBinding
 {

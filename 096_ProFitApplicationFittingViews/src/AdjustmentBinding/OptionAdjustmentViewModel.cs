@@ -11,7 +11,6 @@ using System.Linq;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using ProFit.Controls.General.WPF.PresetEnvironment;
 
 namespace ProFit.Application.FittingViews.AdjustmentBinding
 {

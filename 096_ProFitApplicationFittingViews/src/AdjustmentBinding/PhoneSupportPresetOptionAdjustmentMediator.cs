@@ -6,8 +6,6 @@ using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.AudioInput;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.AffectedFeatures;
-using ProFit.Application.FittingLogicCore.Constants;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
@@ -62,7 +60,7 @@ public class PhoneSupportPresetOptionAdjustmentMediator : PresetEnvironmentOptio
         return _eventTransactionManager.CreateBinauralEventTransaction(eventContext);
     }
 
-    public (string Current, string Base) GetPositionChange(EnvironmentName position, Side side, bool normalized)
+    public (string localNameAdjustment, string adjustment) GetPositionChange(EnvironmentName position, Side side, bool normalized)
     {
         // Session notes report the phone-offset ear moving to the minus 40 dB normal offset, not
         // to the picked position, which goes to the other ear.

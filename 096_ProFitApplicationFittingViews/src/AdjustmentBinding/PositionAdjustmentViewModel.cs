@@ -8,11 +8,7 @@ using ProFit.Application;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
-using ProFit.Application.FittingLogicCore.Launch;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingViews.Common.ControlMapping;
-using ProFit.Application.FittingViews.Events;
-using ProFit.Application.FittingViews.Windows;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Controls.General.WPF;
@@ -366,7 +362,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
         public string NormalizedAdjustmentNameOverride => null;
 
-        public (string initial, string final) GetPositionChange(bool increment, bool normalized)
+        public (string localNameAdjustment, string adjustment) GetPositionChange(bool increment, bool normalized)
         {
             if (this.Adjustment.PositionMap != null)
             {

@@ -1,8 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingLogicCore.UndoLogic;
-using ProFit.Framework.Communications.Framework;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using ProFit.Framework.Utils;
@@ -17,7 +15,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.Shared.Framework.Services;
 
 namespace ProFit.Application.FittingViews.AdjustmentBinding
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 
 using PRINOZO.Common.Extensions;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
 using ProFit.Application.FittingLogicCore;

@@ -3,8 +3,6 @@ using System.ComponentModel.Composition;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Fitting.HearingAid;
-using PRINOZO.Fitting.HearingAid.Binaural;
-using PRINOZO.Fitting.HearingAid.Binaural.Features;
 using PRINOZO.Fitting.Services.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using ProFit.Application.FittingLogicCore;

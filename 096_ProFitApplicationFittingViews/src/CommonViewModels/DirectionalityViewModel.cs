@@ -1,16 +1,10 @@
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.TeldeLia.Definition.Structures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.Adjustments;
 using PRINOZO.VirtualFitting.Features.Directionality;
-using PRINOZO.VirtualFitting.Features.Framework.Adjustments.Relationships;
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.Binaural;
-using ProFit.Application.FittingViews.LinkedMemory;
 using ProFit.Application.FittingViews.Memories;
-using ProFit.Application.Shared.Options.UpgradeOptions;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;

@@ -4,7 +4,6 @@ using PRINOZO.VirtualFitting.Features.DataLog;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingViews.Editor;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Zenrovio.Shared.Framework.MVVM;

@@ -1,6 +1,5 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
-using ProFit.Application.FittingLogicCore.FittingPresetPositionSettings;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using PRINOZO.Common.ComponentFramework.Data;

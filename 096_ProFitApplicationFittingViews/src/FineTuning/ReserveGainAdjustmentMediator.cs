@@ -43,7 +43,7 @@ public class ReserveGainAdjustmentMediator : OptionAdjustmentMediator<int>, ISes
 	/// Previous uses a null position, so the feature reports the present range; New uses the
 	/// proposed position, giving before and after strings in the same format.
 	/// </summary>
-	public (string PreviousValue, string NewValue) GetPositionChange(int position, Side side, bool normalized)
+	public (string localNameAdjustment, string adjustment) GetPositionChange(int position, Side side, bool normalized)
 	{
 		return (PreviousValue: _volumeControlFeatures[side].GetVolumeControlRangeString(ProFitStringKeys.SID_REAL_EAR__INSERTION_GAIN_ATTENUATION_DB, null, null, normalized), NewValue: _volumeControlFeatures[side].GetVolumeControlRangeString(ProFitStringKeys.SID_REAL_EAR__INSERTION_GAIN_ATTENUATION_DB, position, null, normalized));
 	}

@@ -119,7 +119,7 @@ public class StepSizeOptionAdjustmentMediator : OptionAdjustmentMediator<int>, I
 		}
 	}
 
-	public (string PreviousValue, string NewValue) GetPositionChange(int position, Side side, bool normalized)
+	public (string localNameAdjustment, string adjustment) GetPositionChange(int position, Side side, bool normalized)
 	{
 		// Previous is the step size currently on the device for that side and New the proposed
 		// one, both in the same dB format string.

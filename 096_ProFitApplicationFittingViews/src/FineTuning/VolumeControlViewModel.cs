@@ -1,11 +1,9 @@
-using PRINOZO.App.Resources.Main.Resources.Strings;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Meco;
-using PRINOZO.VirtualFitting.Features.Meco.ProtocolDependencies;
 using PRINOZO.VirtualFitting.Features.TouchToneOnDemand;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.VolumeControl;

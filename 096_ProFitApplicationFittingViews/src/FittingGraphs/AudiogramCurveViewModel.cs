@@ -9,7 +9,6 @@ using PRINOZO.VirtualFitting.ComponentFramework;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Framework.Utils;
 using System.Collections.Generic;
-using ProFit.Framework.Components.CompositionBase;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 
 

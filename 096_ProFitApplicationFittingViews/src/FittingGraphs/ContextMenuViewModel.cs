@@ -1,11 +1,8 @@
-using ProFit.Application.FittingLogicCore.ContextMenu.MenuItems;
-using ProFit.Application.FittingViews.Commands;
 using ProFit.Framework.Components;
-using ProFit.Shared.Framework.MVVM.Commands;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using Shared.Framework.MVVM.Commands;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.MVVM.Commands;
 
 namespace ProFit.Application.FittingViews.FittingGraphs
 {

@@ -8,10 +8,6 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.Characteristics;
-using PRINOZO.VirtualFitting.Features.Characteristics.BestFittingMethod;
-using PRINOZO.VirtualFitting.Features.Equalization;
-using PRINOZO.VirtualFitting.Features.Microphone;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using ProFitStringEnums;
 

@@ -8,16 +8,10 @@ using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using ProFit.Application.FittingLogicCore.AdjustmentSets;
-using ProFit.Application.FittingLogicCore.AdjustmentTable;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Framework.Utils;
-using Zenrovio.Hearing.ComponentFramework.Logging;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.Common.EAModel;
-using Zenrovio.Hearing.VirtualFitting.Features.Meco;
-using Zenrovio.Hearing.VirtualFitting.Features.UserControls;
-using Zenrovio.Hearing.VirtualFitting.Features.Auracast;
 
 
 namespace ProFit.Application.FittingViews.FittingGraphs

@@ -6,6 +6,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.Main;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
@@ -13,7 +14,6 @@ using System.Collections.Concurrent;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Meco;
-using PRINOZO.VirtualFitting.Features.UserControls.ResponseCurveControl.Framework;
 
 
 namespace ProFit.Application.FittingViews.FittingGraphs

@@ -1,13 +1,9 @@
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
-using PRINOZO.VirtualFitting.Features.Tinnitus.Features;
-using PRINOZO.VirtualFitting.Services.Base;
 
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingViews.FittingUtils;
 using ProFit.Application.FittingViews.Tinnitus;
-using ProFit.Controls.General.WPF.Components.ChartComponent;
 using ProFit.Framework.Components;
 
 using Zenrovio.Shared.Framework.MVVM;
@@ -22,8 +18,6 @@ using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.Fitting.Services;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
-using PRINOZO.VirtualFitting.ComponentFramework.Data.Logging;
-using ProFit.Framework.Utils.Logging;
 using System.ComponentModel.Design;
 using PRINOZO.Common.EAModel;
 using System.Linq.Expressions;

@@ -7,16 +7,12 @@ using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.Tinnitus;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.TeldeLia.Definition.Definitions;
 using ProFit.Framework.Utils;
-using PRINOZO.VirtualFitting.Features.Serialization.Tinnitus;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
 using PRINOZO.VirtualFitting.Features.PresetEnabled;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
-using ProFit.Application.FittingViews.FittingBoards;
-using PRINOZO.VirtualFitting.Features.Definition;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.FittingGraphs

@@ -1,7 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
-using ProFit.Application.FittingLogicCore.Services;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using PRINOZO.Common.ComponentFramework.Data;

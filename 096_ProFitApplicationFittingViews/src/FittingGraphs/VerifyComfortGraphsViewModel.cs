@@ -8,10 +8,8 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.FrequencyTranslation;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Meco;
-using PRINOZO.VirtualFitting.StatelessServices.Meco;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
-using ProFit.Application.FittingViews.FittingGraphs.Adjustments;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
 

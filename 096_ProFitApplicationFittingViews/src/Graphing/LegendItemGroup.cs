@@ -1,3 +1,4 @@
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.Graphing

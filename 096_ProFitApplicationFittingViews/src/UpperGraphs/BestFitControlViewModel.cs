@@ -11,7 +11,6 @@ using ProFit.Framework.Components;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
-using ZenrovioResources.ZenrovioStrings.Internationalization.Generated;
 
 namespace ProFit.Application.FittingViews.UpperGraphs
 {

@@ -8,7 +8,6 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Framework.MVVM;
-using ZenrovioResources.ZenrovioStrings.Internationalization.Generated;
 
 namespace ProFit.Application.FittingViews.UpperGraphs
 {

@@ -4,7 +4,6 @@ using System.Windows.Data;
 using System.Windows;
 using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.Memories;
-using Zenrovio.ProFitSupport;
 
 namespace ProFit.Application.FittingViews.UpperGraphs
 {

@@ -1,7 +1,6 @@
 using System.Windows.Data;
 using ProFit.Application.FittingViews.Memories;
 using ProFit.Framework.Components;
-using Zenrovio.ProFitSupport;
 
 namespace ProFit.Application.FittingViews.UpperGraphs
 {

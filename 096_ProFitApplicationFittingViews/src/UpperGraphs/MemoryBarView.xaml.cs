@@ -9,7 +9,6 @@ using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Controls.WPF;
-using Zenrovio.ProFitSupport;
 using ProFit.Application.FittingViews.Memories;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 

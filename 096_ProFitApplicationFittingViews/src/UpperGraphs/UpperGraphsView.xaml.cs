@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
-using Zenrovio.ProFitSupport;
 using ProFit.Application.FittingViews.RealTime;
 namespace ProFit.Application.FittingViews.UpperGraphs
 {

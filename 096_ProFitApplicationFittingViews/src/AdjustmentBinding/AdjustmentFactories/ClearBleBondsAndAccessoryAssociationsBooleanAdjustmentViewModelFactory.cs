@@ -1,4 +1,3 @@
-using PRINOZO.Common.Data.FittingData;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using ProFit.Application.FittingViews.AdjustmentBinding.AdjustmentMediators;

@@ -6,7 +6,7 @@ using PRINOZO.VirtualFitting.Features.Meco;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.TableView;
-using ProFit.Application.FittingViews.TableView.LassoTracker;
+using static ProFit.Application.FittingViews.TableView.LassoTracker;
 using ProFit.Controls.General.WPF;
 using ProFit.DataTracking;
 using ProFit.Framework.Components;

@@ -3,7 +3,6 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.AutoFit.Configurations;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFitStringEnums;
 using ProFit.Framework.Components;

@@ -6,8 +6,6 @@ using System.Linq;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.Messages.Requests;
-using ProFit.Application.FittingViews.ViewStateManager;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
@@ -15,7 +13,6 @@ using ProFit.Framework.Utils;
 using ProFitStringEnums;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Controls.WPF.Windows;
 
 using DelegateCommand = Zenrovio.Shared.Framework.MVVM.DelegateCommand;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -25,10 +22,7 @@ using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
-using ProFit.Controls.General.WPF.Adjustments.Tinnitus;
 using ProFit.Framework.Undo;
-using ProFit.Framework.Undo.ViewModel;
-using IMC.DataDefinitions.Common;
 
 namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
 {

@@ -50,7 +50,7 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
     /// picks which end the new position replaces: with it set the position is the attenuation
     /// limit, otherwise it is the reserve output.
     /// </summary>
-    public (string fromString, string toString) GetPositionChange(int position, Side side, bool normalized)
+    public (string localNameAdjustment, string adjustment) GetPositionChange(int position, Side side, bool normalized)
     {
       (string fromString, string toString) resultRange = GetFromToRangeStrings(_tinnitusFeatures[side].ReserveOutput.Position,
                                                                                _tinnitusFeatures[side].AttenuationLimit.Position,

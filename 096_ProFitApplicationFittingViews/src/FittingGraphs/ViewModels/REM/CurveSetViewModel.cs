@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
 using PRINOZO.Common.Extensions.System;
-using PRINOZO.Common.Extensions.System.Linq;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using Zenrovio.Shared.Framework.MVVM;
 using WPoint = System.Windows.Point;

@@ -5,7 +5,6 @@ using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Controls.General.WPF;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.UserControls;
-using StringEnumerations;
 using ProFit.Framework.Utils;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Application.FittingViews.AdjustmentBinding;

@@ -11,7 +11,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
-using PRINOZO.VirtualFitting.Features.Meco.Scif.WPF.ViewModels;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;

@@ -3,13 +3,11 @@ using System.Globalization;
 using System.Linq;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingLogicCore.StringMaps;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using System;
-using StringEnumerations;
 using ProFit.Controls.CustomMessageCore;
 
 namespace ProFit.Application.FittingViews.UserControls.Accordion.ContextualUISection
