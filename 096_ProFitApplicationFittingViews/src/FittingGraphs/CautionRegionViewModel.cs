@@ -2,7 +2,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews;
 using ProFit.Framework.Components;
 using System.ComponentModel.Composition;
-using AcousticMeasurements = PRINOZO.VirtualFitting.ComponentFramework.Data.AcousticMeasurements;
 using FittingSide = ProFit.Framework.Components.FittingSide;
 using LevelUnit = PRINOZO.VirtualFitting.ComponentFramework.Data.LevelUnit;
 

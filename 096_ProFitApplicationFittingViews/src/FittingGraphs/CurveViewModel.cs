@@ -13,7 +13,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Meco;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences;
+using UserPreferencesLogicCore = ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.Application.FittingLogicCore;

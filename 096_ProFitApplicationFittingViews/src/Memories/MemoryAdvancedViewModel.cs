@@ -29,7 +29,6 @@ using ProFit.Framework.Utils;
 using ProFit.RemoteProgramming.Args;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFitStringEnums;
-using Dormerex2Side = PRINOZO.Common.ComponentFramework.Data.Side;
 
 #endregion
 

@@ -25,10 +25,6 @@ using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
-using IAdjustment = PRINOZO.VirtualFitting.Features.Framework.Adjustments.IAdjustment;
-using IReadOnlyAdjustment = PRINOZO.VirtualFitting.Features.Framework.Adjustments.IReadOnlyAdjustment;
-using OnInstrument = PRINOZO.Fitting.Services.OnInstrument;
-using PositionChangedEventArgs = PRINOZO.VirtualFitting.Features.Framework.Adjustments.PositionChangedEventArgs;
 
 namespace ProFit.Application.FittingViews.Memories
 {

@@ -1,0 +1,201 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+
+namespace ProFit.Application.FittingViews.Graphing
+{
+    /// <summary>
+    /// The graph the fitting, audiogram and counseling views draw on (no file held it; written from
+    /// the files that use it: GraphPanel, GraphItemsPanel, GraphCurveControl, GraphRegionControl,
+    /// the converters, the legends and the graph views). Children are placed in graph units through
+    /// the attached X, Y, Width and Height (X on a logarithmic frequency axis, Y on a linear axis
+    /// over YAxisData); a child with no X fills the control. The plot starts at LeftMargin,
+    /// TopMargin; the rectangles of CalculateLayoutBounds are relative to the plot.
+    /// </summary>
+    public class GraphControl : Panel
+    {
+        public static readonly DependencyProperty XProperty = DependencyProperty.RegisterAttached(
+            "X", typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.AffectsParentArrange));
+
+        public static readonly DependencyProperty YProperty = DependencyProperty.RegisterAttached(
+            "Y", typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.AffectsParentArrange));
+
+        public static new readonly DependencyProperty WidthProperty = DependencyProperty.RegisterAttached(
+            "Width", typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.AffectsParentMeasure));
+
+        public static new readonly DependencyProperty HeightProperty = DependencyProperty.RegisterAttached(
+            "Height", typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(double.NaN, FrameworkPropertyMetadataOptions.AffectsParentMeasure));
+
+        public static readonly DependencyProperty PanelZOrderProperty = DependencyProperty.RegisterAttached(
+            "PanelZOrder", typeof(int), typeof(GraphControl), new PropertyMetadata(0, (d, e) => { if (d is UIElement element) { Panel.SetZIndex(element, (int)e.NewValue); } }));
+
+        public static readonly DependencyProperty MinXProperty = DependencyProperty.Register(
+            nameof(MinX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+
+        public static readonly DependencyProperty MaxXProperty = DependencyProperty.Register(
+            nameof(MaxX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+
+        public static readonly DependencyProperty YAxisDataProperty = DependencyProperty.Register(
+            nameof(YAxisData), typeof(VerticalAxisData), typeof(GraphControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsArrange));
+
+        public static readonly DependencyProperty LeftMarginProperty = DependencyProperty.Register(
+            nameof(LeftMargin), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+
+        public static readonly DependencyProperty TopMarginProperty = DependencyProperty.Register(
+            nameof(TopMargin), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+
+        public static readonly DependencyProperty CurveStrokeThicknessProperty = DependencyProperty.Register(
+            nameof(CurveStrokeThickness), typeof(double), typeof(GraphControl), new PropertyMetadata(1d));
+
+        public static readonly DependencyProperty NonHighlightedCurveSegmentOpacityProperty = DependencyProperty.Register(
+            nameof(NonHighlightedCurveSegmentOpacity), typeof(double), typeof(GraphControl), new PropertyMetadata(1d));
+
+        public static readonly DependencyProperty ArrangeCompletedBindingObjectProperty = DependencyProperty.Register(
+            nameof(ArrangeCompletedBindingObject), typeof(object), typeof(GraphControl), new PropertyMetadata(null));
+
+        private readonly IAxis _xAxis = new LogarithmicAxis();
+        private readonly IAxis _yAxis = new LinearAxis();
+
+        /// <summary>
+        /// Raised when the legend items of this graph change (LegendHelper fires it).
+        /// </summary>
+        public event EventHandler LegendItemsChanged;
+
+        public static void SetX(UIElement element, double value) => element.SetValue(XProperty, value);
+        public static double GetX(UIElement element) => (double)element.GetValue(XProperty);
+        public static void SetY(UIElement element, double value) => element.SetValue(YProperty, value);
+        public static double GetY(UIElement element) => (double)element.GetValue(YProperty);
+        public static void SetWidth(UIElement element, double value) => element.SetValue(WidthProperty, value);
+        public static double GetWidth(UIElement element) => (double)element.GetValue(WidthProperty);
+        public static void SetHeight(UIElement element, double value) => element.SetValue(HeightProperty, value);
+        public static double GetHeight(UIElement element) => (double)element.GetValue(HeightProperty);
+        public static void SetPanelZOrder(UIElement element, int value) => element.SetValue(PanelZOrderProperty, value);
+        public static int GetPanelZOrder(UIElement element) => (int)element.GetValue(PanelZOrderProperty);
+
+        public double MinX { get => (double)GetValue(MinXProperty); set => SetValue(MinXProperty, value); }
+        public double MaxX { get => (double)GetValue(MaxXProperty); set => SetValue(MaxXProperty, value); }
+        public VerticalAxisData YAxisData { get => (VerticalAxisData)GetValue(YAxisDataProperty); set => SetValue(YAxisDataProperty, value); }
+        public double LeftMargin { get => (double)GetValue(LeftMarginProperty); set => SetValue(LeftMarginProperty, value); }
+        public double TopMargin { get => (double)GetValue(TopMarginProperty); set => SetValue(TopMarginProperty, value); }
+        public double CurveStrokeThickness { get => (double)GetValue(CurveStrokeThicknessProperty); set => SetValue(CurveStrokeThicknessProperty, value); }
+        public double NonHighlightedCurveSegmentOpacity { get => (double)GetValue(NonHighlightedCurveSegmentOpacityProperty); set => SetValue(NonHighlightedCurveSegmentOpacityProperty, value); }
+
+        /// <summary>
+        /// A new object after each arrange, so bindings to it (the curves) rebuild their points.
+        /// </summary>
+        public object ArrangeCompletedBindingObject { get => GetValue(ArrangeCompletedBindingObjectProperty); private set => SetValue(ArrangeCompletedBindingObjectProperty, value); }
+
+        public IAxis XAxis => _xAxis;
+        public IAxis YAxis => _yAxis;
+
+        /// <summary>
+        /// The vertical offset of the plot in graph units: the value at its top edge.
+        /// </summary>
+        public double VpOffset => YAxisData?.Min ?? 0;
+
+        public double GraphWidthPix => Math.Max(0, ActualWidth - LeftMargin);
+        public double GraphHeightPix => Math.Max(0, ActualHeight - TopMargin);
+
+        /// <summary>
+        /// The nearest GraphControl above the element (the element itself excluded), or null.
+        /// </summary>
+        public static GraphControl FindOuterGraphControl(DependencyObject element)
+        {
+            DependencyObject current = element == null ? null : GetParent(element);
+            while (current != null && !(current is GraphControl))
+            {
+                current = GetParent(current);
+            }
+            return current as GraphControl;
+        }
+
+        private static DependencyObject GetParent(DependencyObject element)
+        {
+            return (element is Visual || element is System.Windows.Media.Media3D.Visual3D ? VisualTreeHelper.GetParent(element) : null)
+                ?? LogicalTreeHelper.GetParent(element);
+        }
+
+        public void FireLegendItemsChanged()
+        {
+            LegendItemsChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Gives an element its pixel size from its Width and Height in graph units, where set.
+        /// </summary>
+        public void ProcessWidthAndHeight(FrameworkElement element)
+        {
+            UpdateAxes();
+            double x = GetX(element), width = GetWidth(element);
+            if (!double.IsNaN(x) && !double.IsNaN(width))
+            {
+                element.Width = Math.Abs(_xAxis.ToPix(x + width / 2) - _xAxis.ToPix(x - width / 2));
+            }
+            double y = GetY(element), height = GetHeight(element);
+            if (!double.IsNaN(y) && !double.IsNaN(height))
+            {
+                element.Height = Math.Abs(_yAxis.ToPix(y + height) - _yAxis.ToPix(y));
+            }
+        }
+
+        /// <summary>
+        /// The rectangle, relative to the plot, of an element centred on its X; vertically centred
+        /// on its Y, or spanning Y to Y + Height where a Height is set. A coordinate not set leaves
+        /// the element at 0 on that axis.
+        /// </summary>
+        public Rect CalculateLayoutBounds(FrameworkElement element, Size desiredSize)
+        {
+            UpdateAxes();
+            double x = GetX(element), y = GetY(element), height = GetHeight(element);
+            double left = double.IsNaN(x) ? 0 : _xAxis.ToPix(x) - desiredSize.Width / 2;
+            double top = 0;
+            if (!double.IsNaN(y))
+            {
+                top = double.IsNaN(height) ? _yAxis.ToPix(y) - desiredSize.Height / 2 : Math.Min(_yAxis.ToPix(y), _yAxis.ToPix(y + height));
+            }
+            return new Rect(new Point(left, top), desiredSize);
+        }
+
+        private void UpdateAxes()
+        {
+            _xAxis.SetAxisData(MinX, MaxX, GraphWidthPix);
+            if (YAxisData != null)
+            {
+                _yAxis.SetAxisData(YAxisData.Min, YAxisData.Max, GraphHeightPix);
+            }
+        }
+
+        protected override Size MeasureOverride(Size availableSize)
+        {
+            foreach (UIElement child in InternalChildren)
+            {
+                if (child is FrameworkElement element)
+                {
+                    ProcessWidthAndHeight(element);
+                }
+                child.Measure(availableSize);
+            }
+            return new Size(double.IsInfinity(availableSize.Width) ? 0 : availableSize.Width, double.IsInfinity(availableSize.Height) ? 0 : availableSize.Height);
+        }
+
+        protected override Size ArrangeOverride(Size finalSize)
+        {
+            foreach (UIElement child in InternalChildren)
+            {
+                if (child is FrameworkElement element && !double.IsNaN(GetX(element)))
+                {
+                    Rect bounds = CalculateLayoutBounds(element, element.DesiredSize);
+                    bounds.Offset(LeftMargin, TopMargin);
+                    element.Arrange(bounds);
+                }
+                else
+                {
+                    child.Arrange(new Rect(finalSize));
+                }
+            }
+            ArrangeCompletedBindingObject = new object();
+            return finalSize;
+        }
+    }
+}
