@@ -1,4 +1,5 @@
 using PRINOZO.Common.Extensions;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.TeldeLia.Definition;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;

@@ -112,7 +112,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 		{
 			// Appending to a transaction groups every sub command change into one undoable step.
 			// When no transaction factory is set, using(null) is valid and does nothing.
-			using (CommandTransaction != null ? CommandTransaction(appendTransaction: true) : null)
+			using (CommandTransaction != null ? CommandTransaction(suppressGraphUpdates: true) : null)
 			{
 				// Only the first sub command receives true, or the caller's bool; the rest get
 				// false. A non-bool parameter counts as true.
@@ -153,7 +153,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 		{
 			// Throws when CommandTransaction is null. A non-appending transaction starts a
 			// sequence that EndCommandSequence disposes.
-			return CommandTransaction(appendTransaction: false);
+			return CommandTransaction(suppressGraphUpdates: false);
 		}
 
 		public void EndCommandSequence(object transaction)
@@ -183,7 +183,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 			IList<IMoveNextCommand<T>> commands = GetSubCommandsAsMoveNextCommands();
 			IList<T> nextPositions = GetNextPositions(commands);
 
-			using (CommandTransaction != null ? CommandTransaction(appendTransaction: true) : null)
+			using (CommandTransaction != null ? CommandTransaction(suppressGraphUpdates: true) : null)
 			{
 				bool temp = (cancelState as bool?) ?? true;
 				for (int subCommandIndex = 0; subCommandIndex < commands.Count; subCommandIndex++)

@@ -51,12 +51,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     // Negative levels are clamped to 0.
                     var value = Math.Max( 0d, Math.Max( inputLevel[index], bandLevels[index] ) );
                     var capMan = realTimeProvider.CaptureManager_GetCaptureManager();
-                    if (capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.InputLevel)
+                    if (capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.Input)
                     {
                         value = Math.Max( 0d, inputLevel[index] );
 
                     }
-                    else if (capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.DeviceEstimatedOutput)
+                    else if (capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.Output)
                     {
                         value = Math.Max( 0d, bandLevels[index] );
                     }

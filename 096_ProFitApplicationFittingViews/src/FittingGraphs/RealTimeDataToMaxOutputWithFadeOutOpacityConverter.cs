@@ -51,11 +51,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     var capMan = realTimeProvider.CaptureManager_GetCaptureManager();
                     // The capture mode decides which level is tracked. Any other mode keeps the
                     // larger of input and output.
-                    if(capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.InputLevel)
+                    if(capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.Input)
                     {
                         value = Math.Max( 0d, inputLevel[index] );
 
-                    } else if(capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.DeviceEstimatedOutput)
+                    } else if(capMan.DataCaptureMode == FittingLogicCore.RealTime.RealTimeDataType.Output)
                     {
                         value = Math.Max( 0d, bandLevels[index] );
                     }

@@ -35,7 +35,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             if (view != null)
             {
                 // Data types other than these two leave the result at 0.
-                if(RealTimeDataType== RealTimeDataType.DeviceEstimatedOutput)
+                if(RealTimeDataType== RealTimeDataType.Output)
                 {
                     var levels = view.BandLevels.ToArray();
                     if (Index <= levels.GetUpperBound(0))
@@ -45,7 +45,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                         result = GraphControl.YAxis.ToPix(Math.Max(0d, view.BandLevels[Index]));
                     }
                 }
-                else if (RealTimeDataType == RealTimeDataType.InputLevel)
+                else if (RealTimeDataType == RealTimeDataType.Input)
                 {
                     var levels = view.EstimatedInputLevel.ToArray();
                     if (Index <= levels.GetUpperBound(0))
