@@ -7,7 +7,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
-using PRINOZO.App.HearingAid.UserControls.General.Indicators;
 using PRINOZO.Fitting.Services;
 using PRINOZO.VirtualFitting.Features.AudioInput;
 using PRINOZO.VirtualFitting.Features.Environments;
@@ -23,7 +22,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.SixChannelEditor;
 using ProFit.Application.MVC;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
@@ -31,7 +29,6 @@ using ProFit.Framework.Utils;
 using ProFit.RemoteProgramming.Args;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFitStringEnums;
-using Dormerex2Side = PRINOZO.Common.ComponentFramework.Data.Side;
 
 #endregion
 

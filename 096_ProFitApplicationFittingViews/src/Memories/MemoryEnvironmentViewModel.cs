@@ -2,7 +2,6 @@ using Nito.AsyncEx;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.Common;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
@@ -24,13 +23,8 @@ using PRINOZO.Fitting.Services;
 using PRINOZO.VirtualFitting.Features.AudioInput;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Framework.Communications.HearingAid;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
-using IAdjustment = PRINOZO.VirtualFitting.Features.Framework.Adjustments.IAdjustment;
-using IReadOnlyAdjustment = PRINOZO.VirtualFitting.Features.Framework.Adjustments.IReadOnlyAdjustment;
-using OnInstrument = PRINOZO.Fitting.Services.OnInstrument;
-using PositionChangedEventArgs = PRINOZO.VirtualFitting.Features.Framework.Adjustments.PositionChangedEventArgs;
 
 namespace ProFit.Application.FittingViews.Memories
 {
