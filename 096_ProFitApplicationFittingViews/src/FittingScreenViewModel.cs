@@ -3,7 +3,6 @@ using ProFit.Framework.Components;
 using System.Windows;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using System.ComponentModel.Composition;
-using ProFit.Application.FittingLogicCore.FittingAdjustments.SugarHive;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 
 namespace ProFit.Application.FittingViews

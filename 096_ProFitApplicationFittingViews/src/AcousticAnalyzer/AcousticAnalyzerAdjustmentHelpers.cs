@@ -10,7 +10,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.General;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using System.Globalization;

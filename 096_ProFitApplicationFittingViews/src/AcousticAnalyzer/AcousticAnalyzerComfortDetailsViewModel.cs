@@ -1,13 +1,9 @@
 using System.ComponentModel.Composition;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.UserPreferencesLogicCore.QuietModeService;
 using ProFit.Application.FittingLogicCore;
-using PRINOZO.VirtualFitting.Features.Comfort;
-using PRINOZO.VirtualFitting.Features.Comfort.SoundSamples;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFitStringEnums;
-using Zenrovio.ProFitSupport.TerminologyConversion;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

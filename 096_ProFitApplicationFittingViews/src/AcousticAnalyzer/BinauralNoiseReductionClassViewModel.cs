@@ -13,8 +13,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.HearingAid;
-using ProFit.Application.FittingViews.CommonViewModels.SessionNotesData;
-using Features.Common.Adjustments;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

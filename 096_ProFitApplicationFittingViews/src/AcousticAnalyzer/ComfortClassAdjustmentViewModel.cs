@@ -1,8 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.AdjustmentBinding.VirtualHearingAids;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.FittingViews.CommonViewModels.SessionNotesData;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
@@ -12,13 +10,6 @@ using PRINOZO.VirtualFitting.Features;
 using System.ComponentModel;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.RogerPen.Adjustments;
-using PRINOZO.VirtualFitting.Features.Compression.Adjustments;
-using PRINOZO.VirtualFitting.Features.FeedbackTesting.Adjustments;
-using PRINOZO.VirtualFitting.Features.Motion.Adjustments;
-using PRINOZO.VirtualFitting.Features.SpecializedPrograms.Adjustments;
-using PRINOZO.VirtualFitting.Features.StreamPen.Adjustments;
-using Features.Common.Adjustments;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

@@ -1,13 +1,11 @@
 using System.Collections.ObjectModel;
 using System.ComponentModel.Composition;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.FittingLogicCore.ComfortDetails;
 using ProFit.Framework.Utils;
 using ProFit.Framework.Preferences.UserPreferences; 
 using ProFit.Framework.Components; 
 using System;
 using ProFit.Controls.General.WPF;
-using ProFit.OfficeSystem.Interface.Data.FittingItems;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

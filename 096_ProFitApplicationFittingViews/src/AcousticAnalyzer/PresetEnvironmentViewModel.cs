@@ -1,6 +1,5 @@
 using ProFit.Framework.Components;
 using ProFit.Application.FittingViews.AcousticAnalyzer;
-using ProFit.Application.FittingViews.PlugAndPlay.SetupSteps;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

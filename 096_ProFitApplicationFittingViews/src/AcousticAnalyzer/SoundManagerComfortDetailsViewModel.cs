@@ -3,7 +3,6 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.MVC.ViewModel;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using UITranslator = ProFit.Framework.Components.UITranslator;

@@ -1,6 +1,5 @@
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.MVC.ViewModel;
 using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer

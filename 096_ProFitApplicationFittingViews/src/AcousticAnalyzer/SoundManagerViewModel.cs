@@ -5,9 +5,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
     using ProFit.Application.FittingViews.AdjustmentBinding;
     using ProFit.Application.FittingViews.CommonViewModels;
     using ProFit.Application.MVC;
-    using ProFit.Application.MVC.ViewModel;
     using ProFit.Controls.General.WPF;
-    using ProFit.Controls.General.WPF.CellViewModel;
     using ProFit.Framework.Components;
     using ProFit.Framework.Utils;
     using ProFit.RemoteProgramming.Args;

@@ -10,18 +10,14 @@ using ProFit.Framework.Undo;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.UserControls;
-using ProFit.Application.FittingLogicCore.QFEngines;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Components;
 using PRINOZO.App.HearingAid;
-using Zenrovio.ProFitSupport;
 using ProFit.DataTracking;
-using ProFit.Application.FittingViews.StartupHelp.ContextualHelp;
 using PRINOZO.App.Resources.Main;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.OfficeSystem;
 using ProFit.Resources;
-using ProFit.Application.FittingViews.Common;
 
 namespace ProFit.Application.FittingViews.AudioStreaming
 {

@@ -8,7 +8,6 @@ using ProFit.Framework.Communications.Audiometer;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
-using ProFit.Framework.Components.Interfaces;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;

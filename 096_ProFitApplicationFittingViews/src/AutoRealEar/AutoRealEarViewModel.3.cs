@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.AutoRealEar;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using ProFit.Application.FittingViews.FittingGraphs;
 using ProFit.Application.FittingViews.Properties;
@@ -21,7 +20,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Fitting.Services;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Services;
-using ProFit.Application.FittingLogicCore.Diagnostics;
 
 namespace ProFit.Application.FittingViews.AutoRealEar
 {

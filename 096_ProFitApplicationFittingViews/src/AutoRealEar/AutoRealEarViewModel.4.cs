@@ -3,7 +3,6 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.AdjustmentSystemProvider;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using ProFit.Application.FittingViews.AdjustmentBinding;

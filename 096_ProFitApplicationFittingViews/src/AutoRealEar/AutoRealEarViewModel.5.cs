@@ -11,9 +11,7 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.AutoRealEar.IMC;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.General;
 using ProFit.Application.FittingViews.Graphing;
-using ProFit.Application.FittingViews.Legend;
 using ProFit.Application.MVC;
 using ProFit.Application.MVC.Controllers;
 using ProFit.Controls.CustomMessageCore;
@@ -27,7 +25,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
 using ProFitStringEnums;
-using PRINOZO.Common.ComponentFramework.Data.ZenrovioLogon;
 using System.Windows;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 

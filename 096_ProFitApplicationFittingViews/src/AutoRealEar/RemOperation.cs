@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
-using ProFit.Framework.Components.Logging;
 using ProFit.RemoteProgramming;
 using ProFit.RemoteProgramming.Data;
-using ProFitSupport;
 
 namespace ProFit.Application.FittingViews.AutoRealEar;
 // ReSharper disable InconsistentlySynchronizedField

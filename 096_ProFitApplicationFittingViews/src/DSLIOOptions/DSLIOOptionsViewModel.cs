@@ -1,8 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using PRINOZO.VirtualFitting.Features.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.MVC.Common;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;

@@ -17,8 +17,6 @@ using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
-using ProFit.Framework.Components.FittingViews.WindowsInteraction.SingleInstrumentWindow;
-using ProFit.Framework.Components.FittingViews.WindowsInteraction.WindowStartCondition;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Utils;
 using ProFitStringEnums;

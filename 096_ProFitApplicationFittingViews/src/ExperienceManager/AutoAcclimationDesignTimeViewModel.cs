@@ -1,5 +1,4 @@
 using System.Windows.Input;
-using ProFit.Application.FittingLogicCore.ExperienceManager;
 using ProFit.Application.FittingViews.AdjustmentBinding.DesignTime;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;

@@ -8,7 +8,6 @@ using ProFit.Framework.Preferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Framework.Utils;
 using ProFit.RemoteProgramming.Data;
-using ProFit.RemoteProgramming.Data.HistoryLogging;
 using Zenrovio.Shared.Controls.WPF;
 using System;
 using System.Text;

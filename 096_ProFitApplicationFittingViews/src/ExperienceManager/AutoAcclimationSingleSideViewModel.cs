@@ -4,8 +4,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
-using ProFit.Application.FittingLogicCore.Resources;
-using ProFit.Application.FittingViews.ExperienceManager.MCoAC;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Controls.General.WPF;
 using ProFit.DataTracking;

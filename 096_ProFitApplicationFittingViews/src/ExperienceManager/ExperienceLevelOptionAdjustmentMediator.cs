@@ -2,7 +2,6 @@ using PRINOZO.VirtualFitting.Features;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.ModeBar;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using ProFit.Controls.General.WPF;

@@ -1,7 +1,6 @@
 using ProFit.Controls.General.WPF;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.ModeBar;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using PRINOZO.VirtualFitting.Features;

@@ -2,7 +2,6 @@ using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 using System;
-using ProFitStringEnums.Localization.English;
 using Zenrovio.Shared.Controls.WPF;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
 

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingLogicCore.ExperienceManager;
 using ProFit.Framework.Components;
 using System.ComponentModel.Composition;
 using ProFit.Framework.Utils;

@@ -1,7 +1,6 @@
 using System.ComponentModel.Composition;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Controls.General.WPF;
-using ProFit.Application.FittingLogicCore.ExperienceManager;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;

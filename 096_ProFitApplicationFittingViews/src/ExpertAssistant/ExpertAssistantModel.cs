@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Data;
 using System.Windows.Input;
-using Zenrovio.ProFitSupport;
 using ProFit.DataTracking;
 using ProFit.Framework.Undo;
 using PRINOZO.App.HearingAid;

@@ -1,6 +1,5 @@
 using PRINOZO.App.HearingAid.Services.ExpertAssistant;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.Navigation;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System;
 using System.ComponentModel.Composition;

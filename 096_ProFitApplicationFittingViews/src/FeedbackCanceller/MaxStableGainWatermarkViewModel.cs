@@ -1,9 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews;
 using ProFit.Framework.Components;
-using ProFit.Framework.Components.Extensions;
-using ProFit.Framework.Utils.AssertHelpers;
-using ProFit.Framework.Utils.ExceptionHelpers;
 using Zenrovio.Shared.Framework.MVVM;
 using System;
 using System.Collections.Generic;

@@ -5,21 +5,14 @@ using System.Windows.Input;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FeedbackCanceller;
-using ProFit.Application.FittingViews.Resources;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
-using ProFit.Framework.Utils.ObjectHelpers;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
 using EditableValueRangeKey = PRINOZO.Common.ComponentFramework.Data.EditableValueRangeKey;
 using System.Windows;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.App.Resources.Main.Resources;
-using PRINOZO.Fitting.Binaural.SubTask.Model;
-using PRINOZO.Fitting.HearingAid.SubTask.Model;
 using ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitialization;
-using ProFit.Framework.Components.EnumsExtensions;
-using ProFit.Framework.Components.Extensions;
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller
 {

@@ -4,7 +4,6 @@ using PRINOZO.Fitting.Services.VentRecommendation;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
-using PRINOZO.VirtualFitting.Features.Commands;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using PRINOZO.VirtualFitting.Services.TalnomexBasedAcousticModeling;
@@ -16,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework;
-using PRINOZO.TeldeLia.Definition.ProductStructures.Serialization;
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller
 {

@@ -17,11 +17,8 @@ namespace ProFit.Application.FittingViews.FittingSummary
 	using ProFit.Application.FittingViews.UserControls;
 	using ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection;
 	using ProFit.Application.MVC;
-	using ProFit.Application.WorkspaceManager;
 	using ProFit.Controls.General.WPF;
-	using ProFit.Controls.General.WPF.General;
 	using ProFit.Framework.Components;
-	using ProFit.Framework.Components.Utils;
 
 	using ProFitStringEnums;
 

@@ -1,7 +1,6 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.AdjustmentBinding.Logging;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFitStringEnums;

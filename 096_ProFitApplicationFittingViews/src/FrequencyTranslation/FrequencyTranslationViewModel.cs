@@ -3,7 +3,6 @@ using PRINOZO.Common.EAModel;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features;
-using PRINOZO.VirtualFitting.Features.Adjustments;
 using PRINOZO.VirtualFitting.Features.AEC;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
@@ -18,7 +17,6 @@ using ProFit.Application.FittingLogicCore.Extensions;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.MVC.Undo;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Controls.General.WPF;
 using ProFit.DataTracking;
@@ -33,7 +31,6 @@ using System.Globalization;
 using System.Linq;
 using System.Windows;
 using System.Windows.Threading;
-using static ProFit.Application.FittingLogicCore.FittingActionsBase;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingViews.FrequencyTranslation

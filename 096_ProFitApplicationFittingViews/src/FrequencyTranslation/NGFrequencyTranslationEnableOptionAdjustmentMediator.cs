@@ -1,4 +1,3 @@
-using ProFit.Application.FittingCommonUdm3;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Framework.Components;

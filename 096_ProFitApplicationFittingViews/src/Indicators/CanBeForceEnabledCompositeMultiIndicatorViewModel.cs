@@ -4,7 +4,6 @@ namespace ProFit.Application.FittingViews.Indicators
     using PRINOZO.VirtualFitting.Features.Indicators;
     using ProFit.Application.FittingLogicCore.Indicators;
     using ProFit.Framework.Components;
-    using ProFit.Framework.Presentation.Components;
     using ProFit.Framework.Utils;
 
     /// <summary>

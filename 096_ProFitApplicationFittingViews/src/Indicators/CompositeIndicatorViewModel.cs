@@ -14,8 +14,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Indicators;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.VcmVolumeControl;
-using ProFit.Application.FittingViews.VolumeControlButton;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferences;

@@ -12,7 +12,6 @@ using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Framework.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using ProFit.Application.FittingLogicCore.Elements;
 
 namespace ProFit.Application.FittingViews.Indicators
 {

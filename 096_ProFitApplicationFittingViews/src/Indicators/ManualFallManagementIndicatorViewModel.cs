@@ -2,7 +2,6 @@ using System.Linq;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Indicators;
 using ProFit.Framework.Components;
-using ProFit.VirtualFitting.Features.Framework.Services;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using ProFitStringEnums;

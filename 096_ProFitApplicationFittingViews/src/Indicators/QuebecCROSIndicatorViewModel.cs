@@ -8,7 +8,6 @@ using System.Windows.Input;
 using PRINOZO.App.HearingAid;
 using ProFit.Framework.Preferences;
 using ProFit.Framework.Utils;
-using ProFit.Framework.Utils.StatelessProxyWrappers;
 
 namespace ProFit.Application.FittingViews.Indicators
 {

@@ -2,18 +2,14 @@ using System;
 using System.ComponentModel.Composition;
 using System.Windows.Input;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
-using PRINOZO.VirtualFitting.Features.Framework.Messaging;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using ProFit.Framework.Utils;
 using Zenrovio.Shared.Framework.MVVM;
-using ProFit.Application.FittingLogicCore.ActiveSoundSource;
-using ProFit.Application.FittingViews.Common;
 using ProFit.Application.FittingViews.FineTuning;
 using ProFit.DataTracking;
-using ProFit.Framework.CommunicationCore.Messages;
 
 namespace ProFit.Application.FittingViews.QuickFit
 {

@@ -9,7 +9,6 @@ using ProFit.Application.FittingViews.AdjustmentBinding;
 using PRINOZO.VirtualFitting.Features;
 using ProFit.Application.FittingLogicCore.RealTime;
 using ProFit.Framework.Undo;
-using ProFit.Controls.General.WPF.Dialogs;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System.ComponentModel.Composition;
 

@@ -10,7 +10,6 @@ using PRINOZO.VirtualFitting.Features;
 using System;
 using ProFit.Application.FittingLogicCore.RealTime;
 using ProFit.Framework.Undo;
-using ProFit.Controls.General.WPF.Dialogs;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using System.ComponentModel.Composition;
 

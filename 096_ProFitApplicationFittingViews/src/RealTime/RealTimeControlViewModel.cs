@@ -11,7 +11,6 @@ namespace ProFit.Application.FittingViews.RealTime {
     using ProFit.Framework.Components;
     using Zenrovio.Shared.Controls.WPF;
     using System.ComponentModel.Composition;
-    using ProFit.Application.MVC.Microproduct;
 
     /// <summary>
     /// Defines a ViewModel for RealTimeControlView.

@@ -11,7 +11,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Fitting.Services;
 using PRINOZO.Fitting.Services.ResetToFactorySettings;
-using ProFit.Application.FittingLogicCore.GeneralFitting;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Application.FittingViews.SideButtonControl;
 using ProFit.Application.MVC;

@@ -11,7 +11,6 @@ using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 using ProFit.Framework.Utils;
-using ProFit.Framework.Utils.Extensions;
 using ProFit.OfficeSystem;
 using ProFit.Resources.GlobalResources;
 using PdfSharp.Drawing;

@@ -1,20 +1,14 @@
 namespace ProFit.Application.FittingViews.SwapFit
 {
     using ProFit.Framework.Components;
-    using ProFit.Application.FittingLogicCore.SwapFitDataService;
-    using ProFit.Application.FittingLogicCore.SwapFitDataService.Data;
     using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 
     using PRINOZO.Common.Definition;
     using PRINOZO.Common.Definition.FirmwareStructures;
     using PRINOZO.Common.Logging;
     using PRINOZO.VirtualFitting.Features.AcousticOptions;
-    using PRINOZO.VirtualFitting.Features.ProductSelection;
     using PRINOZO.VirtualFitting.Features.FittingConfiguration;
     using PRINOZO.VirtualFitting.ComponentFramework.Data;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.Framework;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.InSituCalibration;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.InSituCalibration.Loudness;
 
     using PRINOZO.VirtualFitting.HearingAid;
     using PRINOZO.VirtualFitting.Services;

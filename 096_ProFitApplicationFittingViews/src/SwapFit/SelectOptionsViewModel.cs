@@ -7,14 +7,10 @@ namespace ProFit.Application.FittingViews.SwapFit
     using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 
     using ProFit.Application.FittingLogicCore;
-    using ProFit.Application.MVC.UserInterface.Wizard;
 
     using ProFit.Framework.Components;
     using ProFit.Framework.Preferences;
     using ProFit.Framework.Preferences.UserPreferences;
-    using ProFit.Framework.Preferences.ProgramPreferences;
-    using ProFit.Framework.Communications.Messaging;
-    using ProFit.Framework.Dispatching;
     using System.Runtime.CompilerServices;
     using System.Windows;
 
@@ -25,7 +21,6 @@ namespace ProFit.Application.FittingViews.SwapFit
     using PRINOZO.VirtualFitting.ComponentFramework.Data;
     using PRINOZO.Common.ComponentFramework;
     using PRINOZO.VirtualFitting.Features;
-    using IMC2DataDefinitions;
     using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
     using ProFit.Framework.Utils;
 
@@ -33,31 +28,18 @@ namespace ProFit.Application.FittingViews.SwapFit
     using ProgramPreferences = ProFit.Framework.Preferences.ProgramPreferences.ProgramPreferences;
     using ProFit.Framework.Undo;
 
-    using ProFit.Framework.Components.ViewModels.ComponentPart;
 
     using PRINOZO.Fitting.Services;
-    using PRINOZO.Fitting.Services.Logging;
-    using PRINOZO.App.FittingLogic;
-    using PRINOZO.Fitting.Services.PerformLoudness;
     using PRINOZO.VirtualFitting.Services;
-    using PRINOZO.Fitting.Services.Adjustments;
     using PRINOZO.TeldeLia.Definition.ProductStructures;
 
     using PRINOZO.Common.Definition.FirmwareStructures;
 
     using PRINOZO.Common.Logging;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.InSituCalibration;
 
-    using PRINOZO.FCP.RealTyms.Extensions;
 
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.Framework;
-    using PRINOZO.VirtualFitting.Features.PerformLoudness.InSituCalibration.Loudness;
 
-    using PRINOZO.VirtualFitting.HearingAid.ShellOptions;
-    using Zenrovio.DORMEREX.Application.Fitting.Logic.Features;
 
-    using PRINOZO.Fitting.Services.HearingAid;
 
     /// <summary>
     /// One wizard page for a single side. It pairs the saved session's acoustic options, shown

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices; 
 using PRINOZO.App.HearingAid; 
 using PRINOZO.Common.ComponentFramework.Data; 
-using PRINOZO.Fitting.Services.Components; 
 using PRINOZO.VirtualFitting.ComponentFramework.Data; 
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments; 
 using PRINOZO.VirtualFitting.Features.Indicators; 
@@ -14,7 +13,6 @@ using ProFit.Application.FittingViews.AcousticOptions;
 using ProFit.Application.FittingViews.AdjustmentBinding; 
 using ProFit.Controls.General.WPF; 
 using ProFit.Framework.Components; 
-using Zenrovio.Shared.Framework.Controls.Components; 
 
 namespace ProFit.Application.FittingViews.SwapFit 
 { 

@@ -7,7 +7,6 @@ using PRINOZO.Fitting.Services.SwapFit;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.MVC;
-using ProFit.Application.MVC.ViewModels.Context;
 using ProFit.Application.FittingViews.CommonViewModels;
 using ProFitStringEnums;
 using ProFit.OfficeSystem.Interface;

@@ -1,8 +1,5 @@
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.FittingViews.AcousticOptions;
-using ProFit.Application.FittingViews.Managers;
-using ProFit.Application.FittingViews.UserDefaults;
-using ProFit.Application.MVC.ViewModels.Context;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using System;

@@ -2,7 +2,6 @@ using System.ComponentModel.Composition;
 using PRINOZO.App.HearingAid;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.HearingAid.ElectroAcousticModel;
 using PRINOZO.VirtualFitting.Services;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;

@@ -1,6 +1,5 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
-using ProFit.Application.FittingViews.BinauralAdjustmentBinding;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;

@@ -12,10 +12,7 @@ using ProFit.Framework.Components;
 
 using Zenrovio.Shared.Framework.MVVM;
 
-using PRINOZO.App.HearingAid.Constants;
 using PRINOZO.Common.Definition;
-using PRINOZO.Common.Framework;
-using PRINOZO.Common.Framework.MathHelpers;
 using PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution;
 using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
@@ -29,11 +26,8 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFitStringEnums;
 using ProFit.Framework.Utils;
-using PRINOZO.App.HearingAid.Extensions;
 using PRINOZO.Resources;
 using System.Reflection.Metadata;
-using static ProFit.Framework.Components.FittingInstrument;
-using PRINOZO.VirtualFitting.Features.Directionality.Adjustments;
 
 namespace ProFit.Application.FittingViews.WirelessConfiguration
 {

@@ -1,9 +1,6 @@
-using ProFit.Resources.GlobalResources.Common;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using Gallavia.FittingSystem;
 using ProFit.Framework.Components;
-using ProFit.Framework.Foundation;
-using ProFit.Framework.Logging;
 using ProFitStringEnums;
 using System;
 using System.Collections.Generic;

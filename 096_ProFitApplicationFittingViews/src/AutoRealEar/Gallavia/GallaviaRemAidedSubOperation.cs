@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json;
-using ProFit.Application.FittingViews.HardwareManagement.RemoteControl;
 using ProFit.Framework.Components;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 

@@ -1,4 +1,3 @@
-using ProFit.Application.FittingViews.HardwareManagement.RemoteControl;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 

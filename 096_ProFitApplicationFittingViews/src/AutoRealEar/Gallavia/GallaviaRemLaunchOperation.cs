@@ -1,4 +1,3 @@
-using ProFit.Application.FittingViews.HardwareManagement.RemoteControl;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using ProFit.Application.FittingViews.HardwareManagement.RemoteControl;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
 {

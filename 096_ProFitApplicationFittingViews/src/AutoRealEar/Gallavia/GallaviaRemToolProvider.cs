@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Threading;
 using System.Threading.Tasks;
-using ProFit.Application.FittingViews.HardwareManagement.RemoteControl;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Gallavia.Common;
 

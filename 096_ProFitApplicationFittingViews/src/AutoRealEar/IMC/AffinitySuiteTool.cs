@@ -1,6 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.Resources.GlobalResources;

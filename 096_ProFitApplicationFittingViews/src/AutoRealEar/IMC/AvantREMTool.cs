@@ -1,6 +1,5 @@
 using ProFit.OfficeSystem.Noah4;
 using System.Linq;
-using Himsa.IMC2.DataDefinitions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Framework.Components;
 

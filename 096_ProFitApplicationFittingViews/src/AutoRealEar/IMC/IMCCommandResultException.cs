@@ -1,5 +1,4 @@
 using System;
-using Himsa.IMC2.DataDefinitions;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 {

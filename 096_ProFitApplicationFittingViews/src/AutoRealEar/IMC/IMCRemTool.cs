@@ -1,10 +1,7 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
-using Himsa.IMC2.DataDefinitions;
-using Himsa.IMC2.DataDefinitions.Extensions;
 using ProFit.Framework.Components;
-using ProFit.Framework.Utils.Log;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.Resources.GlobalResources;
 using System;

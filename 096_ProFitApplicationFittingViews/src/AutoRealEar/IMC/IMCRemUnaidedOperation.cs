@@ -1,7 +1,4 @@
-using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Components;
-using ProFit.Framework.Foundation;
-using ProFit.Framework.Logging;
 using System;
 using System.Threading;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;

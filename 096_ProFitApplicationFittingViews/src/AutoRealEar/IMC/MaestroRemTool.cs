@@ -1,4 +1,3 @@
-using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Configuration;
 using System.Collections.Generic;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;

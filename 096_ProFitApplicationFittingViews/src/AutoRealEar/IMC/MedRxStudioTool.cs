@@ -1,6 +1,4 @@
-using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Configuration;
-using ProFit.Resources.GlobalResources.Common;
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;

@@ -1,6 +1,5 @@
 using PRINOZO.VirtualFitting.HearingAid;
 
-using ProFit.Application.FittingViews.FittingSummary.ViewModels;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;

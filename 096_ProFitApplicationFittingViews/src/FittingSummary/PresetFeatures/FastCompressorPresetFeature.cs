@@ -1,7 +1,6 @@
 using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingViews.AcousticAnalyzer;
 using ProFit.Application.FittingViews.CommonViewModels;
-using ProFit.Application.FittingViews.FittingSummary.ViewModels;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFitStringEnums;

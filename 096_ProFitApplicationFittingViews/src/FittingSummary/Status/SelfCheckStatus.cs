@@ -8,7 +8,6 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
     using ProFit.Application.FittingLogicCore;
     using ProFit.Controls.General.WPF;
     using ProFit.Framework.Components;
-    using ProFit.Framework.Utils.Extensions.System;
     using ProFitStringEnums;
 
     /// <summary>

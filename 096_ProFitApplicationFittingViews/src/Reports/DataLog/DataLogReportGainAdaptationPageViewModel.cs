@@ -10,12 +10,10 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Framework;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.DataLogging;
 using ProFit.Application.FittingViews.Reports.FittingReport.Data;
 using ProFit.Framework.Components;
-using ProFit.Resources.GlobalResources.Images;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingViews.Reports.DataLog;

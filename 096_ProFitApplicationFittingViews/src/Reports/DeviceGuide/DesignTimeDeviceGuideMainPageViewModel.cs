@@ -1,5 +1,3 @@
-using ProFit.Application.FittingViews.Reports.DeviceGuide.DeviceFeatures;
-using ProFit.Application.FittingViews.Reports.DeviceGuide.IndicatorsTable;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.MemoryTable;
 using Zenrovio.Shared.Framework.MVVM;
 using System;

@@ -9,14 +9,11 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.AcousticOptions;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
-using ProFit.Application.MVC.Models;
 using ProFit.Framework.Components;
-using ProFit.Framework.Safety;
 using ProFit.Framework.Utils;
 using ProFit.ProductSelection;
 using ProFitStringEnums;
 using System.Windows.Media.Imaging;
-using IMC2DataDefinitions.ProductStructures;
 using PhysicalInstrumentProgrammer = PRINOZO.Fitting.Services.PhysicalInstrumentProgrammer;
 using Side = PRINOZO.Common.ComponentFramework.Data.Side;
 

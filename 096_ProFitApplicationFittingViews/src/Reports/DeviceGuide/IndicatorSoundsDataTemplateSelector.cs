@@ -1,4 +1,3 @@
-using ProFit.Framework.Components.Exceptions;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -4,7 +4,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Framework.Components;
 using ProFit.Framework.Communications;
-using ProFit.Framework.Utils.Exceptions;
 using ProFit.ProductSelection;
 using ProFitStringEnums;
 using System.Collections.Generic;

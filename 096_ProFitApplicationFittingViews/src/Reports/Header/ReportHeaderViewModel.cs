@@ -6,7 +6,6 @@ using ProFit.Framework.Components;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore.ReportHeaderImageProvider;
-using ProFit.Framework.Components.Languages;
 using ProFit.Framework.Preferences.UserPreferences;
 
 namespace ProFit.Application.FittingViews.Reports.Header

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 using ProFit.Application.FittingViews.TableView.Interfaces;
-using ProFit.Application.FittingLogicCore.Fitting;
 using ProFit.Application.FittingLogicCore;
 
 using ProFit.Framework.Utils;

@@ -4,11 +4,8 @@ namespace ProFit.Application.FittingViews.Tinnitus.CopySettingsTargetMatchSectio
     using PRINOZO.VirtualFitting.Features.Tinnitus;
     using PRINOZO.VirtualFitting.HearingAid;
     using ProFit.Application.FittingLogicCore.EventTransactions;
-    using ProFit.Application.FittingLogicCore.HearingAidManagement;
     using ProFit.Application.FittingLogicCore.SessionNotes;
-    using ProFit.Application.FittingLogicCore.Tasks;
     using ProFit.Application.FittingViews.UpperGraphs;
-    using ProFit.Application.FittingViews.UpperGraphs.TargetMatching;
     using ProFit.Controls.CustomMessageCore;
     using ProFit.DataTracking;
     using ProFit.Framework.Components;

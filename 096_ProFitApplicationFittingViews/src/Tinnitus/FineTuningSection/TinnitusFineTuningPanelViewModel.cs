@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Composition;
-using ProFit.Application.FittingViews.Messaging.FrameworkMessages;
 using ProFit.Application.FittingViews.Tinnitus.TableControl;
 using ProFit.Framework.Communications;
 

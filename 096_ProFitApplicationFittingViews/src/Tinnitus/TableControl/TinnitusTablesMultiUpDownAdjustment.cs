@@ -6,7 +6,6 @@ using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.Modes;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
 

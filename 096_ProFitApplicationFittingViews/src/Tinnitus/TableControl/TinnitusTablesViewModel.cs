@@ -20,15 +20,12 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
     using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
     using PRINOZO.VirtualFitting.Features.Tinnitus;
     using FittingLogicCore.SessionNotes;
-    using Framework.Data;
     using PRINOZO.VirtualFitting.HearingAid;
     using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
     using Zenrovio.Shared.Framework.MVVM;
-    using WPF.AdjustmentControls;
     using DataGridTablesHelper = FittingViews.TableView.DataGridTablesHelper;
     using PresetUtils = Framework.Utils.PresetUtils;
     using ProFit.Controls.General.WPF;
-    using ProFit.Framework.Data;
     using ProFitStringEnums;
     using System.Collections;
     using System.Globalization;

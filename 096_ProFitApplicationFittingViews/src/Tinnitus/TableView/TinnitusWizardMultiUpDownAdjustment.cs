@@ -6,20 +6,16 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
-using PRINOZO.VirtualFitting.Features.Framework.Modes;
 using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Services;
 
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
-using ProFit.Framework.Undo.Events;
-using ProFit.Framework.Utils.Helpers;
 using ProFit.Resources.GlobalResources;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingLogicCore.Templates;
 using ProFit.Application.FittingViews.TableView;
 using ProFit.Application.FittingViews.Tinnitus.TableControl;
 

@@ -1,7 +1,6 @@
 #nullable enable
 using System;
 using System.Threading.Tasks;
-using PRINOZO.App.HearingAid.Services.ProgramAdapters.MultipleProgram.Pooling.Linking;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
 using MathNet.Numerics.LinearAlgebra.Double;
@@ -9,7 +8,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.AutoFit;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Framework.Components;
-using ProFit.Framework.Components.Exceptions;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller.AcousticModelOptimization.Implementation

@@ -2,7 +2,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Text;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
-using ProFit.Application.FittingViews.FeedbackCanceller.AcousticModelOptimization.Implementation.Exceptions;
 using ProFit.Application.MVC;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;

@@ -1,12 +1,9 @@
-using PRINOZO.App.HearingAid.Definition;
 using PRINOZO.App.Resources.Main;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
-using PRINOZO.TeldeLia.Definition.Translations;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.ModelContext;
 using Nito.AsyncEx;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.Indicators;
@@ -18,7 +15,6 @@ using ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.LEAud
 using ProFit.Framework.Components;
 using ProFit.Framework.Preferences;
 using ProFit.Framework.Utils;
-using ProFit.RemoteProgramming.ViewModels;
 using ProFit.Resources.GlobalResources;
 using System;
 using System.Collections.Generic;

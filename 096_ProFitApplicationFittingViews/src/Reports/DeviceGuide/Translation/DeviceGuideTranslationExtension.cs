@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Windows.Markup;
-using ProFit.Application.FittingViews.Reports.MemoryOptics.Translation;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.Resources.GlobalResources;

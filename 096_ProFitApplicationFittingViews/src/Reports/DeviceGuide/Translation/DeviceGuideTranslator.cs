@@ -1,5 +1,4 @@
 using PRINOZO.App.Resources.Main;
-using PRINOZO.TeldeLia.Definition.Translations;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 

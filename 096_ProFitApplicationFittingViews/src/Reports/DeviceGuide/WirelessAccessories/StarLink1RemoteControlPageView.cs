@@ -8,7 +8,6 @@ using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.AccessoryImageWithLegend;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
-using ProFit.Application.FittingViews.Reports.Framework.DeviceGuide;
 using ProFitStringEnums;
 
 namespace ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessories;

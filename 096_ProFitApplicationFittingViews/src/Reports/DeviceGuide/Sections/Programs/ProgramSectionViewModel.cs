@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using PRINOZO.Common.ComponentFramework.Data;
-using PRINOZO.Fitting.Services.MyZenrovioAccountLogicCore;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Meco;
@@ -22,7 +21,6 @@ using ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.LEAud
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
-using ProFit.RemoteProgramming.DORMEREX;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
 

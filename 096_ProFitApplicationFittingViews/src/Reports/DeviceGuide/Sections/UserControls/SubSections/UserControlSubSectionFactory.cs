@@ -6,7 +6,6 @@ using PRINOZO.VirtualFitting.Features.UserControls;
 using System.Collections.Generic;
 using PRINOZO.Common.ComponentFramework.Data;
 using System.Linq;
-using ProFit.Application.MVC.Views.ReportsView;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using System;

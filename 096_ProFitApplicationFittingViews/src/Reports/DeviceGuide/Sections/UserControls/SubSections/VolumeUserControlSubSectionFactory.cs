@@ -3,7 +3,6 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingViews.Reports.DeviceGuide.Patient.UserFittedFeatures;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
 using ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection;
 using ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews;
