@@ -33,5 +33,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Maximum = Max,
         MaximumOutput = Max,
         MPOSweep = Max,
+
+        // 096: the real-ear view's spelling of the 65 dB speech level
+        L65 = Moderate,
     }
 }

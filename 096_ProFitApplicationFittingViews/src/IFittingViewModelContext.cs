@@ -1,6 +1,7 @@
 using ProFit.Application.FittingLogicCore;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
+using IIsActive = ProFit.Controls.General.WPF.IIsActive;
 
 namespace ProFit.Application.FittingViews
 {

@@ -1,5 +1,6 @@
 using ProFit.Application.FittingViews.FittingGraphs;
 using ProFit.Framework.Components;
+using ProFit.Application.Main;
 
 namespace ProFit.Application.FittingViews
 {

@@ -4,6 +4,7 @@ using ProFit.Application.FittingViews.FineTuning;
 using ProFit.Application.FittingViews.FineTuning.TablesView;
 using PRINOZO.Common.EAModel;
 using Zenrovio.Shared.Framework.MVVM;
+using ProFit.Controls.General.WPF;
 
 namespace ProFit.Application.FittingViews.AudioStreaming
 {

@@ -4,6 +4,7 @@ using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Framework.Components;
 using ProFit.Controls.General.WPF;
 using ProFitStringEnums;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.AutoFit
 {

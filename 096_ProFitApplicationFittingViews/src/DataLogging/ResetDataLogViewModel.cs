@@ -1,6 +1,7 @@
 using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
 using System;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.DataLogging
 {

@@ -22,13 +22,13 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
         private GeneralTabUserPreferencesFacade _userPreferencesGeneral;
         private FittingModel _fittingModel;
 
-        protected readonly Framework.Components.IMediaPlayerService _mediaPlayerService;
+        protected readonly IMediaPlayerService _mediaPlayerService;
         protected readonly IUndoService _undoService;
 
         [ImportingConstructor]
         public ExpertAssistantViewModel(FittingModel fittingModel, IFittingViewModelContext context,
             IUndoService undoService,
-            Framework.Components.IMediaPlayerService mediaPlayerService) : base(context)
+            IMediaPlayerService mediaPlayerService) : base(context)
         {
             _fittingModel = fittingModel;
             _userPreferencesGeneral = new GeneralTabUserPreferencesFacade();

@@ -55,6 +55,7 @@ using ProFitStringEnums;
 using Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using AudiogramChangedEventArgs = PRINOZO.VirtualFitting.Features.PatientInfo.AudiogramChangedEventArgs;
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller
 {

@@ -17,6 +17,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Directionality;
+using Shared.Framework.MVVM;
 
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller

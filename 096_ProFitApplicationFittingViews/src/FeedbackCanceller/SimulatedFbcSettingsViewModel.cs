@@ -9,7 +9,6 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
-using EditableValueRangeKey = PRINOZO.Common.ComponentFramework.Data.EditableValueRangeKey;
 using System.Windows;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitialization;

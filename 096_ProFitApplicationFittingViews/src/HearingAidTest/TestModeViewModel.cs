@@ -11,7 +11,6 @@ using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
-using Logger = ProFit.Framework.Utils.Logger;
 
 namespace ProFit.Application.FittingViews.HearingAidTest
 {

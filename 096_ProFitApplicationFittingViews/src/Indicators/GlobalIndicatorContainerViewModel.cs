@@ -21,6 +21,7 @@ using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
 using static ProFitStringEnums.ProFitStringKeys;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.Indicators;
 

@@ -8,7 +8,6 @@ namespace ProFit.Application.FittingViews.SwapFit
     using ProFitStringEnums;
     using ProFit.Framework.Utils;
     using PRINOZO.TeldeLia.Definition.ProductStructures;
-    using IMC2DataDefinitions;
 
     using PRINOZO.VirtualFitting.Services.AcousticOptionsSelection;
     using PRINOZO.Common.ComponentFramework;

@@ -25,7 +25,6 @@ namespace ProFit.Application.FittingViews.SwapFit
     using ProFit.Framework.Utils;
 
     using ProFitStringEnums;
-    using ProgramPreferences = ProFit.Framework.Preferences.ProgramPreferences.ProgramPreferences;
     using ProFit.Framework.Undo;
 
 

@@ -34,13 +34,13 @@ namespace ProFit.Application.FittingViews.SwapFit
         private readonly Action<int, FittingSide> _updateProgress;
         private readonly ICommand _nextCommand;
         private readonly ICopyHelper _copyHelper;
-        private readonly FeatureCommandParameters.SwapFitWizardData _swapFitWizardData;
+        private readonly FittingLogicCore.FeatureCommandParameters.SwapFitWizardData _swapFitWizardData;
         private bool _atLeastOneInstrumentDisconnected;
         private string _aidsDisconnectedString;
         private bool _exceptionOccurredDuringTransfer;
 
         public TransferViewModel(
-            FeatureCommandParameters.SwapFitWizardData wizardData,
+            FittingLogicCore.FeatureCommandParameters.SwapFitWizardData wizardData,
             IFeatureCommandExecutor featureCommandExecutor,
             Action<int, FittingSide> updateProgress,
             ICommand nextCommand,

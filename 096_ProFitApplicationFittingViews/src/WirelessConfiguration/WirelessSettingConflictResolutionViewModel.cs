@@ -28,6 +28,7 @@ using ProFitStringEnums;
 using ProFit.Framework.Utils;
 using PRINOZO.Resources;
 using System.Reflection.Metadata;
+using RemoteControlType = PRINOZO.VirtualFitting.Features.Accessories.RemoteControlType;
 
 namespace ProFit.Application.FittingViews.WirelessConfiguration
 {

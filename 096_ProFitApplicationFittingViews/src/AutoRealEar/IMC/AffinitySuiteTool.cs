@@ -1,5 +1,6 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.Resources.GlobalResources;

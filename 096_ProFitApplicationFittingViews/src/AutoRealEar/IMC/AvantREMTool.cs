@@ -1,5 +1,6 @@
 using ProFit.OfficeSystem.Noah4;
 using System.Linq;
+using Himsa.IMC2.DataDefinitions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Framework.Components;
 

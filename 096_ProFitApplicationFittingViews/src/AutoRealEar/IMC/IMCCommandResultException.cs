@@ -1,4 +1,5 @@
 using System;
+using Himsa.IMC2.DataDefinitions;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 {

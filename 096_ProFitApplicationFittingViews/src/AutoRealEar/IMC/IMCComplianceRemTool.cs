@@ -1,4 +1,5 @@
 using ProFit.OfficeSystem.Noah4;
+using Himsa.IMC2.DataDefinitions;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 {

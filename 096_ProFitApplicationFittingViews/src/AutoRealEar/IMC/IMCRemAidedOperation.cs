@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
+using Himsa.IMC2.DataDefinitions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;

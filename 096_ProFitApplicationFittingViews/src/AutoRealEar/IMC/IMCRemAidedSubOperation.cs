@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading;
+using Himsa.IMC2.DataDefinitions;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;

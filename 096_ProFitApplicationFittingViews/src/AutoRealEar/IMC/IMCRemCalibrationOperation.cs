@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Himsa.IMC2.DataDefinitions;
 using Newtonsoft.Json;
 using ProFit.Framework.Components;
 

@@ -1,4 +1,5 @@
 using System;
+using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.IMC

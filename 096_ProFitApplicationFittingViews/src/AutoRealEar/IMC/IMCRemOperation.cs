@@ -1,5 +1,6 @@
 namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 {
+    using Himsa.IMC2.DataDefinitions;
     using ProFit.Framework.Components;
     using ProFit.OfficeSystem.Noah4;
     using System;

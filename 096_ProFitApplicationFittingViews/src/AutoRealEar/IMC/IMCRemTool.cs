@@ -1,6 +1,8 @@
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using Himsa.IMC2.DataDefinitions;
+using Himsa.IMC2.DataDefinitions.Extensions;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.Resources.GlobalResources;

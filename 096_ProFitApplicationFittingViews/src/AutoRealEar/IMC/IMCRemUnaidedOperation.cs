@@ -1,3 +1,4 @@
+using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Components;
 using System;
 using System.Threading;

@@ -1,3 +1,4 @@
+using Himsa.IMC2.DataDefinitions;
 using ProFit.Framework.Configuration;
 using System.Collections.Generic;
 using System.Linq;

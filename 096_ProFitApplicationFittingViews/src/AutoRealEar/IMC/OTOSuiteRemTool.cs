@@ -1,3 +1,4 @@
+using Himsa.IMC2.DataDefinitions;
 using System.Collections.Generic;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 

@@ -8,6 +8,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
     using System.Windows.Input;
 
     using global::ProFit.Framework.Components;
+    using ProFit.Application.FittingLogicCore;
 
     /// <summary>
     /// A viewmodel that represents an status line and/or adjustment in the View Settings area on the Fitting Summary 

@@ -14,7 +14,6 @@ using ProFit.Framework.Utils;
 using ProFit.ProductSelection;
 using ProFitStringEnums;
 using System.Windows.Media.Imaging;
-using PhysicalInstrumentProgrammer = PRINOZO.Fitting.Services.PhysicalInstrumentProgrammer;
 using Side = PRINOZO.Common.ComponentFramework.Data.Side;
 
 namespace ProFit.Application.FittingViews.Reports.DeviceGuide
@@ -67,7 +66,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// Static and shared by every page. SetDeviceGuideTranslator must be called before any page
         /// view model or legend is built, because constructors read it right away.
         /// </summary>
-        public static DeviceGuideTranslator DeviceGuideTranslator { get; private set; }
+        public static DeviceGuideTranslatorInstance DeviceGuideTranslator { get; private set; }
 
         /// <summary>
         /// Replaces the translator for all pages built after this call. Pages already built keep
@@ -75,7 +74,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         /// </summary>
         public static void SetDeviceGuideTranslator(string targetAudience, string locale)
         {
-            DeviceGuideTranslator = new DeviceGuideTranslator(targetAudience, locale);
+            DeviceGuideTranslator = new DeviceGuideTranslatorInstance(targetAudience, locale);
         }
 
         /// <summary>

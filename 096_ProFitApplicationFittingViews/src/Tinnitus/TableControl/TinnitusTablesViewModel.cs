@@ -3,7 +3,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
     using Application.FittingLogicCore;
     using FittingViews.AdjustmentBinding;
     using FittingViews.TableView;
-    using FittingViews.TableView.LassoTracker;
+    using static FittingViews.TableView.LassoTracker;
     using FittingViews.Tinnitus.FineTuningSection;
     using Framework.Components;
     using System;
@@ -23,7 +23,6 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
     using PRINOZO.VirtualFitting.HearingAid;
     using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput;
     using Zenrovio.Shared.Framework.MVVM;
-    using DataGridTablesHelper = FittingViews.TableView.DataGridTablesHelper;
     using PresetUtils = Framework.Utils.PresetUtils;
     using ProFit.Controls.General.WPF;
     using ProFitStringEnums;
@@ -31,6 +30,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
     using System.Globalization;
     using TableView;
     using ProFit.DataTracking;
+    using Channel = FittingViews.TableView.Channel;
 
     /// <summary>
     /// TinnitusTablesViewModel - encapsulates the view model for the tinntitus tables (for both ears).

@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller.AcousticModelOptimization.ClearTalnomexBasedModeling {
     /// <summary>

@@ -12,7 +12,6 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
 using ProFitStringEnums;
-using ComponentExtensions = PRINOZO.Common.ComponentFramework.ComponentExtensions;
 
 namespace ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessories
 {

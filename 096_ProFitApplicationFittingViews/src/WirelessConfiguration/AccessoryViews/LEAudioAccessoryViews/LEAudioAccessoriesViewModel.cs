@@ -32,6 +32,7 @@ using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using BroadcastAutoStartStopPosition = PRINOZO.VirtualFitting.Features.Accessories.LEAudio.BroadcastAutoStartStopPosition;
+using Shared.Framework.MVVM;
 namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.LEAudioAccessoryViews
 {
 	/// <summary>

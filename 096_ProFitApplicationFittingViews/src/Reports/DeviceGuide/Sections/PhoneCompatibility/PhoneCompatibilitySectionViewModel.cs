@@ -50,7 +50,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.PhoneComp
             ConfigurationPanelViewModel configurationPanelViewModel,
             SlotBasedAccessoriesViewModel slotBasedAccessoriesViewModel,
             LEAudioAccessoriesViewModel leAudioAccessoriesViewModel,
-            Indicators.IndicatorsViewModel indicatorsViewModel)
+            FittingViews.Indicators.IndicatorsViewModel indicatorsViewModel)
             : base(context, configurationPanelViewModel, slotBasedAccessoriesViewModel, leAudioAccessoriesViewModel, indicatorsViewModel)
         {
             // The suffix is appended after the redirect parameters, so the link carries every
