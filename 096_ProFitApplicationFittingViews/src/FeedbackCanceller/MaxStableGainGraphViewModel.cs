@@ -3,10 +3,6 @@ using ProFit.Application.FittingViews;
 using ProFit.Application.FittingViews.FittingGraphs;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
-using ProFit.Framework.Components.Extensions;
-using ProFit.Framework.Components.Interfaces;
-using ProFit.Framework.Utils.AssertHelpers;
-using ProFit.Framework.Utils.ExceptionHelpers;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
 using System;
@@ -21,6 +17,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Directionality;
+using Shared.Framework.MVVM;
 
 
 namespace ProFit.Application.FittingViews.FeedbackCanceller

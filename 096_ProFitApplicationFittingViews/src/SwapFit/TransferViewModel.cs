@@ -5,9 +5,7 @@ using System.Windows.Input;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.HearingAid;
-using PRINOZO.VirtualFitting.StatelessServices;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingViews.Fitting;
 using ProFit.Application.FittingViews.SwapFit;
 using ProFit.Application.MVC;
 using ProFit.Framework.Communications.Exceptions;
@@ -36,13 +34,13 @@ namespace ProFit.Application.FittingViews.SwapFit
         private readonly Action<int, FittingSide> _updateProgress;
         private readonly ICommand _nextCommand;
         private readonly ICopyHelper _copyHelper;
-        private readonly FeatureCommandParameters.SwapFitWizardData _swapFitWizardData;
+        private readonly FittingLogicCore.FeatureCommandParameters.SwapFitWizardData _swapFitWizardData;
         private bool _atLeastOneInstrumentDisconnected;
         private string _aidsDisconnectedString;
         private bool _exceptionOccurredDuringTransfer;
 
         public TransferViewModel(
-            FeatureCommandParameters.SwapFitWizardData wizardData,
+            FittingLogicCore.FeatureCommandParameters.SwapFitWizardData wizardData,
             IFeatureCommandExecutor featureCommandExecutor,
             Action<int, FittingSide> updateProgress,
             ICommand nextCommand,

@@ -12,7 +12,6 @@ using Nito.AsyncEx;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Application.FittingLogicCore.SessionNotes;
-using ProFit.Application.FittingLogicCore.TestSessionLogic;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Controls.General.WPF;
@@ -21,7 +20,6 @@ using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.UserPreferencesLogicCore.PreferencesContainerLogic.ClientPreferences;
 using ProFit.Framework.Undo;
 using ProFit.Resources.GlobalResources;
 using ProFitStringEnums;
@@ -34,6 +32,7 @@ using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.Accessories.LEAudio;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using BroadcastAutoStartStopPosition = PRINOZO.VirtualFitting.Features.Accessories.LEAudio.BroadcastAutoStartStopPosition;
+using Shared.Framework.MVVM;
 namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.LEAudioAccessoryViews
 {
 	/// <summary>
