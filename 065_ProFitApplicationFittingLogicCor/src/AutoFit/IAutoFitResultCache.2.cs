@@ -10,7 +10,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
     /// Cache of AutoFit results kept per side. Reads go through GetSideInfo and writes through the
     /// SafeUpdate methods, so that every change raises SidesUpdated.
     /// </summary>
-    public partial interface IAutoFitResultCache
+    public interface IAutoFitResultCache
     {
         /// <summary>
         /// Event raised when any side of this cache is updated.
