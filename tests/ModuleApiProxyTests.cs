@@ -57,7 +57,8 @@ namespace ProFit.Tests.ModuleApiProxy
         }
     }
 
-    public class ModuleApiProxyTests : IClassFixture<ProxyFixture>
+    [Collection("OfficeSystems")]
+    public class ModuleApiProxyTests
     {
         private static ModuleApiLib Api => ModuleApiLib.Instance;
 

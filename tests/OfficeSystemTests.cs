@@ -20,7 +20,7 @@ namespace ProFit.Tests.OfficeSystem
     /// as sessions, the rules that group stored records into sessions, the record blobs, and the
     /// PatientBase data encryption and action-data compression.
     /// </summary>
-    [Collection("OfficeSystemLibrary")]
+    [Collection("OfficeSystems")]
     public class OfficeSystemTests
     {
         private static readonly DateTime FirstFit = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);

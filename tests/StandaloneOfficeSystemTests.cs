@@ -18,16 +18,13 @@ namespace ProFit.Tests.OfficeSystem
     /// library folder and read back when the root starts on that folder again, and an audiogram the
     /// audiogram module hands back in NOAH format 200 is kept and read back as the client's audiogram.
     /// </summary>
-    [Collection("OfficeSystemLibrary")]
+    [Collection("OfficeSystems")]
     public class StandaloneOfficeSystemTests
     {
         [Fact]
         public void PatientAndAudiogramAreStoredAndReadBack()
         {
-            // The library is one per process: the standalone one takes the place of any other for this test.
-            var libraryInstance = typeof(OfficeSystemLibrary).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
-            var earlierLibrary = libraryInstance.GetValue(null);
-            libraryInstance.SetValue(null, null);
+            using var singletons = new OfficeSystemSingletons();
             string folder = Directory.CreateTempSubdirectory("profit-standalone-").FullName;
             try
             {
@@ -52,13 +49,13 @@ namespace ProFit.Tests.OfficeSystem
             }
             finally
             {
-                libraryInstance.SetValue(null, earlierLibrary);
+                SARoot.DisposeCurrentInstance();
                 Directory.Delete(folder, true);
             }
         }
 
         /// <summary>A NOAH format 200 audio session holding one right air-conduction threshold (in tenths of a dB).</summary>
-        private static byte[] RightAirConduction(short frequency, short thresholdDb)
+        internal static byte[] RightAirConduction(short frequency, short thresholdDb)
         {
             var bytes = new byte[TAudioSession.SessionSize];
             var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
@@ -103,6 +100,30 @@ namespace ProFit.Tests.OfficeSystem
             public void NavigateToWelcome()
             {
             }
+        }
+    }
+
+    /// <summary>
+    /// The office-system root and library are one per process: a test of one office system puts its
+    /// own in their place and gives the earlier ones back when done.
+    /// </summary>
+    internal sealed class OfficeSystemSingletons : IDisposable
+    {
+        private static readonly FieldInfo Library = typeof(OfficeSystemLibrary).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly FieldInfo Root = typeof(OfficeSystemRoot).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+        private readonly object _library = Library.GetValue(null);
+        private readonly object _root = Root.GetValue(null);
+
+        public OfficeSystemSingletons()
+        {
+            Library.SetValue(null, null);
+            Root.SetValue(null, null);
+        }
+
+        public void Dispose()
+        {
+            Library.SetValue(null, _library);
+            Root.SetValue(null, _root);
         }
     }
 }

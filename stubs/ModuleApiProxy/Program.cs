@@ -20,6 +20,7 @@ var app = builder.Build();
 var actions = new ConcurrentDictionary<int, Action>();
 int lastActionId = 0;
 var patient = new Patient { Id = 1, FirstName = "Test", LastName = "Patient", CreateDate = DateTime.UtcNow.Date };
+var user = new User { Name = "Test User", Initials = "TU" };
 IResult NotFound(string message) => Results.Json(new { Message = message }, new System.Text.Json.JsonSerializerOptions(), statusCode: 404);
 
 var api = app.MapGroup("/api");
@@ -33,6 +34,7 @@ api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
 }));
 api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
 api.MapGet("/CurrentPatient", () => Results.Json(patient));
+api.MapGet("/User/CurrentUser", () => Results.Json(user));
 api.MapGet("/Actions", () => Results.Json(actions.Values.OrderBy(a => a.Id).ToList()));
 // The patient's sessions: the actions created on one day form a session, oldest first.
 api.MapGet("/Sessions", () => Results.Json(actions.Values.GroupBy(a => a.CreateDate.Date).OrderBy(g => g.Key)

@@ -1,0 +1,75 @@
+using MineDex.OfficeSystem.Standalone;
+using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Interface;
+using ProFit.OfficeSystem.Noah4;
+using ProFit.OfficeSystem.Noah4Zendavex;
+using ProFit.OfficeSystem.RawDataProvider;
+using ProFit.Tests.ModuleApiProxy;
+using ProFit.Tests.OfficeSystem;
+using Xunit;
+
+namespace ProFit.Tests.Noah4
+{
+    /// <summary>The office-system roots and libraries are one per process, and the module API library one per process.</summary>
+    [CollectionDefinition("OfficeSystems")]
+    public class OfficeSystemsCollection : ICollectionFixture<ProxyFixture>
+    {
+    }
+
+    /// <summary>
+    /// Job 7 on the Noah 4 office system: the module API the Noah 4 root creates (108's
+    /// Noah4ZendavexApi) on the module API proxy stand-in reads the current patient, and an audiogram
+    /// saved as a Noah 4 action is read back from the patient's sessions with its data.
+    /// </summary>
+    [Collection("OfficeSystems")]
+    public class Noah4OfficeSystemTests
+    {
+        [Fact]
+        public void PatientAndAudiogramAreStoredAndReadBackThroughTheProxy()
+        {
+            using var singletons = new OfficeSystemSingletons();
+            // The Noah 4 actions read the process's office-system root (its session-timestamp rule).
+            // Noah4Root can't stand on this host (its library reads the application paths through
+            // advapi32), so the standalone root stands in as that root.
+            Assert.NotNull(SARoot.Instance);
+            ManufacturerInfos.Instance.SetProFitManufacturerInfoByModuleID((int)ModuleIDEnum.ZenrovioFitting);
+            var api = new Noah4ZendavexApi(new CallbackHandler(), null, notification => { });
+            api.Connect(8);
+            try
+            {
+                Assert.Equal(("Test", "Patient"), (api.CurrentPatient.FirstName, api.CurrentPatient.LastName));
+
+                byte[] audiogramData = StandaloneOfficeSystemTests.RightAirConduction(1000, 35);
+                var sessionTimestamp = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+                var action = api.CreateNewAction(ItemRecordType.TestAud);
+                action.ActionGroup = sessionTimestamp;
+                action.Description = "audiogram";
+                action.DataType.Format = (short)OfficeSystemAudiogramFormat.HIMSA_FORMAT_200;
+                action.SetPublicData(audiogramData);
+                action.Save();
+
+                var sessions = api.CurrentPatient.Sessions;
+                var stored = Assert.Single(Enumerable.Range(0, sessions.Count)
+                    .SelectMany(i => { var actions = sessions.GetSession(i).Actions; return Enumerable.Range(0, actions.Count).Select(actions.GetAction); })
+                    .Where(a => a.DataType.Code == (short)ItemRecordType.TestAud));
+                try
+                {
+                    Assert.Equal(("audiogram", (short)200, sessionTimestamp), (stored.Description, stored.DataType.Format, stored.ActionGroup.ToUniversalTime()));
+                    var parser = new AudiogramParser();
+                    Assert.True(parser.SetBlob(OfficeSystemAudiogramFormat.HIMSA_FORMAT_200, stored.GetPublicData()));
+                    Assert.Equal(35, parser.GetTHRCurve(AudiogramSide.sideRight, ConductionEnum.AirConduction)[1000].Score);
+                }
+                finally
+                {
+                    stored.Delete();
+                }
+            }
+            finally
+            {
+                api.Disconnect();
+                api.Dispose();
+                SARoot.DisposeCurrentInstance();
+            }
+        }
+    }
+}
