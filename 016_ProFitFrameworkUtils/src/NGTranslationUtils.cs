@@ -408,8 +408,9 @@ namespace ProFit.Framework.Utils
         /// <param name="fitDepth">The fitting size of the configuration.</param>
         /// <returns>The marketed style name of the configuration.</returns>
         public static string GetMarketedStyleName(
-            IMarketedHearingAidConfiguration marketedHearingAidConfiguration,
+            this IMarketedHearingAidConfiguration marketedHearingAidConfiguration,
             FitDepth fitDepth)
+
         {
             var productResources = new ProductResources(NGDataUtils.RepositoryContainer);
             ProductResources.MarketedStyleParts marketedStyleParts = productResources.GetMarketedStyle(marketedHearingAidConfiguration, fitDepth);

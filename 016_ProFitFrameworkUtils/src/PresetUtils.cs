@@ -194,7 +194,7 @@ namespace ProFit.Framework.Utils
             return GetEnvironmentsFeature(vha)?.FeaturePresets[presetIndex];
         }
 
-        public static IAdjustment<EnvironmentName>? GetEnvironmentsAdjustment(IVirtualHearingAid vha, int presetIndex)
+        public static IAdjustment<EnvironmentName>? GetEnvironmentsAdjustment(this IVirtualHearingAid vha, int presetIndex)
         {
             return GetEnvironmentsFeaturePreset(vha, presetIndex)?.Environment;
         }
@@ -226,7 +226,8 @@ namespace ProFit.Framework.Utils
             return optPresetIndex.HasValue && IsDedicatedMusicPreset(vha, optPresetIndex.Value);
         }
 
-        public static bool IsDedicatedMusicPreset(IVirtualHearingAid vha, int presetIndex)
+        public static bool IsDedicatedMusicPreset(this IVirtualHearingAid vha, int presetIndex)
+
         {
             // Any failure while looking up the MECO preset for this index is treated as "not
             // dedicated music" instead of being passed to the caller.

@@ -156,5 +156,13 @@ namespace ProFit.Framework.Utils
 
 		// 065: the feedback canceller's name
 		FeedbackCanceller = FeedbackCancellerName,
+
+		// 096 (fitting views): names its sound classes and environment manager ask for; the next numbers
+		NoiseReductionPlus,
+		MidFrequencyManagement,
+		NoiseReductionTomahawk,
+		AFI,
+		EnvironmentManager,
 	}
+
 }

@@ -67,5 +67,14 @@ namespace ProFit.Resources.GlobalResources
         UIResourcesAccess = Resources,
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
+
+        // 096 (fitting views): the features its views ask for; the next numbers
+        HiDef = 42,
+        DacAttachments = 43,
+        MFASupport = 44,
+        MiniMicSupport = 45,
+        NuanceBodyWornStreamingAccessory = 46,
+        NuanceBodyWornBodyMicStreamingAccessory = 47,
+
     }
 }

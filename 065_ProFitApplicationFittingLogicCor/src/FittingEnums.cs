@@ -213,6 +213,12 @@ public enum FittingInstrumentSource
     OfflineFile = 6,
     SProgrammer = Live,
     Aid = Live,
+
+    // 096 (fitting views): sources its views test for and no file numbers: the next numbers
+    TabletBluetooth = 7,
+    RemoteFrom1130ForLua = 8,
+    External = 9,
+    OTC = 10,
 }
 
 /// <summary>
@@ -233,8 +239,13 @@ public enum CurveInputLevel
 
     Loud,
 
-    MaxOutput
+    MaxOutput,
+
+    // 096 (fitting views): the offset curves and the audio table's rows: the next numbers
+    Offset,
+    Audio,
 }
+
 
 /// <summary>
 /// Indicates which Audiogram will drive the calculation features.

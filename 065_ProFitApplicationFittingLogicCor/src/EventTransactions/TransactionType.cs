@@ -70,5 +70,20 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         // 042 Commands/Directors: names the commands and directors use
         ClearAutoRealEar = 0x10,
         AutoLooping = 0x20,
+
+        // 096 (fitting views): the transactions the view models open, whole like 052's
+        AdjustmentSequenceBinaural = All,
+        Binaural = All,
+        BinauralAdjustment = All,
+        BinauralChanging = All,
+        ChangeExperienceSettings = All,
+        CopyMovePreset = All,
+        EnvironmentAdjustment = All,
+        Explicit = All,
+        Fitting = All,
+        InitialConfigurationLegacyMoves = All,
+        MemoryLinking = All,
+        Program = All,
+        ResetDataLog = All,
     }
 }

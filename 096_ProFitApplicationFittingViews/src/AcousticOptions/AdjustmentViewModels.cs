@@ -199,7 +199,7 @@ public class AdjustmentViewModels : SupportedSideAdjustmentFittingViewModel
     // receiver type
     private AdjustmentInfo<RicReceiverType> GetReceiverType(IFittingInstrument fi)
         => CreateAdjustmentInfo(fi.ReceiverChangeSideManager.ReceiverTypeAdjustment, string.Empty,
-                                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.RICReceiver));
+                                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ReceiverType));
 
     private RicReceiverType GetRecommendedReceiverType(IAcousticOptionRecommendationService recommendationService) => recommendationService == null ? null : recommendationService.RecommendedRicReceiverType;
 

@@ -11,7 +11,7 @@ internal static class AdjustmentBindingUtilities
     /// Only disposes items of a collection; a non-enumerable object, even if disposable, is left
     /// alone.
     /// </summary>
-    public static void AttemptDisposeAll(object obj)
+    public static void AttemptDisposeAll(this object obj)
     {
         if (obj is IEnumerable collection)
         {
@@ -22,7 +22,7 @@ internal static class AdjustmentBindingUtilities
         }
     }
     
-    public static void AttemptDispose(object obj)
+    public static void AttemptDispose(this object obj)
     {
         (obj as IDisposable)?.Dispose();
     }

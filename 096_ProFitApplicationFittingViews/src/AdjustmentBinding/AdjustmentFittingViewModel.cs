@@ -646,7 +646,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         /// <summary>
         /// True when at least one supported instrument has the Fresh source.
         /// </summary>
-        public bool IsAnySideLiveFitting => SupportedInstruments.Any(fi => fi.Source == FittingInstrumentSource.Fresh);
+        public bool IsAnySideLiveFitting => SupportedInstruments.Any(fi => fi.Source == FittingInstrumentSource.Live);
 
         public bool IsCurrentSideConnectedWithLiveInstrument => SupportedInstruments.Any(fi => fi.CanCommunicateWithLiveInstrument);
 

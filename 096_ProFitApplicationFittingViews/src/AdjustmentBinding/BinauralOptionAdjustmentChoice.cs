@@ -139,7 +139,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         private void RefreshChoiceEnabled()
         {
             var enabled = false;
-            foreach (var side in SideHelper.BinauralSingleSideIterator)
+            foreach (Side side in SideHelper.BinauralSingleSideIterator)
             {
                 if (this._singleSideChoices[side] != null)
                 {

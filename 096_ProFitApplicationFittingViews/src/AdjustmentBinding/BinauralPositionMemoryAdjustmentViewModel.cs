@@ -127,17 +127,17 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                             ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.HAManufPositionADJIncrease)
                             : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.HAManufPositionADJDecrease);
                   
-            if (rightChange != AdjustmentChange.Unchanged)
+            if (rightChange != AdjustmentChange.NoChange)
             {
                 sideHelper.Add(FittingSide.Right);
-                desc = string.Format(CultureInfo.CurrentCulture, "{0} {1}", rightChange == AdjustmentChange.Positive ? positiveChangeStr : negativeChangeStr, RightAdjustment.ToolTipTextBase);
+                desc = string.Format(CultureInfo.CurrentCulture, "{0} {1}", rightChange == AdjustmentChange.Increase ? positiveChangeStr : negativeChangeStr, RightAdjustment.ToolTipTextBase);
             }
             // When both sides change, the left text replaces the right text, and desc describes
             // the left change only.
-            if (leftChange != AdjustmentChange.Unchanged)
+            if (leftChange != AdjustmentChange.NoChange)
             {
                 sideHelper.Add(FittingSide.Left);
-                desc = string.Format(CultureInfo.CurrentCulture, "{0} {1}", leftChange == AdjustmentChange.Positive ? positiveChangeStr : negativeChangeStr, LeftAdjustment.ToolTipTextBase);
+                desc = string.Format(CultureInfo.CurrentCulture, "{0} {1}", leftChange == AdjustmentChange.Increase ? positiveChangeStr : negativeChangeStr, LeftAdjustment.ToolTipTextBase);
             }
 
                 var currentViewModel = new Pair<ISessionNotesProvider>(_positionAdjustmentViewModels[Side.Left] as ISessionNotesProvider,
@@ -147,11 +147,11 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 // decrease when flipped.
                 if (FlipIncreaseDecreaseUndoText)
                 {
-                    adjustmentType = (rightChange == AdjustmentChange.Positive || leftChange == AdjustmentChange.Positive) ? UpDownSessionAdjustmentType.ItemDecreased : UpDownSessionAdjustmentType.ItemIncreased;
+                    adjustmentType = (rightChange == AdjustmentChange.Increase || leftChange == AdjustmentChange.Increase) ? UpDownSessionAdjustmentType.Decrement : UpDownSessionAdjustmentType.Increment;
                 }
                 else
                 {
-                    adjustmentType = (rightChange == AdjustmentChange.Positive || leftChange == AdjustmentChange.Positive) ? UpDownSessionAdjustmentType.ItemIncreased : UpDownSessionAdjustmentType.ItemDecreased;
+                    adjustmentType = (rightChange == AdjustmentChange.Increase || leftChange == AdjustmentChange.Increase) ? UpDownSessionAdjustmentType.Increment : UpDownSessionAdjustmentType.Decrement;
                 }
 
                 SessionNotesEventTransactionContextFactory.UpdateBinauralEventTransactionContext(

@@ -1,4 +1,5 @@
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingLogicCore.SessionNotes;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using System.Linq;
@@ -42,7 +43,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 _sessionNotesDetails, OptionAdjustments, position, side, undoText: undoText, undoSynchronizationIdOverride: adjustmentContextSyncId);
 
             // Force a parallel update, since session notes will tell us what ear to act upon
-            using (ParentMediator.CreateBinauralEventTransaction(ParentPosition, side, undoText: undoText, undoSynchronizationIdOverride: adjustmentContextSyncId))
+            using (ParentMediator.CreateBinauralEventTransaction(ParentPosition, side, undoTextOverride: undoText, undoSynchronizationIdOverride: adjustmentContextSyncId))
             {
                 // The parent option is set before the child, inside the same binaural transaction.
                 ParentMediator.SetSelected(side, ParentPosition);

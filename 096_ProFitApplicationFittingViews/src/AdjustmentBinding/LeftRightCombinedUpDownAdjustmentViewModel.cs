@@ -16,7 +16,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 	/// <summary>
 	/// ViewModel used to synchronize two adjustments. Used to combine the up/down adjustments on left and right sides
 	/// </summary>
-	public class LeftRightCombinedUpDownAdjustmentViewModel : IUpDownAdjustmentViewModel
+	public class LeftRightCombinedUpDownAdjustmentViewModel : IUpDownAdjustmentViewModel, IAdjustmentSequence
 	{
 		private string _undoText = string.Empty;
 		private readonly IEventTransactionManager _eventTransactionManager;
@@ -176,12 +176,12 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 				SideHelper sidesChanged = new SideHelper();
 				// When both sides change, the undo text from the last command is kept; a one-sided
 				// change takes the tooltip matching its direction instead.
-				if (rightChange != AdjustmentChange.None && leftChange != AdjustmentChange.None)
+				if (rightChange != AdjustmentChange.NoChange && leftChange != AdjustmentChange.NoChange)
 				{
 					sidesChanged.Add(FittingSide.Left);
 					sidesChanged.Add(FittingSide.Right);
 				}
-				else if (rightChange != AdjustmentChange.None)
+				else if (rightChange != AdjustmentChange.NoChange)
 				{
 					sidesChanged.Add(FittingSide.Right);
 					switch (rightChange)
@@ -197,7 +197,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 							break;
 					}
 				}
-				else if (leftChange != AdjustmentChange.None)
+				else if (leftChange != AdjustmentChange.NoChange)
 				{
 					sidesChanged.Add(FittingSide.Left);
 					switch (leftChange)

@@ -64,7 +64,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 {
                     // Unlike the bool mediator, this loop skips a null side instead of
                     // dereferencing it.
-                    foreach (var currentSide in SideHelper.BinauralSingleSideIterator)
+                    foreach (Side currentSide in SideHelper.BinauralSingleSideIterator)
                     {
                         var booleanAdjustment = BooleanAdjustments.GetValue(currentSide);
                         if (booleanAdjustment == null ||

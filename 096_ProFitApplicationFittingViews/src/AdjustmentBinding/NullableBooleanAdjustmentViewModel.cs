@@ -58,8 +58,8 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             }
 
             // This runs even when Mediator is null, so it throws in that case. Unlike the check
-            // above, it reads the preview state of FittingSide.OtherSide, not of Side.
-            var currentSideIsPreviewed = Mediator.IsPreviewed(FittingSide.OtherSide);
+            // above, it reads the preview state of the other side, not of Side.
+            var currentSideIsPreviewed = Mediator.IsPreviewed(Side.OtherSide());
 
             if (!currentSideIsPreviewed)
                 OnPropertyChanged("ToolTip");
@@ -108,7 +108,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             get
             {
                 if (_setIsSelectedCommand == null)
-                    _setIsSelectedCommand = new DelegateCommand<bool?>(DoWork: parameter => IsSelected = parameter);
+                    _setIsSelectedCommand = new DelegateCommand<bool?>(execute: parameter => IsSelected = parameter);
 
                 return _setIsSelectedCommand;
             }

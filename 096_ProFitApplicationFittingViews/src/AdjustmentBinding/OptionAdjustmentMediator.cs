@@ -233,9 +233,9 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 // ear missing it is always false.
                 if (OptionAdjustments.NonDefaultSide == FittingSide.Binaural)
                 {
-                    // Any logic other than OneSideIsAllowed requires both ears to hold the
+                    // Any logic other than OR requires both ears to hold the
                     // position.
-                    if (IsSelectedBinauralLogic != IsSelectedBinauralLogic.OneSideIsAllowed)
+                    if (IsSelectedBinauralLogic != IsSelectedBinauralLogic.OR)
                     {
                         return IsSelected(FittingSide.Right, position) && IsSelected(FittingSide.Left, position);
                     }

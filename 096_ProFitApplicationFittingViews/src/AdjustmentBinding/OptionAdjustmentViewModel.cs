@@ -148,7 +148,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             // A change in this ear's position list can change which choices the other ear may
             // show, so the other side is rebuilt with forced recreation.
-            _Mediator.RefreshAvailableChoices(FittingSide.OtherSide, true);
+            _Mediator.RefreshAvailableChoices(Side.OtherSide(), true);
         }
 
         protected virtual object GetIdFromIndex(int index)
@@ -310,7 +310,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 case ToolTipSource.UseBaseTooltipForAllChoices:
                     catTooltip = OptionAdjustment.GetCatTooltipForAdjustment();
                     break;
-                case ToolTipSource.UseTooltipForSpecificPosition:
+                case ToolTipSource.Default:
                 default:
                     if (OptionAdjustment is FittingAdjustmentBase<T> adjustment)
                         catTooltip = ((IAdjustment<T>)adjustment).GetCatTooltipForPosition(choice.Position);

@@ -35,15 +35,15 @@ public class PhoneSupportFilteredPresetOptionAdjustmentMediator : PhoneSupportPr
         if (presetAdjustment != null)
         {
             //See if we are to filter the position.
-            if (position.EnvironmentType == EnvironmentType.StreamingOffsetForPhoneSupport ||
-                position.EnvironmentType == EnvironmentType.PhoneOffsetForPhoneSupport)
+            if (position.EnvironmentType == EnvironmentType.ReceiveStreamingOffsets ||
+                position.EnvironmentType == EnvironmentType.TelephoneOffsets)
             {
                 // With different settings on the two ears, an offset choice stays visible only
                 // when it matches what this ear is already doing.
                 if (OptionAdjustments.NonDefaultSide == FittingSide.Binaural)
                 {
                     IAdjustment<EnvironmentName> otherEnvSetting = OptionAdjustments[side.OtherSide()];
-                    if (presetAdjustment.Position.EnvironmentType == EnvironmentType.StreamingOffsetForPhoneSupport)
+                    if (presetAdjustment.Position.EnvironmentType == EnvironmentType.ReceiveStreamingOffsets)
                     {
                         // A null preset index means no audio input preset can be read, so the
                         // stream mode stays null and the choice is hidden.
@@ -51,9 +51,9 @@ public class PhoneSupportFilteredPresetOptionAdjustmentMediator : PhoneSupportPr
                         PhoneStreamingMode? phoneStreamType = ((preset == null) ? null : PresetUtils.GetAudioInputFeaturePreset(FittingInstruments[side].VirtualHearingAid, preset.Value)?.Ear2EarPhoneStreamingMode?.Position);
                         // The streaming offset needs the other ear on the normal microphone offset
                         // and this preset in a receiver-microphone streaming mode.
-                        return otherEnvSetting.Position.EnvironmentType == EnvironmentType.MicNormalOffset && (phoneStreamType == PhoneStreamingMode.ReceiverMicrophoneOn || phoneStreamType == PhoneStreamingMode.ReceiverMicrophoneOff);
+                        return otherEnvSetting.Position.EnvironmentType == EnvironmentType.Mic && (phoneStreamType == PhoneStreamingMode.ReceiverMicrophoneOn || phoneStreamType == PhoneStreamingMode.ReceiverMicrophoneOff);
                     }
-                    return presetAdjustment.Position.EnvironmentType == EnvironmentType.PhoneOffsetForPhoneSupport;
+                    return presetAdjustment.Position.EnvironmentType == EnvironmentType.TelephoneOffsets;
                 }
                 // With both ears the same, an offset choice is shown only if it is already the
                 // selected one, so it is never offered as a new pick.

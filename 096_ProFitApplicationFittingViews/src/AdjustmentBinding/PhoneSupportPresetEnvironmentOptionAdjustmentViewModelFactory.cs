@@ -190,7 +190,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             NGIOptionAdjustmentViewModel<EnvironmentName> mergedChildAdjustment = null;
             var suboptionContext = new Pair<OptionAdjustmentViewModel<EnvironmentName>>();
             var childAdjustmentInfos = new Pair<AdjustmentInfo<EnvironmentName>>();
-            foreach (var singleSide in SideHelper.BinauralSingleSideIterator)
+            foreach (PRINOZO.Common.ComponentFramework.Data.Side singleSide in SideHelper.BinauralSingleSideIterator)
             {
                 // A side lacking this position, or whose choice has no option child, is skipped
                 // and leaves its slot empty.
@@ -213,7 +213,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 // Merged child choices are ordered by their position value, unlike the parent
                 // list, which uses the environment order.
                 mergedChildAdjustment = new BinauralOptionAdjustmentViewModel<EnvironmentName>(subOptionMediator, suboptionContext.Right,
-                    suboptionContext.Left,MergeChoices, (IEnumerable<NGIOptionAdjustmentChoice<EnvironmentName>> choices) => choices.OrderBy(choice => choice.Position));
+                    suboptionContext.Left,MergeChoices, (IEnumerable<NGIOptionAdjustmentChoice<EnvironmentName>> choices) => choices.OrderBy(choice => choice.Position), null);
             }
             else if (childAdjustmentInfos.SupportedSide.IsSingleSide())
             {

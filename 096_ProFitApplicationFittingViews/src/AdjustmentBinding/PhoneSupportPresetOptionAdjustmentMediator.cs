@@ -49,7 +49,7 @@ public class PhoneSupportPresetOptionAdjustmentMediator : PresetEnvironmentOptio
         // transaction is built for both sides.
         var initSide = (PhoneSupportSubMenu_PhoneOffsetSide is not null || PhoneSupportSubMenu_StreamTransmitterSide is not null) ? FittingSide.Binaural : side;
         IEventTransactionContext eventContext = SessionNotesEventTransactionContextFactory.CreateEventTransactionContext(
-            SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.Environment, ParentPresetIndexes.ViewFrom(initSide).FirstOrDefault().Value),
+            SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.EnvironmentChange, ParentPresetIndexes.ViewFrom(initSide).FirstOrDefault().Value),
             OptionAdjustments.ViewFrom(initSide),
             position,
             initSide,

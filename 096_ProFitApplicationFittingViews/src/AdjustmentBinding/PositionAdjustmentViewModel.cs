@@ -335,7 +335,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                     _initialLocalizedPositionString,
                     _initialNormalizedPositionString,
                     _initialPositionIndices,
-                    (rightChange == AdjustmentChange.Increment || leftChange == AdjustmentChange.Increment ?
+                    (rightChange == AdjustmentChange.Increase || leftChange == AdjustmentChange.Increase ?
                         UpDownSessionAdjustmentType.Up :
                         UpDownSessionAdjustmentType.Down),
                     Side.ToPrinozo(),
@@ -437,11 +437,11 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             if (valueAfterChange > valueBeforeChange)
             {
-                return AdjustmentChange.Increment;
+                return AdjustmentChange.Increase;
             }
             else if (valueAfterChange < valueBeforeChange)
             {
-                return AdjustmentChange.Decrement;
+                return AdjustmentChange.Decrease;
             }
             return AdjustmentChange.NoChange;
         }

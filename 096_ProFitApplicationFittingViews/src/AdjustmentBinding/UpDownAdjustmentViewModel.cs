@@ -50,8 +50,8 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         /// <summary>
         /// Used to determine how the verbs before the tooltip base are calculated.
         /// For instance, with FlipIncreaseDecreaseToolTipText being false:
-        /// <para><see cref="ToolTipTextType.Adjustment"/> = "Increase/Decrease X"</para>
-        /// <para><see cref="ToolTipTextType.Level"/> = one verb for both directions</para>
+        /// <para><see cref="ToolTipTextType.IncreaseDecrease"/> = "Increase/Decrease X"</para>
+        /// <para><see cref="ToolTipTextType.Adjust"/> = one verb for both directions</para>
         /// <para><see cref="ToolTipTextType.EnableDisable"/> = "Enable/Disable X"</para>
         /// </summary>
         private ToolTipTextType _toolTipTextType;
@@ -374,13 +374,13 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             switch (ToolTipTextType)
             {
-                case ToolTipTextType.Adjustment:
+                case ToolTipTextType.IncreaseDecrease:
                     // Flipping swaps the verbs, for controls where the increment button lowers the
                     // value.
                     return FlipIncreaseDecreaseToolTipText ? ProFitStringKeys.Increase : ProFitStringKeys.Decrease;
                 case ToolTipTextType.EnableDisable:
                     return FlipIncreaseDecreaseToolTipText ? ProFitStringKeys.Enable : ProFitStringKeys.Disable;
-                case ToolTipTextType.Level:
+                case ToolTipTextType.Adjust:
                 default:
                     return ProFitStringKeys.Adjust;
             }
@@ -393,11 +393,11 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             switch (ToolTipTextType)
             {
-                case ToolTipTextType.Adjustment:
+                case ToolTipTextType.IncreaseDecrease:
                     return FlipIncreaseDecreaseToolTipText ? ProFitStringKeys.Decrease : ProFitStringKeys.Increase;
                 case ToolTipTextType.EnableDisable:
                     return FlipIncreaseDecreaseToolTipText ? ProFitStringKeys.Disable : ProFitStringKeys.Enable;
-                case ToolTipTextType.Level:
+                case ToolTipTextType.Adjust:
                 default:
                     return ProFitStringKeys.Adjust;
             }
@@ -430,12 +430,11 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
             try
             {
                 string undoText = GetUndoText(rightChange, leftChange);
-                // Any increase on either side is recorded as Frequency. Otherwise the change is
-                // recorded as SingleBand.
+                // Any increase on either side is recorded as an increment, otherwise as a decrement.
                 SessionNotesEventTransactionContextFactory.UpdateMonauralEventTransactionContext(_transactionContext, this,
                     _initialLocalizedPositionString, _initialNormalizedPositionString, _initialPositionIndices, 
                     rightChange == AdjustmentChange.Increase || leftChange == AdjustmentChange.Increase ?
-                    UpDownSessionAdjustmentType.Frequency : UpDownSessionAdjustmentType.SingleBand, _side, undoText);
+                    UpDownSessionAdjustmentType.Increment : UpDownSessionAdjustmentType.Decrement, _side, undoText);
             }
             finally
             {

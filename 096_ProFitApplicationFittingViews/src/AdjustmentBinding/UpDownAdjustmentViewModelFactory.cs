@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Input;
 
 using PRINOZO.Common.Extensions;
+using PRINOZO.Common.Extensions.System;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
@@ -179,7 +180,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             // The increment or decrement tooltip becomes the transaction's description; the
             // null-conditional gives a null description if the view model is not yet assigned.
-            var tooltip = increment ? upDownAdjustmentViewModel?.IncrementCommand.ToolTip : upDownAdjustmentViewModel?.DecrementCommand.ToolTip;
+            var tooltip = (increment ? upDownAdjustmentViewModel?.IncrementCommand.ToolTip : upDownAdjustmentViewModel?.DecrementCommand.ToolTip) as string;
             // When graph updates are suppressed the change is logged as a monaural session-notes
             // event for this instrument's side; otherwise it becomes a plain undo step named by
             // the tooltip.

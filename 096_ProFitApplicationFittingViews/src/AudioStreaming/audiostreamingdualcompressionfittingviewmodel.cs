@@ -30,7 +30,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
         protected override IResponseSpectrums GetResponseSpectrums(IFittingInstrument fi)
         {
             IResponseSpectrums outputSpectrums;
-            if (fi.ModelAndTargetParameters.LevelUnit == LevelUnit.DecibelGain)
+            if (fi.ModelAndTargetParameters.LevelUnit == LevelUnit.Gain)
             {
                 outputSpectrums =
                     fi.GetModelCurves<ModelGainSpectrums>(MecoModelInputSource.AudioStreaming, false);

@@ -657,7 +657,7 @@ namespace ProFit.Application.FittingViews.AutoFit
                                                     {
                                                         case FeedbackCancellerInitializationState.Initialized:
                                                             return AutoFitCardLayout.FeedbackMeasured;
-                                                        case FeedbackCancellerInitializationState.Timeout:
+                                                        case FeedbackCancellerInitializationState.Failed:
                                                             return AutoFitCardLayout.FeedbackNotMeasured;
                                                         case FeedbackCancellerInitializationState.NotInitialized:
                                                             return AutoFitCardLayout.FbcNotInitialized;

@@ -40,7 +40,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
             IFittingInstrument instrument = GetACurrentFittingInstrument();
             if (instrument.VirtualHearingAid != null)
             {
-                FeatureName = FittingDataManager.GetWinningTranslatedSynonym(Synonyms.Feedback, false);
+                FeatureName = FittingDataManager.GetWinningTranslatedSynonym(Synonyms.FeedbackCancellerName, false);
                 IsSupported = BirthDateManager.IsFBCInitializationSupported &&
                               instrument.VirtualHearingAid.IsComponentSupported<IFeedbackCancellationFeature>(false);
             }
@@ -338,7 +338,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         {
             // Default when the feature is unsupported or the device lacks it, so no pending setup
             // is shown for such devices.
-            var fbcState = FeedbackCancellerInitializationState.Processed;
+            var fbcState = FeedbackCancellerInitializationState.Initialized;
             if (IsSupported)
             {
                 var fcFeature = fi.VirtualHearingAid?.GetComponent<IFeedbackCancellationFeature>();
@@ -351,18 +351,18 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         }
 
         /// <summary>
-        /// Any state other than Unprocessed and Processing, including values added later, shows the
+        /// Any state other than NotInitialized and Capturing, including values added later, shows the
         /// processed text.
         /// </summary>
         private string ConvertFBCStateToStatus(FeedbackCancellerInitializationState fbcState)
         {
 
-            if (fbcState == FeedbackCancellerInitializationState.Unprocessed)
+            if (fbcState == FeedbackCancellerInitializationState.NotInitialized)
             {
                 return UITranslator.GetString(ProFitStringKeys.gui_PP);
             }
             
-            if (fbcState == FeedbackCancellerInitializationState.Processing)
+            if (fbcState == FeedbackCancellerInitializationState.Capturing)
             {
                 return UITranslator.GetString(ProFitStringKeys.gui_I);
             }

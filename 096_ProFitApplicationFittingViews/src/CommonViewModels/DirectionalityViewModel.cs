@@ -115,7 +115,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
             SoundClassAdjustment = RefreshAdjustmentViewModel<DirectionalityMode>(SoundClassAdjustment, new VisibilityEnabledOptionAdjustmentViewModelFactory<DirectionalityMode>(),
                     new GetPresetAdjustment<DirectionalityMode>((fi, presetIndex) =>
                         CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IDirectionalityFeature>()?.FeaturePresets[presetIndex]?.DirectionalityMode, presetIndex,
-                            new AdjustmentUndoTextInfo(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.FormatAdjust_Gestures_PendingRecommendedSettings), _wtsp.GetWinningTranslatedSynonym(Synonyms.Directionality, false)), false, UndoTextTypeOption.IncreaseDecrease), true)));
+                            new AdjustmentUndoTextInfo(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.FormatAdjust_Gestures_PendingRecommendedSettings), _wtsp.GetWinningTranslatedSynonym(Synonyms.DirectionalSystemName, false)), false, UndoTextTypeOption.IncreaseDecrease), true)));
 
             // This runs after the adjustment is rebuilt, so overrides position against the new
             // instance.

@@ -99,7 +99,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                 DisplayName = useSecondaryNaming ? GetProductFamilyAndStyleWithSpecialNamingRequirements(fi.VirtualHearingAid, fi.MarketedHearingAidController.MarketedHearingAidConfigurationKey) : GetProductFamilyAndStyle(fi.VirtualHearingAid, fi.MarketedHearingAidController.MarketedHearingAidConfigurationKey),
                 SerialNumber = fi.SerialNumber,
                 FirmwareVersion = GetFirmwareVersion(fi),
-                InstrumentImage = fi.VirtualHearingAid.HearingAidConfiguration.HearingAidConfigurationId.GetStandardDeviceImage(fi.Side, fi.VirtualHearingAid.HearingAidConfiguration.HardwareParameterSetStyle),
+                InstrumentImage = ProductImageUtils.GetStandardDeviceImage(fi.VirtualHearingAid.HearingAidConfiguration.HearingAidConfigurationId, fi.Side, fi.VirtualHearingAid.HearingAidConfiguration.HardwareParameterSetStyle),
                 RicCableSize = fi.ReceiverChangeSideManager?.RicCableSize,
                 Side = side,
                 IsCros = fi.CrosDeviceType != CrosDeviceType.None,
@@ -132,7 +132,8 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                 DisplayName = useSecondaryNaming ? GetProductFamilyAndStyleWithSpecialNamingRequirements(vha, savedSessionHearingAidData.MarketedHearingAidController.MarketedHearingAidConfigurationKey) : GetProductFamilyAndStyle(vha, savedSessionHearingAidData.MarketedHearingAidController.MarketedHearingAidConfigurationKey),
                 SerialNumber = string.Empty,
                 FirmwareVersion = savedSessionHearingAidData.FirmwareVersion.GetDisplayString(true),
-                InstrumentImage = vha.HearingAidConfiguration.HearingAidConfigurationId.GetStandardDeviceImage((side == PFSide.Stereo ? PFSide.Right : side).ToPrinozo(), vha.HearingAidConfiguration.HardwareParameterSetStyle),
+                InstrumentImage = ProductImageUtils.GetStandardDeviceImage(vha.HearingAidConfiguration.HearingAidConfigurationId, (side == PFSide.Binaural ? PFSide.Right : side).ToPrinozo(), vha.HearingAidConfiguration.HardwareParameterSetStyle),
+
                 Side = side,
                 IsCros = vha.HearingAidConfiguration.CrosDeviceType != CrosDeviceType.None,
                 RicCableSize = savedSessionHearingAidData.RicCableSize,

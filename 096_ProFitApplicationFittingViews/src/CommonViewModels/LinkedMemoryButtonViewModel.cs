@@ -32,10 +32,10 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         private DelegateCommand _LinkMemoryCommand;
 
         /// <summary>
-        /// Stereo means both sides are explicitly enabled, so by default linking is applied to
+        /// Binaural means both sides are explicitly enabled, so by default linking is applied to
         /// every side the loop visits.
         /// </summary>
-        private FittingSide _linkingExplicitlyEnabledSide = FittingSide.Stereo;
+        private FittingSide _linkingExplicitlyEnabledSide = FittingSide.Binaural;
 
         #region Constructors
 

@@ -173,7 +173,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 
                 // Copies the runner's current values right after subscribing so a change made
                 // before subscription is not lost.
-                foreach (Side dormerex2Side in SideIncluded.GetSingleDormerex2SideIterator())
+                foreach (PRINOZO.Common.ComponentFramework.Data.Side dormerex2Side in SideIncluded.GetSingleDormerex2SideIterator())
                 {
                     SideInfo[dormerex2Side].State = ProcessRunner.Status[dormerex2Side];
                     SideInfo[dormerex2Side].Progress.Value = ProcessRunner.ProgressPercent[dormerex2Side];

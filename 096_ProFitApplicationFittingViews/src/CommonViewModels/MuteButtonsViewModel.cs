@@ -190,7 +190,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 
         bool IsAudiometerViewShown()
         {
-            return AppController.Instance.ActiveView.IsViewType(FittingViewType.TonalAudiometry);
+            return AppController.Instance.ActiveView.IsViewType(FittingViewType.Audiometer);
         }
         #endregion
     }

@@ -118,7 +118,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
             {
                 SessionNotesAdjustmentContext = new SessionNotesAdjustmentContext(
                     SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
-                        FittingLogicCore.SessionNotes.SessionNotesAdjustment.DataLogReset), fittingSidesToProcess)
+                        FittingLogicCore.SessionNotes.SessionNotesAdjustment.ResetDataLog), fittingSidesToProcess)
             };
             // All clears happen inside one binaural transaction, so a two-sided reset is recorded
             // as a single event.

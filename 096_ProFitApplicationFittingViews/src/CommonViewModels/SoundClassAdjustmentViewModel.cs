@@ -170,7 +170,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                         // than commit; the finally block still disposes it.
                         if (undoSide.Side == FittingSide.None)
                         {
-                            _transactionContext.UndoOperation = UndoOperation.UndoAndEnd;
+                            _transactionContext.UndoOperation = UndoOperation.Rollback;
                             return;
                         }
 

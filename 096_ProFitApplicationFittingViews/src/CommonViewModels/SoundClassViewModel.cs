@@ -220,7 +220,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                 return null;
             }
             var environmentsAdjustment = fi.VirtualHearingAid.GetEnvironmentsAdjustment(fi.CurrentPresetIndex);
-            return new PositionAdjustmentViewModel<int>(fi.VirtualHearingAid, side.ToFittingSide(), new AdjustmentInfo<int>(adj, labelText: string.Empty, AcousticAnalyzerAdjustmentHelpers.GetSessionNotesAdjustmentDetailsForClassType(this.ClassType, _wtsp, ParentViewModel.Instruments, CrosTransmitterSide, fi.CurrentPresetIndex)), adj.GetCatLabelForPosition(adj.Position), environmentsAdjustment);
+            return new PositionAdjustmentViewModel<int>(fi.VirtualHearingAid, side.ToFittingSide(), new AdjustmentInfo<int>(adj, undoText: string.Empty, AcousticAnalyzerAdjustmentHelpers.GetSessionNotesAdjustmentDetailsForClassType(this.ClassType, _wtsp, ParentViewModel.Instruments, CrosTransmitterSide, fi.CurrentPresetIndex)), adj.GetCatLabelForPosition(adj.Position), environmentsAdjustment);
         }
         #endregion
 

@@ -207,7 +207,7 @@ namespace ProFit.Application.FittingViews.Cros
             ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustmentDetails sessionNotesAdjustmentDetails =
                 ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustmentDetailsFactory
                                                                 .CreateSessionNotesAdjustmentDetails(
-                                                                    ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.CrosBicrosMode,
+                                                                    ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.CrosBiCrosMode,
                                                                     fi.CurrentPresetIndex);
 
             return CreateAdjustmentInfo(adjustment, undoTextInfo, sessionNotesAdjustmentDetails);
@@ -235,7 +235,7 @@ namespace ProFit.Application.FittingViews.Cros
                                                                                     UndoTextTypeOption.UseBaseText),
                                            sessionNotesAdjustmentDetails: ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustmentDetailsFactory
                                                                                                                               .CreateSessionNotesAdjustmentDetails(
-                                                                                                                                  ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.CrosBicrosBalance));
+                                                                                                                                  ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.BiCrosBalanceControl));
         }
 
         private IAdjustment<int> GetBalanceAdjustment(FittingSide side)

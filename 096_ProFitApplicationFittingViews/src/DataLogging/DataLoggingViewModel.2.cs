@@ -202,7 +202,7 @@ namespace ProFit.Application.FittingViews.DataLogging
                 this.GetDirectionalitySettings(Side.Left),
                 this.GetDirectionalitySettings(Side.Right),
                 null);
-            this.DirectionalSystemName = this.WinningTranslatedSynonymProvider.GetWinningTranslatedSynonym(Synonyms.Directionality);
+            this.DirectionalSystemName = this.WinningTranslatedSynonymProvider.GetWinningTranslatedSynonym(Synonyms.DirectionalSystemName);
 
             this._userVolumeData = new UserVolumeDataMapping(
                 this.CreateSingleSideVolumeControlData(Side.Left),
@@ -815,7 +815,7 @@ namespace ProFit.Application.FittingViews.DataLogging
             return CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IDataLogFeature>().IsDataLoggingEnabled,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.SP_SS_CV_AMMENUPS_EDITUNDO_DATALOGGING),
                     hasIncreaseDecreaseGroupText: false, undoTextType: UndoTextTypeOption.IncreaseDecrease),
-                    SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.DataLogEnableFlag));
+                    SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.DataLog));
         }
 
         public bool ShouldShowDataLogDisable

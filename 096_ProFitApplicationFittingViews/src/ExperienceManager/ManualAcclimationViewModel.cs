@@ -132,7 +132,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             return AdjustmentFittingViewModel.CreateAdjustmentInfo(
                 manualGainAcclimationFeature?.ExperienceLevel,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.LeftRightDotString), false, UndoTextTypeOption.UseBaseText),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ManualAcclimExperienceLevelChanged));
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PatientExperienceLevel));
         }
         #endregion AdjustmentViewModels
 

@@ -78,7 +78,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             }
             return CreateAdjustmentInfo(feature.FeaturePresets[presetIndex].MidFrequencyManagementEnabled,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.FBC_MENU_MID_FREQUENCY_MANAGEMENT), false, UndoTextTypeOption.UseBaseText),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FeedbackCanceller_MidFrequencyManagement, presetIndex),
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.MidFrequencyManagement, presetIndex),
                 UndoSyncId);
         }
 

@@ -188,7 +188,7 @@ namespace ProFit.Application.FittingViews.FineTuning
                 var lpAdjustmentContext = CreateAdjustmentViewModel(LeftFI, positionAdjuster, frequencyRange, nameofadjustment);
                 var rpAdjustmentContext = CreateAdjustmentViewModel(RightFI, positionAdjuster, frequencyRange, nameofadjustment);
 
-                var upDownContext = CreateBinauralAdjustmentViewModel(nameofadjustment, getUpDownAdjustment, frequencyRange.Index);
+                var upDownContext = CreateBinauralAdjustmentViewModel(nameofadjustment, getUpDownAdjustment, new[] { frequencyRange.Index });
 
                 // The undo text of increase and decrease is swapped for every advanced context.
                 var fineTuningContext = new FineTuningBinauralPositionAdjustmentViewModel(lpAdjustmentContext, rpAdjustmentContext, upDownContext, frequencyRange, adjustmentName, frequencyRange.Index) { FlipIncreaseDecreaseUndoText = true };
@@ -567,11 +567,11 @@ namespace ProFit.Application.FittingViews.FineTuning
                 || adjustmentGetter == _adjustmentSettings.GetAverageSoundsUpDownAdjustment
                 || adjustmentGetter == _adjustmentSettings.GetOpal2AllSoundsUpDownAdjustment)
             {
-                curveTypes.Add(CurveInputLevel.Medium);
+                curveTypes.Add(CurveInputLevel.Average);
             }
             if (adjustmentGetter == _adjustmentSettings.GetMaxOutputUpDownAdjustment)
             {
-                curveTypes.Add(CurveInputLevel.MPO);
+                curveTypes.Add(CurveInputLevel.MaxOutput);
             }
             return curveTypes;
         }
@@ -584,9 +584,9 @@ namespace ProFit.Application.FittingViews.FineTuning
                     return _adjustmentSettings.GetLoudSoundsUpDownAdjustment;
                 case CurveInputLevel.Soft:    
                     return _adjustmentSettings.GetSoftSoundsUpDownAdjustment;
-                case CurveInputLevel.MPO:    
+                case CurveInputLevel.MaxOutput:    
                     return _adjustmentSettings.GetMaxOutputUpDownAdjustment;
-                case CurveInputLevel.Medium: 
+                case CurveInputLevel.Average: 
                     return _adjustmentSettings.GetAverageSoundsUpDownAdjustment;
                 default:
                     // The mapping is only defined for the four curve levels; any other value
@@ -853,7 +853,7 @@ namespace ProFit.Application.FittingViews.FineTuning
                     case LevelUnit.Gain:
                         levelSp = fi.GetModelCurves<ModelGainSpectrums>(_getModelInputSource(), false);
                         break;
-                    case LevelUnit.Output:
+                    case LevelUnit.dBSPL:
                         levelSp = fi.GetModelCurves<ModelOutputSpectrums>(_getModelInputSource(), false);
                         break;
                     default:

@@ -8,8 +8,10 @@ namespace ProFit.Application.FittingViews.FineTuning
     /// <summary>
     /// Carries fine-tuning selection, hover and highlight cues between views of one adjustment.
     /// Adjustments are keyed by name string, and each call passes the side the cue was set from.
+    /// The fine-tuning panels' contract; it is the screen's mediator service under this name.
     /// </summary>
-    public interface IVisualCuesMediatorService
+    public interface IVisualCuesMediatorService : ProFit.Application.FittingViews.IVisualCuesMediatorService
+
     {
         /// <summary>
         /// Overload that also names the side whose symbols are shown and whether increase or

@@ -35,7 +35,7 @@ public class MecoFineTuningViewModel : FineTuningViewModel
 
 	[ImportingConstructor]
 	public MecoFineTuningViewModel(IVisualCuesMediatorService visualCuesMediatorService, IFittingViewModelContext context, INavigationServices navCommands)
-		: base(visualCuesMediatorService, context, new MecoFineTuningAdjustmentSettings(context), showDBValue: false)
+		: base(visualCuesMediatorService, context, new MecoFineTuningAdjustmentSettings(context), isStreaming: false)
 	{
 	}
 
@@ -106,7 +106,7 @@ public class MecoFineTuningViewModel : FineTuningViewModel
 		{
 			TrackData.TrackFineTuningModeToggle(showTable: true);
 			_hiddenUserPreferences.DefaultFineTuningForOpal2TablesVsSliders = false;
-			UserPreferencesManagerProxy.Manager.CommitPendingUpdates();
+			UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
 			ViewModelContext.NavigationServices.NavigateToFineTuningTables.Execute(null);
 			FireIntegratedNavigationPropertyChangedEvents();
 		});
@@ -122,7 +122,7 @@ public class MecoFineTuningViewModel : FineTuningViewModel
 		{
 			TrackData.TrackFineTuningModeToggle(showTable: false);
 			_hiddenUserPreferences.DefaultFineTuningForOpal2TablesVsSliders = true;
-			UserPreferencesManagerProxy.Manager.CommitPendingUpdates();
+			UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
 			ViewModelContext.NavigationServices.NavigateToFineTuningSliders.Execute(null);
 			FireIntegratedNavigationPropertyChangedEvents();
 		});

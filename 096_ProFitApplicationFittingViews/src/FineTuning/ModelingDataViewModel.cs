@@ -58,13 +58,27 @@ public class ModelingDataViewModel : PropertyChangedViewModel
 	{
 	}
 
-	public ModelingDataViewModel(GetUpDownAdjustmentByIndex adjustmentGetter, string text, string toolTip, bool isSelected, Color color, bool isLineShown, bool isDashed, ModelingDataViewModelSelectionRule selectionRule, bool isFirst, bool isLast)
+	/// <summary>
+	/// The fine-tuning panel's entries name no first or last place; drawStroke asks for the stroke the line already
+	/// draws, so nothing here reads it.
+	/// </summary>
+	public ModelingDataViewModel(GetUpDownAdjustmentByIndex adjustmentGetter, string text, string toolTip, bool isSelected, Color color, bool isLineShown, bool isDashed, ModelingDataViewModelSelectionRule selectionRule, bool isFirst = false, bool isLast = false, bool drawStroke = false)
 		: this(adjustmentGetter, text, toolTip, isSelected, new SolidColorBrush(color), isLineShown, isDashed, selectionRule, isFirst, isLast)
+	{
+	}
+
+	/// <summary>
+	/// The fine-tuning panel's striped entry: its dots are the stroke and it is shown as a line when visible. Nothing in
+	/// the program reads the MPO or tooltip-dot hints.
+	/// </summary>
+	public ModelingDataViewModel(GetUpDownAdjustmentByIndex adjustmentGetter, string text, string toolTip, bool visible, Brush dotFill, bool isSelected, bool isMpoType, ModelingDataViewModelSelectionRule selectionRule, bool toolTipShowDots)
+		: this(adjustmentGetter, text, toolTip, isSelected, dotFill, visible, isDashed: false, selectionRule, isFirst: false, isLast: false)
 	{
 	}
 
 	public ModelingDataViewModel(GetUpDownAdjustmentByIndex adjustmentGetter, string text, string toolTip, bool isSelected, Brush stroke, bool isLineShown, bool isDashed, ModelingDataViewModelSelectionRule selectionRule, bool isFirst, bool isLast)
 	{
+
 		AdjustmentGetter = adjustmentGetter;
 		Text = text;
 		ToolTip = toolTip;

@@ -115,7 +115,7 @@ namespace ProFit.Application.FittingViews.FineTuning
             // the current memory.
             var starNormalPresetIndex = _fittingInstrument.VirtualHearingAid.GetStarNormalPresetIndex();
             var environmentsAdjustment = _fittingInstrument.VirtualHearingAid.GetEnvironmentsAdjustment(starNormalPresetIndex);
-            return new UpDownAdjustmentViewModelFactory<int>().CreateUpDownAdjustmentViewModel(_fittingInstrument, loGainAdjustments, adjustmentName: string.Empty, null, environmentsAdjustment);
+            return new UpDownAdjustmentViewModelFactory<int>().CreateUpDownAdjustmentViewModel(_fittingInstrument, loGainAdjustments, toolTipBase: string.Empty, null, environmentsAdjustment);
         }
 
         public object UpDownAdjustmentContext
@@ -771,8 +771,8 @@ namespace ProFit.Application.FittingViews.FineTuning
                     return _volumeControlFeature.GetVolumeControlRangeString(
                         ProFitStringKeys.VC_RANGE_TITLE,
                         _reserveGainOptionAdjustmentViewModel?.AvailableChoices.FirstOrDefault(choice => choice.IsSelected).Position,
-                        attenVal,
-                        useSelectedAdjustments: false);
+                        attenVal);
+
                 }
             }
         }

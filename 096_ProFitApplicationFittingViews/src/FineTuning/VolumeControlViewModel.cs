@@ -83,8 +83,8 @@ namespace ProFit.Application.FittingViews.FineTuning
 
         private bool IsBluetoothToMobileDevice()
         {
-            return (LeftFI.VirtualHearingAid?.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothToMobileDevice) ?? false) ||
-                (RightFI.VirtualHearingAid?.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothToMobileDevice) ?? false);
+            return (LeftFI.VirtualHearingAid?.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile) ?? false) ||
+                (RightFI.VirtualHearingAid?.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile) ?? false);
         }
 
         private bool IsOtherSideVolumeControlEnabled(IFittingInstrument instrument)
@@ -318,7 +318,7 @@ namespace ProFit.Application.FittingViews.FineTuning
 
         private bool IsVolumeLinkedForTheOtherSide(Side thisSide)
         {
-            IUserControlsFeatureReader userControlsReader =
+            IUserControlsFeature userControlsReader =
                    Instruments[thisSide].VirtualHearingAid.GetComponent<IUserControlsFeature>();
             return userControlsReader.IsOtherSideE2EFunctionEnabled(UserControlOtherSideE2EFunction.Volume) ||
                    userControlsReader.IsUserControlEarToEarSet(UserControlFunctionType.VolumeControl);
@@ -528,7 +528,7 @@ namespace ProFit.Application.FittingViews.FineTuning
         {
             return CreateAdjustmentInfo(fi.VirtualHearingAid?.GetComponent<IVolumeControlFeature>().StepSize,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.undoChangeVolumeControlStepSize)),
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ChangeVolumeControlStepSize));
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.VolumeControlStepSize));
         }
 
         #region Properties
@@ -571,7 +571,7 @@ namespace ProFit.Application.FittingViews.FineTuning
 
         private void SetVolumeControlSupport(IVirtualHearingAid vha)
         {
-            IsRotaryVolumeControlAvailable = vha.HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.Rotary;
+            IsRotaryVolumeControlAvailable = vha.HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary;
             // Touch tone counts as available whenever the feature reports any enabled value, true
             // or false. Only a missing feature or a null value leaves it unavailable.
             IsTouchToneVolumeControlAvailable = vha.GetComponent<ITouchToneOnDemandFeature>()?.IsTouchToneOnDemandEnabled != null;

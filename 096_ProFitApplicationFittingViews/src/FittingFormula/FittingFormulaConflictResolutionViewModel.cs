@@ -311,7 +311,7 @@ namespace ProFit.Application.FittingViews.FittingFormulaConflict
                 var userPreferenceFacade = new TargetAccessUserPreferencesFacade();
                 userPreferenceFacade.IgnoreFittingFormulaConflictFlag = true;
                 userPreferenceFacade.IgnoreFittingFormulaConflictFlagUseDefault = useDefaultFlag;
-                UserPreferencesManagerProxy.Manager.CommitPendingUpdates();
+                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
             }
 
             var trackingData = new FittingFormulaConflictData()
@@ -347,7 +347,7 @@ namespace ProFit.Application.FittingViews.FittingFormulaConflict
                     this.GetInstrument(side).ModelAndTargetParameters.FittingFormula = _defaultFF;
                 }
                 // One best fit call covers all the conflicting sides together.
-                _bestfitter.DoBestFit(ConflictSide);
+                _bestfitter.DoBestFit(ConflictSide, ConflictSide == FittingSide.Binaural ? BestFitMode.BestFitAll : BestFitMode.BestFitSingle);
             }
 
             foreach (var side in _fittingConfigurations.NonDefaultSide.GetSingleDormerex2SideIterator())

@@ -352,7 +352,8 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
                 new FrequencyRangeGroup(UITranslator.GetString(ProFitStringKeys.Adjustment_Control_Candence_Range_Mid), separateGroups[FrequencyRangeGroupType.MidFrequency]),
                 new FrequencyRangeGroup(UITranslator.GetString(ProFitStringKeys.Adjustment_Control_Candence_Range_High), separateGroups[FrequencyRangeGroupType.HighFrequency]),
                 new FrequencyRangeGroup(UITranslator.GetString(ProFitStringKeys.Adjustment_Control_Candence_Range_Ultra_High), separateGroups[FrequencyRangeGroupType.UltraHighFrequency]),
-            });
+            }.ToArray());
+
         }
 
         /// <summary>

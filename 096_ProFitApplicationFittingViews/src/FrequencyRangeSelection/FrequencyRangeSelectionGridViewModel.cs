@@ -73,6 +73,17 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         public object ModelingGridFooterDataContext { get; private set; }
 
         /// <summary>
+        /// Whether the advanced part of the grid is shown; the fine-tuning panel refreshes its selections when it changes.
+        /// </summary>
+        public bool IsAdvancedViewExpanded
+        {
+            get { return _isAdvancedViewExpanded; }
+            set { SetProperty(ref _isAdvancedViewExpanded, value); }
+        }
+        private bool _isAdvancedViewExpanded;
+
+
+        /// <summary>
         /// Raises PropertyChanged only when a different collection instance is assigned.
         /// </summary>
         public IEnumerable<TextAndToolTip> ModelingLabels {

@@ -89,7 +89,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 					UndoTextTypeOption.IncreaseDecrease);
 
 				//Tell session notes to note the gain changed
-				SessionNotesAdjustmentDetails sessionNoteDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyTranslationGain,
+				SessionNotesAdjustmentDetails sessionNoteDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLoweringGain,
 					fittingInstrument.CurrentPresetIndex);
 
 				// Undo text and session-note details travel with the adjustment, so each change
@@ -181,7 +181,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 				                                                                 UndoTextTypeOption.IncreaseDecrease);
 
 				//Tell session notes to note the gain changed
-				SessionNotesAdjustmentDetails sessionNoteDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyTranslationGain, presetIndex);
+				SessionNotesAdjustmentDetails sessionNoteDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLoweringGain, presetIndex);
 				AdjustmentInfo<int> adjustmentInfo = new AdjustmentInfo<int>(gainAdjustment, presetIndex, undoTextInfo, sessionNoteDetails, true);
 
 				//Tell the factory to create a transactional VM

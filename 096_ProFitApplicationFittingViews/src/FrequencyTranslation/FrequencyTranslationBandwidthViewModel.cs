@@ -60,7 +60,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 				if (leftAdjustment != null)
 				{
 					var presetEnvironmentAdjustment = PresetUtils.GetEnvironmentsAdjustment(leftVHA, presetIndex);
-					var leftAdjustmentInfo = new AdjustmentInfo<int>(leftAdjustment, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FTBandwidth, presetIndex));
+					var leftAdjustmentInfo = new AdjustmentInfo<int>(leftAdjustment, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLoweringBandwidth, presetIndex));
 					leftAdj = new PositionAdjustmentViewModel<int>(leftVHA, FittingSide.Left,
 																	leftAdjustmentInfo,
 																	UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ADJ_FTBandwidth),
@@ -79,7 +79,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 				if (rightAdjustment != null)
 				{
 					var presetEnvironmentAdjustment = PresetUtils.GetEnvironmentsAdjustment(rightVHA, presetIndex);
-					var rightAdjustmentInfo = new AdjustmentInfo<int>(rightAdjustment, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FTBandwidth, presetIndex));
+					var rightAdjustmentInfo = new AdjustmentInfo<int>(rightAdjustment, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLoweringBandwidth, presetIndex));
 					rightAdj = new PositionAdjustmentViewModel<int>(rightVHA, FittingSide.Right,
 																	rightAdjustmentInfo,
 																	UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ADJ_FTBandwidth),
@@ -400,7 +400,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 
 						// Any upward change is logged as HigherPosition; no change at all is
 						// logged as LowerPosition.
-						SessionNotesEventTransactionContextFactory.UpdateBinauralEventTransactionContext(_transactionContext, sessionNotesProviders, _initialLocalizedPositionStrings, _initialNormalizedPositionStrings, _initialPositionIndices, (indexDiffR > 0.0d || indexDiffL > 0.0d) ? UpDownSessionAdjustmentType.HigherPosition : UpDownSessionAdjustmentType.LowerPosition, affectedSides, eventDescription);
+						SessionNotesEventTransactionContextFactory.UpdateBinauralEventTransactionContext(_transactionContext, sessionNotesProviders, _initialLocalizedPositionStrings, _initialNormalizedPositionStrings, _initialPositionIndices, (indexDiffR > 0.0d || indexDiffL > 0.0d) ? UpDownSessionAdjustmentType.Up : UpDownSessionAdjustmentType.Down, affectedSides, eventDescription);
 					}
 					finally
 					{

@@ -178,7 +178,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
                     new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.UFFrequencyTranslation),
                                             false,
                                             UndoTextTypeOption.EnableDisable),
-                    SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyTranslation, fi.CurrentPresetIndex), true);
+                    SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLowering, fi.CurrentPresetIndex), true);
             }
             else
             {

@@ -110,7 +110,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
             if (this.VoiceIQFeatureAdjustment != null && SupportsFittingFeature(FittingFeatures.VoiceIQ))
             {
                 this.AdaptiveFeatures.Add(new AdaptiveFeature(this.VoiceIQFeatureAdjustment,
-                                                              GetSynonymFromFittingDataManager(Synonyms.VoiceIQ),
+                                                              GetSynonymFromFittingDataManager(Synonyms.VoiceIQLabel),
                                                               "VoiceIQ", UITranslator.GetString(ProFitStringKeys.FittingVoiceIqToolTip)));
             }
 
@@ -373,7 +373,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                                .FeaturePresets[fi.CurrentPresetIndex].FeedbackCancellationMode, fi.CurrentPresetIndex,
                 new AdjustmentUndoTextInfo(
                     string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.MuteAndSwitchRestoreChangesInCompositionUndoText),
-                        this._wtsp.GetWinningTranslatedSynonym(Synonyms.FeedbackCancellation,false)), false, UndoTextTypeOption.IncreaseDecrease));
+                        this._wtsp.GetWinningTranslatedSynonym(Synonyms.FeedbackCancellerName,false)), false, UndoTextTypeOption.IncreaseDecrease));
         }
 
         private BinauralOptionAdjustmentCompositeViewModel _transientNoiseReductionFeatureAdjustment;

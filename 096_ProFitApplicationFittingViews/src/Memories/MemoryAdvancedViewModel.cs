@@ -366,14 +366,14 @@ namespace ProFit.Application.FittingViews.Memories
         {
             return AdjustmentFittingViewModel.CreateAdjustmentInfo(fi.VirtualHearingAid?.GetComponent<IPresetEnabledFeature>().IsPresetFourInRotation,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.MEMORY_ADVANCED_INCLUDE_LAST_MEMORY_IN_ROTATION_UNDO_TEXT)),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.SessionNotesIncludeMemoryFourInRotation));
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.IncludeProgramFourInRotation));
         }
 
         private AdjustmentInfo<bool> GetIncludeCustomMemoryInRotationAdjustment(IFittingInstrument fi)
         {
             return AdjustmentFittingViewModel.CreateAdjustmentInfo(fi.VirtualHearingAid?.GetComponent<IPresetEnabledFeature>().IsCustomPresetInRotation,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.MEMORY_ADVANCED_INCLUDE_CUSTOM_MEMORY_IN_ROTATION_UNDO_TEXT)),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.SessionNotesIncludeCustomMemoryInRotation));
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.IncludeCustomProgramInRotation));
         }
 
         #endregion

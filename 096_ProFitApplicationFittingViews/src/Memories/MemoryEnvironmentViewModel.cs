@@ -458,7 +458,7 @@ namespace ProFit.Application.FittingViews.Memories
                     PresetIndex,
                     UITranslator.GetString(TextDisplayStringConstants.TELECOIL_MIC_ATTENUATIONS_UNDO_TXT),
                     SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
-                        ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.TelecoilAndMicrophoneAttenuation,
+                        ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.MicAttenuation,
                         PresetIndex),
                     true);
         }
@@ -488,7 +488,7 @@ namespace ProFit.Application.FittingViews.Memories
                     PresetIndex,
                     UITranslator.GetString(TextDisplayStringConstants.TELECOIL_MIC_ATTENUATIONS_UNDO_TXT),
                     SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
-                        ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.TelecoilAndMicrophoneAttenuation,
+                        ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.MicAttenuation,
                         PresetIndex),
                     true);
         }

@@ -397,7 +397,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.PhoneEqualizerAdjustment,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PhoneEqualizerSetting));
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PhoneEqualizer));
         }
 
         private AdjustmentInfo<AccessoryEqualizerPosition> GetApplePhoneCallStreamingEqualizerAdjustment(IFittingInstrument fi)
@@ -405,7 +405,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.ApplePhoneCallStreamingEqualizerAdjustment,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
-                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ApplePhoneCallStreamingEqualizerSetting));
+                SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ApplePhoneCallStreamingEqualizer));
         }
 
         private AdjustmentInfo<MicrophoneLevel> GetPhoneStreamingHearingAidMicAttenuationAdjustment(IFittingInstrument fi)

@@ -38,7 +38,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding.AdjustmentFactories
         {
             // The last argument is passed as a null function, so only _applyChangesBinaurally
             // decides binaural application.
-            return new OptionAdjustmentMediator<T>(_applyChangesBinaurally, mediatedAdjustmentInfos, eventTransactionManager, default(Func<bool>))
+            return new OptionAdjustmentMediator<T>(_applyChangesBinaurally, mediatedAdjustmentInfos, eventTransactionManager, default(CancelPositionChangeFunc<T>))
             {
                 IsSelectedBinauralLogic = IsSelectedBinauralLogic.OR
             };

@@ -122,7 +122,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding.AdjustmentMediators
             // Reset for each call. The per-side tasks fill this in as their device commands
             // succeed.
             _bleBondsCleared = new Pair<bool>();
-            bool isLiveFitting = _fittingDataManager.Instruments.Any(x => x.Source == FittingInstrumentSource.RealInstrument);
+            bool isLiveFitting = _fittingDataManager.Instruments.Any(x => x.Source == FittingInstrumentSource.Live);
             try
             {
                 if (isLiveFitting)

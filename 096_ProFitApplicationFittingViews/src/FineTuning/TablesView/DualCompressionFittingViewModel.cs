@@ -486,7 +486,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
             // A lasso that starts on the MPO row, a CR row or a channel header is never treated as
             // spanning several levels.
             if (_inputLevelOfCurrentLasso == CurveInputLevel.MaxOutput
-                || _inputLevelOfCurrentLasso == CurveInputLevel.Undefined)
+                || _inputLevelOfCurrentLasso == CurveInputLevel.None)
             {
                 return false;
             }
@@ -499,7 +499,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
                 // not count as a second level. Only reaching another gain row does.
                 if (_inputLevelOfCurrentLasso != cil
                     && cil != CurveInputLevel.MaxOutput
-                    && cil != CurveInputLevel.Undefined)
+                    && cil != CurveInputLevel.None)
                 {
                     return true;
                 }
@@ -688,7 +688,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
 
             if (dataContext is Channel || dataContext is ChannelGroup)
             {
-                return CurveInputLevel.Undefined;
+                return CurveInputLevel.None;
             }
 
             throw new InvalidOperationException("GetInputLevelOfSelectableElement() error: Unknown data context");
@@ -965,19 +965,19 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView {
             if (!isDedicatedMusic)
             {
                 // Create LOUD_CR_2 row
-                cellModels = CreateCompressionRatioCellModelsForMemory(mecoProductChannels, CurveInputLevel.Undefined);
-                // The CR rows carry CurveInputLevel.Undefined rather than a level of their own.
+                cellModels = CreateCompressionRatioCellModelsForMemory(mecoProductChannels, CurveInputLevel.None);
+                // The CR rows carry CurveInputLevel.None rather than a level of their own.
                 // They are told apart only by the two flags, and lasso logic treats Undefined as
                 // "no row".
-                inputLevelModels.Add(new InputLevelModel(CurveInputLevel.Undefined, cellModels, true, false));
+                inputLevelModels.Add(new InputLevelModel(CurveInputLevel.None, cellModels, true, false));
 
                 // Create AVERAGE row
                 cellModels = CreateCellModels(mecoProductChannels, CurveInputLevel.Average);
                 inputLevelModels.Add(new InputLevelModel(CurveInputLevel.Average, cellModels, false, false));
 
                 // Create AVERAGE_CR_1 row
-                cellModels = CreateCompressionRatioCellModelsForMemory(mecoProductChannels, CurveInputLevel.Undefined);
-                inputLevelModels.Add(new InputLevelModel(CurveInputLevel.Undefined, cellModels, false, true));
+                cellModels = CreateCompressionRatioCellModelsForMemory(mecoProductChannels, CurveInputLevel.None);
+                inputLevelModels.Add(new InputLevelModel(CurveInputLevel.None, cellModels, false, true));
             }
 
             // Create SOFT row

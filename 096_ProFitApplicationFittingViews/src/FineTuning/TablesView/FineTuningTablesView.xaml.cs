@@ -293,13 +293,13 @@ public partial class FineTuningTablesView
         var tablesVM = (FineTuningTablesViewModel) DataContext;
         tablesVM.FineTuningSelectionManager.HoverSelectionChangesOnlyFlag = true;
         var vm = (DualCompressionFittingViewModel) ( sender as FrameworkElement ).DataContext;
-        vm.HoverSelectAllCellsOnRow( CurveInputLevel.MaximumPowerOutput, true );
+        vm.HoverSelectAllCellsOnRow( CurveInputLevel.MaxOutput, true );
     }
 
     private void MaxOutputButton_MouseLeave( object sender, MouseEventArgs e )
     {
         var vm = (DualCompressionFittingViewModel) ( sender as FrameworkElement ).DataContext;
-        vm.HoverSelectAllCellsOnRow( CurveInputLevel.MaximumPowerOutput, false );
+        vm.HoverSelectAllCellsOnRow( CurveInputLevel.MaxOutput, false );
     }
 
     /// <summary>

@@ -300,7 +300,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                     _visualCuesMediatorService?.SetSelectedAdjustmentIndices(
                         name,
                         SupportedSide,
-                        FittingSide.LR,
+                        FittingSide.Binaural,
                         emptyIndicesList,
                         false, false);
                 }
@@ -352,7 +352,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                     _visualCuesMediatorService?.SetSelectedAdjustmentIndices(
                         kvp.Key,
                         SupportedSide,
-                        FittingSide.LR,
+                        FittingSide.Binaural,
                         new List<int> { newSelectedIndex },
                         true,
                         true);
@@ -728,7 +728,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
 
                 // Collapsed state is reset on every rebuild, with one flag per group of groups, so
                 // collapse choices do not survive a memory type change.
-                bool defaultCollapsed = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.HiDef) && (((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.FineTune_VomSlidersSimple) || ((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.FineTune_VomSlidersSimpleMusic));
+                bool defaultCollapsed = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.HiDef) && (((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.FineTuning) || ((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.MusicFineTuning));
 
                 GogsCollapsed = new List<bool>();
                 for (int i = 0; i < FineTuningSelectionManager.GroupsPerGog.Count; ++i)
@@ -970,7 +970,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                     _visualCuesMediatorService?.SetSelectedAdjustmentIndices(
                         kvp.Key,
                         fittingSide,
-                        FittingSide.LR,
+                        FittingSide.Binaural,
                         previewableCommand.IsCommandPreviewed ? kvp.Value : emptyList,
                         calledFromUpDownButton ? isDown : false,
                         calledFromUpDownButton ? !isDown : false);
@@ -981,7 +981,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                     _visualCuesMediatorService?.SetHoveredAdjustmentIndices(
                         kvp.Key,
                         fittingSide,
-                        FittingSide.LR,
+                        FittingSide.Binaural,
                         previewableCommand.IsCommandPreviewed ? kvp.Value : emptyList);
                 }
                 foreach (var kvp in weakSelectedIndices)
@@ -989,7 +989,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                     _visualCuesMediatorService?.SetWeakSelectedAdjustmentIndices(
                         kvp.Key,
                         fittingSide,
-                        FittingSide.LR,
+                        FittingSide.Binaural,
                         kvp.Value);
                 }
 

@@ -29,7 +29,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
 		{
 			// In dB SPL mode the table shows output spectra; in every other level unit it shows
 			// gain spectra.
-			return fi.ModelAndTargetParameters.LevelUnit == PRINOZO.VirtualFitting.ComponentFramework.Data.LevelUnit.DecibelSPL ?
+			return fi.ModelAndTargetParameters.LevelUnit == PRINOZO.VirtualFitting.ComponentFramework.Data.LevelUnit.dBSPL ?
 				fi.GetModelCurves<FittingLogicCore.ModelOutputSpectrums>(fi.CurrentPresetIndex.ToMecoModelInputSource(), false) :
 				fi.GetModelCurves<FittingLogicCore.ModelGainSpectrums>(fi.CurrentPresetIndex.ToMecoModelInputSource(), false);
 		}

@@ -347,7 +347,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                             adj.PositionMap.AnyPositionItemChanged += OnAnyChildPositionItemChanged;
                             selectedChannelIndices.Add(channelIndex);
                             curveInputs.Add(CurveInputLevel.Soft);
-                            curveInputs.Add(CurveInputLevel.Moderate);
+                            curveInputs.Add(CurveInputLevel.Average);
                             curveInputs.Add(CurveInputLevel.Loud);
                         }
                     }
@@ -381,13 +381,13 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                                             curveInputs.Add(CurveInputLevel.Soft);
                                             break;
                                         }
-                                    case CurveInputLevel.Moderate:
+                                    case CurveInputLevel.Average:
                                         {
                                             var adj = controls.UnconstrainedGainModerate[channelIndex];
                                             _selectedAdjustments.Add(adj);
                                             adj.PositionChanged += OnPositionChanged;
                                             adj.PositionMap.AnyPositionItemChanged += OnAnyChildPositionItemChanged;
-                                            curveInputs.Add(CurveInputLevel.Moderate);
+                                            curveInputs.Add(CurveInputLevel.Average);
                                             break;
                                         }
                                     // Other input levels have no gain control here and are
@@ -407,7 +407,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
                             adj.PositionChanged += OnPositionChanged;
                             adj.PositionMap.AnyPositionItemChanged += OnAnyChildPositionItemChanged;
                             selectedChannelIndices.Add(channelIndex);
-                            curveInputs.Add(CurveInputLevel.Mpo);
+                            curveInputs.Add(CurveInputLevel.MaxOutput);
                         }
                     }
                 }

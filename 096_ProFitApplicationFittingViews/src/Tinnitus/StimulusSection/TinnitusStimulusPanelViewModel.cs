@@ -613,7 +613,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this._tinnitusFeatures[fi.Side]?.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex]?.RateOfStimulusModulation,
 				this.CurrentMemoryIndexProvider.CurrentMemoryIndex,
 				new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.TINNITUS_MODULATION_LABEL_TEXT)),
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusModulationRate, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusStimulusModulationRate, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
 				allowBinauralEditing: true);
 		}
 		#endregion
@@ -634,7 +634,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this._tinnitusFeatures[fi.Side]?.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex]?.IsMicrophoneMuted,
 				this.CurrentMemoryIndexProvider.CurrentMemoryIndex,
 				GetUndoText,
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusMuteMic, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusMicrophone, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
 				allowBinauralEditing: true);
 
 			string GetUndoText(bool newPosition, bool oldPosition)

@@ -287,7 +287,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
             // result leaves that side with no up/down adjustment, which is how the buttons
             // disappear while the stimulus is off.
             return fi.VirtualHearingAid?.GetComponent<ITinnitusFeature>().FeaturePresets[fi.CurrentPresetIndex]?.IsStimulusEnabled() == true
-                ? CreateAdjustmentInfo(new TinnitusTablesMultiUpDownAdjustment(TinnitusSelectionManager, fi), fi.CurrentPresetIndex, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusTablesUpdownAdjustment, fi.CurrentPresetIndex))
+                ? CreateAdjustmentInfo(new TinnitusTablesMultiUpDownAdjustment(TinnitusSelectionManager, fi), fi.CurrentPresetIndex, string.Empty, SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusFineTuning, fi.CurrentPresetIndex))
                 : null;
         }
 

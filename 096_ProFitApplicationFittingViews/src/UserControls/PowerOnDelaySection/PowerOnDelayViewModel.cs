@@ -52,7 +52,7 @@ namespace ProFit.Application.FittingViews.UserControls.PowerOnDelaySection
     {
       return CreateAdjustmentInfo(fi.VirtualHearingAid?.GetComponent<IPowerManagementFeature>()?.PowerOnDelay,
                                   new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.TextPowerOnDelayChangedUndoEntry)),
-                                  SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PowerOnDelaySection));
+                                  SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PowerOnDelay));
     }
   }
 }

@@ -164,7 +164,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.AdditionalConfi
                                         new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.AdjustmentName_ResetVolumeAtProgramChange_UndoText),
                                                                    false,
                                                                    UndoTextTypeOption.EnableDisable),
-                                        SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.IsResetVolumeOnPresetChangeEnabled));
+                                        SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ResetLevelsOnProgramChange));
         }
 
         private AdjustmentInfo<bool> GetAdaptiveTuningModeAdjustment(IFittingInstrument fi)

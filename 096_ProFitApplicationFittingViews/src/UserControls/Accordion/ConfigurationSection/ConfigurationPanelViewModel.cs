@@ -173,9 +173,9 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                         new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.DORMEREXWeb_ConfigurationPage_TouchTone_EnableToolTip), false, UndoTextTypeOption.UseBaseText),
                         fitting.VirtualHearingAid?.GetComponent<IUserControlsFeature>() != null ? SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(fitting.VirtualHearingAid.GetComponent<IUserControlsFeature>().SupportedT2RemoteType switch
                         {
-                            T2RemoteControlType.DualToneMultifrequency => SessionNotesAdjustment.TouchTone,
-                            T2RemoteControlType.HighFrequencyToneDetectorRemote => SessionNotesAdjustment.TouchToneHighFrequency,
-                            _ => SessionNotesAdjustment.TouchTone,
+                            T2RemoteControlType.DualToneMultifrequency => SessionNotesAdjustment.DTMFTouchToneRemoteControlEnable,
+                            T2RemoteControlType.HighFrequencyToneDetectorRemote => SessionNotesAdjustment.HFTDTouchToneRemoteControlEnable,
+                            _ => SessionNotesAdjustment.DTMFTouchToneRemoteControlEnable,
                         }) : null
                     ));
 
@@ -214,7 +214,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                     fi =>
                         CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IUserControlsFeature>().TapSensitivity,
                                               new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.DORMEREXProgram_Configuration_AdditionalInfo), false, UndoTextTypeOption.IncreaseDecrease),
-                                              SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TapSensitivity))
+                                              SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.DoubleTapSensitivity))
                 );
         }
 

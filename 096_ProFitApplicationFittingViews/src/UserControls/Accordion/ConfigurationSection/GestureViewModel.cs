@@ -127,7 +127,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
             _gestureSessionNotesDetails.SubType = hashCode;
 
             _gestureE2ESessionNotesDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
-                SessionNotesAdjustment.GestureEarToEar,
+                SessionNotesAdjustment.GestureE2E,
                 localizedAndNormalizedE2EGuestureString);
             _gestureE2ESessionNotesDetails.SubType = hashCode;
 
