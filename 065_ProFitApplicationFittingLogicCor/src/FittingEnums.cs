@@ -216,9 +216,9 @@ public enum FittingInstrumentSource
 
     // 096 (fitting views): sources its views test for and no file numbers: the next numbers
     TabletBluetooth = 7,
-    RemoteFrom1130ForLua = 8,
-    External = 9,
-    OTC = 10,
+    External = 8,
+    OTC = 9,
+
 }
 
 /// <summary>

@@ -183,9 +183,9 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         bool IsRemoteFitting(FittingSide side)
         {
             if (side == FittingSide.Left)
-                return _context.LeftInstrument.Source == FittingInstrumentSource.RemoteFrom1130ForLua;
+                return _context.LeftInstrument.Source == FittingInstrumentSource.Cloud;
             else
-                return _context.RightInstrument.Source == FittingInstrumentSource.RemoteFrom1130ForLua;
+                return _context.RightInstrument.Source == FittingInstrumentSource.Cloud;
         }
 
         bool IsAudiometerViewShown()
