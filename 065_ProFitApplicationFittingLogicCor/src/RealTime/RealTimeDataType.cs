@@ -16,5 +16,12 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         CurrentLevel,
         Spectrum,
         FrequencyTranslation,
+
+        // 096 (fitting views): the real-time views menu's curves and the converter's plain kinds; the next numbers
+        None,
+        Normal,
+        Target,
+        Audiogram,
     }
+
 }

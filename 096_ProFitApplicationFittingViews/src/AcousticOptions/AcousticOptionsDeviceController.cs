@@ -606,7 +606,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
                 // Success needs both a successful task status and no RID receiver changes left
                 // unprocessed, so a receiver swapped during the update still counts as a failure.
-                updateSuccess = taskOneSide.Status == CommunicationsTaskStatus.Successful &&
+                updateSuccess = taskOneSide.Status == CommunicationsTaskStatus.SuccessfullyCompleted &&
                                 !_fittingInstrument.ReceiverChangeSideManager.HasUnprocessedRIDReceiverChanges;
             }
             catch(Exception ex)

@@ -70,7 +70,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 
                 // Starts with no side; UpdateRIDState fills it in from the detected receiver or
                 // falls back to the device side.
-                Device.ReceiverSide = PRINOZO.Common.ComponentFramework.Data.Side.NoSide;
+                Device.ReceiverSide = PRINOZO.Common.ComponentFramework.Data.Side.None;
             }
 
             if (this.Device.DeviceType == DeviceType.BTE)
@@ -563,7 +563,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 taskOneSide.ProgressChanged -= OnMatrixUpdateProgressChanged;
                 // A task that throws still records its status here, but the exception passes to
                 // the caller and the state updates below are skipped.
-                isCompleted = taskOneSide.Status == CommunicationsTaskStatus.Success;
+                isCompleted = taskOneSide.Status == CommunicationsTaskStatus.SuccessfullyCompleted;
             }
 
             if (isCompleted)

@@ -233,7 +233,7 @@ namespace ProFit.Application.FittingViews.Cros
                                            undoTextInfo: new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.Cros_BalanceControl_gui_balance_control),
                                                                                     false,
                                                                                     UndoTextTypeOption.UseBaseText),
-                                           sessionNotesAdjustmentDetails: ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustmentDetailsFactory
+                                           sessionNotesDetails: ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustmentDetailsFactory
                                                                                                                               .CreateSessionNotesAdjustmentDetails(
                                                                                                                                   ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment.BiCrosBalanceControl));
         }

@@ -36,8 +36,8 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
         /// </summary>
         public DSLv5Options()
         {
-            LeftDevice = new Device() { Side = Side.LT };
-            RightDevice = new Device() { Side = Side.RT };
+            LeftDevice = new Device() { Side = Side.Left };
+            RightDevice = new Device() { Side = Side.Right };
             
             AttachEvents(LeftDevice);
             AttachEvents(RightDevice);

@@ -26,8 +26,8 @@ namespace ProFit.Application.FittingViews.DataLogging
             Formatter = formatter;
             // The formatter wins when it returns non-null; a null result falls back to ToString().
             // A null measurement gets null text rather than an empty string.
-            LeftMeasurement = new DataLoggingMeasurement<T>(FittingSide.FITTING_LEFT, leftMeasurement, leftMeasurement != null ? Formatter?.FormatMeasurement(leftMeasurement) ?? leftMeasurement.ToString() : null);
-            RightMeasurement = new DataLoggingMeasurement<T>(FittingSide.FITTING_RIGHT, rightMeasurement, rightMeasurement != null ? Formatter?.FormatMeasurement(rightMeasurement) ?? rightMeasurement.ToString() : null);
+            LeftMeasurement = new DataLoggingMeasurement<T>(FittingSide.Left, leftMeasurement, leftMeasurement != null ? Formatter?.FormatMeasurement(leftMeasurement) ?? leftMeasurement.ToString() : null);
+            RightMeasurement = new DataLoggingMeasurement<T>(FittingSide.Right, rightMeasurement, rightMeasurement != null ? Formatter?.FormatMeasurement(rightMeasurement) ?? rightMeasurement.ToString() : null);
 
         }
 

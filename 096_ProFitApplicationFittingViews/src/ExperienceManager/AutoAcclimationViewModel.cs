@@ -339,7 +339,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
         /// </summary>
         private FittingSide EnabledSideFilter(FittingSide side)
         {
-            if (this.CurrentSide != FittingSide.Pair)
+            if (this.CurrentSide != FittingSide.Binaural)
             {
                 return side;
             }

@@ -35,12 +35,12 @@ namespace ProFit.Application.FittingViews.ExpertAssistant {
         public ExpertAssistantResultViewModel Apply(FittingSide side, int programIndex) {
             ExpertAssistantActionResult resultLeft = null, resultRight = null;
             if(Actions.Left != null) {
-                if(side == FittingSide.Left || side == FittingSide.All)
+                if(side == FittingSide.Left || side == FittingSide.Binaural)
                     resultLeft = Actions.Left.Apply(programIndex);
             }
 
             if(Actions.Right != null) {
-                if(side == FittingSide.Right || side == FittingSide.All)
+                if(side == FittingSide.Right || side == FittingSide.Binaural)
                     resultRight = Actions.Right.Apply(programIndex);
             }
 

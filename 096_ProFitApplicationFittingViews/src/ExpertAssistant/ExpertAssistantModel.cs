@@ -397,7 +397,7 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
             {
               // The undo runs inside a binaural event transaction so changes to both devices are
               // handled as one event.
-              using (_eventTransactionManager.CreateBinauralEventTransaction())
+              using (_eventTransactionManager.CreateBinauralEventTransaction(null))
               {
                 TrackData.UndoExpertAssistantAdjustment();
                 // Undo of the newest step; OnUndoStackChanged then moves the matching history

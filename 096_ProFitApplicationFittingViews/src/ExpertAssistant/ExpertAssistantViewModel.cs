@@ -1,3 +1,4 @@
+using ProFit.Framework.Utils;
 using PRINOZO.App.HearingAid.Services.ExpertAssistant;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
@@ -76,7 +77,7 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
         /// </summary>
         private void OnSelectionChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(SelectionViewModel.Action))
+            if (e.PropertyName == nameof(ExpertAssistantSelection.Action))
             {
                 RunMediaPlayer();
             }

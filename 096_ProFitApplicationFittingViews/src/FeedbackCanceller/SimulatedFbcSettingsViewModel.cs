@@ -32,7 +32,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
         {
             SettingsPair = Pair.Create(side => SimulatedMonauralFbcSettingsViewModel.CreateDefaultPicker(side, new SimulatedMonauralFbcSettingsProvider()))
                 .ToViewModel();
-            SetSide(FittingSide.LeftRight);
+            SetSide(FittingSide.Binaural);
         }
 
         public SimulatedFbcSettingsViewModel(FittingSide talnomexSide, 

@@ -54,7 +54,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             if (CurrentSide.IsSideIncluded(FittingSide.Left))
             {
                 //Get Adjustments
-                var leftVHA = _fittingInstruments[Side.L].VirtualHearingAid;
+                var leftVHA = _fittingInstruments[Side.Left].VirtualHearingAid;
                 var leftAdjustment = GetBandwidthAdjustment(leftVHA);
 
 				if (leftAdjustment != null)
@@ -73,7 +73,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             if (CurrentSide.IsSideIncluded(FittingSide.Right))
             {
                 //Get Adjustments
-                var rightVHA = _fittingInstruments[Side.R].VirtualHearingAid;
+                var rightVHA = _fittingInstruments[Side.Right].VirtualHearingAid;
                 var rightAdjustment = GetBandwidthAdjustment(rightVHA);
 
 				if (rightAdjustment != null)
@@ -131,11 +131,11 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
             switch (side)
             {
                 case FittingSide.Right:
-                    return GetBandwidthAdjustment(_fittingInstruments[Side.R].VirtualHearingAid);
+                    return GetBandwidthAdjustment(_fittingInstruments[Side.Right].VirtualHearingAid);
                 case FittingSide.Left:
-                    return GetBandwidthAdjustment(_fittingInstruments[Side.L].VirtualHearingAid);
+                    return GetBandwidthAdjustment(_fittingInstruments[Side.Left].VirtualHearingAid);
                 case FittingSide.Binaural:
-                    return GetBandwidthAdjustment(_fittingInstruments[Side.R].VirtualHearingAid) ?? GetBandwidthAdjustment(_fittingInstruments[Side.L].VirtualHearingAid);
+                    return GetBandwidthAdjustment(_fittingInstruments[Side.Right].VirtualHearingAid) ?? GetBandwidthAdjustment(_fittingInstruments[Side.Left].VirtualHearingAid);
                 default:
                     return null;
             }
@@ -291,13 +291,13 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 
 					// These conditions must match those in AdjustmentSequenceEnds; otherwise a
 					// side could have new indices but no initial ones.
-					if (LeftAdjustment != null && LeftAdjustment.IsEnabled && CurrentSide.IsSideIncluded(Side.L))
+					if (LeftAdjustment != null && LeftAdjustment.IsEnabled && CurrentSide.IsSideIncluded(Side.Left))
 					{
-						upDownAdjustmentViewModels[Side.L] = LeftAdjustment;
+						upDownAdjustmentViewModels[Side.Left] = LeftAdjustment;
 					}
 					if (RightAdjustment != null && RightAdjustment.IsEnabled && CurrentSide.IsSideIncluded(FittingSide.Right))
 					{
-						upDownAdjustmentViewModels[Side.R] = RightAdjustment;
+						upDownAdjustmentViewModels[Side.Right] = RightAdjustment;
 					}
 
 					upDownAdjustmentViewModels.ForEachSide((positionAdjustmentViewModel, side) =>
@@ -334,15 +334,15 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 						var upDownAdjustmentViewModels = new Pair<IPositionAdjustmentViewModel>();
 						var sessionNotesProviders = new Pair<ISessionNotesProvider>();
 
-						if (LeftAdjustment != null && LeftAdjustment.IsEnabled && CurrentSide.IsSideIncluded(Side.L))
+						if (LeftAdjustment != null && LeftAdjustment.IsEnabled && CurrentSide.IsSideIncluded(Side.Left))
 						{
-							upDownAdjustmentViewModels[Side.L] = LeftAdjustment;
-							sessionNotesProviders[Side.L] = LeftAdjustment as ISessionNotesProvider;
+							upDownAdjustmentViewModels[Side.Left] = LeftAdjustment;
+							sessionNotesProviders[Side.Left] = LeftAdjustment as ISessionNotesProvider;
 						}
 						if (RightAdjustment != null && RightAdjustment.IsEnabled && CurrentSide.IsSideIncluded(FittingSide.Right))
 						{
-							upDownAdjustmentViewModels[Side.R] = RightAdjustment;
-							sessionNotesProviders[Side.R] = RightAdjustment as ISessionNotesProvider;
+							upDownAdjustmentViewModels[Side.Right] = RightAdjustment;
+							sessionNotesProviders[Side.Right] = RightAdjustment as ISessionNotesProvider;
 						}
 
 						var newPositionIndices = new Pair<List<int>>();

@@ -222,7 +222,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                     UITranslator.GetString(ProFitStringKeys.tagARObyRESET),
                     UITranslator.GetString(ProFitStringKeys.HalfHearingOptimizationDeleteWarning),
                     MessageBoxButtons.OKCancel,
-                    CustomMessageBoxIcon.WarningIcon);
+                    CustomMessageBoxIcon.Warning);
                 // The dialog returns a string, so it is compared with the name of the OK result.
                 if (dialogResult != DialogResult.OK.ToString())
                 {

@@ -50,8 +50,8 @@ namespace ProFit.Application.FittingViews.HearingAidLockCode
         public void RefreshView(IReadOnlyPair<string> lockCodes)
         {
             bool needsToRetryBilateral = false;
-            bool showR = lockCodes.SupportedSide.IsSideIncluded(PRINOZO.Common.ComponentFramework.Data.Side.R);
-            bool showL = lockCodes.SupportedSide.IsSideIncluded(PRINOZO.Common.ComponentFramework.Data.Side.L);
+            bool showR = lockCodes.SupportedSide.IsSideIncluded(PRINOZO.Common.ComponentFramework.Data.Side.Right);
+            bool showL = lockCodes.SupportedSide.IsSideIncluded(PRINOZO.Common.ComponentFramework.Data.Side.Left);
 
             string rightCode = showR ? lockCodes.Right : string.Empty;
             string leftCode = showL ? lockCodes.Left : string.Empty;
@@ -223,8 +223,8 @@ namespace ProFit.Application.FittingViews.HearingAidLockCode
         private void ExecuteSetToFactorySettings(object parameter)
         {
             TrackData.TrackHearingAidLockCodeButtonClicked("Reset to Full-on Gain");
-            // Closing with FactorySettings skips the code check entirely.
-            FireCloseCommandExecuted(FittingType.FactorySettings);
+            // Closing with ResetToFactorySettings skips the code check entirely.
+            FireCloseCommandExecuted(FittingType.ResetToFactorySettings);
         }
 
         public ICommand SetToFactorySettingsCommand

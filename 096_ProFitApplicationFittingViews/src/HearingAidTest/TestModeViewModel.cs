@@ -389,7 +389,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                         leftOrRight = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.AdvancedPopup_Left_Small);
                         break;
                 }
-                SimpleCustomWpfMessageBox.Show(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(proFitStringKeys), leftOrRight), string.Empty, Shared.Framework.MVVM.MessageBoxButtons.Ok, CustomMessageBoxIcon.Info, "");
+                SimpleCustomWpfMessageBox.Show(string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(proFitStringKeys), leftOrRight), string.Empty, Shared.Framework.MVVM.MessageBoxButtons.Ok, CustomMessageBoxIcon.Information, "");
             }
         }
     }

@@ -99,7 +99,7 @@ namespace ProFit.Application.FittingViews.RealTime
             // entries 0 and 1 by index.
             this.DataTypes = new List<DataTypeInfo>
                                  {
-                                     new DataTypeInfo(UITranslator.GetString(ProFitStringKeys.DeviceResponse), RealTimeDataType.DeviceOutput, this),
+                                     new DataTypeInfo(UITranslator.GetString(ProFitStringKeys.DeviceResponse), RealTimeDataType.Output, this),
                                      new DataTypeInfo(UITranslator.GetString(ProFitStringKeys.prescribedResponse), RealTimeDataType.Target, this),
                                      new DataTypeInfo(UITranslator.GetString(ProFitStringKeys.menuAudiogramRealear), RealTimeDataType.Audiogram, this)
                                  };

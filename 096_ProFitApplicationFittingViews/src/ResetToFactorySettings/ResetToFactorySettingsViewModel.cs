@@ -182,17 +182,17 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
         /// This holds the sides that have already been reset. Once a side is added it is never
         /// removed here, so a retry after a failure only resets the sides that remain.
         /// </summary>
-        private readonly SideHelper _completedSides = new SideHelper(FittingSide.NoSide);
+        private readonly SideHelper _completedSides = new SideHelper(FittingSide.None);
 
-        public FittingSide CrosTransmitterSide => FittingSide.NoSide;
+        public FittingSide CrosTransmitterSide => FittingSide.None;
 
-        readonly FittingSide _supportedResetSide = FittingSide.NoSide;
+        readonly FittingSide _supportedResetSide = FittingSide.None;
         public FittingSide SupportedSide { get; private set; }
         /// <summary>
         /// This is the single side whose reset task is running now, or NoSide between sides. Status
         /// events are matched against it while IsWorking is true.
         /// </summary>
-        private FittingSide _runningSide = FittingSide.NoSide;
+        private FittingSide _runningSide = FittingSide.None;
 
         private string _statusText = UITranslator.GetString(ProFitStringKeys.Controls_ResetToFactorySettings_Status);
         private Visibility _statusVisibility;
@@ -228,7 +228,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
                 }
             }
         }
-        private FittingSide _currentSide = FittingSide.NoSide;
+        private FittingSide _currentSide = FittingSide.None;
 
         public bool AllowSideChange => true;
         private readonly FittingSide? _currentResetSide;
@@ -286,7 +286,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
 
             // A requested starting side is used only if it is still supported after disconnected
             // sides were removed. Otherwise every supported side is selected.
-            if (_currentResetSide.HasValue && _currentResetSide != FittingSide.NoSide
+            if (_currentResetSide.HasValue && _currentResetSide != FittingSide.None
                 && SupportedSide.IsSideIncluded(_currentResetSide.GetValueOrDefault()))
             {
                 CurrentSide = _currentResetSide.Value;
@@ -390,7 +390,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
         private void ResetControls()
         {
             Finished = IsWorking = Failed = false;
-            _runningSide = FittingSide.NoSide;
+            _runningSide = FittingSide.None;
             ResetText = UITranslator.GetString(ProFitStringKeys.Controls_ResetToFactorySettings_Reset);
             InstructionsText = UITranslator.GetString(ProFitStringKeys.Controls_ResetToFactorySettings_Messages);
             ProgressValue = 0;
@@ -500,7 +500,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
                             break;
                         }
                         _completedSides.Add(side);
-                        _runningSide = FittingSide.NoSide;
+                        _runningSide = FittingSide.None;
                     }
 
                     // Success is recorded only when every selected side is completed, including
@@ -557,7 +557,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
                     log.Error(e);
                     // An exception with any other task status is only logged. The code then falls
                     // through to the disconnect check, and after that reports success.
-                    if (taskOneSide.Status == CommunicationsTaskStatus.CompletedFailed)
+                    if (taskOneSide.Status == CommunicationsTaskStatus.Failed)
                     {
                         SetFailedState();
                         return new SetToShipSettingsResult(false, false);
@@ -570,7 +570,7 @@ namespace ProFit.Application.FittingViews.ResetToFactorySettings
                     taskOneSide.ProgressChanged -= FactoryResetTask_OnProgressChanged;
                 }
 
-                if (taskOneSide.Status == CommunicationsTaskStatus.CompletedWithDisconnect)
+                if (taskOneSide.Status == CommunicationsTaskStatus.CompletedWithDisconnectedException)
                 {
                     SetDisconnectedState();
                     return new SetToShipSettingsResult(false, true);

@@ -171,7 +171,7 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
                     _ = sb.Append(scifComplianceLetterPath);
 
                     string title = UITranslator.GetString(FittingUISCIFComplianceLetter);
-                    _ = SimpleCustomWpfMessageBox.Show(sb.ToString(), title, Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK, CustomMessageBoxIcon.CriticalError);
+                    _ = SimpleCustomWpfMessageBox.Show(sb.ToString(), title, Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK, CustomMessageBoxIcon.Critical);
                 }
             }
         }

@@ -228,7 +228,7 @@ public class UserControlsViewModel : AdjustmentFittingViewModel
         }
     }
 
-    public bool BinauralAndCircuitsAreIncompatible => CurrentSide == FittingSide.BINAURAL && CircuitsAreIncompatible;
+    public bool BinauralAndCircuitsAreIncompatible => CurrentSide == FittingSide.Binaural && CircuitsAreIncompatible;
 
     /// <summary>
     /// Builds a label such as "Volume and push button + Bluetooth button" for one ear; returns an

@@ -1233,7 +1233,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                     AccessorySlotViewModel targetAccessory = AccessorySlots[slotIndex];
 
                     if (SimpleCustomWpfMessageBox.Show(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoveAccessoryConfirmation_Title), UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoveAccessoryConfirmation),
-                        MessageBoxButtons.OKCancel, CustomMessageBoxIcon.ExclamationTriangle).Equals(CustomMessageBoxResult.OK))
+                        MessageBoxButtons.OKCancel, CustomMessageBoxIcon.Exclamation).Equals(CustomMessageBoxResult.OK))
                     {
                         // Every side's device slot is deleted before any local state changes. The
                         // first failure shows a message and returns, so the local slots keep the
@@ -1258,7 +1258,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                                 catch (Exception ex)
                                 {
                                     _log.Warn(string.Format(CultureInfo.InvariantCulture, "ACCESSORY UNPAIRING - Error attempting to unpair accessory: {0} - {1}", ex.GetType().Name, ex.Message), ex);
-                                    SimpleCustomWpfMessageBox.ShowWithCustomButtons(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.TransferFailed), UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoveAccessoryConfirmation), UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.CancelButtonTextIntervention), true, CustomMessageBoxIcon.ExclamationTriangle);
+                                    SimpleCustomWpfMessageBox.ShowWithCustomButtons(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.TransferFailed), UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.RemoveAccessoryConfirmation), UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.CancelButtonTextIntervention), true, CustomMessageBoxIcon.Exclamation);
                                     return;
                                 }
                             }

@@ -44,7 +44,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 			_isCustomPositionEnabled = isCustomPositionEnabled;
 			// The base constructor is passed false, so choices are built here, once the Custom
 			// flag is known.
-			RefreshAvailableChoices(organizeAtTheEndOfThisMethod: true);
+			RefreshAvailableChoices(forceChoiceRecreation: true);
 		}
 
 		protected override bool IsPositionEnabled(TinnitusStimulusMode position)

@@ -76,15 +76,15 @@ public class UserControlsReportControlViewModel : BinauralFittingViewModel
         var currentSide = CurrentSide;
         // Ear-to-ear aids or a CrosStar device share gestures across both ears, so the report is
         // then shown as binaural even when one side is selected.
-        if (currentSide is not FittingSide.BINAURAL)
+        if (currentSide is not FittingSide.Binaural)
         {
             if (Instruments.Both((fi, side) => fi.VirtualHearingAid is not null && fi.VirtualHearingAid.SupportsE2ECommunication()))
             {
-                currentSide = FittingSide.BINAURAL;
+                currentSide = FittingSide.Binaural;
             }
             else if (Instruments.Either((fi, side) => fi.VirtualHearingAid?.GetComponent<ICrosFeature>()?.CrosDeviceType == CrosDeviceType.CrosStar))
             {
-                currentSide = FittingSide.BINAURAL;
+                currentSide = FittingSide.Binaural;
             }
         }
 

@@ -177,7 +177,7 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
             // In binaural mode, changes are copied to both sides by the software only when at
             // least one instrument lacks ear-to-ear communication. When every instrument has it,
             // the aids share the change themselves.
-            if (CurrentSide == FittingSide.BINAURAL)
+            if (CurrentSide == FittingSide.Binaural)
             {
                 return !Instruments.All(fi => fi.VirtualHearingAid.SupportsE2ECommunication());
             }
@@ -231,8 +231,8 @@ namespace ProFit.Application.FittingViews.UserControls.TinnitusSection
             // The prompt and flatten check cover both ears only when the fitting is binaural and
             // the tinnitus level is linked for the other ear; otherwise only the adjusted side is
             // examined.
-            var fittingSide = (SupportedSide == FittingSide.BINAURAL && IsTinnitusLinkedForTheOtherSide(side.ToSide())) ?
-                FittingSide.BINAURAL :
+            var fittingSide = (SupportedSide == FittingSide.Binaural && IsTinnitusLinkedForTheOtherSide(side.ToSide())) ?
+                FittingSide.Binaural :
                 side;
 
             Pair<IEnumerable<int>> presetsWhereResponseWouldBeAffectedByChange = new();

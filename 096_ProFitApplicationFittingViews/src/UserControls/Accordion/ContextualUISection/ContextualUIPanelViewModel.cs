@@ -145,9 +145,10 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ContextualUISec
         {
             // If the instrument has no virtual hearing aid the original value is null rather than
             // an exception.
-            return CreateAdjustmentInfo(originalValue: fittingInstrument.VirtualHearingAid?.GetComponent<PRINOZO.VirtualFitting.Features.UserControls.IUserControlsFeature>().IsPhoneCallContextualUIEnabled,
-                                        adjustmentUndoTextInfo: new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.UNDOREDO_CHANGED_CONTEXTUAL_UI_CALLS)),
-                                        sessionNotesAdjustmentDetails: SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(adjustment: SessionNotesAdjustment.FittingCheckContextualUIPhoneCall));
+            return CreateAdjustmentInfo(fittingInstrument.VirtualHearingAid?.GetComponent<PRINOZO.VirtualFitting.Features.UserControls.IUserControlsFeature>().IsPhoneCallContextualUIEnabled,
+                                        new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.UNDOREDO_CHANGED_CONTEXTUAL_UI_CALLS)),
+                                        SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(adjustment: SessionNotesAdjustment.FittingCheckContextualUIPhoneCall));
+
         }
 
         #endregion
