@@ -75,6 +75,10 @@ namespace ProFit.Resources.GlobalResources
         MiniMicSupport = 45,
         NuanceBodyWornStreamingAccessory = 46,
         NuanceBodyWornBodyMicStreamingAccessory = 47,
+        RemMeasurementsProvideMultipleAidedCurves = 48,
+        MeasurementsUsesAidedCurves = 49,
+        TargetableAudiogram = 50,
+
 
     }
 }

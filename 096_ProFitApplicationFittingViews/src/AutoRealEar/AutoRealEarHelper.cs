@@ -35,14 +35,14 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             // continuations and dispatcher pumps. The invariant culture keeps the number's format
             // fixed.
             string optomizedMessage = FormattableString.Invariant($"AutoREM ({Thread.CurrentThread.ManagedThreadId}): {message}");
-            Framework.Components.Logging.ILog logger = BasicLogManager.GetLogger(typeof(AutoRealEarHelper));
+            IBasicLog logger = BasicLogManager.GetLogger(typeof(AutoRealEarHelper));
             logger.Info(optomizedMessage, null);
         }
 
         internal static void LogError(string message, Exception ex)
         {
             string optomizedMessage = FormattableString.Invariant($"AutoREM ({Thread.CurrentThread.ManagedThreadId}): {message}");
-            Framework.Components.Logging.ILog logger = BasicLogManager.GetLogger(typeof(AutoRealEarHelper));
+            IBasicLog logger = BasicLogManager.GetLogger(typeof(AutoRealEarHelper));
             logger.Error(optomizedMessage, ex);
         }
     }

@@ -212,7 +212,6 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
         public IEnumerable<Tuple<string, int>> MPOSweepLevels => _mpoSweepLevels;
 
-        private int _selectedMPOSweepLevel;
         public int SelectedMPOSweepLevel
         {
             // When the MPO sweep feature is not supported, -1 is always returned no matter what

@@ -50,7 +50,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
         {
             // Set before OnIMCStart, so that data or events raised while the module starts can
             // already be routed to this operation.
-            this.IMCTool.CurrentOperation = (RemOperation)this;
+            this.IMCTool.CurrentOperation = this;
 
             try
             {

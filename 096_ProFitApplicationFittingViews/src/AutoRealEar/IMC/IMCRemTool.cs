@@ -960,7 +960,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
                     curves.Add(new Tuple<int, TCurveTypeCode>(index, TCurveTypeCode.Aided));
                 }
 
-                if (AidedMeasurementIndices.ContainsKey(InputLevelCategory.MaxOutput))
+                if (AidedMeasurementIndices.ContainsKey(InputLevelCategory.MPO))
                 {  // Clear the MPO definition (ID=0) if it is present which happens with Avant...
                     curves.Add(new Tuple<int, TCurveTypeCode>(0, TCurveTypeCode.MPO));
                 }

@@ -277,11 +277,11 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Simulated
                     }
 
                     DataReceived?.Invoke(this, side, copy, MPOSweepLevel,
-                        measurementType, InputLevelCategory.Mpo, null, null);
+                        measurementType, InputLevelCategory.MPO, null, null);
                 }
             }
 
-            if (MeasurementCompleteHandler?.Invoke(this, Tool.MeasureSide, InputLevelCategory.Mpo, measurementType) == false)
+            if (MeasurementCompleteHandler?.Invoke(this, Tool.MeasureSide, InputLevelCategory.MPO, measurementType) == false)
             {
                 SetError(new RemToolError(RemToolErrorType.General));
                 return false;
