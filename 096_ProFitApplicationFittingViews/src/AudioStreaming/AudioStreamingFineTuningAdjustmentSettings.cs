@@ -19,7 +19,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
         /// </summary>
         protected override IMecoControls GetMecoControls(IFittingInstrument fi)
         {
-            return fi.GetMecoControls(MecoModelInputSource.AudioStreaming);
+            return fi.GetMecoControls(MecoModelInputSource.Streaming);
         }
 
         protected override FittingLogicCore.SessionNotes.SessionNotesAdjustment SessionNotesAdjustment =>

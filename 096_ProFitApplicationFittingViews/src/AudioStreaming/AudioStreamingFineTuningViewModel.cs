@@ -16,7 +16,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
         private readonly ProFit.Framework.Preferences.UserPreferencesLogicCore.HiddenUserPreferencesFacade _hiddenUserPrefs = new ProFit.Framework.Preferences.UserPreferencesLogicCore.HiddenUserPreferencesFacade();
 
         [ImportingConstructor]
-        public AudioStreamingFineTuningViewModel(IVisualCuesMediatorService visualCuesMediatorService, IFittingViewModelContext context):base(visualCuesMediatorService, context, new AudioStreamingFineTuningAdjustmentSettings(context), true)
+        public AudioStreamingFineTuningViewModel(FineTuning.IVisualCuesMediatorService visualCuesMediatorService, IFittingViewModelContext context):base(visualCuesMediatorService, context, new AudioStreamingFineTuningAdjustmentSettings(context), true)
         {
             this.DemoModeViewModel= new AudioStreamingDemoModeViewModel(this.ViewModelContext.NavigationServices, FittingDataManager.AudioStreamingDemoManager);
         }
@@ -26,7 +26,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         protected override MecoModelInputSource GetModelInputSource()
         {
-            return MecoModelInputSource.AudioStreaming;
+            return MecoModelInputSource.Streaming;
         }
 
         /// <summary>

@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         protected override MecoModelInputSource GetMecoControlsSource()
         {
-            return MecoModelInputSource.AudioStreaming;
+            return MecoModelInputSource.Streaming;
         }
 
         /// <summary>
@@ -33,12 +33,12 @@ namespace ProFit.Application.FittingViews.AudioStreaming
             if (fi.ModelAndTargetParameters.LevelUnit == LevelUnit.Gain)
             {
                 outputSpectrums =
-                    fi.GetModelCurves<ModelGainSpectrums>(MecoModelInputSource.AudioStreaming, false);
+                    fi.GetModelCurves<ModelGainSpectrums>(MecoModelInputSource.Streaming, false);
             }
             else
             {
                 outputSpectrums =
-                    fi.GetModelCurves<ModelOutputSpectrums>(MecoModelInputSource.AudioStreaming, false);
+                    fi.GetModelCurves<ModelOutputSpectrums>(MecoModelInputSource.Streaming, false);
             }
 
             return outputSpectrums;
@@ -51,12 +51,12 @@ namespace ProFit.Application.FittingViews.AudioStreaming
         protected override IModelGainSpectrums GetMaxOutputSinusoidSpectrums(IFittingInstrument fi)
         {
             IModelingResponseService resMgr = fi.VirtualHearingAid.GetComponent<IModelingResponseService>();
-            int softLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.SoftInputLevel, MecoModelInputSource.AudioStreaming);
-            int averageLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.AverageInputLevel, MecoModelInputSource.AudioStreaming);
-            int loudLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.LoudInputLevel, MecoModelInputSource.AudioStreaming);
+            int softLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.SoftInputLevel, MecoModelInputSource.Streaming);
+            int averageLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.AverageInputLevel, MecoModelInputSource.Streaming);
+            int loudLevel = resMgr.GetValidInputLevel(fi.ModelAndTargetParameters.LoudInputLevel, MecoModelInputSource.Streaming);
 
             return new ModelGainSpectrums(fi.VirtualHearingAid,
-                MecoModelInputSource.AudioStreaming,
+                MecoModelInputSource.Streaming,
                 InputStimulusType.SinusoidForMaxOutput,
                 CouplerMode.RealEar,
                 softLevel,

@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         [ImportingConstructor]
         public AudioStreamingFineTuningTablesViewModel(IFittingViewModelContext context,
-            IVisualCuesMediatorService visualCuesMediatorService):base(context, visualCuesMediatorService, true){
+            FineTuning.IVisualCuesMediatorService visualCuesMediatorService):base(context, visualCuesMediatorService, true){
             // Each screen creates its own demo model but uses the shared manager from
             // FittingDataManager, so the demo state carries over between screens.
             this.DemoModeViewModel =
@@ -29,7 +29,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         protected override MecoModelInputSource GetMecoControlsSource()
         {
-            return MecoModelInputSource.AudioStreaming;
+            return MecoModelInputSource.Streaming;
         }
         public AudioStreamingDemoModeViewModel DemoModeViewModel { get; }
 

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         protected override IMecoControls GetMecoControls(IFittingInstrument fi)
         {
-            return fi.GetMecoControls(MecoModelInputSource.AudioStreaming);
+            return fi.GetMecoControls(MecoModelInputSource.Streaming);
         }
 
         /// <summary>

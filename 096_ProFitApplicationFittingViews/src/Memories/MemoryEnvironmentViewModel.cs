@@ -78,7 +78,7 @@ namespace ProFit.Application.FittingViews.Memories
                 isSelected: _currentMemoryIndexProvider.CurrentMemoryIndex == PresetIndex
             );
             ArePhoneOffsetsFilteredOut = true;
-            RelevantSide = FittingSide.NeitherEar;
+            RelevantSide = FittingSide.Binaural;
         }
 
         #endregion Constructors
@@ -131,7 +131,7 @@ namespace ProFit.Application.FittingViews.Memories
                 // When both ears are fitted, the CROS transmitter side is told to the factory,
                 // with the right ear checked first. If neither ear is a transmitter the factory's
                 // default is kept.
-                if (SupportedSide == FittingSide.NeitherEar)
+                if (SupportedSide == FittingSide.Binaural)
                 {
                     if (Instruments[FittingSide.Right].CrosDeviceType == CrosDeviceType.CrosTransmitter)
                     {
@@ -566,7 +566,7 @@ namespace ProFit.Application.FittingViews.Memories
         {
             get
             {
-                if (CurrentSide == FittingSide.NeitherEar)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     return IsEnvironmentDedicatedMusicForSide(Side.Right) || IsEnvironmentDedicatedMusicForSide(Side.Left);
                 }
@@ -607,7 +607,7 @@ namespace ProFit.Application.FittingViews.Memories
         {
             get
             {
-                if (CurrentSide == FittingSide.NeitherEar)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     return IsPresetLinkableForSide(FittingSide.Right)  || IsPresetLinkableForSide(FittingSide.Left);
                 }
@@ -865,13 +865,13 @@ namespace ProFit.Application.FittingViews.Memories
         /// Mixed only when both ears are shown and their indicator texts differ. Comparing the text
         /// means two ears with the same label count as matching.
         /// </summary>
-        public bool IndicatorsAreMixed => CurrentSide == FittingSide.NeitherEar && PatientIndicatorLeft != PatientIndicatorRight;
+        public bool IndicatorsAreMixed => CurrentSide == FittingSide.Binaural && PatientIndicatorLeft != PatientIndicatorRight;
 
         /// <summary>
         /// When both ears are shown, the left ear's text is used; IndicatorsAreMixed tells the view
         /// when the two differ.
         /// </summary>
-        public string PatientIndicator => GetIndicatorText(CurrentSide != FittingSide.NeitherEar ? CurrentSide.ToPrinozo() : Side.Left);
+        public string PatientIndicator => GetIndicatorText(CurrentSide != FittingSide.Binaural ? CurrentSide.ToPrinozo() : Side.Left);
 
         public string PatientIndicatorLeft => GetIndicatorText(Side.Left);
 
@@ -980,7 +980,7 @@ namespace ProFit.Application.FittingViews.Memories
         {
             // Both ears are walked regardless of CurrentSide, because a link on the unselected ear
             // still locks the category.
-            foreach (Side side in FittingSide.NeitherEar.GetSingleDormerex2SideIterator())
+            foreach (Side side in FittingSide.Binaural.GetSingleDormerex2SideIterator())
             {
                 if (IsPresetTwoWayLinked(side, PresetIndex))
                 {
@@ -993,7 +993,7 @@ namespace ProFit.Application.FittingViews.Memories
 
         /// <summary>
         /// Returns a Boolean value indicating if this adjustment is for the last normal environment.
-        /// If FittingSide.NeitherEar is passed, the adjustments for both sides must be the last normal environment.
+        /// If FittingSide.Binaural is passed, the adjustments for both sides must be the last normal environment.
         /// </summary>
         /// <param name="side"></param>
         /// <returns></returns>
@@ -1043,9 +1043,9 @@ namespace ProFit.Application.FittingViews.Memories
 
         private bool CancelTelephoneReceiveStreamingSignalPreset(FittingSide side)
         {
-            if (side == FittingSide.NeitherEar)
+            if (side == FittingSide.Binaural)
             {
-                // The FittingSide.NeitherEar path already are handled in the binaural view model.
+                // The FittingSide.Binaural path already are handled in the binaural view model.
                 return false;
             }
 
@@ -1066,9 +1066,9 @@ namespace ProFit.Application.FittingViews.Memories
         private void DisplayPresetErrorMsg(string msg)
         {
             var currentMsga = new AdjustmentErrorDefinition(UITranslator.GetString(TextDisplayStringConstants.ADJUSTMENT_NOT_SUPPORTED_ERROR_TITLE));
-            // Keyed to EitherEar, so the one message stands for the whole change rather than a
+            // Keyed to Binaural, so the one message stands for the whole change rather than a
             // single ear.
-            currentMsga.SideError[FittingSide.EitherEar] = msg;
+            currentMsga.SideError[FittingSide.Binaural] = msg;
             _displayServices.DisplayAdjustmentPositionChangeError(currentMsga);
         }
     }

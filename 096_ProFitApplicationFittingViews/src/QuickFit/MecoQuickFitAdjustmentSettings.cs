@@ -53,7 +53,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 
                         // These are the channel indices marked as occlusion channels for quick
                         // fit; gains are picked by their position in AllGains.
-                        var allChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.Occlusion].Select(o => o.Index).ToList();
+                        var allChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.UltraLow].Select(o => o.Index).ToList();
                         var adjustments = new List<IAdjustment<int>>();
                         var virtualMecoPrescription = fi.VirtualHearingAid.GetComponent<IMecoFeature>().FeaturePresets[fi.CurrentPresetIndex];
 

@@ -28,7 +28,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 			// aid, so this guard must come first.
 			if (fi.VirtualHearingAid == null) return null;
 
-			var lowFrequencyGainChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.LowFrequencyGain].Select(o => o.Index).ToList();
+			var lowFrequencyGainChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.Low].Select(o => o.Index).ToList();
 
 			var lowFrequencyMultiUp = new List<IAdjustment<int>>();
 
@@ -47,14 +47,14 @@ namespace ProFit.Application.FittingViews.QuickFit
 
 			// The ear information form logs low-frequency gain as GainMid rather than Low, so
 			// session notes change naming by feature.
-			return CreateAdjustmentInfo(new MultiUpDownAdjustment(lowFrequencyMultiUp, fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.GainMid : SessionNotesAdjustment.Low));
+			return CreateAdjustmentInfo(new MultiUpDownAdjustment(lowFrequencyMultiUp, fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.GainMid : SessionNotesAdjustment.Low));
 		};
 
 		public GetFittingAdjustment<int> GetHighFrequencyGainAdjustment => fi =>
 		{
 			if (fi.VirtualHearingAid == null) return null;
 
-			var highFrequencyGainChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.HighFrequencyGain].Select(o => o.Index).ToList();
+			var highFrequencyGainChannels = fi.VirtualHearingAid.ChannelConfiguration.QuickFitChannels[QuickFitChannelType.High].Select(o => o.Index).ToList();
 
 			var highFrequencyMultiUp = new List<IAdjustment<int>>();
 
@@ -71,7 +71,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 
 			// On the ear information form this control is logged as High; elsewhere it is logged
 			// as Gain.
-			return CreateAdjustmentInfo<int>(new MultiUpDownAdjustment(highFrequencyMultiUp, fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.High : SessionNotesAdjustment.Gain));
+			return CreateAdjustmentInfo<int>(new MultiUpDownAdjustment(highFrequencyMultiUp, fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.High : SessionNotesAdjustment.Gain));
 		};
 
 		/// <summary>
@@ -79,16 +79,16 @@ namespace ProFit.Application.FittingViews.QuickFit
 		/// MaxOutputQuiet.
 		/// </summary>
 		public GetFittingAdjustment<int> GetOverallGainAdjustment =>
-			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).AllGains.ToList(), fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.MaxOutputQuiet : SessionNotesAdjustment.OverallGainQuiet));
+			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).AllGains.ToList(), fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.MaxOutputQuiet : SessionNotesAdjustment.OverallGainQuiet));
 
 		public GetFittingAdjustment<int> GetMaxOutputAdjustment =>
-			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).MaxOutput.ToList(), fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.MaxOutputLoud : SessionNotesAdjustment.MaxOutput));
+			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).MaxOutput.ToList(), fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesFeature == SessionNotesFeature.MECO_EarInformationForm ? SessionNotesAdjustment.MaxOutputLoud : SessionNotesAdjustment.MaxOutput));
 
 		/// <summary>
 		/// Soft gain uses the same note name for every feature, unlike the gain controls above.
 		/// </summary>
 		public GetFittingAdjustment<int> GetSoftGainAdjustment =>
-			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).UnconstrainedGainSoft.ToList(), fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.OcclusionSoft));
+			fi => fi.VirtualHearingAid == null ? null : CreateAdjustmentInfo(new MultiUpDownAdjustment(GetMecoControls(fi).UnconstrainedGainSoft.ToList(), fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.OcclusionSoft));
 
 		public GetFittingAdjustment<int> GetBassGainAdjustment => fi =>
 		{
@@ -100,9 +100,9 @@ namespace ProFit.Application.FittingViews.QuickFit
 			var channelConfiguration = fi.VirtualHearingAid.ChannelConfiguration;
 			// With no music channel list, or no bass entry, gainChannels stays empty and the
 			// adjustment wraps no controls.
-			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainBass] != null)
+			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Bass] != null)
 			{
-				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainBass].Select(o => o.Index).ToList();
+				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Bass].Select(o => o.Index).ToList();
 			}
 
 			var multiUp = new List<IAdjustment<int>>();
@@ -120,7 +120,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 				}
 			}
 
-			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainLow));
+			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainLow));
 		};
 
 		public GetFittingAdjustment<int> GetMidGainAdjustment => fi =>
@@ -132,9 +132,9 @@ namespace ProFit.Application.FittingViews.QuickFit
 			// MUSIC QuickFit channels, if they exist
 			var channelConfiguration = fi.VirtualHearingAid.ChannelConfiguration;
 			// Same fallback as bass: with no mid channels the adjustment is empty.
-			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainMid] != null)
+			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Mid] != null)
 			{
-				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainMid].Select(o => o.Index).ToList();
+				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Mid].Select(o => o.Index).ToList();
 			}
 
 			var multiUp = new List<IAdjustment<int>>();
@@ -150,7 +150,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 				}
 			}
 
-			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainMid));
+			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainMid));
 		};
 
 		public GetFittingAdjustment<int> GetTrebleGainAdjustment => fi =>
@@ -162,9 +162,9 @@ namespace ProFit.Application.FittingViews.QuickFit
 			// MUSIC QuickFit channels, if they exist
 			var channelConfiguration = fi.VirtualHearingAid.ChannelConfiguration;
 			// Same fallback as bass: with no treble channels the adjustment is empty.
-			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainTreble] != null)
+			if (channelConfiguration.MusicQuickFitChannels.Count > 0 && channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Treble] != null)
 			{
-				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.GainTreble].Select(o => o.Index).ToList();
+				gainChannels = channelConfiguration.MusicQuickFitChannels[MusicQuickFitChannelType.Treble].Select(o => o.Index).ToList();
 			}
 
 			var multiUp = new List<IAdjustment<int>>();
@@ -180,7 +180,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 				}
 			}
 
-			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, detailsForSessionNotes: CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainHigh));
+			return CreateAdjustmentInfo(new MultiUpDownAdjustment(multiUp, fi), fi.CurrentPresetIndex, string.Empty, CreateSessionNotesAdjustmentDetails(fi, SessionNotesAdjustment.MusicGainHigh));
 		};
 
 		private SessionNotesAdjustmentDetails CreateSessionNotesAdjustmentDetails(IFittingInstrument fi, SessionNotesAdjustment sessionNotesAdjustment)

@@ -8,6 +8,7 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.MVC;
 using ProFit.Application.FittingViews.CommonViewModels;
+using ProFit.Framework.Components;
 using ProFitStringEnums;
 using ProFit.OfficeSystem.Interface;
 using ProFit.Framework.Communications.Interfaces;
