@@ -90,7 +90,8 @@ public enum BestFitMode
 /// and required.
 /// </summary>
 [Flags]
-public enum BestFitPromptConditions : byte
+public enum BestFitPromptConditions : int
+
 {
     None = 0,
 
@@ -116,7 +117,15 @@ public enum BestFitPromptConditions : byte
     OboardEudl = 0x4,
     PromptForBestFitOverwriteIfAlreadyPerformed = 0x8,
     PromptForTargetAvailability = 0x10,
+
+    // 096 (fitting views) and 042: conditions the real-ear and acoustic-model views and the fitting formula toolbar name;
+    // the next free bits (the type is widened from byte: nothing stores it, it is only passed to the best fit)
+    MissingData = 1 << 7,
+    TargetExceeds5Db = 1 << 8,
+    PromptForBinauralGainLoss = 1 << 9,
+    PromptForSingleFitLossDifference = 1 << 10,
 }
+
 
 /// <summary>
 /// Specifies what type the graph refers to

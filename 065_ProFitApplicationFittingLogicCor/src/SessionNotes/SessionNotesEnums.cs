@@ -116,7 +116,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 
         // 065 (SessionNotes): the feature the adjustment engine leaves untracked; no table entry sets it
         ProgramAssignment,
+
+        // 096 (fitting views): the streaming quick fit and the ear information form its settings file notes under; the next numbers
+        AudioStreamingQuickFit,
+        MECO_EarInformationForm,
     }
+
 
     /// <summary>
     /// Supported session note adjustments.
