@@ -116,7 +116,12 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 
         // 065 (SessionNotes): the feature the adjustment engine leaves untracked; no table entry sets it
         ProgramAssignment,
+
+        // 096 (fitting views): the streaming quick fit and the ear information form its settings file notes under; the next numbers
+        AudioStreamingQuickFit,
+        MECO_EarInformationForm,
     }
+
 
     /// <summary>
     /// Supported session note adjustments.
@@ -598,6 +603,43 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         MeasuredRealEar = 145,
         REM_ContinueWithPriorResults = 146,
         REM_FromUnaidedRealEarWizard = 147,
+
+        // 096 (fitting views): the adjustments its view models file notes under; the next numbers
+        AccessoryEqualizerPosition,
+        AdaptiveTuningModeChange,
+        AdjustmentGainAccIsEnabled,
+        AlwaysOnAdaptiveTuningChange,
+        ClientHasDocumentationPermittingSecondaryUseOfDevice,
+        ColorControl,
+        EnvironmentAdjustment,
+        FavoriteButtonAction,
+        FavoriteButtonSetting,
+        FineTune,
+        FineTuningAdjustment,
+        FineTuningStarMirrorSignalNormal,
+        FirstFit,
+        FittingCheckContextualUIPhoneCall,
+        Gain,
+        GainMid,
+        High,
+        Low,
+        MaxOutput,
+        MaxOutputLoud,
+        MaxOutputQuiet,
+        MicrophoneEqualizerSetting,
+        ModelingVent,
+        MusicGainHigh,
+        MusicGainLow,
+        MusicGainMid,
+        OcclusionControl,
+        OcclusionSoft,
+        OverallGainQuiet,
+        PatientBleBlocked,
+        PhoneSupport,
+        StepSize,
+        TinnitusRelief,
+        TinnitusStimulusMode,
+        VolumeControlAdjustment,
     }
 
     /// <summary>
