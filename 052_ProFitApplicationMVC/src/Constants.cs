@@ -220,6 +220,9 @@ namespace ProFit.Application.MVC
         BlueTooth_UAF = AutoFit,
         WxSpeechPlus = FrequencyTranslation,
         SelfCheck = SelfDiagnosis,
+
+        // 096 fitting graphs: the unprocessed audiogram curves; next after the highest
+        UnprocessedAudiogram = 135,
     }
 
     /// <summary>

@@ -183,6 +183,14 @@ public enum FittingGraphType
     VerifyLoudness,
     Normal = Standard,
     AcousticModelUpdate = AcousticModelUpdated,
+
+    // 096 fitting graphs: graph types the response curves and vertical axis single out; next after the highest
+    MaxOutput = 20,
+    ResponseCurve = 21,
+    FORE = 22,
+    Aided = 23,
+    ACE = 24,
+    BackgroundNoise = 25,
 }
 
 /// <summary>
@@ -233,7 +241,10 @@ public enum CurveInputLevel
 
     Loud,
 
-    MaxOutput
+    MaxOutput,
+
+    // 096 fitting graphs: the verify-comfort point that takes no adjustment; next after the highest
+    MAPoint = 5,
 }
 
 /// <summary>

@@ -58,5 +58,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,
+
+        // 096 fitting views: the near-field magnetic induction CROS device; next after the highest
+        NFMICROS = 24,
     }
 }

@@ -50,5 +50,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 042 Commands/Directors: names the commands and directors use
         Normal = 11,
         Speckmeca = 12,
+
+        // 096 fitting graphs: the 2cc output view (beside Input); next after the highest
+        Output = 13,
     }
 }

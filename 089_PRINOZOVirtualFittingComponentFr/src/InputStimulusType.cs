@@ -38,5 +38,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 042 Commands/Directors: names the commands and directors use
         NoInput = Off,
+
+        // 096 fitting graphs: the ITU-T speech stimulus and the pulsed stimulus of the loudness verification; next after the highest
+        CCITT_speech = 15,
+        Pulsed = 16,
     }
 }

@@ -35,5 +35,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         dBSpl = dBSPL,
         HearingLevel = dBHL,
         dBGain = Gain,
+
+        // 096 fitting graphs: the sensation level unit of targets given above threshold
+        SL = 6,
     }
 }

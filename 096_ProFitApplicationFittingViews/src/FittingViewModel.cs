@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews
         /// The toggle is hidden only when the CROS transmitter programs the right side on a device
         /// that does not support SLR.
         /// </summary>
-        public virtual bool DisplayBinauralToggleButton => CrosTransmitterSide != FittingSide.Right || SupportedSide == FittingSide.SLR;
+        public virtual bool DisplayBinauralToggleButton => CrosTransmitterSide != FittingSide.Right || SupportedSide == FittingSide.Binaural;
 
         public virtual bool IsNFMICrosDevice
         {

@@ -57,5 +57,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         C2569 = RIC,
         PRIMAX_PLATFORM = RIC,
         C2568 = BTE,
+
+        // 096 fitting graphs: the shell the matrix caption singles out; next after the highest
+        Universal105 = 226,
     }
 }

@@ -40,5 +40,11 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         AfDataAndAdjustment = AcousticModelOptimizationV3,
         FbcGenericOptimization = AcousticModelOptimizationV3,
         TalnoMexFlexOptimization = AcousticModelOptimizationV2,
+
+        // 096 fitting graphs: the acoustic model update results the updated-graph legends tell apart; next after the highest
+        OptimizeReceiverResponse = 6,
+        OptimizeBoth = 7,
+        OptimizeNoChange = 8,
+        OptimizeReceiverResponseRetest = 9,
     }
 }

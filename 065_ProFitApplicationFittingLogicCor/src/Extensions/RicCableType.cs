@@ -6,6 +6,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
     public enum RicCableType
     {
         Standard,
-        MIC
+        MIC,
+
+        // 096 fitting graphs: the mini receiver cable
+        Mini = 2,
     }
 }

@@ -10,6 +10,7 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using PRINOZO.VirtualFitting.Features.Directionality;
+using DirectionalityMode = PRINOZO.VirtualFitting.Features.Directionality.DirectionalityMode;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer

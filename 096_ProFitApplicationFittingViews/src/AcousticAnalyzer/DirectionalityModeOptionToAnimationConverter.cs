@@ -8,6 +8,7 @@ using ProFit.Controls.General.WPF;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Framework.Components;
 using PRINOZO.VirtualFitting.Features.Directionality;
+using DirectionalityMode = PRINOZO.VirtualFitting.Features.Directionality.DirectionalityMode;
 
 namespace ProFit.Application.FittingViews.AcousticAnalyzer
 {

@@ -183,14 +183,14 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         bool IsRemoteFitting(FittingSide side)
         {
             if (side == FittingSide.Left)
-                return _context.LeftInstrument.Source == FittingInstrumentSource.RemoteFrom1130ForLua;
+                return _context.LeftInstrument.Source == FittingInstrumentSource.Cloud;
             else
-                return _context.RightInstrument.Source == FittingInstrumentSource.RemoteFrom1130ForLua;
+                return _context.RightInstrument.Source == FittingInstrumentSource.Cloud;
         }
 
         bool IsAudiometerViewShown()
         {
-            return AppController.Instance.ActiveView.IsViewType(FittingViewType.TonalAudiometry);
+            return AppController.Instance.ActiveView.IsViewType(FittingViewType.Audiometer);
         }
         #endregion
     }

@@ -150,7 +150,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             }
 
             ThresholdCurve = CommonFittingDataFunctions.GetAirThresholdSpectrumForDisplay(FittingInstrument).ToSortedList();
-            UCLCurve = AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.UncomfortableLevel, FittingInstrument).ToSortedList();
+            UCLCurve = AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.UCL, FittingInstrument).ToSortedList();
             // An empty measured UCL list is stored as null. UCLCurve can then fall back to the
             // predicted curve, and AreUCLMarkersVisible treats "no data" the same as null.
             if (UCLCurve?.Any() != true)
@@ -160,7 +160,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
             // The predicted UCL is kept apart from the measured one. It is shown only when there
             // is no measured curve and ForceUCLMarkersVisible is set.
-            _uclPredictedCurve = AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.PredictedUncomfortableLevel, FittingInstrument).ToSortedList();
+            _uclPredictedCurve = AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.UCLPredicted, FittingInstrument).ToSortedList();
             if (_uclPredictedCurve?.Any() != true)
             {
                 _uclPredictedCurve = null;
@@ -264,7 +264,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     return false;
                 }
 
-                if (FittingInstrument.CrosDeviceType == CrosDeviceType.CROS_PFIT)
+                if (FittingInstrument.CrosDeviceType == CrosDeviceType.Transmitter)
                 {
                     return false;
                 }
@@ -306,7 +306,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     return false;
                 }
 
-                if (FittingInstrument.CrosDeviceType == CrosDeviceType.CROS_PFIT)
+                if (FittingInstrument.CrosDeviceType == CrosDeviceType.Transmitter)
                 {
                     return false;
                 }

@@ -58,13 +58,13 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
                 // When the transmitter is not on this side, the tone is mirrored to the other
                 // ear's manager, which may be null.
-                if (context.CrosTransmitterSide != FittingSide.Ipsilateral)
+                if (context.CrosTransmitterSide != context.Side)
                     context.OppositeInSituAudiometerManager?.HandleUpArrow();
             }
             else
             {
                 context.InSituAudiometerManager.HandleDownArrow();
-                if (context.CrosTransmitterSide != FittingSide.Ipsilateral)
+                if (context.CrosTransmitterSide != context.Side)
                 {
                     context.OppositeInSituAudiometerManager?.HandleDownArrow();
                 }
@@ -103,7 +103,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 // The other ear is updated only after this ear has accepted the point.
                 inSituAudiometerManager.UpdatePointOnPrimaryInSituCurve(freq, lev);
 
-                if (context.CrosTransmitterSide != FittingSide.Ipsilateral)
+                if (context.CrosTransmitterSide != context.Side)
                 {
                     context.OppositeInSituAudiometerManager?.UpdatePointOnPrimaryInSituCurve(freq, lev);
                 }
@@ -187,7 +187,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             {
                 inSituAudiometerManager.UpdatePointOnPrimaryInSituCurve(freq, lev);
 
-                if (context.CrosTransmitterSide != FittingSide.Ipsilateral)
+                if (context.CrosTransmitterSide != context.Side)
                 {
                     context.OppositeInSituAudiometerManager?.UpdatePointOnPrimaryInSituCurve(freq, lev);
                 }

@@ -33,7 +33,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 // Wraps the navigation command so every click is tracked before navigation runs.
                 _navigationCommand = new WrappedButtonCommand<IButtonCommand>(
                     command,
-                    onExecute: obj =>
+                    executeOverride: obj =>
                     {
                         TrackData.TrackAutoAccGraphLinkClicked();
                         command.Execute(obj);
@@ -109,13 +109,13 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
             switch (state)
             {
-                case AutomaticGainAcclimationState.FadingOut:
+                case AutomaticGainAcclimationState.Complete:
                     return UITranslator.GetString(ProFitStringKeys.ExperienceManager_FadingOutCardState);
                 case AutomaticGainAcclimationState.Paused:
                     return UITranslator.GetString(ProFitStringKeys.ExperienceManager_PausedCardState);
-                case AutomaticGainAcclimationState.Discontinued:
+                case AutomaticGainAcclimationState.Off:
                     return UITranslator.GetString(ProFitStringKeys.ExperienceManager_DiscontinuedCardState);
-                case AutomaticGainAcclimationState.Active:
+                case AutomaticGainAcclimationState.Running:
                     return UITranslator.GetString(ProFitStringKeys.ExperienceManager_ActiveCardState);
                 default:
                     return string.Empty;

@@ -77,7 +77,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     // string.
                     switch (FittingInstrument.ModelAndTargetParameters.InputStimulus)
                     {
-                        case InputStimulusType.Original_long_term_speech:
+                        case InputStimulusType.Speech:
                             return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.UIWord_SplOut_Hz);
                         case InputStimulusType.CCITT_speech:
                             return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.UIWord_SplOutITUTm159);

@@ -97,7 +97,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         {
             // Without a virtual hearing aid there is no output to compare, and in SPL level units
             // the caution region is never shown.
-            if (FittingInstrument.VirtualHearingAid == null || FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.SplDb){
+            if (FittingInstrument.VirtualHearingAid == null || FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.dBSPL){
                 IsShowing = false;
             }
             else {

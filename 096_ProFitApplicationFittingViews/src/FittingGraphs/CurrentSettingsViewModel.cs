@@ -170,7 +170,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             switch (coupler)
             {
                 case CouplerMode.Input:
-                    if (viewMode == LevelUnit.SplDb)
+                    if (viewMode == LevelUnit.dBSPL)
                     {
                         graphDisplayString = UITranslator.GetString(ProFitStringKeys.DisplayMaxStableGainSPL);
                     }
@@ -180,7 +180,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     }
                     break;
                 case CouplerMode.Output:
-                    if (viewMode == LevelUnit.SplDb)
+                    if (viewMode == LevelUnit.dBSPL)
                     {
                         graphDisplayString = UITranslator.GetString(ProFitStringKeys.Predicted2CcOutputSPL);
                     }

@@ -23,6 +23,7 @@ using ProFit.Application.FittingLogicCore.SessionNotes;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using ProFitStringEnums;
 using ProFit.Application.MVC;
+using ICurveAdjustmentCallback = ProFit.Application.FittingViews.Graphing.GraphCurveControl.ICurveAdjustmentCallback;
 
 namespace ProFit.Application.FittingViews.FittingGraphs
 {
@@ -498,7 +499,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// </summary>
         public void OnAdjustmentSequenceBegin()
         {
-            _transactionContext = new EventTransactionContext(TransactionType.GraphicalAdjustment);
+            _transactionContext = new EventTransactionContext(TransactionType.All);
             _transactionDisposable = _fittingDataManager.CreateBinauralEventTransaction(_transactionContext);
             _initialPositions = GetPositionsOfSelectedIndices();
             DownwardAdjustmentOccurred = false;
@@ -584,8 +585,8 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                         _initialPositions.SupportedSide,
                         GetAdjustmentHashCodesOfSelectedIndices(),
                         roundedAverageAdjustmentAmount < 0
-                            ? UpDownSessionAdjustmentType.Attenuated
-                            : UpDownSessionAdjustmentType.Amplified,
+                            ? UpDownSessionAdjustmentType.Decrement
+                            : UpDownSessionAdjustmentType.Increment,
                         Math.Abs(roundedAverageAdjustmentAmount)
                     );
                 _transactionContext.UndoText = undoTextStr;
@@ -603,7 +604,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         }
 
         protected virtual SessionNotesAdjustment SessionNotesAdjustment =>
-            FittingGraphViewModel.IsStreaming ? SessionNotesAdjustment.GraphicalStreaming : SessionNotesAdjustment.GraphicalFitting;
+            FittingGraphViewModel.IsStreaming ? SessionNotesAdjustment.AudioStreamingFineTuning : SessionNotesAdjustment.MecoFineTuning;
 
         protected virtual Pair<List<int>> GetPositionsOfSelectedIndices()
         {
@@ -696,7 +697,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     }
                 case CurveInputLevel.Loud:
                     return UITranslator.GetString(ProFitStringKeys.ProFitString_UndoText_LoudCurve);
-                case CurveInputLevel.MPO:
+                case CurveInputLevel.MaxOutput:
                     return UITranslator.GetString(ProFitStringKeys.ProFitString_UndoText_MPOCurve);
                 default:
                     // Only the four known input levels have undo text; any other value throws.
@@ -980,8 +981,8 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             var parameters = FittingInstrument.ModelAndTargetParameters;
             // When the graph is not already showing 2cc sinusoid gain in dB, a second line with
             // that value is added.
-            if (parameters.Coupler != CouplerMode.Ear2cc
-                || parameters.InputStimulus != InputStimulusType.SinusoidGain
+            if (parameters.Coupler != CouplerMode.TwoCc
+                || parameters.InputStimulus != InputStimulusType.Sinusoid
                 || parameters.LevelUnit != LevelUnit.Db)
             {
                 tooltip = Append2ccSinusoidGainTooltip(frequency, tooltip);
@@ -1005,7 +1006,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     inputLevel = FittingInstrument.ModelAndTargetParameters.LoudInputLevel;
                     inputCat = InputLevelCategory.Loud;
                     break;
-                case CurveInputLevel.MPO:
+                case CurveInputLevel.MaxOutput:
                     // The MPO curve is modeled at a fixed input level of 200 rather than a level
                     // taken from the model parameters.
                     inputLevel = 200;
@@ -1020,9 +1021,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             var spectrums =
                 FittingInstrument.VirtualHearingAid.GetComponent<IModelingResponseService>()
                     .GetModeledResponse(FittingInstrument.CurrentPresetIndex, new List<int> {inputLevel.Value},
-                        CouplerMode.Ear2cc, LevelUnit.Db, InputStimulusType.SinusoidGain, false);
+                        CouplerMode.TwoCc, LevelUnit.Db, InputStimulusType.Sinusoid, false);
 
-            var strFormatKey = (CurveInputLevel == CurveInputLevel.MPO) ? ProFitStringKeys.ProFitString_Format_ToolToptext_2ccSinusoidGainAtMaxPower : ProFitStringKeys.ProFitString_Format_ToolToptext_2ccSinusoidGainAtInputDb;
+            var strFormatKey = (CurveInputLevel == CurveInputLevel.MaxOutput) ? ProFitStringKeys.ProFitString_Format_ToolToptext_2ccSinusoidGainAtMaxPower : ProFitStringKeys.ProFitString_Format_ToolToptext_2ccSinusoidGainAtInputDb;
             var strFormat = UITranslator.GetString(strFormatKey);
 
             // First throws if no modeled spectrum matches the curve's input category.

@@ -1,3 +1,4 @@
+using PRINOZO.VirtualFitting.Features.Tinnitus;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
@@ -158,7 +159,7 @@ public class FittingGraphViewModel : FittingViewModel, IPartImportsSatisfiedNoti
     [Import]
     public TinnitusWizardMMLBarsViewModel TinnitusWizardMMLs { get; set; }
 
-    public bool IsStandardFittingGraph => this.CurrentGraphTypeProvider.GetCurrentlyDisplayedGraphType() == FittingGraphType.StandardFitting;
+    public bool IsStandardFittingGraph => this.CurrentGraphTypeProvider.GetCurrentlyDisplayedGraphType() == FittingGraphType.Standard;
 
     public bool IsTinnitusWizardGraph => this.CurrentGraphTypeProvider.GetCurrentlyDisplayedGraphType() == FittingGraphType.TinnitusWizard;
 
@@ -471,7 +472,7 @@ public class FittingGraphViewModel : FittingViewModel, IPartImportsSatisfiedNoti
     /// All three must hold: not force-hidden, the historical-extremes preference on, and the
     /// feature in automatic mode; a missing feature counts as not automatic.
     /// </summary>
-    public bool ShowAutoAccCompleteCurves => !this.ForceHideAutoAccCompleteCurves && UserPreferencesManagerProxy.Manager.GetBoolPreference(ProFit.Framework.Preferences.UserPreferences.UserPreference.AutomaticGainAcclimationHistoricalExtremes) && (this._gainAccFeature?.IsInAutomaticMode ?? false);
+    public bool ShowAutoAccCompleteCurves => !this.ForceHideAutoAccCompleteCurves && UserPreferencesManagerProxy.Manager.GetBoolPreference(ProFit.Framework.Preferences.UserPreferences.UserPreference.EnableAutoAcclimatizationAltCurveMode) && (this._gainAccFeature?.IsInAutomaticMode ?? false);
 
     public bool ForceHideAutoAccCompleteCurves
     {

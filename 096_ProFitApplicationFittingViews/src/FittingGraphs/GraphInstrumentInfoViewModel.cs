@@ -201,7 +201,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 VolumeControl = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.DeviceInformation_VolumeControl_HybridVolumeControl);
             }
             else if (config.CircuitConfiguration.SwitchType == SwitchType.Volume &&
-                config.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.Rotary)
+                config.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary)
             {
                 VolumeControl = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.DeviceInformation_VolumeControl_RotaryVolumeControl)
                               + " + " +
@@ -211,7 +211,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             {
                 VolumeControl = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.DeviceInformation_VolumeControl_ModeSwitch);
             }
-            else if (config.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.Rotary)
+            else if (config.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary)
             {
                 VolumeControl = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.DeviceInformation_VolumeControl_RotaryVolumeControl);
             }

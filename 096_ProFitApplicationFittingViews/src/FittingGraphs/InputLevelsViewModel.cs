@@ -35,7 +35,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
         private bool GetIsAutoFitActiveView()
         {
-            return ((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.AutoFitActivateView);
+            return ((NavigationController)AppController.Instance).ActiveView.IsViewType(FittingViewType.AutoFit);
         }
 
         /// <summary>

@@ -210,8 +210,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     InputStimulusType.Speech,
                     FittingInstrument.CurrentPresetIndex,
                     FittingInstrument.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>().FittingFormula.Position,
-                    SpectrumDefinition.Broadband100,
-                    ignoreUserSetting: true);
+                    SpectrumDefinition.Broadband100);
             }
             var result = new Dictionary<int, Spectrum>();
             foreach (var level in levels)

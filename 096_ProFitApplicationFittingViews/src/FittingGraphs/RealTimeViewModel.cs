@@ -384,7 +384,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 }
 
                 // Input bars are shown in Input or Both mode and only with the flat Bars style.
-                if ((captureManager.DataCaptureMode != RealTimeDataType.Both)
+                if ((captureManager.DataCaptureMode != RealTimeDataType.InputAndGain)
                     && (captureManager.DataCaptureMode != RealTimeDataType.Input))
                 {
                     isVisible = false;
@@ -417,7 +417,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 }
 
                 // Gain bars need both input and output data, so they appear only in Both mode.
-                if (captureManager.DataCaptureMode != RealTimeDataType.Both)
+                if (captureManager.DataCaptureMode != RealTimeDataType.InputAndGain)
                 {
                     isVisible = false;
                 }

@@ -88,7 +88,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // Initialization runs before the hearing-aid check so the four curves always know
             // their input level, even when no aid is present and the method returns early.
             Soft.Initialize(CurveInputLevel.Soft);
-            Average.Initialize(CurveInputLevel.Medium);
+            Average.Initialize(CurveInputLevel.Average);
             Loud.Initialize(CurveInputLevel.Loud);
             MaxOutput.Initialize(CurveInputLevel.MaxOutput);
 
@@ -131,7 +131,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             {
                 case CurveInputLevel.Soft:
                     return Soft;
-                case CurveInputLevel.Medium:
+                case CurveInputLevel.Average:
                     return Average;
                 case CurveInputLevel.Loud:
                     return Loud;
@@ -199,11 +199,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // share the IResponseSpectrums shape.
             if (fittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.SPL)
             {
-                modelSpectrums = fittingInstrument.GetModelCurves<ModelOutputSpectrums>(source);
+                modelSpectrums = fittingInstrument.GetModelCurves<ModelOutputSpectrums>(source, false);
             }
             else
             {
-                modelSpectrums = fittingInstrument.GetModelCurves<ModelGainSpectrums>(source);
+                modelSpectrums = fittingInstrument.GetModelCurves<ModelGainSpectrums>(source, false);
             }
             if (modelSpectrums == null)
             {
@@ -356,7 +356,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         {
             ForEachCurveViewModel(curve =>
                 {
-                    curve.OnSelectedAdjustmentsChanged();
+                    curve.OnSelectedAdjustmentsChanged(false, null, null, null, null, false, false);
                     curve.WpfGraphicalAdjustmentsService = null;
                 });
         }
@@ -397,7 +397,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     case CurveInputLevel.Soft:
                         minMaxAdjustment.Add(new FittingAdjustmentProxy<int>(mecoControls.GainSoft[index]));
                         break;
-                    case CurveInputLevel.Medium:
+                    case CurveInputLevel.Average:
                         // Moderate gain is expected only when the channel supports dual
                         // compression, so any failure here is rethrown as that configuration error
                         // and the original exception is dropped.
@@ -455,7 +455,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                             // the constrained ones; MaxOutput uses the same control in both.
                             _upDownAdjustments.Add(new NGFineTuningFittingAdjustmentProxy(mecoControls.UnconstrainedGainSoft[index]));
                             break;
-                        case CurveInputLevel.Medium:
+                        case CurveInputLevel.Average:
                             _upDownAdjustments.Add(new NGFineTuningFittingAdjustmentProxy(mecoControls.UnconstrainedGainModerate[index]));
                             break;
                         case CurveInputLevel.Loud:

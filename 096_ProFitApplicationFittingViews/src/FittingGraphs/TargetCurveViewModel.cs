@@ -105,7 +105,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// Only an explicit override to preset music selects the streaming target; the current
         /// memory index never does.
         /// </summary>
-        private bool IsStreamingTarget => _overrideInputSource == MecoModelInputSource.PresetMusic;
+        private bool IsStreamingTarget => _overrideInputSource == MecoModelInputSource.Streaming;
 
         private MecoModelInputSource GetModelInputSource()
         {

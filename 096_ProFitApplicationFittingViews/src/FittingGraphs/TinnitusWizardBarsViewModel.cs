@@ -283,7 +283,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
         private bool IsMMLTestActive
         {
-            get { return FittingInstrument.TinnitusManager.CustomStimulusWizardStatus == TinnitusWizardStatus.MinimumMaskingLevelTesting; }
+            get { return FittingInstrument.TinnitusManager.CustomStimulusWizardStatus == TinnitusWizardStatus.MinimumMaskingLevel; }
         }
 
         /// <summary>

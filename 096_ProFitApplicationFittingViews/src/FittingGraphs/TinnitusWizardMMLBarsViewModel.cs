@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// test.
         /// </summary>
         private bool IsMMLTestActive =>
-            FittingInstrument.TinnitusManager.CustomStimulusWizardStatus == TinnitusWizardStatus.ActiveMaskingLevelResults_MMLTest;
+            FittingInstrument.TinnitusManager.CustomStimulusWizardStatus == TinnitusWizardStatus.MinimumMaskingLevel;
  
         private void CreateBars()
         {

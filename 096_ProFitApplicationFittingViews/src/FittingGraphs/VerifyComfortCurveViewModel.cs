@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // otherwise they are used as channel indices directly.
             var dormerex2Indices = GetChannelIndicesFromGrabHandleIndices != null ? GetChannelIndicesFromGrabHandleIndices(selectedIndices) : selectedIndices;
             // The stimulus is always Pulsed here, whatever type the caller passes.
-            return ModelingResponseService.GetMinimumMaximumRange(FittingInstrument.CurrentPresetIndex, ModelInputLevel, couplerMode, levelUnit, InputStimulusType.Pulsed, CurveInputLevel != CurveInputLevel.OutputLimits, dormerex2Indices);
+            return ModelingResponseService.GetMinimumMaximumRange(FittingInstrument.CurrentPresetIndex, ModelInputLevel, couplerMode, levelUnit, InputStimulusType.Pulsed, CurveInputLevel != CurveInputLevel.MaxOutput, dormerex2Indices);
         }
 
         protected override void TrackGraphicalAdjustments() { }
@@ -52,7 +52,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 WpfGraphicalAdjustmentsService.SetSelectedIndices(CurveInputLevel, new List<int>() { idx }, Side);
 
                 // Soft plays at 50, loud at 90, any other level at 200.
-                var dbHl = CurveInputLevel == CurveInputLevel.Soft ? 50.0 : (CurveInputLevel == CurveInputLevel.OutputLimits ? 90.0 : 200.0);
+                var dbHl = CurveInputLevel == CurveInputLevel.Soft ? 50.0 : (CurveInputLevel == CurveInputLevel.MaxOutput ? 90.0 : 200.0);
                 LastIdxClickedForCalculatingShiftRange = idx;
 
                 // Play tones
@@ -116,7 +116,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                             {
                                 // Only at loud level, and only on an upward change, the paired
                                 // max-output adjustment may be raised as well.
-                                if (CurveInputLevel == CurveInputLevel.OutputLimits)
+                                if (CurveInputLevel == CurveInputLevel.MaxOutput)
                                 {
                                     UpdateMaxOutputAdjustment(primaryAndDependentAdjustment.Value as IAdjustment<int>, SelectedIndices,
                                         fittingInstrument.CurrentPresetIndex, fittingInstrument.ModelAndTargetParameters.Coupler, fittingInstrument.ModelAndTargetParameters.LevelUnit);

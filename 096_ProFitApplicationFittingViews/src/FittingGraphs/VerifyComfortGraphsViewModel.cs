@@ -11,6 +11,8 @@ using PRINOZO.VirtualFitting.Features.Meco;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
 using ProFit.Framework.Components;
+using ProFit.Framework.Utils;
+using PRINOZO.Common.EAModel;
 using Zenrovio.Shared.Framework.MVVM;
 
 
@@ -70,8 +72,8 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// </summary>
         public void OnImportsSatisfied()
         {
-            FiftyCurve.Initialize(CurveInputLevel.FiftyDb);
-            NinetyCurve.Initialize(CurveInputLevel.NinetyDb);
+            FiftyCurve.Initialize(CurveInputLevel.Soft);
+            NinetyCurve.Initialize(CurveInputLevel.MaxOutput);
 
             SetupAdjustableFrequencies();
 
@@ -153,10 +155,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         {
             switch (lvl)
             {
-                case CurveInputLevel.FiftyDb:
+                case CurveInputLevel.Soft:
                     return FiftyCurve;
 
-                case CurveInputLevel.NinetyDb:
+                case CurveInputLevel.MaxOutput:
                     return NinetyCurve;
             }
 
@@ -310,11 +312,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     {
                         switch (cil)
                         {
-                            case CurveInputLevel.FiftyDb:
+                            case CurveInputLevel.Soft:
                                 minMaxMeasurableAdjustments.Add(new FittingAdjustmentProxy<int>(preset.GainSoft[channelIndex]));
                                 break;
 
-                            case CurveInputLevel.NinetyDb:
+                            case CurveInputLevel.MaxOutput:
                                 minMaxMeasurableAdjustments.Add(new FittingAdjustmentProxy<int>(preset.GainLoud[channelIndex]));
                                 break;
                         }
@@ -360,7 +362,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                     {
                         switch (curveInputLevel)
                         {
-                            case CurveInputLevel.FiftyDb:
+                            case CurveInputLevel.Soft:
                                 _upDownAdjustments.Add(
                                     new KeyValuePair<IUpDownAdjustment, IUpDownAdjustment>(new NGFineTuningFittingAdjustmentProxy(preset.UnconstrainedGainSoft[channelIndex]), null));
                                 break;
@@ -368,7 +370,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                             // A loud-curve handle pairs unconstrained loud gain with max output
                             // for the same channel. A soft-curve handle has no second adjustment,
                             // so Value is null.
-                            case CurveInputLevel.NinetyDb:
+                            case CurveInputLevel.MaxOutput:
                                 _upDownAdjustments.Add(
                                     new KeyValuePair<IUpDownAdjustment, IUpDownAdjustment>(new NGFineTuningFittingAdjustmentProxy(preset.UnconstrainedGainLoud[channelIndex]),
                                     new NGFineTuningFittingAdjustmentProxy(preset.MaxOutput[channelIndex])));

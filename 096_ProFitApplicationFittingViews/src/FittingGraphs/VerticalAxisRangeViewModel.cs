@@ -267,12 +267,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 {
                     switch (FittingInstrument.ModelAndTargetParameters.LevelUnit)
                     {
-                        case LevelUnit.Levels:
+                        case LevelUnit.Gain:
                             centerStrategyResult = BinauralFittingDataProvider.CalculateAutoCenterStrategy<ModelMultispectrumGainSpectrums>(
                                 isSoftCurve, isAverageCurve, isLoudCurve, isMaxOutputCurve,
                                 FittingGraphViewModel.GetModelInputSource);
                             break;
-                        case LevelUnit.OutputSPL:
+                        case LevelUnit.dBSPL:
                             centerStrategyResult = BinauralFittingDataProvider.CalculateAutoCenterStrategy<ModelMultispectrumOutputSpectrums>(
                                 isSoftCurve, isAverageCurve, isLoudCurve, isMaxOutputCurve,
                                 FittingGraphViewModel.GetModelInputSource);
@@ -287,12 +287,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 {
                     switch (FittingInstrument.ModelAndTargetParameters.LevelUnit)
                     {
-                        case LevelUnit.Levels:
+                        case LevelUnit.Gain:
                             centerStrategyResult = BinauralFittingDataProvider.CalculateAutoCenterStrategy<ModelGainSpectrums>(
                                 isSoftCurve, isAverageCurve, isLoudCurve, isMaxOutputCurve,
                                 FittingGraphViewModel.GetModelInputSource);
                             break;
-                        case LevelUnit.OutputSPL:
+                        case LevelUnit.dBSPL:
                             centerStrategyResult = BinauralFittingDataProvider.CalculateAutoCenterStrategy<ModelOutputSpectrums>(
                                 isSoftCurve, isAverageCurve, isLoudCurve, isMaxOutputCurve,
                                 FittingGraphViewModel.GetModelInputSource);
@@ -323,7 +323,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             var min = 0d;
             var max = OutputViewMaxValue;
 
-            if (FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.Levels)
+            if (FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.Gain)
             {
                 min = GainViewMinValue;
                 max = GainViewMaxValue;

@@ -219,7 +219,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 // that behavior. If it is having incorrect behavior, just remove the condition
                 // and always show the watermark.
                 if (FittingInstrument.CanCommunicateWithLiveInstrument == false &&
-                   (FittingInstrument.CrosDeviceType != CrosDeviceType.ProFitCommunicator))
+                   (FittingInstrument.CrosDeviceType != CrosDeviceType.Programmer))
                 {
                     // Shown for a live or cloud source only when communication is lost and the
                     // device is not a ProFitCommunicator.

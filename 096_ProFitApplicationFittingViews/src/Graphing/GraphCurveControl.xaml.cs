@@ -590,7 +590,7 @@ namespace ProFit.Application.FittingViews.Graphing
         }
         public System.Windows.Visibility RegionPathVisibility
         {
-            get { return IsEnabled && RegionPathGeometry != null && !HideAdjustableRegion ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed; }
+            get { return IsEnabled && RegionPathGeometry != null && !HideAdjustableRegion && MinMaxElementVisibility == System.Windows.Visibility.Visible ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed; }
         }
 
         // Method: Called when either Upper/Lower visible region changes.
@@ -1401,9 +1401,9 @@ namespace ProFit.Application.FittingViews.Graphing
                         double actualSelectedHandlePixelY = _allPointsDictionary[_draggedSegment.GraphX].Y;
 
                         if (CurveAdjustmentCallback.InstrumentSupportsDualCompression() &&
-                            (CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Linear ||
-                             CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Moderate ||
-                             CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.HiPower))
+                            (CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Soft ||
+                             CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Average ||
+                             CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Loud))
                         {
                             if (blah)
                             {

@@ -2,6 +2,7 @@ using ProFit.Framework.Components;
 using Zenrovio.Shared.Framework.MVVM;
 using Shared.Framework.MVVM.Commands;
 using PRINOZO.Common.Extensions;
+using PRINOZO.Common.Extensions.System;
 
 namespace ProFit.Application.FittingViews.UpperGraphs
 {
@@ -15,7 +16,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
         {
             Command = new WrappedCheckableButtonCommand<ICheckableButtonCommand>(
                 command.ThrowIfNull(nameof(command)),
-                executeHandler: _ => command.Execute(MenuItemCommandContext.UpperGraphsControl)
+                executeOverride: _ => command.Execute(MenuItemCommandContext.UpperGraphsControl)
             );
         }
 

@@ -15,7 +15,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
     ===================================================================     
     
     FRONT                    MemoryLinkingStyle.OneWay   Link Controlled      
-    LINKED                   MemoryLinkingStyle.Linked   Link Both                                 
+    LINKED                   MemoryLinkingStyle.TwoWay   Link Both                                 
     */
     public class MemoryLinkingStyleToVisibilityConverter : IValueConverter
     {
@@ -31,7 +31,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
             if (value is MemoryLinkingStyle)
             {
                 MemoryLinkingStyle style = (MemoryLinkingStyle)value;
-                if (style == MemoryLinkingStyle.Linked)
+                if (style == MemoryLinkingStyle.TwoWay)
                 {
                     return OnTwoWay;
                 }

@@ -169,22 +169,22 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
 
             // Data from a retrieved session shows no graphs.
             AcousticModelUpdateDataState currentState = isDataFromRetrievedSession ?
-                                                            AcousticModelUpdateDataState.Unavailable :
+                                                            AcousticModelUpdateDataState.None :
                                                             acousticModelUpdateDataManager.CurrentState;
 
             switch (currentState)
             {
-                case AcousticModelUpdateDataState.Unavailable:
+                case AcousticModelUpdateDataState.None:
                     // No state set; no graphs shown.
                     DeltaAdjustmentCurve = null;
                     ReferenceAdjustmentCurve = null;
                     break;
-                case AcousticModelUpdateDataState.Available_NotYetApplied:
+                case AcousticModelUpdateDataState.OriginalCached:
                     // No graphs shown.
                     DeltaAdjustmentCurve = null;
                     ReferenceAdjustmentCurve = null;
                     break;
-                case AcousticModelUpdateDataState.Available_Applied:
+                case AcousticModelUpdateDataState.Measured:
                     if (acousticModelUpdateDataManager.AcousticModelUpdateType == AcousticModelOptimizationType.OptimizeReceiverResponseRetest)
                     {
                         // For retest, the pre-adjustment response is the only curve and is drawn
@@ -200,12 +200,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
                         ReferenceAdjustmentCurve = acousticModelUpdateDataManager.OriginalAverageResponse.ToSortedList();
                     }
                     break;
-                case AcousticModelUpdateDataState.NoUpdateNeeded:
+                case AcousticModelUpdateDataState.MeasuredWithNoUpdate:
                     // No reference curve.
                     DeltaAdjustmentCurve = acousticModelUpdateDataManager.PreAdjustmentAverageResponse.ToSortedList();
                     ReferenceAdjustmentCurve = null;
                     break;
-                case AcousticModelUpdateDataState.NoUpdateNeededAndUpdateApplied:
+                case AcousticModelUpdateDataState.MeasuredAndMatched:
                     // Post = Measured, Pre = Original.  We want the reference curve displayed.
                     DeltaAdjustmentCurve = acousticModelUpdateDataManager.PostAdjustmentAverageResponse.ToSortedList();
                     // These legend assignments are overwritten below, since both curves are

@@ -207,7 +207,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
 
                 // The PATIENT display mode is always requested here. A null result gives an empty
                 // collection rather than null, so the binding always receives a drawable value.
-                List<Point> points = _inSituAudiometerManager?.GetSpeechBananaRegion(SpeechBananaDisplayMode.PATIENT);
+                List<Point> points = _inSituAudiometerManager?.GetSpeechBananaRegion(SpeechBananaDisplayMode.dbHL);
                 if (points != null)
                 {
                     pointCollection = new PointCollection(points);
@@ -257,19 +257,19 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
         /// audiogram go to separate properties and are drawn with different symbols.
         /// </summary>
         public SortedList<int, double> BackgroundACCurve
-            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.AirConductionThresholds, AirThresholds);
+            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.AirConductionThresholds, Normal);
 
         public SortedList<int, double> BackgroundACCurveNoResponse
             => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.AirConductionThresholds, NoResponse);
 
         public SortedList<int, double> BackgroundUCLCurve
-            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.UncomfortableLevel, AirThresholds);
+            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.UncomfortableLevel, Normal);
 
         public SortedList<int, double> BackgroundUCLCurveNoResponse
             => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.UncomfortableLevel, NoResponse);
 
         public SortedList<int, double> BackgroundBCCurve
-            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.BoneConductionThresholds, AirThresholds);
+            => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.BoneConductionThresholds, Normal);
 
         public SortedList<int, double> BackgroundBCCurveNoResponse
             => ConvertCurveToSortedList(GetBackgroundAudiogram(Side)?.BoneConductionThresholds, NoResponse);
@@ -281,24 +281,24 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
         /// If GetPrimaryAudiogram returns null, the chain stops and the curve is empty.
         /// AudiogramForSide itself is not null-guarded.
         /// </summary>
-        public SortedList<int, double> PrimaryACCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).AirConductionThresholds, AirThresholds);
+        public SortedList<int, double> PrimaryACCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).AirConductionThresholds, Normal);
 
         public SortedList<int, double> PrimaryACCurveNoResponse => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).AirConductionThresholds, NoResponse);
 
-        public SortedList<int, double> PrimaryBCCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).BoneConductionThresholds, AirThresholds);
+        public SortedList<int, double> PrimaryBCCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).BoneConductionThresholds, Normal);
 
-        public SortedList<int, double> PrimaryUCLCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).UncomfortableLevel, AirThresholds);
+        public SortedList<int, double> PrimaryUCLCurve => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).UncomfortableLevel, Normal);
 
         public SortedList<int, double> PrimaryUCLCurveNoResponse => ConvertCurveToSortedList(GetPrimaryAudiogram()?.AudiogramForSide(Side.ToSide()).UncomfortableLevel, NoResponse);
 
         #endregion
         #region mode
 
-        public bool IsATLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.ATL;
+        public bool IsATLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.ATLCurve;
 
-        public bool IsUCLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.UCL;
+        public bool IsUCLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.UCLCurve;
 
-        public bool IsBCLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.BCL;
+        public bool IsBCLCurveMode => _primaryInSituCurveMode == InSituAudiometerManager.PrimaryInSituCurveMode.BCLCurve;
 
         #endregion
 

@@ -262,7 +262,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             SoftSoundsQuickFitMusicBars = new ObservableCollection<MusicBarViewModel>
             {
                 new MusicBarViewModel(FittingInstrument, CurrentMemoryIndexProvider.CurrentMemoryIndex, GetQuickFitChildChannelIndices(MusicQuickFitChannelType.Bass), false),
-                new MusicBarViewModel(FittingInstrument, CurrentMemoryIndexProvider.CurrentMemoryIndex, GetQuickFitChildChannelIndices(MusicQuickFitChannelType.Middle), false),
+                new MusicBarViewModel(FittingInstrument, CurrentMemoryIndexProvider.CurrentMemoryIndex, GetQuickFitChildChannelIndices(MusicQuickFitChannelType.Mid), false),
                 new MusicBarViewModel(FittingInstrument, CurrentMemoryIndexProvider.CurrentMemoryIndex, GetQuickFitChildChannelIndices(MusicQuickFitChannelType.Treble), false),
             };
             // The collections are replaced rather than filled in place, so the property change is

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Media;
 using PRINOZO.Common.Extensions.System;
+using ProFit.Framework.Components;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
 using Zenrovio.Shared.Framework.MVVM;
 using WPoint = System.Windows.Point;
