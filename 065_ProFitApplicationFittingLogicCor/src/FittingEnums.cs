@@ -192,6 +192,14 @@ public enum FittingGraphType
     VerifyLoudness,
     Normal = Standard,
     AcousticModelUpdate = AcousticModelUpdated,
+
+    // 096 fitting graphs: graph types the response curves and vertical axis single out; next after the highest
+    MaxOutput = 20,
+    ResponseCurve = 21,
+    FORE = 22,
+    Aided = 23,
+    ACE = 24,
+    BackgroundNoise = 25,
 }
 
 /// <summary>
@@ -253,6 +261,9 @@ public enum CurveInputLevel
     // 096 (fitting views): the offset curves and the audio table's rows: the next numbers
     Offset,
     Audio,
+
+    // 096 fitting graphs: the verify-comfort point that takes no adjustment; next after the highest
+    MAPoint,
 }
 
 
