@@ -80,7 +80,7 @@ namespace ProFit.RemoteProgramming
 				// ConfigureAwait(false) means the rest of this method, including the
 				// RemoteDeviceInitialized handlers, can run off the UI thread. WPF handlers must
 				// dispatch to the UI thread themselves.
-				IProgrammerConnection programmerConnection = await _remoteProgrammer.OpenAsync().ConfigureAwait( false );
+				IProgrammerConnection programmerConnection = await _remoteProgrammer.OpenAsync( null ).ConfigureAwait( false );
 
 				RemoteDevicesInformation = await OpenRemoteDeviceConnectionAsync( programmerConnection ).ConfigureAwait( false );
 			}

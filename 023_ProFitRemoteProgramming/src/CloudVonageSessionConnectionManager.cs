@@ -29,7 +29,7 @@ namespace ProFit.RemoteProgramming
         {
             // The manager uses a bound logger of its own; the cast requires the common logger to
             // be a Logger.
-            _logger = ((Logger)Logger.Common()).BindCategory(this);
+            _logger = ((PRINOZO.Common.Logging.Logger)PRINOZO.Common.Logging.Logger.Common()).BindCategory(this);
             // The session receives this manager so that device messages it produces are sent back
             // through SendSignalAsync.
             _remoteProgrammingSession = new RemoteProgrammingSession(this);
@@ -500,6 +500,9 @@ namespace ProFit.RemoteProgramming
                 case ParentType.HeartBeat:
                 case ParentType.PairReceiver:
                 case ParentType.BluetoothListBuilding:
+                // The remote programmer's BLE events and replies, which its connection waits for.
+                case ParentType.BleEvent:
+                case ParentType.BleResponse:
                     try { _remoteProgrammingSession.OnMessageReceived(messageType, data); }
                     catch (Exception exception)
                     {

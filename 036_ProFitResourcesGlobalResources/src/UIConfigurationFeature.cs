@@ -67,5 +67,10 @@ namespace ProFit.Resources.GlobalResources
         UIResourcesAccess = Resources,
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
+
+        // 023, 028: the cloud features they ask for (next after the highest)
+        HideClientFirstAndLastName = 42,
+        AlreZaSSOEnabled = 43,
+        AlrezaCloudFeatures = 44,
     }
 }

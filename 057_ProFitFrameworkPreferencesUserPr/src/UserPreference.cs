@@ -205,5 +205,8 @@ namespace ProFit.Framework.Preferences.UserPreferences
         UseRealEarFile = 119,
         UserInterfaceExperience = 120,
         RightClickTalnomexInformationMessageDisplayed = 121,
+
+        // 023 (CloudDatabaseEnvironmentManager): the cloud database the user prefers (next after the highest)
+        PreferredCloudDatabase = 122,
     }
 }

@@ -34,6 +34,9 @@ namespace PRINOZO.FCP.Programmers
         /// <summary>
         /// A wireless programmer that reaches its devices over Bluetooth Low Energy.
         /// </summary>
-        BLE = Wireless
+        BLE = Wireless,
+
+        // 023: the remote programmer's way, through the cloud (the next free bit)
+        Cloud = 4
     }
 }

@@ -6,6 +6,10 @@ namespace ProFit.RemoteProgramming.Enums
     public enum CloudPatientInvitationStatus
     {
         Active,
-        Expired
+        Expired,
+
+        // 023 (CloudDataService): an invitation whose token is still valid, and one whose token has expired
+        Invited = Active,
+        NotInvited = Expired
     }
 }

@@ -1,4 +1,3 @@
-using PRINOZO.Common.Extensions.Newtonsoft.Json.Converters;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.FCP.Programmers.RemoteProgramming;
 using Newtonsoft.Json;

@@ -17,7 +17,14 @@ namespace ProFit.RemoteProgramming.Data.CloudResponses
             PendingAppConnection,
             PendingMigration,
             Connected,
-            Disconnected
+            Disconnected,
+
+            // 023 (CloudAuthenticationService): the further statuses the service reports by name
+            DatabaseMigrationComplete,
+            ConnectionRemoved,
+            DatabaseMigrationInProgress,
+            DatabaseMigrationScheduled,
+            Error
         }
         /// <summary>
         /// Response when HIMSA transfer is completed.

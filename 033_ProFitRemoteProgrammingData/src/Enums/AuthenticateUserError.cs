@@ -15,5 +15,14 @@ namespace ProFit.RemoteProgramming.Data.Enums
         NoahMigrationInProgress,
         NoahMigrationInProgressAdmin,
         NoahMigrationCompleted,
+
+        // 028, 023: the outcomes under the names the cloud provider and the authentication service give them
+        NetworkProblem = Unknown,
+        ChangePasswordRequired = PasswordChangeRequired,
+        NoahEsMigrationRequired = NoahMigrationInProgressAdmin,
+        MigratedUser = NoahMigrationCompleted,
+        AccountNotVerified = UnverifiedAccount,
+        EmailNotVerified = UnverifiedAccount,
+        AccountLockOut = TooManyLoginAttempts,
     }
 }

@@ -7,6 +7,10 @@ namespace ProFit.RemoteProgramming.Data.Enums
     {
         Ok,
         Expired,
-        Invalid
+        Invalid,
+        // 028: the names its user model uses for an authenticated user and one not yet signed in
+        Authenticated = Ok,
+        Successful = Ok,
+        NotAuthenticated = 3
     }
 }

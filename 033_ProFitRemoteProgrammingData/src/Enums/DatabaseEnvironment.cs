@@ -23,5 +23,14 @@ namespace ProFit.RemoteProgramming.Data.Enums
         NexusStage = EngageStage,
         NexusProduction = EngageProduction,
         ChinaDev = ChinaDevelopment,
+
+        // 028 (CloudEndpointProvider): the environments under its names; 023: Prompt, the environment that asks (next after the highest)
+        Develop = EngageDevelopment,
+        Integration = EngageIntegration,
+        Qa = EngageQualityAssurance,
+        Stage = EngageStage,
+        Production = EngageProduction,
+        ChinaDevelop = ChinaDevelopment,
+        Prompt = 10,
     }
 }

@@ -9,6 +9,11 @@ namespace ProFit.RemoteProgramming.Data.Enums
 
         UpdateCustomMemoriesEndpoint,
 
-        GetPatientByOfficeSystemIdEndpoint
+        GetPatientByOfficeSystemIdEndpoint,
+
+        // 028 (CloudServiceProvider): the mockable endpoints under its names
+        SetCustomPresets = UpdateCustomMemoriesEndpoint,
+        GetCustomPresetsList = GetCustomMemoriesForPatientEndpoint,
+        GetPatientByOfficeSystemId = GetPatientByOfficeSystemIdEndpoint
     }
 }

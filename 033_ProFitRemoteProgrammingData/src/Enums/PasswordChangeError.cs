@@ -9,6 +9,13 @@ namespace ProFit.RemoteProgramming.Data.Enums
         InvalidCredentials,
         NewPasswordNotSecure,
         NewPasswordRecentlyUsed,
-        CommunicationsError
+        CommunicationsError,
+
+        // 028, 023: the outcomes under the names the cloud provider and the authentication service give them
+        PasswordChangNetworkFailure = CommunicationsError,
+        InvalidPassword = InvalidCredentials,
+        PasswordNotSecure = NewPasswordNotSecure,
+        PasswordPreviouslyUsed = NewPasswordRecentlyUsed,
+        PasswordPreviouslyUsedError = NewPasswordRecentlyUsed
     }
 }

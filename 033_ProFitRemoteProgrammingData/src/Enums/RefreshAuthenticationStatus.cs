@@ -8,6 +8,11 @@ namespace ProFit.RemoteProgramming.Data.Enums
         OK,
         InvalidRefreshToken,
         PasswordExpired,
-        CommunicationsError
+        CommunicationsError,
+        // 028, 023: the names their callers use for the declared outcomes
+        Success = OK,
+        RefreshTokenInvalid = InvalidRefreshToken,
+        Expired = InvalidRefreshToken,
+        LoginFailed = CommunicationsError
     }
 }

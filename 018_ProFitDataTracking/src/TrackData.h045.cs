@@ -1,0 +1,17 @@
+using System.Globalization;
+
+namespace ProFit.DataTracking
+{
+    /// <summary>
+    /// The events remote programming (023) records: a remote programming token generated, and whether a patient is
+    /// associated with it, under the feature and key the constants name.
+    /// </summary>
+    public static partial class TrackData
+    {
+        public static void TrackRemoteProgrammingTokenGenerated(bool isPatientAssociated)
+        {
+            Track(DataTrackingConstants.FEATURE__REMOTE_PROGRAMMING_TOKEN_GENERATED,
+                (DataTrackingConstants.KEY__REMOTE_PROGRAMMING_TOKEN_PATIENT_ASSOCIATED, isPatientAssociated.ToString(CultureInfo.InvariantCulture)));
+        }
+    }
+}
