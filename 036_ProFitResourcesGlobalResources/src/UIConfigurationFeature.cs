@@ -79,6 +79,9 @@ namespace ProFit.Resources.GlobalResources
         MeasurementsUsesAidedCurves = 49,
         TargetableAudiogram = 50,
 
-
+        // 023, 028: the cloud features they ask for (next after the highest)
+        HideClientFirstAndLastName = 51,
+        AlreZaSSOEnabled = 52,
+        AlrezaCloudFeatures = 53,
     }
 }
