@@ -18,5 +18,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         UserEntered = Normal,
         NoResponseMasked = MaskedNoResponse,
         Unmeasured = NotApplicable,
+
+        // 042: the order form's plain (unmasked, answered) point, whose code it leaves in lower case
+        Air = Normal,
     }
 }

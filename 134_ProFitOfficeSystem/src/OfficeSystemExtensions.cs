@@ -10,7 +10,7 @@ namespace ProFit.OfficeSystem
         /// "Other". The parse is case-sensitive. Duplicates are dropped, and input order is kept. A
         /// null list throws.
         /// </summary>
-        public static List<ModuleIDEnum> GetManufacturerModuleIDs(List<string> manufacturers)
+        public static List<ModuleIDEnum> GetManufacturerModuleIDs(this List<string> manufacturers)
         {
             var moduleIDs = new List<ModuleIDEnum>();
 			foreach (var mfr in manufacturers)

@@ -76,5 +76,14 @@ namespace ProFit.OfficeSystem
 		TorrefenFitting = 590258,
 		DraveniaFitting = 590259,
 		TorlaviaFitting = 590253,
+
+		// 024/037/078 (the hosts' start): the unknown module under the name the link check uses; the hosts' default
+		// modules read as the module the other lookups fall back to (590092), the cloud module as ZenrovioCloudOther;
+		// NotNoahEnabled, the number-parse failure, takes the next number after the highest.
+		MinValue = Unknown,
+		FastMoveStandAlone = ZenrovioFitting,
+		OtiHigherFreqFitting = ZenrovioFitting,
+		ZenrovioCloudStandAlone = ZenrovioCloudOther,
+		NotNoahEnabled = 10748165,
 	}
 }
