@@ -20,5 +20,20 @@ namespace PRINOZO.VirtualFitting.Features.UserControls
         /// </summary>
         public static bool IsExtendedPress(this UserControlGesture gesture) =>
             ((string)gesture).StartsWith("GestureExtendedPress", StringComparison.Ordinal);
+
+        /// <summary>
+        /// Whether the gesture is the short press, of the aid or of the transmitter of a CROS receiver.
+        /// </summary>
+        public static bool IsShortPress(this UserControlGesture gesture) =>
+            ((string)gesture).StartsWith("GestureShortPress", StringComparison.Ordinal);
+
+        /// <summary>
+        /// Whether two gestures are the same gesture, the aid's and its transmitter copy counting as one.
+        /// </summary>
+        public static bool IsGestureSimilar(this UserControlGesture gesture, UserControlGesture other) =>
+            WithoutTransmitter(gesture) == WithoutTransmitter(other);
+
+        private static string WithoutTransmitter(UserControlGesture gesture) =>
+            gesture.IsTransmitterSpecificGesture() ? ((string)gesture).Substring(0, ((string)gesture).Length - "Transmitter".Length) : (string)gesture;
     }
 }

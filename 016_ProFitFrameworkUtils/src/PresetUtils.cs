@@ -199,7 +199,7 @@ namespace ProFit.Framework.Utils
             return GetEnvironmentsFeaturePreset(vha, presetIndex)?.Environment;
         }
 
-        public static bool IsAutoStreamingPreset(IVirtualHearingAid vha, int index)
+        public static bool IsAutoStreamingPreset(this IVirtualHearingAid vha, int index)
         {
             if (vha == null)
             {
@@ -220,13 +220,13 @@ namespace ProFit.Framework.Utils
         /// <summary>
         /// An input source with no program index is never a dedicated music program.
         /// </summary>
-        public static bool IsDedicatedMusicPreset(IVirtualHearingAid vha, MecoModelInputSource inputSource)
+        public static bool IsDedicatedMusicPreset(this IVirtualHearingAid vha, MecoModelInputSource inputSource)
         {
             int? optPresetIndex = inputSource.ToOptionalPresetIndex();
             return optPresetIndex.HasValue && IsDedicatedMusicPreset(vha, optPresetIndex.Value);
         }
 
-        public static bool IsDedicatedMusicPreset(IVirtualHearingAid vha, int presetIndex)
+        public static bool IsDedicatedMusicPreset(this IVirtualHearingAid vha, int presetIndex)
         {
             // Any failure while looking up the MECO preset for this index is treated as "not
             // dedicated music" instead of being passed to the caller.

@@ -12,6 +12,12 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         [SavableUserPreference("UsePersonalLogo")]
         UsePersonalLogo,
         [SavableUserPreference("UseText")]
-        UseText
+        UseText,
+
+        // 096 Reports: the report header's spellings of the options above
+        ManufacturerLogo = UseManufacturerLogo,
+        PersonalLogo = UsePersonalLogo,
+        Personal = UsePersonalLogo,
+        PersonalText = UseText,
     }
 }

@@ -233,7 +233,15 @@ public enum CurveInputLevel
 
     Loud,
 
-    MaxOutput
+    MaxOutput,
+
+    // 096 Reports/TableView: the curve spellings of the levels above; the base and audio levels no file numbers
+    SoftCurve = Soft,
+    AverageCurve = Average,
+    LoudCurve = Loud,
+    MaxMethodeCurve = MaxOutput,
+    Base = 5,
+    Audio = 6,
 }
 
 /// <summary>

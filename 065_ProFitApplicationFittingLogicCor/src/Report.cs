@@ -12,6 +12,19 @@ namespace ProFit.Application.FittingLogicCore
         HearingLossSimulatorReport,
         LifestyleReport,
         PatientAdjustmentReport,
-        AudiogramReport
+        AudiogramReport,
+
+        // 096 Reports: the print dialog's spellings of the kinds above; the device guide and hearing-loss summary no file numbers
+        Order = OrderReport,
+        FittingOffice = FittingReport,
+        DataLog = DataLogReport,
+        Datalogs = DataLogReport,
+        Verification = VerificationReport,
+        HearingLossSimulation = HearingLossSimulatorReport,
+        LifestyleAssessment = LifestyleReport,
+        Audiogram = AudiogramReport,
+        DeviceGuide = 8,
+        HearingLossSummary = 9,
+        DeviceGuides = DeviceGuide,
     }
 }

@@ -58,5 +58,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,
+
+        // 096 Reports: the reports' spellings of Rx and Bicros; single, kit and contralateral CROS no file numbers
+        RX = Rx,
+        BiCros = Bicros,
+        Single = 24,
+        Kit = 25,
+        ContralateralCros = 26,
     }
 }

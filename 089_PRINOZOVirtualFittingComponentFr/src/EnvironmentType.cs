@@ -42,5 +42,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Mic,
         PhoneVoIP,
         Tinnitus,
+
+        // 096 Reports: device guide memory kinds, no file numbers them
+        BluetoothStreaming = 11,
+        UniversalWatchSound = 12,
     }
 }

@@ -25,6 +25,10 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		Capturing,
 		InitialMeasurements,
 		InitialCalculations,
+
+		// 096 Reports: the reports' spellings of the states above
+		Completed = Complete,
+		InitializationFailed = Failed,
 	}
 
 	/// <summary>

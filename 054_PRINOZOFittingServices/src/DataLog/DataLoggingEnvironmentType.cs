@@ -49,6 +49,11 @@ namespace PRINOZO.Fitting.Services.DataLog
         /// <summary>
         /// Binaural noise reduction.
         /// </summary>
-        BinauralNoiseReduction
+        BinauralNoiseReduction,
+
+        // 096 Reports: the data log report's spellings of the environments above
+        Noise = NoiseOnly,
+        Machinery = MachineNoise,
+        Wind = WindNoise,
     }
 }

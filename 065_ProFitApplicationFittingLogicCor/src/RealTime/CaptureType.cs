@@ -10,5 +10,8 @@ namespace ProFit.Application.FittingLogicCore.RealTime
 
         // 065: a capture over time is the normal capture
         CaptureOverTime = NormalCapture,
+
+        // 096 Reports: the verification report's capture kind, no file numbers it
+        Fitting = 2,
     }
 }

@@ -16,5 +16,10 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         CurrentLevel,
         Spectrum,
         FrequencyTranslation,
+
+        // 096 Reports: the verification captures' curve kinds, no file numbers them
+        AudiometricThresholds = 6,
+        LoudTarget = 7,
+        MaxOutput = 8,
     }
 }

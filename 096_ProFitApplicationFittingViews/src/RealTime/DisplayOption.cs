@@ -10,6 +10,9 @@ namespace ProFit.Application.FittingViews.RealTime
         SoftTarget,
         AverageTarget,
         LoudTarget,
-        MaxOutput
+        MaxOutput,
+
+        // 096 Reports: the verification legend's noise floor, placed last so the image ordinals above stay
+        NoiseFloor = 5,
     }
 }

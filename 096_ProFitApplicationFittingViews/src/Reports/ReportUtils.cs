@@ -1,3 +1,4 @@
+using PRINOZO.Common.Extensions.System;
 using Zenrovio.Shared.Controls.WPF;
 using System;
 using System.Collections.Generic;

@@ -1,20 +1,11 @@
-using PRINOZO.App.HearingAid.Conversions.Container.DataTransferObjects;
 using PRINOZO.Common.ComponentFramework.Data;
-using ProFit.Application.FittingViews.UserControls.Grid;
 using ProFit.Application.FittingViews.UserControls.ReportControl;
 using PRINOZO.Fitting.HearingAid;
 using System.Windows;
 using System.Windows.Controls;
-using ProFit.Application.FittingLogicCore.Managers.Inspire;
 using ProFit.Application.FittingLogicCore.Managers.AutoRealEar;
-using ProFit.Application.FittingViews.UserControls.AutoRealEar;
 using ProFit.Application.FittingViews.FittingGraphs;
-using ProFit.Application.FittingViews.FittingGraphs.Definitions;
-using ProFit.Application.FittingViews.UserControls.TinnitusMasker;
 using ProFit.Application.FittingLogicCore;
-using ProFit.Application.FittingLogicCore.OfflineFittingBuilder;
-using ProFit.Application.FittingViews.MPO;
-using ProFit.Framework.Preferences.Enums;
 
 namespace ProFit.Application.FittingViews.Reports.FittingReport
 {

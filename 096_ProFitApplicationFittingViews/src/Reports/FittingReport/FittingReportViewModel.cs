@@ -1,3 +1,4 @@
+using PRINOZO.Common.Extensions.System;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;

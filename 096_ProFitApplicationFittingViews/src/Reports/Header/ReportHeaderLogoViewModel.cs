@@ -96,7 +96,7 @@ namespace ProFit.Application.FittingViews.Reports.Header
             foreach (var logoName in brandLogoNames)
             {
                 // TryFindResource returns null when the key is missing, so the next name is tried.
-                var brush = Application.Current.TryFindResource(logoName) as Brush;
+                var brush = System.Windows.Application.Current.TryFindResource(logoName) as Brush;
 
                 if (brush != null)
                 {

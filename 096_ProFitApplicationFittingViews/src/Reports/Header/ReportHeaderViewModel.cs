@@ -34,7 +34,7 @@ namespace ProFit.Application.FittingViews.Reports.Header
             // otherwise DateOfBirth stays null and FullDateOfBirth formats the header with a null
             // argument.
             if (!BirthDateManager.IsUsingDefaultBirthdate && BirthDateManager.BirthDateCameFromOfficeSystem)
-                DateOfBirth = BirthDateManager.GetBirthDate(useDefaultBirthDateIfNeeded: false).ToShortDateString();
+                DateOfBirth = BirthDateManager.GetBirthDate(false).ToShortDateString();
             
             // The print date is taken when the view model is built, not when the page is printed,
             // and uses the current culture's short date pattern.
@@ -75,7 +75,7 @@ namespace ProFit.Application.FittingViews.Reports.Header
                 // application name.
                 if (!string.IsNullOrWhiteSpace(_title))
                     return _title;
-                return Localizer.Localizer.GetStringByKey(ProFitStringEnums.ProFitStringKeys.ApplicationName);
+                return ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ApplicationName);
             }
             set { SetProperty(ref _title, value); }
         }

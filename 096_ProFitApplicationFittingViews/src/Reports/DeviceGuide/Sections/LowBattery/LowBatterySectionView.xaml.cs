@@ -33,7 +33,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.LowBatter
             ConfigurationPanelViewModel configurationPanelViewModel,
             SlotBasedAccessoriesViewModel slotBasedAccessoriesViewModel,
             LEAudioAccessoriesViewModel leAudioAccessoriesViewModel,
-            Indicators.IndicatorsViewModel indicatorsViewModel)
+            FittingViews.Indicators.IndicatorsViewModel indicatorsViewModel)
             : base(context, configurationPanelViewModel, slotBasedAccessoriesViewModel, leAudioAccessoriesViewModel, indicatorsViewModel)
         {
         }

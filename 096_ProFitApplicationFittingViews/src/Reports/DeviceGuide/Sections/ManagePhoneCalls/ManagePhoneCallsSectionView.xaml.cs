@@ -40,7 +40,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.ManagePho
             ConfigurationPanelViewModel configurationPanelViewModel,
             SlotBasedAccessoriesViewModel slotBasedAccessoriesViewModel,
             LEAudioAccessoriesViewModel leAudioAccessoriesViewModel,
-            Indicators.IndicatorsViewModel indicatorsViewModel)
+            FittingViews.Indicators.IndicatorsViewModel indicatorsViewModel)
             : base(context, configurationPanelViewModel, slotBasedAccessoriesViewModel, leAudioAccessoriesViewModel, indicatorsViewModel)
         {
         }

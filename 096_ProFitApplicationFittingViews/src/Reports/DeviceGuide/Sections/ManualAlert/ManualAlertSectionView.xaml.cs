@@ -53,7 +53,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.ManualAle
             ConfigurationPanelViewModel configurationPanelViewModel,
             SlotBasedAccessoriesViewModel slotBasedAccessoriesViewModel,
             LEAudioAccessoriesViewModel leAudioAccessoriesViewModel,
-            Indicators.IndicatorsViewModel indicatorsViewModel)
+            FittingViews.Indicators.IndicatorsViewModel indicatorsViewModel)
             : base(context, configurationPanelViewModel, slotBasedAccessoriesViewModel, leAudioAccessoriesViewModel, indicatorsViewModel)
         {
         }
