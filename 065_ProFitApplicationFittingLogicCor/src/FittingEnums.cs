@@ -264,6 +264,13 @@ public enum CurveInputLevel
 
     // 096 fitting graphs: the verify-comfort point that takes no adjustment; next after the highest
     MAPoint,
+
+    // 096 Reports/TableView: the curve spellings of the levels above; the base and audio levels no file numbers
+    SoftCurve = Soft,
+    AverageCurve = Average,
+    LoudCurve = Loud,
+    MaxMethodeCurve = MaxOutput,
+    Base = 8,
 }
 
 

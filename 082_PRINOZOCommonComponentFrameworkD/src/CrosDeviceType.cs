@@ -61,5 +61,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 096 fitting views: the near-field magnetic induction CROS device; next after the highest
         NFMICROS = 24,
+
+        // 096 Reports: the reports' spellings of Rx and Bicros; single, kit and contralateral CROS no file numbers
+        RX = Rx,
+        BiCros = Bicros,
+        Single = 25,
+        Kit = 26,
+        ContralateralCros = 27,
     }
 }

@@ -22,6 +22,11 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         Normal,
         Target,
         Audiogram,
+
+        // 096 Reports: the verification captures' curve kinds, no file numbers them
+        AudiometricThresholds = 10,
+        LoudTarget = 11,
+        MaxOutput = 12,
     }
 
 }
