@@ -3,8 +3,8 @@ using System.Globalization;
 namespace ProFit.DataTracking
 {
     /// <summary>
-    /// The events the fitting views (096: graphs, side and mute buttons, memory balloons) record, under the feature and keys
-    /// the constants name; the memory change, which no constant names, under its own.
+    /// The events the fitting views (096: graphs, side and mute buttons, memory balloons, indicators, best fit, device access settings) record, under the feature and keys
+    /// the constants name; the memory change and the patient indicators state, which no constant names, under their own.
     /// </summary>
     public static partial class TrackData
     {
@@ -14,6 +14,7 @@ namespace ProFit.DataTracking
         private const string KEY__GRAPHICAL_ADJUSTMENTS_CURVE = "Curve";
         private const string KEY__GRAPHICAL_ADJUSTMENTS_SELECTED = "Selected Handles";
         private const string KEY__GRAPHICAL_ADJUSTMENTS_ADJUSTABLE = "Adjustable Handles";
+        private const string KEY__PATIENT_INDICATORS_STATE = "State";
 
         public static void TrackSideChanged(string side)
         {
@@ -49,6 +50,37 @@ namespace ProFit.DataTracking
         public static void UnmuteClicked(string side)
         {
             Track(DataTrackingConstants.FEATURE__UNMUTE_CLICKED, (DataTrackingConstants.KEY__UNMUTE_SIDE_CLICKED, side));
+        }
+
+        public static void DeviceAccessSettingsOkButtonClicked() => Track(DataTrackingConstants.FEATURE__DEVICE_ACCESS_SETTINGS_OK_BUTTON_CLICKED);
+
+        public static void DeviceAccessSettingsCancelButtonClicked() => Track(DataTrackingConstants.FEATURE__DEVICE_ACCESS_SETTINGS_CANCEL_BUTTON_CLICKED);
+
+        public static void TrackDeviceReadRuleCheckboxes(bool isChecked)
+        {
+            Track(DataTrackingConstants.FEATURE__DEVICE_READ_RULE,
+                (DataTrackingConstants.KEY__DEVICE_READ_RULE_CHECKBOX, isChecked.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        public static void TrackHearingAidLockCodeChecked(bool isChecked)
+        {
+            Track(DataTrackingConstants.FEATURE__HEARING_AID_LOCK_CODE,
+                (DataTrackingConstants.KEY__HEARING_AID_LOCK_CODE_CHECKBOX, isChecked.ToString(CultureInfo.InvariantCulture)));
+        }
+
+        public static void TrackIndicatorScreenAction(string action, string value)
+        {
+            Track(DataTrackingConstants.FEATURE__INDICATORS_SCREEN_ACTION, (action, value));
+        }
+
+        public static void BestFitClicked(string mode)
+        {
+            Track(DataTrackingConstants.FEATURE__BEST_FIT_CLICKED, (DataTrackingConstants.KEY__BEST_FIT_CLICKED, mode));
+        }
+
+        public static void TrackPatientIndicatorsClicked(string state)
+        {
+            Track(DataTrackingConstants.FEATURE__PATIENTINDICATORS_CLICKED, (KEY__PATIENT_INDICATORS_STATE, state));
         }
     }
 }

@@ -78,7 +78,7 @@ namespace ProFit.Application.FittingViews
 
                 // Only a real hearing aid gets a live adjustment. Any other source still gets a
                 // disabled adjustment, so the pair slot is never null for a present device.
-                if (context.LeftInstrument.Source == FittingInstrumentSource.HearingAid)
+                if (context.LeftInstrument.Source == FittingInstrumentSource.Live)
                 {
                     HearingAidLockCodeAdjustment.Left = hearingAidLockCodeAdjustmentSource;
 
@@ -116,7 +116,7 @@ namespace ProFit.Application.FittingViews
                                                                         new[]
                                                                         {ProFitStringKeys.HearingAidLockCodeUnchecked, ProFitStringKeys.HearingAidLockCodeChecked});
 
-                if (context.RightInstrument.Source == FittingInstrumentSource.HearingAid)
+                if (context.RightInstrument.Source == FittingInstrumentSource.Live)
                 {
                     HearingAidLockCodeAdjustment.Right = hearingAidLockCodeAdjustmentSource;
 
@@ -197,7 +197,7 @@ namespace ProFit.Application.FittingViews
         {
             get
             {
-                return UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.EnableHearingAidLockCode);
+                return UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.HearingAidLockCode);
             }
         }
 
@@ -255,12 +255,12 @@ namespace ProFit.Application.FittingViews
         {
             base.SetActive();
 
-            if (HasLeftDevice && ViewModelContext.LeftInstrument.Source == FittingInstrumentSource.HearingAid)
+            if (HasLeftDevice && ViewModelContext.LeftInstrument.Source == FittingInstrumentSource.Live)
             {
                 HearingAidLockCodeAdjustment.Left.PositionChanged += HearingAidLockCodeViewModel_PositionChanged;
                 ReadRuleAdjustment.Left.PositionChanged += OnReadRuleAdjustment_PositionChangeAttempted;
             }
-            if (HasRightDevice && ViewModelContext.RightInstrument.Source == FittingInstrumentSource.HearingAid)
+            if (HasRightDevice && ViewModelContext.RightInstrument.Source == FittingInstrumentSource.Live)
             {
                 HearingAidLockCodeAdjustment.Right.PositionChanged += HearingAidLockCodeViewModel_PositionChanged;
                 ReadRuleAdjustment.Right.PositionChanged += OnReadRuleAdjustment_PositionChangeAttempted;
@@ -372,7 +372,7 @@ namespace ProFit.Application.FittingViews
             IFittingInstrument instrument = GetInstrument(side);
             // Only the side currently being fitted is written, so a binaural change still updates
             // one device per event.
-            if (isDeviceAvailable && instrument.Source == FittingInstrumentSource.HearingAid && CurrentSide == SideConversions.ToFittingSide(side))
+            if (isDeviceAvailable && instrument.Source == FittingInstrumentSource.Live && CurrentSide == SideConversions.ToFittingSide(side))
             {
                 IDeviceModel deviceModel = instrument.CommServices?.CommunicationsManager?.GetDeviceModel(side);
                 // Skipped quietly when the model or its fitting configuration is missing.
@@ -390,7 +390,7 @@ namespace ProFit.Application.FittingViews
                 IDeviceModel deviceModel = GetDeviceModel(side);
                 IFittingInstrument instrument = GetInstrument(side);
                 //hearingAidLockCode value is sent as 0 to device , when we are clearing the lock code
-                bool isHearingAidLocked = newPosition && instrument.Source == FittingInstrumentSource.HearingAid;
+                bool isHearingAidLocked = newPosition && instrument.Source == FittingInstrumentSource.Live;
                 // Checked on a hearing aid sends the preference code. Any other case sends "0",
                 // which clears the lock.
                 deviceModel.HearingAidLockCode = isHearingAidLocked ? hearingAidLockCode : "0";

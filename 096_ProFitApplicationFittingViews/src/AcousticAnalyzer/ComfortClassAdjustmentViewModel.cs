@@ -203,7 +203,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                 leftDisplayText = UITranslator.GetString(ProFitStringKeys.AA_GrayMixed);
             }
 
-            if (CurrentSide == FittingSide.BINAURAL)
+            if (CurrentSide == FittingSide.Binaural)
             {
                 // A cell to be displayed normally contains only normal Text and ToolTip.
                 // A cell to be displayed midway has left text (determined by leftDisplayText)

@@ -236,7 +236,7 @@ namespace ProFit.Application.FittingViews.Indicators
         private void ExecuteResetTone(object parameter)
         {
             IIndicator lastResetIndicator = null;
-            EventTransactionContext context = new EventTransactionContext(TransactionType.DefaultClicks)
+            EventTransactionContext context = new EventTransactionContext(TransactionType.All)
                 {
                     UndoText = UITranslator.GetString(ProFitStringKeys.STRINGID_UNDORESETINDICATORS)
                 };
@@ -312,7 +312,7 @@ namespace ProFit.Application.FittingViews.Indicators
         protected virtual void ExecuteResetSpeech(object parameter)
         {
             IIndicator lastResetIndicator = null;
-            EventTransactionContext context = new EventTransactionContext(TransactionType.DefaultClicks)
+            EventTransactionContext context = new EventTransactionContext(TransactionType.All)
             {
                 UndoText = UITranslator.GetString(ProFitStringKeys.STRINGID_UNDORESETSPEECHINDICATORS)
             };

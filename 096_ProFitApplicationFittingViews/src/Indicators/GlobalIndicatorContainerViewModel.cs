@@ -206,7 +206,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
         var result = SimpleCustomWpfMessageBox.Show(BuildIndicatorDowloadDialogMessage(newChoice.Name, SupportedSide),
                                                     UITranslator.GetString(INDICATOR_DOWNLOAD_WARNING_CAPTION),
                                                     MessageBoxButtons.OKCancel,
-                                                    CustomMessageBoxIcon.Info);
+                                                    CustomMessageBoxIcon.Information);
 
         // Any result other than OK, including closing the dialog, counts as a cancel.
         if (!result.Equals(CustomMessageBoxResult.OK)) {

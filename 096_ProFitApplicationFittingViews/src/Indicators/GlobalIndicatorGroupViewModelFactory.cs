@@ -22,7 +22,7 @@ public class GlobalIndicatorGroupViewModelFactory {
     /// style category and strings. A default usableSide passes the enum's zero value.
     /// </summary>
     public IndicatorGroupViewModel Create(IndicatorStyleCategory indicatorStyleCategory, FittingSide usableSide = default) {
-        return new IndicatorGroupViewModel(_context, IndicatorGroup.GlobalBool, IndicatorGroupId.AllIndicators, indicatorStyleCategory, GetStringData(indicatorStyleCategory), usableSide);
+        return new IndicatorGroupViewModel(_context, IndicatorGroup.GlobalBool, IndicatorGroupId.All, indicatorStyleCategory, GetStringData(indicatorStyleCategory), usableSide);
     }   
 
     /// <summary>

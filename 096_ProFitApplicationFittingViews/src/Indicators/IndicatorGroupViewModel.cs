@@ -119,7 +119,7 @@ namespace ProFit.Application.FittingViews.Indicators
 
 		protected virtual void ExecuteReset(object param)
 		{
-			var eventTransactionContext = new EventTransactionContext(TransactionType.FittingAdjustment)
+			var eventTransactionContext = new EventTransactionContext(TransactionType.All)
 			{
 				UndoText = GetResetUndoText()
 			};

@@ -267,7 +267,7 @@ namespace ProFit.Application.FittingViews.Indicators
                         oldNormAdjValue.Right = (currnlabel, newnlabel);
                     }
                                     
-                    EventTransactionContext context = new EventTransactionContext(TransactionType.SpeechAlertToneChanged)
+                    EventTransactionContext context = new EventTransactionContext(TransactionType.All)
                     {
                         SessionNotesAdjustmentContext = new BeforeAfterSessionNotesAdjustmentContext(
                             SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.SpeechAlertToneAdjustment, ($"{getLabel(false)}", $"{getLabel(true)}")),

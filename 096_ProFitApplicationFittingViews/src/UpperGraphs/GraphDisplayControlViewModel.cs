@@ -49,7 +49,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
         }
 
         public bool IsAvailable => _fittingFeatureSupportService.IsSupportedByActiveView(FittingFeatures.AverageCurves)
-            && UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.GraphDisplayControl);
+            && UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.GraphDisplayComboOnUpperGraphs);
 
         /// <summary>
         /// With one or no usable displays there is nothing to choose, so the whole control is
