@@ -388,7 +388,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         {
             // A null capability set becomes the default, which has no flags set, so it is treated
             // as not NFMI.
-            return connectivityCapabilities.GetValueOrDefault().HasFlag(ConnectivityCapabilities.NFMI);
+            return connectivityCapabilities.GetValueOrDefault().HasFlag(ConnectivityCapabilities.EarToEarAudioStreaming);
         }
 
         protected bool IsAnyInstrumentSupportsEarToEar()
@@ -402,7 +402,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                 }
 
                 // Instruments without a virtual hearing aid count as not supporting ear-to-ear.
-                return vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EartoEarLD);
+                return vha.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.EarToEarControl);
             });
         }
 

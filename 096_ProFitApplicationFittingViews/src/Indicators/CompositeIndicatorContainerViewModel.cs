@@ -129,7 +129,7 @@ namespace ProFit.Application.FittingViews.Indicators
         {
             PRINOZO.VirtualFitting.Features.CROS.ICrosFeature crosDevicesFeature = GetACurrentFittingInstrument().VirtualHearingAid?.GetComponent<PRINOZO.VirtualFitting.Features.CROS.ICrosFeature>();
             return crosDevicesFeature is not null && 
-                   crosDevicesFeature.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.CROS_Transmitter_QC &&
+                   crosDevicesFeature.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.Transmitter &&
                    indicatorViewModelType.IndicatorEvent.HasPostCueForCrosTransmitter;
         }
 

@@ -193,22 +193,22 @@ namespace ProFit.Application.FittingViews.UpperGraphs
         {
             // Commands are created lazily and cached, so the availability refreshes always reach
             // the same instance the view binds to.
-            get { return _bestFitSingleCommand ??= CreateBestFitCommand(BestFitMode.OwnVoice); }
+            get { return _bestFitSingleCommand ??= CreateBestFitCommand(BestFitMode.BestFitSingle); }
         }
 
         public DelegateCommand BestFitAllCommand
         {
-            get { return _bestFitAllCommand ??= CreateBestFitCommand(BestFitMode.AllMemoriesOwnVoice); }
+            get { return _bestFitAllCommand ??= CreateBestFitCommand(BestFitMode.BestFitAll); }
         }
 
         public DelegateCommand TargetFitSingleCommand
         {
-            get { return _targetFitSingleCommand ??= CreateBestFitCommand(BestFitMode.TargetFitOwnVoice); }
+            get { return _targetFitSingleCommand ??= CreateBestFitCommand(BestFitMode.TargetFitSingle); }
         }
 
         public DelegateCommand TargetFitAllCommand
         {
-            get { return _targetFitAllCommand ??= CreateBestFitCommand(BestFitMode.TargetFitAllOwnVoice); }
+            get { return _targetFitAllCommand ??= CreateBestFitCommand(BestFitMode.TargetFitAll); }
         }
 
         public DelegateCommand TargetFitTinnitusCommand
@@ -232,7 +232,7 @@ namespace ProFit.Application.FittingViews.UpperGraphs
 
         public ICommand AudioStreamingTargetMatchCommand
         {
-            get { return _audioStreamingTargetMatchCommand ??= CreateBestFitCommand(BestFitMode.StreamingTargetMatch); }
+            get { return _audioStreamingTargetMatchCommand ??= CreateBestFitCommand(BestFitMode.TargetMatchStreaming); }
         }
 
         public DelegateCommand ShowBestFitPopupCommand
@@ -275,15 +275,15 @@ namespace ProFit.Application.FittingViews.UpperGraphs
                 {
                     switch (mode)
                     {
-                        case BestFitMode.OwnVoice:
-                        case BestFitMode.TargetFitOwnVoice:
+                        case BestFitMode.BestFitSingle:
+                        case BestFitMode.TargetFitSingle:
                             return CanBestFitSingle();
                         case BestFitMode.TargetFitTinnitus:
                             return CanTargetMatchTinnitus();
-                        case BestFitMode.AllMemoriesOwnVoice:
-                        case BestFitMode.TargetFitAllOwnVoice:
+                        case BestFitMode.BestFitAll:
+                        case BestFitMode.TargetFitAll:
                             return CanBestFitAll();
-                        case BestFitMode.StreamingTargetMatch:
+                        case BestFitMode.TargetMatchStreaming:
                             return CanPerformTargetMatchForStreaming;
                         // Modes not listed here stay disabled.
                         default:
