@@ -61,7 +61,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 {
                     // Returns null when the voice assistant feature is off; the Where filter below
                     // then drops the panel instead of showing a fallback.
-                    return GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.EnablePersonalVoiceAssistant)
+                    return GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.PersonalVoiceAssistant)
                         ? new PersonalVoiceAssistantIndicatorViewModel(personalVoiceAssistantIndicatorModel, generateToneSequenceProvider, mediaPlayerService, context)
                         : null;
                 }
@@ -129,7 +129,7 @@ namespace ProFit.Application.FittingViews.Indicators
         {
             PRINOZO.VirtualFitting.Features.CROS.ICrosFeature crosDevicesFeature = GetACurrentFittingInstrument().VirtualHearingAid?.GetComponent<PRINOZO.VirtualFitting.Features.CROS.ICrosFeature>();
             return crosDevicesFeature is not null && 
-                   crosDevicesFeature.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.CROS_Transmitter_QC &&
+                   crosDevicesFeature.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.Transmitter &&
                    indicatorViewModelType.IndicatorEvent.HasPostCueForCrosTransmitter;
         }
 
