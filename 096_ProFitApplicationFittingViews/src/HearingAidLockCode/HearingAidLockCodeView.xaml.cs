@@ -1,5 +1,5 @@
-using ProFit.Framework.Components.Exceptions;
 using System.Windows.Controls;
+
 
 namespace ProFit.Application.FittingViews.HearingAidLockCode
 {
