@@ -250,9 +250,10 @@ public enum CurveInputLevel
 
     MaxOutput,
 
-    // 096 (fitting views): the offset curves and the audio table's rows: the next numbers
-    Offset,
-    Audio,
+    // 096 (fitting views): the offset curves and the audio table's rows (6 and 7: the graphs' verify-comfort point takes 5)
+    Offset = 6,
+    Audio = 7,
+
 }
 
 
