@@ -258,14 +258,14 @@ public enum CurveInputLevel
 
     MaxOutput,
 
-    // 096 (fitting views): the offset curves and the audio table's rows: the next numbers
-    Offset,
-    Audio,
-
     // 096 fitting graphs: the verify-comfort point that takes no adjustment; next after the highest
-    MAPoint,
+    MAPoint = 5,
 
-    // 096 Reports/TableView: the curve spellings of the levels above; the base and audio levels no file numbers
+    // 096 (fitting views): the offset curves and the audio table's rows (6 and 7: the graphs' verify-comfort point takes 5)
+    Offset = 6,
+    Audio = 7,
+
+    // 096 Reports/TableView: the curve spellings of the levels above; the base level no file numbers
     SoftCurve = Soft,
     AverageCurve = Average,
     LoudCurve = Loud,
