@@ -21,6 +21,13 @@ namespace ProFit.Controls.General.WPF
 
     #region Constructors
 
+    /// <summary>
+    /// A view model with no active-state source (the form the global views' view models call).
+    /// </summary>
+    public ViewModelBase() : this(null)
+    {
+    }
+
     public ViewModelBase(IIsActive isActive)
     {
       _IsActive = isActive;

@@ -67,5 +67,17 @@ namespace ProFit.Resources.GlobalResources
         UIResourcesAccess = Resources,
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
+
+        // 105 Toast: the programmer update information feature (next number)
+        ProgrammerUpdateInformation = 42,
+
+        // 105 Navigation: the fitting SCIF feature is the SCIF mode; fitting links take the next number
+        FittingScif = ScifMode,
+        FittingLinks = 43,
+
+        // 105 SimulateProducts: the product selection's tier, style and CROS features (next numbers)
+        EnableProductSelectionTier = 44,
+        EnableProductSelectionStyle = 45,
+        EnableCross = 46,
     }
 }

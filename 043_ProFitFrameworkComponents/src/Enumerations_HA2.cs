@@ -58,7 +58,10 @@ namespace ProFit.Framework.Components
         RetrievedSimulated,
         RetrievedConnected,
         RetrievedDraft_OriginallySimulated,
-        RetrievedDraft_OriginallyConnected
+        RetrievedDraft_OriginallyConnected,
+
+        // 105 Navigation: no fitting session is None
+        NotInAFittingSession = None,
     }
 
     /// <summary>
@@ -77,5 +80,9 @@ namespace ProFit.Framework.Components
         // 052: none selected; 042 (Commands/Directors): the fitting of the patient's own aids. The next numbers.
         NoneSelected = 6,
         FittingSelf = 7,
+
+        // 105 SimulateProducts: the ear names
+        LeftEar = Left,
+        RightEar = Right,
     }
 }

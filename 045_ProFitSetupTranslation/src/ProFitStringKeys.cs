@@ -3380,4 +3380,24 @@ public enum ProFitStringKeys
     UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning,
     UIMessages_Pediatric,
     UI_FunctionTitlebar_Main,
+
+    // 105 Toast: the detected aid view models' keys
+    AidNeedsSetAsReceiver,
+    ReceiverErrorDescription,
+    MismatchedConfigWarningDescriptionIfmSide,
+    MismatchedConfigWarningDescriptionNonIfmSide,
+    AutoFitPreviouslyConnectedToDifferentConfig,
+    AutoFitPreviouslyNotConnectedToIfmConfig,
+    WirelessProgrammingWrongSideRight,
+    WirelessProgrammingWrongSideLeft,
+    PowerLevelMissmatchWarningDescription,
+    NoReceiverConnectedToCable,
+    NoReceiverConnected,
+    FirmwareHasLowBatteryAndTierUpdateRecommendation,
+    FirmwareHasLowBatteryUpdateRecommendation,
+    FirmwareHasLowBatteryTierUpdateRecommendation,
+    LowBattery,
+
+    // 105 ProgrammerSelection: the detected programmers panel's default heading
+    Received_Programmer,
 }

@@ -333,7 +333,27 @@ namespace ProFit.Application.MVC
         /// Auto fit view.
         /// </summary>
         [Description("Auto Fit")]
-        AutoFit = 25
+        AutoFit = 25,
+
+        // 105 Navigation: the navigation rail's and toolbar's views of another version (joined where a declared view is the same; the rest take the next numbers)
+        Tinnitus = TinnitusAccordion,
+        DataLogging = DataLog,
+        Programs = Memories,
+        SessionNotesQuickEntry = SessionNotes,
+        Initial = QuickFit,
+        Duplicate = Indicators,
+        StartFitting = 26,
+        ProductSelection = 27,
+        Surveys = 28,
+        Connect = 29,
+        OutputSettings = 30,
+        FittingLinks = 31,
+        NoticeBoard = 32,
+        FittingRules = 33,
+        RealEarVerification = 34,
+        RealAcoustics = 35,
+        Telecoil = 36,
+        Documents = 37,
     }
 
     /// <summary>
@@ -544,6 +564,12 @@ namespace ProFit.Application.MVC
         InstrumentIndicators = Indicators,
         ScifModeView = ScifMode,
         BluetoothCommunicationView = BluetoothCommunication,
+
+        // 105 Navigation: the view type of the fitting views (next number)
+        Fitting = 96,
+
+        // 105 SimulateProducts: the simulated fitting view type (next number)
+        SimulateFitting = 97,
     }
 
     /// <summary>

@@ -15,5 +15,8 @@ namespace ProFit.Application.MVC
         SelectAid,
         SelectRimConfiguration,
         HearingAidSelection = HASelect,
+
+        // 105 SimulateProducts: the fitting option selection view (next number)
+        FittingOption = 7,
     }
 }

@@ -205,5 +205,8 @@ namespace ProFit.Framework.Preferences.UserPreferences
         UseRealEarFile = 119,
         UserInterfaceExperience = 120,
         RightClickTalnomexInformationMessageDisplayed = 121,
+
+        // 105 Toast: the preference the wireless detected devices view watches (next number)
+        MediaPlayerByStartIndex = 122,
     }
 }

@@ -58,5 +58,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,
+
+        // 105 Toast: the CROS microphone is the transmitter; ICL3000 takes the next number
+        Mic = Transmitter,
+        ICL3000 = 24,
+
+        // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
+        DIRECT = 25,
     }
 }

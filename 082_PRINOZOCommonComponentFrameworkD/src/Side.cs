@@ -13,5 +13,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 065 (Managers): the real-time manager's fallback side for a forced monaural side
         Monaural = 4,
+
+        // 105 Utils: the side of a fitting saved without sides is Unknown
+        INVALID = Unknown,
     }
 }

@@ -18,5 +18,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         UserEntered = Normal,
         NoResponseMasked = MaskedNoResponse,
         Unmeasured = NotApplicable,
+
+        // 105: the audiogram views' point filters (all and no-residual thresholds are the normal points, bound residuals the masked ones, unresponsive the no-response ones)
+        All = Normal,
+        NoResiduals = Normal,
+        BoundResiduals = Masked,
+        Unresponsive = NoResponse,
     }
 }

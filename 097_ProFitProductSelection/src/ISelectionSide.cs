@@ -51,6 +51,10 @@ namespace ProFit.ProductSelection
         VerticalCheckboxes = 1,
         HorizontalCheckboxes = 2,
         SegmentedControl = 3,
+
+        // 105 SimulateProducts: the filter styles' singular names
+        HorizontalCheckbox = HorizontalCheckboxes,
+        VerticalCheckbox = VerticalCheckboxes,
     }
 }
 

@@ -80,5 +80,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 097: the wired-programming capability under the product selection's name (no bit is free)
         SignatureWired = WiredProgramming,
+
+        // 105 SimulateProducts: no bit is free: MFi read as the maker's Bluetooth flag; FMLA takes none (never set)
+        MFi = ZenrovioBluetooth,
+        FMLA = 0,
     }
 }

@@ -57,5 +57,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         C2569 = RIC,
         PRIMAX_PLATFORM = RIC,
         C2568 = BTE,
+
+        // 105 Toast: the detected aid's names (receiver in canal is the RIC; the other takes the next number)
+        ReceiverInCanal = RIC,
+        InTheEarNonDominetBattery = 226,
     }
 }

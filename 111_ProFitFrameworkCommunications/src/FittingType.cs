@@ -54,5 +54,11 @@ namespace ProFit.Framework.Communications
         FWT = UpdateTier,
         RESET_TO_FACTORY_PROGRAM = ResetToFactorySettings,
         CA = SessionConnect,
+
+        // 105 Toast: the simulated and demo fitting types the communications status names (next numbers)
+        ModelWithVirtualDevice = 16,
+        SimulatedModel = 17,
+        SimulatedProgrammer = 18,
+        LocalDemo = 19,
     }
 }

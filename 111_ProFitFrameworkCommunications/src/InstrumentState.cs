@@ -15,6 +15,13 @@ namespace ProFit.Framework.Communications
         Recovery,
 
         // The device model's spelling of the fitting state.
-        InFitting = Fitting
+        InFitting = Fitting,
+
+        // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+        Disconnected = NotConnected,
+        Connecting = 8,
+        Searching = 9,
+        Loading = 10,
+        FittingDispensingOnly = 11,
     }
 }

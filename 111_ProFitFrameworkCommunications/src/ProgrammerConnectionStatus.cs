@@ -10,5 +10,10 @@ namespace ProFit.Framework.Communications
         NotConnected,
         Error,
         Connecting,
+
+        // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+        Disconnected = NotConnected,
+        Connected = Ready,
+        ConnectionInUse = 5,
     }
 }

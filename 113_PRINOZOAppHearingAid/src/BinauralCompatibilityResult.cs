@@ -20,5 +20,15 @@ namespace PRINOZO.App.HearingAid
 
         // 042 Commands/Directors: names the commands and directors use
         Ok = Compatible,
+
+        // 105 Toast: the compatibility dialog's names (joined where the meaning matches; the rest take the next numbers)
+        None = Compatible,
+        TierMismatch = IncompatibleProductTier,
+        FeatureSetMismatch = IncompatibleProductProfile,
+        IFMIcFaultMismatch = IncompatibleInwardFacingMicrophone,
+        WirelessTypeMismatch = 9,
+        FittingTechnologyMismatch = 10,
+        StyleMismatch = 11,
+        UnknownTierMismatch = 12,
     }
 }

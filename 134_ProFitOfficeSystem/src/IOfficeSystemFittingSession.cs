@@ -21,6 +21,8 @@ namespace ProFit.OfficeSystem
 		IOfficeSystemJournal Journal { get; }
 		DateTime CreateDateUtc { get; }
 		string UserDescription { get; }
+		string ProductName { get; }
+		FittingSide Side { get; }
 		bool IsNew { get; }
 		bool IsDirty { get; }
 		bool IsSimulation { get; }
@@ -32,6 +34,7 @@ namespace ProFit.OfficeSystem
 		void Save(string userDescription, DateTime sessionTimestampUtc);
 		void SaveJournal(string userDescription, DateTime sessionTimestampUtc);
 		void Clone();
+		void Delete();
 		void StageFastViewData(byte[] fastViewData);
 	}
 }

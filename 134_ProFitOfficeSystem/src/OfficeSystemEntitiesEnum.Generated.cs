@@ -8,6 +8,9 @@ namespace ProFit.OfficeSystem
 		Unknown = 0,
 		Male = 1,
 		Female = 2,
+
+		// 105 Dialogs: an undefined gender is Unknown
+		Undefined = Unknown,
 	}
 
 	/// <summary>

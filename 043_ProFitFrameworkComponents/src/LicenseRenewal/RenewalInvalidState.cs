@@ -9,6 +9,13 @@ namespace ProFit.Framework.Components.LicenseRenewal
         InvalidCode = 1,
         AccountDoesNotMatch = 2,
         Expired = 3,
-        Error = 4
+        Error = 4,
+
+        // 105 RenewalCode: the prompt's names (None is Valid; a missing account number takes the next number and never passes)
+        None = Valid,
+        InvalidAccountNumber = InvalidCode,
+        BadAccountNumber = AccountDoesNotMatch,
+        ExpiredRenewalCode = Expired,
+        MissingAccountNumber = 5,
     }
 }

@@ -6,6 +6,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
     public enum RicCableType
     {
         Standard,
-        MIC
+        MIC,
+
+        // 105 Toast: the cable of an aid reporting no inward-facing microphone (next number)
+        CNO = 2,
     }
 }

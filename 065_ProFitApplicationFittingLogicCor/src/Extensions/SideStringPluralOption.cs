@@ -27,6 +27,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         /// <summary>
         /// Emphasize the binaural instruction as a multiple groupings (e.g. Left and Right or Right and Left)
         /// </summary>
-        RightAndLeft
+        RightAndLeft,
+
+        // 105 Toast: the compatibility dialog's wording option (next number)
+        IsOrAre = 4,
     }
 }

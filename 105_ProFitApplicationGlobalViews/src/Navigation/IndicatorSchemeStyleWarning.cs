@@ -1,3 +1,4 @@
+using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;

@@ -392,9 +392,9 @@ public class NavViewModel : PropertyChangedViewModel, IUriCommandResolver
 
         bool shortcutT2Enabled = false, deeplinkT2Enabled = false;
         var micOffT2Type = T2RemoteControlType.Invalid;
-        // The ref flags and remote-control type are filled in by the call. They keep their false
+        // The out flags and remote-control type are filled in by the call. They keep their false
         // and Invalid defaults when alertWatch is null, because the call is then skipped entirely.
-        var micOffT2Info = alertWatch?.GetMicrophoneOffT2Info(ref shortcutT2Enabled, ref deeplinkT2Enabled, ref micOffT2Type);
+        var micOffT2Info = alertWatch?.GetMicrophoneOffT2Info(out shortcutT2Enabled, out deeplinkT2Enabled, out micOffT2Type);
         if (micOffT2Info != null && micOffT2Info.Any())
         {
             yield return new MicrophoneOffT2Warning(micOffT2Info, this, shortcutT2Enabled, deeplinkT2Enabled, micOffT2Type);

@@ -331,7 +331,7 @@ namespace ProFit.Application.GlobalViews.Navigation
 				new Zenrovio.Shared.Framework.MVVM.WrappedButtonCommand<Zenrovio.Shared.Framework.MVVM.IButtonCommand>
 				(
 					navigateCommand,
-					execute: _ =>
+					executeOverride: _ =>
 					{
 						ProFit.DataTracking.TrackData.TrackSessionNotesLinkClicked("Alert");
 						navigateCommand.Execute(_);

@@ -29,6 +29,7 @@ using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using ProFit.ProductSelection;
 using ProFit.Resources.GlobalResources;
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 using IBeginInvoke = ProFit.Framework.Components.IBeginInvoke;
 using ProFit.OfficeSystem.Interfaces;

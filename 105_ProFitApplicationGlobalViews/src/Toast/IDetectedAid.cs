@@ -66,7 +66,7 @@ namespace ProFit.Application.GlobalViews.Toast
         /// <summary>
         /// The showDialog argument controls whether selecting may show a dialog.
         /// </summary>
-        void SetIsSelected(bool isSelected, bool showDialog);
+        void SetIsSelected(bool isSelected, bool showDialog = true);
         void SetSelectedNoEvents(bool selected);
 
         bool IsConnected { get; set; }

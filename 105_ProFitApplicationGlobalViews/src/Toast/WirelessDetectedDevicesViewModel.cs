@@ -392,7 +392,7 @@ public class WirelessDetectedDevicesViewModel : DetectedDevicesViewModelBase
         }
 
         return firstWithAddress.IdentityAddress == secondWithAddress.IdentityAddress ||
-               firstWithAddress.OpaqueBleDeviceIdentifier.HasNonNullValueAndIsEqualToOtherIdentifier(secondWithAddress.OpaqueBleDeviceIdentifier);
+               first.OpaqueBleDeviceIdentifier.HasNonNullValueAndIsEqualToOtherIdentifier(second.OpaqueBleDeviceIdentifier);
     }
 
     /// <summary>
@@ -419,7 +419,7 @@ public class WirelessDetectedDevicesViewModel : DetectedDevicesViewModelBase
                     {
                         // Some platform implementations might do this work for themselves in the background before even providing this data,
                         // so let's avoid doing identity resolution ourselves unless the platform implementation did not do it already:
-                        bleProgrammerConnection.BleDeviceIdentityStore.TryGetValue(detectedAid.DeviceConnectionAddress, trackDeviceAsUsed: true, out identityOfDetectedAid);
+                        bleProgrammerConnection.BleDeviceIdentityStore.TryGetValue(detectedAid.DeviceConnectionAddress, isResolvablePrivateAddress: true, out identityOfDetectedAid);
                     }
 
                     if (GetAreAdvertisingDevicesTheSameByIdentityInfo(identityOfAdvertisingAidIfKnown, identityOfDetectedAid))

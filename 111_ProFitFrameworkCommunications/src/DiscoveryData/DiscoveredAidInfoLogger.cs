@@ -18,7 +18,17 @@ namespace ProFit.Framework.Communications.DiscoveryData
     /// </summary>
     public static class DiscoveredAidInfoLogger
     {
-        public enum AidDiscoveryType { Discovered, ReadyForDisplay, Updated, Removed }
+        public enum AidDiscoveryType
+        {
+            Discovered, ReadyForDisplay, Updated, Removed,
+
+            // 105 Toast: the detected devices views' names (joined where the meaning matches; the rest take the next numbers)
+            DiscoveredAid = Discovered,
+            Update = Updated,
+            Unknown = 4,
+            AttemptDiscoveryResultFound = 5,
+            NewPairDiscovery = 6,
+        }
 
         public static void LogDiscoveredInfo(this IAidDiscoveryData aidData, Logger log, AidDiscoveryType discoveryType)
         {

@@ -11,4 +11,21 @@ public enum AidDiscoveryStatus
     Unsupported,
     Supported,
     AidPowerCycleRequiredByProgrammer,
+
+    // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+    Uninitialized = Initializing,
+    WirelessDiscovery = Initializing,
+    Success = Supported,
+    Complete = Supported,
+    Discovered = Supported,
+    Found = Supported,
+    Incompatible = Unsupported,
+    NonGNUnsupported = Unsupported,
+    UpdateFitting = AidPowerCycleRequiredByProgrammer,
+    WindowsBluetoothPowerCycleRequired = AidPowerCycleRequiredByProgrammer,
+    Searching = 5,
+    Connecting = 6,
+    NotFound = 7,
+    FittedOrFittable = 8,
+    FullyPaired = 9,
 }

@@ -4,6 +4,9 @@ namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInforma
     /// </summary>
     public enum ZenvaTecMode {
         Local,
-        Remote
+        Remote,
+
+        // 105 Toast: the detected devices view's mode (next number)
+        BluetoothWiFi = 2,
     }
 }

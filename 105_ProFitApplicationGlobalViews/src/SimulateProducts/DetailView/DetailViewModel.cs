@@ -370,7 +370,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             get
             {
-                if (!GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.EnableCross))
+                if (!UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.EnableCross))
                     return false;
 
                 if (!RightProductSelectionSide.HasSelectedInstrument ||
@@ -1071,7 +1071,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             // The session is ended without prompts before navigating back. The cross-over choice
             // is cleared afterwards, on this instance.
-            AppController.Instance.ForceExitSessionWithoutPrompts(() => AppController.Instance.NavigateToSelection());
+            AppController.Instance.ForceExitSessionWithoutPrompts(() => AppController.Instance.NavigateToSelection(SelectionViewType.HASelect));
             CrosTransmitterSide = Side.None;
             OnPropertyChanged("CrosTransmitterRightSideChecked");
             OnPropertyChanged("CrosTransmitterLeftSideChecked");
@@ -1212,7 +1212,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             get
             {
-                return GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(
+                return UIConfigurationManager.SupportsUIConfigurationFeature(
                     UIConfigurationFeature.EnableProductSelectionTier);
             }
         }
@@ -1224,7 +1224,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             get
             {
-                return GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(
+                return UIConfigurationManager.SupportsUIConfigurationFeature(
                     UIConfigurationFeature.EnableProductSelectionStyle);
             }
         }
@@ -1630,7 +1630,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                 // right order, which is a risk we're taking.
                 var convertedFeatures = features.Convert(FormatFeatureText);
                 var leftovers = convertedFeatures.Convert(unfiltered => FilterSharedFeatures(SharedFeatures, unfiltered));
-                SideSpecificFeatures.SetValues(leftovers);
+                SideSpecificFeatures.SetValues(leftovers.Left, leftovers.Right);
             }
             else
             {

@@ -3,6 +3,7 @@ using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.ProductSelection;
 using ProFit.ProductSelection.Data;
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Framework.MVVM;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
@@ -791,7 +792,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                 _leftFirmwareConfigs.Clear();
             }
 
-            IList<FirmwareConfigurationVersion> firmwareConfigList = _productSelectionSide.GetMappedFirmwareConfigurations();
+            IReadOnlyList<FirmwareConfigurationVersion> firmwareConfigList = _productSelectionSide.GetMappedFirmwareConfigurations();
 
             foreach (FirmwareConfigurationVersion fwConfig in firmwareConfigList)
             {
@@ -829,7 +830,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                 _rightFirmwareConfigs.Clear();
             }
 
-            IList<FirmwareConfigurationVersion> firmwareConfigList = _productSelectionSide.GetMappedFirmwareConfigurations();
+            IReadOnlyList<FirmwareConfigurationVersion> firmwareConfigList = _productSelectionSide.GetMappedFirmwareConfigurations();
 
             foreach (FirmwareConfigurationVersion fwConfig in firmwareConfigList)
             {

@@ -202,7 +202,7 @@ public abstract class DetectedAidViewModel<T> : PropertyChangedViewModel, IDetec
     /// Selection is forced to false when the side is invalid or the aid cannot be selected. The
     /// event fires only if the stored value actually changed.
     /// </summary>
-    public void SetIsSelected(bool isSelected, bool showDialog)
+    public void SetIsSelected(bool isSelected, bool showDialog = true)
     {
         if (!IsSideValid || !CanSelect)
         {

@@ -135,11 +135,11 @@ namespace ProFit.Application.GlobalViews.Toast.ViewModels
             IBasicLog logger = BasicLogManager.GetLogger(GetType());
             if (logAtInfoLevel)
             {
-                logger.Info($"{nameof(DetectedDevicesViewModel)}: {logLine}");
+                logger.Info($"{nameof(DetectedDevicesViewModelBase)}: {logLine}");
             }
             else
             {
-                logger.Debug($"{nameof(DetectedDevicesViewModel)}: {logLine}");
+                logger.Debug($"{nameof(DetectedDevicesViewModelBase)}: {logLine}");
             }
         }
 
@@ -184,11 +184,11 @@ namespace ProFit.Application.GlobalViews.Toast.ViewModels
                         IsRequestingVisualIdentification = true;
                         if (DiscoveryStatus == AidDiscoveryStatus.Incompatible)
                         {
-                            _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModel.IsUnsupportedDeviceRequestingIdentification));
+                            _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModelBase.IsUnsupportedDeviceRequestingIdentification));
                         }
                         else if (DiscoveryStatus == AidDiscoveryStatus.UpdateFitting)
                         {
-                            _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModel.IsPowerCycleRequiredDeviceRequestingIdentification));
+                            _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModelBase.IsPowerCycleRequiredDeviceRequestingIdentification));
                         }
                     }
                 }
@@ -661,11 +661,11 @@ namespace ProFit.Application.GlobalViews.Toast.ViewModels
                 IsRequestingVisualIdentification = false;
                 if (DiscoveryStatus == AidDiscoveryStatus.Incompatible)
                 {
-                    _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModel.IsUnsupportedDeviceRequestingIdentification));
+                    _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModelBase.IsUnsupportedDeviceRequestingIdentification));
                 }
                 else if (DiscoveryStatus == AidDiscoveryStatus.UpdateFitting)
                 {
-                    _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModel.IsPowerCycleRequiredDeviceRequestingIdentification));
+                    _detectedDevicesViewModel.ForcePropertyChange(nameof(DetectedDevicesViewModelBase.IsPowerCycleRequiredDeviceRequestingIdentification));
                 }
                 // Stops the timer so the tick does not repeat until the next locating
                 // advertisement restarts it.

@@ -122,6 +122,15 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 			}
 		}
 
+		/// <summary>Deletes the stored record of every item of the session.</summary>
+		public void Delete()
+		{
+			foreach (var item in _items)
+			{
+				item.Delete();
+			}
+		}
+
 		/// <summary>Hands the office system's fast view to the first fitting (or item) of the session.</summary>
 		public void StageFastViewData(byte[] fastViewData)
 		{

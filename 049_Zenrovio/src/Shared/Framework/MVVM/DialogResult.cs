@@ -56,5 +56,8 @@ namespace Shared.Framework.MVVM
 
         // 042 Commands/Directors: names the commands and directors use
         Ok = OK,
+
+        // 105 Dialogs: the cancelled result
+        Canceled = Cancel,
     }
 }

@@ -8,5 +8,10 @@ namespace ProFit.OfficeSystem.RawDataProvider
         sideLeft,
         sideRight,
         sideBinaural,
+
+        // 105 AudiogramReport: the report's side names
+        LEFT = sideLeft,
+        RIGHT = sideRight,
+        BINAURAL = sideBinaural,
     }
 }

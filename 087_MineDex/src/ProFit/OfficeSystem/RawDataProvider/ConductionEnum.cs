@@ -7,5 +7,9 @@ namespace ProFit.OfficeSystem.RawDataProvider
     {
         AirConduction,
         BoneConduction,
+
+        // 105 AudiogramReport: the report's conduction names
+        AIR = AirConduction,
+        BONE = BoneConduction,
     }
 }
