@@ -24,7 +24,7 @@ namespace ProFit.Application.GlobalViews.Toast
             fittingSession = new FittingSessionViewModel(
                 OfficeSystemLibrary.Instance.GetSession(
                     fittingSession.Session.Items.First(), 
-                    hotLoad: true));
+                    newInstance: true));
             
             var items = new List<FittingSessionItemDebugViewModel>();
             // Order sets the row order in the list: journal, then the right-side items, then the
@@ -49,11 +49,11 @@ namespace ProFit.Application.GlobalViews.Toast
                 return;
             }
 
-            // Fetches the current stored data with hotLoad, so the Data and Size shown are taken
-            // when the window opens.
-            var data = item.Fetch(hotLoad: true);
+            // Fetches the current stored data in its debug form, so the Data and Size shown are
+            // taken when the window opens.
+            var data = ((OfficeSystemItem)item).Fetch(debug: true);
 
-            items.Add(new FittingSessionItemDebugViewModel { Item = item, Data = data.Data, Size = data.Size });
+            items.Add(new FittingSessionItemDebugViewModel { Item = item, Data = data.debugData, Size = data.size });
         }
 
         private void Copy_Click(object sender, RoutedEventArgs e)

@@ -10,6 +10,15 @@ namespace Zenrovio.Shared.Controls.WPF
     {
         private bool _following = true;
 
+        /// <summary>
+        /// Scrolls back to the top, for new content (the main content area of the top-level view); following
+        /// the end is then decided again by the next scroll change.
+        /// </summary>
+        public void Reset()
+        {
+            ScrollToHome();
+        }
+
         protected override void OnScrollChanged(ScrollChangedEventArgs e)
         {
             base.OnScrollChanged(e);
