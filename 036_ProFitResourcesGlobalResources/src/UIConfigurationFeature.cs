@@ -83,5 +83,17 @@ namespace ProFit.Resources.GlobalResources
         HideClientFirstAndLastName = 51,
         AlreZaSSOEnabled = 52,
         AlrezaCloudFeatures = 53,
+
+        // 105 Toast: the programmer update information feature (next number)
+        ProgrammerUpdateInformation = 54,
+
+        // 105 Navigation: the fitting SCIF feature is the SCIF mode; fitting links take the next number
+        FittingScif = ScifMode,
+        FittingLinks = 55,
+
+        // 105 SimulateProducts: the product selection's tier, style and CROS features (next numbers)
+        EnableProductSelectionTier = 56,
+        EnableProductSelectionStyle = 57,
+        EnableCross = 58,
     }
 }

@@ -3410,4 +3410,24 @@ public enum ProFitStringKeys
     FittingScreen_Replay_Title,
     MotionBasedOptimizationTemplateKey,
     Tinnitus_EvenuMultiPage_Title,
+
+    // 105 Toast: the detected aid view models' keys
+    AidNeedsSetAsReceiver,
+    ReceiverErrorDescription,
+    MismatchedConfigWarningDescriptionIfmSide,
+    MismatchedConfigWarningDescriptionNonIfmSide,
+    AutoFitPreviouslyConnectedToDifferentConfig,
+    AutoFitPreviouslyNotConnectedToIfmConfig,
+    WirelessProgrammingWrongSideRight,
+    WirelessProgrammingWrongSideLeft,
+    PowerLevelMissmatchWarningDescription,
+    NoReceiverConnectedToCable,
+    NoReceiverConnected,
+    FirmwareHasLowBatteryAndTierUpdateRecommendation,
+    FirmwareHasLowBatteryUpdateRecommendation,
+    FirmwareHasLowBatteryTierUpdateRecommendation,
+    LowBattery,
+
+    // 105 ProgrammerSelection: the detected programmers panel's default heading
+    Received_Programmer,
 }

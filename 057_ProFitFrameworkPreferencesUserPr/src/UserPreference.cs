@@ -208,5 +208,8 @@ namespace ProFit.Framework.Preferences.UserPreferences
 
         // 023 (CloudDatabaseEnvironmentManager): the cloud database the user prefers (next after the highest)
         PreferredCloudDatabase = 122,
+
+        // 105 Toast: the preference the wireless detected devices view watches (next number)
+        MediaPlayerByStartIndex = 123,
     }
 }

@@ -68,5 +68,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Single = 25,
         Kit = 26,
         ContralateralCros = 27,
+
+        // 105 Toast: the CROS microphone is the transmitter; ICL3000 takes the next number
+        Mic = Transmitter,
+        ICL3000 = 28,
+
+        // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
+        DIRECT = 29,
     }
 }

@@ -60,5 +60,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 096 fitting graphs: the shell the matrix caption singles out; next after the highest
         Universal105 = 226,
+
+        // 105 Toast: the detected aid's names (receiver in canal is the RIC; the other takes the next number)
+        ReceiverInCanal = RIC,
+        InTheEarNonDominetBattery = 227,
     }
 }

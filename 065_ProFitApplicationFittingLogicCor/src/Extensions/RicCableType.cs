@@ -10,5 +10,8 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 096 fitting graphs: the mini receiver cable
         Mini = 2,
+
+        // 105 Toast: the cable of an aid reporting no inward-facing microphone (next number)
+        CNO = 3,
     }
 }
