@@ -156,5 +156,8 @@ namespace ProFit.Framework.Utils
 
 		// 065: the feedback canceller's name
 		FeedbackCanceller = FeedbackCancellerName,
+
+		// 042 FittingViewsServices (h042): the name of the streaming memory
+		Streaming = 29,
 	}
 }

@@ -87,7 +87,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
             if (refreshDataResponse == null)
             {
                 _logger.Info($"{nameof(RefreshAuthenticationAsync)} - Failed refreshing authentication: null response.");
-                return new RefreshAuthenticationResponse(RefreshAuthenticationStatus.LoginFailed, statusCode);
+                return new RefreshAuthenticationResponse(RefreshAuthenticationStatus.LoginFailed, statusCode, null, null, null);
             }
 
             if (statusCode != HttpStatusCode.OK)
@@ -384,7 +384,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
                 return new HimsaAppConnectionResponse(new List<string>(), string.Empty, data?.Error, data?.Message);
             }
 
-            return new HimsaAppConnectionResponse(data.MissingPermissions, data.HimsaConnectionStatus);
+            return new HimsaAppConnectionResponse(data.MissingPermissions, data.HimsaConnectionStatus, null, null);
         }
 
         public async System.Threading.Tasks.Task<CloudHttpResponse<IRemoteSessionAccessKeys>> GetRemoteSessionAccessKeysAsync(string audiologistId, string enrolledPatientId)

@@ -67,5 +67,10 @@ namespace ProFit.Resources.GlobalResources
         UIResourcesAccess = Resources,
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
+
+        // 023/028 (h042): the cloud services' names (client names hidden = the patient ID shown instead; the two Alreza features next after the highest)
+        HideClientFirstAndLastName = PatientDisplayShowsPatientIDInsteadOfName,
+        AlreZaSSOEnabled = 42,
+        AlrezaCloudFeatures = 43,
     }
 }

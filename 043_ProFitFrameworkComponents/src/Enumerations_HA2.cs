@@ -77,5 +77,7 @@ namespace ProFit.Framework.Components
         // 052: none selected; 042 (Commands/Directors): the fitting of the patient's own aids. The next numbers.
         NoneSelected = 6,
         FittingSelf = 7,
+        // 042 FittingViewsServices (h042): the CROS transmitter's side as the flatten prompt compares it (next number)
+        CrosTransmitter = 8,
     }
 }

@@ -220,6 +220,9 @@ namespace ProFit.Application.MVC
         BlueTooth_UAF = AutoFit,
         WxSpeechPlus = FrequencyTranslation,
         SelfCheck = SelfDiagnosis,
+
+        // 042 RealTimeCapture (h042): the speech-mapping button a view offers (next after the highest)
+        SpeechMappingButton = 135,
     }
 
     /// <summary>
@@ -544,6 +547,10 @@ namespace ProFit.Application.MVC
         InstrumentIndicators = Indicators,
         ScifModeView = ScifMode,
         BluetoothCommunicationView = BluetoothCommunication,
+
+        // 042 root/RealTimeCapture (h042): the real-time view is the speech-mapping view (the one the speech-mapping command opens)
+        RealTime = SpeechMapping,
+        RealTimeView = SpeechMapping,
     }
 
     /// <summary>

@@ -205,5 +205,8 @@ namespace ProFit.Framework.Preferences.UserPreferences
         UseRealEarFile = 119,
         UserInterfaceExperience = 120,
         RightClickTalnomexInformationMessageDisplayed = 121,
+
+        // 023 (h042): the cloud database environment a user prefers over the default (next after the highest)
+        PreferredCloudDatabase = 122,
     }
 }

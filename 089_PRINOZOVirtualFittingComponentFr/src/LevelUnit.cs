@@ -35,5 +35,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         dBSpl = dBSPL,
         HearingLevel = dBHL,
         dBGain = Gain,
+
+        // 042 (h042): a linear unit is the gain unit (the graph data provider picks gain curves for it)
+        Linear = Gain,
     }
 }

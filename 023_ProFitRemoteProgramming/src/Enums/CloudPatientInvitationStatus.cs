@@ -6,6 +6,9 @@ namespace ProFit.RemoteProgramming.Enums
     public enum CloudPatientInvitationStatus
     {
         Active,
-        Expired
+        Expired,
+        // 023 (h042): the data service's names (a token not yet expired is an active invitation)
+        Invited = Active,
+        NotInvited = Expired
     }
 }

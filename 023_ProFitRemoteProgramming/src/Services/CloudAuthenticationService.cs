@@ -389,7 +389,7 @@ namespace ProFit.RemoteProgramming.Services {
         }
 
         /// <inheritdoc />
-        public async Task<(CloudChangePasswordResult loginResult, int minimumLength)> ChangePasswordAsync(string email, string currentPassword, string newPassword) {
+        public async Task<(CloudChangePasswordResult Result, int UserError)> ChangePasswordAsync(string email, string currentPassword, string newPassword) {
                 var changePasswordResponse = await this.CloudServiceProvider.ChangePasswordForUserAsync(email, currentPassword, newPassword).ConfigureAwait(false);
                 // A null Data or an unrecognised error falls through to UnexpectedError below,
                 // with a minimum length of 0 when no data was returned.

@@ -85,9 +85,9 @@ namespace ProFit.RemoteProgramming.Services
 
                 // Brings the app back in front of the browser. Invoke marshals to the UI thread
                 // because this code runs after ConfigureAwait(false).
-                Application.Current.Dispatcher.Invoke(() =>
+                System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
-                    Application.Current.MainWindow?.Activate();
+                    System.Windows.Application.Current.MainWindow?.Activate();
                 });
 
                 return new HimsaLoginResponse(
@@ -96,7 +96,7 @@ namespace ProFit.RemoteProgramming.Services
             }
             finally
             {
-                listener?.Dispose();
+                ((IDisposable)listener)?.Dispose();
             }
         }
 
@@ -149,9 +149,9 @@ namespace ProFit.RemoteProgramming.Services
                 UseShellExecute = true
             });
 
-            Application.Current.Dispatcher.Invoke(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
-                Application.Current.MainWindow?.Activate();
+                System.Windows.Application.Current.MainWindow?.Activate();
             });
         }
     }

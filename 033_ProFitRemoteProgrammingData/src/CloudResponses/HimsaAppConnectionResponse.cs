@@ -17,7 +17,13 @@ namespace ProFit.RemoteProgramming.Data.CloudResponses
             PendingAppConnection,
             PendingMigration,
             Connected,
-            Disconnected
+            Disconnected,
+            // 023 (h042): the statuses the sign-in service handles (read by name from the service's answer)
+            DatabaseMigrationComplete,
+            ConnectionRemoved,
+            DatabaseMigrationInProgress,
+            DatabaseMigrationScheduled,
+            Error
         }
         /// <summary>
         /// Response when HIMSA transfer is completed.

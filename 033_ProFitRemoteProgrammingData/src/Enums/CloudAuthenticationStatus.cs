@@ -7,6 +7,10 @@ namespace ProFit.RemoteProgramming.Data.Enums
     {
         Ok,
         Expired,
-        Invalid
+        Invalid,
+        // 028 (h042): the Firebase provider's names; a signed-in user is Ok whichever name set it
+        Authenticated = Ok,
+        Successful = Ok,
+        NotAuthenticated = 3
     }
 }

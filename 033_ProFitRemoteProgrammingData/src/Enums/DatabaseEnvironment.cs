@@ -23,5 +23,14 @@ namespace ProFit.RemoteProgramming.Data.Enums
         NexusStage = EngageStage,
         NexusProduction = EngageProduction,
         ChinaDev = ChinaDevelopment,
+
+        // 023/028 (h042): the endpoint provider's short names; Prompt (ask the user, a debugging setting) next after the highest
+        Develop = EngageDevelopment,
+        Integration = EngageIntegration,
+        Qa = EngageQualityAssurance,
+        Stage = EngageStage,
+        Production = EngageProduction,
+        ChinaDevelop = ChinaDevelopment,
+        Prompt = 10,
     }
 }

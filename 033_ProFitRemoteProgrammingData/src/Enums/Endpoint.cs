@@ -9,6 +9,11 @@ namespace ProFit.RemoteProgramming.Data.Enums
 
         UpdateCustomMemoriesEndpoint,
 
-        GetPatientByOfficeSystemIdEndpoint
+        GetPatientByOfficeSystemIdEndpoint,
+
+        // 028 (h042): the names the Firebase provider's mock responses use
+        SetCustomPresets = UpdateCustomMemoriesEndpoint,
+        GetCustomPresetsList = GetCustomMemoriesForPatientEndpoint,
+        GetPatientByOfficeSystemId = GetPatientByOfficeSystemIdEndpoint
     }
 }

@@ -9,6 +9,13 @@ namespace ProFit.RemoteProgramming.Data.Enums
         InvalidCredentials,
         NewPasswordNotSecure,
         NewPasswordRecentlyUsed,
-        CommunicationsError
+        CommunicationsError,
+
+        // 023/028 (h042): the names the sign-in service and the Firebase provider use
+        InvalidPassword = InvalidCredentials,
+        PasswordNotSecure = NewPasswordNotSecure,
+        PasswordPreviouslyUsed = NewPasswordRecentlyUsed,
+        PasswordPreviouslyUsedError = NewPasswordRecentlyUsed,
+        PasswordChangNetworkFailure = CommunicationsError,
     }
 }

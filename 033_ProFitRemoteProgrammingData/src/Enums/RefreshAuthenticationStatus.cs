@@ -8,6 +8,11 @@ namespace ProFit.RemoteProgramming.Data.Enums
         OK,
         InvalidRefreshToken,
         PasswordExpired,
-        CommunicationsError
+        CommunicationsError,
+        // 023/028 (h042): the names the cloud services and the Firebase provider use
+        Success = OK,
+        RefreshTokenInvalid = InvalidRefreshToken,
+        Expired = 4,
+        LoginFailed = 5
     }
 }

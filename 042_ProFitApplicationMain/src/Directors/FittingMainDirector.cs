@@ -268,7 +268,7 @@ namespace ProFit.Application.Main.Directors
             {
                 // When the current side includes the left ear, only the left graph is centered.
                 // Otherwise the right graph is centered.
-                WPFGraphViewModel levels = ((Controller<FittingModel>)Controller).Model.CurrentSide.IsSideIncluded(FittingSide.Left)
+                FittingViews.FittingGraphs.FittingGraphViewModel levels = ((Controller<FittingModel>)Controller).Model.CurrentSide.IsSideIncluded(FittingSide.Left)
                                                ? mainGraphDecorator.LeftGraphViewModel
                                                : mainGraphDecorator.RightGraphViewModel;
 

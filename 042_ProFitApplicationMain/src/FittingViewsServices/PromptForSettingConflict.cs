@@ -85,8 +85,8 @@ namespace ProFit.Application.Main.FittingViewsServices
                     true,
                     noButton,
                     false,
-                    messageBoxIcon: CustomMessageBoxIcon.Warning,
-                    counselingDialogWindowIdentifier: "FrequencyLoweringTurnedOnConflictResponseDialog") == yesButton;
+                    icon: CustomMessageBoxIcon.Warning,
+                    automationID: "FrequencyLoweringTurnedOnConflictResponseDialog") == yesButton;
 
             TrackData.TrackFrequencyTranslationConflict(telemetryMessage, userChoseFrequencyLowering ? "Yes" : "No");
             return userChoseFrequencyLowering;
@@ -128,8 +128,8 @@ namespace ProFit.Application.Main.FittingViewsServices
                     true,
                     noButton,
                     false,
-                    messageBoxIcon: CustomMessageBoxIcon.Warning,
-                    counselingDialogWindowIdentifier: "FrequencyLoweringConflictResponseDialog")
+                    icon: CustomMessageBoxIcon.Warning,
+                    automationID: "FrequencyLoweringConflictResponseDialog")
                     == yesButton;
 
             // A No answer is logged as "Frequency Translation Chosen", because declining keeps

@@ -87,8 +87,8 @@ namespace ProFit.Application.Main.FittingViewsServices
                         true,
                         UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Simple_LabelCancel),
                         false,
-                        messageBoxIcon: CustomMessageBoxIcon.Warning,
-                        counselingDialogWindowIdentifier: "ReserveGainFrequencyResponseTinnitusDialog") == continueButton;
+                        icon: CustomMessageBoxIcon.Warning,
+                        automationID: "ReserveGainFrequencyResponseTinnitusDialog") == continueButton;
 
                 TrackData.TrackGenericDictionarySingleEntry("Tinnitus Response Warning Dialog", "Tinnitus Response Warning Dialog - User Response", continueProcedure ? "Continue" : "Cancel");
 
@@ -114,8 +114,8 @@ namespace ProFit.Application.Main.FittingViewsServices
                     true,
                     UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Simple_LabelCancel),
                     false,
-                    messageBoxIcon: CustomMessageBoxIcon.Warning,
-                    counselingDialogWindowIdentifier: "ReserveGainFrequencyResponseDialog") == continueButton;
+                    icon: CustomMessageBoxIcon.Warning,
+                    automationID: "ReserveGainFrequencyResponseDialog") == continueButton;
 
             TrackData.TrackGenericDictionarySingleEntry("Frequency Response Warning Dialog", "Frequency Response Warning Dialog - User Response", continueProcedure ? "Continue" : "Cancel");
 

@@ -16,5 +16,8 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         CurrentLevel,
         Spectrum,
         FrequencyTranslation,
+
+        // 042 RealTimeCapture (h042): the responses are the aid's output
+        Responses = Output,
     }
 }

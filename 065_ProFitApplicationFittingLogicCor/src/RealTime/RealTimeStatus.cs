@@ -10,6 +10,11 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         /// </summary>
         NotRunning,
         Paused,
-        Running
+        Running,
+
+        // 042 RealTimeCapture (h042): a stopped or ended runner is not running; not available (no real time for the side) next after the highest
+        Stopped = NotRunning,
+        Ended = NotRunning,
+        NotAvailable = 3,
     }
 }

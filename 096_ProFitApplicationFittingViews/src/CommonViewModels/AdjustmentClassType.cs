@@ -30,5 +30,10 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		
 		FastCompressorStrength,
 		FrequencyTranslation,
+
+		// 042 FittingViewsServices (h042): the conflict prompts' names for the classes their callers pass; noise reduction next after the highest
+		DnnSpatialAdaptation = SpatialAdaptation,
+		BinauralSpeechInNoiseGainReducer = BinauralNoiseReduction,
+		NoiseReduction = 18,
 	}
 }
