@@ -3380,4 +3380,8 @@ public enum ProFitStringKeys
     UIMessages_NotAvailableWhileUsingBinauralGenresColonDisableTheseProgramsToAccessMusicFineTuning,
     UIMessages_Pediatric,
     UI_FunctionTitlebar_Main,
+
+    // 042 ProFitHelp (h042): the offline-help keys under the hidden names the help reads (no text given for them)
+    s1726734,
+    s1726981,
 }
