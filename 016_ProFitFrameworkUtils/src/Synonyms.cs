@@ -163,6 +163,9 @@ namespace ProFit.Framework.Utils
 		NoiseReductionTomahawk,
 		AFI,
 		EnvironmentManager,
+
+		// 042 FittingViewsServices (h042): the name of the streaming memory
+		Streaming = 34,
 	}
 
 }

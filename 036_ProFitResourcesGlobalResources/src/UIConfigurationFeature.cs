@@ -79,8 +79,8 @@ namespace ProFit.Resources.GlobalResources
         MeasurementsUsesAidedCurves = 49,
         TargetableAudiogram = 50,
 
-        // 023, 028: the cloud features they ask for (next after the highest)
-        HideClientFirstAndLastName = 51,
+        // 023, 028: the cloud features they ask for (client names hidden = the patient ID shown instead; the others next after the highest)
+        HideClientFirstAndLastName = PatientDisplayShowsPatientIDInsteadOfName,
         AlreZaSSOEnabled = 52,
         AlrezaCloudFeatures = 53,
 

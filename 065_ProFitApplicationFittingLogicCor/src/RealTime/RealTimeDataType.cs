@@ -27,6 +27,9 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         AudiometricThresholds = 10,
         LoudTarget = 11,
         MaxOutput = 12,
+
+        // 042 RealTimeCapture (h042): the responses are the aid's output
+        Responses = Output,
     }
 
 }
