@@ -81,10 +81,6 @@ namespace ProFit.Framework.Components
         NoneSelected = 6,
         FittingSelf = 7,
 
-        // 105 SimulateProducts: the ear names
-        LeftEar = Left,
-        RightEar = Right,
-
         // 042 FittingViewsServices (h042): the CROS transmitter's side as the flatten prompt compares it (next number)
         CrosTransmitter = 8,
     }

@@ -45,7 +45,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         {
             // The last argument true returns every point of the curve; the Curve properties pass
             // false.
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "AC", AudiogramPointType.NoResiduals,true); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "AC", AudiogramPointType.NoResiduals,true); }
         }
 
         /// <summary>
@@ -53,12 +53,12 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> LeftACCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "AC", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "AC", AudiogramPointType.NoResiduals, false); }
         }
 
         public SortedList<int, double> AllRightACPoints
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "AC", AudiogramPointType.NoResiduals, true); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "AC", AudiogramPointType.NoResiduals, true); }
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> RightACCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "AC", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "AC", AudiogramPointType.NoResiduals, false); }
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> LeftBCCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "BC", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "BC", AudiogramPointType.NoResiduals, false); }
         }
 
         /// <summary>
@@ -82,7 +82,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> RightBCCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "BC", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "BC", AudiogramPointType.NoResiduals, false); }
         }
 
         /// <summary>
@@ -90,7 +90,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> AllLeftUCLPoints
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "UCL", AudiogramPointType.NoResiduals,true); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "UCL", AudiogramPointType.NoResiduals,true); }
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> LeftUCLCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "UCL", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "UCL", AudiogramPointType.NoResiduals, false); }
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> AllRightUCLPoints
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "UCL", AudiogramPointType.NoResiduals, true); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "UCL", AudiogramPointType.NoResiduals, true); }
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> RightUCLCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "UCL", AudiogramPointType.NoResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "UCL", AudiogramPointType.NoResiduals, false); }
         }
 
         /// <summary>
@@ -122,32 +122,32 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> EstimatedLeftACCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "AC", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "AC", AudiogramPointType.BoundResiduals, false); }
         }
 
         public SortedList<int, double> EstimatedRightACCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "AC", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "AC", AudiogramPointType.BoundResiduals, false); }
         }
 
         public SortedList<int, double> EstimatedLeftBCCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "BC", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "BC", AudiogramPointType.BoundResiduals, false); }
         }
 
         public SortedList<int, double> EstimatedRightBCCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "BC", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "BC", AudiogramPointType.BoundResiduals, false); }
         }
 
         public SortedList<int, double> EstimatedLeftUCLCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "UCL", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "UCL", AudiogramPointType.BoundResiduals, false); }
         }
 
         public SortedList<int, double> EstimatedRightUCLCurve
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "UCL", AudiogramPointType.BoundResiduals, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "UCL", AudiogramPointType.BoundResiduals, false); }
         }
 
         /// <summary>
@@ -155,32 +155,32 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
         /// </summary>
         public SortedList<int, double> LeftACCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "AC", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "AC", AudiogramPointType.Unresponsive, false); }
         }
 
         public SortedList<int, double> RightACCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "AC", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "AC", AudiogramPointType.Unresponsive, false); }
         }
 
         public SortedList<int, double> LeftBCCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "BC", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "BC", AudiogramPointType.Unresponsive, false); }
         }
 
         public SortedList<int, double> RightBCCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "BC", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "BC", AudiogramPointType.Unresponsive, false); }
         }
 
         public SortedList<int, double> LeftUCLCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.LeftEar, "UCL", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Left, "UCL", AudiogramPointType.Unresponsive, false); }
         }
 
         public SortedList<int, double> RightUCLCurveNoResponse
         {
-            get { return GetAudiogramCurveAsSortedList(FittingSide.RightEar, "UCL", AudiogramPointType.Unresponsive, false); }
+            get { return GetAudiogramCurveAsSortedList(FittingSide.Right, "UCL", AudiogramPointType.Unresponsive, false); }
         }
 
         #endregion
