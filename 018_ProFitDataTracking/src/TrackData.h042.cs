@@ -10,12 +10,6 @@ namespace ProFit.DataTracking
     /// </summary>
     public static partial class TrackData
     {
-        public static void TrackRemoteProgrammingTokenGenerated(bool isPatientAssociated)
-        {
-            Track(DataTrackingConstants.FEATURE__REMOTE_PROGRAMMING_TOKEN_GENERATED,
-                (DataTrackingConstants.KEY__REMOTE_PROGRAMMING_TOKEN_PATIENT_ASSOCIATED, isPatientAssociated.ToString(CultureInfo.InvariantCulture)));
-        }
-
         public static void DialogVisited(string dialog)
         {
             Track(DataTrackingConstants.FEATURE__DIALOG_VISITED, (DataTrackingConstants.KEY__DIALOG_VISITED, dialog));

@@ -10,10 +10,6 @@ namespace ProFit.DataTracking
     /// </summary>
     public static partial class TrackData
     {
-        public static void MuteClicked(string side) => Track("Mute Clicked", ("Side", side));
-
-        public static void UnmuteClicked(string side) => Track("Unmute Clicked", ("Side", side));
-
         public static void DataLogActionTaken(string action) => Track("Data Log Action Taken", ("Action", action));
 
         public static void MemoriesAdvancedActionTaken(string action) => Track("Memories Advanced Action Taken", ("Action", action));
