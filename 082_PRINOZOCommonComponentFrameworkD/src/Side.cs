@@ -13,5 +13,13 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 065 (Managers): the real-time manager's fallback side for a forced monaural side
         Monaural = 4,
+
+        // 096 Reports: the device guide's spellings of the sides above (a mono fitting stands on its one side)
+        LeftSide = Left,
+        RightSide = Right,
+        LeftOrMono = Left,
+        RightOrMono = Right,
+        L = Left,
+        R = Right,
     }
 }

@@ -57,5 +57,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         C2569 = RIC,
         PRIMAX_PLATFORM = RIC,
         C2568 = BTE,
+
+        // 096 Reports: shells the fitting and data log reports name, no file numbers them
+        Fusion20_ITE_2_0 = 226,
+        BTELeft = 227,
     }
 }

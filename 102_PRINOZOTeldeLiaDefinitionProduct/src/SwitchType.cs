@@ -38,5 +38,13 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 065: switch kinds no file numbers: the next free bits
         MultipleSwitches = 1 << 24,
         SingleSwitch = 1 << 25,
+
+        // 096 Reports: the device guide's spellings of the switches above; the MVC and compressor switches no file numbers
+        OneSwitch = SingleSwitch,
+        TwoSwitch = DualSwitch,
+        TwoState = TwoStep,
+        TwoSwitchMvcSwitch = 1 << 26,
+        RockerMvcSwitch = 1 << 27,
+        Compressor = 1 << 28,
     }
 }

@@ -919,7 +919,7 @@ namespace ProFit.Application.FittingViews.TableView
                                             && pt.Y >= topLeftCell.Y
                                             && pt.Y <= bottomRightCell.Y)
                             {
-                                var adjCell = contentControl.FindVisualDescendant(depObj => LassoTracker.GetSelectableObject(depObj) != null && depObj is FrameworkElement);
+                                var adjCell = contentControl.FindVisualDescendant(depObj => LassoTracker.GetSelectableObject((DependencyObject)depObj) != null && depObj is FrameworkElement);
                                 if (adjCell != null)
                                     return adjCell as FrameworkElement;
                             }
@@ -944,7 +944,7 @@ namespace ProFit.Application.FittingViews.TableView
                                     && pt.Y >= topLeftCell.Y
                                     && pt.Y <= bottomRightCell.Y)
                                 {
-                                    var adjCell = contentControl.FindVisualDescendant(depObj => LassoTracker.GetSelectableObject(depObj) != null && depObj is FrameworkElement);
+                                    var adjCell = contentControl.FindVisualDescendant(depObj => LassoTracker.GetSelectableObject((DependencyObject)depObj) != null && depObj is FrameworkElement);
                                     if (adjCell != null)
                                         return adjCell as FrameworkElement;
                                 }

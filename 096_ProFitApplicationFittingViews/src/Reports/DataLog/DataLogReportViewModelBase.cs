@@ -74,7 +74,7 @@ namespace ProFit.Application.FittingViews.Reports.DataLog
         /// A null preset selects the average over all presets. Otherwise the index goes straight
         /// into Presets with no range check. The caller must pass a non-null instrument.
         /// </summary>
-        protected static IDataLogServicePreset GetDataLogMemory(IFittingInstrument fittingInstrument, int? currentPreset)
+        protected static IDataLogServicePreset GetDataLogMemory(IFittingInstrument fittingInstrument, int? currentPreset = null)
     {
         if (fittingInstrument.DataLogSideManager.IsDataLogSupported)
         {

@@ -19,7 +19,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         /// <param name="graphPath">The Graph image path</param>
         /// <param name="graphLegendPath">The Legend image path</param>
         public FittingReportAutoRealEarGraphImageViewModel(Side side, string graphPath, string graphLegendPath)
-            : base()
+            : base(null)
         {
             string header = UITranslator.GetFormattedString(ProFitStringEnums.ProFitStringKeys.Header_AutoRealEar_GraphTitle, FittingReportUtils.GetSideName(side));
 

@@ -1,3 +1,4 @@
+using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.Common.Extensions.System;
 using System;
 using System.Collections.Generic;

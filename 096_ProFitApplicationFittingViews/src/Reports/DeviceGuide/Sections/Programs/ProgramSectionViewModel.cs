@@ -14,6 +14,7 @@ using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using ProFit.Application.FittingViews.Indicators;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.MemoryTable;
+using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.MemoryTable.ColumnFactories;
 using ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection;
 using ProFit.Application.FittingViews.WirelessConfiguration;

@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.Indicator
 
         public AudibleIndicatorsSubSectionViewModelVolumeSpeech(
                 IReadOnlyPair<IFittingInstrument> instruments)
-            : base(instruments, showVolumeIndicator: true, showTinnitusIndicator: false, showBalanceIndicator: false)
+            : base(instruments, supportVolume: true, supportTinnitus: false, supportCros: false)
         {
         }
 
