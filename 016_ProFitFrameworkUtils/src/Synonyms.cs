@@ -156,5 +156,9 @@ namespace ProFit.Framework.Utils
 
 		// 065: the feedback canceller's name
 		FeedbackCanceller = FeedbackCancellerName,
+
+		// 096 Reports: the reports' spellings of the feedback canceller's name
+		FCC = FeedbackCancellerName,
+		FeedbackCanceler = FeedbackCancellerName,
 	}
 }

@@ -79,5 +79,8 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         PA6,
         Platform8 = 8,
         None = Unknown,
+
+        // 096 Reports: the platform the device guide's remote page compares with, placed last as the newest
+        Ft75xPokeyDsp = 49,
     }
 }

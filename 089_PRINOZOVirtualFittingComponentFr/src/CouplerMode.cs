@@ -50,5 +50,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 042 Commands/Directors: names the commands and directors use
         Normal = 11,
         Speckmeca = 12,
+
+        // 096 Reports: couplers the fitting report's channel values name, no file numbers them
+        RIES2cc = 13,
+        BE1993 = 14,
     }
 }

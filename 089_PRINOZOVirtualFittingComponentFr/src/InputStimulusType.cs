@@ -38,5 +38,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 042 Commands/Directors: names the commands and directors use
         NoInput = Off,
+
+        // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
+        SSN60 = 15,
+        MPO = 16,
     }
 }

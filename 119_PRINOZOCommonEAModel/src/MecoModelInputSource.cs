@@ -27,6 +27,10 @@ namespace PRINOZO.Common.EAModel
 
         // 065: the streaming preview the fitting instrument models at the star-normal preset; the next number
         StreamingPreview = 12,
+
+        // 096 Reports: input sources the reports name, no file numbers them
+        AutoStreaming = 13,
+        HearingAid = 14,
     }
 
     public static class MecoModelInputTypeExtensions

@@ -28,5 +28,9 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
 
         // 052: members the MVC controllers and models name
         Manual = ManualEntry,
+
+        // 096 Reports: audiogram sources the fitting report names, no file numbers them
+        Merge = 3,
+        Flat = 4,
     }
 }

@@ -1,3 +1,4 @@
+using PRINOZO.VirtualFitting.Features.UserControls;
 using ProFit.Application.FittingViews.Reports.DeviceGuide.Translation;
 using ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection;
 using ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews;

@@ -211,11 +211,11 @@ public abstract class UserControlSubSectionFactory
     /// classes should just implement CreateSubSectionString with a switch on ButtonInteraction.
     /// There are delegate overloads in case the implementer prefers them.
     /// </remarks>
-    protected string BuildTextFromUserControlAttributes(IList<UserControlAttributes> descriptors, DeviceGuideSectionViewModel.CreateStringsDelegate oneSideDelegate, DeviceGuideSectionViewModel.CreateStringsDelegate binauralDelegate)
+    protected string BuildTextFromUserControlAttributes(IList<UserControlAttributes> userControlAttributes, DeviceGuideSectionViewModel.CreateStringsDelegate createSubSectionStringForOneSide, DeviceGuideSectionViewModel.CreateStringsDelegate createSubSectionStringsForBinaurallyEqualSettings)
     {
         // The parent calls back into the two delegates, choosing one text per descriptor depending
         // on whether both sides hold an equal setting.
-        return _parent.BuildTextFromUserControlAttributes(descriptors, oneSideDelegate, binauralDelegate);
+        return _parent.BuildTextFromUserControlAttributes(userControlAttributes, createSubSectionStringForOneSide, createSubSectionStringsForBinaurallyEqualSettings);
     }
 
     /// <summary>
