@@ -166,6 +166,10 @@ namespace ProFit.Framework.Utils
 
 		// 042 FittingViewsServices (h042): the name of the streaming memory
 		Streaming = 34,
+
+		// 096 Reports: the reports' spellings of the feedback canceller's name
+		FCC = FeedbackCancellerName,
+		FeedbackCanceler = FeedbackCancellerName,
 	}
 
 }

@@ -53,5 +53,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 096 fitting graphs: the 2cc output view (beside Input); next after the highest
         Output = 13,
+
+        // 096 Reports: couplers the fitting report's channel values name, no file numbers them
+        RIES2cc = 14,
+        BE1993 = 15,
     }
 }

@@ -42,5 +42,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 fitting graphs: the ITU-T speech stimulus and the pulsed stimulus of the loudness verification; next after the highest
         CCITT_speech = 15,
         Pulsed = 16,
+
+        // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
+        SSN60 = 17,
+        MPO = 18,
     }
 }

@@ -64,5 +64,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 105 Toast: the detected aid's names (receiver in canal is the RIC; the other takes the next number)
         ReceiverInCanal = RIC,
         InTheEarNonDominetBattery = 227,
+
+        // 096 Reports: shells the fitting and data log reports name, no file numbers them
+        Fusion20_ITE_2_0 = 228,
+        BTELeft = 229,
     }
 }

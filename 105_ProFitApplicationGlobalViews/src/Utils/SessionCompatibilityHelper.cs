@@ -35,7 +35,7 @@ namespace ProFit.Application.GlobalViews.Utils
 
 			foreach (var fitting in fittings)
 			{
-				if (fitting.Side == Side.INVALID)
+				if (fitting.Side == Side.Unknown)
 				{
 					// This will happen with pre-transmitter files (the fittings metadata had no sides).
 					log.Warn("Saved fitting session has invalid side.", null);

@@ -103,9 +103,9 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         {
             switch (side)
             {
-                case PRINOZO.Common.ComponentFramework.Data.Side.R:
+                case PRINOZO.Common.ComponentFramework.Data.Side.Right:
                     return ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_R);
-                case PRINOZO.Common.ComponentFramework.Data.Side.L:
+                case PRINOZO.Common.ComponentFramework.Data.Side.Left:
                     return ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Side_L);
                 // Any side other than R or L gives a null label.
                 default:

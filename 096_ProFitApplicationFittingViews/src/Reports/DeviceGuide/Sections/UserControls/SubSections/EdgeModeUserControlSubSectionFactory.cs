@@ -81,7 +81,7 @@ public class EdgeModeUserControlSubSectionFactory : UserControlSubSectionFactory
         }
 
         IList<UserControlAttributes> descriptors = BuildListOfGestureDescriptors(
-            getTuningAssistantControls(Side.LeftSide), getTuningAssistantControls(Side.RightSide));
+            getTuningAssistantControls(Side.Left), getTuningAssistantControls(Side.Right));
 
         return BuildSubSectionStrings(section, descriptors);
     }

@@ -47,8 +47,8 @@ public class MuteUserControlSubSectionFactory : UserControlSubSectionFactory
                 if (isMuteSpecified)
                 {
                     var isMuteSpecifiedOnOwnGesture =
-                        GetGestures(Side.LeftSide).Any(x => x.SelectedFunction.IsMuteToggle()) 
-                     || GetGestures(Side.RightSide).Any(x => x.SelectedFunction.IsMuteToggle());
+                        GetGestures(Side.Left).Any(x => x.SelectedFunction.IsMuteToggle()) 
+                     || GetGestures(Side.Right).Any(x => x.SelectedFunction.IsMuteToggle());
                     return isMuteSpecifiedOnOwnGesture;
                 }
 
@@ -68,8 +68,8 @@ public class MuteUserControlSubSectionFactory : UserControlSubSectionFactory
         };
         // Only gestures whose selected function is exactly mute are described here, which may be
         // narrower than the toggle check in IsSupported.
-        IEnumerable<IGestureViewModel> leftExplicitMuteGestures = GetGestures(Side.LeftSide).Where(x => x.SelectedFunction == UserControlFunction.Mute);
-        IEnumerable<IGestureViewModel> rightExplicitMuteGestures = GetGestures(Side.RightSide).Where(x => x.SelectedFunction == UserControlFunction.Mute);
+        IEnumerable<IGestureViewModel> leftExplicitMuteGestures = GetGestures(Side.Left).Where(x => x.SelectedFunction == UserControlFunction.Mute);
+        IEnumerable<IGestureViewModel> rightExplicitMuteGestures = GetGestures(Side.Right).Where(x => x.SelectedFunction == UserControlFunction.Mute);
 
         IList<UserControlAttributes> descriptors = BuildListOfGestureDescriptors(leftExplicitMuteGestures, rightExplicitMuteGestures);
 

@@ -44,8 +44,8 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
                     {
                         // The right or mono side is checked first; the left side decides only when
                         // no right gesture has a volume function.
-                        if (!GetGestures(Side.RightOrMono).Any(x => x.SelectedFunction.IsVolumeControl()))
-                            return GetGestures(Side.LeftOrMono).Any(x => x.SelectedFunction.IsVolumeControl());
+                        if (!GetGestures(Side.Right).Any(x => x.SelectedFunction.IsVolumeControl()))
+                            return GetGestures(Side.Left).Any(x => x.SelectedFunction.IsVolumeControl());
 
                         return true;
                     }
@@ -70,8 +70,8 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
 
             // Despite its name, this holds the right-or-mono gestures; it is passed as the first
             // side to match the left list.
-            var mono = GetGestures(Side.RightOrMono).Where(x => x.SelectedFunction.IsVolumeControl());
-            var left = GetGestures(Side.LeftOrMono).Where(x => x.SelectedFunction.IsVolumeControl());
+            var mono = GetGestures(Side.Right).Where(x => x.SelectedFunction.IsVolumeControl());
+            var left = GetGestures(Side.Left).Where(x => x.SelectedFunction.IsVolumeControl());
             var descriptors = BuildListOfGestureDescriptors(mono, left);
 
             return BuildSubSectionStrings(section, descriptors);
