@@ -31,6 +31,15 @@ api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
     ClientVersion = new NoahProperties.NoahVersion { FileMajorPart = 4, FileMinorPart = 0, FileBuildPart = 0 },
     ServerMachineName = Environment.MachineName
 }));
+// The modules registered with the office system, by manufacturer and module id; a module can register without connecting.
+var registrations = new ConcurrentDictionary<(int, int), RegistrationData>();
+api.MapPost("/ModuleApi/RegisterModule", (RegistrationData registration) =>
+{
+    registrations[(registration.ManufacturerId, registration.ManufacturerModuleId)] = registration;
+    return Results.Json(true);
+});
+api.MapPost("/ModuleApi/UnRegisterModule", (RegistrationData registration) =>
+    Results.Json(registrations.TryRemove((registration.ManufacturerId, registration.ManufacturerModuleId), out _)));
 api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
 api.MapGet("/CurrentPatient", () => Results.Json(patient));
 api.MapGet("/Actions", () => Results.Json(actions.Values.OrderBy(a => a.Id).ToList()));
