@@ -19,6 +19,7 @@ using ProFit.Host.Common;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Noah4;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
 using ProFit.OfficeSystem.Interface;
 using ProFit.Application.Main.Cloud;
@@ -179,7 +180,7 @@ namespace ProFit.Host.Noah4Host
 
         }
 
-        public bool ShowUIMessageBox(string message, string caption, Zenrovio.Shared.Framework.MVVM.MessageBoxButtons buttons, CustomMessageBoxIcon icon)
+        public bool ShowUIMessageBox(string message, string caption, MessageBoxButtons buttons, CustomMessageBoxIcon icon)
         {
             // The splash screen is closed first so that it cannot cover the message box.
             Win32.CloseSplashScreen();
@@ -242,7 +243,7 @@ namespace ProFit.Host.Noah4Host
             }
         }
 
-        private string DisplayMessageBox(string message, string caption, Zenrovio.Shared.Framework.MVVM.MessageBoxButtons buttons, CustomMessageBoxIcon icon)
+        private string DisplayMessageBox(string message, string caption, MessageBoxButtons buttons, CustomMessageBoxIcon icon)
         {
             string result = string.Empty;
             try

@@ -16,7 +16,6 @@ using ProFit.Host.Common.RemoteFitting;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.OfficeSystem.Noah4;
-using Zenrovio.Shared.Framework.MVVM.System.Extensions;
 using ProFit.Framework.Configuration;
 
 namespace ProFit.Host.Noah4Host
@@ -206,7 +205,7 @@ namespace ProFit.Host.Noah4Host
 
                     if (remoteFittingInitiationData != null)
                     {
-                        remoteFittingMessageManager.HandleRemoteFittingInitiationMessage(remoteFittingInitiationData, isInitialAction: true);
+                        remoteFittingMessageManager.HandleRemoteFittingInitiationMessage(remoteFittingInitiationData, isStartup: true);
                     }
                     else
                     {

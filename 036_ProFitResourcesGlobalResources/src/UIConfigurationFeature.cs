@@ -67,5 +67,8 @@ namespace ProFit.Resources.GlobalResources
         UIResourcesAccess = Resources,
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
+
+        // 078: the start's updater check under the declared updater feature
+        Updating = ProFitUpdater,
     }
 }

@@ -46,6 +46,10 @@ namespace ProFit.Framework.Components
         ShowMenu = 0x40000,
         NeedsAudiogram = 0x80000,
         LiveFitting = 0x100000,
+
+        // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
+        CloseApplication = Close,
+        ProgrammerMode = 0x200000,
     }
 
     public enum FittingSessionType

@@ -12,6 +12,9 @@ namespace ProFit.Application.FittingLogicCore
         HearingLossSimulatorReport,
         LifestyleReport,
         PatientAdjustmentReport,
-        AudiogramReport
+        AudiogramReport,
+
+        // 024: the audiogram report under the print requests' name
+        Audiogram = AudiogramReport,
     }
 }

@@ -25,6 +25,8 @@ namespace ProFit.RemoteProgramming.Enums
         HimsaSsoMissingTelehearPermissions,
         HimsaSsoAdminMissingTelehearPermissions,
         HimsaUserInAnotherOrg,
-        
+
+        // 078: a successful sign-in under the remote-fitting start's name
+        Succeeded = CloudUserLogInAttemptSuccessful,
     }
 }

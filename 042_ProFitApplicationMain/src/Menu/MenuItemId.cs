@@ -85,6 +85,9 @@ namespace ProFit.Application.Main.Menu
         Help_CablesAndConnectors,
         Help_SmartphoneCompatibility,
         Help_CheckForUpdates,
-        Help_About
+        Help_About,
+
+        // 024: the office system's print request for a report goes to the print command
+        Tools_PrintReport = File_Print,
     }
 }
