@@ -80,5 +80,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 097: the wired-programming capability under the product selection's name (no bit is free)
         SignatureWired = WiredProgramming,
+
+        // 042 (Commands): an instrument that can be fitted through the cloud, read as the remote-feature capability
+        SupportsCloud = RemoteFeatureSupport,
     }
 }
