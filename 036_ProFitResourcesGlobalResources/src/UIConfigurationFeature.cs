@@ -95,5 +95,8 @@ namespace ProFit.Resources.GlobalResources
         EnableProductSelectionTier = 56,
         EnableProductSelectionStyle = 57,
         EnableCross = 58,
+
+        // 078: the start's updater check under the declared updater feature
+        Updating = ProFitUpdater,
     }
 }

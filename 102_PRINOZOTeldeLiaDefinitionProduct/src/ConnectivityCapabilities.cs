@@ -84,5 +84,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 105 SimulateProducts: no bit is free: MFi read as the maker's Bluetooth flag; FMLA takes none (never set)
         MFi = ZenrovioBluetooth,
         FMLA = 0,
+
+        // 042 (Commands): an instrument that can be fitted through the cloud, read as the remote-feature capability
+        SupportsCloud = RemoteFeatureSupport,
     }
 }
