@@ -77,5 +77,8 @@ namespace ProFit.Framework.Components
         // 052: none selected; 042 (Commands/Directors): the fitting of the patient's own aids. The next numbers.
         NoneSelected = 6,
         FittingSelf = 7,
+
+        // 013: both ears, as the hearing-loss simulator report shows them
+        Stereo = Binaural,
     }
 }

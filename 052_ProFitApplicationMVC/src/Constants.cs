@@ -27,7 +27,23 @@ namespace ProFit.Application.MVC
         Precip1500ModSev,
         Precip1500MildMod,
         Precip2000Severe,
-        Precip2000MildMod
+        Precip2000MildMod,
+
+        // 013 (WrappedAudiogramPreset): the presets under its names; its notched 500 and 1000 presets are the
+        // precipitous 1500 and 2000 ones, as their brush keys (hls__500..., hls__000...) show
+        FlatMld = GradFlatMild,
+        FlatMod = GradFlatModerate,
+        FlatSev = GradFlatSevere,
+        FlatNotched = Notched,
+        Notched500MildMod = Precip1500MildMod,
+        Notched500ModSev = Precip1500ModSev,
+        Notched1000MildMod = Precip2000MildMod,
+        Notched1000ModSev = Precip2000Severe,
+        RisingMod = RisingModerate,
+        SteepSlopeMild = SteeplySlopingMild,
+        SteepSlopeMod = SteeplySlopingModerate,
+        SteepSlopeSevere = SteeplySlopingSevere,
+        Cookiebite = CookieBite,
     }
 
     public enum CommunicationsViewType

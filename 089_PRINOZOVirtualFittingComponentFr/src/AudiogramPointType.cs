@@ -18,5 +18,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         UserEntered = Normal,
         NoResponseMasked = MaskedNoResponse,
         Unmeasured = NotApplicable,
+
+        // 013: a measured point the hearing-loss simulator shows
+        Valid = Normal,
     }
 }
