@@ -15,6 +15,11 @@ namespace ProFit.DataTracking
                 (DataTrackingConstants.KEY__REMOTE_PROGRAMMING_TOKEN_PATIENT_ASSOCIATED, isPatientAssociated.ToString(CultureInfo.InvariantCulture)));
         }
 
+        public static void HLSAudiogramPresetChanged(string preset)
+        {
+            Track(DataTrackingConstants.FEATURE__HLS_AUDIOGRAM_PRESET_CHANGED, (DataTrackingConstants.KEY__HLS_AUDIOGRAM_PRESET_CHANGED, preset));
+        }
+
         public static void HLSActionTaken(string action)
         {
             Track(DataTrackingConstants.FEATURE__HLS_ACTION_TAKEN, (DataTrackingConstants.KEY__HLS_ACTION, action));

@@ -44,6 +44,10 @@ namespace ProFit.Application.MVC
         SteepSlopeMod = SteeplySlopingModerate,
         SteepSlopeSevere = SteeplySlopingSevere,
         Cookiebite = CookieBite,
+
+        // 013: no preset, and normal hearing (next after the highest)
+        None = Unknown,
+        Normal = 17,
     }
 
     public enum CommunicationsViewType
@@ -576,6 +580,11 @@ namespace ProFit.Application.MVC
         Unknown,
         Patient,
         Preset,
-        Normal
+        Normal,
+
+        // 013: its names for the normal audiogram, a preset audiogram and none shown
+        FOV = Normal,
+        APM = Preset,
+        None = Unknown,
     };
 }

@@ -265,7 +265,11 @@ public enum FittingAudiogramCurveType
     Unknown,
     ACL,
     UCL,
-    BCL
+    BCL,
+
+    // 013: the air and bone conduction thresholds under its names
+    ATL = ACL,
+    BoneThreshold = BCL,
 }
 
 /// <summary>

@@ -57,7 +57,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator
         public HearingLossSimulatorViewModel(ICounselingToolsController controller,
                                              ICounselingToolsModel model,
                                              bool isPrintCopy)
-            : base((IIsActive)null)
+            : base((ProFit.Controls.General.WPF.IIsActive)null)
         {
             Model = model;
             Controller = controller;
