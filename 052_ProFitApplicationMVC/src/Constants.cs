@@ -27,7 +27,27 @@ namespace ProFit.Application.MVC
         Precip1500ModSev,
         Precip1500MildMod,
         Precip2000Severe,
-        Precip2000MildMod
+        Precip2000MildMod,
+
+        // 013 (WrappedAudiogramPreset): the presets under its names; its notched 500 and 1000 presets are the
+        // precipitous 1500 and 2000 ones, as their brush keys (hls__500..., hls__000...) show
+        FlatMld = GradFlatMild,
+        FlatMod = GradFlatModerate,
+        FlatSev = GradFlatSevere,
+        FlatNotched = Notched,
+        Notched500MildMod = Precip1500MildMod,
+        Notched500ModSev = Precip1500ModSev,
+        Notched1000MildMod = Precip2000MildMod,
+        Notched1000ModSev = Precip2000Severe,
+        RisingMod = RisingModerate,
+        SteepSlopeMild = SteeplySlopingMild,
+        SteepSlopeMod = SteeplySlopingModerate,
+        SteepSlopeSevere = SteeplySlopingSevere,
+        Cookiebite = CookieBite,
+
+        // 013: no preset, and normal hearing (next after the highest)
+        None = Unknown,
+        Normal = 17,
     }
 
     public enum CommunicationsViewType
@@ -596,6 +616,11 @@ namespace ProFit.Application.MVC
         Unknown,
         Patient,
         Preset,
-        Normal
+        Normal,
+
+        // 013: its names for the normal audiogram, a preset audiogram and none shown
+        FOV = Normal,
+        APM = Preset,
+        None = Unknown,
     };
 }

@@ -19,13 +19,5 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         NoResponseMasked = MaskedNoResponse,
         Unmeasured = NotApplicable,
 
-        // 042: the order form's plain (unmasked, answered) point, whose code it leaves in lower case
-        Air = Normal,
-
-        // 105: the audiogram views' point filters (all and no-residual thresholds are the normal points, bound residuals the masked ones, unresponsive the no-response ones)
-        All = Normal,
-        NoResiduals = Normal,
-        BoundResiduals = Masked,
-        Unresponsive = NoResponse,
     }
 }

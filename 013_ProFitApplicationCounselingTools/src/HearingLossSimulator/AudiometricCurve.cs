@@ -27,7 +27,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator
             // visible.
             for (int x = 0; x < curve.Count; x++) 
            { 
-                this.Add(new AudiometricPoint(curve.ValuesList[x].Frequency, curve.ValuesList[x].Value, AudiogramPointType.Valid)); 
+                this.Add(new AudiometricPoint(curve.ValuesList[x].Frequency, curve.ValuesList[x].Value, AudiogramPointType.Normal)); 
             }
         }
 

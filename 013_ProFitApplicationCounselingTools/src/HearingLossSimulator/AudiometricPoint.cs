@@ -70,7 +70,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator
                 { 
                     switch (AudiogramPointType) 
                     {
-                        case AudiogramPointType.Valid: 
+                        case AudiogramPointType.Normal: 
                             return AudiogramPointDisplayType.Normal; 
                         case AudiogramPointType.NoResponse:
                             return AudiogramPointDisplayType.NoResponse; 

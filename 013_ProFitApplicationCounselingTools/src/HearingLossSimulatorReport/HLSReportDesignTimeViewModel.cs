@@ -22,7 +22,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulatorReport
         public FittingSide CurrentSide
         {
             // Stereo is returned so both ear columns show in the preview.
-            get { return FittingSide.Stereo; }
+            get { return FittingSide.Binaural; }
         }
 
         public string AudiogramTextLeft

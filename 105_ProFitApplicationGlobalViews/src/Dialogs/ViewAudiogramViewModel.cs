@@ -197,7 +197,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
                     // Including estimated data.
                     return GetAudiogramCurveAsSortedList(FittingSide.Left,
                                                          "AC",
-                                                         AudiogramPointType.All,
+                                                         AudiogramPointType.Normal,
                                                          true);
                 }
 
@@ -215,7 +215,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Left,
                                                      "AC",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }
@@ -232,7 +232,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
                     // Including estimated data.
                     return GetAudiogramCurveAsSortedList(FittingSide.Right,
                                                          "AC",
-                                                         AudiogramPointType.All,
+                                                         AudiogramPointType.Normal,
                                                          true);
                 }
 
@@ -250,7 +250,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Right,
                                                      "AC",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }
@@ -264,7 +264,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Left,
                                                      "BC",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }
@@ -278,7 +278,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Right,
                                                      "BC",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }
@@ -295,7 +295,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
                     // Including estimated data.
                     return GetAudiogramCurveAsSortedList(FittingSide.Left,
                                                          "UCL",
-                                                         AudiogramPointType.All,
+                                                         AudiogramPointType.Normal,
                                                          true);
                 }
 
@@ -313,7 +313,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Left,
                                                      "UCL",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }
@@ -330,7 +330,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
                     // Including estimated data.
                     return GetAudiogramCurveAsSortedList(FittingSide.Right,
                                                          "UCL",
-                                                         AudiogramPointType.All,
+                                                         AudiogramPointType.Normal,
                                                          true);
                 }
 
@@ -348,7 +348,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
             {
                 return GetAudiogramCurveAsSortedList(FittingSide.Right,
                                                      "UCL",
-                                                     AudiogramPointType.All,
+                                                     AudiogramPointType.Normal,
                                                      false);
             }
         }

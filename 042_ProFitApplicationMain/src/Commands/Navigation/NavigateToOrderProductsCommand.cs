@@ -426,7 +426,7 @@ namespace ProFit.Application.Main.Commands.Navigation
             if (result == String.Empty)
                 return result;
 
-            if (audiogramPointType != AudiogramPointType.Air)
+            if (audiogramPointType != AudiogramPointType.Normal)
             {
                 result = result.ToUpperInvariant();
             }
