@@ -1,44 +1,14 @@
-using System;
-using System.Globalization;
-using System.Linq;
-using System.Windows.Data;
+using System.Collections.Generic;
 using PRINOZO.Fitting.Services.RealTime;
-using PRINOZO.TeldeLia.Definition.ProductStructures;
 
 namespace ProFit.Application.FittingViews.FittingGraphs
 {
     /// <summary>
     /// Gives the estimated input level of one band of a real-time frame, the band named by the parameter (its index, or the
-    /// real-time channel itself). Negative levels give 0, as the pixel converter clamps them.
+    /// real-time channel itself), as <see cref="RealTimeDataToOutputConverter"/> gives its device band level.
     /// </summary>
-    public class RealTimeDataToInputConverter : IValueConverter
+    public class RealTimeDataToInputConverter : RealTimeDataToOutputConverter
     {
-        #region IValueConverter implementation
-
-        public object Convert( object value, Type targetType, object parameter,
-                              CultureInfo culture )
-        {
-            var view = value as IRealTimeDataAcousticView;
-            int? index = parameter is int i ? i : (parameter as IRealTimeDataChannel)?.Index;
-            if (( view != null ) && index.HasValue)
-            {
-                var levels = view.EstimatedInputLevel.ToArray();
-                if (( index.Value >= 0 ) && ( index.Value <= levels.GetUpperBound( 0 )))
-                {
-                    return Math.Max( 0d, levels[index.Value] );
-                }
-            }
-
-            // Any missing or unusable input gives 0.
-            return 0d;
-        }
-
-        public object ConvertBack( object value, Type targetType, object parameter,
-                                  CultureInfo culture )
-        {
-            throw new NotImplementedException();
-        }
-
-        #endregion
+        protected override IReadOnlyList<double> GetLevels(IRealTimeDataAcousticView view) => view.EstimatedInputLevel;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Data;
@@ -22,7 +23,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             int? index = parameter is int i ? i : (parameter as IRealTimeDataChannel)?.Index;
             if (( view != null ) && index.HasValue)
             {
-                var levels = view.BandLevels.ToArray();
+                var levels = GetLevels(view).ToArray();
                 if (( index.Value >= 0 ) && ( index.Value <= levels.GetUpperBound( 0 )))
                 {
                     return Math.Max( 0d, levels[index.Value] );
@@ -32,6 +33,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // Any missing or unusable input gives 0.
             return 0d;
         }
+
+        /// <summary>The levels of the frame this converter reads: the device band levels.</summary>
+        protected virtual IReadOnlyList<double> GetLevels(IRealTimeDataAcousticView view) => view.BandLevels;
 
         public object ConvertBack( object value, Type targetType, object parameter,
                                   CultureInfo culture )
