@@ -20,6 +20,7 @@ using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Utils;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using PRINOZO.Fitting.Services.LEAudioDevice;
 
 namespace ProFit.Application.TechnicalToolbox

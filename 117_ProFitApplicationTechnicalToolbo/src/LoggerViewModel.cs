@@ -12,6 +12,7 @@ using System.Windows.Input;
 using PRINOZO.Common.Logging;
 
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 /// <summary>
 /// Logger window view model

@@ -12,7 +12,6 @@ namespace ProFit.Application.TechnicalToolbox
     using PRINOZO.Fitting.HearingAid;
     using PRINOZO.TeldeLia.Definition.ProductStructures;
     using PRINOZO.VirtualFitting.Features.AcousticOptions;
-    using PRINOZO.VirtualFitting.Features.CrosConversion;
     using PRINOZO.VirtualFitting.Features.FittingConfiguration;
     using PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.Enums;
     using PRINOZO.VirtualFitting.Features.GainAcclimation;

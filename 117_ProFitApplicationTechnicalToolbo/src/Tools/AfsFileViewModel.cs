@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
-using PRINOZO.FCP.FirmwareControl.Configuration;
 using PRINOZO.FCP.FirmwareServices;
 using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;

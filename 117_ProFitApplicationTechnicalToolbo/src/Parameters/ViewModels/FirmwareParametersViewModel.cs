@@ -6,7 +6,6 @@ using PRINOZO.FCP.Parameters.Interfaces;
 using Newtonsoft.Json;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.MVC;
-using ProFit.Application.TechnicalToolbox.Parameters.Services;
 using ProFit.Framework.Components;
 using System.Net.Http;
 
