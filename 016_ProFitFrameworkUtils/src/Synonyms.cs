@@ -164,7 +164,7 @@ namespace ProFit.Framework.Utils
 		AFI,
 		EnvironmentManager,
 
-		// 042 FittingViewsServices (h042): the name of the streaming memory
+		// 042 FittingViewsServices: the name of the streaming memory
 		Streaming = 34,
 
 		// 096 Reports: the reports' spellings of the feedback canceller's name

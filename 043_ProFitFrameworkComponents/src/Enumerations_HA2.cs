@@ -85,7 +85,7 @@ namespace ProFit.Framework.Components
         NoneSelected = 6,
         FittingSelf = 7,
 
-        // 042 FittingViewsServices (h042): the CROS transmitter's side as the flatten prompt compares it (next number)
+        // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it (next number)
         CrosTransmitter = 8,
     }
 }

@@ -3431,7 +3431,7 @@ public enum ProFitStringKeys
     // 105 ProgrammerSelection: the detected programmers panel's default heading
     Received_Programmer,
 
-    // 042 ProFitHelp (h042): the offline-help keys under the hidden names the help reads (no text given for them)
+    // 042 ProFitHelp: the offline-help keys under the hidden names the help reads (no text given for them)
     s1726734,
     s1726981,
 }

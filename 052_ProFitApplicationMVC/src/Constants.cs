@@ -244,7 +244,7 @@ namespace ProFit.Application.MVC
         // 096 fitting graphs: the unprocessed audiogram curves; next after the highest
         UnprocessedAudiogram = 135,
 
-        // 042 RealTimeCapture (h042): the speech-mapping button a view offers (next after the highest)
+        // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
         SpeechMappingButton = 136,
     }
 
@@ -597,7 +597,7 @@ namespace ProFit.Application.MVC
         // 105 SimulateProducts: the simulated fitting view type (next number)
         SimulateFitting = 97,
 
-        // 042 root/RealTimeCapture (h042): the real-time view is the speech-mapping view (the one the speech-mapping command opens)
+        // 042 root/RealTimeCapture: the real-time view is the speech-mapping view (the one the speech-mapping command opens)
         RealTime = SpeechMapping,
         RealTimeView = SpeechMapping,
     }

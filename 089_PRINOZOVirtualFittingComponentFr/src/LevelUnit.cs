@@ -39,7 +39,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 fitting graphs: the sensation level unit of targets given above threshold
         SL = 6,
 
-        // 042 (h042): a linear unit is the gain unit (the graph data provider picks gain curves for it)
+        // 042: a linear unit is the gain unit (the graph data provider picks gain curves for it)
         Linear = Gain,
     }
 }

@@ -28,7 +28,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         LoudTarget = 11,
         MaxOutput = 12,
 
-        // 042 RealTimeCapture (h042): the responses are the aid's output
+        // 042 RealTimeCapture: the responses are the aid's output
         Responses = Output,
     }
 

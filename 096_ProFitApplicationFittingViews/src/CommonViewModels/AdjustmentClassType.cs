@@ -31,7 +31,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		FastCompressorStrength,
 		FrequencyTranslation,
 
-		// 042 FittingViewsServices (h042): the conflict prompts' names for the classes their callers pass; noise reduction next after the highest
+		// 042 FittingViewsServices: the conflict prompts' names for the classes their callers pass; noise reduction next after the highest
 		DnnSpatialAdaptation = SpatialAdaptation,
 		BinauralSpeechInNoiseGainReducer = BinauralNoiseReduction,
 		NoiseReduction = 18,
