@@ -37,5 +37,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         VolumeControlScheme,
         ZenrovioUnicastEqualizerAdjustment,
         ZenrovioUnicastMicrophoneAttenuationLevelAdjustment,
+        // 096 Indicators: the speech alert tone options of an indicator event
+        IndicatorsEventOptions,
     }
 }

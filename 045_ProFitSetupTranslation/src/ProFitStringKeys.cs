@@ -3434,4 +3434,23 @@ public enum ProFitStringKeys
     // 042 ProFitHelp: the offline-help keys under the hidden names the help reads (no text given for them)
     s1726734,
     s1726981,
+    // 096 Indicators and DeviceUpdate: the keys their view models ask for
+    INDICATOR_DOWNLOAD_WARNING_CAPTION,
+    INDICATOR_DOWNLOAD_WARNING_SINGLE_SIDE_MESSAGE,
+    INDICATOR_DOWNLOAD_WARNING_MESSAGE,
+    INDICATOR_DOWNLOAD_WARNING_FOLLOWING_MESSAGE,
+    INDICATOR_AUTO_LEVEL_CHANGE_SETTING,
+    INDICATOR_VOICE_LANGUAGE_SETTING,
+    INDICATOR_LEDS_ENABLED_SETTING,
+    LEFT_CAPS,
+    RIGHT_CAPS,
+    FailedStuckInBootModeBootUntilFixed,
+    FailedBootUntilFixed,
+    FailedDependentMultiEarBootUntilFixed,
+    PairingScreenFirmwareUpdateButton,
+    TimeEstimate,
+    FirmwareUpdateViewModelLine1,
+    FirmwareUpdateViewModelLine2,
+    FirmwareUpdateViewModelLine3,
+    FirmwareUpdateViewModelUnavailableBold,
 }

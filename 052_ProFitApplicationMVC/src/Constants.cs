@@ -246,6 +246,8 @@ namespace ProFit.Application.MVC
 
         // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
         SpeechMappingButton = 136,
+        // 096 UpperGraphs: the average curves display (next after the highest)
+        AverageCurves = 137,
     }
 
     /// <summary>

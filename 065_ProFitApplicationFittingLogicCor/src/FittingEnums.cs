@@ -80,6 +80,8 @@ public enum BestFitMode
     // 042 Commands/Directors: names the commands and directors use
     DSLio = 8,
     GainsAndGlobalGain = 9,
+    // 096 FrequencyTranslation: the best fit after frequency translation is turned off (next after the highest)
+    Reduction = 13,
 }
 
 /// <summary>

@@ -87,5 +87,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 042 (Commands): an instrument that can be fitted through the cloud, read as the remote-feature capability
         SupportsCloud = RemoteFeatureSupport,
+        // 096 DataLogging/DeviceUpdate: no bit is free: two-way communication and the FCC ID/IC reference read as programming from the PC, one-way as stream in
+        TwoWayCommunication = BluetoothProgrammingFromPC,
+        OneWayCommunication = StreamIn,
+        FccIDICReference = BluetoothProgrammingFromPC,
     }
 }

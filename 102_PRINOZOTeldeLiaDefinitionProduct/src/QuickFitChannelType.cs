@@ -10,6 +10,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         /// </summary>
         UltraLow = 0,
         Low = 1,
-        High = 2
+        High = 2,
+        // 096 QuickFit: the occlusion control channels (next number)
+        OCSoft = 3,
     }
 }

@@ -29,6 +29,9 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling
         // 065: its spellings
         BorderlineCandidate = Borderline,
         NormalCandidate = Normal,
+        // 096 FrequencyTranslation: its spellings (a candidate is a normal one, not a candidate is none)
+        Candidate = Normal,
+        NotCandidate = None,
     }
 
     /// <summary>

@@ -55,5 +55,11 @@ namespace PRINOZO.Fitting.Services.DataLog
         Noise = NoiseOnly,
         Machinery = MachineNoise,
         Wind = WindNoise,
+        // 096 DataLogging: the soft, loud and windy environments (next numbers); miscellaneous is normal, speech in noise is noise management
+        Soft = 9,
+        Loud = 10,
+        WindyDay = 11,
+        Miscellaneous = Normal,
+        SpeechInNoise = NoiseManagement,
     }
 }

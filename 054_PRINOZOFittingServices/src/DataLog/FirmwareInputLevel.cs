@@ -63,6 +63,19 @@ namespace PRINOZO.Fitting.Services.DataLog
         /// <summary>
         /// Input Level Above 90 dBSPL
         /// </summary>
-        Above90
+        Above90,
+        // 096 DataLogging: the input level groups of the data logging view (next numbers)
+        VerySoft = 12,
+        Soft = 13,
+        ModeratelySoft = 14,
+        ModeratelyLoud = 15,
+        Loud = 16,
+        VeryLoud = 17,
+        Aversive = 18,
+        EmergencyLow = 19,
+        EmergencyHigh = 20,
+        DSPQSoft = 21,
+        DSPQLast = 22,
+        Noise0 = 23,
     }
 }

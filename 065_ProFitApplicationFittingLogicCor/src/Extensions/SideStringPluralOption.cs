@@ -31,5 +31,7 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 105 Toast: the compatibility dialog's wording option (next number)
         IsOrAre = 4,
+        // 096 FrequencyTranslation: the plural wording option (next number)
+        Plural = 5,
     }
 }

@@ -139,5 +139,11 @@ namespace ProFit.Application.FittingLogicCore.Indicators
         OfflineMode,
 
         #endregion
+        // 096 Indicators: the panels' groups (volume control, balance, media volume control, dynamic content, the global switches)
+        VolumeControl,
+        Balance,
+        MediaVolumeControl,
+        Dynamic,
+        GlobalBool,
     }
 }

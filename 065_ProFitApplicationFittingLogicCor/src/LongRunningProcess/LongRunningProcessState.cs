@@ -22,5 +22,8 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         Loading,
         CompleteWithErrors,
         CompleteWithWarnings,
+        // 096 DeviceUpdate: a failure aborted during recovery and a lost communication (next numbers)
+        FailedAbortedDuringRecovery = 9,
+        CommunicationsLost = 10,
     }
 }

@@ -640,6 +640,14 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         TinnitusRelief,
         TinnitusStimulusMode,
         VolumeControlAdjustment,
+        // 096 Indicators: the indicator adjustments (no table entry: no session note)
+        IndicatorEnabled,
+        IndicatorGroupLevel,
+        PresetIndicatorAdjustment,
+        SpeechAlertToneAdjustment,
+        GlobalIndicatorsEnableLevelChange,
+        GlobalIndicatorsVoiceLanguage,
+        GlobalIndicatorsLedsEnabled,
     }
 
     /// <summary>

@@ -52,7 +52,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         private bool _IsContentValid;
         private string _InvalidContentMessage;
         private bool _isScreenSupported = true;
-        private readonly ResetDataLogViewModel _resetDataLogViewModel;
+        private readonly CommonViewModels.ResetDataLogViewModel _resetDataLogViewModel;
         private BinauralBooleanAdjustmentCompositeViewModel _dataLoggingEnabledViewModel;
         private bool _canApplyRecommendations;
         private UserVolumeDataMapping _userVolumeData;
@@ -112,7 +112,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         [ImportingConstructor]
         public DataLoggingViewModel(
             [Import("isBinauralFeatureSupportIdentical")] bool isBinauralFeatureSupportIdentical,
-            ResetDataLogViewModel resetDataLogViewModel,
+            CommonViewModels.ResetDataLogViewModel resetDataLogViewModel,
             ICurrentMemoryIndexProvider currentMemoryIndexProvider,
             IWinningTranslatedSynonymProvider winningTranslatedSynonymProvider,
             IFittingViewModelContext context,
@@ -814,7 +814,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         {
             return CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IDataLogFeature>().IsDataLoggingEnabled,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.SP_SS_CV_AMMENUPS_EDITUNDO_DATALOGGING),
-                    hasIncreaseDecreaseGroupText: false, undoTextType: UndoTextTypeOption.IncreaseDecrease),
+                    isReversed: false, undoTextType: UndoTextTypeOption.IncreaseDecrease),
                     SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.DataLog));
         }
 

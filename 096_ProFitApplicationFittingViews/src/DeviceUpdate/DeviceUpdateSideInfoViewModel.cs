@@ -151,7 +151,7 @@ public abstract class DeviceUpdateSideInfoViewModel : LongRunningProcessSideInfo
         var side = Side == Side.Right ? "Right" : "Left";
         // Only the Succeeded state counts as success. Any other final state, including Complete,
         // is reported as not successful.
-        TrackData.TrackDfuComplete(State == LongRunningProcessState.Succeeded, side, Duration, _reconnectDuration);
+        TrackData.TrackDfuComplete(State == LongRunningProcessState.CompletedSuccessfully, side, Duration, _reconnectDuration);
         base.OnCompleted();
     }
 

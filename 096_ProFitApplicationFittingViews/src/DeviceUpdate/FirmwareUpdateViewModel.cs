@@ -49,7 +49,7 @@ public class FirmwareUpdateSideInfoViewModel : DeviceUpdateSideInfoViewModel
     /// Assumes UpdateInfo is set whenever tracking runs. Product upgrades are tracked under a
     /// separate type name.
     /// </summary>
-    protected override string DataTrackingUpdateType => UpdateInfo.Type != UpdateTypes.ProdFwUpgrade ? "FirmwareUpgrade" : "FirmwareProductUpgrade";
+    protected override string DataTrackingUpdateType => UpdateInfo.Type != UpdateTypes.ProductAndFirmware ? "FirmwareUpgrade" : "FirmwareProductUpgrade";
     protected override string? DataTrackingTargetFirmwareVersion => UpdateInfo.TargetMarketedVersion.Version.ToString();
     protected override string? DataTrackingTargetProductProfile => UpdateInfo.TargetMarketedVersion.MarketedHearingAidConfiguration?.ProductProfile ?? "Unknown";
     protected override string? DataTrackingTargetTier => UpdateInfo.TargetMarketedVersion.MarketedHearingAidConfiguration?.Tier.Name ?? "Unknown";

@@ -255,7 +255,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
                 //If we need to do something ...
                 System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    var result = SimpleCustomWpfMessageBox.Show(message, string.Empty, MessageBoxButtons.YesNo, CustomMessageBoxIcon.Warning, activeDialogOwner: null);
+                    var result = SimpleCustomWpfMessageBox.Show(message, string.Empty, MessageBoxButtons.YesNo, CustomMessageBoxIcon.Warning, topMostDialogOwner: null);
 
                     if (result.Equals(CustomMessageBoxResult.Yes, StringComparison.OrdinalIgnoreCase))
                     {

@@ -61,7 +61,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 {
                     // Returns null when the voice assistant feature is off; the Where filter below
                     // then drops the panel instead of showing a fallback.
-                    return GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.PersonalVoiceAssistant)
+                    return UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.PersonalVoiceAssistant)
                         ? new PersonalVoiceAssistantIndicatorViewModel(personalVoiceAssistantIndicatorModel, generateToneSequenceProvider, mediaPlayerService, context)
                         : null;
                 }

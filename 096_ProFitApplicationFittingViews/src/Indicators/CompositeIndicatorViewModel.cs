@@ -112,7 +112,7 @@ namespace ProFit.Application.FittingViews.Indicators
             foreach (var side in SupportedSide.GetSingleDormerex2SideIterator())
             {
                 var fittingInstrument = GetInstrument(side);
-                var indicators = _model.GetIndicators(fittingInstrument.VirtualHearingAid);
+                var indicators = _model.GetIndicators(fittingInstrument.VirtualHearingAid, false);
                 if (indicators.Count > 0)
                 {
                     SubscribeToIndicatorEvents(indicators);
@@ -130,7 +130,7 @@ namespace ProFit.Application.FittingViews.Indicators
             var indicatorsWithSpeechAlertTone = new Pair<List<IIndicator>>();
             SupportedInstruments.ForEachSide((instrument, side) =>
             {
-                indicatorsWithSpeechAlertTone[side] = _model.GetIndicators(instrument.VirtualHearingAid).Where(x => x.PreCueEnabled != null).ToList();
+                indicatorsWithSpeechAlertTone[side] = _model.GetIndicators(instrument.VirtualHearingAid, false).Where(x => x.PreCueEnabled != null).ToList();
             });
             AlertAdjustmentContext = new SpeechAlertToneAdjustmentViewModel(ViewModelContext.EventTransactionManager, indicatorsWithSpeechAlertTone, this, _model.GetIsTelephoneRelated());
             // The alert context is created before base.SetActive, because
@@ -151,7 +151,7 @@ namespace ProFit.Application.FittingViews.Indicators
             foreach (var side in SupportedSide.GetSingleDormerex2SideIterator())
             {
                 var fittingInstrument = GetInstrument(side);
-                var indicators = _model.GetIndicators(fittingInstrument.VirtualHearingAid);
+                var indicators = _model.GetIndicators(fittingInstrument.VirtualHearingAid, false);
                 foreach (var indicator in indicators)
                 {
                     UnsubscribeFromIndicatorEvents(indicator);
@@ -950,7 +950,7 @@ namespace ProFit.Application.FittingViews.Indicators
             var isTelephoneEnv = environmentFeature?.FeaturePresets[attributes.PresetIndex ?? 0].Environment.Position.IsTelephoneRelatedEnvironment == true;
             // The cases are tested in order and the first match wins. Any event and style pair not
             // listed throws, so adding a new indicator or style requires a case here.
-            switch (indicator.IndicatorType)
+            switch ((object)indicator.IndicatorType)
             {
                 case IndicatorEvent _ when indicator.IndicatorType == IndicatorEvent.LowBattery &&
                                            indicator.IndicatorStyle.Position == IndicatorStyle.Speech:

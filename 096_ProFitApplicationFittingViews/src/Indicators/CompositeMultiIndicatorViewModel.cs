@@ -407,7 +407,7 @@ namespace ProFit.Application.FittingViews.Indicators
         /// </summary>
         protected override void RefreshPerformanceStringContext()
         {
-            foreach (var tempSide in SideHelper.BinauralSingleSideIterator)
+            foreach (Side tempSide in SideHelper.BinauralSingleSideIterator)
             {
                 _SpeechPerformanceStringContext.SetAdjustment(tempSide, IsActive && CurrentSide.IsSideIncluded(tempSide) ? GetSpeechIndicators(tempSide) : null);
                 _TonePerformanceStringContext.SetAdjustment(tempSide, IsActive && CurrentSide.IsSideIncluded(tempSide) ? GetToneIndicators(tempSide) : null);

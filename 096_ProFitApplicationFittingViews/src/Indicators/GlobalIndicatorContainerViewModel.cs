@@ -21,6 +21,7 @@ using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
 using static ProFitStringEnums.ProFitStringKeys;
+using static ProFit.Application.FittingLogicCore.SessionNotes.SessionNotesAdjustment;
 using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.Indicators;
@@ -289,8 +290,8 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
         return CreateAdjustmentInfo(fi.VirtualHearingAid?
             .GetComponent<IIndicatorsFeature>()?.AutomaticLevelChangeEnabledAdjustment,
             new AdjustmentUndoTextInfo(UITranslator.GetString(INDICATOR_AUTO_LEVEL_CHANGE_SETTING),
-                suppressDefaultPrefix: false,
-                prefixOption: UndoTextTypeOption.IncreaseDecreaseWithColon),
+                isReversed: false,
+                undoTextType: UndoTextTypeOption.IncreaseDecreaseWithColon),
             SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(GlobalIndicatorsEnableLevelChange)
         );
     }
@@ -303,8 +304,8 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     {
         return CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IIndicatorsFeature>().SpeechLanguageAdjustment,
             new AdjustmentUndoTextInfo(UITranslator.GetString(INDICATOR_VOICE_LANGUAGE_SETTING),
-                suppressDefaultPrefix: false,
-                prefixOption: UndoTextTypeOption.IncreaseDecrease),
+                isReversed: false,
+                undoTextType: UndoTextTypeOption.IncreaseDecrease),
             SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(GlobalIndicatorsVoiceLanguage)
         );
 }
@@ -314,8 +315,8 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
         return CreateAdjustmentInfo(fi.VirtualHearingAid?
                 .GetComponent<IIndicatorsFeature>()?.IsLedEnabled,
             new AdjustmentUndoTextInfo(UITranslator.GetString(INDICATOR_LEDS_ENABLED_SETTING),
-                suppressDefaultPrefix: true,
-                prefixOption: UndoTextTypeOption.EnableDisable),
+                isReversed: false,
+                undoTextType: UndoTextTypeOption.EnableDisable),
             SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(GlobalIndicatorsLedsEnabled)
         );
     }

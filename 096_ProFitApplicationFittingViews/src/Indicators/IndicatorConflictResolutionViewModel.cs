@@ -7,6 +7,7 @@ using System.Windows.Input;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution;
 using PRINOZO.Resources;
+using DORMEREX2StringKeys = PRINOZO.Resources.DORMEREX2StringKeys;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Indicators;
@@ -132,13 +133,13 @@ namespace ProFit.Application.FittingViews.Indicators
             {
                 _indicatorConflictCategories.Add(IndicatorConflicts.VoiceLanguage, conflicts.Where(c => c.AdjustmentName == AdjustmentName.SpeechLanguage).ToList());
             }
-            if (conflicts.Any(c => c.AdjustmentName == AdjustmentName.AutoLevelChangeEnabled))
+            if (conflicts.Any(c => c.AdjustmentName == AdjustmentName.AutomaticLevelChangeEnabled))
             {
-                _indicatorConflictCategories.Add(IndicatorConflicts.LevelDependancy, conflicts.Where(c => c.AdjustmentName == AdjustmentName.AutoLevelChangeEnabled).ToList());
+                _indicatorConflictCategories.Add(IndicatorConflicts.LevelDependancy, conflicts.Where(c => c.AdjustmentName == AdjustmentName.AutomaticLevelChangeEnabled).ToList());
             }
-            if (conflicts.Any(c => c.AdjustmentName == AdjustmentName.IsLedEnabled))
+            if (conflicts.Any(c => c.AdjustmentName == AdjustmentName.IsLedEnabledAdjustment))
             {
-                _indicatorConflictCategories.Add(IndicatorConflicts.VisualIndicators, conflicts.Where(c => c.AdjustmentName == AdjustmentName.IsLedEnabled).ToList());
+                _indicatorConflictCategories.Add(IndicatorConflicts.VisualIndicators, conflicts.Where(c => c.AdjustmentName == AdjustmentName.IsLedEnabledAdjustment).ToList());
             }
             // IndicatorConflict entries are split by AdjustmentName. Those other than
             // IndicatorsEventOptions go to Stimulus, and IndicatorsEventOptions goes to
@@ -308,7 +309,7 @@ namespace ProFit.Application.FittingViews.Indicators
                     // unless the conflict is about the enabled flag itself.
                     if (presetNum == 4 || presetNum == 5)
                     {
-                        isIndicatorEnabledConflict = conflict.AdjustmentName == AdjustmentName.IndicatorsEventEnabled;
+                        isIndicatorEnabledConflict = conflict.AdjustmentName == AdjustmentName.IndicatorEnabled;
                         envName = isIndicatorEnabledConflict || indicator.Enabled.Position ? UITranslator.GetString(GetEnvironmentNameStringKey(conflict)) : UITranslator.GetString(ProFitStringKeys.ADJMV_INDICATORS_CONFLICT_LIST_MEMORY_DISABLED);
                     }
                     else

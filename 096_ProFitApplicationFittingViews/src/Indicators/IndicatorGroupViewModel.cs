@@ -63,7 +63,7 @@ namespace ProFit.Application.FittingViews.Indicators
 			};
 			// Both sides are hooked regardless of usable side so the reset state refreshes
 			// whenever either ear's group changes; Dispose removes the same handlers.
-			foreach (var side in SideHelper.BinauralSingleSideIterator)
+			foreach (Side side in SideHelper.BinauralSingleSideIterator)
 			{
 				var indicatorGroupForSide = GetIndicatorGroupForSide(side);
 				if (indicatorGroupForSide != null)
@@ -180,7 +180,7 @@ namespace ProFit.Application.FittingViews.Indicators
 			DecrementCommand.BasicCommand.AttemptDispose();
 			IncrementCommand.BasicCommand.AttemptDispose();
 			// Must match the subscriptions made in the constructor side by side.
-			foreach (var side in SideHelper.BinauralSingleSideIterator)
+			foreach (Side side in SideHelper.BinauralSingleSideIterator)
 			{
 				var indicatorGroupForSide = GetIndicatorGroupForSide(side);
 				if (indicatorGroupForSide != null)
@@ -352,7 +352,7 @@ namespace ProFit.Application.FittingViews.Indicators
 			if (_adjustments.TryGetValue(fi, out var adjustment))
 			{
 				return CreateAdjustmentInfo(adjustment,
-					new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.advancedUI__levelHistoryUndoText), useBaseText: false),
+					new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.advancedUI__levelHistoryUndoText), false, UndoTextTypeOption.IncreaseDecrease),
 					SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.IndicatorGroupLevel,
 						(adjustment.GetAdjustmentName(false), adjustment.GetAdjustmentName(true))));
 			}
@@ -362,7 +362,7 @@ namespace ProFit.Application.FittingViews.Indicators
 			// The cache never shrinks, so each cached adjustment stays subscribed to its group.
 			_adjustments[fi] = adjustment;
 			return CreateAdjustmentInfo(adjustment,
-				new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.advancedUI__levelHistoryUndoText), useBaseText: false));
+				new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.advancedUI__levelHistoryUndoText), false, UndoTextTypeOption.IncreaseDecrease));
 		}
 
 		protected IIndicatorGroup GetIndicatorGroupForSide(Side singleSide)

@@ -82,7 +82,7 @@ public class IndividualIndicatorViewModel : AdjustmentFittingViewModel
         int index = _indicatorAttributes.PresetIndex ?? 0;
         if (vha.IsCustomPreset(index))
         {
-            return vha.GetGenericLocalizedMobileMemoryLabel();
+            return PresetUtils.GetGenericLocalizedMobileMemoryLabel(vha);
         }
 
         IEnvironmentsFeature environment = vha.GetComponent<IEnvironmentsFeature>();

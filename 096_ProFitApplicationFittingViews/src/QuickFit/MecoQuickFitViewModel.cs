@@ -27,7 +27,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 			IVisualCuesMediatorService visualCuesMediatorService,
 			ICurrentMemoryIndexProvider currentMemoryIndexProvider,
 			IMemoryEnvironmentProvider memoryEnvironmentProvider)
-			: base(context, visualCuesMediatorService, new MecoQuickFitAdjustmentSettings(context))
+			: base(context, visualCuesMediatorService, new MecoQuickFitAdjustmentSettings(context), false)
 		{
 			_currentMemoryIndexProvider = currentMemoryIndexProvider;
 			_memoryEnvironmentProvider = memoryEnvironmentProvider;
