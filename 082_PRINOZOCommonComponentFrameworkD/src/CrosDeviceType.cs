@@ -75,5 +75,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
         DIRECT = 29,
+        // 096 DeviceUpdate: the remote fitting CROS model that the tier update leaves out (next number)
+        RemoteFittingCrosModel = 30,
     }
 }

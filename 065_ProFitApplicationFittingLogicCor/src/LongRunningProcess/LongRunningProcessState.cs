@@ -25,5 +25,8 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         // 096 DeviceUpdate: a failure aborted during recovery and a lost communication (next numbers)
         FailedAbortedDuringRecovery = 9,
         CommunicationsLost = 10,
+        // 096 DeviceUpdate: the tier update waiting at the depot and waiting for this program's confirmation (next numbers)
+        InProgressAtNGDepot = 11,
+        InProgressByProFit = 12,
     }
 }

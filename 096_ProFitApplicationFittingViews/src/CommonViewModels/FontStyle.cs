@@ -10,6 +10,8 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		Gray,
 		BoldGray,
 		BigBold,
-		BigBoldItalic
+		BigBoldItalic,
+		// 096 DeviceUpdate: the italic lines of a side the tier update leaves out (next number)
+		Italic
 	}
 }

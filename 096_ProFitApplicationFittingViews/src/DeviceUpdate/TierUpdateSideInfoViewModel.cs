@@ -10,6 +10,7 @@ using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFitStringEnums;
+using LongRunningProcess = ProFit.Application.FittingLogicCore.LongRunningProcess;
 using System.Windows.Shell;
 
 namespace ProFit.Application.FittingViews.DeviceUpdate
@@ -164,9 +165,9 @@ namespace ProFit.Application.FittingViews.DeviceUpdate
                     return IsDisconnected ? UITranslator.GetString(ProFitStringKeys.LongRunningProcess_DisconnectedFromNGDepot) : UITranslator.GetString(ProFitStringKeys.TierUpdate_Status_WaitingForConfirmation);
                 case LongRunningProcess.LongRunningProcessState.InProgressByProFit:
                     return UITranslator.GetString(ProFitStringKeys.TierUpdate_Status_WaitingForConfirmation);
-                case LongRunningProcess.LongRunningProcessState.Success:
+                case LongRunningProcess.LongRunningProcessState.CompletedSuccessfully:
                     return UITranslator.GetString(ProFitStringKeys.TierUpdate_Status_DeviceUpdateSuccessful);
-                case LongRunningProcess.LongRunningProcessState.Failure:
+                case LongRunningProcess.LongRunningProcessState.Failed:
                     return UITranslator.GetString(ProFitStringKeys.TierUpdate_Status_DeviceUpdateFailed);
                 default:
                     return base.GetStatusText();
@@ -186,12 +187,12 @@ namespace ProFit.Application.FittingViews.DeviceUpdate
                 }
 
                 // Italic marks a side that will not be updated.
-                FontStyle fontStyle = IsSideIncluded ? FontStyle.Regular : FontStyle.Italic;
+                FontStyle fontStyle = IsSideIncluded ? FontStyle.Normal : FontStyle.Italic;
 
                 lines.Add(fontStyle, string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.TierUpdate_SerialNumber), SerialNumber));
                 lines.Add(fontStyle, string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.TierUpdate_SourceDeviceName), DeviceInformationHelper.GetDeviceName(MarketedHearingAidConfiguration, IsDemoUnit, IsScifAllowed)));
 
-                if (IsSideIncluded && State == LongRunningProcess.LongRunningProcessState.Success)
+                if (IsSideIncluded && State == LongRunningProcess.LongRunningProcessState.CompletedSuccessfully)
                 {
                     lines.Add(FontStyle.Bold, string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.TierUpdate_NewDeviceName), DeviceInformationHelper.GetDeviceName(NewMarketedHearingAidConfiguration, IsDemoUnit, IsScifAllowed)));
                 }
@@ -216,7 +217,7 @@ namespace ProFit.Application.FittingViews.DeviceUpdate
         protected override void OnCompleted()
         {
             base.OnCompleted();
-            if (State == LongRunningProcess.LongRunningProcessState.Success)
+            if (State == LongRunningProcess.LongRunningProcessState.CompletedSuccessfully)
             {
                 // Assumes AvailableMarketedHearingAidConfigurations is set, which holds for any
                 // side that could have run.
