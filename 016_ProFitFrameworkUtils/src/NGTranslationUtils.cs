@@ -370,7 +370,7 @@ namespace ProFit.Framework.Utils
         /// <param name="marketedHearingAidConfiguration">The hearing aid configuration.</param>
         /// <returns>The marketed product series of the configuration.</returns>
         public static string GetMarketedProductSeries(
-            IMarketedHearingAidConfiguration marketedHearingAidConfiguration)
+            this IMarketedHearingAidConfiguration marketedHearingAidConfiguration)
         {
             var productSeriesStringKey = marketedHearingAidConfiguration.MarketedProductSeriesStringKey;
             // Without a series key, the raw ProductProfile is shown untranslated.
@@ -394,7 +394,7 @@ namespace ProFit.Framework.Utils
         /// </summary>
         /// <param name="marketedHearingAidConfigurationKey">The key of the hearing aid configuration.</param>
         /// <returns>The marketed product name and series.</returns>
-        public static (string productName, string productSeries) GetMarketedProductAndSeriesNamesAsZenrovioUsa(IMarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey)
+        public static (string productName, string productSeries) GetMarketedProductAndSeriesNamesAsZenrovioUsa(this IMarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey)
         {
             var resource = new ProductResources(NGDataUtils.RepositoryContainer);
 

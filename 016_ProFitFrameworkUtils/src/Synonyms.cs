@@ -158,7 +158,7 @@ namespace ProFit.Framework.Utils
 		FeedbackCanceller = FeedbackCancellerName,
 
 		// 096 (fitting views): names its sound classes and environment manager ask for; the next numbers
-		NoiseReductionPlus,
+		NoiseReductionPlus = 35,
 		MidFrequencyManagement,
 		NoiseReductionTomahawk,
 		AFI,

@@ -78,8 +78,8 @@ public enum BestFitMode
     ProgramWithAudioStreaming = 12,
 
     // 042 Commands/Directors: names the commands and directors use
-    DSLio = 8,
-    GainsAndGlobalGain = 9,
+    DSLio = 13,
+    GainsAndGlobalGain = 14,
 }
 
 /// <summary>
@@ -114,9 +114,9 @@ public enum BestFitPromptConditions : int
     InputOutputAppliedOrUsersGainIsDifferent = 1 << 6,
 
     // 042 Commands/Directors: names the commands and directors use
-    OboardEudl = 0x4,
-    PromptForBestFitOverwriteIfAlreadyPerformed = 0x8,
-    PromptForTargetAvailability = 0x10,
+    OboardEudl = 1 << 11,
+    PromptForBestFitOverwriteIfAlreadyPerformed = 1 << 12,
+    PromptForTargetAvailability = 1 << 13,
 
     // 096 (fitting views) and 042: conditions the real-ear and acoustic-model views and the fitting formula toolbar name;
     // the next free bits (the type is widened from byte: nothing stores it, it is only passed to the best fit)

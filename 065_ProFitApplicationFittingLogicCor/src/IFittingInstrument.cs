@@ -131,7 +131,7 @@ namespace ProFit.Application.FittingLogicCore
 		/// <summary>
 		/// Pass forceRefresh to recompute the curves instead of reusing earlier ones.
 		/// </summary>
-		T GetModelCurves<T>(MecoModelInputSource inputSource, bool forceRefresh) where T : IModelSpectrums;
+		T GetModelCurves<T>(MecoModelInputSource inputSource, bool forceRefresh = false) where T : IModelSpectrums;
 
 		/// <summary>
 		/// Returns the instrument fitted to the opposite ear.

@@ -10,6 +10,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Digital,
 
         /// <summary>The gain of the pair, read like <see cref="Acoustic"/> by the value translators.</summary>
-        Gain
+        Gain,
+
+        // 117: a level rebuilt from its digital and acoustic values with no anchored property; the next number
+        None,
     }
 }

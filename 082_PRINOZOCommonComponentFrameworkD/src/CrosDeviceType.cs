@@ -53,8 +53,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         PartialCROS = 23,
 
         // 042 Commands/Directors: names the commands and directors use
-        RemoteTransmitter = 21,
-        LeftTransmitter = 22,
+        RemoteTransmitter = 30,
+        LeftTransmitter = 31,
 
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,

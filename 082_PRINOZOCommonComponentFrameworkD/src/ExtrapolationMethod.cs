@@ -18,10 +18,13 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Horizontal = HorizontalExtension,
 
         // Methods the cognitive acuity service (054) and the environmental detection generator (034) name: distinct members.
-        ReturnZero,
-        UsePointwisePiCalculatedValuesToEndsOfSpectrum,
+        ReturnZero = 4,
+        UsePointwisePiCalculatedValuesToEndsOfSpectrum = 5,
 
         // 042: edge values copied outward are the horizontal extension
         Replicating = HorizontalExtension,
+
+        // 117's target curves: levels outside the range take the average of the two outermost bands on that side.
+        AverageOfLastTwo = 6,
     }
 }

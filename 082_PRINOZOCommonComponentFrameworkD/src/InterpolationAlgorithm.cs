@@ -22,7 +22,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Cubic = PiecewiseCubicHermiteInterpolation,
 
         // The environmental detection generator's (034) algorithm: a distinct member.
-        InterpolationCurveFittingPi,
+        InterpolationCurveFittingPi = 8,
 
         // 065: PCHIP is the piecewise cubic Hermite interpolation
         PchipSpline = PiecewiseCubicHermiteInterpolation,

@@ -338,6 +338,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
                     case ExtrapolationMethod.LineFitWithMaximumLimit:
                         newValue = Math.Min(lowestValue, newValue);
                         break;
+
+                    case ExtrapolationMethod.AverageOfLastTwo:
+                        newValue = (this[previous] + this[next]) / 2;
+                        break;
                 }
 
                 return newValue;
@@ -356,6 +360,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
                     case ExtrapolationMethod.LineFitWithMaximumLimit:
                         newValue = Math.Min(highestValue, newValue);
+                        break;
+
+                    case ExtrapolationMethod.AverageOfLastTwo:
+                        newValue = (this[previous] + this[next]) / 2;
                         break;
                 }
 

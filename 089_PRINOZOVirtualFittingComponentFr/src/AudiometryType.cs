@@ -10,7 +10,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 065: the transducers of the DSL v5 preferences (TransducerType) no file numbers here: values of their own
         Inserts = InsertHeadphone,
-        WindowsSoundOut,
+        WindowsSoundOut = 6,
         AudioMasterHouseEarphone,
         AudioMasterHouseReceiver,
         AudioMasterHouseInserts,

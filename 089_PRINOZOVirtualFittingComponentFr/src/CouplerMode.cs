@@ -27,7 +27,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Coupled2cc = TwoCc,
 
         // Couplers the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess).
-        Acoustic,
+        Acoustic = 16,
         Dc2cc,
         DualMic,
         Hearts,
@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Default = TwoCc,
         REM = RealEar,
         RealEarResponse = RealEar,
-        Test,
+        Test = 25,
 
         // 042 Commands/Directors: names the commands and directors use
         Normal = 11,

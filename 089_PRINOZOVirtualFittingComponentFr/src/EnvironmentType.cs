@@ -27,7 +27,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // Environment types the binaural resolver, indicators, preset movement and parameter transformations (006, 039, 004, 054)
         // compare with and no file numbers: values of their own (a guess).
-        Default,
+        Default = 13,
         Personal,
         Offset,
         ReceiveStreaming,
@@ -39,7 +39,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 065: the offsets' spellings; the microphone, VoIP phone and tinnitus kinds no file numbers: values of their own
         PhoneOffset = TelephoneOffsets,
         ReceiveStream = ReceiveStreamingOffsets,
-        Mic,
+        Mic = 21,
         PhoneVoIP,
         Tinnitus,
 

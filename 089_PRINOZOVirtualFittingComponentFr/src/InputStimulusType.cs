@@ -30,7 +30,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // Stimuli the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess);
         // PureToneSignal is the pure tone.
         PureToneSignal = Sinusoid,
-        AllPassNoise,
+        AllPassNoise = 19,
         Composite,
         On,
         OutputTarget,

@@ -28,7 +28,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Decibels = dBSPL,
         Db = dBSPL,
         DbHl = dBHL,
-        DbSplI,
+        DbSplI = 7,
 
         // 065: the fitting logic's spellings
         EarSPL = dBSPL,

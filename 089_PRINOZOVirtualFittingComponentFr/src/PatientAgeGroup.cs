@@ -28,7 +28,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Children = Child,
         Adolescent = Teenager,
         Senior = GeriatricAdult,
-        Normal,
+        Normal = 16,
         Preschooler,
         Kindergarten,
         ElementarySchool,

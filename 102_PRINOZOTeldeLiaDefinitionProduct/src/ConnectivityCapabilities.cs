@@ -87,5 +87,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 042 (Commands): an instrument that can be fitted through the cloud, read as the remote-feature capability
         SupportsCloud = RemoteFeatureSupport,
+
+        // 117: a CROS transmitter that streams its audio to the other ear, read as the ear-to-ear streaming flag (no bit is free)
+        HearingSightCrosIpAddress = EarToEarAudioStreaming,
     }
 }

@@ -31,7 +31,7 @@ namespace ProFit.Framework.Communications
         // 065: its names for the fitting connection and live-disconnected mode; the demo, test, maybe-incompatible and silent states no file numbers: values of their own
         FittingConnectionEstablished = ConnectedInFitting,
         LiveDisconnected = LiveDisconnectedMode,
-        FittingConnectionEstablished_DemoFit,
+        FittingConnectionEstablished_DemoFit = 9,
         FittingConnectionEstablished_TestFit,
         ReadyButMaybeIncompatible,
         Silent,

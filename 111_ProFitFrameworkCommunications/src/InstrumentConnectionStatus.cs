@@ -13,6 +13,6 @@ namespace ProFit.Framework.Communications
         Disconnected = NotConnected,
         OnboardConnected = Connected,
         Qualified = Connected,
-        ConnectedLibraryMode,
+        ConnectedLibraryMode = 3,
     }
 }

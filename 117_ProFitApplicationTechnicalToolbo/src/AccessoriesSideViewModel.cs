@@ -46,7 +46,7 @@ namespace ProFit.Application.TechnicalToolbox
             _fittingInstrument = fittingInstrument;
             _side              = fittingInstrument.Side;
 
-            var isLiveInstrument = _fittingInstrument.Source == FittingInstrumentSource.LiveConnection && _fittingInstrument.CanCommunicateWithLiveInstrument;
+            var isLiveInstrument = _fittingInstrument.Source == FittingInstrumentSource.Live && _fittingInstrument.CanCommunicateWithLiveInstrument;
             var featureAccess = _fittingInstrument.VirtualHearingAid.GetComponent<IAccessoriesLEAudioFeature>();
             IsSupported = featureAccess != null && isLiveInstrument;
             if (IsSupported)
@@ -93,7 +93,7 @@ namespace ProFit.Application.TechnicalToolbox
                     BleBisRecord flooGoo = BleBisRecords.FirstOrDefault(x => x.ProductId.SequenceEqual(BleBisRecordConstants.FlooGooProductId));
                     byte[]   address      = flooGoo.Address;
                     byte[]   broadcastCode       = flooGoo.BroadcastCode;
-                    FlooGooAddress = address.Reverse().ConvertToTypedEnumerable().ToHexString(":");
+                    FlooGooAddress = address.Reverse().ConvertToTypedEnumerable<byte>().ToHexString(":");
                     // Stored codes are zero-padded to 16 bytes, so the trailing zeros are trimmed
                     // for display.
                     FlooGooBroadcastCode = Encoding.ASCII.GetString(broadcastCode, 0, broadcastCode.Length).Trim('\0');
@@ -538,18 +538,18 @@ namespace ProFit.Application.TechnicalToolbox
 
             // Every unused byte up to BleBisRecordsFileSize is padded with 0xFF, so leftover slots
             // read back as empty instead of as stale records.
-            for (; numBytesWritten < BleBisRecordConstants.BleBisRecordsFileSize; numBytesWritten++)
+            for (; numBytesWritten < BleBisRecordConstants.BleBisRecordFileLength; numBytesWritten++)
             {
                 bytesToWrite[numBytesWritten] = byte.MaxValue;
             }
 
             var taskWriteAfsFile = new ProFit.Framework.Communications.TasksAndTaskRunner.Tasks.TaskWriteAfsFile(
                 _side,
-                (ushort)MarketedHearingAidSupportedStorageTypeIds.NVM_MAIN,
-                (FileTypeIds)AfsCacheNvmFileTypes.BLE_BIS_RECORDS,
-                instanceAccessMode: true,
-                fileInstanceNumber: 0,
-                fileData: bytesToWrite);
+                BleBisRecordConstants.BleBisRecordsFileId,
+                FileTypeIds.Custom,
+                readActivePartition: true,
+                offset: 0,
+                data: bytesToWrite);
 
             // The dirty flag is cleared only when the runner reports success and the task status
             // is Completed. After a failed write the list stays dirty, so Write and Discard remain
@@ -603,7 +603,7 @@ namespace ProFit.Application.TechnicalToolbox
             // current text.
             if (flooGoo != null)
             {
-                FlooGooAddress = flooGoo.Address.Reverse().ConvertToTypedEnumerable().ToHexString(":");
+                FlooGooAddress = flooGoo.Address.Reverse().ConvertToTypedEnumerable<byte>().ToHexString(":");
                 FlooGooBroadcastCode = Encoding.ASCII.GetString(flooGoo.BroadcastCode, 0, flooGoo.BroadcastCode.Length).Trim('\0');
             }
 
@@ -721,7 +721,7 @@ namespace ProFit.Application.TechnicalToolbox
         /// </summary>
         private static bool CanRemoveBondedDevice(IFittingInstrument fi, BondedDeviceViewModel bonded)
         {
-            var isLiveInstrument      = fi.Source == FittingInstrumentSource.LiveConnection && fi.CanCommunicateWithLiveInstrument;
+            var isLiveInstrument      = fi.Source == FittingInstrumentSource.Live && fi.CanCommunicateWithLiveInstrument;
 
             return isLiveInstrument && bonded?.CanRemove == true;
         }
@@ -813,11 +813,11 @@ namespace ProFit.Application.TechnicalToolbox
         {
             var taskReadAfsFile = new ProFit.Framework.Communications.TasksAndTaskRunner.Tasks.TaskReadAfsFile(
                 _side,
-                (ushort)MarketedHearingAidSupportedStorageTypeIds.NVM_MAIN,
-                (FileTypeIds)AfsCacheNvmFileTypes.BLE_BIS_RECORDS,
-                instanceAccessMode: true,
-                fileInstanceNumber: 0,
-                fileSize: BleBisRecordConstants.BleBisRecordsFileSize);
+                BleBisRecordConstants.BleBisRecordsFileId,
+                FileTypeIds.Custom,
+                readActivePartition: true,
+                offset: 0,
+                length: BleBisRecordConstants.BleBisRecordFileLength);
 
             if (_fittingInstrument.CommServices.CommunicationsManager.TaskRunner.ExecuteTask(taskReadAfsFile) && taskReadAfsFile.Status == CommunicationsTaskStatus.Completed)
             {
@@ -840,7 +840,7 @@ namespace ProFit.Application.TechnicalToolbox
                 {
                     // recordBytes is a lazy Skip chain that is extended on every pass. Each Take
                     // re-enumerates the whole result from the start.
-                    IEnumerable<byte> item = recordBytes.Take(BleBisRecordConstants.ExpectedBleBisRecordBytes);
+                    IEnumerable<byte> item = recordBytes.Take(BleBisRecordConstants.BleBisIndividualRecordLength);
                     // A slot whose bytes are all 0xFF is treated as empty and skipped. The offset
                     // still advances past it at the end of the loop, so records that follow an
                     // empty slot keep their positions in the file.
@@ -872,7 +872,7 @@ namespace ProFit.Application.TechnicalToolbox
                         };
                         BleBisRecords.Add(record);
                     }
-                    recordBytes = recordBytes.Skip(BleBisRecordConstants.ExpectedBleBisRecordBytes);
+                    recordBytes = recordBytes.Skip(BleBisRecordConstants.BleBisIndividualRecordLength);
                 }
             }
 

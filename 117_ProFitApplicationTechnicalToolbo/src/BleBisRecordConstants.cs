@@ -21,6 +21,11 @@ namespace ProFit.Application.TechnicalToolbox
         public const Int32 BleBisIndividualRecordLength = 68;
 
         /// <summary>
+        /// The version bytes ahead of the records: the 12 bytes of the file length above past its 14 records.
+        /// </summary>
+        public const Int32 BleBisRecordsVersionLength = 12;
+
+        /// <summary>
         /// The Floo-Goo MAC address
         /// </summary>
         public const String DEFAULT_FLOO_GOO_MAC_ADDRESS = "5C:B6:CC";

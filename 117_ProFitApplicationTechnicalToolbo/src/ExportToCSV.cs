@@ -150,7 +150,7 @@ public static class ExportToCSV
             .AdaptWithInterpolation(
                 new SpectrumDefinition(frequenciesToExport),
                 InterpolationAlgorithm.Linear,
-                ExtrapolationMethod.Flat);
+                ExtrapolationMethod.HorizontalExtension);
 
         foreach (var freq in frequenciesToExport)
         {
@@ -239,7 +239,7 @@ public static class ExportToCSV
         // For the Mini RIC shell the matrix power level is shown on its own, without the
         // translated power-level prefix.
         var powerLevel = new StringBuilder(
-            marketedConfig.ShellCode == ShellCode.ShellCode_HI_Shell_Mini_RIC
+            marketedConfig.ShellCode == ShellCode.BTE_MINIREIC3
             ? marketedConfig.MatrixPowerLevel
             : $"{UITranslator.GetString(ProFitStringKeys.Common_PowerLevel)} {marketedConfig.MatrixPowerLevel}");
         GetList(headerInfo, i++).Add($"Power Level: {powerLevel}");

@@ -38,10 +38,10 @@ namespace ProFit.Application.TechnicalToolbox
         public InputGainViewModel(FittingModel fittingModel) 
             : base(fittingModel)
         {
-            ExportRightInputGainCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Right, LevelUnit.Split);
-            ExportLeftInputGainCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Left, LevelUnit.Split);
-            ExportRightInputOutputCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Right, LevelUnit.Full);
-            ExportLeftInputOutputCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Left, LevelUnit.Full);
+            ExportRightInputGainCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Right, LevelUnit.Gain);
+            ExportLeftInputGainCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Left, LevelUnit.Gain);
+            ExportRightInputOutputCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Right, LevelUnit.dBSPL);
+            ExportLeftInputOutputCommand = new ExportInputBasedCurvesCommand(fittingModel, Side.Left, LevelUnit.dBSPL);
 
             // The axis runs from 0 to 125; the XAxis getter rebuilds it with the same range if the
             // field is ever null.
@@ -250,8 +250,8 @@ namespace ProFit.Application.TechnicalToolbox
         }
 
         /// <summary>
-        /// Exports one side's per-channel curves to CSV. LevelUnit.Split selects input/gain curves
-        /// and Full selects input/output curves.
+        /// Exports one side's per-channel curves to CSV. LevelUnit.Gain selects input/gain curves
+        /// and dBSPL selects input/output curves.
         /// </summary>
         public class ExportInputBasedCurvesCommand : ICommand
         {
@@ -310,7 +310,7 @@ namespace ProFit.Application.TechnicalToolbox
 
                 // Unlike the chart path, there is no null check on the result of GetModelCurves
                 // here.
-                var fittingChannels = levelUnit == LevelUnit.Split
+                var fittingChannels = levelUnit == LevelUnit.Gain
                         ? fittingInstrument.GetModelCurves<InputGainSpectrums>(mode).AsDictionary()
                         : fittingInstrument.GetModelCurves<InputOutputSpectrums>(mode).AsDictionary();
 

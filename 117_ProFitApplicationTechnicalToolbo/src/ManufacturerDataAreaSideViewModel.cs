@@ -217,8 +217,8 @@ namespace ProFit.Application.TechnicalToolbox
                 }
 
                 // Shown only for compatible aids. IsScifAllowed is then read with .Value, so this
-                // relies on it being non-null whenever compatibility is Compatible.
-                if (_fittingConfigurationFeature.ScifCompatibility == ScifCompatibility.Compatible)
+                // relies on it being non-null whenever compatibility is FullySupported.
+                if (_fittingConfigurationFeature.ScifCompatibility == ScifCompatibility.FullySupported)
                 {
                     _checkboxes.Add(new CheckboxPropertyViewModel
                     {
@@ -240,7 +240,7 @@ namespace ProFit.Application.TechnicalToolbox
                             var text = isChecked ? "SCIF Allowed: True" : "SCIF Allowed: False";
                             SimpleCustomWpfMessageBox.Show(
                                 caption: SideSpecificDisplayString(text),
-                                text: @"Fitting needs to be restarted to take effect!",
+                                message: @"Fitting needs to be restarted to take effect!",
                                 icon: CustomMessageBoxIcon.Warning);
                         },
                         CheckboxUpdater = checkbox =>

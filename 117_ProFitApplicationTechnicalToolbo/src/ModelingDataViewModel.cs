@@ -607,11 +607,11 @@ namespace ProFit.Application.TechnicalToolbox
             }
 
             // Add curves for streaming mode if meco controls are present
-            var mecoControls = instrument.GetMecoControls(MecoModelInputSource.DspStreaming);
+            var mecoControls = instrument.GetMecoControls(MecoModelInputSource.Streaming);
             if (mecoControls != null)
             {
                 // This is the same soft, moderate, loud and max-output build as the preset model
-                // above, but for the DspStreaming input source. The streaming node is added even
+                // above, but for the Streaming input source. The streaming node is added even
                 // when it has no curves.
                 var streamingModelCurves = levelUnit != LevelUnit.Db ? (MainstayModelDetailedSpectrums)instrument.GetModelCurves<ModelOutputDetailedSpectrums>(mecoControls.ModelInputSource) : instrument.GetModelCurves<ModelGainDetailedSpectrums>(mecoControls.ModelInputSource);
 
@@ -814,8 +814,8 @@ namespace ProFit.Application.TechnicalToolbox
 
             // Custom REUG and RECD options only count for the DSL i/o v5 rule. Under any other
             // formula, the average curves appear only when measured real-ear data is active.
-            var hasSomeEAREGOption = fittingFormulaName == FittingFormulaName.Dslio5Rule && fittingFormulaOptions?.RealEarUnaidedGainType != AutomaticOrCustomValue.Automatic;
-            var hasSomeREADCoption = fittingFormulaName == FittingFormulaName.Dslio5Rule && fittingFormulaOptions?.RealEarCouplerDifferenceType != AutomaticOrCustomValue.Automatic;
+            var hasSomeEAREGOption = fittingFormulaName == FittingFormulaName.Dslio5Rule && fittingFormulaOptions?.RealEarUnaidedGainType != RealEarUnaidedGainType.Average;
+            var hasSomeREADCoption = fittingFormulaName == FittingFormulaName.Dslio5Rule && fittingFormulaOptions?.RealEarCouplerDifferenceType != RealEarCouplerDifferenceType.Average;
 
             if (isMeasuredRealEars)
             {
@@ -869,7 +869,7 @@ namespace ProFit.Application.TechnicalToolbox
 
         private Tree<Curve> CreateStreamingTargetCurves(IFittingInstrument instrument)
         {
-            var inputSource = MecoModelInputSource.DspStreaming;
+            var inputSource = MecoModelInputSource.Streaming;
             return CreateTargetCurvesInternal(inputSource, instrument, "Streaming Target Curves");
         }
 
@@ -883,7 +883,7 @@ namespace ProFit.Application.TechnicalToolbox
                 // A streaming input source has no preset index, so the star-normal preset is used.
                 // Only streaming gets an environment name.
                 var presetIndex = inputSource.ToOptionalPresetIndex() ?? instrument.VirtualHearingAid.GetStarNormalPresetIndex();
-                var environment = inputSource == MecoModelInputSource.DspStreaming ? EnvironmentName.Streaming : null;
+                var environment = inputSource == MecoModelInputSource.Streaming ? EnvironmentName.Streaming : null;
                 var coupler = instrument.ModelAndTargetParameters.Coupler;
                 var inputStimulus = instrument.ModelAndTargetParameters.InputStimulus;
                 var levelUnit = instrument.ModelAndTargetParameters.LevelUnit;
@@ -1086,10 +1086,10 @@ namespace ProFit.Application.TechnicalToolbox
                 // X points are converted to integer frequencies with the invariant culture, so the
                 // result does not depend on the user's locale.
                 var spectrumDefinition = new SpectrumDefinition(speechMapping.XDataPoints.Select(x => Convert.ToInt32(x, System.Globalization.CultureInfo.InvariantCulture)));
-                var speechLabel = type == RealTimeDataType.IOCurve ? "Input + Gain" : speechMapping.CurrentRealTimeDataType.ToString();
+                var speechLabel = type == RealTimeDataType.InputAndGain ? "Input + Gain" : speechMapping.CurrentRealTimeDataType.ToString();
                 // For IO curves, Y series 1 is labelled "Input + Gain" and series 0 is added below
                 // as the input. Other types plot series 0 only.
-                var ydataIndex = type == RealTimeDataType.IOCurve ? 1 : 0;
+                var ydataIndex = type == RealTimeDataType.InputAndGain ? 1 : 0;
                 var speechDataPoints = speechMapping.GetYDataPoints(ydataIndex);
                 var calculation = new SpectrumCalculation(new Spectrum(speechDataPoints.YAveragePoints, spectrumDefinition), speechMapping.Label + " - Average " + speechLabel);
                 if (speechDataPoints.YMinimumPoints != null)
@@ -1103,7 +1103,7 @@ namespace ProFit.Application.TechnicalToolbox
                     calculation.TrackCalculation(maxSpectrum, speechMapping.Label + " - Maximum " + speechLabel);
                 }
                 // Add in the Input curve
-                if (type == RealTimeDataType.IOCurve)
+                if (type == RealTimeDataType.InputAndGain)
                 {
                     var speechInputPoints = speechMapping.GetYDataPoints(0);
                     var inputCalculation = new SpectrumCalculation(new Spectrum(speechInputPoints.YAveragePoints, spectrumDefinition), speechMapping.Label + " - Average Input");

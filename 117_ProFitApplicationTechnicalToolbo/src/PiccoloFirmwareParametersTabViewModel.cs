@@ -665,9 +665,9 @@ namespace ProFit.Application.TechnicalToolbox
 
 			ISerializationOrchestrator serializationOrchestrator = side == FittingSide.Left ? LeftSerializationOrchestrator : RightSerializationOrchestrator;
 
-			// Serialization runs with the fitting suite not activated, giving the saved fitting's
+			// Serialization leaves out the values not written to an aid, giving the saved fitting's
 			// values.
-			return ToDisplayParameters(serializationOrchestrator.Serialize(fittingSuiteActivated: false), side).ToList();
+			return ToDisplayParameters(serializationOrchestrator.Serialize(includeValuesNotToBeWrittenToAnAid: false), side).ToList();
 		}
 
 		private IEnumerable<PiccoloDisplayParameter> InitializeDisplayParametersFromLiveAid(FittingSide side)

@@ -27,18 +27,18 @@ namespace ProFit.Application.TechnicalToolbox
             // The maximum target is resampled onto the loud target's frequencies so all target
             // curves share one frequency grid.
             Spectrum maxTargetOutput = target.GetMaxTargetAdjustedForDSLv5();
-            Spectrum loudTargetOutput = target[InputLevelCategory.Loud].GetOutputSpectrum(Bandwidth.Zero);
+            Spectrum loudTargetOutput = target[InputLevelCategory.Loud].GetOutputSpectrum(Bandwidth.ThirdOctave);
 
             // Frequencies outside the maximum target's range get the average of its last two
             // values rather than a straight-line extension.
-            return new SpectrumCalculation(maxTargetOutput.AdaptWithInterpolation(new SpectrumDefinition(loudTargetOutput.Keys), InterpolationAlgorithm.LinearInterpolation, ExtrapolationMethod.AverageOfLastTwo),
+            return new SpectrumCalculation(maxTargetOutput.AdaptWithInterpolation(new SpectrumDefinition(loudTargetOutput.Keys), InterpolationAlgorithm.Linear, ExtrapolationMethod.AverageOfLastTwo),
                 "Max Target");
         }
 
         private static SpectrumCalculation CreateCalculation(ITarget target, InputLevelCategory category)
         {
             // Invariant formatting gives labels such as "Soft Target" whatever the UI culture.
-            return new SpectrumCalculation(target[category].GetOutputSpectrum(Bandwidth.Zero), FormattableString.Invariant($"{category} Target"));
+            return new SpectrumCalculation(target[category].GetOutputSpectrum(Bandwidth.ThirdOctave), FormattableString.Invariant($"{category} Target"));
         }
     }
 }

@@ -43,7 +43,7 @@ namespace ProFit.Application.TechnicalToolbox
         /// </summary>
         public ObservableCollection<FrequencyValuePair> TargetLevels =>
             new ObservableCollection<FrequencyValuePair>(_fittingInstrument.Target[SelectedInputLevelCategory]
-                .GetOutputSpectrum(Bandwidth.WideBand).Tones
+                .GetOutputSpectrum(Bandwidth.Wideband).Tones
                 .Select(tone => new FrequencyValuePair(tone.Frequency, tone.Level)));
 
         #endregion

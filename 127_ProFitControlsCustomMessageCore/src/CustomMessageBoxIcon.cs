@@ -27,6 +27,6 @@ namespace ProFit.Controls.CustomMessageCore
         Alert,
 
         // 042 Commands/Directors: names the commands and directors use
-        Battery_20 = 9,
+        Battery_20 = 14,
     }
 }

@@ -25,7 +25,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 
 		// 065: Empty is None; the accessories the device details name and no file numbers: values of their own
 		Empty = None,
-		RemoteSpeechEnhancer,
+		RemoteSpeechEnhancer = 6,
 		RemoteSpeechEnhancerCharger,
 		TVStreaminChargerDock,
 		VirtualLinkAccessory,

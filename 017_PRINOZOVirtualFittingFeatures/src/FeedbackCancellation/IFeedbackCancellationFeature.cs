@@ -22,7 +22,7 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		// 065: captured is initialized; the capturing and simulated (measured, calculated) states no file numbers: values of their own
 		NotCaptured = NotInitialized,
 		Captured = Initialized,
-		Capturing,
+		Capturing = 6,
 		InitialMeasurements,
 		InitialCalculations,
 

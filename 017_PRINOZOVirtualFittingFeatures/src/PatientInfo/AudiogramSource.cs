@@ -24,7 +24,7 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
         Default = Fitting,
         ManualEntry = Fitting,
         InSituAudiometry = InSitu,
-        Unknown,
+        Unknown = 5,
 
         // 052: members the MVC controllers and models name
         Manual = ManualEntry,

@@ -19,7 +19,7 @@ public enum DfuProgress
     // mean, the other steps after the last (a guess).
     TransferApplicationPackage = ApplicationPackageTransfer,
     Confirmed = TargetImageConfirmed,
-    Initialization,
+    Initialization = 15,
     SwitchImage,
     DisconnectAndReconnect,
     WaitingForReconnect,

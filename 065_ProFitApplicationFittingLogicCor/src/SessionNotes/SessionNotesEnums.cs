@@ -102,7 +102,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 
         // 065: the session note table's feedback is the feedback canceller; its other groups no file numbers: the next numbers
         Feedback = FeedbackCanceller,
-        AdvancedFit,
+        AdvancedFit = 20,
         DiscretionaryOverride,
         Environment,
         Fitting,

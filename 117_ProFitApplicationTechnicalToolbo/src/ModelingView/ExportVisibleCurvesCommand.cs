@@ -69,7 +69,7 @@ namespace ProFit.Application.TechnicalToolbox.ModelingView
 						}
 						// Symbol X values are truncated to int; two points that truncate to the
 						// same frequency make ToDictionary throw.
-						namedCurves.Add(new NamedCurve(curveName, curve.Symbols.Cast<Zenrovio.Graphing.GraphPrimitives.Symbol>().ToDictionary(s => (int)s.X, s => s.Y)));
+						namedCurves.Add(new NamedCurve(curveName, curve.Symbols.Cast<Zenrovio.Graphing.GraphPrimitives.Symbol>().ToDictionary(s => (int)s.X, s => (double)s.Y)));
 					}
 				}
 				if (namedViewModel.IsRightVisible ?? false)
@@ -82,7 +82,7 @@ namespace ProFit.Application.TechnicalToolbox.ModelingView
 						{
 							curveName = string.Concat(name, " (Right)");
 						}
-						namedCurves.Add(new NamedCurve(curveName, curve.Symbols.Cast<Zenrovio.Graphing.GraphPrimitives.Symbol>().ToDictionary(s => (int)s.X, s => s.Y)));
+						namedCurves.Add(new NamedCurve(curveName, curve.Symbols.Cast<Zenrovio.Graphing.GraphPrimitives.Symbol>().ToDictionary(s => (int)s.X, s => (double)s.Y)));
 					}
 				}
 			}

@@ -93,7 +93,7 @@ namespace ProFit.Application.TechnicalToolbox.Tools
             // specific name is known for the type and id.
             switch (FileTypeId)
             {
-                case FileTypeIds.Ble: // 2
+                case FileTypeIds.Custom: // 2
                     switch (FileId)
                     {
                         // Ids 0x00 to 0x02 and 0x4248 are the only Ble ids with a specific name;
@@ -108,7 +108,7 @@ namespace ProFit.Application.TechnicalToolbox.Tools
                             return "BleScratchRegister";
                     }
                     break;
-                case FileTypeIds.PARAMETER: // 8
+                case FileTypeIds.ContextData: // 8
                     // Parameter files take their name from the firmware metadata context whose Id
                     // equals the file id; with no matching context the generic name is used.
                     var parameterContext = _fittingInstrument.MarketedHearingAidController.HearingAidController.FirmwareControl
@@ -122,12 +122,12 @@ namespace ProFit.Application.TechnicalToolbox.Tools
                 case FileTypeIds.Log: // 9
                     // A log file with the Default log id has no specific name and gets the generic
                     // name.
-                    if (LogFileId != LogFileIds.Default)
+                    if (LogFileId != LogFileIds.Undefined)
                     {
                         return LogFileId.ToString();
                     }
                     break;
-                case FileTypeIds.FailSafe: // C
+                case FileTypeIds.FailsafeTest: // C
                     switch (FileId)
                     {
                         case 0x64:
@@ -136,27 +136,27 @@ namespace ProFit.Application.TechnicalToolbox.Tools
                             return "FailsafeTest1";
                     }
                     break;
-                case FileTypeIds.DFU_PACKAGE: // D
-                    // The same id 0x4545 is named differently for DFU_PACKAGE and DFU_PRESERVE, so
+                case FileTypeIds.Package: // D
+                    // The same id 0x4545 is named differently for Package and Script, so
                     // the type must be checked before the id.
                     if (FileId == 0x4545) // "EE"
                     {
                         return "DfuPackage";
                     }
                     break;
-                case FileTypeIds.DFU_PRESERVE: // E
+                case FileTypeIds.Script: // E
                     if (FileId == 0x4545) // "EE"
                     {
                         return "DfuPreservation";
                     }
                     break;
-                case FileTypeIds.Diagnostics: // F
+                case FileTypeIds.Cookie: // F
                     if (FileId == 0x434A) // "CJ"
                     {
                         return "CookieJar";
                     }
                     break;
-                case FileTypeIds.ExceptionTrace: // 0x10
+                case FileTypeIds.Trace: // 0x10
                     if (FileId == 0x4554) // "ET"
                     {
                         return "ExceptionTrace";
@@ -165,7 +165,7 @@ namespace ProFit.Application.TechnicalToolbox.Tools
             }
             // For example, a log file with no specific name gives "LogFileId (FileTypeId)", which
             // the save command turns into "LogFileId_FileTypeId".
-            return LogFileId == LogFileIds.Default ? $"{FileTypeId}" : $"{LogFileId} ({FileTypeId})";
+            return LogFileId == LogFileIds.Undefined ? $"{FileTypeId}" : $"{LogFileId} ({FileTypeId})";
         }
 
         #endregion

@@ -61,7 +61,7 @@ namespace ProFit.Application.TechnicalToolbox.Tools
                         foreach((ushort fileNumber, LogFileIds logFileId, FileTypeIds fileTypeId) in task.Result)
                         {
                             // Use log file id if available
-                            ushort fileId = logFileId != LogFileIds.Default ? (ushort)logFileId : fileNumber;
+                            ushort fileId = logFileId != LogFileIds.Undefined ? (ushort)logFileId : fileNumber;
                             bool added = false;
                             // Insertion sort keeps the list ascending by FileId; an entry with an
                             // equal id goes after the existing ones, so duplicates keep their read

@@ -25,6 +25,12 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             _length = length;
         }
 
+        /// <summary>Reads the whole file of the active partition: from its start, the largest length the frame carries.</summary>
+        public TaskReadAfsFile(Side side, ushort fileId, FileTypeIds fileTypeIds)
+            : this(side, fileId, fileTypeIds, true, 0, 0xFFFFFF)
+        {
+        }
+
         public override bool IsWriteTask => false;
 
         protected override async Task<byte[]> ExecuteTaskImplAsync(ICommunicationsTaskDataProvider taskDataProvider, CancellationToken cancellationToken = new CancellationToken())
