@@ -53,8 +53,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         PartialCROS = 23,
 
         // 042 Commands/Directors: names the commands and directors use
-        RemoteTransmitter = 21,
-        LeftTransmitter = 22,
+        RemoteTransmitter = 30,
+        LeftTransmitter = 31,
 
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,
@@ -76,6 +76,6 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
         DIRECT = 29,
         // 096 DeviceUpdate: the remote fitting CROS model that the tier update leaves out (next number)
-        RemoteFittingCrosModel = 30,
+        RemoteFittingCrosModel = 32,
     }
 }

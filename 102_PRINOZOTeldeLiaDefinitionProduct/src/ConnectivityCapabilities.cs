@@ -91,5 +91,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         TwoWayCommunication = BluetoothProgrammingFromPC,
         OneWayCommunication = StreamIn,
         FccIDICReference = BluetoothProgrammingFromPC,
+
+        // 117: a CROS transmitter that streams its audio to the other ear, read as the ear-to-ear streaming flag (no bit is free)
+        HearingSightCrosIpAddress = EarToEarAudioStreaming,
     }
 }
