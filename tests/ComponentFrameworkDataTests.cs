@@ -165,6 +165,9 @@ namespace ProFit.Tests.ComponentFrameworkData
             Assert.Equal(new[] { 40.0, 17.5, 10.0 }, falling.AdaptWithInterpolation(wider, InterpolationAlgorithm.Linear).Levels);
             Assert.Equal(new[] { 40.0, 17.5, -10.0 },
                 falling.AdaptWithInterpolation(wider, InterpolationAlgorithm.Linear, ExtrapolationMethod.LineFitWithMaximumLimit).Levels);
+            // the technical toolbox's maximum target: outside the range, the mean of the two outermost bands
+            Assert.Equal(new[] { 30.0, 17.5, 15.0 },
+                falling.AdaptWithInterpolation(wider, InterpolationAlgorithm.Linear, ExtrapolationMethod.AverageOfLastTwo).Levels);
             Assert.Equal(15.0, falling.InterpolateForFrequency(1414).Level, 2);
             Assert.Throws<NotSupportedException>(() => falling.InterpolateForFrequency(1414, InterpolationAlgorithm.AkimaSpline));
         }
