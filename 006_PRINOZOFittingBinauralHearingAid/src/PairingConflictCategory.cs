@@ -26,5 +26,11 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         TvStreamerAccessoryEqualizer,
         ZenrovioUnicastAccessoryEqualizer,
         ZenrovioUnicastAccessoryMicReduction,
+
+        // 096 wireless configuration: the categories its conflict view titles that no resolver sets; the next numbers
+        StreamBoostMemoryAssignment,
+        OtherAccessoryDirectionality,
+        OtherAccessoryDirectionalMicLevel,
+        WirelessStreamingMicrophoneSensitivity,
     }
 }

@@ -50,6 +50,11 @@ namespace ProFit.Framework.Components
         // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
         CloseApplication = Close,
         ProgrammerMode = 0x200000,
+
+        // 096 wireless configuration, audio streaming and user controls: the blocks of pairing and of the demo modes take the next free bits
+        AccessoryPairing = 0x400000,
+        RemoteTeleFitting = 0x800000,
+        CommonIndicatorControl = 0x1000000,
     }
 
     public enum FittingSessionType

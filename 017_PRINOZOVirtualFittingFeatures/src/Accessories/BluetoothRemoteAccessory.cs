@@ -44,5 +44,10 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 
         // 065: a remote the fitting data manager tells apart from None; a value of its own
         Invisible,
+
+        // 096 wireless configuration: a side with no remote slot, and the body-worn microphones the remote slots name
+        NotSupported,
+        NuanceMini,
+        NuanceBody,
     }
 }

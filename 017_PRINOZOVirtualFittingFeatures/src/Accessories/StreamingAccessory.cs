@@ -25,9 +25,12 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 
 		// 065: Empty is None; the accessories the device details name and no file numbers: values of their own
 		Empty = None,
-		RemoteSpeechEnhancer,
+		RemoteSpeechEnhancer = NuanceTableMic + 1,
 		RemoteSpeechEnhancerCharger,
 		TVStreaminChargerDock,
 		VirtualLinkAccessory,
+
+		// 096 wireless configuration: the phone slot the accessory views name
+		Phone,
 	}
 }

@@ -57,7 +57,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
             return new ModelGainSpectrums(fi.VirtualHearingAid,
                 MecoModelInputSource.Streaming,
-                InputStimulusType.SinusoidForMaxOutput,
+                InputStimulusType.MPO,
                 CouplerMode.RealEar,
                 softLevel,
                 averageLevel,

@@ -11,6 +11,7 @@ using ProFit.RemoteProgramming.Interfaces;
 using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -378,7 +379,7 @@ namespace ProFit.Application.FittingViews.Memories
 
                 // Validation order matters: corrupted presets first, then serial numbers, then
                 // consistency between sides. Only a fully valid result rebuilds the list.
-                if (_validInstruments.All(x => x?.CloudInformation.DataStatus == CloudDataStatus.SuccessfullyPulled))
+                if (_validInstruments.All(x => x?.CloudInformation.DataStatus == CloudDataStatus.Ready))
                 {
                     if (TryGetInvalidCustomPresets())
                     {
@@ -423,7 +424,7 @@ namespace ProFit.Application.FittingViews.Memories
                 }
 
                 // One side without an assigned patient is enough to block the custom memory.
-                if (_validInstruments.Any(x => x?.CloudInformation.DataStatus == CloudDataStatus.NoAssignedPatient))
+                if (_validInstruments.Any(x => x?.CloudInformation.DataStatus == CloudDataStatus.Unauthorized))
                 {
                     CustomPresetAlert = CustomPresetAlert.ValidationError;
                     ValidationErrorMessage = UITranslator.GetString(ProFitStringKeys.CustomMemoryPatientNotAssigned);
@@ -432,7 +433,7 @@ namespace ProFit.Application.FittingViews.Memories
 
                 // Manual retry is offered only when every instrument reports a connection error;
                 // mixed statuses fall through to the exception.
-                if (_validInstruments.All(x => x?.CloudInformation.DataStatus == CloudDataStatus.ConnectionError))
+                if (_validInstruments.All(x => x?.CloudInformation.DataStatus == CloudDataStatus.NotChecked))
                 {
                     CustomPresetAlert = CustomPresetAlert.ManualRetry;
                     return;

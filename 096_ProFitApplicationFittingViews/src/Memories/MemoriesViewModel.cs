@@ -166,7 +166,7 @@ namespace ProFit.Application.FittingViews.Memories
             CoilMicrophoneOffT2MemorySpecificWarnings = InstrumentAlertWatch.GetMicrophoneOffT2Info(
                 Instruments.Right.VirtualHearingAid, Instruments.Left.VirtualHearingAid,
                 out isCoilMicrophoneOffAdaptiveAlert, out _t2RemoteControlCoilMicOff, out coilMicrophoneOffT2RemoteControlType,
-                includeMemories: true, includeGlobalSettings: false, includeRemoteControl: true);
+                includeT2RemoteControl: true);
             OnPropertyChanged(nameof(CoilMicrophoneOffT2MemorySpecificWarnings));
             OnPropertyChanged(nameof(CoilMicrophoneOffT2Warning));
             OnPropertyChanged(nameof(CoilMicrophoneOffHasAlert));

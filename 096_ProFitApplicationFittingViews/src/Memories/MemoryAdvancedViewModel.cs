@@ -578,7 +578,7 @@ namespace ProFit.Application.FittingViews.Memories
                     },
                     copyMoveFromSelectedIndex,
                     copyMoveToSelectedIndex,
-                    SessionAdjustmentCategory.MemoryCopy);
+                    SessionAdjustmentCategory.PresetCopy);
             }
             finally
             {
@@ -659,7 +659,7 @@ namespace ProFit.Application.FittingViews.Memories
                     },
                     copyMoveFromSelectedIndex,
                     copyMoveToSelectedIndex,
-                    SessionAdjustmentCategory.MemoryMove);
+                    SessionAdjustmentCategory.PresetMove);
             }
             finally
             {
@@ -697,7 +697,7 @@ namespace ProFit.Application.FittingViews.Memories
 
             // A memory with an active tinnitus stimulus blocks the operation when it is either the
             // source or the destination, on any side being changed.
-            if (Instruments.ViewFrom(copyMoveSide.Side).Any(fi => fi.TinnitusManager.TinnitusSupport == SupportLevel.Active && (fi.TinnitusManager.IsStimulusEnabled(copyMoveToSelectedIndex) || fi.TinnitusManager.IsStimulusEnabled(copyMoveFromSelectedIndex))))
+            if (Instruments.ViewFrom(copyMoveSide.Side).Any(fi => fi.TinnitusManager.TinnitusSupport == SupportLevel.Supported && (fi.TinnitusManager.IsStimulusEnabled(copyMoveToSelectedIndex) || fi.TinnitusManager.IsStimulusEnabled(copyMoveFromSelectedIndex))))
             {
                 SetErrorMapping(UITranslator.GetString(ProFitStringKeys.MEMORY_ADVANCED_COPY_MOVE_ERROR_TINNITUS_MEMORY));
             }
@@ -709,10 +709,10 @@ namespace ProFit.Application.FittingViews.Memories
                 EventTransactionContext context = new EventTransactionContext(TransactionType.CopyMovePreset)
                 {
                     SessionNotesAdjustmentContext = new PresetMoveCopySessionNotesAdjustmentContext(
-                        presetMoveCopySessionNotesAdjustmentDetails:new PresetMoveCopySessionNotesAdjustmentDetails(category),
+                        details:new PresetMoveCopySessionNotesAdjustmentDetails(category),
                         side:copyMoveSide.Side,
-                        source:copyMoveFromSelectedIndex,
-                        destination:copyMoveToSelectedIndex),
+                        copyMoveFromIndex:copyMoveFromSelectedIndex,
+                        copyMoveToIndex:copyMoveToSelectedIndex),
                     
                     UndoText = UITranslator.GetString(undoKey)
                 };
@@ -736,7 +736,7 @@ namespace ProFit.Application.FittingViews.Memories
                             }
                             catch (CopyMovePresetException exception)
                             {
-                                SetErrorMapping(exception.MessageStringKey.GetDormerex2String());
+                                SetErrorMapping(NGTranslationUtils.GetDormerex2String(exception.MessageStringKey));
                             }
                         }
 
@@ -758,7 +758,7 @@ namespace ProFit.Application.FittingViews.Memories
                         }
                         catch (CopyMovePresetException exception)
                         {
-                            SetErrorMapping(exception.MessageStringKey.GetDormerex2String());
+                            SetErrorMapping(NGTranslationUtils.GetDormerex2String(exception.MessageStringKey));
                         }
 
                         if (_copyMoveErrorMapping != null)

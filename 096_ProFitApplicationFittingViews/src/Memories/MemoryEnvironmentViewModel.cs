@@ -943,7 +943,7 @@ namespace ProFit.Application.FittingViews.Memories
 
             // If two way linking is active then we can't change the environment
             // NOTE: if one-way linking is active, then this particular memory will be allowed to be changed.
-            if (GetACurrentFittingInstrument().VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.EnableMemoryLinking))
+            if (GetACurrentFittingInstrument().VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.EarToEarControl))
             {
                 // Two-way linked memories must keep the same environment category, so the change
                 // is refused for both ears if either ear links this memory two ways.

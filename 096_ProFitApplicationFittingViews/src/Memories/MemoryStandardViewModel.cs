@@ -342,7 +342,7 @@ namespace ProFit.Application.FittingViews.Memories
                     foreach (var preset in presets)
                     {
                         var envAdj = ProFit.Framework.Utils.PresetUtils.GetEnvironmentsAdjustment(vha, preset);
-                        if (envAdj.Position.IsTelecoilEnvironment || envAdj.Position.EnvironmentType == EnvironmentType.Phone || envAdj.Position.EnvironmentType == EnvironmentType.Loop)
+                        if (envAdj.Position.IsTelecoilEnvironment || envAdj.Position.EnvironmentType == EnvironmentType.Phone || envAdj.Position.EnvironmentType == EnvironmentType.LoopIn)
                         {
                             return true;
                         }

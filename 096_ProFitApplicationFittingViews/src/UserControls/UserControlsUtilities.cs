@@ -71,7 +71,7 @@ public static class UserControlsUtilities
     /// Turns each feature into a row with translated right and left function labels. A T2 row is
     /// appended when either side supports T2.
     /// </summary>
-    public static IEnumerable<GestureBasedUserControlModel> GetUserControlsByGesture(ConfigurationPanelViewModel configurationPanelViewModel, FittingSide side = FittingSide.Binaural)
+    public static IEnumerable<GestureBasedUserControlModel> GetUserControlsByGesture(this ConfigurationPanelViewModel configurationPanelViewModel, FittingSide side = FittingSide.Binaural)
     {
         var gesturesByFeatureModels = GetUserControlsByFeature(configurationPanelViewModel, side);
         // Read once. It decides between the master-audio and plain volume labels for every row.

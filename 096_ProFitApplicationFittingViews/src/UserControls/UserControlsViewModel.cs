@@ -23,6 +23,7 @@ using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Undo;
 using ProFit.Framework.Utils;
 using Zenrovio.Shared.Controls.WPF;
+using ProFitStringEnums;
 
 namespace ProFit.Application.FittingViews.UserControls;
 
@@ -242,7 +243,7 @@ public class UserControlsViewModel : AdjustmentFittingViewModel
         if (hearingAid != null)
         {
             /* Get the user control string(s) from the hearing aid */
-            if ((PhysicalVolumeControlType)hearingAid.HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.ONE_DIRECTION_WHEEL)
+            if ((PhysicalVolumeControlType)hearingAid.HearingAidConfiguration.CircuitConfiguration.PhysicalVolumeControlType == PhysicalVolumeControlType.DigitalRotary)
             {
                 userControlString = UITranslator.GetString(ProFitStringKeys.Global_VolumeAndPushButton);
             }

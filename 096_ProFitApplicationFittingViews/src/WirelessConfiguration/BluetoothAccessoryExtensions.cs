@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             }
             else
             {
-                return accessory.BluetoothRemoteAccessory == BluetoothRemoteAccessory.NoRemote;
+                return accessory.BluetoothRemoteAccessory == BluetoothRemoteAccessory.None;
             }
         }
     }

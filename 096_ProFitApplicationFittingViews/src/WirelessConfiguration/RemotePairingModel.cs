@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             get
             {
-                return this.RemoteAccessory != BluetoothRemoteAccessory.NoRemote;
+                return this.RemoteAccessory != BluetoothRemoteAccessory.None;
             }
         }
     }

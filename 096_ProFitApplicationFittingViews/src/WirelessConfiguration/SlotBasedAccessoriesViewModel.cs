@@ -25,6 +25,7 @@ using ProFit.Controls.General.WPF;
 using ProFit.DataTracking;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Communications.Interfaces;
+using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
@@ -32,6 +33,7 @@ using ProFit.OfficeSystem;
 using ProFit.Resources.GlobalResources;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 
 namespace ProFit.Application.FittingViews.WirelessConfiguration
 {
@@ -371,7 +373,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid?.GetComponent<IAccessoriesFeature>()?.BleNonPairableAccessories?.FavoriteButtonAction,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FavoriteButtonSetting, CreateAdjustmentString(ProFitStringEnums.ProFitStringKeys.SessionNoteStyleAdjustTapOrPressText,
                     ProFitStringEnums.ProFitStringKeys.ProgramSelectionText)));
         }
@@ -380,7 +382,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleNonPairableAccessories?.AidMicrophoneLevelDuringStreaming,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.AidMicrophoneLevelDuringStreaming));
         }
 
@@ -388,7 +390,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleNonPairableAccessories?.AidMicrophoneLevelDuringNuanceStreaming,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.AidMicrophoneLevelDuringNuanceStreaming));
         }
 
@@ -396,7 +398,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.PhoneEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.PhoneEqualizer));
         }
 
@@ -404,7 +406,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.ApplePhoneCallStreamingEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.ApplePhoneCallStreamingEqualizer));
         }
 
@@ -412,7 +414,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleNonPairableAccessories?.AidMicrophoneLevelDuringPhoneStreaming,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.AidMicrophoneLevelDuringPhoneStreaming));
         }
 
@@ -420,7 +422,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.MiniRemoteMicStreamingEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.MicrophoneEqualizerSetting, CreateAdjustmentString(ProFitStringEnums.ProFitStringKeys.SingleSsCharacter,
                     ProFitStringEnums.ProFitStringKeys.MicText)));
         }
@@ -429,7 +431,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.RemoteMicStreamingEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.MicrophoneEqualizerSetting, CreateAdjustmentString(ProFitStringEnums.ProFitStringKeys.RemoteControlText,
                     ProFitStringEnums.ProFitStringKeys.MicText)));
         }
@@ -438,7 +440,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.NuanceStreamingEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.MicrophoneEqualizerSetting, CreateAdjustmentString(ProFitStringEnums.ProFitStringKeys.NuanceTableMicStreamerDeviceLabelShort,
                     ProFitStringEnums.ProFitStringKeys.MicText)));
         }
@@ -447,7 +449,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories?.TvStreamingEqualizerAdjustment,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.SessionNotesAdjustmentFavoriteButtonContext), false, UndoTextTypeOption.UseBaseText),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.MicrophoneEqualizerSetting, CreateAdjustmentString(ProFitStringEnums.ProFitStringKeys.TvStreamingMicStreamerDeviceLabelShort,
                     ProFitStringEnums.ProFitStringKeys.MicText)));
         }
@@ -614,20 +616,20 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
 
             if (IsAvailable)
             {
-                accessories.Add(StreamingAccessory.Remote);
-                accessories.Add(StreamingAccessory.TV);
-                accessories.Add(StreamingAccessory.MiniRemote);
-                accessories.Add(StreamingAccessory.Nuance);
+                accessories.Add(StreamingAccessory.MultiFunctionAccessory);
+                accessories.Add(StreamingAccessory.TVStreamer);
+                accessories.Add(StreamingAccessory.MiniRemoteMic);
+                accessories.Add(StreamingAccessory.NuanceTableMic);
             }
 
             if (!UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.NuanceBodyWornStreamingAccessory))
             {
-                accessories.Remove(StreamingAccessory.MiniRemote);
+                accessories.Remove(StreamingAccessory.MiniRemoteMic);
             }
 
             if (!UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.NuanceBodyWornBodyMicStreamingAccessory))
             {
-                accessories.Remove(StreamingAccessory.Remote);
+                accessories.Remove(StreamingAccessory.MultiFunctionAccessory);
             }
 
             // Assign existing accessories to the existing slots, updating vms as necessary
@@ -768,8 +770,8 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             switch (remoteAccessory)
             {
-                case BluetoothRemoteAccessory.RemoteMark2Point0Metal:
-                case BluetoothRemoteAccessory.RemoteMark2Point0Poly:
+                case BluetoothRemoteAccessory.RemoteControl:
+                case BluetoothRemoteAccessory.GalaxyRemoteControl:
                     return true;
 
                 case BluetoothRemoteAccessory.None:
@@ -785,15 +787,15 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             // Simulated fittings show a fixed remote chosen by capability. Live fittings use the
             // paired remote's type, and no pairing maps to None, which yields no image.
             BluetoothRemoteAccessory remote = IsFittingSimulated
-                ? canDistinguishRemotes ? BluetoothRemoteAccessory.RemoteMark2Point0Poly : BluetoothRemoteAccessory.RemoteMark2Point0Metal
+                ? canDistinguishRemotes ? BluetoothRemoteAccessory.GalaxyRemoteControl : BluetoothRemoteAccessory.RemoteControl
                 : remotePairingModel?.RemoteAccessory ?? BluetoothRemoteAccessory.None;
 
             const string resourcePrefix = "../../Images/";
             switch (remote)
             {
-                case BluetoothRemoteAccessory.RemoteMark2Point0Metal:
+                case BluetoothRemoteAccessory.RemoteControl:
                     return resourcePrefix + "Starlink2.0Remote.png";
-                case BluetoothRemoteAccessory.RemoteMark2Point0Poly:
+                case BluetoothRemoteAccessory.GalaxyRemoteControl:
                     return resourcePrefix + "Starlink2.0Remote.png";
                 case BluetoothRemoteAccessory.None:
                 case BluetoothRemoteAccessory.NuanceMini:
@@ -931,19 +933,19 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             switch (accessory)
             {
-                case StreamingAccessory.MiniRemote:
+                case StreamingAccessory.MiniRemoteMic:
                     return MiniRemoteMicEqualizerViewModel;
 
-                case StreamingAccessory.Remote:
+                case StreamingAccessory.MultiFunctionAccessory:
                     return RemoteMicEqualizerViewModel;
 
                 case StreamingAccessory.None:
                     return null;
 
-                case StreamingAccessory.Nuance:
+                case StreamingAccessory.NuanceTableMic:
                     return NuanceStreamingEqualizerAdjustment;
 
-                case StreamingAccessory.TV:
+                case StreamingAccessory.TVStreamer:
                     return TvStreamingEqualizerAdjustment;
 
                 case StreamingAccessory.Phone:
@@ -959,7 +961,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         private BluetoothRemoteAccessory GetSimulatedRemoteAccessories(int slotIndex)
         {
             // Simulation shows a remote only in the first remote slot.
-            return slotIndex == 0 ? BluetoothRemoteAccessory.RemoteMark2Point0Metal : BluetoothRemoteAccessory.None;
+            return slotIndex == 0 ? BluetoothRemoteAccessory.RemoteControl : BluetoothRemoteAccessory.None;
         }
 
         private async Task SetScatternetOrPairingModeForAllInstrumentsAsync(bool makeDiscoverableForAccessories)

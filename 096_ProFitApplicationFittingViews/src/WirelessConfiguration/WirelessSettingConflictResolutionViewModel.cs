@@ -93,9 +93,9 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         {
             switch (pairingConflictCategory)
             {
-                case PairingConflictCategory.NameOfNonCustomPreset:
+                case PairingConflictCategory.Memories:
                     return UITranslator.GetString(ProFitStringKeys.GetName);
-                case PairingConflictCategory.RemoteControlAssignment:
+                case PairingConflictCategory.RemoteControl:
                     return UITranslator.GetString(ProFitStringKeys.FavoriteButton);
                 case PairingConflictCategory.StreamBoostMemoryAssignment:
                     return UITranslator.GetString(ProFitStringKeys.FourthMemory);
@@ -117,47 +117,47 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
 
                         return hasTinnitusContol ? UITranslator.GetString(ProFitStringKeys.SetButtonTccAction) : UITranslator.GetString(ProFitStringKeys.SetButtonHackomaticAction);
                     }
-                case PairingConflictCategory.MicrophoneStreamingSensitivity:
+                case PairingConflictCategory.MicrophoneSettingsPerMemory:
                     return UITranslator.GetString(ProFitStringKeys.BinauralMicrophoneLevelDuringStreamingConflictCategory);
                 case PairingConflictCategory.OtherAccessoryDirectionality:
                     return UITranslator.GetString(ProFitStringKeys.BinauralOtherAccessoryDirectionalityConflictCategory);
                 case PairingConflictCategory.OtherAccessoryDirectionalMicLevel:
                     return UITranslator.GetString(ProFitStringKeys.BinauralOtherAccessoryDirectionalMicLevelConflictCategory);
-                case PairingConflictCategory.NameOfField:
+                case PairingConflictCategory.Directionality:
                     return UITranslator.GetString(ProFitStringKeys.Environment);
                 case PairingConflictCategory.PhoneStreamingSound:
                     return UITranslator.GetString(ProFitStringKeys.BinauralPhoneStreamingSoundCategory);
-                case PairingConflictCategory.PhoneCallStreamingSound:
+                case PairingConflictCategory.ApplePhoneCallStreamingSound:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralAppleStreamingSoundDuringPhoneCallTitle));
                 case PairingConflictCategory.WirelessStreamingMicrophoneSensitivity:
                     // This category deliberately has no title, and GetItemList returns an empty
                     // item list for it.
                     return null;
-                case PairingConflictCategory.MiniRemoteMicrophoneSensitivity:
+                case PairingConflictCategory.MiniRemoteMic:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralMiniRemoteMicMicLevelConflictCategory));
-                case PairingConflictCategory.NuanceMicrophoneSensitivity:
+                case PairingConflictCategory.NuanceTableMic:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralNuanceMicrophoneLevelConflictCategory));
-                case PairingConflictCategory.TVStreamingBoostLevel:
+                case PairingConflictCategory.TVStreaming:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralAudioStreamingEqualizerConflictCategory));
                 case PairingConflictCategory.PhoneEqualizer:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralPhoneEqualizerConflictCategory));
-                case PairingConflictCategory.RemoteMicStreamingBoostLevel:
+                case PairingConflictCategory.RemoteMicStreaming:
                     return GetAccessoryEqualizerAdjustmentTitle(UITranslator.GetString(ProFitStringKeys.BinauralRemoteMicStreamingBoostLevelConflictCategory));
-                case PairingConflictCategory.BroadcastAutoStartStopAdjustment:
+                case PairingConflictCategory.BroadcastAccessoryAutoStart:
                     return UITranslator.GetString(ProFitStringKeys.BinauralAutoStartStopAdjustment);
-                case PairingConflictCategory.BroadcastMicAttenuationAdjustment:
+                case PairingConflictCategory.BroadcastAccessoryMicReduction:
                     return GetAccessoryAdjustmentTitleWithCategory(UITranslator.GetString(ProFitStringKeys.LEAudioBroadcast), UITranslator.GetString(ProFitStringKeys.MicrophoneAttenuation));
-                case PairingConflictCategory.OtherMicAttenuationAdjustment:
+                case PairingConflictCategory.OtherAccessoryMicReduction:
                     return GetAccessoryAdjustmentTitleWithCategory(UITranslator.GetString(ProFitStringKeys.LEAudioOther), UITranslator.GetString(ProFitStringKeys.MicrophoneAttenuation));
-                case PairingConflictCategory.ZenrovioUnicastMicAttenuationAdjustment:
+                case PairingConflictCategory.ZenrovioUnicastAccessoryMicReduction:
                     return GetAccessoryAdjustmentTitleWithCategory(UITranslator.GetString(ProFitStringKeys.LEAudioZenrovioUnicast), UITranslator.GetString(ProFitStringKeys.MicrophoneAttenuation));
-                case PairingConflictCategory.OtherEqualizerAdjustment:
+                case PairingConflictCategory.OtherAccessoryEqualizer:
                     return GetAccessoryAdjustmentTitleWithCategory(UITranslator.GetString(ProFitStringKeys.LEAudioOther), UITranslator.GetString(ProFitStringKeys.Equalizer));
-                case PairingConflictCategory.ZenrovioUnicastEqualizerAdjustment:
+                case PairingConflictCategory.ZenrovioUnicastAccessoryEqualizer:
                     return GetAccessoryAdjustmentTitleWithCategory(UITranslator.GetString(ProFitStringKeys.LEAudioZenrovioUnicast), UITranslator.GetString(ProFitStringKeys.Equalizer));
-                case PairingConflictCategory.TVStreamerEqualizerAdjustment:
+                case PairingConflictCategory.TvStreamerAccessoryEqualizer:
                     return UITranslator.GetString(ProFitStringKeys.LEAudioTVStreamerEqualizer);
-                case PairingConflictCategory.LEAudioRemoteMicStreamingEqualizerAdjustment:
+                case PairingConflictCategory.PhoneStreamingEqualizer:
                     return UITranslator.GetString(ProFitStringKeys.LEAudioRemoteMicEqualizer);
                 default:
                     // Categories not listed here get an empty title, and GetItemList returns null
@@ -217,40 +217,40 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
 
             switch (pairingConflictCategory)
             {
-                case PairingConflictCategory.NameOfField:
+                case PairingConflictCategory.Directionality:
                     return GetDirectionalityStrings(fi, conflictingItems);
                 case PairingConflictCategory.WirelessStreamingMicrophoneSensitivity:
                     return new List<CategoryItem>();
-                case PairingConflictCategory.NameOfNonCustomPreset:
+                case PairingConflictCategory.Memories:
                     return GetMemoryStrings(fi, conflictingItems);
-                case PairingConflictCategory.MiniRemoteMicrophoneSensitivity:
+                case PairingConflictCategory.MiniRemoteMic:
                     return GetMiniRemoteMicStrings(fi, conflictingItems);
-                case PairingConflictCategory.NuanceMicrophoneSensitivity:
+                case PairingConflictCategory.NuanceTableMic:
                     return GetNuanceTableMicStrings(fi, conflictingItems);
-                case PairingConflictCategory.PhoneCallStreamingSound:
+                case PairingConflictCategory.ApplePhoneCallStreamingSound:
                     return GetApplePhoneCallStreamingSoundStrings(fi, conflictingItems);
                 case PairingConflictCategory.PhoneEqualizer:
                     return GetPhoneEqualizerStrings(fi, conflictingItems);
                 case PairingConflictCategory.PhoneStreamingSound:
                     return GetPhoneStreamingSoundStrings(fi, conflictingItems);
-                case PairingConflictCategory.RemoteControlAssignment:
+                case PairingConflictCategory.RemoteControl:
                     return GetRemoteControlStrings(fi, conflictingItems, GetFavoriteButtonAdjustment);
-                case PairingConflictCategory.TVStreamingBoostLevel:
+                case PairingConflictCategory.TVStreaming:
                     return GetTVStreamerStrings(fi, conflictingItems);
                 case PairingConflictCategory.SetButtonAssignment:
                     return GetUserControlStrings(fi, conflictingItems, side);
-                case PairingConflictCategory.RemoteMicStreamingBoostLevel:
+                case PairingConflictCategory.RemoteMicStreaming:
                     return GetRemoteMicStreamingStrings(fi, conflictingItems);
-                case PairingConflictCategory.MicrophoneStreamingSensitivity:
+                case PairingConflictCategory.MicrophoneSettingsPerMemory:
                     return GetMicrophoneStreamingStrings(fi, conflictingItems);
-                case PairingConflictCategory.BroadcastAutoStartStopAdjustment:
-                case PairingConflictCategory.BroadcastMicAttenuationAdjustment:
-                case PairingConflictCategory.LEAudioRemoteMicStreamingEqualizerAdjustment:
-                case PairingConflictCategory.OtherMicAttenuationAdjustment:
-                case PairingConflictCategory.OtherEqualizerAdjustment:
-                case PairingConflictCategory.ZenrovioUnicastEqualizerAdjustment:
-                case PairingConflictCategory.ZenrovioUnicastMicAttenuationAdjustment:
-                case PairingConflictCategory.TVStreamerEqualizerAdjustment:
+                case PairingConflictCategory.BroadcastAccessoryAutoStart:
+                case PairingConflictCategory.BroadcastAccessoryMicReduction:
+                case PairingConflictCategory.PhoneStreamingEqualizer:
+                case PairingConflictCategory.OtherAccessoryMicReduction:
+                case PairingConflictCategory.OtherAccessoryEqualizer:
+                case PairingConflictCategory.ZenrovioUnicastAccessoryEqualizer:
+                case PairingConflictCategory.ZenrovioUnicastAccessoryMicReduction:
+                case PairingConflictCategory.TvStreamerAccessoryEqualizer:
                     return GetLEAudioAccessoryConflictItems(fi, pairingConflictCategory, conflictingItems);
                 default:
                     // Unknown categories produce a null ItemList; SelectMaster's SelectMany would
@@ -271,49 +271,49 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 // can be shorter than the conflict count.
                 switch (conflictItem.AdjustmentName)
                 {
-                    case AdjustmentName.PairingConflictCategory_BroadcastAutoStartStopAdjustment:
+                    case AdjustmentName.BroadcastAutoStartStopAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.BroadcastAutoStartStopAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_LEAudioTVStreamerEqualizerAdjustment:
+                    case AdjustmentName.TvStreamerBroadcastEqualizerAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.TVStreamerEqualizerAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_BroadcastMicAttenuationAdjustment:
+                    case AdjustmentName.BroadcastMicrophoneAttenuationLevelAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.BroadcastMicrophoneAttenuationLevelAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_OtherMicAttenuationAdjustment:
+                    case AdjustmentName.OtherMicrophoneAttenuationLevelAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.OtherMicrophoneAttenuationLevelAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_ZenrovioUnicastMicAttenuationAdjustment:
+                    case AdjustmentName.ZenrovioUnicastMicrophoneAttenuationLevelAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.ZenrovioUnicastMicrophoneAttenuationLevelAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_OtherEqualizerAdjustment:
+                    case AdjustmentName.OtherEqualizerAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.OtherEqualizerAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_PhoneEqualizerAdjustment:
+                    case AdjustmentName.PhoneEqualizerAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.PhoneStreamingEqualizerAdjustment?.GetCatLabelForCurrentPosition()
                         });
                         break;
-                    case AdjustmentName.PairingConflictCategory_ZenrovioUnicastEqualizerAdjustment:
+                    case AdjustmentName.ZenrovioUnicastEqualizerAdjustment:
                         list.Add(new CategoryItem()
                         {
                             ItemName = accessoriesLEAudio?.ZenrovioUnicastEqualizerAdjustment?.GetCatLabelForCurrentPosition()
@@ -332,7 +332,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 // Only conflicts of this exact adjustment add a row; the IAccessoriesFeature
                 // component must exist on this ear, since its result is dereferenced without a
                 // null check.
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_MicrophoneStreamingBoostLevelAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.GlobalAccessoryStreamingMicAttenuation)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -348,7 +348,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_RemoteMicStreamingBoostLevelAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.RemoteMicStreamingEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -364,7 +364,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_PhoneEqualizerAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.PhoneEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -380,7 +380,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_ApplePhoneCallStreamingEqualizerAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.ApplePhoneCallStreamingEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -439,7 +439,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             // True when at least one conflict is about the preset four assignment.
             var shouldShowNonStreamBoost =
                 conflictingItems
-                .Where(a => a.AdjustmentName == AdjustmentName.PairingConflictCategory_PresetFourAssignment)
+                .Where(a => a.AdjustmentName == AdjustmentName.MemoryFourInRotation)
                 .ToList().Count > 0;
 
             // Lists every fitting preset, custom ones included, even though the category is about
@@ -464,7 +464,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_BroadcastMiniRemoteMicStreamingEqualizerAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.MiniRemoteMicStreamingEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -480,7 +480,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_NuanceMicLevelAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.NuanceStreamingEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -496,7 +496,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var list = new List<CategoryItem>();
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_PhoneMicLevelAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.PhoneMicStreamingMicAttenuation)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -514,7 +514,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             // favourite button row.
             var indexOfRemoteTypeAdjustment = 1;
 
-            if (conflictingItems.Select(c => c.AdjustmentName).Contains(AdjustmentName.PairingConflictCategory_RemoteControlType))
+            if (conflictingItems.Select(c => c.AdjustmentName).Contains(AdjustmentName.FavoriteButtonAction))
             {
                 indexOfRemoteTypeAdjustment = 3;
             }
@@ -543,7 +543,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
 
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_TVStreamerEqualizerAdjustment)
+                if (conflictItem.AdjustmentName == AdjustmentName.TvStreamingEqualizerAdjustment)
                 {
                     list.Add(new CategoryItem()
                     {
@@ -565,7 +565,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             var userControlGestures = fi.VirtualHearingAid?.GetComponent<IUserControlsFeature>()?.Gestures;
             foreach (var conflictItem in conflictingItems)
             {
-                if (conflictItem.AdjustmentName == AdjustmentName.PairingConflictCategory_GestureAdjustments)
+                if (conflictItem.AdjustmentName == AdjustmentName.GestureAdjustments)
                 {
                     // AdjustmentKey identifies the gesture; the gesture dictionary must contain it
                     // or the indexer throws.
@@ -625,7 +625,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 // Preference order: enabled frequency shown with the Hz unit, else the indicator
                 // phrase, else the indicator style.
                 prefix = (indicator.Frequency?.Enabled ?? false)
-                            ? $"{indicator.Frequency.GetCatLabelForCurrentPosition()} {NGTranslationUtils.GetDormerex2String(DORMEREX2StringKeys.Hz)}"
+                            ? $"{indicator.Frequency.GetCatLabelForCurrentPosition()} {NGTranslationUtils.GetDormerex2String(PRINOZO.Resources.DORMEREX2StringKeys.Hz)}"
                             : indicator.IndicatorPhrase?.GetCatLabelForCurrentPosition()
                                 ?? indicator.IndicatorStyle.GetCatLabelForCurrentPosition();
             }

@@ -22,5 +22,8 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
         // 065: the audio streaming demo's master and mobile states no file numbers: the next numbers
         MASTER = 4,
         MOBILE = 5,
+
+        // 096 wireless configuration: the state the LE audio accessory view sets after pairing; the next number
+        ConnectionAttempts = 6,
     }
 }

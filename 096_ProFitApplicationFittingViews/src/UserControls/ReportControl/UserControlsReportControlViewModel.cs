@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel.Composition;
+using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.CROS;
 using ProFit.Application.FittingLogicCore;
@@ -82,7 +83,7 @@ public class UserControlsReportControlViewModel : BinauralFittingViewModel
             {
                 currentSide = FittingSide.Binaural;
             }
-            else if (Instruments.Either((fi, side) => fi.VirtualHearingAid?.GetComponent<ICrosFeature>()?.CrosDeviceType == CrosDeviceType.CrosStar))
+            else if (Instruments.Either((fi, side) => fi.VirtualHearingAid?.GetComponent<ICrosFeature>()?.CrosDeviceType == CrosDeviceType.Cros))
             {
                 currentSide = FittingSide.Binaural;
             }
@@ -92,7 +93,7 @@ public class UserControlsReportControlViewModel : BinauralFittingViewModel
         // the view redraws.
         Model = new UserControlsReportControlModel
         {
-            Gestures = _configurationPanelViewModel.GetUserControlsByGesture(currentSide).AsConcreteList(),
+            Gestures = _configurationPanelViewModel.GetUserControlsByGesture(currentSide).ToList(),
             CurrentSide = currentSide
         };
     }

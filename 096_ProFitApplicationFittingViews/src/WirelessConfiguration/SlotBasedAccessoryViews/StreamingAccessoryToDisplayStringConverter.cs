@@ -34,7 +34,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.SlotBasedAccesso
 				if (accessorySlotViewModel != null)
 				{
 					// We have an AccessorySlotViewModel, grab the StreamingAccessory value from the PairedAccessory (if it exists)
-					value = accessorySlotViewModel.PairedAccessory?.StreamingAccessory ?? StreamingAccessory.NoAccessory;
+					value = accessorySlotViewModel.PairedAccessory?.StreamingAccessory ?? StreamingAccessory.None;
 				}
 			}
 
@@ -49,17 +49,17 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.SlotBasedAccesso
 
 			switch (accessory)
 			{
-				case StreamingAccessory.NoAccessory:
+				case StreamingAccessory.None:
 					// Unlike the other names this text is not passed through UITranslator, so it
 					// shows untranslated.
 					return "Unpaired";
-				case StreamingAccessory.MobileFMAdapter:
+				case StreamingAccessory.MultiFunctionAccessory:
 					return UITranslator.GetString(ProFitStringKeys.AccessoryViewModel_AccessoryName_MobileFMAdapter);
-				case StreamingAccessory.ParisTVStreamer:
+				case StreamingAccessory.TVStreamer:
 					return UITranslator.GetString(ProFitStringKeys.AccessoryViewModel_AccessoryName_ParisTvStreamer);
-				case StreamingAccessory.MiniMic:
+				case StreamingAccessory.MiniRemoteMic:
 					return UITranslator.GetString(ProFitStringKeys.AccessoryViewModel_AccessoryName_MiniMic);
-				case StreamingAccessory.Nuance:
+				case StreamingAccessory.NuanceTableMic:
 					return UITranslator.GetString(ProFitStringKeys.AccessoryViewModel_AccessoryName_Nuance);
 				// An enum value not listed here shows blank; a new accessory needs its own case.
 				default:

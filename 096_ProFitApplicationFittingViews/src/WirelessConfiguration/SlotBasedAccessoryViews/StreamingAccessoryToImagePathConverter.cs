@@ -26,17 +26,17 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.SlotBasedAccesso
 
 			switch (accessory)
 			{
-				case StreamingAccessory.NoAccessory:
+				case StreamingAccessory.None:
 					// No accessory and unlisted values give null, so the bound image shows
 					// nothing.
 					return null;
-				case StreamingAccessory.MobileFMAdapter:
+				case StreamingAccessory.MultiFunctionAccessory:
 					return RootFolder + "MFA.png";
-				case StreamingAccessory.ParisTVStreamer:
+				case StreamingAccessory.TVStreamer:
 					return RootFolder + "ParisTVStreamer.png";
-				case StreamingAccessory.MiniMic:
+				case StreamingAccessory.MiniRemoteMic:
 					return RootFolder + "MiniMic.png";
-				case StreamingAccessory.Nuance:
+				case StreamingAccessory.NuanceTableMic:
 					return RootFolder + "Nuance.png";
 				default:
 					return null;

@@ -60,7 +60,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 throw new ArgumentException($"The gesture type for one or more of the child view models does not match the gesture {gestureType}.");
             }
 
-            GestureName = gestureType.StringKey().GetDormerex2String();
+            GestureName = NGTranslationUtils.GetDormerex2String(gestureType.StringKey());
 
             MonauralGestureViewModels = new PairViewModel<IGestureViewModel>(leftViewModel, rightViewModel);
 

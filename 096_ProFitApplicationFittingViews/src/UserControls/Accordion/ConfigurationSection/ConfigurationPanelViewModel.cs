@@ -673,7 +673,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 
                 MicrophoneOffT2Navigations = microphoneOffT2Navigations;
 
-                return InstrumentAlertWatch.GetMicrophoneOffT2Info(GetVirtualHearingAid(PRINOZO.Common.ComponentFramework.Data.Side.Right), GetVirtualHearingAid(PRINOZO.Common.ComponentFramework.Data.Side.Left), out anyMemoryHasMutedMicAndTinnitus, out anyMemoryHasMutedMicAndNoTinnitus, out requestedT2Type, suppressExtraNewLinesForHtml: true, inlineNavLinksWithIcon: true, showNavLinksOnNewLine: true);
+                return InstrumentAlertWatch.GetMicrophoneOffT2Info(GetVirtualHearingAid(PRINOZO.Common.ComponentFramework.Data.Side.Right), GetVirtualHearingAid(PRINOZO.Common.ComponentFramework.Data.Side.Left), out anyMemoryHasMutedMicAndTinnitus, out anyMemoryHasMutedMicAndNoTinnitus, out requestedT2Type);
             }
         }
 

@@ -141,11 +141,11 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
             // Only a move shows the immediate drop.
             if (dropTarget == null)
             {
-                return DropAnimation.FadeOut;
+                return DropAnimation.Shrink;
             }
 
             DragDropEffects effects = dropTarget.GetDropEffects(this);
-            return effects == DragDropEffects.Move ? DropAnimation.Immediate : DropAnimation.FadeOut;
+            return effects == DragDropEffects.Move ? DropAnimation.None : DropAnimation.Shrink;
         }
 
         public void OnDragAborted()

@@ -26,6 +26,7 @@ using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 
 namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSection
 {
@@ -208,7 +209,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
         /// </summary>
         private void ExecuteClear()
         {
-            var eventTransactionContext = new EventTransactionContext(TransactionType.UserControls);
+            var eventTransactionContext = new EventTransactionContext(TransactionType.All);
             using (_eventTransactionManager.CreateBinauralEventTransaction(eventTransactionContext))
             {
                 var undoText = UITranslator.GetString(ProFitStringKeys.UserControls_Undo);
@@ -219,7 +220,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 // When both ears are fitted together on a wired pair, or when an NFMI receiver
                 // holds a power-off or manual-alert function, the other ear's gesture is cleared
                 // too, but only if it holds the same function.
-                if ((IsWireless == false && CurrentSide == FittingSide.Combined) || DoesFunctionRequiresSyncForNFMICrosGestures())
+                if ((IsWireless == false && CurrentSide == FittingSide.Binaural) || DoesFunctionRequiresSyncForNFMICrosGestures())
                 {
                     // The match is cleared before this gesture is cleared. Once this gesture is
                     // cleared, SelectedFunction would be Disabled and the comparison would no
@@ -311,7 +312,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 _isFunctionBeingAssigned = true;
                 try
                 {
-                    var eventTransactionContext = new EventTransactionContext(TransactionType.UserControls);
+                    var eventTransactionContext = new EventTransactionContext(TransactionType.All);
                     using (_instrument.CreateEventTransaction(eventTransactionContext))
                     {
                         var undoText = UITranslator.GetString(ProFitStringKeys.UserControls_Undo);
@@ -402,8 +403,8 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
             else
             {
                 DropTargetState = SupportsAnyFunction(functionsBeingDragged) && IsGestureDraggable()
-                    ? DropTargetState.AllowDrop
-                    : DropTargetState.NoDrop;
+                    ? DropTargetState.Allowed
+                    : DropTargetState.NotAllowed;
             }
 
             OnPropertyChanged(nameof(IsAnyFunctionSelected));
@@ -557,7 +558,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 // adjustment are both enabled, and never for right-raise/left-lower or Disabled
                 // functions.
                 var functionType = _selectedFunction.GetFunctionType();
-                return (_gestureAdjustment?.EarToEarAdjustment?.Enabled ?? false) && _gestureAdjustment.Enabled && functionType != FunctionType.RightRaiseLeftLower && functionType != FunctionType.Disabled;
+                return (_gestureAdjustment?.EarToEarAdjustment?.Enabled ?? false) && _gestureAdjustment.Enabled && functionType != FunctionType.RightRaiseLeftLower && functionType != FunctionType.NA;
             }
         }
 
@@ -574,7 +575,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 // for one ear.
                 if (value != _gestureAdjustment.EarToEarAdjustment.Position)
                 {
-                    var eventTransactionContext = new EventTransactionContext(TransactionType.UserControls){ UndoText = UITranslator.GetString(ProFitStringKeys.UserControls_Undo) };
+                    var eventTransactionContext = new EventTransactionContext(TransactionType.All){ UndoText = UITranslator.GetString(ProFitStringKeys.UserControls_Undo) };
                     using (_eventTransactionManager.CreateMonauralEventTransaction(eventTransactionContext, _instrument.Side))
                     {
                         try
@@ -670,7 +671,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 
         public string Name
         {
-            get { return _gestureAdjustment.UserControlGesture.StringKey().GetDormerex2String(); }
+            get { return NGTranslationUtils.GetDormerex2String(_gestureAdjustment.UserControlGesture.StringKey()); }
         }
 
         public bool IsVisible
@@ -716,7 +717,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
             // The manual-alert hint is shown on only one gesture of a matched pair. When both ears
             // are fitted together, or on an NFMI receiver, any gesture that has a partner on the
             // other ear returns no text, even on the left side.
-            if ((Side == Side.Right && CurrentSide == FittingSide.Combined) || IsNFMIReceiver)
+            if ((Side == Side.Right && CurrentSide == FittingSide.Binaural) || IsNFMIReceiver)
             {
                 var match = SelectionManager.GetGesture(Side.GetOtherSide(), GestureType);
                 if (match != null)
@@ -824,7 +825,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 
         public Side Side { get; }
 
-        public bool IsNFMIReceiver => _instrument.CrosDeviceType == CrosDeviceType.NFMI;
+        public bool IsNFMIReceiver => _instrument.CrosDeviceType == CrosDeviceType.NFMICROS;
 
         public void Dispose()
         {
@@ -975,7 +976,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 // When the ears are kept in step and the same function is dragged over from the
                 // other ear's matching gesture, nothing is done, because the two gestures already
                 // hold the same function.
-                if ((IsWireless == false && CurrentSide == FittingSide.Combined) || DoesFunctionRequiresSyncForNFMICrosGestures())
+                if ((IsWireless == false && CurrentSide == FittingSide.Binaural) || DoesFunctionRequiresSyncForNFMICrosGestures())
                 {
                     if (otherSideGesture != null)
                     {
@@ -1022,7 +1023,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                             dragDropData.SourceGesture.GestureType.GetPairedGesture()) as GestureViewModel;
 
                         FunctionType functionType = sf.GetFunctionType();
-                        if (functionType == FunctionType.RightRaiseLeftLower || functionType == FunctionType.Disabled)
+                        if (functionType == FunctionType.RightRaiseLeftLower || functionType == FunctionType.NA)
                         {
                             if (otherSideGesture == this)
                             {
@@ -1038,7 +1039,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                             }
                         }
 
-                        if ((IsWireless == false && CurrentSide == FittingSide.Combined) || DoesFunctionRequiresSyncForNFMICrosGestures())
+                        if ((IsWireless == false && CurrentSide == FittingSide.Binaural) || DoesFunctionRequiresSyncForNFMICrosGestures())
                         {
                             // When the ears are in step, a move between matching gestures on the
                             // two ears keeps the source. A move to a different gesture also clears
@@ -1166,10 +1167,10 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                     var gestureViewModel = dropTarget as GestureViewModel;
                     if (gestureViewModel?.SupportsAnyFunction(SelectedFunctionViewModel.Functions) == true)
                     {
-                        return DropAnimation.Success;
+                        return DropAnimation.SlideToDestinationPoint;
                     }
                 }
-                return DropAnimation.Fade;
+                return DropAnimation.Shrink;
             }
             finally
             {

@@ -112,8 +112,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ContextualUISec
             // never writes it.
             PhoneCallContextualUIEnabledAdjustmentVM = RefreshAdjustmentViewModel(PhoneCallContextualUIEnabledAdjustmentVM,
                                                                                   new BooleanAdjustmentViewModelFactory(),
-                                                                                  GetAdjustment,
-                                                                                  readOnly:true);
+                                                                                  GetAdjustment);
             base.RefreshAdjustmentViewModels();
         }
 

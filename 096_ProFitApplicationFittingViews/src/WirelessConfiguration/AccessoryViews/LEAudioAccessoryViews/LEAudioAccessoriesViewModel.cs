@@ -411,6 +411,16 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 		#endregion Accessory Display
 
 		#region Initialization
+		private void DeviceServiceOnBLEBondedDevicesChanged(object sender, EventArgs e)
+		{
+			PopulateDeviceLists(true, false, true);
+		}
+
+		private void DeviceServiceOnBroadcastDevicesChanged(object sender, EventArgs e)
+		{
+			PopulateDeviceLists(false, true, true);
+		}
+
 		/// <summary>
 		/// Each list is rebuilt under the pairing lock with notifications suppressed, so bound
 		/// views never see a half-built list. Notifications are turned back on outside the lock,
