@@ -29,5 +29,8 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 		RemoteSpeechEnhancerCharger,
 		TVStreaminChargerDock,
 		VirtualLinkAccessory,
+
+		// 096 wireless configuration: the phone slot the accessory views name
+		Phone,
 	}
 }
