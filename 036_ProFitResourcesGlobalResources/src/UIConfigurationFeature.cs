@@ -98,5 +98,8 @@ namespace ProFit.Resources.GlobalResources
 
         // 078: the start's updater check under the declared updater feature
         Updating = ProFitUpdater,
+
+        // members the application main part (042) uses
+        RenewalDate = 59
     }
 }

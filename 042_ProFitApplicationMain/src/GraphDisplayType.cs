@@ -5,6 +5,9 @@ namespace ProFit.Application.Main
     public enum GraphDisplayType
     {
         FrequencyOutput,
-        FrequencyGain
+        FrequencyGain,
+
+        // members the application main part (042) uses
+        All = 2
     }
 }

@@ -349,7 +349,7 @@ namespace ProFit.Application.Main
                     // points from the measured UCL.
                     return new Spectrum(uclSpectrumFromTarget.Values, new SpectrumDefinition(uclSpectrumFromTarget.Keys));
                 }
-                return AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.UncomfortableLevel, AssociatedContext.FittingInstrument);
+                return AudiogramManager.Instance.TranslateAudiogramCurveForFittingDisplay(AudiogramManager.AudiogramCurveType.UCL, AssociatedContext.FittingInstrument);
             }
         }
 
@@ -357,12 +357,12 @@ namespace ProFit.Application.Main
         {
             switch (audiogramCurveType)
             {
-                case AudiogramManager.AudiogramCurveType.AirConductionThreshold:
+                case AudiogramManager.AudiogramCurveType.Threshold:
                     return ATLSpectrum;
 
                 // Any curve type other than air-conduction threshold falls through to the UCL
                 // spectrum.
-                case AudiogramManager.AudiogramCurveType.UncomfortableLevel:
+                case AudiogramManager.AudiogramCurveType.UCL:
                 default:
                     return UCLSpectrum;
             }

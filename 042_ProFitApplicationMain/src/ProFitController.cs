@@ -297,6 +297,8 @@ namespace ProFit.Application.Main
 
         private static readonly IBasicLog _log = BasicLogManager.GetLogger(typeof(ProFitController));
 
+        internal static IBasicLog Logger => _log;
+
         /// <summary>
         /// Handle returned by AcquireEventSuppressionContext. The suppression lasts until this is
         /// disposed.

@@ -20,7 +20,7 @@ namespace ProFit.Application.Main
         /// </summary>
         /// <param name="controller"></param>
         public SessionView(SessionControllerBase controller)
-            : base(controller, SessionViewType.Default)
+            : base(controller, SessionViewType.Standard)
         {
         }
         #endregion
@@ -82,8 +82,8 @@ namespace ProFit.Application.Main
             if (type is SessionViewType)
             {
                 SessionViewType controllerViewType = (SessionViewType)type;
-                // Session views have only the Default type, so only that value matches.
-                return controllerViewType == SessionViewType.Default;
+                // Session views have only the Standard type, so only that value matches.
+                return controllerViewType == SessionViewType.Standard;
             }
             return false;
         }

@@ -70,6 +70,37 @@ public class WPFDialog : TopMostDialog, System.Windows.Forms.IWin32Window, ProFi
 
     public string DataTrackingKey { get; set; }
 
+    /// <summary>
+    /// When false, a minimized dialog is brought straight back to its normal state.
+    /// </summary>
+    public bool AllowMinimize { get; set; } = true;
+
+    /// <summary>
+    /// Shows the system's error icon as the dialog's icon.
+    /// </summary>
+    public bool ShowErrorIcon
+    {
+        get => _showErrorIcon;
+        set
+        {
+            _showErrorIcon = value;
+            Icon = value
+                ? System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(System.Drawing.SystemIcons.Error.Handle, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions())
+                : null;
+        }
+    }
+
+    private bool _showErrorIcon;
+
+    protected override void OnStateChanged(EventArgs e)
+    {
+        base.OnStateChanged(e);
+        if (!AllowMinimize && WindowState == WindowState.Minimized)
+        {
+            WindowState = WindowState.Normal;
+        }
+    }
+
     protected override void OnSourceInitialized(EventArgs e)
     {
         base.OnSourceInitialized(e);

@@ -50,6 +50,18 @@ namespace ProFit.Framework.Components
         // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
         CloseApplication = Close,
         ProgrammerMode = 0x200000,
+
+        // members the application main part (042) uses (the View_*_Menu names are the declared menus)
+        BlockNavigation = 4194304,
+        CustomFittingFormula = 8388608,
+        RemoteProgrammingNoCancelUIAction = 16777216,
+        RemoteProgrammingNonCloseableUIAction = 33554432,
+        View_DISPLAY_Menu = MenuDisplay,
+        View_EDIT_Menu = MenuEdit,
+        View_FILE_Menu = MenuFile,
+        View_HELP_Menu = MenuHelp,
+        View_PREFERENCES_Menu = MenuPreferences,
+        View_TOOLS_Menu = MenuTools
     }
 
     public enum FittingSessionType
@@ -87,5 +99,8 @@ namespace ProFit.Framework.Components
 
         // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it (next number)
         CrosTransmitter = 8,
+
+        // members the application main part (042) uses
+        Invalid = 9
     }
 }

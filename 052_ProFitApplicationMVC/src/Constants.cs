@@ -55,7 +55,10 @@ namespace ProFit.Application.MVC
         /// <summary>
         /// The standard version of the Comm View which has both the clipboard and the visual inquiry table in it.
         /// </summary>
-        Standard
+        Standard,
+
+        // members the application main part (042) uses
+        CommunicationsTemp = 1
     }
 
     /// <summary>
@@ -246,6 +249,19 @@ namespace ProFit.Application.MVC
 
         // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
         SpeechMappingButton = 136,
+
+        // members the application main part (042) uses
+        FittingFormula = 137,
+        GainGraph = 138,
+        GraphDisplaySettingValidation = 139,
+        GraphIndicator = 140,
+        InputStimulus = 141,
+        MultiCurveGraph = 142,
+        NoiseInputStimulus = 143,
+        OccludedCoupler = 144,
+        OpenCoupler = 145,
+        OutputGraph = 146,
+        SweepInputStimulus = 147
     }
 
     /// <summary>
@@ -380,6 +396,18 @@ namespace ProFit.Application.MVC
         RealAcoustics = 35,
         Telecoil = 36,
         Documents = 37,
+
+        // members the application main part (042) uses
+        AudioStreamingSoundView = 38,
+        Cros = 39,
+        ExperienceManager = 40,
+        FrequencyTranslation = 41,
+        PatientToolsSelfCheckView = 42,
+        UserControls = 43,
+        UserControlsIndicators = 44,
+        UserControlsSoundManager = 45,
+        UserMemory = 46,
+        WirelessConfigurationAccessoriesView = 47
     }
 
     /// <summary>
@@ -600,6 +628,56 @@ namespace ProFit.Application.MVC
         // 042 root/RealTimeCapture: the real-time view is the speech-mapping view (the one the speech-mapping command opens)
         RealTime = SpeechMapping,
         RealTimeView = SpeechMapping,
+
+        // members the application main part (042) uses
+        AMPOptionsView = 98,
+        AccessoryPairingView = 99,
+        AcousticAnalyzer = 100,
+        AcousticAnalyzerDirectionalityDetailsView = 101,
+        AcousticAnalyzerView = 102,
+        AcousticModelUpdatedView = 103,
+        AcousticOptionsView = 104,
+        AudioStreamingBluetoothDevices = 105,
+        AudioStreamingLEAudioBroadcastPins = 106,
+        AudioStreamingLEAudioBroadcasts = 107,
+        AudioStreamingSettings = 108,
+        AutoFitSettingsView = 109,
+        AutoRealEarView = 110,
+        AutomatedTestBoxControls = 111,
+        BluetoothCommunicationDialog = 112,
+        BluetoothPairingInstructionsView = 113,
+        ChannelTable = 114,
+        DeviceAccessSettingsView = 115,
+        DeviceReprogrammingView = 116,
+        DeviceUpdateView = 117,
+        FineTuningSliders = 118,
+        FittingFormulaOptionsAdvPanel = 119,
+        FittingGraph = 120,
+        FormulaAndDeviceOrderConflictView = 121,
+        FrequencyTable = 122,
+        IndicatorConflictResolutionView = 123,
+        LEAudioQuickFit = 124,
+        MidFrequencyManagementDialog = 125,
+        MidFrequencyManagementOptionsView = 126,
+        MoreDSPOptionsView = 127,
+        ParisAccessoryPairingInstructions = 128,
+        PrimaryView = 129,
+        ProfoundOptionsView = 130,
+        RealEarMeasurement = 131,
+        ScifDialog = 132,
+        ScifSuiteView = 133,
+        SettingConflictResolutionView = 134,
+        SimulateAutoFitSettingsDialog = 135,
+        SimulateFbcSettingsDialog = 136,
+        SingleFit = 137,
+        SlotBasedAccessories = 138,
+        SoundEnhancementDetailsView = 139,
+        SoundManagerComfortDetailsView = 140,
+        SoundManagerView = 141,
+        SwapFitView = 142,
+        TinnitusWizardView = 143,
+        UserControls = 144,
+        WirelessAccessoriesView = 145
     }
 
     /// <summary>

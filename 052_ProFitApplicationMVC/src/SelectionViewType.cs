@@ -18,5 +18,9 @@ namespace ProFit.Application.MVC
 
         // 105 SimulateProducts: the fitting option selection view (next number)
         FittingOption = 7,
+
+        // members the application main part (042) uses
+        SimulateProductDetails = 8,
+        SimulateProducts = 9
     }
 }

@@ -80,6 +80,11 @@ public enum BestFitMode
     // 042 Commands/Directors: names the commands and directors use
     DSLio = 8,
     GainsAndGlobalGain = 9,
+
+    // members the application main part (042) uses
+    DeviceReadData = 13,
+    Realization = 14,
+    ZenrovioBestFit = 15
 }
 
 /// <summary>
@@ -200,6 +205,10 @@ public enum FittingGraphType
     Aided = 23,
     ACE = 24,
     BackgroundNoise = 25,
+
+    // members the application main part (042) uses
+    AcousticModelUpdatedGraph = 26,
+    Audiogram = 27
 }
 
 /// <summary>
@@ -236,6 +245,9 @@ public enum FittingInstrumentSource
     External = 8,
     OTC = 9,
 
+    // members the application main part (042) uses
+    FileSystem = 10,
+    HearingAid = 11
 }
 
 /// <summary>
@@ -331,6 +343,11 @@ public enum AudiogramConflictResolution
     // 052: members the MVC controllers and models name
     UseAudiogramOnDevice = UseInstrument,
     UseOfficeSystemAudiogram = UseOfficeSystem,
+
+    // members the application main part (042) uses
+    CallRodFS_UseOffInstrument = 3,
+    CallRodFS_UseOnInstrument = 4,
+    DoNotCallRodFS = 5
 }
 
 /// <summary>

@@ -26,5 +26,9 @@ namespace ProFit.Application.FittingLogicCore
         DeviceGuide = 8,
         HearingLossSummary = 9,
         DeviceGuides = DeviceGuide,
+
+        // members the application main part (042) uses
+        Fitting = 10,
+        HLS = 11
     }
 }

@@ -32,5 +32,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 065: the narrow (100 Hz) bands
         Narrowband = HundredHz,
         FullNarrow = HundredHz,
+
+        // members the application main part (042) uses
+        Warped = 3
     }
 }

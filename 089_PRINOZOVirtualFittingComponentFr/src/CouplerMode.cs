@@ -57,5 +57,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 Reports: couplers the fitting report's channel values name, no file numbers them
         RIES2cc = 14,
         BE1993 = 15,
+
+        // members the application main part (042) uses
+        Occluded = 16,
+        Open = 17,
+        RevisedEarSimulator = 18,
+        TwoCCSlope = 19
     }
 }

@@ -46,5 +46,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
         SSN60 = 17,
         MPO = 18,
+
+        // members the application main part (042) uses
+        RecordedSpeech = 19,
+        Stationary = 20,
+        Sweep = 21,
+        TestStim = 22
     }
 }

@@ -41,5 +41,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         // 042: a linear unit is the gain unit (the graph data provider picks gain curves for it)
         Linear = Gain,
+
+        // members the application main part (042) uses
+        FrequencyGain = 7,
+        FrequencyOutput = 8
     }
 }

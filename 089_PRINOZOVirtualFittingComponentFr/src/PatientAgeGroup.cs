@@ -42,5 +42,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         InfantAgeGroup = Infant,
         PediatricAgeGroup = Pediatric,
         GeriatricAgeGroup = GeriatricAdult,
+
+        // members the application main part (042) uses
+        Group1 = 12
     }
 }

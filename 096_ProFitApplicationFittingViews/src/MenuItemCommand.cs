@@ -15,5 +15,16 @@ namespace ProFit.Application.FittingViews
 		InputTypeSinusoid,
 		DisplayInput,
 		DisplayMaxStableGain,
+
+		// members the application main part (042) uses
+		g2CG = 9,
+		g2CSPL = 10,
+		gDeviceGain = 11,
+		gInput = 12,
+		gMulticurve = 13,
+		gSIG = 14,
+		gSRESPL = 15,
+		gSinusoid = 16,
+		gSpeech = 17
 	}
 }

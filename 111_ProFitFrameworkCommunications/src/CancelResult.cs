@@ -9,5 +9,8 @@ namespace ProFit.Framework.Communications
         Canceling,
         Canceled,
         Unavailable,
+
+        // members the application main part (042) uses
+        Failed = 4
     }
 }

@@ -16,5 +16,13 @@ namespace ProFit.Framework.Communications
         MonaurallyPairedBinauralSession,
         MonaurallyNotPaired,
         MonaurallyNotPairedBinauralSession,
+
+        // members the application main part (042) uses
+        Failed_SessionLoadOnExistingFitting_AidAlreadyPaired = 10,
+        Failed_SessionLoadOnExistingFitting_FittingTypeMismatch = 11,
+        Failed_SingleMidBinAidConnection_AidMoreStable = 12,
+        Failed_SingleMidBinAidConnection_FittingMoreStable = 13,
+        Failed_SingleMidBinAidConnection_NoExistingFittingAids = 14,
+        Failed_SingleMidBinAidConnection_PairedDeviceMatches = 15
     }
 }

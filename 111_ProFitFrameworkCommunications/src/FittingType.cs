@@ -60,5 +60,10 @@ namespace ProFit.Framework.Communications
         SimulatedModel = 17,
         SimulatedProgrammer = 18,
         LocalDemo = 19,
+
+        // members the application main part (042) uses
+        Binaural = 20,
+        BinauralCros = 21,
+        ClientConnect = 22
     }
 }

@@ -11,5 +11,11 @@ namespace ProFit.Framework.Communications
 
         // 042 Commands/Directors: names the commands and directors use
         ProgrammerTest = 3,
+
+        // members the application main part (042) uses
+        AidRecovery = 4,
+        Discovery = 5,
+        Download = 6,
+        None = 7
     }
 }

@@ -31,6 +31,9 @@ namespace PRINOZO.Common.EAModel
         // 096 Reports: input sources the reports name, no file numbers them
         AutoStreaming = 13,
         HearingAid = 14,
+
+        // members the application main part (042) uses
+        AudioStreaming_Alsgaard2006 = 15
     }
 
     public static class MecoModelInputTypeExtensions

@@ -28,5 +28,11 @@ namespace ProFit.Controls.CustomMessageCore
 
         // 042 Commands/Directors: names the commands and directors use
         Battery_20 = 9,
+
+        // members the application main part (042) uses
+        Caution = 14,
+        HearingAidMicrophone = 15,
+        Info = 16,
+        Pediatric = 17
     }
 }

@@ -22,7 +22,11 @@ namespace ProFit.Application.Main.RealTimeCapture
         /// <summary>
         /// Sound View displays low, middle, high, and sometimes 3rd band using cylinders.
         /// </summary>
-        Cylinders
+        Cylinders,
+
+        // members the application main part (042) uses
+        OneOctave = 3,
+        PureTones = 4
     }
 
     /// <summary>

@@ -7,6 +7,10 @@ namespace ProFit.Application.MVC.Controllers
     {
         ExplicitSave,
         ExplicitSaveAs,
-        Implicit
+        Implicit,
+
+        // members the application main part (042) uses
+        Save = 3,
+        SaveAs = 4
     }
 }

@@ -9,6 +9,10 @@ namespace ProFit.Application.MVC.Controllers
     public enum SuppressibleEvent
     {
         Undefined = 0,
-        CloudAuthenticationServiceCurrentUserChanged             = 1 << 0
+        CloudAuthenticationServiceCurrentUserChanged             = 1 << 0,
+
+        // members the application main part (042) uses: the one event of the service; none
+        CloudAuthenticationService = CloudAuthenticationServiceCurrentUserChanged,
+        None = Undefined
     }
 }

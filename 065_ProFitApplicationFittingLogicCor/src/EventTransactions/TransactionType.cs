@@ -85,5 +85,8 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         MemoryLinking = All,
         Program = All,
         ResetDataLog = All,
+
+        // members the application main part (042) uses
+        FittingFormulaChange = 64
     }
 }

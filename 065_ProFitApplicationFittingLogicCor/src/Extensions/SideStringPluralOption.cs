@@ -31,5 +31,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 105 Toast: the compatibility dialog's wording option (next number)
         IsOrAre = 4,
+
+        // members the application main part (042) uses
+        IncludePluralSuffix = 5,
+        Plural = 6
     }
 }

@@ -18,6 +18,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         /// <summary>
         /// Use Emphasis/Bolding markdown (asterisks) on visible letters multiple sides exist
         /// </summary>
-        EmphasisMarkdown
+        EmphasisMarkdown,
+
+        // members the application main part (042) uses
+        Description = 3
     }
 }

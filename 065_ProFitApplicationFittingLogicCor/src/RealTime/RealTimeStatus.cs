@@ -16,5 +16,8 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         Stopped = NotRunning,
         Ended = NotRunning,
         NotAvailable = 3,
+
+        // members the application main part (042) uses
+        CalibratingHearingAid = 4
     }
 }

@@ -73,5 +73,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         Targets = TargetMatch,
         AudioStreaming = TargetMatchStreaming,
         Automatic = 1 << 14,
+
+        // members the application main part (042) uses
+        AdjustmentOnly = 32768,
+        GuidedGainAdjustment = 65536
     }
 }

@@ -14,5 +14,11 @@ namespace ProFit.Application.FittingViews.RealTime
 
         // 096 Reports: the verification legend's noise floor, placed last so the image ordinals above stay
         NoiseFloor = 5,
+
+        // the real-time capture's names (042) for the declared options (image ordinals)
+        Average = AverageTarget,
+        Loud = LoudTarget,
+        Pta = AudiometricThresholds,
+        Soft = SoftTarget
     }
 }

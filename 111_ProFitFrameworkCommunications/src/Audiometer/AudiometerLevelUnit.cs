@@ -19,5 +19,8 @@ namespace ProFit.Framework.Communications.Audiometer
 
         // 042 Commands/Directors: names the commands and directors use
         DbHL = HL,
+
+        // members the application main part (042) uses
+        SplDb = 3
     }
 }

@@ -6,6 +6,9 @@ namespace Shared.Framework.MVVM
   public enum HelpType
   {
     MainHelp,
-    Calibration
+    Calibration,
+
+    // members the application main part (042) uses
+    WhereIAmHelp = 2
   }
 }

@@ -46,6 +46,9 @@ namespace Shared.Framework.MVVM
     /// The spellings most callers use for OK and OKCancel.
     /// </summary>
     Ok = OK,
-    OkCancel = OKCancel
+    OkCancel = OKCancel,
+
+    // members the application main part (042) uses
+    OKErrorRetryCancel = 6
   }
 }
