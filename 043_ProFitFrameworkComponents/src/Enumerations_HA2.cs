@@ -55,6 +55,17 @@ namespace ProFit.Framework.Components
         AccessoryPairing = 0x400000,
         RemoteTeleFitting = 0x800000,
         CommonIndicatorControl = 0x1000000,
+        // members the application main part (042) uses (the View_*_Menu names are the declared menus)
+        BlockNavigation = 0x2000000,
+        CustomFittingFormula = 0x4000000,
+        RemoteProgrammingNoCancelUIAction = 0x8000000,
+        RemoteProgrammingNonCloseableUIAction = 0x10000000,
+        View_DISPLAY_Menu = MenuDisplay,
+        View_EDIT_Menu = MenuEdit,
+        View_FILE_Menu = MenuFile,
+        View_HELP_Menu = MenuHelp,
+        View_PREFERENCES_Menu = MenuPreferences,
+        View_TOOLS_Menu = MenuTools
     }
 
     public enum FittingSessionType
@@ -92,5 +103,8 @@ namespace ProFit.Framework.Components
 
         // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it (next number)
         CrosTransmitter = 8,
+
+        // members the application main part (042) uses
+        Invalid = 9
     }
 }

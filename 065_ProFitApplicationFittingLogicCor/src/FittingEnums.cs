@@ -82,6 +82,11 @@ public enum BestFitMode
     GainsAndGlobalGain = 14,
     // 096 FrequencyTranslation: the best fit after frequency translation is turned off (next after the highest)
     Reduction = 15,
+
+    // members the application main part (042) uses
+    DeviceReadData = 16,
+    Realization = 17,
+    ZenrovioBestFit = 18
 }
 
 /// <summary>
@@ -202,6 +207,10 @@ public enum FittingGraphType
     Aided = 23,
     ACE = 24,
     BackgroundNoise = 25,
+
+    // members the application main part (042) uses
+    AcousticModelUpdatedGraph = 26,
+    Audiogram = 27
 }
 
 /// <summary>
@@ -238,6 +247,9 @@ public enum FittingInstrumentSource
     External = 8,
     OTC = 9,
 
+    // members the application main part (042) uses
+    FileSystem = 10,
+    HearingAid = 11
 }
 
 /// <summary>
@@ -333,6 +345,11 @@ public enum AudiogramConflictResolution
     // 052: members the MVC controllers and models name
     UseAudiogramOnDevice = UseInstrument,
     UseOfficeSystemAudiogram = UseOfficeSystem,
+
+    // members the application main part (042) uses
+    CallRodFS_UseOffInstrument = 3,
+    CallRodFS_UseOnInstrument = 4,
+    DoNotCallRodFS = 5
 }
 
 /// <summary>

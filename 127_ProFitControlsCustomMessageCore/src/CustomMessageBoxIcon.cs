@@ -28,5 +28,11 @@ namespace ProFit.Controls.CustomMessageCore
 
         // 042 Commands/Directors: names the commands and directors use
         Battery_20 = 14,
+
+        // members the application main part (042) uses
+        Caution = 15,
+        HearingAidMicrophone = 16,
+        Info = 17,
+        Pediatric = 18
     }
 }

@@ -33,5 +33,8 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         IsOrAre = 4,
         // 096 FrequencyTranslation: the plural wording option (next number)
         Plural = 5,
+
+        // members the application main part (042) uses
+        IncludePluralSuffix = 6,
     }
 }
