@@ -246,6 +246,10 @@ namespace ProFit.Application.MVC
 
         // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
         SpeechMappingButton = 136,
+
+        // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager (next after the highest)
+        BinauralSweepCentering = 137,
+        VoiceIQ = 138,
     }
 
     /// <summary>

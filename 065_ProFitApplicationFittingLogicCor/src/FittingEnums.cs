@@ -393,6 +393,9 @@ public enum FeatureCommandCompletedStatus
 
     // 065: its spelling
     Successful = SuccessfullyCompleted,
+
+    // 096 SelfCheck: a side whose source is not connected or not in the fitting (next after the highest)
+    SourceNotConnectedOrInFitting = 5,
 }
 
 /// <summary>

@@ -75,5 +75,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
         DIRECT = 29,
+
+        // 096 AcousticAnalyzer: the CROS device whose sides are never compared (next number)
+        Xceed = 30,
     }
 }

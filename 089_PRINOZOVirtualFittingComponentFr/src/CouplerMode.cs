@@ -57,5 +57,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 Reports: couplers the fitting report's channel values name, no file numbers them
         RIES2cc = 14,
         BE1993 = 15,
+
+        // 096 AutoRealEar: the real-ear-to-coupler-difference coupler of that model (next number)
+        RECD = 16,
     }
 }

@@ -46,5 +46,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
         SSN60 = 17,
         MPO = 18,
+
+        // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model (next number)
+        ContinuousSweep = 19,
     }
 }

@@ -87,5 +87,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 042 (Commands): an instrument that can be fitted through the cloud, read as the remote-feature capability
         SupportsCloud = RemoteFeatureSupport,
+        // 096 HearingAidTest: the NFC programming capabilities of the offline test mode; no bit is free, so 0 (the offline
+        // mode then rests on the aid supporting EXIT_TEST_MODE alone)
+        NfcAmpProgramming = 0,
+        NfcLcProgramming = 0,
+        NfcMagProgramming = 0,
     }
 }

@@ -123,6 +123,7 @@ namespace ProFit.OfficeSystem.Noah4
         string Path { get; set; }
         string IMCServer { get; }
         List<IProtocol> Protocols { get; }
+        void LaunchIMCModule(IIMCClient imcClient);
     }
 
     public interface IProtocol

@@ -1232,6 +1232,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         TfiPersistent = 0x100000,
         CommitChanges = 0x200000,
         IsSoundSubjectVolumeMute = 0x400000,
+        // 096 HearingAidTest: the offline mode's permanent live state (next free bit)
+        PermanentLive = 0x800000,
     }
     
     [System.FlagsAttribute]

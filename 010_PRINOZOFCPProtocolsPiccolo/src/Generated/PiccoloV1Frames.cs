@@ -248,6 +248,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         FieldTestStartStreaming = StartBroadcastStreamingNoE2e,
         LA_BIX_Stop = StopBroadcastStreamingNoE2e,
         MicrophoneRelativeVolume = 1195,
+        // 096 HearingAidTest: the feature that leaves the test mode for the offline mode (next after the highest)
+        EXIT_TEST_MODE = 1196,
     }
 
     /// <summary>

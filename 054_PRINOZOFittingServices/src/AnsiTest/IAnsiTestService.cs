@@ -85,6 +85,11 @@ namespace PRINOZO.Fitting.Services.AnsiTest
         /// <summary>
         /// Indicates reference test gain will be used.
         /// </summary>
-        ReferenceTestGain = 2
+        ReferenceTestGain = 2,
+
+        // 096 HearingAidTest: the bias-tone and the 2 cc / 0.4 cc full-on-gain tests the test view offers (next numbers)
+        Ansi294BiasTone = 3,
+        Ansi294_212Fog = 4,
+        Ansi294_412Fog = 5,
     }
 }

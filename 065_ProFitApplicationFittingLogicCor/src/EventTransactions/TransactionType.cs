@@ -85,5 +85,9 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         MemoryLinking = All,
         Program = All,
         ResetDataLog = All,
+        // 096 HearingAidTest: the test mode's transaction is a whole transaction
+        UserDefined = All,
+        // 096 SelfCheck: the session note of a self check is a whole transaction
+        SessionNoteAdjusted = All,
     }
 }

@@ -31,5 +31,8 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 105 Toast: the compatibility dialog's wording option (next number)
         IsOrAre = 4,
+
+        // 096 SelfCheck: the error message's wording option (next number)
+        ObscureGrammar = 5,
     }
 }

@@ -120,6 +120,8 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         // 096 (fitting views): the streaming quick fit and the ear information form its settings file notes under; the next numbers
         AudioStreamingQuickFit,
         MECO_EarInformationForm,
+        // 096 SelfCheck: the self check's session note (next number)
+        SelfDiagnosis,
     }
 
 
@@ -640,6 +642,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         TinnitusRelief,
         TinnitusStimulusMode,
         VolumeControlAdjustment,
+
+        // 096 AcousticAnalyzer: a position adjustment of a sound class (next number)
+        GenericPositionAdjustment,
     }
 
     /// <summary>

@@ -260,7 +260,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                     return string.Format(
                         CultureInfo.CurrentCulture,
                         UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.CO_DirectionalityDTCBinauralMode),
-                        wtsp.GetWinningTranslatedSynonym(Synonyms.Directionality, false));
+                        wtsp.GetWinningTranslatedSynonym(Synonyms.DirectionalSystemName, false));
                 case AdjustmentClassType.DirectionalityTime:
                     return UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.CO_DirectionalityTime);
                 case AdjustmentClassType.WindE2E:

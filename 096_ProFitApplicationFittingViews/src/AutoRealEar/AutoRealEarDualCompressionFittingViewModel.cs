@@ -19,7 +19,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		public override bool ShowCRMPOToggleButton => false;
 
 		public AutoRealEarDualCompressionFittingViewModel(FineTuningTablesViewModel parentVM, UpDownBinauralAdjustmentViewModel upDownBinauralAdjustmentViewModel, FineTuningSelectionManager fineTuningSelectionManager)
-			: base(parentVM, upDownBinauralAdjustmentViewModel, fineTuningSelectionManager, isDedicatedMusic: false)
+			: base(parentVM, upDownBinauralAdjustmentViewModel, fineTuningSelectionManager, isStreaming: false)
 		{
 		}
 
@@ -37,11 +37,11 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// </summary>
 		protected override IResponseSpectrums GetResponseSpectrums(IFittingInstrument fi)
 		{
-			if (fi.ModelAndTargetParameters.LevelUnit != LevelUnit.Hl)
+			if (fi.ModelAndTargetParameters.LevelUnit != LevelUnit.dBHL)
 			{
-				return fi.GetModelCurves<ModelGainSpectrums>(GetMecoControlsSource());
+				return fi.GetModelCurves<ModelGainSpectrums>(GetMecoControlsSource(), false);
 			}
-			return fi.GetModelCurves<ModelOutputSpectrums>(GetMecoControlsSource());
+			return fi.GetModelCurves<ModelOutputSpectrums>(GetMecoControlsSource(), false);
 		}
 
 		/// <summary>

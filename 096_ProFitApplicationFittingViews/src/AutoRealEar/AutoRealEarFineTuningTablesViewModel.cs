@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// </summary>
 		[ImportingConstructor]
 		public AutoRealEarFineTuningTablesViewModel(IFittingViewModelContext context)
-			: base(context, null, isInDedicatedMusicMode: false)
+			: base(context, null, isStreaming: false)
 		{
 		}
 

@@ -375,7 +375,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
                     // The right side's index is the one reported, on the assumption that the
                     // binaural context keeps both sides in step.
-                    _model.FirePresetChanged(newRightMemoryIndex, FittingSide.FRONT);
+                    _model.FirePresetChanged(newRightMemoryIndex, FittingSide.Binaural);
                     return;
                 }
 
@@ -411,7 +411,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                         () => _model.LeftContext.SetCurrentPresetIndexWithoutPresetChangedEventAsync(
                             _initialPresetIndex.Left));
 
-                    _model.FirePresetChanged(_initialPresetIndex.Right, FittingSide.FRONT);
+                    _model.FirePresetChanged(_initialPresetIndex.Right, FittingSide.Binaural);
                     return;
                 }
 

@@ -8,6 +8,10 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
 		UnaidedMeasurement,
 
-		AidedMeasurement
+		AidedMeasurement,
+
+		// 096 AutoRealEar: the operation types the view model and the IMC tools name
+		VerificationController,
+		Setup
 	}
 }

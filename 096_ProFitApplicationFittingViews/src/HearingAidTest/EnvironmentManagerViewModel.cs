@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
             IBeginInvoke beginInvoker = AppController.Instance.BeginInvoke;
             if (beginInvoker.InvokeRequired)
             {
-                _ = beginInvoker.InvokeNow(RefreshEnvironmentAdjustmentViewModels);
+                beginInvoker.InvokeNow(RefreshEnvironmentAdjustmentViewModels);
                 return;
             }
 

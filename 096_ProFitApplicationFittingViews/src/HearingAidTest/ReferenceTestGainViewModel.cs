@@ -143,7 +143,7 @@ namespace ProFit.Application.FittingViews.HearingAidTest
             {
                 // Appends the streaming volume string to the category label of the current gain
                 // position.
-                return ProFit.Framework.Utils.AdjustmentExtensions.GetCatLabelForCurrentPosition(gainAdj) + " " + NGTranslationUtils.GetDormerex2String(DORMEREX2StringKeys.ID_StreamingVolume);
+                return ProFit.Framework.Utils.AdjustmentExtensions.GetCatLabelForCurrentPosition(gainAdj) + " " + NGTranslationUtils.GetDormerex2String(PRINOZO.Resources.DORMEREX2StringKeys.ID_StreamingVolume);
             }
             return string.Empty;
         }

@@ -20,8 +20,8 @@ namespace ProFit.Application.FittingViews.HearingAidTest
         private bool _leftSideMuteActive;
         private readonly ICommunicationsTaskRunner _taskRunner;
         public ICurrentMemoryIndexProvider CurrentMemoryIndexProvider { get; }
-        private readonly SideHelper _mutedOnEnterTestModeSideHelper = [];
-        private readonly SideHelper _fogMessageAlreadyBeenDisplayedSide = [];
+        private readonly SideHelper _mutedOnEnterTestModeSideHelper = new();
+        private readonly SideHelper _fogMessageAlreadyBeenDisplayedSide = new();
         private readonly Pair<HearingAidTestInitialState> _initialSideSerialization = [];
         private bool _instrumentStatesSerialized;
         public SideTestModeManager SideTestModeManager { get; } = new();
@@ -336,9 +336,8 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                 HearingAidTestInitialState res;
                 if(captureLiveState)
                 {
-                    res = new HearingAidTestInitialState();
                     var serialization = await ansiTestService.GetLivePreTestModeSerializationAsync();
-                    res.LiveInitialState = serialization;
+                    res = new HearingAidTestInitialState { LiveInitialState = serialization };
                 }
                 else
                 {

@@ -29,6 +29,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 
 namespace ProFit.Application.FittingViews.SelfCheck;
 
@@ -114,7 +115,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 	{
 		// Baseline is offered if either instrument's service reports support. A missing service
 		// counts as unsupported.
-		get => this.Instruments.Either<bool>((SideConverter<IFittingInstrument, bool>) ((i, s) => i.SelfDiagnosisSideManager.SelfCheckService?.IsBaselineSupported ?? false));
+		get => this.Instruments.Either((SideConverter<IFittingInstrument, bool>) ((i, s) => i.SelfDiagnosisSideManager.SelfCheckService?.IsBaselineSupported ?? false));
 	}
 
 	public bool IsBaselineInProgress => this.SelfCheckManager.BaselineCommandManager.InProgress;
@@ -505,7 +506,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 	{
 		// When live-fitted devices do not support a baseline, the prompt points straight to
 		// diagnostics. Otherwise a missing baseline points to setting one first.
-		if (this.GetACurrentFittingInstrument().Source == FittingInstrumentSource.LiveFitting && !this.CanRunBaseline)
+		if (this.GetACurrentFittingInstrument().Source == FittingInstrumentSource.Live && !this.CanRunBaseline)
 			this.InstructionText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), (object) UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
 		else if (!this.SelfCheckManager.HasBaseline(this.CurrentSide))
 			this.InstructionText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), (object) UITranslator.GetString(ProFitStringKeys.SETBASELINE_BUTTON));
@@ -522,15 +523,15 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		// The both-sides message applies only in binaural fitting with both baselines present. If
 		// no branch matches, the result starts with two blank lines followed by the confirmation
 		// text.
-		if (rightSideHasBaseline && leftSideHasBaseline && currentSide == FittingSide.BinauralFitting)
+		if (rightSideHasBaseline && leftSideHasBaseline && currentSide == FittingSide.Binaural)
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_BOTH_MESSAGE);
 		}
-		else if (rightSideHasBaseline && (currentSide == FittingSide.Right || currentSide == FittingSide.BinauralFitting))
+		else if (rightSideHasBaseline && (currentSide == FittingSide.Right || currentSide == FittingSide.Binaural))
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_RIGHT_MESSAGE);
 		}
-		else if (leftSideHasBaseline && (currentSide == FittingSide.Left || currentSide == FittingSide.BinauralFitting))
+		else if (leftSideHasBaseline && (currentSide == FittingSide.Left || currentSide == FittingSide.Binaural))
 		{
 			str = UITranslator.GetString(ProFitStringKeys.OVERWRITE_BASELINE_LEFT_MESSAGE);
 		}

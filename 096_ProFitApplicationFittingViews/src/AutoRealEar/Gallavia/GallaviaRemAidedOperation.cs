@@ -241,7 +241,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
                     AutoRealEarHelper.LogMessage($@"{nameof(GallaviaRemAidedOperation)}.{nameof(OnStart)}: Max sound level {MaxSoundLevel} not supported; falling back to closest supported level = {maxlevel.key}");
                 }
 
-                this.ExecuteSynchronousCommand("Setting max sound level = " + maxlevel.key,
+                this.ExecuteSynchronousCommand<bool>("Setting max sound level = " + maxlevel.key,
                     () => Tool.FittingSystem.SetConfiguration(maxlevel),
                     cmd => Tool.FittingSystem.onSetConfiguration += cmd.OnComplete,
                     cmd => Tool.FittingSystem.onSetConfiguration -= cmd.OnComplete);

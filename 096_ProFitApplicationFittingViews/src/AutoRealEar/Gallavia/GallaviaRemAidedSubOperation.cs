@@ -7,7 +7,7 @@ using PRINOZO.VirtualFitting.ComponentFramework.Data;
 
 using IGallaviaSpeechmapEqualizer = Gallavia.Speechmap.IEqualizer;
 using IGallaviaSpeechmapMeasurementProgress = Gallavia.Speechmap.IMeasurementProgress;
-using IGallaviaSpeechmapMode = Gallavia.Speechmap.AirConduction.IMode;
+using IGallaviaSpeechmapMode = Gallavia.Speechmap.IMode;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
 {
@@ -36,13 +36,13 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
             TestNumber = testNumber;
         }
         /// <summary>
-        /// The MPO sweep constructor leaves Level as None, and OnStart uses that to pick the "mpo"
+        /// The MPO sweep constructor leaves Level as Max, and OnStart uses that to pick the "mpo"
         /// stimulus.
         /// </summary>
         public GallaviaRemAidedSubOperation(GallaviaRemTool tool, int mpoSweepLevel, MeasurementType measurementType, int testNumber)
             : base(tool)
         {
-            Level = InputLevelCategory.None;
+            Level = InputLevelCategory.Max;
             InputLevel = mpoSweepLevel;
             MeasurementType = measurementType;
             TestNumber = testNumber;
@@ -71,10 +71,10 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
             IGallaviaSpeechmapMode mode = Tool.ModeOnEar;
 
             // Speechmap Test
-            var test = Tool.SpeechmapConfigurations.testNumbers.First(t => t.key == TestNumber.ToString(CultureInfo.InvariantCulture));
+            var test = Tool.SpeechmapConfigurations.testnumbers.First(t => t.key == TestNumber.ToString(CultureInfo.InvariantCulture));
 
             // Speechmap Stimulus
-            var stimulus = (Level == InputLevelCategory.None)
+            var stimulus = (Level == InputLevelCategory.Max)
                 ? mode.stimuli.First(s => s.key.Equals("mpo", StringComparison.OrdinalIgnoreCase))
                 : mode.stimuli.First(s => s.key.Equals(Tool.Stimulus, StringComparison.OrdinalIgnoreCase));
 
@@ -97,7 +97,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
                                  select convertedSide)
             {
                 // Speechmap Measurement
-                var measurement = ExecuteSynchronousCommand(
+                var measurement = ExecuteSynchronousCommand<global::Gallavia.Speechmap.IMeasurementResults>(
                     $"Running measurement. (Side = {side.key}, Test = {test.key}, Stimulus = {stimulus.key}, Level = {level.key})",
                     () =>
                     {
@@ -178,7 +178,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
             {
                 try
                 {
-                    ExecuteSynchronousCommand(
+                    ExecuteSynchronousCommand<bool>(
                         "Stopping measurement.",
                         () => Tool.Speechmap.cancelTest(),
                         cmd => Tool.Speechmap.onCancelTest += cmd.OnComplete,

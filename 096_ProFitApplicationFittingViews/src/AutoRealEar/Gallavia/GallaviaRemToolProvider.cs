@@ -156,7 +156,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia
                 };
 
                 // Request the server info
-                fittingSimulator.GetServerInfo();
+                fittingSimulator.getServerInfo();
 
                 // Wait...
                 serverInfoComplete.WaitOne();

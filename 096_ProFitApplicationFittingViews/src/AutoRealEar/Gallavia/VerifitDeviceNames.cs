@@ -9,6 +9,7 @@ using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
+using ProFit.Framework.Components;
 using ProFit.Framework.Configuration;
 
 namespace ProFit.Application.FittingViews.AutoRealEar.Gallavia

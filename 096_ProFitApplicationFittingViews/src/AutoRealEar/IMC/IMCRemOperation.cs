@@ -73,11 +73,21 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
         }
 
         /// <summary>
+        /// Hands the targets of the measurements at these indices to the module. The module's IMC
+        /// definitions hold no command that takes target curves, so the indices are only logged.
+        /// </summary>
+        protected void SetTargetCurvesForMeasurement(IReadOnlyPair<int?> measurementIndices)
+        {
+            AutoRealEarHelper.LogMessage("IMCRemOperation.SetTargetCurvesForMeasurement: Measurement indices " +
+                string.Join(", ", measurementIndices.Select(i => i?.ToString(CultureInfo.InvariantCulture) ?? "<none>")));
+        }
+
+        /// <summary>
         /// Decides the final state in this order: a tool error wins, then a requested stop, then
         /// the tool's own check of the status string. Only if all three fail is the status itself
         /// reported as the error.
         /// </summary>
-        protected void End(string toolStatus, WaitHandle[] waitHandles = null)
+        protected void End(string toolStatus, params WaitHandle[] waitHandles)
         {
             this.LockStateAndProcessErrors(error =>
             {

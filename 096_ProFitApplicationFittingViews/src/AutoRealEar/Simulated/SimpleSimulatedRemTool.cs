@@ -278,7 +278,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.Simulated
         {
             var target = new FreqDictionary();
 
-            var st = _getTarget(side)[inputLevel].GetOutputSpectrum(Bandwidth.SPAR);
+            var st = _getTarget(side)[inputLevel].GetOutputSpectrum(Bandwidth.ThirdOctave);
             foreach (var p in st)
             {
                 target[p.Key] = p.Value;
