@@ -6,7 +6,6 @@ using System.Windows.Media;
 using System.Windows.Media.Animation;
 using ProFit.Controls.CustomMessageCore;
 using Zenrovio.Shared.Framework.MVVM;
-using Zenrovio.Shared.Controls.WPF.Helpers;
 using ProFit.Resources.GlobalResources;
 
 

@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using ProFit.Controls.General.Layout;
 using Zenrovio.Shared.Controls.WPF;
 
 namespace ProFit.Application.FittingViews.AutoRealEar;

@@ -4,7 +4,6 @@ using System.Windows.Interop;
 
 using ProFit.Application.FittingLogicCore;
 using ProFit.DataTracking;
-using ProFit.Framework.PlatformExtensions;
 
 namespace ProFit.Application.FittingViews.HearingAidTest;
 

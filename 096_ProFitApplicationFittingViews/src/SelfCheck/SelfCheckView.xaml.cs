@@ -1,6 +1,3 @@
-using ProFit.Application.FittingLogicCore.SelfCheck;
-using ProFit.Application.FittingViews.Shared;
-using Zenrovio.ProFitSupport;
 using System.Windows;
 using System.Windows.Controls;
 
