@@ -65,7 +65,9 @@ namespace ProFit.Framework.Components
         View_FILE_Menu = MenuFile,
         View_HELP_Menu = MenuHelp,
         View_PREFERENCES_Menu = MenuPreferences,
-        View_TOOLS_Menu = MenuTools
+        View_TOOLS_Menu = MenuTools,
+        // 096 SelfCheck: the patient tools' block while a self check runs (next free bit)
+        FittingPatientTools = 0x20000000,
     }
 
     public enum FittingSessionType

@@ -263,7 +263,11 @@ namespace ProFit.Application.MVC
         OccludedCoupler = 145,
         OpenCoupler = 146,
         OutputGraph = 147,
-        SweepInputStimulus = 148
+        SweepInputStimulus = 148,
+
+        // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager (next after the highest)
+        BinauralSweepCentering = 149,
+        VoiceIQ = 150,
     }
 
     /// <summary>

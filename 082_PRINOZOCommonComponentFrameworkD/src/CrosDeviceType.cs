@@ -77,5 +77,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         DIRECT = 29,
         // 096 DeviceUpdate: the remote fitting CROS model that the tier update leaves out (next number)
         RemoteFittingCrosModel = 32,
+
+        // 096 AcousticAnalyzer: the CROS device whose sides are never compared (next number)
+        Xceed = 33,
     }
 }

@@ -62,6 +62,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Occluded = 26,
         Open = 27,
         RevisedEarSimulator = 28,
-        TwoCCSlope = 29
+        TwoCCSlope = 29,
+        // 096 AutoRealEar: the real-ear-to-coupler-difference coupler of that model (next number)
+        RECD = 30,
     }
 }

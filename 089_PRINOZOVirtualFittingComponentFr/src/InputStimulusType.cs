@@ -51,6 +51,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         RecordedSpeech = 24,
         Stationary = 25,
         Sweep = 26,
-        TestStim = 27
+        TestStim = 27,
+        // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model (next number)
+        ContinuousSweep = 28,
     }
 }

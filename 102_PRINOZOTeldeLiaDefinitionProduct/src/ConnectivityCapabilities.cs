@@ -94,5 +94,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 117: a CROS transmitter that streams its audio to the other ear, read as the ear-to-ear streaming flag (no bit is free)
         HearingSightCrosIpAddress = EarToEarAudioStreaming,
+        // 096 HearingAidTest: the NFC programming capabilities of the offline test mode; no bit is free, so 0 (the offline
+        // mode then rests on the aid supporting EXIT_TEST_MODE alone)
+        NfcAmpProgramming = 0,
+        NfcLcProgramming = 0,
+        NfcMagProgramming = 0,
     }
 }

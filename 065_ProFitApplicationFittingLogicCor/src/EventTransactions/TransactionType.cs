@@ -87,6 +87,10 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         ResetDataLog = All,
 
         // members the application main part (042) uses
-        FittingFormulaChange = 64
+        FittingFormulaChange = 64,
+        // 096 HearingAidTest: the test mode's transaction is a whole transaction
+        UserDefined = All,
+        // 096 SelfCheck: the session note of a self check is a whole transaction
+        SessionNoteAdjusted = All,
     }
 }

@@ -36,5 +36,8 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // members the application main part (042) uses
         IncludePluralSuffix = 6,
+
+        // 096 SelfCheck: the error message's wording option (next number)
+        ObscureGrammar = 7,
     }
 }
