@@ -236,6 +236,8 @@ public enum FittingInstrumentSource
     External = 8,
     OTC = 9,
 
+    // 096 Reports: the source the data-log report leaves out (next number; nothing sets it)
+    ATC = 10,
 }
 
 /// <summary>

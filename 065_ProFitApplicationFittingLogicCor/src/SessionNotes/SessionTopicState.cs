@@ -24,5 +24,8 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// The topic was navigated back to and confirmed resolved.
         /// </summary>
         Resolved,
+
+        // 096 SessionNotes: a topic carried over from the last visit whose follow-up was removed or reworded (next number)
+        Modified,
     }
 }

@@ -88,7 +88,7 @@ namespace ProFit.Application.FittingViews.CustomPrintDialog
                     reports = Reports.First(r => r.ReportType == Report.DeviceGuide);
                 }
 
-                if (v.IsViewType(FittingViewType.Verification) && IsVerificationReportAvailable())
+                if (v.IsViewType(FittingViewType.VerifyComfort) && IsVerificationReportAvailable())
                 {
                     reports = Reports.First(r => r.ReportType == Report.Verification);
                 }
@@ -232,12 +232,12 @@ namespace ProFit.Application.FittingViews.CustomPrintDialog
                 hasFittingInstrumentAutoRealEarResults,
                 "Include REM Target Match Graphs", false, null);
 
-            bool hasAutoFitSupport = controller.IsInFitting && controller.Model.SupportsFeature(FittingFeatures.AutoFitDiag);
+            bool hasAutoFitSupport = controller.IsInFitting && controller.Model.SupportsFeature(FittingFeatures.AutoFit);
             // This looks only at CurrentSide, while hasAutoFitSupport does not depend on the side.
-            // Results count only once the state has reached Result and the update was of the
-            // FittingCalc type.
-            bool hasAutoFitResults = controller.Model.FittingInstruments?.ViewFrom(controller.Model.CurrentSide).Any(fi => fi.AcousticOptionSideManager.AcousticModelUpdateManager.CurrentState >= AcousticModelUpdateState.Result
-                && fi.AcousticOptionSideManager.AcousticModelUpdateManager.AcousticModelUpdateType == PRINOZO.VirtualFitting.Features.MeasuredRealEarData.AcousticModelOptimizationType.FittingCalc) == true;
+            // Results count only once the state has reached Measured and the update was of the
+            // AutoFit type.
+            bool hasAutoFitResults = controller.Model.FittingInstruments?.ViewFrom(controller.Model.CurrentSide).Any(fi => fi.AcousticOptionSideManager.AcousticModelUpdateManager.CurrentState >= FittingLogicCore.Managers.AcousticModelUpdateDataState.Measured
+                && fi.AcousticOptionSideManager.AcousticModelUpdateManager.AcousticModelUpdateType == PRINOZO.VirtualFitting.Features.MeasuredRealEarData.AcousticModelOptimizationType.AutoFit) == true;
             options.IncludeAutoFitOption = new ReportOption(
                 UITranslator.GetString(Reports_Strings.DC_REPORT_OPTION_INCLUDE_AUTOFITGRAPHS),
                 hasAutoFitSupport,
@@ -273,9 +273,9 @@ namespace ProFit.Application.FittingViews.CustomPrintDialog
                     bool isSimulatedDevice = fiAccessories.Either((fi, side) => fi.Source == FittingInstrumentSource.Simulated);
                     // Remote and TV streamer pairing also require classic BLE accessories. The
                     // mini remote depends only on the configuration feature.
-                    bool canPairRemote = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.Accessory_RemoteControl2) & hasAccessories;
-                    bool canPairTVStreamer = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.Accessory_TVStreamer2) & hasAccessories;
-                    bool canPairMiniRemote = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.Accessory_RemoteMic);
+                    bool canPairRemote = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.ShowBothParisAndStarLink2Remotes) & hasAccessories;
+                    bool canPairTVStreamer = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.ShowBothParisAndStarLink2Remotes) & hasAccessories;
+                    bool canPairMiniRemote = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.MiniRemoteMic);
 
                     bool mfaPaired = false;
                     bool tvStreamerPaired = false;
@@ -301,11 +301,11 @@ namespace ProFit.Application.FittingViews.CustomPrintDialog
                         {
                             if (accessories != null)
                             {
-                                mfaPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.RemoteControl2);
+                                mfaPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.MultiFunctionAccessory);
                                 isRemotePaired |= accessories.BleAccessories.IsRemoteControlPaired;
-                                tvStreamerPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.TVStreamer2);
-                                miniRemotePaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.RemoteMic);
-                                tableMicPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.NuanceAudio);
+                                tvStreamerPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.TVStreamer);
+                                miniRemotePaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.MiniRemoteMic);
+                                tableMicPaired |= accessories.BleAccessories.IsAccessoryPaired(StreamingAccessory.NuanceTableMic);
                             }
                         }
                     }

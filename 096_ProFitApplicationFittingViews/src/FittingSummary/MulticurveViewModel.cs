@@ -67,11 +67,11 @@ namespace ProFit.Application.FittingViews.FittingSummary
             // session.
             LeftMemoryButtonViewModels =
                 presetSelectorViewModelFactory.CreateMemories(_currentMemoryProvider.CurrentMemoryIndex,
-                    MemorySelectorViewModel_PropertyChanged, allowMemoryOff: true);
+                    MemorySelectorViewModel_PropertyChanged);
 
             RightMemoryButtonViewModels =
                 presetSelectorViewModelFactory.CreateMemories(_currentMemoryProvider.CurrentMemoryIndex,
-                    MemorySelectorViewModel_PropertyChanged, allowMemoryOff: true);
+                    MemorySelectorViewModel_PropertyChanged);
 
             // When fitting both ears, or when the right side has at least as many memories, the
             // right set is used for the binaural buttons. The left set is used only when it is

@@ -14,7 +14,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
 
         public string Description => Topic.Description;
 
-        public bool IsUnanswered => Topic.State == SessionTopicState.Unanswered;
+        public bool IsUnanswered => Topic.State == SessionTopicState.Unknown;
 
         public bool IsForceHidden { get; private set; }
 
@@ -25,7 +25,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
             Topic = topic;
             // Topics that already have an answer when loaded start hidden. Answering one in this
             // session clears the flag, so it stays visible.
-            IsForceHidden = topic.State != SessionTopicState.Unanswered;
+            IsForceHidden = topic.State != SessionTopicState.Unknown;
 
             AnswerLastVisitTopicCommand = new WrappedCommand(answerLastVisitTopicCommand, param =>
             {

@@ -51,7 +51,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
                 // SetSelected is the way the manager writes back without calling itself again.
                 if (SetProperty(ref _isSelected, value))
                 {
-                    _selectionManager.SelectAdjustment(this);
+                    _selectionManager.SelectAdjustment(this, false);
                 }
             }
         }
@@ -103,9 +103,9 @@ namespace ProFit.Application.FittingViews.SessionNotes
         {
             // A topic that refuses the adjustments sends them animating back and clears the
             // selection. Any other target keeps the default animation.
-            var dropAnimation = dropTarget is SessionTopicViewModel topicViewModel && !topicViewModel.AddAdjustmentsCommand.CanExecute(null) ? DropAnimation.OriginalLocation : DropAnimation.Default;
+            var dropAnimation = dropTarget is SessionTopicViewModel topicViewModel && !topicViewModel.AddAdjustmentsCommand.CanExecute(null) ? DropAnimation.SlideToStartPoint : DropAnimation.None;
 
-            if (dropAnimation == DropAnimation.OriginalLocation)
+            if (dropAnimation == DropAnimation.SlideToStartPoint)
             {
                 _selectionManager.DeselectAllAdjustments();
             }

@@ -60,7 +60,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
                     // Only an unanswered prior topic is copied into a new session topic. The
                     // banner properties are raised in every case, because answering can change the
                     // topic's state.
-                    if (lastVisitTopic.Topic.State == SessionTopicState.Unanswered)
+                    if (lastVisitTopic.Topic.State == SessionTopicState.Unknown)
                     {
                         AddTopic(new SessionTopicModel(lastVisitTopic.Topic));
                     }

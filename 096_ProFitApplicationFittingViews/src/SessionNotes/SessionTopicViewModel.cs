@@ -86,7 +86,7 @@ public class SessionTopicViewModel : PropertyChangedViewModel, IDropTarget, IDra
         get => _sessionTopic.State == SessionTopicState.Resolved;
         set
         {
-            var state = value ? SessionTopicState.Resolved : SessionTopicState.Open;
+            var state = value ? SessionTopicState.Resolved : SessionTopicState.Unknown;
 
             // Assigning the current state again leaves the model and the backing field untouched
             // and raises no notification.
@@ -358,7 +358,7 @@ public class SessionTopicViewModel : PropertyChangedViewModel, IDropTarget, IDra
     {
         // Adds the dragged item to the current selection, so a drag carries every selected
         // adjustment.
-        _selectionManager.SelectAdjustment(sourceItem.DataContext as SessionAdjustmentViewModel, multiselect: true);
+        _selectionManager.SelectAdjustment(sourceItem.DataContext as SessionAdjustmentViewModel, isDrag: true);
     }
     
     public DropAnimation OnDragEnd(IDropTarget dropTarget)
@@ -368,12 +368,12 @@ public class SessionTopicViewModel : PropertyChangedViewModel, IDropTarget, IDra
         var returnValue = dropTarget switch
         {
             SessionTopicViewModel topicViewModel when (topicViewModel == this) ||
-                                                      !topicViewModel.AddAdjustmentsCommand.CanExecute(null) => DropAnimation.returnToStart,
-            SessionTopicViewModel => DropAnimation.remain,
-            _ => DropAnimation.escaped
+                                                      !topicViewModel.AddAdjustmentsCommand.CanExecute(null) => DropAnimation.SlideToStartPoint,
+            SessionTopicViewModel => DropAnimation.SlideToDestinationPoint,
+            _ => DropAnimation.Shrink
         };
 
-        if (returnValue == DropAnimation.returnToStart)
+        if (returnValue == DropAnimation.SlideToStartPoint)
         {
             _selectionManager.DeselectAllAdjustments();
         }

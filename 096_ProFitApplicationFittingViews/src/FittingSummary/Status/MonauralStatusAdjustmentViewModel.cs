@@ -12,6 +12,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
     using System;
     using System.Collections.Generic;
     using System.Linq;
+    using IEventTransactionManager = ProFit.Application.FittingViews.IEventTransactionManager;
 
     /// <summary>
     /// Monaural instance of View model for a status that represents an adjustable value

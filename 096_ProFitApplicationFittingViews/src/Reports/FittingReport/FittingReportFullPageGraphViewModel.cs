@@ -37,7 +37,7 @@ public class FittingReportFullPageGraphViewModel : ViewModelBase
             this.FittingGraphViewModel.IsActive = true;
             this.FittingGraphViewModel.VerticalAxisRange.IsActive = true;
             // Runs every time the page becomes active, so curves are recentred on each visit.
-            this.FittingGraphViewModel.VerticalAxisRange.CenterCurves.Execute();
+            this.FittingGraphViewModel.VerticalAxisRange.CenterCurves.Execute(null);
     }
 
         protected override void SetInactive()
