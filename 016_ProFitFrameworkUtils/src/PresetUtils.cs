@@ -176,7 +176,7 @@ namespace ProFit.Framework.Utils
         /// <summary>
         /// Returns null for a null device, which lets the helpers below chain with ?. operators.
         /// </summary>
-        public static IEnvironmentsFeature? GetEnvironmentsFeature(IVirtualHearingAid vha)
+        public static IEnvironmentsFeature? GetEnvironmentsFeature(this IVirtualHearingAid vha)
         {
             if (vha == null)
             {

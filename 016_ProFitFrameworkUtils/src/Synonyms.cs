@@ -170,6 +170,9 @@ namespace ProFit.Framework.Utils
 		// 096 Reports: the reports' spellings of the feedback canceller's name
 		FCC = FeedbackCancellerName,
 		FeedbackCanceler = FeedbackCancellerName,
+
+		// 096 FittingSummary: the comfort class's name in the preset features' header (next number)
+		Comfort_class = 35,
 	}
 
 }

@@ -6,6 +6,7 @@ using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.AcousticAnalyzer;
 using ProFit.Application.FittingViews.AdjustmentBinding;
+using ProFit.Application.FittingViews.FrequencyTranslation;
 using ProFit.Application.FittingViews.FittingSummary.PresetFeatures;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
@@ -402,7 +403,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
 			// CROS counts as supported only when some instrument reports a device type that is
 			// neither null nor 0; a missing hearing aid or CROS feature yields null and is
 			// excluded.
-			return FeatureSupportedInstruments.Any(fi => fi.VirtualHearingAid?.GetCrosFeature()?.CrosDeviceType is not 0 and not null);
+			return FeatureSupportedInstruments.Any(fi => fi.VirtualHearingAid?.GetComponent<PRINOZO.VirtualFitting.Features.CROS.ICrosFeature>()?.CrosDeviceType is not 0 and not null);
 		}
 	}
 }

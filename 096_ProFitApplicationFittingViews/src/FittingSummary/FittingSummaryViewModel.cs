@@ -25,6 +25,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
 	using Zenrovio.Shared.Framework.MVVM;
 
 	using PRINOZO.VirtualFitting.Features.Directionality;
+	using PRINOZO.VirtualFitting.Features.Framework;
 	using PRINOZO.VirtualFitting.Features.FrequencyTranslation;
 	using PRINOZO.VirtualFitting.Features.Indicators;
 	using PRINOZO.VirtualFitting.Features.UserControls;

@@ -42,7 +42,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
 
             // The values are already localized strings, which is unlike the comfort and
             // compression rows.
-            return GetPresetItemsForAdjustments(directionalityTypeViewModel.ComfortClassAdjustments, "DirectionalityType", rightPresetIndices, leftPresetIndices, GetPositionStringValue, null, StringValueTemplate, isLocalizedString: true);
+            return GetPresetItemsForAdjustments(directionalityTypeViewModel.ComfortClassAdjustments, "DirectionalityType", rightPresetIndices, leftPresetIndices, GetPositionStringValue, null, StringValueTemplate, isDirectionalityData: true);
         }
     }
 }

@@ -176,7 +176,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
 
     protected bool IsEitherSideCrosTransmitter()
     {
-      return this._parentViewModel.Instruments.Either<IFittingInstrument, bool>((SideConverter<IFittingInstrument, bool>) ((fi, side) =>
+      return this._parentViewModel.Instruments.Either((SideConverter<IFittingInstrument, bool>) ((fi, side) =>
       {
         PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid virtualHearingAid = fi.VirtualHearingAid;
         if (virtualHearingAid == null)

@@ -27,12 +27,12 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
         {
             AutoFitState state = fi.FittingDataManager.AutoFitManager.AutoFitResultCache.AutoFitEnabledSide
                 .IsSideIncluded(fi.Side)
-                ? AutoFitState.AutoFitOn
-                : AutoFitState.AutoFitOff;
+                ? AutoFitState.Run
+                : AutoFitState.NotRun;
                 
             switch (state)
             {
-                case AutoFitState.AutoFitOn:
+                case AutoFitState.Run:
                     return UITranslator.GetString(ProFitStringKeys.AutoFitOn);
 
                 default:

@@ -15,7 +15,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
         /// </summary>
         private AutomaticGainAcclimationState GetState(IVirtualHearingAid vha)
         {
-            return vha?.GetComponent<IGainAcclimationFeature>()?.AutomaticGainAcclimation.State ?? AutomaticGainAcclimationState.None;
+            return vha?.GetComponent<IGainAcclimationFeature>()?.AutomaticGainAcclimation.State ?? AutomaticGainAcclimationState.Off;
         }
 
         public string GetName(IVirtualHearingAid vha)

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
         public bool IsSupportedBy(IVirtualHearingAid vha)
         {
             var position = GetPosition(vha);
-            return position != null && position != CrosDeviceType.NoPair;
+            return position != null && position != CrosDeviceType.NotApplicable;
         }
 
         public string GetName(IVirtualHearingAid vha)
@@ -38,11 +38,11 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
             // reached when the caller did not check IsSupportedBy first.
             switch (position)
             {
-                case CrosDeviceType.NoPair:
+                case CrosDeviceType.NotApplicable:
                     return UITranslator.GetString(ProFitStringKeys.CrosFeatureDisabled_NoPairing);
-                case CrosDeviceType.ControlDevice:
+                case CrosDeviceType.Receiver:
                     return UITranslator.GetString(ProFitStringKeys.StereoDip_ReceiverDevice);
-                case CrosDeviceType.TransmitDevice:
+                case CrosDeviceType.Transmitter:
                     return UITranslator.GetString(ProFitStringKeys.StereoDip_TransmitDevice);
                 default:
                     return null;

@@ -33,7 +33,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
             // shown as not initialized.
             return (state == FeedbackCancellerInitializationState.Initialized)
                 ? UITranslator.GetString(ProFitStringKeys.NM_CM_INITIALIZED)
-                : (state == FeedbackCancellerInitializationState.Initializing)
+                : (state == FeedbackCancellerInitializationState.Capturing)
                     ? UITranslator.GetString(ProFitStringKeys.NM_CM_INITIALIZING)
                     : UITranslator.GetString(ProFitStringKeys.NM_CM_NOT_INITIALIZED);
         }

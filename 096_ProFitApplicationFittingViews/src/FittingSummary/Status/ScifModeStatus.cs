@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.Status
         public override ICommand GetNavigationCommand(FittingSummaryViewModel parentViewModel)
         {
             // Returning null hides the link when this UI configuration lacks the feature.
-            if (!UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.StarNavCallDataExchange))
+            if (!UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.ScifMode))
             {
                 return null;
             }

@@ -113,7 +113,7 @@ namespace ProFit.Application.FittingViews.Reports.VerificationReport
 
             // Receiver-in-canal devices label the matrix as gain; all other shell codes label it
             // as volume.
-            string matrixLabel = vha.HearingAidConfiguration.ShellCode == ShellCode.ii_ReceiverInCanal ? UITranslator.GetString(ProFitStringKeys.MATRIX_GAIN) : UITranslator.GetString(ProFitStringKeys.MATRIX_VOLUME);
+            string matrixLabel = vha.HearingAidConfiguration.ShellCode == ShellCode.ReceiverInCanal ? UITranslator.GetString(ProFitStringKeys.MATRIX_GAIN) : UITranslator.GetString(ProFitStringKeys.MATRIX_VOLUME);
 
             var header = new VerificationReportDeviceInformationViewModel
             {

@@ -79,7 +79,7 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
         // A device counts as wired when its connectivity capabilities are known and lack the
         // MfiChip flag; if the capabilities are null, the device is not counted as wired.
         IsWired = Instruments?.Any(i => i.VirtualHearingAid?.HearingAidConfiguration?.ConnectivityCapabilities is not null &&
-            !i.VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.MfiChip)) ?? false;
+            !i.VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.ZenrovioBluetooth)) ?? false;
         IsCrosFitting = SupportedInstruments.Any(fi => fi.CrosDeviceType.IsPartOfCrosSystem());
         SupportsTruLink = Instruments.Either((fi, _) => fi.VirtualHearingAid is not null && fi.VirtualHearingAid.IsBluetoothToMobileDevice());
         // My Zenrovio needs the UI feature switch, TruLink support and at least one side with an
@@ -87,7 +87,7 @@ public abstract class DeviceGuideSectionViewModel : BinauralFittingViewModel
         SupportsMyZenrovio = UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.MyZenrovio) &&
             SupportsTruLink &&
             Instruments.Either((fi, _) => fi.VirtualHearingAid is not null && fi.VirtualHearingAid.HearingAidConfiguration.ConnectivityCapabilities.HasFlag(
-                PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.MfiChip));
+                PRINOZO.TeldeLia.Definition.ProductStructures.ConnectivityCapabilities.ZenrovioBluetooth));
 
         // The translated Left and Right words, which get emphasis in the generated text.
         _textToBold =

@@ -106,7 +106,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.Programs
             // program hides it.
             IsAvailable = hasProgramControl
                 && (SupportedInstruments.Any(fi => fi.VirtualHearingAid.GetVisiblePresetIndicesForInstrument().Count(i => fi.VirtualHearingAid.IsPresetEnabled(i)) > 1) // There are more than 1 programs enabled or
-                 || SupportedInstruments.Any(fi => fi.VirtualHearingAid.IsCustomPresetInRotation())); // Custom is on
+                 || SupportedInstruments.Any(fi => fi.VirtualHearingAid.GetComponent<PRINOZO.VirtualFitting.Features.PresetEnabled.IPresetEnabledFeature>()?.IsCustomPresetInRotation?.Position == true)); // Custom is on
 
             // ProgramText is built even when IsAvailable is false.
             ProgramText = BuildProgramSectionStrings(userControlAttributes);
