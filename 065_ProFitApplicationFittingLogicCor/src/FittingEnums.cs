@@ -249,7 +249,9 @@ public enum FittingInstrumentSource
 
     // members the application main part (042) uses
     FileSystem = 10,
-    HearingAid = 11
+    HearingAid = 11,
+    // 096 Reports: the source the data-log report leaves out (next number; nothing sets it)
+    ATC = 12,
 }
 
 /// <summary>
