@@ -172,7 +172,7 @@ namespace ProFit.Framework.Utils
 		FeedbackCanceler = FeedbackCancellerName,
 
 		// 096 FittingSummary: the comfort class's name in the preset features' header (next number)
-		Comfort_class = 35,
+		Comfort_class = 40,
 	}
 
 }
