@@ -98,5 +98,9 @@ namespace ProFit.Resources.GlobalResources
 
         // 078: the start's updater check under the declared updater feature
         Updating = ProFitUpdater,
+
+        // 042 Dialogs/UserPreferences: the features the general and information tabs ask for (next numbers)
+        SupportHAReWritableLockCode = 59,
+        UpdaterSupported = 60,
     }
 }

@@ -50,6 +50,9 @@ namespace ProFit.Framework.Components
         // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
         CloseApplication = Close,
         ProgrammerMode = 0x200000,
+
+        // 042 StartFittingStateMachine: the block of the session's load events (next free bit)
+        SessionLoadEvents = 0x400000,
     }
 
     public enum FittingSessionType

@@ -600,6 +600,18 @@ namespace ProFit.Application.MVC
         // 042 root/RealTimeCapture: the real-time view is the speech-mapping view (the one the speech-mapping command opens)
         RealTime = SpeechMapping,
         RealTimeView = SpeechMapping,
+
+        // 042 StartFittingStateMachine: the views the start-fitting states open (another version's names joined to the declared ones; the rest take the next numbers)
+        AidSettingsConflictResolutionMessage = WirelessSettingConflictResolution,
+        VoiceIndicatorsConflictResolutionMessage = IndicatorConflictResolution,
+        Component_RevertComponents = FittingFormulaConflictResolution,
+        AcousticOptions_Container = AcousticOptionsInitial,
+        Component_Adjust_FindYourHearingAidResults = AcousticOptionsDueToIncompleteReceiverChange,
+        CheckForReceiverChange = AcousticOptionsWithRID_StartingFitting,
+        Patient = Default,
+        ChargerVerify = 98,
+        CustomVoice = 99,
+        FriendlyUSB = 100,
     }
 
     /// <summary>

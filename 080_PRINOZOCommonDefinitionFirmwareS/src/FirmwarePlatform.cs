@@ -82,5 +82,8 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
 
         // 096 Reports: the platform the device guide's remote page compares with, placed last as the newest
         Ft75xPokeyDsp = 49,
+
+        // 042 Commands: the platform from which aids pair as the launch's pairing check knows it; placed last, as the newest (a guess)
+        OldPair = 50,
     }
 }

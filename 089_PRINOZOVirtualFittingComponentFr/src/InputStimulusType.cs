@@ -46,5 +46,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
         SSN60 = 17,
         MPO = 18,
+
+        // 042 Dialogs/UserPreferences: the target tab's white noise is the declared Noise
+        WhiteNoise = Noise,
     }
 }

@@ -28,5 +28,9 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         // 097: the kind whose acoustic options show earpiece pictures; no file numbers it: the next number
         Bte = 10,
+
+        // 042 StartFittingStateMachine/Commands: the product kinds the acoustic-option state and the fitting launch single out (next numbers)
+        DAC = 11,
+        ComfortPlus = 12,
     }
 }

@@ -68,5 +68,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 096 Reports: shells the fitting and data log reports name, no file numbers them
         Fusion20_ITE_2_0 = 228,
         BTELeft = 229,
+
+        // 042 StartFittingStateMachine: the shells the acoustic-option and resistive-ID states single out (next numbers)
+        Hanley = 230,
+        Code101 = 231,
+        Code105 = 232,
     }
 }

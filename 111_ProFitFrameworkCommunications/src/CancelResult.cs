@@ -9,5 +9,11 @@ namespace ProFit.Framework.Communications
         Canceling,
         Canceled,
         Unavailable,
+
+        // 042 StartFittingStateMachine: the cancel answers of the state machine joined to the declared ones
+        CancelPending = Pending,
+        CancelInProgress = Canceling,
+        AlreadyCanceled = Canceled,
+        AlreadyCompleted = Unavailable,
     }
 }

@@ -9,5 +9,10 @@ namespace ProFit.Framework.Communications
         Requested,
         Canceling,
         Canceled,
+
+        // 042 StartFittingStateMachine: the state machine's cancel states joined to the declared ones
+        CancelRequested = Requested,
+        UserCanceled = Canceled,
+        CanceledByUser = Canceled,
     }
 }

@@ -34,5 +34,9 @@ namespace ProFit.Framework.Communications
 
         // Hearing aid was removed. Initialization may or may not ever have been done.
         Removed,
+
+        // 042 StartFittingStateMachine: a completed start is a success; the failure that restarts the fitting with the sides swapped is the wrong session side
+        Success = Completed,
+        InitializationFailed = IncorrectSessionSide,
     }
 }

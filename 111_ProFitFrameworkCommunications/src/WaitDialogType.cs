@@ -11,5 +11,9 @@ namespace ProFit.Framework.Communications
 
         // 042 Commands/Directors: names the commands and directors use
         ProgrammerTest = 3,
+
+        // 042 StartFittingStateMachine: the wait dialogs of the start-fitting states (next numbers)
+        ProgrammingDevice = 4,
+        ReadingAid = 5,
     }
 }

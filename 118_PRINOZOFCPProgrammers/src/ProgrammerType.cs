@@ -37,6 +37,12 @@ namespace PRINOZO.FCP.Programmers
             this == Bluegiga || this == Nordic || this == NoahlinkWireless || this == NoahlinkWireless2 ||
             this == ZenvaTec || this == WindowsBluetooth;
 
+        /// <summary>
+        /// Whether programmers of this type reach their devices over a cable.
+        /// </summary>
+        public bool IsWiredProgrammer() =>
+            this == HiPro || this == HiPro2 || this == Speedport || this == NoahlinkWired || this == VirtualWired;
+
         public bool Equals(ProgrammerType other) => other is not null && string.Equals(Name, other.Name, StringComparison.Ordinal);
 
         public override bool Equals(object obj) => Equals(obj as ProgrammerType);

@@ -28,5 +28,8 @@ namespace ProFit.Controls.CustomMessageCore
 
         // 042 Commands/Directors: names the commands and directors use
         Battery_20 = 9,
+
+        // 042 StartFittingStateMachine: the fitting icon of the acoustic-option prompt (next number)
+        FittingIcon = 14,
     }
 }

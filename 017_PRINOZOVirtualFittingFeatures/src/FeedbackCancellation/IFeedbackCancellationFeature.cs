@@ -29,6 +29,9 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		// 096 Reports: the reports' spellings of the states above
 		Completed = Complete,
 		InitializationFailed = Failed,
+
+		// 042 StartFittingStateMachine: a successful initialization is the declared Initialized
+		InitializationSuccessful = Initialized,
 	}
 
 	/// <summary>

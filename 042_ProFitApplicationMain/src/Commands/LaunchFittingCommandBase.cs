@@ -219,7 +219,7 @@ namespace ProFit.Application.Main.Commands
                 selectedAids.SupportedSide == FittingSide.Binaural)
             {
                 bool firmwareIsOldPair =
-                    selectedAids.All(aid => aid.FirmwareInformation.FirmwareVersion.FirmwarePlatform < AomMessaging.DeviceFirmwareVersion.FirmwarePlatforms.OldPair);
+                    selectedAids.All(aid => aid.FirmwareInformation.FirmwareVersion.FirmwarePlatform < PRINOZO.Common.Definition.FirmwareStructures.FirmwarePlatform.OldPair);
                 bool aidsIncludeRemoteControl = selectedAids.Any(aid => aid.CrosType == CrosDeviceType.RemoteTransmitter);
                 bool aidsAreUnpaired = selectedAids.All(aid => aid.PairId == null);
                 // Two aids with different pair ids, including one paired and one unpaired, count

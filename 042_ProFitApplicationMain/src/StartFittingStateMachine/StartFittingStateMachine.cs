@@ -169,7 +169,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine
             this.SourceSessionData = selectedSession?.Fittings.Convert<ISavedSessionHearingAidData>(
                 fitting =>
             {
-                fitting.Fetch(false);
+                fitting.Fetch();
                 // The null-forgiving operator only silences the compiler; a fitting whose data is
                 // not an IFittingStateSerializer makes the next line throw from the constructor.
                 var data = (fitting.Data as IFittingStateSerializer)!;

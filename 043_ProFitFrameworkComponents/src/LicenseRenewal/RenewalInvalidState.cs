@@ -17,5 +17,12 @@ namespace ProFit.Framework.Components.LicenseRenewal
         BadAccountNumber = AccountDoesNotMatch,
         ExpiredRenewalCode = Expired,
         MissingAccountNumber = 5,
+
+        // 042 Dialogs/UserPreferences: the information tab's names (Unknown is its success state, Valid; a too-long term takes the next number and never passes)
+        Unknown = Valid,
+        RenewalCodeInvalid = InvalidCode,
+        AccountNumberInvalid = AccountDoesNotMatch,
+        TrialPeriodEnded = Expired,
+        ExpirationDateCannotBeMoreThanTwoYears = 6,
     }
 }

@@ -18,6 +18,11 @@ namespace Gallavia.NetworkScanner
 		void onStart(IPAddress ipFrom, IPAddress ipTo);
 		void onStart(IPAddress ipFrom, IPAddress ipTo, string filter);
 
+		/// <summary>
+		/// Asks a running scan to start no further probes; onDone still fires once the started ones end.
+		/// </summary>
+		void cancelScan();
+
 		List<IEquipment> getServerList();
 		List<IService> getFilters();
 

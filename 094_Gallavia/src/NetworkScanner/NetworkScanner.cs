@@ -34,6 +34,7 @@ namespace Gallavia.NetworkScanner
         private List<IEquipment> _myGallaviaServers = new List<IEquipment>();
         private readonly object _serverLock = new object();
         private string _Filter;
+        private volatile bool _cancelRequested;
 
         // the Service descriptions for the services we are looking for
         private List<IService> GALLAVIAFILTERS = new List<IService>{
@@ -53,6 +54,7 @@ namespace Gallavia.NetworkScanner
         public void onStart(IPAddress ipFrom, IPAddress ipTo, string servicefilter)
         {
 
+            _cancelRequested = false;
             string[] ipStartOctaves = ipFrom.ToString().Split('.');
             string[] ipEndOctaves = ipTo.ToString().Split('.');
 
@@ -67,6 +69,10 @@ namespace Gallavia.NetworkScanner
                     {
                         for (int iiii = int.Parse(ipStartOctaves[3]); iiii <= int.Parse(ipEndOctaves[3]); iiii++)
                         {
+                            if (_cancelRequested)
+                            {
+                                continue;
+                            }
                             // A new string is made in each pass, so every lambda captures its own
                             // address.
                             string _address = i.ToString() + "." + ii.ToString() + "." + iii.ToString() + "." + iiii.ToString();
@@ -87,6 +93,11 @@ namespace Gallavia.NetworkScanner
                 thr.Join();
             }
             ScanCompleted();
+        }
+
+        public void cancelScan()
+        {
+            _cancelRequested = true;
         }
 
         public void onStart(IPAddress ipFrom, IPAddress ipTo)

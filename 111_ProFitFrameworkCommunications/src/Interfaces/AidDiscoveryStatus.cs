@@ -28,4 +28,8 @@ public enum AidDiscoveryStatus
     NotFound = 7,
     FittedOrFittable = 8,
     FullyPaired = 9,
+
+    // 042 StartFittingStateMachine: the remote discovery failures the state names (next numbers)
+    RicVersionUnsupported = 10,
+    TestMode = 11,
 }

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.Common.ComponentFramework.Data;
 using System.Linq;
 using System.Windows;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
@@ -52,7 +53,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
                 // use flag for new session or simulation, use fitting progress otherwise to determine if this flow needs to be executed
                 if ((isNewSessionFitting ? appliedBestFit : StateMachine.StartFittingAids[side].FittingProgress == FittingProgress.NotStarted | appliedBestFit)
-                    && configuration.CrosDeviceType != CrosDeviceType.NONE
+                    && configuration.CrosDeviceType != CrosDeviceType.None
                     && !isBestFitApplied)
                 {
                     CommUI.ApplyInitialBestFit(side, !isNewSessionFitting, binauralGuidForInitialFit);

@@ -119,7 +119,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
          // Live fitting must be exited and each device state machine must reach Finished before
          // the new fitting is scheduled.
          await Task.WhenAll(
-           this.StateMachine.ActiveDeviceModels.Select(dm => dm.ExitLiveFittingAsync(isAbortFitting: false, isRestartFitting: true, isPreFitAbort: true))).ConfigureAwait(false);
+           this.StateMachine.ActiveDeviceModels.Select(dm => dm.ExitLiveFittingAsync())).ConfigureAwait(false);
          // Wait for fit side state machines to reach the Finished states.
          CommunicationsManager.ProgrammerStateMachine.DeviceStateMachines.ForEach(sm => sm?.WaitForFinished());
 

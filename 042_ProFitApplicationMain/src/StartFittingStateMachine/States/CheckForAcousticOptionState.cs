@@ -197,7 +197,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                         // Keeping this method call for the Audibility check.
                         deviceModel.MarketedHearingAidController?.HearingAidController
                             .GetComponent<PRINOZO.VirtualFitting.Services.AcousticOptionsSelection.IAcousticOptionRecommendationService>()
-                            ?.SetAcousticOptionsToRecommendations(restoreToRecMode: false, applyHearingAidAndProximityMap: false);
+                            ?.SetAcousticOptionsToRecommendations();
                     }
                     else if (shellCode == ShellCode.Code105)
                     {

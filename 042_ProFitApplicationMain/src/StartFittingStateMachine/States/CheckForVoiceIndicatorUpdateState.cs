@@ -45,7 +45,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
                                 if (hasPendingValues)
                                 {
-                                    var task = new TaskWriteChanges(deviceModel.Side);
+                                    var task = new TaskWriteChanges(deviceModel.Side, false);
                                     await CommunicationsManager.TaskRunner.ExecuteTaskAsync(task).ConfigureAwait(false);
                                 }
 

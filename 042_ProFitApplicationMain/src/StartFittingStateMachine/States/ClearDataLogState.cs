@@ -41,7 +41,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                     // The read goes to the active device's firmware. If that control has gone away
                     // mid-read, the filter below turns the resulting null reference into a
                     // communications error for that side.
-                    var dataLogClearedTime = this.StateMachine.ActiveDeviceModels[side].FirmwareControl.GetComponent<IDigitalParameterAccess>().ReadValue(Mda.DataLogClearedTime, true, true);
+                    var dataLogClearedTime = this.StateMachine.ActiveDeviceModels[side].FirmwareControl.GetComponent<IDigitalParameterAccess>().ReadValue<DateTime>(Mda.DataLogClearedTime, true, true);
 
                     // Any cleared time before 1 January 2001 is treated as never cleared, so the
                     // log is wiped.

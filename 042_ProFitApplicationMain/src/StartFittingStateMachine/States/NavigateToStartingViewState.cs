@@ -47,7 +47,7 @@ public class NavigateToStartingViewState : StartFittingStateBase
         // state; the 2000 ms delay leaves time for the dialog to open before moving on.
         if (targetViewType.IsDialog())
         {
-            App.Current.Dispatcher.BeginInvoke(() => AppController.Instance.NavigateToFitting(targetViewType));
+            System.Windows.Application.Current.Dispatcher.BeginInvoke(() => AppController.Instance.NavigateToFitting(targetViewType));
             await Task.Delay(2000).ConfigureAwait(false);
         }
         else

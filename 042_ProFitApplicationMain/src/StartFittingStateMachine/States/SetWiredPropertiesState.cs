@@ -80,7 +80,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                 {
                     // The device name can only take valid characters, so it is compared against
                     // the cleaned name, not the raw patient name.
-                    string expectedDeviceName = patientName.ToValidDeviceName(silentWarnings: false); // Discard any non printable characters
+                    string expectedDeviceName = patientName.ToValidDeviceName(); // Discard any non printable characters
 
                     string actualDeviceName = currentParameterValues[deviceNameParam].ToString()!;
                     string actualPatientName = currentParameterValues[Mda.PatientName].ToString()!;

@@ -44,7 +44,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
         /// <summary>
         /// Logger instance.
         /// </summary>
-        protected Logger Log { get; }
+        protected PRINOZO.Common.Logging.Logger Log { get; }
 
         /// <summary>
         /// Builds new state.
@@ -55,7 +55,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
             // Throws ArgumentNullException for a null state machine, so every state can use
             // StateMachine without null checks.
             StateMachine = stateMachine.ThrowIfNull(nameof(stateMachine));
-            Log = Logger.Common();
+            Log = PRINOZO.Common.Logging.Logger.Common();
         }
 
         /// <summary>

@@ -348,13 +348,13 @@ public class AutoRealEarTabViewModel : TabViewModelBase, IDataErrorInfo
 	{
 		// Scanner callbacks can run on another thread, but Verifits is bound to the UI, so items
 		// are built and added through the dispatcher.
-		_ = _beginInvoke.InvokeNow(() =>
+		_beginInvoke.InvokeNow(() =>
 		{
 			var verifit = new Verifit
 			{
 				Model = equipment.model.label,
 				SerialNumber = equipment.serial,
-				IPAddress = equipment.host.ToString(),
+				IPAddress = equipment.ipaddress.ToString(),
 				IPPort = equipment.service.port.ToString(CultureInfo.InvariantCulture),
 				Enabled = equipment.service.enabled ? UITranslator.GetString(ProFitStringEnums.ProFitStringKeys._1723213) : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys._1727150)
 			};

@@ -7,6 +7,7 @@ using ProFit.Controls.CustomMessageCore;
 using ProFitStringEnums;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;

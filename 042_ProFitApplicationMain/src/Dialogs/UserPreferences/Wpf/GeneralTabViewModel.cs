@@ -150,7 +150,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
 
             // Pending preference updates are committed together after every facade assignment, so
             // this must stay after them.
-            UserPreferencesManagerProxy.Manager.CommitPendingUpdates(updateWholeHearingAid: false);
+            UserPreferencesManagerProxy.Manager.CommitPendingUpdates(false);
 
             // Checks the facade value, not the boxes, so it reflects what was just stored.
             if (string.IsNullOrEmpty(_generalTabFacade.HearingAidLockCode))
@@ -203,7 +203,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             get
             {
                 return
-                    GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(
+                    UIConfigurationManager.SupportsUIConfigurationFeature(
                         UIConfigurationFeature.SupportHAReWritableLockCode);
             }
         }

@@ -212,7 +212,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
         {
             get
             {
-                return string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Info_UserPreferences_KeepUpToDate), UpdaterConfiguration.UpdaterName);
+                return string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Info_UserPreferences_KeepUpToDate), ProFit.Framework.Configuration.UpdaterConfiguration.UpdaterName);
             }
         }
 

@@ -67,7 +67,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             {
                 return OnPersonalLogo;
             }
-            else if (reportChoice == ReportHeaderOptions.Text)
+            else if (reportChoice == ReportHeaderOptions.UseText)
             {
               return OnTextLogo;
             }
@@ -92,7 +92,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
                 }
                 else
                 {
-                    return ReportHeaderOptions.Text;
+                    return ReportHeaderOptions.UseText;
                 }
             }
 

@@ -341,7 +341,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
                     isOK = false;
                 }
             }
-            else if (ReportHeaderSelectedOption == ReportHeaderOptions.Text)
+            else if (ReportHeaderSelectedOption == ReportHeaderOptions.UseText)
             {
                 // The four trimmed lines are joined, so the result is empty only when every line
                 // is blank. A null line would throw here.

@@ -54,6 +54,15 @@ namespace Zenrovio.Shared.Framework.MVVM
             return SetProperty(ref storage, value, GetPropertyName(property));
         }
 
+        /// <summary>
+        /// The form that names the property by a lambda over the view model, such as m => m.IsDirty,
+        /// called from the property's setter: the setter's name is the property's.
+        /// </summary>
+        protected bool SetProperty<T, TModel>(ref T storage, T value, ExpressionEvaluator<TModel> property, [CallerMemberName] string propertyName = null)
+        {
+            return SetProperty(ref storage, value, propertyName);
+        }
+
         protected void OnPropertyChanged<T>(Expression<Func<T>> property)
         {
             OnPropertyChanged(GetPropertyName(property));
