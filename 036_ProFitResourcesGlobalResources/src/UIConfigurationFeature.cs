@@ -100,6 +100,9 @@ namespace ProFit.Resources.GlobalResources
         Updating = ProFitUpdater,
 
         // members the application main part (042) uses
-        RenewalDate = 59
+        RenewalDate = 59,
+        // 042 Dialogs/UserPreferences: the features the general and information tabs ask for (next numbers)
+        SupportHAReWritableLockCode = 60,
+        UpdaterSupported = 61,
     }
 }

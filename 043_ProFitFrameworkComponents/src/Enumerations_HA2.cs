@@ -68,6 +68,8 @@ namespace ProFit.Framework.Components
         View_TOOLS_Menu = MenuTools,
         // 096 SelfCheck: the patient tools' block while a self check runs (next free bit)
         FittingPatientTools = 0x20000000,
+        // 042 StartFittingStateMachine: the block of the session's load events (next free bit)
+        SessionLoadEvents = 0x40000000,
     }
 
     public enum FittingSessionType

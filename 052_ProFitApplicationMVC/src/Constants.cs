@@ -683,7 +683,18 @@ namespace ProFit.Application.MVC
         SwapFitView = 142,
         TinnitusWizardView = 143,
         UserControls = 144,
-        WirelessAccessoriesView = 145
+        WirelessAccessoriesView = 145,
+        // 042 StartFittingStateMachine: the views the start-fitting states open (another version's names joined to the declared ones; the rest take the next numbers)
+        AidSettingsConflictResolutionMessage = WirelessSettingConflictResolution,
+        VoiceIndicatorsConflictResolutionMessage = IndicatorConflictResolution,
+        Component_RevertComponents = FittingFormulaConflictResolution,
+        AcousticOptions_Container = AcousticOptionsInitial,
+        Component_Adjust_FindYourHearingAidResults = AcousticOptionsDueToIncompleteReceiverChange,
+        CheckForReceiverChange = AcousticOptionsWithRID_StartingFitting,
+        Patient = Default,
+        ChargerVerify = 146,
+        CustomVoice = 147,
+        FriendlyUSB = 148,
     }
 
     /// <summary>

@@ -54,5 +54,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         TestStim = 27,
         // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model (next number)
         ContinuousSweep = 28,
+        // 042 Dialogs/UserPreferences: the target tab's white noise is the declared Noise
+        WhiteNoise = Noise,
     }
 }

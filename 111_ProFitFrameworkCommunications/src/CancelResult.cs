@@ -11,6 +11,11 @@ namespace ProFit.Framework.Communications
         Unavailable,
 
         // members the application main part (042) uses
-        Failed = 4
+        Failed = 4,
+        // 042 StartFittingStateMachine: the cancel answers of the state machine joined to the declared ones
+        CancelPending = Pending,
+        CancelInProgress = Canceling,
+        AlreadyCanceled = Canceled,
+        AlreadyCompleted = Unavailable,
     }
 }

@@ -64,6 +64,30 @@ namespace ProFit.Framework.Communications
         // members the application main part (042) uses
         Binaural = 20,
         BinauralCros = 21,
-        ClientConnect = 22
+        ClientConnect = 22,
+        // 042 StartFittingStateMachine: the start-fitting states' types (another version's names; a live fitting is the regular one, the rest take the next numbers)
+        LiveFitting = Normal,
+        Reset = ResetToFactorySettings,
+        NewSession = 23,
+        Simulation = 24,
+        Diagnostics = 25,
+        Resistive = 26,
+        ContinueSession = 27,
+        ChargerVerify = 28,
+        CustomVoice = 29,
+        DeviceUpdate = 30,
+        VirtualFitting = 31,
+        ApplySession = 32,
+        VirtualFittingPlus = 33,
+        DemoFitting = 34,
+        RIEchoService = 35,
+        SupportMode = 36,
+        SupportModeStandalone = 37,
+        Remake = 38,
+        NewFit = 39,
+        OnPremiseLiveSession = 40,
+        RemoteLiveSession = 41,
+        RemoteNonLiveWorkSession = 42,
+        None = 43,
     }
 }

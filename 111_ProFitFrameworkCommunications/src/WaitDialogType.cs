@@ -16,6 +16,9 @@ namespace ProFit.Framework.Communications
         AidRecovery = 4,
         Discovery = 5,
         Download = 6,
-        None = 7
+        None = 7,
+        // 042 StartFittingStateMachine: the wait dialogs of the start-fitting states (next numbers)
+        ProgrammingDevice = 8,
+        ReadingAid = 9,
     }
 }

@@ -33,6 +33,9 @@ namespace ProFit.Controls.CustomMessageCore
         Caution = 15,
         HearingAidMicrophone = 16,
         Info = 17,
-        Pediatric = 18
+        Pediatric = 18,
+
+        // 042 StartFittingStateMachine: the fitting icon of the acoustic-option prompt (next number)
+        FittingIcon = 19,
     }
 }
