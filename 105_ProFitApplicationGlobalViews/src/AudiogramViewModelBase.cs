@@ -435,5 +435,47 @@ namespace ProFit.Application.GlobalViews
 
             return true;
         }
+
+        private DelegateCommand _okCommand;
+        private DelegateCommand _cancelCommand;
+
+        /// <summary>
+        /// OK of the dialog that shows this view model: when PerformOkAction returns true, the
+        /// window whose data context this is closes with DialogResult true.
+        /// </summary>
+        public DelegateCommand OkCommand => _okCommand ??= new DelegateCommand(
+            _ => { if (PerformOkAction()) CloseDialog(true); }, _ => CanPerformOkAction());
+
+        /// <summary>
+        /// Cancel of the dialog that shows this view model: when PerformCancelAction returns true,
+        /// the window closes with DialogResult false.
+        /// </summary>
+        public DelegateCommand CancelCommand => _cancelCommand ??= new DelegateCommand(
+            _ => { if (PerformCancelAction()) CloseDialog(false); });
+
+        protected virtual bool CanPerformOkAction()
+        {
+            return true;
+        }
+
+        protected virtual bool PerformOkAction()
+        {
+            return true;
+        }
+
+        protected virtual bool PerformCancelAction()
+        {
+            return true;
+        }
+
+        private void CloseDialog(bool dialogResult)
+        {
+            var window = System.Windows.Application.Current?.Windows.OfType<System.Windows.Window>()
+                .FirstOrDefault(w => w.DataContext == this);
+            if (window != null)
+            {
+                ProFit.Application.GlobalViews.AudiogramEditor.AudiogramDialogCloser.SetDialogResult(window, dialogResult);
+            }
+        }
     }
 }

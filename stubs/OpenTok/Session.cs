@@ -17,8 +17,8 @@ namespace OpenTok
         void DispatchEvent<T>(object sender, EventHandler<T> handler, T args) where T : EventArgs;
     }
 
-    /// <summary>The SDK's context: the dispatcher its sessions raise their events through.</summary>
-    public class Context
+    /// <summary>The SDK's context: the dispatcher its sessions raise their events through; disposing it disposes that.</summary>
+    public class Context : IDisposable
     {
         public Context(IDispatcher dispatcher)
         {
@@ -26,6 +26,11 @@ namespace OpenTok
         }
 
         public IDispatcher Dispatcher { get; }
+
+        public void Dispose()
+        {
+            Dispatcher.Dispose();
+        }
     }
 
     /// <summary>One client's connection to a session.</summary>
@@ -60,6 +65,10 @@ namespace OpenTok
         public string Id { get; }
 
         public Connection Connection { get; }
+
+        public bool HasAudio { get; internal set; }
+
+        public bool HasVideo { get; internal set; }
     }
 
     /// <summary>The local audio and video a session publishes.</summary>

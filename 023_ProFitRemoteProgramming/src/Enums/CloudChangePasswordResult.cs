@@ -6,6 +6,10 @@ namespace ProFit.RemoteProgramming.Enums
         InvalidCredentials,
         NewPasswordNotSecure,
         NewPasswordRecentlyUsed,
-        UnexpectedError
+        UnexpectedError,
+
+        // 105 (cloud change-password form): results its messages name that the service does not give
+        IncorrectPasswordWithCount,
+        LockedOut
     }
 }

@@ -28,5 +28,20 @@ namespace ProFit.RemoteProgramming.Enums
 
         // 078: a successful sign-in under the remote-fitting start's name
         Succeeded = CloudUserLogInAttemptSuccessful,
+
+        // 105 (cloud sign-in form): results its messages and popups name that the service does not give
+        CzoneLoginNotAllowed,
+        EmailNotFound,
+        InvalidPassword,
+        InvalidCustomerId,
+        EulaHasExpired,
+        HimsaEmailNotVerified,
+        HimsaNoLinkedAccount,
+        HasMultipleOwners,
+        InvalidLogin,
+        IsNotInCountry,
+        IsArchived,
+        IsDisabledOrArchived,
+        IsDisabled,
     }
 }

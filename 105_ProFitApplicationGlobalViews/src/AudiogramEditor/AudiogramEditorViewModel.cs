@@ -3,6 +3,7 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
     using ProFit.Application.FittingLogicCore;
     using ProFit.Application.FittingViews.Reports.Header;
     using ProFit.Application.GlobalViews.AudiogramEditor.Accordion;
+    using ProFit.Application.Main.Directors.Wpf;
     using ProFit.Framework.Components;
     using ProFit.OfficeSystem;
     using ProFit.OfficeSystem.Interface;
@@ -78,7 +79,7 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
         /// <param name="displaySidebar">Flag to display the sidebar.</param>
         public AudiogramEditorViewModel(string clientName = null, string clientBirthdate = null, string audiogramDate = null, bool displaySidebar = false)
         {
-            this.ReportViewModel = new ReportHeaderViewModel(new AudiogramReportHeaderDataProvider()) { Title = UITranslator.GetString(ProFitStringKeys.IDS_TINNITUS_WIZARD_REPORT_HEADER_TITLE) };
+            this.ReportViewModel = new ReportHeaderViewModel(new AudiogramReportHeaderDataProvider(DateTime.Today)) { Title = UITranslator.GetString(ProFitStringKeys.IDS_TINNITUS_WIZARD_REPORT_HEADER_TITLE) };
 
             // The six curves must exist before anything below runs, because the HasXData and
             // average getters read their point collections without null checks.

@@ -80,6 +80,14 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
         }
 
         /// <summary>
+        /// A new point with the same values and no subscribers.
+        /// </summary>
+        public AudiogramPoint Clone()
+        {
+            return new AudiogramPoint { Frequency = Frequency, Level = Level, IsMasked = IsMasked, IsNoResponse = IsNoResponse };
+        }
+
+        /// <summary>
         /// Lets an editor that put back a rejected entry refresh the bindings on Level.
         /// </summary>
         public void RaiseLevelChanged()

@@ -1,5 +1,5 @@
 using PRINOZO.Common.Extensions.System;
-using OpenTok.VideoCapturer;
+using static OpenTok.VideoCapturer;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.Application.GlobalViews.VideoChat

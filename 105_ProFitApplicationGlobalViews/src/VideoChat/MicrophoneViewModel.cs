@@ -1,5 +1,5 @@
 using ProFit.Application.GlobalViews.VideoChat;
-using OpenTok.AudioDevice;
+using static OpenTok.AudioDevice;
 using Zenrovio.Shared.Framework.MVVM;
 using PRINOZO.Common.Extensions.System;
 

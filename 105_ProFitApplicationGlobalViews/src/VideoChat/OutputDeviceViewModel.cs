@@ -1,5 +1,5 @@
 using PRINOZO.Common.Extensions.System;
-using OpenTok.AudioDevice;
+using static OpenTok.AudioDevice;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.Application.GlobalViews.VideoChat

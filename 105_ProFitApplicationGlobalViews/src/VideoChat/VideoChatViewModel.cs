@@ -11,7 +11,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using PRINOZO.Common.Extensions.System;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
-using DialogResult = Zenrovio.Shared.Controls.WPF.DialogResult;
+using DialogResult = Shared.Framework.MVVM.DialogResult;
 using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 using OpenTok;
 using static OpenTok.AudioDevice;
@@ -89,7 +89,7 @@ public class VideoChatViewModel : BaseNotifyPropertyChanged, IDisposable
             {
                 EndSessionCommandExecuted?.Invoke(this, EventArgs.Empty);
             },
-            _ => RemoteSessionStatus is not (CloudRemoteSessionStatus.NotStarted or CloudRemoteSessionStatus.CreatingSession) && !getIsEndActiveSessionBlocked.Invoke());
+            _ => RemoteSessionStatus is not (CloudRemoteSessionStatus.Inactive or CloudRemoteSessionStatus.Initiated) && !getIsEndActiveSessionBlocked.Invoke());
 
         // The publisher does not exist yet at this point, so this only sets the flag. Blur is
         // applied once the publisher is built.
@@ -730,7 +730,7 @@ public class VideoChatViewModel : BaseNotifyPropertyChanged, IDisposable
             {
                 RemoteProgrammingHelper.LogInfo(Invariant($"Using camera device for audiologist video - {SelectedCamera.DisplayName}"));
                 // The capturer is created at high resolution and 30 frames per second.
-                return SelectedCamera.VideoDevice.CreateVideoCapturer(VideoCapturer.Resolution.High, VideoCapturer.FrameRate.FPS30);
+                return SelectedCamera.VideoDevice.CreateVideoCapturer(VideoCapturer.Resolution.High, VideoCapturer.FrameRate.Fps30);
             }
             else
             {

@@ -235,12 +235,12 @@ namespace ProFit.Application.GlobalViews.Cloud.ChangePassword
 
                 switch (cloudChangePasswordResult)
                 {
-                    case CloudChangePasswordResult.Success:
+                    case CloudChangePasswordResult.PasswordChangeAttemptSuccessful:
                         {
                             this.IsPasswordChangedSuccessfully = true;
                             break;
                         }
-                    case CloudChangePasswordResult.IncorrectPassword:
+                    case CloudChangePasswordResult.InvalidCredentials:
                         {
                             this.ServerErrorMessage =
                                 UITranslator.GetString(ProFitStringKeys.IDS_INCORRECT_CREDENTIALS);
@@ -264,7 +264,7 @@ namespace ProFit.Application.GlobalViews.Cloud.ChangePassword
                             break;
                         }
                     // Any result value not listed here is also reported as an unexpected error.
-                    case CloudChangePasswordResult.AnUnexpectedError:
+                    case CloudChangePasswordResult.UnexpectedError:
                     default:
                         {
                             this.ServerErrorMessage =

@@ -22,7 +22,7 @@ namespace ProFit.Application.GlobalViews.Cloud.Common
         /// <summary>
         /// Shows the patient id instead of the name when that UI feature is turned on.
         /// </summary>
-        public string PatientDisplayName => !UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.ShowPatientIdInsteadOfName) ? OfficeSystemInstance.CurrentClient.FullName : OfficeSystemInstance.CurrentClient.IdString;
+        public string PatientDisplayName => !UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.PatientDisplayShowsPatientIDInsteadOfName) ? OfficeSystemInstance.CurrentClient.FullName : OfficeSystemInstance.CurrentClient.IdString;
 
         protected override void SetActive()
         {

@@ -20,9 +20,9 @@ public abstract class CloudPatientInvitationStatusToObjectConverter<T> : System.
         {
             switch (status)
             {
-                case CloudPatientInvitationStatus.ActiveInvitation:
+                case CloudPatientInvitationStatus.Active:
                     return ActiveValue;
-                case CloudPatientInvitationStatus.ExpiredInvitation:
+                case CloudPatientInvitationStatus.Expired:
                     return ExpiredValue;
                 default:
                     // Any status other than active or expired throws, so a new status value has to

@@ -14,7 +14,7 @@ namespace ProFit.Application.GlobalViews.Cloud.PatientInvitationStatus
 	/// </summary>
 	public class CloudPatientInvitationStatusViewModel : BaseCloudViewModel<ICloudPatientInvitationStatusModel>
 	{
-        public CloudPatientInvitationStatusViewModel(ICloudPatientInvitationStatusModel model) : base(model)
+        public CloudPatientInvitationStatusViewModel(ICloudPatientInvitationStatusModel model) : base(model, null)
         {
             ResendInvitationCommand = new DelegateCommand(ExecuteResendInvitation);
         }

@@ -260,7 +260,7 @@ namespace ProFit.Application.GlobalViews.Cloud.SignIn
                     {
                         // No error text is set here; the change-password dialog shows the message
                         // instead.
-                        case CloudSignInResult.PasswordMustBeChanged:
+                        case CloudSignInResult.PasswordChangeRequired:
                             initialErrorMessageForChangePassword = UITranslator.GetString(ProFitStringKeys.CloudChangePassword_PasswordMustBeChanged_ErrorMessage);
                             break;
                         
@@ -303,7 +303,7 @@ namespace ProFit.Application.GlobalViews.Cloud.SignIn
                             SetErrorMessage(ProFitStringKeys.CloudSignIn_HimsaNoLinkedAccount_Message);
                             break;
 
-                        case CloudSignInResult.IsSuccessful:
+                        case CloudSignInResult.CloudUserLogInAttemptSuccessful:
                             ErrorMessage = string.Empty;
                             // On success the password is cleared and the length reset, which
                             // disables the command again until a new password is typed.
@@ -358,7 +358,7 @@ namespace ProFit.Application.GlobalViews.Cloud.SignIn
 
                     switch (signInResult)
                     {
-                        case CloudSignInResult.IsSuccessful:
+                        case CloudSignInResult.CloudUserLogInAttemptSuccessful:
                             ErrorMessage = string.Empty;
                             break;
 
