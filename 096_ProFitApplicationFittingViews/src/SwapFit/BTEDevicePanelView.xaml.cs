@@ -5,7 +5,6 @@ using ProFit.Framework.Undo;
 using System.Windows.Media.Animation;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;
-using ProFit.Framework.Preferences.UserPreferences.Interfaces;
 
 using PRINOZO.Fitting.Services;
 

@@ -7,7 +7,6 @@ using System.Windows.Media.Animation;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 
-using ProFit.Framework.Preferences.UserPreferences.Interfaces;
 
 using PRINOZO.Fitting.Services;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.FittingViews.AcousticOptions;
-using ProFit.Application.FittingViews.FittingGoal;
 using ProFit.Application.FittingViews.Indicators;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Communications.Interfaces;

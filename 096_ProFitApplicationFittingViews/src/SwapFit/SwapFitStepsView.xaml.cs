@@ -4,7 +4,6 @@ using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FeatureCommandParameters;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingViews.AcousticOptions;
-using ProFit.Application.FittingViews.Managers;
 using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Components;
 
