@@ -77,14 +77,14 @@ public static class FeatureUtils
         return vha?.GetComponent<IMusicFeature>() is not null;
     }
 
-    public static bool IsCrosDevice(IVirtualHearingAid? vha)
+    public static bool IsCrosDevice(this IVirtualHearingAid? vha)
     {
         // SupportsCros returns false for null, so the short-circuit keeps vha from being
         // dereferenced when null.
         return SupportsCros(vha) && vha.HearingAidConfiguration.CrosDeviceType != CrosDeviceType.None;
     }
 
-    public static bool SupportsCros(IVirtualHearingAid? vha)
+    public static bool SupportsCros(this IVirtualHearingAid? vha)
     {
         if (vha is null)
             return false;

@@ -246,6 +246,9 @@ namespace ProFit.Application.MVC
 
         // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
         SpeechMappingButton = 136,
+
+        // 096 AcousticOptions: the receiver is changed in the acoustic options screen
+        ReceiverChange = AcousticOptions,
     }
 
     /// <summary>

@@ -236,6 +236,8 @@ public enum FittingInstrumentSource
     External = 8,
     OTC = 9,
 
+    // 096 HearingAidLockCode: the physically connected aid
+    Device = Live,
 }
 
 /// <summary>
@@ -393,6 +395,10 @@ public enum FeatureCommandCompletedStatus
 
     // 065: its spelling
     Successful = SuccessfullyCompleted,
+
+    // 096 SwapFit: an aborted command is a canceled one; an abort outside the transfer's action state takes the next number
+    Aborted = Canceled,
+    AbortedWhileTransferIsNotInActionState = 5,
 }
 
 /// <summary>

@@ -75,5 +75,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
         DIRECT = 29,
+
+        // 096 Cros: the side a CROS device reports itself on; next after the highest
+        Right = 30,
+        Left = 31,
     }
 }

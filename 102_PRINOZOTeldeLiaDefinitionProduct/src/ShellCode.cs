@@ -68,5 +68,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         // 096 Reports: shells the fitting and data log reports name, no file numbers them
         Fusion20_ITE_2_0 = 228,
         BTELeft = 229,
+
+        // 096 SwapFit: the stock custom shell the swap fit singles out; next after the highest
+        AetherS = 230,
     }
 }

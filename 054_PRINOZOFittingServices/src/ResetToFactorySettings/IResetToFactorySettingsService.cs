@@ -26,6 +26,12 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings
         FinalProgrammingInstrument,
         RestoringSavedSettings,
         ResetToFactorySettingsComplete,
+
+        // 096 ResetToFactorySettings: the view's names for the service's four stages, in their order
+        SendingResetToFactorySettingCommand = RebrandingDevice,
+        SuccessResetPacket = FinalProgrammingInstrument,
+        Resetting = RestoringSavedSettings,
+        Reset = ResetToFactorySettingsComplete,
     }
 
     public interface IResetToFactorySettingsService

@@ -48,7 +48,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			_receiverChangeSideManagers = Instruments.Convert((fi) => fi.ReceiverChangeSideManager);
 			_fittingFeatureSupportService = fittingFeatureSupportService;
             _measureAcousticOptionEventAdapter = _acousticOptionsSideManagers.ManageEventPair((aosm, h) => aosm.MeasuredAcousticOptionApplied += h, (aosm, h) => aosm.MeasuredAcousticOptionApplied -= h);
-            _acousticOptionsChangedEventAdapter = _acousticOptionsSideManagers.ManageEventPair((aosm, h) => aosm.SelectedAcousticOptionChanged += h, (aosm, h) => aosm.SelectedAcousticOptionChanged -= h);
+            _acousticOptionsChangedEventAdapter = _acousticOptionsSideManagers.ManageEventPair<AcousticOptionsSideManager, AcousticOptionChangedArgs>((aosm, h) => aosm.SelectedAcousticOptionChanged += h, (aosm, h) => aosm.SelectedAcousticOptionChanged -= h);
 			_ridPollingOccurredEventAdapter = _receiverChangeSideManagers.ManageEventPair((rcsm, h) => rcsm.RIDPollingHasOccurred += h, (rcsm, h) => rcsm.RIDPollingHasOccurred -= h);
         }
 

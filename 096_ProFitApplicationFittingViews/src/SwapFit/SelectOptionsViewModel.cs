@@ -100,10 +100,10 @@ namespace ProFit.Application.FittingViews.SwapFit
         {
             switch (_ngfi.VirtualHearingAid?.HearingAidConfiguration.ShellCode)
             {
-                case ShellCode.AetherRIC:
+                case ShellCode.RIC:
                     return new SwapFitRICAcousticOptionsPanelViewModel(context, this.SwapFitSide, _wizardData.SettingsData[SwapFitSide], GetDeviceType(_ngfi.VirtualHearingAid),
                                                                        _ngfi.ReceiverChangeSideManager, _ngfi.AcousticOptionSideManager);
-                case ShellCode.BTE34:
+                case ShellCode.BTE:
                     return new SwapFitBTEAcousticOptionsPanelViewModel(context, this.SwapFitSide, _wizardData.SettingsData[SwapFitSide], GetDeviceType(_ngfi.VirtualHearingAid));
 
                 case ShellCode.AetherS:
@@ -127,9 +127,9 @@ namespace ProFit.Application.FittingViews.SwapFit
 
             switch (hearingAid.HearingAidConfiguration.ShellCode)
             {
-                case ShellCode.BTE34:
+                case ShellCode.BTE:
                     return DeviceType.BTE;
-                case ShellCode.AetherRIC:
+                case ShellCode.RIC:
                     return DeviceType.RIC;
 
                 case ShellCode.AetherS:

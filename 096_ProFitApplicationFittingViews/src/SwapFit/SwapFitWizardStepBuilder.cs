@@ -125,7 +125,7 @@ namespace ProFit.Application.FittingViews.SwapFit
         }
 
         private bool IsFittingAidAStandardProduct(FittingSide side) => 
-            GetInstrument(side)?.VirtualHearingAid.HearingAidConfiguration.ProductType == ProductType.HearingProduct;
+            GetInstrument(side)?.VirtualHearingAid.HearingAidConfiguration.ProductType == ProductType.Standard;
 
         private bool IsFittingAidACrosTransmitter(FittingSide side) => 
             GetInstrument(side).VirtualHearingAid?.HearingAidConfiguration.CrosDeviceType == CrosDeviceType.Transmitter;
