@@ -96,7 +96,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 if (sideForThisOperation != FittingSide.Binaural)
                 {
                     using (var eventTransaction =
-                       _eventTransactionManager.CreateBinauralEventTransaction())
+                       _eventTransactionManager.CreateBinauralEventTransaction(null))
                     {
                         BasicLogManager.GetLogger(this.GetType()).Info($"Experience Level --> {position}".MakeSummaryString());
                         base.SetSelected(sideForThisOperation, position);

@@ -82,7 +82,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 }
                 else
                 {
-                    using (_eventTransactionManager.CreateBinauralEventTransaction(() => { return string.Empty; }))
+                    using (_eventTransactionManager.CreateBinauralEventTransaction(null))
                     {
                         BasicLogManager.GetLogger(this.GetType()).Info($"Experience Level --> {position}".MakeSummaryString());
                         base.SetSelected(filteredSide, position);

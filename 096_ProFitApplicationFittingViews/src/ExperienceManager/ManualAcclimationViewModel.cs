@@ -49,7 +49,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             // instead of a feature left over from a previous session.
             _gainAcclimationFeatures = new Pair<IGainAcclimationFeature>(null, null);
 
-            foreach (Side side in SupportedSide.GetSingleDormerex2SideIterator())
+            foreach (FittingSide side in SupportedSide.GetSingleDormerex2SideIterator())
             {
                 IGainAcclimationFeature feature = GetInstrument(side).VirtualHearingAid?.GetComponent<IGainAcclimationFeature>();
                 _gainAcclimationFeatures.SetValue(side, feature);
@@ -83,7 +83,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             // cleared.
             base.SetInactive();
 
-            foreach (Side side in SupportedSide.GetSingleDormerex2SideIterator())
+            foreach (FittingSide side in SupportedSide.GetSingleDormerex2SideIterator())
             {
                 _gainAcclimationFeatures[side] = null;
             }

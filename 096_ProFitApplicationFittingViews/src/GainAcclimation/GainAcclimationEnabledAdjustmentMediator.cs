@@ -38,7 +38,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                 // goes to the base directly.
                 if (actualSide != FittingSide.Binaural)
                 {
-                    using (_eventTransactionManager.CreateBinauralEventTransaction(() => string.Empty))
+                    using (_eventTransactionManager.CreateBinauralEventTransaction(null))
                     {
                         base.SetIsSelected(actualSide, isSelected);
                     }
