@@ -22,6 +22,8 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
 
         bool IsAutoStreamingPreset { get; }
 
+        IEnumerable<int> TinnitusTherapySubBandShaping { get; }
+
         /// <summary>
         /// The highest reserve output position that leaves the stimulus level of this preset as it is.
         /// </summary>
