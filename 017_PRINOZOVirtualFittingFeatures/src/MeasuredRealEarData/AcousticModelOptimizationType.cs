@@ -46,5 +46,8 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         OptimizeBoth = 7,
         OptimizeNoChange = 8,
         OptimizeReceiverResponseRetest = 9,
+
+        // 096 FeedbackCanceller: the response cached before an AutoFit optimization; next after the highest
+        LinearAdjusted = 10,
     }
 }
