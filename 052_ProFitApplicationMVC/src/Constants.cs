@@ -268,6 +268,9 @@ namespace ProFit.Application.MVC
         // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager (next after the highest)
         BinauralSweepCentering = 149,
         VoiceIQ = 150,
+
+        // 096 AcousticOptions: the receiver is changed in the acoustic options screen
+        ReceiverChange = AcousticOptions,
     }
 
     /// <summary>

@@ -252,6 +252,8 @@ public enum FittingInstrumentSource
     HearingAid = 11,
     // 096 Reports: the source the data-log report leaves out (next number; nothing sets it)
     ATC = 12,
+    // 096 HearingAidLockCode: the physically connected aid
+    Device = Live,
 }
 
 /// <summary>
@@ -417,6 +419,9 @@ public enum FeatureCommandCompletedStatus
 
     // 096 SelfCheck: a side whose source is not connected or not in the fitting (next after the highest)
     SourceNotConnectedOrInFitting = 5,
+    // 096 SwapFit: an aborted command is a canceled one; an abort outside the transfer's action state takes the next number
+    Aborted = Canceled,
+    AbortedWhileTransferIsNotInActionState = 6,
 }
 
 /// <summary>

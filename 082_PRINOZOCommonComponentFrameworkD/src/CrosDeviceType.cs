@@ -80,5 +80,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         // 096 AcousticAnalyzer: the CROS device whose sides are never compared (next number)
         Xceed = 33,
+
+        // 096 Cros: the side a CROS device reports itself on; next after the highest
+        Right = 34,
+        Left = 35,
     }
 }

@@ -73,5 +73,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Hanley = 230,
         Code101 = 231,
         Code105 = 232,
+        // 096 SwapFit: the stock custom shell the swap fit singles out; next after the highest
+        AetherS = 233,
     }
 }

@@ -30,7 +30,7 @@ namespace ProFit.RemoteProgramming.Enums
         Succeeded = CloudUserLogInAttemptSuccessful,
 
         // 105 (cloud sign-in form): results its messages and popups name that the service does not give
-        CzoneLoginNotAllowed,
+        CzoneLoginNotAllowed = 20,
         EmailNotFound,
         InvalidPassword,
         InvalidCustomerId,
