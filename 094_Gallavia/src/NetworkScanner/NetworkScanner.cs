@@ -75,10 +75,6 @@ namespace Gallavia.NetworkScanner
                             }
                             // A new string is made in each pass, so every lambda captures its own
                             // address.
-                            if (_cancelled)
-                            {
-                                break;
-                            }
                             string _address = i.ToString() + "." + ii.ToString() + "." + iii.ToString() + "." + iiii.ToString();
                             Thread t = new Thread(() => scanAddress(IPAddress.Parse(_address)));
                             t.IsBackground = true;
@@ -302,15 +298,6 @@ namespace Gallavia.NetworkScanner
             }
             FoundServer(_myGallaviaServer);
         }
-
-        /// <summary>
-        /// Starts no further address scans; the scan then ends with the servers found so far.
-        /// </summary>
-        public void cancelScan()
-        {
-            _cancelled = true;
-        }
-        private volatile bool _cancelled;
 
         public event EventHandler onDone;
         public void ScanCompleted() {
