@@ -43,7 +43,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         {
             if (String.IsNullOrEmpty(DatabaseName))
             {
-                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.PleaseEnterDatabaseName), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.ProFit, string.Empty, Dialog as CustomWindow);
+                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.PleaseEnterDatabaseName), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.ProFit, string.Empty, Dialog);
                 return;
             }
 
@@ -59,7 +59,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 BasicLogManager.GetLogger(GetType()).Error(String.Format(CultureInfo.InvariantCulture, "PatientBase - Error adding new database, exception={0}", ex));
 
-                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ProFitPatientBaseCorruptionDetected), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.ProFit, string.Empty, Dialog as CustomWindow);
+                SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ProFitPatientBaseCorruptionDetected), string.Empty, MessageBoxButtons.Ok, CustomMessageBoxIcon.ProFit, string.Empty, Dialog);
             }
             
         }

@@ -178,7 +178,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     }
                     // Modal, so the code below runs only after the review dialog has closed and
                     // Result has been set.
-                    ShowModalDialog(new ProHearReviewAndConfirmView(), model, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ReviewConfirmReviewDataTitle), !_isInitialWorkflow, minimizeButton: false);
+                    ShowModalDialog(new ProHearReviewAndConfirmView(), model, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ReviewConfirmReviewDataTitle), !_isInitialWorkflow);
 
                     if (model.Result)
                         OnReviewConfirmation();
@@ -194,7 +194,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             catch
             {
                 var errorModel = new ProHearImportOpenErrorViewModel();
-                errorModel.ShowModalDialog(new ProHearImportOpenErrorView(), errorModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ProHearImportOpenDmFailed), !_isInitialWorkflow, minimizeButton: false);
+                errorModel.ShowModalDialog(new ProHearImportOpenErrorView(), errorModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.ProHearImportOpenDmFailed), !_isInitialWorkflow);
                 _exitWorkflow();
             }
         }

@@ -454,6 +454,11 @@ namespace ProFit.OfficeSystem.PatientBase
 
         #endregion
 
+        /// <summary>
+        /// Whether the PatientBase screens trace the user's steps to the log.
+        /// </summary>
+        public static bool TraceEnabled { get; set; }
+
         [Obfuscation(Exclude = true)]
         public static PatientBaseRoot Instance
         {

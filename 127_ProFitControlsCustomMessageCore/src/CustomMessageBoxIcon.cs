@@ -28,5 +28,9 @@ namespace ProFit.Controls.CustomMessageCore
 
         // 042 Commands/Directors: names the commands and directors use
         Battery_20 = 9,
+
+        // 015: members the PatientBase screens name
+        ProFit = 14,
+        Success = 15,
     }
 }

@@ -3,7 +3,7 @@
 // databases and synchronizes them with the cloud. Here the registry is kept in process (the
 // database entries and their states, the sync interval, the connection settings, from
 // PROFIT_PATIENTBASE_SQLSERVER and PROFIT_PATIENTBASE_*_USER/_PASSWORD where set), and the sync
-// client records the sync progress it is told of. There is no cloud: company keys are refused,
+// client records the sync progress it is told of; the service runs in process. There is no cloud: company keys are refused,
 // cloud credentials are not accepted, the cloud has no users and no rows to download, and
 // provisioning or syncing a database throws. Only the members the PatientBase code calls.
 using System;
@@ -139,6 +139,8 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 
         public void DoInitialSync(string connectionString, Guid companyId, Guid machineId) => throw NoCloud();
 
+        public void SyncNow() => throw NoCloud();
+
         public void CancelSync()
         {
         }
@@ -171,6 +173,17 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
         }
 
         private static InvalidOperationException NoCloud() => new InvalidOperationException("The PatientBase cloud sync service is not available.");
+    }
+
+    /// <summary>
+    /// The sync service itself. Here it runs in this process, so it is running while the process
+    /// runs; a restart drops the sync progress it kept.
+    /// </summary>
+    public static class PatientBaseSyncServiceHost
+    {
+        public static System.ServiceProcess.ServiceControllerStatus Status => System.ServiceProcess.ServiceControllerStatus.Running;
+
+        public static void Restart() => new PatientBaseSyncServiceClient().ResetSyncSettings();
     }
 }
 

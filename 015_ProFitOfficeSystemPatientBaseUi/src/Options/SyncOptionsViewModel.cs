@@ -373,7 +373,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.Options
                         PatientBaseRoot.Instance.DataTrackingManager.JoiningTheCloud = true;
                         PatientBaseRoot.Instance.DataTrackingManager.JoinCloudStartedFromMenu = true;
                         _connectToCloudWorkflow = new ConnectToCloudWorkflow(_sqlDbManager, KeyValidationResult.KeyValidation.Data, ExitConnectToCloudWorkflow,
-                            ExitConnectToCloudWorkflow, checkForExistingCloud: true);
+                            ExitConnectToCloudWorkflow, true, ExitConnectToCloudWorkflow);
                         _connectToCloudWorkflow.ContinueConnectToCloudWorkflow();
                         PatientBaseRoot.Instance.DataTrackingManager.TrackJoinTheCloud();
                     }

@@ -510,9 +510,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 				var linkClientViewModel = new LinkClientViewModel(_patientBaseApi, SelectedPatient, SelectedPatientDetails);
 
 				ShowModalDialog(new LinkClientView(), linkClientViewModel,
-								PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys._10000027_),
-								showNoButton: true,
-								showCancelButton: false, glassDialog: true);
+								PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys._10000027_));
 
 				if (linkClientViewModel.Result)
 				{
@@ -649,7 +647,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 					var viewModel = new EditPatientViewModel(patientBaseRawData);
 					ShowModalDialog(new PatientDetailsView(), viewModel,
 									PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys._10000023_),
-									true, false, glassDialog: true);
+									true, false);
 
 					if (viewModel.Result)
 					{
@@ -672,7 +670,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 			var viewModel = new AddPatientViewModel();
 			ShowModalDialog(new PatientDetailsView(), viewModel,
 							PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys._10000023_),
-							true, false, glassDialog: true);
+							true, false);
 
 			if (viewModel.Result)
 			{
