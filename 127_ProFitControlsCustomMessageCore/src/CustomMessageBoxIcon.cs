@@ -37,5 +37,9 @@ namespace ProFit.Controls.CustomMessageCore
 
         // 042 StartFittingStateMachine: the fitting icon of the acoustic-option prompt (next number)
         FittingIcon = 19,
+
+        // 015: members the PatientBase screens name
+        ProFit = 20,
+        Success = 21,
     }
 }
