@@ -71,7 +71,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             var service = ProFit.Framework.Configuration.VersionNumberProvider.Instance;
             // No fitting model is passed, so the report data does not depend on a current fitting.
-            var commonReportData = FittingController.GetCommonReportData(fittingModel: null, versionNumberProvider: service, getReportHeaderImage: ReportHeaderWpfImageProvider.GetReportHeaderImage);
+            var commonReportData = FittingController.GetCommonReportData(model: null, versionNumberProvider: service, getReportHeaderImage: ReportHeaderWpfImageProvider.GetReportHeaderImage);
 
             commonReportData.UseDateOfTest = true;
 

@@ -41,7 +41,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         public CommonReportData GetCommonReportData()
         {
             var service = ProFit.Framework.Configuration.VersionNumberProvider.Instance;
-            return FittingController.GetCommonReportData(fittingModel: null, versionNumberProvider: service, getReportHeaderImage: ReportHeaderWpfImageProvider.GetReportHeaderImage);
+            return FittingController.GetCommonReportData(model: null, versionNumberProvider: service, getReportHeaderImage: ReportHeaderWpfImageProvider.GetReportHeaderImage);
         }
     }
 }
