@@ -233,6 +233,67 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 			}
 		}
 
+		private void ScanTools() {
+			// The id is read before DisposeTools and the null selection below. Those steps lose
+			// the current tool, so the selection can be restored after the scan. It falls back to
+			// the stored preference when nothing is selected.
+			var selectedTool = SelectedTool?.Id ?? UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.RemToolID);
+			DisposeTools();
+			OnPropertyChanged(nameof(HasTools));
+			OnPropertyChanged(nameof(HasMultipleTools));
+
+			SelectedTool = null;
+
+			var foundTools = new List<RemTool>();
+
+			// If the setting is missing, the result is false.
+			var anySimulatedInstrument = Instruments.Any(fi => fi.Source == FittingInstrumentSource.Simulated);
+			var alwaysIncludeSimTool = AppConfigSettings.GetAppSettingBool("AllowAllMeasurementTools") ??
+			                           false;
+
+			// The simulated tool is offered when any instrument is simulated, or when the setting
+			// allows all tools.
+			if (anySimulatedInstrument || alwaysIncludeSimTool) {
+				// The simulated tool gets its target from the instrument on the other side of the
+				// one asked for. First throws if no instrument exists on that side.
+				foundTools.Add(new Simulated.SimpleSimulatedRemTool(fs => Instruments.First(fi => fi.Side == fs.GetOtherSide()).DynamicTarget));
+			}
+
+			// Real providers are scanned only when no instrument is simulated, unless the setting
+			// allows all tools. With no providers, the list is built at once on the calling
+			// thread.
+			if ((!anySimulatedInstrument || alwaysIncludeSimTool) && _toolProviders.Count > 0) {
+				IsScanningTools = true;
+
+				// Set the mouse cursor to a loading state.
+				var cursor = ApplicationCursorManager.SetDisposableCursor(CursorType.Wait);
+
+				// Provider scanning runs off the UI thread. Tools is an ObservableCollection bound
+				// to the view, so UpdateTools is sent back to the UI thread.
+				Task.Run(() => {
+					foreach (var tool in _toolProviders.SelectMany(x => x.Provide())) {
+						// The list is locked while it is checked and added to. A tool equal to one
+						// already found, including the simulated tool, is added only once.
+						lock (foundTools) {
+							if (!foundTools.Any(x => x.Equals(tool))) {
+								foundTools.Add(tool);
+							}
+						}
+					}
+
+					// Restore the cursor
+					cursor.Dispose();
+
+					// This flag is cleared before the UI thread has applied the found tools.
+					IsScanningTools = false;
+
+					_beginInvoke.BeginOnUIThread(() => UpdateTools(foundTools, selectedTool));
+				});
+			} else {
+				UpdateTools(foundTools, selectedTool);
+			}
+		}
+
 		private void StopScanTools() {
 			foreach (var provider in _toolProviders) {
 				// Every provider is asked to stop. An ongoing scan then finishes with whatever
