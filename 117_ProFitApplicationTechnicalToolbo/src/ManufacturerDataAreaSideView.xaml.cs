@@ -4,7 +4,6 @@ using System.Xaml;
 
 using ProFit.Application.TechnicalToolbox.Entity;
 
-using Zenrovio.Shared.Framework.Components;
 
 namespace ProFit.Application.TechnicalToolbox;
 

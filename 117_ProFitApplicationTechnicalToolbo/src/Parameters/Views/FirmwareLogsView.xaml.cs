@@ -6,9 +6,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using ProFit.Application.TechnicalToolbox.Parameters.ViewModels;
 using ProFit.Framework.Utils;
-using ProFit.Framework.Utils.Globalization;
-using ProFit.Framework.Utils.Result;
-using ProFit.Framework.Utils.UserInterface.Wpf;
 
 namespace ProFit.Application.TechnicalToolbox.Parameters.Views
 {
@@ -116,7 +113,7 @@ namespace ProFit.Application.TechnicalToolbox.Parameters.Views
                 return false;
             }
             //if we don't want to show digital parameters and this is a digital parameter, don't show it
-            if (!showDigitalParameters && parameterViewModel.ParameterSource == LogicalModel.Parameters.ParameterSource.LiveAidAccess)
+            if (!showDigitalParameters && parameterViewModel.ParameterSource == ParameterSource.LiveAidAccess)
             {
                 return false;
             }
