@@ -93,7 +93,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                     // step. Changes made in other steps change the display but are not saved.
                     if (State == AidedStep)
                     {
-                        UserPreferencesManagerProxy.Manager.SetPendingBoolPreference(UserPreference.TargetsInGraphSoft, _measureSoft);
+                        UserPreferencesManagerProxy.Manager.SetPendingBoolPreference(UserPreference.AutoREMIncludeSoftInputLevel, _measureSoft);
                     }
                 }
             }
@@ -183,7 +183,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
                     if (State == AidedStep)
                     {
-                        UserPreferencesManagerProxy.Manager.SetPendingBoolPreference(UserPreference.TargetsInGraphLoud, _measureLoud);
+                        UserPreferencesManagerProxy.Manager.SetPendingBoolPreference(UserPreference.AutoREMIncludeLoudInputLevel, _measureLoud);
                     }
                 }
             }
@@ -216,7 +216,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
         {
             // When the MPO sweep feature is not supported, -1 is always returned no matter what
             // was stored, so the setter still changes the field but callers read -1.
-            get => GlobalResources.UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.MPOSweep) ? (_selectedMPOSweepLevel) : -1;
+            get => UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.RemMpoSweep) ? (_selectedMPOSweepLevel) : -1;
             set
             {
                 if (SetProperty(ref _selectedMPOSweepLevel, value, nameof(SelectedMPOSweepLevel)))
@@ -228,7 +228,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                     {
                         // Like the input levels, the MPO choice is saved as a pending preference
                         // only in the aided step.
-                        UserPreferencesManagerProxy.Manager.SetPendingIntPreference(UserPreference.TargetsInGraphMPO, value);
+                        UserPreferencesManagerProxy.Manager.SetPendingIntPreference(UserPreference.AutoREMMPOSweepLevel, value);
                     }
                 }
             }

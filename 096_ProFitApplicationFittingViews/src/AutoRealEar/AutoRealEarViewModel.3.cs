@@ -209,7 +209,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
         private void ExecuteTargetMatchCommand(object parameter)
         {
             AutoRealEarHelper.LogMessage("Target Match clicked.");
-            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.TargetMatchButtonClick);
+            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.TargetMatch);
 
             using (ApplicationCursorManager.SetDisposableCursor(CursorType.WaitReadOnly))
             {
@@ -217,7 +217,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                 // declined, nothing is cleared and the earlier manual adjust data is kept.
                 if (!AppController.Instance.SessionController.FittingController.Model.TryExecuteBestFit(
                     REMTargetMatchSide,
-                    BestFitMode.FullBestFit,
+                    BestFitMode.TargetFitAll,
                     BestFitPromptConditions.MissingData))
                 {
                     return;
@@ -313,7 +313,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             // sets cursor
             ApplicationCursorManager.SetCursor(_remTool.CalibrationOperation.CanStop ? CursorType.Wait : CursorType.WaitReadOnly);
             AutoRealEarHelper.LogMessage("Start calibration clicked.");
-            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartProbeTubeCalibrationButtonClick);
+            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartCaliberation);
             ProbeTubeCalibrationSuccessful = null;
             ProbeTubeCalibrationHasWarning = false;
             _lastToolError = null;
@@ -401,7 +401,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
         {
             ApplicationCursorManager.SetCursor(_remTool.UnaidedOperation.CanStop ? CursorType.Wait : CursorType.WaitReadOnly);
             AutoRealEarHelper.LogMessage("Start unaided measurement clicked.");
-            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartUnaidedMeasurementButtonClick);
+            RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartUnaidedMeasurement);
             UnaidedMeasurementSuccessful = null;
             _lastToolError = null;
 
@@ -480,7 +480,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             using (ApplicationCursorManager.SetDisposableCursor(CursorType.WaitReadOnly))
             {
                 AutoRealEarHelper.LogMessage("Start aided measurement clicked.");
-                RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartAidedMeasurementButtonClick);
+                RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartAidedMeasurement);
 
                 AidedMeasurementSuccessful = null;
 
@@ -608,7 +608,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             using (ApplicationCursorManager.SetDisposableCursor(CursorType.WaitReadOnly))
             {
                 AutoRealEarHelper.LogMessage("Start manual adjust measurement clicked.");
-                RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartManualAdjustMeasurementButtonClick);
+                RealEarMeasurementWizardData.TrackAction(RealEarMeasurementWizardAction.StartManualAdjustMeasurement);
 
                 ManualAdjustMeasurementSuccessful = null;
 

@@ -21,6 +21,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 
 namespace ProFit.Application.FittingViews.AutoRealEar;
 
@@ -41,7 +42,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
                 _toolProviders.Add(item: new IMCRemToolProvider(showDebugMeasurementTool));
             }
 
-            IsScanningToolsEnabled = new AutoRealEarAccessUserPreferencesFacade().ScanNetworkForVerifits && (Instruments.Any(fi => fi.Source == FittingInstrumentSource.Gallavia) || showDebugMeasurementTool);
+            IsScanningToolsEnabled = new AutoRealEarAccessUserPreferencesFacade().ScanNetworkForVerifits && (Instruments.Any(fi => fi.Source == FittingInstrumentSource.Live) || showDebugMeasurementTool);
 
             if (IsScanningToolsEnabled)
             {
@@ -167,7 +168,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
             {
                 SelectedTool.MeasureInstruments.ForEach(i =>
                 {
-                    var expectedResponse = ((IReadOnlyDictionary<InputLevelCategory, FittingSpectrum>)i.AutoRealEarMeasurementDataManager.Target)[InputLevelCategory.Moderate].GetOutputSpectrum(Bandwidth.OneThird).ToSortedList();
+                    var expectedResponse = ((IReadOnlyDictionary<InputLevelCategory, FittingSpectrum>)i.AutoRealEarMeasurementDataManager.Target)[InputLevelCategory.Moderate].GetOutputSpectrum(Bandwidth.ThirdOctave).ToSortedList();
 
                     var model = new LevelCurveSetModel<int, double>(InputLevelCategory.Moderate, SelectedTool.InputLevels[InputLevelCategory.Moderate], new[] { expectedResponse });
 

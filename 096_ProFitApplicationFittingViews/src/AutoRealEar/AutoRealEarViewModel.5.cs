@@ -26,6 +26,7 @@ using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
 using ProFitStringEnums;
 using System.Windows;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 
 namespace ProFit.Application.FittingViews.AutoRealEar;
@@ -55,13 +56,13 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
             var imcRemTool = _remTool as IMCRemTool;
             var supportsStoreData = imcRemTool != null &&
                 imcRemTool.SupportsStoreData &&
-                UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.AutoRealEarIMC);
+                UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.RemImcModuleSave);
 
             var forceEnable = AppConfigSettings.GetAppSettingBool("EnableAdvancedREMForAllMfg") ?? false;
             // The app setting forces the auto-save even when the tool is not an IMC tool or the
             // feature flags are off. Without it, both AutoSaveAdvancedREM and store-data support
             // are required.
-            if (forceEnable || UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.AutoSaveAdvancedREM) & supportsStoreData)
+            if (forceEnable || UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.RemSnapshotSave) & supportsStoreData)
             {
                 try
                 {
@@ -254,7 +255,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
 	{
 		return Instruments.ViewFrom(fittingSide).All(fi =>
 		{
-			var isSimulator = fi.Source == FittingInstrumentSource.Simulator;
+			var isSimulator = fi.Source == FittingInstrumentSource.Simulated;
 			var isReady = fi.CanCommunicateWithLiveInstrument;
 			var isInLiveDisconnectedMode = fi.SideCommServices.GetInterface<ISideConnectionStatusServices>().IsInLiveDisconnectedMode;
 			// A simulator always counts as valid. A real instrument must be able to communicate

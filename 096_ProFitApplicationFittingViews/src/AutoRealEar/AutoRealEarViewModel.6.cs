@@ -73,7 +73,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                     // logged separately and any one missing side marks the whole step.
                     foreach (var instrumentSide in side.GetSingleDormerex2SideIterator())
                     {
-                        var compositeMeasurements = base.FittingGraphViewModels[instrumentSide].CompositeMeasurements;
+                        var compositeMeasurements = FittingGraphViewModels[instrumentSide].CompositeMeasurements;
 
                         // Determine which measured response dictionary to add this new response to based on the measurement type passed in.
                         IDictionary<InputLevelCategory, LevelCurveSetModel<int, double>> measuredResponseDict =
@@ -273,8 +273,8 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                         AutoRealEarHelper.LogMessage(FormattableString.Invariant($"{nameof(AutoRealEarViewModel)}.{nameof(RemTool_AidedOperation_AreMeasurementsWithinTolerance)}: Sides outside tolerance: {badSides}."));
                         // (PROFIT-9011) Prompt the user about the sides that are out of tolerance.
                         string dialogResult = SimpleCustomWpfMessageBox.Show(
-                            badSides.Side == FittingSide.Binaural ? base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE] : string.Format(CultureInfo.InvariantCulture, base.T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE], badSides.Side.GetSideText()),
-                            base.T[ProFitStringKeys.CONFIRM_SAVE_TITLE],
+                            badSides.Side == FittingSide.Binaural ? UITranslator.GetString(ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE) : string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE), CommonFittingDataFunctions.GetSideText(badSides.Side)),
+                            UITranslator.GetString(ProFitStringKeys.CONFIRM_SAVE_TITLE),
                             MessageBoxButtons.YesNo,
                             CustomMessageBoxIcon.Warning);
 
@@ -428,9 +428,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             {
                 // Prompt the user to continue processing or abort measurements
                 string dialogResult = SimpleCustomWpfMessageBox.Show(outOfToleranceSides.Side == FittingSide.Binaural ?
-                                                                     T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE] :
-                                                                     string.Format(CultureInfo.InvariantCulture, T[ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE], outOfToleranceSides.Side.GetSideText()),
-                                                                     T[ProFitStringKeys.CONFIRM_SAVE_TITLE],
+                                                                     UITranslator.GetString(ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_MESSAGE) :
+                                                                     string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.AUTO_REAL_EAR_MODEL_ERROR_TOLERANCE_EXCEEDED_SIDE_MESSAGE), CommonFittingDataFunctions.GetSideText(outOfToleranceSides.Side)),
+                                                                     UITranslator.GetString(ProFitStringKeys.CONFIRM_SAVE_TITLE),
                                                                      MessageBoxButtons.YesNo,
                                                                      CustomMessageBoxIcon.Warning);
 
@@ -484,12 +484,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             if (fittingSide.IsSideIncluded(FittingSide.Right))
             {
                 // suppressEvents is false so listeners on the mute manager see the change.
-                base.RightMuteSideManager.SetMuteState(mute, suppressEvents: false);
+                RightMuteSideManager.SetMuteState(mute);
             }
 
             if (fittingSide.IsSideIncluded(FittingSide.Left))
             {
-                base.LeftMuteSideManager.SetMuteState(mute, suppressEvents: false);
+                LeftMuteSideManager.SetMuteState(mute);
             }
         }
 
@@ -537,7 +537,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             {
                 var hiFi = GetInstrument(side);
                 var remTargetMatchModel = initialMatchModels[side];
-                var fittingGraphViewModel = base.FittingGraphViewModels[side];
+                var fittingGraphViewModel = FittingGraphViewModels[side];
 
                 // These assignments replace the empty dictionaries created above with the stored
                 // collections for this side, so later Add calls write into those collections.
@@ -549,7 +549,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
                 // updateIntermediate is false, so only the stored results are loaded into the
                 // graph and no intermediate state is rebuilt.
-                fittingGraphViewModel.CompositeMeasurements.LoadRemTargetMatchModel(remTargetMatchModel, updateIntermediate: false);
+                fittingGraphViewModel.CompositeMeasurements.LoadRemTargetMatchModel(remTargetMatchModel);
 
                 // MP-4542 (a3df7f1b)
                 fittingGraphViewModel.FrequencyTranslationCurves.SetVisibility(false);
@@ -559,7 +559,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
             // last-measured time.
             MeasurementTimestampViewModel = new BinauralTimestampViewModel(
                 initialMatchModels.Convert(x => x.MostRecentTimestampUtc),
-                T[ProFitStringKeys.LAST_MEASURED_LABEL]);
+                UITranslator.GetString(ProFitStringKeys.LAST_MEASURED_LABEL));
         }
 
         /// <summary>

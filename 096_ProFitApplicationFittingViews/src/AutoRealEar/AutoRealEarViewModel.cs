@@ -136,6 +136,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		}
 
 		private RemTool _remTool;
+		private string _assetPath;
 		private RemToolError _lastToolError;
 		private IDisposable _autoRealEarHearingAidStateScope;
 
@@ -178,7 +179,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 					// A null selection is never written to preferences. Clearing the selection
 					// during a scan leaves the last real tool id stored.
 					if (_selectedTool != null) {
-						UserPreferencesManagerProxy.Manager.SetPendingStringPreference(UserPreference.RemToolID, _selectedTool?.Id);
+						UserPreferencesManagerProxy.Manager.SetPendingStringPreference(UserPreference.AutoREMSelectedIMCServer, _selectedTool?.Id);
 					}
 				}
 			}
@@ -191,7 +192,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
 		public IEnumerable<KeyValuePair<string, string>> ToolSupportedStimuli => _selectedTool?.SupportedStimuli;
 
-		private string _toolStimulus = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.RemToolStimulus);
+		private string _toolStimulus = UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.AutoREMSelectedToolStimulus);
 		public string ToolStimulus {
 			get {
 				return _toolStimulus;
@@ -206,7 +207,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 					if (_selectedTool != null) {
 						_selectedTool.Stimulus = value;
 					}
-					UserPreferencesManagerProxy.Manager.SetPendingStringPreference(UserPreference.RemToolStimulus, _toolStimulus);
+					UserPreferencesManagerProxy.Manager.SetPendingStringPreference(UserPreference.AutoREMSelectedToolStimulus, _toolStimulus);
 				}
 				RaisePropertyChanged(nameof(ToolStimulus));
 			}
@@ -237,7 +238,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 			// The id is read before DisposeTools and the null selection below. Those steps lose
 			// the current tool, so the selection can be restored after the scan. It falls back to
 			// the stored preference when nothing is selected.
-			var selectedTool = SelectedTool?.Id ?? UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.RemToolID);
+			var selectedTool = SelectedTool?.Id ?? UserPreferencesManagerProxy.Manager.GetStringPreference(UserPreference.AutoREMSelectedIMCServer);
 			DisposeTools();
 			OnPropertyChanged(nameof(HasTools));
 			OnPropertyChanged(nameof(HasMultipleTools));
@@ -256,7 +257,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 			if (anySimulatedInstrument || alwaysIncludeSimTool) {
 				// The simulated tool gets its target from the instrument on the other side of the
 				// one asked for. First throws if no instrument exists on that side.
-				foundTools.Add(new Simulated.SimpleSimulatedRemTool(fs => Instruments.First(fi => fi.Side == fs.GetOtherSide()).DynamicTarget));
+				foundTools.Add(new Simulated.SimpleSimulatedRemTool(fs => Instruments.First(fi => fi.Side == fs.ToSide().GetOtherSide()).Target));
 			}
 
 			// Real providers are scanned only when no instrument is simulated, unless the setting
@@ -271,7 +272,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 				// Provider scanning runs off the UI thread. Tools is an ObservableCollection bound
 				// to the view, so UpdateTools is sent back to the UI thread.
 				Task.Run(() => {
-					foreach (var tool in _toolProviders.SelectMany(x => x.Provide())) {
+					var provider2CompleteSignal = new Dictionary<IRemToolProvider, System.Threading.ManualResetEvent>();
+					foreach (var toolProvider in _toolProviders) {
+						var signal = provider2CompleteSignal[toolProvider] = new System.Threading.ManualResetEvent(false);
+						try {
+							toolProvider.ScanComplete = (sender, tools) => {
+								foreach (var tool in tools) {
 						// The list is locked while it is checked and added to. A tool equal to one
 						// already found, including the simulated tool, is added only once.
 						lock (foundTools) {
@@ -279,7 +285,17 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 								foundTools.Add(tool);
 							}
 						}
+								}
+								signal.Set();
+							};
+							toolProvider.StartScan();
+						} catch (Exception e) {
+							AutoRealEarHelper.LogMessage("AutoRealEarViewModel.ScanTools: Unexpected error scanning for tools with provider type " +
+								toolProvider.GetType() + " -- " + e);
+							signal.Set();
+						}
 					}
+					System.Threading.WaitHandle.WaitAll(provider2CompleteSignal.Values.ToArray());
 
 					// Restore the cursor
 					cursor.Dispose();
@@ -287,10 +303,10 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 					// This flag is cleared before the UI thread has applied the found tools.
 					IsScanningTools = false;
 
-					_beginInvoke.BeginOnUIThread(() => UpdateTools(foundTools, selectedTool));
+					_beginInvoke.BeginInvoke(new Action(() => HandleToolsScanned(foundTools, selectedTool)));
 				});
 			} else {
-				UpdateTools(foundTools, selectedTool);
+				HandleToolsScanned(foundTools, selectedTool);
 			}
 		}
 
@@ -486,12 +502,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
 			// Earmolds show the vent description. Every other earpiece kind shows the earbud
 			// description.
-			if (fi.AcousticOptionSideManager.CurrentEarpieceKind != EarpieceKind.Earmold) {
-				var earBudCap = fi.AcousticOptionSideManager.GetEarbudString(textItalics: true);
+			if (fi.AcousticOptionSideManager.CurrentEarpieceKind != EarpieceKind.Vent) {
+				var earBudCap = fi.AcousticOptionSideManager.GetEarbudString();
 
 				return earBudCap;
 			} else {
-				var ventCap = fi.AcousticOptionSideManager.GetVentString(valueItalics: false, textItalics: true);
+				var ventCap = fi.AcousticOptionSideManager.GetVentString();
 
 				return ventCap;
 			}
@@ -520,12 +536,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// This preference is read once when the object is built. Later changes are written back as
 		/// pending preferences only when the value actually changes.
 		/// </summary>
-		private int _selectedMaxSoundLevel = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.RemMaxSoundLevel);
+		private int _selectedMaxSoundLevel = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.AutoREMMaxSoundLevel);
 		public int SelectedMaxSoundLevel {
 			get { return _selectedMaxSoundLevel; }
 			set {
 				if (SetProperty(ref _selectedMaxSoundLevel, value, nameof(SelectedMaxSoundLevel))) {
-					UserPreferencesManagerProxy.Manager.SetPendingIntPreference(UserPreference.RemMaxSoundLevel, _selectedMaxSoundLevel);
+					UserPreferencesManagerProxy.Manager.SetPendingIntPreference(UserPreference.AutoREMMaxSoundLevel, _selectedMaxSoundLevel);
 				}
 			}
 		}
@@ -533,13 +549,13 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		private bool _showInputLevelsPopup;
 		private DelegateCommand _showInputLevelsPopupCommand;
 
-		private bool _measureSoft = UserPreferencesManagerProxy.Manager.GetBoolPreference(UserPreference.RemMeasureSoft);
+		private bool _measureSoft = UserPreferencesManagerProxy.Manager.GetBoolPreference(UserPreference.AutoREMIncludeSoftInputLevel);
 		/// <summary>
 		/// The medium level is always measured and is not loaded from preferences, unlike soft and
 		/// loud.
 		/// </summary>
 		private bool _measureMedium = true;
-		private bool _measureLoud = UserPreferencesManagerProxy.Manager.GetBoolPreference(UserPreference.RemMeasureLoud);
+		private bool _measureLoud = UserPreferencesManagerProxy.Manager.GetBoolPreference(UserPreference.AutoREMIncludeLoudInputLevel);
 
 		private int? _targetLevelSoft;
 		private int? _targetLevelMedium;
@@ -547,7 +563,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// <summary>
 		/// The MPO sweep level starts from the stored preference.
 		/// </summary>
-		private int _selectedMPOSweepLevel = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.RemMPOSweepLevel);
+		private int _selectedMPOSweepLevel = UserPreferencesManagerProxy.Manager.GetIntPreference(UserPreference.AutoREMMPOSweepLevel);
 		private List<Tuple<string, int>> _mpoSweepLevels;
 
 		private string _setupStatus;

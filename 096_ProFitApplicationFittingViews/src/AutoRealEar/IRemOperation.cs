@@ -17,6 +17,8 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
 		RemToolError Error { get; }
 
+		string AssetPath { get; }
+
 		event RemOperationEventHandler StateUpdated;
 
 		/// <summary>

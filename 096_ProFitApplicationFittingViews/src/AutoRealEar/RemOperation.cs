@@ -26,6 +26,8 @@ public abstract class RemOperation : IRemOperation, IDisposable
 
     public RemToolError Error { get; private set; }
 
+    public string AssetPath { get; protected set; }
+
     public event RemOperationEventHandler StateUpdated;
 
     public abstract RemOperationType Operation { get; }

@@ -7,6 +7,8 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// MaxLevelExceeded is kept apart from General and Critical errors.
 		/// </summary>
 		MaxLevelExceeded,
-		Critical
+		Critical,
+		// h-are
+		Warning = 3
 	}
 }

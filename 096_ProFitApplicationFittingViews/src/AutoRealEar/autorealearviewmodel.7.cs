@@ -34,7 +34,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
     {
         // Only the Soft input level is used: its half-bandwidth output spectrum, converted to a
         // sorted frequency-to-level list.
-        SortedList<int, double> outputLevels = ((SpectrumBase<double>)((IReadOnlyDictionary<InputLevelCategory, FittingSpectrum>)instrument.AutoRealEarMeasurementDataManager.Target)[InputLevelCategory.Soft].GetOutputSpectrum(Bandwidth.HalfFull)).ToSortedList<double>();
+        SortedList<int, double> outputLevels = ((SpectrumBase<double>)((IReadOnlyDictionary<InputLevelCategory, FittingSpectrum>)instrument.AutoRealEarMeasurementDataManager.Target)[InputLevelCategory.Soft].GetOutputSpectrum(Bandwidth.ThirdOctave)).ToSortedList<double>();
         LevelCurveSetModel<int, double> item = new(InputLevelCategory.Soft, SelectedTool.InputLevels[InputLevelCategory.Soft], new SortedList<int, double>[1]
         {
             outputLevels
@@ -44,64 +44,6 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
         // The tolerance check runs before the save, and its result is discarded here.
         instrument.AutoRealEarMeasurementDataManager.IsMeasuredModelErrorWithinTolerance(dic);
         instrument.AutoRealEarMeasurementDataManager.SaveMeasuredModelError();
-    }
-
-    private void ScanTools()
-    {
-        var cursor = ApplicationCursorManager.SetToWaitCursor();
-
-        var foundTools = new List<RemTool>();
-
-        // Read before the background scan starts, so the last-used tool id comes from the same
-        // moment the scan began.
-        var selectedTool = Settings.Default.AutoRealEarSelectedToolId;
-
-        Tools.Clear();
-        IsScanningTools = true;
-
-        Task.Factory.StartNew(() =>
-        {
-            var provider2CompleteSignal = new Dictionary<IRemToolProvider, ManualResetEvent>();
-            foreach (var toolProvider in _toolProviders)
-            {
-                provider2CompleteSignal[toolProvider] = new ManualResetEvent(false);
-                try
-                {
-                    toolProvider.ScanComplete = (sender, tools) =>
-                    {
-                        // Providers may call back on their own threads, so the shared list and the
-                        // signal map are only touched under this lock.
-                        lock (provider2CompleteSignal)
-                        {
-                            foundTools.AddRange(tools);
-                            provider2CompleteSignal[sender].Set();
-                        }
-                    };
-                    toolProvider.StartScan();
-                }
-                catch (Exception e)
-                {
-                    AutoRealEarHelper.LogMessage("AutoRealEarViewModel.ScanTools: Unexpected error scanning for tools with provider type " +
-                        toolProvider.GetType() + " -- " + e);
-                    // Signals the provider here, because a provider that threw from StartScan
-                    // would otherwise never reach Set and WaitAll would never return.
-                    provider2CompleteSignal[toolProvider].Set();
-                }
-            }
-            var completedSignals = provider2CompleteSignal.Values.ToArray();
-            // Blocks this background task until every provider has either reported ScanComplete or
-            // thrown from StartScan, so the tool list is only handed over once all providers have
-            // finished. A provider that never calls back blocks this wait indefinitely.
-            WaitHandle.WaitAll(completedSignals);
-            // The tools collection is bound to the UI, so results are applied on the dispatcher
-            // and the wait cursor is only released after they are added.
-            _beginInvoke.BeginInvoke(new Action(() =>
-            {
-                HandleToolsScanned(foundTools, selectedTool);
-                //clean up wait cursor
-                cursor.Dispose();
-            }));
-        });
     }
 
     private void HandleToolsScanned(IEnumerable<RemTool> foundTools, string selectedTool)
@@ -163,7 +105,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
                     ProbeTubeCalibrationSuccessful = true;
                 }
 
-                if (UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.ManufacturingTest))
+                if (UIConfigurationManager.SupportsUIConfigurationFeature(UIConfigurationFeature.RemMpoSweep))
                 {
                     var supportedLevels = _remTool.SupportedMPOSweepLevels?.Intersect(RemTool.AllowedMPOSweepLevels);
 
