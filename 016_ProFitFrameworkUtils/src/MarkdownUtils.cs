@@ -66,5 +66,21 @@ namespace ProFit.Framework.Utils
             // avoid making new paragraphs
             return input.Replace(Environment.NewLine, @"  " + Environment.NewLine);
         }
+
+        /// <summary>
+        /// Appends plain text escaped for Markdown, its line breaks kept.
+        /// </summary>
+        public static System.Text.StringBuilder AppendMarkdown(this System.Text.StringBuilder builder, string text)
+        {
+            return builder.Append(text.EscapeMarkdown());
+        }
+
+        /// <summary>
+        /// Appends plain text escaped for Markdown, then a Markdown line break.
+        /// </summary>
+        public static System.Text.StringBuilder AppendLineMarkdown(this System.Text.StringBuilder builder, string text)
+        {
+            return builder.AppendMarkdown(text).Append(@"  " + Environment.NewLine);
+        }
     }
 }

@@ -36,7 +36,7 @@ namespace ProFit.Application.Main
             var languageString = Model.FittingInstruments.First(x => x.VirtualHearingAid != null).VirtualHearingAid
                 .GetComponent<IIndicatorsFeature>().SpeechLanguageAdjustment
                 .GetCatLabelForPosition(e.SelectedLanguage);
-            var viewModel = new VoiceIndicatorsDownloadViewModel(e.Side, languageString);
+            var viewModel = new VoiceIndicatorsDownloadViewModel(e.Side, languageString, false);
 
             content.DataContext = viewModel;
             var wpfDialog = new WPFDialog

@@ -42,8 +42,8 @@ namespace ProFit.Application.Main
             content.SetValue(AutomationProperties.AutomationIdProperty, "ApplySettingsToast");
 
             // Register events that will close the dialog
-            commViewModel.LaunchSessionConnectCommand.Executed += executed;
-            commViewModel.LaunchUpdateFirmwareCommand.Executed += executed;
+            ((HearingAidsCommandBase)commViewModel.LaunchSessionConnectCommand).Executed += executed;
+            ((HearingAidsCommandBase)commViewModel.LaunchUpdateFirmwareCommand).Executed += executed;
 
             // A normal close releases the current programmer and stops discovery; a forced close
             // skips this because it comes from a launched connect or firmware command that still
@@ -51,10 +51,10 @@ namespace ProFit.Application.Main
             dialog.Closed += (s, e) =>
             {
                 // Never leave dangling event handlers
-                commViewModel.LaunchSessionConnectCommand.Executed -= executed;
+                ((HearingAidsCommandBase)commViewModel.LaunchSessionConnectCommand).Executed -= executed;
                 // Unsubscribing here matters because the commands outlive the dialog; a stale
                 // handler would force-close a dialog that is already gone.
-                commViewModel.LaunchUpdateFirmwareCommand.Executed -= executed;
+                ((HearingAidsCommandBase)commViewModel.LaunchUpdateFirmwareCommand).Executed -= executed;
 
                 // remove the current programmer if the dialog was not force closed
                 if (!dialog.WasCloseForced)

@@ -6,6 +6,8 @@ using System.Text;
 
 using Shared.Framework.Components;
 using IIsActive = ProFit.Controls.General.WPF.IIsActive;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
+using DialogResult = Shared.Framework.MVVM.DialogResult;
 using IEventTransactionManager = ProFit.Application.FittingViews.IEventTransactionManager;
 using Zenrovio.Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
@@ -178,8 +180,8 @@ namespace ProFit.Application.Main
         [WeakEvent("_isActiveChanged")]
         public event EventHandler IsActiveChanged
         {
-            add { WeakMulticastDelegate.Add(ref this._isActiveChanged, value); }
-            remove { WeakMulticastDelegate.Remove(ref this._isActiveChanged, value); }
+            add { WeakMulticastDelegate<EventHandler>.Add(ref this._isActiveChanged, value); }
+            remove { WeakMulticastDelegate<EventHandler>.Remove(ref this._isActiveChanged, value); }
         }
 
         private WeakMulticastDelegate<EventHandler> _isActiveChanged;
@@ -859,8 +861,8 @@ namespace ProFit.Application.Main
                 TrackData.SpeechMappingRealTimeCurvesCaptured("Over Time");
 
                 captureManager.SetCaptureOverTimeActive(
-                    activate: !captureManager.IsCaptureOverTimeActive,
-                    preconditions: RealTimeCaptureGraphics.GetRealTimeCapturePreconditions());
+                    active: !captureManager.IsCaptureOverTimeActive,
+                    captureConditions: RealTimeCaptureGraphics.GetRealTimeCapturePreconditions());
             }
         }
 
@@ -1063,21 +1065,21 @@ namespace ProFit.Application.Main
 
                 new DisplayOptionInfo(
                     DisplayOption.Soft,
-                    UITranslator.GetString(ProFitStringKeys.RealTimeCaptureSoftTargetsAndResponseDisplayOptions, RateLevelTreble.Soft.GetLabel()),
+                    string.Format(System.Globalization.CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.RealTimeCaptureSoftTargetsAndResponseDisplayOptions), RateLevelTreble.Soft.GetLabel()),
                     () => this._targetTabUserPreferencesFacade.TargetLevelSoft != -1 && RealTimeDisplayManager?.OverrideShowSoftOn == false,
                     DisplayManager_IsCurveShown,
                     DisplayManager_ShowCurve),
 
                 new DisplayOptionInfo(
                     DisplayOption.Average,
-                    UITranslator.GetString(ProFitStringKeys.RealTimeCaptureAverageTargetsAndResponseDisplayOptions, RateLevelTreble.Average.GetLabel()),
+                    string.Format(System.Globalization.CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.RealTimeCaptureAverageTargetsAndResponseDisplayOptions), RateLevelTreble.Average.GetLabel()),
                     () => this._targetTabUserPreferencesFacade.TargetLevelMedium != -1 && RealTimeDisplayManager?.OverrideShowAverageOn == false,
                     DisplayManager_IsCurveShown,
                     DisplayManager_ShowCurve),
 
                 new DisplayOptionInfo(
                     DisplayOption.Loud,
-                    UITranslator.GetString(ProFitStringKeys.RealTimeCaptureLoudTargetsAndResponseDisplayOptions, RateLevelTreble.Loud.GetLabel()),
+                    string.Format(System.Globalization.CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.RealTimeCaptureLoudTargetsAndResponseDisplayOptions), RateLevelTreble.Loud.GetLabel()),
                     () => this._targetTabUserPreferencesFacade.TargetLevelLoud != -1 && RealTimeDisplayManager?.OverrideShowLoudOn == false,
                     DisplayManager_IsCurveShown,
                     DisplayManager_ShowCurve),

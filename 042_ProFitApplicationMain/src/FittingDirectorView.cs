@@ -49,7 +49,7 @@ namespace ProFit.Application.Main
                 case FittingViewType.FrequencyTranslation:
                     return new FrequencyTranslationPanelDirector(processController);
                 case FittingViewType.ExperienceManager:
-                    return new ExperienceManagerDirector(processController);
+                    return new Directors.ExperienceManagerDirector(processController);
                 case FittingViewType.Audiometer:
                     return new AudiometerDirector(processController);
                 case FittingViewType.ExpertAssistant:

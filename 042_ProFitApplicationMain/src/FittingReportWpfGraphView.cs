@@ -75,7 +75,7 @@ namespace ProFit.Application.Main
                 // Unloaded legend objects are refreshed before the items are read so the legend
                 // reflects current state.
                 LegendHelper.UpdateUnloadedObjects();
-                legend.LegendItems = GetLegendItems(side);
+                legend.LegendItems = new ObservableCollection<LegendItemGroup>(GetLegendItems(side).GroupAndOrderLegendItems());
 
                 legend.Width = LegendWidth;
                 legend.Height = LegendHeight;

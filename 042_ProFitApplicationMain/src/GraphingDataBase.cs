@@ -381,7 +381,7 @@ namespace ProFit.Application.Main
         /// Uses the fitting state's current context, not this graph's side.
         /// </summary>
         public FittingInstrumentSource ContextInitializeCondition
-        { get { return FittingState.CurrentContext.ContextInitializeInstrumentSource; } }
+        { get { return (FittingState.CurrentContext as ISideFittingContext)?.ContextInitializeInstrumentSource ?? FittingInstrumentSource.NotLoaded; } }
 
         public void AddTrackedObjectToController(object objectToTrack, DisposalRule disposalRule)
         {

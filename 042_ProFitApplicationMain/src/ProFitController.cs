@@ -162,7 +162,7 @@ namespace ProFit.Application.Main
             // Updater settings are saved and reloaded before the UI is built, so views created
             // next read current values.
             UpdaterSettingsFiles.UpdaterSettings.SaveInitialValuesIfNeeded();
-            UpdaterConfiguration.Reload();
+            ProFit.Framework.Configuration.UpdaterConfiguration.Reload();
 
             topLevelView.Loaded += TopLevelView_Loaded;
             _InspireView.CreateUI(topLevelView, topLevelWindow);
@@ -272,11 +272,11 @@ namespace ProFit.Application.Main
         {
             if (s == InspireShortcut.Redo)
             {
-                UndoRedoManager.Redo();
+                UndoRedoManager.Redo(0);
             }
             if (s == InspireShortcut.Undo)
             {
-                UndoRedoManager.Undo();
+                UndoRedoManager.Undo(0);
             }
         }
 

@@ -207,7 +207,7 @@ namespace ProFit.Application.Main
             var types = new[]
             {
                 typeof(DataContextServiceProvider),
-                typeof(IVisualCuesMediatorService),
+                typeof(ProFit.Application.FittingViews.FineTuning.IVisualCuesMediatorService),
                 typeof(IGenerateToneSequenceProvider),
                 typeof(CommonReportDataProvider),
                 typeof(VisibilityManagerFactory),
@@ -259,7 +259,7 @@ namespace ProFit.Application.Main
             {
                 container.ComposeExportedValue(provider);
                 container.ComposeExportedValue<IServiceProvider>(provider);
-                container.ComposeExportedValue<IIsActive>(provider);
+                container.ComposeExportedValue<ProFit.Controls.General.WPF.IIsActive>(provider);
                 // Each "as" cast yields null when the provider lacks that interface, and null is
                 // then registered as the export for that contract rather than left out.
                 container.ComposeExportedValue(provider as IEventTransactionManager);

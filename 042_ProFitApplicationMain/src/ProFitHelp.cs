@@ -40,7 +40,7 @@ namespace ProFit.Application.Main
 
         private static void DisplayHelp(IWin32Window windowRequestingHelp, HelpType helpType, HelpAccessMethod accessMethod)
         {
-            if (GlobalResources.WebHelper.IsConnectedToInternet)
+            if (ProFit.Resources.GlobalResources.WebHelper.IsConnectedToInternet)
             {
                 DisplayOnlineHelp(windowRequestingHelp, helpType, accessMethod);
             }

@@ -12,6 +12,7 @@ namespace ProFit.Application.Main
     using ProFit.Application.FittingViews.FittingFormula;
     using ProFit.Application.GlobalViews.Navigation;
     using ProFit.Application.GlobalViews.TopLevelView;
+    using ProFit.Application.Main.Commands;
     using ProFit.Application.Main.Commands.Navigation;
     using ProFit.Application.Main.Menu;
     using ProFit.Application.Main.Toolbars;

@@ -4,6 +4,7 @@ using ProFit.Framework.Components;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
 using System.Windows;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 
 namespace ProFit.Application.Main
 {

@@ -125,7 +125,7 @@ namespace ProFit.Application.Main
         {
 
             ProFitController.Instance.View.SetCursor(Zenrovio.Shared.Controls.WPF.CursorType.Busy);
-            FittingLogicCore.RealTime.RealTimeManager realTimeManager = null;
+            FittingLogicCore.RealTime.IRealTimeManager realTimeManager = null;
             try
             {
                 if (CurrentViewManager.Instance.IsInFitting)
@@ -204,8 +204,8 @@ namespace ProFit.Application.Main
                 {
                     // Real time is restarted for both sides, whichever sides were running before
                     // the switch.
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Left);
-                    realTimeManager.StartRealTimeForFitting(PRINOZO.Common.ComponentFramework.Data.Side.Right);
+                    _ = realTimeManager.StartRealTimeForFittingSideAsync(ProFit.Framework.Components.FittingSide.Left);
+                    _ = realTimeManager.StartRealTimeForFittingSideAsync(ProFit.Framework.Components.FittingSide.Right);
                 }
                 ProFitController.Instance.View.RestoreCursor(Zenrovio.Shared.Controls.WPF.CursorType.Busy);
             }

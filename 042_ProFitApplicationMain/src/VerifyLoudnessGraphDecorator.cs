@@ -169,14 +169,14 @@ namespace ProFit.Application.Main
 
             double tonePresentationLevel;
             FittingGraphViewModel.VerifyComfort.GetVerifyComfortFrequenciesAndLevelsToPlay(isPlayDirectionWest,
-                                                                                           out playFrequencies, out playLevels,
+                                                                                           ref playFrequencies, ref playLevels,
                                                                                            out tonePresentationLevel);
             // No frequencies means nothing to play; levels are then left unconverted.
             if (playFrequencies.Length == 0) { return; }
 
             // Overwrites playLevels in place with coupler levels, keeping the caller's array
             // reference and length.
-            ToTwoCcSpl(tonePresentationLevel, new Spectrum(playLevels, playFrequencies)).Values.AsArray().CopyTo(playLevels, 0);
+            ToTwoCcSpl(tonePresentationLevel, new Spectrum(playLevels, new SpectrumDefinition(playFrequencies))).Values.AsArray().CopyTo(playLevels, 0);
             // Two spectra remain: the original playLevels and the 2cc spl playLevels calculated in ToTwoCcSpl,
             // which isn't needed outside the scope of that method, and therefore isn't returned from it.
         }

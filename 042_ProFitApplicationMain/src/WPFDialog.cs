@@ -134,6 +134,17 @@ public class WPFDialog : TopMostDialog, System.Windows.Forms.IWin32Window, ProFi
     {
         ForceClose();
     }
+
+    /// <summary>
+    /// Whether the dialog was closed through ForceClose rather than by the user.
+    /// </summary>
+    public bool WasCloseForced { get; private set; }
+
+    public new void ForceClose()
+    {
+        WasCloseForced = true;
+        base.ForceClose();
+    }
     /// <summary>
     /// The handle is zero until the native window has been created.
     /// </summary>

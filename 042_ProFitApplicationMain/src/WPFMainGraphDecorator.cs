@@ -83,7 +83,7 @@ namespace ProFit.Application.Main
         public WPFMainGraphDecorator(ProFitFittingController controller)
             : base(controller)
         {
-            _upperGraphsView = new UpperGraphsView(isLargeVerion: true) { Width = Double.NaN, Height = Double.NaN, Visibility = Visibility.Hidden };
+            _upperGraphsView = new UpperGraphsView(isUsingWPFGraphs: true) { Width = Double.NaN, Height = Double.NaN, Visibility = Visibility.Hidden };
             _upperGraphsViewContainer = new ContentControl() { Content = _upperGraphsView };
 
             CreateGraphsAndViewModels();

@@ -27,7 +27,7 @@ namespace ProFit.Application.Main
         /// Initialize view with controller
         /// </summary>
         /// <param name="controller">Controller of this view</param>
-        public WelcomeView(WelcomeController controller) : base(controller, WelcomeViewType.Default)
+        public WelcomeView(WelcomeController controller) : base(controller, WelcomeViewType.Standard)
         {
 
         }
@@ -36,7 +36,7 @@ namespace ProFit.Application.Main
         {
             // The welcome screen also answers to the patient-selection fitting view type, so
             // navigating there shows this view.
-            if (type is WelcomeViewType && (WelcomeViewType)type == WelcomeViewType.Default)
+            if (type is WelcomeViewType && (WelcomeViewType)type == WelcomeViewType.Standard)
 				return true;
 			else if (type is FittingViewType && (FittingViewType)type == FittingViewType.PatientSelection)
 				return true;

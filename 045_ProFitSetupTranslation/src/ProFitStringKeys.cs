@@ -3453,4 +3453,14 @@ public enum ProFitStringKeys
     FirmwareUpdateViewModelLine2,
     FirmwareUpdateViewModelLine3,
     FirmwareUpdateViewModelUnavailableBold,
+    // h-ctl
+    // 042 CommunicationsView: the incoming-program microphone mismatch message
+    Incoming_Program_Microphone_Direction_Mismatch_Message,
+    // 042 Commands/Menu: captions of the File, Edit and Help menu commands
+    Menu_File_New,
+    Menu_File_Save,
+    Menu_File_SaveAs,
+    Menu_Edit_CopyLeftToRight,
+    Menu_Edit_CopyRightToLeft,
+    Menu_Help_CheckForUpdates,
 }

@@ -698,6 +698,9 @@ namespace ProFit.Application.MVC
         ChargerVerify = 146,
         CustomVoice = 147,
         FriendlyUSB = 148,
+        // h-ctl
+        // 042 WelcomeView: the patient-selection view type the welcome view also answers to (next number)
+        PatientSelection = 149,
     }
 
     /// <summary>

@@ -66,13 +66,13 @@ public class MenuManager
         (
             UIActionCategory.View_FILE_Menu,
             "File",
-            UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.FileG),
+            UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.FileG),
             new Control[]
             {
                 CreateMenuItem(MenuItemId.File_New, "New", new Commands.Menu.NewSessionCommand(UIActionCategory.View_FILE_Menu)),
                 CreateMenuItem(MenuItemId.File_Open, "Open", new Commands.Menu.OpenSessionCommand(UIActionCategory.View_FILE_Menu)),
-                CreateMenuItem(MenuItemId.File_Save, "Save", new Commands.Menu.SaveSessionCommand(UIActionCategory.View_FILE_Menu, ProFit.Application.MVC.Controllers.SessionSaveReason.Save)),
-                CreateMenuItem(MenuItemId.File_SaveAs, "SaveAs", new Commands.Menu.SaveSessionCommand(UIActionCategory.View_FILE_Menu, ProFit.Application.MVC.Controllers.SessionSaveReason.SaveAs)),
+                CreateMenuItem(MenuItemId.File_Save, "Save", new Commands.Menu.SaveSessionCommand(UIActionCategory.View_FILE_Menu, ProFit.Application.MVC.Controllers.SessionSaveReason.ExplicitSave)),
+                CreateMenuItem(MenuItemId.File_SaveAs, "SaveAs", new Commands.Menu.SaveSessionCommand(UIActionCategory.View_FILE_Menu, ProFit.Application.MVC.Controllers.SessionSaveReason.ExplicitSaveAs)),
                 new Separator(),
                 CreateMenuItem(MenuItemId.File_Print, "Print", new Commands.Menu.OpenPrintCommand(UIActionCategory.View_FILE_Menu)),
                 new Separator(),
@@ -90,7 +90,7 @@ public class MenuManager
         (
             UIActionCategory.View_EDIT_Menu,
             "Edit",
-            UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.Edit),
+            UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Edit),
             new Control[]
             {
                 CreateMenuItem(MenuItemId.Edit_Undo, "Undo", new Commands.Menu.UndoCommand(UIActionCategory.View_EDIT_Menu)),
@@ -112,7 +112,7 @@ public class MenuManager
         (
             UIActionCategory.View_PREFERENCES_Menu,
             "Preferences",
-            UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.PreferencesG),
+            UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.PreferencesG),
             new Control[]
             {
                 CreateMenuItem(MenuItemId.Preferences_General, "General", new Commands.Menu.OpenPreferencesCommand(UIActionCategory.View_PREFERENCES_Menu, Dialogs.UserPreferences.Wpf.UserPreferenceTab.General)),
@@ -138,7 +138,7 @@ public class MenuManager
         (
             UIActionCategory.View_TOOLS_Menu,
             "Tools",
-            ProFit.Framework.Components.UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.ToolsG),
+            ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ToolsG),
             new Control[]
             {
                 CreateMenuItem(MenuItemId.Tools_ResetToFactory, "SetToShipSettings", new Commands.Menu.LaunchResetToFactoryCommand(UIActionCategory.View_TOOLS_Menu)),
@@ -150,7 +150,7 @@ public class MenuManager
                 CreateMenuItem(MenuItemId.Tools_DeviceAccessSettings, "DeviceAccessSettings", new Commands.Menu.OpenDeviceAccessSettingsCommand(UIActionCategory.View_TOOLS_Menu)),
                 CreateMenuItem(MenuItemId.Tools_ScifMode, "ScifMode", new Commands.Menu.Tools.OpenScifModeCommand(UIActionCategory.View_TOOLS_Menu)),
                 CreateMenuItem(MenuItemId.Tools_BluetoothCommunication, "BluetoothCommunication", new Commands.Menu.Tools.OpenBluetoothCommunicationCommand(UIActionCategory.View_TOOLS_Menu)),
-                CreateMenuItem(MenuItemId.Tools_ClearRealEarMeasurement, "ClearRealEarMeasurement", new Commands.Menu.ClearREMTargetMatchCommand(UIActionCategory.View_TOOLS_Menu)),
+                CreateMenuItem(MenuItemId.Tools_ClearRealEarMeasurement, "ClearRealEarMeasurement", new Commands.Tools.ClearREMTargetMatchCommand(UIActionCategory.View_TOOLS_Menu)),
                 CreateMenuItem(MenuItemId.Tools_ClearTalnomexBasedAcousticModeling, "ClearTalnomexBasedAcousticModeling", new Commands.Menu.Tools.ClearTalnomexBasedAcousticModelingCommand(UIActionCategory.View_TOOLS_Menu)),
                 CreateMenuItem(MenuItemId.Tools_ClearAutoFitAcousticMeasure, "ClearAutoFitAcousticMeasure", new Commands.Menu.Tools.ClearAutoFitAcousticMeasureCommand(UIActionCategory.View_TOOLS_Menu)),
                 CreateMenuItem(MenuItemId.Tools_ExportParameterSnapshotData, "ExportCustomSnapshot", new Commands.Menu.ExportCustomProgramSnapshotParametersCommand(UIActionCategory.View_TOOLS_Menu))
@@ -169,7 +169,7 @@ public class MenuManager
         (
             UIActionCategory.View_DISPLAY_Menu,
             "Display",
-            UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.ViewG),
+            UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ViewG),
             new Control[]
             {
                 CreateMenuItem(MenuItemId.Display_GV_2CG, "2CouplerGain", new Commands.Menu.ChangeGraphDisplayMode_2CG_Command(UIActionCategory.View_DISPLAY_Menu)),
@@ -203,7 +203,7 @@ public class MenuManager
         (
             UIActionCategory.View_HELP_Menu,
             "Help",
-            UITranslator.GetString(Zenrovio.ProFitSupport.ProFitStringEnums.ProFitStringKeys.HelpG),
+            UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.HelpG),
             new Control[]
             {
                 assistantMenuItem = CreateMenuItem(MenuItemId.Help_GenAIProFitAssistant, "GenAIProFitAssistant", new Commands.Menu.NavigateToGenAIProFitAssistantCommand(UIActionCategory.View_HELP_Menu)),
@@ -271,7 +271,7 @@ public class MenuManager
         menuItem.SetBinding(MenuItem.CommandProperty, new Binding());
         // IsAvailable false gives Collapsed, not Hidden, so an unavailable item takes up no space
         // in the menu.
-        menuItem.SetBinding(MenuItem.VisibilityProperty, new Binding(nameof(Commands.IMenuCommand.IsAvailable)) { Converter = _visibilityConverter });
+        menuItem.SetBinding(MenuItem.VisibilityProperty, new Binding(nameof(Zenrovio.Shared.Framework.MVVM.IButtonCommand.IsAvailable)) { Converter = _visibilityConverter });
 
         // Use converter to insert underbar for alt + key command to work
         menuItem.SetBinding(MenuItem.HeaderProperty, new Binding(nameof(Zenrovio.Shared.Framework.MVVM.IButtonCommand.Caption)) { Converter = _accelleratorConverter });

@@ -115,10 +115,10 @@ namespace ProFit.Application.Main.Printing
             // only the cancel choice stops printing.
             if (Controller != null && Controller.FittingModel.FittingDataManager.RealTimeCaptureManager.AreThereMoreThanSevenVisibleCaptures)
             {
-                var printTitle = ProFit.Framework.Components.UITranslator.GetString(Zenrovio.Shared.Framework.MVVM.ProFitStringEnums.ProFitStringKeys.PrintReport);
-                var message = ProFit.Framework.Components.UITranslator.GetString(Zenrovio.Shared.Framework.MVVM.ProFitStringEnums.ProFitStringKeys.MsgRealtimeMaxCapturesCausesPrintIssues);
-                var continueButtonCaption = ProFit.Framework.Components.UITranslator.GetString(Zenrovio.Shared.Framework.MVVM.ProFitStringEnums.ProFitStringKeys.Continue);
-                var cancelButtonCaption = ProFit.Framework.Components.UITranslator.GetString(Zenrovio.Shared.Framework.MVVM.ProFitStringEnums.ProFitStringKeys.Cancel);
+                var printTitle = ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.PrintReport);
+                var message = ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MsgRealtimeMaxCapturesCausesPrintIssues);
+                var continueButtonCaption = ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Continue);
+                var cancelButtonCaption = ProFit.Framework.Components.UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Cancel);
 
                 var choice = ProFit.Controls.CustomMessageCore.SimpleCustomWpfMessageBox.ShowWithCustomButtons(
                     printTitle, message, continueButtonCaption, true, cancelButtonCaption, false, ProFit.Controls.CustomMessageCore.CustomMessageBoxIcon.Warning);

@@ -50,6 +50,20 @@ namespace Zenrovio.Shared.Controls.WPF
         }
 
         /// <summary>
+        /// With preventNesting, a request of the type already showing is not added again, so one
+        /// RestoreFromCursor removes it.
+        /// </summary>
+        public static void SetCursor(CursorType cursorType, bool preventNesting)
+        {
+            if (preventNesting && CurrentCursor == cursorType)
+            {
+                return;
+            }
+
+            SetCursor(cursorType);
+        }
+
+        /// <summary>
         /// Removes the latest request of this type and every request made after it; a type that
         /// was never set changes nothing.
         /// </summary>

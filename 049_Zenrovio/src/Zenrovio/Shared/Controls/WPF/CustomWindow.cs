@@ -31,6 +31,7 @@ namespace Zenrovio.Shared.Controls.WPF
         public static readonly DependencyProperty ShowSecondaryCaptionTextProperty = Register(nameof(ShowSecondaryCaptionText), false);
         public static readonly DependencyProperty SecondaryCaptionTextMarginProperty = Register(nameof(SecondaryCaptionTextMargin), new Thickness());
         public static readonly DependencyProperty SecondaryCaptionCommandProperty = Register<ICommand>(nameof(SecondaryCaptionCommand), null);
+        public static readonly DependencyProperty TitleRegionWidthProperty = Register(nameof(TitleRegionWidth), new GridLength(1, GridUnitType.Star));
 
         private const int GWL_STYLE = -16;
         private const int WS_SYSMENU = 0x80000;
@@ -66,6 +67,12 @@ namespace Zenrovio.Shared.Controls.WPF
         public bool ShowSecondaryCaptionText { get => (bool)GetValue(ShowSecondaryCaptionTextProperty); set => SetValue(ShowSecondaryCaptionTextProperty, value); }
         public Thickness SecondaryCaptionTextMargin { get => (Thickness)GetValue(SecondaryCaptionTextMarginProperty); set => SetValue(SecondaryCaptionTextMarginProperty, value); }
         public ICommand SecondaryCaptionCommand { get => (ICommand)GetValue(SecondaryCaptionCommandProperty); set => SetValue(SecondaryCaptionCommandProperty, value); }
+        public GridLength TitleRegionWidth { get => (GridLength)GetValue(TitleRegionWidthProperty); set => SetValue(TitleRegionWidthProperty, value); }
+
+        /// <summary>
+        /// The menu that the style places in the caption area, beside the title.
+        /// </summary>
+        public System.Windows.Controls.Menu CaptionMenu { get; } = new System.Windows.Controls.Menu();
 
         /// <summary>
         /// When set, the window's own close (caption button, Alt+F4) is refused: only ForceClose
@@ -91,6 +98,14 @@ namespace Zenrovio.Shared.Controls.WPF
         public void SetModal(bool modal)
         {
             IsModal = modal;
+        }
+
+        /// <summary>
+        /// While a long operation runs (isBusy true) the window takes no mouse or keyboard input.
+        /// </summary>
+        public void UpdateUserInputState(bool isBusy)
+        {
+            IsHitTestVisible = !isBusy;
         }
 
         public void ForceClose()

@@ -33,5 +33,19 @@ namespace Zenrovio.Shared.Controls.WPF
             var grey = (byte)Math.Round(0.299 * color.R + 0.587 * color.G + 0.114 * color.B);
             return new SolidColorBrush(Color.FromArgb(color.A, grey, grey, grey)) { Opacity = brush.Opacity };
         }
+
+        /// <summary>
+        /// A bitmap of the control as laid out, at the given resolution (96 is one pixel per
+        /// device-independent unit).
+        /// </summary>
+        public static System.Windows.Media.Imaging.RenderTargetBitmap BuildRenderTargetBitmapOfControl(this System.Windows.FrameworkElement control, double dpi)
+        {
+            var bitmap = new System.Windows.Media.Imaging.RenderTargetBitmap(
+                Math.Max(1, (int)Math.Ceiling(control.ActualWidth * dpi / 96d)),
+                Math.Max(1, (int)Math.Ceiling(control.ActualHeight * dpi / 96d)),
+                dpi, dpi, PixelFormats.Pbgra32);
+            bitmap.Render(control);
+            return bitmap;
+        }
     }
 }
