@@ -53,6 +53,14 @@ namespace ProFit.Controls.General.WPF
             Right = right;
         }
 
+        /// <summary>
+        /// Takes both sides from a pair (096 AutoFit hands its converted pairs over whole).
+        /// </summary>
+        public void SetValues(IReadOnlyPair<T> values)
+        {
+            SetValues(values.Left, values.Right);
+        }
+
         private void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -1411,7 +1411,12 @@ namespace ProFit.Application.FittingLogicCore
             AboveRange = 0x1,
             BelowRange = 0x2,
             RightOfRange = 0x4,
-            LeftOfRange = 0x8
+            LeftOfRange = 0x8,
+            // h-aco: 096 Audiometer: the shift and level limits its level commands test (next free bits)
+            MaximalPositiveShift = 0x10,
+            TriggerLevel = 0x20,
+            MaximalNegativeShift = 0x40,
+            StartLevel = 0x80
         }
 
         #region EventHandler

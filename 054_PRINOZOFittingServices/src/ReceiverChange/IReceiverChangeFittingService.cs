@@ -23,6 +23,8 @@ namespace PRINOZO.Fitting.Services.ReceiverChange
 
         // 042 Commands/Directors: names the commands and directors use
         Invalid = InvalidFeatureAndServices,
+        // h-aco: 096 AcousticOptions: a component compatible before the change (next number)
+        AlreadyCompatible = 2,
     }
 
     public interface IReceiverChangeFittingService : IFittingService

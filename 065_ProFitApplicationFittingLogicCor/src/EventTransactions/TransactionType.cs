@@ -92,5 +92,7 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         UserDefined = All,
         // 096 SelfCheck: the session note of a self check is a whole transaction
         SessionNoteAdjusted = All,
+        // h-aco: 096 FeedbackCanceller: the instrument configuration is a whole transaction like 096's others
+        InstrumentConfigurationEvent = All,
     }
 }

@@ -39,5 +39,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 096 SelfCheck: the error message's wording option (next number)
         ObscureGrammar = 7,
+        // h-aco: 096 AcousticOptions and AutoFit wording options (next numbers)
+        Singular = 8,
+        AllowSinglePlural = 9,
+        RequireMultiplePluralForm = 10,
     }
 }

@@ -21,6 +21,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         EmphasisMarkdown,
 
         // members the application main part (042) uses
-        Description = 3
+        Description = 3,
+        // h-aco: 096 AutoFit styles (next numbers)
+        ShortString = 4,
+        FullString = 5,
     }
 }

@@ -16,6 +16,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
     using ProFit.Application.FittingLogicCore.Managers;
     using ProFit.Controls.General.WPF;
     using ProFit.DataTracking;
+    using DataTrackingObjects = ProFit.DataTracking.DataTrackingObjects;
     using ProFit.Framework.Communications;
     using ProFit.Framework.Communications.FittingInterfacesAndTypes;
     using ProFit.Framework.Communications.TasksAndTaskRunner;
@@ -273,6 +274,26 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         }
 
         /// <summary>
+        /// The tracking unit of one acoustic option: the selected choice's name, marked recommended when it is the
+        /// recommended position; null when the side has no such adjustment or nothing is selected.
+        /// </summary>
+        private DataTrackingObjects.SingleAcousticOptionDataTrackingUnit BuildDataTrackingUnitForAdjustment<T>(AcousticOptionsAdjustmentViewModel<T> adjustment)
+        {
+            var selectedChoice = adjustment?.SelectedChoice;
+            if (selectedChoice == null)
+            {
+                return null;
+            }
+
+            var comparer = System.Collections.Generic.EqualityComparer<T>.Default;
+            return new DataTrackingObjects.SingleAcousticOptionDataTrackingUnit
+            {
+                AcousticOption = selectedChoice.Name,
+                IsRecommended = !comparer.Equals(adjustment.RecommendedPosition, default(T)) && comparer.Equals(selectedChoice.Position, adjustment.RecommendedPosition),
+            };
+        }
+
+        /// <summary>
         /// Sets this object inactive.
         /// </summary>
         public void SetInactive()
@@ -420,7 +441,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 case AcousticOptionChangeType.Earbud:
                     this.Device.EarpieceImageSource = this.GetEarpieceImage();
                     break;
-                case AcousticOptionChangeType.BTEConnector:
+                case AcousticOptionChangeType.Connector:
                     this.Device.DeviceImageSource = this.GetDeviceImage();
                     break;
                 default:
@@ -430,7 +451,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             // A Completed state is left in place only while matrix changes keep arriving; any
             // other acoustic option change drops it back to None so the success notice does not
             // outlive an unrelated edit.
-            if (e.ChangeType != AcousticOptionChangeType.ReceiverMatrix && this.Device.UpdatingState == ReceiverChangeUpdateState.Completed)
+            if (e.ChangeType != AcousticOptionChangeType.Matrix && this.Device.UpdatingState == ReceiverChangeUpdateState.Completed)
             {
                 // Cancel success notification if we receive any other Acoustic Options change message.
                 this.Device.UpdatingState = ReceiverChangeUpdateState.None;

@@ -4,6 +4,7 @@ using PRINOZO.VirtualFitting.Services.AcousticOptionsSelection;
 
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
+using NGFittingAdjustments = ProFit.Application.FittingLogicCore.FittingAdjustments.NGFittingAdjustments;
 using ProFit.Application.FittingLogicCore.Managers;
 using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFit.Controls.General.WPF;
@@ -63,7 +64,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 				_acousticOptionDetails[fi.Side] );
 			// Choices are filled in before the view model is returned, so callers never see an
 			// empty list.
-			viewModel.RefreshAvailableChoices( initialize: true );
+			viewModel.RefreshAvailableChoices( forceChoiceRecreation: true );
 			return viewModel;
 		}
 

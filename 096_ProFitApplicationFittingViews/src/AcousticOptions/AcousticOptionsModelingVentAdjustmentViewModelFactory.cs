@@ -45,7 +45,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 				_acousticOptionDetails[fi.Side] );
 			// Choices are filled in before the view model is returned, so callers never see an
 			// empty list.
-			viewModel.RefreshAvailableChoices( initialize: true );
+			viewModel.RefreshAvailableChoices( forceChoiceRecreation: true );
 			return viewModel;
 		}
 

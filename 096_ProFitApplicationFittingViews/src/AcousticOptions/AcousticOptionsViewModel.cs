@@ -704,7 +704,8 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                     .GetTrueSide(d => d.IsInstalledReceiverTypeInvalid)
                     .FormatPluralSideString(
                         UITranslator.GetString(SingleSideInvalidReceiverType),
-                        UITranslator.GetString(BothSidesInvalidReceiverType));
+                        UITranslator.GetString(BothSidesInvalidReceiverType),
+                        SideStringStyle.CapitalizeFirstLetter, SideStringPluralOption.Binaural);
             }
             else if (AcousticOptionsPanelViewModel.HasCableMismatch)
             {
@@ -716,8 +717,8 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 var naaTrueSides = receivers.GetTrueSide((receiver) => receiver == RicCableType.NotAStockCable);
                 var stockCableTrueSides = receivers.GetTrueSide((receiver) => receiver == RicCableType.SevenPin);
                 sidesString = UITranslator.GetFormattedString(CableMismatchMessage,
-                                        naaTrueSides.GetCapitalizedSideString(SideStringPluralOption.AsPlural),
-                                        stockCableTrueSides.GetCapitalizedSideString(SideStringPluralOption.AsPlural));
+                                        naaTrueSides.GetCapitalizedSideString(SideStringPluralOption.Plural),
+                                        stockCableTrueSides.GetCapitalizedSideString(SideStringPluralOption.Plural));
             }
             else if (AcousticOptionsPanelViewModel.IncompleteReceiverChange)
             {
@@ -764,7 +765,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 // both sides.
                 var programIndicesStrings = PresetUtils.GetDispayableProgramIndices(Instruments.First().VirtualHearingAid, programIndicesWithPausedStimulusIntent);
                 // Append the message
-                sidesString += Environment.NewLine + Environment.NewLine;
+                sidesString += System.Environment.NewLine + System.Environment.NewLine;
                 if (programIndicesWithPausedStimulusIntent.Count == 1)
                 {
                     sidesString += string.Format(System.Globalization.CultureInfo.CurrentCulture, UITranslator.GetString(SliderControlPlayPausedTinnitusStimulusWarning), programIndicesStrings[0]);
@@ -784,7 +785,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             var dialogResult = SimpleCustomWpfMessageBox.ShowWithCustomButtons(sidesString,
                 titleString,
                 keepString,
-                addCancelButton: true,
+                isButton1Default: true,
                 UITranslator.GetString(StayButtonLabel),
                 false,
                 CustomMessageBoxIcon.Warning);

@@ -22,7 +22,7 @@ public class AdjustmentSetting : PropertyChangedViewModel, IDisposable
 
     #region Constructors
 
-    public AdjustmentSetting(DeviceSetting leftSetting, DeviceSetting rightSetting, bool isAlwaysVisible = false)
+    public AdjustmentSetting(DeviceSetting leftSetting, DeviceSetting rightSetting, bool isAlwaysVisible = false, bool isMirrorable = false)
     {
         LeftSetting = leftSetting;
         RightSetting = rightSetting;
@@ -40,6 +40,7 @@ public class AdjustmentSetting : PropertyChangedViewModel, IDisposable
         }
 
         _isAlwaysVisible = isAlwaysVisible;
+        IsMirrorable = isMirrorable;
     }
 
     #endregion Constructors
@@ -105,6 +106,9 @@ public class AdjustmentSetting : PropertyChangedViewModel, IDisposable
     public DeviceSetting LeftSetting { get; }
 
     public DeviceSetting RightSetting { get; }
+
+    /// <summary>True if a change on one ear may be mirrored to the other (the controller names it per row).</summary>
+    public bool IsMirrorable { get; }
 
     public bool ReadOnly
     {

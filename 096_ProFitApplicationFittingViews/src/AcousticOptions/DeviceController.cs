@@ -257,6 +257,26 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         }
 
         /// <summary>
+        /// The tracking unit of one acoustic option: the selected choice's name, marked recommended when it is the
+        /// recommended position; null when the side has no such adjustment or nothing is selected.
+        /// </summary>
+        private DataTracking.DataTrackingObjects.SingleAcousticOptionDataTrackingUnit BuildDataTrackingUnitForAdjustment<T>(AcousticOptionsAdjustmentViewModel<T> adjustment)
+        {
+            var selectedChoice = adjustment?.SelectedChoice;
+            if (selectedChoice == null)
+            {
+                return null;
+            }
+
+            var comparer = System.Collections.Generic.EqualityComparer<T>.Default;
+            return new DataTracking.DataTrackingObjects.SingleAcousticOptionDataTrackingUnit
+            {
+                AcousticOption = selectedChoice.Name,
+                IsRecommended = !comparer.Equals(adjustment.RecommendedPosition, default(T)) && comparer.Equals(selectedChoice.Position, adjustment.RecommendedPosition),
+            };
+        }
+
+        /// <summary>
         /// Clears the adjustments so the view stops pointing at view models that may be rebuilt
         /// before the next SetActive.
         /// </summary>
@@ -354,7 +374,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 return string.Empty;
             }
 
-            var powerLevel = matrix.ToReceiverPowerLevel();
+            var powerLevel = ProFit.Application.FittingLogicCore.FittingAdjustments.RicReceiverMatrixExtensions.RicMatrixToPowerLevel(matrix);
 
             // A disconnected receiver shows a translated message, not a power-level name.
             if (powerLevel == ReceiverPowerLevel.Disconnected)
@@ -393,7 +413,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                 Device.EarpieceImageSource = GetEarpieceImage();
             }
 
-            if (changeType == AcousticOptionChangeType.BTEConnector)
+            if (changeType == AcousticOptionChangeType.Connector)
             {
                 Device.DeviceImageSource = GetDeviceImage();
             }

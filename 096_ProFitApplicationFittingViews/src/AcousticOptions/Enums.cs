@@ -21,7 +21,9 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 		None,
 		Completed,
 		Pending,
-		Updating
+		Updating,
+		// h-aco: the panel state of a side with no receiver change (next number)
+		NotApplicable = 4,
 	}
 
 }

@@ -222,7 +222,7 @@ namespace ProFit.Application.FittingViews.Audiometer
             // Bit test on the flag value: when the curve extent includes Trigger, the cursor is at
             // the highest frequency and cannot move further.
             if ((((int)CurrentInSituAudiometerManager.GetCurveExtent() &
-                   (int)InSituAudiometerManager.CurveExtent.Trigger)) == (int)InSituAudiometerManager.CurveExtent.Trigger)
+                   (int)InSituAudiometerManager.CurveExtent.MostRight)) == (int)InSituAudiometerManager.CurveExtent.MostRight)
             {
                 return false;
             }
@@ -242,7 +242,7 @@ namespace ProFit.Application.FittingViews.Audiometer
         private bool CanExecuteDecreaseFrequency(object o)
         {
             if ((((int)CurrentInSituAudiometerManager.GetCurveExtent() &
-                 (int)InSituAudiometerManager.CurveExtent.Start)) == (int)InSituAudiometerManager.CurveExtent.Start)
+                 (int)InSituAudiometerManager.CurveExtent.MostLeft)) == (int)InSituAudiometerManager.CurveExtent.MostLeft)
             {
                 return false;
             }
@@ -269,8 +269,8 @@ namespace ProFit.Application.FittingViews.Audiometer
 
             // Raising the level is blocked at the trigger level, or when the cursor is outside the
             // presentation range at either maximal shift or the trigger level.
-            if (((int)currentRangeStatus & (int)InSituAudiometerManager.TonePresentationRangeExtent.TriggerLevel) ==
-                (int)InSituAudiometerManager.TonePresentationRangeExtent.TriggerLevel ||
+            if (((int)currentRangeStatus & (int)InSituAudiometerManager.TonePresentationRangeExtent.BottomBorder) ==
+                (int)InSituAudiometerManager.TonePresentationRangeExtent.BottomBorder ||
                 ((int)currentSidecurveExtent & (int)InSituAudiometerManager.OutsideTonePresentationRange.MaximalPositiveShift) ==
                 (int)InSituAudiometerManager.OutsideTonePresentationRange.MaximalPositiveShift ||
                 ((int)currentSidecurveExtent & (int)InSituAudiometerManager.OutsideTonePresentationRange.TriggerLevel) ==
@@ -298,8 +298,8 @@ namespace ProFit.Application.FittingViews.Audiometer
             var currentRangeStatus = CurrentInSituAudiometerManager.GetTonePresentationRangeExtent();
             var currentSidecurveExtent = CurrentInSituAudiometerManager.GetOutsideTonePresentationRange();
 
-            if (((int)currentRangeStatus & (int)InSituAudiometerManager.TonePresentationRangeExtent.StartLevel) ==
-                (int)InSituAudiometerManager.TonePresentationRangeExtent.StartLevel ||
+            if (((int)currentRangeStatus & (int)InSituAudiometerManager.TonePresentationRangeExtent.TopBorder) ==
+                (int)InSituAudiometerManager.TonePresentationRangeExtent.TopBorder ||
                 ((int)currentSidecurveExtent & (int)InSituAudiometerManager.OutsideTonePresentationRange.StartLevel) ==
                 (int)InSituAudiometerManager.OutsideTonePresentationRange.StartLevel ||
                 ((int)currentSidecurveExtent & (int)InSituAudiometerManager.OutsideTonePresentationRange.TriggerLevel) ==
@@ -625,15 +625,15 @@ namespace ProFit.Application.FittingViews.Audiometer
                                                                                       FittingFormula?.
                                                                                       UsesBoneConductionOnly ??
                                                                                     false)
-                                                                    ? InSituAudiometerManager.PrimaryInSituCurveMode.BoneConductor
-                                                                    : InSituAudiometerManager.PrimaryInSituCurveMode.NonPulsed;
+                                                                    ? InSituAudiometerManager.PrimaryInSituCurveMode.BCLCurve
+                                                                    : InSituAudiometerManager.PrimaryInSituCurveMode.ATLCurve;
 
                 InSituAudiometerLeftManager?.HandleChangedInSituCurveMode(value == AudiometerViewType.Threshold
                                                                               ? primaryInSituCurveMode
-                                                                              : InSituAudiometerManager.PrimaryInSituCurveMode.SpeechIntensity);
+                                                                              : InSituAudiometerManager.PrimaryInSituCurveMode.UCLCurve);
                 InSituAudiometerRightManager?.HandleChangedInSituCurveMode(value == AudiometerViewType.Threshold
                                                                                ? primaryInSituCurveMode
-                                                                               : InSituAudiometerManager.PrimaryInSituCurveMode.SpeechIntensity);
+                                                                               : InSituAudiometerManager.PrimaryInSituCurveMode.UCLCurve);
             }
         }
 
@@ -657,7 +657,7 @@ namespace ProFit.Application.FittingViews.Audiometer
         }
 
         public string LevelText =>
-                CurrentInSituAudiometerManager.GetHighLightSymbolPosition().level.ToString
+                CurrentInSituAudiometerManager.GetHighLightSymbolPosition().Item2.ToString
                     (System.Globalization.CultureInfo.CurrentCulture) +
                 UITranslator.GetString(ProFitStringKeys.AudioMeterLevelMeasure);
 
@@ -665,7 +665,7 @@ namespace ProFit.Application.FittingViews.Audiometer
         {
             get
             {
-                int currentFrequency = CurrentInSituAudiometerManager.GetHighLightSymbolPosition().frequency;
+                int currentFrequency = CurrentInSituAudiometerManager.GetHighLightSymbolPosition().Item1;
                 // Values from 1000 up are shown in kHz. For example, 1500 becomes 1.5 and 250
                 // stays 250 Hz, formatted in the current culture.
                 if (currentFrequency >= 1000)
@@ -828,7 +828,7 @@ namespace ProFit.Application.FittingViews.Audiometer
                     e.Handled = true;
                     // Deletes the threshold point at the highlighted frequency. The refresh here
                     // updates controls right away rather than waiting for a manager event.
-                    CurrentInSituAudiometerManager.DeletePointOnPrimaryInSituCurve(CurrentInSituAudiometerManager.GetHighLightSymbolPosition().frequency);
+                    CurrentInSituAudiometerManager.DeletePointOnPrimaryInSituCurve(CurrentInSituAudiometerManager.GetHighLightSymbolPosition().Item1);
 
                     RefreshControls();
                     break;

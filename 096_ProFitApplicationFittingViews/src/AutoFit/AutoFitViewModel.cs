@@ -8,6 +8,7 @@ using System.Windows;
 using PRINOZO.VirtualFitting.Features.FeedbackCancellation;
 using Zenrovio.Shared.Controls.WPF;
 using Zenrovio.Shared.Framework.MVVM;
+using Shared.Framework.MVVM;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.AutoFit;
 using ProFit.Application.FittingLogicCore.Extensions;
@@ -226,7 +227,7 @@ namespace ProFit.Application.FittingViews.AutoFit
         {
             // Cancel is refused while the TuneEarModel subroutine is running on either side. The
             // pair is enumerated across both ears, not only the current side.
-            bool tuneEarModelInProgress = _autoFitManager.AutoFitResultCache.CurrentRunningSubroutines.Any(sub => sub == AutoFitSubroutineType.TuneEarModel);
+            bool tuneEarModelInProgress = _autoFitManager.AutoFitResultCache.CurrentRunningSubroutines.Any(sub => sub == AutoFitSubroutineType.TargetMatch);
             return (_currentCancelSource != null) && !IsCancellingAutoFitOperation && !tuneEarModelInProgress;
         }
 
@@ -257,7 +258,7 @@ namespace ProFit.Application.FittingViews.AutoFit
             {
                 // The blocking context is disposed before the catch and finally run, so the error
                 // dialog is shown after UI blocking is released.
-                using (ViewModelContext.NavigationServices.AcquireUIBlockingContext(UIActionCategory.AutoFit))
+                using (ViewModelContext.NavigationServices.AcquireUIBlockingContext(UIActionCategory.FittingAction))
                 {
                     IsExecutingOperation = true;
                     // The side is captured once, so a current-side change during the awaits does
@@ -280,7 +281,7 @@ namespace ProFit.Application.FittingViews.AutoFit
                                          .ConfigureAwait(true);
                     // This is only reached when the run completes without throwing, so a failed or
                     // throwing run leaves the previous trigger source in place.
-                    _fbcManager.LastUpdateTriggerSource = FeedbackCancellerUpdateSource.AutoFit;
+                    _fbcManager.LastUpdateTriggerSource = FeedbackCancellerUpdateSource.AutoFitScreen;
                 }
             }
             catch (Exception ex)
@@ -427,31 +428,31 @@ namespace ProFit.Application.FittingViews.AutoFit
                                            // otherwise.
                                            output = autoFitIsEnabledOnSide ? AutoFitCardLayout.OperationPreviouslyCompleted : AutoFitCardLayout.NotInitialized;
                                            break;
-                                       case AutoFitResultState.FittedDisconnected:
+                                       case AutoFitResultState.Disconnected:
                                            output = AutoFitCardLayout.Disconnected;
                                            break;
-                                       case AutoFitResultState.NotInitialized:
+                                       case AutoFitResultState.NotCompleted:
                                            output = AutoFitCardLayout.NotInitialized;
                                            break;
-                                       case AutoFitResultState.IncompleteSoft:
+                                       case AutoFitResultState.UnreliableMeasureFirst:
                                            output = AutoFitCardLayout.UnreliableMeasurementFirst;
                                            break;
                                        case AutoFitResultState.WearDetectionFirst:
                                            output = AutoFitCardLayout.WearDetectionFirst;
                                            break;
-                                       case AutoFitResultState.LeakDetectionFirst:
+                                       case AutoFitResultState.LeakDetectedFirst:
                                            output = AutoFitCardLayout.LeakDetectionFirst;
                                            break;
-                                       case AutoFitResultState.IncompleteSevere:
+                                       case AutoFitResultState.UnreliableMeasureRepeat:
                                            output = AutoFitCardLayout.UnreliableMeasurementRepeat;
                                            break;
-                                       case AutoFitResultState.IncompleteErrorPath1:
+                                       case AutoFitResultState.LeakDetectedRepeat:
                                            output = AutoFitCardLayout.ErrorPathRepeat;
                                            break;
-                                       case AutoFitResultState.IncompleteErrorPath2:
+                                       case AutoFitResultState.WearDetectionRepeat:
                                            output = AutoFitCardLayout.ErrorPathRepeat;
                                            break;
-                                       case AutoFitResultState.Complete:
+                                       case AutoFitResultState.Success:
                                            // For a Complete result, Match and MeasureAdvanced both
                                            // map to full success. Measure alone gets the
                                            // measure-only layout.
@@ -460,11 +461,11 @@ namespace ProFit.Application.FittingViews.AutoFit
                                                case AutoFitOperation.None:
                                                    output = AutoFitCardLayout.OperationPreviouslyCompleted;
                                                    break;
-                                               case AutoFitOperation.Measure:
+                                               case AutoFitOperation.Calibrate:
                                                    output = AutoFitCardLayout.OperationCompletedSuccessMeasureOnly;
                                                    break;
-                                               case AutoFitOperation.Match:
-                                               case AutoFitOperation.MeasureAdvanced:
+                                               case AutoFitOperation.TargetMatch:
+                                               case AutoFitOperation.CalibrateAndTargetMatch:
                                                    output = AutoFitCardLayout.OperationCompletedSuccess;
                                                    break;
                                                default:
@@ -546,13 +547,13 @@ namespace ProFit.Application.FittingViews.AutoFit
                 case AutoFitSubroutineType.None:
                     ProgressString = string.Empty;
                     break;
-                case AutoFitSubroutineType.Init:
+                case AutoFitSubroutineType.Calibrate:
                     ProgressString = UITranslator.GetString(ProFitStringKeys.AutoFitInProgressInit);
                     break;
                 case AutoFitSubroutineType.Measure:
                     ProgressString = UITranslator.GetString(ProFitStringKeys.AutoFitInProgressMeasuring);
                     break;
-                case AutoFitSubroutineType.TuneEarModel:
+                case AutoFitSubroutineType.TargetMatch:
                     ProgressString = UITranslator.GetString(ProFitStringKeys.AutoFitInProgressTuningEarModel);
                     break;
                 default:
@@ -598,7 +599,7 @@ namespace ProFit.Application.FittingViews.AutoFit
             // not-run branch below is taken even when the other ear matched. .Value throws if any
             // viewed side has a null completed operation.
             var minimumCompletedOperation = resultCache.CompletedOperations.ViewFrom(CurrentSide).Select(op => op.Value).Min();
-            var anyHasAnomaly = resultCache.AnomalyInfo.ViewFrom(CurrentSide).Any(anomaly => anomaly.FoundAnomalyFlags != AutofitSideResultCodeFlags.None);
+            var anyHasAnomaly = resultCache.AnomalyInfo.ViewFrom(CurrentSide).Any(anomaly => anomaly.FoundAnomalyFlags != AutoFitAnomalyFlags.None);
             var anyAutoFitInProgress = resultCache.CurrentRunningSubroutines.ViewFrom(CurrentSide).Any(subroutine => subroutine != AutoFitSubroutineType.None);
             AutoFitCardLayout nextState;
             // The order of these branches matters. A running subroutine wins over everything else,
@@ -622,11 +623,11 @@ namespace ProFit.Application.FittingViews.AutoFit
             {
                 switch (minimumCompletedOperation)
                 {
-                    case AutoFitOperation.Measure:
+                    case AutoFitOperation.Calibrate:
                         nextState = AutoFitCardLayout.CommandLayoutAfterMeasureOnly;
                         break;
-                    case AutoFitOperation.Match:
-                    case AutoFitOperation.MeasureAdvanced:
+                    case AutoFitOperation.TargetMatch:
+                    case AutoFitOperation.CalibrateAndTargetMatch:
                         nextState = AutoFitCardLayout.CommandLayoutAfterMeasureAndMatch;
                         break;
                     default:
@@ -648,7 +649,7 @@ namespace ProFit.Application.FittingViews.AutoFit
                                                     // Only the Init subroutine marks the feedback
                                                     // canceller card as in progress. Measure and
                                                     // TuneEarModel leave the stored state showing.
-                                                    if (resultCache.CurrentRunningSubroutines[side] == AutoFitSubroutineType.Init)
+                                                    if (resultCache.CurrentRunningSubroutines[side] == AutoFitSubroutineType.Calibrate)
                                                     {
                                                         return AutoFitCardLayout.InProgress;
                                                     }
@@ -675,15 +676,15 @@ namespace ProFit.Application.FittingViews.AutoFit
                 // Text only appears for a successful state with Measure or MeasureAdvanced. Match
                 // and all other states give an empty string. .Value throws if a side is successful
                 // but has no completed operation.
-                if (sr != AutoFitState.SuccessfulState)
+                if (sr != AutoFitState.Run)
                 {
                     return "";
                 }
-                else if (resultCache.CompletedOperations[side].Value == AutoFitOperation.MeasureAdvanced)
+                else if (resultCache.CompletedOperations[side].Value == AutoFitOperation.CalibrateAndTargetMatch)
                 {
                     return UITranslator.GetString(ProFitStringKeys.AutoFitCompleteAdvPrompt);
                 }
-                else if (resultCache.CompletedOperations[side].Value == AutoFitOperation.Measure)
+                else if (resultCache.CompletedOperations[side].Value == AutoFitOperation.Calibrate)
                 {
                     return UITranslator.GetString(ProFitStringKeys.AutoFitCompleteMeasurePrompt);
                 }

@@ -242,7 +242,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             // handler is detached while the value is set, so the copy does not bounce back.
             // Changes made while a preset is initializing are not copied.
             if (e.PropertyName == nameof(MaxStableGainGraphViewModel.MaxStableGainDirectionalityMode) &&
-                CurrentSide == FittingSide.Linked &&
+                CurrentSide == FittingSide.Binaural &&
                 !RightMaxStableGainGraph.PresetInitializationInProgress)
             {
                 LeftMaxStableGainGraph.PropertyChanged -= LeftMaxStableGainGraph_PropertyChanged;
@@ -254,7 +254,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
         {
             
             if (e.PropertyName == nameof(MaxStableGainGraphViewModel.MaxStableGainDirectionalityMode) &&
-                CurrentSide == FittingSide.Linked &&
+                CurrentSide == FittingSide.Binaural &&
                 !LeftMaxStableGainGraph.PresetInitializationInProgress)
             {
                 RightMaxStableGainGraph.PropertyChanged -= RightMaxStableGainGraph_PropertyChanged;
@@ -402,7 +402,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                     UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
                 }
 
-                if (CurrentSide == FittingSide.Linked)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     _rightOptimizeAcousticModel = value;
                     OnPropertyChanged(nameof(RightOptimizeAcousticModel));
@@ -423,7 +423,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                     UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
                 }
 
-                if (CurrentSide == FittingSide.Linked)
+                if (CurrentSide == FittingSide.Binaural)
                 {
                     _leftOptimizeAcousticModel = value;
                     OnPropertyChanged(nameof(LeftOptimizeAcousticModel));
@@ -756,9 +756,9 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             }
         }
 
-        public bool AnyFbcInitializationSucceeded => _feedbackCancellationFeaturePair.Any(feature => feature.FeedbackCancellerInitializationState == FeedbackCancellerInitializationState.Succeeded);
+        public bool AnyFbcInitializationSucceeded => _feedbackCancellationFeaturePair.Any(feature => feature.FeedbackCancellerInitializationState == FeedbackCancellerInitializationState.Initialized);
 
-        public bool AllFbcInitializationCompleted => _feedbackCancellationFeaturePair.All(feature => feature.FeedbackCancellerInitializationState != FeedbackCancellerInitializationState.Unrun);
+        public bool AllFbcInitializationCompleted => _feedbackCancellationFeaturePair.All(feature => feature.FeedbackCancellerInitializationState != FeedbackCancellerInitializationState.NotInitialized);
 
         private void SetPresetsWithPotentialFeedback()
         {
@@ -823,7 +823,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             if (existingSPWPF != null)
             {
-                existingSPWPF.Side = FittingSide.Linked;
+                existingSPWPF.Side = FittingSide.Binaural;
             }
             else
             {
@@ -975,7 +975,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             var tinnitusPlayPauseManagers = this.Instruments.ViewFrom(this._fbcInitializationSide).Convert(fi => fi.TinnitusManager.TinnitusPlayPauseManager);
 
             using (FBCInitializationManager.Subroutines.CreateTalnomexDataTrackingTransaction(this._fbcInitializationSide, CancellationToken.None))
-            using (this.ViewModelContext.NavigationServices.AcquireUIBlockingContext(UIActionCategory.FittingViewGenericMessageDisplay))
+            using (this.ViewModelContext.NavigationServices.AcquireUIBlockingContext(UIActionCategory.FittingAction))
             {
                 EventTransactionContext transactionContext = new EventTransactionContext(TransactionType.InstrumentConfigurationEvent);
 
@@ -995,7 +995,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                     {
                         await this.FBCInitializationManager.TalnomexRunner.RunAsync(this._fbcInitializationSide);
 
-                        this.FBCInitializationManager.LastUpdateTriggerSource = FeedbackCancellerUpdateSource.FeedbackCancellerInitialization;
+                        this.FBCInitializationManager.LastUpdateTriggerSource = FeedbackCancellerUpdateSource.FeedbackCancellerScreen;
                     }
                     catch (Exception e)
                     {
@@ -1061,7 +1061,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             // Success needs the runner's binaural state to be Succeeded and every targeted side to
             // report Succeeded. A side that was never targeted is left out, so a stale failure on
             // the other ear does not count against a one-sided run.
-            var success = combinedStatus == LongRunningProcessState.Succeeded && talnomexPassFailStatus.ViewFrom(this._fbcInitializationSide).All(state => state == FeedbackCancellerInitializationState.Succeeded);
+            var success = combinedStatus == LongRunningProcessState.CompletedSuccessfully && talnomexPassFailStatus.ViewFrom(this._fbcInitializationSide).All(state => state == FeedbackCancellerInitializationState.Initialized);
 
             using (ProFitLoggingBlock block = this._logger.CreateBlock(LogLevel.Info, this._logger.MakeSummaryString(FormattableString.Invariant($"TalnoMex completed on {this._fbcInitializationSide}. Success = {success}"))))
             {
@@ -1082,7 +1082,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             foreach (FittingSide individualProcessedSide in this._fbcInitializationSide.GetSingleSideIterator())
             {
-                var result = this.Instruments[individualProcessedSide].VirtualHearingAid.GetComponent<IFeedbackCancellationFeature>()?.FeedbackCancellerInitializationState ?? FeedbackCancellerInitializationState.Unrun;
+                var result = this.Instruments[individualProcessedSide].VirtualHearingAid.GetComponent<IFeedbackCancellationFeature>()?.FeedbackCancellerInitializationState ?? FeedbackCancellerInitializationState.NotInitialized;
                 this._logger.Info(FormattableString.Invariant($"TalnoMex process result for {individualProcessedSide}: {result}"));
             }
 
@@ -1171,7 +1171,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             {
                 // This case is hit when the computed side is Both, so Both and Linked must share a
                 // value for this to match. Any side that maps to none of these cases throws.
-                case FittingSide.Linked:
+                case FittingSide.Binaural:
                     sideCode = UITranslator.GetString(ProFitStringKeys.FBC_Both);
                     break;
                 case FittingSide.Right:
@@ -1384,7 +1384,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             // If auto fit adjusted the canceller last, the applied message wins. Otherwise the
             // prompt appears only when no side has auto fit enabled.
-            if (this.FBCInitializationManager.LastUpdateTriggerSource == FeedbackCancellerUpdateSource.AutoFitAdjustment)
+            if (this.FBCInitializationManager.LastUpdateTriggerSource == FeedbackCancellerUpdateSource.AutoFitScreen)
             {
                 AutoFitMarkdownText = UITranslator.GetFormattedString(ProFitStringKeys.AutoFit_FBC_Applied, this.AutoFitUri);
                 ShowAutoFitInteractionText = true;

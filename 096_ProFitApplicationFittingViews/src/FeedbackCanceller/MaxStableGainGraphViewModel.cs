@@ -177,7 +177,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
         public event EventHandler<EventArgs> NeedsRefresh;
 
-        public void CalculateMaxStableGainBars(bool presetIndexChanging)
+        public void CalculateMaxStableGainBars(bool presetIndexChanging = false)
         {
             CreateMaxStableGainBars(presetIndexChanging);
         }

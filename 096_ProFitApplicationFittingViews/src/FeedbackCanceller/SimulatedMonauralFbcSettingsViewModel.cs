@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             GainMarginOptions = EnumerateOptions<SimulatedTalnomexResultType>(GainMarginString);
             // Starts on the healthy gain margin outcome; First throws if that value ever drops out
             // of the enum.
-            SelectedGainMargin = GainMarginOptions.First(gmo => gmo.Item == SimulatedTalnomexResultType.HealthyGainMargin);
+            SelectedGainMargin = GainMarginOptions.First(gmo => gmo.Item == SimulatedTalnomexResultType.LikelyStable);
 
             VentRecommendationOptions = ventRecommendationOptions.ThrowIfNull(nameof(ventRecommendationOptions));
             // Stays null when there are no vent options, as with the default picker, and the
@@ -288,17 +288,17 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
         {
             switch (item)
             {
-                case SimulatedTalnomexResultType.NoFeedback:
+                case SimulatedTalnomexResultType.NoFeedbackMeasured:
                     return "No Feedback Measured";
-                case SimulatedTalnomexResultType.HealthyGainMargin:
+                case SimulatedTalnomexResultType.LikelyStable:
                     return "Healthy Gain Margin";
-                case SimulatedTalnomexResultType.PreModelLimitedGainMargin:
+                case SimulatedTalnomexResultType.Marginal:
                     return "Small Gain Margin";
-                case SimulatedTalnomexResultType.ExtendedHighFrequency:
+                case SimulatedTalnomexResultType.HasFeedbackPotential:
                     return "Feedback All Frequencies";
-                case SimulatedTalnomexResultType.PreModelLimitedAndExtendedHighFrequency:
+                case SimulatedTalnomexResultType.FeedbackInMfm:
                     return "Feedback in Mid-Frequency";
-                case SimulatedTalnomexResultType.ForcedException:
+                case SimulatedTalnomexResultType.Failure:
                     return "Force Exception";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(item));

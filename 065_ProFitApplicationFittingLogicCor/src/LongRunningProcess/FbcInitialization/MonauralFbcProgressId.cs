@@ -14,5 +14,16 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         ReadingFBCInitResults,
         GeneratingFBCInitFilter,
         SavingFBCInitFilter,
+        // h-aco: 096 FeedbackCanceller: the progress steps it labels (next numbers)
+        NoFeedbackPathTest = 6,
+        SendingInitialGainSettings = 7,
+        RunFeedbackCancellerLvcTest = 8,
+        RunFeedbackCancellerStabilityTest = 9,
+        RunFeedbackCancellerFrequencyResponseTest = 10,
+        CalculatingBandSpecificFeedbackResults = 11,
+        NoneProgressWasTooFastToCaptureOnTheUI = 12,
+        DemonstratingCancellation = 13,
+        SendingDefaultGainSettings = 14,
+        RestoringPreviousSettings = 15,
     }
 }

@@ -116,7 +116,7 @@ internal class LegacyVentAcousticModelOptimization : IAcousticModelOptimizationI
         var noButton = UITranslator.GetString(IL104.StringConstants.btn_no);
         
         logger.Info("Displaying vent recommendation target match prompt.");
-        var userResult = SimpleCustomWpfMessageBox.ShowWithCustomButtons(sideToken , title, yesButton, shouldShowNoButton: true, noButton);
+        var userResult = SimpleCustomWpfMessageBox.ShowWithCustomButtons(sideToken , title, yesButton, false, noButton);
         var hasBeenAcceptedByUser = string.Equals(userResult, yesButton, StringComparison.Ordinal);
         if (hasBeenAcceptedByUser)
         {
@@ -133,7 +133,7 @@ internal class LegacyVentAcousticModelOptimization : IAcousticModelOptimizationI
         // user is prompted depends on the 5 dB target-exceeds condition.
         AppController.Instance.SessionController.FittingController.Model.TryExecuteBestFit(
             sidesWithRecommendation, 
-            BestFitMode.Targets,
+            BestFitMode.TargetFitAll,
             BestFitPromptConditions.TargetExceeds5Db);
     }
 
