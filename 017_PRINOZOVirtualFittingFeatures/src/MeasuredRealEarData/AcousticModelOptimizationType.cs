@@ -49,12 +49,9 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
 
         // 096 FeedbackCanceller: the response cached before an AutoFit optimization; next after the highest
         LinearAdjusted = 10,
-        // h-aco: 096 FeedbackCanceller: the optimization types its factories switch on (next numbers)
+        // h-aco: 096 FeedbackCanceller: the virtual tympanic membrane type its factory gives the null optimizer, and the
+        // Talnomex update type it caches the original response under (next numbers)
         VirtualTympanicMembrane = 11,
-        VentAcoustics = 12,
-        VentAcousticsLegacy = 13,
-        Talnomex = 14,
-        Predicted = 15,
-        PredictedAdjusted = 16,
+        Talnomex = 12,
     }
 }

@@ -141,10 +141,10 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                 // Simulated optimization ignores the AcousticModelOptimizationType.
                     aom = new SimulatedAcousticModelOptimization(instruments.First().FittingDataManager.FBCInitializationManager.SimulatedFbcSettings, instruments, navigationServices);
                     break;
-                case AcousticModelOptimizationType.VentAcoustics:
+                case AcousticModelOptimizationType.AcousticModelOptimizationV2:
                     aom = new TalnomexBasedAcousticModelOptimization(instruments, instrumentsMeasuredRealEarFeatures.Convert(m => m.AcousticModelOptimizationSubFeature as IAcousticModelOptimizationV2SubFeature), navigationServices.NavigateToAcousticModelUpdated);
                     break;
-                case AcousticModelOptimizationType.VentAcousticsLegacy:
+                case AcousticModelOptimizationType.AcousticModelOptimizationV1:
                     aom = new LegacyVentAcousticModelOptimization(instruments);
                     break;
                 default:

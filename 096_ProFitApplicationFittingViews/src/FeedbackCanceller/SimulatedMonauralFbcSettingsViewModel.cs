@@ -63,9 +63,9 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             {
                 case AcousticModelOptimizationType.None:
                     return CreateDefaultPicker(side, settingsProvider);
-                case AcousticModelOptimizationType.Predicted:
+                case AcousticModelOptimizationType.AcousticModelOptimizationV1:
                     return CreatePickerForAmo1(side, settingsProvider, instrument);
-                case AcousticModelOptimizationType.PredictedAdjusted:
+                case AcousticModelOptimizationType.AcousticModelOptimizationV2:
                     return CreatePickerForAmo2(side, settingsProvider, instrument);
                 // Linear adjusted optimization gets no vent options, just like None.
                 case AcousticModelOptimizationType.LinearAdjusted:
