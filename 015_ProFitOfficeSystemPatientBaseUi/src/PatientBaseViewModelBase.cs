@@ -104,7 +104,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
 
             viewModel.Dialog = wpfDialog;
             view.DataContext = viewModel;
-            return wpfDialog.ShowDialog();
+            return (bool?)wpfDialog.ShowDialog();
         }
 
         /// <summary>

@@ -14,6 +14,7 @@ using ProFit.OfficeSystem.PatientBase.Ui;
 using ProFit.OfficeSystem.PatientBase.Ui.Overlays;
 using ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser;
 using ProFit.OfficeSystem.PatientBase.Ui.Options;
+using ProFit.OfficeSystem.PatientBase.Ui.UserManagement;
 using ProFitStringEnums;
 using Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
@@ -56,7 +57,7 @@ namespace ProFit.Host.PatientBase
             if (pbStartupOperation == StartupOperation.AccountManagement)
             {
                 var viewModel = new AdminLoginViewModel(patientBaseLogin, pbStartupOperation);
-                ShowModalDialog(new UserManagementView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.accountManagement_heading_title), isModal: false, isResizable: false, doCloseApp: true);
+                ShowModalDialog(new UserManagementView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.accountManagement_heading_title), useInspireModalProcessing: false);
                 return viewModel.LoginViewModel.LoginData;
             }
             else
@@ -64,7 +65,7 @@ namespace ProFit.Host.PatientBase
                 var loginViewModel = new LoginViewModel(patientBaseLogin, pbStartupOperation);
                 // Passing doCloseApp true means closing this window shuts the application down
                 // instead of returning without login data.
-                ShowModalDialog(new LoginView(), loginViewModel, "", isModal: false, isResizable: false, doCloseApp: true);
+                ShowModalDialog(new LoginView(), loginViewModel, "", useInspireModalProcessing: false);
                 return loginViewModel.LoginData;
             }
         }
@@ -76,11 +77,11 @@ namespace ProFit.Host.PatientBase
             if (SimpleCustomWpfMessageBox.ShowWithCustomButtons(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_databaseIsCurrentlyDisabled) + Environment.NewLine + Environment.NewLine + PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_databaseNotDisabledSetAsCurrent),
                                                                   PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_dialog_warning),
                                                                   PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_yes),
-                                                                  saveDialog: true, 
-                                                                  cancelButtonText: PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_no),
-                                                                  showDialogNoAgain: false, 
-                                                                  messageBoxIcon: CustomMessageBoxIcon.Alert, 
-                                                                  dialogId: "DisabledDatabaseDialog") == PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_yes))
+                                                                  isButton1Default: true, 
+                                                                  button2Label: PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_no),
+                                                                  isButton2Default: false, 
+                                                                  icon: CustomMessageBoxIcon.Alert, 
+                                                                  automationID: "DisabledDatabaseDialog") == PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_yes))
             {
                 // Removing the databases may fail when no SQL database exists; that case is
                 // treated as nothing to remove, and true is still returned.
@@ -141,7 +142,7 @@ namespace ProFit.Host.PatientBase
             // before disposal and may be null when no patient was chosen.
             using (var viewModel = new PatientBrowserViewModel(patientBaseApi))
             {
-                viewModel.ShowModalDialog(new PatientBrowserView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.patientBrowser_dialog_heading), isModal: true, isResizable: false, doCloseApp: true);
+                viewModel.ShowModalDialog(new PatientBrowserView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.patientBrowser_dialog_heading), useInspireModalProcessing: true);
                 return viewModel.SelectedPatient;
             }
         }
@@ -230,7 +231,7 @@ namespace ProFit.Host.PatientBase
 
         public void LaunchPrintDialog()
         {
-            ProFit.Application.Main.Menu.MenuManager.Instance.GetCommand(MenuItemId.Printing).Execute(Report.File);
+            ProFit.Application.Main.Menu.MenuManager.Instance.GetCommand(MenuItemId.File_Print).Execute(Report.Audiogram);
         }
 
         /// <summary>
@@ -363,7 +364,7 @@ namespace ProFit.Host.PatientBase
             viewModel.ShowModalDialog(new DataOptionsView(),
                                       viewModel,
                                       PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.dataOptions_title),
-                                      isModal: false, isResizable: false, doCloseApp: true);
+                                      useInspireModalProcessing: false);
             // ViewResult is whatever the data options dialog left behind; this method does not
             // check it.
             return viewModel.ViewResult;
@@ -371,8 +372,8 @@ namespace ProFit.Host.PatientBase
 
         public string UpgradeLegacyInactiveDatabaseDialog()
         {
-            ChooseLegacyDatabaseViewModel viewModel = new ChooseLegacyDatabaseViewModel(overrideNext: true);
-            viewModel.ShowModalDialog(new ChooseLegacyDatabaseView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.dataOptions_title), isModal: false, isResizable: false, doCloseApp: true);
+            ChooseLegacyDatabaseViewModel viewModel = new ChooseLegacyDatabaseViewModel(launchedAtStartup: true);
+            viewModel.ShowModalDialog(new ChooseLegacyDatabaseView(), viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.dataOptions_title), useInspireModalProcessing: false);
             // A null name means no upgrade took place, for instance when the dialog was closed,
             // and null is passed back.
             if (viewModel.SuccessfullyUpgradedDatabaseName != null)
@@ -386,7 +387,7 @@ namespace ProFit.Host.PatientBase
         {
             UpgradeLegacyDatabaseViewModel viewModel = new UpgradeLegacyDatabaseViewModel(databaseName);
             UpgradeLegacyDatabaseView view = new UpgradeLegacyDatabaseView();
-            this.ShowModalDialog(view, viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.upgradeLegacyDatabase_heading), isModal: false, isResizable: false, doCloseApp: true);
+            this.ShowModalDialog(view, viewModel, PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.upgradeLegacyDatabase_heading), useInspireModalProcessing: false);
             if (viewModel.SuccessfullyUpgradedDatabaseName != null)
             {
                 return true;
@@ -396,10 +397,10 @@ namespace ProFit.Host.PatientBase
 
         public void ShowRestartRequiredPopupMessage()
         {
-            SimpleCustomWpfMessageBox.Show(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.datareconcilliation_restartRequired_messageText),
+            SimpleCustomWpfMessageBox.ShowWithCustomButtons(PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.datareconcilliation_restartRequired_messageText),
                                            PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.datareconcilliation_restartRequired_caption),
                                            PatientBaseTranslator.GetString(ProFitPatientBaseStringKeys.common_ok),
-                                           MessageBoxButtons.OK,
+                                           true,
                                            CustomMessageBoxIcon.OK,
                                            "PatientBaseShutdownDialog",
                                            this.Dialog);

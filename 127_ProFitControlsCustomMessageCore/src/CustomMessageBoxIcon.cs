@@ -41,5 +41,8 @@ namespace ProFit.Controls.CustomMessageCore
         // 015: members the PatientBase screens name
         ProFit = 20,
         Success = 21,
+
+        // h-host
+        OK = 23,
     }
 }
