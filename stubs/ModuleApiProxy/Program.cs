@@ -42,6 +42,9 @@ api.MapPost("/ModuleApi/RegisterModule", (RegistrationData registration) =>
 api.MapPost("/ModuleApi/UnRegisterModule", (RegistrationData registration) =>
     Results.Json(registrations.TryRemove((registration.ManufacturerId, registration.ManufacturerModuleId), out _)));
 api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
+// The office system's modules are those registered: each under the module id it is launched with, and the executable it starts.
+api.MapGet("/NoahObjects/Modules", () => Results.Json(registrations.Values.OrderBy(r => r.ManufacturerModuleId)
+    .Select(r => new SharedLib.Models.Module { ModuleId = r.ManufacturerModuleId, Name = r.ModuleName, Path = r.ExePath }).ToList()));
 api.MapGet("/CurrentPatient", () => Results.Json(patient));
 api.MapGet("/User/CurrentUser", () => Results.Json(user));
 api.MapGet("/Actions", () => Results.Json(actions.Values.OrderBy(a => a.Id).ToList()));
