@@ -109,6 +109,9 @@ namespace ProFit.Framework.Components
         CrosTransmitter = 8,
 
         // members the application main part (042) uses
-        Invalid = 9
+        Invalid = 9,
+
+        // h-fv: 096 UpperGraphs, memory environments: a single side shown inside a binaural memory environment (next number)
+        OneAndOut = 10
     }
 }

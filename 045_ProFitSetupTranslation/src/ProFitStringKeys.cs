@@ -3453,4 +3453,15 @@ public enum ProFitStringKeys
     FirmwareUpdateViewModelLine2,
     FirmwareUpdateViewModelLine3,
     FirmwareUpdateViewModelUnavailableBold,
+
+    // h-fv: 096 AcousticAnalyzer and ScifMode: the keys their view models ask for (no text given for them)
+    ProFit_SpatialAwarenessBinaurallyMismatchedTooltip = 3428,
+    FittingUICouldntLaunchScifComplianceLetter = 3429,
+    FittingUISCIFComplianceLetter = 3430,
+    BNR_SingleSided_Popup_Message = 3431,
+    BNR_DifferentTiered_Popup_Message = 3432,
+    // h-fv: 096 Tinnitus: the custom stimulus wizard's message when measurements cannot make a custom stimulus
+    Tinnitus_FittingWizard_ApplyError_Title = 3433,
+    Tinnitus_FittingWizard_ApplyError_OneHearingAid = 3434,
+    Tinnitus_FittingWizard_ApplyError_BothHearingAids = 3435,
 }

@@ -271,6 +271,9 @@ namespace ProFit.Application.MVC
 
         // 096 AcousticOptions: the receiver is changed in the acoustic options screen
         ReceiverChange = AcousticOptions,
+
+        // h-fv: 096 UpperGraphs: the real-ear measurements tab of the upper graphs (next after the highest)
+        UpperGraphsTabRealEarMeasurements = 151,
     }
 
     /// <summary>

@@ -15,5 +15,15 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         AudioMasterHouseReceiver,
         AudioMasterHouseInserts,
         ForceFieldStereoSpeakers,
+
+        // h-fv: 096 DSLIOOptions: the DSL v5 options' threshold types: Air is the air-conduction audiometry the options
+        // default to (inserts), the others take the next numbers
+        Air = InsertHeadphone,
+        Bone = 11,
+        AbrBekesy = 12,
+        AbrClicK = 13,
+        AbrToneBurst = 14,
+        Assr = 15,
+        Spectrum = 16,
     }
 }

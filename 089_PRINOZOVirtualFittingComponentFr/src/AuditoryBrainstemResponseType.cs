@@ -6,6 +6,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     public enum AuditoryBrainstemResponseType
     {
         NormalizedHearingLoss,
-        EstimatedHearingLoss
+        EstimatedHearingLoss,
+
+        // h-fv: 096 DSLIOOptions: no brainstem response type (next number)
+        None = 2,
     }
 }

@@ -42,5 +42,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         FittingFormulaOptionsEntityV2 Serialize();
 
         void Deserialize(FittingFormulaOptionsEntityV2 entity);
+
+        // h-fv: 096 DSLIOOptions: the options dialog normalizes the options it has written
+        /// <summary>
+        /// Falls back to the average for an enabled correction that holds no data.
+        /// </summary>
+        void Validate();
     }
 }

@@ -6,6 +6,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     public enum PatientType
     {
         Adult,
-        Pediatric
+        Pediatric,
+
+        // h-fv: 096 DSLIOOptions: the DSL v5 options' name of the pediatric patient
+        Child = Pediatric,
     }
 }

@@ -8,6 +8,14 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Average,
         Off,
         ItcDatalog,
-        MonauralTest
+        MonauralTest,
+
+        // h-fv: 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
+        // as Average), the others take the next numbers
+        Standard = Average,
+        Spectrum = 4,
+        OpenFit = 5,
+        InsertLow = 6,
+        InsertHigh = 7,
     }
 }

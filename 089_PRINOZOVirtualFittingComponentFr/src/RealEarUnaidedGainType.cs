@@ -7,6 +7,13 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
     {
         Average,
         Off,
-        Nal
+        Nal,
+
+        // h-fv: 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
+        // as Average), the others take the next numbers
+        Standard = Average,
+        Spectrum = 3,
+        Male = 4,
+        Female = 5,
     }
 }

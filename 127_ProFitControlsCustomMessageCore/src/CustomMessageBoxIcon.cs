@@ -41,5 +41,8 @@ namespace ProFit.Controls.CustomMessageCore
         // 015: members the PatientBase screens name
         ProFit = 20,
         Success = 21,
+
+        // h-fv: 096 Tinnitus: the notification icon of the paused-stimulus exit warning (next number)
+        Notification = 22,
     }
 }

@@ -29,5 +29,20 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation
         /// Automatic Gain Acclimation is complete. 
         /// </summary>
         Complete,
+
+        // h-fv: the states the gain acclimation and experience manager views (096) name
+        InProgress = 5,
+        Done = 6,
+        Disabled = 7,
+        Acclimating = 8,
+        Acclimated = 9,
+        Consent = 10,
+        TimingCountdown = 11,
+        TimingWearOnly = 12,
+        Finished = 13,
+        Accliming = 14,
+        Maximum = 15,
+        Completed = 16,
+        Default = 17,
     }
 }

@@ -28,5 +28,11 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
         /// The highest reserve output position that leaves the stimulus level of this preset as it is.
         /// </summary>
         int GetMaximumReserveOutputPositionNotAffectingTinnitusStimulusLevel();
+
+        // h-fv: the memory copy of the tinnitus panel (096) copies a preset's tinnitus settings through it
+        /// <summary>
+        /// Copies this preset's tinnitus settings to the target preset; false when nothing was copied.
+        /// </summary>
+        bool CopyTo(int targetPresetIndex);
     }
 }

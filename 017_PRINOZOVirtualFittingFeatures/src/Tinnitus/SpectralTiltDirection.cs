@@ -7,6 +7,10 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
     public enum SpectralTiltDirection
     {
         TowardBass,
-        TowardTreble
+        TowardTreble,
+
+        // h-fv: the names the tinnitus stimulus panel (096) gives its bass and treble tilt buttons
+        Amplification = TowardBass,
+        Occlusion = TowardTreble,
     }
 }

@@ -92,5 +92,9 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         UserDefined = All,
         // 096 SelfCheck: the session note of a self check is a whole transaction
         SessionNoteAdjusted = All,
+
+        // h-fv: 096 Tinnitus: the memory copy and the trackable stimulus actions are whole transactions, like the other views'
+        ChangeFeaturePresetValue = All,
+        TrackableAction = All,
     }
 }

@@ -285,7 +285,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         /// </summary>
         /// <param name="directionalityMode">The directionality mode to test.</param>
         /// <returns>True if the mode is Fixed, false otherwise.</returns>
-        public static bool IsDirectionalityFixed(DirectionalityMode directionalityMode)
+        public static bool IsDirectionalityFixed(this DirectionalityMode directionalityMode)
         {
             // Omni and Directional count as fixed; every other mode is treated as adaptive.
             return directionalityMode == DirectionalityMode.Omni 

@@ -1,4 +1,3 @@
-using ProFit.Application.FittingViews.CommonViews.ProgramSelector;
 using ProFit.Framework.Undo;
 using System.Windows;
 using System.Windows.Controls;

@@ -22,6 +22,10 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
     /// </summary>
     public class BinauralNoiseReductionClassViewModel : SoundEnhancementClassViewModel
     {
+        // The information popup's texts: a single-sided fitting, and two aids of different tiers.
+        private const ProFitStringKeys SingleSidedBNRString = ProFitStringKeys.BNR_SingleSided_Popup_Message;
+        private const ProFitStringKeys DifferentTieredBNRString = ProFitStringKeys.BNR_DifferentTiered_Popup_Message;
+
         /// <summary>
         /// Per-side BNR adjustment for the current preset, used to answer IsSelected and to listen
         /// for position changes; entries stay null until RefreshBNREnabledAdjustments runs with

@@ -272,7 +272,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                                                                                                  fi.CurrentPresetIndex,
                                                                                                  AcousticAnalyzerAdjustmentHelpers.GetAdjustmentUndoTextFromType(ClassType, _wtsp),
                                                                                                  AcousticAnalyzerAdjustmentHelpers.GetSessionNotesAdjustmentDetailsForClassType(ClassType, _wtsp, Instruments, CrosTransmitterSide, fi.CurrentPresetIndex),
-                                                                                                 trackPresetEnabled: true));
+                                                                                                 tracksPresetEnabled: true));
 
             }
             catch (BinauralDifferencesNotSupportedException)
@@ -296,7 +296,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             TimeConstantsAdjustment = RefreshAdjustmentViewModel(TimeConstantsAdjustment,
                                                                  new OptionAdjustmentViewModelFactory<NoiseAdaptationSwitchingSpeed>(BinauralEnablingMode.OR),
                                                                  fi => CreateAdjustmentInfo(AcousticAnalyzerAdjustmentHelpers.GetAdjustmentFromType<NoiseAdaptationSwitchingSpeed>(TimeType, fi.VirtualHearingAid, 1),
-                                                                                            undoText: AcousticAnalyzerAdjustmentHelpers.GetAdjustmentUndoTextFromType(TimeType, _wtsp)));
+                                                                                            undoTextInfo: AcousticAnalyzerAdjustmentHelpers.GetAdjustmentUndoTextFromType(TimeType, _wtsp)));
         }
 
         private void RefreshEarToEarAdjustment()
@@ -313,7 +313,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             EarToEarAdjustment = RefreshAdjustmentViewModel(EarToEarAdjustment,
                                                             new BooleanAdjustmentViewModelFactory(),
                                                             fi => CreateAdjustmentInfo(AcousticAnalyzerAdjustmentHelpers.GetAdjustmentFromType<bool>(EarToEarType, fi.VirtualHearingAid, 1),
-                                                                                       undoText: AcousticAnalyzerAdjustmentHelpers.GetAdjustmentUndoTextFromType(EarToEarType, _wtsp)),
+                                                                                       undoTextInfo: AcousticAnalyzerAdjustmentHelpers.GetAdjustmentUndoTextFromType(EarToEarType, _wtsp)),
                                                             true);
             bool isEarToEarSupported = false;
             if (EarToEarAdjustment is not null)

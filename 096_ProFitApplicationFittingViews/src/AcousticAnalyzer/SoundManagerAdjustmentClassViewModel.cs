@@ -1,4 +1,5 @@
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Services;
 using ProFit.Application.FittingLogicCore;

@@ -5,6 +5,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using ProFit.Application.FittingViews.CommonViewModels;
+using ProFit.Application.FittingViews.General;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Components;
 using ProFit.DataTracking;

@@ -525,7 +525,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             // reading ImuMotionAdaptationEnabled throws.
             return CreateAdjustmentInfo(
                 fi.VirtualHearingAid?.GetComponent<IAdvancedEnvironmentClassificationFeature>().ImuMotionAdaptationEnabled,
-                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.IDS_K_ENABLE_MOTION_BASED_OPTIMIZATION), false, UndoTextTypeOption.EnableDisable),
+                new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.IDS_K_ENABLE_MOTION_BASED_OPTIMIZATION), false, UndoTextTypeOption.EnableDisable),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.EnableMotionBasedOptimization));
         }
 

@@ -57,7 +57,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
                 // Committed before navigating so the choice of detailed tuning is remembered even
                 // if the next screen fails to load.
                 _hiddenUserPrefs.DefaultStreamingIsQuickFit = false;
-                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(backup: true);
+                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(true);
 
                 // The fine-tuning layout last chosen (sliders or tables) decides which screen
                 // opens.

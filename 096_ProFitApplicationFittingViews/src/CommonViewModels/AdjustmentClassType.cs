@@ -35,5 +35,10 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		DnnSpatialAdaptation = SpatialAdaptation,
 		BinauralSpeechInNoiseGainReducer = BinauralNoiseReduction,
 		NoiseReduction = 18,
+
+		// h-fv: the sound manager's comfort classes (AcousticAnalyzer) next after the highest
+		NoiseCleaner = 19,
+		MusicClasses = 20,
+		VoiceBooster = 21,
 	}
 }

@@ -437,7 +437,7 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
             e.Device = this;
             RealEarUnaidedGainValueChanged?.Invoke(sender, e);
         }
-        public SpectrumModel CreateRealEarUnaidedGainSpectrumModel(bool readOnly, bool isAutoREM)
+        public SpectrumModel CreateRealEarUnaidedGainSpectrumModel(bool readOnly, bool isAutoREM = false)
         {
             // Returns null before Initialize has set FittingFormulaOptions, and also when the
             // device has no such component.
@@ -459,7 +459,7 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
             e.Device = this;
             RealEarCouplerDifferenceValueChanged?.Invoke(sender, e);
         }
-        public SpectrumModel CreateRealEarCouplerDifferenceSpectrumModel(bool readOnly, bool isAutoREM)
+        public SpectrumModel CreateRealEarCouplerDifferenceSpectrumModel(bool readOnly, bool isAutoREM = false)
         {
             if (FittingFormulaOptions != null)
             {

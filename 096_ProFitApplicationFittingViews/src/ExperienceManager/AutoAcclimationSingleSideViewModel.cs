@@ -10,6 +10,8 @@ using ProFit.DataTracking;
 using ProFit.Framework.Components;
 using ProFitStringEnums;
 using Zenrovio.Shared.Framework.MVVM;
+using DialogResult = Shared.Framework.MVVM.DialogResult;
+using MessageBoxButtons = Shared.Framework.MVVM.MessageBoxButtons;
 
 namespace ProFit.Application.FittingViews.ExperienceManager
 {
@@ -355,7 +357,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                             // Reading and flipping the pause flag between begin and end makes the
                             // change one undo step. The undo text describes the action taken:
                             // resume when it was paused, pause otherwise.
-                            GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin();
+                            GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin(null);
 
                             var isCurrentlyPaused = _parentViewModel.IsPausedAdjustment.GetAdjustment(_side).IsSelected;
 

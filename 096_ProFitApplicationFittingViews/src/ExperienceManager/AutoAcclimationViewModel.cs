@@ -13,6 +13,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
     using ProFit.Application.FittingLogicCore;
     using ProFit.Application.FittingLogicCore.SessionNotes;
     using ProFit.Application.FittingViews.AdjustmentBinding;
+    using ProFit.Controls.CustomMessageCore;
     using ProFit.Controls.General.WPF;
     using ProFit.Framework.Components;
 

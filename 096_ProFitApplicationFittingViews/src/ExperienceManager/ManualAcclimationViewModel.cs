@@ -51,8 +51,8 @@ namespace ProFit.Application.FittingViews.ExperienceManager
 
             foreach (FittingSide side in SupportedSide.GetSingleDormerex2SideIterator())
             {
-                IGainAcclimationFeature feature = GetInstrument(side).VirtualHearingAid?.GetComponent<IGainAcclimationFeature>();
-                _gainAcclimationFeatures.SetValue(side, feature);
+                IGainAcclimationFeature feature = GetInstrument(side.ToSide()).VirtualHearingAid?.GetComponent<IGainAcclimationFeature>();
+                _gainAcclimationFeatures.SetValue(side.ToSide(), feature);
             }
 
             // A side view model is created only for an ear with a virtual hearing aid; UpdateUI

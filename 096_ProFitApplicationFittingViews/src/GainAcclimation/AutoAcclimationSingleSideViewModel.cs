@@ -3,6 +3,7 @@ using System.Globalization;
 using Zenrovio.Shared.Framework.MVVM;
 using ProFit.Framework.Components;
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingLogicCore.EventTransactions;
 using PRINOZO.VirtualFitting.Features.GainAcclimation;
 using PRINOZO.Common.ComponentFramework.Data;
 using ProFit.DataTracking;
@@ -139,10 +140,10 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                         FittingSide undoSide = GetUndoSide();
                         // The begin and end calls are not in a try/finally, so an exception while
                         // setting the choice leaves the undo transaction open.
-                        GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin(null, undoSide);
+                        GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin(null);
                         (_parentViewModel.StartingLevelAdjustment.AdjustmentForSide(_side) as Controls.General.WPF.NGIOptionAdjustmentViewModel<int>).SelectedChoice
                             = (Controls.General.WPF.NGIOptionAdjustmentChoice<int>)param;
-                        GlobalFittingData.Instance.UndoMgr.UndoTransactionEnd(undoSide, UITranslator.GetString(ProFitStringKeys.GainAccelAlterStartingLevel));
+                        GlobalFittingData.Instance.UndoMgr.UndoTransactionEnd(UITranslator.GetString(ProFitStringKeys.GainAccelAlterStartingLevel));
 
                         // The parent is not refreshed here, only this side's bindings.
                         UpdateUI();
@@ -277,7 +278,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                         // Events are batched on this ear's instrument so the sync shows as one
                         // change.
                         IFittingInstrument instrument = _parentViewModel.GetInstrument(_side.ToSide());
-                        using (instrument.CreateEventTransaction(UITranslator.GetString(ProFitStringKeys.GainAccelSyncSides)))
+                        using (instrument.CreateEventTransaction(new EventTransactionContext(TransactionType.ChangeExperienceSettings) { UndoText = UITranslator.GetString(ProFitStringKeys.GainAccelSyncSides) }))
                         {
                             Feature.SyncWithOtherSide();
                             _parentViewModel.UpdateUI();
@@ -412,7 +413,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                     {
                         // undoable - toggle the paused state
                         FittingSide undoSide = GetUndoSide();
-                        GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin(null, undoSide);
+                        GlobalFittingData.Instance.UndoMgr.UndoTransactionBegin(null);
 
                         // get the current state of the paused adjustment
                         bool pausedSelected = _parentViewModel.IsPausedAdjustment.GetAdjustment(_side).IsSelected;
@@ -422,7 +423,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
 
                         // decide what save string to use, then end the undoable transaction
                         string saveString = pausedSelected ? UITranslator.GetString(ProFitStringKeys.GainAccelResumeAcc) : UITranslator.GetString(ProFitStringKeys.GainAccelPauseAcc);
-                        GlobalFittingData.Instance.UndoMgr.UndoTransactionEnd(undoSide, saveString);
+                        GlobalFittingData.Instance.UndoMgr.UndoTransactionEnd(saveString);
 
                         UpdateUI();
                     }, param =>

@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.Composition;
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Controls.General.WPF;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
@@ -205,6 +206,15 @@ namespace ProFit.Application.FittingViews.GainAcclimation
         {
             get => _leftSideViewModel;
             set => SetProperty(ref _leftSideViewModel, value);
+        }
+
+        /// <summary>
+        /// Opens one event transaction over the given side, so the changes made inside it undo as one step under
+        /// undoText (the single-side view models wrap their toggles and resets in it).
+        /// </summary>
+        internal IDisposable CreateUndoTransaction(FittingSide side, string undoText)
+        {
+            return EventTransactionManager.CreateEventTransactionForFittingSide(new EventTransactionContext(TransactionType.ChangeExperienceSettings) { UndoText = undoText }, side);
         }
 
         /// <summary>

@@ -167,11 +167,11 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
                     // message names the file that was not found.
                     StringBuilder sb = new StringBuilder();
                     _ = sb.Append(UITranslator.GetString(FittingUICouldntLaunchScifComplianceLetter));
-                    _ = sb.Append(Environment.NewLine);
+                    _ = sb.Append(System.Environment.NewLine);
                     _ = sb.Append(scifComplianceLetterPath);
 
                     string title = UITranslator.GetString(FittingUISCIFComplianceLetter);
-                    _ = SimpleCustomWpfMessageBox.Show(sb.ToString(), title, Zenrovio.Shared.Framework.MVVM.MessageBoxButtons.OK, CustomMessageBoxIcon.Critical);
+                    _ = SimpleCustomWpfMessageBox.Show(sb.ToString(), title, global::Shared.Framework.MVVM.MessageBoxButtons.OK, CustomMessageBoxIcon.Critical);
                 }
             }
         }
@@ -191,14 +191,14 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
 
             // The date uses the current culture's short format, for example 3/14/2025 under en-US.
             string currentDate = DateTime.Now.Date.ToShortDateString();
-            _ = scifGraphics.DrawString(currentDate, fieldFont, XBrushes.Black, new XRect(70, 178, page.Width.Point, page.Height.Point), XStringFormats.TopLeft);
+            scifGraphics.DrawString(currentDate, fieldFont, XBrushes.Black, new XRect(70, 178, page.Width.Point, page.Height.Point), XStringFormats.TopLeft);
 
             var aidInformation = GetAidInformation();
             // One display name is written when fitting a single side or when both sides carry the
             // same product name.
             if (aidInformation.SupportedSide.IsSingleSide() || aidInformation.Right.DisplayName.Equals(aidInformation.Left.DisplayName))
             {
-                _ = scifGraphics.DrawString(
+                scifGraphics.DrawString(
                     aidInformation.Right.DisplayName,
                     fieldFont,
                     XBrushes.Black,
@@ -211,12 +211,12 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
                 // Spanish form gets Spanish labels.
                 string lang = language == ScifComplianceLetterLanguage.Spanish ? "es" : "en";
                 DeviceGuideTranslator.SetTranslatorContext(TranslationContext.CurrentTargetAudience, lang);
-                string rightLabel = DeviceGuideTranslator.GetString(DeviceGuideRight);
-                string leftLabel = DeviceGuideTranslator.GetString(DeviceGuideLeft);
+                string rightLabel = DeviceGuideTranslator.GetString(DeviceGuide_Right);
+                string leftLabel = DeviceGuideTranslator.GetString(DeviceGuide_Left);
                 // A smaller font is used here because both names share one line, for example
                 // "Right: X, Left: Y".
                 string rightLeftInformation = FormattableString.CurrentCulture($"{rightLabel}: {aidInformation.Right.DisplayName}, {leftLabel}: {aidInformation.Left.DisplayName}");
-                _ = scifGraphics.DrawString(
+                scifGraphics.DrawString(
                     rightLeftInformation,
                     aidFont,
                     XBrushes.Black,
@@ -229,7 +229,7 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
             {
                 var client = OfficeSystemRoot.Instance.CurrentClient;
 
-                _ = scifGraphics.DrawString(
+                scifGraphics.DrawString(
                     client.FullName,
                     fieldFont,
                     XBrushes.Black,
@@ -241,7 +241,7 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
             // other serial field stays empty.
             if (aidInformation.SupportedSide.IsSideIncluded(FittingSide.Right))
             {
-                _ = scifGraphics.DrawString(
+                scifGraphics.DrawString(
                     aidInformation.Right.SerialNumber,
                     fieldFont,
                     XBrushes.Black,
@@ -251,7 +251,7 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
 
             if (aidInformation.SupportedSide.IsSideIncluded(FittingSide.Left))
             {
-                _ = scifGraphics.DrawString(
+                scifGraphics.DrawString(
                     aidInformation.Left.SerialNumber,
                     fieldFont,
                     XBrushes.Black,

@@ -176,7 +176,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.CopySettingsTargetMatchSectio
             // the end is the set of failed sides.
             var sidesToCopyClone = sidesToCopy;
 
-            using (ApplicationCursorManager.SetDisposableCursor(CursorType.Busy))
+            using (ApplicationCursorManager.SetDisposableCursor(Zenrovio.Shared.Controls.WPF.CursorType.Busy))
             {
                 var eventTransactionContext = new EventTransactionContext(TransactionType.ChangeFeaturePresetValue)
                 {

@@ -212,8 +212,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this._tinnitusFeatures[fi.Side]?.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex]?.TinnitusStimulusMode,
 				this.CurrentMemoryIndexProvider.CurrentMemoryIndex,
 				new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.TINNITUS_STIMULUS_SHAPE_LABEL_TEXT)),
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusStimulusMode, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
-				allowBinauralEditing: true);
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusStimulusMode, this.CurrentMemoryIndexProvider.CurrentMemoryIndex));
 		}
 
 		public BinauralOptionAdjustmentCompositeViewModel StimulusMode
@@ -613,8 +612,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this._tinnitusFeatures[fi.Side]?.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex]?.RateOfStimulusModulation,
 				this.CurrentMemoryIndexProvider.CurrentMemoryIndex,
 				new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringKeys.TINNITUS_MODULATION_LABEL_TEXT)),
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusStimulusModulationRate, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
-				allowBinauralEditing: true);
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusStimulusModulationRate, this.CurrentMemoryIndexProvider.CurrentMemoryIndex));
 		}
 		#endregion
 
@@ -634,8 +632,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				this._tinnitusFeatures[fi.Side]?.FeaturePresets[this.CurrentMemoryIndexProvider.CurrentMemoryIndex]?.IsMicrophoneMuted,
 				this.CurrentMemoryIndexProvider.CurrentMemoryIndex,
 				GetUndoText,
-				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusMicrophone, this.CurrentMemoryIndexProvider.CurrentMemoryIndex),
-				allowBinauralEditing: true);
+				SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.TinnitusMicrophone, this.CurrentMemoryIndexProvider.CurrentMemoryIndex));
 
 			string GetUndoText(bool newPosition, bool oldPosition)
 			{
@@ -704,7 +701,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 				var warnings = InstrumentAlertWatch.GetMicrophoneOffT2Info(this.GetInstrument(Side.Right).VirtualHearingAid,
 					this.GetInstrument(Side.Left).VirtualHearingAid, out this._t2RemoteControlTinnitusMicOff,
 					out bothSidesHaveTinnitusWarnings, out this._t2RemoteControlType,
-					ignoreDisabled: true, ignoreCommunicable: true, ignoreMedicalCPI: false);
+					includeCoil: false);
 
 				OnPropertyChanged(nameof(this.TinnitusMicrophoneOffT2Warning));
 				OnPropertyChanged(nameof(this.TinnitusMicrophoneOffHasRemoteControlAlert));
@@ -755,8 +752,8 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 			// go ahead with the sound still paused.
 			if (e.NewView is IFittingView newFittingView && !newFittingView.ViewType.IsDialog())
 			{
-				var displayablePresetIndices = this.Instruments.First().VirtualHearingAid
-					.GetDispayableProgramIndices(presetsWithPausedIntent);
+				var displayablePresetIndices = PresetUtils.GetDispayableProgramIndices(this.Instruments.First().VirtualHearingAid,
+					 presetsWithPausedIntent);
 
 				var customMessage = UITranslator.GetString(ProFitStringKeys.TINNITUS_PLAY_PAUSE_EXIT_WARNING);
 
