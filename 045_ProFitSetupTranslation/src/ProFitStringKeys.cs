@@ -3504,4 +3504,15 @@ public enum ProFitStringKeys
     SliderControlPlayPausedTinnitusStimulusWarning,
     StayButtonLabel,
     YesCommit,
+
+    // h-fv: 096 AcousticAnalyzer and ScifMode: the keys their view models ask for (no text given for them)
+    ProFit_SpatialAwarenessBinaurallyMismatchedTooltip,
+    FittingUICouldntLaunchScifComplianceLetter,
+    FittingUISCIFComplianceLetter,
+    BNR_SingleSided_Popup_Message,
+    BNR_DifferentTiered_Popup_Message,
+    // h-fv: 096 Tinnitus: the custom stimulus wizard's message when measurements cannot make a custom stimulus
+    Tinnitus_FittingWizard_ApplyError_Title,
+    Tinnitus_FittingWizard_ApplyError_OneHearingAid,
+    Tinnitus_FittingWizard_ApplyError_BothHearingAids,
 }

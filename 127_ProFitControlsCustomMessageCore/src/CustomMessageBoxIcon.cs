@@ -44,5 +44,7 @@ namespace ProFit.Controls.CustomMessageCore
 
         // h-host
         OK = 23,
+        // h-fv: 096 Tinnitus: the notification icon of the paused-stimulus exit warning (next number)
+        Notification = 22,
     }
 }

@@ -94,5 +94,9 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         SessionNoteAdjusted = All,
         // h-aco: 096 FeedbackCanceller: the instrument configuration is a whole transaction like 096's others
         InstrumentConfigurationEvent = All,
+
+        // h-fv: 096 Tinnitus: the memory copy and the trackable stimulus actions are whole transactions, like the other views'
+        ChangeFeaturePresetValue = All,
+        TrackableAction = All,
     }
 }
