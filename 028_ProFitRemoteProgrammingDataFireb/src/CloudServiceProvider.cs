@@ -200,6 +200,26 @@ namespace ProFit.RemoteProgramming.Data.Firebase
             return new CloudHttpResponse<bool>(statusCode == HttpStatusCode.OK, statusCode);
         }
 
+        public async System.Threading.Tasks.Task<CloudHttpResponse<PasswordResetStatus>> SendPasswordResetRequestAsync(string email, string languageCode)
+        {
+            // The reset request goes to the ResetPassword endpoint; only a failure carries details.
+            string requestJson = CloudJsonProvider.GetJsonForResetPasswordEndpoint(email, languageCode);
+            StringHttpResponse httpResponse = await _httpHelper
+                .PostWithErrorsReturnedAsync(_endpointProvider.VerifyEmailEndpoint, requestJson, nameof(SendPasswordResetRequestAsync)).ConfigureAwait(false);
+
+            HttpStatusCode statusCode = httpResponse.HttpStatusCode;
+            if (statusCode == HttpStatusCode.OK)
+            {
+                return new CloudHttpResponse<PasswordResetStatus>(PasswordResetStatus.OK, statusCode);
+            }
+
+            PasswordResetResponse passwordResetResponse = DeserializeObject<PasswordResetResponse>(httpResponse.Data, nameof(SendPasswordResetRequestAsync));
+            _logger.Info($"{nameof(SendPasswordResetRequestAsync)} - Failed - Error code: {statusCode}, {passwordResetResponse?.Error}: {passwordResetResponse?.Message}");
+
+            // An address with no account is answered with Not Found.
+            return new CloudHttpResponse<PasswordResetStatus>(statusCode == HttpStatusCode.NotFound ? PasswordResetStatus.EmailNotFound : PasswordResetStatus.OtherError, statusCode);
+        }
+
         public async System.Threading.Tasks.Task<CloudHttpResponse<bool>> SetAudiologistEmailNotificationLanguageAsync(string audiologistId, string language, string name, string targetAudience)
         {
             string requestJson = CloudJsonProvider.GetJsonForSetAccountLanguageEndpoint(audiologistId, language, name, targetAudience, _endpointProvider.IsUsingChinaEndpoints);

@@ -191,6 +191,11 @@ namespace ProFit.Application.FittingLogicCore
 
         public GenerateToneSequenceManager GenerateToneSequenceManager { get; }
 
+        // h-dir: 042 FeedbackCancellationServicesProvider: the executor that runs the adaptive feedback intercept (AFI) on both aids; built on first use, like the tone sequence generator
+        private FeatureCommandExecutor _activeFeedbackInterceptManager;
+        public FeatureCommandExecutor ActiveFeedbackInterceptManager =>
+            _activeFeedbackInterceptManager ??= new FeatureCommandExecutor(Instruments.Left, Instruments.Right, new AFICommandProxy(this));
+
         public SwapFitManager SwapFitManager { get; }
 
         public UserControlDemoManager UserControlDemoManager { get; }
@@ -1316,6 +1321,7 @@ namespace ProFit.Application.FittingLogicCore
             _realTimeManager?.Dispose();
             _voiceIndicatorsDownloadManager?.Dispose();
             GenerateToneSequenceManager?.Dispose();
+            _activeFeedbackInterceptManager?.Dispose();
             UserControlDemoManager.UnbindFromInstruments();
             AudioStreamingDemoManager.UnbindFromInstruments();
             AdjustmentEngine.Dispose();

@@ -17,5 +17,10 @@ namespace ProFit.Framework.Communications
         CancelInProgress = Canceling,
         AlreadyCanceled = Canceled,
         AlreadyCompleted = Unavailable,
+        // h-dir
+        // 042 Cloud/Program.cs: the cancel answers of another version joined to the declared ones
+        CancelSuccessful = Pending,
+        CancelNotNecessary = Canceled,
+        CantCancel = Unavailable,
     }
 }

@@ -12,6 +12,15 @@ namespace ProFit.RemoteProgramming.Enums
         ConnectingToHearingAids,
         LoadingSession,
         Active,
-        ForceClosed
+        ForceClosed,
+        // h-dir
+        // 042 Cloud/Program.cs, 105 GetStarted and RemoteCare: another version's names joined to the declared states
+        Undefined = Inactive,
+        StartRemoteSessionRequested = ConnectingToRemoteServer,
+        ConnectedToServer = WaitingForPatient,
+        ConnectedToHearingAids = ConnectingToHearingAids,
+        NotInSession = Inactive,
+        Disabled = Inactive,
+        Connected = Active,
     }
 }

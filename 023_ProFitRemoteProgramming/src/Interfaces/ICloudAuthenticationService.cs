@@ -37,6 +37,11 @@ namespace ProFit.RemoteProgramming.Interfaces
         /// </summary>
         Task<(CloudChangePasswordResult Result, int UserError)> ChangePasswordAsync(string email, string currentPassword, string newPassword);
 
+        /// <summary>
+        /// Asks the cloud to e-mail a password reset link, in the given language, to the account of this address.
+        /// </summary>
+        Task<ProFit.RemoteProgramming.Data.Enums.PasswordResetStatus> SendPasswordResetRequestAsync(string email, string languageCode);
+
         Task SignOutAsync();
 
         Task<CloudSignInResult> SignInCloudUserAsync(ICloudUser cloudUser);

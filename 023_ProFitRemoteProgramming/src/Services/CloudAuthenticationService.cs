@@ -409,6 +409,11 @@ namespace ProFit.RemoteProgramming.Services {
         }
 
         /// <inheritdoc />
+        public async Task<PasswordResetStatus> SendPasswordResetRequestAsync(string email, string languageCode) {
+            return (await this.CloudServiceProvider.SendPasswordResetRequestAsync(email, languageCode).ConfigureAwait(false)).Data;
+        }
+
+        /// <inheritdoc />
         public Task SignOutAsync() {
             return this.SignOutAsync(false);
         }

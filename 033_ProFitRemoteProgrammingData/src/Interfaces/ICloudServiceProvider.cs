@@ -39,6 +39,7 @@ public interface ICloudServiceProvider
         string emailAddress, string oldPassword, string newPassword);
 
     Task<CloudHttpResponse<bool>> SendEmailVerificationEmailAsync(string authenticationTokenForEmail, string languageCode);
+    Task<CloudHttpResponse<PasswordResetStatus>> SendPasswordResetRequestAsync(string email, string languageCode);
     Task<CloudHttpResponse<bool>> SetAudiologistEmailVerifiedAsync(string audiologistId);
     Task<CloudHttpResponse<bool>> SetAudiologistEmailNotificationLanguageAsync(string audiologistId, string language, string name, string targetAudience);
     Task<CloudHttpResponse<string>> GetAudiologistTokenAsync(CloudInviteTokenGenerationMetadata inviteTokenGenerationMetadata);

@@ -47,7 +47,7 @@ public class CloudRemoteSessionVideoChatManager
 	public CloudRemoteSessionVideoChatManager(ProFitView inspireView)
 	{
 		_inspireView = inspireView.ThrowIfNull("inspireView");
-		_logger = Logger.Common().BindCategory(this);
+		_logger = PRINOZO.Common.Logging.Logger.Common().BindCategory(this);
 	}
 
 	public async Task<bool> ShowVideoChatAsync(ICloudRemoteSessionStatusProvider remoteSessionStatusProvider)
@@ -65,7 +65,7 @@ public class CloudRemoteSessionVideoChatManager
 			// The dialog runs on its own STA thread with its own dispatcher loop, so it stays
 			// responsive while the main window is busy. Every later touch of the dialog or view
 			// model must go through ExecuteWithinVideoChatContext.
-			Thread thread = new Thread(delegate
+			Thread thread = new Thread(delegate ()
 			{
 				ExecuteWithExceptionLogging(delegate
 				{

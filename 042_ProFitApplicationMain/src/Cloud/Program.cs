@@ -55,7 +55,7 @@ public class CloudRemoteSessionManager
     {
         _communicationsController = communicationsController.ThrowIfNull(nameof(communicationsController));
         _cloudRemoteSessionService = remoteSessionService.ThrowIfNull(nameof(remoteSessionService));
-        _logger = Logger.Common().BindCategory(this);
+        _logger = PRINOZO.Common.Logging.Logger.Common().BindCategory(this);
 
         _videoChatManager = new CloudRemoteSessionVideoChatManager(inspireView);
 		_remoteSessionConnectionManager = new CloudVonageSessionConnectionManager(presetsManager);
@@ -441,7 +441,7 @@ public class CloudRemoteSessionManager
             // as closed. Each write gets up to 60 seconds before pending changes are completed.
             if (device.DeviceConnectionManager.DeviceConnection?.IsClosed == false)
             {
-                await device.WaitForWriteIsCompletedAsync(writeTimeoutInSeconds: 60)
+                await device.WaitForWriteIsCompletedAsync(timeoutInSeconds: 60)
                             .ConfigureAwait(continueOnCapturedContext: false);
                 await device.CompletePendingChangesAsync()
                             .ConfigureAwait(continueOnCapturedContext: false);

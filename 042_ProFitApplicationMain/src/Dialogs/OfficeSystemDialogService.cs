@@ -4,6 +4,7 @@ using ProFit.Application.GlobalViews.Dialogs;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.OfficeSystem;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Dialogs;
 

@@ -12,6 +12,7 @@ using ProFit.Framework.Undo;
 using ProFit.Application.MVC;
 using ProFit.OfficeSystem;
 using PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders;
+using ProFitStringEnums;
 
 namespace ProFit.Application.Main.Dialogs;
 
@@ -41,7 +42,7 @@ public class ProFitExceptionDialogHandler : IExceptionHandler
         }
 
         // Runs for every exception that gets this far, before any type check.
-        CommunicationsTaskRunner.CheckForEndlessKeepaliveResponsesAndLogIfFound(Side.Undef, ex);
+        CommunicationsTaskRunner.CheckForEndlessKeepaliveResponsesAndLogIfFound(Side.Unknown, ex);
 
         if (ex is SerializationException)
         {

@@ -456,7 +456,7 @@ namespace ProFit.Application.Main.Dialogs
             // The generic "will not receive" message appears only when the handler declines.
             if (!ExceptionDialogHandler.TryHandleOfficeSystemException(ex))
             {
-                string saveToOSErrorMessage = string.Format(CultureInfo.CurrentCulture, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.Save_Error_OfficeSystemWillNotReceive), OfficeSystemRoot.Instance.OfficeSystemName);
+                string saveToOSErrorMessage = string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Save_Error_OfficeSystemWillNotReceive), OfficeSystemRoot.Instance.OfficeSystemName);
                 SimpleCustomWpfMessageBox.Show(saveToOSErrorMessage, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.Common_Error));
             }
         }
@@ -722,7 +722,7 @@ namespace ProFit.Application.Main.Dialogs
 
                     var voiceIndicatorsDownloadDialog = new WPFDialog
                     {
-                        Title = UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessDownload_LanguageNotSupported_Title),
+                        Title = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessDownload_LanguageNotSupported_Title),
                         ShowSystemMenu = false,
                         Content = control
                     };
@@ -1116,7 +1116,7 @@ namespace ProFit.Application.Main.Dialogs
             {
                 var parentDialog = new WPFDialog
                 {
-                    Title = string.Format(CultureInfo.CurrentCulture, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.ClearSettingsAndReset_Dialog_Title)),
+                    Title = string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ClearSettingsAndReset_Dialog_Title)),
                     Uid = "ClearSettingsAndResetDeviceDialog",
                     WindowStartupLocation = WindowStartupLocation.CenterScreen,
                     ShowSystemMenu = false,
@@ -1191,13 +1191,13 @@ namespace ProFit.Application.Main.Dialogs
 
             // The header, three bulleted possible solutions and a closing message are added in
             // this order, which is the order they appear.
-            AddTextToPanel(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_MessageBodyHeader));
-            AddBulletTextToPanel(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution1));
-            AddBulletTextToPanel(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution2));
-            AddBulletTextToPanel(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution3));
-            AddTextToPanel(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorResolutionMessage));
+            AddTextToPanel(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_MessageBodyHeader));
+            AddBulletTextToPanel(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution1));
+            AddBulletTextToPanel(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution2));
+            AddBulletTextToPanel(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorPossibleSolution3));
+            AddTextToPanel(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorResolutionMessage));
 
-            SimpleCustomWpfMessageBox.Show(displayPanel, UITranslator.GetString((int)ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorHeader), MessageBoxButtons.OK, CustomMessageBoxIcon.None);
+            SimpleCustomWpfMessageBox.Show(displayPanel, UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.WirelessPairingState_WirelessErrorHeader), MessageBoxButtons.OK, CustomMessageBoxIcon.None);
         }
 
         /// <summary>

@@ -188,7 +188,7 @@ namespace ProFit.Application.GlobalViews.GetStarted
             {
                 if (cloudRemoteSessionManager.RemoteSessionStatus == CloudRemoteSessionStatus.Connected)
                 {
-                    CommunicationsViewModel.LaunchedLiveFittingType = Framework.Communications.FittingType.CloudRemote;
+                    CommunicationsViewModel.LaunchedLiveFittingType = Framework.Communications.FittingType.RemoteFitting;
                 }
                 else if (cloudRemoteSessionManager.RemoteSessionStatus == CloudRemoteSessionStatus.Disabled
                          && _previousCloudSessionStatus == CloudRemoteSessionStatus.Connected)

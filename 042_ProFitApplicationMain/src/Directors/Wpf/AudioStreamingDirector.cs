@@ -65,7 +65,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 
             // Registers this director as the visual cues mediator so view models resolved from the
             // container receive it.
-            AttributedModelServices.ComposeExportedValue<IVisualCuesMediatorService>(_container, this);
+            AttributedModelServices.ComposeExportedValue<ProFit.Application.FittingViews.FineTuning.IVisualCuesMediatorService>(_container, this);
 
             switch (_fittingViewType)
             {

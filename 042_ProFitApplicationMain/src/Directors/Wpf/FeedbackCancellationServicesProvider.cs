@@ -27,7 +27,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         /// access.
         /// </summary>
         public IFeatureCommandExecutor FeedbackCancellationCommandExecutor => FittingDataManager.ActiveFeedbackInterceptManager;
-        public string FeatureName => FittingDataManager.GetWinningTranslatedSynonym(Synonyms.FittingFeedbackCancellation);
+        public string FeatureName => FittingDataManager.GetWinningTranslatedSynonym(Synonyms.FeedbackCanceller);
     }
 
     [Export(typeof(IFeedbackCancellationServicesProvider))]

@@ -230,7 +230,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 			var currentMemoryIndexProvider = containerForViewModels.GetExportedValue<ICurrentMemoryIndexProvider>();
 			var presetSelectorViewModelFactory = containerForViewModels.GetExportedValue<FittingViews.Memories.IPresetSelectorViewModelFactory>();
 
-			this.multicuveGraphDialog.DataContext = new MulticurveViewModel(fittingViewModelContext, rightGraphViewModel, leftGraphViewModel, currentMemoryIndexProvider,
+			this.multicuveGraphDialog.DataContext = new FittingViews.FittingSummary.MulticurveViewModel(fittingViewModelContext, rightGraphViewModel, leftGraphViewModel, currentMemoryIndexProvider,
 																				this.multicuveGraphDialog, presetSelectorViewModelFactory);
 			this.multicuveGraphDialog.UpdateLayout();
 

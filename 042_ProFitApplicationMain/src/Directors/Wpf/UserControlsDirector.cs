@@ -89,7 +89,7 @@ namespace ProFit.Application.Main.Directors.Wpf {
 				// Remembered only when side changes are disallowed, and Hide restores it under the
 				// same condition.
 				_sideThatWasActiveUponEnteringUserControls = State.CurrentSide;
-				if (State.CurrentSide.IsBinaural()) {
+				if (State.CurrentSide == FittingSide.Binaural) {
 					// A binaural selection is switched to the binaural-side gesture while side
 					// changes are locked.
 					Controller.Gesture_SelectBinauralSideButtonClicked();

@@ -278,7 +278,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 
             if (this._MainGraphDecorator is WPFMainGraphDecorator)
             {
-                (_MainGraphDecorator as WPFMainGraphDecorator)!.ShowGraphsBasedOnCurrentViewType();
+                (_MainGraphDecorator as WPFMainGraphDecorator)!.ShowGraphsBasedOnCurrentViewType(GetFittingGraphType());
             }
         }
 

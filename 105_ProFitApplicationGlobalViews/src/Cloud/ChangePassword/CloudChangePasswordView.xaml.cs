@@ -10,6 +10,8 @@ namespace ProFit.Application.GlobalViews.Cloud.ChangePassword
         {
             InitializeComponent();
 
+            this.okButton.CommandParameter = new object[] { this.currentPasswordControl, this.newPasswordControl, this.confirmPasswordControl };
+
             // PasswordBox.Password cannot be bound, so every change in any of the three boxes
             // pushes the emptiness and match flags to the view model from here.
             this.currentPasswordControl.PasswordChanged += this.AnyPasswordControlChanged;

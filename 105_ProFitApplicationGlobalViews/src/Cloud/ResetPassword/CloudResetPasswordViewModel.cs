@@ -108,12 +108,12 @@ namespace ProFit.Application.GlobalViews.Cloud.ResetPassword
                 var passwordResetStatus = await _cloudAuthenticationService.SendPasswordResetRequestAsync(Email, TranslationContext.CurrentLocale).ConfigureAwait(true);
                 switch (passwordResetStatus)
                 {
-                    case PasswordResetStatus.Succeeded:
+                    case PasswordResetStatus.OK:
                         // On success the error message is set to empty, clearing any earlier
                         // failure text.
                         SetResetPasswordStatus(true, string.Empty);
                         break;
-                    case PasswordResetStatus.UserNotFound:
+                    case PasswordResetStatus.EmailNotFound:
                         SetResetPasswordStatus(false, ProFitStringKeys.Cloud_InvitePatientViewModel_EmailDoesNotHaveAccount);
                         break;
                     // Any other status, including values added later, is reported as unable to

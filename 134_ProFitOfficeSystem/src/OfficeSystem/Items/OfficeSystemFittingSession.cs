@@ -48,6 +48,13 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 
 		public string UserDescription => Journal?.UserDescription;
 
+		// h-dir: IOfficeSystemBaseItem; the session holds no data of its own to fetch, its items fetch themselves when read
+		public bool NeedsFetch => false;
+
+		public void Fetch()
+		{
+		}
+
 		public string ProductName => string.Join(" / ", HearingAids.Select(aid => aid.ProductName).Where(name => !string.IsNullOrWhiteSpace(name)).Distinct());
 
 		/// <summary>The sides that hold a hearing aid or a fitting.</summary>
