@@ -14,6 +14,7 @@ using ProFit.Application.MVC.Controllers;
 using ProFit.Controls.General.WPF;
 using ProFit.Framework.Communications.FittingInterfacesAndTypes;
 using ProFit.Framework.Components;
+using ProFit.Framework.Utils;
 using ProFit.OfficeSystem;
 using Shared.Framework.MVVM;
 using Zenrovio.Shared.Controls.WPF;
