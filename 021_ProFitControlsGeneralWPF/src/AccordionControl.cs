@@ -92,4 +92,37 @@ public partial class AccordionControl : UserControl
         set => this.SetValue(AnimateHighlightedBorderProperty, value);
     }
 
+    /// <summary>
+    /// The sections to show instead of the view model's Items (096's memories view hands its own); unset, the
+    /// accordion shows Items.
+    /// </summary>
+    public static readonly DependencyProperty ItemsSourceProperty =
+        DependencyProperty.Register(
+            "ItemsSource",
+            typeof(System.Collections.IEnumerable),
+            typeof(AccordionControl),
+            new PropertyMetadata(null, (d, e) => ((AccordionControl)d).itemsControl.ItemsSource = (System.Collections.IEnumerable)e.NewValue));
+
+    public System.Collections.IEnumerable ItemsSource
+    {
+        get => (System.Collections.IEnumerable)GetValue(ItemsSourceProperty);
+        set => SetValue(ItemsSourceProperty, value);
+    }
+
+    /// <summary>
+    /// The template of a section instead of the accordion's own header and body.
+    /// </summary>
+    public static readonly DependencyProperty ItemTemplateProperty =
+        DependencyProperty.Register(
+            "ItemTemplate",
+            typeof(DataTemplate),
+            typeof(AccordionControl),
+            new PropertyMetadata(null, (d, e) => ((AccordionControl)d).itemsControl.ItemTemplate = (DataTemplate)e.NewValue));
+
+    public DataTemplate ItemTemplate
+    {
+        get => (DataTemplate)GetValue(ItemTemplateProperty);
+        set => SetValue(ItemTemplateProperty, value);
+    }
+
 }
