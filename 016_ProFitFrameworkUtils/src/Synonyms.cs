@@ -174,7 +174,7 @@ namespace ProFit.Framework.Utils
 		// 096 FittingSummary: the comfort class's name in the preset features' header (next number)
 		Comfort_class = 40,
 
-		// h-fv: 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (next numbers)
+		// 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (next numbers)
 		Directionality = 41,
 		FastCompressorStrength = 42,
 		FastCompressionSpeed = 43,

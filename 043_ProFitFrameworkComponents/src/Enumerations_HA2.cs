@@ -111,7 +111,7 @@ namespace ProFit.Framework.Components
         // members the application main part (042) uses
         Invalid = 9,
 
-        // h-fv: 096 UpperGraphs, memory environments: a single side shown inside a binaural memory environment (next number)
+        // 096 UpperGraphs, memory environments: a single side shown inside a binaural memory environment (next number)
         OneAndOut = 10
     }
 }

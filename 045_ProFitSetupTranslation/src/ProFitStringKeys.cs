@@ -3453,7 +3453,6 @@ public enum ProFitStringKeys
     FirmwareUpdateViewModelLine2,
     FirmwareUpdateViewModelLine3,
     FirmwareUpdateViewModelUnavailableBold,
-    // h-ctl
     // 042 CommunicationsView: the incoming-program microphone mismatch message
     Incoming_Program_Microphone_Direction_Mismatch_Message,
     // 042 Commands/Menu: captions of the File, Edit and Help menu commands
@@ -3463,7 +3462,7 @@ public enum ProFitStringKeys
     Menu_Edit_CopyLeftToRight,
     Menu_Edit_CopyRightToLeft,
     Menu_Help_CheckForUpdates,
-    // h-aco: 096 AcousticOptions: the keys its view models and controller ask for
+    // 096 AcousticOptions: the keys its view models and controller ask for
     AcousticOptionsBestFitProChangedTitleString,
     AcousticOptionsIncompleteReceiverChange,
     AcousticOptionsIncompleteReceiverChangeInSession,
@@ -3505,13 +3504,13 @@ public enum ProFitStringKeys
     StayButtonLabel,
     YesCommit,
 
-    // h-fv: 096 AcousticAnalyzer and ScifMode: the keys their view models ask for (no text given for them)
+    // 096 AcousticAnalyzer and ScifMode: the keys their view models ask for (no text given for them)
     ProFit_SpatialAwarenessBinaurallyMismatchedTooltip,
     FittingUICouldntLaunchScifComplianceLetter,
     FittingUISCIFComplianceLetter,
     BNR_SingleSided_Popup_Message,
     BNR_DifferentTiered_Popup_Message,
-    // h-fv: 096 Tinnitus: the custom stimulus wizard's message when measurements cannot make a custom stimulus
+    // 096 Tinnitus: the custom stimulus wizard's message when measurements cannot make a custom stimulus
     Tinnitus_FittingWizard_ApplyError_Title,
     Tinnitus_FittingWizard_ApplyError_OneHearingAid,
     Tinnitus_FittingWizard_ApplyError_BothHearingAids,

@@ -272,7 +272,7 @@ namespace ProFit.Application.MVC
         // 096 AcousticOptions: the receiver is changed in the acoustic options screen
         ReceiverChange = AcousticOptions,
 
-        // h-fv: 096 UpperGraphs: the real-ear measurements tab of the upper graphs (next after the highest)
+        // 096 UpperGraphs: the real-ear measurements tab of the upper graphs (next after the highest)
         UpperGraphsTabRealEarMeasurements = 151,
     }
 
@@ -701,7 +701,6 @@ namespace ProFit.Application.MVC
         ChargerVerify = 146,
         CustomVoice = 147,
         FriendlyUSB = 148,
-        // h-ctl
         // 042 WelcomeView: the patient-selection view type the welcome view also answers to (next number)
         PatientSelection = 149,
     }

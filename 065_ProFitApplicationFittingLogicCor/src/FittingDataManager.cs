@@ -191,7 +191,7 @@ namespace ProFit.Application.FittingLogicCore
 
         public GenerateToneSequenceManager GenerateToneSequenceManager { get; }
 
-        // h-dir: 042 FeedbackCancellationServicesProvider: the executor that runs the adaptive feedback intercept (AFI) on both aids; built on first use, like the tone sequence generator
+        // 042 FeedbackCancellationServicesProvider: the executor that runs the adaptive feedback intercept (AFI) on both aids; built on first use, like the tone sequence generator
         private FeatureCommandExecutor _activeFeedbackInterceptManager;
         public FeatureCommandExecutor ActiveFeedbackInterceptManager =>
             _activeFeedbackInterceptManager ??= new FeatureCommandExecutor(Instruments.Left, Instruments.Right, new AFICommandProxy(this));

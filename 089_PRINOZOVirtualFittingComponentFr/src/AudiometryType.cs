@@ -16,7 +16,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         AudioMasterHouseInserts,
         ForceFieldStereoSpeakers,
 
-        // h-fv: 096 DSLIOOptions: the DSL v5 options' threshold types: Air is the air-conduction audiometry the options
+        // 096 DSLIOOptions: the DSL v5 options' threshold types: Air is the air-conduction audiometry the options
         // default to (inserts), the others take the next numbers
         Air = InsertHeadphone,
         Bone = 11,

@@ -8,7 +8,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         NormalizedHearingLoss,
         EstimatedHearingLoss,
 
-        // h-fv: 096 DSLIOOptions: no brainstem response type (next number)
+        // 096 DSLIOOptions: no brainstem response type (next number)
         None = 2,
     }
 }

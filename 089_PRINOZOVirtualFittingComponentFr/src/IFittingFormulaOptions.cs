@@ -43,7 +43,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
         void Deserialize(FittingFormulaOptionsEntityV2 entity);
 
-        // h-fv: 096 DSLIOOptions: the options dialog normalizes the options it has written
+        // 096 DSLIOOptions: the options dialog normalizes the options it has written
         /// <summary>
         /// Falls back to the average for an enabled correction that holds no data.
         /// </summary>

@@ -8,7 +8,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Adult,
         Pediatric,
 
-        // h-fv: 096 DSLIOOptions: the DSL v5 options' name of the pediatric patient
+        // 096 DSLIOOptions: the DSL v5 options' name of the pediatric patient
         Child = Pediatric,
     }
 }

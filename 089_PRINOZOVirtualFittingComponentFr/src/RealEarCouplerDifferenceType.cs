@@ -10,7 +10,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         ItcDatalog,
         MonauralTest,
 
-        // h-fv: 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
+        // 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
         // as Average), the others take the next numbers
         Standard = Average,
         Spectrum = 4,

@@ -100,7 +100,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         NfcLcProgramming = 0,
         NfcMagProgramming = 0,
 
-        // h-fv: 096 DeviceGuide user controls: the two-button CROS default of a physical user control; no bit is free, so 0
+        // 096 DeviceGuide user controls: the two-button CROS default of a physical user control; no bit is free, so 0
         // (HasFlag(0) holds for every aid, so the guide names the two-button CROS presses in their HDI wording)
         PhysicalIO2ButtonCrossDefault = 0,
     }

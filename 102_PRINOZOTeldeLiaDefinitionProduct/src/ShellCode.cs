@@ -75,7 +75,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Code105 = 232,
         // 096 SwapFit: the stock custom shell the swap fit singles out; next after the highest
         AetherS = 233,
-        // h-aco: 096 AcousticOptions DeviceController: the BTE shell it names (next number)
+        // 096 AcousticOptions DeviceController: the BTE shell it names (next number)
         PP = 234,
     }
 }

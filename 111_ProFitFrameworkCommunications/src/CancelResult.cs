@@ -17,7 +17,6 @@ namespace ProFit.Framework.Communications
         CancelInProgress = Canceling,
         AlreadyCanceled = Canceled,
         AlreadyCompleted = Unavailable,
-        // h-dir
         // 042 Cloud/Program.cs: the cancel answers of another version joined to the declared ones
         CancelSuccessful = Pending,
         CancelNotNecessary = Canceled,

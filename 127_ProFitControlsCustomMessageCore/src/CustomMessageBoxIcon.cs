@@ -42,9 +42,8 @@ namespace ProFit.Controls.CustomMessageCore
         ProFit = 20,
         Success = 21,
 
-        // h-host
         OK = 23,
-        // h-fv: 096 Tinnitus: the notification icon of the paused-stimulus exit warning (next number)
+        // 096 Tinnitus: the notification icon of the paused-stimulus exit warning (next number)
         Notification = 22,
     }
 }

@@ -9,7 +9,7 @@ namespace ProFit.OfficeSystem
 	/// The items saved together under one session timestamp: the hearing aids and fittings of both
 	/// sides, their measurements and the journal.
 	/// </summary>
-	public interface IOfficeSystemFittingSession : IOfficeSystemBaseItem // h-dir: AppController.NavigateToDefaultScreenForItem opens a session handed to it as its starting item
+	public interface IOfficeSystemFittingSession : IOfficeSystemBaseItem // AppController.NavigateToDefaultScreenForItem opens a session handed to it as its starting item
 	{
 		event EventHandler IsDirtyChanged;
 

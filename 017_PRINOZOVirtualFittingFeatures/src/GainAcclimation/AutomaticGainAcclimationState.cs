@@ -30,7 +30,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation
         /// </summary>
         Complete,
 
-        // h-fv: the states the gain acclimation and experience manager views (096) name
+        // the states the gain acclimation and experience manager views (096) name
         InProgress = 5,
         Done = 6,
         Disabled = 7,

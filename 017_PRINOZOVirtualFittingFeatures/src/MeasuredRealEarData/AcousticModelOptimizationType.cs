@@ -49,7 +49,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
 
         // 096 FeedbackCanceller: the response cached before an AutoFit optimization; next after the highest
         LinearAdjusted = 10,
-        // h-aco: 096 FeedbackCanceller: the virtual tympanic membrane type its factory gives the null optimizer, and the
+        // 096 FeedbackCanceller: the virtual tympanic membrane type its factory gives the null optimizer, and the
         // Talnomex update type it caches the original response under (next numbers)
         VirtualTympanicMembrane = 11,
         Talnomex = 12,

@@ -29,7 +29,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
         /// </summary>
         int GetMaximumReserveOutputPositionNotAffectingTinnitusStimulusLevel();
 
-        // h-fv: the memory copy of the tinnitus panel (096) copies a preset's tinnitus settings through it
+        // the memory copy of the tinnitus panel (096) copies a preset's tinnitus settings through it
         /// <summary>
         /// Copies this preset's tinnitus settings to the target preset; false when nothing was copied.
         /// </summary>

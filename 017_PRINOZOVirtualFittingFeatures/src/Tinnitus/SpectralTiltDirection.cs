@@ -9,7 +9,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus
         TowardBass,
         TowardTreble,
 
-        // h-fv: the names the tinnitus stimulus panel (096) gives its bass and treble tilt buttons
+        // the names the tinnitus stimulus panel (096) gives its bass and treble tilt buttons
         Amplification = TowardBass,
         Occlusion = TowardTreble,
     }

@@ -13,7 +13,6 @@ namespace ProFit.RemoteProgramming.Enums
         LoadingSession,
         Active,
         ForceClosed,
-        // h-dir
         // 042 Cloud/Program.cs, 105 GetStarted and RemoteCare: another version's names joined to the declared states
         Undefined = Inactive,
         StartRemoteSessionRequested = ConnectingToRemoteServer,

@@ -12,7 +12,6 @@ namespace ProFit.Application.MVC.Controllers
         // members the application main part (042) uses
         Save = 3,
         SaveAs = 4,
-        // h-are
         AutoSaveOnly = 5
     }
 }

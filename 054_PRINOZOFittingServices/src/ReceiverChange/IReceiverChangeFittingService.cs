@@ -23,7 +23,7 @@ namespace PRINOZO.Fitting.Services.ReceiverChange
 
         // 042 Commands/Directors: names the commands and directors use
         Invalid = InvalidFeatureAndServices,
-        // h-aco: 096 AcousticOptions: a component compatible before the change (next number)
+        // 096 AcousticOptions: a component compatible before the change (next number)
         AlreadyCompatible = 2,
     }
 

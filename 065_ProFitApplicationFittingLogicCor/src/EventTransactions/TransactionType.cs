@@ -92,10 +92,10 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         UserDefined = All,
         // 096 SelfCheck: the session note of a self check is a whole transaction
         SessionNoteAdjusted = All,
-        // h-aco: 096 FeedbackCanceller: the instrument configuration is a whole transaction like 096's others
+        // 096 FeedbackCanceller: the instrument configuration is a whole transaction like 096's others
         InstrumentConfigurationEvent = All,
 
-        // h-fv: 096 Tinnitus: the memory copy and the trackable stimulus actions are whole transactions, like the other views'
+        // 096 Tinnitus: the memory copy and the trackable stimulus actions are whole transactions, like the other views'
         ChangeFeaturePresetValue = All,
         TrackableAction = All,
     }

@@ -13,7 +13,7 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 105 Toast: the cable of an aid reporting no inward-facing microphone (next number)
         CNO = 3,
-        // h-aco: 096 AcousticOptions cable mismatch (next numbers)
+        // 096 AcousticOptions cable mismatch (next numbers)
         NotAStockCable = 4,
         SevenPin = 5,
     }

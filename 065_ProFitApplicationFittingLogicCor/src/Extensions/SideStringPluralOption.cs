@@ -39,7 +39,7 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // 096 SelfCheck: the error message's wording option (next number)
         ObscureGrammar = 7,
-        // h-aco: 096 AcousticOptions and AutoFit wording options (next numbers)
+        // 096 AcousticOptions and AutoFit wording options (next numbers)
         Singular = 8,
         AllowSinglePlural = 9,
         RequireMultiplePluralForm = 10,

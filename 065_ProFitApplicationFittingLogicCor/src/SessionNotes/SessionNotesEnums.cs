@@ -654,7 +654,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         // 096 AcousticAnalyzer: a position adjustment of a sound class (next number)
         GenericPositionAdjustment,
 
-        // h-fv: 096 AcousticAnalyzer: the sound manager's motion based optimization switch (next number)
+        // 096 AcousticAnalyzer: the sound manager's motion based optimization switch (next number)
         EnableMotionBasedOptimization = 191,
     }
 

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 		Completed,
 		Pending,
 		Updating,
-		// h-aco: the panel state of a side with no receiver change (next number)
+		// the panel state of a side with no receiver change (next number)
 		NotApplicable = 4,
 	}
 

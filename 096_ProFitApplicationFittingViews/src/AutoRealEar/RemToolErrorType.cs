@@ -8,7 +8,6 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// </summary>
 		MaxLevelExceeded,
 		Critical,
-		// h-are
 		Warning = 3
 	}
 }

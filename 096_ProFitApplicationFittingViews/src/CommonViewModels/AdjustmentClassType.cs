@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		BinauralSpeechInNoiseGainReducer = BinauralNoiseReduction,
 		NoiseReduction = 18,
 
-		// h-fv: the sound manager's comfort classes (AcousticAnalyzer) next after the highest
+		// the sound manager's comfort classes (AcousticAnalyzer) next after the highest
 		NoiseCleaner = 19,
 		MusicClasses = 20,
 		VoiceBooster = 21,

@@ -27,7 +27,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
             ManualAccViewModel = manualAccViewModel;
         }
 
-        // h-dir: 042 ExperienceManagerDirector closes its dialog on this event; the view has no close button of its own that raises it
+        // 042 ExperienceManagerDirector closes its dialog on this event; the view has no close button of its own that raises it
         public event EventHandler CloseCommandExecuted;
 
         public AutoAcclimationViewModel AutoAccViewModel

@@ -14,7 +14,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         ReadingFBCInitResults,
         GeneratingFBCInitFilter,
         SavingFBCInitFilter,
-        // h-aco: 096 FeedbackCanceller: the progress steps it labels (next numbers)
+        // 096 FeedbackCanceller: the progress steps it labels (next numbers)
         NoFeedbackPathTest = 6,
         SendingInitialGainSettings = 7,
         RunFeedbackCancellerLvcTest = 8,

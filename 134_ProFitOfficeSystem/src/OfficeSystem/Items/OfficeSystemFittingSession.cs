@@ -48,7 +48,7 @@ namespace ProFit.OfficeSystem.OfficeSystem.Items
 
 		public string UserDescription => Journal?.UserDescription;
 
-		// h-dir: IOfficeSystemBaseItem; the session holds no data of its own to fetch, its items fetch themselves when read
+		// IOfficeSystemBaseItem; the session holds no data of its own to fetch, its items fetch themselves when read
 		public bool NeedsFetch => false;
 
 		public void Fetch()
