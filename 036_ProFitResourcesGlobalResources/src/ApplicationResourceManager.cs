@@ -41,8 +41,8 @@ public static class ApplicationResourceManager
         System.Windows.Application.Current.Resources.MergedDictionaries.Add(newDictionary);
 
         var baseDictionaryUri = commonResourcesOnly
-            ? "/ProFit.Resources.GlobalResources;component/Skins/Common.xaml"
-            : "/ProFit.Application.FittingViews;component/CommonFittingViewResources.xaml";
+            ? "/ProFit.App;component/Skins/Common.xaml"
+            : "/ProFit.App;component/CommonFittingViewResources.xaml";
         // If the loaded component is not a ResourceDictionary this is null and a null entry is
         // added.
         var baseResources = System.Windows.Application.LoadComponent(new Uri(baseDictionaryUri, UriKind.Relative)) as ResourceDictionary;

@@ -25,7 +25,7 @@ public class VideoChatDialog : CustomWindow, IWindowOperations
         MinWidth = 257;
         Width = MinWidth;
 
-        Resources = System.Windows.Application.LoadComponent(new System.Uri("/ProFit.Resources.GlobalResources;component/Skins/Common.xaml", System.UriKind.Relative)) as ResourceDictionary;
+        Resources = System.Windows.Application.LoadComponent(new System.Uri("/ProFit.App;component/Skins/Common.xaml", System.UriKind.Relative)) as ResourceDictionary;
         // The shared skin dictionary has to be loaded first, because the CustomWindow style is
         // looked up in it.
         Style = Resources[typeof(CustomWindow)] as Style;
