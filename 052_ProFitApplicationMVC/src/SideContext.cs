@@ -28,6 +28,24 @@ namespace ProFit.Application.MVC
         protected SideContext(FittingModel state)
         {
             State = state;
+
+            // Built inside the model's binaural event transaction: the side's fitting condition binds this side's fitting
+            // instrument to its aid. A side without a condition or aid stays unbound (IsValidContext false).
+            _myFittingCondition = state.FittingCondition?.FittingConditions[Side.ToFittingSide()];
+            MarketedHearingAidController = _myFittingCondition?.GetMarketedHearingAidController(Side);
+            VirtualHearingAid = MarketedHearingAidController?.HearingAidController?.VirtualHearingAid;
+            if (VirtualHearingAid == null)
+            {
+                return;
+            }
+
+            WasSideOriginallyLive = _myFittingCondition.WasSideOriginallyLive(Side);
+            state.FittingDataManager.BindToInstrument(Side, MarketedHearingAidController, VirtualHearingAid,
+                _myFittingCondition.GetContextInitializeInstrumentSource(Side), WasSideOriginallyLive, _myFittingCondition.AudiogramComposer,
+                _myFittingCondition is ModelHelpers.FittingConditions.SwapFitFittingCondition, _myFittingCondition.GetFirmwareVersion(),
+                _myFittingCondition.GetRicCableSize(), _myFittingCondition.OtherSideSerialNumber, _myFittingCondition.GetAutoFitOperationSessionData());
+            FittingInstrument.MarketedHearingAidControllerChanged += FittingInstrument_MarketedHearingAidControllerChanged;
+            InitializeSideContext();
         }
 
         #region ISideFittingContext Implementation
