@@ -1,26 +1,17 @@
-using System.IO;
-using System.IO.Compression;
-using System.Text;
+using System;
+using ProFit.DataTracking;
 
 namespace ProFit.Application.Main.Automation
 {
     /// <summary>
-    /// Packs the JSON replies of the automation service: the UTF-8 text, gzip-compressed.
+    /// Packs the JSON replies of the automation service in the program's compressed string form (018's
+    /// StringExtensions.CompressString: the UTF-8 length, then the gzip-compressed text), as bytes.
     /// </summary>
     internal static class CompressionHelper
     {
         public static byte[] CompressString(string value)
         {
-            byte[] inputBytes = Encoding.UTF8.GetBytes(value);
-            using (MemoryStream outputStream = new())
-            {
-                using (GZipStream gZipStream = new(outputStream, CompressionMode.Compress, true))
-                {
-                    gZipStream.Write(inputBytes, 0, inputBytes.Length);
-                }
-
-                return outputStream.ToArray();
-            }
+            return Convert.FromBase64String(value.CompressString());
         }
     }
 }
