@@ -127,7 +127,7 @@ namespace ProFit.Resources.GlobalResources
 
         private static ImageSource GetNullImage()
         {
-            const string resUriFormat = "pack://application:,,,/ProFit.Resources.GlobalResources;component/Images/{0}";
+            const string resUriFormat = "pack://application:,,,/ProFit.App;component/Images/{0}";
 
             string resUriString = string.Format(resUriFormat, "NoImage.png");
 

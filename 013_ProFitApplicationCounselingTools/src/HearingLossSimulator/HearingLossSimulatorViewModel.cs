@@ -63,7 +63,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator
             Controller = controller;
             _isPrintCopy = isPrintCopy;
 
-            buttonResources = System.Windows.Application.LoadComponent(new Uri("/ProFit.Application.CounselingTools;component/HearingLossSimulator/Resources/Templates/ButtonResources.xaml", UriKind.Relative)) as ResourceDictionary;
+            buttonResources = System.Windows.Application.LoadComponent(new Uri("/ProFit.App;component/HearingLossSimulator/Resources/Templates/ButtonResources.xaml", UriKind.Relative)) as ResourceDictionary;
 
             // This stores the text the report reads. It runs before DisplayArticulationIndex is
             // set, so in live use it stores null.

@@ -11,7 +11,7 @@ namespace ProFit.Application.FittingViews.CustomPrintDialog
 		{
 			// Pack URI into this assembly's resources; the images must be built as resources at
 			// this path.
-			string root = "pack://application:,,,/ProFit.Application.FittingViews;Component/PrintDialog/PreviewImages/";
+			string root = "pack://application:,,,/ProFit.App;Component/PrintDialog/PreviewImages/";
 
 			// The value must be a Report; any other type throws on the cast.
 			switch ((Report)value)

@@ -292,6 +292,8 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                     return "No Feedback Measured";
                 case SimulatedTalnomexResultType.LikelyStable:
                     return "Healthy Gain Margin";
+                case SimulatedTalnomexResultType.Success:
+                    return "Success";
                 case SimulatedTalnomexResultType.Marginal:
                     return "Small Gain Margin";
                 case SimulatedTalnomexResultType.HasFeedbackPotential:

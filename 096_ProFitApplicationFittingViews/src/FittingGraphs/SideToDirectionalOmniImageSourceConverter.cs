@@ -25,7 +25,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // With parameter "Directional" and side Left this gives
             // ".../FeedbackCanceller/Images/DirectionalLeft24x24.png"; renaming a FittingSide
             // member or an image file breaks the lookup.
-            string urlString = string.Format(CultureInfo.InvariantCulture, "pack://application:,,,/ProFit.Application.FittingViews;component/FeedbackCanceller/Images/{0}{1}24x24.png", path, sideString);
+            string urlString = string.Format(CultureInfo.InvariantCulture, "pack://application:,,,/ProFit.App;component/FeedbackCanceller/Images/{0}{1}24x24.png", path, sideString);
             Uri url = new Uri(urlString, UriKind.Absolute);
             return url;
         }

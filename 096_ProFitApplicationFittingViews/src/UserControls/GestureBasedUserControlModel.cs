@@ -5,7 +5,7 @@ using ProFit.Framework.Components;
 
 namespace ProFit.Application.FittingViews.UserControls
 {
-	[XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.Application.FittingViews")]
+	[XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.App")]
 	public class GestureBasedUserControlModel
 	{
 		/// <summary>

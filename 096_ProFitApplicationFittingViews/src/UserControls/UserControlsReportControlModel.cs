@@ -4,7 +4,7 @@ using System.Xml.Serialization;
 
 namespace ProFit.Application.FittingViews.UserControls;
 
-[XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.Application.FittingViews")]
+[XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.App")]
 public class UserControlsReportControlModel : PropertyChangedViewModel
 {
     private FittingSide currentSide;

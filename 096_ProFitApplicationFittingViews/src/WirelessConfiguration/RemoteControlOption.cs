@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             this.ToolTip = toolTip;
             // The image name is appended to a pack URI, so the file must be built as a resource
             // under WirelessConfiguration/Images.
-            this.Image = new Uri("pack://application:,,,/ProFit.Application.FittingViews;component/WirelessConfiguration/Images/" + image);
+            this.Image = new Uri("pack://application:,,,/ProFit.App;component/WirelessConfiguration/Images/" + image);
         }
        
         public RemoteControlType RemoteControlType { get; }

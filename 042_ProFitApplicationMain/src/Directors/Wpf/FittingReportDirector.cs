@@ -616,13 +616,13 @@ namespace ProFit.Application.Main.Directors.Wpf
             var ns = new System.Xml.Serialization.XmlSerializerNamespaces();
             ns.Add(
                 "data",
-                "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.Application.FittingViews");
+                "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.App");
             ns.Add(
                 "userControlsReportControl",
-                "clr-namespace:ProFit.Application.FittingViews.UserControls.ReportControl;assembly=ProFit.Application.FittingViews");
+                "clr-namespace:ProFit.Application.FittingViews.UserControls.ReportControl;assembly=ProFit.App");
             ns.Add(
                 "userControls",
-                "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.Application.FittingViews");
+                "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.App");
             ns.Add(
                 "xsi",
                 "http://www.w3.org/2001/XMLSchema-instance");

@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
             try
             {
                 var fileName = GetFileNameFromImageType((AccessoryFunctionIconType)value);
-                filePath = "pack://application:,,,/ProFit.Application.FittingViews;component/Reports/DeviceGuide/Images/MFA Icons/" + fileName;
+                filePath = "pack://application:,,,/ProFit.App;component/Reports/DeviceGuide/Images/MFA Icons/" + fileName;
             }
             catch (Exception)
             { }

@@ -134,7 +134,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 
         private BitmapImage GetImagePath_NoImage()
         {
-            string srcProFitImages = "pack://application:,,,/ProFit.Application.FittingViews;component/Reports/DeviceGuide/Images/NoImage.png";
+            string srcProFitImages = "pack://application:,,,/ProFit.App;component/Reports/DeviceGuide/Images/NoImage.png";
 
             return new BitmapImage(new Uri(srcProFitImages));
         }

@@ -110,7 +110,7 @@ namespace ProFit.Application.FittingViews.Reports.VerificationReport
             {
                 // Pack URI to a resource image in this assembly. Creating the frame fails if the
                 // resource is missing.
-                return BitmapFrame.Create(new Uri(@"pack://application:,,,/ProFit.Application.FittingViews;component/acousticoptions/Images/Koala microRIC312.png"));
+                return BitmapFrame.Create(new Uri(@"pack://application:,,,/ProFit.App;component/acousticoptions/Images/Koala microRIC312.png"));
             }
         }
 

@@ -20,7 +20,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.SlotBasedAccesso
 				return null;
 			}
 
-			const string RootFolder = "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/";
+			const string RootFolder = "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/";
 
 			StreamingAccessory accessory = (StreamingAccessory)value;
 

@@ -68,7 +68,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.AccessoryImageWith
             // The pack address points to an image compiled as a resource into this assembly, so
             // the file must be added there with the matching name.
             var packUri = $"pack://application:,,,/" +
-                           $"ProFit.Application.FittingViews;" +
+                           $"ProFit.App;" +
                            $"component/Reports/DeviceGuide/Images/" +
                            $"{fileNameFromEnum}";
             

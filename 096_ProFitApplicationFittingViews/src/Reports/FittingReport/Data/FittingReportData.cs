@@ -11,7 +11,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport.Data
     /// The namespace mirrors the CLR namespace and assembly so the XML can be read back by the same
     /// types; changing either breaks existing documents.
     /// </summary>
-    [XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.Application.FittingViews")]
+    [XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.App")]
     public class FittingReportData
     {
         [XmlArray("FittingReportData.Instruments")]

@@ -16,7 +16,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport.Data
     /// Report data for one device; every list except ChannelSpecificValues' items may be null,
     /// since nothing here creates them.
     /// </summary>
-    [XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.Application.FittingViews")]
+    [XmlRoot(Namespace = "clr-namespace:ProFit.Application.FittingViews.Reports.FittingReport.Data;assembly=ProFit.App")]
     [ContentProperty("UserControls")]
     public class FittingReportInstrument
     {
@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport.Data
         /// Element name and namespace must match UserControlsReportControlModel's own CLR
         /// namespace, or deserialisation will not find it.
         /// </summary>
-        [XmlElement(ElementName = "UserControlsReportControlModel", Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.Application.FittingViews")]
+        [XmlElement(ElementName = "UserControlsReportControlModel", Namespace = "clr-namespace:ProFit.Application.FittingViews.UserControls;assembly=ProFit.App")]
         public UserControlsReportControlModel UserControls { get; set; }
 
         [XmlArray("FittingReportInstrument.AdaptiveFeatures")]

@@ -9,7 +9,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 	/// </summary>
 	public abstract class LEAudioAccessoryItemViewModel : AccessoryItemViewModel
 	{
-		protected const string BaseImagePath = "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/";
+		protected const string BaseImagePath = "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/";
 
 		public sealed override bool IsPairedSlot
 		{

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 
 		public override string AccessoryTypeForDataTracking => "RemoteControl";
 
-		public override string ImagePath => "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/Starlink2.0Remote.png";
+		public override string ImagePath => "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/Starlink2.0Remote.png";
 
 		public RemoteControlAccessoryItemViewModel(ICommand unpairingCommand, IReadOnlyPair<IBondedDevice> bondedDevicesPerSide)
 			: base(bondedDevicesPerSide.SupportedSide, null, unpairingCommand)

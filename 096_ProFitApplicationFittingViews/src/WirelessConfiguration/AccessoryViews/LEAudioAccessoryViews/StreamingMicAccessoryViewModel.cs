@@ -66,11 +66,11 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 			{
 				if (IsRemoteMic)
 				{
-					return "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/BlaineRemoteMic.png";
+					return "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/BlaineRemoteMic.png";
 				}
 				if (IsTableMic)
 				{
-					return "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/BlaineNuance.png";
+					return "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/BlaineNuance.png";
 				}
 				// An unknown category yields no image rather than a fallback picture.
 				return string.Empty;

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 
 		public override string AccessoryTypeForDataTracking => "TVStreamer";
 
-		public override string ImagePath => "pack://application:,,,/ProFit.Application.FittingViews;Component/WirelessConfiguration/Images/AftonTVStreamer.png";
+		public override string ImagePath => "pack://application:,,,/ProFit.App;Component/WirelessConfiguration/Images/AftonTVStreamer.png";
 
 		public TvStreamerAccessoryViewModel(ICommand unpairingCommand, IReadOnlyPair<IBroadcastDevice> bondedDevicesPerSide)
 			: base(bondedDevicesPerSide.SupportedSide, null, unpairingCommand)

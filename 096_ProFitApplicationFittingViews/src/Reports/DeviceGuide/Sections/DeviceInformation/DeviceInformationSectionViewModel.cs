@@ -152,7 +152,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.DeviceInf
         private BitmapImage GetImagePath_NoImage()
         {
             // Pack URI into this assembly; the image must stay a resource at this path.
-            return new BitmapImage(new Uri("pack://application:,,,/ProFit.Application.FittingViews;component/Reports/DeviceGuide/Images/NoImage.png"));
+            return new BitmapImage(new Uri("pack://application:,,,/ProFit.App;component/Reports/DeviceGuide/Images/NoImage.png"));
         }
         #endregion
     }
