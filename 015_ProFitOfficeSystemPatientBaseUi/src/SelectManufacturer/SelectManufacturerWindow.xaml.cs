@@ -18,6 +18,11 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.SelectManufacturer
 
         public SelectManufacturerWindow()
         {
+            // The window opens before the application loads its skin, so it takes the dialog style from the shared skin
+            // dictionary itself, as VideoChatDialog does.
+            Resources = System.Windows.Application.LoadComponent(new Uri("/ProFit.App;component/Skins/Common.xaml", UriKind.Relative)) as ResourceDictionary;
+            Style = Resources[typeof(TopMostDialog)] as Style;
+
             InitializeComponent();
 
             // A missing or unloadable icon file is ignored; the window then keeps its default
