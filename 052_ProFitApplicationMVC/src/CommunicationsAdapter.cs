@@ -35,7 +35,8 @@ namespace ProFit.Application.MVC
         /// <summary>
         /// The adapter over one communications manager: a side adapter for each side's device model, whose connection
         /// status and initial-read events it forwards (written from the factory that calls it and from Dispose, which
-        /// undoes it), and the remote devices of the cloud session the application holds.
+        /// undoes it), and the remote devices of the cloud session the application holds, when it holds one (none while remote
+        /// programming is unsupported).
         /// </summary>
         public CommunicationsAdapter(ICommunicationsManager communicationsManager, ICommunicationsController commController, ICommunicationsUI communicationsUi, IBeginInvoke beginInvoke)
         {
@@ -44,7 +45,8 @@ namespace ProFit.Application.MVC
             _communicationsUi = communicationsUi;
             _beginInvoke = beginInvoke;
             _log = BasicLogManager.GetLogger(typeof(CommunicationsAdapter));
-            _remoteDevicesInformationProvider = new ProFit.Framework.Communications.RemoteDeviceConnection.RemoteDevicesInformationProvider(AppController.Instance.CloudRemoteSessionManager);
+            _remoteDevicesInformationProvider = AppController.Instance.CloudRemoteSessionManager is { } cloudRemoteSessionManager
+                ? new ProFit.Framework.Communications.RemoteDeviceConnection.RemoteDevicesInformationProvider(cloudRemoteSessionManager) : null;
             _sideCommServices = new Pair<SideCommunicationsAdapter>(new SideCommunicationsAdapter(communicationsManager.GetDeviceModel(Side.Left)),
                 new SideCommunicationsAdapter(communicationsManager.GetDeviceModel(Side.Right)));
             foreach (SideCommunicationsAdapter s in _sideCommServices)
