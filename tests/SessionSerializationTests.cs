@@ -9,6 +9,7 @@ using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.DataAccess.Discovery;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel.AcousticTranslations;
+using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
@@ -17,6 +18,8 @@ using PRINOZO.Fitting.Services.Framework.Discovery;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.DataAccess;
+using PRINOZO.VirtualFitting.DataAccess.SQLite;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Discovery;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
@@ -160,11 +163,15 @@ namespace ProFit.Tests.SessionSerialization
 
         /// <summary>
         /// The factory the program makes aids with: the product databases' repositories, 020's feature discovery and
-        /// the given service discovery.
+        /// the given service discovery. The acoustic view conversion data reads the NAL library's predicted real-ear data
+        /// (outside code, not held here) through its override: the library's answers as test data.
         /// </summary>
         public VirtualHearingAidFactory CreateFactory(VirtualFittingServiceDiscoveryMechanism services)
         {
-            var productData = new DefaultSQLiteReflectionDiscovery(CommonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(CommonDataPath));
+            var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(CommonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(CommonDataPath))
+                .Select(repository => repository is SQLiteAcousticViewConversionDataProvider
+                    ? new SQLiteAcousticViewConversionDataProvider(DiscardCategorizedLogger.Common, nalPredictedRealEarDataProviderOverride: new NalPredictions())
+                    : repository), DiscardCategorizedLogger.Common);
             return new VirtualHearingAidFactory(CommonDataPath, productData, new PCFeatureDiscoveryMechanism(), services,
                 serviceData: new Dictionary<string, ServiceData>());
         }
@@ -186,6 +193,14 @@ namespace ProFit.Tests.SessionSerialization
             $"INSERT INTO REAL_EAR_MODELING_DATA VALUES ({id}, {id}, NULL, '{string.Join(",", Enumerable.Repeat(0, spectrum.Bands))}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION VALUES ({id}, 9)",
         });
+
+        /// <summary>The NAL library's predicted real-ear data: flat, no unaided gain and no coupler difference.</summary>
+        private sealed class NalPredictions : INalPredictedRealEarDataProvider
+        {
+            public Spectrum GetRealEarUnaidedGain(DateTime birthDate, Gender gender) => new Spectrum(0, SpectrumDefinition.ThirdOctave);
+
+            public Spectrum GetInsertRealEarCouplerDifference(DateTime birthDate, Gender gender) => new Spectrum(0, SpectrumDefinition.ThirdOctave);
+        }
 
         /// <summary>
         /// The firmware's parameter limits the features read: per name, any context or preset; every parameter is
@@ -272,21 +287,11 @@ namespace ProFit.Tests.SessionSerialization
 
     public class SessionSerializationTests
     {
-        /// <summary>No fitting services: they need the virtual-fitting services, which the aid here is made without.</summary>
-        private sealed class NoFittingServices : FittingServiceDiscoveryMechanism
-        {
-            public override IEnumerable<FittingServiceFactory> AvailableComponents(Action<Type, Exception> onLoadError = null) => new FittingServiceFactory[0];
-
-            public override IEnumerable<Type> SerializationKnownTypes() => new Type[0];
-        }
-
         [Fact]
         public void SavedFittingSessionLoadsBackWithTheSavedValues()
         {
             using var product = new PiccoloAidProduct();
-            // The aid's features only: the virtual-fitting services, once the aid's values are first set, take the average
-            // real-ear coupler difference from the NAL library, which is not held here.
-            var factory = product.CreateFactory(new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
+            var factory = product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism());
             var aid = product.CreateAid(factory);
             aid.GetComponent<IPatientInformationFeature>().PatientName = "Ada";
             var session = Answers.Create<IMarketedHearingAidController>(("get_MarketedHearingAidConfigurationKey", _ => PiccoloAidProduct.Key),
@@ -298,7 +303,7 @@ namespace ProFit.Tests.SessionSerialization
             stream.Position = 0;
             var loaded = serializer.Deserialize(stream, factory, PatientData.DefaultPatientData, new TargetPreferences(0, 0), product.CommonDataPath,
                 serializerOverride: VirtualHearingAidSerializer.CreateSerializer(new XmlSerializationStrategy(), factory, PiccoloAidProduct.Limits,
-                    PatientData.DefaultPatientData, new TargetPreferences(0, 0)), fittingServiceDiscoveryMechanism: new NoFittingServices()).HearingAidController.VirtualHearingAid;
+                    PatientData.DefaultPatientData, new TargetPreferences(0, 0)), fittingServiceDiscoveryMechanism: new PCFittingServiceDiscoveryMechanism()).HearingAidController.VirtualHearingAid;
 
             Assert.Equal("Ada", loaded.GetComponent<IPatientInformationFeature>().PatientName);
             Assert.Equal(aid.SerializationOrchestrator.Serialize(true).OrderBy(value => value.Key.ToString()),
