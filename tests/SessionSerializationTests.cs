@@ -11,6 +11,12 @@ using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel.AcousticTranslations;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
+using PRINOZO.Common.Parameters.LogicalDefinitions;
+using PRINOZO.Common.Parameters.LogicalModel;
+using PRINOZO.Common.Parameters.LogicalModel.Entity;
+using PRINOZO.Common.Parameters.MemoryModel.Entity;
+using PRINOZO.Common.DataAccess.DataUnits;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.Framework;
@@ -118,6 +124,17 @@ namespace ProFit.Tests.SessionSerialization
             // The compression thresholds, which the model translates between their digital and acoustic values.
             FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).Select(kneepoint => new AcousticParamNameDefinition(
                 "SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital)).ToArray());
+
+            // The logical interface's firmware metadata as the program finds it, an encrypted data unit named after the version:
+            // the first memory's channel gains.
+            var gains = new LogicalParameterGroup { Id = 1, Index = 0, Name = "Gains", Cacheable = true };
+            gains.SetGroupParametersAndDirection(new List<LogicalParameter> { new LogicalParameter { Id = 1, Index = 0, Name = "SlowCompressorGainAtThresholdKneePoint1",
+                DecodedType = ParameterType.Integer, ElementCount = 24 } }, LogicalParameterGroupDirection.Bidirectional);
+            var memory = new LogicalParameterContext { Id = 1, Index = 1, Name = "Memory1", IsPersistent = true };
+            memory.SetContextGroups(new List<LogicalParameterGroup> { gains });
+            LogicalFirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common).SerializeToFile(
+                new LogicalFirmwareMetadata { MutableLogicalParameterInterfaceVersion = Interface, MutableContexts = new List<LogicalParameterContext> { memory } },
+                Path.Combine(Directory.CreateDirectory(Path.Combine(_commonDataPath, LogicalFirmwareMetadataDataUnitDefinition.Common.Name)).FullName, Interface + ".md"));
 
             // The feature data of the configuration, one protobuf blob in the segment export.
             using (var connection = new SQLite.SQLiteConnection(Path.Combine(productData, "OrionMelverexExport.db")))
