@@ -297,6 +297,7 @@ namespace ProFit.Tests.SessionSerialization
                 ["Preset Enabled"] = Feature(null,
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
+                ["Audio Input Configuration"] = Feature(null),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
                     ("ReserveGain", FeatureWiring.PositionMapDataFor("System.VolumeControlReserveGain", "int", ("0", "0")))),
             };
