@@ -81,7 +81,7 @@ namespace ProFit.Tests.SessionSerialization
                     "CREATE TABLE REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION (REAL_EAR_MODELING_DATA_ID INTEGER, HEARING_AID_CONFIGURATION_ID INTEGER)",
                     "CREATE TABLE FIT_DEPTH (ID INTEGER, NAME TEXT)",
                     $"INSERT INTO HEARING_AID_CONFIGURATION VALUES (9, {ConfigurationId})",
-                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100))).ToArray());
+                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100), ("RECD Correction", 100))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "OrionMelverexExport.db"),
                 "CREATE TABLE SUPPORTED_FIRMWARE_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, FIRMWARE_CONFIGURATION_ID INTEGER)",
                 "CREATE TABLE FIRMWARE_CONFIGURATION (ID INTEGER, FIRMWARE_CONFIGURATION_STRING TEXT, SORTABLE_VERSION_BIG_INT INTEGER)",
