@@ -165,9 +165,10 @@ namespace ProFit.Tests.SessionSerialization
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
                     ("FittingConfiguration.OtherHaLongTermKey", new List<int> { 0 }), ("FittingConfiguration.OtherHaRandomNumber", new List<int> { 0 }),
-                    // No audiogram yet: every level is the empty code.
+                    // No thresholds yet: every level is the empty code; measured discomfort levels of 100 dB HL (code 22), since the
+                    // maximum target otherwise takes predicted ones from the DSL library, which is not held here.
                     ("Manufacturer.AirConductionThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.BoneConductionThresholds", Enumerable.Repeat(64, 11).ToList()),
-                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
+                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(22, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
                     ("Manufacturer.BoneConductionNoResponses", Enumerable.Repeat(false, 11).ToList()), ("Manufacturer.AudiogramAclSource", 0),
                     ("Manufacturer.AudiogramBclSource", 0), ("Manufacturer.AudiogramUclSource", 0), ("Manufacturer.PediatricGroup", 0), ("Manufacturer.PatientName", "Patient"),
                     ("Manufacturer.MeasuredRealEarUnaidedGain", Enumerable.Repeat(0, 24).ToList()), ("Manufacturer.MeasuredModelError", Enumerable.Repeat(0, 24).ToList()));
