@@ -80,8 +80,14 @@ namespace ProFit.Tests.SessionSerialization
                     "CREATE TABLE REAL_EAR_MODELING_DATA (ID INTEGER, REAL_EAR_MODELING_DATA_TYPE_ID INTEGER, FIT_DEPTH_ID INTEGER, DATA TEXT)",
                     "CREATE TABLE REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION (REAL_EAR_MODELING_DATA_ID INTEGER, HEARING_AID_CONFIGURATION_ID INTEGER)",
                     "CREATE TABLE FIT_DEPTH (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE RECEIVER_TYPE (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_RECEIVER_TYPE (REAL_EAR_MODELING_DATA_ID INTEGER, RECEIVER_TYPE_ID INTEGER)",
+                    "CREATE TABLE ACOUSTIC_OPTION (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION (REAL_EAR_MODELING_DATA_ID INTEGER, ACOUSTIC_OPTION_ID INTEGER)",
+                    "INSERT INTO ACOUSTIC_OPTION VALUES (1, 'CustomOccluded')",
                     $"INSERT INTO HEARING_AID_CONFIGURATION VALUES (9, {ConfigurationId})",
-                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100), ("RECD Correction", 100))).ToArray());
+                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100), ("RECD Correction", 100),
+                    ("Residual Cavity Correction", 100), ("Vent In", 100), ("Vent Out", 100))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "OrionMelverexExport.db"),
                 "CREATE TABLE SUPPORTED_FIRMWARE_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, FIRMWARE_CONFIGURATION_ID INTEGER)",
                 "CREATE TABLE FIRMWARE_CONFIGURATION (ID INTEGER, FIRMWARE_CONFIGURATION_STRING TEXT, SORTABLE_VERSION_BIG_INT INTEGER)",
@@ -204,12 +210,13 @@ namespace ProFit.Tests.SessionSerialization
 
         public void Dispose() => Directory.Delete(_commonDataPath, true);
 
-        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts.</summary>
+        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts, for its occluded custom shell.</summary>
         private static IEnumerable<string> RealEarData(params (string Name, int Bands)[] spectra) => spectra.SelectMany((spectrum, id) => new[]
         {
             $"INSERT INTO REAL_EAR_MODELING_DATA_TYPE VALUES ({id}, '{spectrum.Name}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA VALUES ({id}, {id}, NULL, '{string.Join(",", Enumerable.Repeat(0, spectrum.Bands))}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION VALUES ({id}, 9)",
+            $"INSERT INTO REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION VALUES ({id}, 1)",
         });
 
         /// <summary>The NAL library's predicted real-ear data: flat, no unaided gain and no coupler difference.</summary>
