@@ -166,7 +166,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
                     ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
                     ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
-                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0),
+                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
@@ -288,6 +288,7 @@ namespace ProFit.Tests.SessionSerialization
                 ["Environments"] = Feature(null,
                     ("Environment", FeatureWiring.PositionMapDataFor("Manufacturer.MemoryEnvironments", "int", ApplicablePreset.OneElementPerPreset, null, ("Normal", "0")))),
                 ["Acoustic Options"] = Feature(null, ("PrivateFitTypeParameterHolder", FeatureWiring.PositionMapDataFor("FitType", "string")),
+                    ("EarPiece", FeatureWiring.PositionMapDataFor("Manufacturer.EarpieceId", "int", ("Earmold", "0"))),
                     ("PrivateNoiseGeneratorLevelParameterHolder", FeatureWiring.PositionMapDataFor("FbcCalibration.FbcStimulusScalar", "double")),
                     ("Vent", new PositionMapData
                     {
