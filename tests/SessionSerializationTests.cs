@@ -166,7 +166,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
                     ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
                     ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
-                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0),
+                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
@@ -307,6 +307,8 @@ namespace ProFit.Tests.SessionSerialization
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
                 ["Audio Input Configuration"] = Feature(null),
+                ["Gain Acclimation"] = Feature(null, ("ExperienceLevel", FeatureWiring.PositionMapDataFor("Manufacturer.ExperienceManagerLevel", "int",
+                    ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
                     ("ReserveGain", FeatureWiring.PositionMapDataFor("System.VolumeControlReserveGain", "int", ("0", "0")))),
             };
