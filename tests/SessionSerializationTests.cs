@@ -307,6 +307,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
                 ["Audio Input Configuration"] = Feature(null),
+                ["Indicators"] = Feature(null),
                 ["Gain Acclimation"] = Feature(null, ("ExperienceLevel", FeatureWiring.PositionMapDataFor("Manufacturer.ExperienceManagerLevel", "int",
                     ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),

@@ -86,7 +86,7 @@ namespace PRINOZO.Common.DataAccess.Discovery
 
         /// <summary>
         /// Uses a public constructor whose parameters are all optional or are the context, its
-        /// catalog id, its common data path or the data access logger; a public static property of
+        /// catalog id, its common data path, the data access logger or the common directory service; a public static property of
         /// the type's own type (a shared instance) serves when there is no such constructor.
         /// </summary>
         private static object Create(Type type, RepositoryBindingContext context, ICategorizedLogger logger)
@@ -120,6 +120,11 @@ namespace PRINOZO.Common.DataAccess.Discovery
             if (parameter.ParameterType == typeof(ICategorizedLogger))
             {
                 return logger;
+            }
+
+            if (parameter.ParameterType == typeof(PRINOZO.Common.Serialization.IDirectoryService))
+            {
+                return PRINOZO.Common.Serialization.DirectoryService.Common;
             }
 
             // The parameter set provider (not its two sub-providers, which it makes itself) reads its sets through a
