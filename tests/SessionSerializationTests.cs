@@ -165,7 +165,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorThresholdKneePoint3", Channels(-60)), ("Memory1.SlowCompressorGainAtThresholdKneePoint1", Channels(10)),
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
                     ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
-                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
+                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", true),
                     ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
