@@ -127,10 +127,13 @@ namespace ProFit.Tests.SessionSerialization
                 $"{(channel == 23 ? 10000 : (centres[channel] + centres[channel + 1]) / 2)}, {centres[channel]}, {centres[channel]})"))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "ParameterValuesMelverexExport.db"), dynamicConfiguration
                 .Append("INSERT INTO HEARING_AID_CONFIGURATION VALUES (7, 4711, 70)").Append("INSERT INTO HEARING_AID_DESIGN_CONFIGURATION VALUES (70, 700)").ToArray());
-            // The compression thresholds and the feedback canceller's stimulus level, which the model translates between their
-            // digital and acoustic values.
-            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).Select(kneepoint => new AcousticParamNameDefinition(
-                "SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital))
+            // The compression thresholds, the gains at them and the feedback canceller's stimulus level, which the model
+            // translates between their digital and acoustic values.
+            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).SelectMany(kneepoint => new[]
+                {
+                    new AcousticParamNameDefinition("SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital),
+                    new AcousticParamNameDefinition("SlowCompressorGainAtThresholdKneePoint" + kneepoint, AcousticTranslatorType.GainTranslator, AnchoredAcousticProperty.Digital),
+                })
                 .Append(new AcousticParamNameDefinition("FbcStimulusScalar", AcousticTranslatorType.NoiseGenTranslator, AnchoredAcousticProperty.Digital)).ToArray());
 
             // The logical interface's firmware metadata as the program finds it, an encrypted data unit named after the version:
