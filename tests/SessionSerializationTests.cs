@@ -132,7 +132,7 @@ namespace ProFit.Tests.SessionSerialization
             FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).SelectMany(kneepoint => new[]
                 {
                     new AcousticParamNameDefinition("SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital),
-                    new AcousticParamNameDefinition("SlowCompressorGainAtThresholdKneePoint" + kneepoint, AcousticTranslatorType.GainTranslator, AnchoredAcousticProperty.Digital),
+                    new AcousticParamNameDefinition("SlowCompressorGainAtThresholdKneePoint" + kneepoint, AcousticTranslatorType.GainTranslator, AnchoredAcousticProperty.Acoustic),
                 })
                 .Append(new AcousticParamNameDefinition("FbcStimulusScalar", AcousticTranslatorType.NoiseGenTranslator, AnchoredAcousticProperty.Digital)).ToArray());
 
