@@ -169,7 +169,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorThresholdKneePoint1", Channels(-80)), ("Memory1.SlowCompressorThresholdKneePoint2", Channels(-70)),
                     ("Memory1.SlowCompressorThresholdKneePoint3", Channels(-60)), ("Memory1.SlowCompressorGainAtThresholdKneePoint1", Channels(10)),
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
-                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
+                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.ExpanderExpansionRatio", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
                     ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", true),
                     ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
@@ -279,13 +279,15 @@ namespace ProFit.Tests.SessionSerialization
         };
 
         /// <summary>
-        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB, the
+        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB and four
+        /// expansion steps, the
         /// fitting configuration (side and formula), one environment per preset, acoustic options, the preset
         /// enable and no user controls of its own.
         /// </summary>
         private static Dictionary<string, FeatureData> ProductFeatures() => new Dictionary<string, FeatureData>
             {
-                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" }),
+                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" },
+                    ("Expansion", FeatureWiring.PositionMapDataFor("Memory#.ExpanderExpansionRatio", "list:double", ApplicablePreset.OneParameterPerPreset, null, ("0", "1"), ("1", "1.5"), ("2", "2"), ("3", "3")))),
                 ["Fitting Configuration"] = Feature(null,
                     ("Side", FeatureWiring.PositionMapDataFor("Side", "int", ("Left", "0"), ("Right", "1"))),
                     ("FittingFormula", FeatureWiring.PositionMapDataFor("FittingFormula", "int", ("Nalr", "1"), ("Wfa", "3"), ("Estat", "5"))),
