@@ -47,7 +47,7 @@ namespace ProFit.Tests.FirstFit
 
             var after = Gains(aid);
             // Channel 1 is centred on 500 Hz, channel 14 on 4500 Hz.
-            Assert.True(after[14] > after[1] + 10, $"gains {string.Join(", ", after)}");
+            Assert.True(after[14] > after[1] + 10, $"gains {string.Join(", ", after)} " + string.Join(" ", target.Select(t => t.Key + t.Value.GetOutputSpectrum().ToString("f1"))));
             Assert.True(after[14] > before[14]);
         }
     }

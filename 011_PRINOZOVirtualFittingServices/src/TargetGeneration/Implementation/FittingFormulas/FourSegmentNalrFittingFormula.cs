@@ -90,12 +90,12 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             foreach (var kvp in unconvertedNalrNativeTarget)
             {
                 // Native spectrums are fixed to third-octave, gauge coupler, noise stimulus and
-                // SPL dB. Only the view converter at the end of ProcessResults moves them to the
+                // gain (the native target is the real-ear insertion gain). Only the view converter at the end of ProcessResults moves them to the
                 // caller's coupler, unit and stimulus type.
                 var unconvertedFittingSpectrum = new FittingSpectrum(kvp.Value, Bandwidth.ThirdOctave,
                                                                      unconvertedInputStimulus[kvp.Key], kvp.Key,
                                                                      CouplerMode.Gauge, InputStimulusType.Noise,
-                                                                     LevelUnit.dBSPL);
+                                                                     LevelUnit.Gain);
                 unconvertedFittingSpectrums.Add(kvp.Key, unconvertedFittingSpectrum);
             }
             // targetCalculations is optional. When present it must already hold an entry for every
