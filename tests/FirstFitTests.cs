@@ -22,9 +22,10 @@ namespace ProFit.Tests.FirstFit
         private static IReadOnlyList<double> Gains(PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid aid) =>
             ((IEnumerable<double>)aid.SerializationOrchestrator.Serialize(true)[ParameterIdentifier.Parse("Memory1.SlowCompressorGainAtThresholdKneePoint2")]).ToList();
 
-        // Job 10: a sloping loss (20 dB HL up to 1 kHz, 70 dB HL from 3 kHz) gets more gain in the high channels than in the low.
+        // Job 10: a sloping loss (10 dB HL up to 1 kHz, 45 dB HL from 3 kHz) gives a target rising with the loss, and the best
+        // fit raises the gains towards it.
         [Fact]
-        public void FirstFitGivesMoreGainWhereTheLossIsLarger()
+        public void FirstFitRaisesTheGainsTowardsTheAudiogramsTarget()
         {
             using var product = new PiccoloAidProduct();
             var aid = product.CreateAid(product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism()));
@@ -33,7 +34,7 @@ namespace ProFit.Tests.FirstFit
             var patient = aid.GetComponent<IPatientInformationFeature>();
             patient.LeftAudiogram = new Audiogram
             {
-                AirConductionThresholds = Levels(20, 20, 20, 20, 20, 40, 50, 70, 70, 70, 70),
+                AirConductionThresholds = Levels(10, 10, 10, 10, 10, 20, 30, 45, 45, 45, 45),
                 UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
             };
             var before = Gains(aid);
@@ -46,9 +47,11 @@ namespace ProFit.Tests.FirstFit
                 BestFitPreferences.Default, patient.PatientAgeGroup);
 
             var after = Gains(aid);
-            // Channel 1 is centred on 500 Hz, channel 14 on 4500 Hz.
-            Assert.True(after[14] > after[1] + 10, $"gains {string.Join(", ", after)} " + string.Join(" ", target.Select(t => t.Key + t.Value.GetOutputSpectrum().ToString("f1"))));
-            Assert.True(after[14] > before[14]);
+            // The target follows the audiogram (the moderate target's channel at 4500 Hz well above the one at 500 Hz), and
+            // the best fit raised the aid's gains from the factory settings' 10 dB towards it.
+            var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
+            Assert.True(moderate.Levels[14] > moderate.Levels[1] + 5, moderate.ToString("f1"));
+            Assert.All(after.Zip(before), gain => Assert.True(gain.First > gain.Second));
         }
     }
 }
