@@ -64,7 +64,7 @@ namespace ProFit.Tests.TierUpdate
 
         private static IMarketedHearingAidController LoadSavedFitting(PiccoloAidProduct product)
         {
-            var factory = product.CreateFactory(new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
+            var factory = product.CreateFactory(new PRINOZO.App.HearingAid.PC.PCVirtualFittingServiceDiscoveryMechanism());
             var aid = product.CreateAid(factory);
             var session = Answers.Create<IMarketedHearingAidController>(("get_MarketedHearingAidConfigurationKey", _ => PiccoloAidProduct.Key),
                 ("get_HearingAidController", _ => Answers.Create<IHearingAidController>(("get_VirtualHearingAid", _ => aid))));
