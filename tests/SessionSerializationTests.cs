@@ -280,14 +280,15 @@ namespace ProFit.Tests.SessionSerialization
 
         /// <summary>
         /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB and four
-        /// expansion steps, the
+        /// expansion steps (a ratio per channel), the
         /// fitting configuration (side and formula), one environment per preset, acoustic options, the preset
         /// enable and no user controls of its own.
         /// </summary>
         private static Dictionary<string, FeatureData> ProductFeatures() => new Dictionary<string, FeatureData>
             {
                 ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" },
-                    ("Expansion", FeatureWiring.PositionMapDataFor("Memory#.ExpanderExpansionRatio", "list:double", ApplicablePreset.OneParameterPerPreset, null, ("0", "1"), ("1", "1.5"), ("2", "2"), ("3", "3")))),
+                    ("Expansion", FeatureWiring.PositionMapDataFor("Memory#.ExpanderExpansionRatio", "list:double", ApplicablePreset.OneParameterPerPreset, null,
+                        new[] { "1", "1.5", "2", "3" }.Select((ratio, step) => (step.ToString(), string.Join(",", Enumerable.Repeat(ratio, 24)))).ToArray()))),
                 ["Fitting Configuration"] = Feature(null,
                     ("Side", FeatureWiring.PositionMapDataFor("Side", "int", ("Left", "0"), ("Right", "1"))),
                     ("FittingFormula", FeatureWiring.PositionMapDataFor("FittingFormula", "int", ("Nalr", "1"), ("Wfa", "3"), ("Estat", "5"))),
