@@ -9,7 +9,14 @@ using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.DataAccess.Discovery;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.EAModel.AcousticTranslations;
+using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters;
+using PRINOZO.Common.Parameters.FirmwareMetadataProvider;
+using PRINOZO.Common.Parameters.LogicalDefinitions;
+using PRINOZO.Common.Parameters.LogicalModel;
+using PRINOZO.Common.Parameters.LogicalModel.Entity;
+using PRINOZO.Common.Parameters.MemoryModel.Entity;
+using PRINOZO.Common.DataAccess.DataUnits;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.Framework;
@@ -17,6 +24,8 @@ using PRINOZO.Fitting.Services.Framework.Discovery;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.DataAccess;
+using PRINOZO.VirtualFitting.DataAccess.SQLite;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.Features.Framework.Discovery;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
@@ -71,8 +80,14 @@ namespace ProFit.Tests.SessionSerialization
                     "CREATE TABLE REAL_EAR_MODELING_DATA (ID INTEGER, REAL_EAR_MODELING_DATA_TYPE_ID INTEGER, FIT_DEPTH_ID INTEGER, DATA TEXT)",
                     "CREATE TABLE REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION (REAL_EAR_MODELING_DATA_ID INTEGER, HEARING_AID_CONFIGURATION_ID INTEGER)",
                     "CREATE TABLE FIT_DEPTH (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE RECEIVER_TYPE (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_RECEIVER_TYPE (REAL_EAR_MODELING_DATA_ID INTEGER, RECEIVER_TYPE_ID INTEGER)",
+                    "CREATE TABLE ACOUSTIC_OPTION (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION (REAL_EAR_MODELING_DATA_ID INTEGER, ACOUSTIC_OPTION_ID INTEGER)",
+                    "INSERT INTO ACOUSTIC_OPTION VALUES (1, 'CustomOccluded')",
                     $"INSERT INTO HEARING_AID_CONFIGURATION VALUES (9, {ConfigurationId})",
-                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100))).ToArray());
+                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100), ("RECD Correction", 100),
+                    ("Residual Cavity Correction", 100), ("Vent In", 100), ("Vent Out", 100))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "OrionMelverexExport.db"),
                 "CREATE TABLE SUPPORTED_FIRMWARE_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, FIRMWARE_CONFIGURATION_ID INTEGER)",
                 "CREATE TABLE FIRMWARE_CONFIGURATION (ID INTEGER, FIRMWARE_CONFIGURATION_STRING TEXT, SORTABLE_VERSION_BIG_INT INTEGER)",
@@ -112,9 +127,25 @@ namespace ProFit.Tests.SessionSerialization
                 $"{(channel == 23 ? 10000 : (centres[channel] + centres[channel + 1]) / 2)}, {centres[channel]}, {centres[channel]})"))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "ParameterValuesMelverexExport.db"), dynamicConfiguration
                 .Append("INSERT INTO HEARING_AID_CONFIGURATION VALUES (7, 4711, 70)").Append("INSERT INTO HEARING_AID_DESIGN_CONFIGURATION VALUES (70, 700)").ToArray());
-            // The compression thresholds, which the model translates between their digital and acoustic values.
-            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).Select(kneepoint => new AcousticParamNameDefinition(
-                "SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital)).ToArray());
+            // The compression thresholds, the gains at them and the feedback canceller's stimulus level, which the model
+            // translates between their digital and acoustic values.
+            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).SelectMany(kneepoint => new[]
+                {
+                    new AcousticParamNameDefinition("SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital),
+                    new AcousticParamNameDefinition("SlowCompressorGainAtThresholdKneePoint" + kneepoint, AcousticTranslatorType.GainTranslator, AnchoredAcousticProperty.Acoustic),
+                })
+                .Append(new AcousticParamNameDefinition("FbcStimulusScalar", AcousticTranslatorType.NoiseGenTranslator, AnchoredAcousticProperty.Digital)).ToArray());
+
+            // The logical interface's firmware metadata as the program finds it, an encrypted data unit named after the version:
+            // the first memory's channel gains.
+            var gains = new LogicalParameterGroup { Id = 1, Index = 0, Name = "Gains", Cacheable = true };
+            gains.SetGroupParametersAndDirection(new List<LogicalParameter> { new LogicalParameter { Id = 1, Index = 0, Name = "SlowCompressorGainAtThresholdKneePoint1",
+                DecodedType = ParameterType.Integer, ElementCount = 24 } }, LogicalParameterGroupDirection.Bidirectional);
+            var memory = new LogicalParameterContext { Id = 1, Index = 1, Name = "Memory1", IsPersistent = true };
+            memory.SetContextGroups(new List<LogicalParameterGroup> { gains });
+            LogicalFirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common).SerializeToFile(
+                new LogicalFirmwareMetadata { MutableLogicalParameterInterfaceVersion = Interface, MutableContexts = new List<LogicalParameterContext> { memory } },
+                Path.Combine(Directory.CreateDirectory(Path.Combine(_commonDataPath, LogicalFirmwareMetadataDataUnitDefinition.Common.Name)).FullName, Interface + ".md"));
 
             // The feature data of the configuration, one protobuf blob in the segment export.
             using (var connection = new SQLite.SQLiteConnection(Path.Combine(productData, "OrionMelverexExport.db")))
@@ -138,16 +169,17 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorThresholdKneePoint1", Channels(-80)), ("Memory1.SlowCompressorThresholdKneePoint2", Channels(-70)),
                     ("Memory1.SlowCompressorThresholdKneePoint3", Channels(-60)), ("Memory1.SlowCompressorGainAtThresholdKneePoint1", Channels(10)),
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
-                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
-                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
-                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0),
+                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.ExpanderExpansionRatio", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
+                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", true),
+                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
                     ("FittingConfiguration.OtherHaLongTermKey", new List<int> { 0 }), ("FittingConfiguration.OtherHaRandomNumber", new List<int> { 0 }),
-                    // No audiogram yet: every level is the empty code.
+                    // No thresholds yet: every level is the empty code; measured discomfort levels of 100 dB HL (code 22), since the
+                    // maximum target otherwise takes predicted ones from the DSL library, which is not held here.
                     ("Manufacturer.AirConductionThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.BoneConductionThresholds", Enumerable.Repeat(64, 11).ToList()),
-                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
+                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(22, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
                     ("Manufacturer.BoneConductionNoResponses", Enumerable.Repeat(false, 11).ToList()), ("Manufacturer.AudiogramAclSource", 0),
                     ("Manufacturer.AudiogramBclSource", 0), ("Manufacturer.AudiogramUclSource", 0), ("Manufacturer.PediatricGroup", 0), ("Manufacturer.PatientName", "Patient"),
                     ("Manufacturer.MeasuredRealEarUnaidedGain", Enumerable.Repeat(0, 24).ToList()), ("Manufacturer.MeasuredModelError", Enumerable.Repeat(0, 24).ToList()));
@@ -160,11 +192,15 @@ namespace ProFit.Tests.SessionSerialization
 
         /// <summary>
         /// The factory the program makes aids with: the product databases' repositories, 020's feature discovery and
-        /// the given service discovery.
+        /// the given service discovery. The acoustic view conversion data reads the NAL library's predicted real-ear data
+        /// (outside code, not held here) through its override: the library's answers as test data.
         /// </summary>
         public VirtualHearingAidFactory CreateFactory(VirtualFittingServiceDiscoveryMechanism services)
         {
-            var productData = new DefaultSQLiteReflectionDiscovery(CommonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(CommonDataPath));
+            var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(CommonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(CommonDataPath))
+                .Select(repository => repository is SQLiteAcousticViewConversionDataProvider
+                    ? new SQLiteAcousticViewConversionDataProvider(DiscardCategorizedLogger.Common, nalPredictedRealEarDataProviderOverride: new NalPredictions())
+                    : repository), DiscardCategorizedLogger.Common);
             return new VirtualHearingAidFactory(CommonDataPath, productData, new PCFeatureDiscoveryMechanism(), services,
                 serviceData: new Dictionary<string, ServiceData>());
         }
@@ -179,13 +215,22 @@ namespace ProFit.Tests.SessionSerialization
 
         public void Dispose() => Directory.Delete(_commonDataPath, true);
 
-        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts.</summary>
+        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts, for its occluded custom shell.</summary>
         private static IEnumerable<string> RealEarData(params (string Name, int Bands)[] spectra) => spectra.SelectMany((spectrum, id) => new[]
         {
             $"INSERT INTO REAL_EAR_MODELING_DATA_TYPE VALUES ({id}, '{spectrum.Name}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA VALUES ({id}, {id}, NULL, '{string.Join(",", Enumerable.Repeat(0, spectrum.Bands))}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION VALUES ({id}, 9)",
+            $"INSERT INTO REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION VALUES ({id}, 1)",
         });
+
+        /// <summary>The NAL library's predicted real-ear data: flat, no unaided gain and no coupler difference.</summary>
+        private sealed class NalPredictions : INalPredictedRealEarDataProvider
+        {
+            public Spectrum GetRealEarUnaidedGain(DateTime birthDate, Gender gender) => new Spectrum(0, SpectrumDefinition.ThirdOctave);
+
+            public Spectrum GetInsertRealEarCouplerDifference(DateTime birthDate, Gender gender) => new Spectrum(0, SpectrumDefinition.ThirdOctave);
+        }
 
         /// <summary>
         /// The firmware's parameter limits the features read: per name, any context or preset; every parameter is
@@ -234,13 +279,16 @@ namespace ProFit.Tests.SessionSerialization
         };
 
         /// <summary>
-        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB, the
+        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB and four
+        /// expansion steps (a ratio per channel), the
         /// fitting configuration (side and formula), one environment per preset, acoustic options, the preset
         /// enable and no user controls of its own.
         /// </summary>
         private static Dictionary<string, FeatureData> ProductFeatures() => new Dictionary<string, FeatureData>
             {
-                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" }),
+                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" },
+                    ("Expansion", FeatureWiring.PositionMapDataFor("Memory#.ExpanderExpansionRatio", "list:double", ApplicablePreset.OneParameterPerPreset, null,
+                        new[] { "1", "1.5", "2", "3" }.Select((ratio, step) => (step.ToString(), string.Join(",", Enumerable.Repeat(ratio, 24)))).ToArray()))),
                 ["Fitting Configuration"] = Feature(null,
                     ("Side", FeatureWiring.PositionMapDataFor("Side", "int", ("Left", "0"), ("Right", "1"))),
                     ("FittingFormula", FeatureWiring.PositionMapDataFor("FittingFormula", "int", ("Nalr", "1"), ("Wfa", "3"), ("Estat", "5"))),
@@ -248,6 +296,7 @@ namespace ProFit.Tests.SessionSerialization
                 ["Environments"] = Feature(null,
                     ("Environment", FeatureWiring.PositionMapDataFor("Manufacturer.MemoryEnvironments", "int", ApplicablePreset.OneElementPerPreset, null, ("Normal", "0")))),
                 ["Acoustic Options"] = Feature(null, ("PrivateFitTypeParameterHolder", FeatureWiring.PositionMapDataFor("FitType", "string")),
+                    ("EarPiece", FeatureWiring.PositionMapDataFor("Manufacturer.EarpieceId", "int", ("Earmold", "0"))),
                     ("PrivateNoiseGeneratorLevelParameterHolder", FeatureWiring.PositionMapDataFor("FbcCalibration.FbcStimulusScalar", "double")),
                     ("Vent", new PositionMapData
                     {
@@ -265,6 +314,10 @@ namespace ProFit.Tests.SessionSerialization
                 ["Preset Enabled"] = Feature(null,
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
+                ["Audio Input Configuration"] = Feature(null),
+                ["Indicators"] = Feature(null),
+                ["Gain Acclimation"] = Feature(null, ("ExperienceLevel", FeatureWiring.PositionMapDataFor("Manufacturer.ExperienceManagerLevel", "int",
+                    ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
                     ("ReserveGain", FeatureWiring.PositionMapDataFor("System.VolumeControlReserveGain", "int", ("0", "0")))),
             };
@@ -272,21 +325,11 @@ namespace ProFit.Tests.SessionSerialization
 
     public class SessionSerializationTests
     {
-        /// <summary>No fitting services: they need the virtual-fitting services, which the aid here is made without.</summary>
-        private sealed class NoFittingServices : FittingServiceDiscoveryMechanism
-        {
-            public override IEnumerable<FittingServiceFactory> AvailableComponents(Action<Type, Exception> onLoadError = null) => new FittingServiceFactory[0];
-
-            public override IEnumerable<Type> SerializationKnownTypes() => new Type[0];
-        }
-
         [Fact]
         public void SavedFittingSessionLoadsBackWithTheSavedValues()
         {
             using var product = new PiccoloAidProduct();
-            // The aid's features only: the virtual-fitting services, once the aid's values are first set, take the average
-            // real-ear coupler difference from the NAL library, which is not held here.
-            var factory = product.CreateFactory(new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
+            var factory = product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism());
             var aid = product.CreateAid(factory);
             aid.GetComponent<IPatientInformationFeature>().PatientName = "Ada";
             var session = Answers.Create<IMarketedHearingAidController>(("get_MarketedHearingAidConfigurationKey", _ => PiccoloAidProduct.Key),
@@ -298,7 +341,7 @@ namespace ProFit.Tests.SessionSerialization
             stream.Position = 0;
             var loaded = serializer.Deserialize(stream, factory, PatientData.DefaultPatientData, new TargetPreferences(0, 0), product.CommonDataPath,
                 serializerOverride: VirtualHearingAidSerializer.CreateSerializer(new XmlSerializationStrategy(), factory, PiccoloAidProduct.Limits,
-                    PatientData.DefaultPatientData, new TargetPreferences(0, 0)), fittingServiceDiscoveryMechanism: new NoFittingServices()).HearingAidController.VirtualHearingAid;
+                    PatientData.DefaultPatientData, new TargetPreferences(0, 0)), fittingServiceDiscoveryMechanism: new PCFittingServiceDiscoveryMechanism()).HearingAidController.VirtualHearingAid;
 
             Assert.Equal("Ada", loaded.GetComponent<IPatientInformationFeature>().PatientName);
             Assert.Equal(aid.SerializationOrchestrator.Serialize(true).OrderBy(value => value.Key.ToString()),

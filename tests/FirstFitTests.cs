@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+using PRINOZO.App.HearingAid.PC;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
+using PRINOZO.VirtualFitting.Services.BestFit;
+using PRINOZO.VirtualFitting.Services.TargetGeneration;
+using PRINOZO.VirtualFitting.Services.TargetMatch;
+using ProFit.Tests.SessionSerialization;
+using Xunit;
+
+namespace ProFit.Tests.FirstFit
+{
+    /// <summary>
+    /// The first fit of an aid made by 116's factory with 020's PC discovery mechanisms, as 065's BestFitter runs it: the
+    /// target of the star-normal preset for the audiogram, then the best fit that initializes the environments.
+    /// </summary>
+    public class FirstFitTests
+    {
+        private static IReadOnlyList<double> Gains(PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid aid) =>
+            ((IEnumerable<double>)aid.SerializationOrchestrator.Serialize(true)[ParameterIdentifier.Parse("Memory1.SlowCompressorGainAtThresholdKneePoint2")]).ToList();
+
+        // Job 10: a sloping loss (10 dB HL up to 1 kHz, 45 dB HL from 3 kHz) gives a target rising with the loss, and the best
+        // fit raises the gains towards it.
+        [Fact]
+        public void FirstFitRaisesTheGainsTowardsTheAudiogramsTarget()
+        {
+            using var product = new PiccoloAidProduct();
+            var aid = product.CreateAid(product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism()));
+            AudiogramSpectrum Levels(params int[] levels) =>
+                new AudiogramSpectrum(AudiogramSpectrum.SpectrumDefinition.Frequencies.Select((frequency, i) => new AudiogramPoint(frequency, levels[i])));
+            var patient = aid.GetComponent<IPatientInformationFeature>();
+            patient.LeftAudiogram = new Audiogram
+            {
+                AirConductionThresholds = Levels(10, 10, 10, 10, 10, 20, 30, 45, 45, 45, 45),
+                UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
+            };
+            var before = Gains(aid);
+
+            var target = aid.GetComponent<ITargetGenerationService>().GenerateTarget(aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(),
+                new[] { 50, 65, 80, 200 }, CouplerMode.RealEarResponse, LevelUnit.EarSPL, InputStimulusType.Speech);
+            // The user's best-fit preferences live under the application's configuration path, which only a Windows host gives
+            // (AppPathManager reads it through advapi32): the defaults.
+            aid.GetComponent<IBestFitService>().ApplyBestFitAndInitializeEnvironmentsToDefaults(target, TargetMatchContext.Monaural,
+                BestFitPreferences.Default, patient.PatientAgeGroup);
+
+            var after = Gains(aid);
+            // The target follows the audiogram (the moderate target's channel at 4500 Hz well above the one at 500 Hz), and
+            // the best fit raised the aid's gains from the factory settings' 10 dB towards it.
+            var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
+            Assert.True(moderate.Levels[14] > moderate.Levels[1] + 5, moderate.ToString("f1"));
+            Assert.All(after.Zip(before), gain => Assert.True(gain.First > gain.Second));
+        }
+    }
+}
