@@ -42,7 +42,7 @@ namespace ProFit.Tests.FirstFit
             var target = aid.GetComponent<ITargetGenerationService>().GenerateTarget(aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(),
                 new[] { 50, 65, 80, 200 }, CouplerMode.RealEarResponse, LevelUnit.EarSPL, InputStimulusType.Speech);
             // The user's best-fit preferences live under the application's configuration path, which only a Windows host gives
-            // (AppPathManager reads it through advapi32): the defaults.
+            // (AppPathManager builds a Windows access rule first): the defaults.
             aid.GetComponent<IBestFitService>().ApplyBestFitAndInitializeEnvironmentsToDefaults(target, TargetMatchContext.Monaural,
                 BestFitPreferences.Default, patient.PatientAgeGroup);
 
