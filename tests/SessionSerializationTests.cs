@@ -80,8 +80,14 @@ namespace ProFit.Tests.SessionSerialization
                     "CREATE TABLE REAL_EAR_MODELING_DATA (ID INTEGER, REAL_EAR_MODELING_DATA_TYPE_ID INTEGER, FIT_DEPTH_ID INTEGER, DATA TEXT)",
                     "CREATE TABLE REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION (REAL_EAR_MODELING_DATA_ID INTEGER, HEARING_AID_CONFIGURATION_ID INTEGER)",
                     "CREATE TABLE FIT_DEPTH (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE RECEIVER_TYPE (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_RECEIVER_TYPE (REAL_EAR_MODELING_DATA_ID INTEGER, RECEIVER_TYPE_ID INTEGER)",
+                    "CREATE TABLE ACOUSTIC_OPTION (ID INTEGER, NAME TEXT)",
+                    "CREATE TABLE REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION (REAL_EAR_MODELING_DATA_ID INTEGER, ACOUSTIC_OPTION_ID INTEGER)",
+                    "INSERT INTO ACOUSTIC_OPTION VALUES (1, 'CustomOccluded')",
                     $"INSERT INTO HEARING_AID_CONFIGURATION VALUES (9, {ConfigurationId})",
-                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100))).ToArray());
+                }.Concat(RealEarData(("LTASS 100Hz", 100), ("LTASS Third Octave", 21), ("Microphone Location Effect", 100), ("RECD Correction", 100),
+                    ("Residual Cavity Correction", 100), ("Vent In", 100), ("Vent Out", 100))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "OrionMelverexExport.db"),
                 "CREATE TABLE SUPPORTED_FIRMWARE_CONFIGURATION (HEARING_AID_CONFIGURATION_ID INTEGER, FIRMWARE_CONFIGURATION_ID INTEGER)",
                 "CREATE TABLE FIRMWARE_CONFIGURATION (ID INTEGER, FIRMWARE_CONFIGURATION_STRING TEXT, SORTABLE_VERSION_BIG_INT INTEGER)",
@@ -160,14 +166,15 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
                     ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
                     ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
-                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0),
+                    ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
                     ("FittingConfiguration.OtherHaEncryptedDiversifier", 0), ("FittingConfiguration.OtherHaIdentityResolvingKey", new List<int> { 0 }),
                     ("FittingConfiguration.OtherHaLongTermKey", new List<int> { 0 }), ("FittingConfiguration.OtherHaRandomNumber", new List<int> { 0 }),
-                    // No audiogram yet: every level is the empty code.
+                    // No thresholds yet: every level is the empty code; measured discomfort levels of 100 dB HL (code 22), since the
+                    // maximum target otherwise takes predicted ones from the DSL library, which is not held here.
                     ("Manufacturer.AirConductionThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.BoneConductionThresholds", Enumerable.Repeat(64, 11).ToList()),
-                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(64, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
+                    ("Manufacturer.UncomfortableThresholds", Enumerable.Repeat(22, 11).ToList()), ("Manufacturer.AirConductionNoResponses", Enumerable.Repeat(false, 11).ToList()),
                     ("Manufacturer.BoneConductionNoResponses", Enumerable.Repeat(false, 11).ToList()), ("Manufacturer.AudiogramAclSource", 0),
                     ("Manufacturer.AudiogramBclSource", 0), ("Manufacturer.AudiogramUclSource", 0), ("Manufacturer.PediatricGroup", 0), ("Manufacturer.PatientName", "Patient"),
                     ("Manufacturer.MeasuredRealEarUnaidedGain", Enumerable.Repeat(0, 24).ToList()), ("Manufacturer.MeasuredModelError", Enumerable.Repeat(0, 24).ToList()));
@@ -203,12 +210,13 @@ namespace ProFit.Tests.SessionSerialization
 
         public void Dispose() => Directory.Delete(_commonDataPath, true);
 
-        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts.</summary>
+        /// <summary>Real-ear modeling data of the configuration, flat spectra of the given names and band counts, for its occluded custom shell.</summary>
         private static IEnumerable<string> RealEarData(params (string Name, int Bands)[] spectra) => spectra.SelectMany((spectrum, id) => new[]
         {
             $"INSERT INTO REAL_EAR_MODELING_DATA_TYPE VALUES ({id}, '{spectrum.Name}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA VALUES ({id}, {id}, NULL, '{string.Join(",", Enumerable.Repeat(0, spectrum.Bands))}')",
             $"INSERT INTO REAL_EAR_MODELING_DATA_HEARING_AID_CONFIGURATION VALUES ({id}, 9)",
+            $"INSERT INTO REAL_EAR_MODELING_DATA_ACOUSTIC_OPTION VALUES ({id}, 1)",
         });
 
         /// <summary>The NAL library's predicted real-ear data: flat, no unaided gain and no coupler difference.</summary>
@@ -280,6 +288,7 @@ namespace ProFit.Tests.SessionSerialization
                 ["Environments"] = Feature(null,
                     ("Environment", FeatureWiring.PositionMapDataFor("Manufacturer.MemoryEnvironments", "int", ApplicablePreset.OneElementPerPreset, null, ("Normal", "0")))),
                 ["Acoustic Options"] = Feature(null, ("PrivateFitTypeParameterHolder", FeatureWiring.PositionMapDataFor("FitType", "string")),
+                    ("EarPiece", FeatureWiring.PositionMapDataFor("Manufacturer.EarpieceId", "int", ("Earmold", "0"))),
                     ("PrivateNoiseGeneratorLevelParameterHolder", FeatureWiring.PositionMapDataFor("FbcCalibration.FbcStimulusScalar", "double")),
                     ("Vent", new PositionMapData
                     {
@@ -297,6 +306,9 @@ namespace ProFit.Tests.SessionSerialization
                 ["Preset Enabled"] = Feature(null,
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
+                ["Audio Input Configuration"] = Feature(null),
+                ["Gain Acclimation"] = Feature(null, ("ExperienceLevel", FeatureWiring.PositionMapDataFor("Manufacturer.ExperienceManagerLevel", "int",
+                    ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
                     ("ReserveGain", FeatureWiring.PositionMapDataFor("System.VolumeControlReserveGain", "int", ("0", "0")))),
             };
