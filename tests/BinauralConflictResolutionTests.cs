@@ -33,7 +33,10 @@ namespace ProFit.Tests.BinauralConflictResolution
 
         /// <summary>
         /// Adds to the product a second fitting preset (Normal or Restaurant on it, its factory settings those of the first) and
-        /// the right aid's factory settings: the left's with the right side and its own environment of preset 1.
+        /// the right aid's factory settings: the left's with the right side and its own environment of preset 1. The product
+        /// here has no audio input configuration: that feature's streaming shaping needs the target generation service, and
+        /// the aids are made without the virtual-fitting services (with 020's, the binaural link of the target match
+        /// service needs the other side's frequency translation modeling, whose high-frequency speech spectra no file holds).
         /// </summary>
         private static void AddRightAidAndSecondPreset(ICommonDataPath commonDataPath, int leftEnvironment, int rightEnvironment)
         {
@@ -47,6 +50,7 @@ namespace ProFit.Tests.BinauralConflictResolution
                 var features = featureSerializer.DeserializeFromBytes(connection.ExecuteScalar<byte[]>("SELECT DATA FROM FEATURE_DATA WHERE ID = ?", 50));
                 features["Environments"].AdjustmentDataDictionary["Environment"].PositionMapData = FeatureWiring.PositionMapDataFor(
                     "Manufacturer.MemoryEnvironments", "int", ApplicablePreset.OneElementPerPreset, null, ("Normal", "0"), ("Restaurant", "1"));
+                features.Remove("Audio Input Configuration");
                 connection.Execute("UPDATE FEATURE_DATA SET DATA = ? WHERE ID = ?", featureSerializer.SerializeToBytes(features), 50);
             }
 
