@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Serialization;
+using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Fitting.Binaural.HearingAid;
 using PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution;
 using PRINOZO.TeldeLia.DataAccess;
@@ -13,8 +14,6 @@ using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders;
-using PRINOZO.VirtualFitting.Services.Framework;
-using PRINOZO.VirtualFitting.Services.Framework.Discovery;
 using ProFit.Tests.Features;
 using ProFit.Tests.SessionSerialization;
 using Xunit;
@@ -33,10 +32,7 @@ namespace ProFit.Tests.BinauralConflictResolution
 
         /// <summary>
         /// Adds to the product a second fitting preset (Normal or Restaurant on it, its factory settings those of the first) and
-        /// the right aid's factory settings: the left's with the right side and its own environment of preset 1. The product
-        /// here has no audio input configuration: that feature's streaming shaping needs the target generation service, and
-        /// the aids are made without the virtual-fitting services (with 020's, the binaural link of the target match
-        /// service needs the other side's frequency translation modeling, whose high-frequency speech spectra no file holds).
+        /// the right aid's factory settings: the left's with the right side and its own environment of preset 1.
         /// </summary>
         private static void AddRightAidAndSecondPreset(ICommonDataPath commonDataPath, int leftEnvironment, int rightEnvironment)
         {
@@ -50,7 +46,6 @@ namespace ProFit.Tests.BinauralConflictResolution
                 var features = featureSerializer.DeserializeFromBytes(connection.ExecuteScalar<byte[]>("SELECT DATA FROM FEATURE_DATA WHERE ID = ?", 50));
                 features["Environments"].AdjustmentDataDictionary["Environment"].PositionMapData = FeatureWiring.PositionMapDataFor(
                     "Manufacturer.MemoryEnvironments", "int", ApplicablePreset.OneElementPerPreset, null, ("Normal", "0"), ("Restaurant", "1"));
-                features.Remove("Audio Input Configuration");
                 connection.Execute("UPDATE FEATURE_DATA SET DATA = ? WHERE ID = ?", featureSerializer.SerializeToBytes(features), 50);
             }
 
@@ -86,7 +81,7 @@ namespace ProFit.Tests.BinauralConflictResolution
         {
             using var product = new PiccoloAidProduct();
             AddRightAidAndSecondPreset(product.CommonDataPath, 1, 0);
-            var factory = product.CreateFactory(new VirtualFittingServiceDiscoveryMechanism(VirtualFittingServiceDiscoveryMechanism.Manual(new VirtualFittingServiceFactory[0])));
+            var factory = product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism());
             var left = CreateAid(factory, PiccoloAidProduct.Key);
             var right = CreateAid(factory, RightKey);
             BinauralHearingAidConnector.ConnectAllBinauralReferences(left, right);

@@ -17,11 +17,28 @@ namespace PRINOZO.VirtualFitting.Binaural.Framework
             var master = masterComponents.Where(component => component != null).ToList();
             var slave = slaveComponents.Where(component => component != null).ToList();
             foreach (var component in master)
-                DependencyResolver.ResolveSingle<NeedsBinauralDependencyAttribute, INotBinauralListener>(component, slave, logger: logger);
+                ResolveSingle(component, slave, logger);
             foreach (var component in slave)
-                DependencyResolver.ResolveSingle<NeedsBinauralDependencyAttribute, INotBinauralListener>(component, master, logger: logger);
+                ResolveSingle(component, master, logger);
             foreach (var listener in master.Concat(slave).OfType<IBinauralDependencyResolutionListener>())
                 listener.OnDependenciesResolved();
+        }
+
+        /// <summary>
+        /// A member whose partner the other side does not hold stays unset: the components that ask the other side for
+        /// what is optional on their own (the target match service's frequency translation modeling, the preset movement
+        /// service's and directionality's environment classification) read that partner as possibly null.
+        /// </summary>
+        private static void ResolveSingle(object component, IEnumerable<object> otherSide, ICategorizedLogger logger)
+        {
+            try
+            {
+                DependencyResolver.ResolveSingle<NeedsBinauralDependencyAttribute, INotBinauralListener>(component, otherSide, logger: logger);
+            }
+            catch (UnknownComponentDependencyException exception)
+            {
+                logger?.LogMessage(LogLevel.Info, exception.Message);
+            }
         }
 
         /// <summary>
