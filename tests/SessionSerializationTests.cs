@@ -127,9 +127,14 @@ namespace ProFit.Tests.SessionSerialization
                 $"{(channel == 23 ? 10000 : (centres[channel] + centres[channel + 1]) / 2)}, {centres[channel]}, {centres[channel]})"))).ToArray());
             FourSegmentModelTests.Execute(Path.Combine(productData, "ParameterValuesMelverexExport.db"), dynamicConfiguration
                 .Append("INSERT INTO HEARING_AID_CONFIGURATION VALUES (7, 4711, 70)").Append("INSERT INTO HEARING_AID_DESIGN_CONFIGURATION VALUES (70, 700)").ToArray());
-            // The compression thresholds, which the model translates between their digital and acoustic values.
-            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).Select(kneepoint => new AcousticParamNameDefinition(
-                "SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital)).ToArray());
+            // The compression thresholds, the gains at them and the feedback canceller's stimulus level, which the model
+            // translates between their digital and acoustic values.
+            FourSegmentModelTests.WriteAcousticParameters(_commonDataPath, Enumerable.Range(1, 3).SelectMany(kneepoint => new[]
+                {
+                    new AcousticParamNameDefinition("SlowCompressorThresholdKneePoint" + kneepoint, AcousticTranslatorType.CompressionThresholdTranslator, AnchoredAcousticProperty.Digital),
+                    new AcousticParamNameDefinition("SlowCompressorGainAtThresholdKneePoint" + kneepoint, AcousticTranslatorType.GainTranslator, AnchoredAcousticProperty.Acoustic),
+                })
+                .Append(new AcousticParamNameDefinition("FbcStimulusScalar", AcousticTranslatorType.NoiseGenTranslator, AnchoredAcousticProperty.Digital)).ToArray());
 
             // The logical interface's firmware metadata as the program finds it, an encrypted data unit named after the version:
             // the first memory's channel gains.
@@ -164,8 +169,8 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorThresholdKneePoint1", Channels(-80)), ("Memory1.SlowCompressorThresholdKneePoint2", Channels(-70)),
                     ("Memory1.SlowCompressorThresholdKneePoint3", Channels(-60)), ("Memory1.SlowCompressorGainAtThresholdKneePoint1", Channels(10)),
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
-                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
-                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", false),
+                    ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.ExpanderExpansionRatio", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
+                    ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", true),
                     ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
                     ("DeviceManufacturing.CircuitId", 0), ("DeviceManufacturing.SerialNumber", "1234"),
@@ -274,13 +279,16 @@ namespace ProFit.Tests.SessionSerialization
         };
 
         /// <summary>
-        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB, the
+        /// The product's feature data, as the product database holds it: MECO compression with gains up to 60 dB and four
+        /// expansion steps (a ratio per channel), the
         /// fitting configuration (side and formula), one environment per preset, acoustic options, the preset
         /// enable and no user controls of its own.
         /// </summary>
         private static Dictionary<string, FeatureData> ProductFeatures() => new Dictionary<string, FeatureData>
             {
-                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" }),
+                ["MECO"] = Feature(new Dictionary<string, string> { ["GainAdjustmentMaximumValue"] = "60", ["MaxOutputAdjustmentMaximumValue"] = "60" },
+                    ("Expansion", FeatureWiring.PositionMapDataFor("Memory#.ExpanderExpansionRatio", "list:double", ApplicablePreset.OneParameterPerPreset, null,
+                        new[] { "1", "1.5", "2", "3" }.Select((ratio, step) => (step.ToString(), string.Join(",", Enumerable.Repeat(ratio, 24)))).ToArray()))),
                 ["Fitting Configuration"] = Feature(null,
                     ("Side", FeatureWiring.PositionMapDataFor("Side", "int", ("Left", "0"), ("Right", "1"))),
                     ("FittingFormula", FeatureWiring.PositionMapDataFor("FittingFormula", "int", ("Nalr", "1"), ("Wfa", "3"), ("Estat", "5"))),
@@ -307,6 +315,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("IsPresetEnabled", FeatureWiring.PositionMapDataFor("MemoryEnable", "bool", ApplicablePreset.OneParameterPerPreset, null, ("True", "True"), ("False", "False")))),
                 ["User Controls"] = Feature(null),
                 ["Audio Input Configuration"] = Feature(null),
+                ["Indicators"] = Feature(null),
                 ["Gain Acclimation"] = Feature(null, ("ExperienceLevel", FeatureWiring.PositionMapDataFor("Manufacturer.ExperienceManagerLevel", "int",
                     ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
