@@ -5,6 +5,7 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Serialization;
 using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Fitting.Binaural.HearingAid;
+using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
@@ -21,9 +22,9 @@ using Xunit;
 namespace ProFit.Tests.BinauralConflictResolution
 {
     /// <summary>
-    /// A left and a right aid of one Piccolo product as the factory family makes them with 020's discovery, joined by
-    /// <see cref="BinauralHearingAidConnector"/>, and their conflicts listed and resolved by the manager the start of a
-    /// binaural fitting makes.
+    /// The left and right controllers of one Piccolo product as the factory family makes them with 020's discovery of
+    /// features, virtual-fitting and fitting services, joined by <see cref="BinauralHearingAidConnector"/> as the fitting
+    /// model joins them, and their aids' conflicts listed and resolved by the manager the start of a binaural fitting makes.
     /// </summary>
     public class BinauralConflictResolutionTests
     {
@@ -69,9 +70,20 @@ namespace ProFit.Tests.BinauralConflictResolution
             }
         }
 
-        private static IVirtualHearingAid CreateAid(VirtualHearingAidFactory factory, IMarketedHearingAidConfigurationKey key) => factory.CreateVirtualHearingAid(key,
-            new ParameterSetManagerInitialParameterValueProvider(factory.DataAccess.GetRepository<IParameterSetProvider>()),
-            PiccoloAidProduct.Limits, PatientData.DefaultPatientData, new TargetPreferences(0, 0), PiccoloAidProduct.Lamarr);
+        /// <summary>
+        /// The side's controller as a saved fitting opens: its aid, new from the factory settings, saved and made again by
+        /// the controller factory with 020's fitting services.
+        /// </summary>
+        private static IHearingAidController Controller(PiccoloAidProduct product, VirtualHearingAidFactory factory, IMarketedHearingAidConfigurationKey key)
+        {
+            var aid = factory.CreateVirtualHearingAid(key, new ParameterSetManagerInitialParameterValueProvider(factory.DataAccess.GetRepository<IParameterSetProvider>()),
+                PiccoloAidProduct.Limits, PatientData.DefaultPatientData, new TargetPreferences(0, 0), PiccoloAidProduct.Lamarr);
+            var serializer = VirtualHearingAidSerializer.CreateSerializer(new XmlSerializationStrategy(), factory, PiccoloAidProduct.Limits,
+                PatientData.DefaultPatientData, new TargetPreferences(0, 0));
+            return HearingAidControllerFactory.Common.CreateFromSerialization(serializer.SerializeToBytes(aid), new XmlSerializationStrategy(), factory,
+                PatientData.DefaultPatientData, new TargetPreferences(0, 0), product.CommonDataPath, serializerOverride: serializer,
+                fittingServiceDiscoveryMechanism: new PCFittingServiceDiscoveryMechanism());
+        }
 
         private static EnvironmentName EnvironmentOf(IVirtualHearingAid aid, int presetIndex) =>
             aid.GetComponent<IEnvironmentsFeature>().FeaturePresets[presetIndex].Environment.Position;
@@ -82,9 +94,11 @@ namespace ProFit.Tests.BinauralConflictResolution
             using var product = new PiccoloAidProduct();
             AddRightAidAndSecondPreset(product.CommonDataPath, 1, 0);
             var factory = product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism());
-            var left = CreateAid(factory, PiccoloAidProduct.Key);
-            var right = CreateAid(factory, RightKey);
-            BinauralHearingAidConnector.ConnectAllBinauralReferences(left, right);
+            var leftController = Controller(product, factory, PiccoloAidProduct.Key);
+            var rightController = Controller(product, factory, RightKey);
+            BinauralHearingAidConnector.ConnectAllBinauralReferences(leftController, rightController);
+            var left = leftController.VirtualHearingAid;
+            var right = rightController.VirtualHearingAid;
             var manager = new BinauralConflictManager(left, right);
 
             var conflict = Assert.Single(manager.GetConflicts());
