@@ -28,8 +28,17 @@ namespace ProFit.Tests.BinauralConflictResolution
     /// </summary>
     public class BinauralConflictResolutionTests
     {
+        /// <summary>
+        /// The configuration's own number here: the program caches product data per configuration for the whole process,
+        /// and the other tests' Piccolo product has one preset.
+        /// </summary>
+        private const int ConfigurationId = PiccoloAidProduct.ConfigurationId + 1;
+
+        private static readonly IMarketedHearingAidConfigurationKey LeftKey =
+            new MarketedHearingAidConfigurationKey(1, 1, ConfigurationId, CrosDeviceType.None, Side.Left, "Standard");
+
         private static readonly IMarketedHearingAidConfigurationKey RightKey =
-            new MarketedHearingAidConfigurationKey(1, 1, PiccoloAidProduct.ConfigurationId, CrosDeviceType.None, Side.Right, "Standard");
+            new MarketedHearingAidConfigurationKey(1, 1, ConfigurationId, CrosDeviceType.None, Side.Right, "Standard");
 
         /// <summary>
         /// Adds to the product a second fitting preset (Normal or Restaurant on it, its factory settings those of the first) and
@@ -38,6 +47,15 @@ namespace ProFit.Tests.BinauralConflictResolution
         private static void AddRightAidAndSecondPreset(ICommonDataPath commonDataPath, int leftEnvironment, int rightEnvironment)
         {
             var productData = Path.Combine(commonDataPath.GetCommonDataPath(), "ZenrovioProductData");
+            foreach (var database in Directory.GetFiles(productData, "*.db"))
+            {
+                using var connection = new SQLite.SQLiteConnection(database);
+                foreach (var table in connection.QueryScalars<string>("SELECT name FROM sqlite_master WHERE type = ? AND sql LIKE ?", "table", "%AID_STORAGE_HEARING_AID_CONFIGURATION_ID%"))
+                {
+                    connection.Execute($"UPDATE {table} SET AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ? WHERE AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ?", ConfigurationId, PiccoloAidProduct.ConfigurationId);
+                }
+            }
+
             using (var connection = new SQLite.SQLiteConnection(Path.Combine(productData, "OrionMelverexExport.db")))
             {
                 connection.Execute("INSERT INTO PRESET_CAPABILITY_ASSIGNMENT VALUES (?, ?, ?)", 7, 1, 1);
@@ -94,7 +112,7 @@ namespace ProFit.Tests.BinauralConflictResolution
             using var product = new PiccoloAidProduct();
             AddRightAidAndSecondPreset(product.CommonDataPath, 1, 0);
             var factory = product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism());
-            var leftController = Controller(product, factory, PiccoloAidProduct.Key);
+            var leftController = Controller(product, factory, LeftKey);
             var rightController = Controller(product, factory, RightKey);
             BinauralHearingAidConnector.ConnectAllBinauralReferences(leftController, rightController);
             var left = leftController.VirtualHearingAid;
