@@ -41,7 +41,7 @@ namespace ProFit.Tests.BinauralConflictResolution
             new MarketedHearingAidConfigurationKey(1, 1, ConfigurationId, CrosDeviceType.None, Side.Right, "Standard");
 
         /// <summary>
-        /// Adds to the product a second fitting preset (Normal or Restaurant on it, its factory settings those of the first) and
+        /// Puts the product under this test's configuration number and adds to it a second fitting preset (Normal or Restaurant on it, its factory settings those of the first) and
         /// the right aid's factory settings: the left's with the right side and its own environment of preset 1.
         /// </summary>
         private static void AddRightAidAndSecondPreset(ICommonDataPath commonDataPath, int leftEnvironment, int rightEnvironment)
