@@ -10,7 +10,9 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Factory
 	{
 		public override bool IsComponentSupportedFor(VirtualFittingServiceFactoryContext context) 
 		{
-			return context.IsFeatureSupported<IFrequencyTranslationFeature>();
+			// Without the speech spectra of the aid's bandwidth there is nothing to model: no service, as its callers take none.
+			return context.IsFeatureSupported<IFrequencyTranslationFeature>()
+				&& HighFrequencySpeechInputSpectrumData.IsHeld(context.ChannelConfiguration.GetFirmwareBandwidthInHz() >= 10000 ? "10KSpeech" : "8KSpeech");
 		}
 
 		public override Type ComponentType => typeof(IFrequencyTranslationModelingService);

@@ -5,5 +5,7 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implement
     /// </summary>
     public partial class HighFrequencySpeechInput10KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase
     {
+        static HighFrequencySpeechInput10KSpectrumProvider() =>
+            (referenceLevels, spectrumDefinition, highFrequencySpeechInputModeledData) = HighFrequencySpeechInputSpectrumData.Read("10KSpeech");
     }
 }

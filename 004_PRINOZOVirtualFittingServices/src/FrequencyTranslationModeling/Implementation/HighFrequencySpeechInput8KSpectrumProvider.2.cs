@@ -7,5 +7,7 @@ namespace PRINOZO.VirtualFitting.Services.FrequencyTranslationModeling.Implement
 {
 	public partial class HighFrequencySpeechInput8KSpectrumProvider : HighFrequencySpeechInputSpectrumProviderBase 
 	{
+		static HighFrequencySpeechInput8KSpectrumProvider() =>
+			(referenceLevels, spectrumDefinition, highFrequencySpeechInputModeledData) = HighFrequencySpeechInputSpectrumData.Read("8KSpeech");
 	}
 }

@@ -12,7 +12,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
     /// Frequency-translation feature with presets, tracking whether a preset move is in progress
     /// and whether it comes from an external copy.
     /// </summary>
-    public class FrequencyTranslationFeature : FeatureWithPresetsBase<IFrequencyTranslationFeaturePreset>, IFrequencyTranslationFeature
+    public class FrequencyTranslationFeature : FeatureWithPresetsBase<IFrequencyTranslationFeaturePreset>, IFrequencyTranslationFeature, IPresetMovementListener
     {
         public FrequencyTranslationFeature(IEnumerable<IFrequencyTranslationFeaturePreset> featurePresets, Logger logger) : base(featurePresets)
         { }
