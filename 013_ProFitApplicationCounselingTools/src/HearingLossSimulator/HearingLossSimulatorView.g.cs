@@ -160,7 +160,7 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator {
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/ProFit.App;component/hearinglosssimulator/hearinglosssi" +
+            System.Uri resourceLocater = new System.Uri("/ProFit.Application.CounselingTools;component/hearinglosssimulator/hearinglosssi" +
                     "mulatorview.xaml", System.UriKind.Relative);
             
             #line 1 "..\..\..\..\..\ProFit.Application.CounselingTools\HearingLossSimulator\HearingLossSimulatorView.xaml"
