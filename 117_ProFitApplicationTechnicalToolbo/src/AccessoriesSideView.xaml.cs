@@ -20,5 +20,18 @@ namespace ProFit.Application.TechnicalToolbox
         }
 
         #endregion
+
+        /// <summary>
+        /// The lists' selection changes run the view model's selection commands, which refresh the remove commands.
+        /// </summary>
+        private void BleBisRecordsListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as AccessoriesSideViewModel)?.SelectionChangedCommand?.Execute(sender);
+        }
+
+        private void BondedDevicesListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            (DataContext as AccessoriesSideViewModel)?.BondedDevicesSelectionChangedCommand?.Execute(sender);
+        }
     }
 }
