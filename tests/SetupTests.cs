@@ -1,6 +1,9 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Xml.Linq;
 using ProFit.Setup.InstallProcess;
+using ProFit.Setup.Translation;
+using ProFitStringEnums;
 using Xunit;
 
 namespace ProFit.Tests
@@ -53,6 +56,22 @@ namespace ProFit.Tests
             Assert.Equal(InstallItem.State.InstallCompleted, item.InstallState);
             Assert.Equal("installed", File.ReadAllText(Path.Combine(folder, "ProFit", "Step.txt")));
             Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The window's title, pages, prompts and the install loop read their texts by the installer's key list
+        /// through InstallerTranslator: each key has an English text that formats with the (at most two) values
+        /// its callers give, so the window's constructor no longer throws on a missing title.
+        /// </summary>
+        [Fact]
+        public void EveryInstallerKeyHasAnEnglishText()
+        {
+            foreach (var key in Enum.GetValues<ProFitInstallerStringKeys>())
+            {
+                var text = InstallerTranslator.GetString(key);
+                Assert.False(string.IsNullOrEmpty(text), key + " has no text");
+                _ = string.Format(CultureInfo.InvariantCulture, text, "1", "2");
+            }
         }
     }
 }

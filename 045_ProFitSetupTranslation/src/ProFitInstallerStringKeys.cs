@@ -174,5 +174,8 @@ public enum ProFitInstallerStringKeys
     Warning_Requirements_W11,
     Warning_Supported_OS,
     ZenrovioCopyright,
-    ZenrovioTitle
+    ZenrovioTitle,
+
+    // Read by its name (FeatureViewModel's system requirements).
+    Inspire_Setup_OptionsWindow_SystemRequirements_PatientBase
 }
