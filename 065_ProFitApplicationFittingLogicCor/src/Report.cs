@@ -14,7 +14,8 @@ namespace ProFit.Application.FittingLogicCore
         PatientAdjustmentReport,
         AudiogramReport,
 
-        // 096 Reports: the print dialog's spellings of the kinds above; the device guide and hearing-loss summary no file numbers
+        // 096 Reports: the print dialog's spellings of the kinds above (its preview converter's hearing-loss summary is the
+        // dialog's hearing-loss simulation report); the device guide no file numbers
         Order = OrderReport,
         FittingOffice = FittingReport,
         DataLog = DataLogReport,
@@ -24,11 +25,11 @@ namespace ProFit.Application.FittingLogicCore
         LifestyleAssessment = LifestyleReport,
         Audiogram = AudiogramReport,
         DeviceGuide = 8,
-        HearingLossSummary = 9,
+        HearingLossSummary = HearingLossSimulation,
         DeviceGuides = DeviceGuide,
 
-        // members the application main part (042) uses
+        // members the application main part (042) uses; its print manager's HLS is the dialog's hearing-loss report
         Fitting = 10,
-        HLS = 11
+        HLS = HearingLossSimulation
     }
 }
