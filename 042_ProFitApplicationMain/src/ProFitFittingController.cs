@@ -191,7 +191,11 @@ namespace ProFit.Application.Main
 
         private static ComposablePartCatalog CreateFittingAssemblyCatalog()
         {
-            var exportedTypes = typeof(BinauralFittingViewModel).Assembly.GetExportedTypes().Where(type => Attribute.IsDefined(type, typeof(ExportAttribute)));
+            // The fitting views (096) were an assembly of their own; here they share one with the main parts (042), whose
+            // exports the controller and the child containers give: the catalog keeps to the fitting views' namespace.
+            var fittingViews = typeof(BinauralFittingViewModel).Namespace;
+            var exportedTypes = typeof(BinauralFittingViewModel).Assembly.GetExportedTypes().Where(type => Attribute.IsDefined(type, typeof(ExportAttribute))
+                && (type.Namespace == fittingViews || type.Namespace?.StartsWith(fittingViews + ".", StringComparison.Ordinal) == true));
             return new TypeCatalog(exportedTypes);
         }
 
