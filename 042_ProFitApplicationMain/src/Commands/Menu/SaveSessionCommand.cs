@@ -29,9 +29,16 @@ namespace ProFit.Application.Main.Commands.Menu
             return base.CanExecute(parameter) && AppController.Instance.IsInFittingSession;
         }
 
+        /// <summary>
+        /// A CancelException from the save dialog is swallowed, so cancelling is silent.
+        /// </summary>
         public override void Execute(object parameter)
         {
-            AppController.Instance.SessionController.AttemptSave(_reason);
+            try
+            {
+                AppController.Instance.SessionController.AttemptSave(_reason);
+            }
+            catch (CancelException) { }
         }
     }
 }

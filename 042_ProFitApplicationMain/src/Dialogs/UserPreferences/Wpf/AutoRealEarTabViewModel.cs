@@ -112,6 +112,7 @@ public class AutoRealEarTabViewModel : TabViewModelBase, IDataErrorInfo
 			_autoRealEarTabFacade.IPAddressTo = IPAddressTo;
 		}
 
+		UserPreferencesManagerProxy.Manager.CommitPendingUpdates(false);
 		return true;
 	}
 
