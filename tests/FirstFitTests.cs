@@ -23,9 +23,9 @@ namespace ProFit.Tests.FirstFit
             ((IEnumerable<double>)aid.SerializationOrchestrator.Serialize(true)[ParameterIdentifier.Parse("Memory1.SlowCompressorGainAtThresholdKneePoint2")]).ToList();
 
         // Job 10: a sloping loss (10 dB HL up to 1 kHz, 45 dB HL from 3 kHz) gives a target rising with the loss, and the best
-        // fit raises the gains towards it.
+        // fit shapes the gains after it.
         [Fact]
-        public void FirstFitRaisesTheGainsTowardsTheAudiogramsTarget()
+        public void FirstFitGainsFollowTheTargetsSlope()
         {
             using var product = new PiccoloAidProduct();
             var aid = product.CreateAid(product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism()));
@@ -47,11 +47,14 @@ namespace ProFit.Tests.FirstFit
                 BestFitPreferences.Default, patient.PatientAgeGroup);
 
             var after = Gains(aid);
-            // The target follows the audiogram (the moderate target's channel at 4500 Hz well above the one at 500 Hz), and
-            // the best fit raised the aid's gains from the factory settings' 10 dB towards it.
+            // The target follows the audiogram (the moderate target's channel at 4500 Hz well above the one at 500 Hz); the best
+            // fit raised the 4500 Hz channel from the factory settings' 10 dB, above the 500 Hz one by the target's rise, within
+            // two gain steps of 2 dB.
             var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
-            Assert.True(moderate.Levels[14] > moderate.Levels[1] + 5, moderate.ToString("f1"));
-            Assert.All(after.Zip(before), gain => Assert.True(gain.First > gain.Second));
+            var targetRise = moderate.Levels[14] - moderate.Levels[1];
+            Assert.True(targetRise > 5, moderate.ToString("f1"));
+            Assert.True(after[14] > before[14], string.Join(", ", after));
+            Assert.InRange(after[14] - after[1], targetRise - 4, targetRise + 4);
         }
     }
 }
