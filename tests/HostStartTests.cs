@@ -1,10 +1,15 @@
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using ProFit.Framework.Configuration;
 using ProFit.Host.Common.RemoteFitting;
+using ProFit.Host.Noah4Host;
 using ProFit.OfficeSystem;
+using ProFit.OfficeSystem.Interfaces;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.OfficeSystem.Noah4Zendavex;
+using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.Tests.ModuleApiProxy;
+using ProFit.Tests.OfficeSystem;
 using Xunit;
 
 namespace ProFit.Tests
@@ -102,6 +107,117 @@ namespace ProFit.Tests
                 version.SetValue(VersionNumberProvider.Instance, null);
                 api.Dispose();
                 Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void RegisterAllRegistersTheCatalogueModulesAndUnregisterAllRemovesThem()
+        {
+            var folder = Directory.CreateTempSubdirectory("profit-noah4host-").FullName;
+            var host = Path.Combine(folder, "ProFit.Host.Noah4Host.exe");
+            File.WriteAllBytes(host, Array.Empty<byte>());
+            // "registerall" registers a module only with its button artwork beside the host.
+            foreach (var info in ManufacturerInfos.Instance)
+                File.WriteAllBytes(Path.Combine(folder, info.GetManufacturerNoah4ResourcePath()), Array.Empty<byte>());
+            var api = new Noah4ZendavexApi(new CallbackHandler(), host, notification => { });
+            var version = typeof(VersionNumberProvider).GetField("_proFitVersionDisplay", BindingFlags.NonPublic | BindingFlags.Instance);
+            version.SetValue(VersionNumberProvider.Instance, "2026.1.0.0");
+            // Noah4Root can't stand on this host (its library reads the application paths through
+            // advapi32): the host's start reaches the module API through a root holding this one.
+            var rootField = typeof(Noah4Root).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            var earlierRoot = rootField.GetValue(null);
+            var root = RuntimeHelpers.GetUninitializedObject(typeof(Noah4Root));
+            typeof(Noah4Root).GetField("_noah4", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(root, api);
+            rootField.SetValue(null, root);
+            var registerModule = typeof(Noah4OfficeSystemObserver).Assembly.GetType("ProFit.Host.Noah4Host.Program")
+                .GetMethod("RegisterModule", BindingFlags.NonPublic | BindingFlags.Static);
+            var catalogue = ManufacturerInfos.Instance.Select(info => info.ModuleID).ToList();
+            try
+            {
+                Assert.True((bool)registerModule.Invoke(null, new object[] { "registerall", ModuleIDEnum.ZenrovioFitting }));
+                api.Connect((int)ModuleIDEnum.ZenrovioFitting);
+                try
+                {
+                    Assert.Equal(catalogue.Order(), api.Modules.Select(m => m.ModuleId).Intersect(catalogue).Order());
+
+                    Assert.True((bool)registerModule.Invoke(null, new object[] { "unregisterall", ModuleIDEnum.ZenrovioFitting }));
+                    Assert.Empty(api.Modules.Select(m => m.ModuleId).Intersect(catalogue));
+                }
+                finally
+                {
+                    api.Disconnect();
+                }
+            }
+            finally
+            {
+                rootField.SetValue(null, earlierRoot);
+                version.SetValue(VersionNumberProvider.Instance, null);
+                api.Dispose();
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
+
+namespace ProFit.Tests
+{
+    /// <summary>
+    /// Jobs 5, 6 and 15: a remote-fitting link's patient as the office systems report it (131's and
+    /// 092's names of a selected patient) is taken by 078's helper without asking for a patient; the
+    /// start operations 114's database manager gives are those 092's start branches on (PatientBaseRoot
+    /// and the database manager can't run here: the application paths need advapi32, the SQL Server
+    /// instances the registry).
+    /// </summary>
+    [Collection("OfficeSystems")]
+    public class LinkAndStartStateTests
+    {
+        [Fact]
+        public async Task LinksPatientSelectedByTheOfficeSystemIsTaken()
+        {
+            var patient = Guid.NewGuid();
+            var data = RemoteFittingInitiationDataFactory.GetRemoteFittingInitiationData("profitremotefitting://osName=PB&moduleId=590092&officeSystemId=" + patient + "/");
+            var selectPatient = typeof(RemoteFittingInitiationHelper).GetMethod("SelectPatientInOfficeSystem", BindingFlags.NonPublic | BindingFlags.Static);
+            using var singletons = new OfficeSystemSingletons();
+            // 092 answers a patient it selected by the identifier with Activated (131 with
+            // IdentifierAndPatientWasSelected, the same result); any other answer asks for a patient.
+            var root = new LinkRoot(SelectPatientResult.Activated);
+
+            Assert.True(await (Task<bool>)selectPatient.Invoke(null, new object[] { data }));
+            Assert.Equal(patient.ToString(), root.AskedIdentifier);
+        }
+
+        [Fact]
+        public void DatabaseManagersStartOperationsAreTheOnesTheStartBranchesOn()
+        {
+            // What 114's GetStartOperation gives (no current SQL Server instance, several inactive
+            // databases, an earlier instance's database to upgrade, a clone this machine is not
+            // authorized for, a new database) and what 092's start and 037's login test.
+            Assert.Equal(
+                new[] { StartupOperation.NoDatabasesDetected, StartupOperation.NewDatabaseFoundSelectionRequired, StartupOperation.LegacyDatabaseFoundForUpgradeNewDatabaseRequired, StartupOperation.ConnectedToClone, StartupOperation.ConnectToProduction, StartupOperation.AccountManagement },
+                new[] { StartupOperation.CloudDatabase, StartupOperation.ToManyActive, StartupOperation.UpgradeRequired, StartupOperation.Unauthorized, StartupOperation.CreateDatabase, StartupOperation.CreateDatabase });
+        }
+
+        /// <summary>A cloud office system answering the link's patient as the office system names it.</summary>
+        private sealed class LinkRoot : OfficeSystemRoot, ICloudOfficeSystemRoot
+        {
+            private readonly SelectPatientResult _result;
+
+            public LinkRoot(SelectPatientResult result) => _result = result;
+
+            public string AskedIdentifier { get; private set; }
+            public override OfficeSystemName OfficeSystemName => OfficeSystemName.Standalone;
+            public override string OfficeSystemDisplayName => "link";
+            public override bool Initialize(object[] initializationCriteria, Func<Guid?> autoSelectPatientId) => true;
+            public bool IsIdentifierInUse(string identifier) => true;
+            public bool IsPatientSelected => true;
+            public string LaunchModuleIdentifier => "590092";
+            public string CloudOfficeSystemName => "PB";
+            public ICloudOfficeSystemClient CloudClient => null;
+
+            public SelectPatientResult SelectPatientUsingIdentifier(string identifier)
+            {
+                AskedIdentifier = identifier;
+                return _result;
             }
         }
     }

@@ -513,7 +513,8 @@ namespace ProFit.OfficeSystem.Noah4
           return SelectPatientResult.IdentifierButPatientIsLocked;
         }
       }
-      return patientID != -1 ? SelectPatientResult.IdentifierAndPatientWasSelected : SelectPatientResult.NoIdentifier;
+      // Several patients, none of which was chosen, are told apart from none found.
+      return patientID != -1 ? SelectPatientResult.IdentifierAndPatientWasSelected : patientIds.Length > 1 ? SelectPatientResult.MultiplePatientsFound : SelectPatientResult.NoIdentifier;
     }
 
     public bool IsPatientSelected => ((IModuleAPI) this.Noah4).CurrentPatient.IsSet();

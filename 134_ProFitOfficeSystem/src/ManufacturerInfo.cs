@@ -23,11 +23,13 @@ namespace ProFit.OfficeSystem
 
 		/// <summary>
 		/// A freshly built instance is also the "not found" result of the lookups, so its category
-		/// starts as Unspecified rather than the enum default.
+		/// starts as Unspecified rather than the enum default, and its module id as int.MinValue,
+		/// which the hosts test for "not found".
 		/// </summary>
 		public ManufacturerInfo()
 		{
 			Noah4ModuleCategory = Noah4ModuleCategory.Unspecified;
+			ModuleID = int.MinValue;
 		}
 
 		/// <summary>

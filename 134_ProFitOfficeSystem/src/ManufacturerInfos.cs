@@ -210,7 +210,7 @@ namespace ProFit.OfficeSystem
 
 		/// <summary>
 		/// A miss returns a blank ManufacturerInfo, never null; its Manufacturer is the enum
-		/// default and its ModuleID is 0.
+		/// default and its ModuleID is int.MinValue.
 		/// </summary>
 		public IManufacturerInfo GetByDocumentType_HIMSA_GUID(Guid DocumentType_HIMSA_GUID)
 		{

@@ -6,11 +6,14 @@ namespace ProFit.OfficeSystem
 	public enum Noah4ModuleCategory
 	{
 		Unspecified	= 0,
-		None		= 1,
 		Fitting		= 2,
-		Primary		= 3,
-		Standard	= 4,
 		Other		= 5,
-		Noah_Bixmed	= 6,
+
+		// The names the registrations and lookups (024's registerall and unregisterall, 042's
+		// registration menu, 105's bridge launch) give the fitting modules the catalogues hold.
+		None		= Fitting,
+		Primary		= Fitting,
+		Standard	= Fitting,
+		Noah_Bixmed	= Fitting,
 	}
 }

@@ -9,8 +9,9 @@ namespace ProFit.Framework.UnhandledExceptions.ReportAProblem
         LogFilesSent,
         PreviousSubmissions,
 
-        // 042 Commands/Directors: names the commands and directors use (the first step is the problem's details; the contact step takes the next number)
-        SubmissionContactDetails = 3,
+        // 042's menu commands: the problem's details are the first step, the previous submissions' list the step
+        // that Previous Problem Submissions opens (and titles).
+        SubmissionContactDetails = PreviousSubmissions,
         ProblemDetails = ExperiencingAnIssue,
     }
 }

@@ -82,8 +82,8 @@ public static class CloudRemoteSessionMessageBoxHelper
     }
 
     /// <summary>
-    /// Only PatientNotFound and MultiplePatientsFound have messages. Any other result throws
-    /// ArgumentOutOfRangeException before a dialog is shown.
+    /// Not found, several found, and a locked or not switchable patient have messages. Any other
+    /// result throws ArgumentOutOfRangeException before a dialog is shown.
     /// </summary>
     public static string ShowRemoteSessionInitiationPatientSelectionError(SelectPatientResult autoSelectResult)
     {
@@ -91,6 +91,7 @@ public static class CloudRemoteSessionMessageBoxHelper
                        {
                            SelectPatientResult.PatientNotFound => ProFitStringKeys.RSPatientNotFound,
                            SelectPatientResult.MultiplePatientsFound => ProFitStringKeys.RSMultiPatientsFound,
+                           SelectPatientResult.PatientLocked or SelectPatientResult.PatientMismatch => ProFitStringKeys.Profit_RemoteProgramming_RemoteFittingAuthenticationFailedDueToNoSelectedPatient,
                            _ => throw new ArgumentOutOfRangeException(nameof(autoSelectResult))
                        };
 

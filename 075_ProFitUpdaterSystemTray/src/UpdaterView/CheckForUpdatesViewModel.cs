@@ -70,6 +70,7 @@ namespace ProFitUpdater.SystemTray.UpdaterView
                                         await UpdaterService.UpdaterService.LogEventForUpdateAsync(_update.Id,
                                             UpdateEvent.UpdateDownloadedUserChoiceInstallNow);
                                         System.Diagnostics.Process.Start(executablePath);
+                                        SetUpdateState(CheckForUpdateState.Installing);
                                         UpdaterConfiguration.RunUpdaterOnNextProFitClose = false;
                                         // Delete the last checked and skip update date times.
                                         UpdaterConfiguration.LastCheckedForUpdatesWithNoUpdateFound = DateTime.MinValue;

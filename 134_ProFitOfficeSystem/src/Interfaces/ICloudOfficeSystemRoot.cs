@@ -24,16 +24,18 @@ namespace ProFit.OfficeSystem.Interfaces
 		PatientLocked = 1,
 		PatientMismatch = 2,
 		Succeeded = 3,
-		// The finer results the office systems and their callers tell apart.
+		// The office systems' and their callers' names of the same results: selected (131 and 092 give it, 078
+		// tests it), locked, the wrong patient current and not switchable, no patient with the identifier
+		// (131's NoIdentifier, 092's NotFound, 078's and 042's not-found), several patients and none chosen.
+		IdentifierAndPatientWasSelected = Succeeded,
+		Activated = Succeeded,
+		AlreadySelected = Succeeded,
+		IdentifierButPatientIsLocked = PatientLocked,
+		IdentifierButCannotSelectPatient = PatientMismatch,
 		NoIdentifier = 4,
-		IdentifierAndPatientWasSelected = 5,
-		IdentifierButPatientIsLocked = 6,
-		IdentifierButCannotSelectPatient = 7,
-		Activated = 8,
-		NotFound = 9,
-		AlreadySelected = 10,
-		PatientNotFound = 11,
-		MultiplePatientsFound = 12,
-		NoPatientsFound = 13,
+		NotFound = NoIdentifier,
+		PatientNotFound = NoIdentifier,
+		NoPatientsFound = NoIdentifier,
+		MultiplePatientsFound = 5,
 	}
 }

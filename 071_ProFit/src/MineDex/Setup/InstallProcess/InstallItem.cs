@@ -521,13 +521,15 @@ public class InstallItem : INotifyPropertyChanged
         Reboot,
         Fail,
         Exception,
-        // 115's install loop and SetupModel: its own states, and the states the steps set under its names.
-        UninstallCompleted,
-        Abort,
-        None,
+        // 115's install loop and SetupModel: the states the steps set, under its names (a step that removed a
+        // feature completes; a step rolled back or refused ends in Fail, as MsiInstall sets it for a rollback),
+        // and its own None, which no step sets.
+        None = 8,
         NotInstalled = Pending,
         InstallCompleted = Complete,
+        UninstallCompleted = Complete,
         Success = Complete,
         Failed = Fail,
+        Abort = Fail,
     }
 }
