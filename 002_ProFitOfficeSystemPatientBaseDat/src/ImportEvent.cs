@@ -12,12 +12,6 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
         FetchFittingPreferences,
         FetchFittingActions,
         FetchDataList,
-        ReadingClient,
-        ReadingClientHearingAids,
-        ReadingClientAppointments,
-        ReadingClientReminders,
-        ReadingClientProHearFields,
-        CreateTargetDatabase,
 
         ImportUsers,
         ImportClients,
@@ -29,6 +23,16 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Import
         /// <summary>
         /// Raised last, when the database is optimized after import.
         /// </summary>
-        OptimizingDatabase
+        OptimizingDatabase,
+
+        // 015's ProHear import progress: reading the source's clients is their import, creating the
+        // import's own database a step of its own; the ProHear data provider reads no hearing aids,
+        // appointments, reminders or ProHear fields, so their steps are never raised.
+        ReadingClient = ImportClients,
+        CreateTargetDatabase = OptimizingDatabase + 1,
+        ReadingClientHearingAids,
+        ReadingClientAppointments,
+        ReadingClientReminders,
+        ReadingClientProHearFields,
     }
 }

@@ -157,27 +157,29 @@ namespace ProFit.Framework.Utils
 		// 065: the feedback canceller's name
 		FeedbackCanceller = FeedbackCancellerName,
 
-		// 096 (fitting views): names its sound classes and environment manager ask for; the next numbers
-		NoiseReductionPlus = 35,
-		MidFrequencyManagement,
-		NoiseReductionTomahawk,
-		AFI,
-		EnvironmentManager,
+		// 096 (fitting views): names its sound classes and environment manager ask for: the noise
+		// system's, the monaural noise reduction's; the mid-frequency management and the environment
+		// manager the next numbers (GetSynonym answers neither)
+		NoiseReductionPlus = NoiseSystemNameBase,
+		MidFrequencyManagement = 36,
+		NoiseReductionTomahawk = MonauralNoiseReductionLabel,
+		AFI = FeedbackCancellerName,
+		EnvironmentManager = 39,
 
 		// 042 FittingViewsServices: the name of the streaming memory
-		Streaming = 34,
+		Streaming = StreamBoostLabel,
 
 		// 096 Reports: the reports' spellings of the feedback canceller's name
 		FCC = FeedbackCancellerName,
 		FeedbackCanceler = FeedbackCancellerName,
 
-		// 096 FittingSummary: the comfort class's name in the preset features' header (next number)
-		Comfort_class = 40,
+		// 096 FittingSummary: the comfort class's name in the preset features' header, the directional system's
+		Comfort_class = DirectionalSystemName,
 
-		// 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (next numbers)
-		Directionality = 41,
-		FastCompressorStrength = 42,
-		FastCompressionSpeed = 43,
+		// 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (the fast compressor's label)
+		Directionality = DirectionalSystemName,
+		FastCompressorStrength = FastCompressorLabel,
+		FastCompressionSpeed = FastCompressorLabel,
 		SpatialAwareness = 44,
 	}
 

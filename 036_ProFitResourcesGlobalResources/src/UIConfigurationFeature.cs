@@ -54,9 +54,9 @@ namespace ProFit.Resources.GlobalResources
         ShowBoneConductionThresholds = UseBCAudiogramPointsByDefault,
         Tinnitus = TinnitusReadOnly,
 
-        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; None, the TeleHear portal and the wireless certificates take the next numbers)
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones, the TeleHear portal the cloud's; None and the wireless certificates take the next numbers)
         None = 39,
-        UITeleHearPortalAccess = 40,
+        UITeleHearPortalAccess = RemoteCloudProgramming,
         WirelessCertificates = 41,
         DSLv5InstrumentSupport = AboutDSLv5,
         Help = InspireHelp,
@@ -72,7 +72,7 @@ namespace ProFit.Resources.GlobalResources
         HiDef = 42,
         DacAttachments = 43,
         MFASupport = 44,
-        MiniMicSupport = 45,
+        MiniMicSupport = MiniRemoteMic,
         NuanceBodyWornStreamingAccessory = 46,
         NuanceBodyWornBodyMicStreamingAccessory = 47,
         RemMeasurementsProvideMultipleAidedCurves = 48,
@@ -84,25 +84,24 @@ namespace ProFit.Resources.GlobalResources
         AlreZaSSOEnabled = 52,
         AlrezaCloudFeatures = 53,
 
-        // 105 Toast: the programmer update information feature (next number)
-        ProgrammerUpdateInformation = 54,
+        // 105 Toast: the programmer update information is the programmer firmware update's
+        ProgrammerUpdateInformation = ProgrammerFirmwareUpdate,
 
         // 105 Navigation: the fitting SCIF feature is the SCIF mode; fitting links take the next number
         FittingScif = ScifMode,
         FittingLinks = 55,
 
-        // 105 SimulateProducts: the product selection's tier, style and CROS features (next numbers)
-        EnableProductSelectionTier = 56,
-        EnableProductSelectionStyle = 57,
-        EnableCross = 58,
+        // 105 SimulateProducts: the product selection's tier, style and CROS (simulation) features
+        EnableProductSelectionTier = ProductSelectionTier,
+        EnableProductSelectionStyle = ProductSelectionStyle,
+        EnableCross = SimulateCros,
 
         // 078: the start's updater check under the declared updater feature
         Updating = ProFitUpdater,
 
-        // members the application main part (042) uses
-        RenewalDate = 59,
-        // 042 Dialogs/UserPreferences: the features the general and information tabs ask for (next numbers)
-        SupportHAReWritableLockCode = 60,
-        UpdaterSupported = 61,
+        // 042: the renewal check is the renewal code's; the general and information tabs ask for the lock code and the updater
+        RenewalDate = RenewalCode,
+        SupportHAReWritableLockCode = HearingAidLockCode,
+        UpdaterSupported = ProFitUpdater,
     }
 }

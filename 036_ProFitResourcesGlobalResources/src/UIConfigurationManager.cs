@@ -150,6 +150,23 @@ namespace ProFit.Resources.GlobalResources
                     return SupportsExpandFineTuningTablesByDefault();
                 case UIConfigurationFeature.GraphDisplayComboOnUpperGraphs:
                     return SupportsGraphDisplayComboOnUpperGraphs();
+                // Features the other versions' callers name that no configuration of this one
+                // offers; None gates nothing.
+                case UIConfigurationFeature.None:
+                    return true;
+                case UIConfigurationFeature.WirelessCertificates:
+                case UIConfigurationFeature.HiDef:
+                case UIConfigurationFeature.DacAttachments:
+                case UIConfigurationFeature.MFASupport:
+                case UIConfigurationFeature.NuanceBodyWornStreamingAccessory:
+                case UIConfigurationFeature.NuanceBodyWornBodyMicStreamingAccessory:
+                case UIConfigurationFeature.RemMeasurementsProvideMultipleAidedCurves:
+                case UIConfigurationFeature.MeasurementsUsesAidedCurves:
+                case UIConfigurationFeature.TargetableAudiogram:
+                case UIConfigurationFeature.AlreZaSSOEnabled:
+                case UIConfigurationFeature.AlrezaCloudFeatures:
+                case UIConfigurationFeature.FittingLinks:
+                    return false;
                 // Throwing here keeps a new feature from being silently hidden or shown.
                 default:
                     throw new NotImplementedException("Unsupported feature");

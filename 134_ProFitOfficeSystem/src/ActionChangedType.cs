@@ -6,13 +6,16 @@ namespace ProFit.OfficeSystem
 	public enum ActionChangedType
 	{
 		Unknown = 0,
-		New,
-		Incremental,
 		Add,
 		Remove,
 		Update,
-		ActionAdded,
-		ActionRemoved,
-		ActionUpdated,
+
+		// The same changes under the names the Noah 4 audiogram gives (a new audiogram in place of
+		// the old, an edited or transmitted one) and the fitting view's prompt tests.
+		New = Add,
+		Incremental = Update,
+		ActionAdded = Add,
+		ActionRemoved = Remove,
+		ActionUpdated = Update,
 	}
 }

@@ -8,8 +8,9 @@ namespace ProFit.RemoteProgramming.Enums
         PasswordExpired,
         InternetConnectionLost,
 
-        // 023 (EnumExtensions): appended, the next numbers after the highest declared
-        NotLoggedIn,
-        SubscriptionAlreadyInUse
+        // 023 (EnumExtensions): the refreshes that sign the user out (an expired password, a refresh
+        // token the cloud no longer takes) leave the call not logged in
+        NotLoggedIn = PasswordExpired,
+        SubscriptionAlreadyInUse = RefreshTokenInvalid
     }
 }

@@ -31,17 +31,19 @@ namespace ProFit.RemoteProgramming.Enums
 
         // 105 (cloud sign-in form): results its messages and popups name that the service does not give
         CzoneLoginNotAllowed = 20,
-        EmailNotFound,
-        InvalidPassword,
+        InvalidPassword = 22,
         InvalidCustomerId,
         EulaHasExpired,
         HimsaEmailNotVerified,
         HimsaNoLinkedAccount,
         HasMultipleOwners,
-        InvalidLogin,
-        IsNotInCountry,
+        IsNotInCountry = 29,
         IsArchived,
         IsDisabledOrArchived,
         IsDisabled,
+
+        // 105 (cloud sign-in form): credentials the cloud refuses, which the service gives as not authenticated
+        EmailNotFound = CloudUserNotAuthenticated,
+        InvalidLogin = CloudUserNotAuthenticated,
     }
 }

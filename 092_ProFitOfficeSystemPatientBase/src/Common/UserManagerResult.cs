@@ -12,11 +12,14 @@ namespace ProFit.OfficeSystem.PatientBase.Common
         PasswordTooShort,
         OldPasswordIncorrect,
         UsernameNotAvailable,
-        UsernameAlreadyInUse,
-        UsernameDoesNotExist,
-        UserAccountDeactivated,
+        UserAccountDeactivated = 8,
         CouldNotDeactivateLastUser,
         CouldNotDemoteLastAdministrator,
         CouldNotRemoveAdministrator,
+
+        // 015's names of the user manager's results: a user name taken, and a user name and
+        // password that name no account (the procedure tells neither apart).
+        UsernameAlreadyInUse = UsernameNotAvailable,
+        UsernameDoesNotExist = OldPasswordIncorrect,
     }
 }

@@ -38,6 +38,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.ProHearImport
 			// status.
 			PatientBaseConfigServiceClient.AddDatabaseEntry(importDatabaseName);
 			_tempDb = new PatientBaseSqlServer(importDatabaseName);
+			OnImportProgress(new ImportProgressEventArgs(ImportEvent.CreateTargetDatabase));
 			_tempDb.CreateDatabase(importDatabaseName);
 			_tempDb.PrepareForImport(dataProvider.CompanyId, dataProvider.EncryptionKey);
 			TargetDbConnectionString = $"{string.Format(CultureInfo.InvariantCulture, PatientBaseConfigServiceClient.BaseConnectionString, PatientBaseConfigServiceClient.SqlServerInstanceName, importDatabaseName, PatientBaseConfigServiceClient.SyncAccountUsername, SyncAccountPassword)};Encrypt=False";

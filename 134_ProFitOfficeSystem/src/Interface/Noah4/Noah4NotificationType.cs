@@ -10,7 +10,6 @@ namespace ProFit.OfficeSystem.Interface.Noah4
 		NONE,
 		Invalid,
 		AUDIOGRAM,
-		AUDIOGRAM_CHANGE,
 		AUDIOGRAM_DELETE,
 		NEW_SPEECH_AUDIOGRAM,
 		AfterSwitchingPatients,
@@ -48,8 +47,12 @@ namespace ProFit.OfficeSystem.Interface.Noah4
 		ProtocolFilesChanged,
 		SwitchedToActiveSession,
 		SwitchingPatientsExpected,
-		TRANSMITAUDIOGRAM,
 		WarnEventAfterSwitchingPatients,
 		Warning,
+
+		// The Noah 4 audiogram's names of the notifications the root hands it when an audiogram action
+		// changed or the audiometer's data came in.
+		AUDIOGRAM_CHANGE = CurrentActionChanged,
+		TRANSMITAUDIOGRAM = ClientAssociatedDataChanged,
 	}
 }
