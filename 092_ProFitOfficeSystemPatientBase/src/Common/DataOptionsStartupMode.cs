@@ -7,9 +7,12 @@ namespace ProFit.OfficeSystem.PatientBase.Common
     public enum DataOptionsStartupMode
     {
         Normal,
-        Login,
-        EmptyDatabase,
+        EmptyDatabase = 2,
         UnsupportedDatabase,
-        OpenSelectedDatabase,
+
+        // Its openers' names: the login's switch of database is the options' normal one (a restart
+        // follows the choice); the start's choice among inactive databases is made with none active.
+        Login = Normal,
+        OpenSelectedDatabase = EmptyDatabase,
     }
 }
