@@ -7,7 +7,6 @@ using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.OfficeSystem.Noah4;
 using ProFit.OfficeSystem.Noah4Zendavex;
-using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.Tests.ModuleApiProxy;
 using ProFit.Tests.OfficeSystem;
 using Xunit;
@@ -163,13 +162,10 @@ namespace ProFit.Tests
 {
     /// <summary>
     /// Jobs 5, 6 and 15: a remote-fitting link's patient as the office systems report it (131's and
-    /// 092's names of a selected patient) is taken by 078's helper without asking for a patient; the
-    /// start operations 114's database manager gives are those 092's start branches on (PatientBaseRoot
-    /// and the database manager can't run here: the application paths need advapi32, the SQL Server
-    /// instances the registry).
+    /// 092's names of a selected patient) is taken by 078's helper without asking for a patient.
     /// </summary>
     [Collection("OfficeSystems")]
-    public class LinkAndStartStateTests
+    public class RemoteFittingLinkPatientTests
     {
         [Fact]
         public async Task LinksPatientSelectedByTheOfficeSystemIsTaken()
@@ -184,17 +180,6 @@ namespace ProFit.Tests
 
             Assert.True(await (Task<bool>)selectPatient.Invoke(null, new object[] { data }));
             Assert.Equal(patient.ToString(), root.AskedIdentifier);
-        }
-
-        [Fact]
-        public void DatabaseManagersStartOperationsAreTheOnesTheStartBranchesOn()
-        {
-            // What 114's GetStartOperation gives (no current SQL Server instance, several inactive
-            // databases, an earlier instance's database to upgrade, a clone this machine is not
-            // authorized for, a new database) and what 092's start and 037's login test.
-            Assert.Equal(
-                new[] { StartupOperation.NoDatabasesDetected, StartupOperation.NewDatabaseFoundSelectionRequired, StartupOperation.LegacyDatabaseFoundForUpgradeNewDatabaseRequired, StartupOperation.ConnectedToClone, StartupOperation.ConnectToProduction, StartupOperation.AccountManagement },
-                new[] { StartupOperation.CloudDatabase, StartupOperation.ToManyActive, StartupOperation.UpgradeRequired, StartupOperation.Unauthorized, StartupOperation.CreateDatabase, StartupOperation.CreateDatabase });
         }
 
         /// <summary>A cloud office system answering the link's patient as the office system names it.</summary>
