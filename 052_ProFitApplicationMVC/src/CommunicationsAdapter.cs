@@ -163,7 +163,7 @@ namespace ProFit.Application.MVC
 
         /// <summary>
         /// Checks each requested ear concurrently and returns the ears found disconnected, or
-        /// NotSet when all are still live.
+        /// None when all are still live.
         /// </summary>
         public async Task<FittingSide> VerifyIfAnySidesAreDisconnectedAsync(FittingSide sidesToCheck)
         {
@@ -178,7 +178,7 @@ namespace ProFit.Application.MVC
 
             // Live disconnected mode is forced once for all dropped ears together, only after
             // every check has finished.
-            if(disconnectedSide.Side != FittingSide.Undefined)
+            if(disconnectedSide.Side != FittingSide.None)
             {
                 _log.Debug($"Entering Live Disconnected Mode for side(s): {disconnectedSide.Side}");
                 CommunicationsManager.ForceLiveDisconnectedMode(disconnectedSide.Side);

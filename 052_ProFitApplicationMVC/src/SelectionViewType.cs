@@ -8,19 +8,16 @@ namespace ProFit.Application.MVC
         HASelect,
         HADetails,
 
-        // 042 Commands/Directors: names the commands and directors use (HearingAidSelection is HASelect; the rest take the next numbers)
-        BookStyleSelection,
-        InitialView,
-        OrderPromptView,
-        SelectAid,
-        SelectRimConfiguration,
+        // 042 Commands/Directors, 105 SimulateProducts: names the commands, directors and the view factory use for the
+        //  two selection views (another version's names): the product browser and the product details
+        BookStyleSelection = HASelect,
+        InitialView = HASelect,
+        OrderPromptView = HADetails,
+        SelectAid = HASelect,
+        SelectRimConfiguration = HADetails,
         HearingAidSelection = HASelect,
-
-        // 105 SimulateProducts: the fitting option selection view (next number)
-        FittingOption = 7,
-
-        // members the application main part (042) uses
-        SimulateProductDetails = 8,
-        SimulateProducts = 9
+        FittingOption = HADetails,
+        SimulateProductDetails = HADetails,
+        SimulateProducts = HASelect
     }
 }

@@ -71,22 +71,22 @@ public enum BestFitMode
     TargetMatchSingle = TargetFitSingle,
     TargetMatchTinnitus = TargetFitTinnitus,
     Initial = BestFitInitialize,
+    //  the reset and data-log modes no best fit is run in (next numbers); the program best fit that checks each side's
+    //  tinnitus stimulus is the tinnitus target match, the one with audio streaming the streaming target match
     Reset = 8,
     Reset_BBA = 9,
     DataLogUpdate = 10,
-    Programs = 11,
-    ProgramWithAudioStreaming = 12,
+    Programs = TargetFitTinnitus,
+    ProgramWithAudioStreaming = TargetMatchStreaming,
 
-    // 042 Commands/Directors: names the commands and directors use
-    DSLio = 13,
-    GainsAndGlobalGain = 14,
-    // 096 FrequencyTranslation: the best fit after frequency translation is turned off (next after the highest)
-    Reduction = 15,
-
-    // members the application main part (042) uses
-    DeviceReadData = 16,
-    Realization = 17,
-    ZenrovioBestFit = 18
+    // 042 Commands/Directors, 096 FrequencyTranslation: the best fits the commands, directors and views run (another
+    //  version's names): a fit of all memories, the frequency translation's of the current one
+    DSLio = BestFitAll,
+    GainsAndGlobalGain = BestFitAll,
+    Reduction = BestFitSingle,
+    DeviceReadData = BestFitAll,
+    Realization = BestFitAll,
+    ZenrovioBestFit = BestFitAll
 }
 
 /// <summary>
@@ -187,19 +187,21 @@ public enum FittingGraphType
     // 042: the graph type of a provider given none
     Unspecified,
 
-    // 042 Commands/Directors: names the commands and directors use (Normal is Standard, AcousticModelUpdate is AcousticModelUpdated; the rest take the next numbers)
-    AdjustmentBinding,
-    AutoFitPrescription,
-    Combined,
-    Gain,
-    MaxStableGain,
-    REM,
-    SFilterGraph,
-    TCG,
-    VerifyLoudness,
+    // 042 Commands/Directors: names the commands and directors use: the main, audio-streaming, AutoFit and real-ear
+    //  directors' graphs and the graph decorator's audiogram graph are the standard graph, the verify-loudness and
+    //  s-filter graphs the verify-comfort and frequency-translation ones, the updated acoustic model's its own; the rest
+    //  take the next numbers
+    AdjustmentBinding = Standard,
+    AutoFitPrescription = Standard,
+    Combined = Standard,
+    Gain = 14,
+    MaxStableGain = 15,
+    REM = Standard,
+    SFilterGraph = FrequencyTranslation,
+    TCG = 18,
+    VerifyLoudness = VerifyComfort,
     Normal = Standard,
     AcousticModelUpdate = AcousticModelUpdated,
-
     // 096 fitting graphs: graph types the response curves and vertical axis single out; next after the highest
     MaxOutput = 20,
     ResponseCurve = 21,
@@ -207,10 +209,9 @@ public enum FittingGraphType
     Aided = 23,
     ACE = 24,
     BackgroundNoise = 25,
-
-    // members the application main part (042) uses
-    AcousticModelUpdatedGraph = 26,
-    Audiogram = 27
+    // 042 WPFMainGraphDecorator: the graphs it shows for the updated acoustic model and the standard (audiogram) graph
+    AcousticModelUpdatedGraph = AcousticModelUpdated,
+    Audiogram = Standard
 }
 
 /// <summary>
@@ -236,9 +237,10 @@ public enum FittingInstrumentSource
     Changeable = Live,
     NotLoaded = Unknown,
 
-    // 042 Commands/Directors: names the commands and directors use (an aid through a programmer is live; the rest take the next numbers)
-    LocalSurrogate = 5,
-    OfflineFile = 6,
+    // 042 Commands/Directors: names the commands and directors use (an aid through a programmer is live; the fittings
+    //  outside a live one are the simulated one and the loaded session)
+    LocalSurrogate = ChosenFromSimulation,
+    OfflineFile = LoadedFromOfficeSystem,
     SProgrammer = Live,
     Aid = Live,
 
@@ -247,9 +249,9 @@ public enum FittingInstrumentSource
     External = 8,
     OTC = 9,
 
-    // members the application main part (042) uses
-    FileSystem = 10,
-    HearingAid = 11,
+    // 042: the report's simulated-fitting watermark (a fitting from the file system) and the save dialog's live aids
+    FileSystem = ChosenFromSimulation,
+    HearingAid = Live,
     // 096 Reports: the source the data-log report leaves out (next number; nothing sets it)
     ATC = 12,
     // 096 HearingAidLockCode: the physically connected aid
@@ -283,12 +285,12 @@ public enum CurveInputLevel
     Offset = 6,
     Audio = 7,
 
-    // 096 Reports/TableView: the curve spellings of the levels above; the base level no file numbers
+    // 096 Reports/TableView: the curve spellings of the levels above; the base level is the compression-ratio rows' (None)
     SoftCurve = Soft,
     AverageCurve = Average,
     LoudCurve = Loud,
     MaxMethodeCurve = MaxOutput,
-    Base = 8,
+    Base = None,
 }
 
 
@@ -304,11 +306,12 @@ public enum AudiogramMode
     InSitu,
     Regular,
 
-    // 052: members the MVC controllers and models name (the office-system, patient and all-systems modes the composer and serializer set: next after the highest)
+    // 052: members the MVC controllers and models name (the office system's audiogram is the regular one; the patient and
+    //  all-systems modes the serializer sets: next after the highest)
     NotSet = None,
     Undefined = None,
     Traditional = Regular,
-    OfficeSystem = 3,
+    OfficeSystem = Regular,
     Patient = 4,
     EnableAllSystemsMode = 5,
 }
@@ -350,10 +353,10 @@ public enum AudiogramConflictResolution
     UseAudiogramOnDevice = UseInstrument,
     UseOfficeSystemAudiogram = UseOfficeSystem,
 
-    // members the application main part (042) uses
-    CallRodFS_UseOffInstrument = 3,
-    CallRodFS_UseOnInstrument = 4,
-    DoNotCallRodFS = 5
+    // 042 WPFGeneralDialogService: the audiogram conflict prompt's answers (use the aid's, the office system's, neither)
+    CallRodFS_UseOffInstrument = UseOfficeSystem,
+    CallRodFS_UseOnInstrument = UseInstrument,
+    DoNotCallRodFS = DoNotResolve
 }
 
 /// <summary>

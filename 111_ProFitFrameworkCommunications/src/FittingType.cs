@@ -34,22 +34,22 @@ namespace ProFit.Framework.Communications
         /// </summary>
         RemoteFitting,
 
-        // 065: the live real-time fitting types no file numbers: values of their own
-        LiveSpeechMapping,
-        LiveNoBtst,
-        LiveFastSpeechMapping,
+        // 065: the live fitting types real time runs in: the local live fittings
+        LiveSpeechMapping = Normal,
+        LiveNoBtst = SessionConnect,
+        LiveFastSpeechMapping = SwapFit,
 
         // 052: members the MVC controllers and models name
         NewLive = Normal,
         Remote = RemoteFitting,
         Retrieved = 10,
-        UpdateFitting = 11,
-        TwoPartEasyTuneUpdate = 12,
+        UpdateFitting = UpdateFirmware,
+        TwoPartEasyTuneUpdate = UpdateTier,
 
         // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; the rest take the next numbers)
-        Monaural,
-        PaperLess,
-        Interpretation,
+        Monaural = Normal,
+        PaperLess = SwapFit,
+        Interpretation = Normal,
         FW = UpdateFirmware,
         FWT = UpdateTier,
         RESET_TO_FACTORY_PROGRAM = ResetToFactorySettings,
@@ -64,18 +64,19 @@ namespace ProFit.Framework.Communications
         // members the application main part (042) uses
         Binaural = 20,
         BinauralCros = 21,
-        ClientConnect = 22,
-        // 042 StartFittingStateMachine: the start-fitting states' types (another version's names; a live fitting is the regular one, the rest take the next numbers)
-        LiveFitting = Normal,
+        ClientConnect = RemoteFitting,
+        // 042 StartFittingStateMachine: the start-fitting states' types (another version's names joined to the types the launch
+        //  commands give; the rest take the next numbers)
+        LiveFitting = SessionConnect,
         Reset = ResetToFactorySettings,
-        NewSession = 23,
-        Simulation = 24,
+        NewSession = SessionConnect,
+        Simulation = SwapFit,
         Diagnostics = 25,
         Resistive = 26,
-        ContinueSession = 27,
-        ChargerVerify = 28,
-        CustomVoice = 29,
-        DeviceUpdate = 30,
+        ContinueSession = SwapFit,
+        ChargerVerify = UpdateFirmware,
+        CustomVoice = UpdateTier,
+        DeviceUpdate = Normal,
         VirtualFitting = 31,
         ApplySession = 32,
         VirtualFittingPlus = 33,
@@ -84,10 +85,10 @@ namespace ProFit.Framework.Communications
         SupportMode = 36,
         SupportModeStandalone = 37,
         Remake = 38,
-        NewFit = 39,
-        OnPremiseLiveSession = 40,
-        RemoteLiveSession = 41,
-        RemoteNonLiveWorkSession = 42,
+        NewFit = ResetToFactorySettings,
+        OnPremiseLiveSession = SessionConnect,
+        RemoteLiveSession = RemoteFitting,
+        RemoteNonLiveWorkSession = RemoteFitting,
         None = 43,
     }
 }

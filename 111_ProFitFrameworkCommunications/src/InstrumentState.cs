@@ -17,11 +17,12 @@ namespace ProFit.Framework.Communications
         // The device model's spelling of the fitting state.
         InFitting = Fitting,
 
-        // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+        // 105 Toast: the discovery view models' names of another version, joined to the states the device model gives:
+        //  connecting is the recovery's reconnection, the other connected states the fitting, reading and programming ones
         Disconnected = NotConnected,
-        Connecting = 8,
-        Searching = 9,
-        Loading = 10,
-        FittingDispensingOnly = 11,
+        Connecting = Recovery,
+        Searching = ProgrammingInProgress,
+        Loading = ReadingInProgress,
+        FittingDispensingOnly = Fitting,
     }
 }

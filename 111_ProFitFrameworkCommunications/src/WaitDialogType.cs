@@ -9,16 +9,15 @@ namespace ProFit.Framework.Communications
         CommBusyWaitDialog,
         NoMessageWaitDialog,
 
-        // 042 Commands/Directors: names the commands and directors use
-        ProgrammerTest = 3,
-
-        // members the application main part (042) uses
-        AidRecovery = 4,
-        Discovery = 5,
-        Download = 6,
-        None = 7,
-        // 042 StartFittingStateMachine: the wait dialogs of the start-fitting states (next numbers)
-        ProgrammingDevice = 8,
-        ReadingAid = 9,
+        // 042 (the dialog service, commands and start-fitting states): another version's names of the three waits, the
+        //  dialog service's in declared order (discovery, download, none); reading the aid is the fitting's wait, programming,
+        //  recovering the aid and the programmer test the busy communication's
+        ProgrammerTest = CommBusyWaitDialog,
+        AidRecovery = CommBusyWaitDialog,
+        Discovery = FittingWaitDialog,
+        Download = CommBusyWaitDialog,
+        None = NoMessageWaitDialog,
+        ProgrammingDevice = CommBusyWaitDialog,
+        ReadingAid = FittingWaitDialog,
     }
 }

@@ -42,12 +42,13 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
         /// </summary>
         None,
 
-        // 065: a remote the fitting data manager tells apart from None; a value of its own
-        Invisible,
+        // 065: a remote the fitting data manager leaves out of its list beside None: one not yet known
+        Invisible = Unknown,
 
-        // 096 wireless configuration: a side with no remote slot, and the body-worn microphones the remote slots name
-        NotSupported,
-        NuanceMini,
-        NuanceBody,
+        // 096 wireless configuration: the remote slots' empty slot (the slot a supported side is made with, None), and
+        //  the body-worn microphones they name (next numbers)
+        NotSupported = None,
+        NuanceMini = 9,
+        NuanceBody = 10,
     }
 }

@@ -13,18 +13,20 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation
 		Attempted,
 		Initialized,
 
-		// The initialization service's and swap fit's (054) spellings: Uninitialized and Complete read as the declared states.
+		// The initialization service's and swap fit's (054) spellings: Uninitialized and Complete read as the declared states; a
+		//  failed and a partly run initialization are one that ran and did not complete (Attempted).
 		Uninitialized = NotInitialized,
 		Complete = Initialized,
-		Failed,
-		PartlyInitialized,
+		Failed = Attempted,
+		PartlyInitialized = Attempted,
 
-		// 065: captured is initialized; the capturing and simulated (measured, calculated) states no file numbers: values of their own
+		// 065: the session notes' three states are the declared three (captured is initialized, capturing the attempted one
+		//  between); the simulation's measured feedback is initialized, its calculated (not measured) one attempted
 		NotCaptured = NotInitialized,
 		Captured = Initialized,
-		Capturing = 6,
-		InitialMeasurements,
-		InitialCalculations,
+		Capturing = Attempted,
+		InitialMeasurements = Initialized,
+		InitialCalculations = Attempted,
 
 		// 096 Reports: the reports' spellings of the states above
 		Completed = Complete,

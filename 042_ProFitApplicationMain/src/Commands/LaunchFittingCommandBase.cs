@@ -282,7 +282,7 @@ namespace ProFit.Application.Main.Commands
             {
                 // Only prompt the user if they are able to accept the patient name (DataCollection, TMT, etc).
                 FittingSide sideToReset = FittingSide.None;
-                // The VA audience is never prompted, so sideToReset stays Neither and the fitting
+                // The VA audience is never prompted, so sideToReset stays None and the fitting
                 // type is unchanged.
                 if (TranslationContext.CurrentTargetAudience != "VA")
                 {
@@ -293,9 +293,9 @@ namespace ProFit.Application.Main.Commands
                         ((ICommunicationsUI)AppController.Instance.CommunicationsController.CurrentView).TargetPatientNameForHearingAids,
                         selectedAids.Convert(aid => aid.PatientName), isExplorer);
 
-                    // None means the user cancelled the prompt. The CancelException stops the
-                    // launch before any start aids are built.
-                    if (sideToReset == FittingSide.None)
+                    // The prompt's Cancel gives default(FittingSide) (None is "no conflict" or No). The
+                    // CancelException stops the launch before any start aids are built.
+                    if (sideToReset == default(FittingSide))
                     {
                         throw new CancelException();
                     }

@@ -360,11 +360,11 @@ namespace ProFit.Application.Main.StartFittingStateMachine
                         if (this.CommunicationsManager.ProgrammerModel.IsProgrammerWireless &&
                             this.ActiveDeviceModels.Any(dm => dm.IsInLiveFitting))
                         {
-                            // Selects the sides whose aid initialization succeeded; Unknown means
+                            // Selects the sides whose aid initialization succeeded; None means
                             // no side qualified, and the generic handler is used instead.
                             var fittingSide = this.ActiveDeviceModels.GetTrueSide(
                                 (dm, side) => dm.HearingAidInitializationState == HearingAidInitializationState.Success);
-                            if (fittingSide != FittingSide.Undefined)
+                            if (fittingSide != FittingSide.None)
                             {
                                 this._log.Error(
                                     nameof(StartFittingStateMachine),

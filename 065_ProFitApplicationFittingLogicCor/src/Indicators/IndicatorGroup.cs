@@ -139,10 +139,11 @@ namespace ProFit.Application.FittingLogicCore.Indicators
         OfflineMode,
 
         #endregion
-        // 096 Indicators: the panels' groups (volume control, balance, media volume control, dynamic content, the global switches)
+        // 096 Indicators: the panels' groups (volume control, balance, the volume control panel's media volume control that
+        //  its increase tone looks up as volume control, dynamic content, the global switches)
         VolumeControl,
         Balance,
-        MediaVolumeControl,
+        MediaVolumeControl = VolumeControl,
         Dynamic,
         GlobalBool,
     }

@@ -10,8 +10,8 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         /// </summary>
         public static bool HasFinished(this LongRunningProcessState state)
         {
-            // Only the three Complete states count as finished; Started and Loading are covered by
-            // InProgress, and any other state matches neither.
+            // The three end states (completed, failed, cancelled) count as finished; Started and
+            // Loading (running, paused) are covered by InProgress, and NotStarted matches neither.
             switch (state)
             {
                 case LongRunningProcessState.Complete:
@@ -29,8 +29,8 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         {
             switch (state)
             {
-                // Started and Loading are the only in-progress states; a state can be neither in
-                // progress nor finished.
+                // Started and Loading (running, paused) are the only in-progress states; NotStarted is
+                // neither in progress nor finished.
                 case LongRunningProcessState.Started:
                 case LongRunningProcessState.Loading:
                     return true;

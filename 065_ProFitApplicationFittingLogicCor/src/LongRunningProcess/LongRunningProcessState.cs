@@ -16,17 +16,19 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         Cancelled,
         CompletedSuccessfully,
 
-        // 065: the firmware task's names (started is running, complete is completed); loading and the completions with errors or warnings: values of their own
+        // 065: the firmware task's names for the declared states: started is running, loading is paused (waiting to go
+        //  on), complete is completed; its completions with errors or warnings are the failed and cancelled ends
         Started = Running,
         Complete = CompletedSuccessfully,
-        Loading,
-        CompleteWithErrors,
-        CompleteWithWarnings,
-        // 096 DeviceUpdate: a failure aborted during recovery and a lost communication (next numbers)
+        Loading = Paused,
+        CompleteWithErrors = Failed,
+        CompleteWithWarnings = Cancelled,
+        // 096 DeviceUpdate: a failure aborted during recovery (no process gives it); a lost communication is the pause
+        //  an update takes on a disconnect
         FailedAbortedDuringRecovery = 9,
-        CommunicationsLost = 10,
-        // 096 DeviceUpdate: the tier update waiting at the depot and waiting for this program's confirmation (next numbers)
-        InProgressAtNGDepot = 11,
-        InProgressByProFit = 12,
+        CommunicationsLost = Paused,
+        // 096 DeviceUpdate: the tier update waiting at the depot (paused) and run by this program (running)
+        InProgressAtNGDepot = Paused,
+        InProgressByProFit = Running,
     }
 }

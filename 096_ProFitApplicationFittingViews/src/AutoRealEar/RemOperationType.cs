@@ -10,8 +10,8 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 
 		AidedMeasurement,
 
-		// 096 AutoRealEar: the operation types the view model and the IMC tools name
-		VerificationController,
-		Setup
+		// 096 AutoRealEar: the view model's setup status and the IMC tool's verification controller are the launch
+		VerificationController = Launch,
+		Setup = Launch
 	}
 }

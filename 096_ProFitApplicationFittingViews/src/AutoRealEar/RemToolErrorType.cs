@@ -8,6 +8,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		/// </summary>
 		MaxLevelExceeded,
 		Critical,
-		Warning = 3
+		// 096 AutoRealEar: the calibration's warning is the non-critical error
+		Warning = General
 	}
 }

@@ -23,13 +23,16 @@ public enum AidDiscoveryStatus
     NonGNUnsupported = Unsupported,
     UpdateFitting = AidPowerCycleRequiredByProgrammer,
     WindowsBluetoothPowerCycleRequired = AidPowerCycleRequiredByProgrammer,
+    // the toast's discovery in progress no discovery data holds (next numbers); an aid the catalog does not know is not
+    //  found; fittable and fully paired aids are the supported ones
     Searching = 5,
     Connecting = 6,
-    NotFound = 7,
-    FittedOrFittable = 8,
-    FullyPaired = 9,
+    NotFound = Unrecognized,
+    FittedOrFittable = Supported,
+    FullyPaired = Supported,
 
-    // 042 StartFittingStateMachine: the remote discovery failures the state names (next numbers)
-    RicVersionUnsupported = 10,
-    TestMode = 11,
+    // 042 StartFittingStateMachine: the remote discovery failures the state names: an unsupported configuration
+    //  (firmware version) and an aid the catalog does not know
+    RicVersionUnsupported = Unsupported,
+    TestMode = Unrecognized,
 }

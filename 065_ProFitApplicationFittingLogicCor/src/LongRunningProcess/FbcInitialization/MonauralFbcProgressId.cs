@@ -14,13 +14,14 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         ReadingFBCInitResults,
         GeneratingFBCInitFilter,
         SavingFBCInitFilter,
-        // 096 FeedbackCanceller: the progress steps it labels (next numbers)
-        NoFeedbackPathTest = 6,
-        SendingInitialGainSettings = 7,
-        RunFeedbackCancellerLvcTest = 8,
-        RunFeedbackCancellerStabilityTest = 9,
+        // 096 FeedbackCanceller: the progress steps it labels, joined in order to the steps the initializations send;
+        //  the frequency-response test and the unlabelled steps no initialization sends (next numbers)
+        NoFeedbackPathTest = InProgress,
+        SendingInitialGainSettings = InitializingAid,
+        RunFeedbackCancellerLvcTest = PerformingFBCInitialization,
+        RunFeedbackCancellerStabilityTest = ReadingFBCInitResults,
         RunFeedbackCancellerFrequencyResponseTest = 10,
-        CalculatingBandSpecificFeedbackResults = 11,
+        CalculatingBandSpecificFeedbackResults = GeneratingFBCInitFilter,
         NoneProgressWasTooFastToCaptureOnTheUI = 12,
         DemonstratingCancellation = 13,
         SendingDefaultGainSettings = 14,

@@ -13,8 +13,8 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion
         ContextualUIAdjustments,
         PowerOnDelay,
 
-        // 042 Commands/Directors: names the commands and directors use
-        EquipmentSelfTest = 7,
-        NotShown = 8,
+        // 042 Commands/Directors: the section the power-on-delay view opens on, and the one a later visit opens on again
+        EquipmentSelfTest = PowerOnDelay,
+        NotShown = UserControlSettings,
     }
 }
