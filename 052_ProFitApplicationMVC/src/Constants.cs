@@ -87,8 +87,8 @@ namespace ProFit.Application.MVC
         Close,
         CloseAndDispose,
 
-        // 042 Commands/Directors: names the commands and directors use
-        ExplicitCall = 5,
+        // 042 Commands/Directors: an object its owner closes and disposes by an explicit call (the tracker does nothing)
+        ExplicitCall = DoNothing,
     }
 
     /// <summary>

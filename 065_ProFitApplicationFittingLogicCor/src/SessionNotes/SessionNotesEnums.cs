@@ -545,8 +545,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         FittingQuickFit,
         FeedbackManagement,
         FeedbackWhistleBlock,
-        FeedbackCancellation,
-        AdvancedMoveCopy,
+        // the feedback canceller's state note (the watcher's)
+        FeedbackCancellation = FeedbackCanceller,
+        AdvancedMoveCopy = 91,
         AdvancedMecoMicType,
         AdvancedSoundleveling,
         AdvancedDirectionalMic,

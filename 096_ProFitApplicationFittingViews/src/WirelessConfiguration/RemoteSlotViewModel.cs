@@ -8,7 +8,8 @@ using PRINOZO.VirtualFitting.Features.Accessories;
 namespace ProFit.Application.FittingViews.WirelessConfiguration
 {
     /// <summary>
-    /// A remote pairing slot for one ear pair; a null or NotSupported side counts as not paired.
+    /// A remote pairing slot for one ear pair; a side without a slot (null) or with an empty slot
+    /// (NotSupported, the None the slots are made with) counts as not paired.
     /// </summary>
     public class RemoteSlotViewModel : PropertyChangedViewModel
     {
@@ -32,8 +33,8 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         public bool IsMixedSlot => !IsUnpairedSlot && !IsSlotCompletelyPaired;
 
         /// <summary>
-        /// A NotSupported remote counts as unpaired here but as paired in IsPairedOrNotSupported,
-        /// so such a side can be unpaired and "completely paired" at once.
+        /// A side without a slot (null) counts as unpaired here but as paired in
+        /// IsPairedOrNotSupported, so such a side can be unpaired and "completely paired" at once.
         /// </summary>
         public bool IsUnpairedSlot => IsUnpairedOrNotSuppored(LeftPairedRemote) && IsUnpairedOrNotSuppored(RightPairedRemote);
 

@@ -20,7 +20,7 @@ namespace ProFit.Framework.Communications.Audiometer
         // 042 Commands/Directors: names the commands and directors use
         DbHL = HL,
 
-        // members the application main part (042) uses
-        SplDb = 3
+        // 042 (the verify-loudness decorator's tones): its spelling of SPL
+        SplDb = SPL
     }
 }
