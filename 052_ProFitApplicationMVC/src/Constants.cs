@@ -71,8 +71,8 @@ namespace ProFit.Application.MVC
         /// </summary>
         HearingLossSimulator,
 
-        // 042 Commands/Directors: names the commands and directors use
-        CounselingTools = 1,
+        // 042 Commands/Directors: the simulator command asks for the counseling tools view, the simulator's view
+        CounselingTools = HearingLossSimulator,
     }
 
     /// <summary>
@@ -87,8 +87,8 @@ namespace ProFit.Application.MVC
         Close,
         CloseAndDispose,
 
-        // 042 Commands/Directors: names the commands and directors use
-        ExplicitCall = 5,
+        // 042 Commands/Directors: an object its owner closes and disposes by an explicit call (the tracker does nothing)
+        ExplicitCall = DoNothing,
     }
 
     /// <summary>
@@ -588,38 +588,39 @@ namespace ProFit.Application.MVC
         /// <summary>Auto Fit Settings dialog.</summary>
         AutoFitSettingsDialog = 74,
 
-        // 052: the views the view-kind extensions test for (no file gives their numbers: next after the highest)
-        NoahLinkPairing = 75,
-        MusicFineTuning = 76,
-        RefineFitting = 77,
-        AcousticOptionsSpeechInNoise = 78,
-        AcousticOptionsMemory = 79,
-        AcousticOptionsFocus = 80,
-        AcousticOptionsMusic = 81,
-        Streaming = 82,
-        StreamingTvConnector = 83,
-        StreamingRemoteMicrophone = 84,
-        StreamingTableMicrophone = 85,
-        UserControlsRight = 86,
-        UserControlsLeft = 87,
+        // 052: the views the view-kind extensions test for: the declared fine-tuning, acoustic-options, streaming and
+        //  user-controls views
+        NoahLinkPairing = FineTuning,
+        MusicFineTuning = MusicFineTuningTables,
+        RefineFitting = FineTuningTables,
+        AcousticOptionsSpeechInNoise = AcousticOptionsWithRID_StartingFitting,
+        AcousticOptionsMemory = AcousticOptionsWithRID,
+        AcousticOptionsFocus = AcousticOptionsInitial,
+        AcousticOptionsMusic = AcousticOptionsDueToIncompleteReceiverChange,
+        Streaming = AudioStreaming,
+        StreamingTvConnector = AudioStreamingFineTuningTables,
+        StreamingRemoteMicrophone = AudioStreamingFineTuningSliders,
+        StreamingTableMicrophone = AudioStreamingQuickFit,
+        UserControlsRight = UserControlsAssignUserControls,
+        UserControlsLeft = UserControlsPowerOnDelay,
 
         // 042 Commands/Directors: the views the commands and directors name (another version's names joined to the
-        // declared ones; the rest take numbers after 052's own block, 75 to 87)
-        TroubleShooting = 88,
-        SpeechMapping = 89,
-        SoundManager = 90,
-        HearingAidTest = 91,
-        SelfCheckOutOfCharger = 92,
-        ControlAccessoryTool = 93,
-        ControlAccessoryControlDeviceTool = 94,
-        CERTIFICATION_DATA_TRANSFER_LOGIC = 95,
+        //  declared ones; the two director views no declared one is take numbers below 0, as IsDialog counts all above 42)
+        TroubleShooting = ExpertAssistant,
+        SpeechMapping = SoundView,
+        SoundManager = -1,
+        HearingAidTest = TestMode,
+        SelfCheckOutOfCharger = UserControlsPowerOnDelay,
+        ControlAccessoryTool = WirelessConfigurationAccessories,
+        ControlAccessoryControlDeviceTool = LEAudioAccessories,
+        CERTIFICATION_DATA_TRANSFER_LOGIC = DeviceAccessSettings,
         NormalFine = FineTuning,
         InitialFit = QuickFit,
         Emap = ExperienceManager,
         Cros = CrosBiCros,
         Tinnitus = TinnitusAccordion,
         DataLogging = DataLog,
-        SelfCheck = SelfDiagnosis,
+        SelfCheck = -2,
         FV3_UpdateFirmware = UpdateFirmware,
         FV4_UpdateTier = UpdateTier,
         FrequencyLowering = FrequencyTranslation,
@@ -631,66 +632,66 @@ namespace ProFit.Application.MVC
         ScifModeView = ScifMode,
         BluetoothCommunicationView = BluetoothCommunication,
 
-        // 105 Navigation: the view type of the fitting views (next number)
-        Fitting = 96,
+        // 105 Navigation: the view a fitting is entered through
+        Fitting = Default,
 
-        // 105 SimulateProducts: the simulated fitting view type (next number)
-        SimulateFitting = 97,
+        // 105 SimulateProducts: the simulated fitting is entered through the same view
+        SimulateFitting = Default,
 
         // 042 root/RealTimeCapture: the real-time view is the speech-mapping view (the one the speech-mapping command opens)
         RealTime = SpeechMapping,
         RealTimeView = SpeechMapping,
 
-        // members the application main part (042) uses
-        AMPOptionsView = 98,
-        AccessoryPairingView = 99,
-        AcousticAnalyzer = 100,
-        AcousticAnalyzerDirectionalityDetailsView = 101,
-        AcousticAnalyzerView = 102,
-        AcousticModelUpdatedView = 103,
-        AcousticOptionsView = 104,
-        AudioStreamingBluetoothDevices = 105,
+        // 042 FittingDirectorView/FittingDialogView: the views and dialogs they make, joined to the declared ones the navigators ask for
+        AMPOptionsView = AcousticOptionsDueToIncompleteReceiverChange,
+        AccessoryPairingView = LEAudioAccessoryPairingInstructions,
+        AcousticAnalyzer = SoundManager,
+        AcousticAnalyzerDirectionalityDetailsView = AcousticAnalyzerDirectionalityDetails,
+        AcousticAnalyzerView = AcousticOptionsWithRID,
+        AcousticModelUpdatedView = AcousticModelUpdated,
+        AcousticOptionsView = AcousticOptions,
+        AudioStreamingBluetoothDevices = AudioStreamingFineTuningSliders,
         AudioStreamingLEAudioBroadcastPins = 106,
-        AudioStreamingLEAudioBroadcasts = 107,
-        AudioStreamingSettings = 108,
-        AutoFitSettingsView = 109,
-        AutoRealEarView = 110,
-        AutomatedTestBoxControls = 111,
-        BluetoothCommunicationDialog = 112,
-        BluetoothPairingInstructionsView = 113,
-        ChannelTable = 114,
-        DeviceAccessSettingsView = 115,
-        DeviceReprogrammingView = 116,
-        DeviceUpdateView = 117,
-        FineTuningSliders = 118,
-        FittingFormulaOptionsAdvPanel = 119,
+        AudioStreamingLEAudioBroadcasts = AudioStreamingFineTuningTables,
+        AudioStreamingSettings = AudioStreamingQuickFit,
+        AutoFitSettingsView = AutoFitSettingsDialog,
+        AutoRealEarView = AutoRealEarMeasurement,
+        AutomatedTestBoxControls = UserControlsPowerOnDelay,
+        BluetoothCommunicationDialog = BluetoothCommunication,
+        BluetoothPairingInstructionsView = ParisBluetoothStreamingAccessoryPairingInstructions,
+        ChannelTable = FineTuningTables,
+        DeviceAccessSettingsView = DeviceAccessSettings,
+        DeviceReprogrammingView = UpdateTier,
+        DeviceUpdateView = UpdateFirmware,
+        FineTuningSliders = FineTuning,
+        FittingFormulaOptionsAdvPanel = DSLIOOptions,
         FittingGraph = 120,
-        FormulaAndDeviceOrderConflictView = 121,
-        FrequencyTable = 122,
-        IndicatorConflictResolutionView = 123,
-        LEAudioQuickFit = 124,
-        MidFrequencyManagementDialog = 125,
-        MidFrequencyManagementOptionsView = 126,
-        MoreDSPOptionsView = 127,
-        ParisAccessoryPairingInstructions = 128,
-        PrimaryView = 129,
-        ProfoundOptionsView = 130,
-        RealEarMeasurement = 131,
-        ScifDialog = 132,
-        ScifSuiteView = 133,
-        SettingConflictResolutionView = 134,
-        SimulateAutoFitSettingsDialog = 135,
-        SimulateFbcSettingsDialog = 136,
+        FormulaAndDeviceOrderConflictView = FittingFormulaConflictResolution,
+        FrequencyTable = MusicFineTuningTables,
+        IndicatorConflictResolutionView = IndicatorConflictResolution,
+        LEAudioQuickFit = AudioStreamingQuickFit,
+        MidFrequencyManagementDialog = MidFrequencyManagementSettings,
+        MidFrequencyManagementOptionsView = MidFrequencyManagementSettings,
+        MoreDSPOptionsView = AcousticOptionsWithRID_StartingFitting,
+        ParisAccessoryPairingInstructions = ParisBluetoothStreamingAccessoryPairingInstructions,
+        PrimaryView = Default,
+        ProfoundOptionsView = DSLIOOptions,
+        RealEarMeasurement = AutoRealEarMeasurement,
+        ScifDialog = ScifMode,
+        ScifSuiteView = ScifMode,
+        SettingConflictResolutionView = WirelessSettingConflictResolution,
+        SimulateAutoFitSettingsDialog = AutoFitSettingsDialog,
+        SimulateFbcSettingsDialog = FbcSimulatedDataSelectorDialog,
         SingleFit = 137,
-        SlotBasedAccessories = 138,
-        SoundEnhancementDetailsView = 139,
-        SoundManagerComfortDetailsView = 140,
-        SoundManagerView = 141,
-        SwapFitView = 142,
-        TinnitusWizardView = 143,
-        UserControls = 144,
+        SlotBasedAccessories = WirelessConfigurationAccessories,
+        SoundEnhancementDetailsView = SoundEnhancementDetails,
+        SoundManagerComfortDetailsView = AcousticAnalyzerComfortDetails,
+        SoundManagerView = AcousticOptionsInitial,
+        SwapFitView = SwapFit,
+        TinnitusWizardView = TinnitusFittingWizard,
+        UserControls = UserControlsAssignUserControls,
         WirelessAccessoriesView = 145,
-        // 042 StartFittingStateMachine: the views the start-fitting states open (another version's names joined to the declared ones; the rest take the next numbers)
+        // 042 StartFittingStateMachine: the views the start-fitting states open (another version's names joined to the declared ones)
         AidSettingsConflictResolutionMessage = WirelessSettingConflictResolution,
         VoiceIndicatorsConflictResolutionMessage = IndicatorConflictResolution,
         Component_RevertComponents = FittingFormulaConflictResolution,
@@ -698,11 +699,11 @@ namespace ProFit.Application.MVC
         Component_Adjust_FindYourHearingAidResults = AcousticOptionsDueToIncompleteReceiverChange,
         CheckForReceiverChange = AcousticOptionsWithRID_StartingFitting,
         Patient = Default,
-        ChargerVerify = 146,
-        CustomVoice = 147,
-        FriendlyUSB = 148,
-        // 042 WelcomeView: the patient-selection view type the welcome view also answers to (next number)
-        PatientSelection = 149,
+        ChargerVerify = UpdateFirmware,
+        CustomVoice = SwapFit,
+        FriendlyUSB = UpdateTier,
+        // 042 WelcomeView: the patient-selection view type the welcome view also answers to
+        PatientSelection = Welcome,
     }
 
     /// <summary>
