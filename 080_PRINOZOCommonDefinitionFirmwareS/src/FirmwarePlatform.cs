@@ -61,7 +61,7 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
 
         // Platforms that the firmware update, fitting services, indicators, communications and session rules (022, 054, 039, 111, 113)
         // compare with and that no configuration version of this source maps to: after all others, so every platform
-        // here is below them (a guess; no file gives their order). Platform8 is the number the update state provider casts.
+        // here is below them (a guess; no file gives their order), but for the two below. Platform8 is the number the update state provider casts.
         pSoC2,
         Roxo4,
         LizardBrain,
@@ -70,8 +70,6 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         Cordelia,
         Arwin,
         Meissner,
-        Enzo2Bmw,
-        Gemini2,
         PhoenixRev2,
         SbpPlatform,
         Crescendo,
@@ -79,6 +77,11 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         PA6,
         Platform8 = 8,
         None = Unknown,
+
+        // The accessory pairing service (054, which 020 registers) is written for the aids of the accessories feature's
+        // Piccolo sub-feature, made up to Lamarr; the LE audio device service for those of the LE audio feature, made from Mozart.
+        Enzo2Bmw = Lamarr,
+        Gemini2 = Mozart,
 
         // 096 Reports: the platform the device guide's remote page compares with, placed last as the newest
         Ft75xPokeyDsp = 49,
