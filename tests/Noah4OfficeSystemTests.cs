@@ -71,5 +71,47 @@ namespace ProFit.Tests.Noah4
                 SARoot.DisposeCurrentInstance();
             }
         }
-    }
+
+        // Job 13 on Noah 4: a fitting session saved as an action of the connected module is read back among the actions the
+        // Noah 4 library keeps (those of a supported module), and saved again in place, as an earlier day's session may be.
+        [Fact]
+        public void FittingSessionSavedIntoNoah4IsReadBackAndSavedAgain()
+        {
+            using var singletons = new OfficeSystemSingletons();
+            Assert.NotNull(SARoot.Instance);
+            ManufacturerInfos.Instance.SetProFitManufacturerInfoByModuleID((int)ModuleIDEnum.ZenrovioFitting);
+            var api = new Noah4ZendavexApi(new CallbackHandler(), null, notification => { });
+            api.Connect((int)ModuleIDEnum.ZenrovioFitting);
+            try
+            {
+                var session = api.CreateNewAction(ItemRecordType.FittingSession);
+                session.ActionGroup = new DateTime(2026, 3, 1, 10, 0, 0, DateTimeKind.Utc);
+                session.Description = "fitting";
+                session.SetPrivateData(new byte[] { 1, 2, 3 });
+                session.Save();
+
+                IAction ReadBack()
+                {
+                    var sessions = api.CurrentPatient.Sessions;
+                    return Assert.Single(Enumerable.Range(0, sessions.Count)
+                        .SelectMany(i => { var actions = sessions.GetSession(i).Actions; return Enumerable.Range(0, actions.Count).Select(actions.GetAction); }),
+                        a => a.DataType.Code == (short)ItemRecordType.FittingSession && ManufacturerInfos.IsModuleDataSupported(a.ModuleId));
+                }
+
+                var stored = ReadBack();
+                Assert.Equal(new byte[] { 1, 2, 3 }, stored.GetPrivateData());
+                Assert.True(api.EditOldActionsAllowed);
+                stored.SetPrivateData(new byte[] { 4, 5 });
+                stored.Save();
+                Assert.Equal(new byte[] { 4, 5 }, ReadBack().GetPrivateData());
+                stored.Delete();
+            }
+            finally
+            {
+                api.Disconnect();
+                api.Dispose();
+                SARoot.DisposeCurrentInstance();
+            }
+        }
+}
 }

@@ -25,7 +25,9 @@ IResult NotFound(string message) => Results.Json(new { Message = message }, new 
 
 var api = app.MapGroup("/api");
 api.MapGet("/health", () => Results.Json(new { FileVersion = "1.0.0.0" }));
-api.MapGet("/ModuleApi/Connect", (int moduleId) => Results.Json(ConnectRes.Success));
+// The connected module: the office system files each action it stores under that module's id.
+int connectedModuleId = 0;
+api.MapGet("/ModuleApi/Connect", (int moduleId) => { connectedModuleId = moduleId; return Results.Json(ConnectRes.Success); });
 api.MapGet("/ModuleApi/Disconnect", () => Results.Json(true));
 api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
 {
@@ -59,6 +61,8 @@ api.MapPost("/Actions", (string createDate, NewAction newAction) =>
     var action = new Action
     {
         Id = Interlocked.Increment(ref lastActionId),
+        ModuleId = connectedModuleId,
+        UserInitials = user.Initials,
         CreateDate = date == DateTime.MinValue ? DateTime.Now : date,
         LastModifiedDate = DateTime.Now,
         ActionGroup = newAction.ActionGroup,
@@ -85,6 +89,46 @@ api.MapPut("/Actions", (Action update) =>
 });
 api.MapDelete("/Actions", (int actionId) =>
     actions.TryRemove(actionId, out _) ? Results.NoContent() : NotFound($"Action {actionId} does not exist"));
+
+// This office system lets a module edit the actions of earlier days' sessions.
+api.MapGet("/ModuleApi/EditOldActionsAllowed", () => Results.Json(true));
+// The module's answers to the office system's disconnect and patient-switch requests; no other module is launched here.
+api.MapPost("/ModuleApi/Callback/AcceptToDisconnect", (bool accepted) => Results.NoContent());
+api.MapPost("/ModuleApi/Callback/CanSwitchPatient", (bool accepted) => Results.NoContent());
+api.MapPost("/ModuleApi/LaunchWithAction", (int moduleId) => Results.NoContent());
+// The setup data the module keeps for the patient (per module) and for the user.
+var patientSetups = new ConcurrentDictionary<int, byte[]>();
+byte[] userSetup = null;
+api.MapGet("/CurrentPatient/SetupData", () => Results.Json(patientSetups.GetValueOrDefault(connectedModuleId)));
+api.MapPut("/CurrentPatient/SetupData", (byte[] setup) => { patientSetups[connectedModuleId] = setup; return Results.NoContent(); });
+api.MapGet("/User/SetupData", () => Results.Json(userSetup));
+api.MapPut("/User/SetupData", (byte[] setup) => { userSetup = setup; return Results.NoContent(); });
+IResult PatientSetups() => Results.Json(patientSetups.Select(s => new PatientSetup { PatientId = patient.Id, ModuleId = s.Key, Setup = s.Value }).ToArray());
+api.MapGet("/ModuleApi/PatientsSetupEx", PatientSetups);
+api.MapGet("/ModuleApi/PatientSetupForCompanyModulesEx", PatientSetups);
+// The patient's identifiers ("type=id"), by which a module finds and selects the patient.
+var identifiers = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+api.MapPut("/CurrentPatient/Identifier", (string identification) =>
+{
+    var parts = identification.Split('=', 2);
+    identifiers[parts[0]] = parts.ElementAtOrDefault(1);
+    return Results.NoContent();
+});
+api.MapGet("/CurrentPatient/PatientByInfo", (string patientInfo) => Results.Json(patientInfo.Split(';').Select(i => i.Split('=', 2))
+    .All(i => identifiers.TryGetValue(i[0], out var id) && id == i.ElementAtOrDefault(1)) ? new[] { patient.Id } : new int[0]));
+// Selecting a patient among the given ids (none given: the office system's choice, its one patient).
+api.MapPut("/CurrentPatient/PatientByInfo", async (HttpRequest request) =>
+{
+    var ids = request.ContentLength > 0 ? await request.ReadFromJsonAsync<int[]>() : new[] { patient.Id };
+    return Results.Json(ids.Contains(patient.Id)
+        ? new SetPatientByInfoResponse { Result = SwitchPatientRes.Success, PatientId = patient.Id }
+        : new SetPatientByInfoResponse { Result = SwitchPatientRes.Error, PatientId = -1 });
+});
+// No action converters and no other modules to hold an inter-module session with are installed.
+api.MapPost("/ActionConverters/ConvertAction", (int actionId, short convertToFormat) => Results.NoContent());
+api.MapPost("/IMC/LaunchIMC", () => Results.Json(false));
+api.MapPost("/IMC/Command", () => Results.NoContent());
+api.MapPost("/IMC/Stop", () => Results.NoContent());
 
 await app.StartAsync();
 await Console.In.ReadToEndAsync();
