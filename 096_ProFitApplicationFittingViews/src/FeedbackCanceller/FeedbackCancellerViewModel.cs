@@ -147,6 +147,9 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                 case AcousticModelOptimizationType.AcousticModelOptimizationV1:
                     aom = new LegacyVentAcousticModelOptimization(instruments);
                     break;
+                case AcousticModelOptimizationType.AcousticModelOptimizationV3:
+                    aom = new AutoFitAcousticModelOptimization(_autoFitManager, instruments.Convert(fi => fi.AcousticOptionSideManager.AcousticModelUpdateManager));
+                    break;
                 default:
                     throw new NotSupportedException($"Unsupported {nameof(AcousticModelOptimizationType)}: {BaseAcousticModelOptimizationType} with Simulated: {needsSimulation}");
             }
