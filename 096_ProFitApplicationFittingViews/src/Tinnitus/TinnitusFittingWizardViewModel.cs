@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Input;
 
 using PRINOZO.Common.ComponentFramework.Data;
@@ -11,6 +12,8 @@ using PRINOZO.VirtualFitting.Services.TargetMatch;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Application.FittingViews.FittingGraphs;
+using ProFit.Application.FittingViews.Tinnitus.TableControl;
+using ProFit.Application.FittingViews.Tinnitus.TableView;
 using ProFit.Application.FittingViews.Tinnitus.Wizard;
 using ProFit.Controls.CustomMessageCore;
 using ProFit.Framework.Components;
@@ -44,6 +47,9 @@ namespace ProFit.Application.FittingViews.Tinnitus
         }
 
         private readonly Dictionary<Side, CachedTinnitusCustomStimulusData> _cachedStimulusData = new Dictionary<Side, CachedTinnitusCustomStimulusData>();
+        // Per wizard ear: the path of its band levels to the aid, the band being measured, and the level steps of that band.
+        private readonly Dictionary<Side, (ITinnitusWizardDirectParameterUpdate Aid, TinnitusSelectionManager Band, TinnitusWizardMultiUpDownAdjustment Level)> _wizardEars =
+            new Dictionary<Side, (ITinnitusWizardDirectParameterUpdate, TinnitusSelectionManager, TinnitusWizardMultiUpDownAdjustment)>();
         private DelegateCommand _applyCommand;
         private DelegateCommand _cancelCommand;
 
@@ -75,6 +81,97 @@ namespace ProFit.Application.FittingViews.Tinnitus
         /// </summary>
         public ICommand CancelCommand => _cancelCommand ??= new DelegateCommand(_ => CloseRequested?.Invoke(this, new CloseRequestedEventArgs(true)));
 
+        /// <summary>
+        /// The measurement step of the wizard: minimum detection levels first, then minimum masking levels; NotRunning once
+        /// both are measured.
+        /// </summary>
+        public TinnitusWizardStatus Status
+        {
+            get => _status;
+            private set
+            {
+                _status = value;
+                WizardInstruments(FeatureSupportedSide).ToList().ForEach(fi => fi.TinnitusManager.CustomStimulusWizardStatus = value);
+                OnPropertyChanged(nameof(Status));
+            }
+        }
+
+        private TinnitusWizardStatus _status;
+
+        /// <summary>The right ear could not hear the masking of the band being measured.</summary>
+        public bool RightCouldNotTest { get => _couldNotTest[Side.Right]; set { _couldNotTest[Side.Right] = value; OnPropertyChanged(nameof(RightCouldNotTest)); } }
+
+        /// <summary>The left ear could not hear the masking of the band being measured.</summary>
+        public bool LeftCouldNotTest { get => _couldNotTest[Side.Left]; set { _couldNotTest[Side.Left] = value; OnPropertyChanged(nameof(LeftCouldNotTest)); } }
+
+        private readonly Dictionary<Side, bool> _couldNotTest = new Dictionary<Side, bool> { [Side.Right] = false, [Side.Left] = false };
+
+        /// <summary>Measures the next lower or higher band.</summary>
+        public ICommand DecreaseFrequencyCommand => new DelegateCommand(_ => ForEachEar(ear => ear.Band.TrySelectNextAdjustmentOnKeyboardInput(false)));
+
+        public ICommand IncreaseFrequencyCommand => new DelegateCommand(_ => ForEachEar(ear => ear.Band.TrySelectNextAdjustmentOnKeyboardInput(true)));
+
+        /// <summary>Steps the measured band's level down or up and presents it.</summary>
+        public ICommand DecreaseLevelCommand => new AsyncDelegateCommand(_ => { ForEachEar(ear => { if (ear.Level.CanDecrement()) ear.Level.Decrement(); }); return PresentAsync(); });
+
+        public ICommand IncreaseLevelCommand => new AsyncDelegateCommand(_ => { ForEachEar(ear => { if (ear.Level.CanIncrement()) ear.Level.Increment(); }); return PresentAsync(); });
+
+        /// <summary>Plays the measured band alone in the aids, at its level.</summary>
+        public ICommand PresentationCommand => new AsyncDelegateCommand(_ => PresentAsync());
+
+        /// <summary>Mutes every band in the aids.</summary>
+        public ICommand MuteCommand => new AsyncDelegateCommand(_ => Task.WhenAll(_wizardEars.Values.Select(ear => ear.Aid.MuteTinnitusBandsAsync())));
+
+        /// <summary>
+        /// Takes the measured band's level as its minimum detection (or masking) level, with the ear's could-not-test, and
+        /// goes to the next band; after the last band the next step begins.
+        /// </summary>
+        public ICommand NextCommand => new DelegateCommand(_ => Next(), _ => Status != TinnitusWizardStatus.NotRunning);
+
+        private void Next()
+        {
+            var lastBand = false;
+            foreach (var fi in WizardInstruments(FeatureSupportedSide).Where(fi => _wizardEars.ContainsKey(fi.Side)))
+            {
+                var ear = _wizardEars[fi.Side];
+                var subFeature = GetCustomStimulusSubFeature(fi);
+                var band = ear.Band.AllChannelSelectionInfos.First(channel => channel.IsHardSelected()).Index;
+                var level = ear.Aid.GetTinnitusBandDigitalLevels()[band];
+                if (Status == TinnitusWizardStatus.MinimumDetectionLevel)
+                {
+                    subFeature.MinimumDetectionLevels = subFeature.MinimumDetectionLevels.Select((l, i) => i == band ? level : l).ToList();
+                }
+                else
+                {
+                    subFeature.MinimumMaskingLevels = subFeature.MinimumMaskingLevels.Select((l, i) => i == band ? level : l).ToList();
+                    subFeature.CouldNotTestMinimumMaskingLevels = subFeature.CouldNotTestMinimumMaskingLevels.Select((c, i) => i == band ? _couldNotTest[fi.Side] : c).ToList();
+                }
+
+                lastBand = band == ear.Band.AllChannelSelectionInfos.Count - 1;
+                if (lastBand)
+                {
+                    ear.Band.DeselectAllCells();
+                    ear.Band.AllChannelSelectionInfos[0].CellSelectionInfos.ForEach(cell => cell.Selected = true);
+                }
+                else
+                {
+                    ear.Band.TrySelectNextAdjustmentOnKeyboardInput(true);
+                }
+            }
+
+            RightCouldNotTest = LeftCouldNotTest = false;
+            if (lastBand)
+            {
+                Status = Status == TinnitusWizardStatus.MinimumDetectionLevel ? TinnitusWizardStatus.MinimumMaskingLevel : TinnitusWizardStatus.NotRunning;
+            }
+        }
+
+        private void ForEachEar(Action<(ITinnitusWizardDirectParameterUpdate Aid, TinnitusSelectionManager Band, TinnitusWizardMultiUpDownAdjustment Level)> action) =>
+            _wizardEars.Values.ToList().ForEach(action);
+
+        private Task PresentAsync() => Task.WhenAll(_wizardEars.Values.Select(ear => ear.Aid.ApplyAdjustmentLevelsMutingOtherBandsAsync(
+            ear.Band.AllChannelSelectionInfos.Where(channel => channel.IsHardSelected()).Select(channel => channel.Index).ToList())));
+
         protected override void SetActive()
         {
             base.SetActive();
@@ -88,11 +185,19 @@ namespace ProFit.Application.FittingViews.Tinnitus
                     continue;
                 }
 
+                // One group of all the aid's tinnitus bands; the first band is measured first.
+                var band = new TinnitusSelectionManager(fi, new List<int> { fi.VirtualHearingAid.ChannelConfiguration.TinnitusProductChannels.Count },
+                    new List<string> { string.Empty }, new List<int> { 1 }, TinnitusCuesMediator.Instance);
+                band.AllChannelSelectionInfos[0].CellSelectionInfos.ForEach(cell => cell.Selected = true);
+                _wizardEars[fi.Side] = (new TinnitusWizardDirectParameterUpdate(fi), band, new TinnitusWizardMultiUpDownAdjustment(band, fi));
+
                 _cachedStimulusData[fi.Side] = new CachedTinnitusCustomStimulusData(subFeature);
                 subFeature.MinimumDetectionLevelsChanged += CustomStimulusSubFeature_Changed;
                 subFeature.MinimumMaskingLevelsChanged += CustomStimulusSubFeature_Changed;
                 subFeature.TinnitusWizardHasBeenRunChanged += CustomStimulusSubFeature_Changed;
             }
+
+            Status = TinnitusWizardStatus.MinimumDetectionLevel;
         }
 
         /// <summary>
@@ -112,6 +217,13 @@ namespace ProFit.Application.FittingViews.Tinnitus
                 }
             }
 
+            foreach (var ear in _wizardEars.Values)
+            {
+                ear.Level.Dispose();
+                ear.Band.Dispose();
+            }
+
+            _wizardEars.Clear();
             base.SetInactive();
         }
 
