@@ -1139,9 +1139,10 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
                 // The overlay is shown before the read starts. The success or failure callback
                 // then replaces it with a message overlay, and both of those messages close
                 // through CloseOverlay.
+                var reader = new InventisAudiometerReader();
                 var viewModel = new ReadAudiometerOverlayViewModel(
-                    new InventisAudiometerReader(),
-                    this.DisplayedReadAudiometerSuccessMessage,
+                    reader,
+                    () => { this.ApplyAudiometerReading(reader); this.DisplayedReadAudiometerSuccessMessage(); },
                     this.CloseOverlay,
                     this.DisplayedReadAudiometerFailedMessage);
 
@@ -1156,6 +1157,55 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
                 // failure message rather than an unhandled error.
                 this.DisplayedReadAudiometerFailedMessage();
             }
+        }
+
+        /// <summary>
+        /// Puts a valid reading into the edited audiogram: its pure-tone points replace both ears' curves, its speech
+        /// values the speech values.
+        /// </summary>
+        private void ApplyAudiometerReading(IAudiometerReader reader)
+        {
+            if (reader.IsPureToneDataValid)
+            {
+                this.ExecuteClearCommand(Side.Right);
+                this.ExecuteClearCommand(Side.Left);
+                foreach (var (curve, points) in new[] { (this.LeftAcCurve, reader.LeftAcPoints), (this.LeftBcCurve, reader.LeftBcPoints),
+                    (this.LeftUclCurve, reader.LeftUclPoints), (this.RightAcCurve, reader.RightAcPoints), (this.RightBcCurve, reader.RightBcPoints),
+                    (this.RightUclCurve, reader.RightUclPoints) })
+                {
+                    foreach (var point in points)
+                    {
+                        point.PropertyChanged += this.PbPoint_PropertyChanged;
+                        curve.ObservableCurvePoints.Add(point);
+                    }
+                }
+
+                this.RefreshCurves();
+            }
+
+            if (reader.IsSpeechDataValid)
+            {
+                this.SpeechMclLeft = reader.SpeechMclLeft;
+                this.SpeechMclRight = reader.SpeechMclRight;
+                this.SpeechMclBinauralRight = reader.SpeechMclBinauralRight;
+                this.SpeechMclBinauralLeft = reader.SpeechMclBinauralLeft;
+                this.SpeechUclLeft = reader.SpeechUclLeft;
+                this.SpeechUclRight = reader.SpeechUclRight;
+                this.SpeechUclBinauralRight = reader.SpeechUclBinauralRight;
+                this.SpeechUclBinauralLeft = reader.SpeechUclBinauralLeft;
+                this.SpeechSrtLeft = reader.SpeechSrtLeft;
+                this.SpeechSrtRight = reader.SpeechSrtRight;
+                this.SpeechSrtBinaural = reader.SpeechSrtBinaural;
+                this.SpeechWrPercentLeft = reader.SpeechWrPercentLeft;
+                this.SpeechWrPercentRight = reader.SpeechWrPercentRight;
+                this.SpeechWrPercentBinaural = reader.SpeechWrPercentBinaural;
+                this.SpeechWrPresentationLevelLeft = reader.SpeechWrPresentationLevelLeft;
+                this.SpeechWrPresentationLevelRight = reader.SpeechWrPresentationLevelRight;
+                this.SpeechWrPresentationLevelBinauralRight = reader.SpeechWrPresentationLevelBinauralRight;
+                this.SpeechWrPresentationLevelBinauralLeft = reader.SpeechWrPresentationLevelBinauralLeft;
+            }
+
+            this.CanSaveNewAudiogram = true;
         }
 
         private void DisplayedReadAudiometerSuccessMessage()
