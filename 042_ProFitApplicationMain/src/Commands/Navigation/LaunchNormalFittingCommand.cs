@@ -87,6 +87,15 @@ namespace ProFit.Application.Main.Commands.Navigation
                 return Task.FromResult(false);
             }
 
+            // An aid whose firmware has a critical update (one the user should take) is offered it first: the
+            // firmware update then starts instead of the fitting.
+            if (selectedAids.Any(aid => aid.AidDiscoveryData?.FirmwareUpgradeInfo?.Urgency == UpdateUrgency.Critical) && PromptForCriticalFirmwareUpdate())
+            {
+                selectedAids.LogStartFitting(FittingType.FW, programmer);
+                StartNewFitting(FittingType.FW, selectedAids.Convert(x => x.ToStartFittingAid()));
+                return Task.FromResult(true);
+            }
+
             // The fitting type is returned rather than fixed at Normal, so the returned value, not
             // the requested one, is what gets logged and started.
             var fittingType = InitializeStartFittingAidsAndCheckForPatientNameConflict(FittingType.Normal, programmer, selectedAids, out var startFittingAids);
@@ -104,6 +113,31 @@ namespace ProFit.Application.Main.Commands.Navigation
             // Everything above runs synchronously; the result is wrapped only to match the async
             // signature.
             return Task.FromResult(true);
+        }
+
+        /// <summary>The critical firmware update dialog: true when the user chooses the update.</summary>
+        private static bool PromptForCriticalFirmwareUpdate()
+        {
+            var viewModel = new WPFMessageBoxViewModel
+            {
+                MessageText = UITranslator.GetString(ProFitStringKeys.ConnectionChangedFirmwareMessage),
+                Result = System.Windows.MessageBoxResult.No,
+                ButtonList =
+                [
+                    new WPFMessageBoxButton { ButtonText = UITranslator.GetString(ProFitStringKeys.Nav_FirmwareUpdateCaption), ButtonReturnValue = System.Windows.MessageBoxResult.Yes, IsDefault = true },
+                    new WPFMessageBoxButton { ButtonText = UITranslator.GetString(ProFitStringKeys.ContinueButton), ButtonReturnValue = System.Windows.MessageBoxResult.No }
+                ]
+            };
+            var dialog = new WPFDialog
+            {
+                Title = UITranslator.GetString(ProFitStringKeys.ConnectionChangedFirmwareHeader),
+                SizeToContent = System.Windows.SizeToContent.WidthAndHeight,
+                Content = new GlobalViews.Dialogs.CriticalFFUDialog(),
+                DataContext = viewModel
+            };
+            viewModel.CloseCommandExecuted += (s, e) => dialog.PerformClose();
+            dialog.ShowDialog();
+            return System.Windows.MessageBoxResult.Yes.Equals(viewModel.Result);
         }
     }
 }
