@@ -18,8 +18,9 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 		public SessionNotesAdjustmentContext(ISessionNotesAdjustmentDetails details, FittingSide side)
 		{
 			// Details are cloned so later edits to the caller's object never change what this
-			// record shows.
-			Details = (details.Clone() as ISessionNotesAdjustmentDetails)!; ;
+			// record shows. An adjustment the table holds no entry for has none: the engine writes
+			// no note for it.
+			Details = (details?.Clone() as ISessionNotesAdjustmentDetails)!; ;
 			Side = side;
 		}
 

@@ -114,7 +114,8 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 
             var gestureKey = _gestureAdjustment.UserControlGesture.StringKey();
             // The gesture's hash code is used as the session notes SubType, so notes for different
-            // gestures stay separate. The E2E details below get the same SubType.
+            // gestures stay separate. The E2E details below get the same SubType. Without a note table
+            // entry there are no details, and no note (as the uses below test).
             var hashCode = _gestureAdjustment.UserControlGesture.GetHashCode();
             var localizedAndNormalizedDormerex2String = NGTranslationUtils.GetLocalizedAndNormalizedDormerex2String(gestureKey);
             // The ear-to-ear note title is the gesture name followed by the coordination label,
@@ -125,12 +126,12 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
             _gestureSessionNotesDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
                 SessionNotesAdjustment.Gesture,
                 localizedAndNormalizedDormerex2String);
-            _gestureSessionNotesDetails.SubType = hashCode;
+            _gestureSessionNotesDetails?.SubType = hashCode;
 
             _gestureE2ESessionNotesDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(
                 SessionNotesAdjustment.GestureE2E,
                 localizedAndNormalizedE2EGuestureString);
-            _gestureE2ESessionNotesDetails.SubType = hashCode;
+            _gestureE2ESessionNotesDetails?.SubType = hashCode;
 
             _generalTabUserPreferences = new GeneralTabUserPreferencesFacade();
             _generalTabUserPreferences.DisplaySprinklerIncreaseChanged += GeneralTabUserPreferences_GesturePreferencesChanged;
