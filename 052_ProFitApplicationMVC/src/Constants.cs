@@ -407,7 +407,7 @@ namespace ProFit.Application.MVC
         RealEarVerification = 34,
         RealAcoustics = 35,
         Telecoil = 36,
-        Documents = 37,
+        Documents = SessionNotes,
 
         // members the application main part (042) uses
         AudioStreamingSoundView = 38,

@@ -13,7 +13,8 @@ namespace ProFit.Application.MVC
             const string prefix = "NavMenuItem_";
 
             var type = navItemId.GetType();
-            var memInfo = type.GetMember(navItemId.ToString());
+            // Of the names that share the value (another version's names stand as aliases), the one with a description.
+            var memInfo = type.GetFields().Where(f => f.IsLiteral && navItemId.Equals(f.GetValue(null))).OrderByDescending(f => f.IsDefined(typeof(DescriptionAttribute), false)).ToArray();
             // Values with no matching member, such as undefined numbers or flag combinations, fall
             // back to ToString.
             if (memInfo == null || memInfo.Length == 0)

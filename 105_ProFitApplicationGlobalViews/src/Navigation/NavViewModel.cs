@@ -40,8 +40,8 @@ public class NavViewModel : PropertyChangedViewModel, IUriCommandResolver
     /// <summary>
     /// Each entry maps a fitting progress to a workflow, its ordered views and its header. The
     /// order of the views sets item priority, and NavigateToWorkflow opens the first available one.
-    /// Every view listed here must have a matching FittingMenuButton, or the constructor's First
-    /// throws. Names and the feature flag are read once, when the type is initialized.
+    /// A view that no FittingMenuButton answers is left out of its workflow by the constructor.
+    /// Names and the feature flag are read once, when the type is initialized.
     /// </summary>
     private static readonly (FittingProgress FittingProgress, WorkflowId WorkflowId, FittingViewId[] FittingViewIds, string Name)[] _workflowDefinitions =
     [
@@ -128,11 +128,10 @@ public class NavViewModel : PropertyChangedViewModel, IUriCommandResolver
         foreach (var definition in _workflowDefinitions)
         {
             var workflow = new Workflow { Id = definition.WorkflowId, Name = definition.Name };
-            foreach (var viewId in definition.FittingViewIds)
+            foreach (var viewId in definition.FittingViewIds.Where(id => this.FittingMenuButtons.Any(b => b.InnerCommand.ViewId == id)))
             {
-                // First throws when a view has no menu button. FittingSummary, Troubleshooting and
-                // SessionNotesQuickEntry are excluded from the menu, so they must never appear in
-                // a workflow definition.
+                // Views with no menu button (another version's, and FittingSummary, Troubleshooting
+                // and SessionNotesQuickEntry, which are kept out of the menu) are skipped above.
                 workflow.AddItem(this.FittingMenuButtons.First(b => b.InnerCommand.ViewId == viewId));
             }
             Workflows.Add(workflow);
