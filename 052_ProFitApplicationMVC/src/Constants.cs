@@ -409,17 +409,17 @@ namespace ProFit.Application.MVC
         Telecoil = 36,
         Documents = SessionNotes,
 
-        // members the application main part (042) uses
-        AudioStreamingSoundView = 38,
-        Cros = 39,
-        ExperienceManager = 40,
-        FrequencyTranslation = 41,
-        PatientToolsSelfCheckView = 42,
-        UserControls = 43,
-        UserControlsIndicators = 44,
-        UserControlsSoundManager = 45,
-        UserMemory = 46,
-        WirelessConfigurationAccessoriesView = 47
+        // 042 DataContextServiceProvider: its navigation commands ask for the declared views under these names
+        AudioStreamingSoundView = AudioStreaming,
+        Cros = CrosBiCros,
+        ExperienceManager = Experience,
+        FrequencyTranslation = FrequencyLowering,
+        PatientToolsSelfCheckView = SelfCheck,
+        UserControls = UserControlsAssignUserControls,
+        UserControlsIndicators = Indicators,
+        UserControlsSoundManager = SoundManager,
+        UserMemory = Memories,
+        WirelessConfigurationAccessoriesView = Accessories
     }
 
     /// <summary>
