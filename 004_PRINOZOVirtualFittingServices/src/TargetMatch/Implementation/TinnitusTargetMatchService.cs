@@ -32,7 +32,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
     /// <summary>
     /// Implementation of ITinnitusTargetMatchService.
     /// </summary>
-    public class TinnitusTargetMatchService : ITinnitusTargetMatchService
+    public class TinnitusTargetMatchService : ITinnitusTargetMatchService, IDependencyResolutionListener
     {
         #region Constructors
 

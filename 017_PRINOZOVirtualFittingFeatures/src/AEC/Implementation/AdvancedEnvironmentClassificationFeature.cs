@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
     public class AdvancedEnvironmentClassificationFeature :
         FeatureWithPresetsBase<IAdvancedEnvironmentClassificationFeaturePreset>,
         IAdvancedEnvironmentClassificationFeature, IAdvancedEnvironmentClassificationFeatureServiceAccess,
-        IDependencyResolutionListener, IBinauralDependencyResolutionListener
+        IDependencyResolutionListener, IBinauralDependencyResolutionListener, IPresetMovementListener
     {
         public AdvancedEnvironmentClassificationFeature(
             IEnumerable<IAdvancedEnvironmentClassificationFeaturePreset> featurePresets,

@@ -23,7 +23,8 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
     /// </summary>
     public class DirectionalityFeature : FeatureWithPresetsBase<IDirectionalityFeaturePreset>,
                                          IDirectionalityFeature,
-                                         IBinauralDependencyResolutionListener
+                                         IBinauralDependencyResolutionListener,
+                                         IDependencyResolutionListener
     {
         #region fields
         [NeedsDependency(Required = false)]

@@ -16,7 +16,7 @@ namespace PRINOZO.VirtualFitting.Features.EmergencyManagement.Implementation
     /// Exposes the emergency settings as adjustments and links them to user controls, the
     /// speech-indicator language and the other ear's fall-detection setting.
     /// </summary>
-    public class EmergencyManagementFeature : IEmergencyManagementFeature, IBinauralDependencyResolutionListener
+    public class EmergencyManagementFeature : IEmergencyManagementFeature, IBinauralDependencyResolutionListener, IDependencyResolutionListener
     {
         #region fields
 

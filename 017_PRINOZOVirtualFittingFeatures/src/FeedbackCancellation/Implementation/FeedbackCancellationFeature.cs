@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.Features.FeedbackCancellation.Implementation
 	/// optional: without includeMaxStableGainParameters their providers stay null and the curve
 	/// getters return null.
 	/// </summary>
-	public class FeedbackCancellationFeature : FeatureWithPresetsBase<IFeedbackCancellationFeaturePreset>, IFeedbackCancellationInitializationSetter, IFeedbackCancellationFeature, IFeedbackCancellationFeatureInternal
+	public class FeedbackCancellationFeature : FeatureWithPresetsBase<IFeedbackCancellationFeaturePreset>, IFeedbackCancellationInitializationSetter, IFeedbackCancellationFeature, IFeedbackCancellationFeatureInternal, IPresetMovementListener
 	{
 		private readonly bool _includeMaxStableGainHighFrequencyParameters;
 		private readonly IParameterValueProvider<bool> _fbcInitializationAttemptedParameterValue;

@@ -18,7 +18,7 @@ namespace PRINOZO.VirtualFitting.Features.PowerManagement.Implementation
     /// Keeps power-on delay and auto sleep the same on both ears and locks the delay to Short for
     /// CROS systems.
     /// </summary>
-    public class PowerManagementFeature : IPowerManagementFeature, IBinauralDependencyResolutionListener
+    public class PowerManagementFeature : IPowerManagementFeature, IBinauralDependencyResolutionListener, IDependencyResolutionListener
     {
         [NeedsBinauralDependency]
         private readonly IPowerManagementFeature _otherSide;

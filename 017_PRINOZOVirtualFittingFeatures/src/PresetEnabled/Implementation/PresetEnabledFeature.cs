@@ -18,7 +18,7 @@ namespace PRINOZO.VirtualFitting.Features.PresetEnabled.Implementation
     /// with the other ear's copy while both ears are connected.
     /// </summary>
     public class PresetEnabledFeature : FeatureWithPresetsBase<IPresetEnabledFeaturePreset>, IPresetEnabledFeature,
-        IBinauralDependencyResolutionListener, IPresetMovementListener
+        IBinauralDependencyResolutionListener, IPresetMovementListener, IDependencyResolutionListener
     {
         /// <summary>
         /// Zero-based, so this is the fourth preset; the factory rejects an IsPresetFourInRotation

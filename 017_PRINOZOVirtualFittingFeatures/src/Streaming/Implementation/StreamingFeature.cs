@@ -11,7 +11,7 @@ using PRINOZO.VirtualFitting.Features.Meco;
 namespace PRINOZO.VirtualFitting.Features.Streaming.Implementation
 {
 	/// <inheritdoc cref="IStreamingFeature"/>
-	public class StreamingFeature : FeatureWithPresetsBase<IStreamingFeaturePreset>, IStreamingFeature
+	public class StreamingFeature : FeatureWithPresetsBase<IStreamingFeaturePreset>, IStreamingFeature, IMatrixChangeListener
 	{
 		/// <summary>
 		/// Keeps track of the equalizer reset functionality

@@ -11,7 +11,7 @@ namespace PRINOZO.VirtualFitting.Features.Streaming.Implementation
 	/// A streaming feature preset containing the inputs that are changed in the MECO implementation
 	/// for streaming "gear"
 	/// </summary>
-	public class StreamingFeaturePreset : IStreamingFeaturePreset
+	public class StreamingFeaturePreset : IStreamingFeaturePreset, IDependencyResolutionListener
 	{
 		/// <summary>
 		/// Keeps track of the equalizer reset functionality

@@ -25,7 +25,7 @@ namespace PRINOZO.Fitting.Services.CustomPresetCreation.Implementation
     using System.Threading.Tasks;
 
     /// <inheritdoc cref="ICustomPresetCreationService"/>
-    public class CustomPresetCreationService : ICustomPresetCreationService
+    public class CustomPresetCreationService : ICustomPresetCreationService, IDependencyResolutionListener
     {
         #region Fields
 

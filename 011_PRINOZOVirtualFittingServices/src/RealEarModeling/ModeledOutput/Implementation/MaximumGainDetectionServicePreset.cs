@@ -15,7 +15,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
     ///     A Virtual Fitting Services that analyze the overall maximum gain (provided by MECO and volume control) and informs
     ///     if the maximum gain has been reached.
     /// </summary>
-    public class MaximumGainDetectionServicePreset : IMaximumGainDetectionServicePreset
+    public class MaximumGainDetectionServicePreset : IMaximumGainDetectionServicePreset, CD.IDependencyResolutionListener
     {
         /// <summary>
         ///     The MECO feature of the device solution space.

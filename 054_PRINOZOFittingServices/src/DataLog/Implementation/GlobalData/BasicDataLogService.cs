@@ -21,7 +21,7 @@ using System.Runtime.CompilerServices;
 
 namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
 {
-    public class BasicDataLogService : DataLogServiceBase, IBasicDataLogService
+    public class BasicDataLogService : DataLogServiceBase, IBasicDataLogService, ICommitFeatureChangesListener
     {
         private const int SimulatedDaysOfUse = 60;
         private const int SimulatedHoursPerDay = 14;
