@@ -18,7 +18,7 @@ namespace PRINOZO.Fitting.Services.OppositeSidePairing.Implementation
 	/// other's identity, then asks the other side to pair back, and the earlier values are restored
 	/// if either step fails.
 	/// </summary>
-	public class OppositeSidePairingService : IOppositeSidePairingService
+	public class OppositeSidePairingService : IOppositeSidePairingService, IPairingInformation, IDependencyResolutionListener
 	{
 		[NeedsDependency]
 		private readonly IFittingConfigurationFeature _fittingConfigurationFeature;
