@@ -29,7 +29,7 @@ using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 
 namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 {
-    public class MecoFeaturePreset : MecoControlsBase, IMecoFeaturePreset, IModelInputEqualizerPreset, IMatrixChangeListener, IBinauralDependencyResolutionListener, IDependencyResolutionListener
+    public class MecoFeaturePreset : MecoControlsBase, IMecoFeaturePreset, IMecoFeaturePresetInternal, IModelInputEqualizerPreset, IMatrixChangeListener, IBinauralDependencyResolutionListener, IDependencyResolutionListener
     {
         private readonly int _fastCompressorChannelMaskValuesParameterIndex = -1;
 

@@ -12,7 +12,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Tesla.Wired.Commands
 	/// Sends the radio trim-and-tune slave command; offered only when the device reports the
 	/// RFTrimAndTune capability.
 	/// </summary>
-	public class TeslaRadioChannelTrimAndTuneCommand : IRadioChannelTrimAndTuneCommand
+	public class TeslaRadioChannelTrimAndTuneCommand : IRadioChannelTrimAndTuneCommand, ICapabilityDependentCommand
 	{
 		[NeedsDependency]
 		private readonly Protocols.Commands.ICanExecuteSlaveCommand _slaveCommandExecutor;
