@@ -9,7 +9,7 @@ using ProFit.Framework.Configuration;
 
 namespace ProFit.Application.Main
 {
-    public class WelcomeView : AbstractView<WelcomeModel, WelcomeController, WelcomeViewType>, IWelcomeView
+    public class WelcomeView : AbstractView<WelcomeModel, WelcomeController, WelcomeViewType>, IWelcomeView, IDirector
     {
         /// <summary>
         /// Private fields

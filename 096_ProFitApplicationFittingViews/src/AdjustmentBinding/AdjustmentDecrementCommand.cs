@@ -18,7 +18,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
     /// Command stepping an adjustment to its previous enabled position, re-evaluating CanExecute on
     /// position, enabled, map and preset environment changes.
     /// </summary>
-    public class AdjustmentDecrementCommand<T> : IMoveNextCommand<T>
+    public class AdjustmentDecrementCommand<T> : IMoveNextCommand<T>, IDisabledExternallyCommand
     {
         private readonly IAdjustment<EnvironmentName> _presetEnvironmentAdjustment;
         protected IAdjustment<T> _adjustment;

@@ -21,7 +21,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 	/// disabled externally, while the tracked preset environment is Disabled, or while no later
 	/// enabled position exists.
 	/// </summary>
-	public class AdjustmentIncrementCommand<T> : IMoveNextCommand<T>
+	public class AdjustmentIncrementCommand<T> : IMoveNextCommand<T>, IDisabledExternallyCommand
 	{
 		#region Fields
 

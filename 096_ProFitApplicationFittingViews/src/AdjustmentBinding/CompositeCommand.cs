@@ -11,7 +11,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 	/// Combines several sub commands into a single command.
 	/// The contained commands are the underlying instrument level adjustment commands that operate on absolute position.
 	/// </summary>
-	public class CompositeCommand : IRepeatCommand
+	public class CompositeCommand : IRepeatCommand, IDisabledExternallyCommand
 	{
 		public CreateCommandTransaction CommandTransaction { get; set; }
 

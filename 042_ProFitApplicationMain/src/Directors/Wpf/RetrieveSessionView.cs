@@ -14,7 +14,7 @@ namespace ProFit.Application.Main.Directors.Wpf;
 /// view type for retrieving a session.
 /// </summary>
 public class RetrieveSessionView
-    : AbstractView<SessionModel, RetrieveSessionController, RetrieveSessionViewType>, IRetrieveSessionView
+    : AbstractView<SessionModel, RetrieveSessionController, RetrieveSessionViewType>, IRetrieveSessionView, IDirector
 {
     public RetrieveSessionView(RetrieveSessionController controller) : base(controller, RetrieveSessionViewType.Default)
     {
