@@ -170,6 +170,7 @@ namespace ProFit.Tests.SessionSerialization
                     ("Memory1.SlowCompressorThresholdKneePoint3", Channels(-60)), ("Memory1.SlowCompressorGainAtThresholdKneePoint1", Channels(10)),
                     ("Memory1.SlowCompressorGainAtThresholdKneePoint2", Channels(10)), ("Memory1.SlowCompressorGainAtThresholdKneePoint3", Channels(10)),
                     ("Memory1.SlowCompressorCompressionRatio3", Channels(1)), ("Memory1.ExpanderExpansionRatio", Channels(1)), ("Memory1.OclThreshold", Channels(0)), ("Memory1.EqualizerSliderGain", Channels(0)),
+                    ("Memory1.StreamingEqualizerGain", Channels(3)),
                     ("MemoryGlobal.DirectionalityGainLimit", Channels(60)), ("MemoryGlobal.FogShaping", Channels(0)), ("MemoryGlobal.OutputReferredOclEnable", true),
                     ("MemoryEnable[0]", true), ("Manufacturer.MemoryEnvironments.0", 0), ("Side", 0), ("FittingFormula", 1), ("FitType", "Occluded"), ("Manufacturer.VentId", 0), ("Manufacturer.EarpieceId", 0), ("Manufacturer.ExperienceManagerLevel", 3),
                     ("System.VolumeControlGain", 0), ("System.VolumeControlReserveGain", 0), ("System.VolumeControlTable", Channels(0)), ("System.VolumeControlTableSet", 0),
@@ -320,6 +321,9 @@ namespace ProFit.Tests.SessionSerialization
                     ("Novice", "1"), ("Familiar", "2"), ("Experienced", "3")))),
                 ["Volume Control"] = Feature(null, ("Gain", FeatureWiring.PositionMapDataFor("System.VolumeControlGain", "int", ("0", "0"))),
                     ("ReserveGain", FeatureWiring.PositionMapDataFor("System.VolumeControlReserveGain", "int", ("0", "0")))),
+                // A streaming equalizer gain in each preset (the parameter's name is the test's own).
+                ["Streaming"] = Feature(null, ("PresetStreamingEqualizerGain", FeatureWiring.PositionMapDataFor("Memory#.StreamingEqualizerGain", "list:double",
+                    ApplicablePreset.OneParameterPerPreset, null))),
             };
     }
 
