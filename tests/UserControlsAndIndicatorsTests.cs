@@ -10,6 +10,8 @@ using PRINOZO.VirtualFitting.Features.Framework.Discovery;
 using PRINOZO.VirtualFitting.Features.Indicators;
 using PRINOZO.VirtualFitting.Features.Indicators.Implementation;
 using PRINOZO.VirtualFitting.Features.UserControls;
+using PRINOZO.VirtualFitting.Features.EmergencyManagement.Implementation.Rules;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using ProFit.Tests.Features;
 using Xunit;
 
@@ -80,6 +82,31 @@ namespace ProFit.Tests.UserControlsAndIndicators
             Assert.Equal(UserControlFunctionType.AccessoryStream, UserControlOtherSideE2EFunction.AccessoryStreamStartStop.FunctionType);
             Assert.True(new UserControlGesture("GestureTapTransmitter").IsTransmitterSpecificGesture());
             Assert.False(UserControlGesture.GestureTap.IsTransmitterSpecificGesture());
+        }
+
+        public class BoolAdjustment : System.Reflection.DispatchProxy
+        {
+            public bool Position;
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "set_Position") Position = (bool)args[0];
+                return targetMethod.Name == "get_Position" ? Position : null;
+            }
+        }
+
+        /// <summary>
+        /// A gesture given the manual alert function turns manual emergency management on, and
+        /// taking the function away turns it off (the rule runs on the kinds the gestures change between).
+        /// </summary>
+        [Fact]
+        public void ManualAlertGestureTurnsManualEmergencyOnAndOff()
+        {
+            var enabled = System.Reflection.DispatchProxy.Create<IAdjustment<bool>, BoolAdjustment>();
+            ManualEmergencyDependsOnUserControlsRule.Apply(enabled, UserControlFunction.Volume.ToUserControlFunctionType(), UserControlFunction.ManualAlert.ToUserControlFunctionType());
+            Assert.True(((BoolAdjustment)(object)enabled).Position);
+
+            ManualEmergencyDependsOnUserControlsRule.Apply(enabled, UserControlFunction.ManualAlert.ToUserControlFunctionType(), UserControlFunction.Mute.ToUserControlFunctionType());
+            Assert.False(((BoolAdjustment)(object)enabled).Position);
         }
 
         [Fact]

@@ -37,7 +37,8 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         VolumeControlScheme,
         ZenrovioUnicastEqualizerAdjustment,
         ZenrovioUnicastMicrophoneAttenuationLevelAdjustment,
-        // 096 Indicators: the speech alert tone options of an indicator event
-        IndicatorsEventOptions,
+        // 096 Indicators: the speech alert tone options of an indicator event, which the conflict
+        // manager reports as the pre-cue (the alert tone before a spoken indicator)
+        IndicatorsEventOptions = IndicatorPreCueEnabled,
     }
 }

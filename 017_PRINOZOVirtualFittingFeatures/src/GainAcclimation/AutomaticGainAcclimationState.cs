@@ -30,19 +30,20 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation
         /// </summary>
         Complete,
 
-        // the states the gain acclimation and experience manager views (096) name
-        InProgress = 5,
-        Done = 6,
-        Disabled = 7,
-        Acclimating = 8,
+        // the states the gain acclimation and experience manager views (096) name: those that are
+        // the feature's own states joined to them, the others next numbers
+        InProgress = Running,
+        Done = Complete,
+        Disabled = Off,
+        Acclimating = Running,
         Acclimated = 9,
         Consent = 10,
         TimingCountdown = 11,
         TimingWearOnly = 12,
-        Finished = 13,
-        Accliming = 14,
+        Finished = Complete,
+        Accliming = Running,
         Maximum = 15,
-        Completed = 16,
+        Completed = Complete,
         Default = 17,
     }
 }

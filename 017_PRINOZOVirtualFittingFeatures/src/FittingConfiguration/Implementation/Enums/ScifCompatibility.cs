@@ -19,7 +19,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.En
 		Optional = RequiresBrandingFromSuite,
 		Required = FullySupported,
 
-		// 042 Commands/Directors: names the commands and directors use
-		MatchedFeatureSetOnly = 3,
+		// 042 Commands/Directors: the SCIF mode command's name for an aid that needs no permission
+		MatchedFeatureSetOnly = FullySupported,
 	}
 }
