@@ -87,9 +87,10 @@ namespace PRINOZO.Fitting.Services.AnsiTest
         /// </summary>
         ReferenceTestGain = 2,
 
-        // 096 HearingAidTest: the bias-tone and the 2 cc / 0.4 cc full-on-gain tests the test view offers (next numbers)
+        // 096 HearingAidTest: the test view's names; its 2 cc full-on-gain (FOG) test is the
+        // service's full-on gain, the bias-tone and 0.4 cc tests the next numbers
         Ansi294BiasTone = 3,
-        Ansi294_212Fog = 4,
+        Ansi294_212Fog = FullOnGain,
         Ansi294_412Fog = 5,
     }
 }

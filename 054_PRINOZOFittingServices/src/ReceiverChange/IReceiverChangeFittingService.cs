@@ -23,8 +23,9 @@ namespace PRINOZO.Fitting.Services.ReceiverChange
 
         // 042 Commands/Directors: names the commands and directors use
         Invalid = InvalidFeatureAndServices,
-        // 096 AcousticOptions: a component compatible before the change (next number)
-        AlreadyCompatible = 2,
+        // 096 AcousticOptions: a component compatible before the change, which the receiver change
+        // reports as unchanged
+        AlreadyCompatible = FullyCompatible,
     }
 
     public interface IReceiverChangeFittingService : IFittingService
