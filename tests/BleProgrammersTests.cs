@@ -177,6 +177,25 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// The states the BLE device connection reports (busy while it reaches the aid, fault when
+        /// the link drops) and the end of a fitting light the LEDs rather than fail the UI update.
+        /// </summary>
+        [Fact]
+        public async Task NoahlinkWireless2LedsShowTheStatesTheConnectionsReport()
+        {
+            await using var connection = await OpenNoahlinkWireless2Async("NLW2-TEST-7");
+            var ui = connection.GetComponent<IProgrammerUserInterface>();
+            var device = (CPDevice)connection.Programmer.Instance;
+
+            await ui.UpdateUserInterfaceStateAsync(ProgrammerUiState.Busy, ProgrammerUiState.Fault, true);
+            Assert.Equal(LedPattern.Green, device.LeftLed);
+            Assert.Equal(LedPattern.Red, device.RightLed);
+
+            await ui.ResetStateForSideAsync(Side.Right, ProgrammerUiState.TgoButtonDisabled);
+            Assert.Equal(LedPattern.Off, device.RightLed);
+        }
+
+        /// <summary>
         /// Job 8 over the ZenvaTec remote programmer: its detector always offers the one remote
         /// programmer, which has no serial number of its own.
         /// </summary>

@@ -21,14 +21,15 @@ namespace PRINOZO.App.HearingAid
         // 042 Commands/Directors: names the commands and directors use
         Ok = Compatible,
 
-        // 105 Toast: the compatibility dialog's names (joined where the meaning matches; the rest take the next numbers)
+        // 105 Toast: the compatibility dialog's names (joined where the meaning matches, the style mismatch to the
+        // CROS style check, the one style check the rules make; the rest take the next numbers)
         None = Compatible,
         TierMismatch = IncompatibleProductTier,
         FeatureSetMismatch = IncompatibleProductProfile,
         IFMIcFaultMismatch = IncompatibleInwardFacingMicrophone,
         WirelessTypeMismatch = 9,
         FittingTechnologyMismatch = 10,
-        StyleMismatch = 11,
+        StyleMismatch = IncompatibleCrosStyle,
         UnknownTierMismatch = 12,
     }
 }

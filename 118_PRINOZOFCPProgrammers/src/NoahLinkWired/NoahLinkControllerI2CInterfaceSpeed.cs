@@ -8,6 +8,8 @@ namespace PRINOZO.FCP.Programmers.NoahLinkWired
         SLOW,
         NORMAL,
         HIGH,
-        I2CInterfaceSpeed400Kbps
+        // The connection's name for the fastest of the three (Pt 4 of the controller's timings:
+        // 100, 250 and 400 kbps)
+        I2CInterfaceSpeed400Kbps = HIGH
     }
 }

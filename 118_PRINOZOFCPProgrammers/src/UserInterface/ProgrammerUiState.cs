@@ -11,11 +11,15 @@ namespace PRINOZO.FCP.Programmers.UserInterface
         ControlConnected,
         Connected,
         Communicating,
-        Busy,
-        Disconnected,
+        Disconnected = 7,
         ConnectionLost,
         Error,
-        Fault,
-        TgoButtonDisabled
+
+        // The BLE device connection's names for the states the user interface shows: reaching the
+        // aid, a link that dropped; and the state the communications manager leaves at the end of
+        // a fitting
+        Busy = Communicating,
+        Fault = Error,
+        TgoButtonDisabled = Off,
     }
 }
