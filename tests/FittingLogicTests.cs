@@ -5,6 +5,7 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Components;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
 using Xunit;
 
 namespace ProFit.Tests.FittingLogic
@@ -59,6 +60,16 @@ namespace ProFit.Tests.FittingLogic
             table.ExtendedProperties.Add("SerializationVersion", 1);
 
             Assert.Throws<AudiogramException>(() => AudiogramManager.DeserializeLegacyAudiogramData(table));
+        }
+
+        /// <summary>
+        /// The audiogram source an aid reports (read at session connect) gives the fitting its
+        /// audiogram mode; an audiogram the aid came with from manufacturing is a regular one.
+        /// </summary>
+        [Fact]
+        public void AnAudiogramAnAidCameWithReadsAsARegularAudiogram()
+        {
+            Assert.Equal(AudiogramMode.Regular, AudiogramSource.Manufacturing.ToAudiogramMode());
         }
     }
 }

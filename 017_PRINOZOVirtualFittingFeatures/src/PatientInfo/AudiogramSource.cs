@@ -20,11 +20,12 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
         /// </summary>
         Manufacturing,
 
-        // 065: the fitting logic's names (an audiogram entered by hand is the fitting's); Unknown, which it maps apart from ManualEntry, a value of its own
+        // 065: the fitting logic's names (an audiogram entered by hand is the fitting's; Unknown, which
+        // it maps apart from ManualEntry, the audiogram the aid came with)
         Default = Fitting,
         ManualEntry = Fitting,
         InSituAudiometry = InSitu,
-        Unknown = 5,
+        Unknown = Manufacturing,
 
         // 052: members the MVC controllers and models name
         Manual = ManualEntry,
