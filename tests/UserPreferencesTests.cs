@@ -1,9 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Xml;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using ProFit.Application.FittingLogicCore;
 using ProFit.Framework.Preferences.UserPreferences;
+using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Xunit;
 
 namespace ProFit.Tests.UserPreferences
@@ -107,8 +112,11 @@ namespace ProFit.Tests.UserPreferences
             }
         }
 
-        [Fact]
-        public void TheShippedDefaultsStartTheDefaultAudienceWithEveryPreference()
+        /// <summary>
+        /// A first start on the shipped defaults (the office system holds no preferences), answering
+        /// the first region, country and target audience the shipped offers list.
+        /// </summary>
+        private UserPreferencesManager StartOnTheShippedDefaults()
         {
             var shipped = new FakeServices(Path.Combine(Path.GetDirectoryName(typeof(UserPreferencesManager).Assembly.Location), "Manufacturers"));
             var offers = new TargetAudienceLocalePreferences(shipped);
@@ -132,19 +140,68 @@ namespace ProFit.Tests.UserPreferences
                 File.Copy(Path.Combine(shipped.DefaultPreferencesFilesRootDirectory, "Zenrovio", TargetAudienceLocalePreferences.FileName),
                     Path.Combine(_root, "Zenrovio", TargetAudienceLocalePreferences.FileName), true);
 
-                var manager = new UserPreferencesManager(_services);
-
-                Assert.Equal("Default", manager.GetStringPreference(UserPreference.TargetAudience));
-                Assert.Equal("en", manager.GetStringPreference(UserPreference.Locale));
-                foreach (UserPreference preference in Enum.GetValues(typeof(UserPreference)))
-                {
-                    Assert.NotNull(manager.GetStringPreference(preference));
-                }
+                return new UserPreferencesManager(_services);
             }
             finally
             {
                 UserPreferencesManager.TargetAudiencePreferenceMissing -= answer;
                 GC.KeepAlive(answer);
+            }
+        }
+
+        [Fact]
+        public void TheShippedDefaultsStartTheDefaultAudienceWithEveryPreference()
+        {
+            var manager = StartOnTheShippedDefaults();
+
+            Assert.Equal("Default", manager.GetStringPreference(UserPreference.TargetAudience));
+            Assert.Equal("en", manager.GetStringPreference(UserPreference.Locale));
+            foreach (UserPreference preference in Enum.GetValues(typeof(UserPreference)))
+            {
+                Assert.NotNull(manager.GetStringPreference(preference));
+            }
+        }
+
+        /// <summary>
+        /// The shipped defaults read as the program reads them: the facades take the shared manager from
+        /// UserPreferencesManagerProxy, whose own services find the defaults folder through AppPathManager
+        /// (Windows only), so the test hands the proxy the manager started on the shipped files.
+        /// </summary>
+        [Fact]
+        public void TheShippedDefaultsReadThroughTheProgramsTypedGetters()
+        {
+            var sharedManager = typeof(UserPreferencesManagerProxy).GetField("_manager", BindingFlags.NonPublic | BindingFlags.Static);
+            var manager = StartOnTheShippedDefaults();
+            sharedManager.SetValue(null, manager);
+            try
+            {
+                // The cloud availability at start-up and the general and configuration tabs.
+                var general = new GeneralTabUserPreferencesFacade();
+                Assert.False(general.EnableRemoteCloudProgramming);
+                Assert.False(general.DisplayLRRL || general.DisplayDownUp || general.DisplaySprinklerIncrease || general.EnableOneWayMemoryLinking);
+                // The fitting maps the default graphical view to its coupler and level unit, and throws on a view it lacks.
+                foreach (var map in new[] { "GetCouplerFromGraphicalDisplay", "GetLevelUnitFromGraphicalDisplay" })
+                {
+                    typeof(ModelAndTargetParameters).GetMethod(map, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { general.DefaultGraphicalViewAsEnum });
+                }
+
+                // The start of a fitting reads the default formula; the list manager offers it.
+                Assert.Equal(FittingFormulaName.Genesis, new TargetTabUserPreferencesFacade().DefaultAdultFittingFormula);
+                Assert.Equal(FittingFormulaName.Genesis, FittingFormulaListManager.Instance.GetDefaultFittingFormulaOutsideFitting(PatientAgeGroup.Unknown, null, null));
+                Assert.Equal(new[] { FittingFormulaName.Genesis }, FittingFormulaListManager.Instance.DefaultFittingFormulas.Keys);
+
+                // The device guide tab, the DSL v5 options (each transducer offered by number and name) and the real-ear view.
+                Assert.All(new DeviceGuideTabUserPreferencesFacade().TipsForSuccess, tip => Assert.False(tip.Include));
+                var dsl = new DSLv5AccessUserPreferencesFacade();
+                Assert.Equal(dsl.TransducerType.ToString(CultureInfo.InvariantCulture), dsl.TransducerTypeOptions.Rows[0]["value"]);
+                Assert.NotEmpty(dsl.TransducerTypeOptions.Rows[0]["name"].ToString());
+                Assert.False(manager.GetBoolPreference(UserPreference.AutoREMIncludeSoftInputLevel) || manager.GetBoolPreference(UserPreference.AutoREMIncludeLoudInputLevel));
+                Assert.Equal(0, manager.GetIntPreference(UserPreference.AutoREMMPOSweepLevel));
+                Assert.Equal(-1, manager.GetIntPreference(UserPreference.AutoREMMaxSoundLevel));
+            }
+            finally
+            {
+                sharedManager.SetValue(null, null);
             }
         }
 
