@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
@@ -8,8 +10,16 @@ using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.Services.BestFit;
 using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using PRINOZO.VirtualFitting.Services.TargetMatch;
+using PRINOZO.TeldeLia.Definition.ProductStructures;
+using ProFit.Application.Main.StartFittingStateMachine;
+using ProFit.Application.Main.StartFittingStateMachine.States;
+using ProFit.Framework.Communications;
+using ProFit.Framework.Communications.Interfaces;
+using ProFit.Framework.Communications.TasksAndTaskRunner;
+using ProFit.Framework.Components;
 using ProFit.Tests.SessionSerialization;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.FirstFit
 {
@@ -55,6 +65,37 @@ namespace ProFit.Tests.FirstFit
             Assert.True(targetRise > 5, moderate.ToString("f1"));
             Assert.True(after[14] > before[14], string.Join(", ", after));
             Assert.InRange(after[14] - after[1], targetRise - 4, targetRise + 4);
+        }
+
+        // Job 10: the start's best-fit state (042 ApplyBestFitState) of a live fitting applies the first fit to a side not yet
+        // fitted, an aid without CROS as a CROS receiver, and leaves out the CROS transmitter, which amplifies nothing.
+        [Fact]
+        public async Task TheStartAppliesTheFirstFitToEveryAidButATransmitter()
+        {
+            var fitted = new List<FittingSide>();
+            IDeviceModel Aid(CrosDeviceType crosDeviceType)
+            {
+                var configuration = Answers.Create<IHearingAidConfiguration>(("get_CrosDeviceType", _ => crosDeviceType));
+                var virtualAid = Answers.Create<PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid>(("get_HearingAidConfiguration", _ => configuration));
+                var taskRunner = Answers.Create<ICommunicationsTaskRunner>(("ExecuteTaskAsync", _ => Task.FromResult(true)));
+                var manager = Answers.Create<ICommunicationsManager>(("get_TaskRunner", _ => taskRunner));
+                return Answers.Create<IDeviceModel>(("get_VirtualHearingAid", _ => virtualAid), ("get_CommunicationsManager", _ => manager));
+            }
+
+            foreach (var (crosDeviceType, getsFirstFit) in new[] { (CrosDeviceType.NotApplicable, true), (CrosDeviceType.Receiver, true), (CrosDeviceType.Transmitter, false) })
+            {
+                fitted.Clear();
+                var aids = new Pair<IStartFittingAid>(Answers.Create<IStartFittingAid>(), Answers.Create<IStartFittingAid>());
+                var stateMachine = Answers.Create<IStartFittingStateMachine>(("get_FittingSide", _ => FittingSide.Left),
+                    ("get_FittingType", _ => FittingType.Normal), ("get_StartFittingAids", _ => aids),
+                    ("get_ActiveDeviceModels", _ => new Pair<IDeviceModel>(Aid(crosDeviceType), null)),
+                    ("get_Flags", _ => new HashSet<StartFittingStateSignals>()), ("get_StateFactory", _ => Answers.Create<IStartFittingStateFactory>()),
+                    ("get_CommunicationsUI", _ => Answers.Create<ICommunicationsUI>(("ApplyInitialBestFit", args => { fitted.Add((FittingSide)args[0]); return null; }))));
+
+                await new ApplyBestFitState(stateMachine).EnterAsync();
+
+                Assert.Equal(getsFirstFit ? new[] { FittingSide.Left } : Array.Empty<FittingSide>(), fitted);
+            }
         }
     }
 }

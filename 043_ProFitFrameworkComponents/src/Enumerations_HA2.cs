@@ -36,30 +36,35 @@ namespace ProFit.Framework.Components
         AllInternal = All & ~(NavigationExternal | MenuHelp),
         AllInternalExcludingClose = AllInternal & ~Close,
 
-        // 042 Commands/Directors: names the commands and directors use (None is Undefined; the rest take the next free bits)
+        // 042 Commands/Directors: names the commands and directors use (None is Undefined); the categories a command
+        // tests and a block takes are the declared ones their names give: in-app navigation, going outside (help,
+        // cables), the display menu's windows, the menu, the audiogram and the formula; FittingAction and
+        // AllwaysEnabled take the next free bits
         None = Undefined,
-        GeneralNavigationCommands = 0x2000,
-        NavigateAway = 0x4000,
+        GeneralNavigationCommands = NavigationInternal,
+        NavigateAway = NavigationExternal,
         FittingAction = 0x8000,
         AllwaysEnabled = 0x10000,
-        Window = 0x20000,
-        ShowMenu = 0x40000,
-        NeedsAudiogram = 0x80000,
-        LiveFitting = 0x100000,
+        Window = MenuDisplay,
+        ShowMenu = Menu,
+        NeedsAudiogram = ModifyFittingAudiogram,
+        LiveFitting = NavigationInternal,
 
         // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
         CloseApplication = Close,
         ProgrammerMode = 0x200000,
 
-        // 096 wireless configuration, audio streaming and user controls: the blocks of pairing and of the demo modes take the next free bits
+        // 096 wireless configuration, audio streaming and user controls: the blocks of pairing and of the demo modes take the next
+        // free bits, but the audio streaming demo's, which blocks navigation
         AccessoryPairing = 0x400000,
-        RemoteTeleFitting = 0x800000,
+        RemoteTeleFitting = Navigation,
         CommonIndicatorControl = 0x1000000,
-        // members the application main part (042) uses (the View_*_Menu names are the declared menus)
-        BlockNavigation = 0x2000000,
-        CustomFittingFormula = 0x4000000,
-        RemoteProgrammingNoCancelUIAction = 0x8000000,
-        RemoteProgrammingNonCloseableUIAction = 0x10000000,
+        // members the application main part (042) uses (the View_*_Menu names are the declared menus); the full UI blocking
+        // blocks all (blockClose) or all internal actions but close, the navigation panel and formula box test the declared ones
+        BlockNavigation = NavigationInternal,
+        CustomFittingFormula = ModifyFittingFormula,
+        RemoteProgrammingNoCancelUIAction = AllInternalExcludingClose,
+        RemoteProgrammingNonCloseableUIAction = All,
         View_DISPLAY_Menu = MenuDisplay,
         View_EDIT_Menu = MenuEdit,
         View_FILE_Menu = MenuFile,
@@ -68,8 +73,8 @@ namespace ProFit.Framework.Components
         View_TOOLS_Menu = MenuTools,
         // 096 SelfCheck: the patient tools' block while a self check runs (next free bit)
         FittingPatientTools = 0x20000000,
-        // 042 StartFittingStateMachine: the block of the session's load events (next free bit)
-        SessionLoadEvents = 0x40000000,
+        // 042 StartFittingStateMachine: the session load blocks navigation
+        SessionLoadEvents = Navigation,
     }
 
     public enum FittingSessionType

@@ -86,7 +86,8 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         // 096 Reports: the platform the device guide's remote page compares with, placed last as the newest
         Ft75xPokeyDsp = 49,
 
-        // 042 Commands: the platform from which aids pair as the launch's pairing check knows it; placed last, as the newest (a guess)
-        OldPair = 50,
+        // 042 Commands: the platform from which two aids pair with each other during the launch (the opposite-side pairing
+        // service is written for the Piccolo protocol, made from Lamarr); older aids must come paired
+        OldPair = Lamarr,
     }
 }

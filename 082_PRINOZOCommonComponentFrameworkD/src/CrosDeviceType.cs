@@ -84,5 +84,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // 096 Cros: the side a CROS device reports itself on; next after the highest
         Right = 34,
         Left = 35,
+
+        // 042 ApplyBestFitState: the device that gets no first fit, the transmitter, which only picks up sound (None is an aid
+        // without CROS)
+        NONE = Transmitter,
     }
 }

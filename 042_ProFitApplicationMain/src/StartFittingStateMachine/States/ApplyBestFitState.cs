@@ -53,7 +53,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
                 // use flag for new session or simulation, use fitting progress otherwise to determine if this flow needs to be executed
                 if ((isNewSessionFitting ? appliedBestFit : StateMachine.StartFittingAids[side].FittingProgress == FittingProgress.NotStarted | appliedBestFit)
-                    && configuration.CrosDeviceType != CrosDeviceType.None
+                    && configuration.CrosDeviceType != CrosDeviceType.NONE
                     && !isBestFitApplied)
                 {
                     CommUI.ApplyInitialBestFit(side, !isNewSessionFitting, binauralGuidForInitialFit);

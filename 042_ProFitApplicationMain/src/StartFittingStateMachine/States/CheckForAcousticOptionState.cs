@@ -104,35 +104,12 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                     }
 
                     // When a receiver change invalidated components, this fitting stops and a
-                    // continuation fitting of the matching virtual type is scheduled; an applied
-                    // session continues as a plain virtual fitting.
+                    // continuation fitting of the matching type is scheduled (GetContinuationType).
                     if (acousticOptionsNavigationresult is AcousticOptionsNavigationResult aonr && aonr.ReceiverChangeInvalidatedComponents)
                     {
                         var startFittingAids = StateMachine.StartFittingAids;
                         FittingType originType = StateMachine.FittingType;
-                        FittingType continuationType;
-
-                        switch (originType)
-                        {
-                            case FittingType.VirtualFitting:
-                                continuationType = FittingType.VirtualFitting;
-                                break;
-                            case FittingType.ApplySession:
-                                continuationType = FittingType.VirtualFitting;
-                                break;
-                            case FittingType.VirtualFittingPlus:
-                                continuationType = FittingType.VirtualFittingPlus;
-                                break;
-                            case FittingType.DemoFitting:
-                            case FittingType.RIEchoService:
-                            case FittingType.SupportMode:
-                            case FittingType.SupportModeStandalone:
-                                // Only the three virtual or applied types can reach here; any
-                                // other type is a fault in the flow.
-                                throw new InvalidOperationException("These fitting types should not have supported a receiver change");
-                            default:
-                                throw new ArgumentOutOfRangeException(nameof(originType), originType, "Unexpected origin type for a receiver change.");
-                        }
+                        FittingType continuationType = GetContinuationType(originType);
 
                         _continuationScheduler.ScheduleContinuation(() =>
                         {
@@ -149,6 +126,43 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
             // Allow fitting to continue.
             return StateMachine.StateFactory.CreateStartFittingState<CheckForFittingFormulaConflictState>();
+        }
+
+        /// <summary>
+        /// The fitting type that continues a fitting whose receiver change invalidated components.
+        /// </summary>
+        private static FittingType GetContinuationType(FittingType originType)
+        {
+            FittingType continuationType;
+
+            switch (originType)
+            {
+                case FittingType.VirtualFitting:
+                    continuationType = FittingType.VirtualFitting;
+                    break;
+                case FittingType.ApplySession:
+                    continuationType = FittingType.VirtualFitting;
+                    break;
+                case FittingType.VirtualFittingPlus:
+                    continuationType = FittingType.VirtualFittingPlus;
+                    break;
+                // The live fittings the launches give continue as the virtual ones do: a normal fitting as itself, one
+                // connected to a saved session as a normal fitting.
+                case FittingType.Normal:
+                case FittingType.SessionConnect:
+                    continuationType = FittingType.Normal;
+                    break;
+                case FittingType.DemoFitting:
+                case FittingType.RIEchoService:
+                case FittingType.SupportMode:
+                case FittingType.SupportModeStandalone:
+                    // These types support no receiver change; any other type is a fault in the flow.
+                    throw new InvalidOperationException("These fitting types should not have supported a receiver change");
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(originType), originType, "Unexpected origin type for a receiver change.");
+            }
+
+            return continuationType;
         }
 
         /// <summary>
