@@ -343,7 +343,17 @@ namespace ProFit.Application.Main.MediaPlayer
 
             if (!_mixedFileInfo.TryGetValue(fileName, out var mixedSound))
             {
-                mixedSound = new MixedSoundFileInfo(fileName);
+                try
+                {
+                    mixedSound = new MixedSoundFileInfo(fileName);
+                }
+                catch
+                {
+                    // A missing or unreadable sound file must not keep the semaphore taken.
+                    _semaphore.Release();
+                    throw;
+                }
+
                 _mixedFileInfo[fileName] = mixedSound;
             }
 

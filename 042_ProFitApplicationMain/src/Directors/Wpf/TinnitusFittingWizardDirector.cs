@@ -133,7 +133,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 
         public FittingGraphType GetCurrentlyDisplayedGraphType()
         {
-            return FittingGraphType.Tinnitus;
+            return FittingGraphType.TinnitusWizard;
         }
 
         public override void Show()
