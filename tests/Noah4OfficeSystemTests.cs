@@ -1,4 +1,8 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using MineDex.OfficeSystem.Standalone;
+using ProFit.Application.GlobalViews.AudiogramEditor;
+using Zenrovio.AudiogramModule.Data;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.Noah4;
@@ -111,6 +115,53 @@ namespace ProFit.Tests.Noah4
                 api.Disconnect();
                 api.Dispose();
                 SARoot.DisposeCurrentInstance();
+            }
+        }
+        // Job 7 with the Noah 4 host and no Noah: the audiogram the editor hands back through the null module API is kept as
+        // the clientless audiogram, read by the Noah 4 library's parser (format 200 only), and handed to the editor again.
+        [Fact]
+        public void ClientlessAudiogramEditedWithoutNoahIsKeptAndHandedBackToTheEditor()
+        {
+            using var singletons = new OfficeSystemSingletons();
+            var rootField = typeof(Noah4Root).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static);
+            object earlierRoot = rootField.GetValue(null);
+            // Noah4Root can't stand on this host (see above): the module API reaches a root made without its constructor.
+            var root = (Noah4Root)RuntimeHelpers.GetUninitializedObject(typeof(Noah4Root));
+            rootField.SetValue(null, root);
+            // Its library likewise (its static fields read the application paths): one in place, not constructed.
+            typeof(OfficeSystemLibrary).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static)
+                .SetValue(null, RuntimeHelpers.GetUninitializedObject(typeof(Noah4Root).Assembly.GetType("ProFit.OfficeSystem.Noah4.Noah4Library")));
+            try
+            {
+                // The editor as the host shows it (024's observer): the audiogram it writes, in the format it reports.
+                var curve = new AudiogramCurve { Side = Zenrovio.AudiogramModule.Data.Side.Right, CurveType = PureToneAudiogramType.AirConverted };
+                curve.ObservableCurvePoints.Add(new AudiogramPoint { Frequency = 1000, Level = 35 });
+                var session = new SessionData();
+                session.AddPureToneAudiogram(curve.GetPureToneAudiogram());
+                byte[] edited = new DataConverter200().GetAudiogramData(session);
+                var handedIn = new List<byte[]>();
+                root.UIObserver = OfficeSystemTests.Answering<INoah4Observer>.With((name, args) =>
+                {
+                    Assert.Equal(nameof(INoah4Observer.LaunchStandaloneAudiogramModule), name);
+                    handedIn.Add((byte[])args[0]);
+                    (args[1], args[2], args[3], args[4]) = (edited, true, OfficeSystemAudiogramFormat.Format200, false);
+                    return true;
+                });
+                var moduleApi = new NullModuleAPIWrapper();
+
+                moduleApi.LaunchWithAction(NullModuleAPIWrapper.STANDALONE_AUDIOGRAM_MODULE_NAME);
+                moduleApi.LaunchWithAction(NullModuleAPIWrapper.STANDALONE_AUDIOGRAM_MODULE_NAME);
+
+                Assert.Equal(new[] { null, edited }, handedIn);
+                var points = root.ClientlessAudiogramProvider.ClientlessAudiogram.Xml.GetElementsByTagName("Audiogram").Cast<System.Xml.XmlElement>()
+                    .Where(p => p["Curve"]?.InnerText == "ATLCurve").Select(p => (p["Side"].InnerText, p["Key"].InnerText, p["Value"].InnerText));
+                Assert.Equal(new[] { ("Right", "1000", "35") }, points);
+                var reopened = new DataConverter200().SetAudiogramData(handedIn[1]).GetPointsForToneCurve(PureToneAudiogramType.AirConverted, Zenrovio.AudiogramModule.Data.Side.Right);
+                Assert.Equal(35d, new AudiogramPoint(Assert.Single(reopened.Cast<TonePoint>())).Level);
+            }
+            finally
+            {
+                rootField.SetValue(null, earlierRoot);
             }
         }
 }

@@ -269,9 +269,10 @@ namespace ProFit.Host.Noah4Host
         /// </summary>
         public bool LaunchStandaloneAudiogramModule(byte[] audiogramData, out byte[] updatedAudiogramData, out bool didUpdateAudiogramData, out OfficeSystemAudiogramFormat audiogramFormat, out bool printAudiogram)
         {
-            audiogramFormat = OfficeSystemAudiogramFormat.Unknown;
+            // The data handed in is what this editor wrote before (GetAudiogramData writes format
+            // 200, or null at first), and the edited data is reported in that format.
+            audiogramFormat = OfficeSystemAudiogramFormat.Format200;
             var viewModel = new AudiogramEditorViewModel();
-            // The format is always passed as Unknown and is reported back as Unknown.
             viewModel.SetAudiogramData(audiogramData, audiogramFormat);
 
             var editor = new AudiogramEditor() { DataContext = viewModel };

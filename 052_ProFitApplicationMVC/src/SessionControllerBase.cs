@@ -414,6 +414,8 @@ namespace ProFit.Application.MVC
                 OfficeSystemFittingSession.SaveJournal(saveModel.CustomDescription, OfficeSystemFittingSessionDateTimeUtc);
             else
                 OfficeSystemFittingSession.Save(saveModel.CustomDescription, OfficeSystemFittingSessionDateTimeUtc);
+            // The client's cached sessions are read again, so File > Open lists the one just saved.
+            OfficeSystemRoot.Instance.CurrentClient?.ResetSessionCache();
 
             // Taken after the save so session-end tracking receives the notes as saved.
             CacheSessionNotesForDataTracking();

@@ -453,6 +453,14 @@ namespace ProFit.Application.GlobalViews
         public DelegateCommand CancelCommand => _cancelCommand ??= new DelegateCommand(
             _ => { if (PerformCancelAction()) CloseDialog(false); });
 
+        /// <summary>
+        /// Re-checks OK after its state changed; a command not made yet is checked when first bound.
+        /// </summary>
+        protected void RecheckOkAction()
+        {
+            _okCommand?.FireCanExecuteChanged();
+        }
+
         protected virtual bool CanPerformOkAction()
         {
             return true;

@@ -69,6 +69,7 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
         private AudiogramData _selectedRecentAudiogram;
         private ObservableCollection<AudiogramData> _recentAudiogramsDisplay;
         private ImageSource _reportHeaderImage;
+        private bool _canSaveNewAudiogram;
 
         /// <summary>
         /// The constructor of audiogram editor view model.
@@ -1864,9 +1865,9 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
         public AudiogramCurve RightUclCurve { get; set; }
 
         /// <summary>    
-        /// Gets or sets a value indicating whether [can save new audiogram].    
+        /// Gets or sets a value indicating whether [can save new audiogram]; OK re-checks on each set.    
         /// </summary>
-        public bool CanSaveNewAudiogram { get; set; }
+        public bool CanSaveNewAudiogram { get => _canSaveNewAudiogram; set { _canSaveNewAudiogram = value; this.RecheckOkAction(); } }
 
         /// <summary>    
         /// Gets a value indicating whether [has left audiogram data].    
