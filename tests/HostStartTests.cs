@@ -106,6 +106,7 @@ namespace ProFit.Tests
                 version.SetValue(VersionNumberProvider.Instance, null);
                 api.Dispose();
                 Directory.Delete(folder, true);
+                ProxyFixture.RegisterTestModules();
             }
         }
 
@@ -153,6 +154,7 @@ namespace ProFit.Tests
                 version.SetValue(VersionNumberProvider.Instance, null);
                 api.Dispose();
                 Directory.Delete(folder, true);
+                ProxyFixture.RegisterTestModules();
             }
         }
     }

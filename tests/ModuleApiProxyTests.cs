@@ -43,6 +43,18 @@ namespace ProFit.Tests.ModuleApiProxy
             var proxy = Path.Combine(RepoRoot, "stubs/ModuleApiProxy/bin", TestOutput.Parent.Name, TestOutput.Name, "ModuleApiProxy");
             File.WriteAllText(Path.Combine(proxyFolder, SharedLib.Config.Configuration.FileName),
                 JsonSerializer.Serialize(new { Location = proxy, MinPort = 47300, MaxPort = 47399 }));
+            RegisterTestModules();
+        }
+
+        /// <summary>
+        /// The office system connects only a registered module: the modules the tests connect as
+        /// (module 8 and the fitting module) are registered as the host's "register" start leaves them.
+        /// </summary>
+        public static void RegisterTestModules()
+        {
+            var fitting = ProFit.OfficeSystem.AllEvenDeadManufacturerInfos.Instance.GetByModuleID((int)ProFit.OfficeSystem.ModuleIDEnum.ZenrovioFitting);
+            foreach (var (manufacturer, module) in new[] { (1, 8), (fitting.ManufacturerCode, fitting.ModuleID) })
+                ModuleApiLib.Instance.RegisterModule(new RegistrationData { ManufacturerId = manufacturer, ManufacturerModuleId = module }).GetAwaiter().GetResult();
         }
 
         public void Dispose()

@@ -895,8 +895,11 @@ namespace ProFit.OfficeSystem.Noah4
           return Noah4NotificationType.ModuleDisconnect;
         case NotificationType.MustDisconnect:
           return Noah4NotificationType.MustDisconnect;
+        // The module API's names: a patient switched in Noah, an action edited, a new session.
+        case NotificationType.PatientSwitched:
         case NotificationType.CurrentPatientCleared:
           return Noah4NotificationType.CurrentPatientCleared;
+        case NotificationType.ActionEdited:
         case NotificationType.CurrentActionChanged:
           return Noah4NotificationType.CurrentActionChanged;
         case NotificationType.HearingDeviceChanged:
@@ -909,6 +912,7 @@ namespace ProFit.OfficeSystem.Noah4
           return Noah4NotificationType.ClientDetailsChanged;
         case NotificationType.ClientSecuredDataChanged:
           return Noah4NotificationType.ClientSecuredDataChanged;
+        case NotificationType.NewSession:
         case NotificationType.ClientSessionListChanged:
           return Noah4NotificationType.ClientSessionListChanged;
         case NotificationType.CloseCounsellingStatusView:

@@ -1,16 +1,18 @@
 // Stand-in for the office system's module API proxy: the host-side process that a fitting module
 // starts (ModuleApiProxyLib) and talks to over HTTPS on localhost. The office system behind it is
 // a host that can't be had here, so this stand-in keeps one user, one patient and the actions the
-// module stores in memory, and answers the REST routes the module calls. It listens on the port
+// module stores in memory (the modules registered on disk), and answers the REST routes the module calls. It listens on the port
 // given as --port=N with the certificate named by MODULEAPIPROXY_CERTIFICATE (a PKCS#12 file), and
 // ends when its standard input closes, as it does when the module that started it goes.
 using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
 using SharedLib.Models;
 using Action = SharedLib.Models.Action;
 
 int port = int.Parse(args.Single(a => a.StartsWith("--port=")).Substring("--port=".Length));
-var certificate = X509CertificateLoader.LoadPkcs12FromFile(Environment.GetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE"), null);
+string certificatePath = Environment.GetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE");
+var certificate = X509CertificateLoader.LoadPkcs12FromFile(certificatePath, null);
 
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.ClearProviders();
@@ -25,24 +27,49 @@ IResult NotFound(string message) => Results.Json(new { Message = message }, new 
 
 var api = app.MapGroup("/api");
 api.MapGet("/health", () => Results.Json(new { FileVersion = "1.0.0.0" }));
-// The connected module: the office system files each action it stores under that module's id.
-int connectedModuleId = 0;
-api.MapGet("/ModuleApi/Connect", (int moduleId) => { connectedModuleId = moduleId; return Results.Json(ConnectRes.Success); });
-api.MapGet("/ModuleApi/Disconnect", () => Results.Json(true));
-api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
-{
-    ClientVersion = new NoahProperties.NoahVersion { FileMajorPart = 4, FileMinorPart = 0, FileBuildPart = 0 },
-    ServerMachineName = Environment.MachineName
-}));
 // The modules registered with the office system, by manufacturer and module id; a module can register without connecting.
-var registrations = new ConcurrentDictionary<(int, int), RegistrationData>();
+// The office system keeps them across its starts, in Modules.json in the folder of its certificate.
+var registryFile = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(certificatePath)), "Modules.json");
+var registrations = new ConcurrentDictionary<(int, int), RegistrationData>((File.Exists(registryFile)
+    ? JsonSerializer.Deserialize<List<RegistrationData>>(File.ReadAllText(registryFile)) : new List<RegistrationData>())
+    .ToDictionary(r => (r.ManufacturerId, r.ManufacturerModuleId)));
+void SaveRegistrations() => File.WriteAllText(registryFile, JsonSerializer.Serialize(registrations.Values.ToList()));
 api.MapPost("/ModuleApi/RegisterModule", (RegistrationData registration) =>
 {
     registrations[(registration.ManufacturerId, registration.ManufacturerModuleId)] = registration;
+    SaveRegistrations();
     return Results.Json(true);
 });
 api.MapPost("/ModuleApi/UnRegisterModule", (RegistrationData registration) =>
-    Results.Json(registrations.TryRemove((registration.ManufacturerId, registration.ManufacturerModuleId), out _)));
+{
+    bool removed = registrations.TryRemove((registration.ManufacturerId, registration.ManufacturerModuleId), out _);
+    SaveRegistrations();
+    return Results.Json(removed);
+});
+// The connected module, one registered: the office system files each action it stores under that module's id.
+int connectedModuleId = 0;
+api.MapGet("/ModuleApi/Connect", (int moduleId) =>
+{
+    if (!registrations.Values.Any(r => r.ManufacturerModuleId == moduleId))
+    {
+        return Results.Json(ConnectRes.ERRMODULENOTFOUND);
+    }
+
+    connectedModuleId = moduleId;
+    return Results.Json(ConnectRes.Success);
+});
+api.MapGet("/ModuleApi/Disconnect", () => Results.Json(true));
+// A current Noah 4 (its version turns on what the module tests for), whose modules may select the patient and whose
+// actions keep fast-view data of any size.
+api.MapGet("/ModuleApi/NoahProperties", () => Results.Json(new NoahProperties
+{
+    ClientVersion = new NoahProperties.NoahVersion { FileMajorPart = 4, FileMinorPart = 17, FileBuildPart = 0 },
+    ServerMachineName = Environment.MachineName,
+    ModulesCanSetPatient = true,
+    MaxFastViewBlobSize = int.MaxValue
+}));
+// The module reads its launch (module and action) from the command line Noah started it with; here it is no
+// inter-module server.
 api.MapGet("/ModuleApi/LaunchInfo", () => Results.Json(new LaunchInfo()));
 // The office system's modules are those registered: each under the module id it is launched with, and the executable it starts.
 api.MapGet("/NoahObjects/Modules", () => Results.Json(registrations.Values.OrderBy(r => r.ManufacturerModuleId)
@@ -92,10 +119,21 @@ api.MapDelete("/Actions", (int actionId) =>
 
 // This office system lets a module edit the actions of earlier days' sessions.
 api.MapGet("/ModuleApi/EditOldActionsAllowed", () => Results.Json(true));
-// The module's answers to the office system's disconnect and patient-switch requests; no other module is launched here.
+// The module's answers to the office system's disconnect and patient-switch requests.
 api.MapPost("/ModuleApi/Callback/AcceptToDisconnect", (bool accepted) => Results.NoContent());
 api.MapPost("/ModuleApi/Callback/CanSwitchPatient", (bool accepted) => Results.NoContent());
-api.MapPost("/ModuleApi/LaunchWithAction", (int moduleId) => Results.NoContent());
+// Launching a module starts the executable it registered with Noah's launch switch naming the module.
+api.MapPost("/ModuleApi/LaunchWithAction", (int moduleId) =>
+{
+    var module = registrations.Values.FirstOrDefault(r => r.ManufacturerModuleId == moduleId);
+    if (module == null)
+    {
+        return NotFound($"Module {moduleId} is not registered");
+    }
+
+    System.Diagnostics.Process.Start(module.ExePath, "-NoahModuleAPIModule=" + moduleId);
+    return Results.NoContent();
+});
 // The setup data the module keeps for the patient (per module) and for the user.
 var patientSetups = new ConcurrentDictionary<int, byte[]>();
 byte[] userSetup = null;
