@@ -50,16 +50,11 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
             }
         }
 
-        /// <summary>A salted SHA-256 hash: base-64 of 16 salt bytes followed by the hash.</summary>
-        public static string HashPassword(string password)
-        {
-            byte[] salt = RandomNumberGenerator.GetBytes(16);
-            byte[] hash = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), salt, DerivationIterations, HashAlgorithmName.SHA256, 32);
-            byte[] result = new byte[salt.Length + hash.Length];
-            salt.CopyTo(result, 0);
-            hash.CopyTo(result, salt.Length);
-            return Convert.ToBase64String(result);
-        }
+        /// <summary>
+        /// The SHA-256 hash of the password (UTF-8), base-64: the same password gives the same hash,
+        /// as the database compares stored and given hashes for equality.
+        /// </summary>
+        public static string HashPassword(string password) => Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes(password)));
 
         public static string SimpleRandomPassphraseGenerator(int length)
         {

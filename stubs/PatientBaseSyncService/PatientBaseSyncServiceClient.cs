@@ -1,14 +1,17 @@
 // Stand-in for the PatientBase sync service's client library (continued): the service (a Windows
 // service of the standalone office system, not in this source) keeps the registry of patient
-// databases and synchronizes them with the cloud. Here the registry is kept in process (the
-// database entries and their states, the sync interval, the connection settings, from
-// PROFIT_PATIENTBASE_SQLSERVER and PROFIT_PATIENTBASE_*_USER/_PASSWORD where set), and the sync
-// client records the sync progress it is told of; the service runs in process. There is no cloud: company keys are refused,
+// databases and synchronizes them with the cloud. Here the service runs in process; its registry of
+// databases (the entries and their states) is kept, as the service keeps it across restarts, in
+// Databases.json in the data folder; the sync interval and the connection settings (from
+// PROFIT_PATIENTBASE_SQLSERVER and PROFIT_PATIENTBASE_*_USER/_PASSWORD where set) in memory, and the
+// sync client records the sync progress it is told of. There is no cloud: company keys are refused,
 // cloud credentials are not accepted, the cloud has no users and no rows to download, and
 // provisioning or syncing a database throws. Only the members the PatientBase code calls.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using Zenrovio.PatientBase.Sync.Service.Interface;
@@ -17,7 +20,10 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 {
     public static partial class PatientBaseConfigServiceClient
     {
-        private static readonly List<DatabaseSettingsInfo> Entries = new List<DatabaseSettingsInfo>();
+        private static readonly List<DatabaseSettingsInfo> Entries = File.Exists(RegistryFile)
+            ? JsonSerializer.Deserialize<List<DatabaseSettingsInfo>>(File.ReadAllText(RegistryFile)) : new List<DatabaseSettingsInfo>();
+
+        private static string RegistryFile => Path.Combine(PatientBaseDataFilesFolder, "Databases.json");
 
         public static string PatientBaseConfigFolder => System.IO.Path.GetDirectoryName(PatientBaseDataFilesFolder.TrimEnd('\\', '/'));
         public static string SqlServerInstanceName => Setting("SQLSERVER") ?? "localhost";
@@ -63,17 +69,17 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 
         public static void RemoveCreateStatusDatabaseEntry()
         {
-            lock (Entries) Entries.RemoveAll(e => e.Status == DbStatus.Create);
+            lock (Entries) { Entries.RemoveAll(e => e.Status == DbStatus.Create); Save(); }
         }
 
         public static void RemoveDatabaseEntry(string name, string location)
         {
-            lock (Entries) Entries.RemoveAll(e => e.Name == name && e.DbLocation == location);
+            lock (Entries) { Entries.RemoveAll(e => e.Name == name && e.DbLocation == location); Save(); }
         }
 
         public static void RemoveAllDatabaseEntries()
         {
-            lock (Entries) Entries.Clear();
+            lock (Entries) { Entries.Clear(); Save(); }
         }
 
         public static string StripPasswordFromConnectionString(string connectionString) =>
@@ -83,7 +89,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
 
         private static void Add(string name, string location, DbStatus status)
         {
-            lock (Entries) Entries.Add(new DatabaseSettingsInfo { Name = name, DbLocation = location, Status = status });
+            lock (Entries) { Entries.Add(new DatabaseSettingsInfo { Name = name, DbLocation = location, Status = status }); Save(); }
         }
 
         private static void SetStatus(string name, DbStatus status)
@@ -94,7 +100,14 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
                 {
                     entry.Status = status;
                 }
+                Save();
             }
+        }
+
+        private static void Save()
+        {
+            Directory.CreateDirectory(PatientBaseDataFilesFolder);
+            File.WriteAllText(RegistryFile, JsonSerializer.Serialize(Entries));
         }
     }
 
