@@ -63,7 +63,11 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
             /// facade.
             /// </summary>
             [WeakEvent("m_weakHandler")]
-            public event UserPreferenceChangedEventHandler m_handler;
+            public event UserPreferenceChangedEventHandler m_handler
+            {
+                add { WeakMulticastDelegate<UserPreferenceChangedEventHandler>.Add(ref m_weakHandler, value); }
+                remove { WeakMulticastDelegate<UserPreferenceChangedEventHandler>.Remove(ref m_weakHandler, value); }
+            }
             private WeakMulticastDelegate<UserPreferenceChangedEventHandler> m_weakHandler;
 
             public void OnUserPreferenceChanged()

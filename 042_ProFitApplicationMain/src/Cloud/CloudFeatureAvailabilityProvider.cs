@@ -29,11 +29,12 @@ namespace ProFit.Application.Main.Cloud
                                                     GetCloudRemoteProgrammingSupportedViaCloudFeatureFlag(cloudDataService);
             }
 
-            // The preference is read only when supported; otherwise enabled stays false and no
-            // facade is created.
+            // The preference is read only when supported, and again at each change of it; otherwise
+            // enabled stays false and no facade is created.
             if (IsCloudRemoteProgrammingSupported)
             {
                 _generalTabUserPreferencesFacade = new GeneralTabUserPreferencesFacade();
+                _generalTabUserPreferencesFacade.EnableRemoteCloudProgrammingChanged += OnEnableRemoteCloudProgrammingChanged;
 
                 IsCloudRemoteProgrammingEnabled = _generalTabUserPreferencesFacade.EnableRemoteCloudProgramming;
             }
@@ -55,6 +56,11 @@ namespace ProFit.Application.Main.Cloud
                     IsCloudRemoteProgrammingEnabledChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
+        }
+
+        private void OnEnableRemoteCloudProgrammingChanged()
+        {
+            IsCloudRemoteProgrammingEnabled = _generalTabUserPreferencesFacade.EnableRemoteCloudProgramming;
         }
 
         /// <summary>
