@@ -82,6 +82,8 @@ public enum ProFitInstallerStringKeys
     Inspire2023_Setup_OptionsWindow_SystemRequirements_VoicePrompt_Spanish,
     Inspire2023_Setup_OptionsWindow_SystemRequirements_VoiceSupport,
     Inspire2023_Setup_OptionsWindow_Title,
+    InstallCancelledText,
+    InstallCompletedText,
     InstallationErrorsDialogTitle,
     InstallerAccountNumber,
     InstallerBackToReportAProblem,

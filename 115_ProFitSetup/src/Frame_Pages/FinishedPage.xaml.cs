@@ -9,8 +9,7 @@ namespace ProFit.Setup.Frame_Pages;
 public partial class FinishedPage 
 {
     /// <summary>
-    /// Text for txtInstall and txtModify is not set here, so the blocks stay empty unless filled
-    /// from outside.
+    /// The texts and the check mark show by the result flags of the DataContext (SetupViewModel).
     /// </summary>
     public FinishedPage()
     {

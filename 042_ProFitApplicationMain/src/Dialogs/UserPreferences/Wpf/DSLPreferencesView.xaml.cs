@@ -114,10 +114,8 @@ public partial class DSLPreferencesView
         }
 
         // allow losing focus to the OK button without validation
-        if ((e.NewFocus as Button)?.Name == "closeButton")
+        if (e.NewFocus == close_button)
         {
-            // The name compared here is "closeButton", while the view declares the button as
-            // close_button.
             return;
         }
 
