@@ -1,8 +1,17 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using PRINOZO.App.HearingAid.PC;
+using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Parameters;
+using PRINOZO.FCP.FirmwareControl.Command_Discovery;
+using PRINOZO.FCP.FirmwareServices.OppositeSidePairing;
+using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Programmers.Connection;
+using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.AccessoryPairingManager;
@@ -13,9 +22,12 @@ using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders;
+using ProFit.Application.FittingLogicCore;
+using ProFit.Application.MVC;
 using ProFit.Tests.Features;
 using ProFit.Tests.SessionSerialization;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.AccessoryPairing
 {
@@ -34,11 +46,9 @@ namespace ProFit.Tests.AccessoryPairing
             Values = new List<PositionMapDataValue> { new PositionMapDataValue { Position = value, ParameterValues = new List<string> { value } } },
         });
 
-        // Job 10: the Piccolo aid's accessories are paired through the accessory pairing service of its fitting services.
-        [Fact]
-        public void PiccoloAidWithPairableAccessoriesGetsThePairingService()
+        /// <summary>The Lamarr aid of the product with pairable accessories, and its controller.</summary>
+        private static (IVirtualHearingAid Aid, IHearingAidController Controller) AidWithPairableAccessories(PiccoloAidProduct product)
         {
-            using var product = new PiccoloAidProduct();
             var productData = Path.Combine(product.CommonDataPath.GetCommonDataPath(), "ZenrovioProductData");
             foreach (var database in Directory.GetFiles(productData, "*.db"))
             {
@@ -99,8 +109,62 @@ namespace ProFit.Tests.AccessoryPairing
             var controller = HearingAidControllerFactory.Common.CreateFromSerialization(serializer.SerializeToBytes(aid), new XmlSerializationStrategy(), factory,
                 PatientData.DefaultPatientData, new TargetPreferences(0, 0), product.CommonDataPath, serializerOverride: serializer,
                 fittingServiceDiscoveryMechanism: new PCFittingServiceDiscoveryMechanism());
+            return (aid, controller);
+        }
 
-            Assert.NotNull(controller.GetComponent<IAccessoryPairingService>());
+        // Job 10: the Piccolo aid's accessories are paired through the accessory pairing service of its fitting services.
+        [Fact]
+        public void PiccoloAidWithPairableAccessoriesGetsThePairingService()
+        {
+            using var product = new PiccoloAidProduct();
+            Assert.NotNull(AidWithPairableAccessories(product).Controller.GetComponent<IAccessoryPairingService>());
+        }
+
+        // Job 10: the accessories screen's navigation asks the model for the accessories feature (the classic one before
+        // the LE audio one), which the model answers for the Lamarr aid's accessories.
+        [Fact]
+        public void TheModelAnswersTheAccessoriesScreensFeatureForTheLamarrAid()
+        {
+            using var product = new PiccoloAidProduct();
+            var instrument = Answers.Create<IFittingInstrument>(("get_VirtualHearingAid", _ => AidWithPairableAccessories(product).Aid));
+
+            Assert.True(FittingModel.InstrumentSupportsFeature(instrument, FittingFeatures.ControlAccessory));
+            Assert.False(FittingModel.InstrumentSupportsFeature(instrument, FittingFeatures.ControlAccessoryControlDevice));
+        }
+
+        /// <summary>A Piccolo protocol over a connection: each interface member answers another such stand-in.</summary>
+        public class ProtocolOver : DispatchProxy
+        {
+            private object _connection;
+
+            public static object Create(Type type, object connection)
+            {
+                var proxy = DispatchProxy.Create(type, typeof(ProtocolOver));
+                ((ProtocolOver)proxy)._connection = connection;
+                return proxy;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                targetMethod.Name == nameof(IComponentContainer.GetComponent) ? _connection
+                : targetMethod.ReturnType.IsInterface ? Create(targetMethod.ReturnType, _connection) : null;
+        }
+
+        // Job 8: aid-to-aid pairing: the program's discovery of the firmware control's factories makes the opposite-side
+        // pairing service for a Piccolo aid connected over BLE whose parameters hold the opposite side's serial number; a
+        // wired aid has none.
+        [Fact]
+        public void ABleConnectedPiccoloAidGetsTheOppositeSidePairingService()
+        {
+            IDeviceContext Context(IDeviceConnection connection) => Answers.Create<IDeviceContext>(
+                ("get_FirmwareProtocol", _ => ProtocolOver.Create(typeof(IPiccoloProtocol), connection)),
+                ("get_AvailableParameters", _ => Answers.Create<IParameterAvailabilityProvider>(("Contains", _ => true))));
+            var factory = ComponentDiscoveryMechanism<DeviceComponentFactory, IDeviceContext>.Default.AvailableComponents((_, _) => { })
+                .Single(f => f.ComponentType == typeof(IOppositeSidePairingService));
+
+            var ble = Context(Answers.Create<IBleDeviceConnection>());
+            Assert.True(factory.IsComponentSupportedFor(ble));
+            Assert.IsAssignableFrom<IOppositeSidePairingService>(factory.CreateComponent(ble));
+            Assert.False(factory.IsComponentSupportedFor(Context(Answers.Create<IDeviceConnection>())));
         }
     }
 }

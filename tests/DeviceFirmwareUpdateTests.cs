@@ -2,14 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using ProFit.Framework.Communications.TasksAndTaskRunner;
+using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
+using ProFit.Framework.Components;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.DeviceFirmwareUpdate
 {
@@ -120,6 +127,26 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
             Assert.False(failed.InitialRequestReturnedAnError);
             Assert.Equal(DfuStatesV1.ImagePackageValidationFailed, failed.FinalState);
             Assert.Equal(DfuErrors.PackageIntegrityFailed, failed.ErrorCode);
+        }
+    }
+
+    /// <summary>The image confirmation task of a binaural update.</summary>
+    public class BinauralImageConfirmationTests
+    {
+        // Job 12: the binaural confirmation that can't reach the other aid's protocol names that side as the one that
+        // failed, so the update cancels the other ear as well.
+        [Fact]
+        public async Task AConfirmationMissingTheOtherAidsProtocolNamesThatSide()
+        {
+            var left = Answers.Create<PRINOZO.FCP.Protocols.IProtocol>();
+            var provider = Answers.Create<ICommunicationsTaskDataProvider>(("GetProtocol", a => (Side)a[0] == Side.Left ? left : null));
+            var task = new TaskDFUBinauralFirmwareImageConfirmation(Side.Left, Answers.Create<IDeviceFirmwareUpdatePackage>(), true, Answers.Create<IBasicLog>());
+
+            var run = (Task)typeof(TaskDFUBase).GetMethod("ExecuteTaskImplAsync", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(task, new object[] { provider, CancellationToken.None });
+
+            await Assert.ThrowsAnyAsync<Exception>(() => run);
+            Assert.Equal(FittingSide.Right, task.ExceptionSide);
         }
     }
 }

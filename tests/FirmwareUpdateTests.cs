@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -34,9 +36,22 @@ using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
 using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using PRINOZO.Fitting.Services.DeviceFirmwareUpdate;
+using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingLogicCore.LongRunningProcess;
+using ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.FirmwareUpdate;
+using ProFit.Application.FittingViews;
+using ProFit.Application.FittingViews.CommonViewModels;
+using ProFit.Application.FittingViews.DeviceUpdate;
+using ProFit.Framework.Communications;
+using ProFit.Framework.Communications.FittingInterfacesAndTypes;
+using ProFit.Framework.Communications.Interfaces;
+using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
+using ProFit.Framework.Components;
 using ProFit.Tests.Piccolo;
 using WiredProgrammerBox;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.FirmwareUpdate
 {
@@ -421,6 +436,104 @@ namespace ProFit.Tests.FirmwareUpdate
             Assert.Equal(new[] { DfuRequestsV1.Reset, DfuRequestsV1.Prepare, DfuRequestsV1.Reset, DfuRequestsV1.Reset, DfuRequestsV1.Prepare }, aid.DfuRequests);
             Assert.Equal(DfuStatesV1.ReadyToDownload, aid.State);
             Assert.Equal(new[] { ((int)MemoryTargetIdsV1.EzairoEeprom, 0x40u) }, aid.Memory.Keys);
+        }
+
+        private static async Task UntilAsync(Func<bool> condition)
+        {
+            for (var waited = 0; !condition(); waited += 20)
+            {
+                Assert.True(waited < 20000, "timed out");
+                await Task.Delay(20);
+            }
+        }
+
+        // Job 12: the update's progress follows the states the aid's update agent reports: 3% as the agent is reset, 4%
+        // when it is ready, the application package's parcels up to 81%, then the image switch. The aid is left waiting
+        // for its new image's confirmation, so an update resumed there goes on to the confirmation.
+        [Fact(Timeout = 120000)]
+        public async Task TheUpdatesProgressFollowsTheStatesTheAidsAgentReports()
+        {
+            var progress = new List<int>();
+            var aid = await UpdateAsync(async agent =>
+            {
+                var reported = new List<DfuStatesV1>();
+                var service = Answers.Create<IDeviceFirmwareUpdateService>(("add_FirmwareUpdateProgressChanged", a =>
+                {
+                    agent.FirmwareUpdateProgressChanged += (EventHandler<DeviceFirmwareUpdateImageTransferStatus>)a[0];
+                    return null;
+                }));
+                var update = new MonauralFirmwareUpdate(Answers.Create<IFittingInstrument>(("get_Side", _ => Side.Left)), () => Task.FromResult(service),
+                    Answers.Create<IFirmwareUpdateTaskFactory>(), Answers.Create<IReconnectHearingAidPlan>(), Answers.Create<IBasicLog>());
+                update.ProgressChanged += (_, percent) => progress.Add(percent);
+                await (Task)typeof(MonauralFirmwareUpdate).GetMethod("SetCurrentFirmwareUpdateServiceAsync", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(update, null);
+                agent.FirmwareUpdateProgressChanged += (_, status) => reported.Add(status.UpdateState);
+                var stage = typeof(MonauralFirmwareUpdate).GetProperty(nameof(MonauralFirmwareUpdate.FirmwareUpdateSyncStatus));
+
+                stage.SetValue(update, FirmwareUpdateSyncStatus.DownloadingPackages);
+                await agent.TransferApplicationPackageAsync();
+                await agent.TransferParameterScriptAndCompleteImageTransferAsync();
+                await UntilAsync(() => reported.LastOrDefault() == DfuStatesV1.ScriptPackageValidated);
+                Assert.Equal(new[] { 3, 4 }, progress.Distinct().Take(2));
+                Assert.Equal(81, progress.Last());
+
+                stage.SetValue(update, FirmwareUpdateSyncStatus.RunningImageSwitch);
+                await agent.StartImageSwitchAfterParameterScriptPackageValidatedAsync();
+                await UntilAsync(() => reported.LastOrDefault() == DfuStatesV1.FinalizingUpdate);
+            });
+
+            Assert.Equal(88, progress.Last());
+            Assert.True(TaskDFUGetFirmwareUpdateStatus.IsWaitingForImageConfirmation(aid.State));
+        }
+    }
+
+    /// <summary>The ends of one ear's firmware update.</summary>
+    public class MonauralFirmwareUpdateTests
+    {
+        // Job 12: an ear that its partner's failure cancels (paused here by a disconnect) ends as failed during recovery,
+        // which finishes it and which the dialog names as the other ear's failure; a user's cancel ends as cancelled.
+        [Fact]
+        public async Task AnEarItsPartnersFailureCancelsEndsAsFailedDuringRecovery()
+        {
+            foreach (var (reason, end) in new[] { (CancellationReason.CancelledByBinauralPair, LongRunningProcessState.FailedAbortedDuringRecovery),
+                (CancellationReason.CancelledByUser, LongRunningProcessState.Cancelled) })
+            {
+                var deviceModel = Answers.Create<IDeviceModel>(("GetDeviceModelComponent", _ => Answers.Create<IReconnectionPlanManager>()));
+                var instrument = Answers.Create<IFittingInstrument>(("get_Side", _ => Side.Right), ("get_CommServices", _ => Answers.Create<ICommunicationsServiceProvider>(
+                    ("get_CommunicationsManager", _ => Answers.Create<ICommunicationsManager>(("GetDeviceModel", _ => deviceModel))))));
+                var update = new MonauralFirmwareUpdate(instrument, () => Task.FromResult<IDeviceFirmwareUpdateService>(null), Answers.Create<IFirmwareUpdateTaskFactory>(),
+                    Answers.Create<IReconnectHearingAidPlan>(), Answers.Create<IBasicLog>());
+                typeof(MonauralFirmwareUpdate).GetProperty(nameof(MonauralFirmwareUpdate.Status)).SetValue(update, LongRunningProcessState.Paused);
+                typeof(MonauralFirmwareUpdate).GetField("_isPaused", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(update, true);
+
+                Assert.True(await update.CancelAsync(reason));
+                Assert.Equal(end, update.Status);
+                Assert.True(update.Status.HasFinished());
+            }
+        }
+    }
+
+    /// <summary>The firmware update dialog's side view models (their WPF members are not run).</summary>
+    [Collection("TranslationContext")]
+    public class FirmwareUpdateSideInfoTests
+    {
+        // Job 12: each state an update gives, from its start to each of its ends, has a status text on the update
+        // dialog's side, which the dialog shows as the update reports it.
+        [Fact]
+        public void EveryStateOfTheUpdateHasASideStatusText()
+        {
+            var side = (FirmwareUpdateSideInfoViewModel)RuntimeHelpers.GetUninitializedObject(typeof(FirmwareUpdateSideInfoViewModel));
+            typeof(FirmwareUpdateSideInfoViewModel).GetField("<FirmwareUpgradeProvider>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance)
+                .SetValue(side, Answers.Create<IFirmwareUpgradeProvider>());
+            var state = typeof(LongRunningProcessSideInfoViewModel).GetField("_state", BindingFlags.NonPublic | BindingFlags.Instance);
+            var statusText = typeof(FirmwareUpdateSideInfoViewModel).GetMethod("GetStatusText", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            foreach (var given in new[] { LongRunningProcessState.NotStarted, LongRunningProcessState.Running, LongRunningProcessState.Paused,
+                LongRunningProcessState.CompletedSuccessfully, LongRunningProcessState.Failed, LongRunningProcessState.Cancelled,
+                LongRunningProcessState.FailedAbortedDuringRecovery })
+            {
+                state.SetValue(side, given);
+                Assert.NotNull(statusText.Invoke(side, null));
+            }
         }
     }
 }

@@ -163,8 +163,6 @@ namespace ProFit.Application.MVC
         BinauralFitting,
         BinauralToggle,
         CalculationWindow,
-        ControlAccessory,
-        ControlAccessoryControlDevice,
         CopyFitting,
         Directionality,
         DisplayDialog,
@@ -222,7 +220,6 @@ namespace ProFit.Application.MVC
         SessionNotes,
         SessionNotesFullview,
         SharedButtons,
-        ShowPairedDeviceSettingsButton,
         SideButtons,
         SpiralRealEarTest,
         StartCounseling,
@@ -234,7 +231,6 @@ namespace ProFit.Application.MVC
         TinnitusStimulus,
         ToolBox,
         VentOptimization,
-        VerifyAndComfort,
         VisualCueOverlay,
         VolumeControl,
         WindSensitivity,
@@ -243,6 +239,12 @@ namespace ProFit.Application.MVC
         BlueTooth_UAF = AutoFit,
         WxSpeechPlus = FrequencyTranslation,
         SelfCheck = SelfDiagnosis,
+        // 042 navigation: the accessories screen (the classic and the LE audio accessories), verify and comfort, and the
+        //  paired-device settings of the user controls are the features the model answers
+        ControlAccessory = Accessories,
+        ControlAccessoryControlDevice = AccessoriesLE,
+        VerifyAndComfort = VerifyLoudness,
+        ShowPairedDeviceSettingsButton = PairedWireless,
 
         // 096 fitting graphs: the unprocessed audiogram curves; next after the highest
         UnprocessedAudiogram = 135,

@@ -38,31 +38,33 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         RollbackFailed = 27,
         RollbackComplete = 28,
 
-        // States of another generation: the rollback states (086) carry their number in their name (hex, then decimal);
-        // the communications' DFU states (111) take the next numbers (a guess).
+        // States of another generation: the rollback states (086) carry their number in their name (hex, then decimal).
         Success_2_2 = 2,
         Repeated_ack_after_rollback_4_4 = 4,
         Live_swap_done_09_09 = 9,
         Rollback_timer_running_0c_12 = 12,
-        ValidateCrcBootloader = 29,
-        WaitForBootloaderConfirm = 30,
-        ValidateCrcApplication = 31,
-        WaitForApplicationConfirm = 32,
-        ApplicationConfirmApplication = 33,
-        MarkAppUpgradeImageComplete = 34,
+        // The communications' (111) image switch states are the declared states of the switch that they name: the
+        // target image awaiting its confirmation is FinalizingUpdate, as the update agent (022) waits for it.
+        ValidateCrcBootloader = RestartingSource,
+        WaitForBootloaderConfirm = ReconnectingSource,
+        ValidateCrcApplication = StartingTarget,
+        WaitForApplicationConfirm = FinalizingUpdate,
+        ApplicationConfirmApplication = ReconnectingTarget,
+        MarkAppUpgradeImageComplete = ExecutingTargetScript,
+        // 111's two states in which an aid is not fitted: no declared state names them (a guess, never reported)
         DFU_PROGRAM_EEPROM = 35,
         DFU_TRANSFER_ERROR = 36,
 
-        // 065: the firmware update's agent states of another generation take the next numbers (a guess)
-        DfuResetAgentReset = 37,
-        DfuErase = 38,
-        DfuTriggerRead = 39,
-        DfuWrite = 40,
-        DfuTransferValidate = 41,
-        DfuTest = 42,
-        DfuConfirm = 43,
-        DfuCopy = 44,
-        DfuAppChk = 45,
-        DfuConfirmPassed = 46,
+        // 065: the firmware update's agent states are the declared states that they name
+        DfuResetAgentReset = Ready,
+        DfuErase = Erasing,
+        DfuTriggerRead = ReadyToDownload,
+        DfuWrite = DownloadingImagePackage,
+        DfuTransferValidate = ValidatingImagePackage,
+        DfuTest = TestingScript,
+        DfuConfirm = FinalizingUpdate,
+        DfuCopy = ExecutingTargetScript,
+        DfuAppChk = ReconnectingTarget,
+        DfuConfirmPassed = UpdateComplete,
     }
 }

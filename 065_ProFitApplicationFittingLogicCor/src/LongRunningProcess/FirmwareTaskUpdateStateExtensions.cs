@@ -10,13 +10,14 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         /// </summary>
         public static bool HasFinished(this LongRunningProcessState state)
         {
-            // The three end states (completed, failed, cancelled) count as finished; Started and
+            // The end states (completed, failed, cancelled, failed after the partner) count as finished; Started and
             // Loading (running, paused) are covered by InProgress, and NotStarted matches neither.
             switch (state)
             {
                 case LongRunningProcessState.Complete:
                 case LongRunningProcessState.CompleteWithErrors:
                 case LongRunningProcessState.CompleteWithWarnings:
+                case LongRunningProcessState.FailedAbortedDuringRecovery:
                     return true;
             }
             return false;

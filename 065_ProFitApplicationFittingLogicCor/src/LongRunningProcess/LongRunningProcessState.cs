@@ -23,8 +23,8 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess
         Loading = Paused,
         CompleteWithErrors = Failed,
         CompleteWithWarnings = Cancelled,
-        // 096 DeviceUpdate: a failure aborted during recovery (no process gives it); a lost communication is the pause
-        //  an update takes on a disconnect
+        // 096 DeviceUpdate: a failure aborted during recovery, the end of an ear whose partner's failure cancels it; a lost
+        //  communication is the pause an update takes on a disconnect
         FailedAbortedDuringRecovery = 9,
         CommunicationsLost = Paused,
         // 096 DeviceUpdate: the tier update waiting at the depot (paused) and run by this program (running)

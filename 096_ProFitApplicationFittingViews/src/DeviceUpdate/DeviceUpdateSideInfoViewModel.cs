@@ -86,6 +86,10 @@ public abstract class DeviceUpdateSideInfoViewModel : LongRunningProcessSideInfo
                 return UITranslator.GetString(ProFitStringKeys.FirmwareUpdateStatusTextComplete);
             case LongRunningProcessState.CommunicationsLost:
                 return UITranslator.GetString(ProFitStringKeys.FirmwareUpdateStatusTextCommunicationsLost);
+            // The strings hold no text for a running or a cancelled update
+            case LongRunningProcessState.Running:
+            case LongRunningProcessState.Cancelled:
+                return string.Empty;
             default:
                 return base.GetStatusText();
         }

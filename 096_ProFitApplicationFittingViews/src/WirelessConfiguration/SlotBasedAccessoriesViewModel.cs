@@ -78,7 +78,9 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             IWasSideOriginallyLiveProvider wasSideOriginallyLiveProvider)
             : base(context, undoManager, wasSideOriginallyLiveProvider)
         {
-            FeatureSupportedSide = SupportedInstruments.GetTrueSide(fi => fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories != null);
+            // The slots are offered where the aid's paired-accessory records and its pairing service are
+            FeatureSupportedSide = SupportedInstruments.GetTrueSide(fi => fi.VirtualHearingAid.GetComponent<IAccessoriesFeature>()?.BleAccessories != null
+                && fi.MarketedHearingAidController?.HearingAidController?.GetComponent<IAccessoryPairingService>() != null);
             ShowStreamingAccessoriesInstructionsPopupCommand = GetNavigationCommand(commands => commands.NavigateToParisBluetoothStreamingAccessoryPairingInstructions);
             NavigateToBluetoothCommunicationCommand = ViewModelContext.NavigationServices.NavigateToBluetoothCommunicationDialog;
             PairNewAccessoryCommand = new AsyncDelegateCommand(AttemptToPairAccessory, obj => CanPerformAccessoryPairingAndUnpairing);

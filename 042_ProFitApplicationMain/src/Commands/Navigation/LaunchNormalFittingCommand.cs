@@ -88,12 +88,10 @@ namespace ProFit.Application.Main.Commands.Navigation
             }
 
             // An aid whose firmware has a critical update (one the user should take) is offered it first: the
-            // firmware update then starts instead of the fitting.
+            // firmware update then starts instead of the fitting, through the update command and its checks.
             if (selectedAids.Any(aid => aid.AidDiscoveryData?.FirmwareUpgradeInfo?.Urgency == UpdateUrgency.Critical) && PromptForCriticalFirmwareUpdate())
             {
-                selectedAids.LogStartFitting(FittingType.FW, programmer);
-                StartNewFitting(FittingType.FW, selectedAids.Convert(x => x.ToStartFittingAid()));
-                return Task.FromResult(true);
+                return ((LaunchUpdateFirmwareCommand)CommunicationsViewModel.LaunchUpdateFirmwareCommand).ExecuteCriticalUpdateAsync(programmer, selectedAids);
             }
 
             // The fitting type is returned rather than fixed at Normal, so the returned value, not

@@ -238,6 +238,14 @@ namespace ProFit.Application.Main.Commands.Navigation
             return true;
         }
 
+        /// <summary>The critical update a normal fitting's launch offers: this command's checks, then the update.</summary>
+        internal Task<bool> ExecuteCriticalUpdateAsync(IProgrammerInformation programmer, IReadOnlyPair<IDetectedAid> selectedAids)
+        {
+            return CanExecuteOutsideLiveFitting(programmer, selectedAids, null)
+                ? ExecuteOutsideLiveFittingAsync(programmer, selectedAids, null)
+                : Task.FromResult(false);
+        }
+
         private IReadOnlyPair<Task<(int level, bool lowBattery, Style style)>> GetBatteryLevelTasks(IReadOnlyPair<IDetectedAid> selectedAids)
         {
             var rechargeableWirelessBatteryLevelTasks = new Pair<Task<(int, bool, Style)>>();

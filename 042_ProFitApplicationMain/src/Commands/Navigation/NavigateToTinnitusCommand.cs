@@ -13,7 +13,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// Default constructor.
         /// </summary>
         public NavigateToTinnitusCommand()
-            : base(FittingViewId.TinnitusAccordion, FittingFeatures.ShowPairedDeviceSettingsButton)
+            : base(FittingViewId.TinnitusAccordion, FittingFeatures.Tinnitus)
         {
         }
 

@@ -154,7 +154,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                                 // An aid that responds but has no recent exception is not blamed.
                                 if (aidExceptionLog.MostRecentException is not null)
                                 {
-                                    ExceptionSide.AddSide(side);
+                                    ExceptionSide = ExceptionSide.AddSide(side);
                                 }
                             }
                             catch (Exception innerEx)
@@ -162,12 +162,12 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                                 LogWarningMessage($"Side {side} Could not read exception records from device {taskDataProvider.GetDeviceModel(side).LoggingIdentity}; {innerEx.Message}");
                                 // If the records cannot be read, that side is treated as faulty
                                 // rather than left out.
-                                ExceptionSide.AddSide(side);
+                                ExceptionSide = ExceptionSide.AddSide(side);
                             }
                         }
                         else
                         {
-                            ExceptionSide.AddSide(side);
+                            ExceptionSide = ExceptionSide.AddSide(side);
                         }
                     }
 
@@ -184,7 +184,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 // own side is blamed as a fallback.
                 if (ExceptionSide == FittingSide.None)
                 {
-                    ExceptionSide.AddSide(Side);
+                    ExceptionSide = ExceptionSide.AddSide(Side);
                 }
 
                 throw;
@@ -210,7 +210,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 protocols.Left = taskDataProvider.GetProtocol(Side.Left);
                 if (protocols.Left is null)
                 {
-                    ExceptionSide.AddSide(FittingSide.Left);
+                    ExceptionSide = ExceptionSide.AddSide(FittingSide.Left);
                 }
             }
 
@@ -219,7 +219,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 protocols.Right = taskDataProvider.GetProtocol(Side.Right);
                 if (protocols.Right is null)
                 {
-                    ExceptionSide.AddSide(FittingSide.Right);
+                    ExceptionSide = ExceptionSide.AddSide(FittingSide.Right);
                 }
             }
 

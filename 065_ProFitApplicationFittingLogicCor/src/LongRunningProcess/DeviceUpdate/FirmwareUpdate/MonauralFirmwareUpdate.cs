@@ -275,9 +275,9 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
                     _status = value;
                 }
 
-                // Cancelled and Failed always reset progress to 0, bypassing the forward-only
+                // The cancelled and failed ends always reset progress to 0, bypassing the forward-only
                 // rule.
-                if ( value == LongRunningProcessState.Cancelled || value == LongRunningProcessState.Failed )
+                if ( value == LongRunningProcessState.Cancelled || value == LongRunningProcessState.Failed || value == LongRunningProcessState.FailedAbortedDuringRecovery )
                     SetProgress( 0, true );
 
                 // On any finished state the retry count is cleared and the normal reconnection
@@ -811,9 +811,10 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
                     return false;
                 }
 
-                // A cancel caused by an error ends the run as Failed; a cancel requested by the
-                // user ends it as Cancelled.
-                var expectedStatus = reason == CancellationReason.CancelledDueToError ? LongRunningProcessState.Failed : LongRunningProcessState.Cancelled;
+                // A cancel caused by an error ends the run as Failed, one caused by the partner's
+                // failure as FailedAbortedDuringRecovery; a cancel requested by the user ends it as Cancelled.
+                var expectedStatus = reason == CancellationReason.CancelledDueToError ? LongRunningProcessState.Failed
+                    : reason == CancellationReason.CancelledByBinauralPair ? LongRunningProcessState.FailedAbortedDuringRecovery : LongRunningProcessState.Cancelled;
                 // A paused run has no active task to stop, so it is finished straight away.
                 if ( _isPaused )
                 {
@@ -860,7 +861,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
 
                             _cancellingCancellationTokenSource = null;
                             _isCancellingResetEvent = null;
-                            var finalStatus = Status == LongRunningProcessState.Cancelled || Status == LongRunningProcessState.Failed;
+                            var finalStatus = Status == LongRunningProcessState.Cancelled || Status == LongRunningProcessState.Failed || Status == LongRunningProcessState.FailedAbortedDuringRecovery;
                             _logger.Debug( $"Firmware update for side {_side} - Cancelled: {finalStatus}" );
                             _cancelTask = null;
                             return finalStatus;
