@@ -461,6 +461,12 @@ namespace ProFit.Framework.Utils
                         ? ProFitStringKeys.SoundProcessingVoicePriorityLabelStringKey : ProFitStringKeys.SoundProcessingAdaptivePlusLabelStringKey);
                 case Synonyms.FastCompressorLabel:
                     return GetString(GetFastCompressorLabelStringKey(vha));
+                case Synonyms.MidFrequencyManagement:
+                    return GetString(ProFitStringKeys.ID_MidFrequencyManagementSettings);
+                case Synonyms.EnvironmentManager:
+                    return GetString(ProFitStringKeys.UIToolsEnvironmentManagerTabCaption);
+                case Synonyms.SpatialAwareness:
+                    return GetString(ProFitStringKeys.A_CO_SpatialAdaptation);
                 default:
                     // Every Synonyms value without a case throws, so adding an enum member needs a
                     // case here.

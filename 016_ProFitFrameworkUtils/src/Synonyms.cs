@@ -159,7 +159,7 @@ namespace ProFit.Framework.Utils
 
 		// 096 (fitting views): names its sound classes and environment manager ask for: the noise
 		// system's, the monaural noise reduction's; the mid-frequency management and the environment
-		// manager the next numbers (GetSynonym answers neither)
+		// manager the next numbers (GetSynonym gives their dialog's title and their tab's caption)
 		NoiseReductionPlus = NoiseSystemNameBase,
 		MidFrequencyManagement = 36,
 		NoiseReductionTomahawk = MonauralNoiseReductionLabel,
@@ -176,7 +176,8 @@ namespace ProFit.Framework.Utils
 		// 096 FittingSummary: the comfort class's name in the preset features' header, the directional system's
 		Comfort_class = DirectionalSystemName,
 
-		// 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (the fast compressor's label)
+		// 096 AcousticAnalyzer: the sound classes' names the acoustic analyzer asks for (the fast compressor's label;
+		// spatial awareness the spatial adaptation header's text)
 		Directionality = DirectionalSystemName,
 		FastCompressorStrength = FastCompressorLabel,
 		FastCompressionSpeed = FastCompressorLabel,

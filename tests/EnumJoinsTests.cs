@@ -1,0 +1,27 @@
+using ProFit.Framework.Components;
+using ProFit.Framework.Utils;
+using ProFitStringEnums;
+using Xunit;
+
+namespace ProFit.Tests.EnumJoins
+{
+    /// <summary>
+    /// States and names that one side gives and another asks for: each is answered under the name its caller passes.
+    /// </summary>
+    [Collection("TranslationContext")]
+    public class EnumJoinsTests
+    {
+        /// <summary>
+        /// The feedback canceller's undo text, the environment manager's title and the spatial awareness class ask
+        /// GetSynonym for their feature's name; it gives the text their dialog, tab or header shows (it threw before).
+        /// </summary>
+        [Theory]
+        [InlineData(Synonyms.MidFrequencyManagement, ProFitStringKeys.ID_MidFrequencyManagementSettings)]
+        [InlineData(Synonyms.EnvironmentManager, ProFitStringKeys.UIToolsEnvironmentManagerTabCaption)]
+        [InlineData(Synonyms.SpatialAwareness, ProFitStringKeys.A_CO_SpatialAdaptation)]
+        public void ASynonymTheViewsAskForGivesItsFeaturesText(Synonyms synonym, ProFitStringKeys key)
+        {
+            Assert.Equal(UITranslator.GetString(key), NGTranslationUtils.GetSynonym(synonym, null));
+        }
+    }
+}
