@@ -52,6 +52,7 @@ namespace ProFit.Application.FittingViews.Tinnitus
             new Dictionary<Side, (ITinnitusWizardDirectParameterUpdate, TinnitusSelectionManager, TinnitusWizardMultiUpDownAdjustment)>();
         private DelegateCommand _applyCommand;
         private DelegateCommand _cancelCommand;
+        private DelegateCommand _nextCommand;
 
         [ImportingConstructor]
         public TinnitusFittingWizardViewModel(IFittingViewModelContext context)
@@ -93,6 +94,7 @@ namespace ProFit.Application.FittingViews.Tinnitus
                 _status = value;
                 WizardInstruments(FeatureSupportedSide).ToList().ForEach(fi => fi.TinnitusManager.CustomStimulusWizardStatus = value);
                 OnPropertyChanged(nameof(Status));
+                _nextCommand?.FireCanExecuteChanged();
             }
         }
 
@@ -126,7 +128,7 @@ namespace ProFit.Application.FittingViews.Tinnitus
         /// Takes the measured band's level as its minimum detection (or masking) level, with the ear's could-not-test, and
         /// goes to the next band; after the last band the next step begins.
         /// </summary>
-        public ICommand NextCommand => new DelegateCommand(_ => Next(), _ => Status != TinnitusWizardStatus.NotRunning);
+        public ICommand NextCommand => _nextCommand ??= new DelegateCommand(_ => Next(), _ => Status != TinnitusWizardStatus.NotRunning);
 
         private void Next()
         {

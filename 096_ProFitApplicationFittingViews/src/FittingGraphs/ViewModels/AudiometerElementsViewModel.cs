@@ -163,6 +163,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
                 OnPropertyChanged("IsBCLCurveMode");
             }
             ((DelegateCommand)DeletePointCommand).FireCanExecuteChanged();
+            ((DelegateCommand)PresentToneCommand).FireCanExecuteChanged();
+            ((DelegateCommand)ResetPointCommand).FireCanExecuteChanged();
+            ((DelegateCommand)ResetCurveCommand).FireCanExecuteChanged();
+            ((DelegateCommand)SetNoResponseCommand).FireCanExecuteChanged();
         }
         #endregion
 

@@ -82,7 +82,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
         public void OnDirtyChanged()
         {
             OnPropertyChanged(nameof(IsDirty));
-            CommandManager.InvalidateRequerySuggested();
+            (ApplyCommand as DelegateCommand)?.FireCanExecuteChanged();
         }
 
         /// <summary>
