@@ -161,9 +161,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
                 OnPropertyChanged("IsATLCurveMode");
                 OnPropertyChanged("IsUCLCurveMode");
                 OnPropertyChanged("IsBCLCurveMode");
+                // Present tone asks the manager, so it is re-checked only while one is bound.
+                ((DelegateCommand)PresentToneCommand).FireCanExecuteChanged();
             }
             ((DelegateCommand)DeletePointCommand).FireCanExecuteChanged();
-            ((DelegateCommand)PresentToneCommand).FireCanExecuteChanged();
             ((DelegateCommand)ResetPointCommand).FireCanExecuteChanged();
             ((DelegateCommand)ResetCurveCommand).FireCanExecuteChanged();
             ((DelegateCommand)SetNoResponseCommand).FireCanExecuteChanged();
