@@ -135,7 +135,7 @@ namespace ProFit.Tests.FittingServices
             var optimization = Answers.Create<IAcousticModelOptimizationV1SubFeature>(("get_IsMeasuredVentCorrectionEnabled", _ => true), ("get_MeasuredVentVectorIndex", _ => ventVectorIndex));
             var feature = Answers.Create<IMeasuredRealEarDataFeature>(("get_SupportedAcousticModelOptimizationType", _ => AcousticModelOptimizationType.Custom),
                                                                         ("get_AcousticModelOptimizationSubFeature", _ => optimization));
-            var configuration = Answers.Create<IHearingAidConfiguration>(("get_Side", _ => Side.Left));
+            var configuration = Answers.Create<IHearingAidConfiguration>(("get_Side", _ => Side.Left), ("get_Style", _ => Style.RIC312));
             var context = Context(configuration, new FirmwareConfigurationVersion(20, 1, 1, 1, 0), new[] { feature }, null);
             var factory = new VentRecommendationServiceFactory();
             Assert.True(factory.IsComponentSupportedFor(context));
@@ -150,6 +150,9 @@ namespace ProFit.Tests.FittingServices
 
             Assert.Equal((1, true), (optimized.VentCorrectionVectorIndex, optimized.IsCurrentVentOutModelingAlreadyOptimized));
             Assert.Equal((1, false), (notOptimized.VentCorrectionVectorIndex, notOptimized.IsCurrentVentOutModelingAlreadyOptimized));
+
+            // The shipped (empty) model of the aid's style predicts no vent effect: no recommendation, the side the caller skips.
+            Assert.Null(await service.DetermineVentOutRecommendationOnThisSideAsync(null, coherence));
         }
 
         [Fact]

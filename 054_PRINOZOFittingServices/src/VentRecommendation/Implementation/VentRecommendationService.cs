@@ -45,9 +45,17 @@ namespace PRINOZO.Fitting.Services.VentRecommendation.Implementation
             IVentAlgorithmCandidateService ventOutCandidateService = null,
             CoherenceCalculationFunction coherenceCalculationFunction = null)
         {
+            // An empty prediction model (the shipped ones) predicts no vent effect: no recommendation (null), the side
+            // the optimization's callers skip.
+            var predictionModel = ventOutCandidateService == null ? _machineLearningDataProviderFactory.CreateVentRecommenderMachineLearningDataProvider(_hearingAidConfiguration.Style) : null;
+            if (predictionModel?.PredictionModelValues.Count == 0)
+            {
+                _categorizedLogger.Info($"Vent recommendation on the {_hearingAidConfiguration.Side} side: the prediction model is empty, no recommendation");
+                return null;
+            }
+
             var candidateService = ventOutCandidateService ?? new VentAlgorithmCandidateService(
-                new VentRecommendationDataProvider(_digitalParameterAccess, _feedbackCancellationInitializationSetter),
-                _machineLearningDataProviderFactory.CreateVentRecommenderMachineLearningDataProvider(_hearingAidConfiguration.Style));
+                new VentRecommendationDataProvider(_digitalParameterAccess, _feedbackCancellationInitializationSetter), predictionModel);
 
             var predictedVentEffects = await candidateService.GetVentAlgorithmCandidateAsync(coherenceCalculationFunction).ConfigureAwait(false);
             var ventCorrectionVectorIndex = predictedVentEffects.ToList().IndexOf(predictedVentEffects.Max());
