@@ -63,7 +63,7 @@ namespace ProFit.Framework.Configuration
             {
                 if (_dormerex2VersionAssembly == null)
                 {
-                    _dormerex2VersionAssembly = Path.Combine(AppPathManager.InstallationDirectory, "PRINOZO.Fitting.HearingAid.dll");
+                    _dormerex2VersionAssembly = Path.Combine(AppPathManager.InstallationDirectory, "ProFit.Core.dll");
                 }
                 return _dormerex2VersionAssembly;
             }
@@ -112,7 +112,7 @@ namespace ProFit.Framework.Configuration
             {
                 if (_proFitAssembly == null)
                 {
-                    _proFitAssembly = Path.Combine(AppPathManager.InstallationDirectory, "ProFit.Application.Main.dll");
+                    _proFitAssembly = Path.Combine(AppPathManager.InstallationDirectory, "ProFit.App.dll");
                 }
                 return _proFitAssembly;
             }
