@@ -17,6 +17,8 @@ namespace ProFit.Tests
         [Fact]
         public void ExeStepStateFollowsItsExitCode()
         {
+            // The step logs into the installer's log folder, which Setup's start makes (App.CreateLogsFolder).
+            Directory.CreateDirectory(AppSettings.LogFilesDirectory);
             InstallItem Run(string exitCode)
             {
                 var item = new InstallItem(new XElement("Feature", new XAttribute("Name", "Step"), new XAttribute("ExecType", "Exe"),
