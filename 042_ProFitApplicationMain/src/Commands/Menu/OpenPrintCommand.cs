@@ -1,3 +1,4 @@
+using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingViews.CustomPrintDialog;
 using ProFit.Application.Main.Managers;
 using ProFit.Application.MVC;
@@ -26,6 +27,10 @@ namespace ProFit.Application.Main.Commands.Menu
             return base.CanExecute(parameter) && AppController.Instance.IsInFittingSession;
         }
 
+        /// <summary>
+        /// A Report handed as the parameter (the office-system observers' audiogram print) is the dialog's preselected
+        /// report; without one the dialog picks its default from the active view.
+        /// </summary>
         public override void Execute(object parameter)
         {
             using (ApplicationCursorManager.SetDisposableCursor(CursorType.UiBlocking))
@@ -40,7 +45,7 @@ namespace ProFit.Application.Main.Commands.Menu
                 dialog.Uid = "PrintDialog";
                 dialog.Content = new CustomPrintDialog
                 {
-                    DataContext = new PrintViewModel(AppController.Instance.SessionController.FittingController, dialog, new PrintManager())
+                    DataContext = new PrintViewModel(AppController.Instance.SessionController.FittingController, dialog, new PrintManager(), parameter as Report?)
                 };
                 dialog.ShowDialog();
             }
