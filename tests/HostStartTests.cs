@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Text.Json;
 using ProFit.Framework.Configuration;
 using ProFit.Host.Common.RemoteFitting;
 using ProFit.Host.Noah4Host;
@@ -9,6 +10,7 @@ using ProFit.OfficeSystem.Noah4;
 using ProFit.OfficeSystem.Noah4Zendavex;
 using ProFit.Tests.ModuleApiProxy;
 using ProFit.Tests.OfficeSystem;
+using SharedLib.Models;
 using Xunit;
 
 namespace ProFit.Tests
@@ -110,15 +112,17 @@ namespace ProFit.Tests
             }
         }
 
+        /// <summary>
+        /// "registerall" on the host as its build ships it, with the makers' button files beside it
+        /// (its app host: ProFit.Host.Noah4Host.exe on Windows): each maker is kept in the stand-in's
+        /// store, launching the host and showing its button file.
+        /// </summary>
         [Fact]
         public void RegisterAllRegistersTheCatalogueModulesAndUnregisterAllRemovesThem()
         {
-            var folder = Directory.CreateTempSubdirectory("profit-noah4host-").FullName;
-            var host = Path.Combine(folder, "ProFit.Host.Noah4Host.exe");
-            File.WriteAllBytes(host, Array.Empty<byte>());
-            // "registerall" registers a module only with its button artwork beside the host.
-            foreach (var info in ManufacturerInfos.Instance)
-                File.WriteAllBytes(Path.Combine(folder, info.GetManufacturerNoah4ResourcePath()), Array.Empty<byte>());
+            var output = new DirectoryInfo(AppContext.BaseDirectory);
+            var folder = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "build/ProFit.Host.Noah4Host/bin", output.Parent.Name, output.Name);
+            var host = Path.Combine(folder, "ProFit.Host.Noah4Host" + (OperatingSystem.IsWindows() ? ".exe" : ""));
             var api = new Noah4ZendavexApi(new CallbackHandler(), host, notification => { });
             var version = typeof(VersionNumberProvider).GetField("_proFitVersionDisplay", BindingFlags.NonPublic | BindingFlags.Instance);
             version.SetValue(VersionNumberProvider.Instance, "2026.1.0.0");
@@ -135,11 +139,14 @@ namespace ProFit.Tests
             try
             {
                 Assert.True((bool)registerModule.Invoke(null, new object[] { "registerall", ModuleIDEnum.ZenrovioFitting }));
+                var store = JsonSerializer.Deserialize<List<RegistrationData>>(File.ReadAllText(Path.Combine(
+                    Path.GetDirectoryName(Environment.GetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE")), "Modules.json")));
+                Assert.All(ManufacturerInfos.Instance, info => Assert.Contains(store, r => r.ManufacturerModuleId == info.ModuleID
+                    && r.ExePath == host && r.ButtonDLLPath == Path.Combine(folder, info.GetManufacturerNoah4ResourcePath())));
+
                 api.Connect((int)ModuleIDEnum.ZenrovioFitting);
                 try
                 {
-                    Assert.Equal(catalogue.Order(), api.Modules.Select(m => m.ModuleId).Intersect(catalogue).Order());
-
                     Assert.True((bool)registerModule.Invoke(null, new object[] { "unregisterall", ModuleIDEnum.ZenrovioFitting }));
                     Assert.Empty(api.Modules.Select(m => m.ModuleId).Intersect(catalogue));
                 }
@@ -153,7 +160,6 @@ namespace ProFit.Tests
                 rootField.SetValue(null, earlierRoot);
                 version.SetValue(VersionNumberProvider.Instance, null);
                 api.Dispose();
-                Directory.Delete(folder, true);
                 ProxyFixture.RegisterTestModules();
             }
         }

@@ -31,6 +31,21 @@ namespace ProFit.Tests.Noah4
             Assert.Equal(SelectPatientResult.NoIdentifier, noah.Root.SelectPatientUsingIdentifier(Guid.NewGuid().ToString()));
         }
 
+        /// <summary>
+        /// A link's patient enrolled in an earlier run: the identifier put through one module start's
+        /// proxy is found by the next start, whose module API starts a proxy of its own.
+        /// </summary>
+        [Fact]
+        public void PatientEnrolledInAnEarlierRunIsFoundByTheLink()
+        {
+            var patient = Guid.NewGuid().ToString();
+            using (var earlier = new ConnectedRoot())
+                earlier.Root.Noah4.PutInfoByPatientID(patient);
+
+            using var noah = new ConnectedRoot();
+            Assert.Equal(SelectPatientResult.IdentifierAndPatientWasSelected, noah.Root.SelectPatientUsingIdentifier(patient));
+        }
+
         [Fact]
         public void PatientSwitchedInNoahReachesTheRootsPatientChange()
         {

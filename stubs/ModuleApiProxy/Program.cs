@@ -1,7 +1,8 @@
 // Stand-in for the office system's module API proxy: the host-side process that a fitting module
 // starts (ModuleApiProxyLib) and talks to over HTTPS on localhost. The office system behind it is
-// a host that can't be had here, so this stand-in keeps one user, one patient and the actions the
-// module stores in memory (the modules registered on disk), and answers the REST routes the module calls. It listens on the port
+// a host that can't be had here, so this stand-in keeps one user and one patient, and keeps on disk, as the office
+// system keeps them across its starts, the modules registered and the patient's identifiers, setups and actions, and
+// answers the REST routes the module calls. It listens on the port
 // given as --port=N with the certificate named by MODULEAPIPROXY_CERTIFICATE (a PKCS#12 file), and
 // ends when its standard input closes, as it does when the module that started it goes.
 using System.Collections.Concurrent;
@@ -19,8 +20,6 @@ builder.Logging.ClearProviders();
 builder.WebHost.ConfigureKestrel(options => options.ListenLocalhost(port, listen => listen.UseHttps(certificate)));
 var app = builder.Build();
 
-var actions = new ConcurrentDictionary<int, Action>();
-int lastActionId = 0;
 var patient = new Patient { Id = 1, FirstName = "Test", LastName = "Patient", CreateDate = DateTime.UtcNow.Date };
 var user = new User { Name = "Test User", Initials = "TU" };
 IResult NotFound(string message) => Results.Json(new { Message = message }, new System.Text.Json.JsonSerializerOptions(), statusCode: 404);
@@ -34,6 +33,19 @@ var registrations = new ConcurrentDictionary<(int, int), RegistrationData>((File
     ? JsonSerializer.Deserialize<List<RegistrationData>>(File.ReadAllText(registryFile)) : new List<RegistrationData>())
     .ToDictionary(r => (r.ManufacturerId, r.ManufacturerModuleId)));
 void SaveRegistrations() => File.WriteAllText(registryFile, JsonSerializer.Serialize(registrations.Values.ToList()));
+// The patient's identifiers ("type=id"), by which a module finds and selects the patient, its setup data per module and
+// the actions stored: kept in Patient.json beside Modules.json, so that a module started later finds them.
+var patientFile = Path.Combine(Path.GetDirectoryName(registryFile), "Patient.json");
+var patientData = File.Exists(patientFile) ? JsonSerializer.Deserialize<PatientData>(File.ReadAllText(patientFile)) : new PatientData(new(), new(), new());
+var identifiers = new ConcurrentDictionary<string, string>(patientData.Identifiers, StringComparer.OrdinalIgnoreCase);
+var patientSetups = new ConcurrentDictionary<int, byte[]>(patientData.PatientSetups);
+var actions = new ConcurrentDictionary<int, Action>(patientData.Actions.ToDictionary(a => a.Id));
+int lastActionId = actions.Keys.DefaultIfEmpty(0).Max();
+void SavePatient()
+{
+    lock (patientFile)
+        File.WriteAllText(patientFile, JsonSerializer.Serialize(new PatientData(new(identifiers), new(patientSetups), actions.Values.ToList())));
+}
 api.MapPost("/ModuleApi/RegisterModule", (RegistrationData registration) =>
 {
     registrations[(registration.ManufacturerId, registration.ManufacturerModuleId)] = registration;
@@ -101,6 +113,7 @@ api.MapPost("/Actions", (string createDate, NewAction newAction) =>
         FastView = newAction.FastView
     };
     actions[action.Id] = action;
+    SavePatient();
     return Results.Json(action.Id);
 });
 api.MapPut("/Actions", (Action update) =>
@@ -112,10 +125,19 @@ api.MapPut("/Actions", (Action update) =>
 
     update.LastModifiedDate = DateTime.Now;
     actions[update.Id] = update;
+    SavePatient();
     return Results.NoContent();
 });
 api.MapDelete("/Actions", (int actionId) =>
-    actions.TryRemove(actionId, out _) ? Results.NoContent() : NotFound($"Action {actionId} does not exist"));
+{
+    if (!actions.TryRemove(actionId, out _))
+    {
+        return NotFound($"Action {actionId} does not exist");
+    }
+
+    SavePatient();
+    return Results.NoContent();
+});
 
 // This office system lets a module edit the actions of earlier days' sessions.
 api.MapGet("/ModuleApi/EditOldActionsAllowed", () => Results.Json(true));
@@ -135,21 +157,19 @@ api.MapPost("/ModuleApi/LaunchWithAction", (int moduleId) =>
     return Results.NoContent();
 });
 // The setup data the module keeps for the patient (per module) and for the user.
-var patientSetups = new ConcurrentDictionary<int, byte[]>();
 byte[] userSetup = null;
 api.MapGet("/CurrentPatient/SetupData", () => Results.Json(patientSetups.GetValueOrDefault(connectedModuleId)));
-api.MapPut("/CurrentPatient/SetupData", (byte[] setup) => { patientSetups[connectedModuleId] = setup; return Results.NoContent(); });
+api.MapPut("/CurrentPatient/SetupData", (byte[] setup) => { patientSetups[connectedModuleId] = setup; SavePatient(); return Results.NoContent(); });
 api.MapGet("/User/SetupData", () => Results.Json(userSetup));
 api.MapPut("/User/SetupData", (byte[] setup) => { userSetup = setup; return Results.NoContent(); });
 IResult PatientSetups() => Results.Json(patientSetups.Select(s => new PatientSetup { PatientId = patient.Id, ModuleId = s.Key, Setup = s.Value }).ToArray());
 api.MapGet("/ModuleApi/PatientsSetupEx", PatientSetups);
 api.MapGet("/ModuleApi/PatientSetupForCompanyModulesEx", PatientSetups);
-// The patient's identifiers ("type=id"), by which a module finds and selects the patient.
-var identifiers = new ConcurrentDictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 api.MapPut("/CurrentPatient/Identifier", (string identification) =>
 {
     var parts = identification.Split('=', 2);
     identifiers[parts[0]] = parts.ElementAtOrDefault(1);
+    SavePatient();
     return Results.NoContent();
 });
 api.MapGet("/CurrentPatient/PatientByInfo", (string patientInfo) => Results.Json(patientInfo.Split(';').Select(i => i.Split('=', 2))
@@ -171,3 +191,6 @@ api.MapPost("/IMC/Stop", () => Results.NoContent());
 await app.StartAsync();
 await Console.In.ReadToEndAsync();
 await app.StopAsync();
+
+/// <summary>The office system's patient data kept across its starts.</summary>
+record PatientData(Dictionary<string, string> Identifiers, Dictionary<int, byte[]> PatientSetups, List<Action> Actions);
