@@ -36,6 +36,21 @@ namespace ProFit.Tests.PatientBase
             Assert.Empty(missing);
         }
 
+        /// <summary>
+        /// Job 6: the database list (114's LocalSqlServersMetadata) reads each database's state only
+        /// through the setting rows its status query selects: a database the script makes holds each.
+        /// </summary>
+        [Fact]
+        public void SchemaScriptGivesTheSettingRowsTheDatabaseStatusQueryReads()
+        {
+            string script = File.ReadAllText(Path.Combine(RepoRoot, "114_ProFitOfficeSystemPatientBaseDat/src/PatientBaseSchema.sql"));
+            string lister = File.ReadAllText(Path.Combine(RepoRoot, "114_ProFitOfficeSystemPatientBaseDat/src/LocalSqlServersMetadata.cs"));
+            var read = Regex.Matches(lister, @"WHERE\s+DS\.\[SettingName\]\s*=\s*'(\w+)'").Select(m => m.Groups[1].Value).ToList();
+
+            Assert.NotEmpty(read);
+            Assert.All(read, setting => Assert.Matches(@"INSERT dbo\.DatabaseSettings \(SettingName[^)]*\) VALUES \('" + setting + "'", script));
+        }
+
         /// <summary>Each CREATE PROCEDURE of the script with the parameters its header declares.</summary>
         private static Dictionary<string, HashSet<string>> DeclaredProcedures(string script) =>
             Regex.Matches(script, @"CREATE\s+PROCEDURE\s+(?:dbo\.)?(\w+)(.*?)\bAS\s*$", RegexOptions.IgnoreCase | RegexOptions.Multiline | RegexOptions.Singleline)

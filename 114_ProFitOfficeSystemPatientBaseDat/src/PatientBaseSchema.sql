@@ -580,4 +580,7 @@ IF USER_ID(N'PatientBaseSyncUser') IS NOT NULL
 IF NOT EXISTS (SELECT 1 FROM dbo.DatabaseSettings WHERE SettingName = 'DatabaseId')
     INSERT dbo.DatabaseSettings (SettingName, StringValue) VALUES ('DatabaseId', CAST(NEWID() AS nvarchar(36)));
 EXEC dbo.usp_UpdateDatabaseSettingString 'DatabaseVersion', N'1';
+-- A new database is not joined to the cloud; the database list reads each database's state through this row.
+IF NOT EXISTS (SELECT 1 FROM dbo.DatabaseSettings WHERE SettingName = 'SyncWithCloud')
+    INSERT dbo.DatabaseSettings (SettingName, StringValue) VALUES ('SyncWithCloud', N'0');
 GO

@@ -108,8 +108,9 @@ namespace Zenrovio.PatientBase.Sync.Service.Interface
     {
         unknown,
         notfound,
-        created,
         Create,
+        // 114 looks for an entry just added, whose database is not made yet, as "created": the state the entry is added in.
+        created = Create,
         Creating,
         Created,
         Use,

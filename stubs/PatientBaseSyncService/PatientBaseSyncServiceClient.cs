@@ -26,7 +26,7 @@ namespace Zenrovio.PatientBase.Sync.Service.gRPC
         private static string RegistryFile => Path.Combine(PatientBaseDataFilesFolder, "Databases.json");
 
         public static string PatientBaseConfigFolder => System.IO.Path.GetDirectoryName(PatientBaseDataFilesFolder.TrimEnd('\\', '/'));
-        public static string SqlServerInstanceName => Setting("SQLSERVER") ?? "localhost";
+        public static string SqlServerInstanceName => Setting("SQLSERVER") ?? @"(local)\PATIENTBASE";
         public static string BaseConnectionString => "Data Source={0};Initial Catalog={1};User ID={2};Password={3}";
         public static int DatabaseCommandTimeout => 30;
         public static int SyncInterval { get; set; }
