@@ -19,15 +19,14 @@ namespace ProFit.Tests.ProductSelection
     public sealed class ProductSelectionTests : IDisposable
     {
         private const int Catalog = 7;
-        /// <summary>The folder that App's TeldeLiaDataPath (043) gives NGDataUtils (Core holds another class of that name).</summary>
-        private readonly string _commonDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"HearingVendor\ProFit\CommonData");
+        /// <summary>The master export in the folder that TeldeLiaDataPath (112) gives NGDataUtils: Assets beside the program, which also holds the shipped voice data.</summary>
+        private readonly string _masterExport = Path.Combine(AppContext.BaseDirectory, "Assets", "ZenrovioProductData", "MasterMelverexExport.db");
 
         public ProductSelectionTests()
         {
-            if (Directory.Exists(_commonDataPath))
-                Directory.Delete(_commonDataPath, true);
-            Directory.CreateDirectory(Path.Combine(_commonDataPath, "ZenrovioProductData"));
-            using var connection = new SQLite.SQLiteConnection(Path.Combine(_commonDataPath, "ZenrovioProductData", "MasterMelverexExport.db"));
+            File.Delete(_masterExport);
+            Directory.CreateDirectory(Path.GetDirectoryName(_masterExport));
+            using var connection = new SQLite.SQLiteConnection(_masterExport);
             foreach (var statement in new[]
             {
                 "CREATE TABLE PROGRAM (ID INTEGER, NAME TEXT, RELEASE_ORDER INTEGER)",
@@ -64,7 +63,7 @@ namespace ProFit.Tests.ProductSelection
         public void Dispose()
         {
             FirstReadTracker.FirstReadGroupsOverrideForIntegrationTests = null;
-            Directory.Delete(_commonDataPath, true);
+            File.Delete(_masterExport);
         }
 
         [Fact]
