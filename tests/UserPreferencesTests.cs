@@ -4,9 +4,12 @@ using System.IO;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Xml;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.GlobalViews.AudioFiles;
+using ProFit.Framework.Utils;
 using ProFit.Framework.Preferences.UserPreferences;
 using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Xunit;
@@ -198,6 +201,86 @@ namespace ProFit.Tests.UserPreferences
                 Assert.False(manager.GetBoolPreference(UserPreference.AutoREMIncludeSoftInputLevel) || manager.GetBoolPreference(UserPreference.AutoREMIncludeLoudInputLevel));
                 Assert.Equal(0, manager.GetIntPreference(UserPreference.AutoREMMPOSweepLevel));
                 Assert.Equal(-1, manager.GetIntPreference(UserPreference.AutoREMMaxSoundLevel));
+            }
+            finally
+            {
+                sharedManager.SetValue(null, null);
+            }
+        }
+
+        /// <summary>
+        /// The audio files manager's data as its constructor sets it up, on the default map and a user map the test
+        /// names: the constructor also makes the user's map folder through AppPathManager (advapi32, Windows only).
+        /// </summary>
+        private static AudioFilesDataManager AudioFilesData(string defaultMap, string userMap)
+        {
+            var data = (AudioFilesDataManager)RuntimeHelpers.GetUninitializedObject(typeof(AudioFilesDataManager));
+            foreach (var (field, value) in new (string, object)[] { ("_AudioFiles", new List<AudioFile>()), ("_Categories", new List<Category>()), ("_InspireMapFileName", defaultMap), ("_UserMapFileName", userMap) })
+            {
+                typeof(AudioFilesDataManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, value);
+            }
+            return data;
+        }
+
+        /// <summary>
+        /// The preferences dialog opening on the shipped files (Preferences -> UserPreferencesViewModel): the audio
+        /// files tab loads the default map of the audience and locale beside the program (the load every patient
+        /// change runs too), seeding the user's map from it on a first start; a category added there reads back
+        /// through the map's relation; and the configuration tab reads the voice language, which falls back to the
+        /// voice set the facade names.
+        /// </summary>
+        [Fact]
+        public void ThePreferencesDialogsDataOpensOnTheShippedFiles()
+        {
+            var sharedManager = typeof(UserPreferencesManagerProxy).GetField("_manager", BindingFlags.NonPublic | BindingFlags.Static);
+            sharedManager.SetValue(null, StartOnTheShippedDefaults());
+            try
+            {
+                var general = new GeneralTabUserPreferencesFacade();
+                var map = $"AudioFilesMap.{general.TargetAudience}.{general.Locale}.xml";
+                var defaultMap = Path.Combine(AppContext.BaseDirectory, "Default Media Map", map);
+                var audioFiles = AudioFilesData(defaultMap, Path.Combine(_root, map));
+                // A first start's seeding of the user's map (the last step of CopyOldData, which reads AppPathManager's folders).
+                typeof(AudioFilesDataManager).GetMethod("RecreateMediaFile", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(audioFiles, null);
+                audioFiles.LoadData();
+                Assert.Equal(AudioFilesManagementManager.AUDIO_FILES_MGMT_LIST_ALL, Assert.Single(audioFiles.Categories).ID);
+                audioFiles.AddCategory(new Category { ID = "Mine", Type = "Custom", DisplayName = "Mine", AudioFiles = new List<AudioFile>() });
+                audioFiles.Save();
+                var reopened = AudioFilesData(defaultMap, Path.Combine(_root, map));
+                reopened.LoadData();
+                Assert.Contains(reopened.Categories, c => c.ID == "Mine");
+
+                // The start sets the catalog of the target audience before anything reads the product data.
+                if (NGDataUtils.GetCatalogId() == int.MinValue)
+                {
+                    NGDataUtils.SetCatalogId(0);
+                }
+                Assert.Equal(GeneralAccessUserPreferencesFacade.DefaultLanguageIdentifier, general.VoiceLanguage.PlatformNeutralID);
+            }
+            finally
+            {
+                sharedManager.SetValue(null, null);
+            }
+        }
+
+        /// <summary>
+        /// Restore Defaults as the dialog's command runs it on the shipped defaults: a preference a tab applied
+        /// (remote programming, the configuration tab's switch) reads back through the tab's facade at its shipped value.
+        /// </summary>
+        [Fact]
+        public void RestoreDefaultsBringsAnAppliedPreferenceBackToItsShippedValue()
+        {
+            var sharedManager = typeof(UserPreferencesManagerProxy).GetField("_manager", BindingFlags.NonPublic | BindingFlags.Static);
+            sharedManager.SetValue(null, StartOnTheShippedDefaults());
+            try
+            {
+                var general = new GeneralTabUserPreferencesFacade { EnableRemoteCloudProgramming = true };
+                UserPreferencesManagerProxy.Manager.CommitPendingUpdates(false);
+                Assert.True(general.EnableRemoteCloudProgramming);
+
+                UserPreferencesManagerProxy.Manager.RestoreToDefaults();
+
+                Assert.False(general.EnableRemoteCloudProgramming);
             }
             finally
             {

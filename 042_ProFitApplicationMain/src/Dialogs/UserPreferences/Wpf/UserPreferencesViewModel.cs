@@ -2,6 +2,7 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
+using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using Zenrovio.Shared.Framework.MVVM;
 
 namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
@@ -42,7 +43,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             });
             ApplyCommand = new DelegateCommand(_ => ApplyChanges(), _ => IsDirty);
             CancelCommand = new DelegateCommand(_ => _dialog.Close());
-            RestoreDefaultsCommand = new DelegateCommand(_ => SelectedTab?.RestoreToDefaults());
+            RestoreDefaultsCommand = new DelegateCommand(_ => RestoreDefaults());
 
             _dialog.Closed += Dialog_Closed;
         }
@@ -103,6 +104,18 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Replaces the stored preferences with the shipped defaults, then every tab reloads them.
+        /// </summary>
+        private void RestoreDefaults()
+        {
+            UserPreferencesManagerProxy.Manager.RestoreToDefaults();
+            foreach (var tab in Tabs)
+            {
+                tab.RestoreToDefaults();
+            }
         }
 
         private void Dialog_Closed(object sender, EventArgs e)
