@@ -9,7 +9,7 @@ namespace ProFit.Controls.General.WPF
     public partial class BinauralTimestampControl : System.Windows.Controls.UserControl
     {
         /// <summary>
-        /// Its XAML declares no content.
+        /// Its XAML shows the BinauralTimestampViewModel it is given as DataContext.
         /// </summary>
         public BinauralTimestampControl()
         {
