@@ -60,8 +60,10 @@ namespace ProFit.Application.Main.Commands.Navigation
                                                              IReadOnlyPair<IDetectedAid> selectedAids, object parameter)
         {
             // Same gate as the normal fitting: every selected aid must be able to quick connect,
-            // not just one.
-            return base.CanExecuteOutsideLiveFitting(programmer, selectedAids, parameter) &&
+            // not just one. The parameter must be the saved session to apply (the apply-settings
+            // dialog gives it; the welcome screen gives none).
+            return parameter is IOfficeSystemFittingSession &&
+                    base.CanExecuteOutsideLiveFitting(programmer, selectedAids, parameter) &&
                     IsSingleSelectedAidAllowedInFitting(selectedAids) &&
                     selectedAids.All(aid => aid.CanQuickConnect);
         }
@@ -76,8 +78,7 @@ namespace ProFit.Application.Main.Commands.Navigation
         protected override Task<bool> ExecuteOutsideLiveFittingAsync(IProgrammerInformation programmer,
                                                                      IReadOnlyPair<IDetectedAid> selectedAids, object parameter)
         {
-            // The parameter is expected to be the saved session; a different type gives null here,
-            // and session.Fittings below would then throw.
+            // The parameter is the saved session, as CanExecuteOutsideLiveFitting requires.
             var session = parameter as IOfficeSystemFittingSession;
 
             // Binaural and address checks come before the session comparison so that incompatible
