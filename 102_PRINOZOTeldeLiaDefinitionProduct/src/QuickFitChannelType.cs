@@ -11,7 +11,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         UltraLow = 0,
         Low = 1,
         High = 2,
-        // 096 QuickFit: the occlusion control channels (next number)
-        OCSoft = 3,
+        // 096 QuickFit's hover reads the occlusion control's band under this name; its adjustment reads it as UltraLow
+        OCSoft = UltraLow,
     }
 }
