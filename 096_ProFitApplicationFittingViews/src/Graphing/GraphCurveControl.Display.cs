@@ -5,8 +5,8 @@ using System.Windows.Media;
 namespace ProFit.Application.FittingViews.Graphing
 {
     /// <summary>
-    /// The display settings the curve views (response and verify-comfort curves) set on a curve: its place in the
-    /// legend, whether its min/max region shows, whether it is drawn over the other curves, and the legend symbol and
+    /// The display settings the curve views (response, verify-comfort and model-update curves) set on a curve: its
+    /// place and text in the legend, whether its min/max region shows, whether it is drawn over the other curves, and the legend symbol and
     /// name label it is shown with.
     /// </summary>
     public partial class GraphCurveControl
@@ -18,6 +18,15 @@ namespace ProFit.Application.FittingViews.Graphing
         {
             get { return (int)GetValue(LegendSortOrderProperty); }
             set { SetValue(LegendSortOrderProperty, value); }
+        }
+
+        public static readonly DependencyProperty LegendTextProperty = DependencyProperty.Register(
+            nameof(LegendText), typeof(string), typeof(GraphCurveControl),
+            new FrameworkPropertyMetadata(null, (o, e) => LegendHelper.SetLegendText(((GraphCurveControl)o).MinMaxPath, (string)e.NewValue)));
+        public string LegendText
+        {
+            get { return (string)GetValue(LegendTextProperty); }
+            set { SetValue(LegendTextProperty, value); }
         }
 
         public static readonly DependencyProperty MinMaxElementVisibilityProperty = DependencyProperty.Register(
