@@ -59,7 +59,7 @@ namespace ProFit.Tests.FirmwareUpdate
     /// Job 12 on a Piccolo aid behind the HiPro programmer: the firmware control the program's
     /// factory makes for the aid discovers the DFU agent factory, which builds the agent for an
     /// update package on disk; the agent transfers the application package and the parameter
-    /// script package in parcels and switches the aid to the new image.
+    /// script package in parcels, switches the aid to the new image and confirms it there.
     /// </summary>
     [Collection("ProgrammersTests")]
     public sealed class FirmwareUpdateTests : IDisposable
@@ -102,6 +102,7 @@ namespace ProFit.Tests.FirmwareUpdate
             public UpdatingAid(byte[] encodedStyle, uint? damagedParcel) => (_style, _damagedParcel) = (encodedStyle, damagedParcel);
 
             public DfuStatesV1 State { get; private set; } = DfuStatesV1.Ready;
+            public bool Switched => State is DfuStatesV1.ReconnectingTarget or DfuStatesV1.UpdateComplete;
             public List<DfuRequestsV1> DfuRequests { get; } = new List<DfuRequestsV1>();
             public List<uint> Parcels { get; } = new List<uint>();
             public Dictionary<(int Memory, uint Address), byte[]> Memory { get; } = new Dictionary<(int, uint), byte[]>();
@@ -112,7 +113,7 @@ namespace ProFit.Tests.FirmwareUpdate
             // information, status; event subscriptions; LPI: version, read and write parameters.
             protected override byte[] Capabilities(int set) => set switch
             {
-                0 => Set(0, 5, 9), 1 => Set(3, 5, 6), 4 => Set(6, 7, 8, 9, 12, 14), 6 => Set(5), 15 => Set(0, 5, 18), _ => Set(),
+                0 => Set(0, 5, 9), 1 => Set(3, 5, 6), 4 => Set(6, 7, 8, 9, 12, 14), 6 => Set(5), 15 => Set(0, 5, 16, 18), _ => Set(),
             };
 
             protected override byte[] Answer(PiccoloServiceType service, List<byte> request)
@@ -136,7 +137,8 @@ namespace ProFit.Tests.FirmwareUpdate
                 switch (command == 0x1A ? 0x1A00 | r[at + 1] : command == 0x19 ? 0x1900 | r[at + 1] : command)
                 {
                     case 0x03: at++; return new byte[] { 4, 3, 0, 7, 1 };
-                    case 0x05: at++; return new byte[] { 8, 4, 0, 5, 0, 100 };
+                    // the firmware version: the target's once the aid has switched to its new image
+                    case 0x05: at++; return Switched ? new byte[] { 8, 4, 0, 6, 0, 200 } : new byte[] { 8, 4, 0, 5, 0, 100 };
                     case 0x06: at++; return new byte[] { 5, 21, 1, 0, 0, 0 };
                     case 0x20: at++; return new byte[] { 1, 2 };
                     case 0x29:
@@ -152,6 +154,8 @@ namespace ProFit.Tests.FirmwareUpdate
                     case 0x40: at++; return new byte[] { 3, 1, 2, 2, 0x4D, 0x46 };
                     // a parameter read: the one parameter the update reads, the parameter set style
                     case 0x45: at = r.Count; return _style;
+                    // a parameter set by id (the battery level step size the confirmation sets)
+                    case 0x50: at += 10; return new byte[] { 0 };
                     case 0x1905: at += 3 + r[at + 2]; return new byte[0];
                     case 0x1A02: at += 2; return DfuGetStatusV1aResponse.ToBytes(true, false, false, State, DfuErrors.None);
                     case 0x1A05: at += 2; return DfuGetPackageInfoV1aResponse.ToBytes(_nextSequenceNumber, _dfuId, 0);
@@ -189,7 +193,8 @@ namespace ProFit.Tests.FirmwareUpdate
                     (DfuRequestsV1.ValidateScriptPackage, DfuStatesV1.DownloadingScriptPackage) => _packageValid
                         ? (true, DfuStatesV1.ScriptPackageValidated, DfuErrors.None)
                         : (true, DfuStatesV1.ScriptPackageValidationFailed, DfuErrors.ScriptDataValidationFailed),
-                    (DfuRequestsV1.UpdateFirmware, DfuStatesV1.ScriptPackageValidated) => (true, DfuStatesV1.FinalizingUpdate, DfuErrors.None),
+                    (DfuRequestsV1.UpdateFirmware, DfuStatesV1.ScriptPackageValidated) => (true, DfuStatesV1.ReconnectingTarget, DfuErrors.None),
+                    (DfuRequestsV1.AcknowledgeUpdate, DfuStatesV1.ReconnectingTarget) => (true, DfuStatesV1.UpdateComplete, DfuErrors.None),
                     _ => (false, State, DfuErrors.RequestDenied),
                 };
                 if (!accepted)
@@ -363,9 +368,9 @@ namespace ProFit.Tests.FirmwareUpdate
         /// The aid on the HiPro, its firmware control as the program's factory makes it (the DFU
         /// agent factory and what it depends on discovered for it, the program's SQLite data
         /// access), and the agent its DFU agent factory makes for the package on disk, handed to
-        /// <paramref name="update"/>.
+        /// <paramref name="update"/> with the aid's protocol.
         /// </summary>
-        private async Task<UpdatingAid> UpdateAsync(Func<IDeviceFirmwareUpdateAgent, Task> update, uint? damagedParcel = null)
+        private async Task<UpdatingAid> UpdateAsync(Func<IDeviceFirmwareUpdateAgent, IPiccoloProtocol, Task> update, uint? damagedParcel = null)
         {
             InstallMetadata();
             var commonDataPath = new CommonDataPath(_dataPath);
@@ -395,7 +400,7 @@ namespace ProFit.Tests.FirmwareUpdate
                     enableCompressedCommunication: false);
                 var package = DeviceFirmwareUpdatePackageFactory.CreateDeviceFirmwareUpdatePackageFromPath(packagePath).Single(p => p.BuildType == FirmwareEncryptionType.Encrypted);
                 using var agent = await firmwareControl.GetComponent<IDeviceFirmwareUpdateAgentFactory>().CreateDeviceFirmwareUpdateAgentForPackageAsync(package);
-                await update(agent);
+                await update(agent, protocol);
                 return aid;
             }
             finally
@@ -407,16 +412,19 @@ namespace ProFit.Tests.FirmwareUpdate
         [Fact(Timeout = 120000)]
         public async Task TheProgramsFactoriesUpdateTheAidsFirmwareThroughItsUpdateAgent()
         {
-            var aid = await UpdateAsync(async agent =>
+            var aid = await UpdateAsync(async (agent, protocol) =>
             {
                 await agent.TransferApplicationPackageAsync();
                 await agent.TransferParameterScriptAndCompleteImageTransferAsync();
                 await agent.StartImageSwitchAfterParameterScriptPackageValidatedAsync();
+                // The aid runs its new image and waits for its confirmation, the state the update's status reads as such.
+                Assert.True(TaskDFUGetFirmwareUpdateStatus.IsWaitingForImageConfirmation((await protocol.Services.Programming.Device.DeviceFirmwareUpdate.GetStatusV1a.GetStatusAsync()).State));
+                await agent.ConfirmTargetImageAsync(protocol, Target);
             });
 
-            Assert.Equal(DfuStatesV1.FinalizingUpdate, aid.State);
+            Assert.Equal(DfuStatesV1.UpdateComplete, aid.State);
             Assert.Equal(new[] { DfuRequestsV1.Reset, DfuRequestsV1.Prepare, DfuRequestsV1.ValidateImagePackage, DfuRequestsV1.DownloadScriptPackage,
-                DfuRequestsV1.ValidateScriptPackage, DfuRequestsV1.UpdateFirmware }, aid.DfuRequests);
+                DfuRequestsV1.ValidateScriptPackage, DfuRequestsV1.UpdateFirmware, DfuRequestsV1.AcknowledgeUpdate }, aid.DfuRequests);
             // The application package: its begin parcel, the blocks of the style and of the
             // production build (each between its begin and end parcels), its end parcel; then the script package's.
             Assert.Equal(Enumerable.Range(0, 27).Concat(Enumerable.Range(0, 5)), aid.Parcels.Select(n => (int)n));
@@ -431,7 +439,7 @@ namespace ProFit.Tests.FirmwareUpdate
         [Fact(Timeout = 120000)]
         public async Task AParcelTheAidReceivesDamagedResetsItsUpdateAgentAndTheTransferFails()
         {
-            var aid = await UpdateAsync(agent => Assert.ThrowsAsync<InvalidOperationException>(() => agent.TransferApplicationPackageAsync()), damagedParcel: 6);
+            var aid = await UpdateAsync((agent, _) => Assert.ThrowsAsync<InvalidOperationException>(() => agent.TransferApplicationPackageAsync()), damagedParcel: 6);
 
             Assert.Equal(new[] { DfuRequestsV1.Reset, DfuRequestsV1.Prepare, DfuRequestsV1.Reset, DfuRequestsV1.Reset, DfuRequestsV1.Prepare }, aid.DfuRequests);
             Assert.Equal(DfuStatesV1.ReadyToDownload, aid.State);
@@ -454,7 +462,7 @@ namespace ProFit.Tests.FirmwareUpdate
         public async Task TheUpdatesProgressFollowsTheStatesTheAidsAgentReports()
         {
             var progress = new List<int>();
-            var aid = await UpdateAsync(async agent =>
+            var aid = await UpdateAsync(async (agent, protocol) =>
             {
                 var reported = new List<DfuStatesV1>();
                 var service = Answers.Create<IDeviceFirmwareUpdateService>(("add_FirmwareUpdateProgressChanged", a =>
@@ -478,10 +486,10 @@ namespace ProFit.Tests.FirmwareUpdate
 
                 stage.SetValue(update, FirmwareUpdateSyncStatus.RunningImageSwitch);
                 await agent.StartImageSwitchAfterParameterScriptPackageValidatedAsync();
-                await UntilAsync(() => reported.LastOrDefault() == DfuStatesV1.FinalizingUpdate);
+                await UntilAsync(() => reported.LastOrDefault() == DfuStatesV1.ReconnectingTarget);
             });
 
-            Assert.Equal(88, progress.Last());
+            Assert.Equal(95, progress.Last());
             Assert.True(TaskDFUGetFirmwareUpdateStatus.IsWaitingForImageConfirmation(aid.State));
         }
     }

@@ -44,12 +44,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Live_swap_done_09_09 = 9,
         Rollback_timer_running_0c_12 = 12,
         // The communications' (111) image switch states are the declared states of the switch that they name: the
-        // target image awaiting its confirmation is FinalizingUpdate, as the update agent (022) waits for it.
+        // target image awaiting its confirmation is ReconnectingTarget, the state the confirmation (010) confirms from,
+        // the update agent (022) waits for and its package writer refuses to reset; confirmed, it finalizes.
         ValidateCrcBootloader = RestartingSource,
         WaitForBootloaderConfirm = ReconnectingSource,
         ValidateCrcApplication = StartingTarget,
-        WaitForApplicationConfirm = FinalizingUpdate,
-        ApplicationConfirmApplication = ReconnectingTarget,
+        WaitForApplicationConfirm = ReconnectingTarget,
+        ApplicationConfirmApplication = FinalizingUpdate,
         MarkAppUpgradeImageComplete = ExecutingTargetScript,
         // 111's two states in which an aid is not fitted: no declared state names them (a guess, never reported)
         DFU_PROGRAM_EEPROM = 35,

@@ -448,10 +448,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 try
                 {
                     // The request waits for the device to reach the
-                    // FinalizingUpdate state, where the switched-to target image awaits its
+                    // ReconnectingTarget state, where the switched-to target image awaits its
                     // confirmation.
                     await _requestOperationAgent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.UpdateFirmware,
-                        DfuStatesV1.FinalizingUpdate).ConfigureAwait(false);
+                        DfuStatesV1.ReconnectingTarget).ConfigureAwait(false);
                 }
                 finally
                 {
