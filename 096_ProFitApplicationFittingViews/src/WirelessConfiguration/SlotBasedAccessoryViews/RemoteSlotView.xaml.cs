@@ -9,7 +9,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.SlotBasedAccesso
 	public partial class RemoteSlotView : UserControl
 	{
 		/// <summary>
-		/// The view only holds the pair-new-remote button; it has no code-behind logic.
+		/// The view shows the slot's paired remote and its pair button; it has no code-behind logic.
 		/// </summary>
 		public RemoteSlotView()
 		{
