@@ -13,11 +13,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
     public partial class TinnitusFittingGraph : UserControl
     {
         /// <summary>
-        /// Default metadata is null for an int property, so TopMargin should be set explicitly
-        /// before it is read.
+        /// Defaults to 0 when the property is never set on the control (a null default for an int
+        /// property is refused when the property is registered, so no graph could be made).
         /// </summary>
         public static readonly DependencyProperty TopMarginProperty =
-            DependencyProperty.Register("TopMargin", typeof(int), typeof(TinnitusFittingGraph), new PropertyMetadata(null));
+            DependencyProperty.Register("TopMargin", typeof(int), typeof(TinnitusFittingGraph), new PropertyMetadata(0));
 
 
         public int TopMargin
