@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
-using System.Text.Json;
 using ModuleApiProxyLib;
 using SharedLib.Models;
 using Xunit;
@@ -9,13 +8,12 @@ namespace ProFit.Tests.ModuleApiProxy
 {
     /// <summary>
     /// The module API library starts the proxy stand-in (stubs/ModuleApiProxy) named by the proxy
-    /// folder's configuration and talks to it over HTTPS on this machine, with a certificate that
-    /// this fixture makes and trusts for the current user while the tests run.
+    /// folder's configuration (the one the Noah 4 host's build ships) and talks to it over HTTPS on
+    /// this machine, with a certificate that this fixture makes and trusts for the current user while
+    /// the tests run.
     /// </summary>
     public sealed class ProxyFixture : IDisposable
     {
-        private static readonly DirectoryInfo TestOutput = new DirectoryInfo(AppContext.BaseDirectory);
-        private static readonly string RepoRoot = TestOutput.Parent.Parent.Parent.Parent.FullName;
         private readonly X509Certificate2 _certificate;
         private readonly string _folder = Directory.CreateTempSubdirectory("profit-proxy-").FullName;
 
@@ -38,11 +36,8 @@ namespace ProFit.Tests.ModuleApiProxy
             }
 
             Environment.SetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE", pfx);
-            // No ModuleApiLibSettings.json beside the tests: the library looks in ".proxy".
-            var proxyFolder = Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, ".proxy")).FullName;
-            var proxy = Path.Combine(RepoRoot, "stubs/ModuleApiProxy/bin", TestOutput.Parent.Name, TestOutput.Name, "ModuleApiProxy");
-            File.WriteAllText(Path.Combine(proxyFolder, SharedLib.Config.Configuration.FileName),
-                JsonSerializer.Serialize(new { Location = proxy, MinPort = 47300, MaxPort = 47399 }));
+            // No ModuleApiLibSettings.json beside the tests: the library looks in ".proxy", where the Noah 4 host's
+            // build places the proxy and its configuration, as beside the host.
             RegisterTestModules();
         }
 
