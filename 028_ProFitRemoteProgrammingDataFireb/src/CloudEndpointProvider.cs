@@ -334,20 +334,26 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 
 		#region ProFit Resources		
 
-		private const string BaseAuthenticationUrlFormat = "https://{0}auth.clinicportal.example/";
+		/// <summary>
+		/// PROFIT_CLOUD_URL, where set, names the one host that every base address below stands on (the cloud
+		/// stand-in on this machine); unset, the addresses stay as written.
+		/// </summary>
+		private static string CloudUrl => Environment.GetEnvironmentVariable("PROFIT_CLOUD_URL") is { Length: > 0 } url ? url.TrimEnd('/') + "/" : null;
 
-		private const string BaseCloudFunctionUrlFormat = "https://us-central1-{0}.cloudfunctions.net/";
+		private static string BaseAuthenticationUrlFormat => CloudUrl ?? "https://{0}auth.clinicportal.example/";
 
-		private const string BaseTeleHearPortalUrlFormat = "https://{0}{1}clinicportal.example/";
+		private static string BaseCloudFunctionUrlFormat => CloudUrl ?? "https://us-central1-{0}.cloudfunctions.net/";
 
-		private const string ChinaBaseCloudFunctionUrlFormat = "https://functions{0}.clinicportal-cn.example/";
-		private const string ChinaBaseAuthenticationUrlFormat = "https://authservice{0}.clinicportal-cn.example/";
+		private static string BaseTeleHearPortalUrlFormat => CloudUrl ?? "https://{0}{1}clinicportal.example/";
 
-		private const string NewCloudApiFormat = "https://api{0}.clinicportal.example/";
+		private static string ChinaBaseCloudFunctionUrlFormat => CloudUrl ?? "https://functions{0}.clinicportal-cn.example/";
+		private static string ChinaBaseAuthenticationUrlFormat => CloudUrl ?? "https://authservice{0}.clinicportal-cn.example/";
 
-		private const string ChinaBaseTeleHearPortalUrlFormat = "https://{0}{1}clinicportal-cn.example/";
+		private static string NewCloudApiFormat => CloudUrl ?? "https://api{0}.clinicportal.example/";
 
-		private const string NoahEsPortalUrlFormat = "https://portal.{0}.noah-es.com";
+		private static string ChinaBaseTeleHearPortalUrlFormat => CloudUrl ?? "https://{0}{1}clinicportal-cn.example/";
+
+		private static string NoahEsPortalUrlFormat => CloudUrl ?? "https://portal.{0}.noah-es.com";
 		
 		#endregion
 	}
