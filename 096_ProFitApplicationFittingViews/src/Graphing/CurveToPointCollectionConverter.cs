@@ -7,8 +7,8 @@ using System.Windows.Media;
 namespace ProFit.Application.FittingViews.Graphing
 {
     /// <summary>
-    /// Maps a curve keyed by integer x to pixel points using the axes of the GraphControl that
-    /// encloses values[0].
+    /// Maps a curve keyed by integer x, or a list of points in graph units, to pixel points using
+    /// the axes of the GraphControl that encloses values[0].
     /// </summary>
     public class CurveToPointCollectionConverter : IMultiValueConverter
     {
@@ -28,6 +28,16 @@ namespace ProFit.Application.FittingViews.Graphing
 
             IAxis xAxis = owningGraphCtrl.XAxis;
             IAxis yAxis = owningGraphCtrl.YAxis;
+
+            // A point list, such as a region's outline, keeps its own order.
+            if (values[1] is IEnumerable<System.Windows.Point> points)
+            {
+                foreach (System.Windows.Point point in points)
+                {
+                    returnPointCollection.Add(new System.Windows.Point(xAxis.ToPix(point.X), yAxis.ToPix(point.Y)));
+                }
+                return returnPointCollection;
+            }
 
             // The 'is' test also rejects null, so the null check after the cast never fires.
             if (!(values[1] is SortedList<int, double>))
