@@ -202,9 +202,10 @@ public enum FittingGraphType
     VerifyLoudness = VerifyComfort,
     Normal = Standard,
     AcousticModelUpdate = AcousticModelUpdated,
-    // 096 fitting graphs: graph types the response curves and vertical axis single out; next after the highest
-    MaxOutput = 20,
-    ResponseCurve = 21,
+    // 096 fitting graphs: the response and max-output curves are drawn on the standard graph (FittingGraph), the
+    //  graph the main director and decorator show; the vertical axis's types take the next numbers
+    MaxOutput = Standard,
+    ResponseCurve = Standard,
     FORE = 22,
     Aided = 23,
     ACE = 24,

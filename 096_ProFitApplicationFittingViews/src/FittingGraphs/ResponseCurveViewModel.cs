@@ -265,12 +265,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             if (e.ModelChanged && FittingGraphViewModel != null)
             {
                 // Only the graph type currently on screen is recomputed; for any other type the
-                // model change causes no refresh here.
+                // model change causes no refresh here. The response curves and the max output share
+                // the standard graph (MaxOutput and ResponseCurve name it), so all four are recomputed.
                 switch (FittingGraphViewModel.CurrentGraphTypeProvider.GetCurrentlyDisplayedGraphType())
                 {
-                    case FittingGraphType.MaxOutput:
-                        RefreshPoints(true);
-                        break;
                     case FittingGraphType.ResponseCurve:
                         RefreshPoints();
                         break;
