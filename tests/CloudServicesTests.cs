@@ -1,12 +1,14 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interfaces;
 using ProFit.RemoteProgramming;
+using ProFit.RemoteProgramming.Data;
 using ProFit.RemoteProgramming.Data.Enums;
 using ProFit.RemoteProgramming.Data.Firebase;
 using ProFit.RemoteProgramming.Enums;
@@ -25,6 +27,7 @@ namespace ProFit.Tests.Cloud
         public const string Email = "audiologist@clinic.example";
         public readonly string Password = Guid.NewGuid().ToString("N");
         public readonly string EnrolledPatient = Guid.NewGuid().ToString();
+        public readonly string Records = Path.Combine(Path.GetTempPath(), $"cloud-records-{Guid.NewGuid():N}.log");
         private readonly string _earlierUrl = Environment.GetEnvironmentVariable("PROFIT_CLOUD_URL");
         private readonly Process _cloud;
 
@@ -36,7 +39,7 @@ namespace ProFit.Tests.Cloud
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             _cloud = Process.Start(Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "stubs/CloudService/bin", output.Parent.Name, output.Name, "CloudService"),
-                new[] { "--urls", $"http://127.0.0.1:{port}", $"--account={Email}:{Password}", $"--patient={EnrolledPatient}:{Email}" });
+                new[] { "--urls", $"http://127.0.0.1:{port}", $"--account={Email}:{Password}", $"--patient={EnrolledPatient}:{Email}", "--records", Records });
             for (var stopwatch = Stopwatch.StartNew(); ; Task.Delay(100).Wait())
             {
                 try
@@ -57,13 +60,15 @@ namespace ProFit.Tests.Cloud
             Environment.SetEnvironmentVariable("PROFIT_CLOUD_URL", _earlierUrl);
             _cloud.Kill();
             _cloud.Dispose();
+            File.Delete(Records);
         }
     }
 
     /// <summary>
     /// Job 15, remote care: 023's cloud services as 042's controller makes them (a <see cref="CloudServiceManager"/> over
     /// the provider of 028's factory) sign in on the cloud stand-in, find the selected patient's enrolment and get the
-    /// keys of a video-call session with that patient.
+    /// keys of a video-call session with that patient; a remote-fitting link's token signs in, an invite texts the patient
+    /// its code, and the enrolled patient's custom memories and self-check results reach the cloud.
     /// </summary>
     [Collection("OfficeSystems")]
     public sealed class CloudServicesTests : IClassFixture<CloudServiceFixture>, IDisposable
@@ -77,8 +82,11 @@ namespace ProFit.Tests.Cloud
         {
             _cloud = cloud;
             _root = new Root { Patient = cloud.EnrolledPatient };
-            _manager = new CloudServiceManager(new CloudServiceProviderFactory(DatabaseEnvironment.EngageProduction).CreateServiceProvider(), new CloudModelManager());
+            _manager = NewManager();
         }
+
+        private static CloudServiceManager NewManager() =>
+            new CloudServiceManager(new CloudServiceProviderFactory(DatabaseEnvironment.EngageProduction).CreateServiceProvider(), new CloudModelManager());
 
         public void Dispose()
         {
@@ -114,9 +122,70 @@ namespace ProFit.Tests.Cloud
             Assert.Null(_manager.AuthenticationService.CurrentUser);
         }
 
+        [Fact]
+        public async Task LinkAndSavedTokenStartsSignInWithTokensTheCloudIssued()
+        {
+            Assert.Equal(CloudSignInResult.CloudUserLogInAttemptSuccessful, await _manager.AuthenticationService.SignInAsync(CloudServiceFixture.Email, _cloud.Password));
+            var issued = _manager.AuthenticationService.CurrentUser.AudiologistAuthenticationToken;
+
+            // A start from a link (078) signs in with the link's access token; one the cloud never issued is refused.
+            using (var linkStart = NewManager())
+            {
+                Assert.Equal(CloudSignInResult.CloudUserNotAuthenticated, await linkStart.AuthenticationService.SignInWithTokenAsync(CloudServiceFixture.Email, Guid.NewGuid().ToString("N")));
+                Assert.Equal(CloudSignInResult.CloudUserLogInAttemptSuccessful, await linkStart.AuthenticationService.SignInWithTokenAsync(CloudServiceFixture.Email, issued));
+                Assert.Equal(_manager.DataService.EnrolledPatientId, linkStart.DataService.EnrolledPatientId);
+            }
+
+            // A start that stays signed in: the saved refresh token gives an access token that signs in.
+            using var savedStart = NewManager();
+            Assert.Equal(CloudSignInResult.CloudUserLogInAttemptSuccessful, await savedStart.AuthenticationService.SignInWithSavedTokenAsync());
+            Assert.Equal(CloudServiceFixture.Email, savedStart.AuthenticationService.CurrentUser.EmailAddress);
+        }
+
+        [Fact]
+        public async Task InviteChecksTheMobileNumberAndTextsTheCode()
+        {
+            Assert.Equal(CloudSignInResult.CloudUserLogInAttemptSuccessful, await _manager.AuthenticationService.SignInAsync(CloudServiceFixture.Email, _cloud.Password));
+            var invites = _manager.TokenGenerationService;
+            Assert.Null(await invites.GetPhoneInfoAsync(""));
+            Assert.Null(await invites.GetPhoneInfoAsync("+1555CALLNOW"));
+            Assert.Equal("mobile", (await invites.GetPhoneInfoAsync("+15550100")).Carrier.Type);
+
+            var code = await invites.GenerateRemoteProgrammingInviteTokenAsync("+1", "5550100", null);
+            Assert.False(string.IsNullOrEmpty(code));
+            Assert.True((await invites.SendRemoteProgrammingTokenSmsAsync("en", "+15550100", "maker", code, "https://invite.example/")).IsSuccessful());
+            Assert.Contains(File.ReadLines(_cloud.Records), line => line.Contains(" sms ") && line.Contains("+15550100") && line.Contains(code));
+        }
+
+        [Fact]
+        public async Task EnrolledPatientsCustomMemoriesAreKeptAndSelfCheckIsRecorded()
+        {
+            Assert.Equal(CloudSignInResult.CloudUserLogInAttemptSuccessful, await _manager.AuthenticationService.SignInAsync(CloudServiceFixture.Email, _cloud.Password));
+            var data = _manager.DataService;
+            Assert.True(data.IsPatientConnectedToCurrentUser);
+            Assert.Empty(data.PatientCustomPresets);
+            Assert.Null(data.PatientHearingAidData.Left);
+
+            var update = new CustomPresetUpdateInfo { Identifier = "memory-1", LeftParameters = "left footprint", LeftLogicalParameterInterfaceVersion = "7" };
+            Assert.True(await data.UpdateCustomPresetsAsync(new[] { update }));
+            await data.RefreshPatientDataAsync();
+            var memory = Assert.Single(data.PatientCustomPresets).Value;
+            Assert.Equal(("memory-1", "left footprint", "7"), (memory.Identifier, memory.LeftParameters, memory.LeftLogicalParameterInterfaceVersion));
+
+            var result = new SelfCheckResultItem { Item = "Microphone", SelfCheckState = "Passed", Side = "Left", SerialNumber = Guid.NewGuid().ToString("N") };
+            Assert.True(await data.UpdateSelfCheckResultsAsync(new[] { result }));
+            Assert.Contains(File.ReadLines(_cloud.Records), line => line.Contains(" selfcheck ") && line.Contains(result.SerialNumber));
+        }
+
         /// <summary>A cloud office system with one patient selected, known by its remote-programming identifier.</summary>
         private sealed class Root : OfficeSystemRoot, ICloudOfficeSystemRoot, ICloudOfficeSystemClient
         {
+            public Root()
+            {
+                SetInitialized(true);
+                SetCurrentClient(new Client());
+            }
+
             public string Patient { get; set; }
             public override OfficeSystemName OfficeSystemName => OfficeSystemName.Standalone;
             public override string OfficeSystemDisplayName => "cloud";
@@ -130,6 +199,11 @@ namespace ProFit.Tests.Cloud
             public bool HasRemoteProgrammingIdentifier() => true;
             public string GetRemoteProgrammingIdentifier() => Patient;
             public void SetRemoteProgrammingIdentifier(string identifier) => Patient = identifier;
+        }
+
+        private sealed class Client : OfficeSystemClient
+        {
+            protected override List<IOfficeSystemFittingSession> GetSessions() => new List<IOfficeSystemFittingSession>();
         }
     }
 }

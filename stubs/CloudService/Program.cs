@@ -1,16 +1,24 @@
 // Stand-in for the remote-care cloud: its sign-in service and the cloud functions that the program's cloud provider
 // (028 CloudServiceProvider) calls for remote fitting, a host these machines lack. It answers, in the forms of the
 // default (non-China) environments and on the one host that PROFIT_CLOUD_URL names to the program, only the calls that
-// job 15 makes: sign-in with its token exchange, refresh and sign-out, the audiologist and its notification language,
-// a patient's enrolment by office-system id, the patient invite code, and the video-call session keys. Its accounts and
-// enrolled patients are those it is started with, each patient enrolled with the account of the e-mail given:
+// job 15 makes: sign-in by password or by an access token it issued (a remote-fitting link's), with its token exchange,
+// refresh and sign-out, the audiologist and its notification language, a patient's enrolment by office-system id, the
+// phone number check and text message of an invite, the patient invite code, the video-call session keys, and for an
+// enrolled patient its custom memories (read and updated), its hearing-aid data and its self-check results. Its accounts
+// and enrolled patients are those it is started with, each patient enrolled with the account of the e-mail given:
 //   CloudService --urls http://127.0.0.1:5080 --account=<e-mail>:<password> ... --patient=<office-system id>:<e-mail> ...
+//                [--records <file>]
 // Other accounts and wrong passwords are refused; the tokens it issues are checked on the later calls and dropped at
-// sign-out; invite codes and session keys are made fresh per call, the session id one that the video-call stand-in's
-// relay (stubs/OpenTok) joins.
+// sign-out; a patient of another account is refused; invite codes and session keys are made fresh per call, the session
+// id one that the video-call stand-in's relay (stubs/OpenTok) joins. A number of digits (after an optional +) is a
+// mobile line, any other unknown. Text messages and self-check results are appended, one line each with the time, to
+// the records file (records.log in the folder it is started from unless --records names one); custom memories are kept
+// in memory, none at first; hearing-aid data, which the patient's app reports, is none.
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
+using System.Text.Encodings.Web;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 
 const int TokenLifetimeSeconds = 3600;
 const int InviteLifetimeDays = 7;
@@ -26,6 +34,7 @@ var apiKey = Convert.ToHexString(RandomNumberGenerator.GetBytes(8));
 var builder = WebApplication.CreateSlimBuilder(args);
 builder.Logging.ClearProviders();
 var app = builder.Build();
+string records = Path.GetFullPath(app.Configuration["records"] ?? "records.log");
 
 string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
 string Issue(string kind, SignIn signIn, bool expires = true)
@@ -40,9 +49,29 @@ async Task<JsonElement> Body(HttpRequest request) => (await JsonDocument.ParseAs
 string Text(JsonElement body, string name) => body.TryGetProperty(name, out var value) && value.ValueKind == JsonValueKind.String ? value.GetString() : null;
 string Bearer(HttpRequest request) => request.Headers.Authorization.ToString() is var header && header.StartsWith("Bearer ") ? header[7..] : null;
 IResult Refused(string error) => Results.Json(new { error, message = error.Replace('_', ' ') }, statusCode: 401);
+IResult SignedIn(Account account)
+{
+    var signIn = new SignIn(account);
+    return Results.Json(new
+    {
+        id = account.Id, email = account.Email, name = account.Email, accountValidated = true, expiresIn = TokenLifetimeSeconds,
+        accessToken = Issue("access", signIn), refreshToken = Issue("refresh", signIn, false)
+    });
+}
+void Record(string kind, object what)
+{
+    lock (records)
+    {
+        File.AppendAllText(records, $"{DateTime.Now:O} {kind} {JsonSerializer.Serialize(what, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping })}{Environment.NewLine}");
+    }
+}
 // A call for an audiologist: its token must be a live one, and the audiologist the token's account.
 IResult ForAccount(SignIn signIn, string audiologistId, Func<Account, IResult> answer) =>
     signIn is null ? Refused("invalid_token") : signIn.Account.Id != audiologistId ? Results.StatusCode(403) : answer(signIn.Account);
+// A call for a patient, by its mobile user id: its token must be a live one, and the patient enrolled with the token's account.
+IResult ForPatient(SignIn signIn, string mobileUserId, Func<Patient, IResult> answer) =>
+    signIn is null ? Refused("invalid_token")
+        : patients.Values.FirstOrDefault(p => p.MobileUserId == mobileUserId && p.Account == signIn.Account) is { } patient ? answer(patient) : Results.StatusCode(403);
 
 app.MapPost("/api/v2/Accounts/SignIn", async (HttpRequest request) =>
 {
@@ -52,13 +81,11 @@ app.MapPost("/api/v2/Accounts/SignIn", async (HttpRequest request) =>
         return Refused("invalid_credentials");
     }
 
-    var signIn = new SignIn(account);
-    return Results.Json(new
-    {
-        id = account.Id, email = account.Email, name = account.Email, accountValidated = true, expiresIn = TokenLifetimeSeconds,
-        accessToken = Issue("access", signIn), refreshToken = Issue("refresh", signIn, false)
-    });
+    return SignedIn(account);
 });
+// A sign-in of the account of a live access token it issued (a remote-fitting link's, or one a refresh gave).
+app.MapPost("/api/v2/Accounts/SignInAuthenticatedUser", async (HttpRequest request) =>
+    Find(Text(await Body(request), "authtoken"), "access") is { } signIn ? SignedIn(signIn.Account) : Refused("invalid_credentials"));
 // The sign-in's access token exchanged for the token the cloud functions take.
 app.MapPost("/getIdToken", async (HttpRequest request) =>
 {
@@ -156,6 +183,81 @@ app.MapPost("/getVonageSessionInformationForProFit", async (HttpRequest request)
             ? Results.Json(new { apiKey, sessionId = "session-" + Guid.NewGuid().ToString("N"), connectionToken = NewToken() })
             : Results.NotFound());
 });
+// The invite's number check: a number of digits, after an optional +, is a mobile line; any other Not Found.
+app.MapPost("/twilioCheckPhoneInfo", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    var number = Text(body, "phone_number") ?? "";
+    return Find(Text(body, "authtoken"), "id") is null ? Refused("invalid_token")
+        : Regex.IsMatch(number, @"^\+?[0-9]+\z") ? Results.Json(new { phone_number = number, carrier = new { type = "mobile" } }) : Results.NotFound();
+});
+// The invite's text message, recorded as it would be sent.
+app.MapPost("/sendTwilioSMS", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    var signIn = Find(Text(body, "authtoken"), "id");
+    if (signIn is null)
+    {
+        return Refused("invalid_token");
+    }
+
+    Record("sms", new { from = signIn.Account.Email, number = Text(body, "phone_number"), code = Text(body, "code"), link = Text(body, "downloadLink") });
+    return Results.Json(new { status = "sent", dateCreated = DateTime.UtcNow, dateSent = DateTime.UtcNow });
+});
+// The patient's custom memories by identifier, as the program last updated them.
+app.MapPost("/getCustomMemoriesForPatient", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    return ForPatient(Find(Text(body, "authtoken"), "id"), Text(body, "patientid"), patient =>
+    {
+        lock (patient.Memories)
+        {
+            return Results.Text(JsonSerializer.Serialize(patient.Memories), "application/json");
+        }
+    });
+});
+// Each posted update's fields replace the memory's (its LPI versions under the names the read gives them); a new
+// identifier makes a memory, created now.
+app.MapPost("/api/v1/updateCustomMemories", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    return ForPatient(Find(Bearer(request), "id"), Text(body, "patientid"), patient =>
+    {
+        lock (patient.Memories)
+        {
+            foreach (var update in body.GetProperty("customMemoryUpdates").EnumerateArray())
+            {
+                var identifier = Text(update, "identifier") ?? "";
+                if (!patient.Memories.TryGetValue(identifier, out var memory))
+                {
+                    patient.Memories[identifier] = memory = new() { ["createdDateTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() };
+                }
+
+                foreach (var field in update.EnumerateObject())
+                {
+                    memory[field.Name.Replace("LpiVersion", "LogicalParameterInterfaceVersion")] = field.Value.Clone();
+                }
+            }
+        }
+
+        return Results.Ok();
+    });
+});
+// The hearing-aid data by side that the patient's app reports: it has no stand-in, so none.
+app.MapPost("/getHearingAidDataForPatient", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    return ForPatient(Find(Text(body, "authtoken"), "id"), Text(body, "patientid"), _ => Results.Json(new Dictionary<string, object>()));
+});
+app.MapPost("/proFitSelfCheck", async (HttpRequest request) =>
+{
+    var body = await Body(request);
+    return ForPatient(Find(Text(body, "authtoken"), "id"), Text(body, "userId"), patient =>
+    {
+        Record("selfcheck", new { patient = patient.MobileUserId, source = Text(body, "source"), results = body.GetProperty("passedFailedSelfChecksLogs") });
+        return Results.Ok();
+    });
+});
 
 app.Run();
 
@@ -175,6 +277,9 @@ sealed class SignIn(Account account)
 
 record Token(string Kind, SignIn SignIn, DateTime Expires);
 
-record Patient(string MobileUserId, Account Account, long Connected);
+record Patient(string MobileUserId, Account Account, long Connected)
+{
+    public Dictionary<string, Dictionary<string, object>> Memories { get; } = new();
+}
 
 record Invite(string Code, Account Account, long Expires, bool Trial, string TrialStart, string TrialDays);
