@@ -56,6 +56,7 @@ namespace ProFit.Application.FittingViews.Graphing
 
         private readonly IAxis _xAxis = new LogarithmicAxis();
         private readonly IAxis _yAxis = new LinearAxis();
+        private Size _size;
 
         /// <summary>
         /// Raised when the legend items of this graph change (LegendHelper fires it).
@@ -94,8 +95,12 @@ namespace ProFit.Application.FittingViews.Graphing
         /// </summary>
         public double VpOffset => YAxisData?.Min ?? 0;
 
-        public double GraphWidthPix => Math.Max(0, ActualWidth - LeftMargin);
-        public double GraphHeightPix => Math.Max(0, ActualHeight - TopMargin);
+        /// <summary>
+        /// The plot's size in pixels, from the size the graph was last given in arrange, or in
+        /// measure where that is finite (ActualWidth and ActualHeight are set only after arrange).
+        /// </summary>
+        public double GraphWidthPix => Math.Max(0, _size.Width - LeftMargin);
+        public double GraphHeightPix => Math.Max(0, _size.Height - TopMargin);
 
         /// <summary>
         /// The nearest GraphControl above the element (the element itself excluded), or null.
@@ -168,6 +173,7 @@ namespace ProFit.Application.FittingViews.Graphing
 
         protected override Size MeasureOverride(Size availableSize)
         {
+            _size = new Size(double.IsInfinity(availableSize.Width) ? _size.Width : availableSize.Width, double.IsInfinity(availableSize.Height) ? _size.Height : availableSize.Height);
             foreach (UIElement child in InternalChildren)
             {
                 if (child is FrameworkElement element)
@@ -181,6 +187,8 @@ namespace ProFit.Application.FittingViews.Graphing
 
         protected override Size ArrangeOverride(Size finalSize)
         {
+            _size = finalSize;
+            UpdateAxes();
             foreach (UIElement child in InternalChildren)
             {
                 if (child is FrameworkElement element && !double.IsNaN(GetX(element)))
