@@ -37,8 +37,17 @@ namespace ProFit.Tests.ModuleApiProxy
 
             Environment.SetEnvironmentVariable("MODULEAPIPROXY_CERTIFICATE", pfx);
             // No ModuleApiLibSettings.json beside the tests: the library looks in ".proxy", where the Noah 4 host's
-            // build places the proxy and its configuration, as beside the host.
-            RegisterTestModules();
+            // build places the proxy and its configuration, as beside the host. A proxy that does not start leaves no
+            // trusted certificate behind for the next run.
+            try
+            {
+                RegisterTestModules();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>
