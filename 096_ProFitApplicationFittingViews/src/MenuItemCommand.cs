@@ -16,15 +16,15 @@ namespace ProFit.Application.FittingViews
 		DisplayInput,
 		DisplayMaxStableGain,
 
-		// members the application main part (042) uses
-		g2CG = 9,
-		g2CSPL = 10,
-		gDeviceGain = 11,
-		gInput = 12,
-		gMulticurve = 13,
-		gSIG = 14,
-		gSRESPL = 15,
-		gSinusoid = 16,
-		gSpeech = 17
+		// the names the application main part (042) keys the display menu's commands by (Menu/MenuManager.cs pairs them)
+		g2CG = CouplerGain,
+		g2CSPL = CouplerOutput,
+		gDeviceGain = DisplayMaxStableGain,
+		gInput = DisplayInput,
+		gMulticurve = Multicurve,
+		gSIG = PredictedInsertionGain,
+		gSRESPL = RealEarResponse,
+		gSinusoid = InputTypeSinusoid,
+		gSpeech = InputTypeSpeech
 	}
 }

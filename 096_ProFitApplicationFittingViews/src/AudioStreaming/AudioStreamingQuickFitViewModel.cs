@@ -33,7 +33,7 @@ namespace ProFit.Application.FittingViews.AudioStreaming
 
         [ImportingConstructor]
         public AudioStreamingQuickFitViewModel(
-            IFittingViewModelContext context, IVisualCuesMediatorService visualCuesMediatorService)
+            IFittingViewModelContext context, FineTuning.IVisualCuesMediatorService visualCuesMediatorService)
             : base(
                 context, visualCuesMediatorService,
                 new AudioStreamingQuickFitAdjustmentSettings(context), true)

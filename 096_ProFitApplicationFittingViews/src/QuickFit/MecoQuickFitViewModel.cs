@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingViews.QuickFit
 		[ImportingConstructor]
 		public MecoQuickFitViewModel(
 			IFittingViewModelContext context,
-			IVisualCuesMediatorService visualCuesMediatorService,
+			FineTuning.IVisualCuesMediatorService visualCuesMediatorService,
 			ICurrentMemoryIndexProvider currentMemoryIndexProvider,
 			IMemoryEnvironmentProvider memoryEnvironmentProvider)
 			: base(context, visualCuesMediatorService, new MecoQuickFitAdjustmentSettings(context), false)
