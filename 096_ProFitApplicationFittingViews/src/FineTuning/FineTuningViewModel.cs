@@ -123,19 +123,19 @@ namespace ProFit.Application.FittingViews.FineTuning
         /// <summary>
         /// Disposes the previous contexts first, then builds one binaural context per frequency
         /// range of the active mapping side for the chosen level. Returns null while inactive, so
-        /// no view models outlive the screen.
+        /// no view models outlive the screen, and while no level is chosen.
         /// </summary>
         private IEnumerable<FineTuningBinauralPositionAdjustmentViewModel> RefreshAdjustmentContext(IEnumerable<FineTuningBinauralPositionAdjustmentViewModel> contextsToDispose, GetUpDownAdjustmentByIndex getUpDownAdjustment)
         {
             AdjustmentBindingUtilities.AttemptDisposeAll(contextsToDispose);
 
-            if (!IsActive) { return null; }
+            if (!IsActive || getUpDownAdjustment == null) { return null; }
 
             string nameofadjustment;
             GetPositionAdjustmentByIndex positionAdjuster;
             string adjustmentName;
-            // Delegates are matched by equality against the settings getters; any getter not
-            // listed here, including null, throws.
+            // Delegates are matched by equality against the settings getters; any other getter
+            // throws.
             if (getUpDownAdjustment == _adjustmentSettings.GetMaxOutputUpDownAdjustment)
             {
                 nameofadjustment = UITranslator.GetString(ProFitStringKeys.iE_SSK1729814_MaxOutput);
@@ -262,8 +262,7 @@ namespace ProFit.Application.FittingViews.FineTuning
         {
             RefreshFrequencyRangeDependentAdjustmentContexts();
             // The contexts are rebuilt for the currently chosen advanced level; with no level
-            // chosen the getter is null, and RefreshAdjustmentContext throws while the screen is
-            // active.
+            // chosen the getter is null and none are built until one is picked.
             AdvancedAdjustmentsContext = RefreshAdjustmentContext(AdvancedAdjustmentsContext, _currentAdvancedAdjustmentGetter);
 
             RefreshFrequencySelectionsDuringFineTuningPanelTransitions();
@@ -275,13 +274,12 @@ namespace ProFit.Application.FittingViews.FineTuning
 
             // A preview region is only set up when exactly one range is selected; with zero or
             // several selected the last preview stays as it is.
-            if (indices.Count() == 1)
+            if (indices.Count() == 1 && AdvancedAdjustmentsContext != null)
             {
                 var index = indices.ElementAt(0);
                 // The selected index is used as a position in AdvancedAdjustmentsContext, which
-                // holds one entry per frequency range in mapping order. This requires the context
-                // to be non-null, so the screen must be active, and the range indices to run from
-                // zero.
+                // holds one entry per frequency range in mapping order (none until a level is
+                // chosen). This requires the range indices to run from zero.
                 var advAdj = AdvancedAdjustmentsContext.ElementAt(index);
                 _lastAdjustmentPrefix = advAdj.AdjustmentPrefix;
                 DoAdvancedPreviewCommand(advAdj, CurrentSide, advAdj.AdjustmentPrefix);
@@ -290,7 +288,7 @@ namespace ProFit.Application.FittingViews.FineTuning
 
         protected override void OnHoveredFrequencyRangesChanged()
         {
-            if (PreviewedFrequencies != null && PreviewedFrequencies.Count > 0)
+            if (PreviewedFrequencies != null && PreviewedFrequencies.Count > 0 && AdvancedAdjustmentsContext != null)
             {
                 // Only the first hovered range decides which adjustment prefix gets the hover
                 // highlight.
