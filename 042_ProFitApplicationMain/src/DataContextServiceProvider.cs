@@ -64,7 +64,7 @@ namespace ProFit.Application.Main
     [Export(typeof(IUndoService))]
     [Export(typeof(IMediaPlayerService))]
     [Export(typeof(IWirelessFeatureStateProvider))]
-    [PartCreationPolicy(CreationPolicy.NonShared)]
+    [PartCreationPolicy(CreationPolicy.Shared)]
     public class DataContextServiceProvider : IServiceProvider, IIsActive, IEventTransactionManager, ICurrentSideProvider, ICurrentMemoryIndexProvider, INavigationServices, IDisplayServices, IConfirmResetDataLogServices, IBinauralFittingDataProvider, IFirmwareUpgradeProvider, IReceiverChangeCompletedProvider, IBestFitProvider, IWinningTranslatedSynonymProvider, IMemoryEnvironmentProvider, IRealTimeProvider, IFittingViewModelContext, IEditHALockCodeKey, ISuspendGraphAutoCentering, IUndoService, IMediaPlayerService, IWirelessFeatureStateProvider, ICloudFitting, IBinauralCompatibilityProvider
     {
         private readonly FittingModel _fittingModel;
