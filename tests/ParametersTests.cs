@@ -21,6 +21,8 @@ using PRINOZO.Common.Parameters.PhysicalDefinitions;
 using PRINOZO.Common.Parameters.Translators;
 using PRINOZO.Common.Parameters.Translators.ToneStructure;
 using PRINOZO.Common.Serialization;
+using PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation;
+using PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes;
 using Xunit;
 
 namespace ProFit.Tests.Parameters
@@ -95,12 +97,12 @@ namespace ProFit.Tests.Parameters
         };
 
         /// <summary>Installs the metadata as the program finds it: an encrypted data unit named after the configuration.</summary>
-        private ICommonDataPath InstallSsiMetadata(FirmwareMetadata metadata)
+        private ICommonDataPath InstallSsiMetadata(FirmwareMetadata metadata, string fileName = "10_3_7_1_0.md")
         {
             var directory = Path.Combine(_dataPath, FirmwareMetadataDataUnitDefinition.Common.Name);
             Directory.CreateDirectory(directory);
             FirmwareMetadataSerializer.CreateForEncryptedGpbSerialization(DiscardCategorizedLogger.Common)
-                .SerializeToFile(metadata, Path.Combine(directory, "10_3_7_1_0.md"));
+                .SerializeToFile(metadata, Path.Combine(directory, fileName));
             return new CommonDataPath(_dataPath);
         }
 
@@ -133,6 +135,39 @@ namespace ProFit.Tests.Parameters
             Assert.Equal(-3.5, values[new ParameterKey("EEPROM", "EEPROM_Memory1", "Gain")]);
             Assert.Equal(true, values[new ParameterKey("EEPROM", "EEPROM_Memory1", "Enable")]);
             Assert.Equal(new List<int> { 10, 20, 30 }, values[new ParameterKey("EEPROM", "EEPROM_Memory1", "BandLevels")]);
+        }
+
+        [Fact]
+        public void TeslaFeedbackCancellerStimulusIsBuiltAsFixedPointAndReadBackAsDoubles()
+        {
+            // The feedback canceller's block in XRAM, as the Tesla provider expects it; the provider
+            // adds the 320-word stimulus to it, wrapped as TeslaFeedbackCancellerBase wraps it. A
+            // configuration of its own: the program caches metadata by configuration.
+            var teslaConfiguration = new FirmwareConfigurationVersion(10, 3, 7, 2, 0);
+            var metadata = SsiMetadata();
+            metadata.FirmwareConfigurationVersion = teslaConfiguration;
+            metadata.MemoryBanks.Add(new MemoryBank
+            {
+                Name = MemoryIdentifier.Xram.Name, SizeInBytes = 640, WordSize = 2, IsVolatile = true,
+                MemoryBlocks = new List<MemoryBlock> { new MemoryBlock { Name = "RAM_FeedbackCancellerInitialization2", SizeInWords = 320, BitsPerWord = 16, Parameters = new List<FirmwareParameter>() } },
+            });
+            var provider = new TeslaFirmwareProvider(new BluetoothPairingMetadataProvider(new VoiceNotificationMetadataProvider(
+                new DefaultFirmwareMetadataProvider(InstallSsiMetadata(metadata, "10_3_7_2_0.md")))));
+            var definitions = new ParameterDefinitionStorage(provider, teslaConfiguration, DiscardCategorizedLogger.Common, ApplicationCache.Common, "DPA");
+            var stimulus = new ParameterKey("XRAM", "RAM_FeedbackCancellerInitialization2", "FBC_Stimulus");
+
+            var elements = ((IParameterDefinitionCollection)definitions.DefinitionFor(stimulus)).InternalParameterDefinitions.ToList();
+            Assert.Equal(320, elements.Count);
+            Assert.All(elements, element => Assert.IsType<FixedPointParameterDefinition>(element));
+
+            // Q15 words (15 integer bits, a sign bit, scale factor 0x8000) through the identity-like
+            // "Linear" translator: 0.5 is 0x4000, -0.25 is 0xE000, little-endian.
+            var written = Enumerable.Range(0, 320).Select(i => (i - 160) / 256.0).ToList();
+            written[0] = 0.5;
+            written[1] = -0.25;
+            var memory = new ArrayBackedRandomAccessBuffer(definitions.EncodeParameter(new KeyValuePair<ParameterKey, object>(stimulus, written)));
+            Assert.Equal(new byte[] { 0x00, 0x40, 0x00, 0xE0 }, memory.Read(new AddressRange(0, 4)));
+            Assert.Equal(written, definitions.DecodeParameters(memory, new[] { stimulus })[stimulus]);
         }
 
         /// <summary>

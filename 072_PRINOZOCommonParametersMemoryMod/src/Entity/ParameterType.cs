@@ -63,8 +63,9 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
         /// </summary>
         DateTime = 9,
 
-        // The type the Tesla feedback canceller's firmware provider (022) gives the stimulus parameter it adds; the
-        // next number (a guess: no file numbers it).
-        Personalized = 10,
+        // The type the Tesla feedback canceller's firmware provider (022) gives the stimulus parameter it adds: a
+        // fixed-point word with integer and sign bits and a linear translator, read back as doubles, the state the
+        // parameter definition factory (107) builds with the element's scale factor.
+        Personalized = FixedPoint,
     }
 }
