@@ -1,3 +1,4 @@
+using ProFit.Application.FittingLogicCore.EventTransactions;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using Xunit;
@@ -82,6 +83,26 @@ namespace ProFit.Tests.Undo
 
             Assert.Equal(0, manager.UndoStack.Count());
             Assert.Throws<UndoException>(() => manager.UndoStack.Peek());
+        }
+
+        [Fact]
+        public void ARefusedCopyOrMoveRollsItsPartialChangeBackOnDispose()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+
+            // As 096 MemoryAdvancedViewModel marks the transaction when a side refuses the copy.
+            var context = new EventTransactionContext(TransactionType.CopyMovePreset) { UndoText = "copy" };
+            using (new UndoManagementTransaction(manager, context))
+            {
+                gain.Set(10, "copy");
+                context.UndoOperation = UndoOperation.Cancel;
+            }
+
+            Assert.Equal(0, gain.Value);
+            Assert.Equal(0, manager.UndoStack.Count());
         }
     }
 }

@@ -106,9 +106,8 @@ namespace ProFit.Framework.Components
         Binaural,
         // Drawn like Binaural by the directional animation, which names it.
         MirrorImage,
-        // 052: none selected; 042 (Commands/Directors): the fitting of the patient's own aids. The next numbers.
+        // 052: none selected (the next number)
         NoneSelected = 6,
-        FittingSelf = 7,
 
         // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it (next number)
         CrosTransmitter = 8,

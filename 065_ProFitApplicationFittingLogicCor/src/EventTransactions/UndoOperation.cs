@@ -24,7 +24,7 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         // 052: members the MVC controllers and models name
         DiscardChange = Rollback,
 
-        // 042 Commands/Directors: names the commands and directors use
-        Cancel = 3,
+        // 042 Commands/Directors, 096 Memories: a refused copy or move and a cancelled real-ear wizard roll back
+        Cancel = Rollback,
     }
 }

@@ -21,12 +21,12 @@ namespace ProFit.Application.Main.Directors.Wpf
     {
         /// <summary>
         /// Only firmware and tier updates are supported, and any other view type throws. The update
-        /// runs against the fitting side itself.
+        /// views show both sides.
         /// </summary>
         public DeviceUpdateDirector(WPFFittingDialog parentDialog, FittingViewType updateType)
             : base(parentDialog)
         {
-            State.CurrentSide = FittingSide.FittingSelf;
+            State.CurrentSide = FittingSide.Binaural;
 
             DataContextServiceProvider contextServiceProvider = new DataContextServiceProvider(State);
             contextServiceProvider.AddService<ICanAccessTaskbar>(this);
