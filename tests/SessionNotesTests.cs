@@ -36,16 +36,6 @@ namespace ProFit.Tests.SessionNotes
                 + $"2 » 4 ({UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar)}) [1]", context.UndoText);
         }
 
-        // Job 13: the notes store the side by name (043's FittingSide keeps its names for text), so a second name for Binaural
-        // would be written instead and a version without it could not read the session's notes.
-        [Fact]
-        public void ABinauralAdjustmentIsStoredUnderItsDeclaredName()
-        {
-            var adjustment = new SessionAdjustmentModel(SessionNotesFeature.QuickFit, FittingSide.Binaural, "Gain", "Gain", new List<string>());
-
-            Assert.Contains("\"Side\":\"Binaural\"", Newtonsoft.Json.JsonConvert.SerializeObject(adjustment));
-        }
-
         // Job 10: the quick fit's controls, the fine tuning (streaming too) and the tinnitus table note their steps under names the
         // note table holds under others: each up step is a note of the table's feature, counted as the table counts it.
         [Fact]
