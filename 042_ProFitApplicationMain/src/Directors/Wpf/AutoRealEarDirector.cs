@@ -57,13 +57,6 @@ namespace ProFit.Application.Main.Directors.Wpf
         {
             DataContextServiceProvider dataContextServiceProvider = new DataContextServiceProvider(State);
             _viewModel = new AutoRealEarViewModel(dataContextServiceProvider, BeginInvoke);
-            _view = new AutoRealEarView()
-            {
-                Width = 1100,
-                Height = 638,
-                DataContext = _viewModel,
-            };
-
             // Each side gets its own container with the side exported into it, so the graph view
             // model it composes is bound to that ear. The context menu is turned off inside the
             // wizard.
@@ -97,6 +90,14 @@ namespace ProFit.Application.Main.Directors.Wpf
                 _rightFittingGraphViewModel.OtherGraphViewModel = _leftFittingGraphViewModel;
                 _leftFittingGraphViewModel.OtherGraphViewModel = _rightFittingGraphViewModel;
             }
+
+            // Set once the graph view models are in: the graphs bind them and Pair raises no change.
+            _view = new AutoRealEarView()
+            {
+                Width = 1100,
+                Height = 638,
+                DataContext = _viewModel,
+            };
         }
 
         public FittingGraphType GetCurrentlyDisplayedGraphType()
