@@ -52,7 +52,7 @@ namespace ProFit.Application.FittingViews.Graphing
             nameof(NonHighlightedCurveSegmentOpacity), typeof(double), typeof(GraphControl), new PropertyMetadata(1d));
 
         public static readonly DependencyProperty ArrangeCompletedBindingObjectProperty = DependencyProperty.Register(
-            nameof(ArrangeCompletedBindingObject), typeof(object), typeof(GraphControl), new PropertyMetadata(null));
+            nameof(ArrangeCompletedBindingObject), typeof(int), typeof(GraphControl), new PropertyMetadata(0));
 
         private readonly IAxis _xAxis = new LogarithmicAxis();
         private readonly IAxis _yAxis = new LinearAxis();
@@ -83,9 +83,10 @@ namespace ProFit.Application.FittingViews.Graphing
         public double NonHighlightedCurveSegmentOpacity { get => (double)GetValue(NonHighlightedCurveSegmentOpacityProperty); set => SetValue(NonHighlightedCurveSegmentOpacityProperty, value); }
 
         /// <summary>
-        /// A new object after each arrange, so bindings to it (the curves) rebuild their points.
+        /// The count of arranges, raised after each, so bindings to it (the curves' int
+        /// PerformLayout, the converters' multi-bindings) rebuild their points.
         /// </summary>
-        public object ArrangeCompletedBindingObject { get => GetValue(ArrangeCompletedBindingObjectProperty); private set => SetValue(ArrangeCompletedBindingObjectProperty, value); }
+        public int ArrangeCompletedBindingObject { get => (int)GetValue(ArrangeCompletedBindingObjectProperty); private set => SetValue(ArrangeCompletedBindingObjectProperty, value); }
 
         public IAxis XAxis => _xAxis;
         public IAxis YAxis => _yAxis;
@@ -202,7 +203,7 @@ namespace ProFit.Application.FittingViews.Graphing
                     child.Arrange(new Rect(finalSize));
                 }
             }
-            ArrangeCompletedBindingObject = new object();
+            ArrangeCompletedBindingObject++;
             return finalSize;
         }
     }
