@@ -10,8 +10,8 @@ namespace ProFit.Application.FittingViews.FittingGraphs
     public partial class MaxStableGainGraph : UserControl
     {
         /// <summary>
-        /// The XAML holds only labels and button panels, with no click handler, so selections here
-        /// are not cleared on click.
+        /// The XAML holds the graph, its labels and button panels, with no click handler, so
+        /// selections here are not cleared on click.
         /// </summary>
         public MaxStableGainGraph()
         {

@@ -9,9 +9,10 @@ namespace ProFit.Application.FittingViews.Graphing
     /// The graph the fitting, audiogram and counseling views draw on (no file held it; written from
     /// the files that use it: GraphPanel, GraphItemsPanel, GraphCurveControl, GraphRegionControl,
     /// the converters, the legends and the graph views). Children are placed in graph units through
-    /// the attached X, Y, Width and Height (X on a logarithmic frequency axis, Y on a linear axis
-    /// over YAxisData); a child with no X fills the control. The plot starts at LeftMargin,
-    /// TopMargin; the rectangles of CalculateLayoutBounds are relative to the plot.
+    /// the attached X, Y, Width and Height (X on a logarithmic frequency axis, or a linear one where
+    /// IsXAxisLinear is set; Y on a linear axis over YAxisData); a child with no X fills the
+    /// control. The plot starts at LeftMargin, TopMargin; the rectangles of CalculateLayoutBounds
+    /// are relative to the plot.
     /// </summary>
     public class GraphControl : Panel
     {
@@ -36,6 +37,10 @@ namespace ProFit.Application.FittingViews.Graphing
         public static readonly DependencyProperty MaxXProperty = DependencyProperty.Register(
             nameof(MaxX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
 
+        public static readonly DependencyProperty IsXAxisLinearProperty = DependencyProperty.Register(
+            nameof(IsXAxisLinear), typeof(bool), typeof(GraphControl), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsArrange,
+                (d, e) => ((GraphControl)d)._xAxis = (bool)e.NewValue ? new LinearAxis() : new LogarithmicAxis()));
+
         public static readonly DependencyProperty YAxisDataProperty = DependencyProperty.Register(
             nameof(YAxisData), typeof(VerticalAxisData), typeof(GraphControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsArrange));
 
@@ -54,7 +59,7 @@ namespace ProFit.Application.FittingViews.Graphing
         public static readonly DependencyProperty ArrangeCompletedBindingObjectProperty = DependencyProperty.Register(
             nameof(ArrangeCompletedBindingObject), typeof(object), typeof(GraphControl), new PropertyMetadata(null));
 
-        private readonly IAxis _xAxis = new LogarithmicAxis();
+        private IAxis _xAxis = new LogarithmicAxis();
         private readonly IAxis _yAxis = new LinearAxis();
         private Size _size;
 
@@ -76,6 +81,7 @@ namespace ProFit.Application.FittingViews.Graphing
 
         public double MinX { get => (double)GetValue(MinXProperty); set => SetValue(MinXProperty, value); }
         public double MaxX { get => (double)GetValue(MaxXProperty); set => SetValue(MaxXProperty, value); }
+        public bool IsXAxisLinear { get => (bool)GetValue(IsXAxisLinearProperty); set => SetValue(IsXAxisLinearProperty, value); }
         public VerticalAxisData YAxisData { get => (VerticalAxisData)GetValue(YAxisDataProperty); set => SetValue(YAxisDataProperty, value); }
         public double LeftMargin { get => (double)GetValue(LeftMarginProperty); set => SetValue(LeftMarginProperty, value); }
         public double TopMargin { get => (double)GetValue(TopMarginProperty); set => SetValue(TopMarginProperty, value); }
