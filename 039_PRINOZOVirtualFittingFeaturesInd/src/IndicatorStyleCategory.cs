@@ -8,13 +8,13 @@ namespace PRINOZO.VirtualFitting.Features.Indicators
         Speech,
         Tone,
         Cadenza,
-        Voice,
-        Ringtone,
 
         /// <summary>The spellings the indicator groups and rules use for the tone and speech levels.</summary>
         Tonality = Tone,
         Audibility = Speech,
         PureTone = Tone,
         ToneOrWarble = Tone,
+        Voice = Speech,
+        Ringtone = Tone,
     }
 }
