@@ -1,3 +1,5 @@
+using System.Runtime.CompilerServices;
+using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFitStringEnums;
@@ -22,6 +24,18 @@ namespace ProFit.Tests.EnumJoins
         public void ASynonymTheViewsAskForGivesItsFeaturesText(Synonyms synonym, ProFitStringKeys key)
         {
             Assert.Equal(UITranslator.GetString(key), NGTranslationUtils.GetSynonym(synonym, null));
+        }
+
+        /// <summary>
+        /// Job 10: the display menu's commands set a display mode only where the fitting view answers the display setting
+        /// validation, which a fitting's views ask the model for (GraphDisplayModeMediator.CanSetDisplayMode); it answered
+        /// false, so the commands stayed disabled.
+        /// </summary>
+        [Fact]
+        public void TheModelAnswersTheDisplayMenusSettingValidation()
+        {
+            var model = (FittingModel)RuntimeHelpers.GetUninitializedObject(typeof(FittingModel));
+            Assert.True(model.SupportsFeature(FittingFeatures.GraphDisplaySettingValidation));
         }
     }
 }

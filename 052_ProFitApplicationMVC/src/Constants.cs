@@ -187,7 +187,6 @@ namespace ProFit.Application.MVC
         LiveSpeechMapping,
         LocalContextExtensions,
         MPO,
-        MeasuredRealEarSpeech,
         MemoryCopy,
         MemoryCustomization,
         MiclabInstrument,
@@ -246,26 +245,29 @@ namespace ProFit.Application.MVC
         VerifyAndComfort = VerifyLoudness,
         ShowPairedDeviceSettingsButton = PairedWireless,
 
-        // 096 fitting graphs: the unprocessed audiogram curves; next after the highest
-        UnprocessedAudiogram = 135,
+        // 096 fitting graphs: the unprocessed audiogram curves are the audiogram's thresholds
+        UnprocessedAudiogram = AudiogramThresholds,
 
-        // 042 RealTimeCapture: the speech-mapping button a view offers (next after the highest)
-        SpeechMappingButton = 136,
+        // 042 RealTimeCapture: the speech-mapping button a view offers
+        SpeechMappingButton = SpeechMappingControls,
         // 096 UpperGraphs: the average curves display (next after the highest)
         AverageCurves = 137,
 
-        // members the application main part (042) uses
-        FittingFormula = 138,
-        GainGraph = 139,
-        GraphDisplaySettingValidation = 140,
-        GraphIndicator = 141,
-        InputStimulus = 142,
-        MultiCurveGraph = 143,
-        NoiseInputStimulus = 144,
-        OccludedCoupler = 145,
-        OpenCoupler = 146,
-        OutputGraph = 147,
-        SweepInputStimulus = 148,
+        // members the application main part (042) uses: the display mode, graphs, couplers and stimuli the model answers
+        //  (the real-ear display's Open is no coupler)
+        FittingFormula = FittingFormulaChange,
+        GainGraph = GainView,
+        GraphDisplaySettingValidation = GraphDisplayModeChange,
+        GraphIndicator = ShowGraphIndicatorButtons,
+        InputStimulus = ShowInputStimulusCurves,
+        MultiCurveGraph = MultiCurveView,
+        NoiseInputStimulus = InputStimulusSpeech,
+        OccludedCoupler = Coupler2CC,
+        OpenCoupler = CouplerNone,
+        OutputGraph = OutputView,
+        SweepInputStimulus = InputStimulusSinusoid,
+        // 042 Tools > Clear real-ear targets: the measured real-ear speech is the auto real-ear measurement's
+        MeasuredRealEarSpeech = AutoRealEarMeasurement,
 
         // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager (next after the highest)
         BinauralSweepCentering = 149,
@@ -274,8 +276,8 @@ namespace ProFit.Application.MVC
         // 096 AcousticOptions: the receiver is changed in the acoustic options screen
         ReceiverChange = AcousticOptions,
 
-        // 096 UpperGraphs: the real-ear measurements tab of the upper graphs (next after the highest)
-        UpperGraphsTabRealEarMeasurements = 151,
+        // 096 UpperGraphs: the real-ear measurements tab of the upper graphs is the auto real-ear measurement
+        UpperGraphsTabRealEarMeasurements = AutoRealEarMeasurement,
     }
 
     /// <summary>
@@ -398,12 +400,12 @@ namespace ProFit.Application.MVC
         SessionNotesQuickEntry = SessionNotes,
         Initial = QuickFit,
         Duplicate = Indicators,
-        StartFitting = 26,
+        StartFitting = QuickFit,
         ProductSelection = 27,
         Surveys = 28,
         Connect = 29,
         OutputSettings = 30,
-        FittingLinks = 31,
+        FittingLinks = FineTuning,
         NoticeBoard = 32,
         FittingRules = 33,
         RealEarVerification = 34,
