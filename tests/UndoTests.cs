@@ -1,7 +1,11 @@
+using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.EventTransactions;
+using ProFit.Application.FittingLogicCore.SessionNotes;
+using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Framework.Components;
 using ProFit.Framework.Undo;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.Undo
 {
@@ -103,6 +107,42 @@ namespace ProFit.Tests.Undo
 
             Assert.Equal(0, gain.Value);
             Assert.Equal(0, manager.UndoStack.Count());
+        }
+        /// <summary>
+        /// The formula change (042 FittingFormulaToolbarViewModel) and the real-ear wizard (042 AutoRealEarDirector) open
+        /// their transactions through the binaural manager, made as 065 FittingDataManager makes it for two loaded aids;
+        /// the wizard's Cancel rolls its change back.
+        /// </summary>
+        [Fact]
+        public void TheFormulaChangeAndTheRealEarWizardOpenTheirTransactionsAndACancelledWizardRollsBack()
+        {
+            var undo = GlobalFittingData.Instance.UndoMgr;
+            var engine = new AdjustmentEngine();
+            var aid = Answers.Create<IFittingInstrument>(("get_VirtualHearingAid", _ => Answers.Create<IVirtualHearingAid>()));
+            var manager = new BinauralEventTransactionManager(new MonauralEventTransactionManager(aid, engine, undo), new MonauralEventTransactionManager(aid, engine, undo), undo, engine);
+            var gain = new Gain();
+            undo.UndoItemsToTrack.Add(gain);
+            undo.ClearStacks();
+
+            using (manager.CreateEventTransaction(new EventTransactionContext(TransactionType.FittingFormulaChange) { UndoText = "formula" }))
+            {
+                gain.Set(10, "formula");
+            }
+
+            // As the wizard's Show and Hide: its inner transactions are ignored, Cancel marks the context, and the ignore
+            // scope ends before the transaction.
+            var wizard = new EventTransactionContext(TransactionType.AutoLooping);
+            var transaction = manager.CreateEventTransaction(wizard);
+            using (undo.AcquireIgnoreTransactionsScope())
+            {
+                gain.Set(20, "measured");
+            }
+
+            wizard.UndoOperation = UndoOperation.Cancel;
+            transaction.Dispose();
+
+            Assert.Equal(10, gain.Value);
+            Assert.Equal(new[] { "formula" }, undo.UndoStack.Select(i => i.UndoRedoText));
         }
     }
 }

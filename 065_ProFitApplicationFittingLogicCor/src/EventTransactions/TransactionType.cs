@@ -67,9 +67,10 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         PresetMoveCopy = All,
         EditEvent = All,
 
-        // 042 Commands/Directors: names the commands and directors use
-        ClearAutoRealEar = 0x10,
-        AutoLooping = 0x20,
+        // 042 Commands/Directors: clearing real-ear data is a whole transaction; the real-ear wizard runs for minutes
+        // while its curves follow the measurements, so it suppresses no events and only records undo and its note
+        ClearAutoRealEar = All,
+        AutoLooping = UndoAndSessionNotesOnly,
 
         // 096 (fitting views): the transactions the view models open, whole like 052's
         AdjustmentSequenceBinaural = All,
@@ -86,8 +87,8 @@ namespace ProFit.Application.FittingLogicCore.EventTransactions
         Program = All,
         ResetDataLog = All,
 
-        // members the application main part (042) uses
-        FittingFormulaChange = 64,
+        // 042 fitting formula toolbar: the formula change (and its best fit) is a whole transaction
+        FittingFormulaChange = All,
         // 096 HearingAidTest: the test mode's transaction is a whole transaction
         UserDefined = All,
         // 096 SelfCheck: the session note of a self check is a whole transaction
