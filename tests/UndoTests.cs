@@ -108,6 +108,7 @@ namespace ProFit.Tests.Undo
             Assert.Equal(0, gain.Value);
             Assert.Equal(0, manager.UndoStack.Count());
         }
+
         /// <summary>
         /// The formula change (042 FittingFormulaToolbarViewModel) and the real-ear wizard (042 AutoRealEarDirector) open
         /// their transactions through the binaural manager, made as 065 FittingDataManager makes it for two loaded aids;
