@@ -165,10 +165,10 @@ namespace ProFit.Application.Main
         {
             switch (desiredInputStimulus)
             {
-                case InputStimulusType.Noise:
-                    return currentFittingView.SupportsFeature(FittingFeatures.NoiseInputStimulus) ? InputStimulusType.Noise : InputStimulusType.Sweep;
+                case InputStimulusType.Speech:
+                    return currentFittingView.SupportsFeature(FittingFeatures.NoiseInputStimulus) ? InputStimulusType.Speech : InputStimulusType.Sweep;
                 case InputStimulusType.Sweep:
-                    return currentFittingView.SupportsFeature(FittingFeatures.SweepInputStimulus) ? InputStimulusType.Sweep : InputStimulusType.Noise;
+                    return currentFittingView.SupportsFeature(FittingFeatures.SweepInputStimulus) ? InputStimulusType.Sweep : InputStimulusType.Speech;
             }
 
             throw new ArgumentException("Invalid InputStimulus: " + desiredInputStimulus);

@@ -47,9 +47,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         RealEarResponse = RealEar,
         Test = 25,
 
-        // 042 Commands/Directors: names the commands and directors use
-        Normal = 11,
-        Speckmeca = 12,
+        // 042 Commands/Directors: the real-ear wizard's output and the simulated insertion gain and real-ear SPL commands are real ear
+        Normal = RealEar,
+        Speckmeca = RealEar,
 
         // 096 fitting graphs: the 2cc output view (beside Input); next after the highest
         Output = 13,
@@ -58,11 +58,12 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         RIES2cc = 14,
         BE1993 = 15,
 
-        // members the application main part (042) uses
-        Occluded = 26,
-        Open = 27,
+        // members the application main part (042) uses: the mediator's occluded coupler is the 2cc coupler, its open one real ear
+        // (the real-ear switch's), the verification report's slope coupler 2cc
+        Occluded = TwoCc,
+        Open = RealEar,
         RevisedEarSimulator = 28,
-        TwoCCSlope = 29,
+        TwoCCSlope = TwoCc,
         // 096 AutoRealEar: the real-ear-to-coupler-difference coupler of that model (next number)
         RECD = 30,
     }

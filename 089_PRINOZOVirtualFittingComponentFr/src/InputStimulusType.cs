@@ -47,10 +47,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         SSN60 = 17,
         MPO = 18,
 
-        // members the application main part (042) uses
+        // members the application main part (042) uses; the mediator's sweep is the sinusoid
         RecordedSpeech = 24,
         Stationary = 25,
-        Sweep = 26,
+        Sweep = Sinusoid,
         TestStim = 27,
         // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model (next number)
         ContinuousSweep = 28,

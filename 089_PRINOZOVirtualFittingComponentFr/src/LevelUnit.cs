@@ -42,8 +42,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 042: a linear unit is the gain unit (the graph data provider picks gain curves for it)
         Linear = Gain,
 
-        // members the application main part (042) uses
-        FrequencyGain = 8,
-        FrequencyOutput = 9
+        // 042's graph display mediator: the gain graph's unit and the output graph's (the start's EarSPL, the graph readers' dBSPL)
+        FrequencyGain = Gain,
+        FrequencyOutput = dBSPL
     }
 }

@@ -34,6 +34,6 @@ namespace ProFit.Application.Main.Commands.Menu
         protected override GraphDisplayModeChange DisplayMode =>
             new GraphDisplayModeChange(
                 graphDisplayTypeChange: GraphDisplayType.FrequencyGain,
-                couplerChange: CouplerMode.Acoustic);
+                couplerChange: CouplerMode.TwoCc);
     }
 }

@@ -134,7 +134,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             Dialog.Content = _view;
             RefreshFineTuningTablesViewModelIfNecessary();
             _viewModel.IsActive = true;
-            _Controller.GraphDisplayModeMediator.SetDefaultDisplayMode(new GraphDisplayModeChange(InputStimulusType.NoInput, GraphDisplayType.FrequencyOutput, false, CouplerMode.Normal, null, null));
+            _Controller.GraphDisplayModeMediator.SetDefaultDisplayMode(new GraphDisplayModeChange(null, GraphDisplayType.FrequencyOutput, false, CouplerMode.Normal, null, null));
             base.Show();
         }
 
