@@ -6,7 +6,6 @@ namespace ProFit.Application.FittingViews.FittingGraphs
     using System.Globalization;
     using System.Windows.Data;
     using ProFitStringEnums;
-    using global::ProFit.Application.FittingViews.FeedbackCanceller;
 
     /// <summary>
     /// Interaction logic for MaxStableGainBars.xaml.cs
@@ -16,29 +15,6 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         public MaxStableGainBars()
         {
             InitializeComponent();
-        }
-    }
-
-    /// <summary>
-    /// A bar's place on its graph: the bar holds its left edge in X and its top edge in Y, with its
-    /// height below it, while the graph centres an element on its X and spans Y to Y + Height. The
-    /// parameter "X" gives the centre (the bar's index), any other the bottom edge; an item that is
-    /// no bar (a container being dropped) gets no place.
-    /// </summary>
-    public class MaxStableGainBarPlacementConverter : IValueConverter
-    {
-        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            if (!(value is MaxStableGainBarViewModel bar))
-            {
-                return double.NaN;
-            }
-            return "X".Equals(parameter) ? bar.X + bar.Width / 2 : bar.Y - bar.Height;
-        }
-
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-        {
-            throw new NotSupportedException();
         }
     }
 

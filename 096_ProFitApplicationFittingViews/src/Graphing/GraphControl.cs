@@ -32,17 +32,17 @@ namespace ProFit.Application.FittingViews.Graphing
             "PanelZOrder", typeof(int), typeof(GraphControl), new PropertyMetadata(0, (d, e) => { if (d is UIElement element) { Panel.SetZIndex(element, (int)e.NewValue); } }));
 
         public static readonly DependencyProperty MinXProperty = DependencyProperty.Register(
-            nameof(MinX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+            nameof(MinX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange, OnAxisChanged));
 
         public static readonly DependencyProperty MaxXProperty = DependencyProperty.Register(
-            nameof(MaxX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
+            nameof(MaxX), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange, OnAxisChanged));
 
         public static readonly DependencyProperty IsXAxisLinearProperty = DependencyProperty.Register(
             nameof(IsXAxisLinear), typeof(bool), typeof(GraphControl), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsArrange,
-                (d, e) => ((GraphControl)d)._xAxis = (bool)e.NewValue ? new LinearAxis() : new LogarithmicAxis()));
+                (d, e) => { ((GraphControl)d)._xAxis = (bool)e.NewValue ? new LinearAxis() : new LogarithmicAxis(); OnAxisChanged(d, e); }));
 
         public static readonly DependencyProperty YAxisDataProperty = DependencyProperty.Register(
-            nameof(YAxisData), typeof(VerticalAxisData), typeof(GraphControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsArrange));
+            nameof(YAxisData), typeof(VerticalAxisData), typeof(GraphControl), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsArrange, OnAxisChanged));
 
         public static readonly DependencyProperty LeftMarginProperty = DependencyProperty.Register(
             nameof(LeftMargin), typeof(double), typeof(GraphControl), new FrameworkPropertyMetadata(0d, FrameworkPropertyMetadataOptions.AffectsArrange));
@@ -134,7 +134,9 @@ namespace ProFit.Application.FittingViews.Graphing
         }
 
         /// <summary>
-        /// Gives an element its pixel size from its Width and Height in graph units, where set.
+        /// Gives an element its pixel size from its Width and Height in graph units, where set: X - Width / 2
+        /// to X + Width / 2, or X to X + Width where it is a left-aligned bar (see CalculateLayoutBounds),
+        /// and Y - Height to Y.
         /// </summary>
         public void ProcessWidthAndHeight(FrameworkElement element)
         {
@@ -142,31 +144,68 @@ namespace ProFit.Application.FittingViews.Graphing
             double x = GetX(element), width = GetWidth(element);
             if (!double.IsNaN(x) && !double.IsNaN(width))
             {
-                element.Width = Math.Abs(_xAxis.ToPix(x + width / 2) - _xAxis.ToPix(x - width / 2));
+                element.Width = IsLeftAligned(element)
+                    ? Math.Abs(_xAxis.ToPix(x + width) - _xAxis.ToPix(x))
+                    : Math.Abs(_xAxis.ToPix(x + width / 2) - _xAxis.ToPix(x - width / 2));
             }
             double y = GetY(element), height = GetHeight(element);
             if (!double.IsNaN(y) && !double.IsNaN(height))
             {
-                element.Height = Math.Abs(_yAxis.ToPix(y + height) - _yAxis.ToPix(y));
+                element.Height = Math.Abs(_yAxis.ToPix(y) - _yAxis.ToPix(y - height));
             }
         }
 
         /// <summary>
-        /// The rectangle, relative to the plot, of an element centred on its X; vertically centred
-        /// on its Y, or spanning Y to Y + Height where a Height is set. A coordinate not set leaves
-        /// the element at 0 on that axis.
+        /// The rectangle, relative to the plot, of an element centred on its X, or starting at it where
+        /// the element has a Width and is aligned left (a bar over its band); vertically centred on its
+        /// Y, or with Y as its top edge where a Height is set (the height reaches down from Y, as the
+        /// real-time bars give it). A coordinate not set leaves the element at 0 on that axis.
         /// </summary>
         public Rect CalculateLayoutBounds(FrameworkElement element, Size desiredSize)
         {
             UpdateAxes();
             double x = GetX(element), y = GetY(element), height = GetHeight(element);
-            double left = double.IsNaN(x) ? 0 : _xAxis.ToPix(x) - desiredSize.Width / 2;
+            double left = double.IsNaN(x) ? 0 : IsLeftAligned(element) ? _xAxis.ToPix(x) : _xAxis.ToPix(x) - desiredSize.Width / 2;
             double top = 0;
             if (!double.IsNaN(y))
             {
-                top = double.IsNaN(height) ? _yAxis.ToPix(y) - desiredSize.Height / 2 : Math.Min(_yAxis.ToPix(y), _yAxis.ToPix(y + height));
+                top = double.IsNaN(height) ? _yAxis.ToPix(y) - desiredSize.Height / 2 : _yAxis.ToPix(y);
             }
             return new Rect(new Point(left, top), desiredSize);
+        }
+
+        private static bool IsLeftAligned(FrameworkElement element)
+        {
+            return element.HorizontalAlignment == HorizontalAlignment.Left && !double.IsNaN(GetWidth(element));
+        }
+
+        /// <summary>
+        /// A panel nested in an element of the graph is placed again only when its own size changes:
+        /// an axis change sizes the graph's elements again and measures and arranges each such panel
+        /// again (not those of an inner graph).
+        /// </summary>
+        private static void OnAxisChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((GraphControl)d).InvalidateMeasure();
+            InvalidateItemsPanels(d);
+        }
+
+        private static void InvalidateItemsPanels(DependencyObject parent)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                if (child is GraphControl)
+                {
+                    continue;
+                }
+                if (child is GraphItemsPanel panel)
+                {
+                    panel.InvalidateMeasure();
+                    panel.InvalidateArrange();
+                }
+                InvalidateItemsPanels(child);
+            }
         }
 
         private void UpdateAxes()
