@@ -8,19 +8,26 @@ using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.Common.EAModel;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.DataAccess;
 using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticModelOptimizationV3.Implementation;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Services.Framework.Data;
+using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
 using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Factory;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
+using PRINOZO.VirtualFitting.Services.TargetGeneration.WindowsImplementation.NativeTargets;
 using Xunit;
 
 namespace ProFit.Tests.TargetGeneration
@@ -96,6 +103,74 @@ namespace ProFit.Tests.TargetGeneration
             Assert.True(factory.IsComponentSupportedFor(context));
             Assert.IsAssignableFrom<ITargetGenerationService>(factory.CreateComponent(context));
         }
+
+        #region SPL thresholds and the maximum output target on the DSL stand-in
+
+        /// <summary>A feature or service of the aid: each call answers through the handler of its name, others by default.</summary>
+        public class Answers : DispatchProxy
+        {
+            public Dictionary<string, Func<object[], object>> Handlers { get; set; } = new Dictionary<string, Func<object[], object>>();
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+                Handlers.TryGetValue(targetMethod.Name, out var handler) ? handler(args)
+                    : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+        }
+
+        private static object Fake(Type type, params (string Name, Func<object[], object> Handler)[] handlers)
+        {
+            var fake = DispatchProxy.Create(type, typeof(Answers));
+            foreach (var (name, handler) in handlers)
+            {
+                ((Answers)fake).Handlers[name] = handler;
+            }
+            return fake;
+        }
+
+        /// <summary>
+        /// The fitting screen's first show (096 AudiogramCurveViewModel): the threshold curve in SPL through the target generation
+        /// service (as 065's AudiogramManager asks it) and the maximum output target from the provider 132's factory hands that
+        /// service, for a Piccolo (Lamarr) aid, on a left-ear audiogram with no UCLs, a 5 dB hearing-aid RECD and a 10 dB insert
+        /// RECD; both threw before.
+        /// </summary>
+        [Fact]
+        public void SplThresholdsAndTheMaximumOutputTargetComeFromTheAudiogramOnTheDslStandIn()
+        {
+            var audiogramDefinition = new SpectrumDefinition(250, 500, 1000, 2000, 4000, 8000);
+            var thresholds = new Spectrum(new[] { 30d, 35, 40, 50, 60, 95 }, audiogramDefinition);
+            var audiogram = new Audiogram { AirConductionThresholds = new AudiogramSpectrum(audiogramDefinition.Frequencies.Select(f => new AudiogramPoint(f, (int)thresholds[f]))) };
+            var recdDefinition = new SpectrumDefinition(125, 1000, 8000);
+            var features = new[]
+            {
+                Fake(typeof(IFittingConfigurationFeature),
+                    ("get_Side", _ => Fake(typeof(IAdjustment<HearingAidSide>), ("get_Position", _ => HearingAidSide.Left))),
+                    ("get_FittingFormula", _ => Fake(typeof(IAdjustment<FittingFormulaName>), ("get_Position", _ => FittingFormulaName.Genesis)))),
+                Fake(typeof(IPatientInformationFeature), ("GetAudiogramForSide", _ => audiogram), ("GetConductionThresholdsPreferringAverage", _ => thresholds)),
+                Fake(typeof(IAcousticViewConversionDataProvider), ("GetInsertRealEarCouplerDifference", _ => new Spectrum(10, recdDefinition))),
+                Fake(typeof(IAcousticViewConversionService), ("GetRealEarCouplerDifferenceForHearingAid", _ => new Spectrum(5, recdDefinition)),
+                    ("ConvertToAcousticView", args => args[0])),
+                Fake(typeof(IModelSpectrumProvider), ("GetInputSpectrumDefinition", _ => audiogramDefinition)),
+                Fake(typeof(IEnvironmentsFeature), ("get_FeaturePresets", _ => Fake(typeof(IFeaturePresetCollection<IEnvironmentsFeaturePreset>),
+                    ("GetEnumerator", _ => Enumerable.Empty<IEnvironmentsFeaturePreset>().GetEnumerator())))),
+            };
+            var context = new VirtualFittingServiceFactoryContext(new HearingAidConfiguration(), new FirmwareConfigurationVersion(20, 1, 1, 1, 0), null, null, null,
+                new IFeature[] { DispatchProxy.Create<IEnvironmentsFeature, Unused>() }, new Dictionary<string, ServiceData>(),
+                new RepositoryContainer(new object[] { DispatchProxy.Create<IMatrixDefiningParameterValuesProvider, MaximumGains>() }, DiscardCategorizedLogger.Common),
+                null, Logger.Common(), null, ApplicationCache.Common, FactoryOptions.Fitting);
+            MaximumTargetProviderUsingDslio maximumTargetProvider = null;
+            var service = (ITargetGenerationService)new TargetGenerationServiceFactory(inspectDslioDependenciesCallback: (maximum, _, _) => maximumTargetProvider = maximum)
+                .CreateComponent(context);
+            DependencyResolver.Resolve(new object[] { service }, features.Append(new HearingAidConfiguration()), type => Fake(type));
+
+            // 2cc: each threshold plus the insert earphone's RETSPL (1 kHz 5.5, 8 kHz 15.5 dB) less the hearing aid's RECD.
+            var splThresholds = service.GetSplThresholds(CouplerMode.TwoCc);
+            Assert.Equal(new[] { 40.5, 105.5 }, new[] { splThresholds[1000], splThresholds[8000] });
+
+            // The predicted discomfort level: 100 dB HL, or the threshold + 10 where higher; to SPL less the insert RECD.
+            var maximum = maximumTargetProvider.GenerateMaximumTarget(CouplerMode.TwoCc, (IPatientData)Fake(typeof(INotifyingPatientData)), FittingFormulaName.Genesis, false, null).GetOutputSpectrum();
+            Assert.Equal(new[] { 95.5, 110.5 }, new[] { maximum[1000], maximum[8000] });
+        }
+
+        #endregion
 
         [Fact]
         public void EstatOffsetsMoveEachGainByItsMultiplierAndBiasAndLeaveOtherLevels()
