@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.ComponentFramework.Utils;
 using PRINOZO.Common.DataAccess;
+using PRINOZO.Common.DataAccess.Discovery;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
@@ -15,12 +17,15 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
+using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticModelOptimizationV3.Implementation;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Services.Framework.Data;
 using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Factory;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
+using ProFit.Tests.SessionSerialization;
 using Xunit;
 
 namespace ProFit.Tests.TargetGeneration
@@ -139,6 +144,40 @@ namespace ProFit.Tests.TargetGeneration
             Assert.Equal(impulse, deconvolved, new ToleranceComparer());
             Assert.Equal(new[] { 0d, 156.25, 312.5 }, ResponseDeconvolutionHelper.GetDeconvolutionFrequencySet(64, 20000).Take(3));
         }
+
+        #region Genesis targets on the NAL stand-in
+
+        // Job 10: the fitting screen's first targets of a Piccolo aid fitted with Genesis, asked as 065's FittingInstrument asks
+        // them (the levels and view of the shipped preferences), through the product's own real-ear data (the NAL stand-in's
+        // predictions, not a test's) and the NAL-NL1 insertion gains of the stand-in: every level gets a target. Measured
+        // discomfort levels keep the maximum target off the DSL library.
+        [Fact]
+        public void GenesisTargetsOfAPiccoloAidAreComputedOnTheNalStandIn()
+        {
+            using var product = new PiccoloAidProduct();
+            var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(product.CommonDataPath)
+                .CreateDataAccessBundle(new RepositoryBindingContext(product.CommonDataPath)), DiscardCategorizedLogger.Common);
+            var aid = product.CreateAid(new VirtualHearingAidFactory(product.CommonDataPath, productData, new PCFeatureDiscoveryMechanism(),
+                new PCVirtualFittingServiceDiscoveryMechanism(), serviceData: new Dictionary<string, ServiceData>()));
+            AudiogramSpectrum Levels(params int[] levels) =>
+                new AudiogramSpectrum(AudiogramSpectrum.SpectrumDefinition.Frequencies.Select((frequency, i) => new AudiogramPoint(frequency, levels[i])));
+            aid.GetComponent<IPatientInformationFeature>().LeftAudiogram = new Audiogram
+            {
+                AirConductionThresholds = Levels(10, 10, 10, 10, 10, 20, 30, 50, 50, 50, 50),
+                UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
+            };
+
+            var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(FittingFormulaName.Genesis,
+                aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
+                InputStimulusType.Speech);
+
+            Assert.Equal(new[] { InputLevelCategory.Soft, InputLevelCategory.Moderate, InputLevelCategory.Loud, InputLevelCategory.Max },
+                target.Select(level => level.Key).OrderBy(category => category));
+            var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
+            Assert.All(moderate.Levels, level => Assert.True(double.IsFinite(level)));
+        }
+
+        #endregion
 
         private sealed class ToleranceComparer : IEqualityComparer<double>
         {

@@ -1,9 +1,11 @@
 // Stand-in for the .NET wrapper of the native NAL-NL2 prescription library (outside code that can't be had and that no
 // served package replaces). The settings that only pass through (unaided response, dial difference, bandwidth
-// corrections, gender, tonal language, experience, compression speed, adult or child) are held and report success (0);
-// every call that would compute part of a prescription (coupler difference, unaided response, crossover and centre
-// frequencies, compression thresholds and ratios, insertion gains, MPO) throws NotSupportedException saying the library
-// is not available.
+// corrections, gender, tonal language, experience, compression speed, adult or child) are held and report success (0).
+// The predicted real-ear data that every real-ear/coupler conversion reads answer by the plainest rule, not the library's
+// data: GetRECDt_indiv_NL2 no real-ear to coupler difference (0 dB, the ear taken as the coupler) and GetREURindiv no
+// unaided resonance (0 dB), on NalNonLinear.NalThirdOctaveFrequencies, status 0. Every call that would compute part of a
+// prescription (crossover and centre frequencies, compression thresholds and ratios, insertion gains, MPO) throws
+// NotSupportedException saying the library is not available.
 using System;
 
 namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl1Wrapper
@@ -48,11 +50,17 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl1Wrapper
         public static void SetAdultChild(int adultChild, int birthDate) => _adultChild = adultChild;
 
         public static int GetRECDt_indiv_NL2(double[] realEarCouplerDifference, int arg2, int birthDate, int arg4, int arg5,
-            int arg6, int arg7, int arg8, int arg9) =>
-            throw new NotSupportedException(NalNonLinear.NotAvailable);
+            int arg6, int arg7, int arg8, int arg9)
+        {
+            Array.Clear(realEarCouplerDifference, 0, NalNonLinear.NalThirdOctaveFrequencies.Length);
+            return 0;
+        }
 
-        public static int GetREURindiv(double[] realEarUnaidedResponse, int arg2, int birthDate, int arg4, int arg5) =>
-            throw new NotSupportedException(NalNonLinear.NotAvailable);
+        public static int GetREURindiv(double[] realEarUnaidedResponse, int arg2, int birthDate, int arg4, int arg5)
+        {
+            Array.Clear(realEarUnaidedResponse, 0, NalNonLinear.NalThirdOctaveFrequencies.Length);
+            return 0;
+        }
 
         public static int CrossOverFrequencies_NL2(double[] crossOverFrequencies, int channels, double[] airConductionThresholds,
             double[] boneConductionThresholds, int[] insertionGain) =>
