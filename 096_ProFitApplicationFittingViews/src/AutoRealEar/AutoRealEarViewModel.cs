@@ -61,10 +61,10 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 		public AutoRealEarViewModel(IFittingViewModelContext context, IBeginInvoke beginInvoke)
 			: base(context) {
 			_beginInvoke = beginInvoke;
-			// When GetTrueSide reports Binaural for the test "a previous measurement model
+			// When GetTrueSide reports None for the test "a previous measurement model
 			// exists", the wizard opens at SetupStep. Any other result, including one side only,
-			// opens at ReviewStep.
-			State = Instruments.GetTrueSide(x => x.AutoRealEarMeasurementDataManager?.GetPreviousAutoRealEarMeasurementDataModel() != null) == FittingSide.Binaural ? SetupStep : ReviewStep;
+			// opens at ReviewStep, which loads the stored models.
+			State = Instruments.GetTrueSide(x => x.AutoRealEarMeasurementDataManager?.GetPreviousAutoRealEarMeasurementDataModel() != null) == FittingSide.None ? SetupStep : ReviewStep;
 			var dB = UITranslator.GetString(ProFitStringKeys.dB);
 			// The first entry uses -1 to mark the tool's own default level. The other entries run
 			// from 90 to 135 dB in 5 dB steps, and each label is the number followed by the
