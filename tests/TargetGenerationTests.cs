@@ -249,6 +249,7 @@ namespace ProFit.Tests.TargetGeneration
                 target.Select(level => level.Key).OrderBy(category => category));
             var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
             Assert.All(moderate.Levels, level => Assert.True(double.IsFinite(level)));
+            Assert.True(moderate[4200] - moderate[500] > 10, moderate.ToString("f1"));
         }
 
         #endregion

@@ -66,10 +66,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         }
 
         /// <summary>
-        /// Constructor for native targets that name no view: each enum's default (real ear, speech, dB SPL)
+        /// Constructor for gains that name no view (the eStat native target, derived from the NAL-NL1 and NAL-R
+        /// insertion gains; the max stable gain): real ear, speech, gain
         /// </summary>
         public FittingSpectrum(Spectrum spectrum, Bandwidth bandwidth, Spectrum inputSpectrum, int inputLevel)
-            : this(spectrum, bandwidth, inputSpectrum, inputLevel, default(CouplerMode), default(InputStimulusType))
+            : this(spectrum, bandwidth, inputSpectrum, inputLevel, default(CouplerMode), default(InputStimulusType), LevelUnit.Gain)
         {
         }
 
