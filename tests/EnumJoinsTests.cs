@@ -1,9 +1,16 @@
 using System.Runtime.CompilerServices;
+using PRINOZO.App.HearingAid.PC;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
+using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingViews.Reports.FittingReport;
 using ProFit.Application.MVC;
 using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
+using ProFit.Tests.SessionSerialization;
 using ProFitStringEnums;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.EnumJoins
 {
@@ -36,6 +43,23 @@ namespace ProFit.Tests.EnumJoins
         {
             var model = (FittingModel)RuntimeHelpers.GetUninitializedObject(typeof(FittingModel));
             Assert.True(model.SupportsFeature(FittingFeatures.GraphDisplaySettingValidation));
+        }
+
+        /// <summary>
+        /// Job 11: File > Print's fitting report names the aid's audiogram source in its audiogram box; the source the fitting
+        /// writes after in-situ audiometry (065 SetMainAudiogramMode) and the aid's own are its merged and flat ones (it threw).
+        /// </summary>
+        [Fact]
+        public void TheFittingReportNamesTheSourcesTheAidReports()
+        {
+            using var product = new PiccoloAidProduct();
+            var aid = product.CreateAid(product.CreateFactory(new PCVirtualFittingServiceDiscoveryMechanism()));
+            var instrument = Answers.Create<IFittingInstrument>(("get_VirtualHearingAid", _ => aid), ("get_Side", _ => Side.Left));
+            foreach (var (source, key) in new[] { (AudiogramSource.InSitu, ProFitStringKeys.ThresholdMerged), (AudiogramSource.Manufacturing, ProFitStringKeys.ThresholdFlat) })
+            {
+                aid.GetComponent<IPatientInformationFeature>().LeftAudiogramSource = source;
+                Assert.StartsWith(UITranslator.GetString(key) + " ", FittingReportViewModel.GetAudiogramData(instrument)[1].Values[0].Value);
+            }
         }
     }
 }

@@ -30,8 +30,9 @@ namespace PRINOZO.VirtualFitting.Features.PatientInfo
         // 052: members the MVC controllers and models name
         Manual = ManualEntry,
 
-        // 096 Reports: audiogram sources the fitting report names, no file numbers them
-        Merge = 3,
-        Flat = 4,
+        // 096 Reports: the fitting report's names for the sources the aid reports (the in-situ audiogram
+        // the fitting writes, the aid's own)
+        Merge = InSitu,
+        Flat = Manufacturing,
     }
 }
