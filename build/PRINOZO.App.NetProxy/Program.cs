@@ -47,7 +47,7 @@ namespace PRINOZO.App.NetProxy
                                               .Select(p => new PRINOZO.FCP.Programmers.NoahLinkWired.NoahLinkWiredProgrammerInfo(p.Name, p.SerialNumber, p.ComPort))
                                               .ToArray(),
                                           () => new NoahLinkI2C2Controller(),
-                                          // The DSL I/O library's stand-in (stubs/DSLIOManaged): it reports the library missing.
+                                          // The DSL I/O library's stand-in (stubs/DSLIOManaged): SPL thresholds and UCLs by its plain rule, the rest refused.
                                           () => new PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged.DslioManagedWrapper(),
                                           () => ConnectHiPro(logger),
                                           eventStream,
