@@ -15,7 +15,7 @@ namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
         private readonly WaitHandle _requestEvent;
         private readonly ManualResetEvent _stopEvent = new ManualResetEvent(false);
         private Thread _thread;
-        private bool _disposed;
+        private volatile bool _disposed;
 
         public RequestProcessingThread(string name, TimeSpan timeout, WaitHandle requestEvent)
         {
@@ -42,7 +42,9 @@ namespace PRINOZO.Common.ComponentFramework.ThreadSynchronization
         private void Run(Action processRequests, Action<Exception> exceptionHandler)
         {
             var handles = new[] { _stopEvent, _requestEvent };
-            while (WaitHandle.WaitAny(handles, _timeout) != 0)
+            // A thread disposed while running the action (from it, or past the join's timeout) stops
+            // before it waits again on the handles Dispose and the owner close.
+            while (!_disposed && WaitHandle.WaitAny(handles, _timeout) != 0)
             {
                 try
                 {
