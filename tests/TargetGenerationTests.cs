@@ -110,22 +110,13 @@ namespace ProFit.Tests.TargetGeneration
 
         #region SPL thresholds and the maximum output target on the DSL stand-in
 
-        /// <summary>A feature or service of the aid: each call answers through the handler of its name, others by default.</summary>
-        public class Answers : DispatchProxy
-        {
-            public Dictionary<string, Func<object[], object>> Handlers { get; set; } = new Dictionary<string, Func<object[], object>>();
-
-            protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-                Handlers.TryGetValue(targetMethod.Name, out var handler) ? handler(args)
-                    : targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
-        }
-
+        /// <summary>A feature or service of the aid of the given type, answering as FittingServicesTests.Answers does.</summary>
         private static object Fake(Type type, params (string Name, Func<object[], object> Handler)[] handlers)
         {
-            var fake = DispatchProxy.Create(type, typeof(Answers));
+            var fake = DispatchProxy.Create(type, typeof(FittingServices.FittingServicesTests.Answers));
             foreach (var (name, handler) in handlers)
             {
-                ((Answers)fake).Handlers[name] = handler;
+                ((FittingServices.FittingServicesTests.Answers)fake).Values[name] = handler;
             }
             return fake;
         }
