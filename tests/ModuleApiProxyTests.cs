@@ -20,7 +20,8 @@ namespace ProFit.Tests.ModuleApiProxy
         public ProxyFixture()
         {
             using var rsa = RSA.Create(2048);
-            var request = new CertificateRequest("CN=localhost", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            // A subject of its own: a system certificate with the subject CN=localhost would be taken as its issuer.
+            var request = new CertificateRequest("CN=ProFit module API proxy", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             var names = new SubjectAlternativeNameBuilder();
             names.AddDnsName("localhost");
             request.CertificateExtensions.Add(names.Build());

@@ -38,9 +38,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
                 FittingSpectrum.GetInputLevelCategory(entry.Key) == InputLevelCategory.Soft).Value;
 
             // If the meco curves are not in the intended unit - db Spl - then don't apply overlap correction
-            if (softFittingSpectrum.LevelUnit != LevelUnit.DbSpl)
+            if (softFittingSpectrum.LevelUnit != LevelUnit.DbSpl || softFittingSpectrum.CouplerMode != CouplerMode.EightCm3)
             {
-                // Correction applies only to dB SPL curves; other units pass through untouched.
+                // Correction applies only to unconverted (8 cm3 coupler) dB SPL curves; converted views pass through untouched.
                 return input;
             }
 
