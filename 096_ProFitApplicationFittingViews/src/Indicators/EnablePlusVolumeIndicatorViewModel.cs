@@ -98,5 +98,16 @@ namespace ProFit.Application.FittingViews.Indicators
         }
 
         #endregion //Constructors
+
+        /// <summary>
+        /// Both row properties are read from IndividualIndicators, which each activation replaces;
+        /// the rows bound to them are told here.
+        /// </summary>
+        protected override void RefreshIndividualIndicators()
+        {
+            base.RefreshIndividualIndicators();
+            OnPropertyChanged(nameof(EnableIndicator));
+            OnPropertyChanged(nameof(VolumeIndicators));
+        }
     }
 }
