@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using PRINOZO.App.HearingAid.PC;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
@@ -22,6 +23,7 @@ using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.Framework;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
+using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.VirtualFitting.Services.AcousticModelOptimization.AcousticModelOptimizationV3.Implementation;
 using PRINOZO.VirtualFitting.Services.Framework;
@@ -31,6 +33,8 @@ using PRINOZO.VirtualFitting.Services.TargetGeneration;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Factory;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.FittingFormulaComponents;
 using PRINOZO.VirtualFitting.Services.TargetGeneration.WindowsImplementation.NativeTargets;
+using ProFit.Framework.Components;
+using ProFit.Framework.Preferences.UserPreferencesLogicCore;
 using ProFit.Tests.SessionSerialization;
 using Xunit;
 
@@ -108,7 +112,7 @@ namespace ProFit.Tests.TargetGeneration
             Assert.IsAssignableFrom<ITargetGenerationService>(factory.CreateComponent(context));
         }
 
-        #region SPL thresholds and the maximum output target on the DSL stand-in
+        #region SPL thresholds, the maximum output target and the targets on the DSL stand-in
 
         /// <summary>A feature or service of the aid of the given type, answering as FittingServicesTests.Answers does.</summary>
         private static object Fake(Type type, params (string Name, Func<object[], object> Handler)[] handlers)
@@ -163,6 +167,49 @@ namespace ProFit.Tests.TargetGeneration
             // The predicted discomfort level: 100 dB HL, or the threshold + 10 where higher; to SPL less the insert RECD.
             var maximum = maximumTargetProvider.GenerateMaximumTarget(CouplerMode.TwoCc, (IPatientData)Fake(typeof(INotifyingPatientData)), FittingFormulaName.Genesis, false, null).GetOutputSpectrum();
             Assert.Equal(new[] { 95.5, 110.5 }, new[] { maximum[1000], maximum[8000] });
+        }
+
+        /// <summary>A Piccolo aid made by the program's factory on the tests' product data, its left ear with a sloping loss and measured UCLs.</summary>
+        private static IVirtualHearingAid PiccoloAid(PiccoloAidProduct product)
+        {
+            var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(product.CommonDataPath)
+                .CreateDataAccessBundle(new RepositoryBindingContext(product.CommonDataPath)), DiscardCategorizedLogger.Common);
+            var aid = product.CreateAid(new VirtualHearingAidFactory(product.CommonDataPath, productData, new PCFeatureDiscoveryMechanism(),
+                new PCVirtualFittingServiceDiscoveryMechanism(), serviceData: new Dictionary<string, ServiceData>()));
+            AudiogramSpectrum Levels(params int[] levels) =>
+                new AudiogramSpectrum(AudiogramSpectrum.SpectrumDefinition.Frequencies.Select((frequency, i) => new AudiogramPoint(frequency, levels[i])));
+            aid.GetComponent<IPatientInformationFeature>().LeftAudiogram = new Audiogram
+            {
+                AirConductionThresholds = Levels(10, 10, 10, 10, 10, 20, 30, 50, 50, 50, 50),
+                UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
+            };
+            return aid;
+        }
+
+        /// <summary>
+        /// Job 10, a fresh adult fitting: 047's formula list manager turns the shipped default (Genesis) into DSL v5 for an
+        /// adult whose audiogram is valid for DSL, and that formula's first targets, as 065's first fit asks them, come from
+        /// the DSL stand-in's half-gain rule through the whole correction chain: finite, and rising with the input level.
+        /// </summary>
+        [Fact]
+        public void AFreshAdultFittingGetsDslWhoseTargetsRiseWithTheInputLevel()
+        {
+            using var product = new PiccoloAidProduct();
+            var aid = PiccoloAid(product);
+            var manager = (FittingFormulaListManager)RuntimeHelpers.GetUninitializedObject(typeof(FittingFormulaListManager));
+            manager.SetSidesPresentInFitting(FittingSide.Left);
+            var formula = (FittingFormulaName)typeof(FittingFormulaListManager).GetMethod("GetDefaultFittingFormulaInternal", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(manager, new object[] { new Pair<IAudiogram>(aid.GetComponent<IPatientInformationFeature>().LeftAudiogram, null), FittingFormulaName.Genesis, PatientAgeGroup.Adult });
+            Assert.Equal(FittingFormulaName.Dslio5Rule, formula);
+
+            var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(formula,
+                aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
+                InputStimulusType.Speech);
+
+            var (soft, moderate, loud) = (target[InputLevelCategory.Soft].GetOutputSpectrum(), target[InputLevelCategory.Moderate].GetOutputSpectrum(),
+                target[InputLevelCategory.Loud].GetOutputSpectrum());
+            Assert.All(soft.Levels.Concat(moderate.Levels).Concat(loud.Levels), level => Assert.True(double.IsFinite(level)));
+            Assert.True(moderate[2000] > soft[2000] && loud[2000] > moderate[2000], $"{soft[2000]:f1} {moderate[2000]:f1} {loud[2000]:f1}");
         }
 
         #endregion
@@ -220,17 +267,7 @@ namespace ProFit.Tests.TargetGeneration
         public void GenesisTargetsOfAPiccoloAidAreComputedOnTheNalStandIn()
         {
             using var product = new PiccoloAidProduct();
-            var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(product.CommonDataPath)
-                .CreateDataAccessBundle(new RepositoryBindingContext(product.CommonDataPath)), DiscardCategorizedLogger.Common);
-            var aid = product.CreateAid(new VirtualHearingAidFactory(product.CommonDataPath, productData, new PCFeatureDiscoveryMechanism(),
-                new PCVirtualFittingServiceDiscoveryMechanism(), serviceData: new Dictionary<string, ServiceData>()));
-            AudiogramSpectrum Levels(params int[] levels) =>
-                new AudiogramSpectrum(AudiogramSpectrum.SpectrumDefinition.Frequencies.Select((frequency, i) => new AudiogramPoint(frequency, levels[i])));
-            aid.GetComponent<IPatientInformationFeature>().LeftAudiogram = new Audiogram
-            {
-                AirConductionThresholds = Levels(10, 10, 10, 10, 10, 20, 30, 50, 50, 50, 50),
-                UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
-            };
+            var aid = PiccoloAid(product);
 
             var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(FittingFormulaName.Genesis,
                 aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,

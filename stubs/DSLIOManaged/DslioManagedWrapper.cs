@@ -1,17 +1,20 @@
 // Stand-in for the managed face of the native DSL v5 prescription library (DSLioWrapper.dll over Dslmio.dll and its
 // data, outside code that can't be had and that no served package replaces). It lets the target-generation code run:
 // the settings that only pass through (LTASS choice, speech LTASS, compression threshold) are held, and so are the
-// inputs of the two initializations the fitting screen's first show reaches (thresholds and UCLs, maximum output).
-// Those two answer by the plainest rule, not the licensed prescription, and in the shape their callers check: a
-// spectrum on the frequencies of the thresholds handed in, ascending as given.
+// inputs of the three initializations the fitting screen's first show and first fit reach (thresholds and UCLs, maximum
+// output, targets). They answer by the plainest rule, not the licensed prescription, in the shape their callers check:
 // - GetSplThresholds: each hearing-level threshold through 089's AudiometerHearingLossToSoundPressureLevelConverter
 //   (insert earphones, the real-ear SPL); for the 2cc coupler the held real-ear-to-coupler difference is subtracted
 //   (the hearing aid's, else the insert one), interpolated onto the thresholds' frequencies.
 // - GetUncomfortableLevelThresholds: the measured UCLs (given or held) where there are any; else, from the held air
 //   conduction thresholds, 100 dB HL or 10 dB above the threshold where that is higher; then to SPL as above.
-// No thresholds give no answer (null), the library's "all invalid". Every other call that would compute a
-// prescription (targets, compression thresholds, level checks, initializing for targets) throws
-// NotSupportedException saying the DSL library is not available.
+//   Both on the frequencies of the thresholds handed in, ascending as given; no thresholds give null ("all invalid").
+// - CalculateTarget: the real-ear speech target in dB SPL, the speech LTASS last set (the callers hand the input level's)
+//   plus half the held air conduction hearing loss (the half-gain rule) interpolated onto the LTASS's bands.
+// - IsValidLevel: a finite level.
+// - GetRawCompressionThresholds: 1 on the bands of the compression threshold last set. Its caller (132's
+//   NativeDslv5FittingFormula, above 80 dB) divides each dB of input by it, as a compression ratio; the half-gain rule is
+//   linear, so one dB out per dB in.
 // TransducerType holds the members its callers name; no file gives their values, so their order is a guess.
 using System;
 using System.Linq;
@@ -44,8 +47,6 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged
             DUMMY_HEADPHONE_RIGHT
         }
 
-        private const string NotAvailable = "The native DSL v5 library (DSLioWrapper.dll, Dslmio.dll) is not available here: no DSL prescription can be computed.";
-
         public bool UseUserDefinedLtass { get; private set; }
 
         public Spectrum SpeechInputLtass { get; private set; }
@@ -59,10 +60,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged
 
         private Spectrum _uncomfortableLevelThresholds;
 
-        public void InitializeForTargetGeneration(IPatientData patientData, Style style, IFittingFormulaOptions fittingFormulaOptions, Spectrum realEarToCouplerInsert, Spectrum airConductionThresholds, Spectrum boneConductionThresholds, Spectrum uncomfortableLevelThresholds)
-        {
-            throw new NotSupportedException(NotAvailable);
-        }
+        public void InitializeForTargetGeneration(IPatientData patientData, Style style, IFittingFormulaOptions fittingFormulaOptions, Spectrum realEarToCouplerInsert, Spectrum airConductionThresholds, Spectrum boneConductionThresholds, Spectrum uncomfortableLevelThresholds) =>
+            InitializeForMaximumOutputTargetGeneration(patientData, style, fittingFormulaOptions, realEarToCouplerInsert, airConductionThresholds, boneConductionThresholds, uncomfortableLevelThresholds);
 
         public void InitializeForMaximumOutputTargetGeneration(IPatientData patientData, Style style, IFittingFormulaOptions fittingFormulaOptions, Spectrum realEarToCouplerDifference, Spectrum airConductionThresholds, Spectrum boneConductionThresholds, Spectrum uncomfortableLevelThresholds)
         {
@@ -84,7 +83,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged
 
         public void SetCompressionThreshold(Spectrum compressionThreshold) => CompressionThreshold = compressionThreshold;
 
-        public Spectrum CalculateTarget(int inputLevel) => throw new NotSupportedException(NotAvailable);
+        public Spectrum CalculateTarget(int inputLevel) => SpeechInputLtass + _airConductionThresholds.AdaptWithInterpolation(SpeechInputLtass.Definition) * 0.5;
 
         public Spectrum GetUncomfortableLevelThresholds(CouplerMode couplerMode, Spectrum measuredUncomfortableLevelThresholds) =>
             ToSoundPressureLevel(couplerMode, measuredUncomfortableLevelThresholds ?? _uncomfortableLevelThresholds ??
@@ -105,9 +104,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.DSLIOManaged
             return couplerMode == CouplerMode.TwoCc ? realEar - _realEarToCouplerDifference.AdaptWithInterpolation(hearingLevels.Definition) : realEar;
         }
 
-        public Spectrum GetRawCompressionThresholds() => throw new NotSupportedException(NotAvailable);
+        public Spectrum GetRawCompressionThresholds() => new Spectrum(1, CompressionThreshold.Definition);
 
-        public bool IsValidLevel(double level) => throw new NotSupportedException(NotAvailable);
+        public bool IsValidLevel(double level) => double.IsFinite(level);
 
         public void Dispose()
         {
