@@ -220,6 +220,36 @@ namespace ProFit.Tests.TargetGeneration
         public void GenesisTargetsOfAPiccoloAidAreComputedOnTheNalStandIn()
         {
             using var product = new PiccoloAidProduct();
+            var target = PiccoloTargetsInTheOutputView(product, FittingFormulaName.Genesis);
+
+            Assert.Equal(new[] { InputLevelCategory.Soft, InputLevelCategory.Moderate, InputLevelCategory.Loud, InputLevelCategory.Max },
+                target.Select(level => level.Key).OrderBy(category => category));
+            var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
+            Assert.All(moderate.Levels, level => Assert.True(double.IsFinite(level)));
+            Assert.True(moderate[4200] - moderate[500] > 10, moderate.ToString("f1"));
+        }
+
+        // Job 10 with a formula the fitting screen offers: its targets in the output view, on the stand-ins' plain rules, are
+        // finite and rise with the input level (NAL-NL2's prescription calls threw before).
+        [Theory]
+        [InlineData(nameof(FittingFormulaName.NalNl2))]
+        public void TargetsInTheOutputViewAreFiniteAndRiseWithTheInputLevel(string formula)
+        {
+            using var product = new PiccoloAidProduct();
+            var target = PiccoloTargetsInTheOutputView(product, new FittingFormulaName(formula));
+
+            Assert.All(target.Values.SelectMany(level => level.GetOutputSpectrum().Levels), level => Assert.True(double.IsFinite(level)));
+            double At2000(InputLevelCategory category) => target[category].GetOutputSpectrum()[2000];
+            Assert.True(At2000(InputLevelCategory.Soft) < At2000(InputLevelCategory.Moderate), target[InputLevelCategory.Moderate].GetOutputSpectrum().ToString("f1"));
+            Assert.True(At2000(InputLevelCategory.Moderate) < At2000(InputLevelCategory.Loud), target[InputLevelCategory.Loud].GetOutputSpectrum().ToString("f1"));
+        }
+
+        /// <summary>
+        /// A formula's targets for a Piccolo aid, asked as 065's FittingInstrument asks them (the levels and output view of the
+        /// shipped preferences), on a sloping left-ear audiogram with measured discomfort levels.
+        /// </summary>
+        private static ITarget PiccoloTargetsInTheOutputView(PiccoloAidProduct product, FittingFormulaName formula)
+        {
             var productData = new RepositoryContainer(new DefaultSQLiteReflectionDiscovery(product.CommonDataPath)
                 .CreateDataAccessBundle(new RepositoryBindingContext(product.CommonDataPath)), DiscardCategorizedLogger.Common);
             var aid = product.CreateAid(new VirtualHearingAidFactory(product.CommonDataPath, productData, new PCFeatureDiscoveryMechanism(),
@@ -232,15 +262,9 @@ namespace ProFit.Tests.TargetGeneration
                 UncomfortableLevel = Levels(100, 100, 100, 100, 100, 100, 100, 100, 100, 100, 100),
             };
 
-            var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(FittingFormulaName.Genesis,
+            return aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(formula,
                 aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
                 InputStimulusType.Speech);
-
-            Assert.Equal(new[] { InputLevelCategory.Soft, InputLevelCategory.Moderate, InputLevelCategory.Loud, InputLevelCategory.Max },
-                target.Select(level => level.Key).OrderBy(category => category));
-            var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
-            Assert.All(moderate.Levels, level => Assert.True(double.IsFinite(level)));
-            Assert.True(moderate[4200] - moderate[500] > 10, moderate.ToString("f1"));
         }
 
         #endregion

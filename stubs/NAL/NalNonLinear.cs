@@ -45,12 +45,16 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl1Wrapper
             _bandWidthCorrections = bandWidthCorrections;
 
         public static void RealEarInsertionGain(double[] gain, int[] airConductionThresholds, int[] boneConductionThresholds, int inputLevel,
-            int arg5, int arg6, int arg7, int arg8, int[] otherAirConductionThresholds, int arg10)
+            int arg5, int arg6, int arg7, int arg8, int[] otherAirConductionThresholds, int arg10) =>
+            HalfLoss(Array.ConvertAll(airConductionThresholds, threshold => (double)threshold)).CopyTo(gain, 0);
+
+        /// <summary>The half-gain rule on NalThirdOctaveFrequencies (the NAL-NL2 stand-in's too).</summary>
+        internal static double[] HalfLoss(double[] airConductionThresholds)
         {
             var measured = NalFrequencies.Select((frequency, i) => (frequency, i)).Where(p => airConductionThresholds[p.i] != InvalidNalDataValue).ToArray();
-            var halfLoss = new Spectrum(measured.Select(p => airConductionThresholds[p.i] / 2.0), new SpectrumDefinition(measured.Select(p => p.frequency)))
-                .AdaptWithInterpolation(new SpectrumDefinition(NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension);
-            halfLoss.ValuesList.ToArray().CopyTo(gain, 0);
+            return new Spectrum(measured.Select(p => airConductionThresholds[p.i] / 2.0), new SpectrumDefinition(measured.Select(p => p.frequency)))
+                .AdaptWithInterpolation(new SpectrumDefinition(NalThirdOctaveFrequencies), InterpolationAlgorithm.Linear, ExtrapolationMethod.HorizontalExtension)
+                .ValuesList.ToArray();
         }
 
         public static double[] GetSpeech_O_Gram(int[] airConductionThresholds, int[] thisSideAirConductionThresholds, int inputLevel, int arg4, int arg5) =>
