@@ -202,14 +202,7 @@ namespace ProFit.Tests.TargetGeneration
                 .Invoke(manager, new object[] { new Pair<IAudiogram>(aid.GetComponent<IPatientInformationFeature>().LeftAudiogram, null), FittingFormulaName.Genesis, PatientAgeGroup.Adult });
             Assert.Equal(FittingFormulaName.Dslio5Rule, formula);
 
-            var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(formula,
-                aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
-                InputStimulusType.Speech);
-
-            var (soft, moderate, loud) = (target[InputLevelCategory.Soft].GetOutputSpectrum(), target[InputLevelCategory.Moderate].GetOutputSpectrum(),
-                target[InputLevelCategory.Loud].GetOutputSpectrum());
-            Assert.All(soft.Levels.Concat(moderate.Levels).Concat(loud.Levels), level => Assert.True(double.IsFinite(level)));
-            Assert.True(moderate[2000] > soft[2000] && loud[2000] > moderate[2000], $"{soft[2000]:f1} {moderate[2000]:f1} {loud[2000]:f1}");
+            AssertFiniteAndRisingWithTheInputLevel(TargetsInTheOutputView(aid, formula));
         }
 
         #endregion
@@ -261,23 +254,42 @@ namespace ProFit.Tests.TargetGeneration
 
         // Job 10: the fitting screen's first targets of a Piccolo aid fitted with Genesis, asked as 065's FittingInstrument asks
         // them (the levels and view of the shipped preferences), through the product's own real-ear data (the NAL stand-in's
-        // predictions, not a test's) and the NAL-NL1 insertion gains of the stand-in: every level gets a target. Measured
-        // discomfort levels keep the maximum target off the DSL library.
+        // predictions, not a test's) and the NAL-NL1 insertion gains of the stand-in: every level gets a target, and the overlap
+        // corrector leaves the converted levels apart.
         [Fact]
         public void GenesisTargetsOfAPiccoloAidAreComputedOnTheNalStandIn()
         {
             using var product = new PiccoloAidProduct();
-            var aid = PiccoloAid(product);
-
-            var target = aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(FittingFormulaName.Genesis,
-                aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
-                InputStimulusType.Speech);
+            var target = TargetsInTheOutputView(PiccoloAid(product), FittingFormulaName.Genesis);
 
             Assert.Equal(new[] { InputLevelCategory.Soft, InputLevelCategory.Moderate, InputLevelCategory.Loud, InputLevelCategory.Max },
                 target.Select(level => level.Key).OrderBy(category => category));
+            AssertFiniteAndRisingWithTheInputLevel(target);
             var moderate = target[InputLevelCategory.Moderate].GetOutputSpectrum();
-            Assert.All(moderate.Levels, level => Assert.True(double.IsFinite(level)));
             Assert.True(moderate[4200] - moderate[500] > 10, moderate.ToString("f1"));
+        }
+
+        // Job 10 with a formula the fitting screen offers: NAL-NL2's targets in the output view, on the stand-in's plain rules,
+        // are finite and rise with the input level (its prescription calls threw before).
+        [Fact]
+        public void NalNl2TargetsInTheOutputViewAreFiniteAndRiseWithTheInputLevel()
+        {
+            using var product = new PiccoloAidProduct();
+            AssertFiniteAndRisingWithTheInputLevel(TargetsInTheOutputView(PiccoloAid(product), FittingFormulaName.NalNl2));
+        }
+
+        /// <summary>A formula's targets, asked as 065's FittingInstrument asks them (the levels and output view of the shipped preferences).</summary>
+        private static ITarget TargetsInTheOutputView(IVirtualHearingAid aid, FittingFormulaName formula) =>
+            aid.GetComponent<ITargetGenerationService>().GenerateTargetForFittingFormula(formula,
+                aid.GetComponent<IEnvironmentsFeature>().GetStarNormalPresetIndex(), new[] { 50, 65, 80, 200 }, CouplerMode.CouplerGain, LevelUnit.EarSPL,
+                InputStimulusType.Speech);
+
+        private static void AssertFiniteAndRisingWithTheInputLevel(ITarget target)
+        {
+            Assert.All(target.Values.SelectMany(level => level.GetOutputSpectrum().Levels), level => Assert.True(double.IsFinite(level)));
+            double At2000(InputLevelCategory category) => target[category].GetOutputSpectrum()[2000];
+            Assert.True(At2000(InputLevelCategory.Soft) < At2000(InputLevelCategory.Moderate), target[InputLevelCategory.Moderate].GetOutputSpectrum().ToString("f1"));
+            Assert.True(At2000(InputLevelCategory.Moderate) < At2000(InputLevelCategory.Loud), target[InputLevelCategory.Loud].GetOutputSpectrum().ToString("f1"));
         }
 
         #endregion
