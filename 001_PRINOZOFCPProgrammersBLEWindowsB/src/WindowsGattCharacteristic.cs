@@ -51,10 +51,9 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
                 _log.Debug($"{_deviceAddressAndType}: Calling {nameof(_characteristic.WriteValueAsync)} for UUID {_characteristic.Uuid.ToUuid()} without response");
                 var attemptStatus = await _characteristic.WriteValueAsync(data.AsBuffer(), GattWriteOption.WriteWithoutResponse)
                     .AsTask().WithTimeout(WindowsBluetoothAidConnection.ArbitraryWindowsApiTimeout).ConfigureAwait(false);
-                // Without a response there is no ATT error code to inspect. Only ProtocolError is
-                // turned into an exception here, and other non-success statuses from this write
-                // are not reported.
-                if (attemptStatus == GattCommunicationStatus.ProtocolError)
+                // Without a response there is no ATT error code to inspect. Any non-success status
+                // from this write is turned into an exception here.
+                if (attemptStatus != GattCommunicationStatus.Success)
                 {
                     throw new BLEDeviceCommunicationException($"Failed to write without response to characteristic {CharacteristicUuid}; status: {attemptStatus}");
                 }
@@ -235,16 +234,15 @@ public class WindowsGattCharacteristic : IWindowsGattCharacteristic
             var attemptedCccdValue = _cccdValue.GetValueOrDefault();
             
             GattClientCharacteristicConfigurationDescriptorValue newValue;
-            // Only one of the two flags is applied per call. If both are given, notifications win
-            // and enableIndications is ignored, although both were checked against the
-            // characteristic's properties above.
+            // Each flag that is given is applied in turn. Notifications are applied to the base
+            // value first, then indications are applied on top of that result.
             if (enableNotifications.HasValue)
             {
-                newValue = enableNotifications.Value ?
+                attemptedCccdValue = enableNotifications.Value ?
                     attemptedCccdValue | GattClientCharacteristicConfigurationDescriptorValue.Notify :
                     attemptedCccdValue & ~GattClientCharacteristicConfigurationDescriptorValue.Notify;
             }
-            else if (enableIndications.HasValue)
+            if (enableIndications.HasValue)
             {
                 newValue = enableIndications.Value ?
                     attemptedCccdValue | GattClientCharacteristicConfigurationDescriptorValue.Indicate :
