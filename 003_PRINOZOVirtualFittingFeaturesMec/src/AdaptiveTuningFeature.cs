@@ -482,7 +482,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             // Each dependency handle is disposed and the list cleared, so reconnecting starts from
             // an empty list.
             foreach (IDisposable binauralDependency in _binauralDependencies) {
-                binauralDependency.Dispose();
+                binauralDependency?.Dispose();
             }
             _binauralDependencies.Clear();
         }
