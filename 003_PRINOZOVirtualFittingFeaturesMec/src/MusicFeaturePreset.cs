@@ -214,8 +214,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
                 // settle the soft gain of the channel built last. It has neighbours on one or both
                 // sides, so whichever rule ran second could otherwise overwrite the limit set by
                 // the first. Both delegates are only set if at least two product channels exist.
-                _firstSoftMusicRule();
-                _lastSoftMusicRule();
+                _firstSoftMusicRule?.Invoke();
+                _lastSoftMusicRule?.Invoke();
                 if (!_isListeningToTargetServiceChange)
                 {
                     _targetGenerationService.Changed += OnTargetGenerationServiceChanged;
