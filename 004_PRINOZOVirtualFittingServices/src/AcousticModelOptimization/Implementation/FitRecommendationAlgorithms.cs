@@ -72,6 +72,7 @@ namespace PRINOZO.VirtualFitting.Services.AcousticModelOptimization.Implementati
                     predictedVentOut
                        .Frequencies
                        .IndexesWhere(frequency => frequency >= HzLow && frequency <= HzHigh)
+                       .Where(idx => idx < predictedSlope.Count)
                        .ToArray();
 
             var predictedAverageSlope =
