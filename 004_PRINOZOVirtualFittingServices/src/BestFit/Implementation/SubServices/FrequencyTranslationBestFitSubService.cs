@@ -214,9 +214,9 @@ namespace PRINOZO.VirtualFitting.Services.BestFit.Implementation.SubServices
          // The star normal preset's positions are copied to the other side and to every affected
          // preset on both sides, either when something newly turns on or when the star normal
          // preset is off, so that turning off also spreads.
-         if (_otherSideFrequencyTranslationFeature != null && (_isAtLeastOneFrequencyTranslationPresetOfThisSideChangedToEnabled || !starNormalFrequencyTranslationPreset.IsFrequencyTranslationEnabled.Position))
+         if (_isAtLeastOneFrequencyTranslationPresetOfThisSideChangedToEnabled || !starNormalFrequencyTranslationPreset.IsFrequencyTranslationEnabled.Position)
          {
-            var otherSideFrequencyTranslationPreset = _otherSideFrequencyTranslationFeature.FeaturePresets[starNormalPresetIndex];
+            var otherSideFrequencyTranslationPreset = _otherSideFrequencyTranslationFeature?.FeaturePresets[starNormalPresetIndex];
             SyncFrequencyTranslationPositions(starNormalFrequencyTranslationPreset,
               otherSideFrequencyTranslationPreset, _mirrorChangesSuppressor);
 
