@@ -331,9 +331,9 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation
             ZurichActivityBasedAdaptationPresetUpgrade preZurichMemoryUpgrader)
         {
             DigitalInstrumentValues preset = presetParameterValues.Clone();
-            // Copies the live entries whose keys also appear in the custom values back into the
-            // clone before they are handed to the feature upgrader.
-            preset.AddRange(preset.Intersect(customPresetValues.Keys));
+            // Overwrites the live entries whose keys also appear in the custom values with the
+            // custom values before they are handed to the feature upgrader.
+            preset.AddRange(customPresetValues.Intersect(preset.Keys));
             return preZurichMemoryUpgrader.GetFeatureUpgradeParameterValues(preset);
         }
 
