@@ -110,7 +110,7 @@ namespace PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation
             {
                 Logger.Info("A null value was returned because a matching environment to the one provided could not be found at any Memory# within the parent preset.");
                 // Callers must handle a null result, which can come only from this path.
-                return null;
+                return Task.FromResult<DigitalInstrumentValues>(null);
             }
 
             // Memory contexts are one-based while the environment indexes are zero-based; for
