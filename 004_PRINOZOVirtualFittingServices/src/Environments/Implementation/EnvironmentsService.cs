@@ -41,6 +41,9 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation
 
         private readonly bool _setMemories234ToDisabledOnCustoms;
 
+        private bool _positionChangeUseStarNormalPresetAsSource = true;
+        private bool _positionChangeUseTargetMatchOffsetsOnly;
+
         [NeedsDependency, FulfillsDependencies]
         private readonly IEnumerable<IEnvironmentsSubService> _featureSubServices;
         [NeedsDependency(Required = false)]
@@ -98,7 +101,8 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation
             _setMemories234ToDisabledOnCustoms = setMemories234ToDisabledOnCustoms;
 
             foreach (var environmentsFeaturePreset in _environmentsFeature.FeaturePresets)
-                environmentsFeaturePreset.Environment.PositionChanged += (sender, args) => OnEnvironmentPositionChanged(environmentsFeaturePreset.PresetIndex, args, true, false);
+                environmentsFeaturePreset.Environment.PositionChanged += (sender, args) => OnEnvironmentPositionChanged(environmentsFeaturePreset.PresetIndex, args,
+                    _positionChangeUseStarNormalPresetAsSource, _positionChangeUseTargetMatchOffsetsOnly);
         }
 
         public void InitializeEnvironmentsToDefaults(
@@ -327,7 +331,19 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation
                 }
 
                 int oldStarNormalPresetIndex = _environmentsFeature.GetStarNormalPresetIndex();
-                environment.Position = environmentName;
+                bool previousUseStarNormalPresetAsSource = _positionChangeUseStarNormalPresetAsSource;
+                bool previousUseTargetMatchOffsetsOnly = _positionChangeUseTargetMatchOffsetsOnly;
+                _positionChangeUseStarNormalPresetAsSource = useStarNormalPresetAsSource;
+                _positionChangeUseTargetMatchOffsetsOnly = useTargetMatchOffsetsOnly;
+                try
+                {
+                    environment.Position = environmentName;
+                }
+                finally
+                {
+                    _positionChangeUseStarNormalPresetAsSource = previousUseStarNormalPresetAsSource;
+                    _positionChangeUseTargetMatchOffsetsOnly = previousUseTargetMatchOffsetsOnly;
+                }
                 int newStarNormalPresetIndex = _environmentsFeature.GetStarNormalPresetIndex();
                 if (_starNormalPresetIndexChangedListeners != null && newStarNormalPresetIndex != oldStarNormalPresetIndex)
                 {
