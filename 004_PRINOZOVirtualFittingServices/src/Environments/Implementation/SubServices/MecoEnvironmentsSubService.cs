@@ -144,13 +144,11 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
                     // determine the highest "valid" index to be used here (in case target device has fewer channels than zenrovioStarOn)
                     int channelMaxIndex;
 
-                    channelMaxIndex = starNormalAdjustments.Count - 1;
+                    channelMaxIndex = Math.Min(starNormalAdjustments.Count, targetAdjustments.Count) - 1;
 
                     for (int curChannel = 0; curChannel < curOffsets.Length; curChannel++)
                     {
-                        // Stops once the star-normal preset runs out of channels.
-                        // targetAdjustments is indexed with the same channel and is not checked
-                        // separately, so the target preset must have at least as many channels.
+                        // Stops once either the star-normal or the target preset runs out of channels.
                         if (curChannel > channelMaxIndex)
                         {
                             break;
@@ -277,7 +275,12 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
             }
             else
             {
-                var starFccAdj = _mecoFeature.FeaturePresets[starNormalPresetIndex].FastCompressorGain;
+                var starProfilePreset = _mecoFeature.FeaturePresets[starNormalPresetIndex];
+                IAdjustment<int> starFccAdj = starProfilePreset.FastCompressorGain;
+                if (starFccAdj == null)
+                {
+                    starFccAdj = (starProfilePreset as IMecoFeaturePresetInternal)?.PrivateFastCompressorGain;
+                }
                 if (starFccAdj == null)
                 {
                     // Without a star-normal FCC adjustment, non-music environments get the highest
