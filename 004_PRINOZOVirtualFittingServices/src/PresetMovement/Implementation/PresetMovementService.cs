@@ -222,19 +222,24 @@ namespace PRINOZO.VirtualFitting.Services.PresetMovement.Implementation
                         SetPresetLinkingState(presetIndex, oneWayLinkingWasActive, false);
                     }
 
-                    var sourceEnvironmentsFeature = sourceHearingAid.GetComponent<IEnvironmentsFeature>();
-                    var sourceAudioInputFeature = sourceHearingAid.GetComponent<IAudioInputFeature>();
-
-                    ValidatePresetOperation(sourceEnvironmentsFeature, sourceAudioInputFeature, _environmentsFeature,
-                        _audioInputFeature, _presetLinkingFeature, _hearingAidConfiguration, presetIndex, presetIndex, true);
-
-                    CopySettingsFromExternalAid(sourceHearingAid, presetIndex);
-
-                    // The link is not restored if the copy throws, because this runs after the
-                    // copy and is not in a finally block.
-                    if (shouldTurnOffWirelessLink)
+                    try
                     {
-                        SetPresetLinkingState(presetIndex, oneWayLinkingWasActive, true);
+                        var sourceEnvironmentsFeature = sourceHearingAid.GetComponent<IEnvironmentsFeature>();
+                        var sourceAudioInputFeature = sourceHearingAid.GetComponent<IAudioInputFeature>();
+
+                        ValidatePresetOperation(sourceEnvironmentsFeature, sourceAudioInputFeature, _environmentsFeature,
+                            _audioInputFeature, _presetLinkingFeature, _hearingAidConfiguration, presetIndex, presetIndex, true);
+
+                        CopySettingsFromExternalAid(sourceHearingAid, presetIndex);
+                    }
+                    finally
+                    {
+                        // The link is restored in a finally block, so it comes back even if the
+                        // validation or the copy throws.
+                        if (shouldTurnOffWirelessLink)
+                        {
+                            SetPresetLinkingState(presetIndex, oneWayLinkingWasActive, true);
+                        }
                     }
                 }
             }
@@ -607,7 +612,7 @@ namespace PRINOZO.VirtualFitting.Services.PresetMovement.Implementation
         {
             // If the copy turned a receive-streaming preset into a transmitter, the other side's
             // preset gets the old receiving environment.
-            if (oldEnvironment.IsReceiveStreaming && newEnvironment.IsTransmitterEnvironment)
+            if (_otherSideEnvironmentsFeature != null && oldEnvironment.IsReceiveStreaming && newEnvironment.IsTransmitterEnvironment)
             {
                 _otherSideEnvironmentsFeature.FeaturePresets[presetIndex].Environment.Position = oldEnvironment;
             }
