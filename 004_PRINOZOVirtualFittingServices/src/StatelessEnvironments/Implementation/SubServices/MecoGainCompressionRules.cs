@@ -351,10 +351,10 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.S
             {
                 (double KMin, double KMax) levelBoundsTuple = gainBoundRange.Value;
                 // Checking that the range doesn't violate the maximum channel gain or minimum output gain.
-                levelBoundsTuple.KMin.LimitByBound(minAllowedOutputGain, maxAllowedOutputGain);
-                levelBoundsTuple.KMax.LimitByBound(minAllowedOutputGain, maxAllowedOutputGain);
-                // The unmodified range from the dictionary is stored.
-                _allowedGainBounds[gainBoundRange.Key][index] = gainBoundRange.Value;
+                levelBoundsTuple.KMin = levelBoundsTuple.KMin.LimitByBound(minAllowedOutputGain, maxAllowedOutputGain);
+                levelBoundsTuple.KMax = levelBoundsTuple.KMax.LimitByBound(minAllowedOutputGain, maxAllowedOutputGain);
+                // The range limited to the channel gains is stored.
+                _allowedGainBounds[gainBoundRange.Key][index] = levelBoundsTuple;
             }
         }
 
