@@ -1004,9 +1004,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
                             var position = mecoControls.FindClosestPositionForGain(softTarget, productChannelIndex);
                             mecoIndices[position]++;
 
-                            var posMod = mecoControls.FindClosestPositionForGain(softTarget, productChannelIndex);
-                            // The moderate votes use the same floored soft target as the soft
-                            // votes.
+                            var posMod = mecoControls.FindClosestPositionForGain(digitalTargetModerate[firmwareChannelIndex], productChannelIndex);
                             moderateIndices[posMod]++;
                         }
                         {
@@ -1080,7 +1078,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         /// <returns>Soft, moderate, and loud target levels in digital units.</returns>
         private static (IReadOnlyList<double>, IReadOnlyList<double>, IReadOnlyList<double>) GetTargetLevels(ITarget targetInGain, SpectrumDefinition definition)
         {
-            var softLevels = targetInGain[InputLevelCategory.Moderate].GetOutputSpectrum().AdaptWithInterpolation(definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Horizontal).Levels;
+            var softLevels = targetInGain[InputLevelCategory.Soft].GetOutputSpectrum().AdaptWithInterpolation(definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Horizontal).Levels;
             var moderateLevels = targetInGain[InputLevelCategory.Moderate].GetOutputSpectrum().AdaptWithInterpolation(definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Horizontal).Levels;
             var loudLevels = targetInGain[InputLevelCategory.Loud].GetOutputSpectrum().AdaptWithInterpolation(definition, InterpolationAlgorithm.Cubic, ExtrapolationMethod.Horizontal).Levels;
             return (softLevels, moderateLevels, loudLevels);
@@ -1335,9 +1333,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
                     return gainLimit + reserveGain;
                 };
 
-                // A second pass adds the reserve gain to each limit. The lower position of the two
+                // A second pass adds the reserve gain to each CROS limit. The lower position of the two
                 // passes wins per channel.
-                var tempChannelMappedPositions = ConvertGainLimitsToAdjustmentPositions(gainLimitsMappedToChannels, mecoControls, volumeControlFeature, channelConfiguration, reserveGainModule);
+                var tempChannelMappedPositions = ConvertGainLimitsToAdjustmentPositions(crosGainLimits, mecoControls, volumeControlFeature, channelConfiguration, reserveGainModule);
 
                 foreach (var channelIndex in tempChannelMappedPositions.Keys)
                 {
