@@ -77,7 +77,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         /// <inheritdoc cref="ITinnitusTargetMatchService.MatchTinnitusBandsUsingAudiogram(int)" />
         public void MatchTinnitusBandsUsingAudiogram(int presetIndex)
         {
-            if (_ignorePresetLinking)
+            if (_ignorePresetLinking || _presetLinkingSuppression == null || _presetLinkingFeature == null)
             {
                 MatchTinnitusBandsUsingAudiogramInternal(presetIndex);
                 return;
@@ -377,7 +377,13 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         private void SetTinnitusBandLevelsUsingAudiogramShape(Int32 presetIndex)
         {
             Side side = _fittingConfigurationFeature.Side.Position.AsEnum();
-            AudiogramSpectrum audiogramAirConduction = _patientInformationFeature.GetAudiogramForSide(side).AirConductionThresholds;
+            AudiogramSpectrum? audiogramAirConduction = _patientInformationFeature.GetAudiogramForSide(side)?.AirConductionThresholds;
+            if (audiogramAirConduction == null)
+            {
+                _categorizedLogger.Debug(Invariant($"Audiogram shaped setting levels to 25 percent of full range for preset {presetIndex}"));
+                SetStimulusLevelsToTwentyFivePercentOfTheFullRange(presetIndex);
+                return;
+            }
 
             ITinnitusFeaturePreset tinnitusFeaturePreset = _tinnitusFeature.FeaturePresets[presetIndex];
 
@@ -567,7 +573,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
 
             if (preset != null && CanExecuteTinnitusTargetMatch(preset.PresetIndex))
             {
-                if (_ignorePresetLinking)
+                if (_ignorePresetLinking || _presetLinkingSuppression == null)
                 {
                     MatchTinnitusBandsUsingAudiogramInternal(preset.PresetIndex);
                 }
