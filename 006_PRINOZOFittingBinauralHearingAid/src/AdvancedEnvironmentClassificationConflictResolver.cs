@@ -104,10 +104,10 @@ public class AdvancedEnvironmentClassificationConflictResolver : IBinauralConfli
             if (leftGainReductionEnabledAdjustment is not null && rightGainReductionEnabledAdjustment is not null)
             {
                 // Frequency translation on either side rules out the binaural reduction for that
-                // preset. FrequencyTranslationEnabledAdjustment can return null, and this line
-                // dereferences it without a check.
-                if (!isTierEqual || leftFrequencyTranslationEnabledAdjustment.Position ||
-                    rightFrequencyTranslationEnabledAdjustment.Position)
+                // preset. FrequencyTranslationEnabledAdjustment can return null, which counts as
+                // off.
+                if (!isTierEqual || leftFrequencyTranslationEnabledAdjustment?.Position == true ||
+                    rightFrequencyTranslationEnabledAdjustment?.Position == true)
                 {
                     leftGainReductionEnabledAdjustment.SetPositionEvenIfDisabled(false);
                     rightGainReductionEnabledAdjustment.SetPositionEvenIfDisabled(false);
@@ -125,9 +125,9 @@ public class AdvancedEnvironmentClassificationConflictResolver : IBinauralConfli
                         SetSpeechInNoiseGainReductionLevel(leftGainReductionEnabledAdjustment,
                             rightGainReductionEnabledAdjustment,
                             leftGainReductionLevelAdjustment, rightGainReductionLevelAdjustment, masterSide);
-                        SetIsBinauralSpeechInNoiseGainReductionEnabled(leftGainReductionEnabledAdjustment,
-                            rightGainReductionEnabledAdjustment, masterSide);
                     }
+                    SetIsBinauralSpeechInNoiseGainReductionEnabled(leftGainReductionEnabledAdjustment,
+                        rightGainReductionEnabledAdjustment, masterSide);
                 }
             }
         }
