@@ -66,15 +66,9 @@ public sealed class GestureAdjustment : IGestureAdjustment
         // instead of throwing.
         bool isDeserializationNotificationProgressing = _deserializationNotifier?.IsDeserializing == true || _deserializationNotifier?.IsNotifyingDeserializationCompleted == true;
 
-        // The inner event claims deserialization while the notifier reports neither phase. That
-        // mismatch is treated as an error rather than guessed at.
-        if (args.IsDeserializing && !isDeserializationNotificationProgressing)
-        {
-            throw new InvalidOperationException("Cannot determine whether deserialization is in progress");
-        }
-
         // The forwarded flag is the notifier's view, so it is true for any change during
-        // deserialization or its completion notice, even when the inner event said false.
+        // deserialization or its completion notice, even when the inner event said false, and
+        // false for a late report whose inner event claims deserialization after the notifier reset.
         PositionChanged?.Invoke(this, new PositionChangedEventArgs<UserControlFunction>(args.OldPosition, args.NewPosition, isDeserializationNotificationProgressing));
     }
 
