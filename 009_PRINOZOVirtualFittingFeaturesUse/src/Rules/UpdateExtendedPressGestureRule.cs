@@ -100,12 +100,14 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Implementation.Rules
                             selectedFunction = Side == Side.Left ?
                                 UserControlFunction.TinnitusUpDown :
                                 UserControlFunction.TinnitusDownUp;
+                            usedE2E = false;
                         }
                         else if (selectedFunctionName == (string)UserControlFunction.TinnitusLeftRaiseRightLower)
                         {
                             selectedFunction = Side == Side.Left ?
                                 UserControlFunction.TinnitusDownUp :
                                 UserControlFunction.TinnitusUpDown;
+                            usedE2E = false;
                         }
                     }
                 }
