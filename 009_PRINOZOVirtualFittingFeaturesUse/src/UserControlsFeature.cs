@@ -846,7 +846,7 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Implementation
                 // current pairing when it runs. The field keeps only the last gesture's rule.
                 var rule = new DisableBinauralFunctionsRule(gestureAdjustment, () => _otherSideUserControlsFeature);
                 _disableBinauralFunctionsRule = rule;
-                _binauralDependencies.Add(gestureAdjustment.SubscribeToPositionChanged((s, args) => rule.Apply(args)));
+                gestureAdjustment.PositionChanged += (s, args) => rule.Apply(args);
             }
         }
 
