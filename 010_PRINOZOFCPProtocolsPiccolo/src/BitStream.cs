@@ -233,11 +233,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 // Append more bytes and write into a new one as required.
                 int rightShift = 8 - bitsFreeLastByte;
                 int bytesNeeded = (int)Math.Ceiling((decimal)(bitCount - bitsFreeLastByte) / 8);
-                bitValues >>= rightShift;
-                byte[] bitValueBytes = BitConverter.GetBytes(bitValues).Reverse().ToArray();
+                ulong shiftedValues = ((ulong)bitValues << 32) >> rightShift;
+                byte[] bitValueBytes = BitConverter.GetBytes(shiftedValues).Reverse().ToArray();
                 this._stream[lastByteIndex] |= bitValueBytes[0];
                 // Copies bytesNeeded further bytes after the first, so up to 5 bytes are read from
-                // the 4-byte array.
+                // the 8-byte array.
                 for (int i = 1; i <= bytesNeeded; i++)
                 {
                     this._stream.Add(bitValueBytes[i]);
