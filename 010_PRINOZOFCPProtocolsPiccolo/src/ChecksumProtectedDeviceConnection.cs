@@ -255,7 +255,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                     }
 
                     cancellationToken.ThrowIfCancellationRequested();
-                    return await this.ReceiveAsync(header.PayloadSize, false, true, i2CAddress, allowLogging, cancellationToken).ConfigureAwait(false);
+                    return await this.ReceiveAsync(header.PayloadSize, false, false, i2CAddress, allowLogging, cancellationToken).ConfigureAwait(false);
                 }
             }
 
