@@ -215,7 +215,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
             // Convert the fractional into an encoded byte value
             byte fractionAsByteCoded = 0;
             // We're counting down by 0.0625dB, so set up bits for each place value to see which add up to the whole
-            var remainingFraction = (1.0 - fraction) / 0.0625;
+            var remainingFraction = fraction == 0.0 ? 0.0 : (1.0 - fraction) / 0.0625;
 
             // These four steps pick out the bits of remainingFraction (8, 4, 2, 1), forming the
             // low nibble.
@@ -243,12 +243,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Device.System
             }
 
             // The low nibble holds the fraction code, and the bits above it hold the mantissa low
-            // byte minus 1. Example: -3.5 gives a mantissa of -3 and a fraction of 0.5, so
+            // byte minus 1, or the low byte itself for a whole number with code 0. Example: -3.5 gives a mantissa of -3 and a fraction of 0.5, so
             // remainingFraction is 8 and the code is 8. The low byte 0xFD minus 1 is 0xFC, and
             // 0xFC << 4 | 8 gives 0xFC8. Its ushort form is written high byte first, as 0F C8.
             var encodedFraction = (ushort)(
                                             (0x000F & fractionAsByteCoded)
-                                            | ((mantissaAsUInt16.LowByte() - 1) << 4));
+                                            | ((mantissaAsUInt16.LowByte() - (fraction == 0.0 ? 0 : 1)) << 4));
 
             // The value is sent big-endian, high byte first.
             return new[] { encodedFraction.HighByte(), encodedFraction.LowByte() };
