@@ -80,7 +80,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands
                 hashCode = (hashCode * 397) ^ lengthOfFileInBytes.GetHashCode();
                 hashCode = (hashCode * 397) ^ flags.GetHashCode();
                 hashCode = (hashCode * 397) ^ permissions.GetHashCode();
-                hashCode = (hashCode * 397) ^ version.GetHashCode();
+                hashCode = (hashCode * 397) ^ (version != null ? version.GetHashCode() : 0);
                 hashCode = (hashCode * 397) ^ checksum.GetHashCode();
                 return hashCode;
             }
