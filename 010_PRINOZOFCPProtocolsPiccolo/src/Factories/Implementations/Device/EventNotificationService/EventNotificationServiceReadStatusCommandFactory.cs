@@ -66,7 +66,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNo
             }
 
             remainingBytes = responseFromAid.Skip(totalLength);
-            return (EventNotificationServiceStatusFlags) responseBytes[0];
+            return (EventNotificationServiceStatusFlags) responseBytes[1];
         }
     }
 }
