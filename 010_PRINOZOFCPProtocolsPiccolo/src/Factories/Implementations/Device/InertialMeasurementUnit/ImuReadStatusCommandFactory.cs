@@ -64,7 +64,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Inertia
             }
 
             remainingBytes = responseFromAid.Skip(totalLength);
-            return (ImuStatusFlags) responseBytes[0];
+            return (ImuStatusFlags) responseBytes[1];
         }
     }
 }
