@@ -86,7 +86,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 
       // The payload is the length byte 16 followed by the 16 response bytes, 17 bytes in total.
       return new ExtendedPacketizationPiccoloCommand<bool>(PiccoloServiceType.Programming,
-        GetSubCommandBytes((IList<byte>) new byte[] {RESPONSE_LENGTH}.Concat(responseToAuthenticationChallenge)), true,
+        GetSubCommandBytes((IList<byte>) new byte[] {RESPONSE_LENGTH}.Concat(responseToAuthenticationChallenge).ToList()), true,
         DecodeResponse);
 
       bool DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
