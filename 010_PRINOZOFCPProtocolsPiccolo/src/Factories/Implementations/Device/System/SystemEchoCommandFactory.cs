@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
 
                 remainingBytes = responseFromAid.Skip(length);
 
-                return responseFromAid.ToArray();
+                return responseFromAid.Take(length).ToArray();
             }
         }
     }
