@@ -204,9 +204,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.UserInt
           $"The aid returned an invalid length field in response to a command: {responseFromAid.ToHexString(" ")}");
       }
 
-      // Exactly the length byte plus two flag bytes are consumed, even if the length field claims
-      // more.
-      remainingBytes = responseFromAid.Skip(3);
+      // The length byte plus every byte the length field covers are consumed, so extra bytes
+      // beyond the two flag bytes are skipped.
+      remainingBytes = responseFromAid.Skip(buffer[0] + 1);
       // The flags start at offset 1 and are read as a 16-bit value; the true argument selects the
       // byte order GetUInt16 uses.
       return (UserInterfaceGetSetControlFlags) buffer.GetUInt16(1, true);
