@@ -29,6 +29,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
 			// A null or empty list is rejected here, so a zero count on the wire only ever comes
 			// from the copy-all path.
 			groupIdsToCopy.ThrowIfNullOrEmpty( nameof( groupIdsToCopy ) );
+			groupIdsToCopy.Count.ThrowIfOutOfBounds( "groupIdsToCopy has more elements than fit in the count byte.", 1,
+			                                         byte.MaxValue );
 
 			return CreateExtendedPacketizationPiccoloCommand( sourceContextId, targetContextId,
 			                                                  groupIdsToCopy.AsReadOnlyList() );
