@@ -72,7 +72,7 @@ public class ReadDeviceFittingCompatibilityInformationCommandFactory : IReadDevi
         }
 
         // With the length byte, a frame of length 5 spans 6 bytes.
-        var totalPayloadLength = responseLength + 1;
+        var totalPayloadLength = asList.Count == 5 ? 5 : responseLength + 1;
 
         if (asList.Count < totalPayloadLength)
         {
@@ -81,8 +81,8 @@ public class ReadDeviceFittingCompatibilityInformationCommandFactory : IReadDevi
                 $"The aid returned insufficient data in response to a command: {responseFromAid.ToHexString(" ")}");
         }
 
-        // This is computed from the first byte even for the 5-byte legacy reply, where that byte
-        // is a value and not a length.
+        // For the 5-byte legacy reply, where the first byte is a value and not a length, all five
+        // bytes are consumed.
         remainingBytes = responseFromAid.Skip(totalPayloadLength);
 
         // A reply of exactly 5 bytes is treated as the legacy form, with no length field, and is
