@@ -119,12 +119,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Expected {recordBytes + 6} bytes in response to command AfsReadImageSegmentLog, but only received {responseFromAid.Count} bytes.");
          }
 
-         // Records that are too short are only logged; decoding continues below. If the records
+         // Records that are too short are logged, and rejected when any are present. If the records
          // are at least 18 bytes, a newer major version with a different record length only
          // produces a warning.
          if (imageSegmentRecordLength < KnownImageSegmentRecordLength)
          {
             _logger.Error($"Cannot decode image segment records with a length of {imageSegmentRecordLength}, expected records of at least length {KnownImageSegmentRecordLength}.");
+            if (numberImageSegmentRecords > 0)
+               throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Cannot decode image segment records with a length of {imageSegmentRecordLength}, expected records of at least length {KnownImageSegmentRecordLength}.");
          }
          else if (fileVersion.Major > KnownSupportedVersion.Major && imageSegmentRecordLength != KnownImageSegmentRecordLength)
          {
