@@ -60,11 +60,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
          //firmware version can be expressed as major.minor (2 bytes) or major.minor.micro.build (4 bytes)
          if (payloadLength == 2)
          {
-            // In this branch the Version is built from bytes 0 and 1, which include the length
-            // byte itself, and only 2 bytes are consumed.
-            remainingBytes = responseFromAid.Skip(2);
+            // In this branch the Version is built from bytes 1 and 2, which follow the length
+            // byte, and 3 bytes are consumed.
+            remainingBytes = responseFromAid.Skip(3);
             //4-byte Version constructor param 0 can't be zero, so construct with just major and minor.
-            return new Version(responseAsReadOnlyList[0], responseAsReadOnlyList[1]);
+            return new Version(responseAsReadOnlyList[1], responseAsReadOnlyList[2]);
          }
 
          // Lengths of 0, 1 and 3 are rejected; any length of 4 or more is accepted.
