@@ -138,14 +138,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             ushort numberOfFractionalBits,
             double parameterValue)
         {
-            // Only the low byte is sent as the exponent field here, and it is sent as a positive
-            // count.
+            // Only the low byte is sent as the exponent field here, and it is sent negated, as in
+            // the non-Try variant.
             byte numberOfFractionalBitsLowByte = numberOfFractionalBits.LowByte();
 
             // The scaling uses the full ushort value: 2 fractional bits and 1.25 give 1.25 / 2^-2
             // = 5.
             var normalizedParamVal = (uint) (parameterValue/Math.Pow(2, 0 - numberOfFractionalBits));
-            return factory.CreateTryCommand(contextId, parameterId, true, numberOfFractionalBitsLowByte,
+            return factory.CreateTryCommand(contextId, parameterId, true, numberOfFractionalBitsLowByte * -1,
                 normalizedParamVal.ToBigEndianBytes(4));
         }
 
