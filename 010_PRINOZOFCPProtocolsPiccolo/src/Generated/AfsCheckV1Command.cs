@@ -144,9 +144,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var fileId = bytes.GetUInt16(1, true);
             var fileTypeId = (FileTypeIds)bytes.Array[bytes.Offset + 3];
             var modes = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-            // A mode byte of 0 is read as the active partition; any other value is read as false
-            // unless HasFlag(None) matches.
-            var readActivePartition = ((int)modes == 0) || modes.HasFlag(AfsOpenModesV1.None);
+            // A mode byte of 0 is read as the active partition; any other value is read as false.
+            var readActivePartition = ((int)modes == 0);
             var offset = bytes.GetUInt24(5, true);
             var length = bytes.GetUInt24(8, true);
             // Bytes past the 11-byte command are returned as the remainder. The input length
