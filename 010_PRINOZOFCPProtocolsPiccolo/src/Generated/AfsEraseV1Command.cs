@@ -82,7 +82,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var fileTypeId = (FileTypeIds)bytes.Array[bytes.Offset + 3];
 
             var mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-            var readActivePartition = (mode == (AfsOpenModesV1)0 || ((AfsOpenModesV1)mode).HasFlag(AfsOpenModesV1.None));
+            var readActivePartition = (mode != AfsOpenModesV1.Inactive);
 
             var offset = bytes.GetUInt24(5);
 
