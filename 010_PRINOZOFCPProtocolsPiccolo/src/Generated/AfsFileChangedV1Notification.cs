@@ -31,11 +31,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 
 			this.FileId = fileId;
 			this.FileTypeId = fileTypeId;
+			this.Length = length;
 			PiccoloProtocolExtensions.ThrowIfOutOfBounds(this.FileId, nameof(this.FileId), ushort.MinValue, ushort.MaxValue);
 		}
 
 		/// <summary>
-		/// Never assigned, so it always reads 0 whatever length byte was decoded.
+		/// The length byte decoded from the header.
 		/// </summary>
 		public byte Length { get; }
 		public ushort FileId { get; }
