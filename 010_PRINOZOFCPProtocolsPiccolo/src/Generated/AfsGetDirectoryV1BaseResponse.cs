@@ -25,6 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 				? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
 				: rawBytes;
 
+			this.Length = length;
 			this.Count = count;
 			this.ResponseBytes = responseBytes;
 			PiccoloProtocolExtensions.ThrowIfOutOfBounds(Count, nameof(Count), ushort.MinValue, ushort.MaxValue);
@@ -32,7 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 		}
 
 		/// <summary>
-		/// Never assigned, so it always reads 0 whatever length was decoded.
+		/// The length value decoded from the first two bytes of the response.
 		/// </summary>
 		public UInt16 Length { get; }
 		public UInt16 Count { get; }
