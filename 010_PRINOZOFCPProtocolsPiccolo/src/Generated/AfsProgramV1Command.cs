@@ -101,7 +101,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			var fileId = bytes.GetUInt16(1, true);
 			var fileTypeId = (FileTypeIds)bytes.Array[bytes.Offset + 3];
 			var mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-			var readActivePartition = (int)mode == 0 || mode.HasFlag(AfsOpenModesV1.None);
+			var readActivePartition = (int)mode == 0;
 			var offset = bytes.GetUInt24(5, true);
 			var writeLength = bytes.GetUInt24(8, true);
 			// Data is taken from byte 11 onward, limited to writeLength; when fewer bytes are
