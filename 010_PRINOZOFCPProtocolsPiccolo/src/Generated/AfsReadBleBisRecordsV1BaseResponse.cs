@@ -34,6 +34,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
             ResponseBytes = rawBytes;
+            LengthRead = rawBytes.GetUInt24(0);
         }
 
         /// <summary>
