@@ -338,17 +338,16 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // Array fields are compared with object.Equals, so they match by reference and not by
-            // content.
+            // Array fields are compared element by element, so they match by content.
             return Equals(Encrypted, other.Encrypted)
                 && Equals(AddressType, other.AddressType)
-                && Equals(Address, other.Address)
-                && Equals(BroadcastId, other.BroadcastId)
-                && Equals(BroadcastCode, other.BroadcastCode)
-                && Equals(Name, other.Name)
-                && Equals(ProductId, other.ProductId)
-                && Equals(ProductVersion, other.ProductVersion)
-                && Equals(VendorId, other.VendorId)
+                && Address.SequenceEqual(other.Address)
+                && BroadcastId.SequenceEqual(other.BroadcastId)
+                && BroadcastCode.SequenceEqual(other.BroadcastCode)
+                && Name.SequenceEqual(other.Name)
+                && ProductId.SequenceEqual(other.ProductId)
+                && ProductVersion.SequenceEqual(other.ProductVersion)
+                && VendorId.SequenceEqual(other.VendorId)
                 && Equals(Age, other.Age)
                 ;
         }
@@ -361,13 +360,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 0
                 ^ (Encrypted.GetHashCode() * 397)
                 ^ (AddressType.GetHashCode() * 397)
-                ^ (Address.GetHashCode() * 397)
-                ^ (BroadcastId.GetHashCode() * 397)
-                ^ (BroadcastCode.GetHashCode() * 397)
-                ^ (Name.GetHashCode() * 397)
-                ^ (ProductId.GetHashCode() * 397)
-                ^ (ProductVersion.GetHashCode() * 397)
-                ^ (VendorId.GetHashCode() * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(Address) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(BroadcastId) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(BroadcastCode) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(Name) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(ProductId) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(ProductVersion) * 397)
+                ^ unchecked(EnumerableExtensions.GetHashCode<byte>(VendorId) * 397)
                 ^ (Age.GetHashCode() * 397)
                 ;
         }
