@@ -17,6 +17,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public AfsReadBleBisRecordsV1BleBisRecordsV1Response(ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
             var allFrames = AfsReadBleBisRecordsV1BleBisRecordsV1Response.FromBytes(rawBytes, out remainingBytes);
+            LengthRead = rawBytes.GetUInt24(0);
             // When nothing is left over, the whole input is kept as the raw response.
             _rawBytes = remainingBytes.Count > 0
                 ? new ArraySegment<byte>(
@@ -96,10 +97,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             }
 
             var lengthRead = bytes.GetUInt24(0);
-            // The comparison allows bytes.Count to be as small as lengthRead + 1. The frame slice
-            // further down needs 3 + lengthRead bytes, so input shorter than that can still fail
-            // there.
-            if (lengthRead < 0 || bytes.Count < lengthRead + 1)
+            // The frame slice further down needs 3 + lengthRead bytes, and the 4 version bytes are
+            // always read, so at least 7 bytes must be present.
+            if (lengthRead < 0 || bytes.Count < lengthRead + 3 || bytes.Count < 7)
             {
                 throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadBleBisRecordsV1");
             }
