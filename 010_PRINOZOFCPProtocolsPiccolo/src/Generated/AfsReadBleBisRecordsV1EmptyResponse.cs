@@ -21,6 +21,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // FromBytes runs before anything is stored, so too-short input throws before an
             // instance exists.
             FromBytes(rawBytes, out remainingBytes);
+            LengthRead = rawBytes.GetUInt24(0);
 
             // When bytes are left over, only the span up to the start of the remainder is kept.
             // Otherwise the whole input segment is kept.
