@@ -17,14 +17,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public AfsReadBleBondKeysV1BaseResponse(ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            FromBytes(rawBytes, out remainingBytes);
+            var responseBytes = FromBytes(rawBytes, out remainingBytes);
 
             _rawBytes = remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
-            // ResponseBytes holds the whole input, while _rawBytes may be cut short at the
+            // ResponseBytes holds the parsed message, while _rawBytes may be cut short at the
             // remainder.
-            ResponseBytes = rawBytes;
+            ResponseBytes = responseBytes;
+            LengthRead = rawBytes.GetUInt24(0);
         }
 
         #region Constructing
@@ -119,10 +120,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 AfsReadBleBondKeysV1EmptyResponse.FromBytes(bytes, out remainingBytes);
                 responseBytesLength = 3;
             }
-            // The length is checked against the whole buffer, header included.
+            // The length plus the 3-byte header is checked against the whole buffer.
             var lengthRead = bytes.GetUInt24(0);
 
-            if (bytes.Count < lengthRead)
+            if (bytes.Count < lengthRead + 3)
             {
                 throw new ArgumentOutOfRangeException(nameof(bytes), $"The aid returned insufficient data for AfsReadBleBondKeysV1");
             }
