@@ -308,20 +308,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // Collections are compared with object.Equals, which checks reference equality unless
-            // the runtime type overrides it.
+            // Collections are compared element by element.
             return Equals(SequenceNumber, otherMessage.SequenceNumber) &&
                 Equals(IsDeleted, otherMessage.IsDeleted) &&
-                Equals(HashCounter, otherMessage.HashCounter) &&
+                HashCounter.SequenceEqual(otherMessage.HashCounter) &&
                 Equals(AddressType, otherMessage.AddressType) &&
-                Equals(Address, otherMessage.Address) &&
+                Address.SequenceEqual(otherMessage.Address) &&
                 Equals(DeviceType, otherMessage.DeviceType) &&
                 Equals(SecurityLevel, otherMessage.SecurityLevel) &&
-                Equals(Ltk, otherMessage.Ltk) &&
-                Equals(Irk, otherMessage.Irk) &&
-                Equals(EncryptedDiversifier, otherMessage.EncryptedDiversifier) &&
-                Equals(RandomNumber, otherMessage.RandomNumber) &&
-                Equals(CccBitArray, otherMessage.CccBitArray);
+                Ltk.SequenceEqual(otherMessage.Ltk) &&
+                Irk.SequenceEqual(otherMessage.Irk) &&
+                EncryptedDiversifier.SequenceEqual(otherMessage.EncryptedDiversifier) &&
+                RandomNumber.SequenceEqual(otherMessage.RandomNumber) &&
+                CccBitArray.SequenceEqual(otherMessage.CccBitArray);
         }
 
         /// <inheritdoc cref="object.GetHashCode"/>
@@ -334,16 +333,16 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 var result = 0;
                 result = result ^ (SequenceNumber.GetHashCode() * 397);
                 result = result ^ (IsDeleted.GetHashCode() * 397);
-                result = result ^ (HashCounter.GetHashCode() * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(HashCounter) * 397);
                 result = result ^ (AddressType.GetHashCode() * 397);
-                result = result ^ (Address.GetHashCode() * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(Address) * 397);
                 result = result ^ (DeviceType.GetHashCode() * 397);
                 result = result ^ (SecurityLevel.GetHashCode() * 397);
-                result = result ^ (Ltk.GetHashCode() * 397);
-                result = result ^ (Irk.GetHashCode() * 397);
-                result = result ^ (EncryptedDiversifier.GetHashCode() * 397);
-                result = result ^ (RandomNumber.GetHashCode() * 397);
-                result = result ^ (CccBitArray.GetHashCode() * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(Ltk) * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(Irk) * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(EncryptedDiversifier) * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(RandomNumber) * 397);
+                result = result ^ (EnumerableExtensions.GetHashCode<byte>(CccBitArray) * 397);
                 return result;
             }
         }
