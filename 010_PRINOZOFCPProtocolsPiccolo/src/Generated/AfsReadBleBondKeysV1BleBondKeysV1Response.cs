@@ -47,6 +47,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
 
+            this.LengthRead = lengthRead;
             this.GattHash = gattHashLocal;
             this.GattHashCounter = gattHashCounterLocal;
             this.HeaderCrc = headerCrcLocal;
