@@ -46,6 +46,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
 
+            this.LengthRead = lengthRead;
             this.Version = versionLocal;
             this.ResponseBytes = responseBytesLocal;
 
