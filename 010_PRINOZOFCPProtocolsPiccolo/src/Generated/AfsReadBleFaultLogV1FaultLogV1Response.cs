@@ -60,6 +60,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // The kept segment shares the caller's array, so GetBytes and ToString show whatever
             // that array holds when they are called.
             _rawBytes = consumedLength;
+            LengthRead = lengthRead;
             Version = version;
             StandbyPreventAllowed = standbyPreventAllowed;
             StandbyPreventRequest = standbyPreventRequest;
@@ -361,7 +362,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Eight words at 4-byte steps, from offset 89 up to the word at offset 117.
             for (var i = 0; i < 32; i += 4)
             {
-                hardFaultValues.Add(bytes.GetUInt32(i + 89));
+                hardFaultValues.Add(bytes.Count < i + 93 ? 0u : bytes.GetUInt32(i + 89));
             }
             var hardFaultArray = hardFaultValues.ToArray();
             // The ECC fields start at 121, right after the 32 bytes of hardFault.
