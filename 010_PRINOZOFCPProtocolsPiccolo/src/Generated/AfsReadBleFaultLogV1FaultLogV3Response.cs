@@ -18,6 +18,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 			// When bytes follow this reply, keep only the slice from our start up to where the
 			// leftover begins. When nothing follows, the whole input segment is this reply.
 			_rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+			LengthRead = response.lengthRead;
 			StandbyPreventAllowed = response.standbyPreventAllowed;
 			StandbyPreventRequest = response.standbyPreventRequest;
 			StandbyAllowAllowed = response.standbyAllowAllowed;
