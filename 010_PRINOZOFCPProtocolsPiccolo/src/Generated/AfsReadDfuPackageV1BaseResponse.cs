@@ -25,6 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // GetBytes.
             ResponseBytes = rawBytes;
             Frames = result.DfuPackage;
+            LengthRead = result.Length;
         }
 
         private readonly ArraySegment<byte> _rawBytes;
