@@ -160,12 +160,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // Data is compared with object.Equals, so two frames match on Data only when that call
-            // holds for the two lists.
+            // Data is compared byte by byte, so two frames match on Data when both lists hold the
+            // same bytes in the same order.
             return (object.Equals(ControlByte, other.ControlByte)) && 
                    (object.Equals(DfuId, other.DfuId)) && 
                    (object.Equals(SequenceNumber, other.SequenceNumber)) && 
-                   (object.Equals(Data, other.Data)) && 
+                   (Data.SequenceEqual(other.Data)) && 
                    (object.Equals(Crc, other.Crc));
         }
 
@@ -175,7 +175,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                    ControlByte.GetHashCode() * 397 ^ 
                    DfuId.GetHashCode() * 397 ^ 
                    SequenceNumber.GetHashCode() * 397 ^ 
-                   Data.GetHashCode() * 397 ^ 
+                   EnumerableExtensions.GetHashCode<byte>(Data) * 397 ^ 
                    Crc.GetHashCode() * 397;
         }
 
