@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public static byte CmdId { get; } = 0x27;
 
-        public static ushort FileId { get; } = 0x454D;
+        public static ushort FileId { get; } = 0x4545;
 
         public static FileTypeIds FileTypeId { get; } = FileTypeIds.Package;
 
