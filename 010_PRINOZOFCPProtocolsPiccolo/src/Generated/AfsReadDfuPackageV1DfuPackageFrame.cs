@@ -131,16 +131,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // ParcelData is compared with object.Equals on the two lists, so byte-for-byte
-            // equality holds only if that call provides it.
-            return (object.Equals(ParcelData, other.ParcelData)) && 
+            // ParcelData is compared byte for byte.
+            return (ParcelData.SequenceEqual(other.ParcelData)) && 
                    (object.Equals(Crc, other.Crc));
         }
 
         public override int GetHashCode()
         {
             return 0 ^ 
-                   ParcelData.GetHashCode() * 397 ^ 
+                   EnumerableExtensions.GetHashCode<byte>(ParcelData) * 397 ^ 
                    Crc.GetHashCode() * 397;
         }
 
