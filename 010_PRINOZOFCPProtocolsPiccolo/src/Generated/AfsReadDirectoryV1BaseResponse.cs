@@ -46,9 +46,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public static (uint LengthRead, ushort Count, IReadOnlyList<byte> ResponseBytes, IReadOnlyList<IAfsReadDirectoryV1BaseFrame> Frames) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
         {
             var lengthRead = bytes.GetUInt24(0, true);
-            // The length field does not count its own 3 bytes, yet it is compared to the whole
-            // segment, so a buffer 1-3 bytes short of 3 + lengthRead gets past this check.
-            if (bytes.Count < lengthRead)
+            // The length field does not count its own 3 bytes, so they are added before the
+            // comparison with the whole segment.
+            if (bytes.Count < 3 + lengthRead)
                 throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadDirectoryV1");
             // A buffer too short to hold the count field is treated as an empty listing rather
             // than an error.
