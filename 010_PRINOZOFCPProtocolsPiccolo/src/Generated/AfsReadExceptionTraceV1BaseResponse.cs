@@ -214,10 +214,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     {
                         throw new PiccoloProtocolCommandException("Unexpected versionMinor value");
                     }
-                    // When no version matched, the two checks above have already thrown, so
-                    // responseBytesCount is never null here. The response is at least the 5 header
+                    // When no version matched, responseBytesCount is null and the pair is reported
+                    // as unexpected. The response is at least the 5 header
                     // bytes.
-                    var response_bytes = bytes.TakeRange(0, Math.Max(responseBytesCount.Value, (int)lengthRead + 3)).ToArray();
+                    var response_bytes = bytes.TakeRange(0, Math.Max(responseBytesCount ?? throw new PiccoloProtocolCommandException("Unexpected version pair"), (int)lengthRead + 3)).ToArray();
                     return (lengthRead, version_major_result, version_minor_result, response_bytes);
 
                 }
