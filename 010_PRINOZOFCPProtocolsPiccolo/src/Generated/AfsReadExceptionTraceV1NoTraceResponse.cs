@@ -18,6 +18,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		public AfsReadExceptionTraceV1NoTraceResponse (ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
 		{
 			FromBytes(rawBytes, out remainingBytes);
+			LengthRead = rawBytes.GetUInt24(0, true);
 
 			// When more bytes follow, the stored bytes are trimmed to what this response consumed.
 			// The length is the gap between the two segment offsets, so remainingBytes must be a
