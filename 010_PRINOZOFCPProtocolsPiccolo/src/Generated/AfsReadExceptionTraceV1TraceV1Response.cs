@@ -33,6 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes = remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Array,rawBytes.Offset,remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
+            LengthRead = values.LengthRead;
             Filename = values.Filename;
             StackDepth = values.StackDepth;
             Stack = values.Stack;
