@@ -24,6 +24,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			_rawBytes = remainingBytes.Count > 0
 				? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)  // keep only the bytes we consumed
 				: rawBytes; // We "consumed" all the bytes
+			LengthRead = lengthRead;
 			Filename = filename;
 			StackDepth = stackDepth;
 			Stack = stack;
