@@ -33,6 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes = remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Array,rawBytes.Offset,remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
+            LengthRead = values.LengthRead;
             Partition = values.Partition;
             NfmiError = values.NfmiError;
             Filename = values.Filename;
@@ -137,9 +138,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
     		if (bytes.Count < 3) throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for AfsReadExceptionTraceV1");
             var lengthRead = bytes.GetUInt24(0,true);
-            // The frame must hold at least lengthRead + 1 bytes; for a full frame that is 1153 of
-            // the 1155 bytes that ToBytes writes.
-            if ((lengthRead < 0 || bytes.Count < lengthRead+1)) throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadExceptionTraceV1");
+            // The frame must hold at least lengthRead + 3 bytes; for a full frame that is all
+            // 1155 bytes that ToBytes writes.
+            if ((lengthRead < 0 || bytes.Count < lengthRead+3)) throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadExceptionTraceV1");
     		
             // Fixed data deserialization example = 1
             if (bytes.Array[bytes.Offset + 3] != VersionMajor) throw new PiccoloProtocolCommandException("Unexpected versionMajor value");
