@@ -167,7 +167,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                    && this.DateTime.Equals(toCompare.DateTime)
                    && this.BootCount.Equals(toCompare.BootCount)
                    && this.Flags.Equals(toCompare.Flags)
-                   && this.Data.Equals(toCompare.Data)
+                   && this.Data.SequenceEqual(toCompare.Data)
                    ;
         }
 
@@ -179,7 +179,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                    ^ this.DateTime.GetHashCode() *397
                    ^ this.BootCount.GetHashCode() *397
                    ^ this.Flags.GetHashCode() *397
-                   ^ this.Data.GetHashCode() *397
+                   ^ EnumerableExtensions.GetHashCode<byte>(this.Data) *397
                    ;
         }
 
