@@ -58,9 +58,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (responseFromAid.Count < 3) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data in response to AfsReadV1");
             if (responseFromAid.Count < 3) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for AfsReadV1");
             var length = responseFromAid.GetUInt24(0, true);
-            // This only checks for length + 1 bytes, so a response between length + 1 and length +
-            // 2 bytes passes here and yields empty data on the next line.
-            if (length < 0 || responseFromAid.Count < (length + 1)) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for AfsReadV1");
+            // The response must hold the 3-byte length prefix plus length bytes of data.
+            if (length < 0 || responseFromAid.Count < (length + 3)) throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"The aid returned insufficient data for AfsReadV1");
 
             var data = responseFromAid.Count < (3 + length) ? Array.Empty<Byte>() : responseFromAid.Skip(3).Take((Int32)length).ToArray();
             logger?.Debug($"Decoded AfsReadV1Response(data: {data.ToHexString(" ")})");
@@ -109,9 +108,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             
             AfsOpenModesV1 mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
             
-            // A mode counts as active only if it equals None or includes the None flag; any other
-            // mode decodes as false.
-            Boolean readActivePartition = mode == AfsOpenModesV1.None || mode.HasFlag(AfsOpenModesV1.None);
+            // A mode counts as active only if it equals None; any other mode decodes as false.
+            Boolean readActivePartition = mode == AfsOpenModesV1.None;
             
             UInt32 offset = bytes.GetUInt24(5, true);
             
