@@ -588,12 +588,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			if (!(obj is AfsReadWirelessPerformanceLogV1PeriodicV2Frame chosen))
 				return false;
 
-			// Scalar fields compare by value. The byte lists are compared with their own Equals.
+			// Scalar fields compare by value. The byte lists are compared element by element.
 			return
 				(this.DateTime.Equals(chosen.DateTime)) &&
 				(this.MaxSimultaneousConnections.Equals(chosen.MaxSimultaneousConnections)) &&
 				(this.BondsUpdated.Equals(chosen.BondsUpdated)) &&
-				(this.BondedDevicesBitmask.Equals(chosen.BondedDevicesBitmask)) &&
+				(this.BondedDevicesBitmask.SequenceEqual(chosen.BondedDevicesBitmask)) &&
 				(this.PercentConnectionTimePhone.Equals(chosen.PercentConnectionTimePhone)) &&
 				(this.PercentConnectionTimeMobileApp.Equals(chosen.PercentConnectionTimeMobileApp)) &&
 				(this.PercentConnectionTimeOtherHa.Equals(chosen.PercentConnectionTimeOtherHa)) &&
@@ -607,8 +607,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				(this.GfpKeyWriteCount.Equals(chosen.GfpKeyWriteCount)) &&
 				(this.GfpAccountKeyIsNonZero.Equals(chosen.GfpAccountKeyIsNonZero)) &&
 				(this.GfpEventMask.Equals(chosen.GfpEventMask)) &&
-				(this.MinimumFreeHeap.Equals(chosen.MinimumFreeHeap)) &&
-				(this.MinimumUnusedStack.Equals(chosen.MinimumUnusedStack)) &&
+				(this.MinimumFreeHeap.SequenceEqual(chosen.MinimumFreeHeap)) &&
+				(this.MinimumUnusedStack.SequenceEqual(chosen.MinimumUnusedStack)) &&
 				(this.TaskId.Equals(chosen.TaskId)) &&
 				(this.PercentTimeStreaming.Equals(chosen.PercentTimeStreaming));
 		}
@@ -625,7 +625,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				(this.DateTime.GetHashCode() * 397) ^
 				(this.MaxSimultaneousConnections.GetHashCode() * 397) ^
 				(this.BondsUpdated.GetHashCode() * 397) ^
-				(this.BondedDevicesBitmask.GetHashCode() * 397) ^
+				(EnumerableExtensions.GetHashCode<byte>(this.BondedDevicesBitmask) * 397) ^
 				(this.PercentConnectionTimePhone.GetHashCode() * 397) ^
 				(this.PercentConnectionTimeMobileApp.GetHashCode() * 397) ^
 				(this.PercentConnectionTimeOtherHa.GetHashCode() * 397) ^
@@ -639,8 +639,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 				(this.GfpKeyWriteCount.GetHashCode() * 397) ^
 				(this.GfpAccountKeyIsNonZero.GetHashCode() * 397) ^
 				(this.GfpEventMask.GetHashCode() * 397) ^
-				(this.MinimumFreeHeap.GetHashCode() * 397) ^
-				(this.MinimumUnusedStack.GetHashCode() * 397) ^
+				(EnumerableExtensions.GetHashCode<byte>(this.MinimumFreeHeap) * 397) ^
+				(EnumerableExtensions.GetHashCode<byte>(this.MinimumUnusedStack) * 397) ^
 				(this.TaskId.GetHashCode() * 397) ^
 				(this.PercentTimeStreaming.GetHashCode() * 397);
 		}
