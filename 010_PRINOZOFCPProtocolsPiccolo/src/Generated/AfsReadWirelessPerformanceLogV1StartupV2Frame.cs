@@ -403,13 +403,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (!(obj is AfsReadWirelessPerformanceLogV1StartupV2Frame other))
                 return false;
 
-            // The byte-list properties are compared with object.Equals, so two frames decoded
-            // separately compare by list reference, not by content.
+            // The byte-list properties are compared by content, so two frames decoded
+            // separately from identical bytes compare equal.
             return
                 Equals(DateTime, other.DateTime) &&
                 Equals(MaxSimultaneousConnections, other.MaxSimultaneousConnections) &&
                 Equals(BondsUpdated, other.BondsUpdated) &&
-                Equals(BondedDevicesBitmask, other.BondedDevicesBitmask) &&
+                BondedDevicesBitmask.SequenceEqual(other.BondedDevicesBitmask) &&
                 Equals(PercentConnectionTimePhone, other.PercentConnectionTimePhone) &&
                 Equals(PercentConnectionTimeMobileApp, other.PercentConnectionTimeMobileApp) &&
                 Equals(PercentConnectionTimeOtherHa, other.PercentConnectionTimeOtherHa) &&
@@ -422,8 +422,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 Equals(GfpKeyWriteCount, other.GfpKeyWriteCount) &&
                 Equals(GfpAccountKeyIsNonZero, other.GfpAccountKeyIsNonZero) &&
                 Equals(GfpEventMask, other.GfpEventMask) &&
-                Equals(MinimumFreeHeap, other.MinimumFreeHeap) &&
-                Equals(MinimumUnusedStack, other.MinimumUnusedStack) &&
+                MinimumFreeHeap.SequenceEqual(other.MinimumFreeHeap) &&
+                MinimumUnusedStack.SequenceEqual(other.MinimumUnusedStack) &&
                 Equals(TaskId, other.TaskId) &&
                 Equals(PercentTimeStreaming, other.PercentTimeStreaming)
                 ;
@@ -434,13 +434,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             unchecked
             {
                 // Every term is multiplied by the same 397 and XORed, so the order of the fields
-                // does not affect the hash. The byte lists hash by reference, which matches how
+                // does not affect the hash. The byte lists hash by content, which matches how
                 // Equals compares them.
                 int Hash = 0;
                 Hash = Hash ^ (DateTime.GetHashCode() * 397);
                 Hash = Hash ^ (MaxSimultaneousConnections.GetHashCode() * 397);
                 Hash = Hash ^ (BondsUpdated.GetHashCode() * 397);
-                Hash = Hash ^ (BondedDevicesBitmask.GetHashCode() * 397);
+                Hash = Hash ^ (EnumerableExtensions.GetHashCode<byte>(BondedDevicesBitmask) * 397);
                 Hash = Hash ^ (PercentConnectionTimePhone.GetHashCode() * 397);
                 Hash = Hash ^ (PercentConnectionTimeMobileApp.GetHashCode() * 397);
                 Hash = Hash ^ (PercentConnectionTimeOtherHa.GetHashCode() * 397);
@@ -453,8 +453,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 Hash = Hash ^ (GfpKeyWriteCount.GetHashCode() * 397);
                 Hash = Hash ^ (GfpAccountKeyIsNonZero.GetHashCode() * 397);
                 Hash = Hash ^ (GfpEventMask.GetHashCode() * 397);
-                Hash = Hash ^ (MinimumFreeHeap.GetHashCode() * 397);
-                Hash = Hash ^ (MinimumUnusedStack.GetHashCode() * 397);
+                Hash = Hash ^ (EnumerableExtensions.GetHashCode<byte>(MinimumFreeHeap) * 397);
+                Hash = Hash ^ (EnumerableExtensions.GetHashCode<byte>(MinimumUnusedStack) * 397);
                 Hash = Hash ^ (TaskId.GetHashCode() * 397);
                 Hash = Hash ^ (PercentTimeStreaming.GetHashCode() * 397);
                 return Hash;
