@@ -129,9 +129,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 // ========================= AfsOpenMode (Bitlength: 8 | BitOffset: 32) ========================= 
                 
                 var mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-                // HasFlag with a value of None is true for any mode, so this decodes as true for
-                // every mode byte.
-                var readActivePartition = mode == AfsOpenModesV1.None || mode.HasFlag(AfsOpenModesV1.None);
+                // Only the None mode decodes as true; every other mode byte decodes as false.
+                var readActivePartition = mode == AfsOpenModesV1.None;
                 // ========================= FileOffset (Bitlength: 24 | BitOffset: 40) ========================= 
                 
                 var offset = PiccoloProtocolExtensions.GetUInt24(bytes, 5);
