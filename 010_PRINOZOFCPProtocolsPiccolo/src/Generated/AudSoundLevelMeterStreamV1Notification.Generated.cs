@@ -64,17 +64,16 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var deserialized = AudSoundLevelMeterStreamV1Notification.FromBytes(rawBytes, out remainingBytes);
             // When nothing follows, the input is kept as given; otherwise only the leading bytes
-            // up to the remainder's offset are copied.
+            // that this notification consumed are copied.
             if (remainingBytes.Count <= 0)
             {
                 _rawBytes = rawBytes;
             }
             else
             {
-                // The remainder's Offset is used as the consumed length, which holds only while
-                // remainingBytes was sliced from the start of rawBytes; the empty-array case is
-                // handled by the branch above.
-                _rawBytes = new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset);
+                // The consumed length is the input count less the remainder's count; the
+                // empty-array case is handled by the branch above.
+                _rawBytes = new ArraySegment<byte>(rawBytes.Take(rawBytes.Count - remainingBytes.Count).ToArray(), 0, rawBytes.Count - remainingBytes.Count);
             }
                 Stopped = deserialized.stopped;
                 DataLoss = deserialized.dataLoss;
@@ -189,9 +188,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public static bool CanDeserialize(System.Collections.Generic.IReadOnlyList<byte> bytes)
         {
-            // Four bytes cover the header; it does not confirm that the Length bytes of frames
-            // have arrived.
+            // Four bytes cover the header; the Length bytes of frames must also have arrived.
             if (bytes.Count < 4) { return false; }
+            if (bytes.Count < 4 + bytes.GetUInt16(2)) { return false; }
             if (bytes[0] != (int)StreamId) { return false; }
             return true;
         }
