@@ -32,6 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // bytes, it keeps 21 bytes and leaves 4 bytes for the next decoder.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, (remainingBytes.Offset - rawBytes.Offset)) : rawBytes;
 
+            Length = decodedRawBytes.length;
             Error = decodedRawBytes.error;
             ErrorCode = decodedRawBytes.errorCode;
             ContextIndex = decodedRawBytes.contextIndex;
