@@ -24,6 +24,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // keeps the first 21 bytes. When nothing follows, the whole input is kept as is.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = _length;
             ExceptionGroup = _exceptionGroup;
             ExceptionCode = _exceptionCode;
             ExceptionArg1 = _exceptionArg1;
@@ -151,6 +152,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = rawBytes.Array[rawBytes.Offset];
             ExceptionCode = _exceptionCode;
         }
 
@@ -239,6 +241,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = _length;
             Filename = _filename;
             QpExceptionLine = _qpExceptionLine;
 
@@ -354,6 +357,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = _length;
             Filename = _filename;
             QpErrorId = _qpErrorId;
 
@@ -463,6 +467,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = _length;
             QpExceptionType = _qpExceptionType;
             QpExceptionCode = _qpExceptionCode;
 
