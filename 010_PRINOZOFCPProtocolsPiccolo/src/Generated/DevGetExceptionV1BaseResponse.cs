@@ -30,6 +30,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes =  remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
+            this.Length = Length;
             this.ExceptionGroup = (ExceptionGroups)ExceptionGroup;
             this.ExceptionCode = (GeneralExceptionCodes)ExceptionCode;
             this.ResponseBytes = ResponseBytes;
