@@ -16,7 +16,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             // Pc and Lr are three-byte fields on the wire, so values above 0xFFFFFF are rejected
             // here.
-            var (Length, exceptionCode, pc, lr) = FromBytes(rawBytes, out remainingBytes);
+            var (length, exceptionCode, pc, lr) = FromBytes(rawBytes, out remainingBytes);
+            Length = length;
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
             ExceptionCode = exceptionCode;
             Pc = pc;
