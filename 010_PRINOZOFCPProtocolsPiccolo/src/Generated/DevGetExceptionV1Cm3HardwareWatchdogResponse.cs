@@ -74,18 +74,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         }
 
         /// <summary>
-        /// The minimum is twelve bytes with Length at least 11, yet lr is read from bytes 9 to 12
-        /// and so needs thirteen bytes.
+        /// The minimum is thirteen bytes with Length at least 12, as lr is read from bytes 9 to 12.
         /// </summary>
         public static (byte Length, uint pc, uint lr) FromBytes(ArraySegment<byte> bytes, out ArraySegment<byte> remainingBytes)
         {
-            if (bytes.Count < 12)
+            if (bytes.Count < 13)
             {
                 throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for DevGetExceptionV1");
             }
 
             var Length = bytes.Array[bytes.Offset];
-            if ((Length < 11) || (bytes.Count < Length + 1))
+            if ((Length < 12) || (bytes.Count < Length + 1))
             {
                 throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for DevGetExceptionV1");
             }
@@ -102,7 +101,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // Pc occupies bytes 5 to 8 as a big-endian value.
             var pc = (bytes.Count >= 9) ? bytes.GetUInt32(5) : 0;
-            // With exactly twelve bytes supplied, lr comes back as 0 rather than throwing.
+            // Fewer than thirteen bytes are rejected above, so lr is always read here.
             var lr = (bytes.Count >= 13) ? bytes.GetUInt32(9) : 0;
 
             // With Length 12 and 13 bytes given, all 13 are consumed and none remain.
