@@ -58,6 +58,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // offset 23 keeps 13 bytes.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array!, rawBytes.Offset, (remainingBytes.Offset - rawBytes.Offset)) : rawBytes;
             
+            Length = length;
             ExceptionGroup = exceptionGroup;
             
             ExceptionCode = exceptionCode;
@@ -70,8 +71,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         #region Response Properties
 
         /// <summary>
-        /// Never assigned in the constructor, so it stays 0 even though FromBytes returns the
-        /// length byte.
+        /// Assigned in the constructor from the length byte that FromBytes returns.
         /// </summary>
         public UInt8 Length { get; }
 
