@@ -44,6 +44,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 : rawBytes;
 
             // Store the fields
+            Length = rawBytes.Array![rawBytes.Offset];
             PreviousExceptionCode = parsedData;
         }
 
