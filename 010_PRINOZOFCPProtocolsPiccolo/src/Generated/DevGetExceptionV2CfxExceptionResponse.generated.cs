@@ -39,6 +39,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 : rawBytes;
 
             // Store the fields
+            Length = parsedData.Length;
             ExceptionCode = parsedData.ExceptionCode;
             Pc = parsedData.Pc;
             Lr = parsedData.Lr;
