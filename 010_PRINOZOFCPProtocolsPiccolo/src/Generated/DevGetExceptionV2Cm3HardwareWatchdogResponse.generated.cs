@@ -37,6 +37,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 : rawBytes;
 
             // Store the fields
+            Length = parsedData.Length;
             Pc = parsedData.Pc;
             Lr = parsedData.Lr;
 
