@@ -38,6 +38,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 : rawBytes;
 
             // Store the fields
+            Length = parsedData.Length;
             Address = parsedData.Address;
             SpaceId = parsedData.SpaceId;
             Retries = parsedData.Retries;
