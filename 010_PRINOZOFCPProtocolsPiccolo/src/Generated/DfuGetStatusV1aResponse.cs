@@ -24,7 +24,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // keeps 4 bytes.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes; // ignore any trailing / remaining bytes
 
-            // Item1 is the length byte. It is never assigned to Length, so Length stays 0.
+            // Item1 is the length byte.
+            Length = parseResult.Item1;
             Ready = parseResult.Item2;
             RequestInProgress = parseResult.Item3;
             ParcelWriteInProgress = parseResult.Item4;
