@@ -112,7 +112,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 SubcmdId,
             };
             // The length counts the flags byte and group byte plus the bitmap; a 16-byte bitmap
-            // gives 18, which exceeds the four bits the decoder reads back.
+            // gives 18.
             byte argumentByte0 = (byte)(bitmap.Count + 2);
             bytes.Add(argumentByte0);
             byte argumentByte1 = 0;
@@ -156,9 +156,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             {
                 throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
             }
-            // Only four bits are kept, so any argument length above 15 wraps; an 18-byte length
-            // reads back as 2.
-            byte argumentByte0Len = (byte)(bytes.Array![bytes.Offset + 2] & 0xF);
+            // The whole length byte is kept, so an 18-byte length reads back as 18.
+            byte argumentByte0Len = bytes.Array![bytes.Offset + 2];
             // The flags byte is optional; a missing byte decodes as unsubscribe.
             bool subscribe = bytes.Count >= 4 && (bytes.Array![bytes.Offset + 3] & (1 << 0)) != 0;
             // The group is not validated, so an unknown byte comes back as an undefined enum
