@@ -9,10 +9,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
     using Piccolo.Commands;
 
     /// <summary>
-    /// Its availability attribute names RicGetControlsV1 while its response names V1a.
+    /// Its availability attribute and its response both name V1a.
     /// </summary>
     [PiccoloExtension]
-    [AvailableOn(Devices.Firmware.FirmwareSupportManager.AllDevicePresetId, Firmware.Events.PiccoloProtocol.RicGetControlsV1)]
+    [AvailableOn(Devices.Firmware.FirmwareSupportManager.AllDevicePresetId, Firmware.Events.PiccoloProtocol.RicGetControlsV1a)]
     [ParameterProvider(RicParameterNames.GetControlFlags, ParameterLogicalTypes.ScriptCommand, ParameterAccess.ReadWrite | ParameterAccess.Script)]
     public interface IRicGetControlFlagsV1aCommand : IIsSupportedCommand
     {
