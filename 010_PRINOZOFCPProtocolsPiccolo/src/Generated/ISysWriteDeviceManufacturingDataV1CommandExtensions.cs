@@ -341,10 +341,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             byte setting = 0;
             // This is the complement of the fraction, in sixteenths. For example, 1 - 0.5 = 0.5,
-            // which is 8 sixteenths, so the bits become 8. A whole number gives 16 sixteenths and
-            // sets all four bits, 15.
+            // which is 8 sixteenths, so the bits become 8. A whole number gives 16 sixteenths,
+            // which is encoded as a fraction code of 0 with no borrow from the integer.
             var setAmt = 1.0 - decimationFilterGain;
             setAmt /= 0.0625;
+
+            int borrow = 1;
+            if (setAmt >= 16.0)
+            {
+                setAmt = 0.0;
+                borrow = 0;
+            }
 
             // The four checks peel off 8, 4, 2 and 1 in turn, building a 4-bit value from setAmt.
             if (setAmt >= 8.0)
@@ -370,9 +377,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 setting |= 1;
             }
 
-            // The integer byte minus one goes above bit 4 and the 4-bit fraction code sits below
-            // it. For -1.5 this is (0xFF - 1) << 4 | 8 = 0xFE8.
-            fieldValue = (ushort)(((setting & 15) & 0xF) | ((fieldValue.LowByte() - 1) << 4));
+            // The integer byte minus the borrow goes above bit 4 and the 4-bit fraction code sits
+            // below it. For -1.5 this is (0xFF - 1) << 4 | 8 = 0xFE8.
+            fieldValue = (ushort)(((setting & 15) & 0xF) | ((fieldValue.LowByte() - borrow) << 4));
             // The high byte is sent first, so 0xFE8 is sent as 0F E8.
             var bytes = new[] { fieldValue.HighByte(), fieldValue.LowByte() };
             return bytes;
