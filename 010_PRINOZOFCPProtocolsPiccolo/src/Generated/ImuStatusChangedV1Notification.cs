@@ -26,6 +26,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // kept, so GetBytes never includes the next message.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
             
+            Length = length;
+            
             Ready = ready;
             
             StreamReady = streamReady;
