@@ -85,10 +85,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var length = bytes.Array[bytes.Offset + 2];
             // The field offsets count from the segment start: frequency sits at offset 3, level at
             // 5, the on duration at 6 and the off duration at 8.
-            var frequency = (ushort) (bytes.Count < 5 ? 0 : bytes.GetUInt16(3, true));
-			var level = (byte) (bytes.Count < 6 ? 0 : bytes.Array[bytes.Offset + 5]);
-			var onDuration = (ushort) (bytes.Count < 8 ? 0 : bytes.GetUInt16(6, true));
-			var offDuration = (ushort) (bytes.Count < 10 ? 0 : bytes.GetUInt16(8, true));
+            var frequency = (ushort) (bytes.Count < 5 || length < 2 ? 0 : bytes.GetUInt16(3, true));
+			var level = (byte) (bytes.Count < 6 || length < 3 ? 0 : bytes.Array[bytes.Offset + 5]);
+			var onDuration = (ushort) (bytes.Count < 8 || length < 5 ? 0 : bytes.GetUInt16(6, true));
+			var offDuration = (ushort) (bytes.Count < 10 || length < 7 ? 0 : bytes.GetUInt16(8, true));
             remainingBytes = bytes.Count > (length + 3) ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
             return (length, frequency, level, onDuration, offDuration);
         }
