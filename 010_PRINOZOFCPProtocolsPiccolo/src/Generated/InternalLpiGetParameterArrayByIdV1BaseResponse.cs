@@ -133,9 +133,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var elementsRead = bytes.GetUInt16(1, true);
             var bitWidth = bytes.Array[bytes.Offset + 3];
             // Takes at least the four header bytes, e.g. a 6-byte reply with an empty remainder
-            // gives Max(4, 8), so TakeRange is asked for 8 bytes.
+            // gives Max(4, 6), so TakeRange is asked for 6 bytes.
             var responseBytes = bytes
-                .TakeRange(0, Math.Max(parsedLength.Value, bytes.Count - remainingBytes.Count + 2))
+                .TakeRange(0, Math.Max(parsedLength.Value, bytes.Count - remainingBytes.Count))
                 .ToArray();
 
             return (returnCode, elementsRead, bitWidth, responseBytes);
