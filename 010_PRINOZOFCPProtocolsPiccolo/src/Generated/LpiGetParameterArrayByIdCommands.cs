@@ -333,7 +333,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 {
                     // The result is cast to int, so only the low 32 bits survive before conversion
                     // to T.
-                    var value = (int)~( ~( extractedValue & bitMask ) >> ( 64 - bitsPerElement - bitOffset ) );
+                    var value = (int)( (long)( ( extractedValue & bitMask ) << bitOffset ) >> ( 64 - bitsPerElement ) );
                     resultList.Add(value.ConvertTo<T>());  
                 }
                 else
