@@ -168,9 +168,9 @@ PiccoloProtocolExtensions.ThrowIfOutOfBounds(BitWidth, nameof(BitWidth), byte.Mi
             ushort elementsRead = bytes.GetUInt16(1, true);
             byte bitWidth = bytes.Array[bytes.Offset + 3];
 
-            // Takes at least the 4 header bytes, or the consumed length plus 2 when that is
-            // larger. For example, 4 consumed bytes out of 10 give max(4, 6) = 6 bytes.
-            byte[] responseBytes = bytes.TakeRange(0, Math.Max(responseSize.Value, bytes.Count - remainingBytes.Count+2)).ToArray();
+            // Takes at least the 4 header bytes, or the consumed length when that is
+            // larger. For example, 4 consumed bytes out of 10 give max(4, 4) = 4 bytes.
+            byte[] responseBytes = bytes.TakeRange(0, Math.Max(responseSize.Value, bytes.Count - remainingBytes.Count)).ToArray();
 
             return (
                 returnCode,
