@@ -382,7 +382,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // With 8 fractional bits, 1.5 becomes 384 (0x00000180). Only the low byte of
             // numberOfFractionalBits is used, so 256 acts as 0. The cast to uint truncates toward
             // zero.
-            var scaledValue = (uint)(parameterValue / Math.Pow(2, -1 * lowByte));
+            var scaledValue = unchecked((uint)(long)(parameterValue / Math.Pow(2, -1 * lowByte)));
             // floatConversion is sent as minus the number of fractional bits, so 8 bits is sent as
             // -8.
             return CreateCommand(
@@ -528,7 +528,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Same fixed-point scaling as CreateSetParameterByIdAsDoubleCommand: with 8 fractional
             // bits, 1.5 becomes 384. Only the low byte of numberOfFractionalBits counts, and the
             // result is truncated toward zero.
-            var scaledValue = (uint)(parameterValue / Math.Pow(2, -1 * lowByte));
+            var scaledValue = unchecked((uint)(long)(parameterValue / Math.Pow(2, -1 * lowByte)));
             return CreateTryCommand(
                 contextId,
                 parameterId,
