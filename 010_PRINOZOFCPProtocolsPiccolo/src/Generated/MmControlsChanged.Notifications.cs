@@ -35,6 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset)
                 : rawBytes;
 
+            Length = length;
             Inhibit = inhibit;
             Force = force;
 
