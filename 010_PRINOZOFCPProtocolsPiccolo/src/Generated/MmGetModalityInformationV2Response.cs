@@ -20,7 +20,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // GetBytes and ToString show only this reply.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, (remainingBytes.Offset - rawBytes.Offset)) : rawBytes;
             (
-                _,
+                Length,
                 ReturnCode,
                 SamplingType,
                 SamplingRate
