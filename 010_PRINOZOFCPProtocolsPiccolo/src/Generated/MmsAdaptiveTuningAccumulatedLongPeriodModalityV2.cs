@@ -113,9 +113,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9); 
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13); 
             // Frame data starts after the fifteen fixed bytes. The slice points into the caller's
-            // array rather than copying it, and its length comes from the header, not from
-            // bytes.Count.
-            var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)); 
+            // array rather than copying it, and its length comes from the header, cut short at
+            // the end of bytes.
+            var frameBytes = (Math.Min(length - 12, bytes.Count - 15) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, Math.Min(length - 12, bytes.Count - 15))); 
             // The next message starts length + 3 bytes in. For example, length 12 with 20 bytes
             // available leaves 5 remaining bytes.
             remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
