@@ -107,8 +107,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9); 
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13); 
             // The frame bytes are a view on the caller's array, starting at offset 15 and sized by
-            // the header length, not by the bytes actually present.
-            var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)); 
+            // the header length, capped at the bytes actually present.
+            var frameLength = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = (frameLength <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameLength)); 
             // Whatever lies past the three header bytes plus length belongs to the next message.
             remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
             return (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes));
