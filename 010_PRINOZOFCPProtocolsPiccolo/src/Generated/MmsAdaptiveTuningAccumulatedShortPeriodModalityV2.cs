@@ -103,8 +103,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9); 
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13); 
             // The frames are a slice of the caller's array, starting at offset 15 with a length of
-            // the header length minus 12.
-            var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)); 
+            // the header length minus 12, limited to the bytes present in the segment.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = (frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount)); 
             // The next message begins length + 3 bytes from the start; if nothing follows, the
             // result is empty.
             remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
