@@ -18,10 +18,11 @@ internal class MmsAdjustmentsLongPeriodModalityV1a: IMmsAdjustmentsLongPeriodMod
     {
         // FromBytes consumes one record and reports the unread tail through remainingBytes. This
         // lets a caller chain constructors over a buffer that holds several records.
-        var (_, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
+        var (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
         // When a tail follows, this record's span is cut at the tail's offset. Otherwise the whole
         // input segment counts as this record.
         _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+        Length = length;
         LastAvailableRecord = lastAvailableRecord;
         RecordToFollow = recordToFollow;
         Interrupted = interrupted;
@@ -130,10 +131,11 @@ internal class MmsAdjustmentsLongPeriodModalityV1a: IMmsAdjustmentsLongPeriodMod
         var sequenceNumber = bytes.Count < 9 ? 0 : bytes.GetUInt32(5);
         var timestamp = bytes.Count < 13 ? 0 : bytes.GetUInt32(9);
         var numberOfValidFrames = bytes.Count < 15 ? (ushort) 0 : bytes.GetUInt16(13);
-        // The frame slice follows the declared length, not the segment count. It starts at offset
-        // 15, right after the 12-byte fixed part and the 3-byte header. A length of 12 or less
-        // gives an empty list.
-        var frameBytes = (length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+        // The frame slice follows the declared length, cut at the segment's end. It starts at
+        // offset 15, right after the 12-byte fixed part and the 3-byte header. A length of 12 or
+        // less gives an empty list.
+        var frameCount = Math.Min(length - 12, bytes.Count - 15);
+        var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
         // A record spans length + 3 bytes. Anything beyond that is handed back as the next
         // record's input, otherwise an empty segment.
         remainingBytes = bytes.Count > length + (2+1) ? bytes.Skip(length + (2+1)) : PiccoloProtocolExtensions.EmptyByteArray;
