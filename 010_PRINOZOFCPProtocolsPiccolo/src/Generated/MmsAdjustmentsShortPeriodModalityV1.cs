@@ -18,10 +18,11 @@ internal class MmsAdjustmentsShortPeriodModalityV1: IMmsAdjustmentsShortPeriodMo
     {
         // FromBytes consumes one record and returns the unread tail, so several records can be
         // parsed in turn from one buffer.
-        var (_, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
+        var (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
         // When a tail follows, this record's bytes are cut at the tail's offset. Otherwise the
         // whole input is kept as this record.
         _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+        Length = length;
         LastAvailableRecord = lastAvailableRecord;
         RecordToFollow = recordToFollow;
         Interrupted = interrupted;
@@ -128,8 +129,10 @@ internal class MmsAdjustmentsShortPeriodModalityV1: IMmsAdjustmentsShortPeriodMo
         var timestamp = bytes.Count < 13 ? 0 : bytes.GetUInt32(9);
         var numberOfValidFrames = bytes.Count < 15 ? (ushort) 0 : bytes.GetUInt16(13);
         // The frame bytes are a view over the same array. Their size comes from the declared
-        // length, starting at offset 15. A length of 12 or less means no frames.
-        var frameBytes = (length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+        // length, cut at the segment's end, starting at offset 15. A length of 12 or less means
+        // no frames.
+        var frameCount = Math.Min(length - 12, bytes.Count - 15);
+        var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
         // Whatever lies past length + 3 bytes belongs to the next record.
         remainingBytes = bytes.Count > length + (2+1) ? bytes.Skip(length + (2+1)) : PiccoloProtocolExtensions.EmptyByteArray;
         return (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes));
