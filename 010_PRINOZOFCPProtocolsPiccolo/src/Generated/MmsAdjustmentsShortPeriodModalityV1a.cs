@@ -18,10 +18,11 @@ internal class MmsAdjustmentsShortPeriodModalityV1a: IMmsAdjustmentsShortPeriodM
     {
         // Parsing stops after one record, and remainingBytes carries whatever follows for the next
         // constructor.
-        var (_, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
+        var (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes)) = FromBytes(rawBytes, out remainingBytes);
         // This record's bytes end where the tail begins. When there is no tail, the full input is
         // kept.
         _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+        Length = length;
         LastAvailableRecord = lastAvailableRecord;
         RecordToFollow = recordToFollow;
         Interrupted = interrupted;
@@ -125,9 +126,10 @@ internal class MmsAdjustmentsShortPeriodModalityV1a: IMmsAdjustmentsShortPeriodM
         var sequenceNumber = bytes.Count < 9 ? 0 : bytes.GetUInt32(5);
         var timestamp = bytes.Count < 13 ? 0 : bytes.GetUInt32(9);
         var numberOfValidFrames = bytes.Count < 15 ? (ushort) 0 : bytes.GetUInt16(13);
-        // Frames start at offset 15 and run for length - 12 bytes as a view over the input array.
-        // They are empty when length is 12 or less.
-        var frameBytes = (length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+        // Frames start at offset 15 and run for length - 12 bytes, cut at the segment's end, as a
+        // view over the input array. They are empty when length is 12 or less.
+        var frameCount = Math.Min(length - 12, bytes.Count - 15);
+        var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
         // Total record size is length + 3. Any further bytes are returned for the next record.
         remainingBytes = bytes.Count > length + (2+1) ? bytes.Skip(length + (2+1)) : PiccoloProtocolExtensions.EmptyByteArray;
         return (length, lastAvailableRecord, recordToFollow, interrupted, requestId, firstFrameAfterPowerup, dataVolatile, (bootCount, sequenceNumber, timestamp, numberOfValidFrames, frameBytes));
