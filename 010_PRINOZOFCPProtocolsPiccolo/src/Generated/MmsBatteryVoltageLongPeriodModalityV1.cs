@@ -169,8 +169,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var timestamp = (bytes.Count < 13) ? (uint)0 : bytes.GetUInt32((9), true);
             var numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16((13), true);
             // The frame data starts at offset 15, right after the fixed fields, and is length
-            // minus 12 bytes long. It is a view on the input array, not a copy.
-            var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, length - 12);
+            // minus 12 bytes long, cut to what the input holds. It is a view on the input array, not a copy.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, frameCount);
 
             // The next record starts length plus 3 bytes in, which accounts for the cmdId and
             // length header. If nothing follows, the remainder is empty.
