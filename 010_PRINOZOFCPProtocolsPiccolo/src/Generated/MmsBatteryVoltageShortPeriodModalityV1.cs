@@ -166,9 +166,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var sequenceNumber = (bytes.Count < 9) ? (uint)0 : bytes.GetUInt32((5), true);
             var timestamp = (bytes.Count < 13) ? (uint)0 : bytes.GetUInt32((9), true);
             var numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16((13), true);
-            // The frames begin at offset 15 and span length minus 12 bytes. The result shares the
-            // input array.
-            var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, length - 12);
+            // The frames begin at offset 15 and span length minus 12 bytes, cut at the end of the
+            // input. The result shares the input array.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, frameCount);
 
             // The record ends at length plus 3 bytes. Whatever follows belongs to the next record.
             remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
