@@ -170,9 +170,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var sequenceNumber = (bytes.Count < 9) ? (uint)0 : bytes.GetUInt32((5), true);
             var timestamp = (bytes.Count < 13) ? (uint)0 : bytes.GetUInt32((9), true);
             var numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16((13), true);
-            // The frame area starts at offset 15 and is length minus 12 bytes long. If that is
-            // zero or less, an empty list of frames is parsed.
-            var frame = MmsBleStreamStatisticsModalityV1Frame.ArrayFromBytes(length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, length - 12));
+            // The frame area starts at offset 15 and is length minus 12 bytes long, but no longer
+            // than the bytes present in the input. If that is zero or less, an empty list of
+            // frames is parsed.
+            var frameLength = Math.Min(length - 12, bytes.Count - 15);
+            var frame = MmsBleStreamStatisticsModalityV1Frame.ArrayFromBytes(frameLength <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>((bytes.Array), bytes.Offset + 15, frameLength));
 
             // The next record begins length plus 3 bytes in. With nothing after this record, the
             // remainder is empty.
