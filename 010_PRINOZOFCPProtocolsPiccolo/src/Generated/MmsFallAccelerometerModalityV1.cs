@@ -371,9 +371,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			var localNumberOfValidFrames = bytes.Count < 15 ? (UInt16) 0 : bytes.GetUInt16(13, true);
 			
 			// frame
-			var localFrame = MmsFallAccelerometerModalityV1Frame.ArrayFromBytes((localLength - 12 <= 0)
+			var localFrameLength = Math.Min(localLength - 12, bytes.Count - 15);
+			var localFrame = MmsFallAccelerometerModalityV1Frame.ArrayFromBytes((localFrameLength <= 0)
 				? PiccoloProtocolExtensions.EmptyByteArray
-				: new ArraySegment<Byte>(bytes.Array, bytes.Offset + 15, localLength - 12));
+				: new ArraySegment<Byte>(bytes.Array, bytes.Offset + 15, localFrameLength));
 			
 			// If there was more data to be read, create an array from the remaining data
 			remainingBytes = (bytes.Count > localLength + 3) ? bytes.Skip(localLength + 3) : PiccoloProtocolExtensions.EmptyByteArray;
