@@ -140,7 +140,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             
             // The payload starts after the 15 bytes of header and fixed fields and spans length -
             // 12 bytes; this is taken from the length field, not from the buffer size, so a buffer
-            // shorter than the stated length makes the ArraySegment constructor throw.
+            // shorter than the stated length is rejected.
+            if (length - 12 > 0 && bytes.Count < length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the stated length for MmsFeedbackCancellerUponTriggerModalityV1");
             var frameBytes = length - 12 > 0
                 ? new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)
                 : PiccoloProtocolExtensions.EmptyByteArray;
