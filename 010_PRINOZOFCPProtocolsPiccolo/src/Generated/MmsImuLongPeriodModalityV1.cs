@@ -139,9 +139,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, true);
             
             // The payload starts after the 15 bytes of header and fixed fields and spans length -
-            // 12 bytes, taken from the length field rather than the buffer size.
-            var frameBytes = length - 12 > 0
-                ? new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)
+            // 12 bytes, cut short when the buffer holds fewer bytes than the length field claims.
+            var frameBytes = length - 12 > 0 && bytes.Count > 15
+                ? new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, Math.Min(length - 12, bytes.Count - 15))
                 : PiccoloProtocolExtensions.EmptyByteArray;
             
             // Anything past this record is handed back so the caller can decode the next record
