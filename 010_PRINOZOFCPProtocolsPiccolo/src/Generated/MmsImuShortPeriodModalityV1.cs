@@ -27,6 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) 
                 : rawBytes;
 
+            Length = decodedBytes.Length;
             LastAvailableRecord = decodedBytes.LastAvailableRecord;
             RecordToFollow = decodedBytes.RecordToFollow;
             Interrupted = decodedBytes.Interrupted;
@@ -167,7 +168,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // The frame data is a view over the caller's array, not a copy. Changes to that array
             // show through FrameBytes.
-            var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
 
 
             // The next record starts at length + 3, which includes cmdId and the two length bytes.
