@@ -23,6 +23,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) 
                 : rawBytes;
 
+            Length = decodedBytes.Length;
             LastAvailableRecord = decodedBytes.LastAvailableRecord;
             RecordToFollow = decodedBytes.RecordToFollow;
             Interrupted = decodedBytes.Interrupted;
@@ -155,8 +156,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             var numberOfValidFrames = bytes.Count < 15 ? default : ((IReadOnlyList<Byte>)bytes).GetUInt16(13); // UInt16 (2 bytes)
 
-            // The frames are referenced in place in the caller's array.
-            var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+            // The frames are referenced in place in the caller's array, up to the end of the segment.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
 
 
             // The remainder begins at length + 3. It is empty when this record reaches the end of
