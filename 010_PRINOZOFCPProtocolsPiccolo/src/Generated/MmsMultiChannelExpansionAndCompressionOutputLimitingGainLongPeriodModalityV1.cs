@@ -114,9 +114,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint sequenceNumber = (bytes.Count < 9) ? 0u : bytes.GetUInt32(5);
             uint timestamp = (bytes.Count < 13) ? 0u : bytes.GetUInt32(9);
             ushort numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16(13);
-            // A declared length of 12 or less yields no frames; otherwise length minus 12 bytes
-            // are taken from offset fifteen.
-            var frameBytes = (length - 12 <= 0) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+            // A declared length of 12 or less yields no frames; otherwise up to length minus 12 bytes
+            // are taken from offset fifteen, limited to the bytes present.
+            var frameBytes = (length - 12 <= 0 || bytes.Count <= 15) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, Math.Min(length - 12, bytes.Count - 15));
 
             // Declared length plus three bytes of header marks where the following record begins.
             remainingBytes = (bytes.Count > length + 3) ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
