@@ -239,6 +239,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, isBigEndian: true);
 
             // FrameBytes, Modality(varies)
+            if (length - 12 > 0 && bytes.Count < length + 3) throw new ArgumentOutOfRangeException(nameof(bytes), $"Data contains less than the declared length for {nameof(MmsNoiseFloorLevelsUponTriggerModalityV1)}");
             var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array!, bytes.Offset + 15, length - 12);
 
             // If there are any bytes remaining, then create a view over the remainder of the data
