@@ -238,7 +238,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, isBigEndian: true);
 
             // FrameBytes, Modality(varies)
-            var frameBytes = length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array!, bytes.Offset + 15, length - 12);
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array!, bytes.Offset + 15, frameCount);
 
             // If there are any bytes remaining, then create a view over the remainder of the data
             remainingBytes = bytes.Count > (length + 3) ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
