@@ -193,6 +193,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint sequenceNumber = bytes.Count < 5 + 4 ? 0x00000000 : ((IReadOnlyList<byte>) bytes).GetUInt32(5, true);
             uint timestamp = bytes.Count < 5 + 4 + 4 ? 0x00000000 : ((IReadOnlyList<byte>) bytes).GetUInt32(5 + 4, true);
             ushort numberOfValidFrames = bytes.Count < 5 + 4 + 4 + 2 ? (ushort) 0 : ((IReadOnlyList<byte>) bytes).GetUInt16(5 + 4 + 4, true);
+            if (length > 12 && bytes.Count < length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the Length field of MmsSleepMonitorModalityV1 declares");
             // Frames begin at offset 15. Length, not NumberOfValidFrames, decides how many are
             // read.
             IMmsSleepMonitorModalityV1Frame[] frame = MmsSleepMonitorModalityV1Frame.ArrayFromBytes(length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 3 + 12, length - 12));
