@@ -25,6 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             RequestId              = requestId;
             FirstFrameAfterPowerup = firstFrameAfterPowerup;
             DataVolatile           = dataVolatile;
+            Length                 = length;
 
 
             BootCount = args.bootCount;
@@ -49,7 +50,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
 
         /// <summary>
-        /// Never assigned, so it always reads 0 even though the decoded length is available.
+        /// Holds the decoded length of the record.
         /// </summary>
         public ushort Length { get; }
 
@@ -183,6 +184,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // Frames start at offset 15 and span length − 12 bytes, one byte each; length 17
             // yields 5 frames. A zero-or-negative span yields no frames.
+            if (lengthTmp > 12 && bytes.Count < lengthTmp + 3)
+            {
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the declared length for MmsTestModalityV1");
+            }
             var frameTmp = MmsTestModalityV1Frame.ArrayFromBytes(lengthTmp - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, lengthTmp - 12));
             
             // Record extent is three prefix bytes plus length; extra bytes go back to the caller.
