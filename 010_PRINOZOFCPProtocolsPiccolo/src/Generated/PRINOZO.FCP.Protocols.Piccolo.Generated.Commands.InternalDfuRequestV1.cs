@@ -158,9 +158,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
             }
 
-            // Only the low four bits of the length byte are read, so lengths above 15 are
-            // truncated when decoding.
-            var lengthOfRequest = (byte)(((uint)(bytes.Array[bytes.Offset + 2] & 0xF)));
+            // The whole length byte is read, matching the length written by ToBytes.
+            var lengthOfRequest = (byte)(((uint)(bytes.Array[bytes.Offset + 2])));
             // With fewer than 4 bytes the request falls back to value 0.
             var request = (DfuRequestsV1)(bytes.Count >= 4 ? bytes.Array[bytes.Offset + 3] : 0);
             // Takes lengthOfRequest - 1 args after the request byte; Take stops early if the input
