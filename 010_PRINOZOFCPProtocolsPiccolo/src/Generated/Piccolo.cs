@@ -457,6 +457,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // ToString and GetBytes cover only this response. With nothing trailing, the whole
             // input is kept.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+            Length = length;
             Status = status;
             BroadcastLanguage = broadcastLanguage;
         }
@@ -559,6 +560,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Trims the stored raw bytes the same way as the Auracast status response, so later
             // conversions to the invalid, not-ready or default shapes see only this reply.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+            Length = length;
             ReturnCode = returnCode;
             Index = index;
             ResponseBytes = responseBytes;
