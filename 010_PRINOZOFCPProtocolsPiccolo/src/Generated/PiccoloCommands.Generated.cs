@@ -161,9 +161,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException("Unexpected subcmdId value");
             }
 
-            // Only the low 5 bits are read back, so a length above 31 sent by ToBytes decodes as a
-            // smaller value.
-            Byte length = (Byte)((bytes.Array[bytes.Offset + 0x2] >> 0b0) & 0x1F);
+            // The whole length byte is read back, matching what ToBytes writes.
+            Byte length = bytes.Array[bytes.Offset + 0x2];
 
             Boolean registerAddress16Bits = bytes.Count >= 0x4 && ((bytes.Array[bytes.Offset + 0x3] >> 0b0) & 1) != 0;
 
