@@ -514,7 +514,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// kept. That way GetBytes returns just this notification and not the blocks after it.
 			_rawBytes = remainingBytes.Count == 0
 				? rawBytes
-				: new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset);
+				: new ArraySegment<byte>(rawBytes.Take(rawBytes.Count - remainingBytes.Count).ToArray(), 0, rawBytes.Count - remainingBytes.Count);
 			
 			// Only the two flags are copied from the decoded values, and the decoded length is not
 			// stored.
@@ -698,9 +698,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			if (responseFromAid.Count < 1)
 				throw new ArgumentOutOfRangeException(nameof(responseFromAid), "The aid returned insufficient data in response to ImuStartRespiratoryRateOnDemandRequestV1");
 			
-			// At least seven bytes must be present even though only the first is used as the
-			// request id.
-			if (responseFromAid.Count < 7)
+			// At least one byte must be present, and it is used as the request id.
+			if (responseFromAid.Count < 1)
 				throw new ArgumentOutOfRangeException(nameof(responseFromAid), $"Data contains less than the minimum number of bytes for ImuStartRespiratoryRateOnDemandRequestV1");
 				
 			// The first byte is the request id that identifies the measurement just started.
