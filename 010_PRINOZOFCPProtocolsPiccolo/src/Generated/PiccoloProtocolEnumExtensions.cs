@@ -1789,8 +1789,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public static bool IsSupported(this IssStreamIds e, ISet<int> issGetStreamCapabilities)
         {
-            // The ImuAccelerometerAndGyroscope26Hz case does not consult the set at all. The other
-            // two cases do.
+            // Every case, including ImuAccelerometerAndGyroscope26Hz, consults the set.
             switch (e)
             {
             case IssStreamIds.Unspecified: // = 0
@@ -1798,8 +1797,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     return issGetStreamCapabilities.Contains(0);
             case IssStreamIds.ImuAccelerometerAndGyroscope26Hz: // = 1
 
-                    // This case returns true whatever the set holds, even when the set is empty.
-                    return true;
+                    // This case returns true only when the set holds code 1.
+                    return issGetStreamCapabilities.Contains(1);
             case IssStreamIds.AudSoundLevelMeter: // = 2
 
                     return issGetStreamCapabilities.Contains(2);
