@@ -41,8 +41,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) :
                 rawBytes;
 
-            // Length is not assigned here, so the Length property stays 0 and ToString prints 0
-            // whatever the first byte was.
+            // Length holds the first byte as decoded, so ToString prints the declared length.
+            this.Length = Length;
             this.ReturnCode = ReturnCode;
             this.ResponseBytes = ResponseBytes;
         }
