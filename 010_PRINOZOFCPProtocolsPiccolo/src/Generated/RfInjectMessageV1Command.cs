@@ -164,9 +164,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Skip header + number of pre-parsed bytes + uint16 (length) fields
             var payload = bytes.Count < 6 ? Array.Empty<byte>() : bytes.Skip<byte>(6).Take<byte>(payloadLength - 3).ToArray();
 
-            // Trailing data starts after the six header bytes plus payloadLength, which itself
-            // includes 3 beyond the payload.
-            remainingBytes = bytes.Count <= payloadLength + 6 ? PiccoloProtocolExtensions.EmptyByteArray : bytes.Skip<byte>(payloadLength + 6);
+            // Trailing data starts after the six header bytes plus the payload, i.e. at payloadLength + 3,
+            // since payloadLength itself includes 3 beyond the payload.
+            remainingBytes = bytes.Count <= payloadLength + 3 ? PiccoloProtocolExtensions.EmptyByteArray : bytes.Skip<byte>(payloadLength + 3);
             // PayloadLength is returned raw, still including the extra 3.
             return (toRf, code, payloadLength, payload);
         }
