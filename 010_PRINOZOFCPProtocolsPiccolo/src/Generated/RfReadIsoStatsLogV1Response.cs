@@ -187,7 +187,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for RfReadIsoStatsLogV1");
             }
             // The per-field count guards only give defaults when the buffer is short. The
-            // histogram loops have no such guards and read up to offset 222.
+            // histogram loops use the same guards and read up to offset 222.
             DevReturnCodes returnCode = (DevReturnCodes)(bytes.Count >= 2 ? bytes.Array[bytes.Offset + 1] : 0);
             ushort connectionHandle = (ushort)(bytes.Count >= 4 ? bytes.GetUInt16(2, true) : (ushort)0);
             RfStatsIsoConnectionTypes connectionType = (RfStatsIsoConnectionTypes)(bytes.Count >= 5 ? bytes.Array[bytes.Offset + 4] : 0);
@@ -201,14 +201,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // There are 60 RSSI entries, each 2 bytes, starting at offset 23 just after the three
             // 16-bit RSSI counters.
             for (int loopCounter = (int)0; loopCounter < (int)120; loopCounter += 2) {
-                ushortListInternalRssiHistogram.Add((ushort)(bytes.GetUInt16(loopCounter + 23, true)));
+                ushortListInternalRssiHistogram.Add((ushort)(bytes.Count >= loopCounter + 25 ? bytes.GetUInt16(loopCounter + 23, true) : (ushort)0));
             }
             ushort[] rssiHistogram = ushortListInternalRssiHistogram.ToArray();
             var ushortListInternalChannelHistogram = new List<ushort>();
             // There are 40 channel entries starting at offset 143, which is 23 plus the 120 bytes
             // of RSSI histogram.
             for (int loopCounter = (int)0; loopCounter < (int)80; loopCounter += 2) {
-                ushortListInternalChannelHistogram.Add((ushort)(bytes.GetUInt16(loopCounter + 143, true)));
+                ushortListInternalChannelHistogram.Add((ushort)(bytes.Count >= loopCounter + 145 ? bytes.GetUInt16(loopCounter + 143, true) : (ushort)0));
             }
             ushort[] channelHistogram = ushortListInternalChannelHistogram.ToArray();
             // Skips at least two bytes, and otherwise skips length plus one. With a length of 222,
