@@ -27,7 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // 6-byte slice.
             this._rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
-            // Length is never assigned, so it stays 0.
+            this.Length = result.Length;
             this.ReturnCode = result.ReturnCode;
             this.ResponseBytes = result.ResponseBytes;
         }
