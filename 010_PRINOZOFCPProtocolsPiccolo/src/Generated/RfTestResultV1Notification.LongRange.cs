@@ -33,6 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var value = FromBytes(rawBytes, out remainingBytes);
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
 
+            Length = value.Length;
             Passfail = value.Passfail;
             TestId = value.TestId;
         }
