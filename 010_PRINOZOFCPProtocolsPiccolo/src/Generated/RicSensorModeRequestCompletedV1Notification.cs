@@ -30,6 +30,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // remainder's offset. This offset is taken relative to the slice built by SliceArray.
             IReadOnlyList<byte> helper_rawBytes() { if (remainingBytesCopy.Count <= 0) return rawBytes; else { IReadOnlyList<byte> helpertmp1 = new ArraySegment<byte>(Enumerable.Take(rawBytes, remainingBytesCopy.Offset).ToArray(), 0, remainingBytesCopy.Offset); return helpertmp1; } }
             _rawBytes = helper_rawBytes();
+            Length = decoded.Length;
             RequestId = decoded.RequestId;
             Command = decoded.Command;
             SensorType = decoded.SensorType;
