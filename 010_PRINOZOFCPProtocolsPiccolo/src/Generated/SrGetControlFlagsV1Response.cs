@@ -93,8 +93,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			}
 			
 			// Flags or Force that are absent, as when length is 0, decode as false and 0.
-			var inhibitSmartReminders = (bytes.Count >= 2) && ((bytes.Array![bytes.Offset + 1] & 0b0000_0001) != 0);
-			var force = bytes.Count < 3 ? (byte) 0 : (byte) bytes.Array![bytes.Offset + 2];
+			var inhibitSmartReminders = (length >= 1) && ((bytes.Array![bytes.Offset + 1] & 0b0000_0001) != 0);
+			var force = length < 2 ? (byte) 0 : (byte) bytes.Array![bytes.Offset + 2];
 			// Max(1, …) makes the length byte always consumed. With length 2 the rest starts at
 			// offset 3, and with length 0 it starts at offset 1.
 			remainingBytes = bytes.Count <= Math.Max(1, length + 1)
