@@ -27,6 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                                0,
                                remainingBytes.Offset)
                            : rawBytes;
+      Length=t.Length;
       Voltage=t.Voltage;
       Level=t.Level;
       // The range checks run after the fields are assigned, so they validate the decoded values; a
