@@ -85,8 +85,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // Short replies fall back to zero for missing fields instead of throwing, so a length
             // byte of zero gives voltage 0 and level 0. Voltage is read from the bytes after the
             // length byte.
-            var VoltageA = (bytes.Count < 3) ? (ushort)0 : bytes.GetUInt16(1);
-            var LevelA = (bytes.Count < 4) ? (byte)0 : bytes.Array[bytes.Offset + 3];
+            var VoltageA = (LengthA + 1 < 3) ? (ushort)0 : bytes.GetUInt16(1);
+            var LevelA = (LengthA + 1 < 4) ? (byte)0 : bytes.Array[bytes.Offset + 3];
 
             // Consumes the length byte plus the declared count; bytes beyond that are returned for
             // the next decoder.
