@@ -129,9 +129,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new PiccoloProtocolCommandException($"Unexpected subcmdId value");
             }
             
-            // Only the low 5 bits are kept, so a parsed count is at most 31 and at most 26 data
-            // bytes are returned, even though ToBytes can write larger counts.
-            var byteCount = (byte)(bytes.Array[bytes.Offset + 2] & 0x1f);
+            // The whole count byte is kept, matching the count that ToBytes writes.
+            var byteCount = bytes.Array[bytes.Offset + 2];
             
             bool registerAddress16Bits = bytes.Count >= 4 && (bytes.Array[bytes.Offset + 3] & 1) != 0;
             
