@@ -925,7 +925,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 					}
 
 					remainingBytes = responseFromAid.Skip(ExpectedSize);
-					return new TimeSpan(data.GetInt(0, true) * 10L);
+					return new TimeSpan(unchecked((uint)data.GetInt(0, true)) * 10L);
 				}
 				public PiccoloServiceType Service => _internalCommand.Service;
 				public bool IsProgrammingLockRequired => _internalCommand.IsProgrammingLockRequired;
