@@ -19,10 +19,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public UiFeatureCompletedV1Notification(IReadOnlyList<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            var (_, returnCode, featureId, requestId) = FromBytes(rawBytes, out remainingBytes);
+            var (length, returnCode, featureId, requestId) = FromBytes(rawBytes, out remainingBytes);
             // The offset of the remaining segment is taken as the count of bytes consumed. Those
             // bytes are copied so that GetBytes leaves out any following message.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+            Length = length;
             ReturnCode = returnCode;
             FeatureId = featureId;
             RequestId = requestId;
