@@ -19,10 +19,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         public UiGassVolumeControlStateChangedV1Notification(IReadOnlyList<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            var (_, muted, index, level, defaultValue) = FromBytes(rawBytes, out remainingBytes);
+            var (length, muted, index, level, defaultValue) = FromBytes(rawBytes, out remainingBytes);
             // The offset of the remaining segment is taken as the consumed count. Those bytes are
             // copied so that GetBytes excludes any following message.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+            Length = length;
             Muted = muted;
             Index = index;
             Level = level;
