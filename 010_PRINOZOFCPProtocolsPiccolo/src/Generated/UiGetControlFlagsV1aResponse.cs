@@ -105,15 +105,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for UiGetControlFlagsV1a");
             }
 
-            // A flag whose byte is not in the buffer decodes as false instead of throwing, so a
+            // A flag whose byte is not in the declared payload decodes as false instead of throwing, so a
             // short reply of [0] gives all flags false.
-            var inhibitUi = bytes.Count >= 2 ? (bytes.Array[bytes.Offset + 1] & (1U << 0)) != 0 : false;
+            var inhibitUi = length >= 1 ? (bytes.Array[bytes.Offset + 1] & (1U << 0)) != 0 : false;
 
-            var inhibitAdaptiveTuningAuto = bytes.Count >= 2 ? (bytes.Array[bytes.Offset + 1] & (1U << 1)) != 0 : false;
+            var inhibitAdaptiveTuningAuto = length >= 1 ? (bytes.Array[bytes.Offset + 1] & (1U << 1)) != 0 : false;
 
-            var forceVolumeReset = bytes.Count >= 3 ? (bytes.Array[bytes.Offset + 2] & (1U << 0)) != 0 : false;
+            var forceVolumeReset = length >= 2 ? (bytes.Array[bytes.Offset + 2] & (1U << 0)) != 0 : false;
 
-            var forceUserControlDemo = bytes.Count >= 3 ? (bytes.Array[bytes.Offset + 2] & (1U << 1)) != 0 : false;
+            var forceUserControlDemo = length >= 2 ? (bytes.Array[bytes.Offset + 2] & (1U << 1)) != 0 : false;
 
             // Everything after the length byte and its declared payload goes back to the caller
             // for the next decoder, and the result is empty when nothing follows. For example, a
