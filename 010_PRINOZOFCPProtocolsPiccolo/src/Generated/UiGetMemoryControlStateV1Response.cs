@@ -121,19 +121,19 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             }
 
             // decode E2eAtrActive field.
-            bool e2eAtrActive = bytes.Count >= 2 && ((bytes.Array[bytes.Offset + 1] & 1) != 0);
+            bool e2eAtrActive = length >= 1 && ((bytes.Array[bytes.Offset + 1] & 1) != 0);
             // decode AtrActive field.
-            bool atrActive = bytes.Count >= 2 && ((bytes.Array[bytes.Offset + 1] & 2) != 0);
+            bool atrActive = length >= 1 && ((bytes.Array[bytes.Offset + 1] & 2) != 0);
             // decode AutoSwitchActive field.
-            bool autoSwitchActive = bytes.Count >= 2 && ((bytes.Array[bytes.Offset + 1] & 8) != 0);
+            bool autoSwitchActive = length >= 1 && ((bytes.Array[bytes.Offset + 1] & 8) != 0);
             // decode DnnSeActive field.
-            bool dnnSeActive = bytes.Count >= 2 && ((bytes.Array[bytes.Offset + 1] & 16) != 0);
+            bool dnnSeActive = length >= 1 && ((bytes.Array[bytes.Offset + 1] & 16) != 0);
             // decode DemoActive field.
-            bool demoActive = bytes.Count >= 2 && ((bytes.Array[bytes.Offset + 1] & 32) != 0);
+            bool demoActive = length >= 1 && ((bytes.Array[bytes.Offset + 1] & 32) != 0);
             // decode Index field.
-            byte index = bytes.Count < 3 ? (byte)0 : bytes.Array[bytes.Offset + 2];
+            byte index = length < 2 ? (byte)0 : bytes.Array[bytes.Offset + 2];
             // decode TinnitusEnableBitmap field.
-            byte tinnitusEnableBitmap = bytes.Count < 4 ? (byte)0 : bytes.Array[bytes.Offset + 3];
+            byte tinnitusEnableBitmap = length < 3 ? (byte)0 : bytes.Array[bytes.Offset + 3];
             // define remaining bytes.
             remainingBytes = bytes.Count > Math.Max(1, length + 1) ? bytes.Skip(Math.Max(1, length + 1)) : PiccoloProtocolExtensions.EmptyByteArray;
 
