@@ -39,6 +39,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// When more bytes follow, only this message's own slice is kept for GetBytes and the
 			// hex dump.
 			this._rawBytes = (remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes);
+			Length = parsedResponse.Item1;
 			TxPresent = parsedResponse.Item2;
 			SilentStreamActive = parsedResponse.Item3;
 			LeaLowBandwidthMode = parsedResponse.Item4;
@@ -109,17 +110,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			{
 				throw new ArgumentOutOfRangeException("bytes", "The aid returned insufficient data for UiGetStreaming2ControlStateV1");
 			}
-			bool item = bytes.Count >= 2 && (bytes.Array[bytes.Offset + 1] & 2) != 0;
-			bool item2 = bytes.Count >= 2 && (bytes.Array[bytes.Offset + 1] & 4) != 0;
-			bool item3 = bytes.Count >= 2 && (bytes.Array[bytes.Offset + 1] & 8) != 0;
-			bool item4 = bytes.Count >= 2 && (bytes.Array[bytes.Offset + 1] & 0x10) != 0;
-			bool item5 = bytes.Count >= 2 && (bytes.Array[bytes.Offset + 1] & 0x20) != 0;
-			// Each field is read only if the segment reaches it. Because of the length check
-			// above, a short length byte such as 1 still lets later fields be read from bytes that
+			bool item = b >= 1 && (bytes.Array[bytes.Offset + 1] & 2) != 0;
+			bool item2 = b >= 1 && (bytes.Array[bytes.Offset + 1] & 4) != 0;
+			bool item3 = b >= 1 && (bytes.Array[bytes.Offset + 1] & 8) != 0;
+			bool item4 = b >= 1 && (bytes.Array[bytes.Offset + 1] & 0x10) != 0;
+			bool item5 = b >= 1 && (bytes.Array[bytes.Offset + 1] & 0x20) != 0;
+			// Each field is read only if the declared payload reaches it, so a short length byte
+			// such as 1 makes later fields decode as false or zero rather than reading bytes that
 			// belong to the next message.
-			AuracastBroadcastStates item6 = (AuracastBroadcastStates)((bytes.Count >= 3) ? bytes.Array[bytes.Offset + 2] : 0);
-			StreamTypesV2 item7 = (StreamTypesV2)((bytes.Count >= 4) ? bytes.Array[bytes.Offset + 3] : 0);
-			byte item8 = ((bytes.Count >= 5) ? bytes.Array[bytes.Offset + 4] : (byte)0);
+			AuracastBroadcastStates item6 = (AuracastBroadcastStates)((b >= 2) ? bytes.Array[bytes.Offset + 2] : 0);
+			StreamTypesV2 item7 = (StreamTypesV2)((b >= 3) ? bytes.Array[bytes.Offset + 3] : 0);
+			byte item8 = ((b >= 4) ? bytes.Array[bytes.Offset + 4] : (byte)0);
 			// Consumption is the length byte plus the payload. For example, length 4 consumes 5
 			// bytes and the rest is returned.
 			int num = Math.Max(1, b + 1);
