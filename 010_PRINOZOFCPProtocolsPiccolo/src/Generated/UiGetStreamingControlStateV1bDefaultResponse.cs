@@ -34,8 +34,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes = (remainingBytes.Count > 0)
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
-            // Length is not assigned here, so the property stays 0 even though FromBytes decodes
-            // it.
+            // Length holds the value decoded by FromBytes.
+            Length = length;
             TxPresent = txPresent;
             SilentStreamActive = silentStreamActive;
             LeaLowBandwidthMode = leaLowBandwidthMode;
