@@ -38,8 +38,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes = (remainingBytes.Count > 0)
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
-            // Length is not assigned here, so the property stays 0 even though FromBytes decodes
-            // it.
+            // Length is assigned from the value that FromBytes decodes.
+            Length = length;
             TxPresent = txPresent;
             SilentStreamActive = silentStreamActive;
             LeaLowBandwidthMode = leaLowBandwidthMode;
