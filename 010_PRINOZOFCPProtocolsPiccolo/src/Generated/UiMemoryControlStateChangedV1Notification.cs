@@ -27,6 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // For example, with length 5 and 10 input bytes, the first 8 bytes are copied and
             // kept, and 2 bytes remain.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+            Length = tuple.Item1;
             E2eAtrActive = tuple.Item2;
             AtrActive = tuple.Item3;
             AutoSwitchActive = tuple.Item4;
