@@ -27,6 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // When bytes follow this message, only its own bytes are copied. For example, with
             // length 6 and 10 input bytes, the first 9 bytes are kept.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+            Length = tuple.Item1;
             Muted = tuple.Item2;
             Index = tuple.Item3;
             Level = tuple.Item4;
