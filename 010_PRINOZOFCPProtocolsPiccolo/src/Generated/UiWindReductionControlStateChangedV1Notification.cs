@@ -22,6 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes = remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset)
                 : rawBytes;
+            Length = length;
             Flags = flags;
             Strength = strength;
             // Strength is an enum and is not range-checked, so any 0 to 7 value read from the wire
