@@ -116,7 +116,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated {
 			var fileId = bytes.GetUInt16(1, true);
 			FileTypeIds fileTypeId = (FileTypeIds)bytes.Array[bytes.Offset+3];
 			var mode = (AfsOpenModesV1)bytes.Array[bytes.Offset + 4];
-			var readActivePartition = mode == AfsOpenModesV1.Read || mode.HasFlag(AfsOpenModesV1.None);
+			var readActivePartition = mode == AfsOpenModesV1.Read;
 
 			// Request is always 5 bytes; anything after it is returned as the rest.
 			remainingBytes = bytes.Count > 5
