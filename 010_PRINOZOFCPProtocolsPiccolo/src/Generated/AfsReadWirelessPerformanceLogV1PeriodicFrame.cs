@@ -317,9 +317,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // The byte-list fields are compared with object.Equals, so two frames decoded from
-            // separate buffers with the same contents compare unequal here.
-            return (Equals(DateTime, other.DateTime) && Equals(MaxSimultaneousConnections, other.MaxSimultaneousConnections) && Equals(BondsUpdated, other.BondsUpdated) && Equals(BondedDevicesBitmask, other.BondedDevicesBitmask) && Equals(PercentConnectionTimePhone, other.PercentConnectionTimePhone) && Equals(PercentConnectionTimeMobileApp, other.PercentConnectionTimeMobileApp) && Equals(PercentConnectionTimeOtherHa, other.PercentConnectionTimeOtherHa) && Equals(NumDisconnects, other.NumDisconnects) && Equals(NumStreamStarts, other.NumStreamStarts) && Equals(MinActiveOrders, other.MinActiveOrders) && Equals(MaxActiveOrders, other.MaxActiveOrders) && Equals(PacketErrorRateMaximum, other.PacketErrorRateMaximum) && Equals(PacketErrorRateAverage, other.PacketErrorRateAverage) && Equals(GfpKeyWriteCount, other.GfpKeyWriteCount) && Equals(GfpAccountKeyIsNonZero, other.GfpAccountKeyIsNonZero) && Equals(GfpEventMask, other.GfpEventMask) && Equals(MinimumFreeHeap, other.MinimumFreeHeap) && Equals(MinimumUnusedStack, other.MinimumUnusedStack) && Equals(TaskId, other.TaskId));
+            // The byte-list fields are compared by content, so two frames decoded from separate
+            // buffers with the same contents compare equal here.
+            return (Equals(DateTime, other.DateTime) && Equals(MaxSimultaneousConnections, other.MaxSimultaneousConnections) && Equals(BondsUpdated, other.BondsUpdated) && BondedDevicesBitmask.SequenceEqual(other.BondedDevicesBitmask) && Equals(PercentConnectionTimePhone, other.PercentConnectionTimePhone) && Equals(PercentConnectionTimeMobileApp, other.PercentConnectionTimeMobileApp) && Equals(PercentConnectionTimeOtherHa, other.PercentConnectionTimeOtherHa) && Equals(NumDisconnects, other.NumDisconnects) && Equals(NumStreamStarts, other.NumStreamStarts) && Equals(MinActiveOrders, other.MinActiveOrders) && Equals(MaxActiveOrders, other.MaxActiveOrders) && Equals(PacketErrorRateMaximum, other.PacketErrorRateMaximum) && Equals(PacketErrorRateAverage, other.PacketErrorRateAverage) && Equals(GfpKeyWriteCount, other.GfpKeyWriteCount) && Equals(GfpAccountKeyIsNonZero, other.GfpAccountKeyIsNonZero) && Equals(GfpEventMask, other.GfpEventMask) && MinimumFreeHeap.SequenceEqual(other.MinimumFreeHeap) && MinimumUnusedStack.SequenceEqual(other.MinimumUnusedStack) && Equals(TaskId, other.TaskId));
         }
 
         public override int GetHashCode()
@@ -330,7 +330,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             hashCode ^= DateTime.GetHashCode() * 397;
             hashCode ^= MaxSimultaneousConnections.GetHashCode() * 397;
             hashCode ^= BondsUpdated.GetHashCode() * 397;
-            hashCode ^= BondedDevicesBitmask.GetHashCode() * 397;
+            hashCode ^= EnumerableExtensions.GetHashCode<byte>(BondedDevicesBitmask) * 397;
             hashCode ^= PercentConnectionTimePhone.GetHashCode() * 397;
             hashCode ^= PercentConnectionTimeMobileApp.GetHashCode() * 397;
             hashCode ^= PercentConnectionTimeOtherHa.GetHashCode() * 397;
@@ -343,8 +343,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             hashCode ^= GfpKeyWriteCount.GetHashCode() * 397;
             hashCode ^= GfpAccountKeyIsNonZero.GetHashCode() * 397;
             hashCode ^= GfpEventMask.GetHashCode() * 397;
-            hashCode ^= MinimumFreeHeap.GetHashCode() * 397;
-            hashCode ^= MinimumUnusedStack.GetHashCode() * 397;
+            hashCode ^= EnumerableExtensions.GetHashCode<byte>(MinimumFreeHeap) * 397;
+            hashCode ^= EnumerableExtensions.GetHashCode<byte>(MinimumUnusedStack) * 397;
             hashCode ^= TaskId.GetHashCode() * 397;
 
             return hashCode;
