@@ -107,6 +107,25 @@ namespace ProFit.Tests.Piccolo
         }
 
         [Fact]
+        public void AfsRequestsDecodeTheInactivePartitionAndTheDfuPackageFileTheyEncode()
+        {
+            ArraySegment<byte> Seg(IReadOnlyList<byte> bytes) => new ArraySegment<byte>(bytes.ToArray());
+            var type = PRINOZO.FCP.Protocols.Piccolo.Generated.FileTypeIds.Custom;
+            foreach (var active in new[] { true, false })
+            {
+                Assert.Equal(active, PRINOZO.FCP.Protocols.Piccolo.Generated.AfsCheckV1Command.FromBytes(Seg(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsCheckV1Command.ToBytes(7, type, active, 1, 2)), out _).readActivePartition);
+                Assert.Equal(active, PRINOZO.FCP.Protocols.Piccolo.Generated.AfsEraseV1Command.FromBytes(Seg(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsEraseV1Command.ToBytes(7, type, active, 1, 2)), out _).readActivePartition);
+                Assert.Equal(active, PRINOZO.FCP.Protocols.Piccolo.Generated.AfsProgramV1Command.FromBytes(Seg(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsProgramV1Command.ToBytes(7, type, active, 1, new byte[] { 9 })), out _).readActivePartition);
+                Assert.Equal(active, PRINOZO.FCP.Protocols.Piccolo.Generated.AfsReadV1Command.FromBytes(Seg(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsReadV1Command.ToBytes(7, type, active, 1, 2)), out _).readActivePartition);
+                Assert.Equal(active, PRINOZO.FCP.Protocols.Piccolo.Generated.AfsGetAttributesV1Command.FromBytes(Seg(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsGetAttributesV1Command.ToBytes(7, type, active)), out _).readActivePartition);
+            }
+
+            var dfu = PRINOZO.FCP.Protocols.Piccolo.Generated.AfsReadDfuPackageV1Command.ToBytes(0x123456, 0x20);
+            Assert.Equal(new byte[] { 0x27, 0x45, 0x45, 0x0D, 0x01 }, dfu.Take(5));
+            Assert.Equal((0x123456u, 0x20u), PRINOZO.FCP.Protocols.Piccolo.Generated.AfsReadDfuPackageV1Command.FromBytes(Seg(dfu), out _));
+        }
+
+        [Fact]
         public void AReceiverSensorStartCarriesTypeModeAndSampleCountAndOnlyTheHeartRateSensorMayRunContinuously()
         {
             var factory = Resolved(new StartReceiverSensorCommandFactory());
