@@ -22,7 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             
             // Keeps only the bytes this notification consumed so GetBytes excludes any trailing
             // notifications.
-            this._rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>( rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset) : rawBytes;
+            this._rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>( rawBytes.Take(rawBytes.Count - remainingBytes.Count).ToArray(), 0, rawBytes.Count - remainingBytes.Count) : rawBytes;
             this.StreamId = tuple.streamId;
             this.Stopped = tuple.stopped;
             this.DataLoss = tuple.dataLoss;
