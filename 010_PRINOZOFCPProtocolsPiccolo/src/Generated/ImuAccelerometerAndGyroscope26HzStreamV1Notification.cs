@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             (bool stopped, bool dataLoss, ushort length, IReadOnlyList<IImuAccelerometerAndGyroscope26HzStreamV1NotificationFrame> frame) = FromBytes(rawBytes, out remainingBytes);
             // Trailing bytes that belong to later notifications are dropped from the stored copy,
             // so GetBytes returns only this notification.
-            _rawBytes = remainingBytes.Count <= 0 ? rawBytes : new ArraySegment<byte>(rawBytes.Take(remainingBytes.Offset).ToArray(), 0, remainingBytes.Offset);
+            _rawBytes = remainingBytes.Count <= 0 ? rawBytes : new ArraySegment<byte>(rawBytes.Take(rawBytes.Count - remainingBytes.Count).ToArray(), 0, rawBytes.Count - remainingBytes.Count);
             Stopped = stopped;
             DataLoss = dataLoss;
             Length = length;
@@ -167,9 +167,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// <param name="bytes">The notification bytes to evaluate.</param>
         public static bool CanDeserialize(IReadOnlyList<byte> bytes)
         {
-            // Four bytes are the minimum header; the frame bytes themselves are not checked
-            // against the declared length.
-            if (bytes.Count < 4)
+            // Four bytes are the minimum header; the frame bytes of the declared length must also
+            // have arrived.
+            if (bytes.Count < 4 || bytes.Count < 4 + bytes.GetUInt16(2, true))
             {
                 return false;
             }
