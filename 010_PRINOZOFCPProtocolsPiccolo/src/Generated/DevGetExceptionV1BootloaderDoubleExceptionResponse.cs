@@ -26,6 +26,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             _rawBytes =  remainingBytes.Count > 0
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
+            this.Length = rawBytes.Array[rawBytes.Offset];
             this.PreviousExceptionCode = (GeneralExceptionCodes)previousExceptionCode;
         }
 
