@@ -23,6 +23,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // begins; otherwise the whole input is kept, including any padding up to the nine-byte
             // minimum.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+            Length = rawBytes.Array[rawBytes.Offset];
             PreviousExceptionCode = previousExceptionCode;
         }
 
