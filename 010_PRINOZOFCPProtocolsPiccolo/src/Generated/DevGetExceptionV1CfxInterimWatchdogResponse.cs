@@ -20,6 +20,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             FromBytes(rawBytes, out remainingBytes);
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+            Length = rawBytes.Array[rawBytes.Offset];
         }
 
         // Response - Length
