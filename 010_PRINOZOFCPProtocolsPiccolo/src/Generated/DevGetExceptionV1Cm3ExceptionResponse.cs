@@ -17,6 +17,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // The exception code is the only field, and any value is accepted.
             var exceptionCode = FromBytes(rawBytes, out remainingBytes);
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
+            Length = rawBytes.Array[rawBytes.Offset];
             ExceptionCode = exceptionCode;
         }
 
