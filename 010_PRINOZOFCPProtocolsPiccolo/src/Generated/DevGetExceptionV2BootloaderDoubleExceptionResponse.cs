@@ -55,14 +55,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array!, rawBytes.Offset, (remainingBytes.Offset - rawBytes.Offset)) : rawBytes;
             
+            Length = rawBytes.Array![rawBytes.Offset];
             PreviousExceptionCode = previousExceptionCode;
         }
 
         #region Response Properties
 
-        /// <summary>
-        /// Never assigned, so it always reads 0 in ToString, whatever the length byte says.
-        /// </summary>
         public UInt8 Length { get; }
 
         public GeneralExceptionCodes PreviousExceptionCode { get; }
