@@ -39,6 +39,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                     count: remainingBytes.Offset - rawBytes.Offset
                 )
                 : rawBytes;
+
+            Length = rawBytes.Array![rawBytes.Offset];
         }
 
         public byte Length { get; }
