@@ -41,6 +41,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 )
                 : rawBytes;
 
+            Length = rawBytes.Array![rawBytes.Offset];
+
             // Store the fields
             ExceptionCode = parsedData;
         }
