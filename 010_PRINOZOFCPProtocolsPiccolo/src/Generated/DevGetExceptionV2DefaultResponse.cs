@@ -17,11 +17,12 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public DevGetExceptionV2DefaultResponse(ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            (byte _, ExceptionGroups exceptionGroup, ushort exceptionCode, uint exceptionArg1, uint exceptionArg2, uint exceptionArg3, uint exceptionArg4) = FromBytes(rawBytes, out remainingBytes);
+            (byte length, ExceptionGroups exceptionGroup, ushort exceptionCode, uint exceptionArg1, uint exceptionArg2, uint exceptionArg3, uint exceptionArg4) = FromBytes(rawBytes, out remainingBytes);
             // When bytes are left over, the kept raw bytes stop where the remainder starts; for
             // example, a 25-byte segment with 21 bytes consumed keeps 21.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = length;
             ExceptionGroup = exceptionGroup;
             ExceptionCode = exceptionCode;
             ExceptionArg1 = exceptionArg1;
@@ -37,9 +38,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             ExceptionArg4.ThrowIfOutOfBounds(nameof(ExceptionArg4), 0u, 0xffffffff);
         }
 
-        /// <summary>
-        /// Never assigned, so it always reads 0 and not the decoded length byte.
-        /// </summary>
         public byte Length { get; }
 
         public ExceptionGroups ExceptionGroup { get; }
