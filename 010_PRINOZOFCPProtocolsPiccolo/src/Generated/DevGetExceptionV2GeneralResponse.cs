@@ -21,14 +21,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // response's bytes.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
-
+            Length = rawBytes.Array[rawBytes.Offset];
             ExceptionCode = exceptionCode;
             
         }
 
-        /// <summary>
-        /// Never assigned, so it always reads 0.
-        /// </summary>
         public byte Length { get; }
 
         public static ExceptionGroups ExceptionGroup { get; } = ExceptionGroups.General;
