@@ -17,10 +17,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public DevGetExceptionV2QpAssertionResponse(ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            (byte _, uint filename, ushort qpExceptionLine) = FromBytes(rawBytes, out remainingBytes);
+            (byte length, uint filename, ushort qpExceptionLine) = FromBytes(rawBytes, out remainingBytes);
             // Trims the stored raw bytes to what this response consumed.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = length;
             Filename = filename;
             QpExceptionLine = qpExceptionLine;
             
@@ -28,9 +29,6 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             QpExceptionLine.ThrowIfOutOfBounds(nameof(QpExceptionLine), (ushort)0, (ushort)0xffff);
         }
 
-        /// <summary>
-        /// Never assigned, so it always reads 0.
-        /// </summary>
         public byte Length { get; }
 
         public static ExceptionGroups ExceptionGroup { get; } = ExceptionGroups.EzairoCm3;
