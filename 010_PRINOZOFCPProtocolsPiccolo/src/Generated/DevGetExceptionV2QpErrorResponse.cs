@@ -17,19 +17,17 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         public DevGetExceptionV2QpErrorResponse(ArraySegment<byte> rawBytes, out ArraySegment<byte> remainingBytes)
         {
-            (byte _, uint filename, QpErrorIds qpErrorId) = FromBytes(rawBytes, out remainingBytes);
+            (byte length, uint filename, QpErrorIds qpErrorId) = FromBytes(rawBytes, out remainingBytes);
             // Trims the stored raw bytes to the consumed part when bytes are left over.
             _rawBytes = remainingBytes.Count > 0 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset) : rawBytes;
 
+            Length = length;
             Filename = filename;
             QpErrorId = qpErrorId;
             
             Filename.ThrowIfOutOfBounds(nameof(Filename), 0u, 0xffffffff);
         }
 
-        /// <summary>
-        /// Never assigned, so it always reads 0.
-        /// </summary>
         public byte Length { get; }
 
         public static ExceptionGroups ExceptionGroup { get; } = ExceptionGroups.EzairoCm3;
