@@ -143,6 +143,21 @@ namespace ProFit.Tests.Piccolo
             new PiccoloCommandProcessor(transport, new PacketFactory(new Dictionary<PiccoloServiceType, int> { [PiccoloServiceType.Programming] = 493, [PiccoloServiceType.LegacySsi] = 4 }, 493), Log);
 
         [Fact]
+        public void GeneratedCommandDecodersReadBackWhatTheirEncodersWrite()
+        {
+            // The inactive partition's open mode decodes as not active.
+            var write = PRINOZO.FCP.Protocols.Piccolo.Generated.AfsWriteV1Command.FromBytes(new ArraySegment<byte>(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsWriteV1Command.ToBytes(7, PRINOZO.FCP.Protocols.Piccolo.Generated.FileTypeIds.Custom, false, 3, new byte[] { 1, 2 }).ToArray()), out _);
+            Assert.False(write.ReadActivePartition);
+            var attributes = PRINOZO.FCP.Protocols.Piccolo.Generated.AfsGetAttributesV1Command.FromBytes(new ArraySegment<byte>(PRINOZO.FCP.Protocols.Piccolo.Generated.AfsGetAttributesV1Command.ToBytes(7, PRINOZO.FCP.Protocols.Piccolo.Generated.FileTypeIds.Custom, false).ToArray()), out _);
+            Assert.False(attributes.readActivePartition);
+
+            // A full 128-bit subscription bitmap keeps its length (18 does not fit in four bits).
+            var bitmap = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            var subscribe = PRINOZO.FCP.Protocols.Piccolo.Generated.EnsSubscribeV1Command.FromBytes(new ArraySegment<byte>(PRINOZO.FCP.Protocols.Piccolo.Generated.EnsSubscribeV1Command.ToBytes(true, PRINOZO.FCP.Protocols.Piccolo.Generated.SubscribeEventGroupIds.AFS, bitmap).ToArray()), out _);
+            Assert.Equal(bitmap, subscribe.bitmap);
+        }
+
+        [Fact]
         public async Task ChainedCommandsGoToTheDeviceInOnePacketAndItsRepliesAreParsed()
         {
             var device = new DeviceStandIn();
