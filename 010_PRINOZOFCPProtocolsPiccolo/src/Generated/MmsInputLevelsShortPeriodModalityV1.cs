@@ -121,9 +121,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint timestamp = (bytes.Count < 13) ? 0u : bytes.GetUInt32(9);
             ushort numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16(13);
             // The frame count is the declared length minus the twelve fixed bytes after the
-            // header, read from offset fifteen. A length of 32 gives 20 frame bytes at offsets 15
-            // to 34.
-            var frameBytes = (length - 12 <= 0) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+            // header, read from offset fifteen and cut at the segment's end. A length of 32 gives
+            // 20 frame bytes at offsets 15 to 34.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = (frameCount <= 0) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
 
             // The next record starts after the three-byte header plus the declared length; when
             // nothing follows, the remainder is the shared empty array.
