@@ -138,9 +138,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var timestamp = bytes.Count < 13 ? 0U : bytes.GetUInt32(9, true);
             var numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, true);
             
+            if (length > 12 && bytes.Count < length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsFeedbackCancellerShortPeriodModalityV1 specifies");
             // The payload starts after the 15 bytes of header and fixed fields and spans length -
             // 12 bytes; this is taken from the length field, not from the buffer size, so a buffer
-            // shorter than the stated length makes the ArraySegment constructor throw.
+            // shorter than the stated length is rejected.
             var frameBytes = length - 12 > 0
                 ? new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12)
                 : PiccoloProtocolExtensions.EmptyByteArray;
