@@ -172,6 +172,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var sequenceNumber = bytes.Count < 9 ? 0U : bytes.GetUInt32(5, true);
             var timestamp = bytes.Count < 13 ? 0U : bytes.GetUInt32(9, true);
             var numberOfValidFrames = bytes.Count < 15 ? (UInt16)0 : bytes.GetUInt16(13, true);
+            if (length > 12 && bytes.Count < length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsOnDemandHeartRateModalityV1 specifies");
             // The frame area starts at offset 15 and runs length minus 12 bytes, so length 18
             // gives 6 bytes, which is three 2-byte frames.
             ArraySegment<byte> frameSegment = (length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array!, bytes.Offset + 15, length - 12);
