@@ -203,6 +203,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint sequenceNumber = bytes.Count < 5 + 4 ? 0x00000000 : ((IReadOnlyList<byte>) bytes).GetUInt32(5, true);
             uint timestamp = bytes.Count < 5 + 4 + 4 ? 0x00000000 : ((IReadOnlyList<byte>) bytes).GetUInt32(5 + 4, true);
             ushort numberOfValidFrames = bytes.Count < 5 + 4 + 4 + 2 ? (ushort) 0 : ((IReadOnlyList<byte>) bytes).GetUInt16(5 + 4 + 4, true);
+            if (length > 12 && bytes.Count < length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsPeriodicTemperatureModalityV1 specifies");
             // Frames begin at offset 15 (3 + 12). Their count comes from Length, not from
             // NumberOfValidFrames. When Length is 12 or less, there are no frames.
             IMmsPeriodicTemperatureModalityV1Frame[] frame = MmsPeriodicTemperatureModalityV1Frame.ArrayFromBytes(length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 3 + 12, length - 12));
