@@ -142,6 +142,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			uint sequenceNumber = (uint)(bytes.Count < 9 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 5));
 			uint timestamp = (uint)(bytes.Count < 13 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 9));
 			ushort numberOfValidFrames = (ushort)(bytes.Count < 15 ? 0x0000 : ((IReadOnlyList<byte>)bytes).GetUInt16(isBigEndian: true, byteIndex: 13));
+			if (length > 12 && bytes.Count < length + 3)
+				throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsAdaptiveTuningUponTriggerModalityV2 specifies");
 			// This is a view into the caller's array, starting at offset 15.
 			var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12));
 			// Everything after the declared length plus the three header bytes is left for the
