@@ -115,8 +115,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint timestamp = (bytes.Count < 13) ? 0u : bytes.GetUInt32(9);
             ushort numberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16(13);
             // Twelve fixed bytes follow the header, so frames take length minus 12 bytes starting
-            // at offset fifteen.
-            var frameBytes = (length - 12 <= 0) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12);
+            // at offset fifteen, cut at the segment's end.
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            var frameBytes = (frameCount <= 0) ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameCount);
 
             // Everything past the header plus the declared length belongs to the next record.
             remainingBytes = (bytes.Count > length + 3) ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
