@@ -140,6 +140,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			uint sequenceNumber = (uint)(bytes.Count < 9 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 5));
 			uint timestamp = (uint)(bytes.Count < 13 ? 0x00000000 : ((IReadOnlyList<byte>)bytes).GetUInt32(isBigEndian: true, byteIndex: 9));
 			ushort numberOfValidFrames = (ushort)(bytes.Count < 15 ? 0x0000 : ((IReadOnlyList<byte>)bytes).GetUInt16(isBigEndian: true, byteIndex: 13));
+			if (length > 12 && bytes.Count < length + 3)
+				throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsAdjustmentsLongPeriodModalityV1 specifies");
 			// Frame bytes are taken as a view over the input array, beginning right after the
 			// 15-byte fixed part.
 			var frameBytes = (length - 12 <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12));
