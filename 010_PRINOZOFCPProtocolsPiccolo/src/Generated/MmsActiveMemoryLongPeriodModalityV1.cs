@@ -225,6 +225,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             // NumberOfValidFrames
             var NumberOfValidFrames = (bytes.Count < 15) ? (ushort)0 : bytes.GetUInt16(13, true);
+            if (Length > 12 && bytes.Count < Length + 3)
+                throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsActiveMemoryLongPeriodModalityV1 specifies");
             // Frames start at offset 15 and run for Length - 12 bytes. For example, Length 20
             // gives 8 frame bytes at offsets 15 to 22. The segment points into the caller's array
             // rather than copying it.
