@@ -335,6 +335,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			// numberOfValidFrames
 			var localNumberOfValidFrames = bytes.Count < 15 ? (UInt16) 0 : bytes.GetUInt16(13, true);
 			
+			if (localLength > 12 && bytes.Count < localLength + 3)
+				throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains fewer bytes than the length field of MmsFeedbackCancellerLongPeriodModalityV1 specifies");
 			// frame
 			var localFrame = (localLength - 12 <= 0)
 				? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<Byte>(bytes.Array, bytes.Offset + 15, localLength - 12);
