@@ -170,7 +170,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             var numberOfValidFrames = bytes.Count < 15 ? (UInt16)0 : bytes.GetUInt16(13, true);
             // The frames start at offset 15 and run length minus 12 bytes, so length 20 gives 8
             // frame bytes. The segment shares the input array and does not copy it.
-            ArraySegment<Byte> frameBytes = (length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<Byte>(bytes.Array!, bytes.Offset + 15, length - 12);
+            var frameCount = Math.Min(length - 12, bytes.Count - 15);
+            ArraySegment<Byte> frameBytes = frameCount <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<Byte>(bytes.Array!, bytes.Offset + 15, frameCount);
             // The next message begins length + 3 bytes in. Nothing remains when the input ends
             // exactly there.
             remainingBytes = bytes.Count > (length + 3) ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
