@@ -27,6 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 ? new ArraySegment<byte>(rawBytes.Array, rawBytes.Offset, remainingBytes.Offset - rawBytes.Offset)
                 : rawBytes;
 
+            Length = length;
             SamplingType = samplingType;
             SamplingRate = samplingRate;
 
