@@ -173,6 +173,49 @@ namespace ProFit.Tests.Piccolo
         }
 
         [Fact]
+        public void AModalityRecordCutShortOfItsLengthFieldTakesNoFrameBytesFromBeyondItsSegment()
+        {
+            var frames = new byte[] { 1, 2, 3, 4 };
+            // The record's last two frame bytes are missing and unrelated bytes follow in the same array.
+            byte[] CutShort(IReadOnlyList<byte> record) => record.Take(17).Concat(new byte[] { 0xEE, 0xEE }).ToArray();
+
+            var battery = CutShort(PRINOZO.FCP.Protocols.Piccolo.Generated.MmsBatteryVoltageShortPeriodModalityV1.ToBytes(true, false, false, 3, false, false, 2, 7, 9, 2, frames));
+            var decoded = new PRINOZO.FCP.Protocols.Piccolo.Generated.MmsBatteryVoltageShortPeriodModalityV1(new ArraySegment<byte>(battery, 0, 17), out _);
+            Assert.Equal(new byte[] { 1, 2 }, decoded.FrameBytes.ToArray());
+
+            var noiseFloor = CutShort(PRINOZO.FCP.Protocols.Piccolo.Generated.MmsNoiseFloorLevelsShortPeriodModalityV1.ToBytes(true, false, false, 3, false, false, 2, 7, 9, 2, frames));
+            Assert.Throws<ArgumentOutOfRangeException>(() => new PRINOZO.FCP.Protocols.Piccolo.Generated.MmsNoiseFloorLevelsShortPeriodModalityV1(new ArraySegment<byte>(noiseFloor, 0, 17), out _));
+        }
+
+        [Fact]
+        public void DecodedRepliesAndRecordsReportTheLengthOnTheWire()
+        {
+            var information = PRINOZO.FCP.Protocols.Piccolo.Generated.MmGetModalityInformationV2Response.ToBytes(
+                PRINOZO.FCP.Protocols.Piccolo.Generated.MmErrorCodes.Success, PRINOZO.FCP.Protocols.Piccolo.Generated.SamplingTypes.PeriodicFrequency, 100.5);
+            Assert.Equal(4, new PRINOZO.FCP.Protocols.Piccolo.Generated.MmGetModalityInformationV2Response(new ArraySegment<byte>(information.ToArray()), out _).Length);
+
+            var auracast = PRINOZO.FCP.Protocols.Piccolo.Generated.RfGetAuracastStatusV1Response.ToBytes(PRINOZO.FCP.Protocols.Piccolo.Generated.AuracastStatuses.ScanStarted, "eng");
+            Assert.Equal(4, new PRINOZO.FCP.Protocols.Piccolo.Generated.RfGetAuracastStatusV1Response(new ArraySegment<byte>(auracast.ToArray()), out _).Length);
+
+            var imu = PRINOZO.FCP.Protocols.Piccolo.Generated.MmsImuShortPeriodModalityV1.ToBytes(true, false, false, 3, false, false, 2, 7, 9, 2, new byte[] { 1, 2, 3, 4 });
+            Assert.Equal(16, new PRINOZO.FCP.Protocols.Piccolo.Generated.MmsImuShortPeriodModalityV1(new ArraySegment<byte>(imu.ToArray()), out _).Length);
+        }
+
+        [Fact]
+        public void ADfuRequestWithMoreThanFourteenArgumentBytesDecodesAsItWasEncoded()
+        {
+            var arguments = Enumerable.Range(1, 20).Select(i => (byte)i).ToArray();
+            var bytes = PRINOZO.FCP.Protocols.Piccolo.Generated.InternalDfuRequestV1Command.ToBytes(PRINOZO.FCP.Protocols.Piccolo.Generated.DfuRequestsV1.Prepare, arguments);
+
+            var (length, request, requestParams) = PRINOZO.FCP.Protocols.Piccolo.Generated.InternalDfuRequestV1Command.FromBytes(new ArraySegment<byte>(bytes.ToArray()), out var remaining);
+
+            Assert.Equal(21, length);
+            Assert.Equal(PRINOZO.FCP.Protocols.Piccolo.Generated.DfuRequestsV1.Prepare, request);
+            Assert.Equal(arguments, requestParams.ToArray());
+            Assert.Empty(remaining);
+        }
+
+        [Fact]
         public void ACommandLargerThanAPacketIsSplitWithTheFlowControlFlagOnAllButTheLastAndServicesAreNotMixed()
         {
             var factory = new PacketFactory(new Dictionary<PiccoloServiceType, int> { [PiccoloServiceType.LegacySsi] = 4 }, 493);
