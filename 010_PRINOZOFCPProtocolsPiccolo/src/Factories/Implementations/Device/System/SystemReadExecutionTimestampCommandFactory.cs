@@ -50,7 +50,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System
             // The value is scaled by 10 into TimeSpan ticks of 100 ns, so each device unit is one
             // microsecond. For example, 1500 becomes 15000 ticks, which is 1.5 ms. Multiplying by
             // 10L widens the value to long before scaling, so it cannot overflow int.
-            return new TimeSpan(reponseList.GetInt(0, true) * 10L);
+            return new TimeSpan(unchecked((uint)reponseList.GetInt(0, true)) * 10L);
         }
     }
 }
