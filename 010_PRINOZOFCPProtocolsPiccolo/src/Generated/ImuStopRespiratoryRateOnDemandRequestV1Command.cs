@@ -73,17 +73,15 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             if (responseFromAid.Count < 1)
             {throw new ArgumentOutOfRangeException(nameof(responseFromAid), "The aid returned insufficient data in response to ImuStopRespiratoryRateOnDemandRequestV1");}
 
-            // The second guard requires 5 bytes even though only the first byte is read as the
-            // request id, so shorter replies throw.
-            if (responseFromAid.Count < 5)
+            // The request id is the one byte of the reply.
+            if (responseFromAid.Count < 1)
             {throw new ArgumentOutOfRangeException(nameof(responseFromAid), "Data contains less than the minimum number of bytes for ImuStopRespiratoryRateOnDemandRequestV1");}
 
             var requestId = responseFromAid.Array[responseFromAid.Offset * 1];
             
             logger?.Debug($"Decoded ImuStopRespiratoryRateOnDemandRequestV1Response(requestId: {requestId})");
             
-            // Everything after the request id is returned as remaining; with the 5-byte minimum,
-            // at least 4 bytes are passed on.
+            // Everything after the request id is returned as remaining.
             remainingBytes = responseFromAid.Count > 1 ? responseFromAid.Skip(1) : PiccoloProtocolExtensions.EmptyByteArray;
             
             return requestId;
