@@ -229,6 +229,57 @@ namespace ProFit.Tests.Piccolo
             Assert.Throws<InvalidOperationException>(() => factory.CreatePackets(new IPiccoloCommand[] { command, new ExtendedPacketizationPiccoloCommandWithNullResponse(PiccoloServiceType.Programming, new byte[] { 1 }, false) }));
         }
 
+        /// <summary>A public static member of an internal generated Piccolo class, called as the protocol calls it.</summary>
+        private static object Generated(string type, string method, params object[] args) =>
+            typeof(PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolServices).Assembly
+                .GetType("PRINOZO.FCP.Protocols.Piccolo.Generated." + type, true).GetMethod(method).Invoke(null, args);
+
+        /// <summary>The generated class's FromBytes on the bytes: the decoded fields and the bytes it leaves for the next block.</summary>
+        private static (System.Runtime.CompilerServices.ITuple Fields, ArraySegment<byte> Remaining) FromBytes(string type, IEnumerable<byte> bytes)
+        {
+            var args = new object[] { new ArraySegment<byte>(bytes.ToArray()), null };
+            var fields = (System.Runtime.CompilerServices.ITuple)Generated(type, "FromBytes", args);
+            return (fields, (ArraySegment<byte>)args[1]);
+        }
+
+        [Fact]
+        public void RepliesAreReadAsFarAsTheirLengthSaysAndAStreamIsSupportedOnlyWhenTheDeviceOffersIt()
+        {
+            var timestamp = Resolved(new PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.System.SystemReadExecutionTimestampCommandFactory()).CreateCommand();
+            var noFlags = FromBytes("UiGetControlFlagsV1aResponse", new byte[] { 0, 0xFF, 0xFF });
+
+            // the on-demand respiratory rate requests: the reply is the request id alone
+            Assert.Equal((byte)7, Generated("ImuStartRespiratoryRateOnDemandRequestV1Command", "DecodeResponseFromAid", new ArraySegment<byte>(new byte[] { 7 }), null, null));
+            Assert.Equal((byte)9, Generated("ImuStopRespiratoryRateOnDemandRequestV1Command", "DecodeResponseFromAid", new ArraySegment<byte>(new byte[] { 9 }), null, null));
+            // an error reply of the iso statistics: its length 1 holds the return code only
+            Assert.Equal(5, Convert.ToInt32(FromBytes("RfReadIsoStatsLogV1Response", new byte[] { 1, 5 }).Fields[1]));
+            // length 0: no flags, and the next reply's bytes are left to it
+            Assert.Equal(new object[] { false, false, false, false }, new[] { noFlags.Fields[1], noFlags.Fields[2], noFlags.Fields[3], noFlags.Fields[4] });
+            Assert.Equal(new byte[] { 0xFF, 0xFF }, noFlags.Remaining.ToArray());
+            // the timestamp is an unsigned count of microseconds
+            Assert.Equal(TimeSpan.FromTicks(0x8000_0000L * 10), timestamp.DecodeResponse(new byte[] { 0x80, 0, 0, 0 }));
+            Assert.False(PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolEnumExtensions.IsSupported(PRINOZO.FCP.Protocols.Piccolo.Generated.IssStreamIds.ImuAccelerometerAndGyroscope26Hz, new HashSet<int>()));
+            Assert.True(PRINOZO.FCP.Protocols.Piccolo.Generated.PiccoloProtocolEnumExtensions.IsSupported(PRINOZO.FCP.Protocols.Piccolo.Generated.IssStreamIds.ImuAccelerometerAndGyroscope26Hz, new HashSet<int> { 1 }));
+        }
+
+        [Fact]
+        public void WriteAndInjectCommandsAreReadBackAsTheirEncodersWroteThemUpToTheNextCommand()
+        {
+            var data = Enumerable.Range(1, 30).Select(i => (byte)i).ToArray();
+            var next = new byte[] { 0xEE };
+            var i2c = FromBytes("SysWriteI2cV1Command", ((IReadOnlyList<byte>)Generated("SysWriteI2cV1Command", "ToBytes", true, default(PRINOZO.FCP.Protocols.Piccolo.Generated.I2cSubsystems), (byte)0x50, (ushort)0x1234, data)).Concat(next));
+            var i3c = FromBytes("SysWriteI3cV1Command", ((IReadOnlyList<byte>)Generated("SysWriteI3cV1Command", "ToBytes", true, default(PRINOZO.FCP.Protocols.Piccolo.Generated.I3cSubsystems), default(PRINOZO.FCP.Protocols.Piccolo.Generated.I3cDeviceIdentifiers), (ushort)0x1234, data)).Concat(next));
+            var inject = FromBytes("RfInjectMessageV1Command", ((IReadOnlyList<byte>)Generated("RfInjectMessageV1Command", "ToBytes", true, (byte)3, new byte[] { 1, 2, 3, 4 })).Concat(next));
+
+            // 30 data bytes: a length of 35, more than five bits hold
+            Assert.Equal(data, (IReadOnlyList<byte>)i2c.Fields[5]);
+            Assert.Equal(next, i2c.Remaining.ToArray());
+            Assert.Equal(data, (IReadOnlyList<byte>)i3c.Fields[5]);
+            Assert.Equal(next, i3c.Remaining.ToArray());
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, (IReadOnlyList<byte>)inject.Fields[3]);
+            Assert.Equal(next, inject.Remaining.ToArray());
+        }
+
         [Fact]
         public async Task OnADisconnectTheRepliesThatArrivedAreParsedAndTheDisconnectStillReachesTheCaller()
         {
