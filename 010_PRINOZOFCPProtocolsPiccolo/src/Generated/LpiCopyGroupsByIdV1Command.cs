@@ -111,8 +111,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             retVal.AddRange(sourceContextId.ToBigEndianBytes());
             retVal.AddRange(targetContextId.ToBigEndianBytes());
 
-            // The count is truncated to one byte, so a list of 256 ids writes a count of 0 but
-            // still appends all 512 id bytes. A null list sends a count of 0 and no ids.
+            // The count is one byte, so more than 255 ids are rejected. A null list sends a count
+            // of 0 and no ids.
+            if (groupIds != null && groupIds.Count > byte.MaxValue)
+                throw new ArgumentOutOfRangeException(nameof(groupIds), "More group ids than fit in the count byte for LpiCopyGroupsByIdV1");
             var numGroups = (byte)(groupIds != null ? groupIds.Count : 0);
             retVal.Add(numGroups);
 
