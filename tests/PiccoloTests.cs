@@ -76,6 +76,31 @@ namespace ProFit.Tests.Piccolo
         }
 
         [Fact]
+        public void DeviceRepliesAreReadAfterTheirLengthByteAndALegacyFittingCompatibilityReplyHasNone()
+        {
+            var version = Resolved(new ReadProtocolVersionCommandFactory()).CreateCommand().DecodeResponse(new byte[] { 2, 3, 1, 9 }, out var rest);
+            var notifications = Resolved(new PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.EventNotificationService.EventNotificationServiceReadStatusCommandFactory()).CreateCommand();
+            var motionSensor = Resolved(new PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.InertialMeasurementUnit.ImuReadStatusCommandFactory()).CreateCommand();
+            var compatibility = Resolved(new ReadDeviceFittingCompatibilityInformationCommandFactory()).CreateCommand();
+
+            Assert.Equal(new Version(3, 1), version);
+            Assert.Equal(new byte[] { 9 }, rest.ToArray());
+            Assert.Equal(PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNotificationService.EventNotificationServiceStatusFlags.None, notifications.DecodeResponse(new byte[] { 1, 0 }));
+            Assert.Equal(PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.InertialMeasurementUnit.ImuStatusFlags.None, motionSensor.DecodeResponse(new byte[] { 1, 0 }));
+            Assert.Equal(new FirmwareConfigurationVersion(10, 3, 9, 2, 0), compatibility.DecodeResponse(new byte[] { 10, 3, 9, 2, 0 }));
+        }
+
+        [Fact]
+        public void AFractionalTryWriteAndAGroupCopyAreEncodedAsTheDeviceReadsThem()
+        {
+            var write = PRINOZO.FCP.Protocols.Piccolo.Factories.LPI.WriteParameterByIdCommandFactoryExtensions.CreateTryWriteParameterByIdAsDoubleCommand(Resolved(new WriteParameterByIdCommandFactory()), 1, 2, 8, 1.5);
+
+            // signed, exponent -8: 1.5 * 2^8 = 0x180
+            Assert.Equal(new byte[] { 0x50, 0, 1, 0, 2, 0xE2, 0, 0, 1, 0x80 }, write.CommandBytes);
+            Assert.Throws<ArgumentOutOfRangeException>(() => Resolved(new CopyGroupsByIdCommandFactory()).CreateCopyGroupsByIdCommand(1, 2, Enumerable.Range(0, 256).ToList()));
+        }
+
+        [Fact]
         public void AnLpiReadRequestIsEncodedAsTheLpiDecoderReadsIt()
         {
             List<ProtocolElementRequest> Elements(params ushort[] indexes) => indexes.Select(i => new ProtocolElementRequest(i)).ToList();
