@@ -15,9 +15,19 @@ using PRINOZO.Fitting.Services.VentRecommendation;
 using PRINOZO.Fitting.Services.VentRecommendation.Factory;
 using PRINOZO.Fitting.Services.VentRecommendation.Implementation;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.FittingConfiguration;
+using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
 using PRINOZO.VirtualFitting.Features.MeasuredRealEarData;
+using PRINOZO.VirtualFitting.Features.Meco;
+using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.Features.Tinnitus;
+using PRINOZO.VirtualFitting.Services.Environments.Implementation.SubServices;
 using PRINOZO.VirtualFitting.Services.Framework.Data;
+using PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation.SubServices;
+using PRINOZO.VirtualFitting.Services.TargetMatch.Implementation;
 using Xunit;
 
 namespace ProFit.Tests.FittingServices
@@ -174,6 +184,62 @@ namespace ProFit.Tests.FittingServices
             Assert.Equal(2, memoryEnabled.Count);
             Assert.Equal(7, memoryEnabled[version]);
             Assert.False(gainChanged.ContainsKey(version));
+        }
+
+        // Job 10: the tinnitus match of an aid without preset linking (an optional feature) and of a patient with no audiogram
+        // for the side falls back to a quarter of each band's range, as the canned noises do, instead of a crash.
+        [Fact]
+        public void TinnitusAudiogramShapedMatchWithoutPresetLinkingOrAudiogramSetsAQuarterOfTheRange()
+        {
+            var positions = new List<int>();
+            var map = Answers.Create<IPositionMap<int>>(("get_Count", _ => 30));
+            var bands = Enumerable.Range(0, 4).Select(_ => Answers.Create<IAdjustment<int>>(("get_PositionMap", _ => map),
+                ("set_Position", args => { positions.Add((int)args[0]); return null; }))).ToList();
+            var mode = Answers.Create<IAdjustment<TinnitusStimulusMode>>(("get_Position", _ => TinnitusStimulusMode.AudiogramShaped));
+            var preset = Answers.Create<ITinnitusFeaturePreset>(("get_TinnitusStimulusMode", _ => mode), ("get_Bands", _ => bands));
+            var presets = Answers.Create<IFeaturePresetCollection<ITinnitusFeaturePreset>>(("get_Item", _ => preset));
+            var side = Answers.Create<IAdjustment<HearingAidSide>>(("get_Position", _ => HearingAidSide.Left));
+            var service = new TinnitusTargetMatchService(Answers.Create<ITinnitusAudiogramShapedTarget>(), Answers.Create<ITinnitusCustomStimulusValidation>(),
+                PRINOZO.Common.Logging.Logger.Common(), false);
+            foreach (var (field, value) in new (string, object)[] { ("_tinnitusFeature", Answers.Create<ITinnitusFeature>(("get_FeaturePresets", _ => presets))),
+                         ("_fittingConfigurationFeature", Answers.Create<IFittingConfigurationFeature>(("get_Side", _ => side))),
+                         ("_patientInformationFeature", Answers.Create<IPatientInformationFeature>()) })
+            {
+                typeof(TinnitusTargetMatchService).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(service, value);
+            }
+
+            service.MatchTinnitusBandsUsingAudiogram(1);
+
+            Assert.Equal(new[] { 8, 8, 8, 8 }, positions);
+        }
+
+        // Job 10: a soft-gain offset of a stateless environment stops at the channel's maximum gain (40 dB), though the
+        // compression ratio alone would let the soft gain reach 43.3 dB.
+        [Fact]
+        public void MecoSoftGainOffsetStaysWithinTheChannelsMaximumGain()
+        {
+            ParameterIdentifier Id(string name) => new ParameterIdentifier(name);
+            var ids = Answers.Create<IMecoControlsParameterIdentifierProvider>(("get_ThresholdKneepoint1Parameter", _ => Id("TK1")),
+                ("get_ThresholdKneepoint2Parameter", _ => Id("TK2")), ("get_ThresholdKneepoint3Parameter", _ => Id("TK3")),
+                ("get_GainAtThresholdKneepoint1Parameter", _ => Id("G1")), ("get_GainAtThresholdKneepoint2Parameter", _ => Id("G2")),
+                ("get_GainAtThresholdKneepoint3Parameter", _ => Id("G3")));
+            var values = new DigitalInstrumentValues
+            {
+                [Id("TK1")] = new List<double> { 40 }, [Id("TK2")] = new List<double> { 60 }, [Id("TK3")] = new List<double> { 80 },
+                [Id("G1")] = new List<double> { 36 }, [Id("G2")] = new List<double> { 30 }, [Id("G3")] = new List<double> { 24 },
+            };
+            var channel = Answers.Create<IProductChannel>(("get_Index", _ => 0), ("get_FirmwareChannelIndexes", _ => new[] { 0 }));
+            var channels = Answers.Create<IChannelConfiguration>(("get_MecoProductChannels", _ => new[] { channel }));
+            var gainsMap = Answers.Create<IPositionMap<int>>(("get_OrderedPositions", _ => Enumerable.Range(0, 21).ToList()));
+            var rules = new MecoGainCompressionRules(gainsMap, 2, 3, values, ids, channels, new[] { 40.0 });
+
+            rules.ApplyMecoChanges(new Dictionary<MecoGainOffsetCategory, int[]>
+            {
+                [MecoGainOffsetCategory.AllGains] = new[] { 0 }, [MecoGainOffsetCategory.SoftGain] = new[] { 10 },
+                [MecoGainOffsetCategory.ModerateGain] = new[] { 0 }, [MecoGainOffsetCategory.LoudGain] = new[] { 0 },
+            }.ToReadOnlyDictionary());
+
+            Assert.Equal(new[] { 40.0, 30, 24 }, new[] { "G1", "G2", "G3" }.Select(name => ((List<double>)values[Id(name)])[0]));
         }
     }
 }
