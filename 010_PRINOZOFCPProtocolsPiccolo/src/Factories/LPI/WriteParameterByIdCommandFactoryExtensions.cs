@@ -63,7 +63,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
             // Dividing by 2^exponent scales the value into fixed point. For example, with 8
             // fractional bits, 1.5 / 2^-8 = 384 (0x00000180), and the cast to uint drops any
             // remaining fraction.
-            var normalizedParamVal = (uint) (parameterValue/Math.Pow(2, fractionalExponent));
+            var normalizedParamVal = unchecked((uint)(long)(parameterValue/Math.Pow(2, fractionalExponent)));
             return factory.CreateCommand(contextId, parameterId, true, fractionalExponent,
                 normalizedParamVal.ToBigEndianBytes(4));
         }
@@ -144,7 +144,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.LPI
 
             // The scaling uses the full ushort value: 2 fractional bits and 1.25 give 1.25 / 2^-2
             // = 5.
-            var normalizedParamVal = (uint) (parameterValue/Math.Pow(2, 0 - numberOfFractionalBits));
+            var normalizedParamVal = unchecked((uint)(long)(parameterValue/Math.Pow(2, 0 - numberOfFractionalBits)));
             return factory.CreateTryCommand(contextId, parameterId, true, numberOfFractionalBitsLowByte * -1,
                 normalizedParamVal.ToBigEndianBytes(4));
         }
