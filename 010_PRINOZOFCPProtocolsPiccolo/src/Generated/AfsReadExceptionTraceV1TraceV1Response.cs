@@ -130,9 +130,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
     		if (bytes.Count < 3) throw new ArgumentOutOfRangeException(nameof(bytes), "Data contains less than the minimum number of bytes for AfsReadExceptionTraceV1");
             var lengthRead = bytes.GetUInt24(0,true);
-            // The frame must hold at least lengthRead + 1 bytes; for a full frame that is 934 of
-            // the 936 bytes written.
-            if ((lengthRead < 0 || bytes.Count < lengthRead+1)) throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadExceptionTraceV1");
+            // The frame must hold at least lengthRead + 3 bytes; for a full frame that is all
+            // 936 bytes written.
+            if ((lengthRead < 0 || bytes.Count < lengthRead+3)) throw new ArgumentOutOfRangeException(nameof(bytes), "The aid returned insufficient data for AfsReadExceptionTraceV1");
     		
             // Fixed data deserialization example = 1
             if (bytes.Array[bytes.Offset + 3] != VersionMajor) throw new PiccoloProtocolCommandException("Unexpected versionMajor value");
