@@ -79,7 +79,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 			}
 
 			uint lengthRead = bytes.GetUInt24(0, true);
-			if ((lengthRead < 0) || (bytes.Count < lengthRead + 1U))
+			if ((lengthRead < 0) || (bytes.Count < lengthRead + 3U))
 			{
 				throw new ArgumentOutOfRangeException(nameof(bytes), @"The aid returned insufficient data for AfsReadExceptionTraceV1");
 			}
