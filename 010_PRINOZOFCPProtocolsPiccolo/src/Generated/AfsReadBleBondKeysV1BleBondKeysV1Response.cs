@@ -202,7 +202,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
             var lengthRead = bytes.GetUInt24(0, true);
 
-            if (lengthRead < 0 || bytes.Count < 1 + lengthRead)
+            if (lengthRead < 0 || bytes.Count < 3 + lengthRead)
             {
                 throw new ArgumentOutOfRangeException(
                     nameof(bytes),
