@@ -629,7 +629,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
         {
             foreach (var dependency in _binauralDependencies)
             {
-                dependency.Dispose();
+                dependency?.Dispose();
             }
 
             _binauralDependencies.Clear();
