@@ -25,6 +25,7 @@ using PRINOZO.VirtualFitting.Features.MobileCatchAll;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.Environments;
 using PRINOZO.VirtualFitting.Features.Meco;
+using PRINOZO.VirtualFitting.Features.Meco.Implementation;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using PRINOZO.VirtualFitting.Features.Accessories;
 using Xunit;
@@ -497,6 +498,22 @@ namespace ProFit.Tests.Features
             using (suppressable.BeginTransaction()) { }
             Assert.Equal(2, delivered.Count);
             Assert.Throws<ArgumentException>(() => new SuppressableEvent<AdjustmentChangedEventArgs>(raiser, "Missing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
+        }
+
+        // Job 10: a binaural fitting where only the other aid has adaptive tuning links nothing on this side, and the ears
+        // disconnect again without a fault.
+        [Fact]
+        public void AdaptiveTuningDisconnectsFromAnOtherSideThatAloneHasTheMode()
+        {
+            var wiring = new FeatureWiring();
+            var feature = new AdaptiveTuningFeature(null, null, FittingServices.FittingServicesTests.Answers.Create<IAdaptiveTuningParametersAccessor>(),
+                FittingServices.FittingServicesTests.Answers.Create<IChannelConfiguration>(), wiring.AdjustmentFactory, Logger.Common());
+            var otherSide = FittingServices.FittingServicesTests.Answers.Create<IAdaptiveTuningFeature>(
+                ("get_AdaptiveTuningMode", _ => FittingServices.FittingServicesTests.Answers.Create<IAdjustment<AdaptiveTuningMode>>()));
+            typeof(AdaptiveTuningFeature).GetField("_otherSide", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(feature, otherSide);
+
+            ((PRINOZO.VirtualFitting.Binaural.Framework.IBinauralDependencyResolutionListener)feature).OnDependenciesResolved();
+            feature.OnBinauralDisconnectReferences();
         }
     }
 }

@@ -97,5 +97,36 @@ namespace ProFit.Tests.FirstFit
                 Assert.Equal(getsFirstFit ? new[] { FittingSide.Left } : Array.Empty<FittingSide>(), fitted);
             }
         }
+
+        // Job 10: leak detection of an acoustic model response that ends at 800 Hz takes the slopes of the band it has; a
+        // response falling 10 dB an octave against a flat nominal one is more occluded.
+        [Fact]
+        public void LeakDetectionOfAResponseEndingBelowTheSlopeBandJudgesTheSlopesItHas()
+        {
+            var definition = new SpectrumDefinition(100, 200, 400, 800);
+            var result = new PRINOZO.VirtualFitting.Services.AcousticModelOptimization.Implementation.LeakDetectionAlgorithm().EvaluateLeakDetection(
+                new Spectrum(new double[] { 40, 30, 20, 10 }, definition), new Spectrum(new double[] { 10, 10, 10, 10 }, definition),
+                PRINOZO.VirtualFitting.Services.AcousticModelOptimization.Implementation.LeakDetectionEarbudCondition.Normal);
+
+            Assert.Equal(PRINOZO.VirtualFitting.Services.AcousticModelOptimization.Implementation.LeakDetectionResult.MoreOccluded, result);
+        }
+
+        // Job 13: a custom memory whose environment no memory of the parent preset has upgrades to no values, which the
+        // caller awaits.
+        [Fact]
+        public async Task ProfessionalPresetWithoutAMatchingParentEnvironmentUpgradesToNull()
+        {
+            var liveDevice = Answers.Create<PRINOZO.Common.Parameters.LogicalModel.Entity.ILogicalFirmwareMetadata>(
+                ("get_LogicalParameterInterfaceVersion", _ => new PRINOZO.Common.Definition.FirmwareStructures.LogicalParameterInterfaceVersion("0.3.0.0.0")));
+            var upgrader = new PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.Implementation.ProfessionalPresetUpgrader(liveDevice,
+                Answers.Create<PRINOZO.Common.Logging.ICategorizedLogger>());
+            var customPreset = new DigitalInstrumentValues { [ParameterIdentifier.Parse("Memory1.SlowCompressorGainAtThresholdKneePoint2")] = 0 };
+            var livePreset = new DigitalInstrumentValues { [PRINOZO.TeldeLia.Parameters.ManufacturerDataArea.Mda.MemoryEnvironments] = new List<int> { 0, 0, 0, 0, 0 } };
+
+            var upgraded = await upgrader.UpgradeCustomPresetAsync(new PRINOZO.Common.Definition.FirmwareStructures.LogicalParameterInterfaceVersion("0.3.1.0.0"),
+                customPreset, PRINOZO.VirtualFitting.Services.CustomPresetUpgrading.CustomPresetType.Standard, livePreset, null, 3, 0);
+
+            Assert.Null(upgraded);
+        }
     }
 }
