@@ -56,11 +56,11 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
                 var isDamNoiseReductionEnabledAdjustment2 = IsDamNoiseReductionEnabledAdjustment(feature, rightAid);
                 var frequencyTranslationEnabledAdjustment = FrequencyTranslationEnabledAdjustment(feature, leftAid);
                 var frequencyTranslationEnabledAdjustment2 = FrequencyTranslationEnabledAdjustment(feature, rightAid);
-                // Both aids must expose the noise-reduction adjustment for the preset. The
-                // frequency-translation adjustments are then read without a null check.
+                // Both aids must expose the noise-reduction adjustment for the preset. A missing
+                // frequency-translation adjustment counts as off.
                 if (isDamNoiseReductionEnabledAdjustment != null && isDamNoiseReductionEnabledAdjustment2 != null)
                 {
-                    if (frequencyTranslationEnabledAdjustment.Position || frequencyTranslationEnabledAdjustment2.Position)
+                    if (frequencyTranslationEnabledAdjustment?.Position == true || frequencyTranslationEnabledAdjustment2?.Position == true)
                     {
                         // Writes even to disabled adjustments, so the pair stays equal regardless
                         // of each side's enabled state.
