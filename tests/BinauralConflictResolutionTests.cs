@@ -10,7 +10,10 @@ using PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.AEC;
 using PRINOZO.VirtualFitting.Features.Environments;
+using PRINOZO.VirtualFitting.Features.Framework;
+using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
 using PRINOZO.VirtualFitting.Features.Framework.Data;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
@@ -130,6 +133,30 @@ namespace ProFit.Tests.BinauralConflictResolution
             Assert.Equal(EnvironmentName.Restaurant, EnvironmentOf(right, 1));
             Assert.Equal(EnvironmentName.Restaurant, EnvironmentOf(left, 1));
             Assert.Empty(manager.GetConflicts());
+        }
+
+        /// <summary>
+        /// Two aids of one tier with binaural speech-in-noise reduction but neither frequency translation nor a
+        /// reduction level: the automatic resolution turns the switch on for both when one has it on.
+        /// </summary>
+        [Fact]
+        public void AidsWithoutFrequencyTranslationOrReductionLevelGetTheirBinauralReductionSwitchedOnTogether()
+        {
+            static T Of<T>(params (string Member, object Value)[] values) =>
+                FittingServices.FittingServicesTests.Answers.Create<T>(values.Select(v => (v.Member, (Func<object[], object>)(_ => v.Value))).ToArray());
+            static IVirtualHearingAid Aid(IAdjustment<bool> binauralReduction) => Of<IVirtualHearingAid>(
+                ("get_HearingAidConfiguration", Of<IHearingAidConfiguration>(("get_Tier", Tier.HighEnd))),
+                ("get_PresetConfiguration", Of<IPresetConfiguration>(("get_ProductPresets", new[] { 0 }))),
+                ($"GetComponent<{nameof(IAdvancedEnvironmentClassificationFeature)}>", Of<IAdvancedEnvironmentClassificationFeature>(("get_FeaturePresets",
+                    Of<IFeaturePresetCollection<IAdvancedEnvironmentClassificationFeaturePreset>>(("get_Item", Of<IAdvancedEnvironmentClassificationFeaturePreset>(
+                        ("get_" + nameof(IAdvancedEnvironmentClassificationFeaturePreset.IsBinauralSpeechInNoiseGainReductionEnabled), binauralReduction))))))));
+            var left = Of<IAdjustment<bool>>(("get_Position", true), ("get_Enabled", true));
+            var right = Of<IAdjustment<bool>>(("get_Position", false), ("get_Enabled", true));
+
+            new AdvancedEnvironmentClassificationConflictResolver(new BinauralConflictManager(Aid(left), Aid(right))).ResolveAutomatically(null);
+
+            Assert.True(left.Position);
+            Assert.True(right.Position);
         }
     }
 }

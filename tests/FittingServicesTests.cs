@@ -91,7 +91,10 @@ namespace ProFit.Tests.FittingServices
             Assert.Equal(-1, "0".ToSelfCheckGrade().ToPercent());
         }
 
-        /// <summary>Answers each member by name (a property by its getter, get_X) from Values, else with the default.</summary>
+        /// <summary>
+        /// Answers each member by name (a property by its getter, get_X; a generic method first by Name&lt;TypeArgument&gt;) from
+        /// Values, else with the default; a setter with no answer of its own keeps its value for the getter.
+        /// </summary>
         public class Answers : DispatchProxy
         {
             public Dictionary<string, Func<object[], object>> Values { get; } = new();
@@ -109,9 +112,17 @@ namespace ProFit.Tests.FittingServices
 
             protected override object Invoke(MethodInfo targetMethod, object[] args)
             {
-                if (Values.TryGetValue(targetMethod.Name, out var answer))
+                if ((targetMethod.IsGenericMethod && Values.TryGetValue($"{targetMethod.Name}<{targetMethod.GetGenericArguments()[0].Name}>", out var answer))
+                    || Values.TryGetValue(targetMethod.Name, out answer))
                 {
                     return answer(args);
+                }
+
+                if (targetMethod.Name.StartsWith("set_"))
+                {
+                    var value = args[0];
+                    Values["get_" + targetMethod.Name.Substring(4)] = _ => value;
+                    return null;
                 }
 
                 return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;

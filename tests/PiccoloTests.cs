@@ -628,6 +628,51 @@ namespace ProFit.Tests.Piccolo
             }
         }
 
+        /// <summary>The aid's side of the wire as reads answered in turn, whatever the host writes; none left is no answer.</summary>
+        private sealed class ScriptedAid : II2CDevice
+        {
+            public readonly Queue<byte[]> Reads = new Queue<byte[]>();
+
+            public bool Write(byte address, byte[] data) => true;
+
+            public byte[] Read(byte address, int count) => Reads.Count > 0 ? Reads.Dequeue() : null;
+        }
+
+        private static byte[] WithChecksum(params byte[] bytes)
+        {
+            var checksum = (ushort)ChecksumGenerator.Common.GenerateChecksum(bytes);
+            return bytes.Concat(new[] { (byte)(checksum >> 8), (byte)checksum }).ToArray();
+        }
+
+        [Fact(Timeout = 60000)]
+        public async Task AThreeBytePayloadWithABrokenChecksumIsAskedForAgainAndReturnedNotReadAsAHeader()
+        {
+            var payload = new byte[] { 0x01, 0x00, 0x03 };
+            var broken = WithChecksum(payload);
+            broken[4] ^= 0xFF;
+            var aid = new ScriptedAid();
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, aid);
+            try
+            {
+                using var programmerConnection = await OpenProgrammerAsync();
+                var device = ((PRINOZO.FCP.Programmers.Connection.ICanOpenWiredDeviceConnection)programmerConnection).OpenDeviceConnection(Side.Left);
+                using var connection = new ChecksumProtectedDeviceConnection(Logger.Common(), device, new RetryRequestPacketFactory());
+                // the payload broken, then, after the host's retry request, the reply again: its header and its payload
+                foreach (var read in new[] { broken, WithChecksum(new PacketHeader(PiccoloServiceType.Programming, 3).ToArray()), WithChecksum(payload) })
+                {
+                    aid.Reads.Enqueue(read);
+                }
+
+                Assert.Equal(payload, await connection.ReceiveAsync(3));
+                Assert.Empty(aid.Reads);
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
+            }
+        }
+
         [Fact(Timeout = 60000)]
         public async Task AReplyHeaderWithABrokenChecksumIsAskedForAgainAndTheCommandStillCompletes()
         {
