@@ -46,8 +46,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 
             /// <summary>
             /// Returns the next bitCount bits as an unsigned big-endian value and advances the
-            /// position. If fewer bits remain, only the remaining ones are read, so a 12-bit read
-            /// with 4 bits left returns a value of at most 15.
+            /// position. If fewer bits remain, only the remaining ones are read and the result is
+            /// padded with zeroes on the right, so a 12-bit read with 4 bits left returns those 4
+            /// bits followed by 8 zero bits.
             /// </summary>
             private uint ReadBits(int bitCount)
             {
@@ -57,11 +58,13 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 }
 
                 // This is a bit of a hack.  Some items we may supply a larger length that is needed because of the way the codec is coded.
+                int missingBits = 0;
                 if (_readBitPosition + bitCount > _stream.Count * 8)
                 {
-                    // Shortens the read to what is left, so the result is right-aligned on the
-                    // bits actually present, not padded with zeroes on the right.
-                    bitCount -= (_readBitPosition + bitCount) - (_stream.Count * 8);
+                    // Shortens the read to what is left; the missing bits are filled with zeroes
+                    // on the right before returning.
+                    missingBits = (_readBitPosition + bitCount) - (_stream.Count * 8);
+                    bitCount -= missingBits;
                 }
 
                 uint result = 0;
@@ -89,7 +92,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                     bitsRemaining -= bitsToReadNow;
                 }
 
-                return result;
+                return missingBits >= 32 ? 0u : result << missingBits;
             }
 
             private bool ReadBit() => ReadBits(1) == 1;
