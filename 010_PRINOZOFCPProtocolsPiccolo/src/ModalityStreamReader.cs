@@ -134,6 +134,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             // Stays -1 if the start command never returned, which is what the finally block then
             // logs.
             var requestId = -1;
+            // Set only once this call has incremented the stream count, so the finally block
+            // decrements only what this call added.
+            var streamCounted = false;
             try
             {
                 CancellationToken activeStreamCancellationToken;
@@ -178,6 +181,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                         // entry point checks as 1 to 65535; the continuous path passes null.
                         requestId = await _startRecordsRequestCommand.StartRecordsRequestAsync(Modality, isContinuous, startingSequenceNumber, (ushort?)numberOfRecordsToRead, cancellationToken).ConfigureAwait(false);
                         ++_streamsInProgress;
+                        streamCounted = true;
                         _logger.Debug($"Started multimodal stream of type {Modality}. Request ID: {requestId}. Streams in progress: {_streamsInProgress}");
                     }
 
@@ -240,7 +244,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                     // zero while this stream is still running; without the clamp the later
                     // decrement would go negative and block the stop command for every future
                     // stream.
-                    _streamsInProgress = Math.Max(_streamsInProgress - 1, 0);
+                    if (streamCounted)
+                    {
+                        _streamsInProgress = Math.Max(_streamsInProgress - 1, 0);
+                    }
                     _logger.Debug($"{nameof(ModalityStreamReader)} of type {Modality}: decremented {nameof(_streamsInProgress)} to {_streamsInProgress} at the conclusion of stream for Request ID {requestId}.");
 
                     var isConnected = await _bleDeviceConnection.IsConnectedAsync().ConfigureAwait(false);
