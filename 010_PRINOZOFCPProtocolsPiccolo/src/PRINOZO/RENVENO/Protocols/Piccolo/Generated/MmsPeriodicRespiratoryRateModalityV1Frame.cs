@@ -70,7 +70,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             // step is 0.25 and the top value is 63.75.
             double respiratoryRate = bytes.Array.GetDoubleFromFixedPointBytes(bytes.Offset, 0, 63.75, false, 6, 2);
             bool invalid = (bytes.Array[bytes.Offset + 1] & 1) != 0;
-            double validityValue = bytes.Array.GetDoubleFromFixedPointBytes(bytes.Offset + 1, 0, 100, false, 7, 0);
+            double validityValue = new[] { (byte)(bytes.Array[bytes.Offset + 1] >> 1) }.GetDoubleFromFixedPointBytes(0, 0, 100, false, 7, 0);
             return (RespiratoryRate: respiratoryRate, Invalid: invalid, ValidityValue: validityValue);
         }
 
