@@ -124,18 +124,26 @@ namespace PRINOZO.FCP.Protocols.Piccolo {
                     break;
                 }
             }
-            var remaining = _decodedChainedResponseResults.RemainingResponseBytes;
-            if (!_decodedChainedResponseResults.IndexOfFirstIncompleteResponse.HasValue) {
+            // The null-response commands after the last one requested still have their reply
+            // bytes; they are decoded on a copy for this check, so a later request still gets them.
+            var decoded = _decodedChainedResponseResults;
+            for (var i = _nextResponseIndex; i < _parsedResults.Count; i++) {
+                if (_parsedResults[i].Command is IPiccoloCommand<INullResponse> trailingCmd) {
+                    decoded = decoded.DecodeCommandResponse(trailingCmd, _possibleIncompleteResponseChain, out _);
+                }
+            }
+            var remaining = decoded.RemainingResponseBytes;
+            if (!decoded.IndexOfFirstIncompleteResponse.HasValue) {
                 // Leftover bytes are an error only when every response decoded fully; after an
                 // incomplete chain the tail is expected to be partial.
                 remaining.EnsureEntireResponseWasDecoded();
             }
-            if (_decodedChainedResponseResults.IndexOfFirstIncompleteResponse.HasValue) {
+            if (decoded.IndexOfFirstIncompleteResponse.HasValue) {
                 // An incomplete chain is logged at Info so a truncated batch shows up in normal
                 // logs; a full one is logged at Debug only.
-                _logger.Info(() => PiccoloCommandProcessor.ResponsesToString(_decodedChainedResponseResults.IndexOfFirstIncompleteResponse ?? _decodedChainedResponseResults.NextResponseIndex, nonNullCommandResults.ToArray()));
+                _logger.Info(() => PiccoloCommandProcessor.ResponsesToString(decoded.IndexOfFirstIncompleteResponse ?? decoded.NextResponseIndex, nonNullCommandResults.ToArray()));
             } else {
-                _logger.Debug(() => PiccoloCommandProcessor.ResponsesToString(_decodedChainedResponseResults.IndexOfFirstIncompleteResponse ?? _decodedChainedResponseResults.NextResponseIndex, nonNullCommandResults.ToArray()));
+                _logger.Debug(() => PiccoloCommandProcessor.ResponsesToString(decoded.IndexOfFirstIncompleteResponse ?? decoded.NextResponseIndex, nonNullCommandResults.ToArray()));
             }
             // The original transfer error is rethrown with its stack trace kept, after whatever
             // could be decoded has been logged.
