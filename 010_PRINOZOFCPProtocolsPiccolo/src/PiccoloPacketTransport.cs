@@ -275,7 +275,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                             {
                                 if (responseStatus.RequestSentTimestamp.HasValue)
                                 {
-                                    if (DateTimeOffset.UtcNow - responseStatus.RequestSentTimestamp.Value > RequestCompletionTimeout)
+                                    if (RequestCompletionTimeout != Timeout.InfiniteTimeSpan && DateTimeOffset.UtcNow - responseStatus.RequestSentTimestamp.Value > RequestCompletionTimeout)
                                     {
                                         // Report a 1st-level (request completion) timeout for any still-pending service calls.
                                         var timeoutReport = FormattableString.Invariant($"Communication timeout: A complete response was not received by PiccoloPacketTransport session {PiccoloSessionId} from the aid within {RequestCompletionTimeout} seconds for a Piccolo command being executed on {responseStatusKeyValue.Key} service.");
