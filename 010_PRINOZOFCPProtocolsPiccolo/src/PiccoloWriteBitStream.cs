@@ -81,11 +81,11 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                         AppendAllBit();
 
                         // The bits copied are the sum of the element bit counts for this context,
-                        // while the read position moves by the full context size in bytes.
+                        // and the read position moves by the same number of bits.
                         int sizeInBits = GetContextSizeInBits(elementBitCounts, contextProperties.Index);
                         AppendDataInBits(data, _dataBitIndex, sizeInBits);
                         
-                        _dataBitIndex += contextProperties.ContextSizeInBytes * 8;
+                        _dataBitIndex += sizeInBits;
                     }
                 }
             }
