@@ -57,7 +57,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 }
                 catch (WiredDeviceI2CNackException)
                 {
-                    await delayService.DelayAsync(deviceBusyPollDelay.Value, cancellationToken).ConfigureAwait(false);
+                    if (deviceBusyPollDelay.HasValue)
+                    {
+                        await delayService.DelayAsync(deviceBusyPollDelay.Value, cancellationToken).ConfigureAwait(false);
+                    }
 
                     header = new PacketHeader(PiccoloServiceType.None, 0, isIncompleteMultiPacketTransmission: false);
                 }
