@@ -169,12 +169,11 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
 
             var noAdaptiveDirectionality = directionalityFeaturePreset?.DirectionalityMode == null;
             // Named for what it adds: a directional curve is included unless the mode is fixed to
-            // directional... as the code stands, it is included whenever the mode is absent or not
-            // Directional.
-            var directionalOnly = noAdaptiveDirectionality || directionalityFeaturePreset.DirectionalityMode.Position != DirectionalityMode.Directional;
+            // omni, that is whenever the mode is absent or not Omni.
+            var directionalOnly = noAdaptiveDirectionality || directionalityFeaturePreset.DirectionalityMode.Position != DirectionalityMode.Omni;
             // An omni curve is included only when a directionality mode exists and its position is
-            // not Omni.
-            var omniOnly = !noAdaptiveDirectionality && directionalityFeaturePreset.DirectionalityMode.Position != DirectionalityMode.Omni;
+            // not Directional.
+            var omniOnly = !noAdaptiveDirectionality && directionalityFeaturePreset.DirectionalityMode.Position != DirectionalityMode.Directional;
             var immersionIsOn = !noAdaptiveDirectionality && (directionalityFeaturePreset.IsImmersionDirectionalityEnabled?.Position ?? false);
             
             // Immersion replaces the directional curve with its own type rather than adding to it.
