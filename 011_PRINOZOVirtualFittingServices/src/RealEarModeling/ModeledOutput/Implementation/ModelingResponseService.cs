@@ -316,7 +316,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
 
             FittingSpectrum maxOutputFittingSpectrum = GetMaxOutputFittingSpectrum(modelInputSource, couplerMode, maxOutputLevel, fittingFormulaOfModelInputSource);
 
-            IReadOnlyList<int> inputLevels = inputLevelAndThirdOctaveBandwidthSpectra.Keys.AsReadOnlyList();
+            IReadOnlyList<int> inputLevels = inputLevelAndThirdOctaveBandwidthSpectra.Keys.Where(level => FittingSpectrum.GetInputLevelCategory(level) != InputLevelCategory.Max).ToList();
             Dictionary<int, Spectrum> inputStimulusThirdOctaveBandwidths = new Dictionary<int, Spectrum>();
             Dictionary<int, Spectrum> inputStimulus100HzBandwidthsClipped = new Dictionary<int, Spectrum>();
 
