@@ -59,6 +59,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         [NeedsDependency]
         private readonly IPresetConfiguration _presetConfiguration;
         private readonly ConcurrentDictionary<int, Spectrum> _msgWithHighestFeedbackPotentialPerMemory = new ConcurrentDictionary<int, Spectrum>();
+        private readonly ConcurrentDictionary<int, Spectrum> _filteredMsgWithHighestFeedbackPotentialPerMemory = new ConcurrentDictionary<int, Spectrum>();
         private readonly IDictionary<int, Spectrum> _verySoftGainSpectrums = new ConcurrentDictionary<int, Spectrum>();
         private readonly IDictionary<int, IDictionary<int, double>> _channelsWithPotentialFeedback = new ConcurrentDictionary<int, IDictionary<int, double>>();
 
@@ -186,7 +187,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
                     // Enables the mode only when the matching Fill MSG type gives a smaller total
                     // potential than the active type, so switching would lower the overall
                     // feedback potential.
-                    if (s.Sum() < activeMsgSpectrum.Sum())
+                    if (s != null && s.Sum() < activeMsgSpectrum.Sum())
                     {
                         return true;
                     }
@@ -371,8 +372,8 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
 
             Spectrum twoCcMsgSpectrum;
             // The cached value is the raw MSG spectrum, and potential is recomputed from it on
-            // every call. The other getter below stores a channel-filtered MSG under the same key,
-            // so whichever runs first decides what is cached.
+            // every call. The other getter below keeps its channel-filtered MSG in a separate
+            // cache.
             if (_msgWithHighestFeedbackPotentialPerMemory.TryGetValue(presetIndex, out twoCcMsgSpectrum) == false)
             {
                 MaxStableGainType msgType = GetMaxStableGainTypeWithHighestFeedbackPotential(presetIndex);
@@ -465,15 +466,25 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             }
 
             Spectrum twoCcMsgSpectrum;
-            if (_msgWithHighestFeedbackPotentialPerMemory.TryGetValue(presetIndex, out twoCcMsgSpectrum) == false)
+            if (_filteredMsgWithHighestFeedbackPotentialPerMemory.TryGetValue(presetIndex, out twoCcMsgSpectrum) == false)
             {
                 MaxStableGainType msgType = GetMaxStableGainTypeWithHighestFeedbackPotential(presetIndex);
-                // Unlike GetHighestFeedbackPotentialSpectrum, there is no null check on msgType
-                // before GetSpectrum is called.
+                // As in GetHighestFeedbackPotentialSpectrum, returns null when no type applies
+                // or its spectrum is missing.
+                if (msgType == null)
+                {
+                    return null;
+                }
+
                 twoCcMsgSpectrum = _maxStableGainService.GetSpectrum(msgType, true, presetIndex, Coupler);
+                if (twoCcMsgSpectrum == null)
+                {
+                    return null;
+                }
+
                 // Min per channel, so the channel reports its least stable frequency.
                 FilterSpectrumToProductChannels(ref twoCcMsgSpectrum, presetIndex, MaxStableGainFilterFunc);
-                _msgWithHighestFeedbackPotentialPerMemory[presetIndex] = twoCcMsgSpectrum;
+                _filteredMsgWithHighestFeedbackPotentialPerMemory[presetIndex] = twoCcMsgSpectrum;
             }
 
             return twoCcMsgSpectrum;
@@ -808,6 +819,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
         {
             _channelsWithPotentialFeedback.ClearCache(presetIndex);
             _msgWithHighestFeedbackPotentialPerMemory.ClearCache(presetIndex);
+            _filteredMsgWithHighestFeedbackPotentialPerMemory.ClearCache(presetIndex);
         }
         #endregion
     }
