@@ -52,6 +52,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
       // Materialised because the list is read repeatedly and rebuilt after each reshaping of the
       // difference spectrum.
       var commonFrequencies  = commonFirstFrequencies.ToList();
+      if (commonFrequencies.Count == 0)
+      {
+        return input;
+      }
         var airBoneDifference = new Spectrum(commonFrequencies.Select(commonFreq => airConduction[commonFreq] - boneConduction[commonFreq]).AsReadOnlyList(), new SpectrumDefinition(commonFrequencies));
 
       // Runs before the frequencies are taken again because it can insert 250 Hz, which lowers the
