@@ -77,6 +77,12 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             // target call below.
             var thisAudiogramNalThresholdsSpectrum = GetThresholdSpectrum(airConductionThresholds);
 
+            if (thisAudiogramNalThresholdsSpectrum == null)
+            {
+                airConductionThresholdSpectrum = null;
+                return new Dictionary<int, Spectrum>();
+            }
+
             _categorizedLogger.Debug(FormattableString.Invariant($"NL2 this side audiogram {thisAudiogramNalThresholdsSpectrum.ToString("f3")}"));
 
             // This never returns null, because missing bone data falls back to air conduction or
@@ -89,6 +95,8 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
             {
                 _categorizedLogger.Debug(FormattableString.Invariant($"NL2 this side Bone conduction audiogram {boneConductionThresholdSpectrum.ToString("f3")}"));
             }
+
+            var inputLevelToTargetInsertionGain = new Dictionary<int, Spectrum>();
 
             // The lock keeps the service initialization and the three cached fields consistent
             // when calls run concurrently. Without it, one thread could compute targets against
@@ -110,31 +118,29 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                     _airConductionThresholds = thisAudiogramNalThresholdsSpectrum;
                     _boneConductionThresholds = boneConductionThresholdSpectrum;
                 }
-            }
 
-            // The other ear is all zeros when that option is set. Otherwise, if the other side has
-            // no thresholds, this ear's spectrum is reused, which treats the fitting as symmetric.
-            var otherSideAudiogramNalThresholdsSpectrum = _defaultOtherSideThresholdsToAllZeroes
-                ? AllZeroNalSpectrum
-                : (otherSideAirConductionThresholds == null
-                ? thisAudiogramNalThresholdsSpectrum
-                : GetThresholdSpectrum(otherSideAirConductionThresholds));
+                // The other ear is all zeros when that option is set. Otherwise, if the other side has
+                // no thresholds, this ear's spectrum is reused, which treats the fitting as symmetric.
+                var otherSideAudiogramNalThresholdsSpectrum = _defaultOtherSideThresholdsToAllZeroes
+                    ? AllZeroNalSpectrum
+                    : (otherSideAirConductionThresholds == null
+                    ? thisAudiogramNalThresholdsSpectrum
+                    : GetThresholdSpectrum(otherSideAirConductionThresholds));
 
-            _categorizedLogger.Debug(FormattableString.Invariant($"NL2 other side audiogram {otherSideAudiogramNalThresholdsSpectrum.ToString("f3")}"));
+                _categorizedLogger.Debug(FormattableString.Invariant($"NL2 other side audiogram {otherSideAudiogramNalThresholdsSpectrum.ToString("f3")}"));
 
-            var inputLevelToTargetInsertionGain = new Dictionary<int, Spectrum>();
+                // Each input level must be distinct, because Dictionary.Add throws on a duplicate key.
+                foreach (var inputLevel in inputLevels)
+                {
+                    var insertionGainTarget = _nativeNalNl2Service.GetSpeechInsertionGainTarget(
+                        thisAudiogramNalThresholdsSpectrum,          // Audiometric data (hearing levels (HL)) for the test ear (in dB re ANSI-2004). NOTE: This is the same as Audiometric1
+                        boneConductionThresholdSpectrum,    // NOTE: This is the same as Audiometric2
+                        otherSideAudiogramNalThresholdsSpectrum,     // Audiometric data (hearing levels (HL)) for the nontest ear (in dB re ANSI-2004). NOTE: This is the same as Audiometric3
+                        inputLevel,                                  // Target Level input SPL (in force value dialog : Speech)
+                        compRatioOffsetIsSet);                       // toggle, whether to decrease or increase Compression Ratios
 
-            // Each input level must be distinct, because Dictionary.Add throws on a duplicate key.
-            foreach (var inputLevel in inputLevels)
-            {
-                var insertionGainTarget = _nativeNalNl2Service.GetSpeechInsertionGainTarget(
-                    thisAudiogramNalThresholdsSpectrum,          // Audiometric data (hearing levels (HL)) for the test ear (in dB re ANSI-2004). NOTE: This is the same as Audiometric1
-                    boneConductionThresholdSpectrum,    // NOTE: This is the same as Audiometric2
-                    otherSideAudiogramNalThresholdsSpectrum,     // Audiometric data (hearing levels (HL)) for the nontest ear (in dB re ANSI-2004). NOTE: This is the same as Audiometric3
-                    inputLevel,                                  // Target Level input SPL (in force value dialog : Speech)
-                    compRatioOffsetIsSet);                       // toggle, whether to decrease or increase Compression Ratios
-
-                inputLevelToTargetInsertionGain.Add(inputLevel, insertionGainTarget);
+                    inputLevelToTargetInsertionGain.Add(inputLevel, insertionGainTarget);
+                }
             }
 
             airConductionThresholdSpectrum = thisAudiogramNalThresholdsSpectrum;
