@@ -194,7 +194,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
                 {
                     realEarInsertionGain[1000] -= 7;
                 }
-                else if (level == 70)
+                else if (level > 65 && level <= 70)
                 {
                     realEarInsertionGain[1000] -= 5;
                 }
