@@ -352,10 +352,9 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl2
             var nl2Definition = new SpectrumDefinition(NalNonLinear.NalFrequencies);
             var airConductionData = airConductionThresholds.AdaptWithInterpolation(nl2Definition).ValuesList.ToArray();
 
-            // With no bone thresholds the MPO call gets zeros here, whereas Initialize falls back
-            // to the air thresholds.
+            // With no bone thresholds the air thresholds are reused, as in Initialize.
             var boneConductionData = boneConductionThresholds?.AdaptWithInterpolation(nl2Definition).ValuesList.ToArray() ??
-                                     new double[nl2Definition.Count];
+                                     airConductionData;
 
             int invalidValue = -32767;
             var mpo = Enumerable.Repeat((double)invalidValue, NalNonLinear.NalThirdOctaveFrequencies.Length).ToArray();
@@ -381,10 +380,10 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Nl2
                 }
             }
 
-            // Only values that are not -32767 are kept, but the spectrum still uses the full
-            // third-octave definition, so a skipped frequency shifts later values against their
-            // frequencies.
-            return new Spectrum(filteredData.Values, new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies));
+            // Only values that are not -32767 are kept, paired with their own frequencies, and
+            // interpolation onto the full third-octave grid fills the skipped slots.
+            return new Spectrum(filteredData.Values, new SpectrumDefinition(filteredData.Keys))
+                .AdaptWithInterpolation(new SpectrumDefinition(NalNonLinear.NalThirdOctaveFrequencies));
         }
     }
 }
