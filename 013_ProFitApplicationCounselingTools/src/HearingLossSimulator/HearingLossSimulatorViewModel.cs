@@ -1246,11 +1246,11 @@ namespace ProFit.Application.CounselingTools.HearingLossSimulator
                         return;
                     }
 
-                    // Presets are always read from their Right audiogram, whichever ear is being
-                    // filled. The sound path, by contrast, reads the requested side of the preset.
-                    atlCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms.Right.AirConductionThresholds;
-                    uclCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms.Right.UncomfortableLevel;
-                    boneThresholdCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms.Right.BoneConductionThresholds;
+                    // Presets are read from the audiogram of the ear being filled, as the sound
+                    // path does.
+                    atlCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms[side].AirConductionThresholds;
+                    uclCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms[side].UncomfortableLevel;
+                    boneThresholdCurve = Model.AudiogramPresets[GetLastSelectedAudiogramPresetType(side.ToFittingSide())].Audiograms[side].BoneConductionThresholds;
                     break;
 
                 default:
