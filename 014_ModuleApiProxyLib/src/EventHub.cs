@@ -25,8 +25,8 @@ namespace ModuleApiProxyLib
 
                 // A freshly constructed connection has not been started, so this check reads the
                 // state before Start is called below; the Error and StateChanged handlers are
-                // attached only when it reports Connected.
-                if (_hubConnection.State == ConnectionState.Connected)
+                // attached while it still reports Disconnected.
+                if (_hubConnection.State == ConnectionState.Disconnected)
                 {
                     result = true;
                     _hubConnection.Error += HubConnectionOnError;
