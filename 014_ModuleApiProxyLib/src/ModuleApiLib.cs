@@ -139,6 +139,7 @@ public class ModuleApiLib
     {
         if (!File.Exists(configFile))
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(configFile)!);
             File.WriteAllText(configFile, Properties.Resources.ModuleApiProxyLib_config);
         }
     }
