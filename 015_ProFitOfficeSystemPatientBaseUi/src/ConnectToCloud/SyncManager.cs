@@ -83,6 +83,9 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.ConnectToCloud
 
 			try
 			{
+				// Dispose may clear _timer while this callback runs, so work on a local copy.
+				var timer = _timer;
+
 				// invoke the method to get the sync progress
 				var progressItems = _client.GetSyncProgress(_connectionString);
 
@@ -98,14 +101,16 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.ConnectToCloud
 						{
 							// Passing -1 for both due time and period stops further callbacks
 							// without disposing the timer.
-							_timer.Change(-1, -1);
+							if (timer != null)
+								timer.Change(-1, -1);
 							OnSyncComplete();
 						}
 
 						if (pi.Progress == SyncProgress.NotStarted)
 						{
 							// stop the timer...sync not in progress
-							_timer.Change(-1, -1);
+							if (timer != null)
+								timer.Change(-1, -1);
 						}
 					}
 					
@@ -116,9 +121,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.ConnectToCloud
 			catch (Exception ex)
 			{
 				BasicLogManager.GetLogger(typeof(SyncManager)).Error("PB SyncManager.GetProgress(): Error: " + ex.Message, ex);
-				// Rethrowing from a timer callback is unhandled on a thread-pool thread and
-				// terminates the process.
-				throw;
+				// Not rethrown: an exception from a timer callback is unhandled on a thread-pool
+				// thread and would terminate the process.
 			}
 		}
 
