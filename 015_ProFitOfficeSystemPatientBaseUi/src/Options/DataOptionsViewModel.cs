@@ -67,9 +67,9 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.Options
 
             UseDatabaseCommand = new DelegateCommand(ExecuteUseDatabase, CanExecuteUseDatabaseCommand);
 
-            // Once any database is supported or upgradable, using, creating and importing a
+            // Once any database is upgradable, using, creating and importing a
             // database are all disabled.
-            if (Databases.Any(db => db.DatabaseStatus == DbStatus.Supported || db.DatabaseStatus == DbStatus.Upgradable))
+            if (Databases.Any(db => db.DatabaseStatus == DbStatus.Upgradable))
             {
                 AllowDatabaseCreation(false);
             }
