@@ -215,7 +215,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
         {
             if (IsValidPassword(password) &&
                 IsValidPassword(confirmPassword) &&
-                password.Equals(confirmPassword, StringComparison.InvariantCultureIgnoreCase))
+                password.Equals(confirmPassword, StringComparison.Ordinal))
             {
                 return true;
             }
