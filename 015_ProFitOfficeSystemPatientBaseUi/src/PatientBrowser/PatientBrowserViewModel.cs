@@ -319,7 +319,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.PatientBrowser
 				{
 					if (_viewMode == ViewMode.Recent)
 					{
-						SearchText = string.Empty;
+						_searchText = string.Empty;
+						RaisePropertyChanged(nameof(SearchText));
 						ShowAllPatients = false;
 						GetPatientsForList(string.Empty, Guid.Empty);
 					}
