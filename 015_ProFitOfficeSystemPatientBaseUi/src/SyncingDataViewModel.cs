@@ -59,7 +59,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 // Comparing end times with the baseline detects that a new sync has finished,
                 // whatever its result.
-                if (_lastSyncResult.EndTime.CompareTo(status.EndTime) != 0)
+                if (_lastSyncResult == null || _lastSyncResult.EndTime.CompareTo(status.EndTime) != 0)
                 {
                     // Only schema and general errors are shown to the user; every other status
                     // closes quietly.
