@@ -124,7 +124,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 // The profile update runs first. The password reset runs only if that succeeds,
                 // and the dialog stays open if either step fails.
-                if (!IsPasswordLocked)
+                if (!IsPasswordLocked && !string.IsNullOrEmpty(Password))
                 {
                     result = _pbUserManager.ResetUserPassword(_sessionToken, User.Id, Password);
                     if (!HandleUserManagerResult(result, User.Username))
