@@ -72,8 +72,8 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 if (SetProperty(ref _password, value))
                 {
-                    // Password checks in ValidateFields run only after either password field has
-                    // been edited. Setting both to empty in the constructor does not count,
+                    // In edit mode, password checks in ValidateFields run only after either password
+                    // field has been edited. Setting both to empty in the constructor does not count,
                     // because the value is unchanged.
                     _passwordChanged = true;
                     OnPropertyChanged(nameof(IsPasswordValid));
@@ -133,7 +133,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                 return false;
             }
 
-            if (_passwordChanged)
+            if (_passwordChanged || Mode != UserManagementMode.Edit)
             {
                 if (!IsValidPassword(Password))
                 {
@@ -141,7 +141,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
                     return false;
                 }
 
-                if (_passwordChanged && !IsValidPassword(ConfirmPassword))
+                if (!IsValidPassword(ConfirmPassword))
                 {
                     ShowInvalidPasswordDialog(ProFitPatientBaseStringKeys.NewUserValidationFailedConfirmPassword);
                     return false;
@@ -194,9 +194,9 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
             {
                 var passwordMinLength = 6;
 
-                // The confirmation is compared with Password ignoring letter case, so "Secret1"
-                // matches "SECRET1" for this indicator.
-                return (!string.IsNullOrEmpty(Password) && Password.Length >= passwordMinLength && ConfirmPassword.Equals(Password, StringComparison.InvariantCultureIgnoreCase)) || Mode == UserManagementMode.Edit;
+                // The confirmation must equal Password exactly, so "Secret1" does not match
+                // "SECRET1" for this indicator.
+                return (!string.IsNullOrEmpty(Password) && Password.Length >= passwordMinLength && ConfirmPassword.Equals(Password, StringComparison.Ordinal)) || Mode == UserManagementMode.Edit;
             }
         }
 
