@@ -135,10 +135,10 @@ public static class FittingInfoLogger
 
             logMessageAction(FormattableString.Invariant($"Earbud: {earbud}"));
         }
-        else
+        else if (acousticOptions.ModelingVent is not null)
         {
-            // This branch assumes a vent setting exists whenever the earbud is absent. If neither
-            // exists, the dereference throws.
+            // This branch logs the vent when the earbud is absent and a vent setting exists. If
+            // neither exists, nothing is logged for them.
             ModelingVent vent = acousticOptions.ModelingVent!.Position;
 
             logMessageAction(FormattableString.Invariant($"Vent: {vent}"));
