@@ -77,4 +77,22 @@ namespace ProFit.Tests.FrameworkUtils
             Assert.Equal("None", VoiceLanguageData.None.PlatformNeutralID);
         }
     }
+
+    /// <summary>
+    /// A copied rich link (the problem report's retrieval code with its description) is wrapped in
+    /// the clipboard's HTML format, whose offsets count the UTF-8 bytes that the clipboard holds.
+    /// </summary>
+    public class HtmlUtilsTests
+    {
+        [Fact]
+        public void TheHtmlFormatOffsetsCountTheBytesOfADescriptionWithAccents()
+        {
+            string cf = HtmlUtils.BuildCfHtml(HtmlUtils.BuildHtmlHyperlink("https://fittinglogfiles.example/code/AB12", "AB12", "H\u00f6rger\u00e4t pfeift", ": "));
+            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(cf);
+            int Offset(string name) => int.Parse(System.Text.RegularExpressions.Regex.Match(cf, name + @":(\d+)").Groups[1].Value);
+
+            Assert.Equal("<!--EndFragment-->", System.Text.Encoding.UTF8.GetString(bytes, Offset("EndFragment"), "<!--EndFragment-->".Length));
+            Assert.Equal(bytes.Length, Offset("EndHTML"));
+        }
+    }
 }

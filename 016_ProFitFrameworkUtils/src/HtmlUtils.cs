@@ -1,6 +1,7 @@
 namespace ProFit.Framework.Utils;
 
 using System.Globalization;
+using System.Text;
 
 public static class HtmlUtils
 {
@@ -49,7 +50,7 @@ public static class HtmlUtils
         string zeroHeader = string.Format(CultureInfo.InvariantCulture, _headerTemplate, 0, 0, 0, 0);
         int headerLength = zeroHeader.Length;
         int fragmentStart = headerLength + headBegin.Length;
-        int fragmentEnd = fragmentStart + fragment.Length;
+        int fragmentEnd = fragmentStart + Encoding.UTF8.GetByteCount(fragment);
         int htmlEnd = fragmentEnd + headEnd.Length;
 
         // StartHTML is set to the header length, so the HTML begins right after the header.
