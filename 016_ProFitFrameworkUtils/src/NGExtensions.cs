@@ -68,20 +68,19 @@ namespace ProFit.Framework.Utils
         /// <returns>A new audiogram with the missing points estimated.</returns>
         public static IAudiogram AddEstimatedPoints(this IAudiogram audiogram, FittingFormulaName fittingFormula)
         {
-            // A null audiogram still yields a new empty Audiogram here, but the threshold lookups
-            // below read from the original argument, so a null argument is not handled past this
-            // point.
+            // A null audiogram yields a new empty Audiogram here, and the threshold lookups below
+            // read from that copy.
             var estimatedAudiogram = audiogram == null ? new Audiogram() : new Audiogram(audiogram);
 
             // Only one threshold set is estimated: bone conduction when the formula uses it alone,
             // otherwise air conduction. The other set is carried over from the copy unchanged.
             if (fittingFormula.UsesBoneConductionOnly)
             {
-                estimatedAudiogram.BoneConductionThresholds = audiogram.BoneConductionThresholds.WithMissingPointsEstimated(fittingFormula);
+                estimatedAudiogram.BoneConductionThresholds = estimatedAudiogram.BoneConductionThresholds.WithMissingPointsEstimated(fittingFormula);
             }
             else
             {
-                estimatedAudiogram.AirConductionThresholds = audiogram.AirConductionThresholds.WithMissingPointsEstimated(fittingFormula);
+                estimatedAudiogram.AirConductionThresholds = estimatedAudiogram.AirConductionThresholds.WithMissingPointsEstimated(fittingFormula);
             }
 
             return estimatedAudiogram;
