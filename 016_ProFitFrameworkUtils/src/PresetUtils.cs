@@ -161,7 +161,7 @@ namespace ProFit.Framework.Utils
 
         public static bool IsCustomPresetInRotation(IVirtualHearingAid vha)
         {
-            return vha?.GetComponent<IPresetEnabledFeature>().IsCustomPresetInRotation?.Enabled == true;
+            return vha?.GetComponent<IPresetEnabledFeature>()?.IsCustomPresetInRotation?.Enabled == true;
         }
 
         public static bool IsFittingPreset(this IVirtualHearingAid? vha, int presetIndex)
