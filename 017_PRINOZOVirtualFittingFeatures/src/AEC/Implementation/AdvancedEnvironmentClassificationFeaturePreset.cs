@@ -723,7 +723,10 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
                 // Subscribed only when a noise reduction mode exists. Without it,
                 // DeserializationCompleted is never handled, and neither is the
                 // first-deserialization seeding.
-                this._deserializationNotifier.DeserializationCompleted += DeserializationNotifier_DeserializationCompleted;
+                if (this._deserializationNotifier != null)
+                {
+                    this._deserializationNotifier.DeserializationCompleted += DeserializationNotifier_DeserializationCompleted;
+                }
             }
 
             if (_speechInNoiseGainReductionLevel != null && _environmentsFeature != null)
@@ -1122,6 +1125,12 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
             {
                 this._binauralSpeechInNoiseGainReductionEnabledDependsOnEnvironmentRule.OtherSideIsFrequencyTranslationEnabled = null;
                 this._binauralSpeechInNoiseGainReductionEnabledDependsOnEnvironmentRule.OtherSideFittingConfigurationFeature = null;
+            }
+
+            if (this._privateUseDamNoiseReductionDependsOnEnvironmentAndFrequencyTranslationRule != null)
+            {
+                this._privateUseDamNoiseReductionDependsOnEnvironmentAndFrequencyTranslationRule.OtherSideIsFrequencyTranslationEnabled = null;
+                this._privateUseDamNoiseReductionDependsOnEnvironmentAndFrequencyTranslationRule.OtherSideEnvironmentAdjustment = null;
             }
 
             if (this._binauralSpeechInNoiseDependsOnSpeechInNoiseAndEnvironmentRule != null)
