@@ -235,6 +235,7 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation
                 lowerBoundGainAtTk3,
                 upperBoundGainAtTk3,
                 maxChannelGain);
+            musicGainAtTk3 = _aecMusicGtk3.ParameterValue[firmwareChannelIndex];
 
             // Uses the stored gains at kneepoints 2 and 3, so the ratio matches the quantized
             // values actually kept.
