@@ -219,8 +219,11 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                 {
                     // Each binaural DependsOn result is kept so it can be disposed when the aids
                     // are unlinked. Local dependencies are not kept, because they live as long as
-                    // this object.
-                    _binauralAdjustmentDependencies.Add(FavoriteButtonAction?.DependsOn(tinnitusStimulusModeAdjustment, _favoriteButtonActionDependsOnTinnitusRule));
+                    // this object. Presets with no stimulus mode adjustment are skipped.
+                    if (tinnitusStimulusModeAdjustment != null)
+                    {
+                        _binauralAdjustmentDependencies.Add(FavoriteButtonAction?.DependsOn(tinnitusStimulusModeAdjustment, _favoriteButtonActionDependsOnTinnitusRule));
+                    }
                 }
             }
 
