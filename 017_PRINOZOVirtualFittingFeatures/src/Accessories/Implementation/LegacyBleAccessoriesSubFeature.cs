@@ -77,8 +77,8 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
 
         public override string ToString()
         {
-            var remotes = string.Join(" | ", _remoteAccessories.Select(x => x.BluetoothRemoteAccessory));
-            var streamers = string.Join(" | ", _streamingAccessories.Select(x => x.StreamingAccessory));
+            var remotes = string.Join(" | ", _remoteAccessories.Select(x => x?.BluetoothRemoteAccessory));
+            var streamers = string.Join(" | ", _streamingAccessories.Select(x => x?.StreamingAccessory));
             // The side name is padded to 5 characters so that left and right lines line up in
             // logs.
             return FormattableString.Invariant($"{thisSide,5} Side Slot-Based BLE Accessories = [Remotes: {remotes}] [Streamers: {streamers}]");
@@ -237,7 +237,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
                 return false;
             }
 
-            return GetIndexOfUpdatedAccessorySlot(_streamingAccessoriesCache, _streamingAccessories, false) != -1;
+            return GetIndexOfUpdatedAccessorySlot(_streamingAccessoriesCache, _streamingAccessories, true) != -1;
         }
 
         public int AccessorySlotCount { get; }
