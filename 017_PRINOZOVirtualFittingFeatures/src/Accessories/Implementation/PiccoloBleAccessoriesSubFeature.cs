@@ -202,7 +202,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
 
         public StreamingAccessory GetPairedAccessoryForSlot(int slotIndex)
         {
-            return _streamingAccessories[slotIndex] != null ? _streamingAccessories[slotIndex].StreamingAccessory : StreamingAccessory.None;
+            return StreamingAccessories[slotIndex] != null ? StreamingAccessories[slotIndex].StreamingAccessory : StreamingAccessory.None;
         }
 
         /// <summary>
@@ -230,7 +230,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
         {
             if (!_streamingDeviceListsInitialized) { return false; }
 
-            int accessorySlotChanged = GetIndexOfUpdatedAccessorySlot(_streamingAccessoriesCache, _streamingAccessories, false);
+            int accessorySlotChanged = GetIndexOfUpdatedAccessorySlot(_streamingAccessoriesCache, _streamingAccessories, true);
 
             return accessorySlotChanged != -1;
         }
