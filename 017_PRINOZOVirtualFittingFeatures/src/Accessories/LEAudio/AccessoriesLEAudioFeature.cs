@@ -213,8 +213,11 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.LEAudio
                 foreach (var otherSideTinnitusAdjustment in otherSideTinnitusStimulusModeAdjustments)
                 {
                     // Stored so a disconnect removes these links together with the mirror rules.
-                    _binauralAdjustmentDependencies.Add(
-                        FavoriteButtonActionAdjustment?.DependsOn(otherSideTinnitusAdjustment, _favoriteButtonActionDependsOnTinnitusRule));
+                    if (otherSideTinnitusAdjustment != null)
+                    {
+                        _binauralAdjustmentDependencies.Add(
+                            FavoriteButtonActionAdjustment?.DependsOn(otherSideTinnitusAdjustment, _favoriteButtonActionDependsOnTinnitusRule));
+                    }
                 }
             }
 
