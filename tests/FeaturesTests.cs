@@ -28,6 +28,8 @@ using PRINOZO.VirtualFitting.Features.Meco;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation;
 using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using PRINOZO.VirtualFitting.Features.Accessories;
+using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation;
+using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation.FitType;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -169,6 +171,24 @@ namespace ProFit.Tests.Features
             Assert.Equal(1, wiring.Orchestrator.Serialize()[new ParameterIdentifier("CrosMode", 0)]);
             feature.BiCrosBalance.Position = 1;
             Assert.Equal(6, written[ParameterIdentifier.Parse("CrosBalance")]);
+        }
+
+        // Job 10: choosing the first vent records the fit type of that vent, not of the Unknown vent it replaces.
+        [Fact]
+        public void FirstChosenVentSetsTheFitTypeOfThatVent()
+        {
+            var wiring = new FeatureWiring();
+            var vents = PositionMapFactory.Common.CreateStringBasedPositionMap<ModelingVent>(
+                FeatureWiring.PositionMapDataFor("#ConsideredOpen", "string", ("Unknown", "FALSE"), ("Open", "TRUE")), wiring.Presets, null);
+            var fitTypes = new List<object>();
+            var processor = FittingServices.FittingServicesTests.Answers.Create<IFitTypeParameterProcessor>(("SetFitType", args => { fitTypes.Add(args[0]); return null; }));
+            var feature = new AcousticOptionsFeature(new HearingAidConfiguration(), null, vents, null, null, null, null, null, null, processor,
+                wiring.AdjustmentFactory, PositionMapFactory.Common, default, default, default, false, Logger.Common());
+            wiring.Deserialize(("#ConsideredOpen", "FALSE"));
+
+            feature.ModelingVent.Position = ModelingVent.Open;
+
+            Assert.Equal(new object[] { FitType.Open }, fitTypes);
         }
 
         [Fact]

@@ -368,8 +368,8 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
             }
 
             // The fit type is set only on the transition from an Unknown vent to a known one. The
-            // old position (Unknown) with a null earbud is passed in, so the result depends only
-            // on the Unknown vent row's ConsideredOpen value.
+            // new position with a null earbud is passed in, so the result depends only on the
+            // new vent row's ConsideredOpen value.
             if ((e.OldPosition == PRINOZO.VirtualFitting.ComponentFramework.Data.ModelingVent.Unknown &&
                  (e.NewPosition != PRINOZO.VirtualFitting.ComponentFramework.Data.ModelingVent.Unknown)))
             {
@@ -377,7 +377,7 @@ namespace PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation
                 {
                     // The fit type is not set during a factory reset, which restores these values
                     // itself.
-                    _fitTypeParameterProcessor.SetFitType(FitTypeBasedOnVentOrEarbud(null, e.OldPosition));                    
+                    _fitTypeParameterProcessor.SetFitType(FitTypeBasedOnVentOrEarbud(null, e.NewPosition));
                 }
             }
 
