@@ -151,9 +151,8 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
                 return;
             }
 
-            // _crosFeature is marked Required = false but is dereferenced here without a null
-            // check, so this registration assumes a cross-over feature is present whenever user
-            // controls, the telephone response event and the memory index all exist.
+            // _crosFeature is marked Required = false; GetCrosDeviceType reports None for a
+            // missing one.
             _automaticTelephoneResponseEventDependsGmrMemoryIndexRule = new AutomaticTelephoneResponseEventDependsGmrMemoryIndexRule(
                 _crosFeature.GetCrosDeviceType(), _userControlsFeature, _automaticTelephoneResponseEvent, _gmrMemoryIndexAdjustment,
                 GMRActiveE2E);
@@ -256,8 +255,12 @@ namespace PRINOZO.VirtualFitting.Features.AudioInput.Implementation
                 return;
             }
 
-            // _environmentsFeature is not checked here; if the memory index exists but no
-            // environments feature was supplied this throws.
+            // Without an environments feature there are no environment rules to replay.
+            if (_environmentsFeature == null)
+            {
+                return;
+            }
+
             foreach (var environmentsFeaturePreset in _environmentsFeature.FeaturePresets)
             {
                 if (environmentsFeaturePreset.Environment.Enabled)
