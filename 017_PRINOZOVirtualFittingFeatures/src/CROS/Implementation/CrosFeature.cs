@@ -65,8 +65,13 @@ namespace PRINOZO.VirtualFitting.Features.CROS.Implementation
 
         void IBinauralDependencyResolutionListener.OnDependenciesResolved()
         {
-            // The balance is mirrored from the other ear. This assumes both sides have a balance
-            // adjustment.
+            // The balance is mirrored from the other ear. This assumes the other side has a balance
+            // adjustment when this side has one.
+            if (BiCrosBalance == null)
+            {
+                return;
+            }
+
             _balanceChangedBinauralAdjustmentDependency = BiCrosBalance.DependsOn(
                 _otherSide.BiCrosBalance,
                 MirrorPositionRule<int>.Common);
