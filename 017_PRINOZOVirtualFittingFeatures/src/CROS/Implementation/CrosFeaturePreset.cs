@@ -53,8 +53,8 @@ namespace PRINOZO.VirtualFitting.Features.CROS.Implementation
             // or locked by the listening environment.
             if (_environmentsFeaturePreset != null)
             {
-                // Once wired, any environment change pushes the rule onto the routing mode, except
-                // while deserializing, when the stored position is kept.
+                // Once wired, the rule sets the routing mode from the environment only while a
+                // session is read; a live environment change sets it through the environments service.
                 _crosBiCrosMode.DependsOn(
                     _environmentsFeaturePreset.Environment,
                     CrosBiCrosModeDependsOnEnvironmentRule.Common.IgnoreWhenNotDeserializing());
