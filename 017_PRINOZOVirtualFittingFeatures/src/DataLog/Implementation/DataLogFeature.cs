@@ -32,7 +32,7 @@ namespace PRINOZO.VirtualFitting.Features.DataLog.Implementation
             if (isDataLoggingEnabledPositionMap != null)
             {
                 // IsDataLoggingEnabled stays null when the device data has no such map. The
-                // binaural handler below dereferences it without a check.
+                // binaural handler below then skips linking.
                 IsDataLoggingEnabled = adjustmentFactory.CreateAdjustment<bool>(isDataLoggingEnabledPositionMap, nameof(IDataLogFeature), nameof(isDataLoggingEnabledPositionMap), null, categorizedLogger);
             }
             
@@ -47,6 +47,10 @@ namespace PRINOZO.VirtualFitting.Features.DataLog.Implementation
         void IBinauralDependencyResolutionListener.OnDependenciesResolved()
         {
             var otherSideDataLogFeatureIsDataLoggingEnabledAdjustment = _otherSideDataLogFeature.IsDataLoggingEnabled;
+            if (otherSideDataLogFeatureIsDataLoggingEnabledAdjustment == null || IsDataLoggingEnabled == null)
+            {
+                return;
+            }
             
             var isDataLoggingEnabledPositionsNotMatching = otherSideDataLogFeatureIsDataLoggingEnabledAdjustment.Position != IsDataLoggingEnabled.Position;
             // A CROS primary takes the other side's value whether that value is on or off.
