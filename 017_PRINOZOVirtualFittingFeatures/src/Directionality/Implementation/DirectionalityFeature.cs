@@ -163,16 +163,12 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
             else if (_directionalityE2ERule != null)
             {
                 _directionalityE2ERule.OtherSideAecFeature = _otherSideAecFeature;
-                _directionalityE2ERule.OtherSideDirectionalityEarToEarAdjustment = _otherSide.IsDirectionalityEarToEarEnabled;
+                _directionalityE2ERule.OtherSideDirectionalityEarToEarAdjustment = _otherSide?.IsDirectionalityEarToEarEnabled;
             }
 
-            // Syncing requires support on both sides; without an other side this returns.
-            if (!SupportsSyncOfDirectionalityAdjustments || _otherSide?.SupportsSyncOfDirectionalityAdjustments != true)
-            {
-                return;
-            }
-
-            if (_otherSide.DirectionalSwitching != null)
+            // Syncing requires support on both sides; without an other side it is skipped.
+            if (SupportsSyncOfDirectionalityAdjustments && _otherSide?.SupportsSyncOfDirectionalityAdjustments == true
+                && _otherSide.DirectionalSwitching != null)
             {
                 // Left null when this side has no DirectionalSwitching, so the dispose below is
                 // then a no-op.
