@@ -414,10 +414,9 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
                 return;
             }
 
-            // Reaching this line needs a non-null _otherSide, because the earlier return only lets
-            // a null partner through when a CROS feature exists; with CROS and no partner this
-            // dereference throws.
-            if (_otherSide.DirectionalityMode != null)
+            // The earlier return lets a null partner through when a CROS feature exists, so the
+            // mode mirror is wired only when a partner preset with a mode adjustment is present.
+            if (_otherSide?.DirectionalityMode != null)
             {
                 var directionalityModeMirrorRule = new DirectionalityModeMirrorRule(
                     this, _otherSide,
@@ -477,7 +476,7 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
                         // adjustment-exists check.
                         if (DirectionalityMode.Position == Directionality.DirectionalityMode.Adaptive)
                         {
-                            if(DnnBasedDirectionalityEnabled.Position)
+                            if(DnnBasedDirectionalityEnabled?.Position ?? false)
                             {
                                 _dnnBasedSpatialAwarenessEnabled.Enabled = true;
                                 _dnnBasedSpatialAwarenessEnabled.TrySetPosition(true);
@@ -491,7 +490,7 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation
                 }
             }
 
-            if (_otherSide?.IsImmersionDirectionalityEnabled != null)
+            if (_otherSide?.IsImmersionDirectionalityEnabled != null && IsImmersionDirectionalityEnabled != null)
             {
                 // Immersion is mirrored only while this side's adjustment is enabled and neither
                 // side's immersion-from-directionality rule is mid-run, which keeps a rule-driven
