@@ -15,10 +15,9 @@ namespace PRINOZO.VirtualFitting.Features.Directionality.Implementation.Rules
     {
         public bool IsRunning { get; private set; } = false;
         /// <summary>
-        /// This field is static, so the constructor argument of the most recently created instance
-        /// applies to every instance.
+        /// Each instance keeps the constructor argument it was created with.
         /// </summary>
-        private static bool _immersionDirSupportedForOmniOnly;
+        private readonly bool _immersionDirSupportedForOmniOnly;
         private readonly IAdjustment<EnvironmentName> _environmentAdjustment;
         private bool? _savedImmersionDirectionalityAdjustment;
 
