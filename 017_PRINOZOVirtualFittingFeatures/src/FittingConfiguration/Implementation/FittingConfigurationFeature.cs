@@ -111,10 +111,10 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
                     adjustmentFactory.CreateParameterValueProviderListFromPositionMap(
                         positionMapForIsScifEnabled);
 
-                // If the SCIF map itself contains the "allowed" parameter, the suite must brand
-                // the device and write that flag separately. Otherwise the enabled adjustment
-                // alone fully covers SCIF.
-                this.ScifCompatibility = positionMapForIsScifEnabled.ParameterIdentifiers.Contains(fittingConfigurationParameterProvider.IsScifAllowedParameter) ? ScifCompatibility.RequiresBrandingFromSuite : ScifCompatibility.FullySupported;
+                // If the SCIF map itself contains the "allowed" parameter, the enabled adjustment
+                // alone fully covers SCIF. Otherwise the suite must brand the device and write
+                // that flag separately.
+                this.ScifCompatibility = positionMapForIsScifEnabled.ParameterIdentifiers.Contains(fittingConfigurationParameterProvider.IsScifAllowedParameter) ? ScifCompatibility.FullySupported : ScifCompatibility.RequiresBrandingFromSuite;
 
                 this.IsScifEnabled = adjustmentFactory.CreateAdjustment(
                     parameterValueProviders,
