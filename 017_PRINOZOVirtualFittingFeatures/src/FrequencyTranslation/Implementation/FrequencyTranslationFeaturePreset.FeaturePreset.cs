@@ -280,14 +280,14 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
 
           this.IsFrequencyTranslationEnabled.PositionChanged += (sender, e) =>
           {
-            // The deserialization notifier is optional, yet it is dereferenced here whenever
-            // either position changes.
-            adaptiveTuningRule.Apply(this._deserializationNotifier.IsDeserializing);
+            // The deserialization notifier is optional; without it, the change is treated as not
+            // deserializing.
+            adaptiveTuningRule.Apply(this._deserializationNotifier?.IsDeserializing == true);
           };
 
           this._adaptiveTuningFeature.AdaptiveTuningMode.PositionChanged += (sender, e) =>
           {
-            adaptiveTuningRule.Apply(this._deserializationNotifier.IsDeserializing);
+            adaptiveTuningRule.Apply(this._deserializationNotifier?.IsDeserializing == true);
           };
         }
       }
@@ -308,7 +308,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
     {
       // Without a parameter provider there are no device values to read, so the bandwidth position
       // stays where it is.
-      if (_frequencyTranslationPresetParameterProvider == null)
+      if (_frequencyTranslationPresetParameterProvider == null || _bandwidthParameterSetPositions == null)
       {
         return;
       }
@@ -421,10 +421,9 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
     {
       // position changed is called every time we go to different memory eventhough
       // position hasn't changed we need to check in memory callback if old and new position are the same.
-      if (e.OldPosition != e.NewPosition)
+      if (e.OldPosition != e.NewPosition && _bandwidthParameterSetPositions != null)
       {
-        // OldPosition and NewPosition index the seven-entry table directly, with no range check or
-        // null check.
+        // OldPosition and NewPosition index the seven-entry table directly, with no range check.
         var oldBandwidthParameterSet = _bandwidthParameterSetPositions[e.OldPosition];
         var newBandwidthParameterSet = _bandwidthParameterSetPositions[e.NewPosition];
         SyncParametersWithCurrentPosition(oldBandwidthParameterSet, newBandwidthParameterSet);
@@ -461,10 +460,12 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
     {
       // The handler is detached first, so this write does not push parameter values back to the
       // device.
-      if (_frequencyTranslationBandwidth != null)
+      if (_frequencyTranslationBandwidth == null)
       {
-        this._frequencyTranslationBandwidth.PositionChanged -= this.FrequencyTranslationBandwidth_PositionChanged;
+        return;
       }
+
+      this._frequencyTranslationBandwidth.PositionChanged -= this.FrequencyTranslationBandwidth_PositionChanged;
 
       var originalAdjustmentEnabled = this._frequencyTranslationBandwidth.Enabled;
       if (originalAdjustmentEnabled == false)
@@ -477,7 +478,6 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
       
       try
       {
-        // Unlike the event handling around it, this line assumes the bandwidth control is present.
         _frequencyTranslationBandwidth.Position = position;
       }
       finally
@@ -488,10 +488,7 @@ namespace PRINOZO.VirtualFitting.Features.FrequencyTranslation.Implementation
         }
       }
 
-      if (_frequencyTranslationBandwidth != null)
-      {
-        this._frequencyTranslationBandwidth.PositionChanged += this.FrequencyTranslationBandwidth_PositionChanged;
-      }
+      this._frequencyTranslationBandwidth.PositionChanged += this.FrequencyTranslationBandwidth_PositionChanged;
     }
 
     private void SyncParametersWithCurrentPosition(BandwidthParameterSet oldBandwidthParameterSet,
