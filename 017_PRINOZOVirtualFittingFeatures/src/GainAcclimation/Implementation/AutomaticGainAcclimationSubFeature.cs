@@ -55,13 +55,13 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation
             {
                 double totalDurationInHours = TotalDurationInHours;
                 double totalTimeElapsedInHours = TotalTimeElapsedInHours;
-                // Returns 0 when the duration is zero (avoiding division by zero) and when elapsed
-                // time has passed the total, so an overrun never reports more than 100.
-                if (totalDurationInHours != 0 && !(totalTimeElapsedInHours > totalDurationInHours))
+                // Returns 0 when the duration is zero (avoiding division by zero); elapsed time
+                // past the total is capped, so an overrun never reports more than 100.
+                if (totalDurationInHours != 0)
                 {
                     // Floored so progress only shows a step once it is reached, e.g. 59.9 of 60
                     // hours gives 99, not 100.
-                    double result = (double) Math.Floor(totalTimeElapsedInHours/totalDurationInHours*100);
+                    double result = (double) Math.Floor(Math.Min(totalTimeElapsedInHours, totalDurationInHours)/totalDurationInHours*100);
                     return Convert.ToInt32(result, CultureInfo.InvariantCulture);
                 }
                 return 0;
