@@ -28,8 +28,8 @@ public class AcousticModelOptimizationV1SubFeature : IAcousticModelOptimizationV
 	{
 		parameterValueProviderFactory.ThrowIfNull(nameof(parameterValueProviderFactory));
 
-		_ventVectorIndexValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.VentOutCorrectionVectorIndex, ParameterPermission.ReadOnly);
-		_isMeasuredVentCorrectionEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.IsMeasuredVentCorrectionEnabled, ParameterPermission.ReadOnly);
+		_ventVectorIndexValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.VentOutCorrectionVectorIndex, ParameterPermission.ReadWrite);
+		_isMeasuredVentCorrectionEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.IsMeasuredVentCorrectionEnabled, ParameterPermission.ReadWrite);
 	}
 
 	public void SetVentCorrectionVectorIndex(int ventVectorIndex)
