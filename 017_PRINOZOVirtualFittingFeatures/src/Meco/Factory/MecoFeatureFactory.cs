@@ -146,7 +146,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Factory
             var maxOutputPositionMapPrototype = CreatePositionMapPrototypeForMaxOutputAdjustment(context.FeatureDataDictionary, changeInDbPerGainPosition);
             // The gain prototype must carry exactly one double per position. Later code reads each
             // item's first value as a gain in dB.
-            if (gainPositionMapPrototype.NumberOfValuesPerItem != 1 || !gainPositionMapPrototype.OrderedPositionItems.All(item => item.ParameterValues.First() is double))
+            if (gainPositionMapPrototype != null && (gainPositionMapPrototype.NumberOfValuesPerItem != 1 || !gainPositionMapPrototype.OrderedPositionItems.All(item => item.ParameterValues.First() is double)))
             {
                 throw new InvalidOperationException("Gain position map must have only one value per item, all of which should be of type double");
             }
