@@ -677,13 +677,10 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         var additionalAdjustmentRequired = adaptiveMpoAdjustment + adaptiveGainAdjustment;
 
         // The map length is the computed length plus the reserve, clipped to the source map
-        // length. Adding the reserve again and clipping a second time means a reserve that pushes
-        // past the map still fills it. For example a length of 13, a reserve of 4 and a map of 20
-        // give min(min(17, 20) + 4, 20) = 20.
+        // length, so a reserve that pushes past the map just fills it. For example a length of 13,
+        // a reserve of 4 and a map of 20 give min(17, 20) = 17.
         var largestPositionMapLength = Math.Min(
-          Math.Min(
-            positionMapLengthPerProductChannel + additionalAdjustmentRequired,
-            positionMap.Count) + additionalAdjustmentRequired,
+          positionMapLengthPerProductChannel + additionalAdjustmentRequired,
           positionMap.Count);
 
         // The maximum OCL Plus position is measured without the reserve positions, so it can be
