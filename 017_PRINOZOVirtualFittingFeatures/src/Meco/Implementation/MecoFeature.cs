@@ -70,10 +70,9 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         /// </summary>
         public virtual void OnDependenciesResolved()
         {
-            // The handler is attached only on the second and later calls. The first call only sets
-            // the flag, so BTE connector changes are not followed until dependencies have been
-            // resolved again.
-            if (this._areDependenciesResolvedAtLeastOnce && this._bteConnectorParameterSetProvider != null)
+            // The handler is attached only on the first call, so later resolutions do not attach
+            // it again.
+            if (!this._areDependenciesResolvedAtLeastOnce && this._bteConnectorParameterSetProvider != null)
             {
                 this._bteConnectorParameterSetProvider.BteConnectorParameterSetChanged += this._bteConnectorParameterSetProvider_BteConnectorParameterSetChanged;
             }
