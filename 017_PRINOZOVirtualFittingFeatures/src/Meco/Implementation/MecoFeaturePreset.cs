@@ -420,7 +420,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
             }
 
             //SetConstantSpeechTimeConstantInSpeechPresenceEnhancementInTelecoilLoopOrCoilOnlyRule
-            if (_areDependenciesResolvedAtLeastOnce && !IsPiccolo && _speechTimeConstant != null)
+            if (!_areDependenciesResolvedAtLeastOnce && !IsPiccolo && _speechTimeConstant != null)
             {
                 IAdjustment<bool> mandarinAdaptationEnabled = _mecoFeature.IsMandarinAdaptationEnabled;
                 IReadOnlyAdjustment<SignalConfigurationMode> presetSignalConfigurationMode = _audioInputFeaturePreset?.SignalConfigurationMode;
@@ -837,9 +837,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
                 // difference is taken between the old and new maxima.
                 var currentMaxOutputValues = OclThresholdMaximumValue;
 
-                // The bound stops one short of MaxOutput.Count, so the last MaxOutput adjustment
-                // is never repositioned here.
-                for (var i = 0; i < MaxOutput.Count - 1; i++)
+                // Every MaxOutput adjustment is repositioned here.
+                for (var i = 0; i < MaxOutput.Count; i++)
                 {
                     var maxOutputAdjustment = MaxOutput[i];
                     var maximumPosition = maxOutputAdjustment.PositionMap.OrderedPositions.Count - 1;
