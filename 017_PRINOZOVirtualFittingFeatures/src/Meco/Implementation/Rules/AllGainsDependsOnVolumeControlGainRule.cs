@@ -44,11 +44,11 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
           var currentPosition = allGainsAdjustment.Position;
           // Old minus new, so raising volume lowers all-gains.
           var positionChange = positionChangeInfo.OldPosition - positionChangeInfo.NewPosition;
-          var dBPerFastCompressorGainPosition = (int)GetDBPerAllGainsPosition(allGainsAdjustment);
-          // Integer division truncates toward zero. For example, a change of 5 with 2 dB per
-          // position moves 2 positions. A zero step throws DivideByZeroException, and steps below
-          // 1 dB truncate to zero.
-          var positionResult = positionChange / dBPerFastCompressorGainPosition;
+          var dBPerFastCompressorGainPosition = GetDBPerAllGainsPosition(allGainsAdjustment);
+          // The quotient truncates toward zero. For example, a change of 5 with 2 dB per
+          // position moves 2 positions, and a change of 1 with 0.5 dB per position moves 2
+          // positions. A zero step is not supported.
+          var positionResult = (int)(positionChange / dBPerFastCompressorGainPosition);
 
           var newPosition = currentPosition + positionResult;
           var positions =  allGainsAdjustment.PositionMap.OrderedPositions;
