@@ -90,12 +90,13 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
     /// </summary>
     public void RefreshAdjustmentForParameter()
     {
-      // This refresh never sets the flag, so it does not block a nested parameter refresh. It only
+      // This refresh sets the flag while it runs, so it blocks a nested parameter refresh. It
       // clears the flag afterward.
       if (_isUpdateInProgress)
         return;
       try
       {
+        _isUpdateInProgress = true;
         // Only the two gain slots are filled. Other parameter slots stay null for the
         // best-position search.
         var values = new object[_fastCompressorGainAdjustment.PositionMap.ParameterIdentifiers.Count];
