@@ -117,7 +117,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
 				{
 					// The clamp to the map can keep the full diff from being applied, so the
 					// ranges may still not overlap after this step.
-					var newLoudPosition = (_loudAdjustment.Position + diff).LimitByBounds(0, _loudAdjustment.PositionMap.Count - 1);
+					var newLoudPosition = ((isAnyLimitingPositionNull ? _loudAdjustment.Position : limitingPositions[1]) + diff).LimitByBounds(0, _loudAdjustment.PositionMap.Count - 1);
 
 					// Only with live positions is the neighbour actually moved. With given
 					// positions the shifted value is only used to recompute the range, and no
@@ -141,7 +141,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
 				}
 				else
 				{
-					var newSoftPosition = (_softAdjustment.Position - diff).LimitByBounds(0, _softAdjustment.PositionMap.Count - 1);
+					var newSoftPosition = ((isAnyLimitingPositionNull ? _softAdjustment.Position : limitingPositions[0]) - diff).LimitByBounds(0, _softAdjustment.PositionMap.Count - 1);
 
 					if (isAnyLimitingPositionNull)
 					{
@@ -170,7 +170,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
 
 				if (_inputLevel == InputLevelCategory.Soft)
 				{
-					var newLoudPosition = (_loudAdjustment.Position - diff).LimitByBounds(0, _loudAdjustment.PositionMap.Count - 1);
+					var newLoudPosition = ((isAnyLimitingPositionNull ? _loudAdjustment.Position : limitingPositions[1]) - diff).LimitByBounds(0, _loudAdjustment.PositionMap.Count - 1);
 
 					if (isAnyLimitingPositionNull)
 					{
@@ -191,7 +191,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
 				}
 				else
 				{
-					var newSoftPosition = (_softAdjustment.Position + diff).LimitByBounds(0, _softAdjustment.PositionMap.Count - 1);
+					var newSoftPosition = ((isAnyLimitingPositionNull ? _softAdjustment.Position : limitingPositions[0]) + diff).LimitByBounds(0, _softAdjustment.PositionMap.Count - 1);
 
 					if (isAnyLimitingPositionNull)
 					{
