@@ -236,8 +236,8 @@ public class StreamingMecoControls
 			// The old maximums are read before QuantizedOclThresholdMaximumValue is replaced at
 			// the end of this method.
 			var originalOclThresholdMaximumValue = OclThresholdMaximumValue;
-			// The last max output entry is left out of the shift.
-			for (var thresholdIndex = 0; thresholdIndex < MaxOutput.Count - 1; thresholdIndex++)
+			// Every max output entry is shifted.
+			for (var thresholdIndex = 0; thresholdIndex < MaxOutput.Count; thresholdIndex++)
 			{
 				var maxOutput = this.MaxOutput[thresholdIndex];
 				var maxPosition = maxOutput.PositionMap.OrderedPositions.Count - 1;
