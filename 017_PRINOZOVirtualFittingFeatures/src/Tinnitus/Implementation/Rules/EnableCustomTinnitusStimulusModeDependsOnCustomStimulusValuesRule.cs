@@ -52,11 +52,15 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation.Rules
                 return;
             }
 
-            // Without both level sets the validity check has nothing to test, so the current
-            // enabled state is left as it is.
+            // Without both level sets there are no valid custom values, so Custom is disabled
+            // unless it is the currently selected position.
             if (_customStimulusSubFeature.MinimumDetectionLevels == null ||
                 _customStimulusSubFeature.MinimumMaskingLevels == null)
             {
+                if (_tinnitusStimulusModeAdjustment.Position != TinnitusStimulusMode.Custom)
+                {
+                    _tinnitusStimulusModeAdjustment.PositionMap[TinnitusStimulusMode.Custom].Enabled = false;
+                }
                 return;
             }
 
