@@ -52,7 +52,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation.Rules
             }
 
             //NA-5416: StepSize cannot be controlled by the PA when the digital rotary is controlling it.
-            if (_tinnitusFeature.ShouldFollowDigitalRotaryRules && !isDeserializing)
+            if (_tinnitusFeature.ShouldFollowDigitalRotaryRules)
             {
                 _tinnitusFeature.StepSize.Enabled = false;
             }
