@@ -213,12 +213,11 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation
                 .Select(x => x - reserveOutput)
                 .ToList();
 
-            // This bound is max - RangeMax - RangeMin, which differs from the max - (RangeMax -
-            // RangeMin) used on a reserve output change whenever RangeMin is not zero. Values are
-            // clamped to it before positions are derived.
+            // This bound is max - (RangeMax - RangeMin), the same as used on a reserve output
+            // change. Values are clamped to it before positions are derived.
             IList<int> minBandParameterValues = maxBandParameterValues
                 .Take(_bandAdjustments.Count)
-                .Select(x => x - BandAdjustmentRangeMax - BandAdjustmentRangeMin)
+                .Select(x => x - (BandAdjustmentRangeMax - BandAdjustmentRangeMin))
                 .ToList();
 
             PerformRangeCorrectionOnBandParameterIfNecessary(minBandParameterValues, maxBandParameterValues);
