@@ -271,7 +271,8 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation
             using (_serializationTransactionFactory.BeginSerializationTransaction())
             {
                 targetPreset.TinnitusStimulusMode.Position = TinnitusStimulusMode.Position;
-                targetPreset.IsMicrophoneMuted.SetPositionEvenIfDisabled(IsMicrophoneMuted.Position);
+                if (IsMicrophoneMuted != null && targetPreset.IsMicrophoneMuted != null)
+                    targetPreset.IsMicrophoneMuted.SetPositionEvenIfDisabled(IsMicrophoneMuted.Position);
                 targetPreset.RateOfStimulusModulation.SetPositionEvenIfDisabled(RateOfStimulusModulation.Position);
                 // Assumes the target has at least as many bands as this preset.
                 for(Int32 bandIndex = 0; bandIndex < Bands.Count; bandIndex++)
