@@ -341,7 +341,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Factory
 			// When reference test gain exists, its parameters identify the gain instead of the
 			// gain map's parameters.
 			IReadOnlyList<ParameterIdentifier> gainparameterIdentifiers = referenceTestGainPositionMap == null
-				? gainPositionMap.ParameterIdentifiers
+				? gainPositionMap?.ParameterIdentifiers
 				: referenceTestGainPositionMap.ParameterIdentifiers;
 
 			var gainAccess = new FixedRangeVolumeControlGainAccess( volumeControlTableMinIndexPositionMap,
