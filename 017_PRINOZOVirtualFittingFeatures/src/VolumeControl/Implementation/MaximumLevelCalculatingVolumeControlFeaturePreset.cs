@@ -83,8 +83,8 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation
 
         public void ForceRefresh()
         {
-            // Throws a null reference if no current environment is available.
-            if (CurrentEnvironment.IsDisabledEnvironment)
+            // Without a current environment the level is recomputed.
+            if (CurrentEnvironment?.IsDisabledEnvironment == true)
             {
                 SetDefaultChannelMaxAppliedVolumeLevel();
                 return;
