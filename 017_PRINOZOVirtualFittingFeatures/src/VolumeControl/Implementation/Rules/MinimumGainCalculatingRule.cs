@@ -9,9 +9,9 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
     /// </summary>
     public abstract class MinimumGainCalculatingRule
     {
-        #region Static Methods
+        #region Methods
 
-        public static int GetNewMinimumGain(int currentRange, IReadOnlyAdjustment<int> gainAdjustment)
+        public int GetNewMinimumGain(int currentRange, IReadOnlyAdjustment<int> gainAdjustment)
         {
             int currentGain = gainAdjustment.Position;
             int gainMinPosition = gainAdjustment.PositionMap.OrderedPositions.First();
@@ -52,10 +52,9 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
         #region Private Members
 
         /// <summary>
-        /// Static, so it is shared across instances: the last constructed subclass sets it for all
-        /// of them.
+        /// Set per instance by the constructor.
         /// </summary>
-        private static bool _requiresEqualNumberOfStepsUpAndDown;
+        private readonly bool _requiresEqualNumberOfStepsUpAndDown;
 
         #endregion
     }
