@@ -106,7 +106,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
 			IAdjustment<int> reserveGain = _volumeControlFeature?.ReserveGain;
 			IAdjustment<int> attenuationLimit = _volumeControlFeature?.AttenuationLimit;
 
-			if (isDeserializing)
+			if (isDeserializing || _volumeControlTransactionAccess.TransactionInProgress)
 			{
 				if (stepSize != null)
 				{
