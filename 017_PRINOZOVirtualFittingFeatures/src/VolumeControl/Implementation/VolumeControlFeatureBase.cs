@@ -269,10 +269,10 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation {
         public event EventHandler<IsControllingVolumeChangedEventArgs> CanAnythingControlVolumeChanged;
 
         protected void RecalculateCanAnythingControlVolume(Boolean isDeserializing) {
-            // This needs _thisSideUserControlFeature to be set. It is declared as an optional
-            // dependency, yet it is read here without a null check.
+            // _thisSideUserControlFeature is an optional dependency. When it is absent, the other
+            // side end-to-end volume function counts as not enabled.
             var canAnythingControlVolume = _componentsThatCanControlVolume.Any(x => x.IsControllingVolume) ||
-                                           _thisSideUserControlFeature.IsOtherSideE2EFunctionEnabled(UserControlOtherSideE2EFunction.Volume) ||
+                                           _thisSideUserControlFeature?.IsOtherSideE2EFunctionEnabled(UserControlOtherSideE2EFunction.Volume) == true ||
                                            HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.LESari) ||
                                            HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.OtherSidesD3) ||
                                            HearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.OtherSidesD3LE);
