@@ -193,6 +193,9 @@ namespace ProFit.DataTracking
         {
             DateTime purgeTime = DateTime.Now.Subtract(daysBack);
 
+            if (!Directory.Exists(Path.Combine(LocalApplicationDataDirectory, DATA_TRACKING)))
+                return;
+
             string[] logFiles = Directory.GetFiles(Path.Combine(LocalApplicationDataDirectory, DATA_TRACKING));
 
             for (int index = 0; index < logFiles.Length; index++)
@@ -236,6 +239,10 @@ namespace ProFit.DataTracking
 
             lock (lockobject)
             {
+                string instrumentDirectory = Path.Combine(LocalApplicationDataDirectory, DATA_TRACKING);
+                if (!Directory.Exists(instrumentDirectory))
+                    Directory.CreateDirectory(instrumentDirectory);
+
                 FileStream aFile2 = new FileStream(GetInstrumentDumpPath(DATA_TRACKING + stagesFile, "xml"), FileMode.CreateNew, FileAccess.Write, FileShare.None);
 
                 byte[] bytes = Encoding.UTF8.GetBytes(XML);
