@@ -93,7 +93,7 @@ namespace ProFit.DataTracking
                     }
                     // Anything that is not an instrument is passed on as a list of strings; any
                     // other type arrives as null.
-                    DataTrackingFileOperations.WriteXMLToLogFile(nextItem as List<string>);
+                    DataTrackingFileOperations.WriteXMLToLogFile(nextItem as IList<string>);
                 }
 
             } while (CancellationType.ExitThread != (CancellationType)index);
@@ -178,7 +178,7 @@ namespace ProFit.DataTracking
                 };
 
                 // A Task that is still running cannot be disposed; Dispose throws in that case.
-                if (_processorTask.Status == TaskStatus.Running)
+                if (_processorTask.IsCompleted)
                     _processorTask.Dispose();
             }
 
