@@ -50,16 +50,16 @@ public class HearingAidStartFittingExceptionLogEntityV1
     [JsonProperty("AidLogVersionMinor")]
     public int AidLogVersionMinor { get; set; }
 
-    [JsonProperty("ExceptionLogBase64String", Required = Required.DisallowNull)]
+    [JsonProperty("ExceptionLogBase64String", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
     public string ExceptionLogBase64String { get; set; }
 
     [JsonProperty("ExceptionLogRecordCount")]
     public int ExceptionLogRecordCount { get; set; }
 
-    [JsonProperty("ExceptionTraceBase64String", Required = Required.DisallowNull)]
+    [JsonProperty("ExceptionTraceBase64String", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
     public string ExceptionTraceBase64String { get; set; }
 
-    [JsonProperty("BleFaultLogBase64String", Required = Required.DisallowNull)]
+    [JsonProperty("BleFaultLogBase64String", Required = Required.DisallowNull, NullValueHandling = NullValueHandling.Ignore)]
     public string BleFaultLogBase64String { get; set; }
 
     // General product info
