@@ -77,7 +77,7 @@ public class PersistedSettingsHelper<T> where T : IPersistedSettings
         {
             DirectoryInfo dir = new(Path.GetDirectoryName(settings.FileName));
 
-            DirectorySecurity directorySecurity = dir.GetAccessControl();
+            DirectorySecurity directorySecurity = dir.Exists ? dir.GetAccessControl() : new DirectorySecurity();
             SecurityIdentifier worldSID = new(WellKnownSidType.WorldSid, null);
             directorySecurity.AddAccessRule(new FileSystemAccessRule(worldSID, FileSystemRights.FullControl, AccessControlType.Allow));
             dir.Create(directorySecurity);
