@@ -170,8 +170,15 @@ public static class ProFitLogFilesHelper
 
         foreach (var file in files)
         {
-            // An exception from one file stops the whole loop. Nothing here catches it.
-            AddFileToZip(file, zip);
+            // A file that cannot be read is logged and skipped, so the remaining files are still added.
+            try
+            {
+                AddFileToZip(file, zip);
+            }
+            catch (Exception exception)
+            {
+                BasicLogManager.GetLogger("ProFitLogFilesHelper").Error($"Unable to add {file.FullName} to the log archive.", exception);
+            }
         }
     }
 
