@@ -126,10 +126,13 @@ namespace ProFit.Controls.General.WPF.Behaviors
                 // Origin for both the start-drag threshold and the speed vector; it is cleared to
                 // null whenever panning stops.
                 _startMousePosition = e.GetPosition(_panningScrollViewer);
-                // Assumes the viewer sits inside a Window; any press in that window then ends
+                // When the viewer sits inside a Window, any press in that window then ends
                 // panning through Window_PreviewMouseDown.
                 Window window = WPFUtilities.FindVisualAncestorByType<Window>(_panningScrollViewer);
-                window.PreviewMouseDown += Window_PreviewMouseDown;
+                if (window != null)
+                {
+                    window.PreviewMouseDown += Window_PreviewMouseDown;
+                }
                 _panningScrollViewer.MouseUp += ScrollViewer_MouseUp;
                 _panningScrollViewer.MouseMove += ScrollViewer_MouseMove;
                 _panningScrollViewer.PreviewMouseWheel += ScrollViewer_PreviewMouseWheel;
@@ -208,7 +211,10 @@ namespace ProFit.Controls.General.WPF.Behaviors
                 _panningScrollViewer.LostMouseCapture -= ScrollViewer_LostMouseCapture;
                 _panningScrollViewer.ReleaseMouseCapture();
                 Window window = WPFUtilities.FindVisualAncestorByType<Window>(_panningScrollViewer);
-                window.PreviewMouseDown -= Window_PreviewMouseDown;
+                if (window != null)
+                {
+                    window.PreviewMouseDown -= Window_PreviewMouseDown;
+                }
                 _panningScrollViewer.MouseUp -= ScrollViewer_MouseUp;
                 _panningScrollViewer.MouseMove -= ScrollViewer_MouseMove;
                 _panningScrollViewer.PreviewMouseWheel -= ScrollViewer_PreviewMouseWheel;
