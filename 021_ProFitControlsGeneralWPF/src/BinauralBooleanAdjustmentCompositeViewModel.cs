@@ -36,6 +36,7 @@ namespace ProFit.Controls.General.WPF
                 if (SetProperty(ref _currentSide, value, nameof(CurrentSide)))
                 {
                     RefreshShowImageSide();
+                    OnPropertyChanged(nameof(IsEnabled));
                 }
             }
         }
