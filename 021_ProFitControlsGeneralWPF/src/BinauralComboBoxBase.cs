@@ -685,6 +685,7 @@ namespace ProFit.Controls.General.WPF
         {
             // Setup the interpretation of the data item type.
             this.SetupDataInterpreterStrategy();
+            this.IsVisibleChanged += this.OnIsVisibleChanged;
         }
 
         /// <summary>
