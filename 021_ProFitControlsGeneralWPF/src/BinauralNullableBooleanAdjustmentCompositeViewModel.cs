@@ -25,7 +25,13 @@ namespace ProFit.Controls.General.WPF
         public virtual FittingSide CurrentSide
         {
             get => _currentSide;
-            set => SetProperty(ref _currentSide, value);
+            set
+            {
+                if (SetProperty(ref _currentSide, value))
+                {
+                    OnPropertyChanged(nameof(IsEnabled));
+                }
+            }
         }
 
         /// <summary>
