@@ -716,14 +716,14 @@ namespace ProFit.Controls.General.WPF
         }
 
         /// <summary>
-        /// The slider value is truncated and used directly as a list index. An index outside the
-        /// list gives null.
+        /// The slider value is truncated and offset by Minimum to give a list index. An index
+        /// outside the list gives null.
         /// </summary>
         public TickData TickDataUnderThumb
         {
             get
             {
-                var position = (int)_slider.Value;
+                var position = (int)_slider.Value - this.Minimum;
                 if (position >= 0 && position < this.TickDataList.Count)
                     return this.TickDataList[position];
                 return null;
