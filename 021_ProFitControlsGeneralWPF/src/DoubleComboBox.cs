@@ -585,9 +585,14 @@ namespace ProFit.Controls.General.WPF
                         return _CurrentMixedBinauralSelectionWrapper;
                     }
 
-                    // ItemsSource may be null when either per-side source is null, which would
-                    // throw here. The match is made on the left value only; when sides differ, the
+                    // ItemsSource may be null when either per-side source is null; nothing is
+                    // selected then. The match is made on the left value only; when sides differ, the
                     // mixed wrapper was returned above.
+                    if (this.ItemsSource == null)
+                    {
+                        return null;
+                    }
+
                     foreach (object item in this.ItemsSource)
                     {
                         var wrapper = item as BinauralSelectionWrapper;
