@@ -54,12 +54,6 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
         private static bool _drag = false;
         private static readonly object _dragLock = new object();
 
-        /// <summary>
-        /// Holds each target's rectangle in scope coordinates, so it is measured once per drag
-        /// rather than on every mouse move. ClearCapturedControls empties it.
-        /// </summary>
-        private static readonly Dictionary<IDropTarget, Rect> _dropTargetRectCache = new Dictionary<IDropTarget, Rect>();
-
         public static readonly DependencyProperty DragSourceProperty = DependencyProperty.RegisterAttached("DragSource", typeof(IDragSource), typeof(DragBehavior), new PropertyMetadata(null, OnDragSourcePropertyChanged));
         public static readonly DependencyProperty DropTargetProperty = DependencyProperty.RegisterAttached("DropTarget", typeof(IDropTarget), typeof(DragBehavior), new PropertyMetadata(null));
         public static readonly DependencyProperty AdornerLayerProperty = DependencyProperty.RegisterAttached("AdornerLayer", typeof(string), typeof(IDragSource), new UIPropertyMetadata(null));
@@ -148,10 +142,6 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
             {
                 frameworkElement.PreviewMouseLeftButtonDown -= DragSource_PreviewMouseLeftButtonDown;
                 frameworkElement.PreviewMouseLeftButtonUp -= DragSource_PreviewMouseLeftButtonUp;
-
-                frameworkElement.Unloaded -= FrameworkElement_Unloaded;
-                frameworkElement.Loaded -= FrameworkElement_Loaded;
-                frameworkElement.IsVisibleChanged -= FrameworkElement_IsVisibleChanged;
             }
         }
 
@@ -428,19 +418,26 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
                 // The drop and the cleanup wait until the slide finishes, so the preview stays
                 // visible during the animation. Clearing the animations lets later Canvas.Left and
                 // Canvas.Top values take effect again.
+                FrameworkElement adorner = _adorner;
+                IDragSource dragSource = _currentDragSource;
+                FrameworkElement dragElement = _currentDragElement;
+                FrameworkElement scopeElement = _currentScopeElement;
                 Dispatcher.CurrentDispatcher.DelayInvoke(_animationDuration, () =>
                 {
-                    _adorner.BeginAnimation(Canvas.LeftProperty, null);
-                    _adorner.BeginAnimation(Canvas.TopProperty, null);
+                    adorner.BeginAnimation(Canvas.LeftProperty, null);
+                    adorner.BeginAnimation(Canvas.TopProperty, null);
 
                     if (dropAnimation == DropAnimation.SlideToDestinationPoint && dropTarget != null)
                     {
-                        Object dragData = _currentDragSource.GetData(_currentDragElement.DataContext);
-                        dropTarget.Drop(dragData, _currentDragElement, _currentScopeElement);
+                        Object dragData = dragSource.GetData(dragElement.DataContext);
+                        dropTarget.Drop(dragData, dragElement, scopeElement);
 
                         (specificDropTarget.dropElement as FrameworkElement)?.BringIntoView();
                     }
-                    ClearCapturedControls();
+                    if (_adorner == adorner)
+                    {
+                        ClearCapturedControls();
+                    }
                 });
             }
             else if (dropAnimation == DropAnimation.Shrink)
@@ -456,11 +453,15 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
                 transform.BeginAnimation(ScaleTransform.ScaleXProperty, animation);
                 transform.BeginAnimation(ScaleTransform.ScaleYProperty, animation);
 
+                FrameworkElement adorner = _adorner;
                 Dispatcher.CurrentDispatcher.DelayInvoke(_animationDuration, () =>
                 {
                     transform.BeginAnimation(ScaleTransform.ScaleXProperty, null);
                     transform.BeginAnimation(ScaleTransform.ScaleYProperty, null);
-                    ClearCapturedControls();
+                    if (_adorner == adorner)
+                    {
+                        ClearCapturedControls();
+                    }
                 });
             }
             else if (dropAnimation == DropAnimation.None)
@@ -521,7 +522,6 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
             _currentDragSource = null;
             _currentDragData = null;
             _adornerHitTestSizeOverride = null;
-            _dropTargetRectCache.Clear();
         }
 
         private static (IDropTarget dropTarget, UIElement dropElement) GetSpecificDropTarget()
@@ -556,12 +556,8 @@ namespace ProFit.Controls.General.WPF.DragAndDrop
                         return HitTestFilterBehavior.ContinueSkipSelfAndChildren;
                     }
 
-                    if (!_dropTargetRectCache.TryGetValue(dropTarget, out Rect elementRect))
-                    {
-                        Point elementTopCorner = frameworkElement.TransformToAncestor(_currentScopeElement).Transform(new Point(0, 0));
-                        elementRect = new Rect(elementTopCorner, new Size(frameworkElement.ActualWidth, frameworkElement.ActualHeight));
-                        _dropTargetRectCache[dropTarget] = elementRect;
-                    }
+                    Point elementTopCorner = frameworkElement.TransformToAncestor(_currentScopeElement).Transform(new Point(0, 0));
+                    Rect elementRect = new Rect(elementTopCorner, new Size(frameworkElement.ActualWidth, frameworkElement.ActualHeight));
                     // When the rectangles do not meet, Rect.Intersect gives Rect.Empty, whose
                     // negative-infinite width and height multiply to positive infinity. The
                     // infinity check below excludes that case.
