@@ -115,13 +115,15 @@ namespace ProFit.Controls.General.WPF
         /// </summary>
         private static void OnStepsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as LevelMeter).StepSize = 0;
+            if ((int)e.NewValue != 0)
+                (d as LevelMeter).StepSize = 0;
             CalculatePositions(d as LevelMeter);
         }
 
         private static void OnStepSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as LevelMeter).Steps = 0;
+            if ((double)e.NewValue != 0)
+                (d as LevelMeter).Steps = 0;
             CalculatePositions(d as LevelMeter);
         }
 
@@ -136,6 +138,7 @@ namespace ProFit.Controls.General.WPF
         private void LevelMeter_Loaded(object sender, RoutedEventArgs e)
         {
             Bar = GetTemplateChild("PART_Bar") as FrameworkElement;
+            CalculateFillHeight(Value);
         }
 
         public double FillHeight
