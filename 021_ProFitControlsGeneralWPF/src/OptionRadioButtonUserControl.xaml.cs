@@ -104,11 +104,11 @@ namespace ProFit.Controls.General.WPF
 
 
         /// <summary>
-        /// This is registered under the name "ShowImageLabelProperty", not "ShowImageLabel". A
+        /// This is registered under the name "ShowImageLabel". A
         /// binding by property name has to use that registered name.
         /// </summary>
         public static readonly DependencyProperty ShowImageLabelProperty =
-                    DependencyProperty.Register("ShowImageLabelProperty", typeof(Boolean), typeof(OptionRadioButtonUserControl), new UIPropertyMetadata(false, ShowImageLabelPropertyChanged));
+                    DependencyProperty.Register("ShowImageLabel", typeof(Boolean), typeof(OptionRadioButtonUserControl), new UIPropertyMetadata(false, ShowImageLabelPropertyChanged));
 
         public bool ShowImageLabel
         {
