@@ -125,6 +125,7 @@ namespace ProFit.Controls.General.WPF
                 }
                 // Setting Value can raise Slider_ValueChanged and run ValueChangedCommand;
                 // _valueChanged is cleared afterwards so this does not count as a drag change.
+                CurrentSlider.Maximum = Math.Max(CurrentSlider.Maximum, Maximum);
                 CurrentSlider.Value = Ticks.IndexOf(CurrentTick);
 
                 CurrentSlider.Visibility = Visibility.Visible;
