@@ -22,9 +22,8 @@ namespace ProFit.Controls.General.WPF
                 bool leftSideIsEnabled_add = (bool)values[1];
                 bool rightSideIsEnabled_add = (bool)values[2];
                 FittingSide currentSide = (FittingSide)values[3];
-                // Starts from Binaural; the Add calls then adjust it according to SideHelper's own
-                // rules.
-                SideHelper sides = new SideHelper(FittingSide.Binaural);
+                // Starts empty; each included side that is also enabled is added.
+                SideHelper sides = new SideHelper(FittingSide.None);
                 if (sidesIncluded_add.IsSideIncluded(FittingSide.Left) && leftSideIsEnabled_add)
                 {
                     sides.Add(FittingSide.Left);
