@@ -115,17 +115,23 @@ namespace ProFit.Controls.General.WPF
             // opened and closed around a single execute.
             if (e.Delta > 0)
             {
-                BeginAdjustmentSequence(AdjustmentChange.Increase);
-                // Unlike the key path, CanExecute is not checked here, and the sequence and events
-                // are raised even when the command is null.
-                IncrementCommand?.BasicCommand.Execute(null);
-                EndAdjustmentSequence();
+                if (IncrementCommand == null || IncrementCommand.BasicCommand.CanExecute(null))
+                {
+                    BeginAdjustmentSequence(AdjustmentChange.Increase);
+                    // As in the key path, CanExecute is checked here, but the sequence and events
+                    // are raised even when the command is null.
+                    IncrementCommand?.BasicCommand.Execute(null);
+                    EndAdjustmentSequence();
+                }
             }
             else
             {
-                BeginAdjustmentSequence(AdjustmentChange.Decrease);
-                DecrementCommand?.BasicCommand.Execute(null);
-                EndAdjustmentSequence();
+                if (DecrementCommand == null || DecrementCommand.BasicCommand.CanExecute(null))
+                {
+                    BeginAdjustmentSequence(AdjustmentChange.Decrease);
+                    DecrementCommand?.BasicCommand.Execute(null);
+                    EndAdjustmentSequence();
+                }
             }
 
             // Handled is set before the base call so that an enclosing ScrollViewer does not also
