@@ -75,27 +75,26 @@ namespace ProFit.Controls.General.WPF
         new FrameworkPropertyMetadata(FittingSide.None, new PropertyChangedCallback(OnSupportedSideChanged)));
 
     /// <summary>
-    /// The sequence properties have no change callback; replacing one after the template is applied
-    /// does not reach the inner part until a command or CurrentSide changes or the template is
-    /// applied again.
+    /// Each sequence property calls RefreshAdjustmentBindings on change, so replacing one after the
+    /// template is applied reaches the inner part at once.
     /// </summary>
     public static readonly DependencyProperty LeftAdjustmentSequenceProperty = DependencyProperty.Register(
         "LeftAdjustmentSequence",
         typeof(IAdjustmentSequence),
         typeof(UpDownSingleContextControl),
-        new FrameworkPropertyMetadata(null));
+        new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnAdjustmentSequenceChanged)));
 
     public static readonly DependencyProperty RightAdjustmentSequenceProperty = DependencyProperty.Register(
         "RightAdjustmentSequence",
         typeof(IAdjustmentSequence),
         typeof(UpDownSingleContextControl),
-        new FrameworkPropertyMetadata(null));
+        new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnAdjustmentSequenceChanged)));
 
     public static readonly DependencyProperty BinauralAdjustmentSequenceProperty = DependencyProperty.Register(
         "BinauralAdjustmentSequence",
         typeof(IAdjustmentSequence),
         typeof(UpDownSingleContextControl),
-        new FrameworkPropertyMetadata(null));
+        new FrameworkPropertyMetadata(null, new PropertyChangedCallback(OnAdjustmentSequenceChanged)));
 
     #endregion Fields
 
@@ -567,6 +566,11 @@ namespace ProFit.Controls.General.WPF
     #endregion Properties
 
     #region Private Methods
+
+    private static void OnAdjustmentSequenceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+    {
+      ((UpDownSingleContextControl)d).RefreshAdjustmentBindings();
+    }
 
     private void RefreshAdjustmentBindings()
     {
