@@ -59,11 +59,16 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Compatibility
                     break;
                 
                 case PreservableFileCandidates.VoiceDataFile:
-                    // Single throws unless exactly one entry holds voice data, so this case never
+                    // Only succeeds when exactly one entry holds voice data; otherwise this case
                     // returns false.
-                    var voiceDataFile = SourceDeviceAfsFileDirectory.Single(x => x.Value.Contains(FileTypeIds.VoiceData));
-                    fileInformation = (voiceDataFile.Key, FileTypeIds.VoiceData);
-                    return true;
+                    var voiceDataFiles = SourceDeviceAfsFileDirectory.Where(x => x.Value.Contains(FileTypeIds.VoiceData)).Take(2).ToList();
+                    if (voiceDataFiles.Count == 1)
+                    {
+                        fileInformation = (voiceDataFiles[0].Key, FileTypeIds.VoiceData);
+                        return true;
+                    }
+
+                    break;
             }
 
             return false;
