@@ -128,7 +128,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential
                         .Intersect(listOfAllIdsOnTargetImage)
                         .Where(x => x.encryptedFlag == null || encryptionTypeToDiff == null || encryptionTypeToDiff.Equals(x.encryptedFlag))
                         .ToList(),
-                    async (eachCandidate) =>
+                    (eachCandidate) =>
                     {
                         // Applies the same build-type rule as the filter above: an untyped segment
                         // or an untyped request always passes.
@@ -170,8 +170,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential
 
                             var diffFactory = new DifferenceBitstreamFactory(_log);
 
-                            var sourceFile = await LocalDevelopmentBitStreamDataProvider.GetDeFileBytesAsync(Path.Combine(pathToFiveDigitFirmwareFolderSource, "image_definition", sourceImageSegment.File)).ConfigureAwait(false);
-                            var targetFile = await LocalDevelopmentBitStreamDataProvider.GetDeFileBytesAsync(Path.Combine(pathToFiveDigitFirmwareFolderTarget, "image_definition", targetImageSegment.File)).ConfigureAwait(false);
+                            var sourceFile = LocalDevelopmentBitStreamDataProvider.GetDeFileBytesAsync(Path.Combine(pathToFiveDigitFirmwareFolderSource, "image_definition", sourceImageSegment.File)).ConfigureAwait(false).GetAwaiter().GetResult();
+                            var targetFile = LocalDevelopmentBitStreamDataProvider.GetDeFileBytesAsync(Path.Combine(pathToFiveDigitFirmwareFolderTarget, "image_definition", targetImageSegment.File)).ConfigureAwait(false).GetAwaiter().GetResult();
 
                             // The log line is written before diffing, so the file names are
                             // recorded even if diffing throws. The finally block covers the early
