@@ -33,11 +33,13 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
         private sealed class DfuDevice : IDfuRequestV1Command, IEnsSubscribeV1Command, IPiccoloEventNotificationServiceNotifier, IDfuPackageAgentStatusReaderEventDecoder
         {
             private readonly Dictionary<DfuRequestsV1, DfuStatesV1> _outcomes;
+            private readonly bool _reportsProgress;
             private volatile IReadOnlyList<byte> _status;
 
-            public DfuDevice(DfuStatesV1 state, Dictionary<DfuRequestsV1, DfuStatesV1> outcomes)
+            public DfuDevice(DfuStatesV1 state, Dictionary<DfuRequestsV1, DfuStatesV1> outcomes, bool reportsProgress = true)
             {
                 _outcomes = outcomes;
+                _reportsProgress = reportsProgress;
                 _status = DfuGetStatusV1aResponse.ToBytes(true, false, false, state, DfuErrors.None);
             }
 
@@ -55,7 +57,10 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
                 var startState = DecodeResponse(new ArraySegment<byte>(_status.ToArray()), out _).State;
                 _ = Task.Run(() =>
                 {
-                    Report(true, startState, DfuErrors.None);
+                    if (_reportsProgress)
+                    {
+                        Report(true, startState, DfuErrors.None);
+                    }
                     Report(false, finalState, finalState == DfuStatesV1.ImagePackageValidationFailed ? DfuErrors.PackageIntegrityFailed : DfuErrors.None);
                 });
                 return Task.FromResult(DfuErrors.None);
@@ -107,6 +112,19 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
             Assert.Equal(DfuStatesV1.ReadyToDownload, status.State);
             Assert.False(status.RequestInProgress);
             Assert.Contains((true, SubscribeEventGroupIds.DFU), device.Subscriptions);
+        }
+
+        // Job 12: an agent that finishes the request at once reports only its final state, with no in-progress event.
+        [Fact]
+        public async Task ARequestTheDeviceFinishesAtOnceSucceeds()
+        {
+            var device = new DfuDevice(DfuStatesV1.Ready, new() { [DfuRequestsV1.Prepare] = DfuStatesV1.ReadyToDownload }, reportsProgress: false);
+            using var agent = CreateAgent(device);
+            await agent.WaitForDfuAgentToFinishPendingWorkAndReturnAgentStatusAsync();
+
+            await agent.RequestOperationAndWaitForTargetStateTransitionAsync(DfuRequestsV1.Prepare, DfuStatesV1.ReadyToDownload);
+
+            Assert.Equal(DfuStatesV1.ReadyToDownload, (await agent.WaitForDfuAgentToFinishPendingWorkAndReturnAgentStatusAsync()).State);
         }
 
         [Fact]

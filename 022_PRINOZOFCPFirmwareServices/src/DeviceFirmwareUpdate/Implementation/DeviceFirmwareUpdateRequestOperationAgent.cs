@@ -151,14 +151,14 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
             // Captured once, before any event arrives, so a failure reports the state the agent
             // was in when this wait began.
             var currentState = _lastStatus.State;
-            // The first loop waits until the agent reports that the request is running, so a stale
-            // idle status from before the request is not taken as completion. An agent that never
-            // reports the in-progress flag causes a timeout here.
+            // The first loop waits until an event shows the request running, finished in the target
+            // state, or failed with an error, so a stale idle status from before the request is not
+            // taken as completion.
             do
             {
                 await WaitForAgentStateEventNotificationWithCancellationAsync(cancellationToken).ConfigureAwait(false);
             }
-            while (!_lastStatus.RequestInProgress);
+            while (!_lastStatus.RequestInProgress && _lastStatus.State != targetFinalState && _lastStatus.Error == DfuErrors.NoError);
             while (true)
             {
                 // Once the in-progress flag clears, the agent has finished, and only the target
