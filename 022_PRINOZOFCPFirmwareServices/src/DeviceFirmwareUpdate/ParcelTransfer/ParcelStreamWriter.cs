@@ -100,7 +100,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 			unpackWorkData.contentParcelsTimestamps = new Dictionary<IContentParcelizer, (int firstSeqNum, int lastSeqNum, DateTimeOffset writeStartTime, int chainNumber)>(maximumCountOfParcelsToChain);
 
 			int nextSeqNumberAfterLastContentTransfer = 0, runNumber = 0;
-			while (!parcelizer.AllParcelsGenerated)
+			while (!parcelizer.AllParcelsGenerated || !canSendParcelToStartNextChain)
 			{
 				cancellationToken.ThrowIfCancellationRequested();
 				var commandsToWrite = new List<IPiccoloCommand<DfuErrors>>(countOfParcelsForChain);
@@ -111,7 +111,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.ParcelTransfer
 				// error-free batch.
 				unpackDataRecords.assetsWrittenLog = null;
 				var firstToBeWritten = parcelizer.NextSequenceNumber;
-				while ((commandsToWrite.Count < countOfParcelsForChain) && !parcelizer.AllParcelsGenerated)
+				while ((commandsToWrite.Count < countOfParcelsForChain) && (!parcelizer.AllParcelsGenerated || !canSendParcelToStartNextChain))
 				{
 					IDeviceFirmwareUpdateParcel parcel;
 					// After a queue-full reply in async mode, no new parcel is pulled; the last
