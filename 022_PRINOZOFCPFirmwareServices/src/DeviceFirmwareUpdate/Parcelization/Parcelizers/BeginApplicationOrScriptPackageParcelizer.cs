@@ -86,6 +86,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization.Parcel
             else
             {
                 parcels.Add(_parcelFactory.CreateBeginParameterScriptPackageControlParcel(firstSequenceNumber));
+                if (_bookmarksSupported)
+                {
+                    parcels.Add(_parcelFactory.CreateMaxParcelDataLengthBookmarkControlParcel(firstSequenceNumber + 1, _includeFirstBookmarkedParcelDataLength.Value));
+                }
             }
 
             // No work is asynchronous here; the result is completed immediately.
