@@ -120,8 +120,18 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
 
             char[] characterBuffer = new char[charactersToRead];
 
-            // The character buffer is sized for the full request; decoding assumes it was filled.
-            await _backingStream.ReadAsync(characterBuffer, 0, charactersToRead).ConfigureAwait(continueOnCapturedContext: false);
+            // The character buffer is sized for the full request; reading repeats until it is filled.
+            int charactersRead = 0;
+            while (charactersRead < charactersToRead)
+            {
+                int read = await _backingStream.ReadAsync(characterBuffer, charactersRead, charactersToRead - charactersRead).ConfigureAwait(continueOnCapturedContext: false);
+                if (read == 0)
+                {
+                    throw new EndOfStreamException($"The NVM asset stream ended after {charactersRead} of {charactersToRead} characters. Position: {Position}, Length: {Length}");
+                }
+
+                charactersRead += read;
+            }
 
             ConvertCharactersReadToBytesAndUpdateChecksum(characterBuffer, buffer, offset, count);
         }
