@@ -47,12 +47,11 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
 			CanPreserveEntireEntity = Ancestor.CanPreserveEntireEntity;
 
 			// TargetDefinition should not be referenced while determining values used for construction. Do not replace the two statements below with a call to ComputePreservationSetValuesBasedOnTargetDefinition
+			// A group is selected whenever its context is selected, or when the source set
+			// selects it on its own.
+			IsSelectedForPreservation = Ancestor.IsSelectedForPreservation || SourceLogicalEntityPreservationSet.GetIsGroupSelectedForPreservation(Ancestor.SourceDefinition, SourceDefinition);
 			if(TargetDefinition != null)
 			{
-				// A group is selected whenever its context is selected, or when the source set
-				// selects it on its own.
-				IsSelectedForPreservation = Ancestor.IsSelectedForPreservation || SourceLogicalEntityPreservationSet.GetIsGroupSelectedForPreservation(Ancestor.SourceDefinition, SourceDefinition);
-
 				var ancestorTargetDefinitionIdentityMatches = Ancestor.TargetDefinition != null &&
 				                                              Ancestor.SourceDefinition.Id == Ancestor.TargetDefinition.Id;
 				// True only when both contexts are AFS files and the target context has the same
@@ -132,8 +131,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
 					if(PreservationContext.TargetDefinitionGroups
 						.SingleOrDefault(
 							grp =>
-								grp.Value.Parameters.TryGetValue(eachParameter.Id, out targetParameterDefinition))
-						.Value == null)
+								grp.Value.Parameters.ContainsKey(eachParameter.Id))
+						.Value?.Parameters.TryGetValue(eachParameter.Id, out targetParameterDefinition) != true)
 					{
 						Logger.Info(
 							$"Cannot migrate {Ancestor.Name}::{eachParameter.Name}, it doesn't exist in a group in the target definition.");
