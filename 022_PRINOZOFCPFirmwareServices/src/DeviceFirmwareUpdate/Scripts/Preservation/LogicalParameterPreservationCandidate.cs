@@ -270,7 +270,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             // dropped so they are never written into the smaller target array.
             if (SourceDefinition.ElementCount > TargetDefinition.ElementCount)
             {
-                sourceDeviceValues = sourceDeviceValues.Where(x => x.Key < TargetDefinition.ElementCount).AsDictionary();
+                sourceDeviceValues = sourceDeviceValues?.Where(x => x.Key < TargetDefinition.ElementCount).AsDictionary();
             }
 
             var useFirmwareSupplyValues = simulatedTargetFactorySettings ?? targetFirmwareDefaults;
@@ -279,7 +279,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
             // Target array length is the surviving source element count plus any elements the
             // target adds; for example a source of 4 elements and a target of 6 gives 4 + 2 = 6
             // slots, and a source of 6 with a target of 4 gives 4 + 0 = 4.
-            var numberOfElementsInTarget = (sourceDeviceValues?.Count ?? 0) + Math.Max(0, TargetDefinition.ElementCount - SourceDefinition.ElementCount);
+            var numberOfElementsInTarget = (sourceDeviceValues?.Count ?? (SourceDefinition.ElementCount < TargetDefinition.ElementCount ? SourceDefinition.ElementCount : 0)) + Math.Max(0, TargetDefinition.ElementCount - SourceDefinition.ElementCount);
             _elementValuesForTargetVersion = new object[numberOfElementsInTarget];
 
             // Elements beyond the source count are filled from factory settings when present,
