@@ -96,7 +96,9 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                     {
                         // We're not using uint.Parse because the value may be in the format "0x7FFFFF0C", where
                         // uint.Parse cannot handle the 0x at the beginning.
-                        sourceValue = Convert.ToDouble(sourceValue, CultureInfo.InvariantCulture).ToMobileCompliantUInt();
+                        sourceValue = sourceValue is string hex && hex.StartsWith("0x", StringComparison.OrdinalIgnoreCase)
+                            ? (object)uint.Parse(hex.Substring(2), NumberStyles.HexNumber, CultureInfo.InvariantCulture)
+                            : Convert.ToDouble(sourceValue, CultureInfo.InvariantCulture).ToMobileCompliantUInt();
                     }
                     else if (currentTargetShipSettingValue is int
                              && targetParameter.Properties.FractionalBitCount == 0
@@ -238,7 +240,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                     //convert default values for Utf8 string params
                     if (targetAsList[0].GetType() == typeof(char)
                         && targetAsList.Count > 1
-                        && preservedElements.Any(x => x.Index != 0 && x.Count != targetAsList.Count))
+                        && preservedElements.Any(x => x.Index != 0 || x.Count != targetAsList.Count))
                     {
                         var ex = new InvalidOperationException($"Class {nameof(MigrationHelpers)} method {nameof(GetTargetParameterValueWithPreservedSourceElements)} encountered a parameter whose value is treated as a string and didn't have all elements preserved. Parameter: {parameterId}");
                         logger.Error(ex.Message);
