@@ -123,10 +123,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                             var sourceIndex2 = eachSource.Index + eachSource.Count;
                             var xIndex2 = x.Index + x.Count;
 
-                            // Touching ranges also count as overlapping here, e.g. a stored range
+                            // Touching ranges do not count as overlapping here, e.g. a stored range
                             // (index 4, count 2) and a new range (index 2, count 2): the new end 4
-                            // equals the stored start, so this returns true.
-                            if (eachSource.Index <= x.Index && sourceIndex2 >= x.Index)
+                            // equals the stored start, so this does not return true.
+                            if (eachSource.Index <= x.Index && sourceIndex2 > x.Index)
                             {
                                 return true;
                             }
@@ -138,7 +138,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                             }
                             // Covers a new range that starts inside a stored range and runs past
                             // its end, e.g. stored (0, 4) and new (2, 5).
-                            if (eachSource.Index < xIndex2 && sourceIndex2 >= x.Index)
+                            if (eachSource.Index < xIndex2 && sourceIndex2 > x.Index)
                             {
                                 return true;
                             }
