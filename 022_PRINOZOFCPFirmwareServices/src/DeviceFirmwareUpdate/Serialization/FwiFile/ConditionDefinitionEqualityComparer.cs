@@ -34,13 +34,16 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFil
 				var hashCode = seed;
 				hashCode = hashCode * factor + obj.Id.GetHashCode();
 
-				// The hash folds values in the order they are listed, while Compare sorts them
-				// first, so equal definitions whose values are in a different order can hash
-				// differently.
+				// The value hashes are summed so the result does not depend on the order the
+				// values are listed in, matching Compare, which sorts them first.
+				var valuesHash = 0;
+
 				foreach (var value in obj.Values)
 				{
-					hashCode = hashCode * factor + ConditionValueComparer.Common.GetHashCode(value);
+					valuesHash += ConditionValueComparer.Common.GetHashCode(value);
 				}
+
+				hashCode = hashCode * factor + valuesHash;
 
 				return hashCode;
 			}
