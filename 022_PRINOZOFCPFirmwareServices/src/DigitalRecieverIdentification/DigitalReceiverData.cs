@@ -82,10 +82,10 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalRecieverIdentification
 				{
 					_log.Warn("The receiver does not have the Power Level TLV field; attempting to infer the power level from the matrix gain and output.");
 
-					// Single throws when the gain byte matches no row or more than one row; gains
-					// 50 belong to both levels 2 and 7, so a gain of 50 fails here. Only the first
-					// value byte is compared, and output is not consulted.
-					var inferredPowerLevel = ReceiverDataAreaPowerLevelToGainAndOutputMap.Single(row => row.Value.Gain == gainField.Value[0]).Key;
+					// Single throws when the gain and output bytes match no row; gain 50 belongs
+					// to both levels 2 and 7, so output tells them apart. Only the first value
+					// byte of each field is compared.
+					var inferredPowerLevel = ReceiverDataAreaPowerLevelToGainAndOutputMap.Single(row => row.Value.Gain == gainField.Value[0] && row.Value.Output == outputField.Value[0]).Key;
 					PowerLevel = inferredPowerLevel;
 					IsInitialized = true;
 
@@ -149,10 +149,10 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalRecieverIdentification
 															 : field.Value.ToArray();
 
 							var manufacturingDataValueInteger = BitConverter.ToUInt32(manufacturingDataValue, 0);
-							// Padded to eight digits, for example 12345678 gives lot number 56
-							// from positions 4 and 5 and serial "78" from position 6 only; values
-							// of ten digits give serial digits 6 to 9.
-							RawManufacturingData = manufacturingDataValueInteger.ToString("D8", CultureInfo.InvariantCulture);
+							// Padded to ten digits, for example 12345678 gives "0012345678",
+							// lot number 34 from positions 4 and 5 and serial "5678" from
+							// positions 6 to 9.
+							RawManufacturingData = manufacturingDataValueInteger.ToString("D10", CultureInfo.InvariantCulture);
 
 							LotNumber = int.Parse(RawManufacturingData.Substring(LotNumberIndex, LotNumberLength), CultureInfo.InvariantCulture);
 							SerialNumber = RawManufacturingData.Substring(SerialNumberIndex, SerialNumberLength);
