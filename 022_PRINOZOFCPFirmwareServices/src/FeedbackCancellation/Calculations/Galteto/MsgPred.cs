@@ -816,7 +816,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             }
             else
             {
-                coefficients.FloatSetValue(0, fftLength);
+                coefficients.FloatZero(fftLength);
             }
 
             LF_GetMinimumMSG(fftLength, WOLA_FDAF_NUMBER_OF_BINS, coefficients, ref frequencyRelLong, ref msgFulldB);
@@ -831,7 +831,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
         /// <summary>
         /// Directional variant. It computes the off MSG from DirImpulseResponse, for example one
         /// produced by ProcessBlockImpulseResponse. It also subtracts GainCompVector from both
-        /// curves, using the receiver-linearity length as the count.
+        /// curves, using the gain compensation vector's length as the count.
         /// </summary>
         public void GetMSG(uint numberOfMSGbins, bool validMSGoff, bool validMSGon, ref Vecfun msgdBoff, ref Vecfun msgdBon, Vecfun frequencyRel, Vecfun GainCompVector,
                            Vecfun DirImpulseResponse)
@@ -885,9 +885,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             if (validMSGoff == true)
             {
                 frequencyRelLong.FloatSubtract(GetReceiverLinearitydBlength, frequencyRelLong, ReceiverLinearitydB);
-                // This count is GetReceiverLinearitydBlength, so with an empty ReceiverLinearitydB
-                // no gain compensation is subtracted either.
-                frequencyRelLong.FloatSubtract(GetReceiverLinearitydBlength, frequencyRelLong, GainCompVector);
+                // This count is the gain compensation vector's own length.
+                frequencyRelLong.FloatSubtract(GainCompVector.GetLength, frequencyRelLong, GainCompVector);
             }
             LF_Interpolate(frequencyRelLong, msgFulldB, WOLA_FDAF_NUMBER_OF_BINS,
                            numberOfMSGbins, ref msgdBoff, frequencyRel);
@@ -911,14 +910,14 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             }
             else
             {
-                coefficients.FloatSetValue(0, fftLength);
+                coefficients.FloatZero(fftLength);
             }
 
             LF_GetMinimumMSG(fftLength, WOLA_FDAF_NUMBER_OF_BINS, coefficients, ref frequencyRelLong, ref msgFulldB);
             if (validMSGon == true)
             {
                 frequencyRelLong.FloatSubtract(GetReceiverLinearitydBlength, frequencyRelLong, ReceiverLinearitydB);
-                frequencyRelLong.FloatSubtract(GetReceiverLinearitydBlength, frequencyRelLong, GainCompVector);
+                frequencyRelLong.FloatSubtract(GainCompVector.GetLength, frequencyRelLong, GainCompVector);
             }
             LF_Interpolate(frequencyRelLong, msgFulldB, WOLA_FDAF_NUMBER_OF_BINS,
                            numberOfMSGbins, ref msgdBon, frequencyRel);
