@@ -163,7 +163,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
         {            
             // The status is ANDed rather than assigned, so an earlier failure stays false even
             // when these inputs are valid.
-            status = status & LF_CheckToleranceInputs(realEarResponsedBIn, lowerToleranceValuedBIn, upperToleranceValuedBIn);
+            status = status && LF_CheckToleranceInputs(realEarResponsedBIn, lowerToleranceValuedBIn, upperToleranceValuedBIn);
 
             if (status == true)
             {
@@ -185,7 +185,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                                          ref double[] recdBOut,
                                          ref bool status)
         {
-            status = status & LF_CheckCalculateRECDInputs(realEarResponsedBIn, twoCCcouplerResponsedBIn);
+            status = status && LF_CheckCalculateRECDInputs(realEarResponsedBIn, twoCCcouplerResponsedBIn);
 
             if (status == true)
             {
@@ -423,11 +423,11 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             //find the index of the last point where frequency is < LC_FREQ_MIN_HZ
             uint pointMin;
 
-            // The search runs downward from the last bin. It relies on freqHz containing some
-            // value below LC_FREQ_MIN_HZ and a bin at or above it; otherwise the uint index wraps.
+            // The search runs downward from the last bin. If no value lies below LC_FREQ_MIN_HZ,
+            // the uint index wraps and the search stops.
             pointMin = freqHz.GetLength - 1;
 
-            while(freqHz.array[pointMin] >= LC_FREQ_MIN_HZ)
+            while(pointMin < freqHz.GetLength && freqHz.array[pointMin] >= LC_FREQ_MIN_HZ)
             {
                 --pointMin;
             }
@@ -442,9 +442,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             //find index of the first point > LC_FREQ_MAX_HZ
             uint pointMax = 0;
 
-            // The search relies on freqHz containing a bin above LC_FREQ_MAX_HZ; otherwise it runs
-            // past the end of the array.
-            while(freqHz.array[pointMax] <= LC_FREQ_MAX_HZ)
+            // The search stops at the end of the array if freqHz has no bin above LC_FREQ_MAX_HZ.
+            while(pointMax < freqHz.GetLength && freqHz.array[pointMax] <= LC_FREQ_MAX_HZ)
             {
                 ++pointMax;
             }
