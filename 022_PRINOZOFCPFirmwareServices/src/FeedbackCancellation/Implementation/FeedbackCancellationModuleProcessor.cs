@@ -106,9 +106,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
         {
             _logger.Debug("Executing subprogram");
             var timer = Stopwatch.StartNew();
-            // Seconds is only the seconds component, so 1.5 s gives 1 s and 90 s gives 30 s; use
-            // TotalSeconds if the whole span is wanted.
-            await ExecuteSubprogramAsync(expectedExecutionTime, TimeSpan.FromSeconds(expectedExecutionTime.Seconds), TimeSpan.FromMilliseconds(50))
+            // TotalSeconds covers the whole span, so 1.5 s gives 1.5 s and 90 s gives 90 s.
+            await ExecuteSubprogramAsync(expectedExecutionTime, TimeSpan.FromSeconds(expectedExecutionTime.TotalSeconds), TimeSpan.FromMilliseconds(50))
                     .ConfigureAwait(false);
             _logger.Debug($"Subprogram executed ({timer.Elapsed})");
         }
