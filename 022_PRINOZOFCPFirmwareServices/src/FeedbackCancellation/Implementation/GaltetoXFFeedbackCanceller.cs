@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
             ReadCalculationResultAdapter = new ReadCalculationResultAdapter
                 (
                 () => PostFbcParameters.CalFBCInitStaticFilterNormalization,
-                () => PostFbcParameters.CalDirFBCInitStaticFilter,
+                () => PostFbcParameters.CalFBCInitStaticFilter,
                 () => PostFbcParameters.CalDirFBCInitStaticFilterNormalization,
                 () => PostFbcParameters.CalDirFBCInitStaticFilter,
                 () => 0,
