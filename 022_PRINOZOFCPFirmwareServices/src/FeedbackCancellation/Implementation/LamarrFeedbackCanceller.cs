@@ -38,6 +38,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
         private readonly ParameterIdentifier _fbcInitializationSecondAttemptIdentifier = new("System", "FbcInitializationSecondAttempt");
         private readonly ParameterIdentifier _directionalityRearMicMatchingVectorIdentifier = new("MemoryGlobal", "DirectionalityRearMicMatchingVector");
         private byte _initialMemoryIndex;
+        private CancellationToken _sessionCancellationToken;
 
         protected TPiccoloFeedbackCancellationParameters InitialParameters;
         protected TPiccoloFeedbackCancellationParameters PostFbcParameters;
@@ -128,6 +129,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                                                                               bool hasInwardFacingMic,
                                                                               Side side = Side.Left)
         {
+            _sessionCancellationToken = cancellationToken;
+
             // if this is not a retry, reset noise level
             if (!isRetry)
             {
@@ -836,8 +839,12 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
 
             try
             {
-                // wait for the applet to report that it has finished
-                await _appletRunningTaskSource.Task.ConfigureAwait(false);
+                // wait for the applet to report that it has finished, or for the session to be cancelled
+                var appletRunningTaskSource = _appletRunningTaskSource;
+                using (_sessionCancellationToken.Register(() => appletRunningTaskSource.TrySetCanceled()))
+                {
+                    await appletRunningTaskSource.Task.ConfigureAwait(false);
+                }
             }
             finally
             {
