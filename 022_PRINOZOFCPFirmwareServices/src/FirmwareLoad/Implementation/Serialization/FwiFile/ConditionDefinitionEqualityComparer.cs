@@ -27,13 +27,15 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization
             var result = 17;
             // Throws if Id is null.
             result = (result * 31) + obj.Id.GetHashCode();
-            // The hash depends on the order of the values, but Compare sorts them first. Two
-            // definitions with the same values in a different order are equal yet can hash
-            // differently.
+            // Compare sorts the values first, so the value hashes are summed to keep the hash
+            // independent of the order of the values.
+            var valuesHash = 0;
             foreach (var conditionValue in obj.Values)
             {
-                result = (result * 31) + ConditionValueComparer.Common.GetHashCode(conditionValue);
+                valuesHash += ConditionValueComparer.Common.GetHashCode(conditionValue);
             }
+
+            result = (result * 31) + valuesHash;
 
             return result;
         }
