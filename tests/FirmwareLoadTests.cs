@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using PRINOZO.Common.ComponentFramework;
+using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile;
+using PRINOZO.FCP.Programmers;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.FirmwareLoad
 {
@@ -35,6 +39,24 @@ namespace ProFit.Tests.FirmwareLoad
                 steps.Select(step => step.Action));
             image.Operations.Add(new Operation { Action = "Backup" });
             await Assert.ThrowsAsync<NotSupportedException>(() => factory.GetFirmwareLoadStepsAsync(image));
+        }
+
+        // A reconnect whose rebooted device is never found again fails once its five seconds have passed.
+        [Fact]
+        public async Task AReconnectToADeviceThatIsNeverFoundTimesOut()
+        {
+            var image = new FwiImage();
+            image.Operations.Add(new Operation { Action = "Reconnect", Description = "Reconnect" });
+            var step = (await new FwiFileFirmwareLoadStepFactory(DiscardCategorizedLogger.Common).GetFirmwareLoadStepsAsync(image)).Single();
+            DependencyResolver.Resolve(new object[] { step }, new object[] { DiscardCategorizedLogger.Common });
+            var programmer = Answers.Create<IProgrammerConnection>(("get_ProgrammerType", _ => ProgrammerType.HiPro),
+                ("DiscoverDeviceAsync", _ => Task.FromResult<IProgrammableDevice>(null)));
+            var sharedData = new FirmwareLoadSharedData { MainDeviceAddress = new DeviceAddress(1), RecoveryDeviceAddress = new DeviceAddress(2), ProgrammerConnection = programmer };
+
+            var reconnect = Task.Run(() => step.ExecuteAsync(sharedData));
+
+            Assert.Same(reconnect, await Task.WhenAny(reconnect, Task.Delay(TimeSpan.FromSeconds(30))));
+            await Assert.ThrowsAsync<TimeoutException>(() => reconnect);
         }
     }
 }

@@ -136,8 +136,8 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps
                     deviceAddressFilterSet: new HashSet<DeviceAddress> { connectionAddress });
             }
 
-            // The timeout is checked only after a device has been found. If discovery keeps
-            // returning null, this loop never times out.
+            // The timeout is checked after each failed attempt, whether discovery returned null
+            // or the open failed.
             while (!connectionEstablished)
             {
                 _logger.Debug(
@@ -180,6 +180,17 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Steps
                         throw new TimeoutException(
                             Invariant(
                                 $"Unable to establish connection to {addressString} within {timeoutInMilliseconds} milliseconds"));
+                    }
+                }
+                else
+                {
+                    await _delayService.DelayAsync(_delayBetweenRetries).ConfigureAwait(false);
+
+                    if (stopwatch.ElapsedMilliseconds > timeoutInMilliseconds)
+                    {
+                        throw new TimeoutException(
+                            Invariant(
+                                $"Unable to discover device at address {connectionAddress} within {timeoutInMilliseconds} milliseconds"));
                     }
                 }
             }
