@@ -33,6 +33,7 @@ using PRINOZO.FCP.FirmwareControl.CommonDataPath.Factory;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
+using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DecryptionData;
 using PRINOZO.FCP.Parameters.LogicalAccess;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
@@ -541,6 +542,38 @@ namespace ProFit.Tests.FirmwareUpdate
             {
                 state.SetValue(side, given);
                 Assert.NotNull(statusText.Invoke(side, null));
+            }
+        }
+    }
+
+    public class DecryptionDataTests
+    {
+        // Job 12: the files a protocol's decryption data names are found in the folder that holds that data.
+        [Fact]
+        public void TheFilesADecryptionEntryNamesAreFoundBesideItsDataFile()
+        {
+            var folder = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                var version = new FirmwareVersion(8, 4, 0, 6, 200);
+                var serializer = new XmlSerializer<DecryptionDataCollectionEntity>();
+                var dataFile = Path.Combine(folder, DecryptionDataProvider.DefaultFileName);
+                File.WriteAllText(Path.Combine(folder, "Metadata.xml"), string.Empty);
+                using (var stream = File.Create(dataFile))
+                {
+                    serializer.Serialize(new DecryptionDataCollectionEntity
+                    {
+                        DecryptionData = new[] { new DecryptionDataEntity { FirmwareVersions = new[] { version }, FirmwareMetadata = new FileEntity { Path = "Metadata.xml" } } }
+                    }, stream);
+                }
+
+                var provider = new DecryptionDataProviderFactory(serializer: serializer).CreateDataProvider(dataFile);
+
+                Assert.Equal(Path.Combine(folder, "Metadata.xml"), provider.GetDecryptionDataFor(version).FirmwareMetadataPath);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
             }
         }
     }

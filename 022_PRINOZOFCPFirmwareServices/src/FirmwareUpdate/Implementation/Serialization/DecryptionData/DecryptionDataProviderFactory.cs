@@ -1,3 +1,4 @@
+using System.IO;
 using PRINOZO.Common.Extensions.System;
 using PRINOZO.Common.Serialization;
 using JetBrains.Annotations;
@@ -30,9 +31,9 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
 
             filepath = _directoryService.FindEncryptedFilePath(filepath);
             DecryptionDataCollectionEntity entity = _serializer.DeserializeFromFile(filepath, directoryService: _directoryService);
-            // The resolved file path, not its folder, becomes the protocol data directory, so the
-            // entity paths are combined with the file path itself.
-            return new DecryptionDataProvider(entity, filepath);
+            // The folder of the resolved file path becomes the protocol data directory, so the
+            // entity paths are combined with that folder.
+            return new DecryptionDataProvider(entity, Path.GetDirectoryName(filepath));
         }
     }
 }
