@@ -118,9 +118,9 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps
             for (var ezairoIndex = ezairoCount; ezairoIndex < ezairoCount + cm3Count; ezairoIndex++)
             {
                 var updatedAddress = discoveryAddress[ezairoIndex] + bluetoothImageOffset.Value;
-                // Both bounds are exclusive, so a pointer that would land outside the Bluetooth
-                // area keeps its old value.
-                if (minBluetoothBlockAddress < updatedAddress && updatedAddress < maxBluetoothBlockAddress)
+                // The lower bound is inclusive and the upper bound exclusive, so a pointer that
+                // would land outside the Bluetooth area keeps its old value.
+                if (minBluetoothBlockAddress <= updatedAddress && updatedAddress < maxBluetoothBlockAddress)
                 {
                     _logger.Info("Changing Bluetooth pointer from {0} to {1}", discoveryAddress[ezairoIndex], updatedAddress);
                     discoveryAddress[ezairoIndex] = updatedAddress;
