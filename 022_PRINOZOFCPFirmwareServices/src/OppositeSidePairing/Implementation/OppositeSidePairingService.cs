@@ -354,7 +354,7 @@ namespace PRINOZO.FCP.FirmwareServices.OppositeSidePairing.Implementation
 				// write to and commit on the device. If the rollback fails as well, its exception
 				// is rethrown, so the caller never gets a plain false while the aid holds partly
 				// written data.
-				if (_deviceConnection.IsConnected())
+				if (originalBleDeviceBondKeys != null && _deviceConnection.IsConnected())
 				{
 					// Do not eat exceptions, alert to caller!
 					try
