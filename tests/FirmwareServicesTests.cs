@@ -7,19 +7,25 @@ using CYNORIA.FenleRel;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.EAModel.Tones;
+using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DeviceBackupService;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.UpdateSteps;
+using PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequences;
 using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.FCP.Protocols;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.SSI.Wired.RealTimeData;
 using PRINOZO.CalteVo.FirmwareServices.CROS.Implementation;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.FirmwareServices
 {
@@ -317,6 +323,27 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Equal(CrosDeviceType.HearingAidOnly, crosAccess.GetCrosDeviceType());
             aid.CrosType = "Bimodal";
             Assert.Throws<InvalidOperationException>(() => crosAccess.GetCrosDeviceType());
+        }
+    }
+
+    public class RealTimeDataReaderTests
+    {
+        // The aid streams real-time data from the reader's first read; once the reader is disposed after several
+        // reads, the streaming stops.
+        [Fact]
+        public void AReaderDisposedAfterSeveralReadsStopsTheAidsStreaming()
+        {
+            var starts = 0;
+            var stops = 0;
+            var access = new RealTimeDataAccess(() => starts++, () => stops++, () => new byte[64], 64);
+            DependencyResolver.Resolve(new object[] { access }, new object[] { DiscardCategorizedLogger.Common, Answers.Create<IFirmwareConfigurationCommand>() });
+            var reader = new RealTimeDataReaderForRoxo(Answers.Create<IProtocol>(("GetComponent<RealTimeDataAccess>", _ => access)), 3, DiscardCategorizedLogger.Common);
+
+            reader.ReadRealTimeData();
+            reader.ReadRealTimeData();
+            reader.Dispose();
+
+            Assert.Equal((1, 1), (starts, stops));
         }
     }
 }

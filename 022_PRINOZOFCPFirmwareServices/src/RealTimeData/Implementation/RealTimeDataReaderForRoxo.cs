@@ -29,9 +29,9 @@ namespace PRINOZO.FCP.FirmwareServices.RealTimeData.Implementation
             Stopwatch sw = Stopwatch.StartNew();
             try
             {
-                // A new connection is opened on every read. It replaces the field without
-                // disposing the previous one, and only the last one is disposed.
-                _realTimeDataConnection = _firmwareProtocol.GetComponent<RealTimeDataAccess>().OpenConnection();
+                // The connection is opened lazily on the first read and reused until Dispose.
+                if (null == _realTimeDataConnection)
+                    _realTimeDataConnection = _firmwareProtocol.GetComponent<RealTimeDataAccess>().OpenConnection();
 
                 var rtdRaw = _realTimeDataConnection.ReadRealTimeData();
 
