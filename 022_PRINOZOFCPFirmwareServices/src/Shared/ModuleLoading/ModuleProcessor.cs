@@ -76,11 +76,12 @@ namespace PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading
             {
                 if (_objectFile == null)
                 {
-                    _objectFile = LoadObjectFile();
-                    if (!_objectFile.EntryPoint.HasValue)
+                    var objectFile = LoadObjectFile();
+                    if (!objectFile.EntryPoint.HasValue)
                     {
                         throw new InvalidOperationException("Invalid device module: specified image has no entry point defined.");
                     }
+                    _objectFile = objectFile;
                 }
                 return _objectFile; 
             }
