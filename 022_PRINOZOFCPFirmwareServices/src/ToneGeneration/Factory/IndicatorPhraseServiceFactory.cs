@@ -81,9 +81,9 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Factory
                 throw new InvalidOperationException(FormattableString.Invariant($"The firmware definition for version {context.SsiFirmwareConfigurationVersion} does not have an EEPROM bank."));
             }
 
-            // Unlike the Piccolo path, this calls context.Log directly, with no fallback to the
+            // Like the Piccolo path, this uses the context log, with a fallback to the
             // common logger.
-            ICategorizedLogger logger = context.Log.BindCategory(ComponentType);
+            ICategorizedLogger logger = log.BindCategory(ComponentType);
 
             IIndicatorPhraseParameterProvider paramProviderOld = new IndicatorPhraseParameterProviderSsi(
                 new IndicatorPhraseParameterIdentifierProviderSsi(),
