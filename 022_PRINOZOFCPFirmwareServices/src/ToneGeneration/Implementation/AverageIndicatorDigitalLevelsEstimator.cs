@@ -127,9 +127,16 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             values = values.Except(mtParameterHoldersFromOriginals);
             values.AddRange(nativeConvertedMtParameters);
 
+            // Pre/PostCueEnable may be absent for some firmwares; an absent flag counts as not set.
+            bool IsOptionalFlagSet(string context, string parameterName)
+            {
+                var id = new ParameterIdentifier(context, parameterName);
+                return _indicatorLevelParameters.Contains(id) && values[id] is true;
+            }
+
             // Pre- and post-cue count as one cue state; either one being set marks the indicator
             // as cue enabled.
-            var indicatorIsCueEnabled = (bool) values[new ParameterIdentifier(contextName, PreCueEnableParameter)] || (bool) values[new ParameterIdentifier(contextName, PostCueEnableParameter)];
+            var indicatorIsCueEnabled = IsOptionalFlagSet(contextName, PreCueEnableParameter) || IsOptionalFlagSet(contextName, PostCueEnableParameter);
             var indicatorIsToneEnabled = (bool) values[new ParameterIdentifier(contextName, ToneEnableParameter)];
             // An indicator without ToneEnable is treated as a voice indicator, even if it is
             // disabled outright.
@@ -157,7 +164,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             foreach (var indicatorContext in indicatorContextNamesToCheck)
                 if ((bool) values[new ParameterIdentifier(indicatorContext, IndicatorEnableParameter)])
                 {
-                    var indicatorIsCueEnabledForIndicator = (bool) values[new ParameterIdentifier(indicatorContext, PreCueEnableParameter)] || (bool) values[new ParameterIdentifier(indicatorContext, PostCueEnableParameter)];
+                    var indicatorIsCueEnabledForIndicator = IsOptionalFlagSet(indicatorContext, PreCueEnableParameter) || IsOptionalFlagSet(indicatorContext, PostCueEnableParameter);
                     var indicatorIsToneEnabledForIndicator = (bool) values[new ParameterIdentifier(indicatorContext, ToneEnableParameter)];
                     var isVoiceIndicatorTypeForIndicator = !indicatorIsToneEnabledForIndicator;
                     if (indicatorIsCueEnabledForIndicator == indicatorIsCueEnabled && isVoiceIndicatorTypeForIndicator == isVoiceIndicatorType)
