@@ -543,10 +543,11 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             }
 
             // For the last listed slot, or when the next slot has no address, the limit is the
-            // whole file length. Otherwise the limit is the gap to the next slot's address. For
+            // rest of the file from this slot's address. Otherwise the limit is the gap to the next slot's address. For
             // example, addresses 0 and 400 allow slot 0 up to 400 bytes.
-            var phraseBlockSize = addressList.Count == index + 1 || addressList[index + 1] == 0
-                                    ? (int)maxLength
+            var hasNextSlotAddress = !(addressList.Count == index + 1 || addressList[index + 1] == 0);
+            var phraseBlockSize = !hasNextSlotAddress
+                                    ? (int)maxLength - addressList[index]
                                     : addressList[index + 1] - addressList[index];
             var phraseSize = phrase.PhraseData.Count;
 
@@ -556,10 +557,10 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                     FormattableString.Invariant($"Attempt to load invalid phrase with index {index}. Phrase has length {phraseSize}. Max allowed length is {phraseBlockSize}."));
             }
 
-            // The buffer spans exactly up to the next slot's address and is zero-filled past the
+            // When the next slot has an address, the buffer spans exactly up to it and is zero-filled past the
             // phrase. The write clears leftovers from an earlier, longer phrase without touching
-            // the next slot.
-            var data = new byte[addressList[index + 1] - addressList[index]];
+            // the next slot. Otherwise the buffer holds just the phrase.
+            var data = new byte[hasNextSlotAddress ? phraseBlockSize : phraseSize];
             Array.Copy(phrase.PhraseData.AsArray(), 0, data, 0, phrase.PhraseData.Count);
 
             // The write starts at the slot's existing address, so the address list is left
