@@ -212,15 +212,15 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                 var specifiedPhrases = phrasesToCheck.ToDictionary(
                     x => PiccoloParameterProvider.VoicePhraseIndices[x],
                     x => _dataProvider.GetPhraseData((string)x, voiceSetId));
-                // On a dictionary with no failing entry, FirstOrDefault returns the default pair,
-                // whose Value is null. The non-null check below relies on that.
+                // FirstOrDefault yields the first failing pair, if any. The Any check below decides
+                // whether one exists, since a failing pair may itself hold a null Value.
                 var firstInvalid = specifiedPhrases.FirstOrDefault(x => !PhraseDataIsValid(x.Value));
-                if (firstInvalid.Value != null)
+                if (specifiedPhrases.Any(x => !PhraseDataIsValid(x.Value)))
                 {
                     // The reverse lookup recovers the phrase name from its index for the message.
                     // Single throws if the index map holds that index more than once.
-                    _logger.Error($"Voice phrase data was not valid for phrase ID {firstInvalid.Value.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
-                    throw new InvalidOperationException($"Voice phrase data was not valid for phrase ID {firstInvalid.Value.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
+                    _logger.Error($"Voice phrase data was not valid for phrase ID {firstInvalid.Value?.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
+                    throw new InvalidOperationException($"Voice phrase data was not valid for phrase ID {firstInvalid.Value?.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
                 }
 
                 var differenceCollection = await PiccoloParameterProvider.CheckForSpecificInvalidPhrasesAsync(specifiedPhrases).ConfigureAwait(false);
@@ -256,10 +256,10 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
                     x => PiccoloParameterProvider.VoicePhraseIndices[x],
                     x => _dataProvider.GetPhraseData((string)x, voiceSetId));
                 var firstInvalid = specifiedPhrases.FirstOrDefault(x => !PhraseDataIsValid(x.Value));
-                if (firstInvalid.Value != null)
+                if (specifiedPhrases.Any(x => !PhraseDataIsValid(x.Value)))
                 {
-                    _logger.Error($"Voice phrase data was not valid for phrase ID {firstInvalid.Value.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
-                    throw new InvalidOperationException($"Voice phrase data was not valid for phrase ID {firstInvalid.Value.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
+                    _logger.Error($"Voice phrase data was not valid for phrase ID {firstInvalid.Value?.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
+                    throw new InvalidOperationException($"Voice phrase data was not valid for phrase ID {firstInvalid.Value?.PhraseIdentifier} ({PiccoloParameterProvider.VoicePhraseIndices.Single(x => x.Value == firstInvalid.Key).Key}).");
                 }
 
                 await PiccoloParameterProvider.WriteSpecificPhrasesAsync(specifiedPhrases).ConfigureAwait(false);
