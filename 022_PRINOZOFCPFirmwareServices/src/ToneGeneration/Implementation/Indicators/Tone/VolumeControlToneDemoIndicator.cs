@@ -60,10 +60,11 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.
 
         protected override bool TrySetToneIndex(IDigitalParameterAccess access, int toneIndex)
         {
-            // The target is chosen by whether the sine frequency parameter exists, not by the
-            // enable state, unlike the read methods above. The value is truncated to a byte, so a
+            // The target follows the sine generator enable state, as in the read methods above,
+            // when the sine frequency parameter exists. The value is truncated to a byte, so a
             // tone index of 300 is written as 44.
-            var parameterOfInterest = access.AvailableSimpleParameterNames.Contains(ParameterIdentifier.SineGenerator_01_Frequency)
+            var isSineGenEnabled = TryGetToneGenSinewaveEnableValue(access, out var sineEnabled) && sineEnabled;
+            var parameterOfInterest = isSineGenEnabled && access.AvailableSimpleParameterNames.Contains(ParameterIdentifier.SineGenerator_01_Frequency)
                 ? ParameterIdentifier.SineGenerator_01_Frequency
                 : ParameterIdentifier.NoiseGenerator_01_User_Preset;
             return access.TryWriteValue(parameterOfInterest, (byte)toneIndex);
