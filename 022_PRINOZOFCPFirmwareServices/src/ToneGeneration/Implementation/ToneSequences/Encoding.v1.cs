@@ -39,7 +39,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.ToneSequenc
             // 204.8ms --> 2048/204.8 = 10 seconds intermediate value,
 
             if (unencoded == 0)
-                return 1;
+                return 32767;
 
             // The ramp is stored as a rate, 2048/ms; for example 10 ms gives 205, rounded from
             // 204.8.
