@@ -234,10 +234,9 @@ namespace ProFit.RemoteProgramming
 
             try
             {
-                // The target is always the last connection recorded by ConnectionCreated, and the
-                // connection parameter is not used. Before any remote client joins, the target is
-                // null.
-                _session.SendSignal(type, data, _activeClientConnection);
+                // The target is the given connection, or when none is given, the last connection
+                // recorded by ConnectionCreated. Before any remote client joins, that is null.
+                _session.SendSignal(type, data, connection ?? _activeClientConnection);
             }
             catch (Exception ex)
             {
