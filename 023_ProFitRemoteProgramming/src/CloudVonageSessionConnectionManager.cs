@@ -69,6 +69,9 @@ namespace ProFit.RemoteProgramming
                 if (RemoteSession != null)
                 {
                     UnsubscribeFromRemoteSessionEvents();
+                    CloseRemoteDeviceConnection();
+                    RemoteSession.Dispose();
+                    RemoteSession = null;
                 }
                 // Removing a handler that was never added does nothing, so this is harmless even
                 // if the session never connected.
