@@ -84,6 +84,6 @@ namespace ProFit.RemoteProgramming.Models
         }
 
         public string GetRedirectUrl() =>
-            $"alreza/sso-redirect/err?errorCode={ErrorCode}&statusCode={StatusCode}";
+            $"alreza/sso-redirect/err?errorCode={Uri.EscapeDataString(ErrorCode)}&statusCode={StatusCode}";
     }
 }
