@@ -169,6 +169,7 @@ namespace ProFit.RemoteProgramming.Serialization
                         // Only RequestEndFitting is kept as the last response before the event is
                         // raised.
                         _lastResponseReceived = message;
+                        _responseAutoResetEvent.Set();
 
                         OnRemoteEndFittingReceived();
                         break;
