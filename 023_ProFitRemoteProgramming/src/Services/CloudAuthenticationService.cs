@@ -243,7 +243,7 @@ namespace ProFit.RemoteProgramming.Services {
             if (cloudUser.AccountVerified != true && !cloudUser.IsHimsaSsoUser) {
                 // If not, send E-mail verification E-mail
                 return (await this.CloudServiceProvider.SendEmailVerificationEmailAsync(cloudUser.FirebaseAuthenticationToken, TranslationContext.CurrentLocale).ConfigureAwait(false)).Data
-                    ? CloudSignInResult.PasswordChangeRequired
+                    ? CloudSignInResult.EmailNotVerified
                     : CloudSignInResult.UnexpectedError;
             }
 
@@ -423,7 +423,7 @@ namespace ProFit.RemoteProgramming.Services {
             // ended only when the user holds a partner refresh token.
             await this.CloudServiceProvider.SignOutAsync().ConfigureAwait(false);
 
-            if (CurrentUser.HimsaRefreshToken != null) {
+            if (CurrentUser?.HimsaRefreshToken != null) {
                 this._himsaSsoAuthenticationService.SignOutOfHimsa();
             }
 
