@@ -95,6 +95,7 @@ public class CloudDataService : BaseCloudService, ICloudDataService, IDisposable
                 // Presets belong to the previous patient; clearing them before raising the event
                 // means listeners never see the old patient's presets paired with the new id.
                 PatientCustomPresets = null;
+                PatientHearingAidData = null;
                 PatientEnrollStatusChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -233,8 +234,19 @@ public class CloudDataService : BaseCloudService, ICloudDataService, IDisposable
             // The first pull runs synchronously on the caller's thread; the timer only handles
             // later pulls, starting one interval from now.
             CloudDataPullingTimerAsyncCallback().AwaitSynchronously();
+            DisposeCloudDataPullingTimer();
             // Created with no due time; nothing fires until Change sets the schedule.
-            _cloudDataPullingTimer = new Timer(async _ => await CloudDataPullingTimerAsyncCallback().ConfigureAwait(false));
+            _cloudDataPullingTimer = new Timer(async _ =>
+            {
+                try
+                {
+                    await CloudDataPullingTimerAsyncCallback().ConfigureAwait(false);
+                }
+                catch
+                {
+                    // A failed background pull is retried on the next tick.
+                }
+            });
             _cloudDataPullingTimer.Change(CloudDataPullingInterval, CloudDataPullingInterval);
         }
         else
@@ -357,11 +369,25 @@ public class CloudDataService : BaseCloudService, ICloudDataService, IDisposable
             return;
         }
 
-        // The check above and this assignment are separate lock sections, so two callers arriving
-        // together can both start a read.
+        // The check is repeated inside this lock section, so only one of two callers arriving
+        // together starts a read; the other waits for it.
+        Task runningReadingTask = null;
         lock (_cloudPatientDataReadingLock)
         {
-            _cloudPatientDataReadingTaskSource = new TaskCompletionSource<bool>();
+            if (_cloudPatientDataReadingTaskSource != null)
+            {
+                runningReadingTask = _cloudPatientDataReadingTaskSource.Task;
+            }
+            else
+            {
+                _cloudPatientDataReadingTaskSource = new TaskCompletionSource<bool>();
+            }
+        }
+
+        if (runningReadingTask != null)
+        {
+            await runningReadingTask.ConfigureAwait(false);
+            return;
         }
 
         try
