@@ -104,7 +104,7 @@ namespace ProFit.Host.Noah4Host
                 {
                     if (moduleID.ToString().Equals(args[1], StringComparison.InvariantCultureIgnoreCase))
                     {
-                        moduleToLaunchAs = (ModuleIDEnum)Enum.Parse(typeof(ModuleIDEnum), args[1]);
+                        moduleToLaunchAs = moduleID;
                         break;
                     }
                 }
@@ -116,7 +116,8 @@ namespace ProFit.Host.Noah4Host
                 // The offset 7 skips "Module" (6 characters) plus one separator, so "...Module_12"
                 // yields "12". When "Module" is missing, LastIndexOf returns -1 and the substring
                 // starts at 6.
-                if (TryGetModuleIDFromNumberString(urlString.Substring(urlString.LastIndexOf("Module") + 7), out var numberModuleToLaunchAs))
+                int moduleNumberStart = urlString.LastIndexOf("Module") + 7;
+                if (moduleNumberStart <= urlString.Length && TryGetModuleIDFromNumberString(urlString.Substring(moduleNumberStart), out var numberModuleToLaunchAs))
                 {
                     moduleToLaunchAs = numberModuleToLaunchAs;
                 }
