@@ -383,8 +383,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                 return;
             }
 
-            // The subscribe argument is not read: this always turns notifications on, even when
-            // asked to unsubscribe.
+            // The subscribe argument decides whether notifications are turned on or off.
             try
             {
                 var characteristic = await RetrieveCharacteristicForSubscriptionAsync(serviceUuid, characteristicUuid).ConfigureAwait(false);
@@ -395,12 +394,12 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                 // second timeout instead of the default.
                 bool isPairingPromptExpected = isPiccoloAccessPointCharacteristic && !BondExists;
 
-                Log($"Setting IsNotifying to true for characteristic {characteristicUuid} ({Address}; {nameof(isPairingPromptExpected)} = {isPairingPromptExpected})");
+                Log($"Setting IsNotifying to {subscribe} for characteristic {characteristicUuid} ({Address}; {nameof(isPairingPromptExpected)} = {isPairingPromptExpected})");
 
                 using (await _zenvaTecProgrammerConnection.PairingLockAsync(default, isPairingPromptExpected).ConfigureAwait(false))
                 {
                     await ZenvaTecUtilities.SetCharacteristicNotificationStateAsync(characteristic,
-                                                                            true,
+                                                                            subscribe,
                                                                             isPairingPromptExpected ? TimeSpan.FromSeconds(30) : null).ConfigureAwait(false);
                 }
 
@@ -419,9 +418,19 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                     }
 
                     // Value changes are forwarded only for the two access point characteristics.
-                    // Subscribing again adds the handler again, so each change is raised once per
-                    // subscription.
-                    characteristic.OnCharacteristicValueChangedEvent += Characteristic_OnCharacteristicValueChangedEvent;
+                    // The handler is attached at most once per characteristic and removed again on
+                    // unsubscribe.
+                    if (subscribe)
+                    {
+                        if (_subscribedCharacteristics.TryAdd(characteristic, 0))
+                        {
+                            characteristic.OnCharacteristicValueChangedEvent += Characteristic_OnCharacteristicValueChangedEvent;
+                        }
+                    }
+                    else if (_subscribedCharacteristics.TryRemove(characteristic, out _))
+                    {
+                        characteristic.OnCharacteristicValueChangedEvent -= Characteristic_OnCharacteristicValueChangedEvent;
+                    }
                 }
 
                 Log($"{nameof(ModifyCharacteristicSubscriptionAsync)} {characteristicUuid} ({Address})");
@@ -498,6 +507,9 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
         // Characteristic cache. Keyed on service uuid, characteristic uuid.
         private readonly ConcurrentDictionary<(Uuid serviceUuid, Uuid characteristicUuid), IBLECharacteristic> _characteristicCache = new();
 
+        // Characteristics that currently have the value changed handler attached.
+        private readonly ConcurrentDictionary<IBLECharacteristic, byte> _subscribedCharacteristics = new();
+
         //Unique instance for ZenvaTec Programmer
         private readonly ZenvaTecProgrammerConnection _zenvaTecProgrammerConnection;
 
@@ -553,9 +565,9 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                         try
                         {
                             await _zenvaTecProgrammerConnection.ConnectToBleDeviceAsync(BLEPeripheral).ConfigureAwait(false);
-                            // The handler is attached after every successful connect and detached
-                            // only in Dispose, so a reset adds one more subscription and each
-                            // disconnect is then handled once per subscription.
+                            // The handler is attached after every successful connect, with any
+                            // earlier attachment removed first, so each disconnect is handled once.
+                            BLEPeripheral.OnPeripheralStateChangedEvent -= BLEPeripheral_OnPeripheralStateChangedEventAsync;
                             BLEPeripheral.OnPeripheralStateChangedEvent += BLEPeripheral_OnPeripheralStateChangedEventAsync;
                         }
                         catch (Exception ex)
@@ -820,8 +832,13 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
         {
             base.Dispose(disposing);
 
-            // Only the state handler is detached. Handlers on characteristics stay attached to the
-            // peripheral objects.
+            // The state handler and all characteristic value changed handlers are detached.
+            foreach (var subscribedCharacteristic in _subscribedCharacteristics.Keys)
+            {
+                subscribedCharacteristic.OnCharacteristicValueChangedEvent -= Characteristic_OnCharacteristicValueChangedEvent;
+            }
+            _subscribedCharacteristics.Clear();
+
             if (BLEPeripheral != null)
             {
                 BLEPeripheral.OnPeripheralStateChangedEvent -= BLEPeripheral_OnPeripheralStateChangedEventAsync;
