@@ -335,7 +335,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
         {
             get
             {
-                return PeripheralManager.Initialized && PeripheralManager.CentralState == BLECentralState.PoweredOn;
+                return PeripheralManager != null && PeripheralManager.Initialized && PeripheralManager.CentralState == BLECentralState.PoweredOn;
             }
         }
 
