@@ -109,7 +109,8 @@ namespace MineDex.OfficeSystem.Standalone
             this.LastModifiedDate = DateTime.Now;
 
             // Overwrites any existing file at this path.
-            using (var xml = new XmlTextWriter(_Filename, Encoding.UTF8))
+            var buffer = new MemoryStream();
+            using (var xml = new XmlTextWriter(buffer, Encoding.UTF8))
             {
                 xml.Formatting = Formatting.Indented;
                 xml.WriteStartDocument();
@@ -138,6 +139,7 @@ namespace MineDex.OfficeSystem.Standalone
                 xml.WriteEndElement();
                 xml.WriteEndDocument();
             }
+            File.WriteAllBytes(_Filename, buffer.ToArray());
         }
 
         private static void WriteXmlValue(XmlTextWriter xml, string nodeName, string value)
