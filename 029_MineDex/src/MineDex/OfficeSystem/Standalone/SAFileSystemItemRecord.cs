@@ -270,7 +270,7 @@ namespace MineDex.OfficeSystem.Standalone
 
             // Fitting and TherapyProtocol public data is read as a device blob, Audiogram public
             // data is shown as UTF-8 text, and the other listed types show only private data. Any
-            // unlisted type throws, which ends Save partway through the file.
+            // unlisted type gets only a comment naming its type.
             switch (Type)
             {
                 case ItemRecordType.ModuleSpecificData:
@@ -288,7 +288,8 @@ namespace MineDex.OfficeSystem.Standalone
                     break;
                 case ItemRecordType.Audiogram:
                     xml.WriteStartElement("PublicData");
-                    xml.WriteCData(UTF8Encoding.UTF8.GetString(PublicData));
+                    if (PublicData != null)
+                        xml.WriteCData(UTF8Encoding.UTF8.GetString(PublicData));
                     xml.WriteEndElement();
                     WritePrivateDataAsNestedXml(xml, DataHeader, PrivateData, false);
                     break;
@@ -297,7 +298,8 @@ namespace MineDex.OfficeSystem.Standalone
                     WritePrivateDataAsNestedXml(xml, DataHeader, PrivateData, false);
                     break;
                 default:
-                    throw new InvalidOperationException("Cannot decode public data for data type code: " + Type.ToString());
+                    xml.WriteComment("Cannot decode public data for data type code: " + Type.ToString());
+                    break;
             }
 
             xml.WriteEndElement();
