@@ -114,8 +114,8 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 			}
 
 			// Only one marketing line per configuration is supported in catalog 1. Several matches
-			// throw and list every line name to show the conflict.
-			if (results.Count > 1)
+			// with differing keys throw and list every line name to show the conflict.
+			if (results.Count > 1 && results.Select(d => (d.ProductStringKey, d.SeriesStringKey)).Distinct().Count() > 1)
 			{
 				string allNames = string.Join(", ", results.Select(d => d.MarketedLineName));
 				throw new NotImplementedException("This code needs to be modified to handle 2 MasterMarketingLines for HearingAidConfigurationId "
