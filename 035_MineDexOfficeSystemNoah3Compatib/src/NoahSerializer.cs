@@ -240,7 +240,7 @@ namespace MineDex.OfficeSystem.Noah3Compatibility
 			}
 			catch (Exception)
 			{
-				return currentReadBytes;
+				return -1;
 			}
 			finally
 			{
