@@ -93,6 +93,20 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Contains(SubscribeEventGroupIds.RIC, device.Subscriptions);
         }
 
+        // Job 8: a receiver with no power level field of its own (gain 50 and output 114, level 7) and an eight-digit
+        // manufacturing number (12345678, read as lot 34 and serial 5678 of "0012345678").
+        [Fact]
+        public async Task ReadsTheLevelAndManufacturingDataOfAReceiverWithoutAPowerLevelField()
+        {
+            var dataArea = ReceiverDataArea.Take(17).Concat(new byte[] { 0, 1, 0, 1, 50, 0, 2, 0, 1, 114, 0, 10, 0, 4, 0x00, 0xBC, 0x61, 0x4E }).ToArray();
+            dataArea[7] = (byte)dataArea.Length;
+            using var identification = Create(new ReceiverDevice(receiverDetected: true, dataArea));
+
+            var data = await identification.ReadDigitalReceiverInformationAsync(true, CancellationToken.None, null, ReceiverDataAreaType.ManufacturingData);
+
+            Assert.Equal((7, 34, "5678"), (data.PowerLevel, data.LotNumber, data.SerialNumber));
+        }
+
         [Fact]
         public async Task RefusesToReadWhenNoReceiverIsDetected()
         {

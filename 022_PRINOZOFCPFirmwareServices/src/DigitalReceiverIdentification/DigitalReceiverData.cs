@@ -141,8 +141,8 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
 
             //extract all the data that is parseable and available first.
             var powerLevel = receiverDataAreaFields.FirstOrDefault(field => field.DataAreaType == ReceiverDataAreaType.PowerLevel);
-            // Without a PowerLevel field, the level is inferred from the first byte of MatrixGain.
-            // MatrixOutput only has to be present; its value is not checked.
+            // Without a PowerLevel field, the level is inferred from the first bytes of MatrixGain
+            // and MatrixOutput.
             if (powerLevel == null)
             {
                 //try inferring the power level from matrix gain and output:
@@ -151,9 +151,10 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
                 if (matrixGain != null && matrixOutput != null)
                 {
                     log.Warn("The receiver does not have the Power Level TLV field; attempting to infer the power level from the matrix gain and output.");
-                    // Single throws if no gain in the table matches the stored byte.
+                    // Single throws if no row of the table matches the stored gain and output
+                    // bytes; gain 50 belongs to levels 2 and 7, so output tells them apart.
                     var powerLevelValue = _receiverDataAreaPowerLevelToGainAndOutputMap.Single(
-                            row => row.Value.Gain == matrixGain.Value[0])
+                            row => row.Value.Gain == matrixGain.Value[0] && row.Value.Output == matrixOutput.Value[0])
                         .Key;
                     PowerLevel = powerLevelValue;
                     IsInitialized = true;
@@ -211,11 +212,10 @@ namespace PRINOZO.FCP.FirmwareServices.DigitalReceiverIdentification
                             // The value is read big-endian; it is reversed on little-endian hosts
                             // because BitConverter follows host order. It needs at least 4 bytes.
                             var item = BitConverter.ToUInt32(BitConverter.IsLittleEndian ? field.Value.Reverse().ToArray() : field.Value.ToArray(), 0);
-                            // The number is zero-padded to 8 digits so the fixed substring
-                            // positions below are valid. Example: 12345678 gives lot 56 from index
-                            // 4 and serial "78" from index 6. Larger values produce more digits
-                            // and shift these positions.
-                            RawManufacturingData = item.ToString("D8", CultureInfo.InvariantCulture);
+                            // The number is zero-padded to 10 digits so the fixed substring
+                            // positions below are valid. Example: 12345678 gives "0012345678", lot
+                            // 34 from index 4 and serial "5678" from index 6.
+                            RawManufacturingData = item.ToString("D10", CultureInfo.InvariantCulture);
                             LotNumber = int.Parse(RawManufacturingData.Substring(LotNumberIndex, LotNumberLength), CultureInfo.InvariantCulture);
                             SerialNumber = RawManufacturingData.Substring(SerialNumberIndex, SerialNumberLength);
                             break;
