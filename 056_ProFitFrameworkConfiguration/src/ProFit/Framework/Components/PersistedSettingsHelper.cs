@@ -92,7 +92,7 @@ namespace ProFit.Framework.Components
                 // Creating a folder that already exists does nothing. A new folder gets the
                 // Everyone full-control rule so that other users can write into it.
                 var dirInfo = new DirectoryInfo(Path.GetDirectoryName(settings.FileName));
-                var dirSecurity = dirInfo.GetAccessControl();
+                var dirSecurity = dirInfo.Exists ? dirInfo.GetAccessControl() : new DirectorySecurity();
                 dirSecurity.SetAccessRule(new FileSystemAccessRule(SidTranslator.EveryoneGroupName, FileSystemRights.FullControl, AccessControlType.Allow));
                 dirInfo.Create(dirSecurity);
 
