@@ -1,5 +1,10 @@
 using System.Collections.Concurrent;
+using System.IO.Compression;
+using Newtonsoft.Json;
 using PRINOZO.Common.Logging;
+using ProFit.DataTracking;
+using ProFit.Framework.Configuration;
+using ProFit.Framework.UnhandledExceptions;
 using Xunit;
 
 namespace ProFit.Tests.Logging
@@ -136,6 +141,51 @@ namespace ProFit.Tests.Logging
         {
             var log = new DefaultLogger(LogLevel.Trace).BindCategory("Any");
             Assert.Throws<InvalidOperationException>(() => log.LogMessage(LogLevel.None, "x"));
+        }
+
+        /// <summary>
+        /// The start-fitting exception log of a wired aid: frames were read, but the trace was too
+        /// short to keep and a wired aid has no BLE fault log. The logger serializes it this way.
+        /// </summary>
+        [Fact]
+        public void StartFittingExceptionLogWithoutTraceOrBleFaultLogIsSerialized()
+        {
+            var entity = new HearingAidStartFittingExceptionLogEntityV1 { SerialNumber = "1234567", Side = "Left", ExceptionLogBase64String = "AAECAw==", ExceptionLogRecordCount = 1 };
+
+            string json = JsonConvert.SerializeObject(entity, Formatting.Indented);
+
+            Assert.Contains("\"ExceptionLogBase64String\": \"AAECAw==\"", json);
+            Assert.DoesNotContain("BleFaultLogBase64String", json);
+        }
+
+        [Fact]
+        public void ALogFileThatCannotBeReadIsLeftOutAndTheOtherLogsAreArchived()
+        {
+            var folder = AppPathManager.LogFilesDirectory;
+            var id = Guid.NewGuid().ToString("N");
+            var log = Path.Combine(folder, $"ProFit_{id}.log");
+            var locked = Path.Combine(folder, $"Locked_{id}.log");
+            var archive = $"Report_{id}.z_p";
+            Directory.CreateDirectory(folder);
+            File.WriteAllText(log, "2026-01-01 ERROR something failed");
+            try
+            {
+                using (new FileStream(locked, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
+                {
+                    ProFitLogFilesHelper.ZipLogFiles(archive, includeNoahLogs: false, includeDiagnosticData: false);
+                }
+
+                using var zip = ZipFile.OpenRead(Path.Combine(folder, archive));
+                var names = zip.Entries.Select(e => e.Name).ToList();
+                Assert.Contains($"ProFit_{id}.log", names);
+                Assert.DoesNotContain($"Locked_{id}.log", names);
+            }
+            finally
+            {
+                File.Delete(log);
+                File.Delete(locked);
+                File.Delete(Path.Combine(folder, archive));
+            }
         }
     }
 }
