@@ -295,7 +295,18 @@ namespace ProFit.Framework.UnhandledExceptions
 								!file.Name.Equals(_zipFilename, StringComparison.OrdinalIgnoreCase) &&
 								!file.FullName.Equals(ProFitLogFilesHelper.INFO_FULLPATH, StringComparison.OrdinalIgnoreCase) && 
 								!file.FullName.Equals(ProFitLogFilesHelper.INFO_FULLPATH + "_temp", StringComparison.OrdinalIgnoreCase))
-						.ForEach(file => zip.CreateEntryFromFile(file.FullName, file.Name, CompressionLevel.Optimal));
+						.ForEach(file =>
+						{
+							// A file that cannot be read is logged and skipped, so the remaining files are still added.
+							try
+							{
+								zip.CreateEntryFromFile(file.FullName, file.Name, CompressionLevel.Optimal);
+							}
+							catch (Exception ex)
+							{
+								BasicLogManager.GetLogger(GetType()).Error($"Unable to add {file.FullName} to the log archive.", ex);
+							}
+						});
 				}
 			}
 			finally
