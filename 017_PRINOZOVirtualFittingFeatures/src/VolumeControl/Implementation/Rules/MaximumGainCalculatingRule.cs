@@ -10,9 +10,9 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
     /// </summary>
     public abstract class MaximumGainCalculatingRule
     {
-        #region Static Methods
+        #region Methods
 
-        public static int GetNewMaximumGain(
+        public int GetNewMaximumGain(
             int currentRange,
             IAdjustment<int> maxGainAdjustment,
             IReadOnlyAdjustment<int> gainAdjustment)
@@ -52,9 +52,9 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
         #region Private Members
 
         /// <summary>
-        /// Static, so the last constructed subclass decides the flag for every instance.
+        /// Set per instance by the constructor.
         /// </summary>
-        private static bool _requiresEqualNumberOfStepsUpAndDown;
+        private readonly bool _requiresEqualNumberOfStepsUpAndDown;
 
         #endregion
     }
