@@ -30,9 +30,9 @@ public class AcousticModelOptimizationV2SubFeature : IAcousticModelOptimizationV
 	{
 		parameterValueProviderFactory.ThrowIfNull(nameof(parameterValueProviderFactory));
 
-		_isTalnomexBasedAcousticModelingEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.IsTalnomexBasedAcousticModelingEnabled, ParameterPermission.ReadOnly);
-		_talnomexBasedAcousticModelingVersionNumberValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.TalnomexBasedAcousticModelingVersionNumber, ParameterPermission.ReadOnly);
-		_talnomexBasedAcousticModelingIndexValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.TalnomexBasedAcousticModelingIndex, ParameterPermission.ReadOnly);
+		_isTalnomexBasedAcousticModelingEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.IsTalnomexBasedAcousticModelingEnabled, ParameterPermission.ReadWrite);
+		_talnomexBasedAcousticModelingVersionNumberValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.TalnomexBasedAcousticModelingVersionNumber, ParameterPermission.ReadWrite);
+		_talnomexBasedAcousticModelingIndexValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(ManufacturerDataArea.Mda.TalnomexBasedAcousticModelingIndex, ParameterPermission.ReadWrite);
 	}
 
 	/// <summary>
