@@ -60,7 +60,7 @@ public class AcousticModelOptimizationV3SubFeature : IAcousticModelOptimizationV
 		parameterValueProviderFactory.ThrowIfNull(nameof(parameterValueProviderFactory));
 		inwardMicGainIdentifierProvider.ThrowIfNull(nameof(inwardMicGainIdentifierProvider));
 
-		_isAutoFitDataEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.AutoFitModelingDataActive, ParameterPermission.ReadOnly);
+		_isAutoFitDataEnabledValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(ManufacturerDataArea.Mda.AutoFitModelingDataActive, ParameterPermission.ReadWrite);
 		if (_isAutoFitDataEnabledValueProvider is not null)
 		{
 			_isAutoFitDataEnabledValueProvider.ParameterValueChanged += IsAutoFitEnabled_ParameterValueChanged;
