@@ -535,5 +535,79 @@ namespace ProFit.Tests.Features
             ((PRINOZO.VirtualFitting.Binaural.Framework.IBinauralDependencyResolutionListener)feature).OnDependenciesResolved();
             feature.OnBinauralDisconnectReferences();
         }
+
+        // Job 11: a measured vent correction set after a session is loaded is stored and written to the aid, and can be cleared.
+        [Fact]
+        public void MeasuredVentCorrectionIsStoredAfterALoad()
+        {
+            var wiring = new FeatureWiring();
+            var index = PRINOZO.TeldeLia.Parameters.ManufacturerDataArea.Mda.VentOutCorrectionVectorIndex;
+            var optimization = new PRINOZO.VirtualFitting.Features.MeasuredRealEarData.Implementation.AcousticModelOptimizationV1SubFeature(wiring.ParameterValueProviderFactory);
+            wiring.Deserialize((index, (object)0), (PRINOZO.TeldeLia.Parameters.ManufacturerDataArea.Mda.IsMeasuredVentCorrectionEnabled, (object)false));
+
+            optimization.SetVentCorrectionVectorIndex(3);
+
+            Assert.True(optimization.IsMeasuredVentCorrectionEnabled);
+            Assert.Equal(3, wiring.Orchestrator.Serialize()[index]);
+            optimization.ClearAllMeasuredData();
+            Assert.False(optimization.IsMeasuredVentCorrectionEnabled);
+        }
+
+        // Job 10: each volume-control gain window rule keeps its own equal-steps choice, though another product's rule was made later.
+        [Fact]
+        public void VolumeControlGainWindowRulesKeepTheirOwnEqualStepsChoice()
+        {
+            var wiring = new FeatureWiring();
+            var positions = Enumerable.Range(0, 41).Select(p => (p, p)).ToArray();
+            var gain = wiring.CreateIntAdjustment("VcGain", positions);
+            var minimum = wiring.CreateIntAdjustment("VcMinimumGain", positions);
+            var maximum = wiring.CreateIntAdjustment("VcMaximumGain", positions);
+            wiring.Deserialize(("VcGain", 38), ("VcMinimumGain", 0), ("VcMaximumGain", 0));
+            var minimumRule = new PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules.MinimumGainDependsOnGainPositionRule(() => 10, false);
+            var maximumRule = new PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules.MaximumGainDependsOnGainPositionRule(() => 10, false);
+            _ = new PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules.MinimumGainDependsOnGainPositionRule(() => 10, true);
+            _ = new PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules.MaximumGainDependsOnGainPositionRule(() => 10, true);
+
+            minimumRule.Apply(gain, new PositionChangedEventArgs<int>(0, 38), minimum);
+            Assert.Equal(30, minimum.Position);
+            gain.Position = 2;
+            maximumRule.Apply(gain, new PositionChangedEventArgs<int>(38, 2), maximum);
+            Assert.Equal(10, maximum.Position);
+        }
+
+        // Job 10: a volume-control change of 1 dB moves all gains by two positions of half a dB.
+        [Fact]
+        public void AllGainsFollowAVolumeChangeOverHalfDecibelPositions()
+        {
+            var map = new PositionMap<int>(new[] { new ParameterIdentifier("AllGains") },
+                Enumerable.Range(0, 10).Select(p => new KeyValuePair<int, IPositionItem>(p, new PositionItem(new object[] { p * 0.5 }))).ToArray());
+            var allGains = FittingServices.FittingServicesTests.Answers.Create<IAdjustment<int>>(("get_PositionMap", _ => map), ("get_Position", _ => 4));
+
+            new AllGainsDependsOnVolumeControlGainRule(null, null).Apply(null, new PositionChangedEventArgs<int>(3, 2), allGains);
+
+            Assert.Equal(6, allGains.Position);
+        }
+
+        // Job 13: loading a session of an aid under digital rotary rules leaves the tinnitus step size locked.
+        [Fact]
+        public void TinnitusStepSizeStaysLockedByTheDigitalRotaryAfterALoad()
+        {
+            var stepSize = FittingServices.FittingServicesTests.Answers.Create<IAdjustment<int>>();
+            var attenuationLimit = FittingServices.FittingServicesTests.Answers.Create<IAdjustment<int>>();
+            var tinnitus = FittingServices.FittingServicesTests.Answers.Create<PRINOZO.VirtualFitting.Features.Tinnitus.ITinnitusFeature>(("get_StepSize", _ => stepSize),
+                ("get_AttenuationLimit", _ => attenuationLimit), ("get_ReserveOutput", _ => FittingServices.FittingServicesTests.Answers.Create<IAdjustment<int>>()),
+                ("get_ShouldFollowDigitalRotaryRules", _ => true));
+            var userControls = FittingServices.FittingServicesTests.Answers.Create<IUserControlsFeature>(("get_Gestures", _ => new Dictionary<UserControlGesture, IGestureAdjustment>()),
+                ("get_OtherSideE2EFunctionEnableAdjustments", _ => new Dictionary<UserControlOtherSideE2EFunction, IAdjustment<bool>>
+                {
+                    [UserControlOtherSideE2EFunction.TinnitusLevel] = FittingServices.FittingServicesTests.Answers.Create<IAdjustment<bool>>(("get_Position", _ => true)),
+                }));
+
+            new PRINOZO.VirtualFitting.Features.Tinnitus.Implementation.Rules.TinnitusVolumeControlAdjustmentsEnableRule(tinnitus, userControls,
+                FittingServices.FittingServicesTests.Answers.Create<PRINOZO.VirtualFitting.Features.Tinnitus.ITinnitusTransactionAccess>(), false).Apply(isDeserializing: true);
+
+            Assert.True(attenuationLimit.Enabled);
+            Assert.False(stepSize.Enabled);
+        }
     }
 }
