@@ -34,8 +34,8 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation
             _flagVectorStepsParameterIdentifiers = gainAcclimationFeatureParameterProvider.FlagsVectorStepParameterIdentifiers;
 
             // Setup parameter value providers
-            _stepCounterPvp = parameterValueProviderFactory.CreateParameterValueProvider<int>(_stepCounterParameterIdentifier, ParameterPermission.ReadOnly);
-            _gainOffsetPvp = parameterValueProviderFactory.CreateParameterValueProvider<IList<double>>(_gainOffsetParameterIdentifier, ParameterPermission.ReadOnly);
+            _stepCounterPvp = parameterValueProviderFactory.CreateParameterValueProvider<int>(_stepCounterParameterIdentifier, ParameterPermission.ReadWrite);
+            _gainOffsetPvp = parameterValueProviderFactory.CreateParameterValueProvider<IList<double>>(_gainOffsetParameterIdentifier, ParameterPermission.ReadWrite);
 
             // Fixed at six slots regardless of how many identifiers the provider supplies;
             // NumberOfSupportedSteps reports this length, and any slot past the identifier count
@@ -45,7 +45,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation
             // IndexOutOfRangeException here.
             for (int i = 0; i < _flagVectorStepsParameterIdentifiers.Count; i++)
             {
-                _flagsVectorStepPvps[i] = parameterValueProviderFactory.CreateParameterValueProvider<IList<bool>>(_flagVectorStepsParameterIdentifiers[i], ParameterPermission.ReadOnly);
+                _flagsVectorStepPvps[i] = parameterValueProviderFactory.CreateParameterValueProvider<IList<bool>>(_flagVectorStepsParameterIdentifiers[i], ParameterPermission.ReadWrite);
             }
         }
 
