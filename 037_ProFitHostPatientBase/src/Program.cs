@@ -134,7 +134,7 @@ namespace ProFit.Host.PatientBase
                 {
                     if (m.ToString().Equals(args[1], StringComparison.InvariantCultureIgnoreCase))
                     {
-                        moduleIDToLaunchAs = (ModuleIDEnum)Enum.Parse(typeof(ModuleIDEnum), args[1]);
+                        moduleIDToLaunchAs = (ModuleIDEnum)m;
                     }
                 }
             }
