@@ -109,10 +109,12 @@ namespace ProFit.Tests.Cloud
             Assert.False(string.IsNullOrEmpty(keys.Data.ConnectionToken));
 
             // A patient with no enrolment (the data refresh of a session start; a patient change refreshes the same way
-            // but first resets the WPF invite model): the cloud answers none, and the program holds no enrolled patient.
+            // but first resets the WPF invite model): the cloud answers none, and the program holds no enrolled patient, nor the
+            // earlier patient's hearing-aid data.
             _root.Patient = Guid.NewGuid().ToString();
             await _manager.DataService.RefreshPatientDataAsync();
             Assert.Null(_manager.DataService.EnrolledPatientId);
+            Assert.Null(_manager.DataService.PatientHearingAidData);
         }
 
         [Fact]
