@@ -7,6 +7,7 @@ using ProFit.Framework.Components;
 using ProFit.OfficeSystem;
 using ProFit.OfficeSystem.Interface;
 using ProFit.OfficeSystem.OfficeSystem;
+using ProFit.OfficeSystem.OfficeSystem.Items;
 using ProFit.OfficeSystem.Standalone;
 using Xunit;
 using Zenrovio.AudiogramModule.Data.Audiological200;
@@ -46,6 +47,34 @@ namespace ProFit.Tests.OfficeSystem
                 var points = audiogram.GetElementsByTagName("Audiogram").Cast<System.Xml.XmlElement>()
                     .Where(p => p["Curve"]?.InnerText == "ATLCurve").Select(p => (p["Side"].InnerText, p["Key"].InnerText, p["Value"].InnerText));
                 Assert.Equal(new[] { ("Right", "1000", "35") }, points);
+            }
+            finally
+            {
+                SARoot.DisposeCurrentInstance();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>A session's notes (a journal, a record type the file's readable copy has no decoding for) are saved and read back.</summary>
+        [Fact]
+        public void SessionNotesAreSavedAndReadBack()
+        {
+            using var singletons = new OfficeSystemSingletons();
+            string folder = Directory.CreateTempSubdirectory("profit-standalone-").FullName;
+            try
+            {
+                var root = SARoot.Instance;
+                root.UIObserver = new Observer { Patient = new OfflinePatient("Ada Lovelace", new DateTime(1950, 12, 10), OfficeSystemClientGender.Female) };
+                Assert.True(root.Initialize(new object[] { folder, null }, () => null));
+                Assert.True(root.PromptForCurrentPatient());
+
+                var library = OfficeSystemLibrary.Instance;
+                var notes = library.ItemFactory.CreateJournal(OfficeSystemJournalSubType.SessionNotes);
+                var session = new OfficeSystemFittingSession();
+                session.Add(notes);
+                session.Save("Follow-up", DateTime.UtcNow);
+
+                Assert.Equal("Follow-up", ((IOfficeSystemJournal)library.ItemFactory.CreateItem(library.FindItem(notes.Id))).UserDescription);
             }
             finally
             {
