@@ -66,5 +66,20 @@ namespace ProFit.Tests.ProductResources
             Assert.Equal(("Orion 9", "Orion Series"), names);
             Assert.Equal((string.Empty, string.Empty), notMarketedInUsa);
         }
+
+        /// <summary>A configuration marketed twice in catalog 1 under one line (in two styles) has that line's names.</summary>
+        [Fact]
+        public void AConfigurationMarketedTwiceUnderOneLineHasThatLinesNames()
+        {
+            using (var connection = new SQLite.SQLiteConnection(Path.Combine(_commonDataPath, "ZenrovioProductData", "MasterMelverexExport.db")))
+            {
+                connection.Execute("INSERT INTO MARKETED_HEARING_AID_CONFIGURATION VALUES (1, 1, 1)");
+            }
+            var commonDataPath = new CommonDataPath(_commonDataPath);
+            var bundle = new DefaultSQLiteReflectionDiscovery(commonDataPath).CreateDataAccessBundle(new RepositoryBindingContext(commonDataPath));
+
+            Assert.Equal(("Orion 9", "Orion Series"), new PRINOZO.App.Resources.Main.ProductResources(bundle).GetMarketedProductAndSeriesNamesAsZenrovioUsa(
+                new MarketedHearingAidConfigurationKey(1, 30, 4711, CrosDeviceType.None), commonDataPath));
+        }
     }
 }
