@@ -203,11 +203,11 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
 
         public StreamingAccessory GetPairedAccessoryForSlot(int slotIndex)
         {
-            // Entries stay null until the first build, so an empty slot reads as None before any
-            // parameter value has been loaded.
-            if (_streamingAccessories[slotIndex] == null) return StreamingAccessory.None;
+            // Going through StreamingAccessories forces the lazy build, so a paired slot is not
+            // read from an unbuilt array.
+            if (StreamingAccessories[slotIndex] == null) return StreamingAccessory.None;
 
-            return _streamingAccessories[slotIndex].StreamingAccessory;
+            return StreamingAccessories[slotIndex].StreamingAccessory;
         }
 
         public bool CheckIfNewStreamingAccessoryPaired()
@@ -455,8 +455,8 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
         /// </summary>
         public BluetoothRemoteAccessory GetPairedRemoteForSlot(int slotIndex)
         {
-            // Going through RemoteAccessories forces the lazy build, so unlike the streaming
-            // lookup this never sees an unbuilt array.
+            // Going through RemoteAccessories forces the lazy build, so, like the streaming
+            // lookup, this never sees an unbuilt array.
             if (RemoteAccessories[slotIndex] == null) return BluetoothRemoteAccessory.None;
 
             return RemoteAccessories[slotIndex].BluetoothRemoteAccessory;
