@@ -80,12 +80,12 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Implementation
 
         /// <summary>
         /// Reads the backing arrays directly, so it does not trigger the first read. Before that
-        /// read, the null entries make this throw.
+        /// read, the null entries show as empty.
         /// </summary>
         public override string ToString()
         {
-            string remotesMacs = string.Join(" | ", _remoteAccessories.Select(x => x.BluetoothRemoteAccessory));
-            string streamerMacs = string.Join(" | ", _streamingAccessories.Select(x => x.StreamingAccessory));
+            string remotesMacs = string.Join(" | ", _remoteAccessories.Select(x => x?.BluetoothRemoteAccessory));
+            string streamerMacs = string.Join(" | ", _streamingAccessories.Select(x => x?.StreamingAccessory));
 
             return FormattableString.Invariant($"{thisSide,5} Side Slot-Based BLE Accessories = [Remotes: {remotesMacs}] [Streamers: {streamerMacs}]");
         }
