@@ -160,9 +160,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
             uint sequenceNumber = bytes.Count < 9 ? (uint)0 : bytes.GetUInt32(5, true);
             uint timestamp = bytes.Count < 13 ? (uint)0 : bytes.GetUInt32(9, true);
             ushort numberOfValidFrames = bytes.Count < 15 ? (ushort)0 : bytes.GetUInt16(13, true);
-            // The frames area is taken from the length field, not from the byte count, so a length
-            // larger than the input reaches past the segment's end.
-            var frame = MmsPeriodicRespiratoryRateModalityV1Frame.ArrayFromBytes((length - 12) <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, length - 12));
+            // The frames area is taken from the length field, limited to the bytes actually present,
+            // so a length larger than the input yields only the frames the segment holds.
+            var frameBytes = Math.Min(length - 12, bytes.Count - 15);
+            var frame = MmsPeriodicRespiratoryRateModalityV1Frame.ArrayFromBytes(frameBytes <= 0 ? PiccoloProtocolExtensions.EmptyByteArray : new ArraySegment<byte>(bytes.Array, bytes.Offset + 15, frameBytes));
             // The record spans length + 3 bytes; anything after that is left for the next record.
             remainingBytes = bytes.Count > length + 3 ? bytes.Skip(length + 3) : PiccoloProtocolExtensions.EmptyByteArray;
             return ( Length: length, LastAvailableRecord: lastAvailableRecord, RecordToFollow: recordToFollow, Interrupted: interrupted, RequestId: requestId, FirstFrameAfterPowerup: firstFrameAfterPowerup, DataVolatile: dataVolatile, BootCount: bootCount, SequenceNumber: sequenceNumber, Timestamp: timestamp, NumberOfValidFrames: numberOfValidFrames, Frame: frame);
