@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         {
             var respiratoryRate = bytes.GetDoubleFromFixedPointBytes(0, 0, 63.75, false, 6, 2);
             var invalid = (bytes.Array[bytes.Offset+1] & 0b00000001) != 0;
-            var validityValue = bytes.GetDoubleFromFixedPointBytes(1, 0, 100, false, 7, 0);
+            var validityValue = new[] { (byte)(bytes.Array[bytes.Offset + 1] >> 1) }.GetDoubleFromFixedPointBytes(0, 0, 100, false, 7, 0);
             return (respiratoryRate, invalid, validityValue);
         }
 
