@@ -133,5 +133,18 @@ namespace ProFit.Tests.RealEarModeling
             Assert.Equal(SpectrumDefinition.ThirdOctave.Frequencies.Select(f => f == 8000 ? Average : 10), ((Spectrum)_subFeature["REUG"]).Levels);
             Assert.False(_manager.IsMeasuredModelErrorWithinTolerance(Measured(f => f == 4000 ? 150 : 80)));
         }
+
+        /// <summary>
+        /// The tinnitus stimulus modelled in the ear as one A-weighted free-field level: a flat 60 dB, less the real-ear to
+        /// free-field offsets, A-weighted and summed as power over the 100 Hz grid.
+        /// </summary>
+        [Fact]
+        public void ATinnitusStimulusInTheEarGivesOneWeightedFreefieldLevel()
+        {
+            var level = PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implementation.TinnitusStimulusToWeightedFreefieldCalculator
+                .GetOverallFreefieldLevelInDbA(new Spectrum(60, SpectrumDefinition.ThirdOctave));
+
+            Assert.Equal(74.6, level, 1);
+        }
     }
 }

@@ -180,6 +180,14 @@ namespace ProFit.Tests.Piccolo
             var bitmap = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
             var subscribe = PRINOZO.FCP.Protocols.Piccolo.Generated.EnsSubscribeV1Command.FromBytes(new ArraySegment<byte>(PRINOZO.FCP.Protocols.Piccolo.Generated.EnsSubscribeV1Command.ToBytes(true, PRINOZO.FCP.Protocols.Piccolo.Generated.SubscribeEventGroupIds.AFS, bitmap).ToArray()), out _);
             Assert.Equal(bitmap, subscribe.bitmap);
+
+            // A respiratory-rate frame's validity sits above its invalid flag: 40 % reads back as 40, not doubled.
+            foreach (var frame in new[] { "MmsPeriodicRespiratoryRateModalityV1Frame", "MmsOnDemandRespiratoryRateModalityV1Frame" })
+            {
+                var bytes = ((IReadOnlyList<byte>)Generated(frame, "ToBytes", 12.5, true, 40.0)).ToArray();
+                var fields = (System.Runtime.CompilerServices.ITuple)Generated(frame, "FromBytes", new ArraySegment<byte>(bytes));
+                Assert.Equal(new object[] { 12.5, true, 40.0 }, new[] { fields[0], fields[1], fields[2] });
+            }
         }
 
         [Fact]
@@ -321,6 +329,35 @@ namespace ProFit.Tests.Piccolo
         }
 
         [Fact]
+        public async Task AReadChainedBeforeAParameterWriteGetsItsReplyAndTheWritesStatusByteIsTakenByTheWrite()
+        {
+            var versionCommand = Resolved(new ReadProtocolVersionCommandFactory()).CreateCommand();
+            var write = Resolved(new WriteParameterByIdCommandFactory()).CreateCommand(1, 2, false, 0, new byte[] { 5 });
+            // the version reply, then the write's status byte: no error
+            var device = new DeviceStandIn { Reply = new byte[] { 4, 3, 0, 7, 1, 0 } };
+
+            var (version, written) = await Processor(device).ExecuteOptionalCommandsAsync(versionCommand, write);
+
+            Assert.Equal(new Version(3, 0, 7, 1), version.Value);
+            Assert.True(written.HasValue);
+        }
+
+        [Fact]
+        public async Task AHeaderReadTheBusyAidDoesNotAcknowledgeIsPolledAgain()
+        {
+            var reads = 0;
+            Task<byte[]> ReadHeader() => ++reads == 1
+                ? throw new PRINOZO.FCP.Programmers.WiredDeviceI2CNackException("busy", null)
+                : Task.FromResult(new PacketHeader(PiccoloServiceType.Programming, 3).ToArray());
+
+            // as the checksum-protected connection polls: no delay after a busy read is given
+            var header = await PollingService.PollConnectionAsync(ReadHeader, PRINOZO.Common.ComponentFramework.Utils.DelayService.Common, PRINOZO.Common.ComponentFramework.Utils.CurrentTimeAccess.Common);
+
+            Assert.Equal(PiccoloServiceType.Programming, header.Service);
+            Assert.Equal(2, reads);
+        }
+
+        [Fact]
         public void ARetryRequestAlternatesTheSequenceBitWithTheErrorCountAndAShortHeaderIsRejected()
         {
             var retries = new RetryRequestPacketFactory();
@@ -344,6 +381,9 @@ namespace ProFit.Tests.Piccolo
 
             public IReadOnlyDictionary<PiccoloServiceType, byte[]> DisconnectWith { get; set; }
 
+            /// <summary>The whole reply to a request, where a test gives one.</summary>
+            public byte[] Reply { get; set; }
+
             public event EventHandler<IPiccoloEventNotification> PiccoloEventReceived { add { } remove { } }
 
             public event EventHandler<IMultimodalNotification> MultimodalNotificationReceived { add { } remove { } }
@@ -357,6 +397,10 @@ namespace ProFit.Tests.Piccolo
                 if (DisconnectWith != null)
                 {
                     throw new PiccoloClientDisconnectedException("device disconnected", DisconnectWith);
+                }
+                if (Reply != null)
+                {
+                    return Task.FromResult(Reply);
                 }
                 var reply = new List<byte>();
                 foreach (var commandByte in request.SelectMany(p => p.Payload))
