@@ -59,13 +59,21 @@ namespace ProFit.Resources.GlobalResources
         public T InvokeNow<T>(Func<T> method)
         {
             T result = default(T);
-            this.BeginInvokeImpl(false, (new Action(() => { result = method(); }))).AsyncWaitHandle.WaitOne();
+            IAsyncResult asyncResult = this.BeginInvokeImpl(false, (new Action(() => { result = method(); })));
+            if (asyncResult != null)
+            {
+                asyncResult.AsyncWaitHandle.WaitOne();
+            }
             return result;
         }
 
         public void InvokeNow(Action method)
         {
-            BeginInvokeImpl(false, method).AsyncWaitHandle.WaitOne();
+            IAsyncResult asyncResult = BeginInvokeImpl(false, method);
+            if (asyncResult != null)
+            {
+                asyncResult.AsyncWaitHandle.WaitOne();
+            }
         }
 
         public IAsyncResult BeginInvoke(Action method)
@@ -75,7 +83,7 @@ namespace ProFit.Resources.GlobalResources
 
         public DispatcherOperation BeginInvokeWithPriority(DispatcherPriority priority, Action action)
         {
-            return Dispatcher.CurrentDispatcher.BeginInvoke(priority, action);
+            return (_dispatcher ?? Dispatcher.CurrentDispatcher).BeginInvoke(priority, action);
         }
 
         public void AbortMessages()
