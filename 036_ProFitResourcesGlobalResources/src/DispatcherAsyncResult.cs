@@ -11,7 +11,7 @@ namespace ProFit.Resources.GlobalResources
     {
         private readonly DispatcherOperation _dispatcherOperation;
         private readonly object _waitHandleLock = new object();
-        private AutoResetEvent _waitHandle;
+        private ManualResetEvent _waitHandle;
 
         public DispatcherAsyncResult(DispatcherOperation dispatcherOperation)
         {
@@ -35,7 +35,7 @@ namespace ProFit.Resources.GlobalResources
                 {
                     if (_waitHandle == null)
                     {
-                        _waitHandle = new AutoResetEvent(IsCompleted);
+                        _waitHandle = new ManualResetEvent(IsCompleted);
                     }
                 }
 
