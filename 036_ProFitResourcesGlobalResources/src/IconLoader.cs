@@ -34,8 +34,8 @@ public static class IconLoader
     {
         var decoder = BitmapDecoder.Create(new Uri(iconPath), BitmapCreateOptions.DelayCreation, BitmapCacheOption.Default);
 
-        // SingleOrDefault throws if the icon holds more than one 16-pixel-wide frame.
-        var bf16 = decoder.Frames.SingleOrDefault(f => f.Width == 16);
+        // FirstOrDefault takes the first 16-pixel-wide frame when the icon holds several.
+        var bf16 = decoder.Frames.FirstOrDefault(f => f.Width == 16);
 
         // Without a 16-pixel frame, the smallest frame is used.
         bf16 ??= decoder.Frames.OrderBy(f => f.Width).First();
