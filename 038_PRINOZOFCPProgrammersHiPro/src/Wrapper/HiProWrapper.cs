@@ -347,11 +347,10 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
 
             ThrowIfDisposed();
 
-            // A length of zero means the whole array, measured from index zero, whatever the
-            // offset.
+            // A length of zero means the rest of the array, measured from the offset.
             if (length == 0)
             {
-                length = data.Length;
+                length = data.Length - offset;
             }
 
             // Write and logging run as one queued task. The whole array is logged, not only the
@@ -485,10 +484,10 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
             ICommunicationQueue communicationQueueOverride = null,
             int ownerId = 1)
         {
-            // This overload always hands null as the queue to the new wrapper, so the new wrapper
-            // uses the shared queue even when an override was used to run the connect.
+            // This overload hands the same queue to the new wrapper, so its later calls run on
+            // the queue used to run the connect.
             return await GetCommunicationQueue(communicationQueueOverride, logger)
-                .RunTaskAsync(() => ConnectPrivate(logger, global::PRINOZO.FCP.Programmers.HiPro.Wrapper.HiProApi.Common, false, null, ownerId))
+                .RunTaskAsync(() => ConnectPrivate(logger, global::PRINOZO.FCP.Programmers.HiPro.Wrapper.HiProApi.Common, false, communicationQueueOverride, ownerId))
                 .ConfigureAwait(false);
         }
 
@@ -628,51 +627,55 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Design", "CA1031:Do not catch general exception types", Justification = "Must not throw in the event it has been surpressed from the exception queue.")]
         private void Dispose(bool disposing)
         {
-            // Holding the shared lock while waiting on the queue means a queued task that also
-            // takes this lock would deadlock.
-            lock (HiProWrapperLock)
+            // The shared lock is taken only inside the queued task, so no thread holds it while
+            // waiting on the queue.
+            var task = CommunicationQueue.RunTaskAsync(() =>
             {
-                if (_disposed)
+                lock (HiProWrapperLock)
                 {
-                    return;
-                }
-
-                // Only an explicit Dispose of the shared instance lowers its count; the instance
-                // stays registered until the count reaches zero.
-                if (disposing && this == _hiProWrapper)
-                {
-                    if (_referenceCount > 1)
+                    if (_disposed)
                     {
-                        _referenceCount--;
                         return;
                     }
 
-                    _hiProWrapper = null;
-                }
+                    // Only an explicit Dispose of the shared instance lowers its count; the instance
+                    // stays registered until the count reaches zero.
+                    if (disposing && this == _hiProWrapper)
+                    {
+                        if (_referenceCount > 1)
+                        {
+                            _referenceCount--;
+                            return;
+                        }
 
-                var task = CommunicationQueue.RunTaskAsync(() =>
-                {
-                    // Replaced by the disposed state even if logout throws? No: a throwing logout
-                    // skips the assignment, but the error is caught below and the instance is
-                    // still marked disposed.
-                    State?.UnlockAndLogout();
-                    State = new DisposedState();
-                });
+                        _hiProWrapper = null;
+                    }
 
-                try
-                {
-                    // Blocks until the logout task has run on the queue; Dispose must therefore
-                    // not be called from inside a queued task.
-                    task.AwaitSynchronously();
+                    try
+                    {
+                        // A throwing logout skips the assignment, but the error is caught below
+                        // and the instance is still marked disposed.
+                        State?.UnlockAndLogout();
+                        State = new DisposedState();
+                    }
+                    finally
+                    {
+                        _disposed = true;
+                    }
                 }
-                catch (Exception ex)
-                {
-                    // Logged rather than thrown, because Dispose must not throw, including from
-                    // the finalizer.
-                    _logger.Warn("Error disconnecting from the HI-PRO programmer.", ex);
-                }
+            });
 
-                _disposed = true;
+            try
+            {
+                // Blocks until the logout task has run on the queue; Dispose must therefore
+                // not be called from inside a queued task.
+                task.AwaitSynchronously();
+            }
+            catch (Exception ex)
+            {
+                // Logged rather than thrown, because Dispose must not throw, including from
+                // the finalizer.
+                _logger.Warn("Error disconnecting from the HI-PRO programmer.", ex);
             }
         }
 
@@ -726,13 +729,12 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper
         /// <returns>The error message.</returns>
         private string GetErrorMessage(int errorCode)
         {
-            // A capacity of 256 is only the starting size; MaxCapacity, not this value, is the
-            // limit passed to the API.
+            // The capacity of 256 is the buffer size passed to the API as its limit.
             var sb = new StringBuilder(256);
 
             // Any failure to look up the text gives "Unknown" rather than an exception, so
             // building the exception never fails here.
-            if (!HiProApi.GetErrorStringEx(errorCode, sb, sb.MaxCapacity))
+            if (!HiProApi.GetErrorStringEx(errorCode, sb, sb.Capacity))
             {
                 return "Unknown";
             }
