@@ -117,6 +117,11 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper.States
                 throw new ArgumentOutOfRangeException(nameof(length), string.Format(CultureInfo.InvariantCulture, "Maximum length exceeded.  Actual: {0}, Maximum: {1}.", length, HiProWrapper.MaxWriteLength));
             }
 
+            // The slice from offset is taken first, because each block's start bit is its place
+            // in the programmer's output buffer, which StartIICWrite clocks out from bit zero.
+            var slice = new byte[length];
+            Buffer.BlockCopy(data, offset, slice, 0, length);
+
             int bytesRemaining = length;
             int currentOffset = 0;
 
@@ -125,9 +130,7 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper.States
             while (bytesRemaining > 0)
             {
                 int size = Math.Min(bytesRemaining, HiProWrapper.MaxBlockLength);
-                // The offset argument is ignored here: blocks always start from index zero of
-                // data.
-                if (!SetOutputBitStream(data, currentOffset, size))
+                if (!SetOutputBitStream(slice, currentOffset, size))
                 {
                     return false;
                 }
