@@ -72,7 +72,7 @@ public class IndicatorGroup :
         _indicatorGroupId = indicatorGroupId;
 
         // When there is no speech language adjustment, no language subscription is made; the
-        // CanChangeSpeech properties still read its position, so they need it to be set.
+        // CanChangeSpeech properties then skip the language check.
         if (_indicatorsFeature.SpeechLanguageAdjustment != null)
         {
             _indicatorsFeature.SpeechLanguageAdjustment.PositionChanged += (sender, args) =>
@@ -329,7 +329,7 @@ public class IndicatorGroup :
                     .Any(x => 
                         x.MatchesGroupAndStyleAndAbleToHaveLevelChanged(_indicatorGroupId, IndicatorStyleCategory.Audibility) && 
                         x.Level.HasHigherEnabledPosition()) && 
-                _indicatorsFeature.SpeechLanguageAdjustment.Position != IndicatorSpeechLanguage.None; 
+                _indicatorsFeature.SpeechLanguageAdjustment?.Position != IndicatorSpeechLanguage.None; 
         }
     }
 
@@ -349,7 +349,7 @@ public class IndicatorGroup :
                     .Any(x => 
                         x.MatchesGroupAndStyleAndAbleToHaveLevelChanged(_indicatorGroupId, IndicatorStyleCategory.Audibility) &&
                         x.Level.HasLowerEnabledPosition()) && 
-                _indicatorsFeature.SpeechLanguageAdjustment.Position != IndicatorSpeechLanguage.None; 
+                _indicatorsFeature.SpeechLanguageAdjustment?.Position != IndicatorSpeechLanguage.None; 
         }
     }
 
@@ -369,7 +369,7 @@ public class IndicatorGroup :
                     .Any(x => 
                         x.MatchesGroupAndStyleAndAbleToHaveLevelChanged(_indicatorGroupId, IndicatorStyleCategory.Audibility) && 
                         x.Level.Position != _indicatorsFeature.GetDefaultLevels(x).SpeechLevel) && 
-                _indicatorsFeature.SpeechLanguageAdjustment.Position != IndicatorSpeechLanguage.None; 
+                _indicatorsFeature.SpeechLanguageAdjustment?.Position != IndicatorSpeechLanguage.None; 
         }
     }
 
@@ -515,15 +515,15 @@ public class IndicatorGroup :
         // maximum would overwrite that.
         if (IndicatorGroupId != IndicatorGroupId.All)
         {
-            // This reads IndicatorStyle.Position without a null check, yet such an indicator is
-            // only subscribed through the Enabled and Level handlers. An indicator outside both
+            // An indicator with no style is only subscribed through the Enabled and Level handlers
+            // and recomputes neither level. An indicator outside both
             // categories only triggers the notification below.
-            if (indicator.IndicatorStyle.Position.Category == IndicatorStyleCategory.Audibility)
+            if (indicator.IndicatorStyle?.Position.Category == IndicatorStyleCategory.Audibility)
             {
                 SetSpeechLevelToMaxEnabled();
             }
 
-            if (indicator.IndicatorStyle.Position.Category == IndicatorStyleCategory.Tonality)
+            if (indicator.IndicatorStyle?.Position.Category == IndicatorStyleCategory.Tonality)
             {
                 SetToneLevelToMaxEnabled();
             }
