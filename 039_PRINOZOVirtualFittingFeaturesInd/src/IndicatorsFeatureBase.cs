@@ -469,7 +469,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
         /// <summary>
         /// Level ranges need receiver data and a deserialization notifier; without either, no range
-        /// rule exists and AfterMatrixChanged would find it null.
+        /// rule exists and AfterMatrixChanged applies none.
         /// </summary>
         private void RegisterIndicatorLevelRangeRules()
         {
@@ -480,7 +480,8 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             _setIndicatorLevelRangeRule =
                 new SetIndicatorLevelRangeRule(!SupportsInputReferredSpeechIndicators, GetMaxToneLevel);
 
-            foreach (var kvp in AllIndicatorsWithIndicatorKeys)
+            // The range rule reads each indicator's style, so an indicator without one gets none.
+            foreach (var kvp in AllIndicatorsWithIndicatorKeys.Where(x => x.Value.IndicatorStyle != null))
             {
                 var indicator = kvp.Value;
                 var presetIndex = kvp.Key.PresetIndex;
@@ -506,8 +507,6 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                     };
                 }
 
-                // IndicatorStyle is not null-checked here, so every indicator is expected to have
-                // a style when the range rule is registered.
                 indicator.IndicatorStyle.PositionChanged += (sender, args) =>
                 {
                     if (!args.IsDeserializing)
@@ -736,13 +735,13 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
 
         /// <summary>
         /// The range rule is reapplied to all indicators because a new receiver or configuration
-        /// can change the allowed maximum levels. This assumes the range rule was created.
+        /// can change the allowed maximum levels. Nothing is applied when the range rule was not created.
         /// </summary>
         public void AfterMatrixChanged(IHearingAidConfiguration newHearingAidConfiguration, RicReceiverType newReceiver)
         {
-            foreach (var kvp in AllIndicatorsWithIndicatorKeys)
+            foreach (var kvp in AllIndicatorsWithIndicatorKeys.Where(x => x.Value.IndicatorStyle != null))
             {
-                _setIndicatorLevelRangeRule.Apply(kvp.Value, kvp.Key.PresetIndex);
+                _setIndicatorLevelRangeRule?.Apply(kvp.Value, kvp.Key.PresetIndex);
             }
         }
 
