@@ -68,10 +68,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
 
                 VoicePhraseData voiceData = _voiceLanguageDataProvider.GetVoicePhraseData(phraseId);
 
-                // A missing phrase entry ends the whole loop, so later presets are not restored
-                // either.
+                // A missing phrase entry skips only this preset; later presets are still restored.
                 if (voiceData == null)
-                    return;
+                    continue;
 
                 IndicatorPhrase phrase = new IndicatorPhrase(voiceData.PhraseText);
 
