@@ -95,9 +95,9 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules {
                     else {
                         var bluetoothDistanceFormBottomOffset = _canVolumeBeChangedExternally 
                             ? MaxDistanceFormBottomForBluetooth : MaxDistanceFormBottom;
-                        // When volume can be changed externally, the indicator is enabled at any
-                        // distance, so the 20 offset chosen above never decides the result.
-                        enabled = (_canVolumeBeChangedExternally) || distanceFromBottom < bluetoothDistanceFormBottomOffset;
+                        // When volume can be changed externally, the 20 offset chosen above limits
+                        // the distance; otherwise the 40 limit applies.
+                        enabled = distanceFromBottom < bluetoothDistanceFormBottomOffset;
                     }
                 }
             }
