@@ -94,14 +94,25 @@ namespace ProFit.Application.Main.Commands.Menu
 
                 // The task runs off the UI thread; when finished it hides the wait dialog through
                 // the dispatcher.
+                bool shipModeTaskFailed = false;
                 _ = Task.Run(async () =>
                 {
-                    await commMgr.TaskRunner.ExecuteTaskAsync(putDevicesInShipModeTask).ConfigureAwait(false);
-
-                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    try
                     {
-                        AppController.Instance.GeneralDialogService.HideWaitDialog(WaitDialogType.ProgrammerTest);
-                    });
+                        // A run that is not started or ends disconnected returns false instead of throwing.
+                        shipModeTaskFailed = !await commMgr.TaskRunner.ExecuteTaskAsync(putDevicesInShipModeTask).ConfigureAwait(false);
+                    }
+                    catch (Exception)
+                    {
+                        shipModeTaskFailed = true;
+                    }
+                    finally
+                    {
+                        System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                        {
+                            AppController.Instance.GeneralDialogService.HideWaitDialog(WaitDialogType.ProgrammerTest);
+                        });
+                    }
                 });
 
                 // The wait dialog is shown after the task is started, and the failure check below
@@ -110,9 +121,9 @@ namespace ProFit.Application.Main.Commands.Menu
 
                 foreach (IDetectedAid aid in selectedAids)
                 {
-                    // Aids not listed as failed count as succeeded and are removed from the
-                    // detected list.
-                    if (!putDevicesInShipModeTask.FailedDevices.Contains(aid.AidDiscoveryData.ProgrammableDevice))
+                    // Aids not listed as failed count as succeeded, unless the task itself failed,
+                    // and are removed from the detected list.
+                    if (!shipModeTaskFailed && !putDevicesInShipModeTask.FailedDevices.Contains(aid.AidDiscoveryData.ProgrammableDevice))
                     {
                         devicesToRemove.Add(aid);
                     }
