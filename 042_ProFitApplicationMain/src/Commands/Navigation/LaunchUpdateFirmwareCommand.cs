@@ -79,9 +79,9 @@ namespace ProFit.Application.Main.Commands.Navigation
         /// <returns>true if unable to determine the battery levels or if the battery levels indicate that none of the selected aids would have low battery. False if any selected aids would have low battery.</returns>
         private async Task<bool> CheckBatteryLevels(IReadOnlyPair<Task<(int level, bool lowBattery, Style style)>> batteryLevelTasks)
         {
-            // A left-only pair is let through unchecked. Battery tasks only exist for rechargeable
+            // A pair with no battery tasks is let through unchecked. Battery tasks only exist for rechargeable
             // wireless aids, and only the shown aid can be read.
-            if(batteryLevelTasks.SupportedSide == FittingSide.Left)
+            if(batteryLevelTasks.SupportedSide == FittingSide.None)
             {
                 // We only support wireless right now and we can only check the battery of the shown aid.
                 return true;
