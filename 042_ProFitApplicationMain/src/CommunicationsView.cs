@@ -211,7 +211,7 @@ namespace ProFit.Application.Main
                     // Stop discovery while interrupting the patient.
                     wirelessDetectedDevicesViewModel.StopDiscovery();
                     
-                    (dvmb.CommService.CommunicationsManager.ProgrammerModel as IWirelessProgrammerModel).SelectNewPatient(PatientDataProvider.Instance);
+                    (dvmb.CommService.CommunicationsManager.ProgrammerModel as IWirelessProgrammerModel)?.SelectNewPatient(PatientDataProvider.Instance);
                     // Discovery restarts only after the new patient has been selected, so aids
                     // found afterwards see the new patient.
                     dvmb.StartDiscovery();
