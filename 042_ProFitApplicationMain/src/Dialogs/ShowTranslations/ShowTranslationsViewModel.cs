@@ -55,6 +55,7 @@ namespace ProFit.Application.Main.Dialogs.ShowTranslations
                 // Reselecting the same instance does not set the context again.
                 if (ReferenceEquals(_selectedItem, value)) return;
                 _selectedItem = value;
+                if (_selectedItem == null) return;
                 TranslationContext.SetContext(_selectedItem.TargetAudience.Name, _selectedItem.Locale.Name);
             }
         }
