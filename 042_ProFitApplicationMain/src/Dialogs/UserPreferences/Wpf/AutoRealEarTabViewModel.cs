@@ -507,9 +507,9 @@ public class AutoRealEarTabViewModel : TabViewModelBase, IDataErrorInfo
 		// Validate for each part of the IP address are between 0 - 255
 		foreach (var part in parts)
 		{
-			// NumberStyles.Any accepts surrounding whitespace and signs, so a part like " 12" or
-			// "+5" passes.
-			if (!int.TryParse(part, NumberStyles.Any, CultureInfo.InvariantCulture, out var intPart))
+			// NumberStyles.None accepts digits only, so a part like " 12" or
+			// "+5" is rejected.
+			if (!int.TryParse(part, NumberStyles.None, CultureInfo.InvariantCulture, out var intPart))
 			{
 				return false;
 			}
