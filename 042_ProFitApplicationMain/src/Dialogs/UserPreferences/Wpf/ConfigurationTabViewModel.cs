@@ -50,7 +50,7 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             TargetAudienceSelectedValue = _generalTabFacade.TargetAudience;
             LocaleSelectedValue = _generalTabFacade.Locale;
 
-            _selectedVoiceLanguage = new GeneralTabUserPreferencesFacade().VoiceLanguage;
+            SelectedVoiceLanguage = new GeneralTabUserPreferencesFacade().VoiceLanguage;
             EnableRemoteCloudProgramming = _generalTabFacade.EnableRemoteCloudProgramming;
         }
 
