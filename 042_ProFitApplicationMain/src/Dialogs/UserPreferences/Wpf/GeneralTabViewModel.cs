@@ -176,10 +176,11 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             {
                 _restoringToDefaults = true;
                 Initialize();
-                // Initialize sets this field directly, so the notification is raised here to make
-                // the view show the reloaded selection.
+                // Initialize sets these fields directly, so the notifications are raised here to make
+                // the view show the reloaded selections.
                 _defaultGraphicalViewSelectedValue = _generalTabFacade.DefaultGraphicalView.ToString(CultureInfo.InvariantCulture);
                 OnPropertyChanged(nameof(DefaultGraphicalViewSelectedValue));
+                OnPropertyChanged(nameof(DefaultAutoOnOffValue));
                 UpdateHardwareAcceleration();
             }
             finally
