@@ -205,6 +205,10 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             this.DSLv5Selected = this._targetTabFacade.FittingFormulaDSLIO5;
             this.NALRSelected = this._targetTabFacade.FittingFormulaNALR;
             this.WFASelected = this._targetTabFacade.FittingFormulaIWFA;
+            if (this.DefaultFormulaSelectedIndex < 0)
+            {
+                this.DefaultFormulaSelectedIndex = this._sortedSelectedFittingFormulas.IndexOfKey(this._targetTabFacade.DefaultAdultFittingFormula);
+            }
             this.PerformOnFFChangeSelected = this._targetTabFacade.BestFitFormulaChange;
             this.AutomaticallyTargetMatchStreamedResponses = this._targetTabFacade.AutomaticallyTargetMatchStreamedResponses;
             // Notifies every bound property, including ones whose value did not change, so the
@@ -293,6 +297,8 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
         /// </summary>
         private bool FittingFormula_CheckedChanged(bool isChecked, FittingFormulaName fittingFormula)
         {
+            int defaultIndex = this.DefaultFormulaSelectedIndex;
+            FittingFormulaName defaultFormula = defaultIndex >= 0 ? this._sortedSelectedFittingFormulas.Keys[defaultIndex] : fittingFormula;
             if (!isChecked
                 && this.DefaultFormulaSelectedIndex >= 0
                 && this._sortedSelectedFittingFormulas.Values[this.DefaultFormulaSelectedIndex].FittingFormula == fittingFormula)
@@ -332,6 +338,12 @@ namespace ProFit.Application.Main.Dialogs.UserPreferences.Wpf
             // Raised on every call, including the refused case and the case of a formula unknown
             // to AllFittingFormulas, where the list itself was not replaced.
             this.OnPropertyChanged("SortedSelectedFittingFormulas");
+            // Keeps the index pointing at the same default formula in the new order, once the view
+            // holds the new list.
+            if (defaultIndex >= 0)
+            {
+                this.DefaultFormulaSelectedIndex = this._sortedSelectedFittingFormulas.IndexOfKey(defaultFormula);
+            }
 
             return isChecked;
         }
