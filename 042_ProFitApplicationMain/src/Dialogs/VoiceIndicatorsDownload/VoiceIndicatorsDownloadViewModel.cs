@@ -161,7 +161,14 @@ namespace ProFit.Application.Main.Dialogs.VoiceIndicatorsDownload
             // the manager to report completion.
             if (_forceRecoveryWrite)
             {
-                await this._manager.StartRecoveryWriteOfVoiceIndicatorsToDevice(this._side);
+                try
+                {
+                    await this._manager.StartRecoveryWriteOfVoiceIndicatorsToDevice(this._side);
+                }
+                catch (Exception)
+                {
+                    this.IsInProgress = false;
+                }
             }
         }
 
