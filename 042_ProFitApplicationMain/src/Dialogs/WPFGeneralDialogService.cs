@@ -576,6 +576,7 @@ namespace ProFit.Application.Main.Dialogs
             // The loop shows the reconnect prompt again after each reconnect attempt that does not
             // lead to a save. It ends on Cancel, on a save that succeeded, or when a reconnect
             // triggers a save.
+            _shouldNotifyThatSaveSucceededAfterReconnect = false;
             while (true)
             {
                 // The displaying flag stays true only while the blocking prompt is open, so
