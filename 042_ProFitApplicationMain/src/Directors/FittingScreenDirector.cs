@@ -194,17 +194,25 @@ namespace ProFit.Application.Main.Directors
             FittingScreenViewModel.Title = GetTitle();
 
             string pediatricSubTitle;
-            // Age groups without an entry in the table leave the subtitle and tooltip as they
-            // were, so any text from an earlier Show stays in place.
+            // Age groups without an entry in the table clear the subtitle and tooltip, so no
+            // text from an earlier Show stays in place.
             if (PediatricSubTitles.TryGetValue(BirthDateManager.OfficeSystemPediatricGroup, out pediatricSubTitle))
             {
                 FittingScreenViewModel.SubTitle = string.Format(CultureInfo.CurrentCulture, "[{0}]", pediatricSubTitle);
+            }
+            else
+            {
+                FittingScreenViewModel.SubTitle = null;
             }
 
             string pediatricSubTitleToolTip;
             if (PediatricSubTitleToolTips.TryGetValue(BirthDateManager.OfficeSystemPediatricGroup, out pediatricSubTitleToolTip))
             {
                 FittingScreenViewModel.SubTitleToolTip = pediatricSubTitleToolTip;
+            }
+            else
+            {
+                FittingScreenViewModel.SubTitleToolTip = null;
             }
 
             // Built only on the first Show and reused afterwards; Dispose releases it if it is
