@@ -162,18 +162,11 @@ namespace ProFit.Application.Main.Directors.Wpf
             _leftAudiometerManager?.AddEstimatedPointOnATLCurve();
             _rightAudiometerManager?.AddEstimatedPointOnATLCurve();
 
-            // The test runs on one ear only, so a binaural selection is replaced by one side: left
-            // when the left instrument is a CROS left transmitter, right otherwise.
+            // The test runs on one ear only, so a binaural selection is replaced by one side: right,
+            // which is also the receiver ear when the left instrument is a CROS left transmitter.
             if (State.CurrentSide == FittingSide.Binaural)
             {
-                if (State.LeftContext.FittingInstrument.CrosDeviceType == PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.LeftTransmitter)
-                {
-                    Controller.Gesture_SelectLeftSideButtonClicked();
-                }
-                else
-                {
-                    Controller.Gesture_SelectRightSideButtonClicked();
-                }
+                Controller.Gesture_SelectRightSideButtonClicked();
             }
 
             EnforceSideRules();
