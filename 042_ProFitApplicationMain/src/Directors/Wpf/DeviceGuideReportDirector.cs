@@ -88,8 +88,8 @@ namespace ProFit.Application.Main.Directors.Wpf
             // The side check reads the left container's current side. Every section and page below
             // then resolves its view model from the one container chosen here.
             var fittingSideContainer = (leftSideContainer.GetExportedValue<ICurrentSideProvider>().CurrentSide.IsSideIncluded(FittingSide.Left))
-                ? rightSideContainer
-                : leftSideContainer;
+                ? leftSideContainer
+                : rightSideContainer;
 
             // This registers this director under IGenerateToneSequenceProvider before any section
             // view model is resolved. Otherwise the view models that import it could not be
