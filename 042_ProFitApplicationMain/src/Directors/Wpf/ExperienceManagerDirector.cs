@@ -48,8 +48,9 @@ namespace ProFit.Application.Main.Directors.Wpf
 
         private void ActivateViewModel()
         {
-            // The container from an earlier show is replaced here without being disposed; only the
-            // last one is disposed in Dispose.
+            // The container from an earlier show is disposed before it is replaced; the last one is
+            // disposed in Dispose.
+            _Container?.Dispose();
             _Container = _Controller.CreateFittingChildContainer();
             _serviceProvider = _Container.GetExportedValue<DataContextServiceProvider>();
             _viewModel = _Container.GetExportedValue<ExperienceManagerViewModel>();
