@@ -176,7 +176,7 @@ namespace ProFit.Application.Main.Directors.Wpf
 			// the Minimum Volume does not apply to non-StreamIT instruments, access to
 			// Minimum Volume setting through HAT only needs to be removed for StreamIT instruments
 			// where it is supported.
-			if (feature == FittingFeatures.MinimumVolume && (!IsShowing))
+			if (feature == FittingFeatures.MinimumVolume && IsShowing)
 			{
 				return false;
 			}
