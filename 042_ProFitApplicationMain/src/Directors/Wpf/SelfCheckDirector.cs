@@ -129,8 +129,7 @@ namespace ProFit.Application.Main.Directors.Wpf
         public override void Hide()
         {
             // A binaural restore happens only when both sides entered on the same memory.
-            // Otherwise only the right side is restored through the else branch, and the left
-            // keeps star normal.
+            // Otherwise each valid side is restored separately through the else branches.
             if (State.RightContext.IsValidContext && State.LeftContext.IsValidContext && _rightSideMemoryThatWasActiveUponEntering == _leftSideMemoryThatWasActiveUponEntering)
             {
                 // both contexts are valid and mi were the same upon entering
@@ -141,6 +140,10 @@ namespace ProFit.Application.Main.Directors.Wpf
             else if (State.RightContext.IsValidContext)
             {
                 AsyncHelper.RunSyncWithoutBlockingDispatcher(() => State.RightContext.SetCurrentPresetIndexAsync(_rightSideMemoryThatWasActiveUponEntering));
+                if (State.LeftContext.IsValidContext)
+                {
+                    AsyncHelper.RunSyncWithoutBlockingDispatcher(() => State.LeftContext.SetCurrentPresetIndexAsync(_leftSideMemoryThatWasActiveUponEntering));
+                }
             }
             else if (State.LeftContext.IsValidContext)
             {
