@@ -350,7 +350,7 @@ namespace ProFit.Application.Main.Directors.Wpf
                 _initialStimulusPaused.ViewFrom(State.SupportedSide)
                                     .ForEachSide((paused, side) => AsyncHelper.RunSync(() => State.FittingInstruments[side].TinnitusManager.TinnitusPlayPauseManager.SetPlayingAsync(!paused.Value)));
             else
-                State.SupportedFittingInstruments.ForEach(f => f.TinnitusManager.TinnitusPlayPauseManager.SetPlayingAsync(true));
+                State.SupportedFittingInstruments.ForEach(f => f.TinnitusManager.TinnitusPlayPauseManager?.SetPlayingAsync(true));
         }
 
         //on close of the wizard we still need to verify whether tinnitus is too loud for the hearing aids we had just done custom stimulus on 
