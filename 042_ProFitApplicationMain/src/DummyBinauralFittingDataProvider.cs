@@ -125,7 +125,7 @@ public class DummyBinauralFittingDataProvider : IBinauralFittingDataProvider
         Dictionary<InputLevelCategory, SortedList<int, double>> dictionary = CommonFittingDataFunctions.GetDisplaySpectrumsFromTarget(FittingInstrument.Target, FittingInstrument.AcousticOptionSideManager.IsOpenEar);
         if (dictionary != null)
         {
-            return new SpectrumIce(dictionary[InputLevelCategory.Average].Values, new SpectrumDefinition(dictionary[InputLevelCategory.Average].Keys));
+            return new SpectrumIce(dictionary[InputLevelCategory.Soft].Values, new SpectrumDefinition(dictionary[InputLevelCategory.Soft].Keys));
         }
 
         return null;
@@ -136,7 +136,7 @@ public class DummyBinauralFittingDataProvider : IBinauralFittingDataProvider
         Dictionary<InputLevelCategory, SortedList<int, double>> dictionary = CommonFittingDataFunctions.GetDisplaySpectrumsFromTarget(FittingInstrument.Target, FittingInstrument.AcousticOptionSideManager.IsOpenEar);
         if (dictionary != null)
         {
-            return new SpectrumIce(dictionary[InputLevelCategory.Average].Values, new SpectrumDefinition(dictionary[InputLevelCategory.Average].Keys));
+            return new SpectrumIce(dictionary[InputLevelCategory.Loud].Values, new SpectrumDefinition(dictionary[InputLevelCategory.Loud].Keys));
         }
 
         return null;
