@@ -63,7 +63,7 @@ public class FilteredBindingList<T> :
             {
                 T item = Items[i];
 
-                if (internalProperty.GetValue(item, null).Equals(key))
+                if (object.Equals(internalProperty.GetValue(item, null), key))
                     return i;
             }
         }
@@ -195,6 +195,7 @@ public class FilteredBindingList<T> :
             PropertyComparer pc = new PropertyComparer(prop, direction);
             itemlist.Sort(pc);
             isSortedValue = true;
+            ResetBindings();
         }
         else
         {
@@ -247,8 +248,8 @@ public class FilteredBindingList<T> :
             // Re-sorts only when the list is sorted and the new item is last. At index 0 the list
             // holds a single item, so there is nothing to order.
             ApplySortCore(sortPropertyValue, sortDirectionValue);
-            base.EndNew(itemIndex);
         }
+        base.EndNew(itemIndex);
     }
 
     // Implement IBindingListView
@@ -311,6 +312,11 @@ public class FilteredBindingList<T> :
                 throw new ArgumentException("Filter is not in the format: propName[<>=]'value'.");
             }
 
+            // Every part is parsed before the list is touched.
+            if (!string.IsNullOrEmpty(value))
+                foreach (string part in value.Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries))
+                    ParseFilter(part);
+
             // Turn off list changed events.
             this.RaiseListChangedEvents = false;
 
@@ -334,10 +340,10 @@ public class FilteredBindingList<T> :
                     string filterPart = values[itemPosition].ToString();
                     // TREE-2810: only reset the list when the filterValue does not contain the new value
                     // This is required for the AND filters (previously both of applied on the base list and where never filtered)
-                    if (!string.IsNullOrEmpty(filterValue) && !value.Contains(filterValue) && !listReset)
+                    if (!string.IsNullOrEmpty(filterValue) && !filterValue.Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries).All(p => values.Contains(p)) && !listReset)
                     {
-                        // Items are restored from OriginalList at most once, and only when the
-                        // previous filter text is not contained in the new one. A filter that
+                        // Items are restored from OriginalList at most once, and only when some
+                        // part of the previous filter is not a part of the new one. A filter that
                         // extends the old one keeps narrowing the already filtered items. With no
                         // previous filter, the items are taken as already complete.
                         ResetList();
@@ -389,6 +395,21 @@ public class FilteredBindingList<T> :
 
     #endregion
 
+    private T removedItem;
+
+    protected override void ClearItems()
+    {
+        if (RaiseListChangedEvents)
+            originalListValue.Clear();
+        base.ClearItems();
+    }
+
+    protected override void RemoveItem(int index)
+    {
+        removedItem = this[index];
+        base.RemoveItem(index);
+    }
+
     protected override void OnListChanged(ListChangedEventArgs e)
     {
         // New items can be added through the binding only while no filter is active.
@@ -424,7 +445,7 @@ public class FilteredBindingList<T> :
 
         if (e.ListChangedType == ListChangedType.ItemDeleted)
         {
-            OriginalList.RemoveAt(e.NewIndex);
+            OriginalList.Remove(removedItem);
         }
 
         base.OnListChanged(e);
@@ -561,9 +582,9 @@ public class FilteredBindingList<T> :
         // If there is a quote, parse only the front part since the value portion could contain one of our filter identifiers
         if (filterPart.IndexOf("'") >= 0)
         {
-            // Only the text before the first quote is inspected, so operator characters inside a
-            // quoted value do not affect the result.
-            filterPart = filterPart.Substring(0, filterPart.IndexOf("'"));
+            // Only the text up to and including the first quote is inspected, so operator
+            // characters inside a quoted value do not affect the result.
+            filterPart = filterPart.Substring(0, filterPart.IndexOf("'") + 1);
         }
 
         // Regular expression must be very definitive here
