@@ -135,9 +135,9 @@ namespace ProFit.Application.Main.FittingViewsServices
             // there is one sentence per side, joined with spaces.
             if (side == FittingSide.Binaural && AreTheSamePresetsAffectedOnEachSide(affectedPresets))
             {
-                // Right alone is read because the sets are equal. A null Right passes the equality
-                // check and would throw here.
-                List<int> visibleMemories = affectedPresets.Right.ToList();
+                // One side is read because the sets are equal; a null side counts as matching, so
+                // the other side is read then.
+                List<int> visibleMemories = (affectedPresets.Right ?? affectedPresets.Left).ToList();
 
                 // If every preset was filtered out as hidden or disabled, the generic message is
                 // used, with no memory list.
@@ -257,11 +257,16 @@ namespace ProFit.Application.Main.FittingViewsServices
 
         /// <summary>
         /// Set equality that ignores order and duplicates. A null on one side counts as matching
-        /// anything, because the null-conditional yields null, and null != true.
+        /// anything.
         /// </summary>
         private bool AreTheSamePresetsAffectedOnEachSide(Pair<IEnumerable<int>> affectedPresets)
         {
-            return affectedPresets.Right?.Except(affectedPresets.Left).Any() != true && affectedPresets.Left?.Except(affectedPresets.Right).Any() != true;
+            if (affectedPresets.Right == null || affectedPresets.Left == null)
+            {
+                return true;
+            }
+
+            return !affectedPresets.Right.Except(affectedPresets.Left).Any() && !affectedPresets.Left.Except(affectedPresets.Right).Any();
         }
 
         /// <summary>
