@@ -185,6 +185,7 @@ namespace ProFit.Application.Main.MediaPlayer
         {
             if (CanPlay(null))
             {
+                _mediaViewModel.MediaPlayer.PlayCommand.Execute(null);
                 OnPlayStateChanged();
             }
         }
