@@ -44,9 +44,9 @@ namespace ProFit.Application.Main.MediaPlayer
 
             using (var audioFileReader = new AudioFileReader(waveFilePath))
             {
-                // The buffer holds a tenth of a second of samples across all channels, so for
-                // stereo each bin covers half that time.
-                float[] sampleData = new float[Math.Max(1, audioFileReader.WaveFormat.SampleRate / 10)]; // .1 second samples
+                // The buffer holds a tenth of a second of samples for every channel, so each bin
+                // covers a tenth of a second whatever the channel count.
+                float[] sampleData = new float[Math.Max(1, audioFileReader.WaveFormat.SampleRate / 10) * Math.Max(1, audioFileReader.WaveFormat.Channels)]; // .1 second samples
 
                 int numRead;
                 while ((numRead = audioFileReader.Read(sampleData.AsSpan())) > 0)
