@@ -85,6 +85,9 @@ namespace ProFit.Application.Main
 
                 ApplicationCursorManager.RestoreFromCursor(CursorType.Busy);
 
+                if (_ActiveDialogs.Count > 0 && _ActiveDialogs.Peek() == this)
+                    _ActiveDialogs.Pop();
+
                 // Only the first dialog in a chain clears the flag, so the main view stays blocked
                 // while nested dialogs hand over.
                 if (!anyDialogsOpenBeforeThisOne)
