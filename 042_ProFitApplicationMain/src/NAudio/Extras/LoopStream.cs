@@ -57,7 +57,13 @@ namespace NAudio.Extras
             while (totalBytesRead < count)
             {
                 int bytesRequested = count - totalBytesRead;
+                long startPosition = sourceStream.Position;
                 int bytesActuallyRead = sourceStream.Read(buffer, offset + totalBytesRead, bytesRequested);
+                // Nothing was read even from the start, so the source holds no data to loop.
+                if (bytesActuallyRead == 0 && startPosition == 0)
+                {
+                    break;
+                }
                 // A short read means the source hit its end. The rewind lets the next pass
                 // continue from the start.
                 if (bytesActuallyRead < bytesRequested)
