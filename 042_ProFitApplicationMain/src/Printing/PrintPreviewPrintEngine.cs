@@ -57,7 +57,14 @@ namespace ProFit.Application.Main.Printing
             // after the current call returns.
             System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(() =>
             {
-                PrintUtils.CreateAndUseXpsDocument(doc => ShowPrintPreview(doc, description), visuals);
+                try
+                {
+                    PrintUtils.CreateAndUseXpsDocument(doc => ShowPrintPreview(doc, description), visuals);
+                }
+                catch (Exception exc)
+                {
+                    PrintEngineHelpers.HandlePrintException(exc);
+                }
             });
         }
 
