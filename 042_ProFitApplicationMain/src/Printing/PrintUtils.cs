@@ -128,6 +128,7 @@ namespace ProFit.Application.Main.Printing
             // A visuals collator writes every visual as a page of one fixed document, in order.
             var collator = XpsDocument.CreateXpsDocumentWriter(doc).CreateVisualsCollator();
             if (collator == null) return;
+            collator.BeginBatchWrite();
             foreach (var visual in visuals)
                 collator.Write(visual);
 
