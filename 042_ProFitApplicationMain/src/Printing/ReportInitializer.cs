@@ -78,9 +78,9 @@ namespace ProFit.Application.Main.Printing
             // Either way, the settings were just right.
             bool justRight = Controller.RealTimePresentationMediator.IsRealTimeViewPresented ||
                 ((inputStimulus == PRINOZO.VirtualFitting.ComponentFramework.Data.InputStimulusType.Speech) &&
-                 (displayType == GraphDisplayType.All) &&
+                 (displayType == GraphDisplayType.FrequencyOutput) &&
                  (couplerMode == PRINOZO.VirtualFitting.ComponentFramework.Data.CouplerMode.TwoCCSlope));
-            // No switch is needed in real-time view or when speech, All display and 2cc slope are
+            // No switch is needed in real-time view or when speech, frequency output and 2cc slope are
             // already set.
             try
             {
