@@ -597,17 +597,18 @@ namespace ProFit.Application.Main
         }
 
         /// <summary>
-        /// Called while the blocking lock is held. The main-content update is marshalled
-        /// synchronously to the application dispatcher, and the event and navigation flags are set
-        /// on the calling thread.
+        /// Called while the blocking lock is held. The main-content update is queued to the
+        /// application dispatcher, and the event and navigation flags are set on the calling
+        /// thread.
         /// </summary>
         private void ApplyUIBlocking()
         {
-            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            // The main content is disabled while any active context asks for it, regardless of
+            // which context was added or removed last.
+            var enableMainContent = !_activeBlockingContexts.Any(c => c.DisableMainContentArea);
+            System.Windows.Application.Current.Dispatcher.InvokeAsync(() =>
             {
-                // The main content is disabled while any active context asks for it, regardless of
-                // which context was added or removed last.
-                _TopLevelView.EnableMainContent(!_activeBlockingContexts.Any(c => c.DisableMainContentArea));
+                _TopLevelView.EnableMainContent(enableMainContent);
             });
 
             _uiBlockingContextChangedEvent?.Invoke(this, EventArgs.Empty);
