@@ -53,8 +53,8 @@ namespace ProFit.Application.Main.StartFittingStateMachine
             {
                 var parameterIsOptional = parameters[i].IsOptional;
                 // For optional parameters the supplied values are matched against the underlying
-                // type of a nullable, which is null for a non-nullable type.
-                var paramType = parameterIsOptional ? Nullable.GetUnderlyingType(parameters[i].ParameterType) : parameters[i].ParameterType;
+                // type of a nullable, or against the declared type for a non-nullable type.
+                var paramType = parameterIsOptional ? Nullable.GetUnderlyingType(parameters[i].ParameterType) ?? parameters[i].ParameterType : parameters[i].ParameterType;
                 // Takes the first compatible supplied value, so one value may fill several
                 // parameters of the same type; a null entry in the array would throw here.
                 var providedParam = providedParams != null ? providedParams.FirstOrDefault(x => x.GetType().IsCompatibleComponentType(paramType)) : null;
