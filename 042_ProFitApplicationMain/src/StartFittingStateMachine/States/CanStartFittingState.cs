@@ -339,11 +339,11 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                }
             }
 
-            // This check runs outside the lock, so both handlers test IsCompleted before SetResult
-            // to avoid completing the source twice.
+            // This check runs outside the lock, so both handlers use TrySetResult, which does
+            // nothing once the source has been completed.
             if (sideWaitingFor == FittingSide.None && !this._remoteFittingCompletionSource.Task.IsCompleted)
             {
-               this._remoteFittingCompletionSource.SetResult(true);
+               this._remoteFittingCompletionSource.TrySetResult(true);
             }
          };
 
@@ -363,7 +363,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
 
             if (sideWaitingFor == FittingSide.None && !this._remoteFittingCompletionSource.Task.IsCompleted)
             {
-               this._remoteFittingCompletionSource.SetResult(true);
+               this._remoteFittingCompletionSource.TrySetResult(true);
             }
          };
 
@@ -470,7 +470,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
          // machine stops.
          if (this._remoteFittingCompletionSource?.Task.IsCompleted == false)
          {
-            this._remoteFittingCompletionSource.SetResult(false);
+            this._remoteFittingCompletionSource.TrySetResult(false);
          }
          base.OnStateMachineStopped();
       }
