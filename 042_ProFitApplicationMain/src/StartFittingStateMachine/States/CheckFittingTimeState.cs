@@ -151,12 +151,12 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
         /// <returns>Date/Time</returns>
         private DateTime GetMostRecentNonSimulatedSessionDateTimeUtc()
         {
-            // First() throws when no non-simulated or legacy session exists.
-            var mostRecentNonSimulatedSession = OfficeSystemRoot.Instance.CurrentClient.FittingSessions.First(
+            // DateTime.MinValue is returned when no non-simulated or legacy session exists.
+            var mostRecentNonSimulatedSession = OfficeSystemRoot.Instance.CurrentClient.FittingSessions.FirstOrDefault(
                 s =>
                     s.IsLegacy || !s.IsSimulation);
 
-            return mostRecentNonSimulatedSession.CreateDateUtc;
+            return mostRecentNonSimulatedSession?.CreateDateUtc ?? DateTime.MinValue;
         }
     }
 }
