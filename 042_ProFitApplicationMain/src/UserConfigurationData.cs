@@ -54,7 +54,7 @@ namespace ProFit.Application.Main
             {
                 // Any failure here is only logged, so ds may stay null or lack the table, and the
                 // accessors then throw.
-                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug(1, "", null);
+                BasicLogManager.GetLogger(GetType()).SwallowedExceptionDebug(1, ex.ToString(), null);
                 ex.ToString();
             }
         }
