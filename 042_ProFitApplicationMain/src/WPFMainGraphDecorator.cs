@@ -104,6 +104,7 @@ namespace ProFit.Application.Main
             _leftAudiometerFittingGraph = null;
             _leftTinnitusFittingGraph = null;
             _leftFeedbackCancellerFittingGraph = null;
+            _leftAcousticModelUpdatedGraph = null;
             _leftGraphContainer = null;
             // The old view model is detached from this provider before it is released, so it no
             // longer asks for the graph type shown here.
@@ -120,6 +121,7 @@ namespace ProFit.Application.Main
             _rightAudiometerFittingGraph = null;
             _rightTinnitusFittingGraph = null;
             _rightFeedbackCancellerFittingGraph = null;
+            _rightAcousticModelUpdatedGraph = null;
             _rightGraphContainer = null;
             if (_rightGraphViewModel != null)
             {
