@@ -39,7 +39,12 @@ namespace ProFit.Framework.Components
                     return currentValue != null;
                 }
 
-                // A null current collection with a non-null baseline is passed to AreEqual.
+                // A null current collection with a non-null baseline counts as dirty.
+                if (currentValue == null)
+                {
+                    return true;
+                }
+
                 return !AreEqual(_initialValue, currentValue);
             }
         }
@@ -77,13 +82,13 @@ namespace ProFit.Framework.Components
 
         private bool AreValuesEqual(T value1, T value2)
         {
-            // A null item in the baseline skips this check and reaches Equals.
+            // A null item in the baseline skips this check; the default comparer handles it.
             if (value1 is IComparable comparableValue)
             {
                 return comparableValue.CompareTo(value2) == 0;
             }
 
-            return value1.Equals(value2);
+            return EqualityComparer<T>.Default.Equals(value1, value2);
         }
 
     }
