@@ -27,8 +27,8 @@ namespace ProFit.Framework.Components
         /// <inheritdoc />
         public void Assert(bool condition, object message)
         {
-            // Logs a warning only when the condition is true; a false condition writes nothing.
-            if (condition)
+            // Logs a warning only when the condition is false; a true condition writes nothing.
+            if (!condition)
             {
                 _logger.Warn(message?.ToString());
             }
