@@ -69,7 +69,7 @@ namespace ProFit.Framework.Components.Http
         }
 
         /// <summary>
-        /// Sends a GET with a bearer token set on the shared client's default headers for the
+        /// Sends a GET with a bearer token set on the request's own headers for the
         /// duration of the call.
         /// </summary>
         public static async Task<StringHttpResponse> GetWithAuthorizationHeaderAsync(
@@ -83,9 +83,9 @@ namespace ProFit.Framework.Components.Http
             {
                 using var getRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-                // The token lives on the shared client, so any other request sent before it is
-                // cleared also carries it.
-                Instance.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers
+                // The token lives on this request only, so other requests on the shared client
+                // never carry it.
+                getRequestMessage.Headers.Authorization = new System.Net.Http.Headers
                     .AuthenticationHeaderValue("Bearer", authorizationToken);
 
                 var response = await Instance.SendAsync(getRequestMessage).ConfigureAwait(false);
@@ -101,9 +101,9 @@ namespace ProFit.Framework.Components.Http
                     responseString = string.Empty;
                 }
 
-                // Clears the token after a completed reply; if the send or read throws, this line
-                // is skipped and the header stays set.
-                Instance.DefaultRequestHeaders.Authorization = null;
+                // Clears the token after a completed reply; if the send or read throws, the
+                // message holding it is disposed anyway.
+                getRequestMessage.Headers.Authorization = null;
 
                 return new StringHttpResponse(responseString, response.StatusCode);
             }, uri, callerName, simulatedConnectionDelay, mockResponse)
@@ -165,7 +165,7 @@ namespace ProFit.Framework.Components.Http
         }
 
         /// <summary>
-        /// Posts JSON with a bearer token held on the shared client's default headers during the
+        /// Posts JSON with a bearer token held on the request's own headers during the
         /// call.
         /// </summary>
         public static async Task<StringHttpResponse> PostWithAuthorizationHeaderAsync(
@@ -279,8 +279,8 @@ namespace ProFit.Framework.Components.Http
         }
 
         /// <summary>
-        /// Same token handling as the GET variant: set before sending, cleared only when the reply
-        /// was read without an exception.
+        /// Same token handling as the GET variant: the token is set on this request's own headers
+        /// only.
         /// </summary>
         private static async Task<StringHttpResponse> PostWithAuthorizationHeaderAsync(
             string uri,
@@ -292,10 +292,11 @@ namespace ProFit.Framework.Components.Http
         {
             return await PerformHttpRequestAsync(async () =>
             {
-                Instance.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers
+                using var postRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri) { Content = httpContent };
+                postRequestMessage.Headers.Authorization = new System.Net.Http.Headers
                     .AuthenticationHeaderValue("Bearer", authorizationToken);
 
-                var response = await Instance.PostAsync(uri, httpContent).ConfigureAwait(false);
+                var response = await Instance.SendAsync(postRequestMessage).ConfigureAwait(false);
 
                 string responseString;
 
@@ -308,7 +309,7 @@ namespace ProFit.Framework.Components.Http
                     responseString = string.Empty;
                 }
 
-                Instance.DefaultRequestHeaders.Authorization = null;
+                postRequestMessage.Headers.Authorization = null;
 
                 return new StringHttpResponse(responseString, response.StatusCode);
             }, uri, callerName, simulatedConnectionDelay, mockResponse)
