@@ -58,10 +58,10 @@ namespace ProFit.Framework.Components
                     return true;
 
                 // If this thread is the last one to call into this method it should continue on and release all of the other threads.
-                if (_synchronizationCountdownEvent.CurrentCount != _threadCount)
+                if (_synchronizationCountdownEvent.CurrentCount == 0)
                 {
-                    _synchronizationCountdownEvent.Signal(); // Reached thread count appears after the call as we will not wait on this thread.
-                    return false;
+                    _countReached = true; // The countdown already completed, so there is nothing left to signal or wait for.
+                    return true;
                 }
                 _synchronizationCountdownEvent.Signal(); // If this is the last waiting thread the count wont change so we need to move the countdown.
             }
