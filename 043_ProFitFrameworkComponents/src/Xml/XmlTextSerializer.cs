@@ -440,8 +440,11 @@ namespace ProFit.Framework.Components.Xml
         {
             // The cache key is the assembly name joined directly to the type name, with no
             // separator.
-            if (_resolutions.ContainsKey(assemblyName + typeName))
-                return _resolutions[assemblyName + typeName];
+            lock (_resolutions)
+            {
+                if (_resolutions.ContainsKey(assemblyName + typeName))
+                    return _resolutions[assemblyName + typeName];
+            }
 
             // Search through all currently loaded assemblies looking for type being requested            
             Type type = ResolveTypeViaAssemblySearch(assemblyName, typeName);
@@ -514,20 +517,23 @@ namespace ProFit.Framework.Components.Xml
         {
             // An existing entry is overwritten, so a caller can replace a resolution already in
             // the cache.
-            if (_resolutions.ContainsKey(assemblyName + typeName))
+            lock (_resolutions)
             {
-                _resolutions[assemblyName + typeName] = type;
-            }
-            else
-            {
-                _resolutions.Add(assemblyName + typeName, type);
+                if (_resolutions.ContainsKey(assemblyName + typeName))
+                {
+                    _resolutions[assemblyName + typeName] = type;
+                }
+                else
+                {
+                    _resolutions.Add(assemblyName + typeName, type);
+                }
             }
         }
         #endregion
 
         #region Debugging
         /// <summary>
-        /// A plain Dictionary with no locking, shared by every caller of ResolveType.
+        /// A plain Dictionary, locked on itself for every access, shared by every caller of ResolveType.
         /// </summary>
         private static Dictionary<string, Type> _resolutions = new Dictionary<string, Type>();
 
