@@ -57,11 +57,14 @@ public unsafe class CTAudioSession200 : IDisposable
             // Points are written before their header; the two areas don't overlap, so the order
             // doesn't matter.
             InitPoints(session + entry + HeaderSize, 24, 10, 4, true);
-            InitPoints(session + LeftEarOffset + entry + HeaderSize, 24, 10, 4, true);
-            InitPoints(session + BBEarOffsetRight + entry + HeaderSize, 24, 10, 4, true);
             this.InitHeader(session + entry);
-            this.InitHeader(session + LeftEarOffset + entry);
-            this.InitHeader(session + BBEarOffsetRight + entry);
+            if (entry < BBEarOffsetRight - LeftEarOffset)
+            {
+                InitPoints(session + LeftEarOffset + entry + HeaderSize, 24, 10, 4, true);
+                InitPoints(session + BBEarOffsetRight + entry + HeaderSize, 24, 10, 4, true);
+                this.InitHeader(session + LeftEarOffset + entry);
+                this.InitHeader(session + BBEarOffsetRight + entry);
+            }
         }
 
         // The AccuGram block uses the audiogram layout with 192 points instead of 24.
