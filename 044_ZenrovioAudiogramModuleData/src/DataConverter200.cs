@@ -41,7 +41,11 @@ namespace Zenrovio.AudiogramModule.Data
 
         unsafe private void ReleaseSession()
         {
-            if (m_audioSession != null) Module1.delete(m_audioSession);
+            if (m_audioSession != null)
+            {
+                Module1.delete(m_audioSession);
+                m_audioSession = null;
+            }
 
             GC.KeepAlive( this);
         }
@@ -610,6 +614,7 @@ namespace Zenrovio.AudiogramModule.Data
 
 		private short SetPercentValue( short val )
 		{
+			if (val == -32767) return val;
 			return (short)(val * 100);
 		}
 
