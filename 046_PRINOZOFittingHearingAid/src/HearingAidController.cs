@@ -165,9 +165,17 @@ namespace PRINOZO.Fitting.HearingAid
                                       bool shouldAutoCommitInitialChanges = true)
             : this(virtualHearingAid, fittingServiceDiscoveryMechanism, patientData, targetPreferences, firmwareControl, logger, creationData)
         {
-            // Replaces the empty set created by the chained constructor; a null argument keeps an
-            // empty set so commits have something to check.
-            _pendingParameterValues = pendingParameterValues ?? new ReadOnlyModeledInstrumentValues();
+            // Starts from the passed set and merges in values serialized during the chained
+            // constructor; a null argument starts from an empty set so commits have something to check.
+            lock (_pendingParameterValuesLock)
+            {
+                ReadOnlyModeledInstrumentValues collectedDuringSetup = _pendingParameterValues;
+                _pendingParameterValues = pendingParameterValues ?? new ReadOnlyModeledInstrumentValues();
+                foreach (var parameter in collectedDuringSetup)
+                {
+                    _pendingParameterValues[parameter.Key] = parameter.Value;
+                }
+            }
             if (VirtualHearingAid.ElectroAcousticModel != null)
             {
                 // Runs after the chained constructor has already built the fitting services, so
