@@ -514,6 +514,14 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
             return Int32.Parse (value, CultureInfo.InvariantCulture);
         }
 
+        private static string GetOriginalDisplayString(double value)
+        {
+            if (value == NO_DATA)
+                return string.Empty;
+
+            return value.ToString (CultureInfo.InvariantCulture);
+        }
+
         private void SetnHLtoeHLValue(string property, string value)
         {
             // A blank or whitespace-only entry is stored as the NO_DATA sentinel (-32767) rather
@@ -629,71 +637,71 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         /// <summary>
         /// This reports true as soon as any of the 20 conversion cells, the transducer type or the
         /// ABR nHL flag differs from the snapshot taken when the facade was created. The cells are
-        /// compared as strings: the snapshot value formatted in the invariant culture against the
-        /// current display string.
+        /// compared as strings: the snapshot value formatted in the invariant culture (NO_DATA as
+        /// empty) against the current display string.
         /// </summary>
         public Boolean IsDirty()
         {
             string value;
 
-            value = _originalRightSpectrum[KEY_250].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_250]);
             if (value != this.nHLeHLConversionRight250) return true;
 
-            value = _originalRightSpectrum[KEY_500].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_500]);
             if (value != this.nHLeHLConversionRight500) return true;
 
-            value = _originalRightSpectrum[KEY_750].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_750]);
             if (value != this.nHLeHLConversionRight750) return true;
 
-            value = _originalRightSpectrum[KEY_1K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_1K]);
             if (value != this.nHLeHLConversionRight1K) return true;
 
-            value = _originalRightSpectrum[KEY_1K5].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_1K5]);
             if (value != this.nHLeHLConversionRight1K5) return true;
 
-            value = _originalRightSpectrum[KEY_2K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_2K]);
             if (value != this.nHLeHLConversionRight2K) return true;
 
-            value = _originalRightSpectrum[KEY_3K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_3K]);
             if (value != this.nHLeHLConversionRight3K) return true;
 
-            value = _originalRightSpectrum[KEY_4K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_4K]);
             if (value != this.nHLeHLConversionRight4K) return true;
 
-            value = _originalRightSpectrum[KEY_6K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_6K]);
             if (value != this.nHLeHLConversionRight6K) return true;
 
-            value = _originalRightSpectrum[KEY_8K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalRightSpectrum[KEY_8K]);
             if (value != this.nHLeHLConversionRight8K) return true;
 
-            value = _originalLeftSpectrum[KEY_250].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_250]);
             if (value != this.nHLeHLConversionLeft250) return true;
 
-            value = _originalLeftSpectrum[KEY_500].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_500]);
             if (value != this.nHLeHLConversionLeft500) return true;
 
-            value = _originalLeftSpectrum[KEY_750].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_750]);
             if (value != this.nHLeHLConversionLeft750) return true;
 
-            value = _originalLeftSpectrum[KEY_1K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_1K]);
             if (value != this.nHLeHLConversionLeft1K) return true;
 
-            value = _originalLeftSpectrum[KEY_1K5].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_1K5]);
             if (value != this.nHLeHLConversionLeft1K5) return true;
 
-            value = _originalLeftSpectrum[KEY_2K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_2K]);
             if (value != this.nHLeHLConversionLeft2K) return true;
 
-            value = _originalLeftSpectrum[KEY_3K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_3K]);
             if (value != this.nHLeHLConversionLeft3K) return true;
 
-            value = _originalLeftSpectrum[KEY_4K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_4K]);
             if (value != this.nHLeHLConversionLeft4K) return true;
 
-            value = _originalLeftSpectrum[KEY_6K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_6K]);
             if (value != this.nHLeHLConversionLeft6K) return true;
 
-            value = _originalLeftSpectrum[KEY_8K].ToString (CultureInfo.InvariantCulture);
+            value = GetOriginalDisplayString (_originalLeftSpectrum[KEY_8K]);
             if (value != this.nHLeHLConversionLeft8K) return true;
 
             if (_originalTransducerType != this.TransducerTypeEnum) return true;
