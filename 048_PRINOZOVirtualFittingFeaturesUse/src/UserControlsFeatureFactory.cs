@@ -155,9 +155,9 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
                 if ((context.HearingAidConfiguration.ProductProfile.StartsWith("Q", StringComparison.OrdinalIgnoreCase)
                     || context.HearingAidConfiguration.ProductProfile.StartsWith("R", StringComparison.OrdinalIgnoreCase)
                     || context.HearingAidConfiguration.ProductProfile.StartsWith("S", StringComparison.OrdinalIgnoreCase)
-                    || context.HearingAidConfiguration.ProductProfile.StartsWith("T", StringComparison.OrdinalIgnoreCase))
-                    && context.HearingAidConfiguration.ProductProfile.EndsWith("Plus", StringComparison.OrdinalIgnoreCase)
+                    || context.HearingAidConfiguration.ProductProfile.StartsWith("T", StringComparison.OrdinalIgnoreCase)
                     || context.HearingAidConfiguration.ProductProfile.StartsWith("U", StringComparison.OrdinalIgnoreCase))
+                    && context.HearingAidConfiguration.ProductProfile.EndsWith("Plus", StringComparison.OrdinalIgnoreCase))
                 {
                     // For the matched profiles the tap adjustment is required. Leaving it out
                     // stops feature creation here instead of later producing a feature without
