@@ -204,7 +204,7 @@ namespace Zenrovio.Shared.Framework.MVVM
 
             // The invariant culture makes conversion independent of UI culture. For example, the
             // string "5" becomes 5 for T = int.
-            return (_canExecute == null || _canExecute((T)Convert.ChangeType(parameter, typeof(T), CultureInfo.InvariantCulture)));
+            return (_canExecute == null || _canExecute((T)Convert.ChangeType(parameter, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture)));
         }
 
         public override void Execute(object parameter)
