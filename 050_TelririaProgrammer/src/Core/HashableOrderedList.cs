@@ -40,6 +40,7 @@ namespace Telriria.Programmer.Core
 		public HashableOrderedList(IEnumerable<T> elements)
 		{
 			_backingList = new List<T>(elements);
+			SortAndRebuildHash();
 		}
 
 		public HashableOrderedList()
