@@ -42,23 +42,24 @@ namespace Telriria.Programmer.Core.StatisticsCollector
         }
 
         /// <summary>
-        /// Only valid while PullStatistics is waiting; _statsTask is null before the first pull and
-        /// after Reset.
+        /// Completes the waiting PullStatistics, if any; _statsTask is null before the first pull and
+        /// after Reset, and then nothing is completed.
         /// </summary>
         public void AddStatistics(string serializedStatistics)
         {
+            var statsTask = _statsTask;
             try
             {
                 var deserializedStats = DeserializeStats<SessionStatistics>(serializedStatistics);
                 // The raw text is kept only when it parses, so later raw reads always return a
                 // parsable document.
                 _currentSerializedStats = serializedStatistics;
-                _statsTask.SetResult(deserializedStats);
+                statsTask?.TrySetResult(deserializedStats);
             }
             catch (Exception e)
             {
                 LogManager.InternalLogger.Warn("Failed to parse RTC Manager statistics:", e);
-                _statsTask.SetException(e);
+                statsTask?.TrySetException(e);
             }
         }
 
@@ -68,15 +69,16 @@ namespace Telriria.Programmer.Core.StatisticsCollector
             {
                 // Continuations run asynchronously so that completing the task from AddStatistics
                 // does not run the rest of PullStatistics on the caller's thread.
-                _statsTask = new TaskCompletionSource<SessionStatistics>(TaskCreationOptions.RunContinuationsAsynchronously);
+                var statsTask = new TaskCompletionSource<SessionStatistics>(TaskCreationOptions.RunContinuationsAsynchronously);
+                _statsTask = statsTask;
                 // Two seconds after the poll starts, the wait fails with a TimeoutException.
                 using (var ct = new CancellationTokenSource(TimeSpan.FromSeconds(2)))
                 {
-                    ct.Token.Register(() => _statsTask.SetException(new TimeoutException("Maximum time elapsed to collect for statistics.")));
+                    ct.Token.Register(() => statsTask.TrySetException(new TimeoutException("Maximum time elapsed to collect for statistics.")));
 
                     LogManager.InternalLogger.Debug("About to pull statistics from RTC Statistics collector.");
                     OnPollStatistics?.Invoke(this, null);
-                    var latestStats = await _statsTask.Task.ConfigureAwait(false);
+                    var latestStats = await statsTask.Task.ConfigureAwait(false);
                     LogManager.InternalLogger.Debug("Correctly retrieved and saved RTC Statistics.");
 
                     _latestSessionStatistics = latestStats;
