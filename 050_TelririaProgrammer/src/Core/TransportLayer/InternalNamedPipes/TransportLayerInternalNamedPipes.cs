@@ -173,7 +173,7 @@ namespace Telriria.Programmer.Core.TransportLayer.InternalNamedPipes
             catch (Exception e)
             {
                 LogManager.InternalLogger.Error(e);
-                throw;
+                return;
             }
             LogManager.InternalLogger.DebugFormat("BasePipe: Pipe {0} read bytes {1} finished. Calling handler.", Id, readLen);
             var data = ctx.MemoryStream.ToArray();
@@ -348,7 +348,15 @@ namespace Telriria.Programmer.Core.TransportLayer.InternalNamedPipes
                 {
                     if (!IsStopping)
                     {
-                        NamedServerPipe.EndWaitForConnection(result);
+                        try
+                        {
+                            NamedServerPipe.EndWaitForConnection(result);
+                        }
+                        catch (Exception e)
+                        {
+                            LogManager.InternalLogger.Error(e);
+                            return;
+                        }
                         OnConnected();
                         BeginRead(new PipeReadContext() { MemoryStream = new MemoryStream() });
                     }
