@@ -157,11 +157,12 @@ namespace Telriria.Programmer.Core.TransportLayer
                     // With throttling, the write runs on a separate task after the delay and true
                     // is returned at once. The caller never learns whether the write happened, and
                     // later packets may overtake earlier ones.
+                    BasicPipe? pipe = Pipe;
                     Task t = new Task(async () =>
                     {
                         await Task.Delay(ThrottlePackets).ConfigureAwait(false);
 
-                        await Pipe.SendData(DataToSend).ConfigureAwait(false);
+                        await pipe.SendData(DataToSend).ConfigureAwait(false);
 
                     });
                     t.Start();
