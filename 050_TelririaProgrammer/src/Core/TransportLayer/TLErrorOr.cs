@@ -24,7 +24,7 @@ namespace Telriria.Programmer.Core.TransportLayer
 
         public bool Ok()
         {
-            return _error != null;
+            return _error == null;
         }
 
         public TransportLayerError Error()
