@@ -27,6 +27,7 @@ namespace Telriria.Programmer.Core.TransportLayer
         private SignalingSessionState SignalingState;
         private string SignalingServerURL;
         private bool disposedValue;
+        private Thread _shutdownThread;
 
         private RtcStatisticsSource _statSource;
 
@@ -42,6 +43,7 @@ namespace Telriria.Programmer.Core.TransportLayer
             try
             {
                 LogManager.InternalLogger.Debug("WTL: Creating Peer Connection.");
+                _shutdownThread?.Join();
                 // Set the Ice Servers upon the Programmer Core
                 ProgrammerCore.SetIceServers(SignalingState.InternalIceServers);
                 // Create the peer connection
@@ -132,10 +134,12 @@ namespace Telriria.Programmer.Core.TransportLayer
                 return;
             }
             LogManager.InternalLogger.Debug("WTL: Closing Programmer Core's Peer Connection.");
+            var core = ProgrammerCore;
             Thread thr = new Thread(() =>
             {
-                ProgrammerCore.Shutdown();
+                core.Shutdown();
             });
+            _shutdownThread = thr;
             thr.Start();
             LogManager.InternalLogger.Debug("WTL: Programmer Core's PC correctly closed.");
         }
@@ -150,6 +154,7 @@ namespace Telriria.Programmer.Core.TransportLayer
                 LogManager.InternalLogger.Warn("WTL: Programmer Core's Peer Connection is already void.");
                 return;
             }
+            _shutdownThread?.Join();
             ProgrammerCore.Dispose();
             ProgrammerCore = null;
         }
