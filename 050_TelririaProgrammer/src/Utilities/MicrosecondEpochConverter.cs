@@ -21,9 +21,8 @@ namespace Telriria.Programmer.Utilities
 
         public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options)
         {
-            // Writes a string, not a number, by appending three zeros to the millisecond text;
-            // 1500 ms becomes "1500000".
-            writer.WriteStringValue((value - _epoch).TotalMilliseconds + "000");
+            // Writes the whole number of microseconds since the epoch; 1500 ms becomes 1500000.
+            writer.WriteNumberValue((value - _epoch).Ticks / 10);
         }
     }
 }
