@@ -74,6 +74,8 @@ namespace OpenTok
 
             if (NativeTransformer == IntPtr.Zero)
             {
+                GCHandle.FromIntPtr(userData).Free();
+                userData = IntPtr.Zero;
                 throw new OpenTokException(error);
             }
         }
@@ -99,6 +101,11 @@ namespace OpenTok
                         // Zeroed so this object no longer refers to the deleted native
                         // transformer.
                         NativeTransformer = IntPtr.Zero;
+                    }
+                    if (userData != IntPtr.Zero)
+                    {
+                        GCHandle.FromIntPtr(userData).Free();
+                        userData = IntPtr.Zero;
                     }
                 }
                 catch (Exception ex)
