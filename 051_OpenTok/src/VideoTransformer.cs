@@ -79,6 +79,11 @@ namespace OpenTok
                         // transformer.
                         NativeTransformer = IntPtr.Zero;
                     }
+                    if (userData != IntPtr.Zero)
+                    {
+                        GCHandle.FromIntPtr(userData).Free();
+                        userData = IntPtr.Zero;
+                    }
                 }
                 catch (Exception ex)
                 {
