@@ -828,7 +828,7 @@ namespace ProFit.Application.MVC
                 {
                     _activeDialogView = dialogView;
                     _activeDialogView.ShowDialog();
-                    SessionController.FittingController.UpdateGraphDisplay(oldView as IFittingView);
+                    _sessionController?.FittingController?.UpdateGraphDisplay(oldView as IFittingView);
                 }
                 finally
                 {
