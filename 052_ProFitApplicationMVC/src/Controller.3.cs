@@ -84,7 +84,7 @@ namespace ProFit.Application.MVC
 		private void SetCurrentView(TView view)
 		{
 			//If this is the first time we've seen this view, track it as one we know about
-			if (!this._views.Contains(view))
+			if (view != null && !this._views.Contains(view))
 			{
 				this._views.Add(view);
 			}
