@@ -87,7 +87,7 @@ namespace ProFit.Application.MVC.Controllers
                             return;
                         }
                         PromptTitle = SaveOnlySessionNotes ? UITranslator.GetString(ProFitStringKeys.protitle_SaveSessionNotesTitle) : UITranslator.GetString(ProFitStringKeys.protitle_SaveSessionChangesTitle);
-                        PromptMessage = UITranslator.GetString(ProFitStringKeys.sp_SaveSessionAsPrompt);
+                        PromptMessage = UITranslator.GetString(ProFitStringKeys.sp_SaveSessionPrompt);
                         CustomDescription = session.UserDescription;
                     }
 
