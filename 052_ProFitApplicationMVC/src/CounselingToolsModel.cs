@@ -499,10 +499,11 @@ namespace ProFit.Application.MVC
 	    private Boolean _alreadyDisposed;
 	    public void Dispose()
 	    {
-	        // Only the flag is set. No event handlers are detached here.
+	        // The flag is set and the audiogram-manager handlers are detached.
 	        if (!_alreadyDisposed)
 	        {
 	            _alreadyDisposed = true;
+	            ManageBindToAudiogramManagerEvents(false);
 	        }
 	    }
 
