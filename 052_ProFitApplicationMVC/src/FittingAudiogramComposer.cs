@@ -141,14 +141,14 @@ namespace ProFit.Application.MVC
                 // Estimated points are removed from the device audiogram, so the validity checks
                 // below judge only the points that were actually measured.
                 IAudiogram hearingAidAudiogram = patientInfo.GetAudiogramForSide(Side).RemoveEstimatedPoints();
-                ComparisonAudiogram.RemoveEstimatedPoints();
+                IAudiogram comparisonAudiogram = ComparisonAudiogram.RemoveEstimatedPoints();
                // We don't bother with conflict resolution for CROS because it is inadequate to detect conditions for which a CROS device can be fit.
                 if (VirtualHearingAid.HearingAidConfiguration.CrosDeviceType != PRINOZO.Common.ComponentFramework.Data.CrosDeviceType.CrosReceiver)
                 {
                     // Device valid, comparison not: the device thresholds are kept. Nothing is
                     // written because the device already holds them.
                     if (hearingAidAudiogram.IsValid(currentFittingFormula) &&
-                        !ComparisonAudiogram.IsValid(currentFittingFormula))
+                        !comparisonAudiogram.IsValid(currentFittingFormula))
                     {
                         var newAudiogram = new Audiogram
                         {
@@ -159,34 +159,34 @@ namespace ProFit.Application.MVC
                         AudiogramForThisSide = newAudiogram;
                     }
                     else if (!hearingAidAudiogram.IsValid(currentFittingFormula) &&
-                             ComparisonAudiogram.IsValid(currentFittingFormula))
+                             comparisonAudiogram.IsValid(currentFittingFormula))
                     {
                         // Device invalid, comparison valid: a copy of the comparison is adopted as
                         // OfficeSystem, and the audiogram and its source are written in full.
-                        AudiogramForThisSide = new Audiogram(ComparisonAudiogram);
+                        AudiogramForThisSide = new Audiogram(comparisonAudiogram);
                         SetMainAudiogramMode(AudiogramMode.OfficeSystem);
                         WriteAudiogramDataToDevice();
                     }
                     else if (hearingAidAudiogram.IsValid(currentFittingFormula) &&
-                             ComparisonAudiogram.IsValid(currentFittingFormula))
+                             comparisonAudiogram.IsValid(currentFittingFormula))
                     {
                         // Both audiograms are already valid, so no estimated points are added
                         // whichever one is chosen.
-                        PromptForAudiogramConflict(hearingAidAudiogram, ComparisonAudiogram, Side, conflictResolution, currentFittingFormula, currentFittingFormulaString, isHADeviceAudiogramInSitu, (Audiogram)AudiogramForThisSide, false);
+                        PromptForAudiogramConflict(hearingAidAudiogram, comparisonAudiogram, Side, conflictResolution, currentFittingFormula, currentFittingFormulaString, isHADeviceAudiogramInSitu, (Audiogram)AudiogramForThisSide, false);
                     }
                     else
                     {
                         // Neither audiogram is valid. Compare only the conduction type the formula
                         // relies on: bone for bone-only formulas, air otherwise.
                         var hearingAidSideGain = currentFittingFormula.UsesBoneConductionOnly ? hearingAidAudiogram?.BoneConductionThresholds : hearingAidAudiogram?.AirConductionThresholds;
-                        var comparisonAudiogramSideGain = currentFittingFormula.UsesBoneConductionOnly ? ComparisonAudiogram?.BoneConductionThresholds : ComparisonAudiogram?.AirConductionThresholds;
+                        var comparisonAudiogramSideGain = currentFittingFormula.UsesBoneConductionOnly ? comparisonAudiogram?.BoneConductionThresholds : comparisonAudiogram?.AirConductionThresholds;
 
                         // Both sides have measured points of the kind the formula uses, so the
                         // user is asked to choose. The return skips the write below because
                         // PromptForAudiogramConflict does its own writing.
                         if (hearingAidSideGain?.Any() == true && comparisonAudiogramSideGain?.Any() == true)
                         {
-                            PromptForAudiogramConflict(hearingAidAudiogram, ComparisonAudiogram, Side, conflictResolution, currentFittingFormula, currentFittingFormulaString, isHADeviceAudiogramInSitu, (Audiogram)AudiogramForThisSide, true);
+                            PromptForAudiogramConflict(hearingAidAudiogram, comparisonAudiogram, Side, conflictResolution, currentFittingFormula, currentFittingFormulaString, isHADeviceAudiogramInSitu, (Audiogram)AudiogramForThisSide, true);
                             return;
                         }
                         else if (comparisonAudiogramSideGain?.Any() == true)
@@ -194,7 +194,7 @@ namespace ProFit.Application.MVC
                             // The office or session audiogram wins when it is the only one with
                             // points. Otherwise the device audiogram is used, even if it has no
                             // points, and is filled entirely with estimates.
-                            AudiogramForThisSide = ComparisonAudiogram.AddEstimatedPoints(currentFittingFormula);
+                            AudiogramForThisSide = comparisonAudiogram.AddEstimatedPoints(currentFittingFormula);
                         }
                         else
                         {
