@@ -106,9 +106,9 @@ public class FittingInstrumentCommunicationsAdapter :
             await _deviceModel.InstrumentConnectionStatusProvider.VerifyInstrumentConnectionStatusAsync();
             if (wasConnected &&
                 !_deviceModel.InstrumentConnectionStatusProvider.InstrumentConnectionStatus.IsConnected() &&
-                _deviceModel.IsInLiveDisconnectedMode)
+                !_deviceModel.IsInLiveDisconnectedMode)
             {
-                // Forced only if the device model already reports live-disconnected mode after
+                // Forced only if the device model does not yet report live-disconnected mode after
                 // verification.
                 _deviceModel.CommunicationsManager.ForceLiveDisconnectedMode(_fittingInstrument.Side);
             }
