@@ -477,7 +477,7 @@ namespace ProFit.Application.MVC
                             SideChanging?.Invoke(this, new SideEventArgs(sideswitchResult._NewSide));
 
                             AsyncHelper.RunSync(() => RightContext.SetCurrentPresetIndexAsync(sideswitchResult._NewRightPresetIndex));
-                            AsyncHelper.RunSync(() => LeftContext.SetCurrentPresetIndexAsync(sideswitchResult._NewRightPresetIndex));
+                            AsyncHelper.RunSync(() => LeftContext.SetCurrentPresetIndexAsync(sideswitchResult._NewLeftPresetIndex));
 
                             // _currentSide is written before SetCurrentContext, because
                             // SetCurrentContext reads CurrentSide to pick the context.
