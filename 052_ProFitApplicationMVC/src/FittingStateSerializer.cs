@@ -111,9 +111,9 @@ namespace ProFit.Application.MVC
             // The controller was taken straight from the live context, so there is no serialized
             // form to check and it counts as valid.
             _hacIsValid = true;
-            // Both contexts are dereferenced here, so this assumes LeftContext and RightContext
-            // are both non-null even when only one side is saved.
-            DeserializedBinauralFitting = fittingStateToSerialize.LeftContext.IsValidContext && fittingStateToSerialize.RightContext.IsValidContext;
+            // Either LeftContext or RightContext may be null when only one side is saved.
+            DeserializedBinauralFitting = fittingStateToSerialize.LeftContext != null && fittingStateToSerialize.LeftContext.IsValidContext
+                                          && fittingStateToSerialize.RightContext != null && fittingStateToSerialize.RightContext.IsValidContext;
             DeserializedWasSideOriginallyLive = ngContextToSave.WasSideOriginallyLive;
             DeserializedAudiogram = fittingStateToSerialize.FittingDataManager.AudiogramForSide(sideToSerialize);
             DeserializedAudiogramMode = fittingStateToSerialize.FittingDataManager.GetMainAudiogramMode(sideToSerialize);
@@ -163,7 +163,10 @@ namespace ProFit.Application.MVC
                 }
 
                 // If we have a valid HAC but have not deserialized it, we've got a fringe case, barf.
-                throw new Exception("FittingStateSerializer has nothing to write -- Fringe Case?");
+                if(_DeserializedMHAC == null)
+                {
+                    throw new Exception("FittingStateSerializer has nothing to write -- Fringe Case?");
+                }
             }
 
             LogInstrument("Saved Session Aid", _DeserializedMHAC);
