@@ -780,7 +780,8 @@ namespace ProFit.Application.MVC
             
             // Reapplies the adjusted state captured in the pre-save action to the instruments that
             // now belong to the active draft.
-            RestoreInstrumentState(postAdjustmentSnapshot.SupportedSide, side => postAdjustmentSnapshot[side]);
+            if (postAdjustmentSnapshot != null)
+                RestoreInstrumentState(postAdjustmentSnapshot.SupportedSide, side => postAdjustmentSnapshot[side]);
 
             // A fresh fitting id and a cloned session, with the cached timestamp cleared, make the
             // next save create a new draft record instead of overwriting the retrieved one.
