@@ -63,13 +63,13 @@ namespace ProFit.Application.MVC
 
         private void FittingInstrument_MarketedHearingAidControllerChanged(object sender, EventArgs e)
         {
-            // Controller changes are ignored until a fitting condition exists.
+            this.MarketedHearingAidController = this.FittingInstrument.MarketedHearingAidController;
+            // The fitting condition is only updated once it exists.
             if (_myFittingCondition == null)
             {
                 return;
             }
 
-            this.MarketedHearingAidController = this.FittingInstrument.MarketedHearingAidController;
             _myFittingCondition?.SetMarketedHearingAidController(this.MarketedHearingAidController);
         }
 
@@ -140,7 +140,7 @@ namespace ProFit.Application.MVC
                 this.PresetIsEnabled = null;
             }
 
-            var fittingConfigFeature = this.VirtualHearingAid.GetComponent<IFittingConfigurationFeature>();
+            var fittingConfigFeature = this.VirtualHearingAid?.GetComponent<IFittingConfigurationFeature>();
             if (fittingConfigFeature != null)
             {
                 if (fittingConfigFeature.IsScifEnabled != null)
