@@ -417,9 +417,6 @@ namespace PRINOZO.Fitting.Services.CustomPresetCreation.Implementation
             // Retrieve digital instrument values.
             var sourcePresetAndActiveMemoryMonitorValues = await this._digitalParameterAccess.ReadValuesAsync(fullParameterIdentifiersList, true, true).ConfigureAwait(false);
 
-            // Extract the volume control step size from the DIV before global controls are removed.
-            var storedVolumeControlStepSize = (int)sourcePresetAndActiveMemoryMonitorValues[this._customPresetIdProvider.VolumeControlStepSizeParameter];
-
             // The table state is built from a copy before the global controls are removed, because
             // those removals would drop the step size and index range it needs.
             var sourcePresetInstrumentValues = (DigitalInstrumentValues)sourcePresetAndActiveMemoryMonitorValues.Clone();
