@@ -92,7 +92,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
             {
                 LoadSampleData();
             }
-            else if (_dataLogFeature.IsDataLoggingEnabled.Position)
+            else if (_digitalParameterAccess != null && _dataLogFeature.IsDataLoggingEnabled.Position)
             {
                 DigitalInstrumentValues values = await _digitalParameterAccess.RefreshCachedValuesAsync(GetParameterIdentifiers(), true, true).ConfigureAwait(false);
 
