@@ -44,7 +44,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
 
         public ParameterIdentifier ManualEmergencyAlertCount                   => new ParameterIdentifier("DataLogGlobal", "ManualAlertCount");
 
-        public ParameterIdentifier ManualEmergencyAlertCancelCount             => new ParameterIdentifier("DataLogGlobal", "ManualAlertCancelCount ");
+        public ParameterIdentifier ManualEmergencyAlertCancelCount             => new ParameterIdentifier("DataLogGlobal", "ManualAlertCancelCount");
 
         public ParameterIdentifier EmergencyManagementFailedCommunicationCount => new ParameterIdentifier("DataLogGlobal", "EmergencyManagementMobileConnectFailureCount");
 
