@@ -242,7 +242,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.PresetData
             Math.Floor(_parentDataLog.PresetUsagePercentages[PresetIndex] * 100);
 
         private bool AidHasTwoPresetsAndPresetTwoIsACoilEnvironment =>
-            _parentDataLog.Presets.Count == 2 & _environmentsFeature.FeaturePresets[1].Environment.Position.IsTelecoilEnvironment;
+            _parentDataLog.Presets.Count == 2 && _environmentsFeature.FeaturePresets[1].Environment.Position.IsTelecoilEnvironment;
 
         /// <summary>
         /// Weights each valid environment's position by its usage share and divides by the sum of
@@ -436,7 +436,8 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.PresetData
 
             CalculateEnvironmentPercentageData();
             CalculateVolumeControlDataPerEnvironmentType();
-            CalculateAverageVolumeControlPosition();
+            if (!_environmentsFeature.FeaturePresets[PresetIndex].Environment.Position.IsTelecoilEnvironment)
+                CalculateAverageVolumeControlPosition();
             
             GetGainReductionSampleCounts();
             CalculateGainReductionData();
