@@ -319,9 +319,8 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
                                     eachParameter);
                             var hasSourceValue = setting.SourceDeviceValues.TryGetValue(eachParameterIdentifier, out var eachSourceValue);
                             // Seeds every entry with the baseline value. When no baseline exists,
-                            // TryGetValue leaves the out variable at its default, so the entry
-                            // holds that default unless a later branch replaces it.
-                            firmwareMigrationDigitalValues[eachParameterIdentifier] = eachBaselineValue;
+                            // the entry holds the target default unless a later branch replaces it.
+                            firmwareMigrationDigitalValues[eachParameterIdentifier] = hasBaselineValue ? eachBaselineValue : eachTargetDefaultValue;
                             // Partial preservation needs three things: the whole parameter is not
                             // preserved, element ranges are selected, and the device supplied a
                             // source value. Otherwise the entire-parameter or baseline branches
