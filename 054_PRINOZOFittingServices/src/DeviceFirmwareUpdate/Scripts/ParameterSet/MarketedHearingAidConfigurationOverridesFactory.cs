@@ -165,7 +165,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Scripts.ParameterSet
                 // We need to branch the overrides because the firmware won't do the rest of the setup for the MHAC pairing.
                 overrideProviders = new List<IFirmwareUpgradePathSpecificParameterOverrides>(capacity: 3)
                 {
-                    new ManufacturerDataAreaProductUpgradeParameterOverrides(targetMarketedFirmwareVersion),
+                    new ManufacturerDataAreaProductUpgradeParameterOverrides(targetMarketedFirmwareVersionForTargetMhac),
                 };
 
                 _logger.Info($"Device with source MHAC {sourceMhac} will have MDA branding information product upgrade overrides applied.");
