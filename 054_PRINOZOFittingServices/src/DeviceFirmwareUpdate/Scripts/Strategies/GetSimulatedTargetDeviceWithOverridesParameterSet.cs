@@ -460,6 +460,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Scripts.Strategies
 
                 // Here we need to consider AFS contexts.
                 var sourceContext = sourceMetadata.Contexts.Single(x => x.Id == targetContext.Id);
+                newGroups.Clear();
 
                 foreach (var targetGroup in targetContext.Groups)
                 {
