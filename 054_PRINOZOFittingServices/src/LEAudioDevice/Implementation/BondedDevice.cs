@@ -86,9 +86,9 @@ namespace PRINOZO.Fitting.Services.LEAudioDevice.Implementation
 
 		public override int GetHashCode()
 		{
-			// ListIndex is included here although Equals ignores it, so equal instances can have
-			// different hash codes.
-			return (DeviceCategory.GetHashCode() * 397) ^ (ListIndex.GetHashCode() * 397) ^ ((int)UniqueId * 397);
+			// ListIndex is left out here because Equals ignores it, so equal instances share a
+			// hash code.
+			return (DeviceCategory.GetHashCode() * 397) ^ ((int)UniqueId * 397);
 		}
 	}
 }
