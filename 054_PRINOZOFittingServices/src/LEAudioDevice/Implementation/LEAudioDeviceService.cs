@@ -114,12 +114,26 @@ namespace PRINOZO.Fitting.Services.LEAudioDevice.Implementation
 		/// </summary>
 		private async void BlePairedDeviceOnPiccoloEventReceived(object sender, IRfBlePairedDeviceListChangedV1Notification e)
 		{
-			await UpdateBondedDeviceListAsync().ConfigureAwait(false);
+			try
+			{
+				await UpdateBondedDeviceListAsync().ConfigureAwait(false);
+			}
+			catch (Exception ex)
+			{
+				_logger.Error($"Caught {ex.Message} attempting to update the bonded device list.", ex);
+			}
 		}
 
 		private async void BroadcastOnPiccoloEventReceived(object sender, IRfBroadcastDeviceListChangedV1Notification e)
 		{
-			await UpdateBroadcastDeviceListAsync().ConfigureAwait(false);
+			try
+			{
+				await UpdateBroadcastDeviceListAsync().ConfigureAwait(false);
+			}
+			catch (Exception ex)
+			{
+				_logger.Error($"Caught {ex.Message} attempting to update the broadcast device list.", ex);
+			}
 		}
 
 		public async Task SubscribeToListChangedEventsAsync()
