@@ -100,7 +100,7 @@ namespace PRINOZO.Fitting.Services.ParameterTransformations.Implementation
                     .ToList();
 
             var appleParameterIdentifiers = mdaProgramParameterIdentifiers
-                .Concat(indicatorParameterIdentifiers)
+                ?.Concat(indicatorParameterIdentifiers)
                 .Concat(appleEnvironmentParameterIdentifiers)
                 .Concat(e2ePhoneStreamingModeParameterIdentifiers).ToList();
 
