@@ -175,7 +175,10 @@ namespace PRINOZO.Fitting.Services.ProductUpdate.Implementation
 			{
 				// Disposing a Task does not cancel it; the virtual hearing aid it produced is not
 				// disposed here.
-				_virtualHearingAidCreationTask?.Dispose();
+				if (_virtualHearingAidCreationTask?.IsCompleted == true)
+				{
+					_virtualHearingAidCreationTask.Dispose();
+				}
 
 				// Unsubscribing here matches the subscription in the constructor.
 				_firmwareUpdater.DeviceBackupCreated -= OnDeviceBackupCreated;
