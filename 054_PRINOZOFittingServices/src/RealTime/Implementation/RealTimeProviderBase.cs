@@ -118,10 +118,9 @@ namespace PRINOZO.Fitting.Services.RealTime.Implementation
             // The split between IIS/AGCi/OUT/ INT doesn't change.
             // Workaround is to output the firmware spectrum (broadband 24 channel) -3dB; assuming the latest input level.
             // This is an identical solution to what we chose to do for EAR, because REIG is also going into the Meco model.
-            for (int i = 16; i < inputLevelsTemp.Length; ++i)
+            for (int i = 0; i < inputLevelsTemp.Length; ++i)
             {
-                // Only channels with index 16 and up are shifted; channels 0 to 15 keep their
-                // model levels. If the data has 16 or fewer channels, the loop does nothing.
+                // Every channel is shifted by the same amount.
                 inputLevelsTemp[i] -= 3.0;
                 outputLevelsTemp[i] -= 3.0;
             }
