@@ -184,7 +184,7 @@ namespace PRINOZO.Fitting.Services.ReceiverChange.Implementation
                 {
                     using (_serializationTransactionFactory.BeginSerializationTransaction())
                     {
-                        using (_targetGenerationService.TargetChangedEventSuppressor.BeginTransaction())
+                        using (_targetGenerationService?.TargetChangedEventSuppressor.BeginTransaction())
                         using (_modelingResponseService.ModelChangedEventSuppressor.BeginTransaction())
                         {
                             SetReceiverDataInElectroAcousticModel(newHearingAidConfiguration);
