@@ -411,7 +411,7 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                 // We use simulation to preserve the MDA content
                 ExtendCategorizedLogger.Info(catLogger, "Reset Progress:  Creating Simulated HearingAidController from new aid state");
                 // This simulated aid uses the configuration derived after any matrix change and
-                // the same firmware configuration version. Unlike the first simulation, it is not
+                // the same firmware configuration version. Like the first simulation, it is
                 // given the variation package ID.
                 simulatedHearingAidController = hacFactory.CreateForSimulation(
                     hearingAidConfiguration.ToHearingAidConfigurationKey(),
@@ -421,7 +421,8 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                     patientDataResetToFactory,
                     targetPreferencesResetToFactory,
                     new InstrumentValueTranslatorFactory(),
-                    firmwareConfigurationVersion: fcv);
+                    firmwareConfigurationVersion: fcv,
+                    manufacturingVariationPackageId: manufacturingVariationPackageId);
 
                 digitalParameterAccess = firmwareControlNew.GetComponent<IDigitalParameterAccess>();
 
@@ -520,8 +521,8 @@ namespace PRINOZO.Fitting.Services.ResetToFactorySettings.Implementation
                     // They are applied to the live aid at the end, after its own initialization.
                     var audioInputAccess = simulatedHearingAidController?.GetComponent<IAudioInputFeature>() as IAudioInputAccess;
 
-                    streamShapingVector = audioInputAccess.GetStreamShapingVector();
-                    micShapingVector = audioInputAccess.GetMicShapingVector();
+                    streamShapingVector = audioInputAccess?.GetStreamShapingVector();
+                    micShapingVector = audioInputAccess?.GetMicShapingVector();
 
                     // The simulation is disposed inside the using block, so its listener
                     // transactions close after it. The finally block disposes it again, whether or
