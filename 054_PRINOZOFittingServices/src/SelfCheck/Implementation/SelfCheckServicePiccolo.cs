@@ -69,8 +69,8 @@ namespace PRINOZO.Fitting.Services.SelfCheck.Implementation
 
         protected override void UpdateSelfCheckBaselineMicThresholds(IHearingAidConfiguration newHearingAidConfiguration, RicReceiverType newReceiver)
         {
-            // Skipped offline or on devices without threshold-update support.
-            if (DigitalParameterAccess != null && _supportsUpdateOfSelfCheckBaselineMicBandThresholds)
+            // Skipped offline, without a threshold provider, or on devices without threshold-update support.
+            if (DigitalParameterAccess != null && _supportsUpdateOfSelfCheckBaselineMicBandThresholds && _matrixDefiningParameterValuesProvider != null)
             {
                 DigitalInstrumentValues dps = new DigitalInstrumentValues();
                 var frontMicBand1Threshold =
