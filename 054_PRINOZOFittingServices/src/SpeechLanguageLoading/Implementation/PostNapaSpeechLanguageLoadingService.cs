@@ -204,7 +204,7 @@ namespace PRINOZO.Fitting.Services.SpeechLanguageLoading.Implementation
                 {
                     // Make sure the adjustment is still enabled since we may have disabled it while downloading STRABO phrases
                     // This will make sure it gets updated in the virtual fitting UI
-                    _emergencyManagementFeature.IsFallDetectionEnabled.Position = true;
+                    _emergencyManagementFeature.IsFallDetectionEnabled.PositionMap[true].Enabled = true;
                 }
 
                 _userControlsFeature.Gestures.TryGetValue(UserControlGesture.GestureExtendedPress, out IGestureAdjustment extendedPressAdjustment);
