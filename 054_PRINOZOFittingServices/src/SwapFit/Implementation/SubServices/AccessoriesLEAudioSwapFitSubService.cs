@@ -82,9 +82,6 @@ public class AccessoriesLEAudioSwapFitSubService : SwapFitFeatureSubServiceBase
         // leaves them untouched.
         if(sourceFeature != null)
         {
-            // This copies the other-stream microphone level again after the branch above, so for
-            // an LE Audio source it replaces any derived Reduced value.
-            _accessoriesFeature.OtherMicrophoneAttenuationLevelAdjustment.SwapFromAdjustment(sourceFeature.OtherMicrophoneAttenuationLevelAdjustment, false);
             _accessoriesFeature.PhoneStreamingEqualizerAdjustment.SwapFromAdjustment(sourceFeature.PhoneStreamingEqualizerAdjustment, false);
             _accessoriesFeature.OtherEqualizerAdjustment.SwapFromAdjustment(sourceFeature.OtherEqualizerAdjustment, false);
             _accessoriesFeature.BroadcastEqualizerAdjustment.SwapFromAdjustment(sourceFeature.BroadcastEqualizerAdjustment, false);
