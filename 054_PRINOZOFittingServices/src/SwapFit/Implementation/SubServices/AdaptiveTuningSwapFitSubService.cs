@@ -27,8 +27,8 @@ public class AdaptiveTuningSwapFitSubService : SwapFitFeatureSubServiceBase
                 return;
             }
 
-            // The null-forgiving operator assumes every destination with adaptive tuning also has
-            // the always-on setting when the source does.
-            _adaptiveTuningFeature.AlwaysOnAdaptiveTuning!.SwapFromAdjustment(sourceFeature.AlwaysOnAdaptiveTuning, false);
+            // The always-on setting is skipped when the destination with adaptive tuning
+            // does not have it.
+            _adaptiveTuningFeature.AlwaysOnAdaptiveTuning?.SwapFromAdjustment(sourceFeature.AlwaysOnAdaptiveTuning, false);
         }
 }
