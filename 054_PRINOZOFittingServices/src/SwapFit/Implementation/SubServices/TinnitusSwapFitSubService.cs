@@ -66,16 +66,15 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
                 // without a mapping throws NotSupportedException from the whole copy.
                 int bandCount = sourceVirtualHearingAid.ChannelConfiguration.TinnitusProductChannels.Count;
                 int[] bandToBandMapping = GetBandToBandMappingArray(bandCount);
+                int[] destBandToBandMapping = GetBandToBandMappingArray(destPreset.Bands.Count);
 
-                // The mapping has 16 entries, one per hearing loss frequency, but only the first
-                // bandCount entries are used as destination indices, and destination indices past
-                // its own band count are skipped. Example: with 4 bands, destination bands 0 to 3
-                // read source bands 0, 0, 1, 1.
-                for (var i = 0; i < bandCount; i++)
+                // Both mappings have 16 entries, one per hearing loss frequency. Each destination
+                // band reads the source band covering the first frequency that falls in it.
+                for (var i = 0; i < bandToBandMapping.Length; i++)
                 {
-                    if (destPreset.Bands.Count > i)
+                    if (i == 0 || destBandToBandMapping[i] != destBandToBandMapping[i - 1])
                     {
-                        destPreset.Bands[i].SwapFromAdjustment(sourcePreset.Bands[bandToBandMapping[i]], false);
+                        destPreset.Bands[destBandToBandMapping[i]].SwapFromAdjustment(sourcePreset.Bands[bandToBandMapping[i]], false);
                     }
                 }
 
