@@ -80,6 +80,11 @@ namespace ProFit.Framework.Undo
 		private object _ignoreTransactionScopeLock = new object();
 
 		/// <summary>
+		/// Set once the initial state has been converted during one reserialize call.
+		/// </summary>
+		private bool _initialStateReserialized;
+
+		/// <summary>
 		/// Context aware constructor.
 		/// </summary>
 		public UndoManager()
@@ -318,8 +323,9 @@ namespace ProFit.Framework.Undo
 
 					// get the blob data setting UObject as it should be after the redo step
 					var data = DeSerializeBlobsFromFile(undoRedoStackItem.BlobFileName);
-					// LastBlobState is not refreshed here, unlike Undo.
+					// LastBlobState is refreshed here as in Undo.
 					SetBlobStateIntoUndoItem(data);
+					_undoItemsToTrack.LastBlobState = DeSerializeBlobsFromFile(undoRedoStackItem.BlobFileName).SerializeToBytes();
 					break;
 				}
 			}
@@ -345,6 +351,7 @@ namespace ProFit.Framework.Undo
 			//Create a staging collection for the new undo stack entries, since we 
 			//	can't just enumerate down and add at the same time
 			var newUndoEntries = new List<UndoRedoStackItem>();
+			_initialStateReserialized = false;
 			// Popping reverses order, so each new entry is inserted at the front to keep the
 			// original bottom-to-top order when pushed back.
 			while (_undoStack.Any())
@@ -365,6 +372,10 @@ namespace ProFit.Framework.Undo
 			}
 			//Replace the blob for the first item in the stack
 			_fileNameOfStartingStateBeforeFirstUndo = ReserializeIntoCopyOfOldBlob(undoItemToReserialize, _fileNameOfStartingStateBeforeFirstUndo);
+			if (_undoStack.Any())
+			{
+				_undoItemsToTrack.LastBlobState = DeSerializeBlobsFromFile(_undoStack.Peek().BlobFileName).SerializeToBytes();
+			}
 		}
 
 		private string ReserializeIntoCopyOfOldBlob(IReserializableUndoItem undoItemToReserialize, string oldBlobFilename)
@@ -392,14 +403,15 @@ namespace ProFit.Framework.Undo
 			{
 				// The undo item needs to be reserialized for the initial state
 				var item = UndoItemsToTrack.Find(u => u.UndoItem == undoItemToReserialize);
-				if (item?.InitialState != null)
+				if (!_initialStateReserialized && item?.InitialState != null)
 				{
 					item.InitialState = undoItemToReserialize.ReserializeForUndo(item.InitialState);
+					_initialStateReserialized = true;
 				}
 			}
 			var globalizedUndoItemData = newUndoBlobs.SerializeToBytes();
-			// WriteSerializedData replaces LastBlobState as a side effect, so after this method
-			// the baseline is the last rewritten file, which is the starting state.
+			// WriteSerializedData replaces LastBlobState as a side effect; ReserializeForUndo then
+			// sets the baseline to the top undo entry when there is one.
 			return WriteSerializedData(globalizedUndoItemData);
 		}
 
@@ -673,21 +685,20 @@ namespace ProFit.Framework.Undo
 			DateTime rawUndoFileInfoLastWriteTime = rawUndoFileInfo.LastWriteTime;
 			DateTime rawUndoFileInfoCreationTime = rawUndoFileInfo.CreationTime;
 
-			foreach (UndoBlobDataItem data2 in data)
+			using (var outFile = new FileStream(tempFilePath, FileMode.Create))
 			{
-				// FileMode.Create truncates on each pass, so only the last blob item remains in
-				// the file.
-				using (var outFile = new FileStream(tempFilePath, FileMode.Create))
+				using (var compressionStream = new DeflateStream(outFile, CompressionMode.Compress))
 				{
-					using (var compressionStream = new DeflateStream(outFile, CompressionMode.Compress))
+					// Every blob item is written into the one compressed stream.
+					foreach (UndoBlobDataItem data2 in data)
 					{
 						compressionStream.Write(data2.Data, 0, data2.Data.Length);
 					}
-					var tempFileInfo = new FileInfo(tempFilePath);
-					// Dates are set inside the using block while the stream is still open.
-					tempFileInfo.CreationTime = rawUndoFileInfoCreationTime;
-					tempFileInfo.LastWriteTime = rawUndoFileInfoLastWriteTime;
 				}
+				var tempFileInfo = new FileInfo(tempFilePath);
+				// Dates are set inside the using block while the stream is still open.
+				tempFileInfo.CreationTime = rawUndoFileInfoCreationTime;
+				tempFileInfo.LastWriteTime = rawUndoFileInfoLastWriteTime;
 			}
 			return tempFilePath;
 		}
@@ -952,7 +963,15 @@ namespace ProFit.Framework.Undo
 					// falls back to its initial state when one is stored.
 					if (!foundBlobData && null != undoItemToTrack.InitialState)
 					{
-						undoItemToTrack.UndoItem.DeserializeIntoForUndo(undoItemToTrack.InitialState);
+						_transactionInProgressCounter++;
+						try
+						{
+							undoItemToTrack.UndoItem.DeserializeIntoForUndo(undoItemToTrack.InitialState);
+						}
+						finally
+						{
+							_transactionInProgressCounter--;
+						}
 					}
 				}
 			}
@@ -1018,11 +1037,10 @@ namespace ProFit.Framework.Undo
 			// there are no upstream references to eal with.
 			try
 			{
-				var directoryToDelete = System.IO.Path.Combine(System.IO.Path.GetTempPath(), UndoBlobDirectory);
+				var directoryToDelete = _usersTemporaryDirectoryPath;
 				if (Directory.Exists(directoryToDelete))
 				{
-					// This deletes the shared parent directory, taking along the directories of
-					// every manager instance under it.
+					// Only this manager's own directory is deleted.
 					Directory.Delete(directoryToDelete, true);
 				}
 			}
