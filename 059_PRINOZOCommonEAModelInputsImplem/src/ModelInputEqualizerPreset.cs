@@ -25,9 +25,12 @@ namespace PRINOZO.Common.EAModel.Inputs.Implementation
         public bool ApplyEqualizerSliderGain
         {
             get => _applyEqualizerSliderGain;
-            // Plain setter that raises no ModelChanged, so toggling this alone does not trigger a
-            // recompute.
-            set => _applyEqualizerSliderGain = value;
+            // Raises ModelChanged, so toggling this alone triggers a recompute.
+            set
+            {
+                _applyEqualizerSliderGain = value;
+                ModelChanged?.Invoke(this, new ModelChangedEventArgs(_presetIndex.ToMecoModelInputSource()));
+            }
         }
 
         public IReadOnlyList<double> EqualizerSliderGain
