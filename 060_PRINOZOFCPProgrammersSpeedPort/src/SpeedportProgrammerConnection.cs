@@ -363,7 +363,7 @@ namespace PRINOZO.FCP.Programmers.SpeedPort
                 await WriteInternalAsync(new byte[] { 0x05 }, SpeedportProgrammer.ChannelNumber(side), 0x40).ConfigureAwait(false);
                 var responseBytes = await ReadInternalAsync(2, SpeedportProgrammer.ChannelNumber(side), 0x40).ConfigureAwait(false);
 
-                return responseBytes[0] > 0;
+                return responseBytes.Length >= 2 && responseBytes[0] > 0;
             }
         }
 
