@@ -394,8 +394,9 @@ namespace PRINOZO.FCP.Programmers.BLE
         /// <returns>Awaitable task.</returns>
         public Task ConnectAsync()
         {
-            // Reconnects with the parameters the inner connection currently reports.
-            var currentConnectionParameters = GetCurrentConnectionParameters();
+            // Reconnects with the parameters the inner connection currently reports, or the
+            // default parameters when it reports none.
+            var currentConnectionParameters = GetCurrentConnectionParameters() ?? new BleConnectionParameters();
             return ConnectAsync(currentConnectionParameters.ConnectionInterval,
                 currentConnectionParameters.SupervisionTimeout, currentConnectionParameters.Latency);
         }
