@@ -907,7 +907,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
                 // Handles between the value handle and the end handle are descriptors. For
                 // example, value handle 0x0012 with end 0x0014 leaves 2 descriptor handles. When
                 // the result is 0 or less, no descriptor search is run.
-                int? descriptorCount = nextCharacteristicEndHandle - (characteristic.ValueHandle.Handle + 1);
+                int? descriptorCount = nextCharacteristicEndHandle - characteristic.ValueHandle.Handle;
                 // if we have any bytes left after the value handle
                 if (descriptorCount > 0)
                 {
@@ -928,7 +928,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
         private async Task<List<IBleDescriptor>> EnumerateDescriptorsForCharacteristicAsync(IBleCharacteristic characteristic)
         {
             List<IBleDescriptor> descriptors = null;
-            var descriptorCount = characteristic.EndHandle - (characteristic.ValueHandle.Handle + 1);
+            var descriptorCount = characteristic.EndHandle - characteristic.ValueHandle.Handle;
 
             // if we have any bytes left in the value range
             if (descriptorCount > 0)
