@@ -259,6 +259,12 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 					await _allowDiscoveryToResumeEvent.WaitAsync(callerAndDisposalToken.Token).ConfigureAwait(continueOnCapturedContext: false);
 					using (await _discoveryPauseMonitor.EnterAsync(callerAndDisposalToken.Token).ConfigureAwait(continueOnCapturedContext: false))
 					{
+						// a connect request queued between rounds runs before the next round starts
+						if (!_allowDiscoveryToResumeEvent.IsSet)
+						{
+							continue;
+						}
+
 						// Reset while holding the monitor so a connect attempt that pulses during
 						// this round blocks until the scan has been ended with
 						// EndGapProcedureCommand.
@@ -298,8 +304,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 						scanOrWaitForPauseToConnectToken.Cancel();
 
 						// Only a pulse from a connect request makes the round "paused". Ending by
-						// the delay or by the scan leaves wasPaused false, so no connect hand-off
-						// happens.
+						// the delay or by the scan leaves wasPaused false, so the loop does not
+						// wait for a connect to finish.
 						var wasPaused = ReferenceEquals(whenAnyCompletedTasks, monitorWaitTask);
 						try
 						{
@@ -350,10 +356,9 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 
 						// if a device was planning to conenct before we started, after we're done, we want to allow that synchronous operation
 						// to run.
+						_pauseConnectIfScanningEvent.Set();
 						if (wasPaused)
 						{
-							_pauseConnectIfScanningEvent.Set();
-
 							// if a wait was happening, then there was a connection attempt. wait for that attempt to finish before resuming scheduling. when it
 							// does finish (successfully or otherwise), we can resume finding devices periodically.
 							await _allowDiscoveryToResumeEvent.WaitAsync(callerAndDisposalToken.Token).ConfigureAwait(continueOnCapturedContext: false);
@@ -456,11 +461,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
 					// search the 8 persistent store slots of the programmer for the identity address
 					for (var i = 0; i < 8; ++i)
 					{
-						identity = await _bondKeyPersistentStore.ReadPersistentStoreSlotContentsForIndexAsync(i).ConfigureAwait(continueOnCapturedContext: false);
-						// If no slot matches, the loop ends holding the content of the last slot
-						// read, which may be a different identity or null.
-						if (identity?.IdentityAddress?.Equals(address) ?? false)
+						var slotIdentity = await _bondKeyPersistentStore.ReadPersistentStoreSlotContentsForIndexAsync(i).ConfigureAwait(continueOnCapturedContext: false);
+						// If no slot matches, the loop ends with the identity still null.
+						if (slotIdentity?.IdentityAddress?.Equals(address) ?? false)
 						{
+							identity = slotIdentity;
 							break;
 						}
 					}
