@@ -24,14 +24,13 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gap
         }
 
         /// <summary>
-        /// The cancellation token is accepted but not forwarded; default is passed to the agent
-        /// instead.
+        /// The cancellation token is forwarded to the agent.
         /// </summary>
         public async Task<(int returnCode, IReadOnlyCollection<ConnectionStatusEvent> connectionsStatuses)> ReadConnectionStatusesAsync(CancellationToken cancellationToken = default)
         {
             // The count-based completion condition uses this command to decide how many status
             // events to wait for before the transaction finishes.
-            var asynchronousCommandTransaction = await _commandAgent.ExecuteAsynchronousCommandWithCompletionConditionAsync(this, new CountBasedAsynchronousTransactionCompletionCondition<ConnectionStatusEvent>(this), default).ConfigureAwait(false);
+            var asynchronousCommandTransaction = await _commandAgent.ExecuteAsynchronousCommandWithCompletionConditionAsync(this, new CountBasedAsynchronousTransactionCompletionCondition<ConnectionStatusEvent>(this), cancellationToken).ConfigureAwait(false);
             // The cast requires the transaction's event responses to implement
             // IReadOnlyCollection; otherwise it throws InvalidCastException.
             return (asynchronousCommandTransaction.ImmediateReturnCode, (IReadOnlyCollection<ConnectionStatusEvent>)asynchronousCommandTransaction.EventResponses);
