@@ -327,8 +327,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
                 var identityAddress = eachRecord.Value.IdentityAddress;
                 _storeSlots.StoreIdentityInSlot(eachRecord.Key, eachRecord.Value);
 
-                // The counter grows once per stored record, matched or not. Once as many records
-                // as there are connections have been checked, later records get no status lookup.
+                // The counter grows once per record matched to a connection. Once as many records
+                // as there are connections have been matched, later records get no status lookup.
                 if (statusFlagsCount >= connections.Count)
                 {
                     continue;
@@ -343,7 +343,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.SecurityManager
                            x.AddressType == BleDeviceAddressType.RandomResolvable &&
                            x.DeviceAddress.IsPrivateAddressKnownForKey(eachRecord.Value.IdentityResolvingKey);
                 });
-                statusFlagsCount += 1;
+                if (statusFlagsIfAvailable != default)
+                {
+                    statusFlagsCount += 1;
+                }
 
                 // Flags are applied only when the connection is marked Connected. Other statuses
                 // leave the slot's timestamp and flags as they are.
