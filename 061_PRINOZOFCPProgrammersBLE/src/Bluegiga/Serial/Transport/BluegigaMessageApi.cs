@@ -718,10 +718,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
         {
             _logger.Debug($"Caught {ex.Message} in the Bluegiga serial port reader task routine.", ex);
 
-            // Faults are recorded under the transaction lock so they cannot interleave with a send
-            // that is setting up its pending reply.
-            using var _ = await _requestResponseTransactionLock.LockAsync().ConfigureAwait(false);
+            // The fault is recorded before taking the transaction lock, so a recovery attempt that
+            // holds the lock can still see it. The pending reply is failed under the lock so it
+            // cannot interleave with a send that is setting up its pending reply.
             _readerTaskExceptionSource.TrySetException(ex);
+            using var _ = await _requestResponseTransactionLock.LockAsync().ConfigureAwait(false);
             // A send that is waiting on a reply fails at once with the reader's exception instead
             // of waiting for its timeout.
             _responseMessageTaskSource?.TrySetException(ex);
@@ -782,7 +783,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
 
                 // Without a reset, this waits on the existing reader until it ends, with no time
                 // limit.
-                await _portReaderTask!.WithTimeout(resetTask ? _initialRecoveryRetryDuration : Timeout.InfiniteTimeSpan)
+                await (resetTask ? Task.WhenAny(_portReaderTask!, _readerTaskExceptionSource.Task) : _portReaderTask!)
+                    .WithTimeout(resetTask ? _initialRecoveryRetryDuration : Timeout.InfiniteTimeSpan)
                     .ConfigureAwait(false);
 
                 // This branch here can only occur if resetTask is false, since it will throw for cancellation
