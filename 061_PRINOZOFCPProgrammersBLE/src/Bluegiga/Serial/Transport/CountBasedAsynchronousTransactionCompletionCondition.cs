@@ -45,7 +45,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.Transport
             finalStatusCode = default;
 
             // Return true if we've hit our number of events; false otherwise.
-            if (Interlocked.Decrement(ref _count) <= 1)
+            if (Interlocked.Decrement(ref _count) <= 0)
             {
                 finalStatusCode = 0;
                 return true;
