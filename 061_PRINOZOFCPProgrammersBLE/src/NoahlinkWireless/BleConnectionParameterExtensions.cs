@@ -73,14 +73,14 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless
             // The minimum legal supervision timeout depends on the connection interval and the latency.
             var minimumSupervisionTimeout = (1 + latency) * connectionInterval * 2d;
 
-            // Any timeout below 500 becomes 500, even when the minimum worked out above is larger.
-            // With a 4000 ms interval and a latency of 0 the minimum is 8000, yet a proposed 400
-            // still ends up as 500.
+            // Any timeout below 500 becomes 500 first, and is then raised further when the
+            // minimum worked out above is larger.
             if (timeout < 500)
             {
                 timeout = 500;
             }
-            else if (timeout < minimumSupervisionTimeout)
+
+            if (timeout < minimumSupervisionTimeout)
             {
                 // Bump it up if it's not legal.
                 timeout = (int) (minimumSupervisionTimeout + 10);
