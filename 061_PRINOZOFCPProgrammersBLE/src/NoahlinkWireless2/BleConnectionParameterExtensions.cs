@@ -40,7 +40,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 
             if (timeout < 500)
                 timeout = 500; // otherwise we cause supervision timeouts
-            else if (timeout < minimumSupervisionTimeout)
+            if (timeout < minimumSupervisionTimeout)
                 timeout = (ushort)(minimumSupervisionTimeout + 10);
 
             // This cap runs after both floors, so any raised timeout above 32000 is cut back to
