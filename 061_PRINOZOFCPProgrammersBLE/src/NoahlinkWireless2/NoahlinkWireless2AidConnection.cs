@@ -54,6 +54,9 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 
 		private readonly ConcurrentDictionary<PRINOZO.FCP.Programmers.Connection.Gatt.Uuid, IService> _services;
 
+		private readonly ConcurrentDictionary<(PRINOZO.FCP.Programmers.Connection.Gatt.Uuid serviceUuid, PRINOZO.FCP.Programmers.Connection.Gatt.Uuid characteristicUuid), bool> _notificationSubscriptions =
+			new ConcurrentDictionary<(PRINOZO.FCP.Programmers.Connection.Gatt.Uuid serviceUuid, PRINOZO.FCP.Programmers.Connection.Gatt.Uuid characteristicUuid), bool>();
+
 		/// <summary>
 		/// Accumulates SSI notification payloads until a Last notification arrives. It is only
 		/// touched from SsiResponseCallback, so it assumes notifications arrive one at a time.
@@ -293,6 +296,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 					if (!_ssiCharacteristicsSubscribed)
 					{
 						// So only subscribe to GattNotification once for both SSI notifications.
+						BleDevice.OnNotification -= SsiResponseCallback;
 						BleDevice.OnNotification += SsiResponseCallback;
 					}
 
@@ -1012,14 +1016,17 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 			var actionText = subscribe ? "subscribed" : "unsubscribed";
 
 			// The handler is attached before enabling on the device, so no early event is missed.
-			// If enabling throws, the finally block detaches it again.
+			// If enabling throws, the finally block detaches it again unless other notification
+			// subscriptions remain.
 			var unsubscribeFromDelegateIfExceptionInSubscribe = true;
 			try
 			{
 				if (subscribe && characteristicSupportsNotify)
 				{
+					BleDevice.OnNotification -= GattNotificationCallback;
 					BleDevice.OnNotification += GattNotificationCallback;
 					await BleDevice.EnableNotificationsAsync(characteristic).ConfigureAwait(false);
+					_notificationSubscriptions[(serviceUuid, characteristicUuid)] = true;
 					unsubscribeFromDelegateIfExceptionInSubscribe = false;
 				}
 				else if(subscribe && !characteristicSupportsNotify)
@@ -1030,7 +1037,11 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 				}
 				else if (!subscribe && characteristicSupportsNotify)
 				{
-					BleDevice.OnNotification -= GattNotificationCallback;
+					_notificationSubscriptions.TryRemove((serviceUuid, characteristicUuid), out _);
+					if (_notificationSubscriptions.IsEmpty)
+					{
+						BleDevice.OnNotification -= GattNotificationCallback;
+					}
 					await BleDevice.DisableNotificationsAsync(characteristic).ConfigureAwait(false);
 				}
 				else if(!subscribe && !characteristicSupportsNotify)
@@ -1076,7 +1087,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 					{
 						BleDevice.OnIndication -= GattIndicationCallback;
 					}
-					else
+					else if (_notificationSubscriptions.IsEmpty)
 					{
 						BleDevice.OnNotification -= GattNotificationCallback;
 					}
@@ -1382,6 +1393,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 			_mtuInBytes = 23;
 			_services.Clear();
 			_characteristicCache.Clear();
+			_notificationSubscriptions.Clear();
 		}
 
 		private async void DeviceOnUSBDisconnect(object sender, USBDisconnectEventArgs e)
@@ -1403,11 +1415,19 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 
 		private Task SsiResponseCallback(object sender, NotificationEventArgs notificationEventArgs, CancellationToken cancellationToken)
 		{
+			var changedCharacteristicBigEndianUuid = notificationEventArgs.Characteristic.Uuid.ConvertNoahLinkWirelessUuidToBigEndianUuid();
+			if (!changedCharacteristicBigEndianUuid.Equals(ZenrovioBleUuids.SsiShortLastCharacteristicUuid) &&
+				!changedCharacteristicBigEndianUuid.Equals(ZenrovioBleUuids.SsiLongLastCharacteristicUuid) &&
+				!changedCharacteristicBigEndianUuid.Equals(ZenrovioBleUuids.SsiShortNextCharacteristicUuid) &&
+				!changedCharacteristicBigEndianUuid.Equals(ZenrovioBleUuids.SsiLongNextCharacteristicUuid))
+			{
+				return Task.CompletedTask;
+			}
+
 			Log("SSI Response packet received: " +
 				ByteArrayToHexString(notificationEventArgs.Value.ToArray()));
 
 			_responseBuffer.AddRange(notificationEventArgs.Value);
-			var changedCharacteristicBigEndianUuid = notificationEventArgs.Characteristic.Uuid.ConvertNoahLinkWirelessUuidToBigEndianUuid();
 			// Next notifications only add to the buffer. A Last notification completes the message
 			// and wakes the waiting sender.
 			if (changedCharacteristicBigEndianUuid.Equals(ZenrovioBleUuids.SsiShortLastCharacteristicUuid) ||
