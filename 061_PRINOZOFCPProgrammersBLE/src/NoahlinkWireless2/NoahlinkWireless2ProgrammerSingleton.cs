@@ -302,10 +302,11 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                     catch (Exception ex)
                     {
                         Log(string.Format("Exception received while trying to open programmer: {0}", ex));
+                        DisposeInstance();
                         throw;
                     }
-                    // If a step above throws, Instance stays set while the exception propagates. A
-                    // later open will then report "already open" instead of retrying.
+                    // If a step above throws, Instance is disposed and cleared before the exception
+                    // propagates, so a later open retries.
                     return IsOpen;
                 }
             }
@@ -320,8 +321,8 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                 {
                     try
                     {
-                        // This fails if the device is already gone. Disposal is then skipped and
-                        // the exception is only logged, leaving Instance unchanged.
+                        // This fails if the device is already gone. The exception is then logged
+                        // and the instance is still disposed in the catch block.
                         await _ledControl.SetLedsOffAsync(cancellationToken).ConfigureAwait(false);
                         DisposeInstance();
                     }
@@ -329,6 +330,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                     {
                         Log($"Exception : {e}");
                         //Close can fail if programmer already unexpectedly closed
+                        DisposeInstance();
                     }
                 }
             }
