@@ -489,6 +489,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 					// NOTE: Resetting the signal here admits a very small chance of a race condition:
 					// if this code were executed before all notification events are received for the
 					// previous command, the last response received would be read.
+					this._responseBuffer.Clear();
 					this._communicationsSignal.Reset();
 					// Splits dataOut into chunks of MaxAttPayloadByteCountPerPDU bytes; every
 					// chunk but the final one goes to Next and the final one goes to Last, which
@@ -568,6 +569,7 @@ namespace PRINOZO.FCP.Programmers.BLE
 					byte[] dataToSend;
 					var remainingBytes = 0;
 					var dataToLoadCountThisIteration = 0;
+					this._responseBuffer.Clear();
 					this._communicationsSignal.Reset();
 					for (int bytesIterator = 0; bytesIterator < dataOut.Length; bytesIterator += this.MaxAttPayloadByteCountPerPDU)
 					{
@@ -995,9 +997,10 @@ namespace PRINOZO.FCP.Programmers.BLE
 											allowRetryAfterClearingBondKeys = false;
 										}
 									}
-									// Subscribed here on each new device instance and removed only
-									// in Dispose, so repeated reconnects that create new instances
-									// add the handler more than once.
+									// Subscribed here on each new device instance; any earlier
+									// subscription is removed first so the handler is attached
+									// only once, and Dispose removes it.
+									this._noahlinkWirelessProgrammerConnection.Programmer.OnUSBDisconnect -= DeviceOnUSBDisconnect;
 									this._noahlinkWirelessProgrammerConnection.Programmer.OnUSBDisconnect += DeviceOnUSBDisconnect;
 									var tryConnectingDevice = new Nibelung.Domain.Address(targetAddressType, targetAddress.GetAddressBytes());
 									this.BleDevice = this._noahlinkWirelessProgrammerConnection.ConnectToBleDeviceByAddress(
