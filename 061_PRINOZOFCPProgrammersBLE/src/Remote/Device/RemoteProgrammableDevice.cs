@@ -116,9 +116,10 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Device
             if (other is null)
                 return false;
 
-            // The key test is one-way only. A device whose services are a subset of the other's
-            // counts as equal, so Equals is not symmetric. GetHashCode is not overridden to match.
+            // The key test requires both devices to expose the same set of services.
+            // GetHashCode is not overridden to match.
             return Side == other.Side && DeviceAddress == other.DeviceAddress && _mtu == other._mtu &&
+                   _serviceAndCharacteristicDictionary.Count == other._serviceAndCharacteristicDictionary.Count &&
                    _serviceAndCharacteristicDictionary.Keys.All(other._serviceAndCharacteristicDictionary.Keys.Contains);
         }
         #endregion
