@@ -304,7 +304,16 @@ namespace PRINOZO.FCP.Programmers.BLE.Remote.Programmer
                 $"{nameof(RemoteProgrammerConnection)}: Waiting for response message from remote for sent message type {messageToSend.MessageType}");
             // Completes when HandleBleResponseMessage stores a response and sets the event;
             // WithTimeout makes it throw if nothing arrives in time.
-            await _responseAutoResetEvent.WaitAsync().WithTimeout(timeout).ConfigureAwait(false);
+            using var waitCancellation = new CancellationTokenSource();
+            try
+            {
+                await _responseAutoResetEvent.WaitAsync(waitCancellation.Token).WithTimeout(timeout).ConfigureAwait(false);
+            }
+            catch
+            {
+                waitCancellation.Cancel();
+                throw;
+            }
 
             T? response = default;
             try
