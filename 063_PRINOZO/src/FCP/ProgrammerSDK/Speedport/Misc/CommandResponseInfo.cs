@@ -31,7 +31,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
         
         private ushort          m_CommandID;
         private CommandResult   m_CommandResult;
-        private byte[]          m_Payload;
+        private byte[]          m_Payload = new byte[0];
         /// <summary>
         /// Replaced in the constructor by the shared status table from CommandAndStatusHashtable,
         /// so this initial empty table is never consulted.
@@ -61,9 +61,9 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             else
                 m_CommandResult = CommandResult.USB_CMD_UNCLASSIFIED_FAILURE;
 
-            // The subtraction is unsigned, so the result is never negative; a count below 2 wraps
-            // to a very large value and the allocation below fails.
-            if( numberOfBytes - (uint)CommandResponseIndex.Payload >= 0 )
+            // The subtraction is unsigned, so the count is compared with the payload offset first;
+            // a count below 2 leaves the payload empty.
+            if( numberOfBytes >= (uint)CommandResponseIndex.Payload )
             {
                 // Create our array with the size of the payload ONLY.
                 m_Payload = new byte[numberOfBytes - (uint)CommandResponseIndex.Payload];
@@ -104,7 +104,6 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 
         public int PayloadSize
         {
-            // Throws if the payload was never allocated.
             get {return m_Payload.Length;}
         }
 
