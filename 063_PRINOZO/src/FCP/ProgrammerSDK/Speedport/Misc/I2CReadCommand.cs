@@ -141,9 +141,10 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
                 {
                     // The buffer length comes from the byte count the device reports at indices 7
                     // and 8, not from the count that was requested.
-                    dataRead = new byte[CommandRequestInfo.GetUInt16FromByteBuffer(response.Payload, (int)Constants.OutputResponse_BytesReadStartIndex)];
+                    int bytesRead = Math.Min((int)CommandRequestInfo.GetUInt16FromByteBuffer(response.Payload, (int)Constants.OutputResponse_BytesReadStartIndex), response.Payload.Length - (int)Constants.OutputResponse_StartIndex);
+                    dataRead = new byte[bytesRead];
                     //get data from payload minus size of header
-                    Array.Copy(response.Payload, (int)Constants.OutputResponse_StartIndex, dataRead, 0, numberOfBytesToRead);
+                    Array.Copy(response.Payload, (int)Constants.OutputResponse_StartIndex, dataRead, 0, bytesRead);
                     // An empty read is logged as "No data" rather than as an empty hex string.
                     string data = dataRead == null || dataRead.Length < 1 ? "No data" : dataRead.ToHexString(" ");
                     Logger.Instance.Log(ClassName, "ProcessResponse", $"Data read on Channel 0x{channel:X2} <- {data}");
