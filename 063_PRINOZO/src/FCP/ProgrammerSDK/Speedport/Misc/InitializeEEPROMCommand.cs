@@ -34,7 +34,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             /// <summary>
             /// expected size of resultant byte data for this command.
             /// </summary>
-            OutputResponse_PayloadSize = 2
+            OutputResponse_PayloadSize = 3
         }
         #endregion
 
