@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             /// </summary>
             CommandID = 0x03,
             CmdResult_StartIndex = 0x02,
-            OutputResponse_PayloadSize = 2,
+            OutputResponse_PayloadSize = 3,
             LoginHandle_StartIndex = 0x00
         }
         #endregion
