@@ -96,9 +96,9 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             // The result array always has the requested length. A zero length gives an empty
             // array.
             byte[] payloadSize = new byte[payloadLength];
-            // The reported size is compared with the requested length, so a shorter echo throws
-            // InvalidDataException.
-            if (response.PayloadSize >= payloadLength)
+            // The reported size is compared with the requested length plus the start index, so a
+            // shorter echo throws InvalidDataException.
+            if (response.PayloadSize >= payloadLength + (int)Constants.OutputResponse_StartIndex)
             {
                 // The echo is copied from index 2 of the payload.
                 Array.Copy(response.Payload, (int)Constants.OutputResponse_StartIndex, payloadSize, 0, payloadLength);
