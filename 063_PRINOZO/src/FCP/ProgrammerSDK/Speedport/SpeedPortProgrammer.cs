@@ -1272,6 +1272,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport
                 }
                 else
                 {
+                    activeProgrammer = null;
                     ProgrammerExceptions.ProgrammerException exception = new ProgrammerExceptions.ProgrammerException("Failed to get the any loop back status from the speed port programmer");
                     Logs.Logger.Instance.Log(ClassName, "IProgrammer.LoopBack", exception);
 
