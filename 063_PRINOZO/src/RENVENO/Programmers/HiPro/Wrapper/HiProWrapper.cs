@@ -171,9 +171,9 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper
             data.ThrowIfNull(nameof(data));
             ThrowIfDisposed();
 
-            // A length of 0 means the whole array, counted from index 0 regardless of offset.
+            // A length of 0 means the rest of the array, counted from offset.
             if(length == 0)
-                length = data.Length;
+                length = data.Length - offset;
 
             await CommunicationQueue.RunTaskAsync(() =>
             {
@@ -435,9 +435,9 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper
         private string GetErrorMessage(int errorCode)
         {
             var errorMessage = new StringBuilder(256);
-            // The buffer is created with capacity 256, but its MaxCapacity is what gets passed as
+            // The buffer is created with capacity 256, and that capacity is what gets passed as
             // the size.
-            if(!HiProApi.GetErrorStringEx(errorCode, errorMessage, errorMessage.MaxCapacity))
+            if(!HiProApi.GetErrorStringEx(errorCode, errorMessage, errorMessage.Capacity))
                 return "Unknown";
             return errorMessage.ToString();
         }
