@@ -41,8 +41,8 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper.States
             if(length > HiProWrapper.MaxBlockLength)
                 throw new ArgumentOutOfRangeException(nameof(length), string.Format(CultureInfo.InvariantCulture, "Maximum length exceeded.  Actual: {0}, Maximum: {1}.", length, HiProWrapper.MaxBlockLength));
 
-            // The bytes come from data[offset..], yet ClockStartBit is offset*8 into the copied
-            // buffer.
+            // The bytes come from data[offset..], and ClockStartBit puts them at the same offset in
+            // the programmer's output buffer.
             byte[] buffer = new byte[length];
             Buffer.BlockCopy(data, offset, buffer, 0, length);
 
@@ -81,7 +81,10 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper.States
             if(length > HiProWrapper.MaxReadLength)
                 throw new ArgumentOutOfRangeException(nameof(length), string.Format(CultureInfo.InvariantCulture, "Maximum length exceeded.  Actual: {0}, Maximum: {1}.", length, HiProWrapper.MaxReadLength));
 
-            // The loop starts from index 0, not from offset.
+            // The slice from offset is taken first, so its blocks fill the output buffer from its
+            // start.
+            var slice = new byte[length];
+            Buffer.BlockCopy(data, offset, slice, 0, length);
             var remaining = length;
             var index = 0;
 
@@ -89,7 +92,7 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper.States
             {
                 var lengthToWrite = Math.Min(remaining, HiProWrapper.MaxBlockLength);
 
-                if(!SetOutputBitStream(data, index, lengthToWrite))
+                if(!SetOutputBitStream(slice, index, lengthToWrite))
                     return false;
 
                 remaining -= lengthToWrite;
