@@ -31,6 +31,7 @@ namespace ProFit.Application.FittingLogicCore
             set => Interlocked.Exchange(ref _cancelPendingCommandsBackValue, value ? 1 : 0);
         }
         private int _cancelPendingCommandsBackValue = 0;
+        private int _featureCommandCompletedFired = 0;
         private object _featureParameter;
 
         public AsynchronousBinauralFeatureCommandProxy(IFeatureCommandProxy left, IFeatureCommandProxy right)
@@ -85,6 +86,7 @@ namespace ProFit.Application.FittingLogicCore
             // Reset before any task starts, so a failure flag left over from the previous run
             // can't stop this run.
             CancelPendingCommands = false;
+            Interlocked.Exchange(ref _featureCommandCompletedFired, 0);
 
             if (side.IsSideIncluded(FittingSide.Left))
             {
@@ -145,6 +147,23 @@ namespace ProFit.Application.FittingLogicCore
                 foreach (Exception e in wrapper.Exceptions)
                 {
                     completedResults.AddException(e);
+                }
+            }
+
+            foreach (FeatureCommandProxyWrapper wrapper in _pendingProxyWrappers)
+            {
+                if (_completedProxyWrappers[wrapper.Side] == null)
+                {
+                    wrapper.Proxy.FeatureCommandCompleted -= CommandProxy_FeatureCommandCompleted;
+                    wrapper.Proxy.ProgressEvent -= CommandProxy_ProgressEvent;
+                    try
+                    {
+                        wrapper.CancelFeature();
+                    }
+                    catch (Exception e)
+                    {
+                        completedResults.AddException(e);
+                    }
                 }
             }
 
@@ -255,10 +274,9 @@ namespace ProFit.Application.FittingLogicCore
                             // and it counts as a completed side.
                             EndCurrentCommand(false, currentProxyWrapper.Proxy);
 
-                            // With no cancel request, completion after a failed start is not
-                            // signalled here. If every side fails at start,
-                            // FeatureCommandCompleted never fires.
-                            if (CancelPendingCommands)
+                            // Completion is signalled on a cancel request or when every
+                            // requested side has finished.
+                            if (CancelPendingCommands || _pendingProxyWrappers.SupportedSide == _completedProxyWrappers.SupportedSide)
                             {
                                 FireFeatureCommandCompleted();
                             }
@@ -298,8 +316,8 @@ namespace ProFit.Application.FittingLogicCore
             }
 
             // Any result other than Successful, including a timeout, sets the shared cancel flag
-            // when cancel-on-failure is enabled. The other side's task is not cancelled and keeps
-            // running.
+            // when cancel-on-failure is enabled. The other side's task keeps running until
+            // EndFeature cancels it.
             if (_cancelPendingCommandsOnFailed && proxyWrapper.CompletionInfo.CompletedStatus != FeatureCommandCompletedStatus.Successful)
             {
                 CancelPendingCommands = true;
@@ -321,8 +339,7 @@ namespace ProFit.Application.FittingLogicCore
             EndCurrentCommand(true, sender as IFeatureCommandProxy);
 
             // Completion fires either on a failure that triggers cancel or when every requested
-            // side has finished. With both sides, both completions can see equal sets and fire
-            // twice.
+            // side has finished. The combined event is raised only once per run.
             if (CancelPendingCommands || _pendingProxyWrappers.SupportedSide == _completedProxyWrappers.SupportedSide)
             {
                 FireFeatureCommandCompleted();
@@ -331,6 +348,10 @@ namespace ProFit.Application.FittingLogicCore
 
         private void FireFeatureCommandCompleted()
         {
+            if (Interlocked.Exchange(ref _featureCommandCompletedFired, 1) == 1)
+            {
+                return;
+            }
             // The combined event always reports that it did not time out, even if one side did.
             FeatureCommandCompleted?.Invoke(this, new TimedOutEventArgs(false));
         }
