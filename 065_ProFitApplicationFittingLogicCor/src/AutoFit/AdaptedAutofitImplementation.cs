@@ -151,7 +151,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 				// Returning the continuation rather than the inner task means callers only resume
 				// after the field has been cleared.
 				_reentranceTask = DoAutoFitOnConnectedSidesAsync(runOnSide, autoFitOperation, resultCache, uiMediator, token)
-					.ContinueWith(_ => _reentranceTask = null, TaskContinuationOptions.ExecuteSynchronously);
+					.ContinueWith(t => { _reentranceTask = null; return t; }, TaskContinuationOptions.ExecuteSynchronously).Unwrap();
 
 				return _reentranceTask;
 			}
@@ -405,7 +405,7 @@ namespace ProFit.Application.FittingLogicCore.AutoFit
 
 			return _instruments.ViewFrom(runOnSide)
 				.Convert(GetLiveService)
-				.Convert((service, side) => service.GenerateAutoFitResult(_receiverManagers[side].ResistiveIDReceiver.ReceiverSensitivity));
+				.Convert((service, side) => service.GenerateAutoFitResult(_receiverManagers[side].ResistiveIDReceiver?.ReceiverSensitivity));
 
 			IAcousticModelOptimizationV3Service GetLiveService(IFittingInstrument fi) =>
 				fi.VirtualHearingAid.GetComponent<IAcousticModelOptimizationV3Service>();
