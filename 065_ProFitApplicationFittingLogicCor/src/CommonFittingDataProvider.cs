@@ -175,8 +175,12 @@ namespace ProFit.Application.FittingLogicCore
         /// </summary>
         public static bool IsEntireTranslatedAudiogramSideEqual(this IAudiogram itemA, IAudiogram itemB)
         {
-            // Two null audiograms pass these checks and are then dereferenced below, so callers
-            // are expected to pass at least one non-null audiogram.
+            // Two null audiograms count as equal; exactly one null counts as unequal.
+            if (itemA == null && itemB == null)
+            {
+                return true;
+            }
+
             if (itemA == null && itemB != null)
             {
                 return false;
@@ -257,6 +261,12 @@ namespace ProFit.Application.FittingLogicCore
         /// </summary>
         public static bool IsEntireUntranslatedAudiogramSideEqual(IAudiogram itemA, IAudiogram itemB)
         {
+            // Two null audiograms count as equal; exactly one null counts as unequal.
+            if (itemA == null && itemB == null)
+            {
+                return true;
+            }
+
             if (itemA == null && itemB != null)
             {
                 return false;
