@@ -342,8 +342,12 @@ namespace ProFit.Application.FittingLogicCore
 
             // Keep the original name
             var currentCustomPreset = CurrentlyLoadedCustomPresetSnapshot;
-            // Overwrites any earlier edit for this identifier. The caller must make sure a preset
-            // is loaded, or currentCustomPreset is null.
+            if (currentCustomPreset == null)
+            {
+                return;
+            }
+
+            // Overwrites any earlier edit for this identifier.
             _updatedCustomPresetSnapshots[CurrentlyLoadedCustomPresetSnapshotIdentifier] = new CustomPresetSnapshot(currentCustomPreset.Identifier, currentCustomPreset.Name, mobilePresetInstrumentValues, currentCustomPreset.IsEdgeModeSnapshot);
         }
 
