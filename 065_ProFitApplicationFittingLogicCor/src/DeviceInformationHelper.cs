@@ -15,9 +15,11 @@ namespace ProFit.Application.FittingLogicCore
     {
         public static string GetDeviceInformation(IAidDiscoveryData connectionData)
         {
-            // Configuration may be null for the matrix and catalog parts, but GetDeviceName reads
-            // it without a null check.
-            var deviceName = GetDeviceName(connectionData.MarketedHearingAidConfiguration, connectionData.IsDemoUnit, connectionData.IsScifAllowed);
+            // Configuration may be null for the device name, matrix and catalog parts; an unknown
+            // configuration shows no device name.
+            var deviceName = connectionData.MarketedHearingAidConfiguration == null
+                ? string.Empty
+                : GetDeviceName(connectionData.MarketedHearingAidConfiguration, connectionData.IsDemoUnit, connectionData.IsScifAllowed);
             var matrix = GetDeviceMatrixInformation(connectionData);
             var serialNumber = GetDeviceSerialNumberInformation(connectionData.SerialNumber);
             var firmware = GetDeviceFirmwareInformation(connectionData.FirmwareVersion);
