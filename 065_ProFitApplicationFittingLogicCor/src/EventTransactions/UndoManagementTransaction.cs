@@ -68,9 +68,9 @@ public class UndoManagementTransaction : IEventTransaction
                 // When the app setting is enabled, prefer the session notes undo text over the undo text
                 var undoText = (AppConfigSettings.GetAppSettingBool("UseSessionNotesUndoText") == true ?
                             _transactionContext.SessionNotesAdjustmentContext?.UndoText : null) ?? _transactionContext.UndoText!;
-                // End is sent to the global undo manager rather than the injected one, and only
+                // End is sent to the injected undo manager, and only
                 // its result can raise UndoItemCreated.
-                undoOccurred = GlobalFittingData.Instance.UndoMgr
+                undoOccurred = _undoManager
                             .UndoTransactionEnd(undoText,
                             _transactionContext.SessionNotesAdjustmentContext?.UndoSynchronizationId);
                 break;
