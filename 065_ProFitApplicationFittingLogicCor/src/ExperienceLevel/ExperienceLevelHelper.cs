@@ -24,9 +24,9 @@ namespace ProFit.Application.FittingLogicCore.ExperienceLevel
          IReadOnlyPair<GainExperience?> initialExperience = instruments.Convert(fi => fi.VirtualHearingAid?.GetComponent<IGainAcclimationFeature>())
             .Convert(feature =>
             {
-               // Automatic mode gives null, which is written back later as the manual position. A
-               // side with no hearing aid or no acclimation component fails on this line.
-               if (feature.IsInAutomaticMode)
+               // Automatic mode gives null, which is skipped later on restore. A side with no
+               // hearing aid or no acclimation component also gives null.
+               if (feature == null || feature.IsInAutomaticMode)
                {
                   return null;
                }
@@ -42,7 +42,7 @@ namespace ProFit.Application.FittingLogicCore.ExperienceLevel
             // The feature is looked up again when the action runs, so the position is written to
             // whatever component is present then.
             var feature = instruments[side].VirtualHearingAid?.GetComponent<IGainAcclimationFeature>();
-            if (feature != null)
+            if (feature != null && experience != null)
             {
                feature.ManualGainAcclimation.ExperienceLevel.Position = experience;
             }
