@@ -122,8 +122,8 @@ namespace ProFit.Application.FittingLogicCore.FeatureCommands
             if (_isInProgress)
             {
                 return UITranslator.GetString(_side == FittingSide.Right
-                    ? ProFitStringKeys.ProFit_Failed_to_get_Self_Basline_in_Left_Ear
-                    : ProFitStringKeys.ProFit_Failed_to_get_Self_Basline_in_Right_Ear);
+                    ? ProFitStringKeys.ProFit_Failed_to_get_Self_Basline_in_Right_Ear
+                    : ProFitStringKeys.ProFit_Failed_to_get_Self_Basline_in_Left_Ear);
             }
 
             // Callers get an empty string, not null, when nothing is in progress.
