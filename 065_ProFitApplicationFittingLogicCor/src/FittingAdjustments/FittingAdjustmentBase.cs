@@ -226,8 +226,8 @@ namespace ProFit.Application.FittingLogicCore.FittingAdjustments
                     throw new ArgumentOutOfRangeException(FormattableString.Invariant($"The value: {value} was not found in the adjustment {typeof(T).Name} {GetType().Name} (Min: {MinPosition}) (Max: {MaxPosition})"));
                 }
 
-                var wasMin = IsMin;
-                var wasMax = IsMax;
+                var wasMin = !(Position is null) && IsMin;
+                var wasMax = !(Position is null) && IsMax;
                 var oldPos = _position;
 
                 if (_position is null || !_position.Equals(value))
