@@ -46,6 +46,8 @@ namespace ProFit.Application.FittingLogicCore.FittingAdjustments.NGFittingAdjust
                 {
                     Position = _adjustment.Position;
                 }
+
+                _incompleteStateChangedToFalseWhileAdjustmentDisabled = false;
             }
         }
 
