@@ -46,9 +46,9 @@ namespace ProFit.Application.FittingLogicCore.FittingAdjustments
 
         private void AdjustmentOnPositionChanged(object sender, PositionChangedEventArgs<T> e)
         {
-            // Setting Position writes back to the inner adjustment. OnPositionChanged is then
-            // raised explicitly, with old and new values derived the same way.
-            Position = Equals(e.NewPosition, _trueValue);
+            // Only the base bookkeeping is updated; the inner adjustment is not written back.
+            // OnPositionChanged is then raised explicitly, with old and new values derived the same way.
+            base.Position = Equals(e.NewPosition, _trueValue);
             OnPositionChanged(new PositionChangedEventArgs<bool>(Equals(e.OldPosition, _trueValue),
                 Equals(e.NewPosition, _trueValue)));
         }
