@@ -258,9 +258,9 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper
         public static async Task<IHiProWrapper> ConnectAsync(ICategorizedLogger logger, ICommunicationQueue communicationQueueOverride = null, int ownerId = 1)
         {
             var communicationQueue = GetCommunicationQueue(communicationQueueOverride, logger);
-            // Passes null as the queue override, so the new wrapper uses the shared queue even
-            // when the caller gave an override here.
-            return await communicationQueue.RunTaskAsync(() => ConnectPrivate(logger, Wrapper.HiProApi.Common, false, null, ownerId)).ConfigureAwait(false);
+            // Passes the same queue override, so the new wrapper's later calls run on the queue
+            // that ran the connect.
+            return await communicationQueue.RunTaskAsync(() => ConnectPrivate(logger, Wrapper.HiProApi.Common, false, communicationQueueOverride, ownerId)).ConfigureAwait(false);
         }
 
         internal static async Task<HiProWrapper> ConnectAsync(ICategorizedLogger logger, IHiProApi hiProApi, bool forceUniqueInstance, ICommunicationQueue communicationQueueOverride = null, int ownerId = 1)
@@ -357,49 +357,52 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper
         }
 
         /// <summary>
-        /// The whole method runs under HiProWrapperLock, so the reference-count check and the
-        /// clearing of the shared slot happen as one step alongside ConnectPrivate.
+        /// The whole method runs as one queued task under HiProWrapperLock, so the reference-count
+        /// check and the clearing of the shared slot happen as one step alongside ConnectPrivate,
+        /// and no thread holds the lock while waiting on the queue.
         /// </summary>
         private void Dispose(bool disposing)
         {
-            lock(HiProWrapperLock)
+            var task = CommunicationQueue.RunTaskAsync(() =>
             {
-                if(this._disposed)
-                    return;
-
-                // Only an explicit Dispose counts references; the finalizer goes straight to
-                // logout.
-                if(disposing && this == _hiProWrapper)
+                lock(HiProWrapperLock)
                 {
-                    if(_referenceCount > 1)
-                    {
-                        _referenceCount--;
+                    if(this._disposed)
                         return;
+
+                    // Only an explicit Dispose counts references; the finalizer goes straight to
+                    // logout.
+                    if(disposing && this == _hiProWrapper)
+                    {
+                        if(_referenceCount > 1)
+                        {
+                            _referenceCount--;
+                            return;
+                        }
+
+                        _hiProWrapper = null;
                     }
 
-                    _hiProWrapper = null;
+                    try
+                    {
+                        this.State?.UnlockAndLogout();
+                        this.State = new DisposedState();
+                    }
+                    finally
+                    {
+                        // A failed logout is only logged below; the instance is still marked disposed.
+                        this._disposed = true;
+                    }
                 }
+            });
 
-                // Logout is queued behind any pending device calls and waited for synchronously
-                // while the lock is held.
-                var communicationQueue = CommunicationQueue;
-                var task = communicationQueue.RunTaskAsync(() =>
-                {
-                    this.State?.UnlockAndLogout();
-                    this.State = new DisposedState();
-                });
-
-                try
-                {
-                    task.AwaitSynchronously();
-                }
-                catch(Exception ex)
-                {
-                    // A failed logout is only logged; the instance is still marked disposed below.
-                    _logger.Warn("Error disconnecting from the HI-PRO programmer.", ex);
-                }
-
-                this._disposed = true;
+            try
+            {
+                task.AwaitSynchronously();
+            }
+            catch(Exception ex)
+            {
+                _logger.Warn("Error disconnecting from the HI-PRO programmer.", ex);
             }
         }
 
