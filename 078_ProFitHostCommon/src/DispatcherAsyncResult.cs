@@ -14,7 +14,7 @@ internal class DispatcherAsyncResult : IAsyncResult
     private readonly System.Windows.Threading.DispatcherOperation _dispatcherOperation;
 
     private readonly object _waitHandleLock = new();
-    private AutoResetEvent? _waitHandle;
+    private ManualResetEvent? _waitHandle;
 
     #endregion Fields
 
