@@ -164,6 +164,24 @@ namespace ProFit.Tests.Programmers
         }
 
         [Fact]
+        public async Task HiProWritesOnlyTheBytesFromTheGivenOffset()
+        {
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, new SimulatedAid());
+            try
+            {
+                using var hiPro = await HiProWrapper.ConnectAsync(Log);
+                await hiPro.InitializeAsync();
+                await hiPro.WriteAsync(new byte[] { 0, IdentifyCommand }, Side.Left, offset: 1);
+                Assert.True((await hiPro.ReadAsync(2, Side.Left))[0] > 0);
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
+            }
+        }
+
+        [Fact]
         public async Task SpeedPortIsListedLoggedInToAndReachesTheHearingAidOnItsChannel()
         {
             var speedPort = new SimulatedSpeedPort();
