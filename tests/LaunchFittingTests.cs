@@ -1,10 +1,17 @@
 using System;
 using System.Reflection;
+using System.Threading.Tasks;
 using PRINOZO.Common.Definition.FirmwareStructures;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.Features.FittingConfiguration;
+using ProFit.Application.Main.StartFittingStateMachine;
 using ProFit.Application.Main.StartFittingStateMachine.States;
 using ProFit.Framework.Communications;
 using ProFit.Framework.Components;
+using ProFit.OfficeSystem;
+using ProFit.Tests.OfficeSystem;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.LaunchFitting
 {
@@ -12,6 +19,7 @@ namespace ProFit.Tests.LaunchFitting
     /// A live launch (042's launch commands and start-fitting states): the fitting that continues a start whose receiver
     /// change invalidated components, the UI the launch's full blocking blocks, and the pairing check's platform gate.
     /// </summary>
+    [Collection("OfficeSystems")]
     public class LaunchFittingTests
     {
         private static FittingType ContinuationAfterReceiverChange(FittingType originType)
@@ -75,6 +83,39 @@ namespace ProFit.Tests.LaunchFitting
             Assert.False(OlderThanOldPair("8.0.0.1.0"));
             Assert.False(OlderThanOldPair("9.0.0.1.0"));
             Assert.True(OlderThanOldPair("7.0.0.1.0"));
+        }
+
+        // Job 8: applying a simulated session to a fitted aid, for a client whose sessions are all simulated, goes on to
+        // prepare the live session (CheckFittingTimeState) instead of failing the start.
+        [Fact]
+        public async Task ApplyingASessionOfAClientWithOnlySimulatedSessionsGoesOn()
+        {
+            using var singletons = new OfficeSystemSingletons();
+            var prepares = false;
+            var factory = Answers.Create<IStartFittingStateFactory>(("CreateStartFittingState<PrepareForLiveSessionState>", _ => { prepares = true; return null; }));
+            var simulated = Answers.Create<IOfficeSystemFittingSession>(("get_IsSimulation", _ => true), ("get_CreateDateUtc", _ => new DateTime(2024, 5, 1)));
+            new Root(Answers.Create<IOfficeSystemClient>(("get_FittingSessions", _ => new[] { simulated })));
+            var configuration = Answers.Create<IFittingConfigurationFeature>(("get_FittingProgress", _ => FittingProgress.Fit));
+            var stateMachine = Answers.Create<IStartFittingStateMachine>(("get_FittingType", _ => FittingType.ApplySession),
+                ("get_SelectedSession", _ => simulated), ("get_StateFactory", _ => factory),
+                ("get_ActiveDeviceModels", _ => new Pair<IDeviceModel>(Answers.Create<IDeviceModel>(("get_FittingConfiguration", _ => configuration)), null)));
+
+            await new CheckFittingTimeState(stateMachine).EnterAsync();
+
+            Assert.True(prepares);
+        }
+
+        private sealed class Root : OfficeSystemRoot
+        {
+            public Root(IOfficeSystemClient client)
+            {
+                SetInitialized(true);
+                SetCurrentClient(client);
+            }
+
+            public override OfficeSystemName OfficeSystemName => OfficeSystemName.Standalone;
+            public override string OfficeSystemDisplayName => "launch";
+            public override bool Initialize(object[] initializationCriteria, Func<Guid?> autoSelectPatientId) => true;
         }
     }
 }

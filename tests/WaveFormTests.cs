@@ -1,3 +1,6 @@
+using NAudio.Extras;
+using NAudio.Utils;
+using NAudio.Wave;
 using ProFit.Framework.WaveForm;
 using Xunit;
 
@@ -46,6 +49,22 @@ namespace ProFit.Tests.WaveForm
             Assert.Equal(string.Empty, WaveFormGenerator.ReadMD5File(Path.Combine(folder, "none.md5")));
             Assert.Null(WaveFormGenerator.ReadWFMData(Path.Combine(folder, "none.wfm")).MaximumData);
             Directory.Delete(folder, true);
+        }
+
+        // The hearing-loss simulator loops its sound files (LoopStream): a file holding no samples gives no data
+        // instead of looping for ever.
+        [Fact]
+        public void LoopingAnEmptySoundFileReadsNothing()
+        {
+            var stream = new MemoryStream();
+            using (new WaveFileWriter(new IgnoreDisposeStream(stream), new NAudio.Wave.WaveFormat(8000, 16, 1))) { }
+            stream.Position = 0;
+            using var loop = new LoopStream(new WaveFileReader(stream));
+
+            var read = Task.Run(() => loop.Read(new byte[1600], 0, 1600));
+
+            Assert.True(read.Wait(TimeSpan.FromSeconds(10)));
+            Assert.Equal(0, read.Result);
         }
     }
 }
