@@ -64,6 +64,20 @@ namespace ProFit.Tests.AudiogramModule
         }
 
         [Fact]
+        public void ASpeechScoreLeftEmptyStaysEmptyThroughTheRecord()
+        {
+            var session = new SessionData();
+            var srt = new SpeechAudiometryAudiogram(SpeechAudiogramType.SpeechReceptionThreshold, new MeasuringCondition { SignalOutput1 = SignalOutput.Left });
+            srt.AddPoint(new SpeechPoint { Intensity1 = 35, ScorePct = -32767 });
+            session.AddSpeechAudiometryAudiogram(srt);
+
+            SessionData read = new DataConverter200().SetAudiogramData(new DataConverter200().GetAudiogramData(session));
+
+            var readSrt = (SpeechAudiometryAudiogram)Assert.Single(read.GetSpeechAudiometryAudiograms(SpeechAudiogramType.ReceptionThreshold));
+            Assert.Equal(-32767, readSrt.GetPoint().ScorePct);
+        }
+
+        [Fact]
         public void EmptyRecordHoldsNoAudiograms()
         {
             SessionData read = new DataConverter200().SetAudiogramData(new DataConverter200().GetAudiogramData(new SessionData()));

@@ -1,6 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using ProFit.Framework.Components;
+using ProFit.Framework.Components.Http;
 using ProFitStringEnums;
 using Xunit;
 
@@ -53,6 +57,35 @@ namespace ProFit.Tests.FrameworkComponents
             TranslationContext.SetContext("Test Audience", "xx");
 
             Assert.Equal("Test title", UITranslator.GetString(ProFitStringKeys.ERR_GENERAL_TITLE));
+        }
+    }
+
+    /// <summary>
+    /// The one HttpClient the program shares for its cloud and web requests.
+    /// </summary>
+    public class HttpClientInstanceTests
+    {
+        [Fact]
+        public async Task AFailedAuthorizedRequestLeavesNoTokenOnTheNextRequest()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = $"http://localhost:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            // Nothing listens yet, so the authorized request fails.
+            await HttpClientInstance.GetWithAuthorizationHeaderAsync(url, "token", "test");
+
+            using var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            var received = server.GetContextAsync();
+            var reply = HttpClientInstance.GetAsync(url);
+            var context = await received;
+            string authorization = context.Request.Headers["Authorization"];
+            context.Response.Close();
+            await reply;
+
+            Assert.Null(authorization);
         }
     }
 }
