@@ -110,6 +110,21 @@ namespace ProFit.Tests.TelririaProgrammer
             Assert.Equal(RpcStatusCode.TransportError, (await link.Programmer.CallRpcAsync("startScanning", null)).StatusCode);
         }
 
+        // Statistics the native core hands over while no pull waits are dropped, and a pull left unanswered ends at its
+        // own deadline while a later pull is answered.
+        [Fact]
+        public async Task StatisticsOutsideAPullAreDroppedAndOverlappingPullsEachEnd()
+        {
+            var source = new RtcStatisticsSource();
+            source.AddStatistics("{}");
+
+            var unanswered = source.PullStatistics();
+            source.OnPollStatistics += (_, __) => source.AddStatistics("{\"dataChannelStats\":[]}");
+            await source.PullStatistics().WaitAsync(TimeSpan.FromSeconds(10));
+            await unanswered.WaitAsync(TimeSpan.FromSeconds(10));
+            Assert.NotEqual("No RTC statistics yet.", source.GetUserReadableStats());
+        }
+
         private static BLEServiceDescription Service(string id, params string[] characteristics)
         {
             var service = new BLEServiceDescription { ID = new UUID(id), IsPrimary = true };
