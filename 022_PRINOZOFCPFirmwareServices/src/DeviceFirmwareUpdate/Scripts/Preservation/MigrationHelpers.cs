@@ -301,8 +301,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                 .Except(sourceMetadata.Contexts.Select(x => x.Id))
                 .ToList();
             // This is a cache keyed by group key. A null entry means the group was already checked
-            // and has no new parameters. Because the key leaves out the context, a group key seen
-            // in one context reuses the result found in the first context that had it.
+            // and has no new parameters. The key leaves out the context, so it is cleared for each
+            // context.
             Dictionary<ushort, IReadOnlyCollection<ILogicalParameter>> groupsOriginallyPresentInSource = new Dictionary<ushort, IReadOnlyCollection<ILogicalParameter>>();
 
             // The 16 per new context is only an initial capacity guess. The list grows as needed.
@@ -320,6 +320,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
                 // Single throws if the source has zero or more than one context with this Id.
                 // Every context that is not new must appear in the source exactly once.
                 var sourceContext = sourceMetadata.Contexts.Single(x => x.Id == targetContext.Id);
+                groupsOriginallyPresentInSource.Clear();
 
                 foreach (var targetGroup in targetContext.Groups)
                 {
