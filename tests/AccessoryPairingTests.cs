@@ -15,6 +15,8 @@ using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.Common.Serialization;
 using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.AccessoryPairingManager;
+using PRINOZO.Fitting.Services.LEAudioDevice;
+using PRINOZO.Fitting.Services.LEAudioDevice.Implementation;
 using PRINOZO.TeldeLia.DataAccess;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
@@ -165,6 +167,15 @@ namespace ProFit.Tests.AccessoryPairing
             Assert.True(factory.IsComponentSupportedFor(ble));
             Assert.IsAssignableFrom<IOppositeSidePairingService>(factory.CreateComponent(ble));
             Assert.False(factory.IsComponentSupportedFor(Context(Answers.Create<IDeviceConnection>())));
+        }
+
+        // Job 8: the aid's bonded-device list names the same phone at two list positions; as equal devices they count once.
+        [Fact]
+        public void TheSameBondedDeviceAtTwoListPositionsCountsOnce()
+        {
+            var devices = new HashSet<BondedDevice> { new BondedDevice(BondedDeviceCategory.Ios, 7, 0), new BondedDevice(BondedDeviceCategory.Ios, 7, 1) };
+
+            Assert.Single(devices);
         }
     }
 }

@@ -6,8 +6,10 @@ using System.Threading;
 using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
+using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation;
+using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation;
 using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
@@ -165,6 +167,30 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
 
             await Assert.ThrowsAnyAsync<Exception>(() => run);
             Assert.Equal(FittingSide.Right, task.ExceptionSide);
+        }
+    }
+
+    /// <summary>The parameters a firmware update brings in, which the migration script sets to their defaults.</summary>
+    public class NewTargetParametersTests
+    {
+        private static ILogicalParameterContext Context(ushort id, params string[] parameters) => Answers.Create<ILogicalParameterContext>(
+            ("get_Id", _ => id), ("get_Name", _ => "Context" + id), ("get_AfsFile", _ => true),
+            ("get_Groups", _ => new Dictionary<ushort, ILogicalParameterGroup> { [5] = Answers.Create<ILogicalParameterGroup>(("get_Parameters", _ =>
+                parameters.Select((name, i) => (Key: (ushort)i, Value: Answers.Create<ILogicalParameter>(("get_Name", _ => name)))).ToDictionary(p => p.Key, p => p.Value))) }));
+
+        private static ILogicalFirmwareMetadata Metadata(params ILogicalParameterContext[] contexts) =>
+            Answers.Create<ILogicalFirmwareMetadata>(("get_Contexts", _ => contexts));
+
+        // Job 12: two files of the aid hold a group of the same number, each gaining a parameter in the target firmware;
+        // each file's new parameter is listed under its own file.
+        [Fact]
+        public void EachFileListsItsOwnNewParametersWhenTwoFilesShareAGroupNumber()
+        {
+            var source = Metadata(Context(1, "A"), Context(2, "B"));
+            var target = Metadata(Context(1, "A", "NewA"), Context(2, "B", "NewB"));
+
+            Assert.Equal(new[] { new ParameterIdentifier("Context1", "NewA"), new ParameterIdentifier("Context2", "NewB") },
+                MigrationHelpers.GetNewParameterIdentifiersInTargetFirmware(source, target));
         }
     }
 }
