@@ -245,8 +245,9 @@ namespace PRINOZO.FCP.Programmers.Connection
 
         public Task ConnectAsync()
         {
-            // With no parameters given, reconnect using whatever the link currently reports.
-            var currentConnectionParameters = GetCurrentConnectionParameters();
+            // With no parameters given, reconnect using whatever the link currently reports, or
+            // the default parameters when it reports none.
+            var currentConnectionParameters = GetCurrentConnectionParameters() ?? new BleConnectionParameters();
             return ConnectAsync(currentConnectionParameters.ConnectionInterval, currentConnectionParameters.SupervisionTimeout, currentConnectionParameters.Latency);
         }
 
