@@ -546,6 +546,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 
 				// Reset before the first write, so a response to this command cannot be lost to a
 				// reset that happens after the device has already answered.
+				_responseBuffer.Clear();
 				_communicationsSignal.Reset();
 
 				var index = 0;
@@ -635,6 +636,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 					throw new BLEDeviceCommunicationException(Log("Cannot find wireless discovery characteristic."));
 				}
 
+				_responseBuffer.Clear();
 				_communicationsSignal.Reset();
 
 				var remainingBytes = 0;
@@ -1192,6 +1194,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 									deviceAddress,
 									bleAddressType.ToZenrovioBleDeviceAddressType());
 
+								_noahlinkWireless2ProgrammerConnection.Programmer.OnUSBDisconnect -= DeviceOnUSBDisconnect;
 								_noahlinkWireless2ProgrammerConnection.Programmer.OnUSBDisconnect += DeviceOnUSBDisconnect;
 
 								Nibelung2.Domain.Address nlwAddress;
