@@ -7,11 +7,15 @@ using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Logging;
 using PRINOZO.FCP.Programmers;
+using PRINOZO.FCP.Programmers.BLE.NoahlinkWireless;
 using PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2;
 using PRINOZO.FCP.Programmers.BLE.ZenvaTec;
 using PRINOZO.FCP.Programmers.UserInterface;
 using PRINOZO.FCP.Programmers.BLE.Remote.Device;
+using PRINOZO.FCP.Programmers.BLE.Remote.Messages;
+using PRINOZO.FCP.Programmers.BLE.Remote.Messages.Factories;
 using PRINOZO.FCP.Programmers.BLE.Remote.Programmer;
+using PRINOZO.FCP.Programmers.Connection;
 using PRINOZO.FCP.Programmers.Connection.Gatt;
 using PRINOZO.FCP.Programmers.RemoteProgramming;
 using PRINOZO.FCP.Programmers.Connection.SecurityManager;
@@ -246,6 +250,18 @@ namespace ProFit.Tests.BleProgrammers
             Assert.Equal(stored, await connection.GetDeviceIdentityByAddressAsync(new DeviceAddress(peer), true));
         }
 
+        /// <summary>
+        /// A supervision timeout below 500 ms is raised to what the raised interval and the latency
+        /// need, not only to 500 ms.
+        /// </summary>
+        [Fact]
+        public void NoahlinkWirelessSettingsRaiseAShortTimeoutToWhatTheLatencyNeeds()
+        {
+            var settings = new BleConnectionParameters(7.5, 499, 32).GetNoahlinkWirelessFriendlyConnectionSettings();
+
+            Assert.Equal(670, settings.SupervisionTimeout);
+        }
+
         /// <summary>Plugs a programmer in and opens it through the program's transceiver factory.</summary>
         private static async Task<NoahlinkWireless2ProgrammerConnection> OpenNoahlinkWireless2Async(string serial)
         {
@@ -330,6 +346,23 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// A request the remote side never answers times out without taking the next request's
+        /// reply.
+        /// </summary>
+        [Fact]
+        public async Task RemoteRequestAfterAnUnansweredOneGetsItsReply()
+        {
+            var remote = new RemoteSide(VersionCharacteristic, new byte[] { 1 }) { Unanswered = 1 };
+            using var connection = new RemoteProgrammerConnection(Logger.Common().BindCategory("RemoteTest"), null, null, null);
+            connection.Open(remote);
+            var request = new BasicBleMessageFactory().CreateBleMessageThatHasNoCustomData(
+                new MessageType(ParentType.BleRequest, MessageSide.Both, "GetConnectedDeviceInformation"));
+
+            await Assert.ThrowsAsync<TimeoutException>(() => connection.SendMessageAndWaitForResponseAsync<IGetConnectedDeviceInformationMessage>(TimeSpan.FromMilliseconds(200), request));
+            Assert.Single(await connection.DiscoverDevicesAsync());
+        }
+
+        /// <summary>
         /// One session at a time: a second open is refused, and a closed connection discovers
         /// nothing until it is opened again.
         /// </summary>
@@ -364,6 +397,8 @@ namespace ProFit.Tests.BleProgrammers
 
             public List<IMessageType> Requests { get; } = new List<IMessageType>();
 
+            public int Unanswered { get; set; }
+
             public event EventHandler<MessageReceivedEventArgs> MessageReceived;
 
             public event EventHandler SessionClosed;
@@ -371,6 +406,8 @@ namespace ProFit.Tests.BleProgrammers
             public Task SendMessageAsync(IMessageType messageType, string messageData)
             {
                 Requests.Add(messageType);
+                if (Requests.Count <= Unanswered)
+                    return Task.CompletedTask;
                 var reply = messageType.ChildType == "GetConnectedDeviceInformation"
                     ? DeviceInformation
                     : "{\"Uuid\":\"" + _answeredCharacteristic + "\",\"Payload\":\"" + Convert.ToBase64String(_value) + "\"}";

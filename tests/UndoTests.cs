@@ -73,6 +73,39 @@ namespace ProFit.Tests.Undo
         }
 
         [Fact]
+        public void ARedoneValueSetAgainRecordsNoStepAndKeepsTheRedoHistory()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+
+            gain.Set(10, "gain 10");
+            gain.Set(20, "gain 20");
+            manager.Undo(1);
+            manager.Redo(0);
+            gain.Set(10, "same gain");
+
+            Assert.Equal(new[] { "gain 10" }, manager.UndoStack.Select(i => i.UndoRedoText));
+            Assert.Equal(1, manager.RedoStack.Count());
+        }
+
+        [Fact]
+        public void DisposingOneManagerLeavesAnotherManagersHistory()
+        {
+            using var manager = new UndoManager();
+            var gain = new Gain();
+            manager.UndoItemsToTrack.Add(gain);
+            manager.ClearStacks();
+            gain.Set(10, "gain 10");
+
+            new UndoManager().Dispose();
+            manager.Undo(0);
+
+            Assert.Equal(0, gain.Value);
+        }
+
+        [Fact]
         public void IgnoredTransactionsLeaveTheStacksAlone()
         {
             using var manager = new UndoManager();
