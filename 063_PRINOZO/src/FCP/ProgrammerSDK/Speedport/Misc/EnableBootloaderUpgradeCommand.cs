@@ -17,7 +17,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 		{
 			CommandID							=0x1C,
 			CmdResult_StartIndex				=0x02,
-			OutputResponse_PayloadSize			=0x02
+			OutputResponse_PayloadSize			=0x03
 		}
 
 		#endregion
@@ -69,8 +69,6 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 			// Get enable setting.
             byte cmdResult = 0xFF;
 
-			// The length check allows 2 bytes, but offset 2 needs 3; a 2-byte payload reaches the
-			// read below with the index out of range.
 			if (response.PayloadSize >= (int)Constants.OutputResponse_PayloadSize)
 			{
                 cmdResult = response.Payload[(int)Constants.CmdResult_StartIndex];                
