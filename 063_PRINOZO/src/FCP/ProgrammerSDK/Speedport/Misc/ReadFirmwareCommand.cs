@@ -117,8 +117,8 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             // The output is sized by the requested count. If that count is 0, the result is an
             // empty array.
             byte[] dataRead = new byte[numberOfBytesToRead];
-            // The data starts after a 9-byte header, so a payload shorter than 9 bytes throws.
-            if (response.PayloadSize >= (ushort)Constants.OutputResponse_PayloadSize)
+            // The payload must hold the 9-byte header plus the requested bytes before data is copied.
+            if (response.PayloadSize >= (int)Constants.OutputResponse_PayloadSize + numberOfBytesToRead)
             {
                 //get data from payload minus size of header
                 Array.Copy(response.Payload, (int)Constants.OutputResponse_StartIndex, dataRead, 0, numberOfBytesToRead);
