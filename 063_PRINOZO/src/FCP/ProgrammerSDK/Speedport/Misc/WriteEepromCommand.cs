@@ -19,7 +19,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
         {
             // This is the command ID
             CommandID = 0x10,
-            OutputResponse_PayloadSize = 8,
+            OutputResponse_PayloadSize = 9,
             OutputResponse_BytesWrittenStartIndex = 7,
         }
         #endregion
@@ -64,12 +64,10 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 
             bool result = false;
 
-            // A reply shorter than eight bytes gives false rather than throwing.
+            // A reply shorter than nine bytes gives false rather than throwing.
             if (response.PayloadSize >= (byte)Constants.OutputResponse_PayloadSize)
             {
-                // The bytes-written count is read from payload indexes 7 and 8, which goes past
-                // index 7 of the eight-byte minimum, so a reply of exactly eight bytes depends on
-                // the helper's bounds handling.
+                // The bytes-written count is read from payload indexes 7 and 8.
                 ushort byteswritten = 
                     CommandRequestInfo.GetUInt16FromByteBuffer(response.Payload, (int)Constants.OutputResponse_BytesWrittenStartIndex);
 
