@@ -30,6 +30,8 @@ using PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules;
 using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation;
 using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation.FitType;
+using ProFit.Application.FittingLogicCore.FittingAdjustments;
+using ProFitStringEnums;
 using Xunit;
 
 namespace ProFit.Tests.Features
@@ -322,6 +324,22 @@ namespace ProFit.Tests.Features
             trigger.Position = 2;
 
             Assert.Equal(new[] { (0, 2) }, changes);
+        }
+
+        // The on/off view of a mode adjustment (096 additional configuration, LE Audio accessories) only reads
+        // a mode that is neither of its two values as off.
+        [Fact]
+        public void OnOffViewLeavesAnInnerPositionOutsideItsTwoValuesAsItIs()
+        {
+            var wiring = new FeatureWiring();
+            var mode = wiring.CreateIntAdjustment("TestMode", (0, 0), (1, 1), (2, 2));
+            wiring.Deserialize(("TestMode", 0));
+            var onOff = new WrappedBooleanFittingAdjustment<int>(mode, 1, ProFitStringKeys.Common_On, 0, ProFitStringKeys.Common_Off);
+
+            mode.Position = 2;
+
+            Assert.Equal(2, mode.Position);
+            Assert.False(onOff.Position);
         }
 
         [Fact]

@@ -63,6 +63,17 @@ namespace ProFit.Tests.FittingLogic
         }
 
         /// <summary>
+        /// An audiogram change that leaves a side without an audiogram (052 SessionControllerBase compares each changed
+        /// side) finds two missing audiograms the same.
+        /// </summary>
+        [Fact]
+        public void TwoMissingAudiogramsCompareAsEqual()
+        {
+            Assert.True(CommonFittingDataFunctions.IsEntireTranslatedAudiogramSideEqual(null, null));
+            Assert.True(CommonFittingDataFunctions.IsEntireUntranslatedAudiogramSideEqual(null, null));
+        }
+
+        /// <summary>
         /// The audiogram source an aid reports (read at session connect) gives the fitting its
         /// audiogram mode; an audiogram the aid came with from manufacturing is a regular one.
         /// </summary>
