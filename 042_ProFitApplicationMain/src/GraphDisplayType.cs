@@ -5,9 +5,6 @@ namespace ProFit.Application.Main
     public enum GraphDisplayType
     {
         FrequencyOutput,
-        FrequencyGain,
-
-        // members the application main part (042) uses
-        All = 2
+        FrequencyGain
     }
 }
