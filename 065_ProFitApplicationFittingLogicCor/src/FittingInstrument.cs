@@ -233,8 +233,8 @@ namespace ProFit.Application.FittingLogicCore
         {
             get
             {
-                // The target for the current preset is cached until targets change or
-                // fitting-target preferences change.
+                // The target for the current preset is cached until targets change, the current
+                // preset changes or fitting-target preferences change.
                 return _cachedTarget ?? (_cachedTarget = GetTarget(CurrentPresetIndex));
             }
         }
@@ -716,6 +716,7 @@ namespace ProFit.Application.FittingLogicCore
             CloudInformation?.BindToAid(MarketedHearingAidController, FirmwareVersion, CommServices.CommunicationsManager.TaskRunner);
             // One proxy pair is built per preset index the device reports; a new dictionary
             // replaces the old one on each bind.
+            FeatureProxyPresets?.ForEach(item => item.Value.Dispose());
             FeatureProxyPresets = new Dictionary<int, FeatureProxyPreset>();
             foreach (var presetIndex in VirtualHearingAid.GetProductIndicesForInstrument())
             {
@@ -848,6 +849,7 @@ namespace ProFit.Application.FittingLogicCore
                 var priorPreset = CurrentPresetIndex;
 
                 CurrentPresetIndex = newCurrentPresetIndex;
+                ClearCachedTarget();
 
                 using (CreateEventTransaction())
                 {
