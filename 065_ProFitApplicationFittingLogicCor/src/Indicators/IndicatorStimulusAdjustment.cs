@@ -332,15 +332,19 @@ namespace ProFit.Application.FittingLogicCore.Indicators
 
         /// <summary>
         /// Setting the position writes the chosen stimulus to the indicator first. That change can
-        /// raise PositionChanged and rebuild the list before the base value is stored.
+        /// raise PositionChanged and rebuild the list, and the rebuild then stores the matching index.
         /// </summary>
         public override int Position
         {
             get => base.Position;
             set
             {
+                var positionsBeforeUpdate = StimulusPositions;
                 UpdateIndicator(Indicator, value);
-                base.Position = value;
+                if (ReferenceEquals(positionsBeforeUpdate, StimulusPositions))
+                {
+                    base.Position = value;
+                }
             }
         }
 
