@@ -43,6 +43,7 @@ namespace ProFit.Application.FittingLogicCore
         private void OnInstrumentConnectionChanged(object sender, EventArgs e)
         {
             BindToLockCodeEvents();
+            UpdateLockedStatus();
         }
 
         private void BindToLockCodeEvents()
