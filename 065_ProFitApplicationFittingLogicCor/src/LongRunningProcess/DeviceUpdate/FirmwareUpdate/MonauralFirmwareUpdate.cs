@@ -744,7 +744,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.Fi
                                 // Recoverable task endings go through the retry logic. That logic
                                 // may pause the run or start a resume, so the status it produces
                                 // becomes the final status.
-                                HandleFirmwareUpdateExceptions( true, taskStatus == CommunicationsTaskStatus.Disconnected );
+                                HandleFirmwareUpdateExceptions( true, isDisconnected || taskStatus == CommunicationsTaskStatus.Disconnected );
                                 finalStatus = Status;
                             }
                         }
