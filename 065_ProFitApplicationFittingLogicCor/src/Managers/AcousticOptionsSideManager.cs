@@ -680,11 +680,13 @@ namespace ProFit.Application.FittingLogicCore.Managers
 
         private void ResetMeasurementTracking()
         {
-            // Decides from the earpiece type for the current shell code which measured option is
+            // Decides from the earpiece type for the current shell code (or, without an earpiece
+            // adjustment, from whether an earbud adjustment exists) which measured option is
             // tracked; exactly one of the earbud and the vent can hold a remembered position, and
             // the other is always cleared.
-            if (_acousticOptionsSelectionService.Earpiece.GetEarpiece(
-                    _fittingInstrument.VirtualHearingAid.HearingAidConfiguration.ShellCode) == Earpiece.Earbud)
+            if (_acousticOptionsSelectionService.Earpiece?.GetEarpiece(
+                    _fittingInstrument.VirtualHearingAid.HearingAidConfiguration.ShellCode) == Earpiece.Earbud
+                || (_acousticOptionsSelectionService.Earpiece == null && _acousticOptionsSelectionService.Earbud != null))
             {
                 _measuredOnVent = null;
                 // A position is remembered only while measured data is active, so
