@@ -372,7 +372,12 @@ public class AudioStreamingDemoManager
                                                    d.DeviceIdentifier == BroadcastDeviceIdentifier.ZenrovioTVStreamer);
             
             var taskStartStreamingMode = new TaskStartStreamingDemoMode(singleSide, needToSendStartStreamCommand);
-            await _taskRunner.ExecuteTaskAsync(taskStartStreamingMode).ConfigureAwait(false);
+            if (!await _taskRunner.ExecuteTaskAsync(taskStartStreamingMode).ConfigureAwait(false))
+            {
+                _log.Debug("An attempt to start streaming demo mode was unsuccessful.");
+                return;
+            }
+
             if (needToSendStartStreamCommand)
             {
                 // The first tick comes after 3000 ms and then every 3000 ms. Each tick re-sends
