@@ -220,7 +220,8 @@ public class AutoFitManager : IDisposable
             sessionData.AcousticModelSpectra.ApplyToManager(_dataManagers[side], true);
         }
 
-        // Replaces any earlier watcher for this side without disposing it.
+        // Disposes any earlier watcher for this side before replacing it.
+        _autoFitEventStateWatchers[side]?.Dispose();
         _autoFitEventStateWatchers[side] = new AutoFitEventStateWatcher(fi, _autoFitResultCache, fbcFeature, realEarFeature, subFeature, connectionServices, gainAcclimationFeature,  _dataManagers[side], _adjustmentEngine, side);
     }
 }
