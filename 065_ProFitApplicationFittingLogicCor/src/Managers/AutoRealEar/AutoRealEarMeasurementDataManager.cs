@@ -455,6 +455,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
             this.LogMessage("Executing Target match after calculating REUG");
             this.ExecuteTargetMatch();
 
+            this.ClearCachedTarget();
             this.Tracker.PreRealEarAidedResponseTargets = this.Target;
             this.Tracker.MeasuredAndSmoothedRealEarUnaidedGain = this.MeasuredREUG;
         }
@@ -541,6 +542,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.AutoRealEar
             // Post aided targets are captured here only for the Genesis formula.
             if (this._instrument.ModelAndTargetParameters.FittingFormula == FittingFormulaName.Genesis)
             {
+                this.ClearCachedTarget();
                 this.Tracker.PostRealEarAidedResponseTargets = this.Target;
             }
         }
