@@ -45,17 +45,16 @@ public class RemTargetMatchModel : VersionedJsonSerializable<RemTargetMatchModel
     {
         get
         {
-            // Every list is enumerated, so all of them must be non-null. Gives MinValue when no
-            // entry has a timestamp.
+            // A null list counts as empty. Gives MinValue when no entry has a timestamp.
             return new IEnumerable<DateTime?>[]
             {
-                Targets.Select(x => x.Timestamp),
-                AutomaticInitialMeasurements.Select(x => x.Timestamp),
-                AutomaticValidationMeasurements.Select(x => x.Timestamp),
-                ManualAdjustValidationMeasurements.Select(x => x.Timestamp),
-                AutomaticValidationSpeechRegions.Select(x => x.Timestamp),
-                ManualAdjustValidationSpeechRegions.Select(x => x.Timestamp),
-            }.SelectMany(s => s).Max() ?? DateTime.MinValue;
+                Targets?.Select(x => x.Timestamp),
+                AutomaticInitialMeasurements?.Select(x => x.Timestamp),
+                AutomaticValidationMeasurements?.Select(x => x.Timestamp),
+                ManualAdjustValidationMeasurements?.Select(x => x.Timestamp),
+                AutomaticValidationSpeechRegions?.Select(x => x.Timestamp),
+                ManualAdjustValidationSpeechRegions?.Select(x => x.Timestamp),
+            }.SelectMany(s => s ?? Enumerable.Empty<DateTime?>()).Max() ?? DateTime.MinValue;
         }
     }
 
@@ -79,21 +78,21 @@ public class RemTargetMatchModel : VersionedJsonSerializable<RemTargetMatchModel
     
     [JsonIgnore]
     public bool HasAnySoftMeasurements => 
-        AutomaticInitialMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Soft) ||
-        AutomaticValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Soft) ||
-        ManualAdjustValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Soft);
+        AutomaticInitialMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Soft) == true ||
+        AutomaticValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Soft) == true ||
+        ManualAdjustValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Soft) == true;
     
     [JsonIgnore]
     public bool HasAnyLoudMeasurements => 
-        AutomaticInitialMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Loud) ||
-        AutomaticValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Loud) ||
-        ManualAdjustValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.Loud);
+        AutomaticInitialMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Loud) == true ||
+        AutomaticValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Loud) == true ||
+        ManualAdjustValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.Loud) == true;
     
     [JsonIgnore]
     public bool HasAnyMPOMeasurements => 
-        AutomaticInitialMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.MPO) ||
-        AutomaticValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.MPO) ||
-        ManualAdjustValidationMeasurements.Any(x => x.InputLevelCategory == InputLevelCategory.MPO);
+        AutomaticInitialMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.MPO) == true ||
+        AutomaticValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.MPO) == true ||
+        ManualAdjustValidationMeasurements?.Any(x => x.InputLevelCategory == InputLevelCategory.MPO) == true;
     
     [JsonIgnore]
     public int MPOLevel
@@ -104,13 +103,13 @@ public class RemTargetMatchModel : VersionedJsonSerializable<RemTargetMatchModel
         {
             // prefer manually adjusted validation measurement
             var mpoMeasurement = ManualAdjustValidationMeasurements
-                .FirstOrDefault(x => x.InputLevelCategory == InputLevelCategory.MPO);
+                ?.FirstOrDefault(x => x.InputLevelCategory == InputLevelCategory.MPO);
 
             if (mpoMeasurement == null)
             {
                 // fallback to automatic validation
                 mpoMeasurement = AutomaticValidationMeasurements
-                    .FirstOrDefault(x => x.InputLevelCategory == InputLevelCategory.MPO);
+                    ?.FirstOrDefault(x => x.InputLevelCategory == InputLevelCategory.MPO);
             }
 
             return mpoMeasurement?.Level ?? -1;
@@ -139,11 +138,12 @@ public class RemTargetMatchModel : VersionedJsonSerializable<RemTargetMatchModel
 
     /// <summary>
     /// Keeps only entries with the latest timestamp, one per category (the first in list order).
-    /// With an empty list the maximum is null, so the result is empty. Entries without a timestamp
-    /// are picked only when no entry has one.
+    /// A null list counts as empty, and with an empty list the maximum is null, so the result is
+    /// empty. Entries without a timestamp are picked only when no entry has one.
     /// </summary>
     private Dictionary<InputLevelCategory, LevelCurveSetModel<int, double>> GetMostRecentMeasurementsByInputLevel(IReadOnlyList<LevelCurveSetModel<int, double>> measurements)
     {
+        measurements ??= Array.Empty<LevelCurveSetModel<int, double>>();
         var mostRecentTimestamp = measurements.Max(x => x.Timestamp);
         return measurements
             .Where(x => x.Timestamp == mostRecentTimestamp)
