@@ -524,7 +524,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
                     if (_pauseReasons[side] == PauseReason.None)
                     {
                         // Only resume if right and never paused because of disconnect.
-                        if (resumeSide.IsSideIncluded(side) && _realTimeStatus[side] != RealTimeStatus.Running)
+                        if (resumeSide.IsSideIncluded(side) && _realTimeStatus[side] == RealTimeStatus.Paused)
                         {
                             // Discarded on purpose; a failed start clears its own requested flag
                             // and status inside StartRealTimeAsync.
