@@ -50,7 +50,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
         {
             get
             {
-                // Read once from the first feature and cached; it is not reset when the
+                // Read once from the first feature and cached; it is reset when the
                 // instruments change.
                 if (_scifCompatibility is null)
                 {
@@ -131,6 +131,7 @@ namespace ProFit.Application.FittingLogicCore.Managers
             IFittingConfigurationFeature leftFittingConfigurationFeature = _fittingDataManager.Instruments.Left.VirtualHearingAid?.GetComponent<IFittingConfigurationFeature>();
             IFittingConfigurationFeature rightFittingConfigurationFeature = _fittingDataManager.Instruments.Right.VirtualHearingAid?.GetComponent<IFittingConfigurationFeature>();
             _fittingConfigurationFeatures = new Pair<IFittingConfigurationFeature>(leftFittingConfigurationFeature, rightFittingConfigurationFeature);
+            _scifCompatibility = null;
         }
 
         public void Dispose()
