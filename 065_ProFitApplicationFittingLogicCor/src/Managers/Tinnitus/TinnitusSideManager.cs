@@ -164,6 +164,7 @@ namespace ProFit.Application.FittingLogicCore.Managers.Tinnitus
             }
 
             (_tinnitusPlayPauseSideManager as IDisposable)?.Dispose();
+            _tinnitusPlayPauseSideManager = null;
 
             _tinnitusFeature = null;
             _virtualHearingAid = null;
