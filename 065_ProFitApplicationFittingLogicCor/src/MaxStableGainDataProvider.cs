@@ -397,7 +397,7 @@ namespace ProFit.Application.FittingLogicCore
                 if (_boundVirtualHearingAid?.GetComponent<IDirectionalityFeature>() != null)
                 {
                     return _boundVirtualHearingAid
-                               .GetComponent<IDirectionalityFeature>()?.FeaturePresets[CurrentPresetIndex]
+                               .GetComponent<IDirectionalityFeature>()?.FeaturePresets[programIndex]
                                .DirectionalityMode?.Position == DirectionalityMode.Directional;
 
                 }
