@@ -53,6 +53,7 @@ namespace ProFit.Application.FittingLogicCore
             _fittingConfiguration.FittingFormula.PositionChanged += FittingFormula_PositionChanged;
             // BirthDateManager's event is static. Dispose detaches this handler so a disposed
             // instance does not keep receiving it.
+            BirthDateManager.BirthDateChanged -= BirthDateManager_BirthDateChanged;
             BirthDateManager.BirthDateChanged += BirthDateManager_BirthDateChanged;
 
             // Must handle updating of target corrections yourself
@@ -110,7 +111,9 @@ namespace ProFit.Application.FittingLogicCore
         {
             // The birth date is read without the true argument that formula changes use.
             RefreshBirthdateWithoutPrompt();
-            InputStimulus = _inputStimulusOverride ?? _fittingTargetPrefs.TargetPrefs.TargetInputStimulus;
+            var inputStimulusOverride = _inputStimulusOverride;
+            InputStimulus = inputStimulusOverride ?? _fittingTargetPrefs.TargetPrefs.TargetInputStimulus;
+            _inputStimulusOverride = inputStimulusOverride;
             ChooseDefaultViewModeAndCoupler();
         }
 
@@ -199,10 +202,10 @@ namespace ProFit.Application.FittingLogicCore
 
         public void ClearInputStimulusOverride()
         {
-            // The preference value is assigned through the setter, which records it as the
-            // override again.
-            _inputStimulusOverride = null;
+            // The preference value is assigned through the setter, and the override it records
+            // is then cleared.
             InputStimulus = _fittingTargetPrefs.TargetPrefs.TargetInputStimulus;
+            _inputStimulusOverride = null;
         }
 
         public CouplerMode Coupler
