@@ -147,6 +147,14 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             foreach (IFittingInstrument instrument in _fittingInstruments)
             {
                 instrument.InstrumentConnectionStatusChanged -= FittingInstrument_InstrumentConnectionStatusChanged;
+                RealTimeDataRunner oldRunner = _realTimeDataRunners[instrument.Side];
+                if (oldRunner != null)
+                {
+                    oldRunner.StopRealTimeData();
+                    oldRunner.RunningStateChanged -= RealTimeManager_RunningStateChanged;
+                    oldRunner.RealTimeDataAvailable -= RealTimeManager_RealTimeDataAvailable;
+                }
+
                 _realTimeDataRunners.SetValue(instrument.Side, null);
             }
 
