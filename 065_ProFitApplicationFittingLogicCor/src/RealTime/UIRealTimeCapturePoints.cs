@@ -152,7 +152,10 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 _YInputDataPointsList.Add(InputSoundLevels);
             }      
 
-            _YOutputDataPointsList.Add(BandLevels);
+            if (BandLevels != null)
+            {
+                _YOutputDataPointsList.Add(BandLevels);
+            }
         }
 
         private void CorrectAllGatheredPoints(RealTimeDataType realTimeDataType, IEnumerable<IRealTimeDataChannel> rtdBands)
@@ -715,6 +718,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
             var channels = vha.ChannelConfiguration.MecoProductChannels;
             // presetIndex must be a valid index into the feature presets, or the indexer throws.
             var preset = vha.GetComponent<PRINOZO.VirtualFitting.Features.Meco.IMecoFeature>().FeaturePresets[presetIndex];
+            int channelIndex = 0;
             foreach (var channel in channels)
             {
                 // The first channel whose frequency range contains the band's model frequency is
@@ -722,9 +726,10 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 // the earlier channel.
                 if (rtdBandModelFreq <= channel.HighFrequency && rtdBandModelFreq >= channel.LowFrequency)
                 {
-                    var ratio = preset.GetCompressionRatioFromKneepoint2ToKneepoint3(presetIndex, false);
+                    var ratio = preset.GetCompressionRatioFromKneepoint2ToKneepoint3(channelIndex, false);
                     return ratio;
                 }
+                channelIndex++;
             }
             // This is thrown when no channel range covers the band frequency.
             throw new Exception(string.Format(CultureInfo.InvariantCulture,"Could not get the compression ratio for RTD Band Index: {0} and Memory Index: {1}", band.Index, presetIndex));
