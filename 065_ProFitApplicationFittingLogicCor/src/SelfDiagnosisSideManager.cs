@@ -130,7 +130,7 @@ namespace ProFit.Application.FittingLogicCore
             bool validResultsExist = ValidSelfDiagResultsExist();
 
             // A live source can always open the dialog, even with no baseline or results.
-            bool canShowDialog = (baselineExists || validResultsExist || _fittingInstrument.Source == FittingInstrumentSource.Live);
+            bool canShowDialog = (baselineExists || validResultsExist || _fittingInstrument?.Source == FittingInstrumentSource.Live);
 
             return new SelfDiagnosisStatus(available, baselineExists, validResultsExist, text, canShowDialog);
         }
