@@ -74,6 +74,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 	public class UpDownSessionNotesAdjustmentDetails : SessionNotesAdjustmentDetails
 	{
 		readonly ProFitStringEnums.ProFitStringKeys _deltaLabelStringKey;
+		readonly bool _hasDeltaLabelStringKey;
 
 		//Keep internal so that SessionNotesFeature dependency does not reach outside SessionNotes namespace
 		internal UpDownSessionNotesAdjustmentDetails(SessionNotesFeature feature, string localizedAdjustmentName, string normalizedAdjustmentName, SessionAdjustmentCategory resetByCategory = SessionAdjustmentCategory.Undefined, Func<SessionAdjustmentCategory> resetByCategoryFunc = null, SessionAdjustmentCategory category = SessionAdjustmentCategory.Undefined, int? presetIndex = null, bool alwaysNote = false, bool linkable = true, int? subType = null, ProFitStringEnums.ProFitStringKeys? deltaLabelStringKey = null, int? deltaMultiplier = null)
@@ -83,6 +84,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 			if (deltaLabelStringKey != null)
 			{
 				_deltaLabelStringKey = deltaLabelStringKey.Value;
+				_hasDeltaLabelStringKey = true;
 				LocalizedDeltaLabel = UITranslator.GetString(_deltaLabelStringKey);
 				NormalizedDeltaLabel = UITranslator.GetNormalizedString(_deltaLabelStringKey);
 			}
@@ -96,10 +98,10 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
 		public int? DeltaMultiplier { get; }
 
 		/// <summary>
-		/// When no key was given, the default enum value is passed on, so a clone gets the labels
-		/// for that key rather than null ones.
+		/// When no key was given, no key is passed on, so a clone keeps null labels like the
+		/// original.
 		/// </summary>
-		public override object Clone() => new UpDownSessionNotesAdjustmentDetails(Feature, LocalizedAdjustmentName, NormalizedAdjustmentName, _resetByCategory, _resetByCategoryFunc, Category, PresetIndex, AlwaysNote, Linkable, SubType, _deltaLabelStringKey, DeltaMultiplier);
+		public override object Clone() => new UpDownSessionNotesAdjustmentDetails(Feature, LocalizedAdjustmentName, NormalizedAdjustmentName, _resetByCategory, _resetByCategoryFunc, Category, PresetIndex, AlwaysNote, Linkable, SubType, _hasDeltaLabelStringKey ? _deltaLabelStringKey : (ProFitStringEnums.ProFitStringKeys?)null, DeltaMultiplier);
 	}
 
 	//Note: This was at times being set to "True" on subsequent SessionNotesManager.Append() call AFTER the desired adjustmentContext.Details were provided.
