@@ -476,7 +476,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes {
 				stringBuilder.AppendLine();
 			}
 
-			var includeHearingAidInformation = this._hiddenUserPrefs.SessionNotesIncludeHearingAidInformation && !excludeHearingAidInformation;
+			var includeHearingAidInformation = this._hiddenUserPrefs?.SessionNotesIncludeHearingAidInformation == true && !excludeHearingAidInformation;
 			if (!string.IsNullOrWhiteSpace(Notes)) {
 				stringBuilder.AppendLine(ToHeaderString(topicHeaderLevel, UITranslator.GetString(ProFitStringKeys.Label_Notes), asMarkdown));
 				// Notes end the text unless hearing-aid information follows. In that case a blank
