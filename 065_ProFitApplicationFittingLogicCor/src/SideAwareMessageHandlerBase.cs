@@ -15,6 +15,7 @@ namespace ProFit.Application.FittingLogicCore
     private bool _cancelling;
     private (FittingSide Side, DialogResult Result) _lastResult;
     private readonly SemaphoreSlim _dialogSemaphore;
+    private readonly object _sideLock = new object();
 
     /// <summary>
     /// Gets the automation name for the result dialog.
@@ -71,11 +72,16 @@ namespace ProFit.Application.FittingLogicCore
       var alreadyShowingSide = ShowingForSide;
       Task.Run(() =>
       {
-        // Runs on a pool thread, so ShowingForSide is read and written without a lock; concurrent
-        // calls for both ears may race here.
-        ShowingForSide = ShowingForSide.AddSide(fittingSide);
+        // Runs on a pool thread, so ShowingForSide is read and written under a lock; concurrent
+        // calls for both ears each add their side.
+        bool show;
+        lock (_sideLock)
+        {
+          ShowingForSide = ShowingForSide.AddSide(fittingSide);
+          show = ShowingForSide != FittingSide.None && ShowingForSide != alreadyShowingSide;
+        }
 
-        if (ShowingForSide != FittingSide.None && ShowingForSide != alreadyShowingSide)
+        if (show)
         {
           ShowOrUpdateDialog();
         }
