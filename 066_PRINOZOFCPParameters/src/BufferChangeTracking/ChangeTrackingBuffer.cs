@@ -352,8 +352,8 @@ namespace PRINOZO.FCP.Parameters.BufferChangeTracking
 			_copier.CopyMemoryData(sourceMemory, changedSourceRange.OffsetByBytes(sourceBuffer.ByteOffset), changedTargetRange.OffsetByBytes(ByteOffset));
 			// Only the bytes that actually changed become device values in the target, converted
 			// back to local addresses.
-			_deviceValues.AddSegments(new BufferSegmentCollection(knownTargetValues).Intersection(modifiedAddressRangesIntersectExpected).OffsetByBytes(targetRange.ByteIndex - ByteOffset));
-			_pendingValues.Clear(changedTargetRange.OffsetByBytes(- ByteOffset));
+			_deviceValues.AddSegments(new BufferSegmentCollection(knownTargetValues).Intersection(modifiedAddressRangesIntersectExpected).OffsetByBytes(targetRange.ByteIndex));
+			_pendingValues.Clear(changedTargetRange);
 		}
 
 		#endregion WRITING
