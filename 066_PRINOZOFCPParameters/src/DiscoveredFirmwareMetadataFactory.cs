@@ -392,9 +392,9 @@ namespace PRINOZO.FCP.Parameters
                     properties.EnumerationId = 0;
                     // Generates one placeholder item per integer from 0 up to the computed maximum
                     // inclusive, so a maximum of 3 yields items 0..3. A fractional maximum is
-                    // truncated by the loop bound, and a large maximum produces a correspondingly
-                    // large dictionary.
-                    for (int i = 0; i <= range.Item1; i++)
+                    // truncated by the loop bound, and a large maximum is capped at the largest
+                    // value the ushort EnumerationDefinitionIndex can hold.
+                    for (int i = 0; i <= Math.Min(range.Item1, ushort.MaxValue); i++)
                     {
                         EnumerationItemIdentifiers id = new EnumerationItemIdentifiers() { EnumerationDefinitionIndex = ((ushort)i), Id = (uint)i };
                         properties.Values.Add($"_EnumItemID_{i}", id);
