@@ -44,11 +44,11 @@ namespace PRINOZO.FCP.Parameters.LogicalAccess
         }
 
         /// <summary>
-        /// The group index of the key is not compared, only the context, the parameter index and an
-        /// element index below the element count. A negative element index therefore also matches a
-        /// parameter of the group.
+        /// The context, the group index, the parameter index and an element index below the
+        /// element count are compared. A negative element index, which stands for the whole
+        /// parameter, therefore also matches a parameter of the group.
         /// </summary>
         public override bool GetIsElementADescendantOfEntity(ElementKey elementKey) 
-            => _contextIndex == elementKey.ContextIndex && _group.Parameters.Values.Any(param => param.Index == elementKey.ParameterIndex && param.ElementCount > elementKey.ElementIndex);
+            => _contextIndex == elementKey.ContextIndex && _group.Index == elementKey.GroupIndex && _group.Parameters.Values.Any(param => param.Index == elementKey.ParameterIndex && param.ElementCount > elementKey.ElementIndex);
     }
 }
