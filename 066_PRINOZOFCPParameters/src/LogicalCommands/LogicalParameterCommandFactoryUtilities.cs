@@ -80,14 +80,15 @@ namespace PRINOZO.FCP.Parameters.LogicalCommands
 
                 // Get the bytes that need to be merged to form the read value
                 var firstByte = sourceBuffer[totalBitOffset / NumberOfBitsInByte];
-                // The next source byte is read only while more output bytes follow. Every earlier
-                // iteration needs sourceBuffer to extend one byte past the current position.
-                var secondByte = isLastIteration == false ? sourceBuffer[(totalBitOffset / NumberOfBitsInByte) + 1] : (byte)0;
+                // The next source byte is read while more output bytes follow, or when the last
+                // output byte's bits cross into it. Every such read needs sourceBuffer to extend
+                // one byte past the current position.
+                var secondByte = isLastIteration == false || startBitOffset + (nonByteAlignedBitCount == 0 ? NumberOfBitsInByte : nonByteAlignedBitCount) > NumberOfBitsInByte ? sourceBuffer[(totalBitOffset / NumberOfBitsInByte) + 1] : (byte)0;
 
                 // Read the leading bits from the first byte
                 readBuffer[totalBytesRead] |= (byte)((byte)(firstByte << startBitOffset));
 
-                // Read the trailing bits from the second byte if there are more bytes left
+                // Read the trailing bits from the second byte if any are needed
                 readBuffer[totalBytesRead] |= (byte)((byte)(secondByte >> (NumberOfBitsInByte - startBitOffset)));
 
                 // Mask out bits at the end of the last index if needed
@@ -156,9 +157,9 @@ namespace PRINOZO.FCP.Parameters.LogicalCommands
             {
                 var groupIndex = elementKeys[index].GroupIndex;
 
-                // The bound is the first key's parameter index plus the group's parameter count.
+                // The bound is the group's parameter count.
                 // The inner loop stops early once all keys in the range are consumed.
-                var parameterIndexMax = elementKeys[index].ParameterIndex + contextProperties.GetParameterCount(groupIndex);
+                var parameterIndexMax = contextProperties.GetParameterCount(groupIndex);
                 for (int i = elementKeys[index].ParameterIndex; i < parameterIndexMax; i++)
                 {
                     // Running out of keys exactly on a parameter boundary counts as complete, even
@@ -305,7 +306,7 @@ namespace PRINOZO.FCP.Parameters.LogicalCommands
             var index = start;
 
             var startKey = elementKeys[index];
-            var endKey = elementKeys[length - 1];
+            var endKey = elementKeys[start + length - 1];
 
             var contextIndex = startKey.ContextIndex;
             var groupIndexMax = endKey.GroupIndex;
