@@ -103,6 +103,20 @@ namespace PRINOZO.Common.NetProxyInterface.Client
                 }
             }
 
+            // A helper that exited before its exit handler ran leaves its pipes, proxies and streams
+            // behind; they are dropped here, since that handler then ignores the old helper.
+            if (_serverProcessId > 0)
+            {
+                _pipeClientStream?.Dispose();
+                _pipeClientStreamForEvents?.Dispose();
+                _speedPortProxy = null;
+                _noahLinkControllerProxyLeft = null;
+                _noahLinkControllerProxyRight = null;
+                _hiProProxy = null;
+                _cancellationTokenSource?.Cancel();
+                OnServerExited();
+            }
+
             // A fresh token source per helper instance, so cancelling one run's event manager does
             // not affect the next.
             _cancellationTokenSource = new CancellationTokenSource();
@@ -139,11 +153,23 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 
             // The command pipe must connect before the event pipe, and both must connect before
             // Initialize is sent.
-            await clientStreams.connectAsync().ConfigureAwait(false);
+            try
+            {
+                await clientStreams.connectAsync().ConfigureAwait(false);
 
-            var eventStreams = CreateClientPipeStream(serverPath2, $"PRINOZO.App.NetProxy_{serverPath2}_Events", true);
-            _pipeClientStreamForEvents = eventStreams.stream;
-            await eventStreams.connectAsync().ConfigureAwait(false);
+                var eventStreams = CreateClientPipeStream(serverPath2, $"PRINOZO.App.NetProxy_{serverPath2}_Events", true);
+                _pipeClientStreamForEvents = eventStreams.stream;
+                await eventStreams.connectAsync().ConfigureAwait(false);
+            }
+            catch (Exception)
+            {
+                _serverProcessId = -1;
+                _pipeClientStream?.Dispose();
+                _pipeClientStream = null;
+                _pipeClientStreamForEvents?.Dispose();
+                _pipeClientStreamForEvents = null;
+                throw;
+            }
 
 
             var proxyCommand = new ProxyCommand(ProxyCommandId.Initialize, null);
@@ -178,14 +204,18 @@ namespace PRINOZO.Common.NetProxyInterface.Client
         {
             using (_serverLock.Lock())
             {
+                var process = (Process) sender;
+                process.Exited -= ServerProcessOnExited;
+                if (process.Id != _serverProcessId)
+                {
+                    return;
+                }
                 // The message is logged only when no cancel was requested, so an exit after
                 // CloseConnection is not reported.
                 if (_cancellationTokenSource?.IsCancellationRequested != true)
                 {
                     Logger.Common().Info("DotNetProxy", "Proxy application exited unexpectedly.");
                 }
-                var process = (Process) sender;
-                process.Exited -= ServerProcessOnExited;
                 _serverProcessId = -1;
 
                 try
