@@ -30,10 +30,19 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 		/// </summary>
 		private Stream _speedportProxyStream;
 		/// <summary>
-		/// Shared by every client in the process and increments without a lock, so parallel create
-		/// calls can receive the same id.
+		/// Shared by every client in the process and incremented under a lock, so parallel create
+		/// calls receive distinct ids.
 		/// </summary>
 		private static uint _nextInstanceId;
+		private static readonly object _instanceIdLock = new object();
+
+		private static uint TakeNextInstanceId()
+		{
+			lock (_instanceIdLock)
+			{
+				return _nextInstanceId++;
+			}
+		}
 
 		protected abstract Stream GetMainClientStream();
 
@@ -162,7 +171,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 		{
 			// The id is taken before the lock so that every proxy gets its own id even when the
 			// pipe stream is shared.
-			var instanceId = _nextInstanceId++;
+			var instanceId = TakeNextInstanceId();
 			using (await _speedportLock.LockAsync().ConfigureAwait(false))
 			{
 				// Only the first call sends the initialize command; later proxies of this type
@@ -179,7 +188,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 
 		protected async Task<NoahLinkControllerProxy> CreateNoahLinkWiredProxyAsync()
 		{
-			var instanceId = _nextInstanceId++;
+			var instanceId = TakeNextInstanceId();
 			using (await _noahLinkLock.LockAsync().ConfigureAwait(false))
 			{
 				_noahLinkControllerProxyStream ??= await InitializeStreamAsync(ProxyCommandId.InitializeNoahLinkWired, instanceId).ConfigureAwait(false);
@@ -195,16 +204,16 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 		/// </summary>
 		protected async Task<HiProProxy> CreateHiProProxyAsync()
 		{
-			var instanceId = _nextInstanceId++;
+			var instanceId = TakeNextInstanceId();
 			using (await _hiProProxyLock.LockAsync().ConfigureAwait(false))
 			{
 				_hiProProxyStream ??= await InitializeStreamAsync(ProxyCommandId.InitializeHiPro, instanceId).ConfigureAwait(false);
-			}
 
-			// HiPro also needs a per-instance command on the shared stream, which is sent after
-			// the lock is released.
-			var subproxyCommand = new ProxyCommand(ProxyCommandId.HiProInitializeInstance, instanceId);
-			await subproxyCommand.SendAsync(_hiProProxyStream).ConfigureAwait(false);
+				// HiPro also needs a per-instance command on the shared stream, which is sent
+				// while the lock is held.
+				var subproxyCommand = new ProxyCommand(ProxyCommandId.HiProInitializeInstance, instanceId);
+				await subproxyCommand.SendAsync(_hiProProxyStream).ConfigureAwait(false);
+			}
 
 			var proxy = new HiProProxy(_hiProProxyStream, instanceId);
 
@@ -213,7 +222,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 
 		protected async Task<IDslioManagedWrapper> CreateDslioWrapperProxy()
 		{
-			var instanceId = _nextInstanceId++;
+			var instanceId = TakeNextInstanceId();
 			using (await _dslioWrapperLock.LockAsync().ConfigureAwait(false))
 			{
 				_dslioWrapperStream ??= await InitializeStreamAsync(ProxyCommandId.InitializeDslioWrapper, instanceId).ConfigureAwait(false);
