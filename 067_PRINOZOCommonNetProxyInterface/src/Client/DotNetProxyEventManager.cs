@@ -90,7 +90,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 				{
 					var nlId = await _eventStream.ReadUint32Async(eventId).ConfigureAwait(false);
 					// The id is matched against whichever proxy currently holds each side; when
-					// neither matches, the rest of the payload stays unread in the stream.
+					// neither matches, the rest of the payload is read and discarded.
 					if (_getNoahLinkLeft()?.InstanceId == nlId)
 					{
 						var nl = _getNoahLinkLeft();
@@ -103,6 +103,8 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 						var errorMessage = await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 						nl.FireBatteryLowEvent(errorMessage);
 					}
+					else
+						await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 
 					break;
 				}
@@ -121,6 +123,8 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 						var errorMessage = await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 						nl.FireChannelErrorEvent(errorMessage);
 					}
+					else
+						await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 
 					break;
 				}
@@ -141,6 +145,8 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 						var reason = (PowerOffReason)await _eventStream.ReadSingleByteAsync(eventId).ConfigureAwait(false);
 						nl.FirePowerOffEvent(reason);
 					}
+					else
+						await _eventStream.ReadSingleByteAsync(eventId).ConfigureAwait(false);
 
 					break;
 				}
@@ -159,6 +165,8 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 						var errorMessage = await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 						nl.FireSystemErrorEvent(errorMessage);
 					}
+					else
+						await _eventStream.ReadStringAsync(eventId).ConfigureAwait(false);
 
 					break;
 				}
