@@ -40,14 +40,22 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Server
             // The read loop runs on its own long-running task so blocking stream reads do not hold
             // a pool thread. The token only stops the task from starting; once running, the loop
             // checks the token between reads.
-            Task.Factory.StartNew(async () =>
+            Task.Factory.StartNew(() =>
             {
                 Thread.CurrentThread.Name = "HiProCommandHandlerThread";
                 // Each pass handles exactly one command and its reply. The loop ends when the
                 // stream ends, a command arrives after cancellation, or a handler returns false.
-                while (await HandleCommandAsync(commandStream).ConfigureAwait(false))
+                try
                 {
-                    // Nothing to do, this is just a loop.
+                    while (HandleCommandAsync(commandStream).GetAwaiter().GetResult())
+                    {
+                        // Nothing to do, this is just a loop.
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _logger.Error("HiPro command loop error", ex);
+                    throw;
                 }
             }, cancellationToken, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
@@ -339,7 +347,7 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Server
                 {
                     ExceptionSerializer.SerializeExceptionToStream(ex, ms);
                     await ms.FlushAsync().ConfigureAwait(false);
-                    var exceptionBytes = ms.GetBuffer();
+                    var exceptionBytes = ms.ToArray();
                     bytes.AddRange(BitConverter.GetBytes(exceptionBytes.Length));
                     bytes.AddRange(exceptionBytes);
                 }
@@ -370,7 +378,7 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Server
                 {
                     ExceptionSerializer.SerializeExceptionToStream(ex, ms);
                     await ms.FlushAsync().ConfigureAwait(false);
-                    var exceptionBytes = ms.GetBuffer();
+                    var exceptionBytes = ms.ToArray();
                     bytes.AddRange(BitConverter.GetBytes(exceptionBytes.Length));
                     bytes.AddRange(exceptionBytes);
                 }
