@@ -238,10 +238,13 @@ namespace PRINOZO.Common.NetProxyInterface.Server
                     }
                     else
                     {
-                        // On a repeated Initialize the payload is not read and no Success byte is
-                        // written, only the existing stream name, so the reply format differs from
-                        // the first call.
-                        stream.WriteString(_speedportProxyCommandHandler.StreamName);
+                        // On a repeated Initialize the payload is read and the existing stream
+                        // name is sent in the same reply format as the first call.
+                        HandleCommandAndSendResponse(stream, () =>
+                        {
+                            stream.ReadUint32(commandId);
+                            return _speedportProxyCommandHandler.StreamName.ConvertStringToStreamBytes();
+                        });
                     }
 
                     break;
@@ -302,7 +305,11 @@ namespace PRINOZO.Common.NetProxyInterface.Server
                     }
                     else
                     {
-                        stream.WriteString(_noahLinkProxyCommandHandler.StreamName);
+                        HandleCommandAndSendResponse(stream, () =>
+                        {
+                            stream.ReadUint32(commandId);
+                            return _noahLinkProxyCommandHandler.StreamName.ConvertStringToStreamBytes();
+                        });
                     }
 
                     break;
@@ -350,7 +357,11 @@ namespace PRINOZO.Common.NetProxyInterface.Server
                     }
                     else
                     {
-                        stream.WriteString(_dslioWrapperProxyCommandHandler.StreamName);
+                        HandleCommandAndSendResponse(stream, () =>
+                        {
+                            stream.ReadUint32(commandId);
+                            return _dslioWrapperProxyCommandHandler.StreamName.ConvertStringToStreamBytes();
+                        });
                     }
 
                     break;
@@ -397,7 +408,11 @@ namespace PRINOZO.Common.NetProxyInterface.Server
                     }
                     else
                     {
-                        stream.WriteString(_hiProProxyCommandHandler.StreamName);
+                        HandleCommandAndSendResponse(stream, () =>
+                        {
+                            stream.ReadUint32(commandId);
+                            return _hiProProxyCommandHandler.StreamName.ConvertStringToStreamBytes();
+                        });
                     }
 
                     break;
