@@ -65,9 +65,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.ATT
 			if (len > 0)
 			{
 				this._payload = new byte[len];
-				// Copies everything after the header into the payload; this throws if the buffer
-				// holds more bytes than the stated length.
-				span.CopyTo(this._payload.AsSpan());
+				// Copies exactly the stated number of bytes after the header into the payload.
+				span.Slice(0, len).CopyTo(this._payload.AsSpan());
 			}
 		}
 		
