@@ -208,9 +208,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GAP
             SecurityState = new GAPSecurityState();
             ((IWireStructure)SecurityState).FillFromBuffer(rest);
             rest = rest.Slice(SecurityState.WireSizeInBytes);
-            // An address is parsed only when the remaining bytes differ from six zero bytes.
+            // An address is parsed only when the next six bytes are not all zero.
             // Otherwise the property stays null.
-            if (rest.SequenceCompareTo(EmptyAddressBytes.AsSpan()) != 0)
+            if (!rest.StartsWith(EmptyAddressBytes.AsSpan()))
             {
                 AdvertisingAddress = new BLEAddr();
                 ((IWireStructure)AdvertisingAddress).FillFromBuffer(rest);
@@ -218,7 +218,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GAP
             // When no advertising address was parsed, the 7-byte default is still skipped, so the
             // identity address keeps its fixed position.
             rest = rest.Slice(AdvertisingAddress?.WireSizeInBytes ?? 7);
-            if (rest.SequenceCompareTo(EmptyAddressBytes.AsSpan()) != 0)
+            if (!rest.StartsWith(EmptyAddressBytes.AsSpan()))
             {
                 IdentityAddress = new BLEAddr();
                 ((IWireStructure)IdentityAddress).FillFromBuffer(rest);
@@ -452,9 +452,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GAP
             Encrypted     = data.Get(0);
             Authenticated = data.Get(1);
             Bonded        = data.Get(2);
-            // The top three bits are kept in place, not shifted. For example, 0b1010_0001 gives
-            // Encrypted true and KeySize 0xA0, which is 160.
-            KeySize       = (ushort)(rest[0] & 0b1110_0000);
+            // The top five bits hold the key size, shifted down. For example, 0b1000_0001 gives
+            // Encrypted true and KeySize 16.
+            KeySize       = (ushort)((rest[0] >> 3) & 0b0001_1111);
         }
 
         protected override int FillToBufferImpl(Memory<byte> buf, int offset = 0)
