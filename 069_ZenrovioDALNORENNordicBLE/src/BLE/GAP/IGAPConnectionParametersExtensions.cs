@@ -20,13 +20,13 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GAP
 				throw new ArgumentOutOfRangeException(nameof(parameters.itvl_min));
 
 			// Latency is capped at 500 and must leave room in the timeout; for example timeout
-			// 100, itvl_min 8 gives 1000/16-1 = 61.
-			if ( parameters.latency < 0 || parameters.latency > System.Math.Min(parameters.supervision_timeout*10 / (parameters.itvl_min*2) - 1, 500) )
+			// 100, itvl_max 8 gives 399/8-1 = 48.
+			if ( parameters.latency < 0 || parameters.latency > System.Math.Min((parameters.supervision_timeout*4 - 1) / parameters.itvl_max - 1, 500) )
 				throw new ArgumentOutOfRangeException(nameof(parameters.latency));
 
-			// Timeout times ten must exceed both (1+latency)*itvl_min*2 and 100, and stay at or
-			// below 32000; with latency 61 and itvl_min 8 that floor is 992.
-			if ( parameters.supervision_timeout*10 <= System.Math.Max( ( 1 + parameters.latency )*parameters.itvl_min*2, 100 ) || parameters.supervision_timeout*10 > 32000 )
+			// Timeout times ten must exceed both (1+latency)*itvl_max*2.5 and 100, and stay at or
+			// below 32000; with latency 48 and itvl_max 8 that floor is 980.
+			if ( parameters.supervision_timeout*10 <= System.Math.Max( ( 1 + parameters.latency )*parameters.itvl_max*5/2, 100 ) || parameters.supervision_timeout*10 > 32000 )
 				throw new ArgumentOutOfRangeException( nameof(parameters.supervision_timeout) );
 		}
 	}
