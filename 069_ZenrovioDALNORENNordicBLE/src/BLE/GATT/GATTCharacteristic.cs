@@ -78,7 +78,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
             {
                 _hashedFlags.Add(prop);
             }
-            _descriptors = descriptors;
+            _descriptors = descriptors ?? new List<IGATTDescriptor>();
         }
         #endregion
 
