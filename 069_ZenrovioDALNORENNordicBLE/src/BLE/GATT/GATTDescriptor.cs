@@ -61,9 +61,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
         {
             Memory<byte> tmpSlice = buf.Slice(offset);
             BitConverter.GetBytes(Handle).CopyTo(tmpSlice);
-            // When written the UUID follows the handle at byte 2, unlike the offset 4 used when
+            // When written the UUID starts at byte 4, after the handle and two skipped bytes, as when
             // reading.
-            tmpSlice = tmpSlice.Slice(sizeof(UInt16));
+            tmpSlice = tmpSlice.Slice(4);
             ((IWireStructure)Uuid).FillToBuffer(tmpSlice, 0);
             return WireSizeInBytes;
         }
