@@ -14,7 +14,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
          IGATTService
     {
         #region Private Fields
-        private readonly Dictionary<IUUID, IGATTCharacteristic> _characteristics;
+        private readonly Dictionary<IUUID, IGATTCharacteristic> _characteristics = new Dictionary<IUUID, IGATTCharacteristic>();
         #endregion
 
         #region Public Properties
@@ -43,10 +43,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
             StartHandle = startHandle;
             EndHandle = endHandle;
             Uuid = uuid;
-            // With no characteristics passed this stays null, and the parameterless constructor
-            // never sets it, so DiscoveredCharacteristics can be null. Two characteristics with
-            // the same UUID make ToDictionary throw.
-            _characteristics = characteristics?.ToDictionary((IGATTCharacteristic ch) => ch.Uuid);
+            // With no characteristics passed this is an empty dictionary. When two characteristics
+            // share a UUID, the first one is kept.
+            _characteristics = characteristics?.GroupBy((IGATTCharacteristic ch) => ch.Uuid).ToDictionary(g => g.Key, g => g.First()) ?? new Dictionary<IUUID, IGATTCharacteristic>();
         }
 
         public GATTService(ReadOnlySpan<byte> buf, int offset = 0)
