@@ -157,13 +157,12 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.SMP
             // ltkpresent & value
             transBuf.Span[0] = (byte)(this.LTK?.Length == 16 ? 1 : 0);
             transBuf = transBuf.Slice(0x01);
-            // When writing, an absent key advances past only its flag byte, unlike reading, which
-            // always skips 16 bytes.
+            // As in reading, the 16 key bytes are skipped even when the key is absent.
             if (this.LTK?.Length == 16)
             {
                 this.LTK.AsSpan().CopyTo(transBuf.Span);
-                transBuf = transBuf.Slice(this.LTK.Length);
             }
+            transBuf = transBuf.Slice(16);
 
             // irkpresnt & value
             transBuf.Span[0] = (byte)(this.IRK?.Length == 16 ? 1 : 0);
@@ -171,8 +170,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.SMP
             if (this.IRK?.Length == 16)
             {
                 this.IRK.AsSpan().CopyTo(transBuf.Span);
-                transBuf = transBuf.Slice(this.IRK.Length);
             }
+            transBuf = transBuf.Slice(16);
 
             // csrkpresent & value
             transBuf.Span[0] = (byte)(this.CSRK?.Length == 16 ? 1 : 0);
