@@ -162,7 +162,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE
                 if (baseByte.SequenceEqual(testSpan))
                 {
                     valType = UUIDType.BLE_UUID_TYPE_16;
-                    temp = buf.Slice(12, sizeof(UInt16));
+                    temp = temp.Slice(12, sizeof(UInt16));
                 }
             }
             else
@@ -229,15 +229,14 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE
                 }
                 else
                 {
-                    // Builds a full 128-bit value by writing the short key bytes from index 3
-                    // downward into the reversed base, so byte 0 of the short value lands at index
-                    // 3.
-                    var ret = new byte[Ble_Uuid_Base_All128Bits.Length];
-                    Array.Copy(Ble_Uuid_Base_All128Bits, ret, ret.Length);
-                    int offset = 3;
+                    // Builds a full 128-bit value in little-endian order by copying the base into
+                    // the first 12 bytes and writing the short key bytes from index 12 upward.
+                    var ret = new byte[DefaultUUIDLen];
+                    Array.Copy(Ble_Uuid_Base_Le, ret, Ble_Uuid_Base_Le.Length);
+                    int offset = Ble_Uuid_Base_Le.Length;
                     for (int i = 0; i < _value.Length; ++i)
                     {
-                        ret[offset--] = _value.Span[i];
+                        ret[offset++] = _value.Span[i];
                     }
                     return ret;
                 }
@@ -452,7 +451,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE
             int? ret = _lastHash;
             if (!ret.HasValue)
             {
-                ret = _lastHash = GetHashCode(_value.Span);
+                ret = _lastHash = GetHashCode(As128BitKey);
             }
             return ret.Value;
         }
