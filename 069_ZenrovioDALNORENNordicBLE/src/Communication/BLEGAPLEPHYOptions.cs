@@ -14,6 +14,6 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication
 		BLE_GAP_LE_PHY_CODED_S2 = 0x01,
 
 		/// <summary>Prefer the S=8 coding scheme for the LE Coded PHY when transmitting on the LE Coded PHY.</summary>
-		BLE_GAP_LE_PHY_CODED_S8 = 0x08,
+		BLE_GAP_LE_PHY_CODED_S8 = 0x02,
 	}
 }
