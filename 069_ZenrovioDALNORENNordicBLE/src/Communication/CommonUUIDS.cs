@@ -10,7 +10,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication
         /// <summary>
         /// Built from 16-bit short UUID values.
         /// </summary>
-        public static readonly IUUID GAPService = UUID.CreateUUIDKeyManually(0x1801);
+        public static readonly IUUID GAPService = UUID.CreateUUIDKeyManually(0x1800);
         public static readonly IUUID CCCDType = UUID.CreateUUIDKeyManually(0x2902);
     }
 }
