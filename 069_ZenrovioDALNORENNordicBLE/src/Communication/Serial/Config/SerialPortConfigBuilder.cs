@@ -30,7 +30,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.Config
             // The read buffer is set to 8192 here rather than DefaultReadBufferSize.
             _lastConfig.ReadBufferSize = 8192;
             _lastConfig.WriteBufferSize = DefaultWriteBufferSize;
-            _lastConfig.StopBits = StopBits.None;
+            _lastConfig.StopBits = StopBits.One;
             _lastConfig.DataBits = 8;
             // One value is assigned to both timeouts, so both start at DefaultReadTimeout.
             _lastConfig.ReadTimeout = _lastConfig.WriteTimeout = DefaultReadTimeout;
