@@ -141,15 +141,16 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                     // This producer loop keeps filling the queue from the port and waits while the
                     // port is closed. Errors other than cancellation are swallowed and the read is
                     // retried.
+                    var producerCts = _linkedCts;
                     _enqueueReadBytesTask = Task.Run(async () =>
                     {
-                        while (!_linkedCts.IsCancellationRequested)
+                        while (!producerCts.IsCancellationRequested)
                         {
                             try
                             {
                                 if (!AssociatedPort.IsOpen)
                                 {
-                                    await AssociatedPort.WaitForOpen(_linkedCts.Token).ConfigureAwait(false);
+                                    await AssociatedPort.WaitForOpen(producerCts.Token).ConfigureAwait(false);
                                     if (!_readStartedEvent.IsSet)
                                     {
                                         _readStartedEvent.Set();
@@ -162,9 +163,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                                         _readStartedEvent.Set();
                                     }
                                 }
-                                await BeginStreamRead(_linkedCts.Token, bufferBlock).ConfigureAwait(false);
+                                await BeginStreamRead(producerCts.Token, bufferBlock).ConfigureAwait(false);
                             }
-                            catch (OperationCanceledException) when (_linkedCts.IsCancellationRequested)
+                            catch (OperationCanceledException) when (producerCts.IsCancellationRequested)
                             {
                                 throw;
                             }
@@ -176,7 +177,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                     
                     // The drainer consumes what the producer task queues. Completion exposes this
                     // task.
-                    _responseDrainer = Task.Run(async () => await ResponseDrainerTaskRoutine(bufferBlock));
+                    _responseDrainer = Task.Run(async () => await ResponseDrainerTaskRoutine(bufferBlock, producerCts));
                     _isReading = true;
                 }
             }
@@ -240,7 +241,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
             return this._responseWaiters.TryRemove(txid, out _);
         }
 
-        private async Task ResponseDrainerTaskRoutine(BufferBlock<byte[]> bufferBlock)
+        private async Task ResponseDrainerTaskRoutine(BufferBlock<byte[]> bufferBlock, CancellationTokenSource linkedCts)
         {
             var iip = AssociatedPort?.Name;
 
@@ -277,9 +278,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                 {
                     try
                     {
-                        var token = _linkedCts.Token;
+                        var token = linkedCts.Token;
                         token.ThrowIfCancellationRequested();
-                        while (!_linkedCts.IsCancellationRequested)
+                        while (!linkedCts.IsCancellationRequested)
                         {
                             
                             // the crux of the matter: we loop constantly on the stream read command.
@@ -288,7 +289,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                             {
                                 if (!AssociatedPort.IsOpen)
                                 {
-                                    await AssociatedPort.WaitForOpen(_linkedCts.Token)
+                                    await AssociatedPort.WaitForOpen(linkedCts.Token)
                                         .ConfigureAwait(false);
                                     if (!_readStartedEvent.IsSet)
                                     {
@@ -305,7 +306,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
 
                                 try
                                 {
-                                    (response, excessBytes) = await ReadMessages(bufferBlock, excessBytes, _linkedCts.Token)
+                                    (response, excessBytes) = await ReadMessages(bufferBlock, excessBytes, linkedCts.Token)
                                         .ConfigureAwait(false);
                                 }
                                 catch (ArgumentException ane)
@@ -340,9 +341,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                             }
                             // this is sometimes the exception thrown for communications disconnect, at other times we
                             // just end up with transaction timeouts
-                            catch (IOException) when (_linkedCts.IsCancellationRequested)
+                            catch (IOException) when (linkedCts.IsCancellationRequested)
                             {
-                                throw new OperationCanceledException(_linkedCts.Token);
+                                throw new OperationCanceledException(linkedCts.Token);
                             }
 
                             // Flags are checked independently. An error reply is logged and still
@@ -406,6 +407,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                         // was pending. Recovery is only tried when the current port is open.
                         port = AssociatedPort; // check to make sure its the same now as before the exception happened, in order to
                         // permit things like a port change happening while waiting for response
+                        excessBytes = default;
                         Log.LogWarning(
                             $"Caught exception {ex} reading from port {AssociatedPort?.Name} at {DateTime.UtcNow.ToShortTimeString()}");
 
@@ -423,7 +425,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol
                                 // Both buffers are flushed to throw away partial frames before
                                 // reading resumes. If the flush fails, the port is closed and the
                                 // drainer gives up.
-                                await port.FlushBuffers(_linkedCts.Token, FlushBufferTarget.ReadBuffer,
+                                await port.FlushBuffers(linkedCts.Token, FlushBufferTarget.ReadBuffer,
                                         FlushBufferTarget.WriteBuffer)
                                     .ConfigureAwait(false);
                             }
