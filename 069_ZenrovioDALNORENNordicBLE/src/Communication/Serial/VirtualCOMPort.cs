@@ -5,6 +5,7 @@ using Zenrovio.DALNOREN.NordicBLE.Communication.Serial.NordicByteProtocol;
 using Zenrovio.DALNOREN.NordicBLE.IoC;
 using Zenrovio.DALNOREN.NordicBLE.Logging;
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
 using System.Linq;
@@ -219,7 +220,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial
                         ReadTimeout = _lastConfig.ReadTimeout,
                         RtsEnable = _lastConfig.UseRTSCTS,
                         DtrEnable = false,
-                        Handshake = Handshake.RequestToSend,
+                        Handshake = _lastConfig.UseRTSCTS ? Handshake.RequestToSend : Handshake.None,
                         WriteBufferSize = 4096 // must accomodate 2k images and overhead, larger than LL block size
                     };
 
@@ -231,9 +232,10 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial
                     }
                 }
 
-                // This allows at most 10 attempts with a 50 ms delay after each failure, about
-                // half a second in all. maxWait is not used to bound this.
+                // This allows at least 10 attempts with a 50 ms delay after each failure, and
+                // keeps retrying until maxWait has elapsed.
                 int retryOpenLimit = 10;
+                Stopwatch openTimer = Stopwatch.StartNew();
                 // A separate flag is needed because await is used in the switch below and the
                 // handlers only record which exception occurred. Any other exception leaves the
                 // loop and goes to the caller.
@@ -269,7 +271,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial
                         default: // any other case, continue quietly.
                             break;
                     }
-                } while (--retryOpenLimit > 0 && !_virtualCOMPort.IsOpen); // loop while not open and retries aren't exhausted
+                } while ((--retryOpenLimit > 0 || openTimer.Elapsed < maxWait) && !_virtualCOMPort.IsOpen); // loop while not open and retries aren't exhausted
 
                 // On failure the port object is dropped, so the next OpenConnection builds a new
                 // SerialPort from the current _lastConfig.
@@ -351,9 +353,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Serial
                     }
                     if (flushRead)
                     {
-                        // Both targets call the same stream flush, so flushing the read buffer
-                        // here does not discard any input.
-                        await _virtualCOMPort.BaseStream.FlushAsync().ConfigureAwait(false);
+                        // Flushing the read buffer discards any received input not yet read.
+                        _virtualCOMPort.DiscardInBuffer();
                     }
                 }
             }
