@@ -2,6 +2,7 @@ using Nito.AsyncEx;
 
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -44,7 +45,7 @@ public class KeyedProducerQueue<T, K> : IAsyncWorker, IKeyedProducerQueue<T, K>
         public ProducedItemReport(T value, K key = default(K))
         {
             K valToCheck = key;
-            if (valToCheck.Equals(default(K)))
+            if (EqualityComparer<K>.Default.Equals(valToCheck, default(K)))
             {
                 Broadcast = true;
             }
@@ -77,17 +78,13 @@ public class KeyedProducerQueue<T, K> : IAsyncWorker, IKeyedProducerQueue<T, K>
         {
             return;
         }
-        // The auto-reset signal is only set when the queue goes from empty to non-empty; the
-        // worker drains everything before waiting again, so one wake-up covers a burst.
-        var wasEmpty = _producedQueue.Count == 0;
+        // The auto-reset signal is set on every post; the worker drains everything before
+        // waiting again, so one wake-up covers a burst.
         var queuedItem = new ProducedItemReport(itemToPost, consumerKeysToNotify);
 
         _producedQueue.Enqueue(queuedItem);
 
-        if (wasEmpty)
-        {
-            _itemsAvailableSignal.Set();
-        }
+        _itemsAvailableSignal.Set();
     }
     /// <summary>
     /// Posts an item to all registered consumers which are set to accept broadcasts
@@ -98,15 +95,11 @@ public class KeyedProducerQueue<T, K> : IAsyncWorker, IKeyedProducerQueue<T, K>
         {
             return;
         }
-        var wasEmpty = _producedQueue.Count == 0;
         var queuedItem = new ProducedItemReport(itemToPost);
 
         _producedQueue.Enqueue(queuedItem);
 
-        if (wasEmpty)
-        {
-            _itemsAvailableSignal.Set();
-        }
+        _itemsAvailableSignal.Set();
     }
     /// <summary>
     /// With replaceIfExisting false, an existing key makes this return false and keeps the old
