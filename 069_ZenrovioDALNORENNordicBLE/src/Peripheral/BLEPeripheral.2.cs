@@ -333,7 +333,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
 		{
 			// Identity address wins over the advertising address; the Id address types are
 			// converted to their plain Public or Random form before being sent.
-			var addr = IdentityAddress ?? LastKnownAdvertisingAddress;
+			var addr = IdentityAddress ?? LastKnownAdvertisingAddress ?? this.MACAddress;
 
 			if (addr.AddrType == AddressType.PublicId)
 			{
