@@ -50,10 +50,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 if (cNode != null)
                 {
                     // Characteristic definition handle matched
-                    var serviceOffset = (ushort)(cNode.StartHandle - 1);
-                    // When the characteristic is already cached, its range ends one handle before
-                    // cNode.StartHandle; for example, a StartHandle of 0x0020 gives an end handle
-                    // of 0x001F.
+                    var serviceOffset = cNode.EndHandle;
+                    // When the characteristic is already cached, its range ends at the cached
+                    // cNode.EndHandle.
                     endHandle = serviceOffset;
                     if (serviceOffset != (node?.EndHandle ?? endHandle))
                     {
