@@ -66,8 +66,8 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 // First try to connect to the identity address if we have it,
                 IBLEAddr address = IdentityAddress;
                 // second to a public address if we have it
-                if (address is null && MACAddress.AddrType == AddressType.Public ||
-                    MACAddress.AddrType == AddressType.PublicId)
+                if (address is null && (MACAddress.AddrType == AddressType.Public ||
+                    MACAddress.AddrType == AddressType.PublicId))
                     address = MACAddress;
                 // third to the last known advertising address. Could be public or random-static
                 if (address is null && LastKnownAdvertisingAddress != null)
