@@ -9,8 +9,8 @@ namespace Windows.Win32
     internal static partial class PInvoke
     {
         /// <summary>
-        /// SetLastError is set on the Kernel32 imports only, so Marshal.GetLastWin32Error reports
-        /// failures of these calls but not of the WinUsb calls below.
+        /// SetLastError is set on the Kernel32 imports and on WinUsb_ReadPipe and WinUsb_WritePipe, so
+        /// Marshal.GetLastWin32Error reports failures of these calls but not of the other WinUsb calls below.
         /// </summary>
         [DllImport("Kernel32", SetLastError = true, ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -30,8 +30,8 @@ namespace Windows.Win32
             HANDLE hFile, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* lpOverlapped);
 
         /// <summary>
-        /// None of the WinUsb imports set SetLastError, so the runtime does not capture the
-        /// thread's last error after them.
+        /// Apart from WinUsb_ReadPipe and WinUsb_WritePipe, the WinUsb imports do not set SetLastError,
+        /// so the runtime does not capture the thread's last error after them.
         /// </summary>
         [DllImport("WinUsb", ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
@@ -104,13 +104,13 @@ namespace Windows.Win32
         internal static unsafe extern BOOL WinUsb_GetPipePolicy(
             void* InterfaceHandle, byte PipeID, uint PolicyType, uint* ValueLength, void* Value);
 
-        [DllImport("WinUsb", ExactSpelling = true)]
+        [DllImport("WinUsb", SetLastError = true, ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_ReadPipe(
             void* InterfaceHandle, byte PipeID, [global::System.Runtime.InteropServices.Optional] byte* Buffer, uint BufferLength,
             [global::System.Runtime.InteropServices.Optional] uint* LengthTransferred, [global::System.Runtime.InteropServices.Optional] global::System.Threading.NativeOverlapped* Overlapped);
 
-        [DllImport("WinUsb", ExactSpelling = true)]
+        [DllImport("WinUsb", SetLastError = true, ExactSpelling = true)]
         [DefaultDllImportSearchPaths(DllImportSearchPath.System32)]
         internal static unsafe extern BOOL WinUsb_WritePipe(
             void* InterfaceHandle, byte PipeID, byte* Buffer, uint BufferLength,
