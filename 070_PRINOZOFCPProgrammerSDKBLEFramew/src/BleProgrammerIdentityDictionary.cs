@@ -327,7 +327,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.BLE.Framework
             {
                 // Only identities found in the store are passed to the callback. This method does
                 // not itself remove the record from the store.
-                await _modifyOrClearResolvingListCallbackAsync(identityToRemove).ConfigureAwait(false);
+                await (_modifyOrClearResolvingListCallbackAsync?.Invoke(identityToRemove) ?? Task.CompletedTask).ConfigureAwait(false);
             }
         }
             
