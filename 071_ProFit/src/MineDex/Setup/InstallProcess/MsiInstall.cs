@@ -139,8 +139,8 @@ public class MsiInstall
         var num = -1;
         if (this.CancelEvent != null)
             this.CancelEvent((object)this, this.cea);
-        // Assumes the cancel subscriber is a SoftwareInstall and reads its cancel flag.
-        if (((SoftwareInstall)this.CancelEvent.Target).InstallData.Canceled)
+        // When the cancel subscriber is a SoftwareInstall, its cancel flag is read.
+        if (this.CancelEvent?.Target is SoftwareInstall softwareInstall && softwareInstall.InstallData.Canceled)
             num = 2;
         return num;
     }
