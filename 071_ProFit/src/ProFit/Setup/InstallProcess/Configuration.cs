@@ -63,6 +63,7 @@ namespace ProFit.Setup.InstallProcess
                     // never overwritten.
                     if (!File.Exists(proFitFileName) && File.Exists(inspireFileName))
                     {
+                        Directory.CreateDirectory(proFitStateDirectory);
                         File.Copy(inspireFileName, proFitFileName);
                     }
 
