@@ -138,21 +138,24 @@ namespace ProFit.Setup.InstallProcess
 
                 LogMessage(sw, LocalLogLevel.Info, "Set Working Directory to: " + startInfo.WorkingDirectory);
                 Process p = Process.Start(startInfo);
+                var outputTask = p.StandardOutput.ReadToEndAsync();
+                var errorTask = p.StandardError.ReadToEndAsync();
 
                 // Waits up to 18,000,000 ms, which is 5 hours, before treating the install as
                 // failed.
                 if (p.WaitForExit(18000000) == false)
                 {
                     installItem.InstallState = InstallItem.State.Fail;
-                    // Output is read only after the wait; since both streams are redirected, a
-                    // child that fills a pipe buffer can block until the timeout.
-                    var output = p.StandardOutput.ReadToEnd();
+                    // Both redirected streams are drained in the background while waiting; the
+                    // timed-out process is killed so the readers can finish.
+                    p.Kill();
+                    var output = outputTask.Result;
                     if (string.IsNullOrWhiteSpace(output) == false)
                     {
                         LogMessage(sw, LocalLogLevel.Fatal, "EXE Output: " + output);
                     }
 
-                    var error = p.StandardError.ReadToEnd();
+                    var error = errorTask.Result;
                     if (string.IsNullOrWhiteSpace(error) == false)
                     {
                         LogMessage(sw, LocalLogLevel.Fatal, "EXE Error: " + error);
@@ -200,13 +203,13 @@ namespace ProFit.Setup.InstallProcess
                         default:
 
                             installItem.InstallState = InstallItem.State.Fail;
-                            var output = p.StandardOutput.ReadToEnd();
+                            var output = outputTask.Result;
                             if (string.IsNullOrWhiteSpace(output) == false)
                             {
                                 LogMessage(sw, LocalLogLevel.Fatal, "EXE Output: " + output);
                             }
 
-                            var error = p.StandardError.ReadToEnd();
+                            var error = errorTask.Result;
                             if (string.IsNullOrWhiteSpace(error) == false)
                             {
                                 LogMessage(sw, LocalLogLevel.Fatal, "EXE Error: " + error);
