@@ -154,6 +154,11 @@ public class AddressRangeCollection : ICollection<MM>, IReadOnlyList<MM>, IClone
                     {
                         return (Relation.Adjacent, index);
                     }
+                    else if (subset.BitIndex >= _addressRanges[index - 1].BitIndex &&
+                             subset.EndBit <= _addressRanges[index - 1].EndBit)
+                    {
+                        return (Relation.Contained, index - 1);
+                    }
                     else
                     {
                         return (Relation.Overlaps, index - 1);
