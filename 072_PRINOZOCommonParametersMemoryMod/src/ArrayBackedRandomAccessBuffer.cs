@@ -58,7 +58,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
 
             // Index 0 returns the backing array itself rather than a copy, so the caller can
             // modify this buffer through it.
-            return startByteIndex == 0 ? _buffer : Read(new AddressRange(startByteIndex, _buffer.Length - startByteIndex, AddressUnit.Byte));
+            return startByteIndex == 0 ? _buffer : Read(new AddressRange(startByteIndex + _byteOffset, _buffer.Length - startByteIndex, AddressUnit.Byte));
         }
 
         public byte[] Read(AddressRange rangeToRead)
