@@ -312,7 +312,6 @@ namespace PRINOZO.Common.Parameters.MemoryModel
             }
         }
 
-        /// <remarks>This method may produce <see cref="HashCode"/>, that is not deterministic.</remarks>
         public override int GetHashCode()
         {
             if (Segments == null)
@@ -320,9 +319,9 @@ namespace PRINOZO.Common.Parameters.MemoryModel
                 return 0;
             }
 
-            // Hashes the list reference, so two collections that are equal by Equals usually hash
-            // differently.
-            return Segments.GetHashCode();
+            // Combines the segment hashes in order, so collections that are equal by Equals hash
+            // the same.
+            return Segments.Aggregate(17, (hash, segment) => unchecked(hash * 31 + segment.GetHashCode()));
         }
         #endregion
 
