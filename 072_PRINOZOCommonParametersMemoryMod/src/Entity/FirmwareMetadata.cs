@@ -70,12 +70,13 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
 
         public FirmwareMetadata DeepClone()
         {
-            // MirroredRanges is not replaced here, so the clone shares the same list instance with
-            // the source.
+            // MirroredRanges is copied into a new list, so the clone does not share the list
+            // instance with the source.
             return this with
             {
                 MemoryBanks = MemoryBanks.DeepClone(),
-                RealTimeDataBlock = RealTimeDataBlock?.DeepClone()
+                RealTimeDataBlock = RealTimeDataBlock?.DeepClone(),
+                MirroredRanges = MirroredRanges?.ToList()
             };
         }
 
