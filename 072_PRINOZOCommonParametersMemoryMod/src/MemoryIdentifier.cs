@@ -83,13 +83,14 @@ namespace PRINOZO.Common.Parameters.MemoryModel
         public static MemoryIdentifier SurfRegisters => ThreadSafe.LazyInit(ref _surfRegisters, () => new MemoryIdentifier("SURF_Registers"));
 
         /// <summary>
-        /// This order is the search order for ByName. ERAM is not in this list, so ByName cannot
-        /// find it and IsVolatile is false for it.
+        /// This order is the search order for ByName. ERAM is in this list, so ByName can find it
+        /// and IsVolatile is true for it.
         /// </summary>
         public static IReadOnlyCollection<MemoryIdentifier> AllSsi => ThreadSafe.LazyInit(ref _allSsi, () => new[] {
             Xram,
             Yram,
             Pram,
+            Eram,
             Eeprom,
             BluetoothEeprom,
             BluetoothRam,
@@ -117,7 +118,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel
 
         /// <summary>
         /// Except compares by reference, so it removes exactly the five instances listed above and
-        /// keeps the other nine.
+        /// keeps the other ten.
         /// </summary>
         public static IReadOnlyCollection<MemoryIdentifier> AllSsiVolatile => ThreadSafe.LazyInit(ref _allSsiVolatile, () => AllSsi.Except(AllSsiNonVolatile).ToList());
 
