@@ -62,10 +62,13 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
     public void SetSoundPlaying(string eventName, bool play)
     {
       FMODEvent eventDictionary = this._eventDictionary[eventName];
-      // The play flag is not read: this only ever starts a stopped event and never stops one.
-      if (eventDictionary.IsPlaying)
+      // Starts a stopped event when play is true and stops a playing one when play is false.
+      if (eventDictionary.IsPlaying == play)
         return;
-      eventDictionary.Start();
+      if (play)
+        eventDictionary.Start();
+      else
+        eventDictionary.Stop();
     }
 
     public void SetVolume(string eventName, int percentage)
