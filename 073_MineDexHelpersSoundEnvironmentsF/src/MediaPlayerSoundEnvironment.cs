@@ -46,6 +46,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         fmodEvent.Dispose();
       this._eventDictionary.Clear();
       this._eventDictionary = (Dictionary<string, FMODEvent>) null;
+      this.SoundWrapper = (FMODSoundWrapper) null;
       this._playable = (IFMODPlayable) null;
       this._isPaused = false;
       this._isPlaying = false;
@@ -114,6 +115,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         }
         else
         {
+          this._playable?.Stop();
           this.SoundWrapper = new FMODSoundWrapper(name);
           this._playable = (IFMODPlayable) this.SoundWrapper.Sound;
         }
