@@ -239,6 +239,8 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         {
             lock (_fmodEventSystemLock)
             {
+                _activeEnvironment = null;
+
                 _hearingLossSimulatorSoundEnvironment?.Dispose();
                 _hearingLossSimulatorSoundEnvironment = null;
 
