@@ -280,7 +280,8 @@ public partial class App : Application
 
                     if (UpdaterConfiguration.AllowUpdaterToKeepProFitUpToDate == false)
                     {
-                        ExitApplication();
+                        Application.Current.Dispatcher.Invoke(() => ExitApplication());
+                        return;
                     }
 
                     // Once a check today found nothing, further checks wait until the date
