@@ -38,8 +38,9 @@ public class NamedPipeServer : IDisposable
             try
             {
                 PipeSecurity pipeSecurity = new PipeSecurity();
-                // Any authenticated user may read from and write to the pipe.
-                pipeSecurity.AddAccessRule(new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null), PipeAccessRights.ReadWrite, AccessControlType.Allow));
+                // Only the user running this process may read from and write to the pipe.
+                using WindowsIdentity currentIdentity = WindowsIdentity.GetCurrent();
+                pipeSecurity.AddAccessRule(new PipeAccessRule(currentIdentity.User, PipeAccessRights.ReadWrite, AccessControlType.Allow));
                 NamedPipeServerStream pipeServer = NamedPipeServerStreamAcl.Create(
                        _pipeName,
                        PipeDirection.InOut,
