@@ -147,7 +147,7 @@ namespace ProFitUpdater.SystemTray.UpdaterView
                                         UpdateEvent.UpdateSkipped);
                                 }
 
-                                UpdaterConfiguration.MostRecentlySkippedVersion = update.VersionAsString;
+                                UpdaterConfiguration.MostRecentlySkippedVersion = _update.VersionAsString;
                                 closeAction(null);
                                 break;
                         }
