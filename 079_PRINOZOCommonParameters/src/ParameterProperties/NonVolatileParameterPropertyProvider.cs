@@ -195,18 +195,17 @@ namespace PRINOZO.Common.Parameters.ParameterProperties
 
                 var block = parameterNameParts[0];
                 // The block name compares case-sensitively while the parameter name does not.
-                // SingleOrDefault throws InvalidOperationException itself if two parameters in the
-                // named block match.
+                // Several matches in the named block are handled below like the unqualified path.
                 var result = metadata.MemoryBanks
                                           .Where(bank => !bank.IsVolatile)
                                           .SelectMany(bank => bank.MemoryBlocks)
                                           .Where(b => b.Name == block)
                                           .SelectMany(b => b.Parameters)
-                                          .SingleOrDefault(firmwareParameter => IsParameterNameSimilarTo(firmwareParameter.Name, parameterName));
+                                          .Where(firmwareParameter => IsParameterNameSimilarTo(firmwareParameter.Name, parameterName));
 
                 if (result != null)
                 {
-                    nonVolatileFirmwareParameters.Add(result);
+                    nonVolatileFirmwareParameters.AddRange(result);
                 }
             }
             else
