@@ -493,15 +493,15 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         public override void GetObjectData(SerializationInfo info, StreamingContext context)
         {
             base.GetObjectData(info, context);
-            info.AddValue(nameof(FirmwareConfigurationVersion), FirmwareConfigurationVersion);
+            info.AddValue(nameof(FirmwareConfigurationVersion), FirmwareConfigurationVersion?.ToString());
         }
 
         protected FirmwareConfigurationVersionIsNotSupportedException(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            var versionText = info.GetString(nameof(FirmwareConfigurationVersion));
             FirmwareConfigurationVersion =
-                (FirmwareConfigurationVersion)info.GetValue(nameof(FirmwareConfigurationVersion),
-                    typeof(FirmwareConfigurationVersion));
+                versionText == null ? null : FirmwareConfigurationVersion.Parse(versionText);
         }
     }
 }
