@@ -170,9 +170,10 @@ namespace PRINOZO.Common.Serialization
 			foreach (var file in EnumerateFiles(source))
 			{
 				cancellationToken.ThrowIfCancellationRequested();
-				using (var sourceStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Delete, 4096, FileOptions.DeleteOnClose))
+				using (var sourceStream = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Delete, 4096, FileOptions.None))
 				using (var destinationStream = File.Create(Path.Combine(destination, new FileInfo(file).Name), 4096, FileOptions.Asynchronous))
 					await sourceStream.CopyToAsync(destinationStream, 4096, cancellationToken).ConfigureAwait(false);
+				File.Delete(file);
 			}
 
 			//At this point source directory is empty, delete it
@@ -244,6 +245,7 @@ namespace PRINOZO.Common.Serialization
 
 		public async Task CopyDirectoryToAsync(string source, string destination, bool recursive = true, CancellationToken cancellationToken = default(CancellationToken))
 		{
+			EnsureDirectoryExists(destination);
 			//Copy files
 			foreach (var file in EnumerateFiles(source))
 			{
