@@ -21,6 +21,12 @@ namespace PRINOZO.Common.Serialization
         /// <inheritdoc />
         public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            // A JSON null token reads as a null string.
+            if (reader.TokenType == JsonToken.Null)
+            {
+                return null;
+            }
+
             // An empty or whitespace string token is passed through as is, matching what WriteJson
             // emits for such strings.
             if (reader.Value is string stringValue && string.IsNullOrWhiteSpace(stringValue))
