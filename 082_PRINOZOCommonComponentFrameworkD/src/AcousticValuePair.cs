@@ -101,7 +101,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         /// </summary>
         ~AcousticValuePair()
         {
-            _translator.TranslationChanged -= OnTranslationChanged;
+            if (_translator != null) {
+                _translator.TranslationChanged -= OnTranslationChanged;
+            }
         }
 
         /// <summary>
@@ -230,9 +232,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         public override int GetHashCode()
         {
             unchecked {
-                var hashCode = _equalityComparer.GetHashCode(AnchorValue);
-                hashCode = (hashCode * 397) ^ (_translator?.GetHashCode() ?? 0);
-                hashCode = (hashCode * 397) ^ _anchoredProperty.GetHashCode();
+                var hashCode = _equalityComparer.GetHashCode(AcousticValue);
+                hashCode = (hashCode * 397) ^ _equalityComparer.GetHashCode(DigitalValue);
                 return hashCode;
             }
         }
@@ -350,6 +351,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         {
             // Until a real translator is attached, no conversion is possible.
             _translator = new NoopParameterTranslator<T>();
+            _equalityComparer = EnumerableUnpackingEqualityComparer<T>.Default;
         }
         #endregion // Serialization
 
