@@ -195,8 +195,9 @@ namespace PRINOZO.Common.ComponentFramework.Data {
         public override int GetHashCode() {
             /* https://cs.stackexchange.com/a/28246 */
             var hash = 668265263;
-            // The hash is built from the raw bytes and their count, not from the numeric value.
-            foreach (var addressByte in Address) {
+            // The hash is built from the numeric value written out as 6 bytes, so it agrees with
+            // Equals.
+            foreach (var addressByte in new DeviceAddress(ToUInt64()).Address) {
                 // Integer overflow wraps, since the project does not enable checked arithmetic
                 // here.
                 hash += (hash * 374761393) ^ addressByte;
