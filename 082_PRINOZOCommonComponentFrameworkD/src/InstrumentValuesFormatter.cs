@@ -114,7 +114,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
                 // Strings and NaN become empty cells so every cell stays numeric or blank.
                 if ((value is string) || (value is double && double.IsNaN((double)value)))
                     return string.Empty;
-                return (value?.ToString()) ?? string.Empty;
+                return (value as IFormattable)?.ToString(null, CultureInfo.InvariantCulture) ?? (value?.ToString()) ?? string.Empty;
             }
             void OutputLine(TextWriter writer, int index, object digitalValue = null, object acousticValue = null)
             {
