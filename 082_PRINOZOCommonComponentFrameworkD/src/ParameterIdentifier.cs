@@ -112,7 +112,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         {
             _name = name.GetInternedReference();
             _context = context.GetInternedReference();
-            _preset = NoPreset;
+            _preset = GetPresetFromSerializedContext(Context);
             _element = AllElements;
 
             _hashCode = CalculateHashCode(Context, Name, _element, _preset);
