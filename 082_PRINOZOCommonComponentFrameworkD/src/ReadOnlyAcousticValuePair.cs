@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using PRINOZO.Common.Extensions.System;
 using JetBrains.Annotations;
 
@@ -11,11 +12,16 @@ namespace PRINOZO.Common.ComponentFramework.Data
     public class ReadOnlyAcousticValuePair<T> : IReadOnlyAcousticValuePair<T>, IEquatable<ReadOnlyAcousticValuePair<T>>
     {
         /// <summary>
-        /// After binary deserialization this field is null, so Equals and GetHashCode would then
-        /// throw.
+        /// This field is not serialized; after binary deserialization it is set to the default comparer.
         /// </summary>
         [NonSerialized]
-        private readonly IEqualityComparer<T> _equalityComparer;
+        private IEqualityComparer<T> _equalityComparer;
+
+        [OnDeserialized]
+        private void OnDeserialized(StreamingContext context)
+        {
+            _equalityComparer ??= EnumerableUnpackingEqualityComparer<T>.Default;
+        }
 
         public ReadOnlyAcousticValuePair(AnchoredAcousticProperty anchoredProperty, T digitalValue, T acousticValue, [CanBeNull] IEqualityComparer<T> equalityComparer = null)
         {
@@ -72,9 +78,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
             {
                 var result = _equalityComparer.GetHashCode(DigitalValue);
                 result = (result * 397) ^ _equalityComparer.GetHashCode(AcousticValue);
-                // The hash includes AnchoredProperty, but Equals does not compare it. Equal pairs
-                // with different anchors therefore hash differently.
-                result = (result * 397) ^ AnchoredProperty.GetHashCode();
+                // The hash leaves out AnchoredProperty, because Equals does not compare it.
                 return result;
             }
         }
