@@ -105,8 +105,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
             : this(
                 tones.OrderBy(t => t.Frequency).Select(t => t.Level).ToArray(tones.Count), definition, true)
         {
-            // Keeps the caller's tones as given so Tones does not rebuild them.
-            _tones = tones.AsReadOnlyList();
+            // Keeps the caller's tones, in frequency order, so Tones does not rebuild them.
+            _tones = tones.OrderBy(t => t.Frequency).ToArray(tones.Count);
 
             // Every defined frequency has to appear among the tones; tones with extra frequencies
             // are not rejected here.
