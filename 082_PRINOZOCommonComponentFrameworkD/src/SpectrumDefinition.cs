@@ -293,7 +293,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         public static SpectrumDefinition Broadband100 = new SpectrumDefinition(Enumerable.Range( 1, 100).Select( ix => ix * 100 ) );
         public static SpectrumDefinition ThirdOctave = new SpectrumDefinition(new [] { 100, 125, 160, 200, 250, 315, 400, 500, 630, 800, 1000, 1250, 1600, 2000, 2500, 3150, 4000, 5000, 6300, 8000, 10000});
         public static SpectrumDefinition Audiogram11 = new SpectrumDefinition(new[] { 125, 250, 500, 750, 1000, 1500, 2000, 3000, 4000, 6000, 8000 });
-        public static SpectrumDefinition Broadband317 = new SpectrumDefinition(Enumerable.Range(4, 320).Select(ix => ix * 25));
+        public static SpectrumDefinition Broadband317 = new SpectrumDefinition(Enumerable.Range(4, 317).Select(ix => ix * 25));
         public static SpectrumDefinition MaxTargetDslv5 = new SpectrumDefinition(new [] { 250, 500, 1000, 1500, 2000, 3000, 4000 });
         public static SpectrumDefinition Empty = new SpectrumDefinition(new int[] { });
 
