@@ -84,9 +84,10 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Entities.
                         "Usage: \"Output Directory\" [J|S] [P|D|B] \"JSON input file path or source version folder\" \"Unused in JSON mode or target version folder\"",
                         nameof(argv));
                 }
-                // Prompted arguments skip the count check. singleDiffMode is still false, so the
+                // Prompted arguments skip the count check. singleDiffMode is reset to false, so the
                 // build type is matched again below.
                 arguments = _promptForArgumentsIfRequired();
+                singleDiffMode = false;
             }
 
             bool useJson = arguments[1].Equals("J", StringComparison.OrdinalIgnoreCase);
