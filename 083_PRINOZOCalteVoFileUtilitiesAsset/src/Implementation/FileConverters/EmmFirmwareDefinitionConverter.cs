@@ -96,12 +96,12 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
 
         /// <summary>
         /// Returns the larger of the current size and the block end; word size 2, offset 10, 4
-        /// words of 2 bytes gives 28. The comparison adds the bank address to the current size.
+        /// words of 2 bytes gives 28. The comparison uses the current size alone.
         /// </summary>
         public static uint GetUpdatedSizeInBytes(MemoryBank parent, MemoryBlock block)
         {
             var bankSize = (parent.WordSize * block.Offset) + (block.SizeInWords * block.BytesPerWord);
-            if (parent.Address + parent.SizeInBytes >= bankSize)
+            if (parent.SizeInBytes >= bankSize)
             {
                 return parent.SizeInBytes;
             }
