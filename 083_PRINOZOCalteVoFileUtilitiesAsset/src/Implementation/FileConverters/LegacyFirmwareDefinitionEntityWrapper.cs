@@ -144,9 +144,9 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
             switch (format)
             {
                 case "hexadecimal":
-                    // For double, NumberStyles.HexNumber is rejected by the framework, so a
-                    // hexadecimal format throws ArgumentException here.
-                    return double.Parse(actual, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+                    // For double, NumberStyles.HexNumber is rejected by the framework, so the
+                    // hexadecimal text is read as an integer and widened to double.
+                    return long.Parse(actual, NumberStyles.HexNumber, CultureInfo.InvariantCulture);
 
                 case "decimal":
                     return double.Parse(actual, CultureInfo.InvariantCulture);
