@@ -24,7 +24,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation
                 _assemblyService.CreateInstancesInAssembly<ILogicalFirmwareMetadataConverter>(
                     typeof(ILogicalFirmwareMetadataConverter).Assembly));
 
-        public override Type ComponentType => typeof(IFirmwareDefinitionConverter);
+        public override Type ComponentType => typeof(ILogicalFirmwareMetadataConverter);
 
         public LogicalFirmwareMetadataConverterFactory(IAssemblyService assemblyService = null)
         {
