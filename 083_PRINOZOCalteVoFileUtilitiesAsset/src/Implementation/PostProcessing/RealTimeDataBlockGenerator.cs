@@ -46,13 +46,13 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.PostProce
             {
                 // Any other platform with no RAM_RTD bank falls back to the built-in layout. For
                 // G2V5, rtdMetadata stays null and no block is attached.
-                rtdMetadata = DefaultResult;
+                rtdMetadata = new FirmwareMetadata { MemoryBanks = DefaultResult.MemoryBanks.Select(bank => bank.DeepClone()).ToList() };
             }
 
             if (rtdMetadata != null)
             {
                 // The real-time metadata takes on the source's configuration version. When the
-                // cached default is used, this overwrites the shared instance on every call.
+                // cached default is used, only a per-call copy of it is changed.
                 rtdMetadata.FirmwareConfigurationVersion = metadata.FirmwareConfigurationVersion;
 
                 var realTimeDataBlock = new RealTimeDataBlock(rtdMetadata);
