@@ -150,10 +150,9 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.SourcePro
             foreach(var definitionFolder in potentialDefintionFolders)
             {
                 var fwdef = FindFirmwareDefinitionInDefinitionBuildFolder(definitionFolder);
-                // Replaces the kept entry when its version string sorts after the candidate by
-                // ordinal comparison, which is not the same ordering as the descending
-                // FirmwareVersion sort used later.
-                if(fwdef != null && (newestVersion == null || string.CompareOrdinal(newestVersion.Item2.String, fwdef.Item2.String) > 0))
+                // Replaces the kept entry when the candidate's FirmwareVersion is higher, the same
+                // ordering as the descending FirmwareVersion sort used later.
+                if(fwdef != null && (newestVersion == null || Comparer<FirmwareVersion>.Default.Compare(newestVersion.Item2, fwdef.Item2) < 0))
                 {
                     newestVersion = fwdef;
                 }
@@ -165,11 +164,12 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.SourcePro
         private Tuple<FirmwareConfigurationVersion, FirmwareVersion, string> FindFirmwareDefinitionInDefinitionBuildFolder(string directory)
         {
             // Without a manifest here, the build folder is taken as the parent of the nearest
-            // "interface" ancestor; paths with no such ancestor yield nothing.
-            if(_directoryService.FileExists(Path.Combine(directory, "manifest.xml")) == false &&
-               _directoryService.GetDirectoryName(directory) != "interface")
+            // "interface" folder (itself or an ancestor); paths with no such folder yield nothing.
+            if(_directoryService.FileExists(Path.Combine(directory, "manifest.xml")) == false)
             {
-                var interfaceFolder = _directoryService.FindParentDirectoryWithName(directory, "interface");
+                var interfaceFolder = _directoryService.GetDirectoryName(directory) == "interface" ?
+                    directory :
+                    _directoryService.FindParentDirectoryWithName(directory, "interface");
                 if(interfaceFolder == null)
                 {
                     return null;
