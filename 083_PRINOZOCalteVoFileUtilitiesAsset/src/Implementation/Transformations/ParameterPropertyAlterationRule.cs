@@ -80,9 +80,9 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Transform
         private static bool IsEquivalentTo(string parameter, string ruleParameter)
         {
             if (parameter == ruleParameter) return true;
-            string[] parts = parameter.Split(new char[] { ' ' });
-            // Only the second space-separated part is compared, so "~0 Gain Max" matches "Gain"
-            // but not "Gain Max".
+            string[] parts = parameter.Split(new char[] { ' ' }, 2);
+            // Everything after the first space is compared, so "~0 Gain Max" matches "Gain Max"
+            // but not "Gain".
             return parts.Length > 1 && parts[0].StartsWith("~", StringComparison.Ordinal)
                 && parts[1] == ruleParameter;
         }
