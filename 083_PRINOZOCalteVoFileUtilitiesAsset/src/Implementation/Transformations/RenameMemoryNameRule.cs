@@ -21,13 +21,13 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Transform
         {
             return context.BlockNameMap.Values
                 .SelectMany(b => b.Parameters)
-                .Any(p => MemoryNameHarvester.IsMatch(p.Name));
+                .Any(p => p.Name != null && MemoryNameHarvester.IsMatch(p.Name));
         }
 
         public void Transform(MetadataTransformationContext context)
         {
-            // Null names are filtered here because Regex.Match throws on null, while
-            // IsApplicableTo does not filter them.
+            // Null names are filtered here because Regex.Match throws on null, as they are
+            // in IsApplicableTo.
             var parameters = context.BlockNameMap.Values
                 .SelectMany(b => b.Parameters)
                 .Where(p => p.Name != null);
