@@ -41,10 +41,10 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Transform
                 }
                 else
                 {
-                    // Otherwise we just need to update the second element's mask
+                    // Otherwise we just need to update the first element's mask
                     if (parameter.Elements[0].Mask == inputMask)
                     {
-                        parameter.Elements[1].Mask = uint.Parse(Alteration.ResultMaskValue, CultureInfo.InvariantCulture);
+                        parameter.Elements[0].Mask = uint.Parse(Alteration.ResultMaskValue, CultureInfo.InvariantCulture);
                     }
                 }
             }
