@@ -124,6 +124,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 
             var bateryHealthEstimates = new double[MAX_DAYS];
             double avgBatteryCapacity = 0.0;
+            int daysUsed = 0;
             // Days run from 1 because Extract_Day_Info stores its first day at column 1.
             for (int dayCount = 1; dayCount <= daysFoundInLog; dayCount++)
             {
@@ -141,6 +142,10 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 
                 // Calculate how much percentage battery has dropped today
                 var percentage_charge_drop = SoC_Record[start_ind] - SoC_Record[end_ind];
+                if (percentage_charge_drop == 0)
+                {
+                    continue;
+                }
 
                 // Estimate incremental battery health using charge drop values
                 var NFMI_StreamingDrain = batteryCharacteristics.NfmiStreamingDrainInMilliAmps.HasValue ? batteryCharacteristics.NfmiStreamingDrainInMilliAmps.Value : 0;
@@ -151,9 +156,15 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
                 bateryHealthEstimates[dayCount] = charge_drop_overall_in_percentage / percentage_charge_drop;
 
                 avgBatteryCapacity += bateryHealthEstimates[dayCount];
+                daysUsed++;
             }
 
-            avgBatteryCapacity /= daysFoundInLog;
+            if (daysUsed == 0)
+            {
+                return -1;
+            }
+
+            avgBatteryCapacity /= daysUsed;
             return avgBatteryCapacity;
         }
 
