@@ -160,7 +160,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
             {
                 if (_oppositeSidePairingService != null)
                 {
-                    if (!await _oppositeSidePairingService.IsPairedAsync().ConfigureAwait(false))
+                    if (await _oppositeSidePairingService.IsPairedAsync().ConfigureAwait(false))
                     {
                         await _oppositeSidePairingService.RemoveAidPairingAsync().ConfigureAwait(false);
                     }
