@@ -205,8 +205,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
                                        $"connected, disposing it now, will attempt to create a new connection.");
 
                 // A dead caller-supplied connection is disposed right away, and the loop below
-                // then opens a fresh one in its place.
+                // then opens a fresh one in its place. Its protocol is bound to that connection,
+                // so it is dropped too and a new one is built.
                 existingConnection.Dispose();
+                existingProtocol?.Dispose();
+                protocol = null;
             }
 
             // Computed after the dispose above, so a connection that is still live and was
@@ -550,7 +553,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 // once the device reboots.
                 var (confirmedIt, confirmedItConnection) = 
                     await RediscoverDeviceAndConfirmTargetImageAsync(deviceIdentity, programmerConnection, programmableDevice,
-                        categorizedLogger, rollbackAllowedResult,
+                        categorizedLogger, startRollbackResult,
                         waitDurationForReconnectAfterRollback: null,
                         cancellationToken: linkedToken.Token).ConfigureAwait(false);
 
