@@ -74,6 +74,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
                     // the cache is emptied before the root changes. Setting the same path again
                     // keeps the cache.
                     _firmwareLoaderCache.Clear();
+                    _firmwareDirectoryCache.Clear();
                     FirmwareImageRootDirectory = rootFirmwareDirectoryPath;
                 }
                 return true;
@@ -142,9 +143,9 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
             firmwareVersion.ThrowIfNull(nameof(firmwareVersion));
             style.ThrowIfNullOrWhiteSpace(nameof(style));
             build.ThrowIfNullOrWhiteSpace(nameof(build));
-            IFwiFirmwareLoader firmwareLoader = await GetSingleFirmwareLoaderAsync(firmwareVersion).ConfigureAwait(false);
-            // The cached loader is changed in place rather than copied. A later call for the same
-            // version with another style or build overwrites these values for earlier holders too.
+            await GetSingleFirmwareLoaderAsync(firmwareVersion).ConfigureAwait(false);
+            // Each caller gets its own loader, so style and build are not shared with other callers.
+            IFwiFirmwareLoader firmwareLoader = await CreateFwiFileFirmwareLoaderAsync(_firmwareDirectoryCache[firmwareVersion], CreateStepDependencies(), _fwiFirmwareImageFactoryProvider).ConfigureAwait(false);
             firmwareLoader.FirmwareLoadSharedData.Style = style;
             firmwareLoader.FirmwareLoadSharedData.Build = build;
             return firmwareLoader;
@@ -184,6 +185,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
                         IFwiFirmwareLoader firmwareLoader = await CreateFwiFileFirmwareLoaderAsync(currentPath, CreateStepDependencies(), _fwiFirmwareImageFactoryProvider).ConfigureAwait(false);
                         // AddOrUpdate rather than TryAdd: if two directories parse to the same
                         // version, the later one replaces the loader cached by the earlier one.
+                        _firmwareDirectoryCache[firmwareVersion] = currentPath;
                         _firmwareLoaderCache.AddOrUpdate(firmwareVersion, firmwareLoader, (k, v) => firmwareLoader);
                     }
                 }
@@ -209,8 +211,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
         private async Task<IFwiFirmwareLoader> GetSingleFirmwareLoaderAsync(FirmwareVersion firmwareVersion)
         {
             IFwiFirmwareLoader firmwareLoader = null;
-            // Cache hit returns the same loader instance every time, so Style and Build set by
-            // GetFirmwareLoaderAsync are shared by all callers of that version.
+            // Cache hit returns the same loader instance every time; GetFirmwareLoaderAsync
+            // creates its own loader from the cached directory instead of using this one.
             if (_firmwareLoaderCache.ContainsKey(firmwareVersion))
             {
                 firmwareLoader = _firmwareLoaderCache[firmwareVersion];
@@ -238,6 +240,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
                 if (_directoryService.FileExists(fwiPath))
                 {
                     firmwareLoader = await CreateFwiFileFirmwareLoaderAsync(fwDirPath, CreateStepDependencies(), _fwiFirmwareImageFactoryProvider).ConfigureAwait(false);
+                    _firmwareDirectoryCache[firmwareVersion] = fwDirPath;
                     _firmwareLoaderCache.AddOrUpdate(firmwareVersion, firmwareLoader, (k, v) => firmwareLoader);
                 }
                 else
@@ -286,6 +289,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareLoad.Implementation
         private readonly ILogicalFirmwareMetadataProvider _metadataProvider;
         private ICollection<object> _stepDependencies = null;
         private ConcurrentDictionary<FirmwareVersion, IFwiFirmwareLoader> _firmwareLoaderCache;
+        private readonly ConcurrentDictionary<FirmwareVersion, string> _firmwareDirectoryCache = new ConcurrentDictionary<FirmwareVersion, string>();
         [NeedsDependency]
         private readonly ICommonDataPath _commonDataPath;
         private string _firmwareImageRootDirectory;
