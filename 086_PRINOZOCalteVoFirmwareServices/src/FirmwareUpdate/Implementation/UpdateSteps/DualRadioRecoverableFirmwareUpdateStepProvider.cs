@@ -90,11 +90,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.UpdateS
 			// NFMI image is only written when the protocol supports such a radio.
 			if (context.FirmwareProtocol.HasNearFieldMagneticInductionRadio())
 			{
-				// This write still goes through the source buffer manager, unlike the target
+				// This write goes through the lizard brain buffer manager, like the target
 				// images that follow.
 				result.Add(new ImageLoadingStep(
 					 () => targetImages.GetNearFieldMagneticInductionImageAsync(),
-					 sourceBufferManager,
+					 lizardBrainBufferManager,
 					 FirmwareUpdateProgress.RecoveryBluetoothFlashUpdate,
 					 "Writing the Near-Field Magnetic Induction (NFMI) application and parameters."));
 			}
