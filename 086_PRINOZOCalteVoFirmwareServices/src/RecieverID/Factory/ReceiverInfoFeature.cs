@@ -123,8 +123,16 @@ namespace PRINOZO.CalteVo.FirmwareServices.RecieverID.Factory
             _receiverType = _getReceiverTypeCommand?.GetReceiverType() ?? ReceiverIDType.UNKNOWN;
             if (_receiverType == ReceiverIDType.Digital)
             {
-                // This command is an optional dependency, yet it is called without a null check
-                // whenever the type is Digital.
+                // This command is an optional dependency; without it the digital receiver cannot be
+                // determined.
+                if (_getDigitalReceiverDataCommand == null)
+                {
+                    return new ResistiveIDResults
+                    {
+                        Status = ResistiveIDStatus.UnableToDetermineReceiver
+                    };
+                }
+
                 var data = _getDigitalReceiverDataCommand.GetDigitalReceiverData();
                 receiverInfo= _receiverInfoProvider.GetReceiverInfo(data);
             }
