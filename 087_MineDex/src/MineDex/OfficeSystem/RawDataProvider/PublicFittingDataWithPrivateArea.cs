@@ -17,7 +17,7 @@ namespace MineDex.OfficeSystem.RawDataProvider
         /// <summary>
         /// The private data structure - binary blob at the moment...
         /// </summary>
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 1)]
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64500)]
         public byte[] PrivateArea;
 
         /// <summary>
