@@ -409,11 +409,14 @@ namespace ProFit.OfficeSystem.RawDataProvider
             bool found = false;
             try
             {
-                // Only audiograms whose first output is ES tip are read, for either side. eSide is
-                // only validated and does not change which curve is chosen.
+                // Only audiograms whose first output belongs to the requested side are read: ES tip
+                // or ES left for the left ear, ES right or phones for the right ear.
                 for (int audiogramIndex = 0; audiogramIndex < MAX_AUDIOGRAM_TONE_CURVES_MCL_UCL; audiogramIndex++)
                 {
-                    if ((m_NoahAudio.ToneMCLAudiogram[audiogramIndex].MeasCond.SignalOutput1 == TSignalOutput.soESTip))
+                    TSignalOutput signalOutput = m_NoahAudio.ToneMCLAudiogram[audiogramIndex].MeasCond.SignalOutput1;
+                    if (eSide == AudiogramSide.sideLeft
+                        ? (signalOutput == TSignalOutput.soESTip || signalOutput == TSignalOutput.soESLeft)
+                        : (signalOutput == TSignalOutput.soESRight || signalOutput == TSignalOutput.soPhones))
                     {
                         for (int index = 0; index < MAX_AUDIOGRAM_TONE_POINTS; index++)
                         {
@@ -430,7 +433,7 @@ namespace ProFit.OfficeSystem.RawDataProvider
 
                                     double value = m_NoahAudio.ToneMCLAudiogram[audiogramIndex].Curve[index].Intensity1 / 10;
 
-                                    bool isMasked = (m_NoahAudio.ToneMCLAudiogram[audiogramIndex].Curve[index].Intensity2 == 0) ? true : false;
+                                    bool isMasked = (m_NoahAudio.ToneMCLAudiogram[audiogramIndex].Curve[index].Intensity2 == 0) ? false : true;
 
                                     if (m_NoahAudio.ToneMCLAudiogram[audiogramIndex].MeasCond.dBWeighting1 == TdBWeighting.dBWSPL)
                                     {
@@ -492,7 +495,7 @@ namespace ProFit.OfficeSystem.RawDataProvider
 
                                 double value = m_NoahAudio.ToneUCLAudiogram[audiogramIndex].Curve[index].Intensity1 / 10;
 
-                                bool isMasked = (m_NoahAudio.ToneUCLAudiogram[audiogramIndex].Curve[index].Intensity2 == 0) ? true : false;
+                                bool isMasked = (m_NoahAudio.ToneUCLAudiogram[audiogramIndex].Curve[index].Intensity2 == 0) ? false : true;
 
                                 if (m_NoahAudio.ToneUCLAudiogram[audiogramIndex].MeasCond.dBWeighting1 == TdBWeighting.dBWSPL)
                                 {
