@@ -163,7 +163,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 		/// <summary>
 		/// A sum of the point hashes is used, so spectra that are equal always hash equally.
 		/// </summary>
-		public override int GetHashCode() => Points.Sum(audiogramPoint => audiogramPoint.GetHashCode());
+		public override int GetHashCode() => Points.Aggregate(0, (hash, audiogramPoint) => unchecked(hash + audiogramPoint.GetHashCode()));
 
 		public static bool operator ==(AudiogramSpectrum left, AudiogramSpectrum right) => Equals(left, right);
 
