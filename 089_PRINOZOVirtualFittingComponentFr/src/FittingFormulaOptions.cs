@@ -334,13 +334,13 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             IsAuditoryBrainstemResponseEnabled = entity.IsAirBoneResponseEnabled; //Old name, but actually corrisponds to whether is ABR enabled
             PatientType = entity.PatientType;
             // A correction is rebuilt only when both its frequency list and its levels are
-            // non-empty; otherwise it becomes null and its type is forced to Average.
+            // non-empty; otherwise it becomes null and its type is forced to Average unless it is Off.
             var realEarCouplerDifferenceDefinition = entity.RealEarCouplerDifferenceFrequencies != null && entity.RealEarCouplerDifferenceFrequencies.Any() ? new SpectrumDefinition(entity.RealEarCouplerDifferenceFrequencies) : (SpectrumDefinition)null;
             RealEarCouplerDifference = realEarCouplerDifferenceDefinition != null && entity.RealEarCouplerDifference != null && entity.RealEarCouplerDifference.Any() ? new Spectrum(entity.RealEarCouplerDifference, realEarCouplerDifferenceDefinition) : (Spectrum)null;
-            RealEarCouplerDifferenceType = RealEarCouplerDifference == null ? RealEarCouplerDifferenceType.Average : entity.RealEarCouplerDifferenceType;
+            RealEarCouplerDifferenceType = RealEarCouplerDifference == null && entity.RealEarCouplerDifferenceType != RealEarCouplerDifferenceType.Off ? RealEarCouplerDifferenceType.Average : entity.RealEarCouplerDifferenceType;
             var realEarUnaidedGainDefinition = entity.RealEarUnaidedGainFrequencies != null && entity.RealEarUnaidedGainFrequencies.Any() ? new SpectrumDefinition(entity.RealEarUnaidedGainFrequencies) : (SpectrumDefinition)null;
             RealEarUnaidedGain = realEarUnaidedGainDefinition != null && entity.RealEarUnaidedGain != null && entity.RealEarUnaidedGain.Any() ? new Spectrum(entity.RealEarUnaidedGain, realEarUnaidedGainDefinition) : (Spectrum)null;
-            RealEarUnaidedGainType = RealEarUnaidedGain == null ? RealEarUnaidedGainType.Average : entity.RealEarUnaidedGainType;
+            RealEarUnaidedGainType = RealEarUnaidedGain == null && entity.RealEarUnaidedGainType != RealEarUnaidedGainType.Off ? RealEarUnaidedGainType.Average : entity.RealEarUnaidedGainType;
             // Levels are paired with the entity grid, so they are expected to match its frequency
             // count.
             Thresholds = new Spectrum(entity.Thresholds, DSLv5InputSpectrumDefinition);
