@@ -275,15 +275,17 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                 SpectrumDefinition.Broadband100);
         }
 
+        private Spectrum SourceOutputSpectrum =>
+            Bandwidth == Bandwidth.HundredHz ? _hundredHzBandwidthOutputSpectrum : _thirdOctaveBandwidthOutputSpectrum;
+
         /// <summary>
-        /// InputStimulusVocalEffort is not compared. Cached derived spectra are compared, so two
-        /// equal fittings can differ once only one of them has derived its other bandwidth. A null
+        /// InputStimulusVocalEffort is not compared. Only the spectrum of the stored bandwidth is
+        /// compared, so cached derived spectra do not affect equality. A null
         /// other throws.
         /// </summary>
         public bool Equals(FittingSpectrum other)
         {
-            return Equals(_thirdOctaveBandwidthOutputSpectrum, other._thirdOctaveBandwidthOutputSpectrum)
-                   && Equals(_hundredHzBandwidthOutputSpectrum, other._hundredHzBandwidthOutputSpectrum)
+            return Equals(SourceOutputSpectrum, other.SourceOutputSpectrum)
                    && Bandwidth == other.Bandwidth
                    && CouplerMode == other.CouplerMode
                    && LevelUnit == other.LevelUnit
@@ -311,12 +313,9 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         {
             unchecked
             {
-                int hashCode = _thirdOctaveBandwidthOutputSpectrum != null
-                                   ? _thirdOctaveBandwidthOutputSpectrum.GetHashCode()
+                int hashCode = SourceOutputSpectrum != null
+                                   ? SourceOutputSpectrum.GetHashCode()
                                    : 0;
-                hashCode = (hashCode * 397) ^ (_hundredHzBandwidthOutputSpectrum != null
-                                                   ? _hundredHzBandwidthOutputSpectrum.GetHashCode()
-                                                   : 0);
                 hashCode = (hashCode * 397) ^ (int)Bandwidth;
                 hashCode = (hashCode * 397) ^ (int)CouplerMode;
                 hashCode = (hashCode * 397) ^ (int)LevelUnit;
