@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         {
             // Without a Max level entry there is no target to adapt, so the caller gets null
             // instead of an exception.
-            if (target[InputLevelCategory.Max] == null)
+            if (!target.ContainsKey(InputLevelCategory.Max) || target[InputLevelCategory.Max] == null)
             {
                 return null;
             }
