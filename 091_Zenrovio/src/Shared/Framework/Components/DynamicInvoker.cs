@@ -146,6 +146,16 @@ namespace Shared.Framework.Components
           _target = target;
       }
 
+      // Rebinds each method of the invocation list to the helper's delegate type, keeping the
+      // original target instances.
+      protected static TDelegate Rebind<TDelegate>(Delegate target) where TDelegate : class
+      {
+          Delegate result = null;
+          foreach (Delegate d in target.GetInvocationList())
+              result = Delegate.Combine(result, Delegate.CreateDelegate(typeof(TDelegate), d.Target, d.Method));
+          return (TDelegate)(object)result;
+      }
+
       protected void HandleException(TargetInvocationException ex)
       {
           Exception myInnerException = null;
@@ -184,17 +194,12 @@ namespace Shared.Framework.Components
         }
 
         /// <summary>
-        /// Rebinds the method to this helper's delegate type, keeping the original target instance;
-        /// _target stays null for helpers built this way.
+        /// Rebinds each method of the invocation list to this helper's delegate type, keeping the original
+        /// target instances; _target stays null for helpers built this way.
         /// </summary>
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke()
@@ -227,12 +232,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a)
@@ -261,12 +261,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b)
@@ -291,12 +286,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c)
@@ -323,12 +313,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d)
@@ -353,12 +338,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e)
@@ -383,12 +363,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e, T6 f)
@@ -413,12 +388,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e, T6 f, T7 g)
@@ -443,12 +413,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e, T6 f, T7 g, T8 h)
@@ -473,12 +438,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e, T6 f, T7 g, T8 h, T9 i)
@@ -503,12 +463,7 @@ namespace Shared.Framework.Components
 
         public DynamicInvokerHelper(System.Delegate target)
         {
-            _handler = (MyDelegate)
-                Delegate.CreateDelegate(
-                    typeof(MyDelegate),
-                    target.Target,
-                    target.Method
-                );
+            _handler = Rebind<MyDelegate>(target);
         }
 
         public void Invoke(T1 a, T2 b, T3 c, T4 d, T5 e, T6 f, T7 g, T8 h, T9 i, T10 j)
