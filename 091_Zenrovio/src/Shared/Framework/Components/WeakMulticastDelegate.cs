@@ -206,6 +206,8 @@ public sealed class WeakMulticastDelegate<T> : IWeakDelegate where T : class
         WeakDelegate<T>[] delegateList;
         lock (_collectionLock)
         {
+            if (_delegates == null)
+                return;
             delegateList = new WeakDelegate<T>[_delegates.Count];
             // Invoking from a copy taken under the lock means a handler that adds or removes
             // handlers, or a dead delegate disposing itself, does not change the list while it is
