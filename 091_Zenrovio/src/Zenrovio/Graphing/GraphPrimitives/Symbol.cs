@@ -40,8 +40,8 @@ namespace Zenrovio.Graphing.GraphPrimitives
             get { return m_visible; }
             set
             {
-                // The backing field defaults to false, so a newly constructed symbol reports
-                // Visible as false until it is set.
+                // The backing field defaults to true, so a newly constructed symbol reports
+                // Visible as true until it is set.
                 if (m_visible != value)
                 {
                     m_visible = value;
@@ -152,7 +152,7 @@ namespace Zenrovio.Graphing.GraphPrimitives
         /// <summary>
         /// Whether or not this symbol is visible in the graph.  Useful for toggling whether or not a certain symbol is visible.
         /// </summary>
-        private bool m_visible;
+        private bool m_visible = true;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Symbol"/> class.
