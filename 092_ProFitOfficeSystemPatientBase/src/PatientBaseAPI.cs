@@ -465,6 +465,7 @@ namespace ProFit.OfficeSystem.PatientBase
          }
          catch (PatientBaseDataException)
          {
+            throw;
          }
       }
 
@@ -730,6 +731,7 @@ namespace ProFit.OfficeSystem.PatientBase
          }
          catch (PatientBaseDataException)
          {
+            throw;
          }
       }
 
@@ -741,6 +743,7 @@ namespace ProFit.OfficeSystem.PatientBase
          }
          catch (PatientBaseDataException)
          {
+            throw;
          }
       }
 
@@ -752,6 +755,7 @@ namespace ProFit.OfficeSystem.PatientBase
          }
          catch (PatientBaseDataException)
          {
+            throw;
          }
       }
 
