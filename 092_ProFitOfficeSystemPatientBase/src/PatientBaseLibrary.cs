@@ -415,9 +415,13 @@ namespace ProFit.OfficeSystem.PatientBase
 			{
 				return false;
 			}
-			// This overload has no null checks for the session or its actions. Actions whose
-			// module data is unsupported are skipped.
+			// This overload has no null check for the session; sessions without a set action
+			// list are skipped. Actions whose module data is unsupported are skipped.
 			var actions = session.Actions;
+			if (actions == null || !actions.IsSet())
+			{
+				return false;
+			}
 			for (var actionIndex = actions.Count - 1; actionIndex >= 0; actionIndex--)
 			{
 				var action = actions.GetAction(actionIndex);
