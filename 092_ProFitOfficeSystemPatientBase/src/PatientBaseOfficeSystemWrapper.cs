@@ -123,8 +123,8 @@ namespace ProFit.OfficeSystem.PatientBase
 				return null;
 			}
 
-			// GetLaunchInfo() is dereferenced without a null check, unlike in GetLaunchInfoAction.
-			return _patientBaseAPI.GetLaunchInfo().ModuleId;
+			// A missing launch info yields null, as in GetLaunchInfoAction.
+			return _patientBaseAPI.GetLaunchInfo()?.ModuleId;
 		}
 
 		public object GetLaunchInfoAction()
