@@ -80,12 +80,12 @@ namespace ProFit.OfficeSystem.PatientBase
 		}
 		#region ICloudOfficeSystemClient
 
-		public bool HasRemoteProgrammingIdentifier() { return true; }
+		public bool HasRemoteProgrammingIdentifier() { return IsSet(); }
 		public string GetRemoteProgrammingIdentifier()
 		{
-			// This throws NullReferenceException when no patient is set, even though
-			// HasRemoteProgrammingIdentifier always reports true.
-			return _patient.ID.ToString();
+			// This returns null when no patient is set, matching
+			// HasRemoteProgrammingIdentifier, which then reports false.
+			return _patient?.ID.ToString();
 		}
 		public void SetRemoteProgrammingIdentifier(string identifier) { }
 		#endregion
