@@ -15,6 +15,7 @@ namespace ProFit.OfficeSystem.PatientBase
         public PatientBaseUser(string userName)
         {
             Name = userName;
+            Username = userName;
         }
 
         #region Private Properties
