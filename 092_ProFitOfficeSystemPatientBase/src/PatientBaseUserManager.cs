@@ -66,6 +66,7 @@ namespace ProFit.OfficeSystem.PatientBase
 			catch (PatientBaseSessionTimeoutException)
 			{
 				PatientBaseRoot.Instance.UIObserver.ShowSessionTimeOutMessage();
+				return UserManagerResult.ErrorSavingInformation;
 			}
 			catch (PatientBaseDataException bde)
 			{
@@ -73,6 +74,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				{
 					PatientBaseRoot.Instance.UIObserver.ShowDeactivatedDatabaseMessage();
 				}
+				return UserManagerResult.ErrorSavingInformation;
 			}
 
 			return UserManagerResult.Success;
@@ -139,6 +141,7 @@ namespace ProFit.OfficeSystem.PatientBase
 			catch (PatientBaseSessionTimeoutException)
 			{
 				PatientBaseRoot.Instance.UIObserver.ShowSessionTimeOutMessage();
+				return UserManagerResult.ErrorSavingInformation;
 			}
 			catch (PatientBaseDataException bde)
 			{
@@ -146,6 +149,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				{
 					PatientBaseRoot.Instance.UIObserver.ShowDeactivatedDatabaseMessage();
 				}
+				return UserManagerResult.ErrorSavingInformation;
 			}
 
 			return UserManagerResult.Success;
@@ -266,6 +270,7 @@ namespace ProFit.OfficeSystem.PatientBase
 			catch (PatientBaseSessionTimeoutException)
 			{
 				PatientBaseRoot.Instance.UIObserver.ShowSessionTimeOutMessage();
+				return UserManagerResult.ErrorSavingInformation;
 			}
 			catch (PatientBaseDataException bde)
 			{
@@ -273,6 +278,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				{
 					PatientBaseRoot.Instance.UIObserver.ShowDeactivatedDatabaseMessage();
 				}
+				return UserManagerResult.ErrorSavingInformation;
 			}
 
 			return UserManagerResult.Success;
@@ -355,6 +361,7 @@ namespace ProFit.OfficeSystem.PatientBase
 			catch (PatientBaseSessionTimeoutException)
 			{
 				PatientBaseRoot.Instance.UIObserver.ShowSessionTimeOutMessage();
+				return UserManagerResult.ErrorSavingInformation;
 			}
 			catch (PatientBaseDataException bde)
 			{
@@ -362,6 +369,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				{
 					PatientBaseRoot.Instance.UIObserver.ShowDeactivatedDatabaseMessage();
 				}
+				return UserManagerResult.ErrorSavingInformation;
 			}
 			
 			return UserManagerResult.Success;
