@@ -103,9 +103,10 @@ namespace  Gallavia.FittingSimulator
             }
             else
             {
-                // An unrecognised model only raises onServerException. Execution continues and
-                // builds an Equipment with a null model, then still raises onServerInfo.
+                // An unrecognised model only raises onServerException. No Equipment is built and
+                // onServerInfo is not raised.
                 ServerException(new ServerException(ErrorEnum.ConnectionUnavailable, "FittingSimulator", "setModel", "Connection is unavilable"));
+                return;
             }
             String serialnum = "0000";
             String serverversion = v.ToString();
