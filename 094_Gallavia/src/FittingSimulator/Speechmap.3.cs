@@ -222,19 +222,20 @@ namespace Gallavia.FittingSimulator
 
             ICurve aidREOGLeft = Audiogram.fromLevelStrings(lvlPointsAid);
 
+            lvlPointsAid = new List<string>();
+
             int audiogramREOGRightStart = rand.Next(rangeStart40, rangeStart80);
             for (int a = 0; a <= Frequencies; a++)
             {
-                // Unlike the other curves, the list is not reset before this loop, so the right
-                // REOG curve receives the left REOG values followed by its own, twice as many
-                // points.
+                // Like the other curves, the list is reset before this loop, so the right
+                // REOG curve holds only its own values.
                 lvlPointsAid.Add(rand.Next((audiogramREOGRightStart - rangeEnd10), (audiogramREOGRightStart + rangeEnd10)).ToString(culture));
             }
 
             ICurve aidREOGRight = Audiogram.fromLevelStrings(lvlPointsAid);
 
-            // The list is not reset here either, so the first MPO curve holds the left REOG
-            // values, then the right REOG values, then the constant MPO values.
+            // The list is reset here, so the first MPO curve holds only the constant MPO values.
+            lvlPointsAid = new List<string>();
             for (int a = 0; a <= Frequencies; a++)
             {
                 lvlPointsAid.Add(maximumPowerOutput.ToString(culture));
@@ -314,10 +315,12 @@ namespace Gallavia.FittingSimulator
 
             ICurve aidREOGLeft2 = Audiogram.fromLevelStrings(lvlPointsAid);
 
+            lvlPointsAid = new List<string>();
+
             audiogramREOGRightStart = rand.Next(rangeStart40, rangeStart80);
 
-            // The list is not reset before this loop, so the second right REOG curve also starts
-            // with the second left REOG values.
+            // The list is reset before this loop, so the second right REOG curve holds only its
+            // own values.
             for (int a = 0; a <= Frequencies; a++)
             {
                 lvlPointsAid.Add(rand.Next((audiogramREOGRightStart - rangeEnd10), (audiogramREOGRightStart + rangeEnd10)).ToString(culture));
@@ -326,7 +329,7 @@ namespace Gallavia.FittingSimulator
             ICurve aidREOGRight2 = Audiogram.fromLevelStrings(lvlPointsAid);
 
             // The list is reset here, so the second MPO curve holds only the constant
-            // maximumPowerOutput values, unlike the first one.
+            // maximumPowerOutput values, like the first one.
             lvlPointsAid = new List<string>();
             for (int a = 0; a <= Frequencies; a++)
             {
