@@ -126,9 +126,8 @@ namespace Gallavia.FittingSystem {
                 ////////////////////////////////////////////////////////////////////////////////////
                 // determine whether VL3 is being used or not...
                 Version serverVersion = new Version(_networkServer.serverversion);
-                // Both parts are tested separately, so a 2.5 server gets the VerifitLink3 prefix
-                // while 3.1 and 1.0 get none.
-                if ((serverVersion.Major <= 3) && (serverVersion.Minor <= 1)) {
+                // Servers up to 3.1 get no prefix; 3.2 and later get the VerifitLink3 prefix.
+                if ((serverVersion.Major < 3) || ((serverVersion.Major == 3) && (serverVersion.Minor <= 1))) {
                     _VerifitLink_VersionPrepend = string.Empty;
                 } else {
                     serverVersion = new Version(_networkServer.serverversion);
@@ -173,6 +172,8 @@ namespace Gallavia.FittingSystem {
                 this.ApplicationException(ae);
             } catch (ServerException nae) {
                 this.ServerException(nae);
+            } catch (System.Exception e) {
+                this.ApplicationException(new ApplicationException(ErrorEnum.UnknownException, methodName, "serverInfo", e.Message, e));
             }
         }
         /// <summary>
