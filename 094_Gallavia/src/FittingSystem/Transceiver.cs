@@ -173,9 +173,12 @@ namespace Gallavia.FittingSystem {
                     if (!replyOptional) {
                         byte[] buffer = new byte[BUFFER];
                         // Reads until the text ends with a newline; a connection closed before
-                        // then returns 0 bytes each time and the loop never ends.
+                        // then returns 0 bytes and is reported as a socket error.
                         do {
                             int size = _socket.Receive(buffer, Transceiver.BUFFER, SocketFlags.None);   //this is a blocking thread!
+                            if (size == 0) {
+                                throw new SocketException((int)SocketError.ConnectionReset);
+                            }
                             replyString += Encoding.ASCII.GetString(buffer, 0, size);
                         } while (!replyString.EndsWith(END_OF_TAG));
                         // Trim drops the trailing newline so callers can parse the JSON directly.
@@ -192,9 +195,8 @@ namespace Gallavia.FittingSystem {
                     }
                 }
             } catch (SocketException e) {
-                // A socket failure empties the whole queue, so the threads waiting in
-                // holdingPattern are released instead of staying blocked.
-                _commands.Clear();
+                // A socket failure leaves the queue to the finally block, so the threads waiting
+                // in holdingPattern are released only after the socket is closed.
                 throw new ServerException(
                     ErrorEnum.ConnectionUnavailable,
                     "Transceiver.command",
@@ -211,22 +213,29 @@ namespace Gallavia.FittingSystem {
                 _socket = null;
                 // Taking this command off the queue lets the next one in holdingPattern move to
                 // the front.
-                _commands.Remove(mycommand);
+                lock (_commands) {
+                    _commands.Remove(mycommand);
+                }
             }
 
             return replyString;
         }
 
         /// <summary>
-        /// Polls every 100 ms until this command is at the head of the list. If two commands share
-        /// an id, the later one can pass early.
+        /// Polls every 100 ms until this command is at the head of the list. Commands are compared
+        /// as objects, so two commands sharing an id are still told apart.
         /// </summary>
         internal void holdingPattern(Command myCommand) {
-            _commands.Add(myCommand);
-            if (_commands.Count > 1) {
-                while (myCommand.ID != _commands[0].ID) {
-                    Thread.Sleep(100);
+            lock (_commands) {
+                _commands.Add(myCommand);
+            }
+            while (true) {
+                lock (_commands) {
+                    if (_commands[0] == myCommand) {
+                        break;
+                    }
                 }
+                Thread.Sleep(100);
             }
         }
 
