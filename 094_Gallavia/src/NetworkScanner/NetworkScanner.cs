@@ -60,14 +60,14 @@ namespace Gallavia.NetworkScanner
 
             // allow just filtering by service name if they want
             if (servicefilter != null) { _Filter = servicefilter; } else { _Filter = null; }
-            // iterate each octet from its start to its end value and send off a thread for each address.
+            // iterate every address from the start to the end address and send off a thread for each address.
             for (int i = int.Parse(ipStartOctaves[0]); i <= int.Parse(ipEndOctaves[0]); i++)
             {
-                for (int ii = int.Parse(ipStartOctaves[1]); ii <= int.Parse(ipEndOctaves[1]); ii++)
+                for (int ii = (i == int.Parse(ipStartOctaves[0])) ? int.Parse(ipStartOctaves[1]) : 0; ii <= ((i == int.Parse(ipEndOctaves[0])) ? int.Parse(ipEndOctaves[1]) : 255); ii++)
                 {
-                    for (int iii = int.Parse(ipStartOctaves[2]); iii <= int.Parse(ipEndOctaves[2]); iii++)
+                    for (int iii = (i == int.Parse(ipStartOctaves[0]) && ii == int.Parse(ipStartOctaves[1])) ? int.Parse(ipStartOctaves[2]) : 0; iii <= ((i == int.Parse(ipEndOctaves[0]) && ii == int.Parse(ipEndOctaves[1])) ? int.Parse(ipEndOctaves[2]) : 255); iii++)
                     {
-                        for (int iiii = int.Parse(ipStartOctaves[3]); iiii <= int.Parse(ipEndOctaves[3]); iiii++)
+                        for (int iiii = (i == int.Parse(ipStartOctaves[0]) && ii == int.Parse(ipStartOctaves[1]) && iii == int.Parse(ipStartOctaves[2])) ? int.Parse(ipStartOctaves[3]) : 0; iiii <= ((i == int.Parse(ipEndOctaves[0]) && ii == int.Parse(ipEndOctaves[1]) && iii == int.Parse(ipEndOctaves[2])) ? int.Parse(ipEndOctaves[3]) : 255); iiii++)
                         {
                             if (_cancelRequested)
                             {
