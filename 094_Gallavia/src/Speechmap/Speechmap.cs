@@ -963,7 +963,8 @@ namespace Gallavia.Speechmap
                     {
                         //This part produces the image, the second boolean value, true, is if you want to verify 
                         //the data stream.
-                        image = Image.FromStream(ms, true);
+                        using (Image decoded = Image.FromStream(ms, true))
+                            image = new Bitmap(decoded);
                     }
                 }
 
@@ -1058,18 +1059,20 @@ namespace Gallavia.Speechmap
                             leftPercentile99Curve = Octave12th.fromLevelStrings(values);
 
                             // The -1 start value together with the >= 0 test makes a missing or
-                            // unparsable SII come out as null. TryParse writes 0 on failure, so a
-                            // bad string actually gives 0, not null.
+                            // unparsable SII come out as null. TryParse writes 0 on failure, so d
+                            // is set back to -1 and a bad string also gives null.
                             double d = -1;
 
-                            double.TryParse(serverResult["result"]["left"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d);
+                            if (!double.TryParse(serverResult["result"]["left"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
+                                d = -1;
 
                             if (d >= 0)
                                 leftAidedSII = d;
 
                             double d1 = -1;
 
-                            double.TryParse(serverResult["result"]["left"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1);
+                            if (!double.TryParse(serverResult["result"]["left"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
+                                d1 = -1;
 
                             if (d1 >= 0)
                                 leftUnaidedSII = d1;
@@ -1108,14 +1111,16 @@ namespace Gallavia.Speechmap
 
                             double d = -1;
 
-                            double.TryParse(serverResult["result"]["right"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d);
+                            if (!double.TryParse(serverResult["result"]["right"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
+                                d = -1;
 
                             if (d >= 0)
                                 rightAidedSII = d;
 
                             double d1 = -1;
 
-                            double.TryParse(serverResult["result"]["right"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1);
+                            if (!double.TryParse(serverResult["result"]["right"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
+                                d1 = -1;
 
                             if (d1 >= 0)
                                 rightUnaidedSII = d1;
@@ -1164,14 +1169,16 @@ namespace Gallavia.Speechmap
 
                         double d = -1;
 
-                        double.TryParse(serverResult["result"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d);
+                        if (!double.TryParse(serverResult["result"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
+                            d = -1;
 
                         if (d >= 0)
                             aidedSII = d;
 
                         double d1 = -1;
 
-                        double.TryParse(serverResult["result"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1);
+                        if (!double.TryParse(serverResult["result"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
+                            d1 = -1;
 
                         if (d1 >= 0)
                             unaidedSII = d1;
@@ -1352,8 +1359,8 @@ namespace Gallavia.Speechmap
                 {
                     MeasurementResults retResults = new MeasurementResults(null, null, null, null, null, null, null, null, null, null, null, null);
 
-                    // If only one ear is present, indexing the missing ear gives null, and the
-                    // next ["data"] throws; the call then fails as UnknownException.
+                    // If only one ear is present, the missing ear is skipped like a missing
+                    // targets list.
                     if (serverResult["result"]["left"] != null || serverResult["result"]["right"] != null)
                     {
                         ICurve leftTargetCurve = null;
@@ -1361,7 +1368,7 @@ namespace Gallavia.Speechmap
 
                         values = new List<string>();
                         // A missing targets list gives an empty curve rather than null.
-                        if (serverResult["result"]["left"]["data"]["targets"] != null)
+                        if (serverResult["result"]["left"] != null && serverResult["result"]["left"]["data"]["targets"] != null)
                         {
                             foreach (JProperty t in serverResult["result"]["left"]["data"]["targets"]["data"])
                             {
@@ -1371,7 +1378,7 @@ namespace Gallavia.Speechmap
                         leftTargetCurve = Audiogram.fromLevelStrings(values);
 
                         values = new List<string>();
-                        if (serverResult["result"]["right"]["data"]["targets"] != null)
+                        if (serverResult["result"]["right"] != null && serverResult["result"]["right"]["data"]["targets"] != null)
                         {
                             foreach (JProperty t in serverResult["result"]["right"]["data"]["targets"]["data"])
                             {
@@ -1453,24 +1460,28 @@ namespace Gallavia.Speechmap
                     if (muteAccelerated)
                         muteHearingInstrument(new Equalizer());
 
-                    // This throws, instead of raising an event, when it fails. A failure here
-                    // skips the unmute below and goes straight to the catch blocks, so the
-                    // instrument stays muted.
-                    setEqualize(mode, side, false);
-
-                    if (!_Cancel_Measurement)
+                    try
                     {
-                        EqualizedResults res = equalized(false, mode, side);
+                        // This throws, instead of raising an event, when it fails. A failure here
+                        // still runs the unmute below before going to the catch blocks.
+                        setEqualize(mode, side, false);
 
-                        //If we are in REM mode with binaural sound field assist enabled, and equalization to both ears fails, try again with binaural sound field assist
-                        if ((mode.key == "rem" && side.key == "both") && binauralAssistedEQ && !res.binaural && !_Cancel_Measurement)
+                        if (!_Cancel_Measurement)
                         {
-                            setEqualize(mode, side, binauralAssistedEQ);
+                            EqualizedResults res = equalized(false, mode, side);
+
+                            //If we are in REM mode with binaural sound field assist enabled, and equalization to both ears fails, try again with binaural sound field assist
+                            if ((mode.key == "rem" && side.key == "both") && binauralAssistedEQ && !res.binaural && !_Cancel_Measurement)
+                            {
+                                setEqualize(mode, side, binauralAssistedEQ);
+                            }
                         }
                     }
-
-                    if (muteAccelerated)
-                        unmuteHearingInstrument(new Equalizer());
+                    finally
+                    {
+                        if (muteAccelerated)
+                            unmuteHearingInstrument(new Equalizer());
+                    }
                 }
 
                 // Checked after the unmute, so a cancelled run still gives the unmute callback.
