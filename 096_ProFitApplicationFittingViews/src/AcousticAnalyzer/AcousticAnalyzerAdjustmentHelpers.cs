@@ -398,6 +398,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                 AdjustmentClassType.Machine when AreAllAdjustmentsUnlinkedBinaural => ProFitStringEnums.ProFitStringKeys.F_SideCutover_MachineTitleUnlinked,
                 AdjustmentClassType.Machine => ProFitStringEnums.ProFitStringKeys.CO_Machine,
                 AdjustmentClassType.Music when AreAllAdjustmentsUnlinkedBinaural => ProFitStringEnums.ProFitStringKeys.F_SideCutover_MusicTitleUnlinked,
+                AdjustmentClassType.Music => ProFitStringEnums.ProFitStringKeys.F_MainMenu_Music,
                 AdjustmentClassType.MonauralNoiseReduction => ProFitStringEnums.ProFitStringKeys.CO_SpeechInNoise,
                 AdjustmentClassType.Quiet => ProFitStringEnums.ProFitStringKeys.CO_Quiet,
                 AdjustmentClassType.TransientNoiseReduction => ProFitStringEnums.ProFitStringKeys.CO_TransientNoiseReduction,
