@@ -96,9 +96,9 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         protected override void RefreshAdjustmentViewModels()
         {
             base.RefreshAdjustmentViewModels();
-            // SoundClasses stays null until CreateSoundClassList has run, so this loop throws if a
-            // refresh happens before activation or a side change.
-            foreach (var soundClassesViewModel in this.SoundClasses)
+            // SoundClasses stays null until CreateSoundClassList has run, so a refresh before
+            // activation or a side change iterates nothing.
+            foreach (var soundClassesViewModel in this.SoundClasses ?? new ObservableCollection<SoundClassViewModel>())
             {
                 soundClassesViewModel.RefreshAdjustmentContexts(IsActive);
             }
