@@ -148,7 +148,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
                         new IndexedMemoryOptionAdjustmentViewModelFactory<LowFrequencyRollOffMode>(),
                         (fi, preset) =>
                             AdjustmentFittingViewModel.CreateAdjustmentInfo(
-                                fi.VirtualHearingAid.GetComponent<IDirectionalityFeature>()?.FeaturePresets[preset].LowFrequencyRollOffMode,
+                                fi.VirtualHearingAid.GetComponent<IDirectionalityFeature>()?.FeaturePresets[presetIndex].LowFrequencyRollOffMode,
                                 presetIndex,
                                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.MI_LFRollOff), false, UndoTextTypeOption.UseBaseText),
                                 true)));
