@@ -224,7 +224,11 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
 
             set
             {
+                this._directionalityModeClass = null;
+                this._spatialAdaptationClass = null;
                 this.SetProperty(ref this._directionalityClasses, value);
+                this.OnPropertyChanged(nameof(this.DirectionalityModeClass));
+                this.OnPropertyChanged(nameof(this.SpatialAdaptationClass));
             }
         }
 
@@ -235,8 +239,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         {
             get
             {
-                // Cached on first read and never cleared when DirectionalityClasses is rebuilt, so
-                // after a rebuild this can return an instance that is no longer in the collection.
+                // Cached on first read and cleared when DirectionalityClasses is replaced.
                 if (this._directionalityModeClass == null)
                 {
                     this._directionalityModeClass = this._directionalityClasses?.FirstOrDefault(x => x.ClassType == AdjustmentClassType.Directionality) as DirectionalityComfortClassViewModel;
@@ -253,8 +256,7 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         {
             get
             {
-                // Same caching as DirectionalityModeClass; the instance from the first lookup is
-                // kept after rebuilds.
+                // Same caching as DirectionalityModeClass; cleared when the collection is replaced.
                 if (this._spatialAdaptationClass == null)
                 {
                     this._spatialAdaptationClass = this._directionalityClasses?.FirstOrDefault(x => x.ClassType == AdjustmentClassType.SpatialAdaptation) as SpatialAwarenessClassViewModel;
@@ -521,10 +523,9 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
         /// <returns>An AdjustmentInfo class filled with motion based optimization adjustment information.</returns>
         private AdjustmentInfo<bool> GetMotionOptimizationAdjustmentInfo(IFittingInstrument fi)
         {
-            // The null-conditional stops only at VirtualHearingAid. If GetComponent returns null,
-            // reading ImuMotionAdaptationEnabled throws.
+            // The null-conditionals give a null adjustment when the aid or the feature is missing.
             return CreateAdjustmentInfo(
-                fi.VirtualHearingAid?.GetComponent<IAdvancedEnvironmentClassificationFeature>().ImuMotionAdaptationEnabled,
+                fi.VirtualHearingAid?.GetComponent<IAdvancedEnvironmentClassificationFeature>()?.ImuMotionAdaptationEnabled,
                 new AdjustmentUndoTextInfo(UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.IDS_K_ENABLE_MOTION_BASED_OPTIMIZATION), false, UndoTextTypeOption.EnableDisable),
                 SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.EnableMotionBasedOptimization));
         }
@@ -617,7 +618,12 @@ namespace ProFit.Application.FittingViews.AcousticAnalyzer
             base.SetInactive();
 
             // Assumes SetActive has run, because these collections are null until
-            // CreateChildViewModels is called. FastCompressorClasses are not deactivated here.
+            // CreateChildViewModels is called.
+            foreach (var fcc in this.FastCompressorClasses)
+            {
+                fcc.IsActive = false;
+            }
+
             foreach (var sec in this.SoundEnhancementClasses)
             {
                 sec.IsActive = false;
