@@ -172,11 +172,12 @@ public class AcousticOptionsController : IDisposable
     }
 
     /// <summary>
-    /// Only detaches the refresh handlers added in the constructor. The ResistiveIdStateChange
-    /// handler added in SetActive is not removed here or in SetInActive.
+    /// Detaches the refresh handlers added in the constructor and the ResistiveIdStateChange
+    /// handler added in SetActive.
     /// </summary>
     public void Dispose()
     {
+        _ricReceiverInfo.ResistiveIdStateChange -= RicReceiverInfo_ResistiveIdStateChange;
         AdjustmentModels.OnRefreshAdjustmentViewModels -= RefreshAdjustmentViewModels;
         LeftDeviceController.AdjustmentChanged -= RefreshAdjustmentViewModels;
         RightDeviceController.AdjustmentChanged -= RefreshAdjustmentViewModels;
@@ -346,7 +347,7 @@ public class AcousticOptionsController : IDisposable
 
     /// <summary>
     /// Subscribes, then replays LatestState at once so the warnings are correct without waiting for
-    /// the next event. Each call adds another subscription, and SetInActive does not remove it.
+    /// the next event. SetInActive removes the subscription.
     /// </summary>
     public void SetActive()
     {
@@ -362,6 +363,7 @@ public class AcousticOptionsController : IDisposable
         AdjustmentModels.IsActive = false;
         LeftDeviceController.SetInactive();
         RightDeviceController.SetInactive();
+        _ricReceiverInfo.ResistiveIdStateChange -= RicReceiverInfo_ResistiveIdStateChange;
     }
 
     public bool Dirty => LeftDeviceController.Dirty ||
