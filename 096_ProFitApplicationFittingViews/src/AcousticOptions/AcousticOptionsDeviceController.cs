@@ -644,10 +644,10 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
             if (updateSuccess)
             {
-                // UpdateRIDState runs before the state becomes Completed, because it skips its
+                // The state becomes Completed before UpdateRIDState runs, because it skips its
                 // work while the state is still Updating.
-                this.UpdateRIDState();
                 this.Device.UpdatingState = ReceiverChangeUpdateState.Completed;
+                this.UpdateRIDState();
                 return new ReceiverChangeResult(true, taskOneSide.ComponentStateAfterReceiverChange, null);
             }
             else
@@ -687,9 +687,9 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         /// <returns>True if instrument has been muted.</returns>
         public bool Mute()
         {
-            // Mute is applied only when the instrument reports a muted state and a live instrument
+            // Mute is applied only when the instrument reports an unmuted state and a live instrument
             // can be reached; the return value tells the caller whether an Unmute is owed.
-            var muted = _fittingInstrument.MuteSideManager.InstrumentMuted && _fittingInstrument.CanCommunicateWithLiveInstrument;
+            var muted = !_fittingInstrument.MuteSideManager.InstrumentMuted && _fittingInstrument.CanCommunicateWithLiveInstrument;
             if (muted)
             {
                 _fittingInstrument.MuteSideManager.SetMuteState(true, false);
