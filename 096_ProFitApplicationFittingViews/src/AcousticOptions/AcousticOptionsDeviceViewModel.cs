@@ -25,6 +25,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			{
 				if( SetProperty( ref _side, value ) )
 				{
+					OnPropertyChanged( nameof( UpdatingState ) );
 					OnPropertyChanged( nameof( InstalledReceiverSideInvalid ) );
 					OnPropertyChanged( nameof( ReceiverMatrixVisible ) );
 				}
@@ -45,6 +46,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			{
 				if( SetProperty( ref _receiverSide, value ) )
 				{
+					OnPropertyChanged( nameof( UpdatingState ) );
 					OnPropertyChanged( nameof( InstalledReceiverSideInvalid ) );
 					OnPropertyChanged( nameof( ReceiverMatrixVisible ) );
 				}
@@ -71,6 +73,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			{
 				if( SetProperty( ref _installedReceiverTypeInvalid, value ) )
 				{
+					OnPropertyChanged( nameof( UpdatingState ) );
 					OnPropertyChanged( nameof( ReceiverMatrixVisible ) );
 				}
 			}
@@ -108,6 +111,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 			{
 				if( SetProperty( ref _cableMismatchText, value ) )
 				{
+					OnPropertyChanged( nameof( UpdatingState ) );
 					OnPropertyChanged( nameof( ReceiverMatrixVisible ) );
 				}
 			}
