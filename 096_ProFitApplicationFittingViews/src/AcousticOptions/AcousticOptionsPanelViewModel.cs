@@ -102,9 +102,12 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             {
                 if(this.SetProperty(ref _hasCableMismatch, value))
                 {
-                    // Only OK is re-raised here. Close also reads this flag but is refreshed only
-                    // on the next device change or button update.
+                    // OK and Close read this flag, Cancel reads Close and Apply reads Cancel,
+                    // so all four are re-raised here.
                     OnPropertyChanged(nameof(OkButtonVisible));
+                    OnPropertyChanged(nameof(CloseButtonVisible));
+                    OnPropertyChanged(nameof(CancelButtonVisible));
+                    OnPropertyChanged(nameof(ApplyButtonVisible));
                 }
             }
         }
