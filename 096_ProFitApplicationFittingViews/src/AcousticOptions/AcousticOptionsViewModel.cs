@@ -35,7 +35,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         /// </summary>
         public static ProFitStringKeys GetTitleStringKey(bool isInitial, bool isReceiverChange, bool incompleteReceiverChange, bool isChangedByBestFitPro)
         {
-            ProFitStringKeys titleKey = isChangedByBestFitPro ? AcousticOptionsOrdinaryTitleString : AcousticOptionsBestFitProChangedTitleString;
+            ProFitStringKeys titleKey = isChangedByBestFitPro ? AcousticOptionsBestFitProChangedTitleString : AcousticOptionsOrdinaryTitleString;
             if (!isInitial)
             {
                 if (incompleteReceiverChange)
@@ -792,7 +792,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
             // The keep button's label is compared with the dialog result ignoring case. A Cancel
             // or Stay result is not equal, so it counts as staying.
-            return string.Equals(keepString, dialogResult, System.StringComparison.OrdinalIgnoreCase);
+            return !string.Equals(keepString, dialogResult, System.StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
