@@ -45,6 +45,8 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             if (SetProperty(ref _side, value))
             {
                OnPropertyChanged(nameof(IncompatibleReceiver));
+               OnPropertyChanged(nameof(UpdatingState));
+               OnPropertyChanged(nameof(ReceiverMatrixVisible));
             }
          }
       }
@@ -62,6 +64,8 @@ namespace ProFit.Application.FittingViews.AcousticOptions
             if (SetProperty(ref _receiverSide, value))
             {
                OnPropertyChanged(nameof(IncompatibleReceiver));
+               OnPropertyChanged(nameof(UpdatingState));
+               OnPropertyChanged(nameof(ReceiverMatrixVisible));
             }
          }
       }
