@@ -187,7 +187,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         {
             List<IDirtyValueTracker> startingState = new List<IDirtyValueTracker>();
 
-            var sideManager = _fittingInstrument.AcousticOptionSideManager;
+            var sideManager = _fittingInstrument?.AcousticOptionSideManager;
 
             if (this.Device.BTEConnector != null)
             {
@@ -615,12 +615,12 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         }
 
         /// <summary>
-        /// Mutes only when the instrument reports muted and live communication is possible. Returns
+        /// Mutes only when the instrument reports not muted and live communication is possible. Returns
         /// whether it acted, so the caller knows an Unmute is due.
         /// </summary>
         public bool Mute()
         {
-            var mute = _fittingInstrument.MuteSideManager.InstrumentMuted && _fittingInstrument.CanCommunicateWithLiveInstrument;
+            var mute = !_fittingInstrument.MuteSideManager.InstrumentMuted && _fittingInstrument.CanCommunicateWithLiveInstrument;
 
             if (mute)
             {
