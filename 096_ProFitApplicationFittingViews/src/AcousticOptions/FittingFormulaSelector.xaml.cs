@@ -124,11 +124,10 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
 		private void OpenAcousticOptions_Execute(object param)
 		{
-            // A cancelled navigation is treated as terminal: the session is force-exited with no
-            // prompts instead of staying on the current view.
+            // A cancelled navigation leaves the user on the current view.
             if (NavigationResult.Cancelled == AppController.Instance.NavigateToFitting(FittingViewType.AcousticOptions))
             {
-				AppController.Instance.ForceExitSessionWithoutPrompts(null);
+				return;
 			}
 		}
 
