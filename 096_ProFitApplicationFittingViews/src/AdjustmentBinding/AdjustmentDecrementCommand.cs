@@ -181,9 +181,15 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
         protected virtual T GetNextDecrementPosition()
         {
-            // If the current position is not enabled, IndexOf gives -1 and list[-2] throws.
+            // If the current position is not enabled, the nearest enabled position before it is used.
             var list = this._adjustment.GetEnabledPositions().ToList();
             var currentIndex = list.IndexOf(this._adjustment.Position);
+
+            if (currentIndex < 0)
+            {
+                var positionIndex = this._adjustment.IndexOfPosition(this._adjustment.Position);
+                return list.Where(p => this._adjustment.IndexOfPosition(p) < positionIndex).DefaultIfEmpty(this.CurrentPosition).Last();
+            }
 
             if (currentIndex != 0)
             {
