@@ -160,7 +160,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
 		public virtual void Execute(object parameter)
 		{
-			if (CanIncrement())
+			if (!_disabledExternally && !IsPresetDisabled() && CanIncrement())
 			{
 				ICanIncrementDecrement incrementableAdjustment = _adjustment as ICanIncrementDecrement;
 				if (incrementableAdjustment != null)
