@@ -260,6 +260,16 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
         private void RefreshAvailableChoices()
         {
+            _leftChoices = _leftContext.AvailableChoices.Cast<OptionAdjustmentChoice<T>>().ToList();
+            _rightChoices = _rightContext.AvailableChoices.Cast<OptionAdjustmentChoice<T>>().ToList();
+
+            // Don't fire off if the count doesn't match and the mediator tells us it's valid to do so.
+            if (_rightChoices.Count != _leftChoices.Count && _mediator.IgnoreTemporaryNonMatchingChoiceCount())
+            {
+                _availableChoices = _availableChoices ?? new List<BinauralOptionAdjustmentChoice<T>>();
+                return;
+            }
+
             // Handlers on the old wrappers are removed before they are replaced, so they do not
             // keep reacting to the per-side choices.
             if (_availableChoices != null)
@@ -268,15 +278,6 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 {
                     item.UnWireHandlers();
                 }
-            }
-
-            _leftChoices = _leftContext.AvailableChoices.Cast<OptionAdjustmentChoice<T>>().ToList();
-            _rightChoices = _rightContext.AvailableChoices.Cast<OptionAdjustmentChoice<T>>().ToList();
-
-            // Don't fire off if the count doesn't match and the mediator tells us it's valid to do so.
-            if (_rightChoices.Count != _leftChoices.Count && _mediator.IgnoreTemporaryNonMatchingChoiceCount())
-            {
-                return;
             }
             IEnumerable<NGIOptionAdjustmentChoice<T>> sourceChoices = null;
             Func<NGIOptionAdjustmentChoice<T>, string> getName = null;
