@@ -195,6 +195,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 // Reads straight from the mediator without a cancellation check or writing back.
                 this._isSelected = this.OptionAdjustmentMediator.IsSelected(this.Side, this.Position);
                 this.OnPropertyChanged(nameof(this.IsSelected));
+                this.OnPropertyChanged(nameof(this.SelectedSide));
             }
         }
 
