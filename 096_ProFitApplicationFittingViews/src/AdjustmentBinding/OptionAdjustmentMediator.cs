@@ -564,7 +564,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
                         ParentMediator.SetSelectionPreviewed(
                             applicableSide.OtherSide(),
-                            phoneAdj.GetOtherSideAssociatedParentEnvironmentNameFromChild(position, ParentMediator.OptionAdjustments.GetValue(side.OtherSide()), childStreaming),
+                            phoneAdj.GetOtherSideAssociatedParentEnvironmentNameFromChild(position, ParentMediator.OptionAdjustments.GetValue(applicableSide.OtherSide()), childStreaming),
                             isSelectionPreviewed
                             );
                     }
