@@ -193,7 +193,9 @@ public class PhoneSupportPresetOptionAdjustmentMediator : PresetEnvironmentOptio
         {
             FittingSide phoneOffsetSide = PhoneOffsetSubMenu_PhoneOffsetSide.Value;
             var presetAdjustment = OptionAdjustments[phoneOffsetSide] as PresetEnvironmentAdjustment;
-            // The phone-offset submenu changes only its own ear and does no cancellation check.
+            // The phone-offset submenu changes only its own ear.
+            if (SelectionCancellationCheck(phoneOffsetSide, position))
+                return;
             presetAdjustment!.Position = position;
         }
     }
