@@ -25,7 +25,7 @@ namespace ProFit.Application.FittingViews.Audiometer
         {
             // Only the left button starts the tone; its matching release stops it.
             if (e.ChangedButton == MouseButton.Left)
-                await ((AudiometerViewModel)DataContext)?.StartPresentToneAsync();
+                await (((AudiometerViewModel)DataContext)?.StartPresentToneAsync() ?? Task.CompletedTask);
         }
 
         private void PresentToneButton_MouseUp(object sender, MouseButtonEventArgs e)
@@ -44,7 +44,7 @@ namespace ProFit.Application.FittingViews.Audiometer
                 var viewModel = (AudiometerViewModel)DataContext;
                 // Key auto-repeat fires this over and over while space is held; the start call
                 // must put up with being called again.
-                if (viewModel?.CanPresentTone ?? true)
+                if (viewModel?.CanPresentTone ?? false)
                 {
                     await viewModel?.StartPresentToneAsync();
                 }
