@@ -65,13 +65,21 @@ namespace ProFit.Application.FittingLogicCore.Indicators
     }
 
     /// <summary>
-    /// Every indicator is set to the same value before the base position is stored.
+    /// Every indicator is set to the same value before the base position is stored. Writing the
+    /// base indicator can rebuild the list, so the value is then looked up again in the new list.
     /// </summary>
     public override int Position
     {
       get => base.Position;
       set
       {
+        var positionsBeforeUpdate = StimulusPositions;
+        UpdateIndicator(Indicator, value);
+        if (!ReferenceEquals(positionsBeforeUpdate, StimulusPositions))
+        {
+          value = GetPosition(Indicator);
+        }
+
         foreach (var indicator in _indicators)
         {
           UpdateIndicator(indicator, value);
