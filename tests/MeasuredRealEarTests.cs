@@ -135,6 +135,33 @@ namespace ProFit.Tests.RealEarModeling
         }
 
         /// <summary>
+        /// Real-ear data stored before the manual-adjustment step existed has no manual lists; the wizard's reload
+        /// (096 AutoRealEarViewModel) reads it as holding no such measurements and takes the MPO level and the last
+        /// measured time from the automatic ones.
+        /// </summary>
+        [Fact]
+        public void RealEarDataStoredWithoutTheManualAdjustmentListsLoadsFromTheAutomaticOnes()
+        {
+            var measured = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Utc);
+            LevelCurveSetModel<int, double> At(InputLevelCategory category, int level) => new(category, level, Curve(f => 80)) { Timestamp = measured };
+            var stored = new RemTargetMatchModel
+            {
+                Targets = new[] { At(InputLevelCategory.Average, 65) },
+                AutomaticInitialMeasurements = new[] { At(InputLevelCategory.Loud, 80) },
+                AutomaticValidationMeasurements = new[] { At(InputLevelCategory.MPO, 90) },
+                AutomaticValidationSpeechRegions = Array.Empty<LevelCurveSetModel<int, double>>(),
+            }.Serialize();
+
+            var model = RemTargetMatchModel.Deserialize(stored);
+
+            Assert.True(model.HasAnyLoudMeasurements);
+            Assert.False(model.HasAnySoftMeasurements);
+            Assert.Equal(90, model.MPOLevel);
+            Assert.Empty(model.MostRecentManualAdjustValidationMeasurements);
+            Assert.Equal(measured, model.MostRecentTimestampUtc);
+        }
+
+        /// <summary>
         /// The tinnitus stimulus modelled in the ear as one A-weighted free-field level: a flat 60 dB, less the real-ear to
         /// free-field offsets, A-weighted and summed as power over the 100 Hz grid.
         /// </summary>

@@ -12,8 +12,12 @@ using PRINOZO.VirtualFitting.Features.Indicators.Implementation;
 using PRINOZO.VirtualFitting.Features.UserControls;
 using PRINOZO.VirtualFitting.Features.EmergencyManagement.Implementation.Rules;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
+using PRINOZO.VirtualFitting.Features.Framework.PositionMaps;
+using PRINOZO.VirtualFitting.Features.Environments;
+using ProFit.Application.FittingLogicCore.Indicators;
 using ProFit.Tests.Features;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.UserControlsAndIndicators
 {
@@ -107,6 +111,67 @@ namespace ProFit.Tests.UserControlsAndIndicators
 
             ManualEmergencyDependsOnUserControlsRule.Apply(enabled, UserControlFunction.ManualAlert.ToUserControlFunctionType(), UserControlFunction.Mute.ToUserControlFunctionType());
             Assert.False(((BoolAdjustment)(object)enabled).Position);
+        }
+
+        /// <summary>An adjustment over the given positions that tells its listeners of each change, as the features' adjustments do.</summary>
+        public class Choice<T> : System.Reflection.DispatchProxy
+        {
+            public T Position;
+            private IPositionMap<T> _map;
+            private System.EventHandler<PositionChangedEventArgs<T>> _changed;
+
+            public static IAdjustment<T> Create(T position, params T[] positions)
+            {
+                var adjustment = System.Reflection.DispatchProxy.Create<IAdjustment<T>, Choice<T>>();
+                var choice = (Choice<T>)(object)adjustment;
+                choice.Position = position;
+                choice._map = new PositionMap<T>(positions.Select(p =>
+                    new KeyValuePair<T, IPositionItem>(p, new PositionItem(new object[0]))));
+                return adjustment;
+            }
+
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "get_Position": return Position;
+                    case "get_PositionMap": return _map;
+                    case "get_Enabled": return true;
+                    case "add_PositionChanged": _changed += (System.EventHandler<PositionChangedEventArgs<T>>)args[0]; return null;
+                    case "remove_PositionChanged": _changed -= (System.EventHandler<PositionChangedEventArgs<T>>)args[0]; return null;
+                    case "set_Position":
+                        var old = Position;
+                        Position = (T)args[0];
+                        if (!Equals(old, Position)) _changed?.Invoke(this, new PositionChangedEventArgs<T>(old, Position));
+                        return null;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Job 10: with tinnitus the indicator's phrase on an aid that no longer supports it, choosing a phrase listed
+        /// after it drops tinnitus from the choices, and the choice shown is the phrase written to the indicator.
+        /// </summary>
+        [Fact]
+        public void ChoosingAPhraseThatDropsTinnitusShowsThePhraseWrittenToTheIndicator()
+        {
+            var phrase = Choice<IndicatorPhrase>.Create(IndicatorPhrase.Tinnitus, IndicatorPhrase.Everyday, IndicatorPhrase.Tinnitus, IndicatorPhrase.Work, IndicatorPhrase.Worship);
+            var style = Choice<IndicatorStyle>.Create(IndicatorStyle.Speech, IndicatorStyle.Speech);
+            var enabled = Choice<bool>.Create(true, false, true);
+            var language = Choice<IndicatorSpeechLanguage>.Create(IndicatorSpeechLanguage.EnglishMale, IndicatorSpeechLanguage.EnglishMale);
+            var environment = Choice<EnvironmentName>.Create(EnvironmentName.Normal, EnvironmentName.Normal);
+            var indicator = Answers.Create<IIndicator>(("get_IndicatorPhrase", _ => phrase), ("get_IndicatorStyle", _ => style), ("get_Enabled", _ => enabled));
+            var preset = Answers.Create<IIndicatorsFeaturePreset>(("GetDefaultIndicatorPhrase", _ => IndicatorPhrase.Everyday));
+            var presets = Answers.Create<PRINOZO.VirtualFitting.Features.Framework.IFeaturePresetCollection<IIndicatorsFeaturePreset>>(("get_Item", _ => preset));
+            var feature = Answers.Create<IIndicatorsFeature>(("get_FeaturePresets", _ => presets), ("get_SpeechLanguageAdjustment", _ => language));
+            var stimulus = new IndicatorStimulusAdjustment(indicator, feature, Answers.Create<IEnvironmentsFeaturePreset>(("get_Environment", _ => environment)), false, false);
+            Assert.Equal(IndicatorPhrase.Tinnitus, stimulus.StimulusPositions[stimulus.Position].Phrase);
+
+            stimulus.Position = stimulus.StimulusPositions.FindIndex(p => p.Phrase == IndicatorPhrase.Work);
+
+            Assert.Equal(IndicatorPhrase.Work, phrase.Position);
+            Assert.Equal(IndicatorPhrase.Work, stimulus.StimulusPositions[stimulus.Position].Phrase);
         }
 
         [Fact]
