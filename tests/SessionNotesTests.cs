@@ -65,6 +65,16 @@ namespace ProFit.Tests.SessionNotes
             }
         }
 
+        // Job 13: notes read back from a stored session hold no instrument adapters; their text (the session toast's) still
+        // comes out, without the hearing-aid section.
+        [Fact]
+        public void StoredNotesWithoutInstrumentsGiveTheirText()
+        {
+            var notes = new SessionNotesModel { Notes = "Feedback at 2 kHz" };
+
+            Assert.Contains("Feedback at 2 kHz", notes.Markdown);
+        }
+
         // Job 10: a note the table holds no entry for (the auto fit watcher's run) is dropped: the watcher's handler runs on.
         [Fact]
         public void TheAutoFitWatcherDropsTheNoteNoEntryHolds()
