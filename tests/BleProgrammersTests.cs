@@ -251,6 +251,46 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// A bond held without a long-term key is written to the Nordic dongle's key store in its
+        /// fixed layout, so the dongle reads back the identity and signing keys that follow.
+        /// </summary>
+        [Fact]
+        public void NordicBondWithoutALongTermKeyKeepsItsOtherKeysOnTheWire()
+        {
+            var irk = Enumerable.Range(1, 16).Select(b => (byte)b).ToArray();
+            var csrk = Enumerable.Range(101, 16).Select(b => (byte)b).ToArray();
+            var peer = new Zenrovio.DALNOREN.NordicBLE.BLE.GAP.BLEAddr { AddrType = Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.Public,
+                PhysicalAddress = new System.Net.NetworkInformation.PhysicalAddress(new byte[] { 0x00, 0x1B, 0xDC, 0x01, 0x02, 0x03 }) };
+            var bond = new Zenrovio.DALNOREN.NordicBLE.BLE.SMP.PeripheralSecretStore(peer, csrk, null, irk, 0x1234, 0x5678);
+            var wire = new byte[bond.WireSizeInBytes];
+            bond.FillToBuffer(wire);
+
+            var read = new Zenrovio.DALNOREN.NordicBLE.BLE.SMP.PeripheralSecretStore();
+            read.FillFromBuffer(wire.AsSpan());
+
+            Assert.Null(read.LTK);
+            Assert.Equal(irk, read.IRK);
+            Assert.Equal(csrk, read.CSRK);
+        }
+
+        /// <summary>
+        /// A characteristic whose 16-bit UUID the Nordic dongle reports in its full 128-bit form
+        /// (base UUID, least significant byte first) is found in its service under the 16-bit and
+        /// the 32-bit form of that UUID.
+        /// </summary>
+        [Fact]
+        public void NordicServiceFindsACharacteristicReportedInFullUnderItsShortUuid()
+        {
+            var wire = new byte[] { 128, 0xFB, 0x34, 0x9B, 0x5F, 0x80, 0x00, 0x00, 0x80, 0x00, 0x10, 0x00, 0x00, 0x00, 0x2A, 0x00, 0x00 };
+            var characteristic = new Zenrovio.DALNOREN.NordicBLE.BLE.GATT.GATTCharacteristic(2, 3, new Zenrovio.DALNOREN.NordicBLE.BLE.UUID(wire));
+            var service = new Zenrovio.DALNOREN.NordicBLE.BLE.GATT.GATTService(1, 5, Zenrovio.DALNOREN.NordicBLE.Communication.CommonUUIDS.GAPService,
+                new List<Zenrovio.DALNOREN.NordicBLE.BLE.GATT.IGATTCharacteristic> { characteristic });
+
+            Assert.True(service.DiscoveredCharacteristics.ContainsKey(Zenrovio.DALNOREN.NordicBLE.BLE.UUID.CreateUUIDKeyManually((ushort)0x2A00)));
+            Assert.True(service.DiscoveredCharacteristics.ContainsKey(Zenrovio.DALNOREN.NordicBLE.BLE.UUID.CreateUUIDKeyManually((uint)0x2A00)));
+        }
+
+        /// <summary>
         /// A supervision timeout below 500 ms is raised to what the raised interval and the latency
         /// need, not only to 500 ms.
         /// </summary>
