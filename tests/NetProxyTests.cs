@@ -9,6 +9,7 @@ using PRINOZO.Common.Logging;
 using PRINOZO.Common.NetProxyInterface;
 using PRINOZO.Common.NetProxyInterface.Client;
 using PRINOZO.Common.NetProxyInterface.Commands;
+using PRINOZO.Common.NetProxyInterface.Events;
 using PRINOZO.Common.NetProxyInterface.HiPro.Client;
 using PRINOZO.Common.NetProxyInterface.HiPro.Server;
 using PRINOZO.FCP.Programmers.HiPro;
@@ -129,6 +130,33 @@ namespace ProFit.Tests.NetProxy
                 // The next command still reads its own reply.
                 Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
             });
+        }
+
+        [Fact(Timeout = 10000)]
+        public async Task AnEventForAControllerNoLongerHeldIsSkippedWholeAndTheNextOneIsRead()
+        {
+            using var stream = new MemoryStream();
+            var channelError = new ProxyEvent(ProxyEventId.NoahLinkWiredChannelError);
+            channelError.AddRange(BitConverter.GetBytes(7u));
+            channelError.AddRange("channel lost".ConvertStringToStreamBytes());
+            channelError.Send(stream);
+            var powerOff = new ProxyEvent(ProxyEventId.NoahLinkWiredPowerOff);
+            powerOff.AddRange(BitConverter.GetBytes(7u));
+            powerOff.Add(1);
+            powerOff.Send(stream);
+            var log = new ProxyEvent(ProxyEventId.LogEntry);
+            log.Add((byte)LogLevel.Info);
+            log.AddRange("NoahLink".ConvertStringToStreamBytes());
+            log.AddRange("after".ConvertStringToStreamBytes());
+            log.AddRange(BitConverter.GetBytes(DateTime.UtcNow.ToBinary()));
+            log.AddRange(BitConverter.GetBytes(0L));
+            log.Send(stream);
+            stream.Position = 0;
+
+            var logged = new TaskCompletionSource<LogEntry>();
+            _ = new DotNetProxyEventManager(stream, () => null, () => null, entry => logged.TrySetResult(entry), CancellationToken.None);
+
+            Assert.Equal("after", (await logged.Task).Message);
         }
 
         [Fact]

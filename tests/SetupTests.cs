@@ -36,6 +36,18 @@ namespace ProFit.Tests
             Assert.Equal("z_Step", ProgramArgumentMode.Instance.FailedInstaller);
         }
 
+        [Fact(Timeout = 60000)]
+        public async Task ExeStepThatWritesMoreThanAPipeHoldsStillEnds()
+        {
+            Directory.CreateDirectory(AppSettings.LogFilesDirectory);
+            var item = new InstallItem(new XElement("Feature", new XAttribute("Name", "Chatty"), new XAttribute("ExecType", "Exe"),
+                new XAttribute("Exec", "/bin/sh"), new XAttribute("Cmdline", "-c \"head -c 1000000 /dev/zero\"")));
+
+            await Task.Run(new SoftwareInstall(item).Execute);
+
+            Assert.Equal(InstallItem.State.Complete, item.InstallState);
+        }
+
         /// <summary>
         /// The install loop's zip worker hands each ZipOnly step to SoftwareInstall and counts it installed when
         /// it ends InstallCompleted: the archive is unpacked into the step's install location.

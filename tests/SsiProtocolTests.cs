@@ -91,6 +91,18 @@ namespace ProFit.Tests.SsiProtocol
         }
 
         [Fact]
+        public void MemoryModelReadsAnOffsetBufferAndFindsRangesInTouchingEntriesAndEveryBank()
+        {
+            var buffer = new ArrayBackedRandomAccessBuffer(new byte[] { 1, 2, 3, 4 }, 0x10);
+            Assert.Equal(new byte[] { 2, 3, 4 }, buffer.ReadToEnd(1));
+
+            var touching = AddressRangeCollection.CreateFromDiscreteRanges(new[] { new AddressRange(0, 2), new AddressRange(2, 2), new AddressRange(4, 2) });
+            Assert.True(touching.Contains(new AddressRange(1, 1)));
+
+            Assert.True(MemoryIdentifier.ByName("ERAM").IsVolatile);
+        }
+
+        [Fact]
         public void WriteStrategyCollectionNeedsAStrategy()
         {
             Assert.Throws<ArgumentException>(() => new SupportedWriteStrategiesCollection());
