@@ -54,11 +54,12 @@ namespace ProFit.Host.Common.ApplicationMessaging
             {
                 try
                 {
-                    // Any authenticated user may read and write, so another session's process can
-                    // also deliver messages.
+                    // Only the user running this process may read and write, so another user's
+                    // process cannot deliver messages.
                     var pipeSecurity = new PipeSecurity();
+                    using var currentIdentity = WindowsIdentity.GetCurrent();
                     pipeSecurity.AddAccessRule(new PipeAccessRule(
-                        new SecurityIdentifier(WellKnownSidType.AuthenticatedUserSid, null),
+                        currentIdentity.User,
                         PipeAccessRights.ReadWrite,
                         System.Security.AccessControl.AccessControlType.Allow));
 
