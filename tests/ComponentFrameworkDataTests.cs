@@ -201,6 +201,41 @@ namespace ProFit.Tests.ComponentFrameworkData
             Assert.Throws<InvalidOperationException>(() => ParameterIdentifier.Parse("A.B.C.D"));
         }
 
+        // Values that compare equal must hash alike, or a set or dictionary keeps both.
+        [Fact]
+        public void ValuesThatCompareEqualHashAlike()
+        {
+            Assert.Single(new HashSet<DeviceAddress> { new DeviceAddress(1UL), new DeviceAddress(new byte[] { 1 }) });
+            Assert.Single(new HashSet<ReadOnlyAcousticValuePair<double>>
+            {
+                new ReadOnlyAcousticValuePair<double>(AnchoredAcousticProperty.Digital, 50.0, 60.0),
+                new ReadOnlyAcousticValuePair<double>(AnchoredAcousticProperty.Acoustic, 50.0, 60.0),
+            });
+            Assert.Single(new HashSet<AcousticValuePair<double>>
+            {
+                (AcousticValuePair<double>)new OffsetTranslator("Gain", 10).CreatePairFromDigitalValue(50.0, AnchoredAcousticProperty.Digital),
+                (AcousticValuePair<double>)new OffsetTranslator("Gain", 10).CreatePairFromAcousticValue(60.0),
+            });
+        }
+
+        [Fact]
+        public void SpectraKeepTheirTonesAndBandsInFrequencyOrder()
+        {
+            var spectrum = new Spectrum(new[] { new Tone(2000, 20), new Tone(500, 5) }, new SpectrumDefinition(500, 2000));
+
+            Assert.Equal(5, spectrum.GetToneDefinedForFrequency(500).Level);
+            Assert.Same(SpectrumDefinition.Broadband317, SpectrumDefinition.Create(Enumerable.Range(4, 317).Select(ix => ix * 25)));
+        }
+
+        // An id parsed from its memory context is the one its stored form reads back as.
+        [Fact]
+        public void AnIdParsedFromItsMemoryContextSurvivesItsStoredForm()
+        {
+            var id = ParameterIdentifier.Parse("NvmMemory3.Gain");
+
+            Assert.Equal(id, Newtonsoft.Json.JsonConvert.DeserializeObject<ParameterIdentifier>(Newtonsoft.Json.JsonConvert.SerializeObject(id)));
+        }
+
         // Job: the common data directory is found among the candidate locations.
         [Fact]
         public void CommonDataPathSearchTakesTheFirstExistingDirectory()

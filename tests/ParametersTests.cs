@@ -17,6 +17,7 @@ using PRINOZO.Common.Parameters.MemoryModel;
 using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.Common.Parameters.NameResolvers;
 using PRINOZO.Common.Parameters.ParameterMapping;
+using PRINOZO.Common.Parameters.ParameterProperties;
 using PRINOZO.Common.Parameters.PhysicalDefinitions;
 using PRINOZO.Common.Parameters.Translators;
 using PRINOZO.Common.Parameters.Translators.ToneStructure;
@@ -316,6 +317,16 @@ namespace ProFit.Tests.Parameters
             public int Major => LogicalFirmwareMetadataDataUnitDefinition.Common.Major + 1;
 
             public int Minor => 0;
+        }
+
+        // A block-qualified name matching a parameter and its "~" variant of one type resolves as an unqualified one does.
+        [Fact]
+        public void ABlockQualifiedNameMatchingAParameterAndItsVariantResolves()
+        {
+            var metadata = SsiMetadata();
+            metadata.MemoryBanks[0].MemoryBlocks[0].Parameters.Add(new FirmwareParameter { Name = "~1 Gain", ParameterType = ParameterType.FixedPoint });
+
+            Assert.Equal("Gain", NonVolatileParameterPropertyProvider.GetNonVolatileFirmwareParameter("EEPROM_Memory1:Gain", metadata, e => throw e).Name);
         }
 
         [Fact]

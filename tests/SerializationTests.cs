@@ -1,5 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
+using PRINOZO.App.HearingAid;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Encryption;
 using PRINOZO.Common.Serialization;
@@ -51,6 +52,18 @@ namespace ProFit.Tests.Serialization
             var serializer = Strategy(strategy).GetSerializer<PresetLinkingFeatureEntityV1>(new[] { typeof(PresetLinkingFeatureEntityV1) });
 
             Assert.Equal(entity, Read(serializer, Write(serializer, entity)));
+        }
+
+        // Job 13: a session stored as JSON without a data log (a null nested document) loads back.
+        [Fact]
+        public void Session_without_a_nested_document_loads_back_from_json()
+        {
+            var serializer = JsonSerializationStrategy.Common.GetSerializer<FittingSessionEntityV3>(new[] { typeof(FittingSessionEntityV3) });
+
+            var read = Read(serializer, Write(serializer, new FittingSessionEntityV3 { VirtualHearingAid = "{\"Gain\": 1}" }));
+
+            Assert.Null(read.DataLog);
+            Assert.Contains("\"Gain\": 1", read.VirtualHearingAid);
         }
 
         [Fact]
