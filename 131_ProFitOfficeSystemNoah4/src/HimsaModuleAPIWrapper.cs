@@ -323,8 +323,8 @@ namespace ProFit.OfficeSystem.Noah4
                 return null;
             }
 
-            // Throws if GetLaunchInfo returns null, unlike GetLaunchInfoAction.
-            return this._moduleAPI.GetLaunchInfo().ModuleId;
+            // A missing launch info yields null, as in GetLaunchInfoAction.
+            return this._moduleAPI.GetLaunchInfo()?.ModuleId;
         }
 
         public object GetLaunchInfoAction()
