@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using Gallavia.Common;
 using Gallavia.Exceptions;
 using Gallavia.FittingSimulator;
@@ -76,6 +78,44 @@ namespace ProFit.Tests.Gallavia
             var simulator = new FittingSimulator("other");
             var error = Await<ServerException>(h => simulator.onServerException += h, simulator.getServerInfo);
             Assert.Equal(ErrorEnum.ConnectionUnavailable, error.Error);
+        }
+
+        [Fact]
+        public void EachCurveOfASimulatedClientHoldsOnlyItsOwnPoints()
+        {
+            ISpeechmap speechmap = Simulator("VF2").simulator.getSpeechmap();
+            Await<ISpeechmapConfigs>(h => speechmap.onSpeechmapConfigs += h, () => speechmap.getAppConfigurations(false));
+            var client = Await<Prescription>(h => speechmap.onGetClientData += h, speechmap.getClientData);
+
+            foreach (var ear in new[] { client.assessment.LeftAudiometry, client.assessment.RightAudiometry })
+            {
+                // The output limit is one level throughout; the ears' real-ear curves are drawn apart.
+                Assert.Single(ear.nhlehl.points.Select(p => p.dB).Distinct());
+                Assert.NotEqual(ear.splthreshold.points.Select(p => p.dB), ear.splucl.points.Select(p => p.dB));
+            }
+        }
+
+        /// <summary>A measurement system that closes the connection before its reply ends is reported unavailable.</summary>
+        [Fact]
+        public void AConnectionClosedBeforeTheReplyEndsIsReportedUnavailable()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                _ = Task.Run(() =>
+                {
+                    using var connection = listener.AcceptTcpClient();
+                    connection.GetStream().Read(new byte[1024]);
+                });
+                var system = global::Gallavia.FittingSystem.FittingSystem.getFittingSystem(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port, "key");
+                var error = Await<ServerException>(h => system.onServerException += h, system.getServerInfo);
+                Assert.Equal(ErrorEnum.ConnectionUnavailable, error.Error);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
 
         [Theory]

@@ -11,6 +11,9 @@ using ProFit.OfficeSystem.PatientBase.Common;
 using ProFit.OfficeSystem.PatientBase.Data;
 using ProFit.OfficeSystem.PatientBase.Data.Common;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using ProFit.OfficeSystem.RawDataProvider;
+using Zenrovio.AudiogramModule.Data.Audiological200;
 using Xunit;
 
 namespace ProFit.Tests.OfficeSystem
@@ -111,6 +114,45 @@ namespace ProFit.Tests.OfficeSystem
             Assert.Null(BlobProvider.GetPublicDataFromDeviceBlob(new byte[] { 9, 0, 200, 1 }));
             Assert.Null(BlobProvider.CrackOpenFittingBlobToGetPrivateData(new byte[134]));
             Assert.Equal(new byte[] { 7 }, BlobProvider.CrackOpenFittingBlobToGetPrivateData(new byte[134].Append((byte)7).ToArray()));
+        }
+
+        [Fact]
+        public void ComfortableAndUncomfortableLevelsAreReadForTheEarAskedAndUnmaskedStaysUnmasked()
+        {
+            var bytes = new byte[TAudioSession.SessionSize];
+            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            try
+            {
+                var session = Marshal.PtrToStructure<TAudioSession>(handle.AddrOfPinnedObject());
+                session.ToneMCLAudiogram[0].MeasCond.SignalOutput1 = TSignalOutput.soESTip;
+                session.ToneMCLAudiogram[0].Curve[0] = new TTonePoint { Freq1 = 1000, Intensity1 = 700, Status = TPointStatus.psActive };
+                session.ToneMCLAudiogram[1].MeasCond.SignalOutput1 = TSignalOutput.soPhones;
+                session.ToneMCLAudiogram[1].Curve[0] = new TTonePoint { Freq1 = 1000, Intensity1 = 600, Status = TPointStatus.psActive };
+                session.ToneUCLAudiogram[0].MeasCond.SignalOutput1 = TSignalOutput.soPhones;
+                session.ToneUCLAudiogram[0].Curve[0] = new TTonePoint { Freq1 = 1000, Intensity1 = 900, Status = TPointStatus.psActive };
+                Marshal.StructureToPtr(session, handle.AddrOfPinnedObject(), false);
+            }
+            finally
+            {
+                handle.Free();
+            }
+            var parser = new AudiogramParser();
+            Assert.True(parser.SetBlob(OfficeSystemAudiogramFormat.HIMSA_FORMAT_200, bytes));
+
+            var comfortable = parser.GetMCLCurve(AudiogramSide.sideRight)[1000];
+            var uncomfortable = parser.GetUCLCurve(AudiogramSide.sideRight)[1000];
+
+            Assert.Equal((60d, false, 90d, false), (comfortable.Score, comfortable.IsMasked, uncomfortable.Score, uncomfortable.IsMasked));
+        }
+
+        [Fact]
+        public void AUserTheDatabaseFailsToAddIsNotReportedAdded()
+        {
+            var provider = Answering<IPatientBaseDataProvider>.With((name, args) => name == "IsUsernameAvailable" ? true : throw new PatientBaseDataException(50000, name));
+
+            var result = new PatientBaseUserManager(provider).AddUser(Guid.Empty, "jane", "secret1", "Jane", "Doe", PatientBaseRole.Technician, out _);
+
+            Assert.Equal(UserManagerResult.ErrorSavingInformation, result);
         }
 
         [Fact]

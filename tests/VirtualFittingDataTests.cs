@@ -206,6 +206,25 @@ namespace ProFit.Tests.VirtualFittingData
         }
 
         [Fact]
+        public void AudiogramsWithHighFrequenciesCanBeKeptInASet()
+        {
+            var audiogram = Thresholds((4000, 60), (6000, 70), (8000, 80));
+
+            Assert.Contains(Thresholds((4000, 60), (6000, 70), (8000, 80)), new HashSet<AudiogramSpectrum> { audiogram });
+        }
+
+        [Fact]
+        public void CorrectionsTurnedOffStayOffWhenTheOptionsAreReadBack()
+        {
+            var options = new FittingFormulaOptions { RealEarCouplerDifferenceType = RealEarCouplerDifferenceType.Off, RealEarUnaidedGainType = RealEarUnaidedGainType.Off };
+
+            var read = new FittingFormulaOptions();
+            read.Deserialize(options.Serialize());
+
+            Assert.Equal((RealEarCouplerDifferenceType.Off, RealEarUnaidedGainType.Off), (read.RealEarCouplerDifferenceType, read.RealEarUnaidedGainType));
+        }
+
+        [Fact]
         public void FormulasNeedTheirThresholdsAndEstimatedPointsDoNotCount()
         {
             var twoPoints = new Audiogram { AirConductionThresholds = Thresholds((500, 40), (2000, 60)) };
@@ -261,6 +280,9 @@ namespace ProFit.Tests.VirtualFittingData
             var sinusoid = new FittingSpectrum(output, output, 90, CouplerMode.TwoCc, InputStimulusType.Sinusoid, LevelUnit.dBSPL);
 
             Assert.Equal(new[] { 76.368, 66.368 }, speech.GetOutputSpectrum(Bandwidth.HundredHz).Levels.Select(l => Math.Round(l, 3)));
+            // The converted output it keeps does not set it apart from an equal fitting.
+            var same = new FittingSpectrum(output, output, 65, CouplerMode.RealEar, InputStimulusType.Speech, LevelUnit.dBSPL);
+            Assert.Equal((same, same.GetHashCode()), (speech, speech.GetHashCode()));
             Assert.Equal(output, sinusoid.GetOutputSpectrum(Bandwidth.HundredHz));
             Assert.Equal(VocalEffort.Moderate, speech.InputStimulusVocalEffort);
         }
