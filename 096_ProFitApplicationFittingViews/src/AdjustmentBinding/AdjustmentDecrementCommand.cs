@@ -127,7 +127,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
         public virtual void Execute(object parameter)
         {
-            if (this.CanDecrement())
+            if (!this._disabledExternally && !this.IsPresetDisabled() && this.CanDecrement())
             {
                 if (this._adjustment is ICanIncrementDecrement incDec)
                 {
