@@ -588,8 +588,8 @@ namespace ProFit.Application.FittingViews.AcousticOptions
 
             if (isCompleted)
             {
-                UpdateRIDState();
                 this.Device.UpdatingState = ReceiverChangeUpdateState.Completed;
+                UpdateRIDState();
             }
             else
             {
