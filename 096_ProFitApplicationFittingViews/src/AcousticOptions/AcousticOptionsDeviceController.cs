@@ -209,7 +209,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         private DirtyValueTrackerCollection BuildStartingState()
         {
             List<IDirtyValueTracker> valueTrackers = new List<IDirtyValueTracker>();
-            var sideManager = _fittingInstrument.AcousticOptionSideManager;
+            var sideManager = _fittingInstrument?.AcousticOptionSideManager;
             if (this.Device.BTEConnector != null)
             {
                 valueTrackers.Add(
