@@ -31,6 +31,7 @@ using PRINOZO.VirtualFitting.Features.Accessories;
 using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation;
 using PRINOZO.VirtualFitting.Features.AcousticOptions.Implementation.FitType;
 using ProFit.Application.FittingLogicCore.FittingAdjustments;
+using ProFit.Application.FittingViews.AdjustmentBinding;
 using ProFitStringEnums;
 using Xunit;
 
@@ -626,6 +627,46 @@ namespace ProFit.Tests.Features
 
             Assert.True(attenuationLimit.Enabled);
             Assert.False(stepSize.Enabled);
+        }
+
+        // Job 10: fine tuning steps down from a position a restored session left disabled to the enabled position below it.
+        [Fact]
+        public void SteppingDownFromARestoredDisabledPositionGoesToTheEnabledPositionBelowIt()
+        {
+            var wiring = new FeatureWiring();
+            var gain = wiring.CreateIntAdjustment("TestGain", (0, 0), (1, 4), (2, 8), (3, 12));
+            gain.PositionMap[2].Enabled = false;
+            wiring.Deserialize(("TestGain", 8));
+
+            Assert.Equal(1, new AdjustmentDecrementCommand<int>(new AdjustmentInfo<int>(gain, string.Empty)).NextPosition);
+        }
+
+        // Job 10: the step buttons of an adjustment whose memory's environment is Disabled change nothing, also when a
+        // binaural step runs them beside the other ear's.
+        [Fact]
+        public void StepCommandsLeaveAnAdjustmentWhoseEnvironmentIsDisabled()
+        {
+            var wiring = new FeatureWiring();
+            var gain = wiring.CreateIntAdjustment("TestGain", (0, 0), (1, 4), (2, 8));
+            wiring.Deserialize(("TestGain", 4));
+            var environment = FittingServices.FittingServicesTests.Answers.Create<IAdjustment<EnvironmentName>>(("get_Position", _ => EnvironmentName.Disabled));
+            var info = new AdjustmentInfo<int>(gain, string.Empty);
+
+            new AdjustmentIncrementCommand<int>(info, environment).TryExecute();
+            new AdjustmentDecrementCommand<int>(info, environment).TryExecute();
+
+            Assert.Equal(1, gain.Position);
+        }
+
+        // Job 10: the acoustic options screen is titled for a change BestFitPro made only when it made one.
+        [Fact]
+        public void AcousticOptionsTitleNamesBestFitProOnlyForItsChanges()
+        {
+            static ProFitStringKeys InitialTitle(bool changedByBestFitPro) =>
+                ProFit.Application.FittingViews.AcousticOptions.AcousticOptionsViewModel.GetTitleStringKey(true, false, false, changedByBestFitPro);
+
+            Assert.Equal(ProFitStringKeys.AcousticOptionsBestFitProChangedTitleString, InitialTitle(true));
+            Assert.Equal(ProFitStringKeys.AcousticOptionsOrdinaryTitleString, InitialTitle(false));
         }
     }
 }
