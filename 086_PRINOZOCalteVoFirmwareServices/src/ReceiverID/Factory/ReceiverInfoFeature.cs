@@ -77,8 +77,12 @@ namespace PRINOZO.CalteVo.FirmwareServices.ReceiverID.Factory
                             : _getReceiverTypeCommand.GetReceiverType();
             if (_receiverType == ReceiverIDType.DigitalID)
             {
-                // Assumes the optional digital data command exists whenever the type command
-                // reports a digital receiver.
+                // The digital data command is optional; without it the receiver cannot be determined.
+                if (_getDigitalReceiverDataCommand == null)
+                {
+                    return new ResistiveIDResults { Status = ResistiveIDStatus.UnableToDetermineReceiver };
+                }
+
                 var digitalReceiverData = _getDigitalReceiverDataCommand.GetDigitalReceiverData();
                 receiverInfo = _receiverInfoProvider.GetReceiverInfo(digitalReceiverData);
             }
