@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Threading.Tasks;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration.Factory;
+using PRINOZO.CalteVo.FirmwareServices.ReceiverID;
+using PRINOZO.CalteVo.FirmwareServices.ReceiverID.Factory;
+using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.DataAccess;
 using PRINOZO.Common.Definition.FirmwareStructures;
@@ -16,6 +19,8 @@ using PRINOZO.Common.Parameters.MemoryModel.Entity;
 using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareControl.SimCreation;
+using PRINOZO.FCP.Protocols.Commands;
+using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.TeldeLia.DataAccess;
 using Xunit;
 
@@ -53,6 +58,39 @@ namespace ProFit.Tests.CalteVoFirmwareServices
 
             var refusal = await Assert.ThrowsAsync<InvalidOperationException>(() => access.ReadHearingAidConfigurationKeyAsync());
             Assert.Contains("ProductFamilyID", refusal.Message);
+        }
+    }
+
+    public class ReceiverInfoFeatureTests
+    {
+        /// <summary>An aid that reports a digital receiver and has no new resistive id.</summary>
+        public class DigitalReceiverAid : DispatchProxy
+        {
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+            {
+                "GetReceiverType" => ReceiverIDType.DigitalID,
+                "get_IsNewReceiverIdAvailable" => false,
+                "RefreshStatus" or "StartReceiverIdDetection" => null,
+                _ => throw new NotSupportedException(targetMethod.Name)
+            };
+        }
+
+        [Fact]
+        public void ADigitalReceiverOnAnAidWithoutTheDigitalDataCommandIsReportedUndetermined()
+        {
+            var feature = new ReceiverInfoFeature();
+            DependencyResolver.Resolve(new object[] { feature }, new object[]
+            {
+                DispatchProxy.Create<IRefreshStatusCommand, DigitalReceiverAid>(),
+                DispatchProxy.Create<INewReceiverIdAvailableStatus, DigitalReceiverAid>(),
+                DispatchProxy.Create<IGetReceiverIdCommand, DigitalReceiverAid>(),
+                DispatchProxy.Create<IGetReceiverTypeCommand, DigitalReceiverAid>(),
+                DispatchProxy.Create<IReceiverInfoProvider, DigitalReceiverAid>(),
+                DispatchProxy.Create<IStartReceiverIdDetectionCommand, DigitalReceiverAid>()
+            });
+
+            feature.DetectReceiverId();
+            Assert.Equal(ResistiveIDStatus.UnableToDetermineReceiver, feature.GetReceiverInfo(default).Status);
         }
     }
 }
