@@ -754,10 +754,10 @@ namespace ProFit.Application.FittingViews.Audiometer
         {
             if (_toneIsPlaying)
             {
-                // Only the release is requested. _toneIsPlaying is cleared here directly, so the
-                // pulsed path may leave the tone to stop through the manager or the timers.
+                // The release is requested and the tone and border are stopped at once, so the
+                // next start request is accepted.
                 StopPresentTone();
-                _toneIsPlaying = false;
+                AsyncHelper.RunSync(async () => await StopToneAndBorderAsync());
             }
             RefreshControls();
         }
@@ -774,11 +774,13 @@ namespace ProFit.Application.FittingViews.Audiometer
 
         /// <summary>
         /// async void: the tone is stopped on the old side before the controls are refreshed.
-        /// CurrentInSituAudiometerManager already returns the new side's manager, though.
+        /// CurrentInSituAudiometerManager already returns the new side's manager, so the previous
+        /// side is stopped through OppositeInSituAudiometerManager.
         /// </summary>
         private async void CurrentSideProvider_CurrentSideChanged(object sender, EventArgs e)
         {
             await StopToneAndBorderAsync();
+            if (OppositeInSituAudiometerManager != null) await OppositeInSituAudiometerManager.StopPlayingToneAsync();
             RefreshControls();
         }
 
