@@ -271,7 +271,7 @@ namespace ProFit.Application.FittingViews.AutoFit
 
                     // If the user declines the affected-feature prompt, the return still passes
                     // through the finally block, which resets the flags and rebuilds the cards.
-                    if (!await HandleAffectedFeatures(operationSide).ConfigureAwait(false))
+                    if (!await HandleAffectedFeatures(operationSide).ConfigureAwait(true))
                     {
                         return;
                     }
