@@ -499,12 +499,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar
                 });
 
                 // The old model error is cleared only when measurements are applied to the aids,
-                // so that the aided step can produce new recommendations. This covers only the
-                // instruments seen from the current side.
+                // so that the aided step can produce new recommendations. This covers the
+                // instruments seen from the target match side.
                 if (ApplyMeasurementsToAids)
                 {
                     // Clear the previous measured model error so we get new recommendations when the Aided step completes.
-                    foreach (var instrument in Instruments.ViewFrom(this.CurrentSide))
+                    foreach (var instrument in Instruments.ViewFrom(this.REMTargetMatchSide))
                     {
                         instrument.AutoRealEarMeasurementDataManager.ClearMeasuredModelError();
                     }
