@@ -172,7 +172,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
             // Adjust remaining indexes
             foreach (int indexRemoved in removedIndices.Where(index => index.HasValue).OrderBy(index => index.Value))
             {
-                foreach (var entry in AidedMeasurementIndices)
+                foreach (var entry in AidedMeasurementIndices.ToList())
                 {
                     AidedMeasurementIndices[entry.Key] = AidedMeasurementIndices[entry.Key].Convert(i =>
                         i == null ? null : (i < indexRemoved ? i : i - 1));
@@ -188,9 +188,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
                 return;
             }
 
-            // ClearAidedMeasurementCurves removes entries from this dictionary while its keys are
-            // being enumerated.
-            foreach (InputLevelCategory inputLevel in AidedMeasurementIndices.Keys)
+            // ClearAidedMeasurementCurves removes entries from this dictionary, so its keys are
+            // copied before being enumerated.
+            foreach (InputLevelCategory inputLevel in AidedMeasurementIndices.Keys.ToList())
             {
                 ClearAidedMeasurementCurves(inputLevel);
             }
