@@ -42,6 +42,7 @@ namespace Himsa.IMC2.DataDefinitions
         StoreData,
         startInSitu,
         stopInSitu,
+        CmdGotoSystemPrepared,
         setMeasurementConditions = SetMeasurementConditions,
     }
 

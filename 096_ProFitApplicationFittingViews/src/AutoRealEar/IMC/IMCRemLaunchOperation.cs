@@ -52,7 +52,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 						SubSystem = SubSystemPrepareSystem.SUBS_PREP_WHOLE,
 						UIStatus = ShowModePrepareSystem.SHOWPRE_WAIT
 					};
-					base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdGotoSystemUnPrepared, 0, ref paramIn, null);
+					base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdGotoSystemPrepared, 0, ref paramIn, null);
 				}
 			}
 			else
