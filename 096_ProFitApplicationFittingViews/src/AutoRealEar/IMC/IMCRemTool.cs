@@ -282,7 +282,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
             ExtendIdleAndRecordActivity(error);
         }
 
-        public object LockOperationStateChanges => new object();
+        public object LockOperationStateChanges { get; } = new object();
 
         private object _lockIdle = new object();
         private object _lockErrors = new object();
