@@ -127,7 +127,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
                         };
                         var dbSPL = UITranslator.GetString(ProFitStringKeys.AUTOREALEAR_MPO_SWEEP_LEVEL_DBSPL);
 
-                        foreach (var level in _selectedTool.SupportedMPOSweepLevels)
+                        foreach (var level in supportedLevels)
                         {
                             _mpoSweepLevels.Add(new Tuple<string, int>(
                                 string.Format(CultureInfo.CurrentCulture, "{0} {1}", level, dbSPL), level));
@@ -139,7 +139,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
                             // Moves a specific selection to the nearest supported level; for
                             // example, a previous 90 with supported levels 85 and 95 becomes 85,
                             // because MinBy keeps the first tie.
-                            _selectedMPOSweepLevel = _remTool.SupportedMPOSweepLevels.MinBy(x => Math.Abs(x - _selectedMPOSweepLevel));
+                            _selectedMPOSweepLevel = supportedLevels.MinBy(x => Math.Abs(x - _selectedMPOSweepLevel));
                         }
                     }
 
