@@ -23,7 +23,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
     /// </summary>
     public class DirectionalityViewModel : SupportedSideAdjustmentFittingViewModel
     {
-        private readonly Lazy<SideHelper> _directionalitySideHelper;
+        private Lazy<SideHelper> _directionalitySideHelper;
         private readonly IWinningTranslatedSynonymProvider _wtsp;
         private string _directionalClassText;
         private bool _directionalityRightSideSupported;
@@ -36,7 +36,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
             _wtsp = wtsp;
             // The side helper is built once, on first use, from the instruments present at that
             // time. PublicationOnly lets concurrent first reads each run the loader, but only one
-            // result is kept. Later side changes never rebuild it.
+            // result is kept. A side change replaces it so it is built again on next use.
             _directionalitySideHelper = new Lazy<SideHelper>(LoadDirectionalitySupportedSide, LazyThreadSafetyMode.PublicationOnly);
         }
 
@@ -132,6 +132,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
         {
             // Supported flags are set before the refresh so the rebuilt adjustments and the view
             // read current per-ear support.
+            _directionalitySideHelper = new Lazy<SideHelper>(LoadDirectionalitySupportedSide, LazyThreadSafetyMode.PublicationOnly);
             SetDirectionalitySupportedSide();
 
             RefreshAdjustmentViewModels();
