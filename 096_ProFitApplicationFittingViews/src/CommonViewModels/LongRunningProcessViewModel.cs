@@ -180,6 +180,11 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                 }
 
                 Progress.Value = ProcessRunner.ProgressPercent.Binaural;
+
+                if (IsComplete)
+                {
+                    BeginInvoke.BeginInvoke(new Action(CompleteProcessRunner));
+                }
             }
             finally
             {
@@ -259,22 +264,24 @@ namespace ProFit.Application.FittingViews.CommonViewModels
             {
                 // Teardown is dispatched and null-checked so that when both sides finish together
                 // it runs only once.
-                BeginInvoke.BeginInvoke(new Action(() =>
-                {
-                    if (ProcessRunner != null)
-                    {
-                        ProcessRunner.ProgressPercent.AnyValueChanged -= ProgressPercent_AnyValueChanged;
-                        ProcessRunner.Status.SideValueChanged -= ProcessStatus_ValueChanged;
-                        ProcessRunner = null;
-                        // Binaural progress ends at 100 on success and goes back to 0 otherwise.
-                        Progress.Value = Succeeded ? 100 : 0;
-                        OnProcessComplete();
-                        ApplicationCursorManager.RestoreFromCursor(CursorType.LongTask);
-                    }
-                }));
+                BeginInvoke.BeginInvoke(new Action(CompleteProcessRunner));
             }
 
             BasicLogManager.GetLogger(GetType()).Info($"{e.Side} Status: {e.NewValue}");
+        }
+
+        private void CompleteProcessRunner()
+        {
+            if (ProcessRunner != null)
+            {
+                ProcessRunner.ProgressPercent.AnyValueChanged -= ProgressPercent_AnyValueChanged;
+                ProcessRunner.Status.SideValueChanged -= ProcessStatus_ValueChanged;
+                ProcessRunner = null;
+                // Binaural progress ends at 100 on success and goes back to 0 otherwise.
+                Progress.Value = Succeeded ? 100 : 0;
+                OnProcessComplete();
+                ApplicationCursorManager.RestoreFromCursor(CursorType.LongTask);
+            }
         }
 
         private void ProgressPercent_AnyValueChanged(object sender, FittingSideValueChangedEventArgs<int> e)
