@@ -86,7 +86,7 @@ namespace ProFit.Application.FittingViews.CommonViewModels
                 {
                     EarToEarAdjustment = this.ParentViewModel.RefreshAdjustmentViewModel(EarToEarAdjustment,
                             new BooleanAdjustmentViewModelFactory(),
-                            f => GetE2EAdjustment(fi));
+                            f => GetE2EAdjustment(f));
                     if (EarToEarAdjustment != null)
                     {
                         // With both sides fitted, both left and right adjustments must exist; on a
