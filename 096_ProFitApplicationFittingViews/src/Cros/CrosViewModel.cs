@@ -61,9 +61,8 @@ namespace ProFit.Application.FittingViews.Cros
         {
             get
             {
-                // Built lazily from the current selection and cached; the cache is replaced only
-                // when the balance position changes, so a refresh of BalanceControlAdjustment
-                // alone does not rebuild it.
+                // Built lazily from the current selection and cached; the cache is replaced when
+                // the balance position changes and cleared when the adjustments are refreshed.
                 return _balanceOptions ??= CalculateBalanceOptionsForPosition();
             }
         }
@@ -324,6 +323,8 @@ namespace ProFit.Application.FittingViews.Cros
                                                                   new OptionAdjustmentViewModelFactory<int>(BinauralEnablingMode.OR),
                                                                   GetBalanceControlAdjustment);
 
+            _balanceOptions = null;
+            OnPropertyChanged(nameof(BalanceOptions));
             UpdateEnabledStates();
         }
 
