@@ -301,7 +301,7 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
                             // ClinicalTrial#15691 - when the coupler difference is set to <Auto>, the unaided gain should be <Auto> as well
                             RealEarUnaidedGain = RealEarUnaidedGainList.FirstOrDefault(f => f.IsAutoREM) ?? RealEarUnaidedGain;
                         }
-                        else if (RealEarUnaidedGain.IsAutoREM)
+                        else if (RealEarUnaidedGain?.IsAutoREM == true)
                         {
                             // ClinicalTrial#16242 - when the coupler difference is set to anything else while the unaided gain is still Auto (because it was just set to measured or average) set the unaided gain to average to avoid error
                             RealEarUnaidedGain = RealEarUnaidedGainList.FirstOrDefault(f => f.Value == RealEarUnaidedGainType.Average);
@@ -369,7 +369,7 @@ namespace ProFit.Application.FittingViews.DSLIOOptions
                             // ClinicalTrial#15691 - when the unaided gain is set to <Auto>, the coupler difference should be <Auto> as well
                             RealEarCouplerDifference = RealEarCouplerDifferenceList.FirstOrDefault(f => f.IsAutoREM) ?? RealEarCouplerDifference;
                         }
-                        else if (RealEarCouplerDifference.IsAutoREM)
+                        else if (RealEarCouplerDifference?.IsAutoREM == true)
                         {
                             // ClinicalTrial#16242 - when the unaided gain is set to anything else while the coupler difference is still Auto (because it was just set to measured or average) set the coupler difference to average to avoid error
                             RealEarCouplerDifference = RealEarCouplerDifferenceList.FirstOrDefault(f => f.Value == RealEarCouplerDifferenceType.Average);
