@@ -178,7 +178,7 @@ namespace ProFit.Application.FittingViews.DataLogging
       // Reached only when the instrument reports data logging as supported; the service itself may
       // still be null.
       dataLogService = fittingInstrument.DataLogSideManager.DataLogService;
-      return true;
+      return dataLogService != null;
     }
 
     /// <summary>
