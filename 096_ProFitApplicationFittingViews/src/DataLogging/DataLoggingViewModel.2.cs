@@ -644,8 +644,8 @@ namespace ProFit.Application.FittingViews.DataLogging
                 // retrieved and simulated sources comes first, because mixed sources cannot be
                 // compared at all.
                 if (leftFittingInstrument.DataLogSideManager.IsDataLogSupported != rightFittingInstrument.DataLogSideManager.IsDataLogSupported
-                    || ((IDataLogService)leftFittingInstrument.DataLogSideManager.DataLogService).IsDataRetrieved != ((IDataLogService)rightFittingInstrument.DataLogSideManager.DataLogService).IsDataRetrieved
-                    || ((IDataLogService)leftFittingInstrument.DataLogSideManager.DataLogService).IsDataSimulated != ((IDataLogService)rightFittingInstrument.DataLogSideManager.DataLogService).IsDataSimulated)
+                    || ((IDataLogService)leftFittingInstrument.DataLogSideManager.DataLogService)?.IsDataRetrieved != ((IDataLogService)rightFittingInstrument.DataLogSideManager.DataLogService)?.IsDataRetrieved
+                    || ((IDataLogService)leftFittingInstrument.DataLogSideManager.DataLogService)?.IsDataSimulated != ((IDataLogService)rightFittingInstrument.DataLogSideManager.DataLogService)?.IsDataSimulated)
                 {
                     return DataLoggingSideDifferences.DataSourcesDiffer;
                 }
@@ -923,7 +923,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         private static IDictionary<int, FormattedMeasurement> CalculateFormattedMeasurements(IFittingInstrument fittingInstrument)
         {
             var formattedMeasurements = new Dictionary<int, FormattedMeasurement>();
-            if (!fittingInstrument.DataLogSideManager.IsDataLogSupported)
+            if (!fittingInstrument.DataLogSideManager.IsDataLogSupported || fittingInstrument.DataLogSideManager.DataLogService == null)
             {
                 return formattedMeasurements;
             }
@@ -967,6 +967,7 @@ namespace ProFit.Application.FittingViews.DataLogging
                         // A transmitter memory used for less than half a percent rounds to 0, but
                         // shows "<1%" so that real use is not shown as none.
                         if (formattedMeasurements[environmentIndex].Measurement == 0 &&
+                            fittingInstrument.DataLogSideManager.DataLogService.PresetUsagePercentages.ContainsKey(environmentIndex) &&
                             fittingInstrument.DataLogSideManager.DataLogService.PresetUsagePercentages[environmentIndex] > 0)
                         {
                             formattedMeasurements[environmentIndex].Formatted = String.Format(
@@ -1456,7 +1457,7 @@ namespace ProFit.Application.FittingViews.DataLogging
         {
             // BasePresets is indexed by the current memory, so the memory index must exist in the
             // log of every supported side.
-            return (fittingInstrument.DataLogSideManager.IsDataLogSupported ? fittingInstrument.DataLogSideManager.DataLogService.BasePresets[presetIndex] : null);
+            return (fittingInstrument.DataLogSideManager.IsDataLogSupported ? fittingInstrument.DataLogSideManager.DataLogService?.BasePresets[presetIndex] : null);
         }
 
         private void CreateAverageInputLevelsMapping()
