@@ -127,11 +127,11 @@ namespace ProFit.Application.FittingViews.DataLogging
             int iStepVol = System.Math.Max(StepSize / 2, 1);
 
             // The preset is dereferenced here, before its validity check, so it must not be null.
-            int indexOfAverageVolumeSetting = GetAverageVolumeControlPositionIndex(this.VolumeControlFeature?.Gain, dataLogPreset.AverageVolumeControlPosition);
+            IAdjustment<int> gain = this.VolumeControlFeature?.Gain;
+            int indexOfAverageVolumeSetting = gain == null ? 0 : GetAverageVolumeControlPositionIndex(gain, dataLogPreset.AverageVolumeControlPosition);
             // Counts steps down from the top of the gain map. With 32 positions, a match at index
-            // 21 and iStepVol 2, this gives (31-21)/2 = 5. It needs a non-null gain even when the
-            // conditional access above yields null.
-            int averageVolumeStepsFromMax = (this.VolumeControlFeature.Gain.PositionMap.Count - 1 - indexOfAverageVolumeSetting) / iStepVol;
+            // 21 and iStepVol 2, this gives (31-21)/2 = 5. Without a gain this is zero.
+            int averageVolumeStepsFromMax = gain == null ? 0 : (gain.PositionMap.Count - 1 - indexOfAverageVolumeSetting) / iStepVol;
 
             if (!dataLogPreset.IsVolumeControlPositionValid)
             {
