@@ -57,6 +57,8 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 LeftFI.FittingDataChanged += OnFittingDataChanged;
                 LeftFI.BestFitter.BestFitComplete += OnBestFitComplete;
             }
+            CurrentMemoryIndexProvider.CurrentMemoryIndexChanged += CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            OnPropertyChanged(nameof(IsCustomPreset));
             base.SetActive();
         }
 
@@ -77,6 +79,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 LeftFI.BestFitter.BestFitComplete -= OnBestFitComplete;
             }
             
+            CurrentMemoryIndexProvider.CurrentMemoryIndexChanged -= CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
             base.SetInactive();
         }
 
