@@ -346,6 +346,7 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
                   {
                     HistoryList.Insert(0, new HistoryViewModel(Selection.Action, result.Side));
                     _fullHistoryList.Insert(0, new HistoryViewModel(Selection.Action, result.Side));
+                    _redoStack.Clear();
                     RefreshHistoryList();
                   }
                 }
