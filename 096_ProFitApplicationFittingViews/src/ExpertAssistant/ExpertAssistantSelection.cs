@@ -204,6 +204,14 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
 
     public void Dispose()
     {
+      if (_complaint is INotifyPropertyChanged complaintNotify)
+      {
+        complaintNotify.PropertyChanged -= OnComplaintPropertyChanged;
+      }
+      if (_category is INotifyPropertyChanged categoryNotify)
+      {
+        categoryNotify.PropertyChanged -= OnCategoryPropertyChanged;
+      }
       _categories = null;
       _complaint = null;
       _category = null;
