@@ -480,9 +480,9 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             BindToSameInstrumentConnectedChanged();
 
             RefreshMaxStableGainGraphs(true);
+            _dataTrackingData = new FBCScreenData();
             ReduceFeedbackCommand.FireCanExecuteChanged();
 
-            _dataTrackingData = new FBCScreenData();
             FeedbackCancellerMainLabel = UITranslator.GetFormattedString(ProFitStringKeys.FBC_CalculateXLabel, this.FeatureName);
 
             this.RunFeedbackCancellerCommand.FireCanExecuteChanged();
@@ -985,7 +985,7 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
                 // Tinnitus playback is paused, and both sides' serialization is held in a
                 // transaction, for the whole run. Either ear may be null, in which case its using
                 // statement disposes nothing.
-                await using (await tinnitusPlayPauseManagers.GetTinnitusPauseTransactionAsync(this._fbcInitializationSide).ConfigureAwait(false))
+                await using (await tinnitusPlayPauseManagers.GetTinnitusPauseTransactionAsync(this._fbcInitializationSide))
                 using (this.FittingDataManager.CreateBinauralEventTransaction(transactionContext))
                 using (this.SupportedInstruments.ViewFrom(this._fbcInitializationSide).Left?.VirtualHearingAid?.SerializationOrchestrator?.BeginSerializationTransaction())
                 using (this.SupportedInstruments.ViewFrom(this._fbcInitializationSide).Right?.VirtualHearingAid?.SerializationOrchestrator?.BeginSerializationTransaction())
@@ -1013,8 +1013,8 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             // instruments outside the run's transactions and with the UI unblocked.
             await this.HandleCompletedTalnoMexAsync();
 
-            // Also cleared inside HandleCompletedTalnoMexAsync. It is repeated here because that
-            // method can return early through the dispatcher and never reach its own reset.
+            // Also cleared inside HandleCompletedTalnoMexAsync. It is repeated here so the flags
+            // are reset whichever path that method takes.
             this.FBCInitializationInProgress = false;
             this.FBCInitializationCancelling = false;
 
@@ -1052,10 +1052,10 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
 
             if (!System.Windows.Application.Current.Dispatcher.CheckAccess())
             {
-                // Off the UI thread the method re-enters itself through the dispatcher and returns
-                // at once, so the caller's await finishes before the completion handling has run;
-                // the GC compaction above also runs a second time on the re-entry.
-                System.Windows.Application.Current.Dispatcher.Invoke(() => this.HandleCompletedTalnoMexAsync());
+                // Off the UI thread the method re-enters itself through the dispatcher and awaits
+                // the re-entered call; the GC compaction above also runs a second time on the
+                // re-entry.
+                await System.Windows.Application.Current.Dispatcher.Invoke(() => this.HandleCompletedTalnoMexAsync());
                 return;
             }
 
@@ -1109,10 +1109,10 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             // was just applied.
             FBCInitializationManager.Subroutines.AutoAdjustIfNecessary(this._fbcInitializationSide);
 
+            FBCInitializationInProgress = false;
             RefreshAdjustmentViewModels();
             RefreshMaxStableGainGraphs();
 
-            FBCInitializationInProgress = false;
             ReduceFeedbackCommand.FireCanExecuteChanged();
             this.RunFeedbackCancellerCommand.FireCanExecuteChanged();
             this.CancelFeedbackCancellerCommand.FireCanExecuteChanged();
