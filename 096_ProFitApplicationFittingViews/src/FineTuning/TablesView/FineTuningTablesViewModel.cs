@@ -1182,7 +1182,7 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
             // A selected whole channel column switches tracking to column mode.
             bool multi = this.FineTuningSelectionManager.AllChannelSelectionInfos.Any(chanSI => chanSI.Selected);
 
-            var fi = (side.IsSideIncluded(FittingSide.Right)) ? this.Instruments.Left : this.Instruments.Right;
+            var fi = (side.IsSideIncluded(FittingSide.Right)) ? this.Instruments.Right : this.Instruments.Left;
             int numGroups = fi.VirtualHearingAid.ChannelConfiguration.FineTuningChannels.Count;
 
             bool dataFilledIn = false;
