@@ -414,10 +414,12 @@ namespace ProFit.Application.FittingViews.FineTuning.TablesView
             }
 
             _isSelectionDirty = false;
-            // This runs even when no instrument was available above, and then dereferences
-            // VirtualHearingAid anyway.
-            LocalizedAdjustmentNameOverride = GetSessionAdjustmentString(curveInputs, selectedChannelIndices, _fittingInstrument.VirtualHearingAid.ChannelConfiguration.MecoProductChannels);
-            NormalizedAdjustmentNameOverride = GetSessionAdjustmentString(curveInputs, selectedChannelIndices, _fittingInstrument.VirtualHearingAid.ChannelConfiguration.MecoProductChannels, true);
+            // The name overrides are only built when an instrument is available.
+            if (_fittingInstrument != null && _fittingInstrument.VirtualHearingAid != null)
+            {
+                LocalizedAdjustmentNameOverride = GetSessionAdjustmentString(curveInputs, selectedChannelIndices, _fittingInstrument.VirtualHearingAid.ChannelConfiguration.MecoProductChannels);
+                NormalizedAdjustmentNameOverride = GetSessionAdjustmentString(curveInputs, selectedChannelIndices, _fittingInstrument.VirtualHearingAid.ChannelConfiguration.MecoProductChannels, true);
+            }
             return _selectedAdjustments;
         }
 
