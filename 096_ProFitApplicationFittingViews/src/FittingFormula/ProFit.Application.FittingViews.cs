@@ -284,9 +284,9 @@ namespace ProFit.Application.FittingViews.FittingFormula {
                 IModelAndTargetParameters ffConfig = _instruments[side].ModelAndTargetParameters;
                 // When the instrument's current formula is missing from this device's position map
                 // or disabled there, it is replaced by the adult default from user preferences, or
-                // by Genesis when that default is unknown or not among the listed choices. Reading
-                // the choices can therefore change the instrument's formula.
-                ffConfig.FittingFormula = (item == null || !(ffChoices.Select(c => c.Position).Contains(item?.FittingFormula)))
+                // by Genesis when that default is unknown or not among the enabled listed choices.
+                // Reading the choices can therefore change the instrument's formula.
+                ffConfig.FittingFormula = (item == null || !(ffChoices.Where(c => c.IsEnabled).Select(c => c.Position).Contains(item?.FittingFormula)))
                     ? FittingFormulaName.Genesis : item.FittingFormula;
             }
 
