@@ -47,7 +47,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// The null-conditional check returns false when there is no feature. This check comes
         /// before _navigationCommand is touched.
         /// </summary>
-        public override bool IsAvailable => base.IsAvailable && _feature?.IsEnabled.Position == true && _navigationCommand.IsAvailable;
+        public override bool IsAvailable => base.IsAvailable && _feature?.IsEnabled.Position == true && _navigationCommand?.IsAvailable == true;
 
         public override string ToolTip
         {
