@@ -563,11 +563,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 {
                     var initialPositionsForSide = _initialPositions[side];
                     var finalPositionsForSide = finalPositions[side];
-                    // Deltas are initial minus final per side and averaged, then cut toward zero
+                    // Deltas are final minus initial per side and averaged, then cut toward zero
                     // by the int cast. For example, initial positions 10 and 12 ending at 7 and 9
-                    // give a delta of 3 for that side.
+                    // give a delta of -3 for that side.
                     averagePositionDeltas.Add((int) initialPositionsForSide
-                        .Zip(finalPositionsForSide, (a, b) => a - b).Average());
+                        .Zip(finalPositionsForSide, (a, b) => b - a).Average());
                 }
 
                 // A negative average is recorded as attenuated; zero or above is recorded as
