@@ -173,10 +173,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 {
                     // Levels of zero or below, such as -1, are dropped, and the ContainsKey checks
                     // below leave those curves empty.
-                    var dataNeeded = new List<int> { InputLevels.SoftLevel, InputLevels.AverageLevel, InputLevels.LoudLevel }.Where(a => a > 0).ToArray();
-                    // If two categories share the same positive level the array contains a
-                    // duplicate, and the non-speech branch of GetDataForCurves then throws on
-                    // Dictionary.Add.
+                    var dataNeeded = new List<int> { InputLevels.SoftLevel, InputLevels.AverageLevel, InputLevels.LoudLevel }.Where(a => a > 0).Distinct().ToArray();
+                    // If two categories share the same positive level it is requested once, and
+                    // both curves are filled from the same data.
                     var data = GetDataForCurves(dataNeeded);
                     if (data.ContainsKey(InputLevels.SoftLevel))
                     {
