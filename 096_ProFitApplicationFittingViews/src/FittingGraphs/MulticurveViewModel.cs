@@ -116,7 +116,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
 			// The level unit picks gain or output spectra; both are read from the left-forced
 			// instrument and cast to the common base type.
-			var curves = Instruments[Side].ModelAndTargetParameters.LevelUnit == LevelUnit.Gain ?
+			var curves = FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.Gain ?
 				(MultispectrumSpectrums)FittingInstrument.GetModelCurves<ModelMultispectrumGainSpectrums>(FittingGraphViewModel.GetModelInputSource(), false)
 			 : (MultispectrumSpectrums)FittingInstrument.GetModelCurves<ModelMultispectrumOutputSpectrums>(FittingGraphViewModel.GetModelInputSource(), false);
 			var vha = FittingInstrument.VirtualHearingAid;
