@@ -144,6 +144,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             int? inputPreset = inputSource.ToOptionalPresetIndex();
             if (inputPreset.HasValue && PresetUtils.IsDedicatedMusicPreset(FittingInstrument.VirtualHearingAid, inputPreset.Value))
             {
+                ClearCurves();
                 return;
             }
 
