@@ -436,7 +436,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs
     }
     private void TinnitusCuesMediator_SelectionCleared(object sender, EventArgs e)
     {
-      // Unlike the other mediator handlers, this one does not check for null Bars.
+      // Like the other mediator handlers, this one checks for null Bars.
+      if (Bars == null)
+      {
+        return;
+      }
+
       for (int i = 0; i < Bars.Count; i++)
       {
         Bars[i].Selected = false;
