@@ -357,7 +357,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             UpdateAllBars();
 
             // Fitting data on either side can change the modelled levels. The handler acts only
-            // when the bars are unsupported.
+            // when the bars are supported.
             LeftFI.FittingDataChanged += OnFittingDataChanged;
             RightFI.FittingDataChanged += OnFittingDataChanged;
 
@@ -393,7 +393,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
         private void OnFittingDataChanged(object sender, FittingDataChangedEventArgs e)
         {
-            if (!SupportsStimulusWizardBars)
+            if (SupportsStimulusWizardBars)
             {
                 UpdateAllBars();
             }
