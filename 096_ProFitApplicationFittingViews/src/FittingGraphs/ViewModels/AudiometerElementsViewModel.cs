@@ -395,9 +395,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
 
         private bool CanPresentTone(object arg)
         {
-            // This assumes a bound manager. With a null manager the TalkToPatient check passes and
-            // the call on the manager throws.
-            return !TalkToPatient && _inSituAudiometerManager.AllowedToPresentTone();
+            // With a null manager the TalkToPatient check passes, and the tone is reported as not
+            // allowed.
+            return !TalkToPatient && (_inSituAudiometerManager?.AllowedToPresentTone() ?? false);
         }
 
         public void ExecutePresentTone(object arg)
@@ -405,7 +405,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             _inSituAudiometerManager.FireTonePresented();
         }
 
-        private bool CanDeletePoint(object arg) => !TalkToPatient;
+        private bool CanDeletePoint(object arg) => _inSituAudiometerManager != null && !TalkToPatient;
 
         /// <summary>
         /// The target frequency comes from the highlight position, so the command acts on the
@@ -429,7 +429,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             RefreshProperties();
         }
 
-        private bool CanResetPoint(object arg) => !TalkToPatient;
+        private bool CanResetPoint(object arg) => _inSituAudiometerManager != null && !TalkToPatient;
 
         public void ExecuteResetPoint(object arg)
         {
@@ -449,7 +449,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             RefreshProperties();
         }
 
-        private bool CanResetCurve(object arg) => !TalkToPatient;
+        private bool CanResetCurve(object arg) => _inSituAudiometerManager != null && !TalkToPatient;
 
         public void ExecuteResetCurve(object arg)
         {
@@ -465,7 +465,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             RefreshProperties();
         }
 
-        private bool CanSetNoResponse(object arg) => !TalkToPatient;
+        private bool CanSetNoResponse(object arg) => _inSituAudiometerManager != null && !TalkToPatient;
 
         /// <summary>
         /// This marks the point at both the highlighted frequency and the highlighted level. It
