@@ -126,13 +126,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             _feature = FittingInstrument.VirtualHearingAid?.GetComponent<IGainAcclimationFeature>()?.ManualGainAcclimation;
             if (_feature != null)
             {
-                // Returning early also skips the property notifications below, so a view that
-                // lacked support keeps its previous IsAvailable state.
-                if (!SupportsExperienceLevelIndicator)
+                // The handler is attached only when support exists; the property notifications
+                // below run in every case.
+                if (SupportsExperienceLevelIndicator)
                 {
-                    return;
+                    _feature.ExperienceLevel.PositionChanged += ExperienceLevel_PositionChanged;
                 }
-                _feature.ExperienceLevel.PositionChanged += ExperienceLevel_PositionChanged;
             }
             OnPropertyChanged(nameof(CurrentExperienceLevel));
             OnPropertyChanged(nameof(IsAvailable));
