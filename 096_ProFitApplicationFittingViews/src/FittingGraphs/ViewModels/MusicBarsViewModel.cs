@@ -91,7 +91,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
 
             // Prefers the left instrument's hearing aid and falls back to the right; with neither
             // present CurrentMemoryIndexProvider stays null, which makes
-            // RefreshMusicBarCollections return early and SetActive throw on the event
+            // RefreshMusicBarCollections return early and SetActive skip the event
             // subscription.
             IVirtualHearingAid virtualHearingAid = (LeftFI.VirtualHearingAid != null ? LeftFI : RightFI).VirtualHearingAid;
             if (virtualHearingAid != null)
@@ -133,7 +133,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
         protected override void SetActive()
         {
             base.SetActive();
-            this.CurrentMemoryIndexProvider.CurrentMemoryIndexChanged += CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            if (this.CurrentMemoryIndexProvider != null)
+            {
+                this.CurrentMemoryIndexProvider.CurrentMemoryIndexChanged += CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            }
             this._memoryEnvironmentChangedProvider.CurrentMemoryEnvironmentChanged += memoryEnvironmentChangedProvider_CurrentMemoryEnvironmentChanged;
             this.RefreshMusicBarCollections();
             // Binding runs after the refresh, but the mediator handlers also tolerate null
@@ -148,7 +151,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
         protected override void SetInactive()
         {
             base.SetInactive();
-            this.CurrentMemoryIndexProvider.CurrentMemoryIndexChanged -= CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            if (this.CurrentMemoryIndexProvider != null)
+            {
+                this.CurrentMemoryIndexProvider.CurrentMemoryIndexChanged -= CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            }
             this._memoryEnvironmentChangedProvider.CurrentMemoryEnvironmentChanged -= memoryEnvironmentChangedProvider_CurrentMemoryEnvironmentChanged;
             this.UnbindFromMusicCuesMediator();
         }
@@ -191,8 +197,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             // from FittingInstrument for Side.
             if (this.SupportsDedicatedMusic() && (virtualHearingAid != null) && (PresetUtils.GetPresetEnvironment(virtualHearingAid, currentPresetIndex) == EnvironmentName.Music))
             {
-                // Creating again replaces the existing collections without disposing the old bars
+                // Creating again replaces the existing collections after disposing the old bars
                 // first.
+                this.DisposeMusicBarCollections();
                 this.CreateMusicBarCollections();
             }
             else
