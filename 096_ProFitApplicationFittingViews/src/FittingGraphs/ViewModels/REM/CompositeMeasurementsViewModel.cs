@@ -790,11 +790,12 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels.REM
 
                 case InputLevelCategory.Average:
                     // Average keeps two regions apart, so manual-adjust data never overwrites the
-                    // automatic validation region. Reading AverageSpeechRegion here yields the
-                    // manual-adjust region whenever a manual-adjust Average curve exists.
+                    // automatic validation region. The automatic region is read from its field,
+                    // since AverageSpeechRegion yields the manual-adjust region whenever a
+                    // manual-adjust Average curve exists.
                     viewModel = measurementType == MeasurementType.ManualAdjustValidationMeasurement
                         ? AverageManualAdjustSpeechRegion
-                        : AverageSpeechRegion;
+                        : _averageSpeechRegion;
                     break;
 
                 case InputLevelCategory.Loud:
@@ -841,7 +842,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels.REM
             // The region is only processed when both bounds have points. An empty lower or upper
             // list skips the region update without an error, while the curve above may still have
             // been updated.
-            if (regionLowerCurveData != null && regionLowerCurveData.Any() && regionUpperCurveData.Any())
+            if (regionLowerCurveData != null && regionLowerCurveData.Any() && regionUpperCurveData != null && regionUpperCurveData.Any())
             {
                 ProcessSpeechRegionMeasurementData(measurementType, inputLevelCategory, inputLevel, regionLowerCurveData, regionUpperCurveData);
             }
