@@ -279,16 +279,16 @@ namespace ProFit.Application.FittingViews.FittingGraphs
 
         private void AddAutoFitEnabledWatermark(List<string> strings)
         {
-            // Both managers are dereferenced without checks here, unlike in SetActive, so this
-            // method assumes the acoustic option manager exists.
+            // The acoustic option manager can be absent, as in SetActive; then there is no valid
+            // delta curve and the data is not from a retrieved session.
             IAutoFitResultCache autoFitResultCache = FittingInstrument.FittingDataManager.AutoFitManager.AutoFitResultCache;
-            AcousticModelUpdateDataManager acousticModelUpdateDataManager = FittingInstrument.AcousticOptionSideManager.AcousticModelUpdateManager;
+            AcousticModelUpdateDataManager acousticModelUpdateDataManager = FittingInstrument.AcousticOptionSideManager?.AcousticModelUpdateManager;
 
             bool isAutoFitEnabled = autoFitResultCache.AutoFitEnabledSide.IsSideIncluded(Side);
-            bool hasValidDeltaCurve = acousticModelUpdateDataManager.PreAdjustmentAverageResponse != null;
+            bool hasValidDeltaCurve = acousticModelUpdateDataManager?.PreAdjustmentAverageResponse != null;
             // Report scope ignores the retrieved-session flag, so there the watermark depends only
             // on whether a delta curve exists.
-            bool isDataFromRetrievedSession = !_reportScope.IsReportScope && acousticModelUpdateDataManager.IsDataFromRetrievedSession;
+            bool isDataFromRetrievedSession = !_reportScope.IsReportScope && acousticModelUpdateDataManager?.IsDataFromRetrievedSession == true;
 
             if (isAutoFitEnabled)
             {
