@@ -172,7 +172,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
 		{
 			var returnValue = new PresetFeatureDataGroup
 			{
-				Rows = new List<PresetFeatureDataRow>(),
+				Rows = new ObservableCollection<PresetFeatureDataRow>(),
 				AutomationLabel = group.AutomationLabel,
 				NavigationCommand = group.NavigationCommand,
 				NavigationToolTip = group.NavigationToolTip,
