@@ -186,6 +186,8 @@ namespace ProFit.Application.FittingViews.FittingSummary
 
 		internal void RefreshStatuses()
 		{
+			lock (_collectionsLock)
+			{
 			// Clears and disposes the current entries before rebuilding, so each refresh starts
 			// from an empty list and no status appears twice.
 			DisposeStatuses();
@@ -210,6 +212,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
 				AddStatusIfSupported(_autoSleepStatus);
 				AddStatusIfSupported(_scifModeStatus);
 				AddStatusIfSupported(_bluetoothCommunicationStatus);
+			}
 			}
 		}
 
@@ -243,6 +246,8 @@ namespace ProFit.Application.FittingViews.FittingSummary
 
 		private void DisposeStatuses()
 		{
+			lock (_collectionsLock)
+			{
 			// Each entry's adjustments are disposed before Clear drops the reference, since
 			// nothing else holds it afterwards.
 			foreach (StatusViewModel status in Statuses)
@@ -251,6 +256,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
 			}
 
 			Statuses.Clear();
+			}
 		}
 	}
 }
