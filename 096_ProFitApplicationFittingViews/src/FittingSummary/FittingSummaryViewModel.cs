@@ -196,6 +196,10 @@ namespace ProFit.Application.FittingViews.FittingSummary
 			// constructor.
 			this.LeftInstrumentInfo = InstrumentInfoViewModel.GetInstrumentInfo(this.Instruments[Side.Left], FittingSide.Left, true);
 			this.RightInstrumentInfo = InstrumentInfoViewModel.GetInstrumentInfo(this.Instruments[Side.Right], FittingSide.Right, true);
+			this.LeftInstrumentInfo.IsReport = this.isReport;
+			this.RightInstrumentInfo.IsReport = this.isReport;
+			this.OnPropertyChanged(nameof(this.LeftInstrumentInfo));
+			this.OnPropertyChanged(nameof(this.RightInstrumentInfo));
 		}
 
 		private void UndoMgr_UndoStackChanged(object sender, EventArgs e)
