@@ -19,6 +19,7 @@ namespace ProFit.Application.FittingViews.FittingSummary
         private Cursor _PreviousCursor;
         private TextDecorationCollection _PreviousTextDecorations;
         private Brush _PreviousBrush;
+        private bool _LinkShown;
 
         public static readonly DependencyProperty MouseOverLinkBehaviorProperty =
             DependencyProperty.RegisterAttached(
@@ -196,17 +197,18 @@ namespace ProFit.Application.FittingViews.FittingSummary
                 CursorWaitManager.SetDefaultCursor(_TextBlock, Cursors.Hand);
                 _TextBlock.TextDecorations = System.Windows.TextDecorations.Underline;
                 _TextBlock.Foreground = MouseOverBrush;
+                _LinkShown = true;
             }
         }
 
         /// <summary>
-        /// This checks only that a command exists, not CanExecute. It can restore the values saved
-        /// by an earlier hover even if this hover never saved new ones.
+        /// This restores the saved values only when MouseEnter showed the link look and saved them.
         /// </summary>
         private void text_MouseLeave(object sender, MouseEventArgs e)
         {
-            if (MouseUpCommand != null)
+            if (_LinkShown)
             {
+                _LinkShown = false;
                 CursorWaitManager.SetDefaultCursor(_TextBlock, _PreviousCursor);
                 _TextBlock.TextDecorations = _PreviousTextDecorations;
                 _TextBlock.Foreground = _PreviousBrush;
