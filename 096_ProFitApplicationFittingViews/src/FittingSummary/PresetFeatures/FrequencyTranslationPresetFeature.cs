@@ -91,15 +91,15 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         templateName = "StringValueTemplate";
         return (object) UITranslator.GetString(ProFitStringKeys.NotAvailable);
       }
-      // Both the adjustment's Enabled flag and its Position must be true for the feature to count
-      // as on; otherwise it shows "not fittable".
-      if (!featurePreset.IsFrequencyTranslationEnabled.Enabled || !featurePreset.IsFrequencyTranslationEnabled.Position)
+      // When the adjustment is not enabled the feature shows "not fittable"; otherwise its Position
+      // decides whether the side shows as on or off.
+      if (!featurePreset.IsFrequencyTranslationEnabled.Enabled)
       {
         templateName = "StringValueTemplate";
         return (object) UITranslator.GetString(ProFitStringKeys.NotFittable);
       }
       templateName = "BoolPerSideTemplate";
-      return (object) BoolPerSideStatus.Enabled;
+      return (object) (featurePreset.IsFrequencyTranslationEnabled.Position ? BoolPerSideStatus.Enabled : BoolPerSideStatus.Disabled);
     }
   }
 }
