@@ -145,11 +145,11 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
             }
 
             // Handle range that goes off the end of the GUI grid using the upper limit of the hearing aid.
-            if (currentStart > 0)
+            if (currentStart >= 0)
             {
                 // A run that reaches the last range closes at the instrument's ProductBandwidth
-                // rather than at that range's Max. A run whose start is 0 is not closed here,
-                // since this test is > 0, not >= 0.
+                // rather than at that range's Max. A run whose start is 0 is closed here too,
+                // since this test is >= 0.
                 int upperLimit = GetACurrentFittingInstrument().ProductBandwidth;
                 frequencyHighlightRanges.Add(new FrequencyHighlightRange(currentStart, upperLimit));
                 currentStart = -1;
