@@ -46,6 +46,8 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
 			// Tag by this element would break that cast.
 			selectableElement.Tag = new SelectionData(selectableObject, selectionGroupContainer);
 
+			selectableElement.Loaded -= selectableElement_Loaded;
+			selectableElement.Unloaded -= selectableElement_Unloaded;
 			selectableElement.Loaded += selectableElement_Loaded;
 			selectableElement.Unloaded += selectableElement_Unloaded;
 
@@ -375,6 +377,10 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
 				while ((parentTracker == DependencyProperty.UnsetValue) || (parentTracker == null))
 				{
 					currentObject = VisualTreeHelper.GetParent(currentObject);
+					if (currentObject == null)
+					{
+						return;
+					}
 					parentTracker = GetSelectionTracker(currentObject);
 
 					// Each container found overwrites the last, so the outermost container below
