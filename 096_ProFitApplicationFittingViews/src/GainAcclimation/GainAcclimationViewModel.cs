@@ -59,6 +59,8 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                 LeftFI.FittingDataChanged += OnFittingDataChanged;
                 LeftFI.BestFitter.BestFitComplete += OnBestFitComplete;
             }
+            CurrentMemoryIndexProvider.CurrentMemoryIndexChanged += CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+            OnPropertyChanged(nameof(IsCustomPreset));
             base.SetActive();
         }
 
@@ -78,6 +80,7 @@ namespace ProFit.Application.FittingViews.GainAcclimation
                 LeftFI.FittingDataChanged -= OnFittingDataChanged;
                 LeftFI.BestFitter.BestFitComplete -= OnBestFitComplete;
             }
+            CurrentMemoryIndexProvider.CurrentMemoryIndexChanged -= CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
             base.SetInactive();
         }
 
