@@ -204,8 +204,8 @@ namespace ProFit.Application.FittingViews.GainAcclimation
         {
             foreach (var s in side.GetSingleSideIterator())
             {
-                // Assumes every side iterated has a feature; a null entry here throws.
-                if (_gainAcclimationFeatures[s].IsInAutomaticMode)
+                // A side without a feature counts as not automatic and is kept.
+                if (_gainAcclimationFeatures[s]?.IsInAutomaticMode == true)
                 {
                     side = side.RemoveSide(s);
                 }
