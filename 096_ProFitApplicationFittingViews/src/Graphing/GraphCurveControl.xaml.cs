@@ -661,15 +661,14 @@ namespace ProFit.Application.FittingViews.Graphing
             if (ExtendCurveToBounds)
             {
                 // The added points at 100 and 10000 repeat the first and last values, giving flat
-                // ends. They clash with AllPoints keys 100 or 10000, because Add throws on a
-                // duplicate.
+                // ends. Where AllPoints already has 100 or 10000, its own value is kept.
                 pts.Add(100, AllPoints.First().Value);
             }
             foreach (var item in AllPoints)
             {
-                pts.Add(item.Key, item.Value);
+                pts[item.Key] = item.Value;
             }
-            if (ExtendCurveToBounds)
+            if (ExtendCurveToBounds && !pts.ContainsKey(10000))
             {
                 pts.Add(10000, AllPoints.Last().Value);
             }
@@ -779,7 +778,7 @@ namespace ProFit.Application.FittingViews.Graphing
 
 
         // Gets hidden points dictionary
-        internal SortedList<int, Point> HiddenPointsDictionary { get { return _allPointsDictionary; } }
+        internal SortedList<int, Point> HiddenPointsDictionary { get { return _hiddenPointsDictionary; } }
 
         // Updates hidden points dictionary
         private void UpdateHiddenPointsDictionary()
@@ -1521,7 +1520,7 @@ namespace ProFit.Application.FittingViews.Graphing
             // the last one below it and rightmostIndex the next one. AdjustableFrequencies must be
             // sorted ascending for this to hold.
             int leftmostIndex = -1;
-            int rightmostIndex = 0;
+            int rightmostIndex = AdjustableFrequencies.Count;
             // AdjustableFrequencies is read without a null check, so a left click on the curve
             // needs it to be set.
             foreach (var item in AdjustableFrequencies)
