@@ -157,7 +157,7 @@ namespace ProFit.Application.FittingViews.Graphing
                 // minimum so the polygon stays drawable.
                 if (double.IsNegativeInfinity(yPos))
                 {
-                    yPos = _graphControl.YAxis.Min;
+                    yPos = _graphControl.YAxis.ToPix(_graphControl.YAxis.Min);
                 }
                 _allPointsConverted.Add(new Point(xPos, yPos));
             }
