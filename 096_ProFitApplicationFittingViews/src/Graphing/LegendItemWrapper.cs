@@ -82,8 +82,8 @@ namespace ProFit.Application.FittingViews.Graphing
         /// <inheritdoc/>
         public override int GetHashCode()
         {
-            // This throws when LegendText is null, which the constructor allows.
-            return LegendText.GetHashCode();
+            // LegendText may be null, which the constructor allows.
+            return LegendText?.GetHashCode() ?? 0;
         }
     }
 }
