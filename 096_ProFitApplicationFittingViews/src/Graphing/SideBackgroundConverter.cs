@@ -10,7 +10,7 @@ namespace ProFit.Application.FittingViews.Graphing
     /// Gives a diagonal gradient from white on one side to light grey on the other, so right and
     /// left ear charts mirror each other.
     /// </summary>
-    public class SideBackgroundConverter : IValueConverter
+    public class SideBackgroundConverter : IValueConverter, IMultiValueConverter
     {
         public bool UseLeftStyle { get; set; }
         public bool UseRightStyle { get; set; }
