@@ -527,14 +527,14 @@ namespace ProFit.Application.FittingViews.HearingAidTest
                 if (preset != null)
                 {
                     // Telecoil is tried first and AutomaticTelecoil only if the map has no
-                    // Telecoil item. The item found has its Enabled flag cleared.
+                    // Telecoil item. The item found is selected as the environment.
                     if (preset.Environment.PositionMap.TryGetPositionItem(EnvironmentName.Telecoil, out var positionItem))
                     {
-                        positionItem.Enabled = false;
+                        preset.Environment.Position = EnvironmentName.Telecoil;
                     }
                     else if (preset.Environment.PositionMap.TryGetPositionItem(EnvironmentName.AutomaticTelecoil, out positionItem))
                     {
-                        positionItem.Enabled = false;
+                        preset.Environment.Position = EnvironmentName.AutomaticTelecoil;
                     }
                 }
             }
