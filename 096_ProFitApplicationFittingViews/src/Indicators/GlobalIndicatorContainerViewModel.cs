@@ -222,6 +222,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     /// reset and one change notice per item. Both lists keep the order of CompositeIndicators.
     /// </summary>
     public void RefreshCompositeIndicatorViewModelCollections() {
+        lock (_collectionsLock) {
         _compositeIndicatorViewModelsWithTone.SupressNotification = true;
         _compositeIndicatorViewModelsWithSpeech.SupressNotification = true;
 
@@ -246,6 +247,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
 
         _compositeIndicatorViewModelsWithTone.SupressNotification = false;
         _compositeIndicatorViewModelsWithSpeech.SupressNotification = false;
+        }
     }
 
     /// <summary>
@@ -297,12 +299,12 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     }
 
     /// <summary>
-    /// Unlike the other getters, this one dereferences without null checks. The hearing aid and the
-    /// indicators feature must exist for every instrument it is called with.
+    /// Like the other getters, with no hearing aid or no indicators feature a null adjustment is
+    /// passed to CreateAdjustmentInfo.
     /// </summary>
     private AdjustmentInfo<IndicatorSpeechLanguage> GetVoiceLanguageAdjustment(IFittingInstrument fi)
     {
-        return CreateAdjustmentInfo(fi.VirtualHearingAid.GetComponent<IIndicatorsFeature>().SpeechLanguageAdjustment,
+        return CreateAdjustmentInfo(fi.VirtualHearingAid?.GetComponent<IIndicatorsFeature>()?.SpeechLanguageAdjustment,
             new AdjustmentUndoTextInfo(UITranslator.GetString(INDICATOR_VOICE_LANGUAGE_SETTING),
                 isReversed: false,
                 undoTextType: UndoTextTypeOption.IncreaseDecrease),
@@ -326,7 +328,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
     /// because SetActive and SetInactive call this for each one.
     /// </summary>
     private IAdjustment<IndicatorSpeechLanguage> GetVoiceLanguageAdjustment(Side side) {
-        return GetVoiceLanguageAdjustment(GetInstrument(side)).Adjustment;
+        return GetVoiceLanguageAdjustment(GetInstrument(side))?.Adjustment;
     }
 
     private void SpeechLanguageAdjustment_PositionChanged(object sender, EventArgs e) {
