@@ -56,7 +56,7 @@ namespace ProFit.Application.FittingViews.Indicators
             get { return base.Position; }
             // The value itself is never stored: only its direction against the live level matters,
             // and the group's level event then writes base.Position back. Setting a value equal to
-            // the current level still takes the decrement branch.
+            // the current level changes nothing.
             set
             {
                 if (value > GetLevel())
@@ -73,7 +73,7 @@ namespace ProFit.Application.FittingViews.Indicators
                             break;
                     }
                 }
-                else
+                else if (value < GetLevel())
                 {
                     switch (_indicatorStyleCategory)
                     {
