@@ -29,7 +29,7 @@ namespace ProFit.Application.FittingViews.Indicators
             foreach (IFittingInstrument fi in Instruments.Where(fi => SupportedSide.IsSideIncluded(fi.Side)))
             {
                 PRINOZO.VirtualFitting.Features.UserControls.IGestureAdjustment gestureExtendedPress = null;
-                fi.VirtualHearingAid?.GetComponent<IUserControlsFeature>().Gestures.TryGetValue(UserControlGesture.GestureExtendedPress, out gestureExtendedPress);
+                fi.VirtualHearingAid?.GetComponent<IUserControlsFeature>()?.Gestures.TryGetValue(UserControlGesture.GestureExtendedPress, out gestureExtendedPress);
                 if (gestureExtendedPress != null)
                 {
                     gestureExtendedPress.PositionChanged += GestureExtendedPress_PositionChangeAttempted;
@@ -49,7 +49,7 @@ namespace ProFit.Application.FittingViews.Indicators
             foreach (IFittingInstrument fi in Instruments.Where(fi => SupportedSide.IsSideIncluded(fi.Side)))
             {
                 PRINOZO.VirtualFitting.Features.UserControls.IGestureAdjustment gestureExtendedPress = null;
-                fi.VirtualHearingAid?.GetComponent<IUserControlsFeature>().Gestures.TryGetValue(UserControlGesture.GestureExtendedPress, out gestureExtendedPress);
+                fi.VirtualHearingAid?.GetComponent<IUserControlsFeature>()?.Gestures.TryGetValue(UserControlGesture.GestureExtendedPress, out gestureExtendedPress);
                 if (gestureExtendedPress != null)
                 {
                     gestureExtendedPress.PositionChanged -= GestureExtendedPress_PositionChangeAttempted;
