@@ -56,7 +56,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 IList<IIndicator> indicatorsPerSide = GetIndicators(dormerex2Side);
 
                 // Do not populate if no commands are enabled
-                if (indicatorsPerSide.Count > 0)
+                if (indicatorsPerSide != null && indicatorsPerSide.Count > 0)
                 {
                     PRINOZO.VirtualFitting.Features.Indicators.IIndicatorsFeature indicatorsFeature = fi.VirtualHearingAid.GetComponent<PRINOZO.VirtualFitting.Features.Indicators.IIndicatorsFeature>();
                     // A missing preset index falls back to preset 0.
@@ -134,7 +134,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 {
                     IList<IIndicator> indicators = GetIndicators(dormerex2Side);
 
-                    for (int i = 0; i < indicators.Count; i++)
+                    for (int i = 0; indicators != null && i < indicators.Count; i++)
                     {
                         if (i >= indicatorPairList.Count)
                         {
