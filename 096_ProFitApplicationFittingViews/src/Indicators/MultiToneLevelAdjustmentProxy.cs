@@ -459,21 +459,21 @@ namespace ProFit.Application.FittingViews.Indicators
         }
 
         /// <summary>
-        /// Compares with the last item in enumeration order, which is the highest only when
-        /// EnabledPositions is ordered ascending.
+        /// IsMax and IsMin compare with the highest and lowest enabled positions, whatever the
+        /// enumeration order.
         /// </summary>
-        public bool IsMax => (Position == EnabledPositions.Last());
+        public bool IsMax => (Position == EnabledPositions.Max());
 
-        public bool IsMin => (Position == EnabledPositions.First());
+        public bool IsMin => (Position == EnabledPositions.Min());
 
         public void SetToMax()
         {
-            Position = EnabledPositions.Last();
+            Position = EnabledPositions.Max();
         }
 
         public void SetToMin()
         {
-            Position = EnabledPositions.First();
+            Position = EnabledPositions.Min();
         }
     }
 }
