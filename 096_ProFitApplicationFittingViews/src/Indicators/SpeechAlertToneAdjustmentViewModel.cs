@@ -233,10 +233,10 @@ namespace ProFit.Application.FittingViews.Indicators
                     Pair<ValueTuple<string, string>> oldAdjValue = new Pair<ValueTuple<string, string>>();
                     Pair<ValueTuple<string, string>> oldNormAdjValue = new Pair<ValueTuple<string, string>>();
                     Pair<List<IAdjustment<bool>>> enabledAdjustments = GetRelevantAdjustmentsPerSide();
-                    // Throws if the first side's list is empty, so the setter needs at least one
-                    // relevant adjustment on that side; labels are taken from that first
+                    // Throws if no side has a relevant adjustment, so the setter needs at least one
+                    // relevant adjustment on some side; labels are taken from the first such
                     // adjustment for both sides.
-                    IAdjustment<bool> firstBoolAdjustment = enabledAdjustments.First().First();
+                    IAdjustment<bool> firstBoolAdjustment = enabledAdjustments.SelectMany(x => x).First();
                     // The current value is the OR over both sides, the same rule the getter uses
                     // without the category check.
                     bool currentpos = enabledAdjustments.SelectMany(x => x).Any(a => a.Position);
