@@ -401,19 +401,22 @@ namespace ProFit.Application.FittingViews.Memories
                         return;
                     }
 
-                    _customPresets.Clear();
-
-                    // Edge-mode snapshots are left out and names sorted. Only the first instrument
-                    // is read because IsCustomPresetDataValid has confirmed both sides hold the
-                    // same identifiers.
-                    foreach (var nonEdgeModeCustomPresetSnapshot in _validInstruments.First()
-                                 .CloudInformation.CustomPresetSnapshots.Values
-                                 .Where(x => x.IsEdgeModeSnapshot == false)
-                                 .OrderBy(x => x.Name))
+                    lock (_collectionsLock)
                     {
-                        _customPresets.Add(new KeyValuePair<string, string>(
-                            nonEdgeModeCustomPresetSnapshot.Identifier.ToString(CultureInfo.InvariantCulture),
-                            nonEdgeModeCustomPresetSnapshot.Name));
+                        _customPresets.Clear();
+
+                        // Edge-mode snapshots are left out and names sorted. Only the first instrument
+                        // is read because IsCustomPresetDataValid has confirmed both sides hold the
+                        // same identifiers.
+                        foreach (var nonEdgeModeCustomPresetSnapshot in _validInstruments.First()
+                                     .CloudInformation.CustomPresetSnapshots.Values
+                                     .Where(x => x.IsEdgeModeSnapshot == false)
+                                     .OrderBy(x => x.Name))
+                        {
+                            _customPresets.Add(new KeyValuePair<string, string>(
+                                nonEdgeModeCustomPresetSnapshot.Identifier.ToString(CultureInfo.InvariantCulture),
+                                nonEdgeModeCustomPresetSnapshot.Name));
+                        }
                     }
 
                     SelectedCustomPreset = _validInstruments.First().CloudInformation.CurrentlyLoadedCustomPresetSnapshotIdentifier;
