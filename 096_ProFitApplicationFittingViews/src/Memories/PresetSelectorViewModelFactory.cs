@@ -54,9 +54,9 @@ namespace ProFit.Application.FittingViews.Memories
             List<int> editableMemoryIndices;
             if (includeCustom)
             {
-                // This dereferences both instruments with the null-forgiving operator even though
-                // only one hearing aid may be present.
-                editableMemoryIndices = PresetUtils.GetAllEditablePresetsForAllInstruments(this.LeftFittingInstrument !.IsCustomPresetLoaded(), leftHa, this.RightFittingInstrument!.IsCustomPresetLoaded(), rightHa).ToList();
+                // A missing instrument counts as having no custom preset loaded, since only one
+                // hearing aid may be present.
+                editableMemoryIndices = PresetUtils.GetAllEditablePresetsForAllInstruments(this.LeftFittingInstrument?.IsCustomPresetLoaded() ?? false, leftHa, this.RightFittingInstrument?.IsCustomPresetLoaded() ?? false, rightHa).ToList();
             }
             else
             {
