@@ -55,11 +55,15 @@ namespace ProFit.Application.FittingViews.RealTime {
         public ICommand ClickCommand {
             get {
                 // A new command is created on every read, unlike DisplayStyleInfo, which caches
-                // its command. It has no can-execute test, and it reads the capture manager
-                // without the null check that IsChecked makes.
+                // its command. It has no can-execute test, and it ignores the click when no
+                // capture manager is available, as IsChecked does.
                 return new DelegateCommand(
                     param => {
-                        _viewmodel.RealTimeProvider.CaptureManager_GetCaptureManager().DataCaptureMode = DataType;
+                        var captureManager = _viewmodel.RealTimeProvider.CaptureManager_GetCaptureManager();
+                        if (captureManager is null) {
+                            return;
+                        }
+                        captureManager.DataCaptureMode = DataType;
                     }
                 );
             }
