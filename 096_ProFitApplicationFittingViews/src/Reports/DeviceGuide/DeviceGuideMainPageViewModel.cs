@@ -579,7 +579,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
             if ((hasVolumeIndicatorsEnabled && !allVolumeIndicatorsAreSpeech) || hasTinnitusIndicatorsEnabled || hasBalanceIndicatorsEnabled)
             {
                 IndicatorSoundsControlViewModel = new IndicatorSoundsControlViewModelTone(Instruments,
-                    !allVolumeIndicatorsAreSpeech, hasTinnitusIndicatorsEnabled, hasBalanceIndicatorsEnabled);
+                    hasVolumeIndicatorsEnabled && !allVolumeIndicatorsAreSpeech, hasTinnitusIndicatorsEnabled, hasBalanceIndicatorsEnabled);
             }
 
             // The visual model is created whenever any LED adjustment exists, regardless of its
@@ -719,7 +719,8 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         public bool HasContentForSecondPage =>  ProgramSectionPage == DeviceGuidePage.SecondPage ||
                 LowBatterySectionPage == DeviceGuidePage.SecondPage ||
                 MyZenrovioSectionPage == DeviceGuidePage.SecondPage ||
-                ManagePhoneCallsSectionPage == DeviceGuidePage.SecondPage;
+                ManagePhoneCallsSectionPage == DeviceGuidePage.SecondPage ||
+                IndicatorsSectionPage == DeviceGuidePage.SecondPage;
 
         /// <summary>
         /// This produces one descriptor per gesture. A right gesture that has a matching left
