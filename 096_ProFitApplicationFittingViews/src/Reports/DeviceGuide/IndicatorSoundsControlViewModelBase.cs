@@ -162,12 +162,12 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         }
 
         /// <summary>
-        /// Left and None both give 0, so only Right or Both ever report steps. With Both, the
+        /// None gives 0, so only Left, Right or Both ever report steps. With Both, the
         /// larger count wins; for example 4 and 6 usable upward steps give 6.
         /// </summary>
         protected int GetVolumeStepsAboveHome()
         {
-            if (VolumeSide == FittingSide.Left || VolumeSide == FittingSide.None)
+            if (VolumeSide == FittingSide.None)
             {
                 return 0;
             }
@@ -179,7 +179,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 
         protected int GetVolumeStepsBelowHome()
         {
-            if (VolumeSide == FittingSide.Left || VolumeSide == FittingSide.None)
+            if (VolumeSide == FittingSide.None)
             {
                 return 0;
             }
@@ -260,7 +260,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
         {
             // Materialised with ToList so the filter runs once and later enumerations see a fixed
             // snapshot.
-            return fi?.VirtualHearingAid?.GetComponent<IIndicatorsFeature>().Indicators.Values.Where(i => filterByEvent.Invoke(i.IndicatorType)).ToList();
+            return fi?.VirtualHearingAid?.GetComponent<IIndicatorsFeature>()?.Indicators.Values.Where(i => filterByEvent.Invoke(i.IndicatorType)).ToList();
         }
     }
 }
