@@ -114,7 +114,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.Indicator
             if (supportsVolume && !isAnySpeech || supportsTinnitus || supportsBalance)
             {
                 IndicatorSoundsControlViewModel =
-                    new AudibleIndicatorsSubSectionViewModelTone(Instruments, !isAnySpeech, supportsTinnitus,
+                    new AudibleIndicatorsSubSectionViewModelTone(Instruments, supportsVolume && !isAnySpeech, supportsTinnitus,
                         supportsBalance);
             }
 
