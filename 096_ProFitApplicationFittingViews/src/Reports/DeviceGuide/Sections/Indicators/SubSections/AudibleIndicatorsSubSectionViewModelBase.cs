@@ -243,9 +243,8 @@ public abstract class AudibleIndicatorsSubSectionViewModelBase : PropertyChanged
     private static List<IIndicator> GetIndicatorsFilteredByEvent(IFittingInstrument fi,
                                                                  Func<IndicatorEvent, bool> filterByEvent)
     {
-        // Unlike GetIndicator, there is no null-conditional after GetComponent, so an instrument
-        // without an indicators feature throws here.
-        return fi?.VirtualHearingAid?.GetComponent<IIndicatorsFeature>().Indicators.Values
+        // As in GetIndicator, an instrument without an indicators feature yields null here.
+        return fi?.VirtualHearingAid?.GetComponent<IIndicatorsFeature>()?.Indicators.Values
             .Where(i => filterByEvent.Invoke(i.IndicatorType))
             .ToList();
     }
