@@ -66,10 +66,9 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.MyZenrovi
         }
 
         /// <summary>
-        /// The section is shown only when MyZenrovio is supported; TruLink text alone does not make
-        /// it visible.
+        /// The section is shown when MyZenrovio or TruLink is supported.
         /// </summary>
-        public override bool IsAvailable => SupportsMyZenrovio;
+        public override bool IsAvailable => SupportsMyZenrovio || SupportsTruLink;
 
         /// <summary>
         /// Additional text that will appear near the top of the View if TruLink is supported
