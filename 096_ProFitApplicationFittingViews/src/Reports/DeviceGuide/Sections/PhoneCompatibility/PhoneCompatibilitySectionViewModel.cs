@@ -15,6 +15,7 @@ using System.ComponentModel.Composition;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 
@@ -143,11 +144,19 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.PhoneComp
                     {
                         // The WPF source is a separate copy scaled to 200 by 200, so the GDI+
                         // bitmap can be disposed later without affecting what is displayed.
-                        PhoneCompatibilityQRCodeSource = Imaging.CreateBitmapSourceFromHBitmap(
-                            value.GetHbitmap(),
-                            IntPtr.Zero,
-                            System.Windows.Int32Rect.Empty,
-                            BitmapSizeOptions.FromWidthAndHeight(200, 200));
+                        var hBitmap = value.GetHbitmap();
+                        try
+                        {
+                            PhoneCompatibilityQRCodeSource = Imaging.CreateBitmapSourceFromHBitmap(
+                                hBitmap,
+                                IntPtr.Zero,
+                                System.Windows.Int32Rect.Empty,
+                                BitmapSizeOptions.FromWidthAndHeight(200, 200));
+                        }
+                        finally
+                        {
+                            DeleteObject(hBitmap);
+                        }
                     }
                 }
                 oldImage?.Dispose();
@@ -170,6 +179,13 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.PhoneComp
                 SetProperty(ref _phoneCompatibilityQRCodeSource, value);
             }
         }
+
+        /// <summary>
+        /// Deletes a GDI object handle.
+        /// </summary>
+        [DllImport("gdi32.dll")]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         /// <summary>
         /// Returns a fully qualified url to a relative target url with the Zenrovio Hearing GUID appended
