@@ -187,9 +187,9 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.WirelessAccessorie
         /// <returns>The pairing instruction header</returns>
         private string GetPairingInstructionHeader()
         {
-            // Only instruments with no CROS device type get the BCDB header key; any CROS type
-            // uses the plain header.
-            if (GetACurrentFittingInstrument().CrosDeviceType == CrosDeviceType.None)
+            // Only instruments with a CROS device type get the BCDB header key; instruments with
+            // no CROS type use the plain header.
+            if (GetACurrentFittingInstrument().CrosDeviceType != CrosDeviceType.None)
             {
                 return DeviceGuideTranslator.GetString(ProFitStringKeys.DeviceGuide_AccessoryPairingInstructionHeaderBCDB);
             }
