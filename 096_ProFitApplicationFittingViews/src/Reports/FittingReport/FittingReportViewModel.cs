@@ -561,7 +561,8 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
             var fittingConfiguration = vha?.GetComponent<PRINOZO.VirtualFitting.Features.FittingConfiguration.IFittingConfigurationFeature>();
             // Either no SCIF compatibility or SCIF not allowed hides the row entirely, so its
             // on/off state is not shown.
-            if (fittingConfiguration.ScifCompatibility == PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.Enums.ScifCompatibility.None ||
+            if (fittingConfiguration == null ||
+                fittingConfiguration.ScifCompatibility == PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation.Enums.ScifCompatibility.None ||
                 fittingConfiguration.IsScifAllowed == false)
             {
                 return false;
@@ -583,7 +584,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport
         {
             bluetoothCommunication = null;
             var fittingConfiguration = vha.GetComponent<PRINOZO.VirtualFitting.Features.FittingConfiguration.IFittingConfigurationFeature>();
-            if (fittingConfiguration.IsPatientBleBlocked == null)
+            if (fittingConfiguration?.IsPatientBleBlocked == null)
             {
                 return false;
             }
