@@ -199,7 +199,7 @@ public class ScifModeViewModel : SupportedSideAdjustmentFittingViewModel
             if (aidInformation.SupportedSide.IsSingleSide() || aidInformation.Right.DisplayName.Equals(aidInformation.Left.DisplayName))
             {
                 scifGraphics.DrawString(
-                    aidInformation.Right.DisplayName,
+                    aidInformation.SupportedSide.IsSideIncluded(FittingSide.Right) ? aidInformation.Right.DisplayName : aidInformation.Left.DisplayName,
                     fieldFont,
                     XBrushes.Black,
                     new XRect(50, 339, page.Width.Point, page.Height.Point),
