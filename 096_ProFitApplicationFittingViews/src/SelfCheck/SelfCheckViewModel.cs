@@ -218,8 +218,8 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 	{
 		// This re-evaluates the command state because the valid side for each feature depends on
 		// connection status.
-		this._runSetBaselineCommand.FireCanExecuteChanged();
-		this._runSelfCheckCommand.FireCanExecuteChanged();
+		this._runSetBaselineCommand?.FireCanExecuteChanged();
+		this._runSelfCheckCommand?.FireCanExecuteChanged();
 	}
 
 	private void SelfCheckManager_FeatureCommandInitiated(object sender, SideEventArgs e)
@@ -229,6 +229,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		this.RightCompletionInfo = (string) null;
 		this.LeftCompletionInfo = (string) null;
 		this.OnPropertyChanged("RunSelfCheckButtonText");
+		this.OnPropertyChanged("RunSetBaselineButtonText");
 		this.OnPropertyChanged("IsBaselineInProgress");
 		this.FireSelfCheckRoutineIsRunningChanged(true);
 		this._runSetBaselineCommand.FireCanExecuteChanged();
@@ -278,6 +279,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		this.InstructionText = UITranslator.GetString(this._wasBaselineRun ? ProFitStringKeys.SETBASELINE_READY : ProFitStringKeys.NOTE_SELF_CHECK_COMPLETE);
 		this._wasBaselineRun = false;
 		this.OnPropertyChanged("RunSelfCheckButtonText");
+		this.OnPropertyChanged("RunSetBaselineButtonText");
 		this.OnPropertyChanged("IsBaselineInProgress");
 		this.FireSelfCheckRoutineIsRunningChanged(false);
 		this._runSetBaselineCommand.FireCanExecuteChanged();
