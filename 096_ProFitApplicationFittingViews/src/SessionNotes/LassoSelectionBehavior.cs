@@ -107,6 +107,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
             host.MouseLeftButtonDown += Host_MouseLeftButtonDown;
             host.MouseMove += Host_MouseMove;
             host.MouseLeftButtonUp += Host_MouseLeftButtonUp;
+            host.LostMouseCapture += Host_LostMouseCapture;
         }
 
         private static void Host_Unloaded(object sender, RoutedEventArgs e)
@@ -120,6 +121,7 @@ namespace ProFit.Application.FittingViews.SessionNotes
             host.MouseLeftButtonDown -= Host_MouseLeftButtonDown;
             host.MouseMove -= Host_MouseMove;
             host.MouseLeftButtonUp -= Host_MouseLeftButtonUp;
+            host.LostMouseCapture -= Host_LostMouseCapture;
         }
 
         private static void Host_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -262,6 +264,20 @@ namespace ProFit.Application.FittingViews.SessionNotes
         private static HitTestResultBehavior HitTestCallback(HitTestResult result)
         {
             return HitTestResultBehavior.Continue;
+        }
+
+        private static void Host_LostMouseCapture(object sender, MouseEventArgs e)
+        {
+            if (!_isLassoing || !(sender is FrameworkElement host) || !ReferenceEquals(e.OriginalSource, host))
+            {
+                return;
+            }
+
+            _isLassoing = false;
+            AdornerLayer.GetAdornerLayer(host)?.Remove(_lassoAdorner);
+            _rectCache.Clear();
+
+            _scrollTimer?.Stop();
         }
 
         private static void Host_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
