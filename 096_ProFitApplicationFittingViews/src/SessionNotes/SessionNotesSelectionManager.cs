@@ -200,9 +200,8 @@ namespace ProFit.Application.FittingViews.SessionNotes
 
                 // First find the rage of adjustments we need to select
                 var adjustments = bucket.ToList();
-                // Throws if nothing in the bucket is selected yet; the value is not used further,
-                // so this line only requires an existing selection in the bucket.
-                var firstSelection = adjustments.First(x => x.IsSelected);
+                // Null if nothing in the bucket is selected yet; the value is not used further.
+                var firstSelection = adjustments.FirstOrDefault(x => x.IsSelected);
                 // Despite the name, this is the index of the item just clicked, which is one end
                 // of the Shift range.
                 var firstSelectionIndex = adjustments.IndexOf(newestSelection);
