@@ -129,11 +129,10 @@ namespace ProFit.Application.FittingViews.SwapFit
             if ( AcousticOptionsSelectionService.ModelingVent != null ) AcousticOptionsSelectionService.ModelingVent.PositionChanged += Adjustment_PositionChanged; 
             if ( AcousticOptionsSelectionService.Earbud != null ) AcousticOptionsSelectionService.Earbud.PositionChanged += Adjustment_PositionChanged; 
 
-            // This iterates every entry in the pair. The loop body does not check for null, so
-            // both ears' services are expected to be present here.
+            // This iterates every entry in the pair and skips an ear that has no service.
             foreach ( var service in _acousticOptionsSelectionService ) 
             { 
-                service.RicReceiverMatrixSelectedChanged += AcousticOptionsSelectionServiceOnRicReceiverMatrixSelectedChanged; 
+                if ( service != null ) service.RicReceiverMatrixSelectedChanged += AcousticOptionsSelectionServiceOnRicReceiverMatrixSelectedChanged; 
             } 
 
             UpdateSideData (); 
@@ -156,7 +155,7 @@ namespace ProFit.Application.FittingViews.SwapFit
 
             foreach ( var service in _acousticOptionsSelectionService ) 
             { 
-                service.RicReceiverMatrixSelectedChanged -= AcousticOptionsSelectionServiceOnRicReceiverMatrixSelectedChanged; 
+                if ( service != null ) service.RicReceiverMatrixSelectedChanged -= AcousticOptionsSelectionServiceOnRicReceiverMatrixSelectedChanged; 
             } 
         } 
 
