@@ -157,6 +157,11 @@ namespace ProFit.Application.FittingViews.SwapFit
                 }
             }
 
+            if (CurrentItem != null)
+            {
+                WireChangeHandlers();
+            }
+
             base.SetActive();
         }
 
