@@ -222,7 +222,7 @@ namespace ProFit.Application.FittingViews.SwapFit
 
             // Left has just finished and right is still due, so the same handlers carry on into
             // the right-side run. Restoring mute and cleanup wait until the last side is done.
-            if (SwapFitSide.IsSideIncluded(FittingSide.Right) && e.LeftCompletedInfo == null)
+            if (SwapFitSide.IsSideIncluded(FittingSide.Right) && e.LeftCompletedInfo != null)
             {
                 _featureCommandExecutor.Begin(FittingSide.Right);
                 return;
