@@ -339,6 +339,16 @@ namespace ProFit.Application.FittingViews.TableView
 
         private void ResetUI()
         {
+            if (_rowToHiddenMap != null)
+                foreach (var row in _rowToHiddenMap.Keys)
+                    row.PropertyChanged -= OnRowHiddenChanged;
+            if (_groupToCollapsedMap != null)
+                foreach (var group in _groupToCollapsedMap.Keys)
+                    group.PropertyChanged -= OnColumnGroupCollapsedChanged;
+            if (_gogToGridMap != null)
+                foreach (var gog in _gogToGridMap.Keys)
+                    gog.PropertyChanged -= OnGogCollapsedChanged;
+
             _colHeadersAndBodyGrid.Children.Clear();
             _colHeadersAndBodyGrid.ColumnDefinitions.Clear();
             _colHeadersAndBodyGrid.RowDefinitions.Clear();
