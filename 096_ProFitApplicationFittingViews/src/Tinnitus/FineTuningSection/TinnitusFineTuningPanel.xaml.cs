@@ -75,12 +75,12 @@ namespace ProFit.Application.FittingViews.Tinnitus.FineTuningSection
         private void UpDownControl_IsEnabledChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // Deferred to Loaded priority so focus is set after the enable change has been
-            // processed. Both sides are read inside the callback, so it assumes both controls were
-            // found.
+            // processed. Both sides are read inside the callback; a side whose control was not
+            // found counts as disabled.
             Dispatcher.BeginInvoke((Action)(() =>
             {
-                bool rightUpDownControlIsEnabled = _rightUpDownControl.IsEnabled;
-                bool leftUpDownControlIsEnabled = _leftUpDownControl.IsEnabled;
+                bool rightUpDownControlIsEnabled = _rightUpDownControl?.IsEnabled == true;
+                bool leftUpDownControlIsEnabled = _leftUpDownControl?.IsEnabled == true;
 
                 // When both are enabled, the left one is focused last and keeps the focus.
                 if (rightUpDownControlIsEnabled)
