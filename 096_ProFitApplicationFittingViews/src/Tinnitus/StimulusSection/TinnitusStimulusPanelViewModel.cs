@@ -173,16 +173,16 @@ namespace ProFit.Application.FittingViews.Tinnitus.StimulusSection
 			}
 			else
 			{
-				this.StimulusMode.LeftAdjustment?.Dispose();
-				this.StimulusMode.RightAdjustment?.Dispose();
+				this.StimulusMode?.LeftAdjustment?.Dispose();
+				this.StimulusMode?.RightAdjustment?.Dispose();
 				this.StimulusMode = null;
 
-				this.ModulationRate.LeftAdjustment?.Dispose();
-				this.ModulationRate.RightAdjustment?.Dispose();
+				this.ModulationRate?.LeftAdjustment?.Dispose();
+				this.ModulationRate?.RightAdjustment?.Dispose();
 				this.ModulationRate = null;
 
-				this.TinnitusMuteMic.LeftAdjustment?.Dispose();
-				this.TinnitusMuteMic.RightAdjustment?.Dispose();
+				this.TinnitusMuteMic?.LeftAdjustment?.Dispose();
+				this.TinnitusMuteMic?.RightAdjustment?.Dispose();
 				this.TinnitusMuteMic = null;
 			}
 		}
