@@ -36,9 +36,8 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
       StimulusGroupsSelectionInfoList = new List<CellGroupSelectionInfo>();
       StimulusCellSelectionInfoList = new List<CellSelectionInfo>();
 
-      // Cues are consumed in order across groups, so the group widths in ColumnsPerGroup must add
-      // up to no more than the number of cues; with three groups of 4 columns, cues 0 to 11 are
-      // read.
+      // Cues are consumed in order across groups and reading stops at the last cue; with three
+      // groups of 4 columns, cues 0 to 11 are read.
       IReadOnlyList<IProductChannel>? tinnitusCues = fi.VirtualHearingAid?.ChannelConfiguration.TinnitusProductChannels;
 
       int tinnitusCueCount = tinnitusCues?.Count ?? 0;
@@ -52,7 +51,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
         List<int> groupCenterFrequencies = new List<int>();
         List<double> groupLowFrequencies = new List<double>();
         List<double> groupHighFrequencies = new List<double>();
-        for (int ColumnIndexInGroup = 0; ColumnIndexInGroup < ColumnsPerGroup[GroupIndex]; ColumnIndexInGroup++)
+        for (int ColumnIndexInGroup = 0; ColumnIndexInGroup < ColumnsPerGroup[GroupIndex] && tinnitusCueIndex < tinnitusCueCount; ColumnIndexInGroup++)
         {
           groupCenterFrequencies.Add(tinnitusCues[tinnitusCueIndex].DisplayCenterFrequency);
           groupLowFrequencies.Add(tinnitusCues[tinnitusCueIndex].LowFrequency);
