@@ -120,6 +120,8 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
                 TinnitusSelectionManager.DeselectAllCells();
             }
 
+            ParentViewModel.CurrentMemoryIndexProvider.CurrentMemoryIndexChanged -= CurrentMemoryIndexProvider_CurrentMemoryIndexChanged;
+
             foreach (var side in new SideHelper(SupportedSide).SingleDormerex2SideIterator)
             {
                 var fi = GetInstrument(side);
@@ -231,9 +233,9 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
         private void SetupSelectionManager()
         {
             var fi = GetACurrentFittingInstrument();
-            // Takes the first entry of the pair. For a right-only fitting this entry may be null,
-            // and in that case the method returns early.
-            var tinnitusFeature = _tinnitusFeatures.First();
+            // Takes the first non-null entry of the pair, so a one-sided fitting still finds its
+            // feature.
+            var tinnitusFeature = _tinnitusFeatures.FirstOrDefault(f => f is not null);
             var tinnitusProductChannels = fi.VirtualHearingAid?.ChannelConfiguration.TinnitusProductChannels;
 
             if (tinnitusFeature is null || tinnitusProductChannels is null)
@@ -525,6 +527,7 @@ namespace ProFit.Application.FittingViews.Tinnitus.TableControl
 
         public void Dispose()
         {
+            TinnitusCuesMediator.Instance.SelectedIndexesChanged -= TinnitusCuesMediator_SelectedIndexesChanged;
             // Disposes only the elements that this view model created. Either side's list may be
             // null for a one-sided fitting.
             List<InputLevel>[] allInputLevels = new List<InputLevel>[] { LeftInputLevels, RightInputLevels };
