@@ -57,8 +57,10 @@ namespace ProFit.Application.FittingViews.UpperGraphs
                         var normal_offset = targetVMs.Where(o => o.Name.Contains("Normal Offset")).First();
                         if (normal_offset.IsChecked == false)
                         {
+                            normal_offset.PropertyChanged -= targetHandler;
                             normal_offset.IsEnabled = true;
                             normal_offset.Children.First().IsChecked = true;
+                            normal_offset.PropertyChanged += targetHandler;
                         }
                     }
                 }
