@@ -77,11 +77,11 @@ namespace ProFit.Application.FittingViews.UpperGraphs
 
             // A left change takes precedence over a right one. When both sides changed in the same
             // close, only the left change is tracked.
-            if (_leftID != leftID)
+            if (leftID != null && _leftID != leftID)
             {
                 DataTracking.TrackData.TrackMemoryChanged(leftID.ToString(), "Memory screens");
             }
-            else if (_rightID != rightID)
+            else if (rightID != null && _rightID != rightID)
             {
                 DataTracking.TrackData.TrackMemoryChanged(rightID.ToString(), "Memory screens"); 
             }
