@@ -21,13 +21,13 @@ namespace ProFit.Application.FittingViews.UpperGraphs
             // A count of 4, 2 or 1 gets a fixed width. Any other count, such as 0, 3 or 5, falls
             // through to 1050.
             if (width == 4) {
-                return 850;
+                return 850d;
             }
             else if (width == 2) {
-                return 443;
+                return 443d;
             }
             else if (width == 1) {
-                return 240;
+                return 240d;
             }
             return 1050d;
         }
