@@ -244,8 +244,8 @@ namespace ProFit.Application.FittingViews.UpperGraphs
                 return;
             }
 
-            // ConfigureAwait(false) means the navigation call below may run off the UI thread.
-            await affectedFeatureChecker.ClearFeatureDataIfNecessaryAsync().ConfigureAwait(false);
+            // Resume on the captured context so the navigation call below runs on the UI thread.
+            await affectedFeatureChecker.ClearFeatureDataIfNecessaryAsync().ConfigureAwait(true);
 
             this.ViewModelContext.NavigationServices.NavigateToRealEarMeasurement.Execute(obj);
         }
