@@ -910,7 +910,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                 DataTracking.TrackData.UserControlsStopDemoModeClicked();
                 await FittingDataManager.UserControlDemoManager.LeaveUserControlDemoModeAsync();
             }
-            else if (arg as bool? != false)
+            else if (!IsInDemoMode && arg as bool? != false)
             {
                 DataTracking.TrackData.UserControlsStartDemoModeClicked();
                 // The UI is blocked before entering demo mode and stays blocked for the whole
