@@ -325,7 +325,9 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                         SelectionManager.AssignFunctionToGesture(this, userControlFunction);
                         // The drop callback runs inside the same transaction. It may clear the
                         // source gesture, and those changes join this undo step.
-                        _onAssignComplete?.Invoke(userControlFunction);
+                        var onAssignComplete = _onAssignComplete;
+                        _onAssignComplete = null;
+                        onAssignComplete?.Invoke(userControlFunction);
 
                         var newThisFunction = SelectedFunction;
                         var newOtherFunction = match?.SelectedFunction;
@@ -1071,8 +1073,8 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
                     {
                         // The callback is stored before SelectedFunctionViewModel is set, because
                         // that setter can assign the function right away and calls
-                        // _onAssignComplete. The field is never reset, so a later assignment runs
-                        // the same callback again.
+                        // _onAssignComplete. The field is reset when the callback runs, so it
+                        // applies to the first assignment only.
                         _onAssignComplete = onAssignCompleteVar;
                         SelectedFunctionViewModel = functionDragData;
                     }
