@@ -1,4 +1,5 @@
 using ProFit.Controls.General.WPF;
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Threading.Tasks;
@@ -39,10 +40,9 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 				{
 					if (vm.LeftAdjustment != null)
 					{
-						// Set on a thread-pool task, off the callback, so the view-model change is
+						// Deferred on the check box's dispatcher, off the callback, so the view-model change is
 						// not made during the property change notification.
-						var task = new Task(() => vm.LeftAdjustment.IsSelected = isChecked);
-						task.Start();
+						box.Dispatcher.BeginInvoke(new Action(() => vm.LeftAdjustment.IsSelected = isChecked));
 					}
 				}
 			}
@@ -75,8 +75,7 @@ namespace ProFit.Application.FittingViews.UserControls.Accordion.ConfigurationSe
 				{
 					if (vm.RightAdjustment != null)
 					{
-						var task = new Task(() => vm.RightAdjustment.IsSelected = isChecked);
-						task.Start();
+						box.Dispatcher.BeginInvoke(new Action(() => vm.RightAdjustment.IsSelected = isChecked));
 					}
 				}
 			}
