@@ -11,7 +11,31 @@ namespace ProFit.Application.FittingViews.UserControls
 		/// <summary>
 		/// Serialized only through SideModels; the per-ear properties below are marked XmlIgnore.
 		/// </summary>
-		private Pair<GestureBasedUserControlSideModel> PairSideModels = new Pair<GestureBasedUserControlSideModel>(new GestureBasedUserControlSideModel(), new GestureBasedUserControlSideModel());
+		private Pair<GestureBasedUserControlSideModel> pairSideModels = new Pair<GestureBasedUserControlSideModel>(new GestureBasedUserControlSideModel(), new GestureBasedUserControlSideModel());
+
+		/// <summary>
+		/// Last list handed out by SideModels; entries added to it are taken in on the next access.
+		/// </summary>
+		private List<GestureBasedUserControlSideModel> sideModelsView;
+
+		private Pair<GestureBasedUserControlSideModel> PairSideModels
+		{
+			get
+			{
+				List<GestureBasedUserControlSideModel> view = sideModelsView;
+				sideModelsView = null;
+				if (view != null)
+				{
+					foreach (GestureBasedUserControlSideModel item in from x in view
+						where x != null
+						select x)
+					{
+						pairSideModels[item.Side] = item;
+					}
+				}
+				return pairSideModels;
+			}
+		}
 
 		[XmlAttribute]
 		public string GestureName { get; set; }
@@ -82,6 +106,7 @@ namespace ProFit.Application.FittingViews.UserControls
 					value.Side = singleBinauralSideIterator;
 					list.Add(value);
 				}
+				sideModelsView = list;
 				return list;
 			}
 			set
