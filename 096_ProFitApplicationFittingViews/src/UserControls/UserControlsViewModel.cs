@@ -83,9 +83,11 @@ public class UserControlsViewModel : AdjustmentFittingViewModel
 
     protected override void SetInactive()
     {
-        // Removing a handler that was never attached is harmless, but the manager itself is
-        // dereferenced without a null check here.
-        FittingDataManager.UserControlDemoManager.IsInDemoModeChanged -= UserControlDemoManager_IsInDemoModeChanged;
+        // Removing a handler that was never attached is harmless; a null manager is skipped.
+        if (FittingDataManager.UserControlDemoManager != null)
+        {
+            FittingDataManager.UserControlDemoManager.IsInDemoModeChanged -= UserControlDemoManager_IsInDemoModeChanged;
+        }
         base.SetInactive();
     }
 
@@ -204,13 +206,12 @@ public class UserControlsViewModel : AdjustmentFittingViewModel
         {
             if (!VolumeControlViewModel.VCStepSizeAvailable)
             {
-                return UITranslator.GetString(ProFitStringKeys.UserControls_StepSize);
+                return UITranslator.GetString(ProFitStringKeys.UserControls_ReserveGain);
             }
 
-            // Step size only gives the step-size header; step size with a range gives reserve
-            // gain; step size without a range gives the combined reserve gain, output and step
-            // size header.
-            return !VolumeControlViewModel.VCRangeAvailable ? UITranslator.GetString(ProFitStringKeys.UserControls_ReserveGainOutputStepSize) : UITranslator.GetString(ProFitStringKeys.UserControls_ReserveGain);
+            // Step size without a range gives the step-size header; step size with a range gives
+            // the combined reserve gain, output and step size header.
+            return !VolumeControlViewModel.VCRangeAvailable ? UITranslator.GetString(ProFitStringKeys.UserControls_StepSize) : UITranslator.GetString(ProFitStringKeys.UserControls_ReserveGainOutputStepSize);
         }
     }
 
