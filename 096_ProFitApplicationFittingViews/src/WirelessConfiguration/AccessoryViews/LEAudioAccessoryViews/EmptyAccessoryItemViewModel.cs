@@ -39,14 +39,9 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 		public override bool Equals(object obj) => obj is EmptyAccessoryItemViewModel;
 
 		/// <summary>
-		/// Includes the side and name even though Equals ignores them, so two equal empty items can
-		/// still give different hashes. A null name throws here.
+		/// All empty accessory items share the same hash, matching Equals.
 		/// </summary>
 		public override int GetHashCode() => 
-			base.GetHashCode() ^
-			this.IsLeftPaired.GetHashCode() ^
-			this.IsRightPaired.GetHashCode() ^
-			this.AccessoryName.GetHashCode() ^
-			this.ImagePath.GetHashCode() * 397 ;
+			typeof(EmptyAccessoryItemViewModel).GetHashCode();
 	}
 }
