@@ -439,9 +439,12 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 				using (_pairingStatusLock.Lock())
 				{
 					_streamingMicAccessoryViewModels.SupressNotification = true;
-					oldStreamingMicrophoneAccessories.AddRange(_streamingMicAccessoryViewModels);
-					_streamingMicAccessoryViewModels.Clear();
-					GetStreamingMicAccessories(_streamingMicAccessoryViewModels.Add);
+					lock (_collectionsLock)
+					{
+						oldStreamingMicrophoneAccessories.AddRange(_streamingMicAccessoryViewModels);
+						_streamingMicAccessoryViewModels.Clear();
+						GetStreamingMicAccessories(_streamingMicAccessoryViewModels.Add);
+					}
 				}
 
 				_streamingMicAccessoryViewModels.SupressNotification = false;
@@ -454,9 +457,12 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 				using (_pairingStatusLock.Lock())
 				{
 					_remoteControlViewModels.SupressNotification = true;
-					oldRemoteControls.AddRange(_remoteControlViewModels);
-					_remoteControlViewModels.Clear();
-					GetRemoteControls(_remoteControlViewModels.Add);
+					lock (_collectionsLock)
+					{
+						oldRemoteControls.AddRange(_remoteControlViewModels);
+						_remoteControlViewModels.Clear();
+						GetRemoteControls(_remoteControlViewModels.Add);
+					}
 				}
 
 				_remoteControlViewModels.SupressNotification = false;
@@ -472,9 +478,12 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration.AccessoryViews.L
 				using (_pairingStatusLock.Lock())
 				{
 					_broadcastAccessoryViewModels.SupressNotification = true;
-					oldBroadcastAccessories.AddRange(_broadcastAccessoryViewModels);
-					_broadcastAccessoryViewModels.Clear();
-					GetBroadcastAccessories(_broadcastAccessoryViewModels.Add);
+					lock (_collectionsLock)
+					{
+						oldBroadcastAccessories.AddRange(_broadcastAccessoryViewModels);
+						_broadcastAccessoryViewModels.Clear();
+						GetBroadcastAccessories(_broadcastAccessoryViewModels.Add);
+					}
 				}
 
 				_broadcastAccessoryViewModels.SupressNotification = false;
