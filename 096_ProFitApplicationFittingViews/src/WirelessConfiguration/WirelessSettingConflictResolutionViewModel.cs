@@ -160,8 +160,8 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 case PairingConflictCategory.PhoneStreamingEqualizer:
                     return UITranslator.GetString(ProFitStringKeys.LEAudioRemoteMicEqualizer);
                 default:
-                    // Categories not listed here get an empty title, and GetItemList returns null
-                    // for them as well.
+                    // Categories not listed here get an empty title, and GetItemList returns an
+                    // empty item list for them as well.
                     return string.Empty;
             }
         }
@@ -253,9 +253,9 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                 case PairingConflictCategory.TvStreamerAccessoryEqualizer:
                     return GetLEAudioAccessoryConflictItems(fi, pairingConflictCategory, conflictingItems);
                 default:
-                    // Unknown categories produce a null ItemList; SelectMaster's SelectMany would
-                    // throw on such a category.
-                    return null;
+                    // Unknown categories produce an empty ItemList, so SelectMaster's SelectMany
+                    // simply skips such a category.
+                    return new List<CategoryItem>();
             }
         }
 
