@@ -201,6 +201,7 @@ namespace ProFit.ProductSelection
                         {
                             // Stored before CheckedChanged fires, so handlers read the new value.
                             m_checked = value;
+                            OnPropertyChanged("Checked");
                             CheckedChanged?.Invoke(this, System.EventArgs.Empty);
                         }
                         finally
