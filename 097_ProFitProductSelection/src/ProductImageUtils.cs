@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
@@ -21,10 +22,15 @@ namespace ProFit.ProductSelection
 		private static ProductResources _res;
 		private static ProductImages _img;
 		/// <summary>
-		/// Keyed only by a hash, so two different image requests with colliding hashes return the
-		/// same image.
+		/// Keyed by the image type and identifiers, compared element by element.
 		/// </summary>
-		private static readonly ConcurrentDictionary<int, BitmapImage> _imageCache = new ConcurrentDictionary<int, BitmapImage>();
+		private static readonly ConcurrentDictionary<object[], BitmapImage> _imageCache = new ConcurrentDictionary<object[], BitmapImage>(new CacheKeyComparer());
+
+		private sealed class CacheKeyComparer : IEqualityComparer<object[]>
+		{
+			public bool Equals(object[] x, object[] y) => StructuralComparisons.StructuralEqualityComparer.Equals(x, y);
+			public int GetHashCode(object[] obj) => StructuralComparisons.StructuralEqualityComparer.GetHashCode(obj);
+		}
 
 		public static void ClearImageCache()
 		{
@@ -103,30 +109,13 @@ namespace ProFit.ProductSelection
 			return GetBitmapImage(() => { return AcousticOptionImages.GetEarpieceImageBytes(imageKey); }, "Earpiece", imageKey);
 		}
 
-		private static int GetCombinedHashCode(IReadOnlyList<object> objects)
-		{
-			if(objects == null || objects.Count == 0)
-			{
-				return 0;
-			}
-			unchecked
-			{
-				int hash = 19;
-				foreach(object o in objects)
-				{
-					// Multiplication binds tighter than XOR, so each element's hash is multiplied
-					// by 397 before being XORed in; unchecked lets it wrap.
-					hash = hash ^ (o?.GetHashCode() ?? 0) * 397;
-				}
-				return hash;
-			}
-		}
-
 		private static BitmapImage GetBitmapImage(Func<byte[]> getImageBytes, string imageType, params object[] identifiers)
 		{
 			// Combining the image type keeps "ProductImages" and "Earpiece" keys apart for equal
 			// identifiers.
-			int cacheKey = imageType.GetHashCode() ^ GetCombinedHashCode(identifiers);
+			object[] cacheKey = new object[identifiers.Length + 1];
+			cacheKey[0] = imageType;
+			identifiers.CopyTo(cacheKey, 1);
 
 			// Attempt to get cached image first, to save database lookups
 			if(_imageCache.TryGetValue(cacheKey, out BitmapImage bitmapImage))
