@@ -166,7 +166,8 @@ namespace ProFit.ProductSelection
 
 		private static void DeserializeSide(ProductSelectionSide side, string xmlSerialization)
 		{
-			xmlSerialization.ThrowIfNull("xmlSerialization");
+			// A side stored with no selected instrument stays cleared.
+			if (xmlSerialization == null) return;
 
 			using (var stringReader = new StringReader(xmlSerialization))
 			using (var xmlReader = new XmlTextReader(stringReader))
