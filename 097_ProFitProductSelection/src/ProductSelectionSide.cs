@@ -362,7 +362,7 @@ namespace ProFit.ProductSelection
 			{
 				// When the stored receiver type is gone, reading re-ranks and rebuilds the public
 				// matrices. This replaces the current matrix selection with the recommended one.
-				if (_selectedRICReceiverType == null || !RICReceiverType.Contains(_selectedRICReceiverType))
+				if (_selectedRICReceiverType == null ? RICReceiverType.Any() : !RICReceiverType.Contains(_selectedRICReceiverType))
 				{
 					_selectedRICReceiverType = RICReceiverType.FirstOrDefault();
 					foreach (var style in RICReceiverType)
@@ -1935,6 +1935,7 @@ namespace ProFit.ProductSelection
 					_logger.Info(FormattableString.Invariant($"{LoggingExtensions.MakeSummaryString("ProductSelection Load Error")} Attempted to load Selection with HacID {config.MarketedHearingAidConfiguration.HearingAidConfigurationId} ({config.MarketedHearingAidConfiguration.ProductProfile}) but screen selected HacID {m_selectedInstrumentConfig.MarketedHearingAidConfiguration.HearingAidConfigurationId} ({m_selectedInstrumentConfig.MarketedHearingAidConfiguration.ProductProfile}).  This usually means Selection is from a previous Program and that aid is now Readonly."));
 					m_attemptedDeserializationSuccessful = false;
 				}
+				m_suppressSelectedInstrumentChangedEvent = false;
 				this.FireSelectedInstrumentChangedEvent(false);
 				return;
 			}
