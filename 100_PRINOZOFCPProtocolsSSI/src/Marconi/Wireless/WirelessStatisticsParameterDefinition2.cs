@@ -22,9 +22,9 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		/// offsets and ByteSize together, or fields will overlap or the block length will no longer
 		/// match.
 		/// </summary>
-		private readonly IntegerParameterDefinition _packetsRecvd = new IntegerParameterDefinition(0, 0, 0xFFFF, false, 0, 1, 65535u, !BitConverter.IsLittleEndian, false, 16, null);
+		private readonly IntegerParameterDefinition _packetsRecvd = new IntegerParameterDefinition(0, 0, 0xFFFF, false, 0, 2, 65535u, !BitConverter.IsLittleEndian, false, 16, null);
 
-		private readonly IntegerParameterDefinition _packetsTransmitted = new IntegerParameterDefinition(2, 0, 0xFFFF, false, 0, 1, 255u, !BitConverter.IsLittleEndian, false, 16, null);
+		private readonly IntegerParameterDefinition _packetsTransmitted = new IntegerParameterDefinition(2, 0, 0xFFFF, false, 0, 2, 65535u, !BitConverter.IsLittleEndian, false, 16, null);
 
 		/// <summary>
 		/// From here on every counter is 8 bits wide, one byte per field, so each offset is one
@@ -224,8 +224,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Marconi.Wireless
 		public override int ByteSize => 38;
 
 		/// <summary>
-		/// Words are single bytes. The 16-bit counters carry their own byte-order flag rather than
-		/// depending on a larger word size.
+		/// Words are single bytes. The 16-bit counters carry their own 2-byte word size and
+		/// byte-order flag.
 		/// </summary>
 		public override int WordByteSize => 1;
 
