@@ -14,6 +14,8 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol.Commands
     {
         [NeedsDependency]
         private readonly IReadDataCommand _readDataCommand;
+        [NeedsDependency]
+        private readonly IMemoryBankPropertyProvider _bankInfo;
 
         public BufferSegmentCollection Read(MemoryIdentifier targetMemory, AddressRangeCollection rangesToRead, bool verify)
         {
@@ -25,9 +27,10 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol.Commands
             var segments = new BufferSegmentCollection();
             foreach (var range in rangesToRead)
             {
-                // Passes word offset 0 for every range; the range position appears only in the
-                // segment's byte index below.
-                var buffer = await _readDataCommand.ReadAsync(targetMemory, 0, range.ByteCount).ConfigureAwait(false);
+                // The read command takes a word offset, so the range's byte position is divided by
+                // the bank's word size; that byte position is also the segment's byte index below.
+                var wordSizeInBytes = _bankInfo.MemoryBankProperties[targetMemory].WordSizeInBytes;
+                var buffer = await _readDataCommand.ReadAsync(targetMemory, range.ByteIndex / wordSizeInBytes, range.ByteCount).ConfigureAwait(false);
                 segments.Add(new BufferSegment(range.ByteIndex, buffer, false), true);
             }
             return segments;
