@@ -42,15 +42,15 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
             foreach (var bufferSegment in segments)
             {
                 var bufferSegmentData = bufferSegment.Data;
-                // Segment locations are bank byte addresses; subtracting the offset maps them into
-                // the backing array, e.g. byte 0x110 with offset 0x100 lands at index 0x10.
-                var index = bufferSegment.Location.ByteIndex - this.BackingDataOffset;
+                // Segment locations are bank byte addresses; the indexer maps them into the
+                // backing array, e.g. byte 0x110 with offset 0x100 lands at index 0x10.
+                var index = (int)bufferSegment.Location.ByteIndex;
 
                 for (var i = 0; i < bufferSegmentData.Length; i++)
                 {
                     // Bits are OR-ed into existing data rather than replacing it, so a set bit
                     // stays set.
-                    _backingData[index] |= bufferSegmentData[i];
+                    this[index] |= bufferSegmentData[i];
                     index++;
                 }
             }
