@@ -53,7 +53,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired
         public static readonly Capability Reinitialize = new Capability("Reinitialize firmware");
         public static readonly Capability DataLog = new Capability("Data Log");
         public static readonly Capability SelfDiagnostics = new Capability("Self Diagnostics");
-        public static readonly Capability StartTone = new Capability("Tone Sequence");
+        public static readonly Capability StartTone = new Capability("Start Tone");
         public static readonly Capability UpdateTone = new Capability("Update Tone Level");
         public static readonly Capability StartToneSequence = new Capability("Tone Sequence");
         public static readonly Capability ClearFBC = new Capability("Clear Feedback Canceller Initialization");
