@@ -62,8 +62,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities)
         {
             var capable = _wrappedWriter as ICapabilityDependentCommand;
-            // Available only when the wrapped writer declares the capability.
-            return (capable != null) && capable.IsCommandAvailableForCapabilities(capabilities);
+            // Available when the wrapped writer has no capability requirement or declares the capability.
+            return (capable == null) || capable.IsCommandAvailableForCapabilities(capabilities);
         }
 
         public double GetEstimatedCommandExecutionOverhead(MemoryIdentifier targetMemory, AddressRangeCollection addressRanges)
