@@ -12,6 +12,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.RealTimeData
 
         private readonly Func<byte[]> _readCommand;
         private readonly Action _onDispose;
+        private bool _disposed;
 
         public ConfigurableRealTimeDataConnection(Func<byte[]> readCommand, Action onDispose)
         {
@@ -33,7 +34,10 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.RealTimeData
 
         protected virtual void Dispose(bool disposing)
         {
-            // Runs on every Dispose call, so disposing twice releases the owner's reference twice.
+            // Runs only on the first Dispose call, so the owner's reference is released once.
+            if (_disposed)
+                return;
+            _disposed = true;
             _onDispose();
         }
         #endregion
