@@ -13,10 +13,10 @@ namespace ProFit.Helpers.SoundEnvironments
         string _locale;
 
         /// <summary>
-        /// Static, yet refilled by every constructor call, so SupportedAudioFileLocaleKeys throws
-        /// until one instance exists and shares whatever the latest instance built.
+        /// Static, filled when the type loads and refilled by every constructor call, so all
+        /// instances share whatever the latest instance built.
         /// </summary>
-        static List<string> _masterAudioFileLocaleKeys;
+        static List<string> _masterAudioFileLocaleKeys = new List<string> { "de", "en", "es", "fr", "it", "ja", "ko", "pt" };
         string _currentAudioFileLocaleKey;
         public InternationalAudioFileProvider(string locale)
         {
