@@ -121,11 +121,15 @@ public class HearingAidConfigurationV1Serialization
         uint productLineIncludeID = Convert.ToUInt32(
             instrumentValues["MDA_ProductLineId"], CultureInfo.InvariantCulture);
         
-        // CrosDeviceTypeID is never read from the instrument values here and stays zero, which the
-        // property documents as not a CROS.
+        // The CROS device type is optional and stays zero, which the property documents as not a
+        // CROS, when the instrument values do not contain it.
+        uint crosDeviceTypeID = instrumentValues.ContainsKey("MDA_CROS/BiCROSDeviceType")
+            ? Convert.ToUInt32(instrumentValues["MDA_CROS/BiCROSDeviceType"], CultureInfo.InvariantCulture)
+            : 0;
         return new HearingAidConfigurationV1Serialization()
         {
             StyleID = styleID,
+            CrosDeviceTypeID = crosDeviceTypeID,
             MatrixGain = matrixGain,
             MatrixOutput = matrixPeakOutput,
             DesignGroupID = desingGroupID,
