@@ -16,7 +16,7 @@ namespace PRINOZO.Common.EAModel.Implementation
     {
         /// <summary>
         /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
-        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// throws, and GetCurrentModelInputs leaves the limit curve out.
         /// </summary>
         [NeedsDependency(Required = false)]
         readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
@@ -45,7 +45,8 @@ namespace PRINOZO.Common.EAModel.Implementation
         {
             var inputs = new DigitalInstrumentValues();
             ParameterIdentifier fbcMaxStableDirOff = "FBCMSGDirOff";
-            inputs[fbcMaxStableDirOff] = _fbcMaxStableGain.DirOffMaxStableDigitalGainCurve;
+            if (_fbcMaxStableGain != null)
+                inputs[fbcMaxStableDirOff] = _fbcMaxStableGain.DirOffMaxStableDigitalGainCurve;
             return inputs;
         }
 
