@@ -16,7 +16,7 @@ namespace PRINOZO.Common.EAModel.Implementation
     {
         /// <summary>
         /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
-        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// throws, and GetCurrentModelInputs leaves its curve out.
         /// </summary>
         [NeedsDependency(Required = false)]
         readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
@@ -47,7 +47,8 @@ namespace PRINOZO.Common.EAModel.Implementation
             // The key differs from the DirOff stage by the HF part, so both curves can sit in one
             // inputs file without clashing.
             ParameterIdentifier fbcMaxStableDirOff = "FBCMSGHFDirOff";
-            inputs[fbcMaxStableDirOff] = _fbcMaxStableGain.DirOffHighFrequencyMaxStableDigitalGainCurve;
+            if (_fbcMaxStableGain != null)
+                inputs[fbcMaxStableDirOff] = _fbcMaxStableGain.DirOffHighFrequencyMaxStableDigitalGainCurve;
             return inputs;
         }
 
