@@ -16,7 +16,7 @@ namespace PRINOZO.Common.EAModel.Implementation
     {
         /// <summary>
         /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
-        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// throws, and GetCurrentModelInputs omits the curve.
         /// </summary>
         [NeedsDependency(Required = false)]
         readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
@@ -45,7 +45,8 @@ namespace PRINOZO.Common.EAModel.Implementation
         {
             var inputs = new DigitalInstrumentValues();
             ParameterIdentifier fbcMaxStableDirOn = "FBCMSGDirOn";
-            inputs[fbcMaxStableDirOn] = _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve;
+            if (_fbcMaxStableGain != null)
+                inputs[fbcMaxStableDirOn] = _fbcMaxStableGain.DirOnMaxStableDigitalGainCurve;
             return inputs;
         }
 
