@@ -17,7 +17,7 @@ namespace PRINOZO.Common.EAModel.Implementation
     {
         /// <summary>
         /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
-        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// throws, and GetCurrentModelInputs omits the curve.
         /// </summary>
         [NeedsDependency(Required = false)]
         readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
@@ -46,7 +46,8 @@ namespace PRINOZO.Common.EAModel.Implementation
             var inputs = new DigitalInstrumentValues();
             // The HF key keeps this curve separate from FBCMSGDirOn in the written inputs.
             ParameterIdentifier fbcMaxStableDirOn = "FBCMSGHFDirOn";
-            inputs[fbcMaxStableDirOn] = _fbcMaxStableGain.DirOnHighFrequencyMaxStableDigitalGainCurve;
+            if (_fbcMaxStableGain != null)
+                inputs[fbcMaxStableDirOn] = _fbcMaxStableGain.DirOnHighFrequencyMaxStableDigitalGainCurve;
             return inputs;
         }
 
