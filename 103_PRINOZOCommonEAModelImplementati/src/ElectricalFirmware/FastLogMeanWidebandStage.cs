@@ -138,9 +138,9 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
             var indexOfTone = toneSpectrum.Definition.IndexForFrequency(tone.Frequency);
 
             var values = toneSpectrum.ValuesList.ToArray(); // Current spectrum is all noise floor, so we need to overwrite the tone with the actual tone level
-            // The tone bin now holds the dB level itself, while the other bins hold power values
-            // from the conversion.
-            values[indexOfTone] = tone.Level;
+            // The tone bin now holds the tone level converted to power, like the other bins from
+            // the conversion.
+            values[indexOfTone] = Math.Pow(10, tone.Level / 10d);
 
             return new Spectrum(values, toneSpectrum.Definition);
         }
