@@ -23,7 +23,11 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
 
         public void OnDependenciesResolved()
         {
-            _circuit.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+            _circuit.ModelChanged += (sender, args) =>
+            {
+                _circuitInputResponse = null;
+                ModelChanged?.Invoke(this, args);
+            };
         }
 
         public FirmwareInputStage(ICategorizedLogger logger = null)
@@ -53,8 +57,8 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
         {
             get
             {
-                // Validated once against the model input definition and cached; a later circuit
-                // change does not refresh this cache.
+                // Validated against the model input definition and cached; a circuit
+                // change clears this cache.
                 if (_circuitInputResponse == null)
                     _circuitInputResponse = ModelInputDataValidationService.Common
                         .ValidateModeledInputSpectrum(_circuit.CircuitInputResponse, 
