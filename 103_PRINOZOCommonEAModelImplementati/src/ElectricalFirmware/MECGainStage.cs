@@ -41,8 +41,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
         private Dictionary<MecoModelInputSource, IModelInputMecoPreset> _modelInputDictionary;
 
         /// <summary>
-        /// Ratios are clamped to these bounds before use; LimitExpansionRatio is not called in the
-        /// shown code.
+        /// Ratios are clamped to these bounds before use.
         /// </summary>
         private const double MinExpansionRatio = 0.00774999987334013;
         private const double MaxExpansionRatio = 1;
@@ -107,9 +106,11 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
             // Throws KeyNotFoundException for a source that has neither a preset nor a streaming
             // entry.
             var currentPresetData = _modelInputDictionary[modelInputSource];
-            // The expansion slope is all zeros, sized from kneepoint 1, so below the first
-            // kneepoint the gain stays flat at the kneepoint-1 gain.
-            var expansionGainSpectrum = new Spectrum(new double[currentPresetData.ThresholdKneepoint1.Count()], SpectrumDefinition).AdaptTo(input.Definition);
+            // Slope below kneepoint 1 is 1/ER - 1 with ER clamped to its bounds, so the gain
+            // falls as the level drops below the first kneepoint.
+            var expansionGainSpectrum = new Spectrum(currentPresetData.ExpansionRatio
+                                                                      .Select(x => (1 / LimitExpansionRatio(x)) - 1), SpectrumDefinition)
+                .AdaptTo(input.Definition);
             // Slope above kneepoint 3 is 1/CR - 1 with CR clamped to 1..10; for CR 2 the slope is
             // -0.5, so a 10 dB rise above the kneepoint lowers gain by 5 dB.
             var compressionGainSpectrum = new Spectrum(currentPresetData.CompressionRatio3
@@ -293,8 +294,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
 
         /// <summary>
         /// Builds a stage sharing this stage's constants and spectrum provider but using the given
-        /// inputs; the equalizer argument is not assigned, so the copy applies no equalizer gain
-        /// and no acclimation reduction.
+        /// inputs; the copy applies no acclimation reduction.
         /// </summary>
         public MECGainStage CreatePlaceholder(IModelInputMeco mecValues,
                                               IModelInputVolumeControl volumeValues,
@@ -305,6 +305,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                 _presetBasedMeco = mecValues,
                 _inputVolume = volumeValues,
                 _streamingMeco = streamingMeco,
+                _equalizer = equalizer,
                 _modelSpectrumProvider = _modelSpectrumProvider
             };
             placeholder.OnDependenciesResolved();
