@@ -76,8 +76,8 @@ namespace PRINOZO.Common.EAModel.Implementation
 	{
 		public override Spectrum ProcessTowardsEar(Spectrum input, MecoModelInputSource modelInputSource, ref IntermediateModelData intermediateModelData)
 		{
-			// The caller's source is ignored and the Biologic default is always used.
-			return ProcessTowardsEarInternal(input);
+			// The caller's source is passed on to the calculation.
+			return ProcessTowardsEarInternal(input, modelInputSource);
 		}
 	}
 
