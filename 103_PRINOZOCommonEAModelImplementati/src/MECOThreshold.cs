@@ -8,7 +8,7 @@ namespace PRINOZO.Common.EAModel.Implementation
 {
     /// <summary>
     /// Compressor threshold per 16-channel frequency, derived from a standard speech spectrum. The
-    /// input spectrum is ignored, and the first result is kept for all later calls.
+    /// input spectrum is ignored, and the result is kept until the model changes.
     /// </summary>
     public class MECOThreshold : IModelCalculation, IModelChangeNotifier
     {
@@ -81,7 +81,7 @@ namespace PRINOZO.Common.EAModel.Implementation
                     FirmwareInputPowerStage powerSource = _fullModel.GetStageByClass<FirmwareInputPowerStage>().Clone();
                     FastLogMeanStage logMean = _fullModel.GetStageByClass<FastLogMeanStage>().Clone(powerSource);
                     _calculation = _fullModel.SubModel(ModelStageType.BroadbandBandSum, ModelStageType.Anl20Level).Replace(new IModelStage[] { powerSource, logMean });
-                    ((IModelChangeNotifier)_calculation).ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+                    ((IModelChangeNotifier)_calculation).ModelChanged += (sender, args) => { _spectrum = null; ModelChanged?.Invoke(this, args); };
                 }
                 return _calculation;
             }
@@ -97,7 +97,7 @@ namespace PRINOZO.Common.EAModel.Implementation
                 if (_micOutputStage == null)
                 {
                     _micOutputStage = _fullModel.GetStageByClass<MicrophoneOutputLevelStage>();
-                    _micOutputStage.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+                    _micOutputStage.ModelChanged += (sender, args) => { _spectrum = null; ModelChanged?.Invoke(this, args); };
                 }
                 return _micOutputStage;
             }
