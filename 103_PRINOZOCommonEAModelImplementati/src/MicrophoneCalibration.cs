@@ -38,7 +38,11 @@ namespace PRINOZO.Common.EAModel.Implementation
             _micCalculation = _calculationCollection.GetModelCalculation(ModelCalculationType.MicrophoneCalibration);
             // Changes to the underlying calculation are re-raised here, so listeners see them as
             // changes to this object.
-            _micCalculation.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+            _micCalculation.ModelChanged += (sender, args) =>
+            {
+                _calibrationValue = null;
+                ModelChanged?.Invoke(this, args);
+            };
         }
 
         public MicrophoneCalibration()
