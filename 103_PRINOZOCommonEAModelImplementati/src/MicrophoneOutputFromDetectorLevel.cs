@@ -139,7 +139,7 @@ namespace PRINOZO.Common.EAModel.Implementation
                 var dMcgDetEnergyLevel = -TotalEnergy(_detectorLevelsModelCalculation.ProcessTowardsEar(inputError, modelInputSource, ref intermediateModelData));
                 fBusyMismatch = dMcgDetEnergyLevel + modelOutputEnergyLevel;
                 inputError = inputError + fBusyMismatch;
-            } while ((iniMcgGain++ < LcMaxUpdate) && (fBusyMismatch > LcMaxMismatch));
+            } while ((iniMcgGain++ < LcMaxUpdate) && (Math.Abs(fBusyMismatch) > LcMaxMismatch));
 
             // return
             return inputError;
