@@ -134,7 +134,13 @@ namespace CYNORIA.FenleRel
         /// </returns>
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            unchecked
+            {
+                var hash = 17;
+                for (var i = 0; i < Length; i++)
+                    hash = hash * 31 + this[i].GetHashCode();
+                return hash;
+            }
         }
 
         /// <summary>
@@ -874,9 +880,9 @@ namespace CYNORIA.FenleRel
         /// </returns>
         public static bool operator ==(ComplexVector lhs, ComplexVector rhs)
         {
-            // This returns false whenever either side is null, including when both are null.
+            // Two null sides are equal, and a null side never equals a non-null vector.
             if ((object)lhs == null)
-                return false;
+                return (object)rhs == null;
 
             if ((object)rhs == null)
                 return false;
