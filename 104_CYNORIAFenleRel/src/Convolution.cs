@@ -100,9 +100,9 @@ if(u==null)
 
             if (removeHighFrequency)
             {
-                // This zeroes 101 bins centred on fftLength / 2. fftLength must be at least 102 so
-                // the indices stay inside the vector.
-                for (var i = fftLength / 2 - 50; i <= fftLength / 2 + 50; i++)
+                // This zeroes up to 101 bins centred on fftLength / 2, limited to the indices that
+                // lie inside the vector.
+                for (var i = Math.Max(0, fftLength / 2 - 50); i <= Math.Min(fftLength - 1, fftLength / 2 + 50); i++)
                 {
                     vComplexVector[i] = 0;
                 }
