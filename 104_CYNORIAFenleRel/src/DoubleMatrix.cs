@@ -85,10 +85,10 @@ namespace CYNORIA.FenleRel
             if (lhs.RowCount != rhs.RowCount || lhs.ColumnCount != rhs.ColumnCount)
                 throw new ArgumentException("The dimensions of both matrices must be the same.");
 
-            // The row and column stay -1 when the largest difference is at [0,0] or when all
-            // differences are equal, because only a strictly greater difference moves them. A
+            // The row and column start at [0,0] and only a strictly greater difference moves them,
+            // so ties keep the first position. A
             // matrix with no rows or columns fails at the [0,0] read.
-            int maxRow = -1, maxCol = -1;
+            int maxRow = 0, maxCol = 0;
             // The maximum is seeded from [0,0], and the loop then compares [0,0] with itself
             // again.
             double maxValue = Math.Abs(lhs[0, 0] - rhs[0, 0]);
