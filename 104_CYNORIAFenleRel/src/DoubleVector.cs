@@ -51,7 +51,7 @@ namespace CYNORIA.FenleRel
         }
 
         /// <summary>
-        /// Returns the largest absolute element difference and its index. The index stays -1 when
+        /// Returns the largest absolute element difference and its index. The index stays 0 when
         /// element 0 holds the maximum, because the loop starts at 1 and only a strictly greater
         /// difference moves it. An empty vector fails at the [0] read.
         /// </summary>
@@ -65,7 +65,7 @@ namespace CYNORIA.FenleRel
             if (lhs.Length != rhs.Length)
                 throw new ArgumentException("The length of both vectors must be the same.");
 
-            var index = -1;
+            var index = 0;
             double maxValue = Math.Abs(lhs[0] - rhs[0]);
 
             for (var i = 1; i < lhs.Length; i++)
@@ -135,15 +135,15 @@ namespace CYNORIA.FenleRel
 		}
 
         /// <summary>
-        /// Only a value above DiffEpsilon counts as non-zero. Large negative values still report
-        /// zero, and an empty vector reports zero.
+        /// Only a value whose magnitude is above DiffEpsilon counts as non-zero. An empty vector
+        /// reports zero.
         /// </summary>
         public bool IsZero
         {
             get
             {
                 for (var i = 0; i < Length; i++)
-                    if (this[i] > DiffEpsilon)
+                    if (Math.Abs(this[i]) > DiffEpsilon)
                         return false;
                 return true;
             }
@@ -170,11 +170,13 @@ namespace CYNORIA.FenleRel
         #region Comparison Operators
 
         /// <summary>
-        /// Either operand being null gives false, even when both are null. Elements may differ by
+        /// Either operand being null gives false, unless both are null. Elements may differ by
         /// up to DiffEpsilon.
         /// </summary>
         public static bool operator ==(DoubleVector vector1, DoubleVector vector2)
         {
+            if (ReferenceEquals(vector1, vector2))
+                return true;
             if (ReferenceEquals(vector1, null) || ReferenceEquals(vector2, null))
                 return false;
             if (vector1.Length != vector2.Length)
@@ -194,6 +196,8 @@ namespace CYNORIA.FenleRel
 
         public static bool operator !=(DoubleVector vector1, DoubleVector vector2)
         {
+            if (ReferenceEquals(vector1, vector2))
+                return false;
             if (ReferenceEquals(vector1, null) || ReferenceEquals(vector2, null))
                 return true;
             if (vector1.Length != vector2.Length)
