@@ -42,7 +42,7 @@ namespace CYNORIA.FenleRel.IO
             {
                 for (int col = 0; col < dm.ColumnCount; col++)
                 {
-                    sw.WriteLine("DOUBLE[{0},{1}]={2}", row, col, dm[row, col]);
+                    sw.WriteLine(string.Format(CultureInfo.InvariantCulture, "DOUBLE[{0},{1}]={2}", row, col, dm[row, col]));
                 }
             }
         }
