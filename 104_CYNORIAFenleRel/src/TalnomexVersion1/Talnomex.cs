@@ -108,7 +108,7 @@ namespace CYNORIA.FenleRel.TalnomexVersion1
             // validh is set to 1 when erledB is at the 1e-12 floor or above 5 dB, and is 0 for
             // anything in between.
             validh = 0;
-            if (erledB <= 1e-12 || erledB > 5)
+            if (responsepower / (diffpower + 1e-12) < 1e-12 || erledB > 5)
             {
                 validh = 1;
             }
@@ -151,7 +151,7 @@ namespace CYNORIA.FenleRel.TalnomexVersion1
             double sumImpulseResp = 0;
             // This is the centroid of |h| inside the peak window, weighted 1..Maf. For example, if
             // all the energy sits on the third sample of the window, the result is 3. An all-zero
-            // window makes sumImpulseResp zero, and the division then gives NaN.
+            // window makes sumImpulseResp zero, and the centroid is then taken as 0.
             for (int m = 0; m < Maf; m++)
             {
                 double absImpulseResp = Abs(impulseResponse[m + idxMax]);
@@ -159,7 +159,7 @@ namespace CYNORIA.FenleRel.TalnomexVersion1
                 sumImpulseResp += absImpulseResp;
             }
 
-            double centroidBulkDelay = Floor(sumImportanceSequence / sumImpulseResp);
+            double centroidBulkDelay = sumImpulseResp > 0 ? Floor(sumImportanceSequence / sumImpulseResp) : 0;
             // Peak index plus centroid, minus 4, minus Spe, clamped at zero so that the uint
             // conversion cannot receive a negative value. For example, idxMax 30 and centroid 5
             // give 30 + 5 - 4 - 8 = 23.
