@@ -72,7 +72,7 @@ namespace CYNORIA.FenleRel.TalnomexVersion2
             validh = 0.0;
 
             // validh is 1 when the dB ratio exceeds 5 dB or is at the floor, and 0 otherwise.
-            if (erledB <= 1e-12 || erledB > 5.0)
+            if (erledB == 1e-12 || erledB > 5.0)
             {
                 validh = 1.0;
             }
@@ -793,9 +793,9 @@ namespace CYNORIA.FenleRel.TalnomexVersion2
                 improvement = improvement + msgTalnomexOn[n] - msgTalnomexOff[n];
             }
 
-            // Division binds tighter than subtraction, so the sum is divided by the full length
-            // and then 3 is subtracted. Example: a sum of 46 over 25 bins gives 46/25 - 3 = -1.16.
-            improvement = improvement / msgTalnomexOff.Length - 3;
+            // The sum covers Length - 3 bins, so it is divided by that count. Example: a sum of
+            // 46 with 25 bins gives 46/22, about 2.09.
+            improvement = improvement / (msgTalnomexOff.Length - 3);
 
             return improvement;
         }
