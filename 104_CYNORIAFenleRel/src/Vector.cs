@@ -48,11 +48,12 @@ namespace CYNORIA.FenleRel
             if (numberOfElements == 0) return;
             if (firstElementDestination >= Length)
                 throw new ArgumentOutOfRangeException(nameof(firstElementDestination));
-            if (firstElementSource >= Length)
+            if (firstElementSource >= source.Length)
                 throw new ArgumentOutOfRangeException(nameof(firstElementSource));
-            // Each range must fit inside this vector's length. For example, Length 8, count 3,
+            // Each range must fit inside its own vector's length. For example, Length 8, count 3,
             // offsets 5 and 2 fits, since 3 + 5 = 8.
-            if (numberOfElements + Math.Max(firstElementDestination, firstElementSource) > Length)
+            if (numberOfElements + firstElementDestination > Length ||
+                numberOfElements + firstElementSource > source.Length)
                 throw new ArgumentOutOfRangeException(nameof(numberOfElements));
             for (uint index = 0; index < numberOfElements; index++)
                 this[(int) (index + firstElementDestination)] = source[(int) (index + firstElementSource)];
