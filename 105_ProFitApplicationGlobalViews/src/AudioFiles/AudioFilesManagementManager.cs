@@ -293,7 +293,7 @@ namespace ProFit.Application.GlobalViews.AudioFiles
                     }
                 }
 
-                if (deleteAudioFile)
+                if (deleteAudioFile && null != _listAllCategory)
                 {
                     // delete the audio file
                     collectionToRemoveAudioFrom.Add(new Tuple<Category, AudioFile>(_listAllCategory, audioFile));
