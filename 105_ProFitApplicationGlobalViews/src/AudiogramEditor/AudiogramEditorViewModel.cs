@@ -2167,6 +2167,8 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
             // data model. When both flags are set, the combined type is the one kept.
             foreach (AudiogramPoint point in currGenCurve.ObservableCurvePoints)
             {
+                pointType = AudiogramPointType.Normal;
+
                 if (point.IsNoResponse)
                 {
                     pointType = AudiogramPointType.NoResponse;
@@ -2300,6 +2302,8 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
                 default:
                     throw new NotSupportedException();
             }
+
+            this.RefreshCurves();
         }
 
         /// <summary>
