@@ -105,11 +105,12 @@ namespace ProFit.Application.GlobalViews.AudiogramEditor
         /// <param name="e">Key arguments.</param>
         void TextInputPreviewKeyDown(object sender, KeyEventArgs e)
         {
-            // Space is swallowed here, before the box sees it, so it never lands in the text; the
-            // KeyDown handler then uses it to clear the value.
+            // Space is swallowed here, before the box sees it, so it never lands in the text; it
+            // clears the value here.
             if (e.Key == Key.Space)
             {
                 // Space is reserved to clear the speech test item.
+                DeleteSpeechPoint(sender as TextBox);
                 e.Handled = true;
             }
         }
