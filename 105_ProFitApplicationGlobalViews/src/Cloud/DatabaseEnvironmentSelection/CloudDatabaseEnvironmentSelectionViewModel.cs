@@ -58,6 +58,11 @@ namespace ProFit.Application.GlobalViews.Cloud.DatabaseEnvironmentSelection
 
         private void ExecuteOkCommand(object parameter)
         {
+            if (SelectedCloudDatabaseEnvironment == null)
+            {
+                return;
+            }
+
             _cloudDatabaseEnvironmentManager.SelectedCloudDatabaseEnvironment = SelectedCloudDatabaseEnvironment.CloudDatabaseEnvironmentType;
             OkCommandExecuted?.Invoke(this, new EventArgs());
         }
@@ -65,7 +70,8 @@ namespace ProFit.Application.GlobalViews.Cloud.DatabaseEnvironmentSelection
         private bool CanExecuteOkCommand(object parameter)
         {
             // OK stays disabled while the placeholder None is selected.
-            return SelectedCloudDatabaseEnvironment.CloudDatabaseEnvironmentType != RemoteProgramming.Data.Enums.DatabaseEnvironment.None;
+            return SelectedCloudDatabaseEnvironment != null
+                && SelectedCloudDatabaseEnvironment.CloudDatabaseEnvironmentType != RemoteProgramming.Data.Enums.DatabaseEnvironment.None;
         }
     }
 }
