@@ -221,18 +221,18 @@ namespace ProFit.Application.GlobalViews.Cloud.InvitePatient
                 var phoneNumberWithCountryCode = PatientCountryCode.Replace("-", "") + PatientPhoneNumber;
                 // Stops before any token is made if the number is unknown or not a mobile one; the
                 // reason is left in ErrorMessage.
-                if (!await ValidatePhoneNumberAsync(phoneNumberWithCountryCode).ConfigureAwait(false))
+                if (!await ValidatePhoneNumberAsync(phoneNumberWithCountryCode))
                 {
                     return;
                 }
 
-                string generatedToken = await GenerateRemoteProgrammingInviteTokenAsync().ConfigureAwait(false);
+                string generatedToken = await GenerateRemoteProgrammingInviteTokenAsync();
 
                 // An empty token means nothing was issued, so no text is sent and the model is not
                 // told.
                 if (!string.IsNullOrEmpty(generatedToken))
                 {
-                    await SendTokenSmsAsync(phoneNumberWithCountryCode, generatedToken).ConfigureAwait(false);
+                    await SendTokenSmsAsync(phoneNumberWithCountryCode, generatedToken);
                     Model.OnPatientInvited(generatedToken);
                 }
             }
@@ -247,7 +247,7 @@ namespace ProFit.Application.GlobalViews.Cloud.InvitePatient
         private async Task<bool> ValidatePhoneNumberAsync(string phoneNumberWithCountryCode)
         {
             // A null result is treated as an invalid number.
-            var phoneInfo = await _tokenGenerationService.GetPhoneInfoAsync(phoneNumberWithCountryCode).ConfigureAwait(false);
+            var phoneInfo = await _tokenGenerationService.GetPhoneInfoAsync(phoneNumberWithCountryCode);
 
             if (phoneInfo == null)
             {
