@@ -152,9 +152,9 @@ namespace ProFit.Application.GlobalViews.Dialogs
             //If we're deleting the current selection, navigate to another category
             if (SelectedCategory == currentRecordingCategory)
             {
-                // Falls back to the first category when there is no "List All"; First throws if
-                // the list is empty.
-                SelectedCategory = _listAllCategory ?? _categoryList.First();
+                // Falls back to the first other category when there is no "List All"; null if
+                // there is none.
+                SelectedCategory = _listAllCategory ?? _categoryList.FirstOrDefault((c) => c != currentRecordingCategory);
             }
 
             // Remove the recordings and category
@@ -174,8 +174,8 @@ namespace ProFit.Application.GlobalViews.Dialogs
 
                 if (currentAudioFileRemoved)
                 {
-                    // First throws if the category now selected has no files.
-                    SelectedAudioFile = SelectedCategory.AudioFiles.First();
+                    // Null if the category now selected has no files.
+                    SelectedAudioFile = SelectedCategory?.AudioFiles.FirstOrDefault();
                 }
             }
             CollectionViewSource.GetDefaultView(_categoryList).Refresh();
