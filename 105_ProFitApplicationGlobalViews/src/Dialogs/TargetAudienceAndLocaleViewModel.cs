@@ -157,8 +157,8 @@ namespace ProFit.Application.GlobalViews.Dialogs
                 if (SetProperty(ref _selectedCountry, value))
                 {
                     // Selecting a country rebuilds the audience and locale lists, which drops the
-                    // old locale list but leaves the previous SelectedTargetAudience and
-                    // SelectedLocale in place.
+                    // old locale list and clears the previous SelectedTargetAudience and
+                    // SelectedLocale.
                     RefreshTargetAudiences();
                 }
             }
@@ -219,6 +219,8 @@ namespace ProFit.Application.GlobalViews.Dialogs
             // notification for the property itself.
             TargetAudiences = new ObservableCollection<TargetAudienceOrLocale>();
             Locales = new ObservableCollection<TargetAudienceOrLocale>();
+            SelectedLocale = null;
+            SelectedTargetAudience = null;
 
             foreach (var targetAudience in targetAudiences)
             {
