@@ -739,6 +739,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
                 if (SidesAreLinked)
                 {
                     ProductSelectionManager.SelectedProductGroupRight = ProductSelectionManager.SelectedProductGroupLeft;
+                    ProductSelectionManager.SelectedProductGroupRight.SelectedProductItemRight = ProductSelectionManager.SelectedProductGroupLeft.SelectedProductItemLeft;
                     SetSelectedProductRight(ProductSelectionManager.SelectedProductGroupLeft.SelectedProductItemLeft);
                 }
                 SetSelectedProductLeft(ProductSelectionManager.SelectedProductGroupLeft.SelectedProductItemLeft);
