@@ -47,7 +47,7 @@ public class FeatureText
 
         // Lines without "{0}" keep all margins at zero and have no Parent, even if a previous line
         // is given.
-        Text = text.Replace("{0}", string.Empty);
+        Text = text.Replace("{0}", string.Empty).Replace("{1}", string.Empty);
     }
 
     /// <summary>
