@@ -499,11 +499,16 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
             // While the sides are changing, the existing receiver wrappers are kept and only the
             // selection is re-read from them.
             if (!SidesAreChanging)
+            {
                 BuildMonauralOptionList(_productSelectionSide.RICReceiverType, _ricReceiverOptions);
+                _selectedRICReceiver = null;
+            }
 
-            // The setter ignores null, so an empty or unchecked list leaves the previous receiver
-            // selected.
+            // The setter ignores null. After a rebuild the old receiver is cleared first, so an
+            // empty or unchecked list leaves no receiver selected.
             SelectedRicReceiver = RicReceiverOptions.FirstOrDefault(r => r.Checked);
+            if (_selectedRICReceiver == null)
+                OnPropertyChanged("SelectedRicReceiver");
         }
 
         private void RefreshUserControls()
