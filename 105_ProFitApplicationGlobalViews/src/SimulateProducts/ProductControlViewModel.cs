@@ -109,6 +109,9 @@ namespace ProFit.Application.GlobalViews.SimulateProducts
 
         public void NavigateToDetailView()
         {
+            if (_config == null)
+                return;
+
             try
             {
                 var filterActive = false;
@@ -129,7 +132,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts
                 // The finally block restores the wait cursor even if selection or navigation
                 // throws.
                 ApplicationCursorManager.SetCursor(CursorType.Wait);
-                SetSelectedProduct(_config.ProductGroupText, _styleKey, _config.ProductItemId, true, filterActive);
+                SetSelectedProduct(_config.ProductGroupText, _config.MarketedStyleUntranslatedKey, _config.ProductItemId, true, filterActive);
                 AppController.Instance.NavigateToSelection(SelectionViewType.FittingOption);
 
             }
