@@ -247,7 +247,7 @@ namespace ProFit.Application.GlobalViews.Toast
 
     private void OnCurrentProgrammerChanged(object sender, EventArgs e)
     {
-      var commsMgr = GetActiveCommService().CommunicationsManager;
+      var commsMgr = GetActiveCommService()?.CommunicationsManager;
       // Gives null when no view model wraps the new communications manager, for example when a
       // remote fitting programmer becomes current.
       DetectedDevicesViewModel = DDVMFromCommMgr(commsMgr);
@@ -328,7 +328,7 @@ namespace ProFit.Application.GlobalViews.Toast
       }
       // Check to see if this is the current programmer
       if (thisProgrammer.Equals(CommunicationsController.ProgrammerManager.CurrentProgrammer
-            .ProgrammerInformation))
+            ?.ProgrammerInformation))
       {
         // The status bar only follows the current programmer. Other programmers update only their
         // own view models.
