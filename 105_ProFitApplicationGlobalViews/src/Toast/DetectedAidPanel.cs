@@ -28,8 +28,8 @@ namespace ProFit.Application.GlobalViews.Toast
         /// </summary>
         private readonly List<double> _rowToPositionMap = new List<double>();
         /// <summary>
-        /// Tallest child per row from measure. Arrange reads it by row index, so both passes must
-        /// produce the same rows.
+        /// Tallest child per row from measure. Arrange works out its own row heights from the
+        /// rows it builds.
         /// </summary>
         private readonly List<double> _rowMaxHeight = new List<double>();
 
@@ -407,13 +407,14 @@ namespace ProFit.Application.GlobalViews.Toast
         protected override Size ArrangeOverride(Size finalSize)
         {
             double top = 0.0;
-            // Rows are regrouped here. If children changed since measure, _rowMaxHeight could have
-            // fewer rows than this pass.
+            // Rows are regrouped here, so row heights are taken from this pass's rows rather than
+            // from the rows recorded during measure.
             _rowToPositionMap.Clear();
             var rows = GetChildrenOrderedForDisplay();
             for (var i = 0; i < rows.Count; i++)
             {
                 var left = 0.0;
+                double rowHeight = rows[i].Max(c => c.DesiredSize.Height);
                 _rowToPositionMap.Add(top); // Capture the top as the position of this row
                 
                 var rowSizes = new Dictionary<UIElement, double>();
@@ -429,7 +430,7 @@ namespace ProFit.Application.GlobalViews.Toast
                     rowSizes[child] = left;
                     
                     // Arrange each child within their row
-                    child.Arrange(new Rect(left, top, child.DesiredSize.Width, _rowMaxHeight[i]));
+                    child.Arrange(new Rect(left, top, child.DesiredSize.Width, rowHeight));
                     left += child.DesiredSize.Width;
                 }
 
@@ -445,7 +446,7 @@ namespace ProFit.Application.GlobalViews.Toast
                     }
                 }
                 
-                top += _rowMaxHeight[i]; // Update the top to the new height
+                top += rowHeight; // Update the top to the new height
             }
             // Setup where the row beginning for the first selected item is
             var firstSelectedItem = SelectedItems?.OrderBy(item =>_contextToRowMap.ContainsKey(item) ? _contextToRowMap[item] : int.MaxValue).FirstOrDefault();
