@@ -265,6 +265,7 @@ public abstract class DetectedAidViewModel<T> : PropertyChangedViewModel, IDetec
             // changed too.
             if (SetProperty(ref _side, value))
             {
+                _instrumentImage = null;
                 OnPropertyChanged(nameof(IsLeft));
                 OnPropertyChanged(nameof(IsRight));
                 OnPropertyChanged(nameof(IsSideValid));
