@@ -21,7 +21,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
             if ((GetNavigationCommand(navServices => navServices.NavigateToExperienceManager) is IButtonCommand navigationCommand))
             {
                 // The wrapped action records the click before navigating. If no navigation command
-                // is found, _navigationCommand stays null and IsAvailable would throw.
+                // is found, _navigationCommand stays null and the indicator is not available.
                 _navigationCommand = new WrappedButtonCommand<IButtonCommand>(navigationCommand, null, null, null, obj =>
                 {
                     TrackData.TrackExperienceLevelGraphLinkClicked();
@@ -87,7 +87,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs.ViewModels
         /// The indicator shows only when the base allows it, the feature offers the ExtraGain
         /// position, navigation is available, and the level is one of the three mapped ones.
         /// </summary>
-        public override bool IsAvailable => base.IsAvailable && SupportsExperienceLevelIndicator && _navigationCommand.IsAvailable &&
+        public override bool IsAvailable => base.IsAvailable && SupportsExperienceLevelIndicator && _navigationCommand?.IsAvailable == true &&
                                             _experienceLevelsRequiringIndicator.Contains(CurrentExperienceLevel);
 
         public override string ToolTip
