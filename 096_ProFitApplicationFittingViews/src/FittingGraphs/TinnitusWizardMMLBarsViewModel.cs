@@ -343,6 +343,11 @@ namespace ProFit.Application.FittingViews.FittingGraphs
  
         private void TinnitusCuesMediator_SelectionCleared(object sender, EventArgs e)
         {
+            if (Bars is null)
+            {
+                return;
+            }
+
             for (var i = 0; i < Bars.Count; i++)
             {
                 Bars[i].Selected = false;
