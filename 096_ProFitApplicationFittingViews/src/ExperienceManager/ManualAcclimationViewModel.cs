@@ -139,14 +139,14 @@ namespace ProFit.Application.FittingViews.ExperienceManager
         #region IncomingEvents
         /// <summary>
         /// Removes from the requested sides every ear whose acclimation feature is in automatic
-        /// mode, so both ears in automatic mode give an empty side. This assumes a feature was
-        /// found for every iterated side, otherwise the mode check dereferences null.
+        /// mode, so both ears in automatic mode give an empty side. A side without a feature counts
+        /// as not automatic and is kept.
         /// </summary>
         private FittingSide GetAutoAccEnabledSideFilter(FittingSide side)
         {
             foreach (FittingSide filterSide in side.GetSingleSideIterator())
             {
-                if (_gainAcclimationFeatures[filterSide].IsInAutomaticMode)
+                if (_gainAcclimationFeatures[filterSide]?.IsInAutomaticMode == true)
                 {
                     side = side.RemoveSide(filterSide);
                 }
