@@ -174,6 +174,42 @@ namespace ProFit.Tests.UserControlsAndIndicators
             Assert.Equal(IndicatorPhrase.Work, stimulus.StimulusPositions[stimulus.Position].Phrase);
         }
 
+        /// <summary>
+        /// Job 10: setting an indicator group's tone level to the level it has leaves the group's level alone;
+        /// only a lower one steps it down.
+        /// </summary>
+        [Fact]
+        public void SettingAGroupLevelToTheLevelItHasLeavesTheGroupAlone()
+        {
+            int decrements = 0;
+            var group = Answers.Create<IIndicatorGroup>(("get_ToneLevel", _ => 10), ("get_CanIncrementToneLevel", _ => true),
+                ("get_CanDecrementToneLevel", _ => true), ("DecrementToneLevel", _ => decrements++));
+            var feature = Answers.Create<IIndicatorsFeature>(("get_IndicatorGroups", _ => new Dictionary<IndicatorGroupId, IIndicatorGroup> { [IndicatorGroupId.VolumeControl] = group }));
+            var level = new ProFit.Application.FittingViews.Indicators.IndicatorGroupLevelAdjustment(feature, IndicatorGroupId.VolumeControl, IndicatorStyleCategory.Tone, default);
+
+            level.Position = 10;
+            Assert.Equal(0, decrements);
+            level.Position = 5;
+            Assert.Equal(1, decrements);
+        }
+
+        /// <summary>
+        /// Job 10: a tone level over indicators whose level ranges differ goes to the highest and the lowest level
+        /// that any of them takes, and then reports itself at its maximum and minimum.
+        /// </summary>
+        [Fact]
+        public void CombinedToneLevelGoesToTheHighestAndLowestLevelOfItsIndicators()
+        {
+            var level = new ProFit.Application.FittingViews.Indicators.MultiToneLevelAdjustmentProxy(new[] { Choice<int>.Create(0, 0, 5, 10), Choice<int>.Create(0, -10, -5, 0) });
+
+            level.SetToMax();
+            Assert.Equal(10, level.Position);
+            Assert.True(level.IsMax);
+            level.SetToMin();
+            Assert.Equal(-10, level.Position);
+            Assert.True(level.IsMin);
+        }
+
         [Fact]
         public void IndicatorEventsFallIntoTheirLevelGroupsAndAllHoldsEveryOne()
         {
