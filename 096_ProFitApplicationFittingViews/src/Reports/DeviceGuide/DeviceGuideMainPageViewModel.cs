@@ -260,7 +260,7 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
 
             LowBatterySectionPage = IsCrosFitting ? hasPageContent ? DeviceGuidePage.SecondPage : DeviceGuidePage.FirstPage  : DeviceGuidePage.Undefined;
 
-            MyZenrovioSectionPage = SupportsMyZenrovio ? hasPageContent ? DeviceGuidePage.SecondPage : DeviceGuidePage.FirstPage : DeviceGuidePage.Undefined;
+            MyZenrovioSectionPage = SupportsMyZenrovio || SupportsTruLink ? hasPageContent ? DeviceGuidePage.SecondPage : DeviceGuidePage.FirstPage : DeviceGuidePage.Undefined;
 
             // The phone-calls and phone-compatibility sections share the same condition, so they
             // always land on the same page.
@@ -2617,13 +2617,21 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide
                 if (SetProperty(ref _phoneCompatabilityBitmap, value))
                 {
                     if (value == null) PhoneCompatabilityQRCodeSource = null;
-                    else PhoneCompatabilityQRCodeSource = Imaging.CreateBitmapSourceFromHBitmap(value.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(200, 200));
+                    else
+                    {
+                        IntPtr hBitmap = value.GetHbitmap();
+                        try { PhoneCompatabilityQRCodeSource = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(200, 200)); }
+                        finally { DeleteObject(hBitmap); }
+                    }
                 }
                 // The previous bitmap is disposed on every assignment, even when SetProperty
                 // reported no change.
                 disposableBitmap?.Dispose();
             }
         }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
 
         public ImageSource PhoneCompatabilityQRCodeSource
         {
