@@ -325,7 +325,10 @@ namespace ProFit.Application.FittingViews.FeedbackCanceller
             {
                 // This is the fallback used when there are no bars and no virtual hearing aid: 16
                 // fixed channels from 0.2 to 7.5 kHz.
-                XAxisGridLines.ReplaceContents(_defaultXAxisGridLines);
+                lock (_xAxisCollectionLock)
+                {
+                    XAxisGridLines.ReplaceContents(_defaultXAxisGridLines);
+                }
             }
         }
 
