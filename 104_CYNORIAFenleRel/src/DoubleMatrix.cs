@@ -180,12 +180,12 @@ namespace CYNORIA.FenleRel
         }
 
         /// <summary>
-        /// The hash comes from the backing storage, while Equals compares values within a
-        /// tolerance. Two matrices that compare equal can therefore hash differently.
+        /// The hash comes from the dimensions alone, since Equals compares values within a
+        /// tolerance; two matrices that compare equal therefore hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return Value.GetHashCode();
+            return RowCount * 31 + ColumnCount;
         }
         #endregion
 
@@ -210,11 +210,12 @@ namespace CYNORIA.FenleRel
         #region Comparison Operators
 
         /// <summary>
-        /// Either operand being null gives false, even when both are null. So `m == null` is never
-        /// true; use ReferenceEquals for null checks.
+        /// Either operand being null gives false, unless both are null.
         /// </summary>
         public static bool operator ==(DoubleMatrix matrix1, DoubleMatrix matrix2)
         {
+            if (ReferenceEquals(matrix1, matrix2))
+                return true;
             if (ReferenceEquals(matrix1, null) || ReferenceEquals(matrix2, null))
                 return false;
             if (matrix1.ColumnCount != matrix2.ColumnCount || matrix1.RowCount != matrix2.RowCount)
@@ -228,10 +229,12 @@ namespace CYNORIA.FenleRel
         }
 
         /// <summary>
-        /// Returns the exact negation of ==, so two null operands also count as unequal.
+        /// Returns the exact negation of ==, so two null operands count as equal.
         /// </summary>
         public static bool operator !=(DoubleMatrix matrix1, DoubleMatrix matrix2)
         {
+            if (ReferenceEquals(matrix1, matrix2))
+                return false;
             if (ReferenceEquals(matrix1, null) || ReferenceEquals(matrix2, null))
                 return true;
             if (matrix1.ColumnCount != matrix2.ColumnCount || matrix1.RowCount != matrix2.RowCount)
