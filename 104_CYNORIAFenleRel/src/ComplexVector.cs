@@ -907,15 +907,14 @@ namespace CYNORIA.FenleRel
         /// <returns>
         ///   TRUE if lengths of vectors are not equal or elements are not corresponding equal; otherwise, FALSE.
         /// </returns>
-        /// <exception cref="ArgumentNullException"><paramref name="lhs"/>, <paramref name="rhs"/></exception>
         public static bool operator !=(ComplexVector lhs, ComplexVector rhs)
         {
-            // Unlike ==, this operator throws when either side is null.
+            // Two null sides are equal, and a null side always differs from a non-null vector.
             if ((object)lhs == null)
-                throw new ArgumentNullException(nameof(lhs));
+                return (object)rhs != null;
 
             if ((object)rhs == null)
-                throw new ArgumentNullException(nameof(rhs));
+                return true;
 
             if (lhs.Length != rhs.Length)
                 return true;
