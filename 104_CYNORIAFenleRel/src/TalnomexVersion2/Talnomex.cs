@@ -131,7 +131,7 @@ namespace CYNORIA.FenleRel.TalnomexVersion2
                 graviton += scratch;
             }
 
-            Double shift = Math.Floor(accumulation / graviton);
+            Double shift = graviton > 0.0 ? Math.Floor(accumulation / graviton) : 0.0;
             // The result is clamped at zero. Example: peak window at 30 and centroid 10 gives 30 +
             // 10 - 12 = 28.
             UInt32 bulkDelay = Convert.ToUInt32(Math.Max(index + shift - 4.0 - 8.0, 0.0));
