@@ -66,7 +66,7 @@ namespace CYNORIA.FenleRel.IO
             using var sw = File.CreateText(BuildFileName(name));
             foreach (var point in dv)
             {
-                sw.WriteLine($"{point:F16}");
+                sw.WriteLine(point.ToString("F16", CultureInfo.InvariantCulture));
             }
         }
 
