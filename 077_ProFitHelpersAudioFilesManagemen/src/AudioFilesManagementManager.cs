@@ -311,7 +311,7 @@ namespace ProFit.Helpers.AudioFilesManagementLogicCore
 				}
 
 				//if audiofile doesn't appear in any other cat (besides listall) then remove audiofile and assoc media
-				if (deleteMedia)
+				if (deleteMedia && _listAllCategory != null)
 					removalList.Add(new Tuple<Category, AudioFile>(_listAllCategory, audioFile));
 
 				removalList.Add(new Tuple<Category, AudioFile>(selectedCateogry, audioFile));
