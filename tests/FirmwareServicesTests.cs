@@ -248,6 +248,17 @@ namespace ProFit.Tests.FirmwareServices
             Assert.True(wrongErle < 5);
             Assert.Equal(0.0, wrongValid);
         }
+
+        [Fact]
+        public void CalibrationFiguresComeFromTheMeasuredCurves()
+        {
+            // A 6 dB gain in every summed bin (all but bins 0, 1 and the last) is a mean improvement of 6 dB.
+            DoubleVector off = new double[24];
+            DoubleVector on = Enumerable.Repeat(6.0, 24).ToArray();
+            Assert.Equal(6.0, CYNORIA.FenleRel.TalnomexVersion2.Talnomex.CalculateOverallMsgImprovement(off, on), 9);
+            // A silent measurement has no peak to centre on: its bulk delay is 0.
+            Assert.Equal(0u, CYNORIA.FenleRel.TalnomexVersion2.Talnomex.EstimateBulkDelayCentroid(new DoubleVector(64)));
+        }
     }
 
     public class MirroringParameterWriterTests
