@@ -56,8 +56,8 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
         public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities)
         {
             var capable = _wrappedReader as ICapabilityDependentCommand;
-            // Available only when the wrapped reader declares the capability.
-            return (capable != null) && capable.IsCommandAvailableForCapabilities(capabilities);
+            // Available when the wrapped reader has no capability requirement or declares the capability.
+            return (capable == null) || capable.IsCommandAvailableForCapabilities(capabilities);
         }
 
         public double GetEstimatedCommandExecutionOverhead(MemoryIdentifier targetMemory, AddressRangeCollection addressRanges)
