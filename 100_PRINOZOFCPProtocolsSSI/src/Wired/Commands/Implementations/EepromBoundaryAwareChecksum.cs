@@ -65,10 +65,10 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
         public bool IsCommandAvailableForCapabilities(HashSet<Capability> capabilities)
         {
-            // Available only if the wrapped command itself declares the capability. A wrapped
-            // command without capability information counts as unavailable.
+            // Available when the wrapped command has no capability requirement or declares the
+            // capability.
             var capable = _wrappedChecksumCommand as ICapabilityDependentCommand;
-            return (capable != null) && capable.IsCommandAvailableForCapabilities(capabilities);
+            return (capable == null) || capable.IsCommandAvailableForCapabilities(capabilities);
 
         }
 
