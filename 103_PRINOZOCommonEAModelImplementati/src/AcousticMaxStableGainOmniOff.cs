@@ -15,7 +15,7 @@ namespace PRINOZO.Common.EAModel.Implementation
     {
         /// <summary>
         /// Optional so the stage can still be built without the limits. ProcessTowardsEar then
-        /// throws, and GetCurrentModelInputs dereferences it unchecked.
+        /// throws, and GetCurrentModelInputs leaves the curve out.
         /// </summary>
         [NeedsDependency(Required = false)]
         readonly IModelInputFBCMaxStableGain _fbcMaxStableGain;
@@ -44,7 +44,8 @@ namespace PRINOZO.Common.EAModel.Implementation
         {
             var inputs = new DigitalInstrumentValues();
             ParameterIdentifier fbcMaxStableOmniOff = "FBCMSGOmniOff";
-            inputs[fbcMaxStableOmniOff] = _fbcMaxStableGain.OmniOffMaxStableDigitalGainCurve;
+            if (_fbcMaxStableGain != null)
+                inputs[fbcMaxStableOmniOff] = _fbcMaxStableGain.OmniOffMaxStableDigitalGainCurve;
             return inputs;
         }
 
