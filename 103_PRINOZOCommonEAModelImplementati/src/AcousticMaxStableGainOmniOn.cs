@@ -40,7 +40,7 @@ namespace PRINOZO.Common.EAModel.Implementation
 
 		public DigitalInstrumentValues GetCurrentModelInputs()
 		{
-			return new DigitalInstrumentValues
+			return _fbcMaxStableGain == null ? new DigitalInstrumentValues() : new DigitalInstrumentValues
 			{
 				["FBCMSGOmniOn"] = _fbcMaxStableGain.OmniOnMaxStableDigitalGainCurve,
 			};
