@@ -176,6 +176,24 @@ namespace ProFit.Tests.EAModel
             Assert.Equal(10, loud - soft, 6);
         }
 
+        // Below the first kneepoint, an expansion ratio of 0.5 doubles the level decrease: 10 dB
+        // less input gives 20 dB less output.
+        [Fact]
+        public void GainBelowTheFirstKneepointFollowsTheExpansionRatio()
+        {
+            var meco = LinearMeco();
+            foreach (var preset in meco.MutablePresets)
+            {
+                preset.ExpansionRatio = Enumerable.Repeat(0.5, 24).ToArray();
+            }
+            var model = CreateModel(meco);
+
+            var soft = Full(model, Flat(10)).Levels[20];
+            var softer = Full(model, Flat(0)).Levels[20];
+
+            Assert.Equal(20, soft - softer, 6);
+        }
+
         // The output limit holds the detected level plus the gain at the threshold: with a
         // threshold 20 dB below the detected level the channel gain drops from 20 to -20 dB.
         [Fact]

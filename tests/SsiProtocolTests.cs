@@ -9,6 +9,7 @@ using PRINOZO.FCP.Protocols;
 using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.SimulatorProtocol;
 using PRINOZO.FCP.Protocols.SimulatorProtocol.Commands;
+using PRINOZO.FCP.Protocols.SSI.Marconi.Wireless;
 using PRINOZO.FCP.Protocols.SSI.Wired;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations;
@@ -134,6 +135,34 @@ namespace ProFit.Tests.SsiProtocol
                 new SetFittingSessionStatusCommand(), new RecordingSlaveCommandExecutor(), new StatusBuffer(2), Log);
 
             Assert.Null(commands.GetComponent<ISetFittingSessionStatusCommand>());
+        }
+
+        [Fact]
+        public void SimulatedDeviceStoresAndReadsEachRangeAtItsAddress()
+        {
+            var device = SimulatedDevice();
+            var bank = new SimulatedMemoryBank(new byte[] { 7, 8 }, 256, 0x20);
+            device.Read.MemoryBankDictionary[MemoryIdentifier.Eeprom] = bank;
+            var strategy = new SimulatorReadStrategy();
+            DependencyResolver.Resolve(new object[] { strategy, device.Read, new SimulatorMemoryBankPropertyProvider(device.Banks) }, logger: Log);
+
+            // A segment below the stored window is stored as the indexer stores it.
+            bank.SetData(new BufferSegmentCollection(new BufferSegment(0x10, new byte[] { 1, 2 })));
+            var read = strategy.Read(MemoryIdentifier.Eeprom, new AddressRangeCollection(new[] { new AddressRange(0x10, 2), new AddressRange(0x20, 2) }), false);
+
+            Assert.Equal(new byte[] { 1, 2 }, read.Single(s => s.Location.ByteIndex == 0x10).Data);
+            Assert.Equal(new byte[] { 7, 8 }, read.Single(s => s.Location.ByteIndex == 0x20).Data);
+        }
+
+        [Fact]
+        public void WirelessStatisticsKeepTheirSixteenBitCountersThroughTheDeviceLayout()
+        {
+            var statistics = WirelessStatisticsParameterDefinition2.Common.QuantizeValue(
+                new WirelessStatistics { PacketsReceived = 300, PacketsTransmitted = 301, BroadcastPacketsReceived = 2 }, null);
+
+            Assert.Equal(300, statistics.PacketsReceived);
+            Assert.Equal(301, statistics.PacketsTransmitted);
+            Assert.Equal(2, statistics.BroadcastPacketsReceived);
         }
 
         /// <summary>
