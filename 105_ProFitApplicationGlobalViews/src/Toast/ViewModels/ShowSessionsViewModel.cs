@@ -96,6 +96,7 @@ namespace ProFit.Application.GlobalViews.Toast.ViewModels
             // With no current client the argument is null; AddRange has to accept that for the
             // list to stay empty.
             Sessions.AddRange(OfficeSystemRoot.Instance.CurrentClient?.FittingSessions.Select(session => new FittingSessionViewModel(session)));
+            Sessions.ForEach(a => a.PropertyChanged += FittingSessionViewModel_PropertyChanged);
             RaisePropertyChanged("Sessions");
             // Selection is reset because the old session object is not in the new collection.
             SelectedSession = null;
