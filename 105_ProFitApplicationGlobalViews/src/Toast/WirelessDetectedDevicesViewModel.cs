@@ -110,10 +110,13 @@ public class WirelessDetectedDevicesViewModel : DetectedDevicesViewModelBase
     {
         if (changedPreference == UserPreference.MediaPlayerByStartIndex)
         {
-            // This waits on the caller's thread for any running refresh to finish. The event
+            // This waits on a background thread for any running refresh to finish. The event
             // starts signalled, so the first call does not block.
-            _refreshCompleteEvent.WaitOne();
-            StartRefresh();
+            Task.Run(() =>
+            {
+                _refreshCompleteEvent.WaitOne();
+                StartRefresh();
+            });
         }
     }
 
