@@ -186,7 +186,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // registered once, under the primary part's name.
             foreach (var bitParam in block.BitIndexedParameters.Where(p => !p.IsSecondarySplitSourceParameter)) // Skip the continuation half of a split-source parameter.
             {
-                if (volatileMirror == null)
+                if (bank.IsVolatile || volatileMirror == null)
                 {
                     if (bitParam.IsPrimarySplitSourceParameter)
                     {
