@@ -98,7 +98,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
                 // The range starts at the first stored bit inside the byte and spans only the
                 // stored bits. Example: offset 0, index 5 (now 2), 3 magnitude bits: bitSize 6,
                 // range starts at bit 2 with length 4.
-                this._bitRanges.Add(new AddressRange(((this._byteOffset + wordByteSize) * 8) + 8 - bitSize, bitSize - msbiForByte));
+                this._bitRanges.Add(new AddressRange(((this._byteOffset + wordByteSize) * 8) + 8 - bitSize, bitSize - msbiForByte, AddressUnit.Bit));
 
                 // the complicated math accounts for msbiForByte being deducted from both the amount of bits need,
                 // as well as MaskedBitsAvailable
@@ -142,10 +142,13 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
 
             var bitSegments = memory.Read(this.ConsolidatedBitRanges);
 
-            // Aligns the sign bit of the first segment to bit position integerBits before
-            // sign-extending.
-            var rightShiftAmount = this._mostSignificantBitIndex - this._integerBits;
-            var shiftedSum = bitSegments[0] >> rightShiftAmount;
+            // Combines the masked bits of each byte so that the sign bit lands at bit position
+            // integerBits before sign-extending.
+            int shiftedSum = 0;
+            for (int i = 0; i < this._masks.Count; i++)
+            {
+                shiftedSum |= Shift(bitSegments[i] & this._masks[i], this._leftShifts[i]);
+            }
 
             var negativeMarker = 1 << this._integerBits;
             if ((shiftedSum & negativeMarker) != 0)
@@ -198,9 +201,20 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
                 value = this.MinValue;
             }
 
-            var addressRange = this._bitRanges[0];
-            // Only the first byte range is written, with the value cast to a single byte.
-            return new IBufferSegment[] { new BufferSegment(addressRange, new byte[] { (byte)value }) };
+            // Each byte range is written with its part of the value's bits, moved into position and masked.
+            int bitPattern = value & ((1 << (this._integerBits + 1)) - 1);
+            var segments = new IBufferSegment[this._bitRanges.Count];
+            for (int i = 0; i < segments.Length; i++)
+            {
+                segments[i] = new BufferSegment(this._bitRanges[i], new byte[] { (byte)(Shift(bitPattern, -this._leftShifts[i]) & this._masks[i]) });
+            }
+
+            return segments;
+        }
+
+        private static int Shift(int value, int leftShift)
+        {
+            return leftShift >= 0 ? value << leftShift : value >> -leftShift;
         }
 
         /// <inheritdoc/>
