@@ -11,8 +11,8 @@ namespace ProFit.OfficeSystem.Noah4Zendavex
 	{
 		private readonly User _user = user;
 
-		public string Name { get; } = user.Name;
-		public string Initials { get; } = user.Initials;
+		public string Name { get; } = user?.Name;
+		public string Initials { get; } = user?.Initials;
 
 		/// <summary>
 		/// Setup data is fetched through the shared service instance, not from the wrapped user.
