@@ -37,11 +37,27 @@ namespace PRINOZO.Common.Extensions.System {
         }
 
         /// <summary>
-        /// Hashes the list references, not their contents, so two groupings that are Equals can
-        /// still hash differently.
+        /// Hashes the items in order, not the list references, consistent with Equals.
         /// </summary>
         public override int GetHashCode() {
-            return ((TrueItems != null ? TrueItems.GetHashCode() : 0) * 397) ^ (FalseItems != null ? FalseItems.GetHashCode() : 0);
+            unchecked {
+                return (HashItems(TrueItems) * 397) ^ HashItems(FalseItems);
+            }
+        }
+
+        private static int HashItems(IReadOnlyList<T> items) {
+            if (items == null) {
+                return 0;
+            }
+
+            unchecked {
+                var hash = 17;
+                foreach (var item in items) {
+                    hash = hash * 31 + (item != null ? EqualityComparer<T>.Default.GetHashCode(item) : 0);
+                }
+
+                return hash;
+            }
         }
 
         public static bool operator ==(BooleanGrouping<T> left, BooleanGrouping<T> right) {
