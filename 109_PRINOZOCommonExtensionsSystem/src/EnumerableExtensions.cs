@@ -432,10 +432,10 @@ namespace PRINOZO.Common.Extensions.System {
         }
 
         public static bool IsSubsetOf<T>(this IEnumerable<T> subset, IEnumerable<T> other) {
-            // Intersect removes duplicates, so a subset with repeated items never counts as a
+            // Intersect removes duplicates, so it is compared with the distinct items of the
             // subset.
             var subsetCollection = subset.AsCollection();
-            return other.Intersect(subsetCollection).Count() == subsetCollection.Count;
+            return other.Intersect(subsetCollection).Count() == subsetCollection.Distinct().Count();
         }
 
         public static bool TryFindFirstIndexWhere<T>(this IEnumerable<T> source, Func<T, bool> predicate, out int index) {
