@@ -231,9 +231,8 @@ namespace FMODWrapper
 
                 FMODErrorCheck.ERRCHECK(m_event.getState(ref state));
 
-                // Playing counts either on its own or combined with active channels; any other
-                // flag combination reports not playing.
-                return state == EVENT_STATE.PLAYING || state == (EVENT_STATE.PLAYING | EVENT_STATE.CHANNELSACTIVE);
+                // Playing counts whenever the playing flag is set, whatever other flags accompany it.
+                return (state & EVENT_STATE.PLAYING) == EVENT_STATE.PLAYING;
             }
         }
 
