@@ -73,10 +73,10 @@ namespace FMODWrapper
             {
                 uint loopStart = 0;
                 uint loopEnd = 0;
-                // The loop end is the full length in PCM samples, so the loop covers the whole
+                // The loop end is the last PCM sample, so the loop covers the whole
                 // sound.
                 FMODErrorCheck.ERRCHECK(m_sound.getLength(ref loopEnd, TIMEUNIT.PCM));
-                FMODErrorCheck.ERRCHECK(m_sound.setLoopPoints(loopStart, TIMEUNIT.PCM, loopEnd, TIMEUNIT.PCM));
+                FMODErrorCheck.ERRCHECK(m_sound.setLoopPoints(loopStart, TIMEUNIT.PCM, loopEnd - 1, TIMEUNIT.PCM));
                 // The enum value is used as FMOD's loop count.
                 FMODErrorCheck.ERRCHECK(m_sound.setLoopCount((int)m_loopingBehavior));
                 return;
@@ -135,9 +135,8 @@ namespace FMODWrapper
         /// </summary>
         public void Start()
         {
-            // Each Start plays on a new channel; the earlier paused channel is replaced without
-            // being stopped.
-            m_channel = m_system.PlaySound(m_sound, false);
+            // Start unpauses the prepared channel, so settings made before Start are kept.
+            m_channel.Paused = false;
         }
 
         /// <summary>
