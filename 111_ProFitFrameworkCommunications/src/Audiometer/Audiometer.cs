@@ -241,7 +241,7 @@ namespace ProFit.Framework.Communications.Audiometer
                         levels[i],
                         toneDuration,
                         audiometerLevelUnit);
-                    if (this._isSequencePlayingCancellationTokenSource.IsCancellationRequested)
+                    if (this._isSequencePlayingCancellationTokenSource?.IsCancellationRequested != false)
                     {
                         break;
                     }
@@ -251,7 +251,7 @@ namespace ProFit.Framework.Communications.Audiometer
                     if (!isLastIteration)
                     {
                         await this.WaitWhileSequencePlayingAsync(toneDuration);
-                        if (this._isSequencePlayingCancellationTokenSource.IsCancellationRequested)
+                        if (this._isSequencePlayingCancellationTokenSource?.IsCancellationRequested != false)
                         {
                             break;
                         }
