@@ -218,7 +218,7 @@ namespace ProFit.Framework.Communications
             // The value is the elapsed seconds as a double, for example launch at 10:00:00 and
             // screen at 10:00:12.5 gives "12.5".
             TimeSpan ts = LaunchToQuickFitTime - LaunchTime;
-            WriteToLog("First Screen After Read, " + ts.TotalSeconds.ToString());
+            WriteToLog("First Screen After Read, " + ts.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace ProFit.Framework.Communications
             // is counted in the measured interval.
             SimulateToQuickFitTime = DateTime.Now;
             TimeSpan ts = SimulateToQuickFitTime - SimulateStartTime;
-            WriteToLog("First Screen After Simulate, " + ts.TotalSeconds.ToString());
+            WriteToLog("First Screen After Simulate, " + ts.TotalSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         /// <summary>
