@@ -169,9 +169,13 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                     // OperationCanceledException and stops the loop.
                     await _autoResetEvent.WaitAsync(_discoverEndedToken.Token).ConfigureAwait(false);
                 }
-                catch (OperationCanceledException)
+                catch (OperationCanceledException) when (_discoverEndedToken.IsCancellationRequested)
                 {
                     break;
+                }
+                catch (Exception ex)
+                {
+                    _log.Warn("#BLEDiscovery:", "Caught " + ex.Message + " in BLE advertisement handling routine", ex);
                 }
             }
         }
