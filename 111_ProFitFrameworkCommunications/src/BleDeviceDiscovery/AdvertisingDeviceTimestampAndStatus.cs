@@ -38,7 +38,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
         public AdvertisingDeviceTimestampAndStatus(IAdvertisementData adData)
         {
 
-            // DeviceAddress is never assigned here, so it keeps its default value.
+            DeviceAddress = adData.DeviceAddress;
             MostRecentAdData = adData;
         }
 
