@@ -519,6 +519,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                         if (DateTimeOffset.UtcNow - timestampAndBackoff.timestamp < TimeSpan.FromMilliseconds(timestampAndBackoff.backoffMilliseconds))
                         {
                             _log.BleDebug($"Skipping connecting to {bleProgrammableAid.DeviceAddress}, duration since last failure: {DateTimeOffset.UtcNow - timestampAndBackoff.timestamp}");
+                            _devicesAddedToConnectQueue.TryRemove(bleProgrammableAid.DeviceAddress, out _);
                             continue;
                         }
                         else
