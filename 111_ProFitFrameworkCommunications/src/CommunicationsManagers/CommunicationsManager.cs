@@ -262,7 +262,7 @@ namespace ProFit.Framework.Communications.CommunicationsManagers
 
 				// If teardown ends within half a second no dialog is shown. Otherwise the dialog
 				// is shown only when asked for, and the task itself hides it at the end.
-				if (!waitTask.Wait(waitDialogShowTime))
+				if (!((IAsyncResult)waitTask).AsyncWaitHandle.WaitOne(waitDialogShowTime))
 				{
 					if (showWaitDialog)
 					{
