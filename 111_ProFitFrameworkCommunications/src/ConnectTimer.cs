@@ -58,9 +58,10 @@ namespace ProFit.Framework.Communications
                 else
                 {
                     _startTime = DateTime.Now;
-                    // If the elapsed time has reached the timeout, the due time is zero or
-                    // negative; Timer.Change throws on a negative value other than infinite.
-                    _connectTimer.Change(_timeoutDuration - _elapsed, Timeout.InfiniteTimeSpan);
+                    // If the elapsed time has reached the timeout, the due time is clamped to zero,
+                    // as Timer.Change throws on a negative value other than infinite.
+                    TimeSpan remaining = _timeoutDuration - _elapsed;
+                    _connectTimer.Change(remaining < TimeSpan.Zero ? TimeSpan.Zero : remaining, Timeout.InfiniteTimeSpan);
                 }
             }
         }
