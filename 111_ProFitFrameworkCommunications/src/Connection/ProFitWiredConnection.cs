@@ -322,6 +322,8 @@ namespace ProFit.Framework.Communications.Connection
 				// the catch below counts it as a dropped link.
 				using(await _connectionLock.LockAsync(CancellationToken).ConfigureAwait(false))
 				{
+					isBadCableDetected = _isBadCableDetected;
+
 					// With battery polling on and a Piccolo protocol present, a successful battery
 					// read counts as proof of connection, and the physical check is skipped.
 					if(_batteryStatusPollingEnabled && _protocol is IPiccoloProtocol protocol && !CancellationToken.IsCancellationRequested)
