@@ -113,9 +113,8 @@ namespace ProFit.Framework.Communications.Connection
         public override void ResetDeviceConnectionManager()
         {
             base.ResetDeviceConnectionManager();
-            // Drops the cached connection without disposing it or unsubscribing its restored
-            // handler.
-            _remoteDeviceConnection = null;
+            // Disposes the cached connection and unsubscribes its restored handler.
+            ClearCachedRemoteDeviceConnection();
         }
 
         public override void CloseConnection()
