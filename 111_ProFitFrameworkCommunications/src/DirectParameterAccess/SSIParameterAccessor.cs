@@ -59,10 +59,9 @@ namespace ProFit.Framework.Communications.DirectParameterAccess
         /// </summary>
         public string UniqueDeviceId => _firmwareControlMdaValues.GetUniqueDeviceId();
         /// <summary>
-        /// The fitting formula is not in the pre-read list, so this throws unless the values were
-        /// filled some other way.
+        /// The fitting formula is read with the pre-read list below.
         /// </summary>
-        public FittingFormulaName FittingFormula => FittingFormulaName.FromId((int) _firmwareControlMdaValues[(ParameterIdentifier) "MDA_FittingFormula"]);
+        public FittingFormulaName FittingFormula => FittingFormulaName.FromId(Convert.ToInt32(_firmwareControlMdaValues[(ParameterIdentifier) "MDA_FittingFormula"]));
 
         public static readonly ParameterIdentifier[] PreVirtualHearingAidParameters = 
         {
@@ -76,7 +75,8 @@ namespace ProFit.Framework.Communications.DirectParameterAccess
             new ParameterIdentifier("MDA_IsBrandedBySuite"),
             new ParameterIdentifier("MDA_HybridIdPartA"),
             new ParameterIdentifier("MDA_HybridIdPartB"),
-            new ParameterIdentifier("MDA_HybridIdPartC")
+            new ParameterIdentifier("MDA_HybridIdPartC"),
+            new ParameterIdentifier("MDA_FittingFormula")
         };
 
         public SSIParameterAccessor(DigitalInstrumentValues firmwareControlMdaValues)
