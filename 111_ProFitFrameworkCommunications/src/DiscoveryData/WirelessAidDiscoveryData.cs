@@ -153,7 +153,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
                 
                 var areIdentitiesDifferent = false;
                 if (BleDeviceIdentity.IdentityAddress != null
-                    && connectionDeviceIdentity != null
+                    && connectionDeviceIdentity?.IdentityAddress != null
                     && !BleDeviceIdentity.IdentityAddress.Equals(connectionDeviceIdentity.IdentityAddress))
                 {
                     areIdentitiesDifferent = true;
@@ -354,10 +354,10 @@ namespace ProFit.Framework.Communications.DiscoveryData
             }
             catch (Exception ex)
             {
-                // Dereferences ProgrammableDevice. On the self-announce path with no advertisement
-                // it is null, and this call throws out of the catch block.
+                // On the self-announce path with no advertisement ProgrammableDevice is null, so
+                // the address and side are left empty in the message.
                 Log.BleWarn(
-                    $"An error occurred while opening a connection and refrreshing the battery status for {ProgrammableDevice.DeviceAddress} on {ProgrammableDevice.Side}",
+                    $"An error occurred while opening a connection and refrreshing the battery status for {ProgrammableDevice?.DeviceAddress} on {ProgrammableDevice?.Side}",
                     ex);
             }
         }
