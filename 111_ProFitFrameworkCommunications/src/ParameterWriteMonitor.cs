@@ -14,10 +14,16 @@ namespace ProFit.Framework.Communications;
 public class ParameterWriteMonitor : IDisposable
 {
     /// <summary>
-    /// The table is static, so every monitor for the same identifier in the process shares one
-    /// reset event, and it is not synchronized across threads.
+    /// The table is static, so monitors for the same identifier in the process share one
+    /// reset event until it is set; access is synchronized through <see cref="_monitorsLock"/>.
     /// </summary>
     private static readonly Dictionary<ParameterIdentifier, AsyncManualResetEvent> _monitors = new();
+
+    private static readonly Dictionary<AsyncManualResetEvent, int> _monitorCounts = new();
+
+    private static readonly object _monitorsLock = new();
+
+    private readonly AsyncManualResetEvent _resetEvent;
 
     /// <summary>
     /// Gets the monitored identifier.
@@ -39,11 +45,17 @@ public class ParameterWriteMonitor : IDisposable
         MonitoredIdentifier = parameterIdentifier;
         TimeoutInMilliseconds = timeoutInMs;
 
-        // An existing event is reused, so a second monitor for the same identifier waits on the
-        // first monitor's event, which may already be set.
-        if (!_monitors.ContainsKey(parameterIdentifier))
+        // An existing event is reused only while it is not yet set.
+        lock (_monitorsLock)
         {
-            _monitors[parameterIdentifier] = new AsyncManualResetEvent(false);
+            if (!_monitors.TryGetValue(parameterIdentifier, out var resetEvent) || resetEvent.IsSet)
+            {
+                resetEvent = new AsyncManualResetEvent(false);
+                _monitors[parameterIdentifier] = resetEvent;
+            }
+
+            _resetEvent = resetEvent;
+            _monitorCounts[resetEvent] = _monitorCounts.TryGetValue(resetEvent, out var count) ? count + 1 : 1;
         }
     }
 
@@ -53,6 +65,7 @@ public class ParameterWriteMonitor : IDisposable
     /// <param name="parameterIdentifiers">The parameter identifiers.</param>
     public static void SetCompleted(IEnumerable<ParameterIdentifier> parameterIdentifiers)
     {
+        lock (_monitorsLock)
         foreach (var identifier in parameterIdentifiers)
         {
             // Identifiers that no monitor has registered are skipped, so a completion that arrives
@@ -74,9 +87,8 @@ public class ParameterWriteMonitor : IDisposable
         cancellationTokenSource.CancelAfter(TimeoutInMilliseconds);
         try
         {
-            // This throws if the monitor was already disposed, because its entry is gone; the
-            // catch below turns that into false as well.
-            await _monitors[MonitoredIdentifier].WaitAsync(cancellationTokenSource.Token).ConfigureAwait(false);
+            // Any exception here is turned into false by the catch below as well.
+            await _resetEvent.WaitAsync(cancellationTokenSource.Token).ConfigureAwait(false);
         }
         catch
         {
@@ -90,8 +102,20 @@ public class ParameterWriteMonitor : IDisposable
     /// <inheritdoc />
     public void Dispose()
     {
-        // Disposing removes the shared entry even while other monitors for the same identifier are
-        // still waiting or about to wait.
-        _monitors.Remove(MonitoredIdentifier);
+        // Disposing removes the shared entry only when no other monitor still uses its event.
+        lock (_monitorsLock)
+        {
+            if (_monitorCounts.TryGetValue(_resetEvent, out var count) && count > 1)
+            {
+                _monitorCounts[_resetEvent] = count - 1;
+                return;
+            }
+
+            _monitorCounts.Remove(_resetEvent);
+            if (_monitors.TryGetValue(MonitoredIdentifier, out var current) && ReferenceEquals(current, _resetEvent))
+            {
+                _monitors.Remove(MonitoredIdentifier);
+            }
+        }
     }
 }
