@@ -44,6 +44,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 
                     if (completedTask != _result.Task)
                     {
+                        await completedTask.ConfigureAwait(false);
                         return new WirelessWriteState(StateMachine);
                     }
 
