@@ -216,6 +216,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                             }
                             catch (OperationCanceledException)
                             {
+                                CleanReconnectResources(cancellationToken, taskConnectToDevices.Result);
                                 return null;
                             }
                             finally
