@@ -318,7 +318,14 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                         Log.Warn(FormattableString.Invariant($"{deviceConfiguration.LiveDeviceIdentity}: Exception when attempting to reconnect."), e);
                     }
 
-                    await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
+                    try
+                    {
+                        await Task.Delay(1000, cancellationToken).ConfigureAwait(false);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        return null;
+                    }
                 }
             }
             finally
