@@ -41,12 +41,12 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
 				var parameterIdentifiers = DeviceModel.MarketedHearingAidController.HearingAidController.GetPendingParameterValues().Keys;
 				var task = new TaskWriteChanges(StateMachine.Dormerex2Side, manualRefreshContext);
 				await TaskRunner.ExecuteTaskAsync(task, cancellationToken).ConfigureAwait(false);
-				// The task records a failure in its Exception property instead of throwing. A
-				// timeout in a remote fitting is rethrown so the catch below takes the disconnect
-				// and reconnect path.
-				if (isRemoteFitting && task.Exception is TimeoutException)
+				// The task records a failure in its Exception property instead of throwing. Any
+				// recorded failure is rethrown so the catch below handles it; in a remote fitting
+				// that takes the disconnect and reconnect path.
+				if (task.Exception != null)
 				{
-					//Force return to the disconnect/reconnect Path.
+					//Force return to the failure handling Path.
 					throw task.Exception;
 				}
 
