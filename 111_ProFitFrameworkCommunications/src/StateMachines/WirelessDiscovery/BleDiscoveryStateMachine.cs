@@ -257,7 +257,7 @@ namespace ProFit.Framework.Communications.StateMachines.WirelessDiscovery
                         _discoveryResetComplete.Set();
                     }
                 }
-            }, token);
+            });
         }
 
 
