@@ -144,9 +144,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner
                     asyncTask.Wait();
                     if (runningTask.Exception != null)
                     {
-                        // Rethrows the Task's AggregateException; this can be null when the runner
-                        // returned false instead of faulting.
-                        throw asyncTask.Exception;
+                        // Rethrows the Task's AggregateException, or the communication task's own
+                        // exception when the runner returned false instead of faulting.
+                        throw asyncTask.Exception ?? runningTask.Exception;
                     }
                 }
                 else
