@@ -36,7 +36,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
             var identityValues = new Dictionary<ParameterIdentifier, object>
             {
                 [SerialNumberParameter] = _simulationIdentity.SerialNumber,
-                [NfmiDeviceIdParameter] = _simulationIdentity.NfmiAddress.ToString(CultureInfo.InvariantCulture),
+                [NfmiDeviceIdParameter] = _simulationIdentity.NfmiAddress.ToString("X", CultureInfo.InvariantCulture),
                 [BleRadioMacAddressParameter] = _simulationIdentity.MacAddress.GetAddressBytes().ToList()
             };
 

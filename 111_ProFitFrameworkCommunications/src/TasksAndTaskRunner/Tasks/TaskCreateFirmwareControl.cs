@@ -14,6 +14,7 @@ using ZenrovioWritableDataPath = ProFit.Framework.Components.ZenrovioWritableDat
 using ProFit.Framework.Communications.DirectParameterAccess;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -84,9 +85,9 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
             if (digitalParameterAccess.Contains(hrpaInstrumentAddressParameterId))
             {
                 string instrumentAddressHex = digitalParameterAccess.ReadValue<string>(hrpaInstrumentAddressParameterId);
-                // int.TryParse reads decimal digits in the current culture, so text holding hex
-                // letters such as "1A" fails and leaves the address null.
-                if (int.TryParse(instrumentAddressHex, out int instrumentAddress))
+                // The id is hexadecimal text, so it is parsed with NumberStyles.HexNumber in the
+                // invariant culture; text that is not valid hex leaves the address null.
+                if (int.TryParse(instrumentAddressHex, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int instrumentAddress))
                 {
                     NFMIInstrumentAddress = instrumentAddress;
                 }
