@@ -110,7 +110,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 // Timeout example: if ReconnectAttemptDuration is 60 s, the wait is 60 + 10 = 70 s
                 // before a TimeoutException. This reads _silentReconnectReconnectionPlan.
                 await _resetCompleteEvent.WaitAsync(cancellationToken)
-                    .WithTimeout(cancellationToken, _silentReconnectReconnectionPlan.ReconnectAttemptDuration + TimeSpan.FromSeconds(DelayBeforeReconnectInSeconds))
+                    .WithTimeout(cancellationToken, (_silentReconnectReconnectionPlan?.ReconnectAttemptDuration ?? TimeSpan.FromSeconds(SilentReconnectTimeout)) + TimeSpan.FromSeconds(DelayBeforeReconnectInSeconds))
                     .ConfigureAwait(false);
             }
             catch (Exception e)
@@ -140,7 +140,7 @@ namespace ProFit.Framework.Communications.TasksAndTaskRunner.Tasks
                 // Always runs, so handlers never outlive the task and the original reconnection
                 // plan is restored on every exit.
                 deviceModel.DeviceConnectionManager.DeviceConnectionChanged -= DeviceConnectionManager_DeviceConnectionChanged;
-                _silentReconnectReconnectionPlan.IsReconnecting -= SilentReconnectionPlanIsReconnect;
+                if (_silentReconnectReconnectionPlan != null) _silentReconnectReconnectionPlan.IsReconnecting -= SilentReconnectionPlanIsReconnect;
                 _reconnectionPlanManager.ReconnectionPlanChanged -= UnsubscribeSilentReconnectionPlanIfPlanChanges;
                 _reconnectionPlanManager.UseAlternateReconnectionPlan(_originalDeviceReconnectionPlan);
             }
