@@ -181,7 +181,7 @@ namespace PRINOZO.App.HearingAid
             var serializedEntity = _serializationStrategy.GetSerializer<CloudSessionEntityV2>( new[] { typeof(CloudSessionEntityV2) } )
                 .Deserialize( source );
             // When the factory has no DataAccess, this provider is null and the key lookup below
-            // throws, even if the stored key is complete.
+            // throws unless the stored key is complete.
             IInstrumentConfigurationProvider instrumentConfigurationProvider = virtualHearingAidFactory.DataAccess?.GetRepository<IInstrumentConfigurationProvider>();
             MarketedHearingAidConfigurationKey configurationKey = GetMarketedHearingAidConfigurationKey( instrumentConfigurationProvider, serializedEntity );
             // The key found above is passed in here, so it has to be worked out before the
@@ -214,7 +214,6 @@ namespace PRINOZO.App.HearingAid
         /// </summary>
         private MarketedHearingAidConfigurationKey GetMarketedHearingAidConfigurationKey( IInstrumentConfigurationProvider instrumentConfigurationProvider, CloudSessionEntityV2 cloudSessionEntityV2 )
         {
-            instrumentConfigurationProvider.ThrowIfNull( nameof(instrumentConfigurationProvider) );
             cloudSessionEntityV2.ThrowIfNull( nameof(cloudSessionEntityV2) );
 
             MarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey = cloudSessionEntityV2.MarketedHearingAidConfigurationKey;
@@ -227,8 +226,13 @@ namespace PRINOZO.App.HearingAid
                 return marketedHearingAidConfigurationKey;
             }
 
+            instrumentConfigurationProvider.ThrowIfNull( nameof(instrumentConfigurationProvider) );
             var serializedVirtualHearingAid = DeserializeVirtualHearingAidEntity( cloudSessionEntityV2.VirtualHearingAidBytes );
             HearingAidConfigurationV2Data hearingAidConfigurationV2Data = GetHearingAidConfigurationV2Data( serializedVirtualHearingAid, instrumentConfigurationProvider );
+            if( hearingAidConfigurationV2Data == null )
+            {
+                return marketedHearingAidConfigurationKey;
+            }
             // Only the three ids are rebuilt; the CROS device type is always taken from the stored
             // key.
             return new MarketedHearingAidConfigurationKey( hearingAidConfigurationV2Data.CatalogId, hearingAidConfigurationV2Data.MasterMarketingLineId, hearingAidConfigurationV2Data.HearingAidConfigurationId, cloudSessionEntityV2.MarketedHearingAidConfigurationKey.CrosDeviceType );
@@ -242,7 +246,7 @@ namespace PRINOZO.App.HearingAid
 
         /// <summary>
         /// Returns null when a required parameter is missing or any V1 value is not positive, and
-        /// the caller then dereferences that null.
+        /// the caller then keeps the stored key.
         /// </summary>
         private static HearingAidConfigurationV2Data GetHearingAidConfigurationV2Data( SerializedVirtualHearingAidV1 entity, IInstrumentConfigurationProvider instrumentConfigurationProvider )
         {
