@@ -367,9 +367,8 @@ namespace PRINOZO.App.HearingAid
                 return BinauralCompatibilityResult.IncompatibleCrosDirectionality;
             }
 
-            // Only the first device's CROS eligibility is checked. Swapping the argument order can
-            // change the result.
-            if (!config1.IsEligibleForCros)
+            // Both devices must be CROS eligible, so the argument order does not change the result.
+            if (!config1.IsEligibleForCros || !config2.IsEligibleForCros)
             {
                 return BinauralCompatibilityResult.IncompatibleProductProfile;
             }
