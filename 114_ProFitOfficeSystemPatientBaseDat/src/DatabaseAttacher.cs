@@ -26,7 +26,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         }
         
         /// <summary>
-        /// Returns the names of every database matched or attached from the folder's MDF files; an
+        /// Returns the names of the databases attached from the folder's MDF files in this pass; an
         /// empty list if the folder is missing or nothing qualifies.
         /// </summary>
         public static List<string> AttachUnattachedDatabases(string connectionString, string localSqlServerDataFolderLocation)
@@ -60,7 +60,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         #region Private Methods
 
         /// <summary>
-        /// Returns true with the existing name if the file is already attached; otherwise attaches
+        /// Returns false with the existing name if the file is already attached; otherwise attaches
         /// it under a free name and remaps the two database users.
         /// </summary>
         private static bool AttachDatabase(SqlConnection conn, string mdfFile, out string dbNameUsed)
@@ -196,7 +196,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data
                     {
                         // The error for a missing log is tolerated and the attach is treated as
                         // successful; any other error aborts this file.
-                        if (ex.ErrorCode != (int)PatientBaseErrorCode.AttachOperationFailedErrorNoLDF)
+                        if (ex.Number != (int)PatientBaseErrorCode.AttachOperationFailedErrorNoLDF)
                         {
                             BasicLogManager.GetLogger(typeof(SqlDatabaseManager)).Info("PB SqlDatabaseManager - Error when trying to attach '" + mdfFile + "'.  Try providing the LDF file and start PatientBase again.  Exception = " + ex.ToString());
                             return false;
