@@ -50,11 +50,17 @@ namespace ProFit.OfficeSystem.PatientBase.Data.ProHearImport
 			prepareEngine.ImportProgress += (object sender, ImportProgressEventArgs args) => OnImportProgress(args);
 			// Copies the current active database into the new one before ProHear data is added, so
 			// the result holds both.
-			prepareEngine.RunImport(Guid.Empty);
+			try
+			{
+				prepareEngine.RunImport(Guid.Empty);
 
-			RunImport();
-			// Never set if Import throws, so a later cancel would wait forever.
-			_cancelImportResetEvent.Set();
+				RunImport();
+			}
+			finally
+			{
+				// Set even if the import throws, so a later cancel does not wait forever.
+				_cancelImportResetEvent.Set();
+			}
 		}
 
 		public override void CommitImport()
