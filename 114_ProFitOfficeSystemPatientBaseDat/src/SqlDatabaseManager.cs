@@ -1149,6 +1149,8 @@ namespace ProFit.OfficeSystem.PatientBase.Data
                 try
                 {
                     _cancelFlag = true;
+                    PatientBaseSyncServiceClient syncService = new PatientBaseSyncServiceClient();
+                    syncService.CancelSync();
                     // Stop waits until Start has left its try block, because the finally in Start
                     // sets this event. _timer is therefore assigned, or known to be unused, before
                     // it is stopped. _cancelFlag is set first so Start skips its remaining steps.
@@ -1157,9 +1159,6 @@ namespace ProFit.OfficeSystem.PatientBase.Data
                     {
                         _timer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
-
-                    PatientBaseSyncServiceClient syncService = new PatientBaseSyncServiceClient();
-                    syncService.CancelSync();
   
 
                     _resetEvent.Set();
@@ -1208,7 +1207,6 @@ namespace ProFit.OfficeSystem.PatientBase.Data
                     {
                         BasicLogManager.GetLogger(typeof(SqlDatabaseManager)).Error(
                             string.Format(CultureInfo.InvariantCulture, "PB InitialSyncProgressMonitor.GetProgress(): Error: {0}", ex.Message), ex);
-                        throw;
                     }
                 }
             }
