@@ -81,16 +81,17 @@ namespace ProFit.Setup
                     switch (newValue2)
                     {
                         case PlacementMode.Bottom:
-                            // Child is dereferenced here, so a border with no child throws when a
-                            // top or bottom placement is set.
-                            Child.RenderTransform = null;
+                            // Child may not exist yet when placement is set before content.
+                            if (Child != null)
+                                Child.RenderTransform = null;
                             CalloutEdge = Dock.Top;
                             break;
 
                         case PlacementMode.Top:
                             // A pointer on the bottom edge shrinks the body from below, so the
                             // child is moved up by CalloutHeight to stay aligned with it.
-                            Child.RenderTransform = new System.Windows.Media.TranslateTransform(0, CalloutHeight * -1);
+                            if (Child != null)
+                                Child.RenderTransform = new System.Windows.Media.TranslateTransform(0, CalloutHeight * -1);
                             CalloutEdge = Dock.Bottom;
                             break;
                     }
@@ -304,15 +305,15 @@ namespace ProFit.Setup
 
                 // calculate all points
                 Point topStart = new Point(totalRect.Right, calloutStart);
-                // Drawn upward from bottom to tip to top because this edge is walked top to
-                // bottom, but the path reaches it after the line to the bottom-right corner.
+                // Drawn downward from top to tip to bottom because this edge is walked top to
+                // bottom, after the top-right corner.
                 Point topEnd = new Point(totalRect.Right + calloutSize.Width, calloutStart + 0.5 * calloutSize.Height);
                 Point bottom = new Point(totalRect.Right, calloutStart + calloutSize.Height);
 
                 // draw callout or just line to next corner
-                ctx.LineTo(bottom, true, false);
-                ctx.LineTo(topEnd, true, false);
                 ctx.LineTo(topStart, true, false);
+                ctx.LineTo(topEnd, true, false);
+                ctx.LineTo(bottom, true, false);
             }
         }
 
@@ -430,16 +431,15 @@ namespace ProFit.Setup
 
                 // calculate all points
                 Point leftStart = new Point(calloutStart, totalRect.Bottom);
-                // This edge is walked right to left after the bottom-right corner, while the
-                // points go left to right, so the pointer is drawn against the direction of
-                // travel.
+                // This edge is walked right to left after the bottom-right corner, so the
+                // points are drawn from right to left.
                 Point topEnd = new Point(calloutStart + 0.5 * calloutSize.Width, totalRect.Bottom + calloutSize.Height);
                 Point rightStart = new Point(calloutStart + calloutSize.Width, totalRect.Bottom);
                 
                 // draw callout or just line to next corner
-                ctx.LineTo(leftStart, true, false);
-                ctx.LineTo(topEnd, true, false);
                 ctx.LineTo(rightStart, true, false);
+                ctx.LineTo(topEnd, true, false);
+                ctx.LineTo(leftStart, true, false);
             }
         }
 
