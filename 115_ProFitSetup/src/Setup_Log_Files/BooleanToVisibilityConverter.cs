@@ -47,7 +47,7 @@ namespace ProFit.Setup.Setup_Log_Files
                 bool temp_value = (bool)value;
                 flag = temp_value;                
             }
-            else if (value is bool?)
+            else if (value == null || value is bool?)
             {
                 bool? temp_value = (bool?)value;
                 if (!temp_value.HasValue)
@@ -96,7 +96,7 @@ namespace ProFit.Setup.Setup_Log_Files
                         anyNull |= temp_value;
                     }                    
                 }
-                else if (value is bool?)
+                else if (value == null || value is bool?)
                 {
                     bool? temp_value = (bool?)value;
                     if (!temp_value.HasValue)
