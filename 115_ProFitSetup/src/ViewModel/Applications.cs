@@ -87,17 +87,17 @@ namespace ProFit.Setup.ViewModel
 
         public void Dispose()
         {
-            // Blocks the caller in one-second steps until every worker is idle. Install must have
-            // run first, because the workers are created there.
-            while (_backgroundWorker.IsBusy)
+            // Blocks the caller in one-second steps until every worker is idle. Workers that were
+            // never created, because no install ran, are skipped.
+            while (_backgroundWorker != null && _backgroundWorker.IsBusy)
             {
                 Thread.Sleep(1000);
             }
-            while (_backgroundCacheWorker.IsBusy)
+            while (_backgroundCacheWorker != null && _backgroundCacheWorker.IsBusy)
             {
                 Thread.Sleep(1000);
             }
-            while (_backgroundWorkerZips.IsBusy)
+            while (_backgroundWorkerZips != null && _backgroundWorkerZips.IsBusy)
             {
                 Thread.Sleep(1000);
             }
@@ -345,10 +345,10 @@ namespace ProFit.Setup.ViewModel
 
                 this.PutAttribute(feature, "InstallCandidate", installCandidate.ToString(CultureInfo.InvariantCulture));
                 var installed = InstallCheck.Installed(feature);
-                var required = GetBoolAttribute(node, "Required");
+                var required = GetBoolAttribute(feature, "Required");
                 if (installed && !required)
                 {
-                    var uninstall = GetStringAttribute(node, "UninstallCmd");
+                    var uninstall = GetStringAttribute(feature, "UninstallCmd");
                     if (!string.IsNullOrEmpty(uninstall))
                     {
                         PutAttribute(feature, "Exec", uninstall);
@@ -677,9 +677,9 @@ namespace ProFit.Setup.ViewModel
         {
             var theWorker = (BackgroundWorker)sender;
             // The zip worker waits until si_CompleteEvent sees the core components succeed and
-            // clears _LockedZips, or until Canceled is set. Without this wait, zip items would
-            // unpack before the core install finishes.
-            while (this._LockedZips && !this.Canceled)
+            // clears _LockedZips, or until Canceled or _abortZips is set. Without this wait, zip
+            // items would unpack before the core install finishes.
+            while (this._LockedZips && !this.Canceled && !this._abortZips)
             {
                 Thread.Sleep(Constants.FiveHundredMillisecond);
             }
