@@ -338,6 +338,11 @@ namespace ProFit.Setup.ViewModel
 
             SetIsCheck = check;
             OnPropertyChanged("IsChecked");
+
+            if (check && _parent != null)
+            {
+                _parent.CheckCheck();
+            }
         }
 
         private bool GetBoolAttribute(string attributeName)
