@@ -58,13 +58,13 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
         public ModeledInstrumentValues GetInitialModeledInstrumentValues(IVirtualHearingAid virtualHearingAid, IEnumerable<ParameterIdentifier> parameterIdentifiers, IDigitalParameterValuesQuantizer digitalParameterValuesQuantizer)
         {
             var parameterGroupings       = GetGroupings(virtualHearingAid, parameterIdentifiers);
-            // Only the non-TK parameters go to the wrapped provider; the TK kneepoint names it
-            // must answer for are expected to be among them, otherwise FillFromTrueItems throws.
-            var tkValues                 = _tkSimulatingInitialParameterValueProvider.GetInitialModeledInstrumentValues(virtualHearingAid, parameterGroupings.FalseItems, digitalParameterValuesQuantizer);
+            // Only the non-TK parameters go to the wrapped provider, together with the threshold
+            // kneepoint parameters that the requested TK parameters are answered from.
+            var tkValues                 = _tkSimulatingInitialParameterValueProvider.GetInitialModeledInstrumentValues(virtualHearingAid, GetWrappedRequest(parameterGroupings), digitalParameterValuesQuantizer);
 
-            // The result starts as a copy of every value the wrapped provider returned, including
-            // kneepoint values, and the AEC Music TK entries are added on top.
-            var modeledInstrumentValues = new ModeledInstrumentValues(tkValues);
+            // The result starts as a copy of the values the wrapped provider returned for the
+            // parameters asked here, and the AEC Music TK entries are added on top.
+            var modeledInstrumentValues = new ModeledInstrumentValues(tkValues.Where(v => parameterGroupings.FalseItems.Contains(v.Key)));
             FillFromTrueItems(parameterGroupings, tkValues, modeledInstrumentValues);
 
             return modeledInstrumentValues;
@@ -78,14 +78,22 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
         public DigitalInstrumentValues GetInitialDigitalInstrumentValues(IVirtualHearingAid virtualHearingAid, IEnumerable<ParameterIdentifier> parameterIdentifiers, IDigitalParameterValuesQuantizer digitalParameterValuesQuantizer)
         {
             var parameterGroupings       = GetGroupings(virtualHearingAid, parameterIdentifiers);
-            var tkValues                 = _tkSimulatingInitialParameterValueProvider.GetInitialDigitalInstrumentValues(virtualHearingAid, parameterGroupings.FalseItems, digitalParameterValuesQuantizer);
+            var tkValues                 = _tkSimulatingInitialParameterValueProvider.GetInitialDigitalInstrumentValues(virtualHearingAid, GetWrappedRequest(parameterGroupings), digitalParameterValuesQuantizer);
 
-            var digitalInstrumentValues = new DigitalInstrumentValues(tkValues);
+            var digitalInstrumentValues = new DigitalInstrumentValues(tkValues.Where(v => parameterGroupings.FalseItems.Contains(v.Key)));
             FillFromTrueItems(parameterGroupings, tkValues, digitalInstrumentValues);
 
             return digitalInstrumentValues;
         }
         #endregion
+
+        private IEnumerable<ParameterIdentifier> GetWrappedRequest(BooleanGrouping<ParameterIdentifier> parameterGroupings)
+        {
+            return parameterGroupings.FalseItems
+                                     .Concat(parameterGroupings.TrueItems.Select(p => ParameterIdentifier.Create(_tkParameterPairs[p.Name], p.Preset)))
+                                     .Distinct()
+                                     .ToList();
+        }
 
         private void FillFromTrueItems(BooleanGrouping<ParameterIdentifier> parameterGroupings, InstrumentValues tkValues, InstrumentValues result)
         {
