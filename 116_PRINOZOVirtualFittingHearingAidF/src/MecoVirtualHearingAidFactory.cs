@@ -124,14 +124,15 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
             // collections affect the next aid created.
             var virtualHearingAidFactory = GetVirtualHearingAidFactoryWithOnlyMecoComponents();
 
-            // manufacturingVariationPackageId is accepted but not forwarded to the inner factory.
+            // manufacturingVariationPackageId is forwarded to the inner factory.
             return virtualHearingAidFactory.CreateVirtualHearingAid(
                     hearingAidConfigurationKey,
                     initialParameterValueProvider,
                     parameterPropertyAndQuantizationAccess,
                     patientData,
                     targetPreferences,
-                    firmwareConfigurationVersion);
+                    firmwareConfigurationVersion,
+                    manufacturingVariationPackageId);
         }
 
         public IVirtualHearingAid CreateVirtualHearingAid(
@@ -151,7 +152,8 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
                     getParameterPropertyAndQuantizationAccessFunc,
                     patientData,
                     targetPreferences,
-                    firmwareConfigurationVersion);
+                    firmwareConfigurationVersion,
+                    manufacturingVariationPackageId);
         }
 
         public IVirtualHearingAid CreateVirtualHearingAid(
@@ -172,7 +174,8 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
                 initialParameterValueProvider,
                 parameterPropertyAndQuantizationAccess,
                 patientData,
-                targetPreferences);
+                targetPreferences,
+                manufacturingVariationPackageId);
         }
 
         public IVirtualHearingAid CreateVirtualHearingAidClone(
@@ -195,7 +198,8 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory
                 parameterPropertyAndQuantizationAccess,
                 patientData,
                 targetPreferences,
-                callerName);
+                callerName,
+                manufacturingVariationPackageId);
         }
 
         public IEnumerable<ParameterIdentifier> GetVhaParameterIdentifiers(IHearingAidConfigurationKey hearingAidConfigurationKey, FirmwareConfigurationVersion firmwareConfigurationVersion, ILogicalParameterInterfaceVersion logicalParameterInterfaceVersion, int manufacturingVariationPackageId, IParameterPropertyAndQuantizationAccess parameterPropertyAndQuantizationAccess)
