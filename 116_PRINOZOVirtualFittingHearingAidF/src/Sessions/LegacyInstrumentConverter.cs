@@ -193,10 +193,9 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
             RepositoryContainer repositoryContainer, string serializedInstrument)
         {
             _sessionInstrument = serializedInstrument.ThrowIfNullOrEmpty("serializedInstrument");
-            // A previously parsed record is reused if one is present, and then the string passed
-            // in is not parsed; the key therefore comes from whichever instrument was parsed first
-            // on this instance.
-            _deserialized = _deserialized ?? _sessionInstrumentSerializer.DeserializeFromString(_sessionInstrument);
+            // The string passed in is always parsed, replacing any record cached by an earlier
+            // call, so the key comes from the instrument supplied here.
+            _deserialized = _sessionInstrumentSerializer.DeserializeFromString(_sessionInstrument);
             var key = ExtractMarketingKeyFromDeserialized(repositoryContainer);
             return key;
         }
