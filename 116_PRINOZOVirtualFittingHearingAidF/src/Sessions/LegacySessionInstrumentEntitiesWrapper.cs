@@ -135,10 +135,10 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
             List<KeyValuePair<string, object>> memoryValues;
             if (dictionary.ContainsKey(memory.Name))
             {
-                // An existing entry is copied into a new list, and that copy is never stored back.
-                // The values added below therefore reach the dictionary only for a name that is
-                // seen for the first time.
+                // An existing entry is copied into a new list, and that copy is stored back so the
+                // values added below are concatenated to it.
                 memoryValues = dictionary[memory.Name].ToList();
+                dictionary[memory.Name] = memoryValues;
             }
             else
             {
