@@ -36,6 +36,7 @@ namespace ProFit.Application.TechnicalToolbox
         private          bool                     _isApplyingChangesBinaurallyEnabled;
         private          bool                     _isApplyingChangesBinaurallyInfoTipDisplayed;
         private          AccessoriesSideViewModel _otherSideAccessoriesSideViewModel;
+        private          bool                     _isUpdatingBleBisRecords;
 
         /// <summary>
         /// Constructor
@@ -78,7 +79,7 @@ namespace ProFit.Application.TechnicalToolbox
                 RemoveSelectedBroadcastDeviceCommand =
                     new DelegateCommand(RemoveSelectedBroadcastDevice, CanRemoveSelectedBroadcastDevice);
                 ClearBroadcastDevicesCommand = new DelegateCommand(ClearBroadcastDevices, CanClearBroadcastDevices);
-                UpdateBleBisRecordsCommand = new DelegateCommand(UpdateBleBisRecords, CanUpdateBleBisRecords);
+                UpdateBleBisRecordsCommand = new DelegateCommand(UpdateBleBisRecords, obj => CanUpdateBleBisRecords(obj) && _versionBytes != null);
                 DiscardChangesCommand = new DelegateCommand(DiscardChanges, CanUpdateBleBisRecords);
                 SelectionChangedCommand = new DelegateCommand(SelectionChanged);
                 ApplyingChangesBinaurallyInformationCommand = new DelegateCommand(obj => IsApplyingChangesBinaurallyInfoTipDisplayed = true);
@@ -432,11 +433,11 @@ namespace ProFit.Application.TechnicalToolbox
             byte[] broadcastCode = Encoding.ASCII.GetBytes(FlooGooBroadcastCode);
             // The broadcast code field is 16 bytes, so shorter ASCII codes are padded with zero
             // bytes. The reader trims these zeros when it shows the code. A code longer than 16
-            // bytes is not shortened here.
-            if (broadcastCode.Length < 16)
+            // bytes is cut to 16 bytes here.
+            if (broadcastCode.Length != 16)
             {
                 byte[] newArray = new byte[16];
-                broadcastCode.CopyTo(newArray, 0);
+                Array.Copy(broadcastCode, newArray, Math.Min(broadcastCode.Length, 16));
                 broadcastCode = newArray;
             }
             byte[] name = new byte[32];
@@ -562,9 +563,17 @@ namespace ProFit.Application.TechnicalToolbox
 
             // The other side is written through its own command, so it writes only if it is dirty
             // itself. Its result does not affect this side's IsDirty.
-            if (ApplyChangesBinaurally && OtherSideAccessoriesSideViewModel.UpdateBleBisRecordsCommand.CanExecute(null))
+            if (ApplyChangesBinaurally && !OtherSideAccessoriesSideViewModel._isUpdatingBleBisRecords && OtherSideAccessoriesSideViewModel.UpdateBleBisRecordsCommand.CanExecute(null))
             {
-                OtherSideAccessoriesSideViewModel.UpdateBleBisRecordsCommand.Execute(null);
+                _isUpdatingBleBisRecords = true;
+                try
+                {
+                    OtherSideAccessoriesSideViewModel.UpdateBleBisRecordsCommand.Execute(null);
+                }
+                finally
+                {
+                    _isUpdatingBleBisRecords = false;
+                }
             }
         }
 
