@@ -72,8 +72,12 @@ namespace ProFit.Application.TechnicalToolbox
                 return null;
             }
 
-            var levelInt = int.Parse(Level, CultureInfo.InvariantCulture);
-            var frequencyInt = int.Parse(Frequency, CultureInfo.InvariantCulture);
+            if (!int.TryParse(Level, NumberStyles.Integer, CultureInfo.InvariantCulture, out var levelInt)
+                || !int.TryParse(Frequency, NumberStyles.Integer, CultureInfo.InvariantCulture, out var frequencyInt))
+            {
+                return null;
+            }
+
             return _pointType.HasValue ?
                 new AudiogramPoint(frequencyInt, levelInt, _pointType.Value)
                 : new AudiogramPoint(frequencyInt, levelInt);
