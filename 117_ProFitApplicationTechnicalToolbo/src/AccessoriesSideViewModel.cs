@@ -288,8 +288,7 @@ namespace ProFit.Application.TechnicalToolbox
             {
                 insertIndex = OtherSideAccessoriesSideViewModel.BleBisRecords.IndexOf(OtherSideAccessoriesSideViewModel.BleBisRecords.LastOrDefault());
                 // One record instance is shared by both lists. RemoveSelectedBroadcastDevice
-                // depends on this, because it looks up the other side's entry by reference
-                // equality.
+                // finds the other side's entry by equal field values.
                 OtherSideAccessoriesSideViewModel.BleBisRecords.Insert(insertIndex + 1, fakeData);
 
                 OtherSideAccessoriesSideViewModel.FireCanExecuteChanged();
@@ -324,9 +323,9 @@ namespace ProFit.Application.TechnicalToolbox
 
                 if (ApplyChangesBinaurally)
                 {
-                    // The match is by reference, so only records that were added binaurally to the
-                    // same instance are found. If nothing matches, Remove receives null and
-                    // removes nothing.
+                    // The match is by field values, so a record with the same contents is found
+                    // on the other side. If nothing matches, Remove receives null and removes
+                    // nothing.
                     var otherSideData = OtherSideAccessoriesSideViewModel.BleBisRecords.FirstOrDefault(x => x == dataToRemove);
                     OtherSideAccessoriesSideViewModel.BleBisRecords.Remove(otherSideData);
                 }

@@ -86,7 +86,17 @@ namespace ProFit.Application.TechnicalToolbox
             }
 
             BleBisRecord obj2 = (BleBisRecord)obj;
-            return GetHashCode() == obj2.GetHashCode();
+            ByteArrayEqualityComparer byteArrayEquality = new ByteArrayEqualityComparer();
+            return byteArrayEquality.Equals(Encrypted, obj2.Encrypted) &&
+                byteArrayEquality.Equals(AddressType, obj2.AddressType) &&
+                byteArrayEquality.Equals(Address, obj2.Address) &&
+                byteArrayEquality.Equals(BroadcastId, obj2.BroadcastId) &&
+                byteArrayEquality.Equals(BroadcastCode, obj2.BroadcastCode) &&
+                byteArrayEquality.Equals(Name, obj2.Name) &&
+                byteArrayEquality.Equals(ProductId, obj2.ProductId) &&
+                byteArrayEquality.Equals(ProductVersion, obj2.ProductVersion) &&
+                byteArrayEquality.Equals(VendorId, obj2.VendorId) &&
+                byteArrayEquality.Equals(Age, obj2.Age);
         }
 
         public override int GetHashCode()
