@@ -129,7 +129,7 @@ public static class ExportToCSV
                 // stays empty.
                 if (value is not null)
                 {
-                    csv.Append(value);
+                    csv.Append(value.Value.ToString(CultureInfo.InvariantCulture));
                 }
             }
 
