@@ -61,6 +61,11 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
     /// The maximum number of pending log entries to store before dispatching an actual view-model to the UI
     /// </summary>
     private const int MaxPendingLogEntries = 20;
+
+    /// <summary>
+    /// Flushes entries still pending after a quiet period
+    /// </summary>
+    private System.Threading.Timer _flushTimer;
     #endregion
     #region Constructors
 
@@ -80,6 +85,8 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
         // Starts from the logger's current level so the selector shows the level already in
         // effect.
         _selectedLogLevel = ((Logger)Logger.Common()).GetLogLevel();
+
+        _flushTimer = new System.Threading.Timer(this.FlushPendingLogEntries, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
         // Listen for appended or updated log entries
         _logDispatcher = LogDispatcher.Start(this.ThrowLogException, this);
@@ -186,13 +193,33 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
             _pendingLogEntries.Add(new LogEntryViewModel(logEntry));
             // Entries are moved to the view in batches: a flush happens once 20 are pending or
             // more than 250 ms have passed since the last flush. With the time starting at
-            // MinValue, the first entry always flushes at once. Entries stay pending until a later
-            // entry arrives, so the last few of a quiet period are not shown yet.
+            // MinValue, the first entry always flushes at once. Entries still pending are flushed
+            // by a timer after a quiet period of 250 ms.
             if (_pendingLogEntries.Count >= MaxPendingLogEntries || currentLogTime.Subtract(_lastLogUpdateTime).TotalMilliseconds > 250)
             {
                 this.LogEntries.AddRange(_pendingLogEntries);
                 _pendingLogEntries.Clear();
                 _lastLogUpdateTime = currentLogTime;
+            }
+            else
+            {
+                _flushTimer?.Change(250, System.Threading.Timeout.Infinite);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Moves any pending log entries to the view.
+    /// </summary>
+    private void FlushPendingLogEntries(object state)
+    {
+        lock (_loggerLock)
+        {
+            if (_pendingLogEntries.Count > 0)
+            {
+                this.LogEntries.AddRange(_pendingLogEntries);
+                _pendingLogEntries.Clear();
+                _lastLogUpdateTime = DateTime.Now;
             }
         }
     }
@@ -228,6 +255,11 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
             // into a disposed instance.
             _logDispatcher?.RemoveSubscriber(this);
             _logDispatcher = null;
+            lock (_loggerLock)
+            {
+                _flushTimer?.Dispose();
+                _flushTimer = null;
+            }
         }
 
         base.Dispose(disposing);
