@@ -212,7 +212,7 @@ namespace ProFit.Application.TechnicalToolbox
                 if (_yAxis == null)
                 {
                     _yAxis = new LogarithmicAxis();
-                    _yAxis.SetAxisData(MinY, MaxX, 300);
+                    _yAxis.SetAxisData(MinY, MaxY, 300);
                 }
                 return _yAxis;
             }
