@@ -235,9 +235,9 @@ namespace ProFit.Application.TechnicalToolbox.Parameters.ViewModels
                                         newParameterViewModels.Add(parameterViewModel);
                                     }
                                 }
-                                // The new rows are sorted by the same Context, Name, Index key
+                                // The existing and new rows are sorted together by the same Context, Name, Index key
                                 // used at construction.
-                                var orderedParameterViewModels = newParameterViewModels.OrderBy(pvm => pvm.Context).ThenBy(pvm => pvm.Name).ThenBy(pvm => pvm.Index);
+                                var orderedParameterViewModels = Parameters.Concat(newParameterViewModels).OrderBy(pvm => pvm.Context).ThenBy(pvm => pvm.Name).ThenBy(pvm => pvm.Index).ToList();
                                 // The collections are changed under the lock registered with
                                 // EnableCollectionSynchronization, so bound views see each
                                 // replacement as one consistent change.
