@@ -77,7 +77,7 @@ namespace ProFit.Application.TechnicalToolbox.Parameters.ViewModels
 			var realValue = (T)value;
 
 			// Check for value changes in order to indicate parameter alterations
-			if (!Value.Equals(realValue))
+			if (!Equals(Value, realValue))
 			{
 				Value = realValue;
 				// HasChanged is sticky: setting the value back to the original does not clear it,
