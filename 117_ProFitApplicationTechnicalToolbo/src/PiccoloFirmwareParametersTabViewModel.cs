@@ -519,10 +519,10 @@ namespace ProFit.Application.TechnicalToolbox
 				{
 					foreach (var element in param.Elements)
 					{
-						// One row is written per element with that element's index, while the
-						// acoustic column repeats the parameter-level value. Invariant formatting
+						// One row is written per element with that element's index, digital value
+						// and acoustic value. Invariant formatting
 						// keeps decimal points independent of the PC's culture.
-						linesToWrite.Add(FormattableString.Invariant($"{param.Context},{param.Identifier},{element.Index},{element.DigitalValue},{param.AcousticValue}"));
+						linesToWrite.Add(FormattableString.Invariant($"{param.Context},{param.Identifier},{element.Index},{element.DigitalValue},{element.AcousticValue}"));
 					}
 				}
 				else
