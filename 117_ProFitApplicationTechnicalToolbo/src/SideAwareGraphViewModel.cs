@@ -41,7 +41,7 @@ namespace ProFit.Application.TechnicalToolbox
 
         /// <summary>
         /// Tracks lines in view state that do not appear in the current view.
-        /// This will accumulate until CaptureViewState is invoked.
+        /// This is rebuilt each time RestoreViewState reads a non-empty state.
         /// </summary>
         protected readonly List<string> _ignoredLinesInViewState = new List<string>();
 
@@ -111,7 +111,7 @@ namespace ProFit.Application.TechnicalToolbox
                         AddSubCalculationsToSubCalculationCollection(_curveCalculations.Where(x => x.SubCalculations != null).SelectMany(x => x.SubCalculations).AsReadOnlyList());
                     }
 
-                    return _curveSubCalculations;
+                    return _curveSubCalculations.ToList();
                 }
             }
         }
@@ -396,6 +396,7 @@ namespace ProFit.Application.TechnicalToolbox
             if (string.IsNullOrEmpty(state))
                 return;
             var namedViewModels = GetNamedViewModels();
+            _ignoredLinesInViewState.Clear();
             // Empty lines are skipped; fewer than four fields on a known key throws when indexed.
             foreach (var line in state.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -409,8 +410,8 @@ namespace ProFit.Application.TechnicalToolbox
                 }
                 else
                 {
-                    // Ignored lines keep accumulating, so restoring the same state twice stores
-                    // duplicates.
+                    // Ignored lines are collected afresh on each restore, so restoring the same
+                    // state twice stores no duplicates.
                     _ignoredLinesInViewState.Add(line);
                 }
             }
