@@ -136,11 +136,20 @@ namespace ProFitCalculation
             List<double> returnValue = new List<double>();
             int arraySize = arrayReader.ReadInt32();
             byte[] bytes = new byte[arraySize * sizeof(double)];
-            // The byte count is trusted from the leading Int32: a short read leaves trailing zeros
-            // in the buffer, which then decode as 0.0 values rather than failing. A negative count
+            // The byte count is trusted from the leading Int32: if the stream ends before that many
+            // bytes arrive, an EndOfStreamException is thrown. A negative count
             // throws OverflowException or ArgumentException before any read, and a count above
             // about 268 million overflows the int multiplication.
-            arrayReader.Read(bytes, 0, bytes.Length);
+            int offset = 0;
+            while (offset < bytes.Length)
+            {
+                int bytesRead = arrayReader.Read(bytes, offset, bytes.Length - offset);
+                if (bytesRead == 0)
+                {
+                    throw new EndOfStreamException(string.Format("Expected {0} bytes of array data but read {1}", bytes.Length, offset));
+                }
+                offset += bytesRead;
+            }
             using (MemoryStream memoryStream = new MemoryStream(bytes))
             using (BinaryReader arrayStreamReader = new BinaryReader(memoryStream))
             {
