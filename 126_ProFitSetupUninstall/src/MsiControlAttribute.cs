@@ -30,9 +30,9 @@ namespace ProFit.Setup.Uninstall
         FormatSize = 0x80000,
         UsersLanguage = 0x100000,
 
-        MultiLine = 0x1000,
+        MultiLine = 0x10000,
         PasswordInput = 0x200000,
-        Progress95 = 0x1000,
+        Progress95 = 0x10000,
 
         RemovableVolume = 0x10000,
         FixedVolume = 0x20000,
