@@ -367,8 +367,8 @@ namespace ProFit.Setup.Uninstall
                     // scope sets an execution policy. Otherwise the in-process steps below run.
                     if (!string.IsNullOrEmpty(manifestPath) && File.Exists(manifestPath) && !IsExecutionPolicyEnforcedByGroupPolicy())
                     {
-                        // If extraction fails, scriptPath is null and PowerShell gets an empty
-                        // -File argument, yet the start still counts as success.
+                        // If extraction fails, scriptPath is null and the in-process steps below
+                        // run instead.
                         var scriptPath = ExtractUninstallScript();
                         var startInfo = new ProcessStartInfo
                         {
@@ -381,7 +381,7 @@ namespace ProFit.Setup.Uninstall
                         };
                         // Success means only that the process started. The script's outcome is
                         // never checked, and the fallback is skipped.
-                        if (Process.Start(startInfo) != null)
+                        if (!string.IsNullOrEmpty(scriptPath) && Process.Start(startInfo) != null)
                         {
                             return;
                         }
@@ -877,7 +877,7 @@ namespace ProFit.Setup.Uninstall
                 catch
                 {
                     // A missing key makes productKey null. The resulting exception marks the
-                    // lookup for the second user SID below.
+                    // lookup for the other user SIDs below.
                     error = true;
                 }
 
@@ -885,9 +885,20 @@ namespace ProFit.Setup.Uninstall
                 {
                     try
                     {
-                        using (RegistryKey productKey = localMachineKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-21-2431348056-1940463047-4232883084-22071\Products\" + magGuid + @"\InstallProperties"))
+                        using (RegistryKey userData = localMachineKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData"))
                         {
-                            storedMSI = productKey.GetValue("LocalPackage").ToString();
+                            foreach (var sid in userData.GetSubKeyNames())
+                            {
+                                using (RegistryKey productKey = userData.OpenSubKey(sid + @"\Products\" + magGuid + @"\InstallProperties"))
+                                {
+                                    var localPackage = productKey?.GetValue("LocalPackage");
+                                    if (localPackage != null)
+                                    {
+                                        storedMSI = localPackage.ToString();
+                                        break;
+                                    }
+                                }
+                            }
                         }
                     }
                     catch
@@ -896,7 +907,7 @@ namespace ProFit.Setup.Uninstall
                     }
                 }
 
-                // An empty string means the package was found under neither SID.
+                // An empty string means the package was found under no user SID.
                 return storedMSI;
             }
         }
