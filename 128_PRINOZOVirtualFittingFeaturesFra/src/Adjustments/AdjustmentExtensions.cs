@@ -27,12 +27,14 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
 
         public static void SetClosestEnabledPosition(this IAdjustment<int> adjustment, int desiredPosition)
         {
-            desiredPosition = Math.Min(desiredPosition, adjustment.PositionMap.OrderedPositions.Last());
-            desiredPosition = Math.Max(desiredPosition, adjustment.PositionMap.OrderedPositions.First());
+            int first = adjustment.PositionMap.OrderedPositions.First();
+            int last = adjustment.PositionMap.OrderedPositions.Last();
+            desiredPosition = Math.Min(desiredPosition, Math.Max(first, last));
+            desiredPosition = Math.Max(desiredPosition, Math.Min(first, last));
 
             if (desiredPosition < adjustment.Position)
             {
-                foreach (var position in adjustment.PositionMap.OrderedPositions.Where(x => x >= desiredPosition && x < adjustment.Position))
+                foreach (var position in adjustment.PositionMap.OrderedPositions.OrderBy(x => x).Where(x => x >= desiredPosition && x < adjustment.Position))
                 {
                     if (adjustment.PositionMap[position].Enabled)
                     {
@@ -43,7 +45,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Adjustments
             }
             else if (desiredPosition > adjustment.Position)
             {
-                foreach (var position in adjustment.PositionMap.OrderedPositions.Where(x => x <= desiredPosition && x > adjustment.Position).Reverse())
+                foreach (var position in adjustment.PositionMap.OrderedPositions.OrderBy(x => x).Where(x => x <= desiredPosition && x > adjustment.Position).Reverse())
                 {
                     if (adjustment.PositionMap[position].Enabled)
                     {
