@@ -84,7 +84,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Data
 																parameterValueAsString,
 																parameterDefinition.ParameterType, 
 																parameterDefinition.ParameterName, 
-																GetParameterPresetCount(parameterDefinition.ApplicablePreset, presetConfiguration)))
+																presetIndex == null ? GetParameterPresetCount(parameterDefinition.ApplicablePreset, presetConfiguration) : 1))
 						.Flatten();
 				var positionPositionItem = new PositionItem(paramValues, positionMapValue.LabelStringKey, true);
 				var convertedPosition = funcToConvertToPosition(positionMapValue.Position);
