@@ -114,6 +114,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 						throw new CorruptMultiToneSerializationException(Name, "A warble tone parameter with 1 frequency that wasn't expected to be changed, is being changed. The saved session or aid Indicator parameters are corrupt. " + Name);
 					}
 				}
+				return;
 			}
 			this.SetParameterValueFromObject(new MultiTone(frequenciesListForNewIndex.AsReadOnlyList(), multiTone.Level, _frequencyIndexPvp.ParameterValue));
 		}
