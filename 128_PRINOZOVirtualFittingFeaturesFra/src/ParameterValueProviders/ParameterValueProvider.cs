@@ -82,9 +82,9 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
 		protected override void SetParameterValueFromObject(object value)
 		{
-			if (!(value is T))
+			if (!(value is T) && !(value == null && default(T) == null))
 			{
-				throw new InvalidCastException(FormattableString.Invariant($"Cannot cast value {value} of type {value.GetType()} to type {typeof(T)} for parameter {Name}."));
+				throw new InvalidCastException(FormattableString.Invariant($"Cannot cast value {value} of type {value?.GetType()} to type {typeof(T)} for parameter {Name}."));
 			}
 			this.ParameterValue = (T)value;
 		}
