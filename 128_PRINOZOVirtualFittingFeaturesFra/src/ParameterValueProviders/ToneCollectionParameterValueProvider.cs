@@ -16,6 +16,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
         #region fields
         private readonly IParameterValueProvider<IReadOnlyList<int>> _freqPvp;
         private readonly IParameterValueProvider<IReadOnlyList<double>> _levelPvp;
+        private bool _isUpdatingChildren;
 
         #endregion
 
@@ -33,6 +34,8 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
         {
             // Waits until both children have values; the pairing indexes the level list by the
             // frequency list's count, so both lists must be the same length.
+            if (_isUpdatingChildren)
+                return;
             if (_freqPvp.ParameterValue != null && _levelPvp.ParameterValue != null)
             {
                 List<Tone> value = new List<Tone>();
@@ -59,8 +62,16 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
             // Children are written level first, then frequency; each write can raise the child
             // change handler again.
-            _levelPvp.ParameterValue = tones.SelectToReadOnlyList(t => t.Level);
-            _freqPvp.ParameterValue = tones.SelectToReadOnlyList(t => t.Frequency);
+            _isUpdatingChildren = true;
+            try
+            {
+                _levelPvp.ParameterValue = tones.SelectToReadOnlyList(t => t.Level);
+                _freqPvp.ParameterValue = tones.SelectToReadOnlyList(t => t.Frequency);
+            }
+            finally
+            {
+                _isUpdatingChildren = false;
+            }
         }
         #endregion
     }
