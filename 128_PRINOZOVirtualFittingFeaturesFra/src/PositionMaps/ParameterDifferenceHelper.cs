@@ -82,7 +82,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.PositionMaps
                throw new InvalidOperationException("Cannot compare multi-element parameter values. The two collections have invalid lengths: " + enumerable1.Length.ToString() + ", " + enumerable2.Length.ToString());
             }
 
-            return enumerable1.Zip(enumerable2, CompareValues).Sum();
+            return enumerable1.Zip(enumerable2, (x, y) => x is string ? 0.0 : CompareValues(x, y)).Sum();
          }
 
          throw new InvalidOperationException("Cannot compare parameter value of type " + a.GetType()?.ToString() + " to type " + b.GetType()?.ToString());
