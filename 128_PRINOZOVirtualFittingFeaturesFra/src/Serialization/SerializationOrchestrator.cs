@@ -89,10 +89,14 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Serialization
 
         /// <summary>
         /// Returns a copy of list and acoustic pair values, and returns primitives, strings and
-        /// other types as they are. A null value throws here, because GetType is called on it.
+        /// other types as they are. A null value is returned as null.
         /// </summary>
         public virtual object CloneIfPossible(object parameterValue)
         {
+            if (parameterValue == null)
+            {
+                return null;
+            }
             Type objType = parameterValue.GetType();
             if (objType.IsPrimitive || parameterValue is string)
             {
@@ -105,8 +109,14 @@ namespace PRINOZO.VirtualFitting.Features.Framework.Serialization
             if (typeof(IEnumerable).IsAssignableFrom(objType))
             {
                 // The element type of the first item sets the type of the new list, so all items
-                // are assumed to share it. An empty collection throws at objList[0].
+                // are assumed to share it. An empty collection becomes an empty list of its own
+                // element type.
                 var objList = ((IEnumerable)parameterValue).OfType<object>().ToList();
+                if (objList.Count == 0)
+                {
+                    var enumerableType = objType.GetInterfaces().Append(objType).FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+                    return Activator.CreateInstance(typeof(List<>).MakeGenericType(enumerableType?.GenericTypeArguments[0] ?? typeof(object)));
+                }
                 var firstType = objList[0].GetType();
                 Type listType;
                 // Acoustic pairs become read-only pairs, so the list is typed on
