@@ -223,17 +223,25 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
         private object GetElementValueFromBuffer(byte[] data, ref int dataOffset, ref int bitOffsetWithinByte, IElementDefinition definition)
         {
             // Find the byte count of this element value.
-            ulong value = NonCompressedLogicalParameterCodec.GetRightAlignedUnsignedLong(data, dataOffset, AddressRange.GetByteCount(bitOffsetWithinByte + definition.BitCount));
+            int bitCountToRead = bitOffsetWithinByte + definition.BitCount;
+            ulong value = NonCompressedLogicalParameterCodec.GetRightAlignedUnsignedLong(data, dataOffset, AddressRange.GetByteCount(Math.Min(bitCountToRead, LongBitLength)));
 
-            // Generate the bit mask based on the offset.
-            ulong mask = ULongMax << (LongBitLength - definition.BitCount) >> bitOffsetWithinByte;
+            // Left-align the element, taking its last bits from a ninth byte when it spans one.
+            value <<= bitOffsetWithinByte;
+            if (bitCountToRead > LongBitLength)
+            {
+                value |= (ulong)data[dataOffset + 8] >> (8 - bitOffsetWithinByte);
+            }
+
+            // Generate the bit mask for the element width.
+            ulong mask = ULongMax << (LongBitLength - definition.BitCount);
 
             // Get the element bytes.
-            var byteArray = GetBigEndianBytes((value & mask) >> (LongBitLength - definition.BitCount - bitOffsetWithinByte));
+            var byteArray = GetBigEndianBytes((value & mask) >> (LongBitLength - definition.BitCount));
 
             // C# need the memory to be copied into a 8-byte array. If the element bit size is not a multiply of 8, we cannot direct convert it. We have to copy it into an new array first.
             var byteArrayNoExtraSpace = new byte[definition.SizeInBytes];
-            // The window is read from the bytes that span the offset plus the width. Masking
+            // The window is read from the bytes that span the offset plus the width. Shifting left
             // clears the earlier bits, and the final shift right-aligns the element.
             Buffer.BlockCopy(byteArray, 8 - definition.SizeInBytes, byteArrayNoExtraSpace, 0, definition.SizeInBytes);
 
