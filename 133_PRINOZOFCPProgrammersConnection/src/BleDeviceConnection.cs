@@ -255,10 +255,10 @@ namespace PRINOZO.FCP.Programmers.Connection
         {
             IBleConnectionParameters useTheseSettings = connectionParameters;
 
-            // This is a synchronous Lock inside an async method, so the calling thread blocks
-            // until the lock is free. It is taken inside the connect lock, so it is always
+            // The lock is awaited asynchronously, so the calling thread is not blocked while it
+            // waits. It is taken inside the connect lock, so it is always
             // acquired in that order.
-            using (_communicationLock.Lock())
+            using (await _communicationLock.LockAsync().ConfigureAwait(false))
             {
                 // Report false when already connected so ConnectAsync does not wait for a
                 // Connected event that will never come.
