@@ -12,10 +12,10 @@ namespace PRINOZO.FCP.Programmers.Connection
     public class BluetoothProxyDeviceConnection : ProxyDeviceConnectionBase<IBleDeviceConnection>, IBleDeviceConnection
     {
         /// <summary>
-        /// Connection members not forwarded through the base's current connection go to the
-        /// connection given at construction, not to a later replacement.
+        /// Connection members not forwarded through the base's current connection go to this
+        /// connection, which follows the active replacement.
         /// </summary>
-        private readonly IBleDeviceConnection _connection;
+        private IBleDeviceConnection _connection;
         /// <summary>
         /// Sets of service and characteristic pairs remembered so subscriptions can be reapplied
         /// after the wrapped connection changes; duplicates collapse.
@@ -107,9 +107,10 @@ namespace PRINOZO.FCP.Programmers.Connection
             }
             catch
             {
-                // A failed subscribe is swallowed; the caller sees no error, and the pair is
+                // A failed subscribe is passed on to the caller, and the pair is
                 // forgotten so it is not replayed.
                 _subscribedCharacteristicNotifications.Remove((serviceUuid, characteristicUuid));
+                throw;
             }
         }
 
@@ -124,6 +125,7 @@ namespace PRINOZO.FCP.Programmers.Connection
             catch
             {
                 _subscribedCharacteristicIndications.Remove((serviceUuid, characteristicUuid));
+                throw;
             }
         }
 
@@ -135,10 +137,11 @@ namespace PRINOZO.FCP.Programmers.Connection
         {
             // The cast throws InvalidCastException for a non-BLE connection before any handlers
             // are detached.
-            _ = (IBleDeviceConnection) connection;
+            var bleConnection = (IBleDeviceConnection) connection;
             // Detach before swapping and reattach after so handlers are not doubled.
             UnsubscribeWrappedEvents();
             base.ReplaceActiveConnection(connection);
+            _connection = bleConnection;
             SubscribedWrappedEvents();
         }
 
