@@ -135,10 +135,10 @@ namespace ProFit.OfficeSystem
 		public static bool IsBZip2CompressedData(this MemoryStream memoryStream)
 		{
 			byte[] data = memoryStream.ToArray();
-			// Requires at least five bytes: the "BZh" signature, block size '9' and the first byte
-			// of the block magic, so only level 9 streams are accepted.
+			// Requires at least five bytes: the "BZh" signature, block size '1' to '9' and the first byte
+			// of the block magic or of the end-of-stream magic, so streams of any level are accepted.
 			return (data.Length > 4) && (data[0] == (byte) 'B') && (data[1] == (byte) 'Z') && (data[2] == (byte) 'h') &&
-			       (data[3] == (byte) '9') && (data[4] == (byte) '1');
+			       (data[3] >= (byte) '1') && (data[3] <= (byte) '9') && (data[4] == (byte) '1' || data[4] == 0x17);
 		}
 	}
 }
