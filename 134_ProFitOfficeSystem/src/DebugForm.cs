@@ -221,7 +221,7 @@ namespace ProFit.OfficeSystem
 				return;
 			}
 
-			object objValue = e.NewSelection.PropertyDescriptor.GetValue(propertyGrid1.SelectedObject);
+			object objValue = e.NewSelection.Value;
 			
 			if(objValue == null)
 			{
