@@ -466,9 +466,8 @@ namespace ProFit.OfficeSystem
             if ( reader.Name == QUANTITY )
             {
                 reader.MoveToAttribute( VALUE );
-                // Parsed as a byte, so a value outside 0 to 255 throws even though the property is
-                // an int.
-                this.Quantity = XmlConvert.ToByte( reader.Value );
+                // Parsed as an int, matching the property.
+                this.Quantity = XmlConvert.ToInt32( reader.Value );
                 return true;
             }
 
