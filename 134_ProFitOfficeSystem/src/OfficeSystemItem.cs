@@ -246,6 +246,9 @@ namespace ProFit.OfficeSystem
 			
 			BasicLogManager.GetLogger( this.GetType() ).Info($"Saving item: '{Description}' (ID: {Id}, Session: {sessionTimestamp:O})", null );
 
+			if (NeedsFetch)
+				Fetch(false);
+
 			// With no Id a new record is created; otherwise the existing one is overwritten.
 			using (IOfficeSystemItemRecord itemRecord = null == Id ? OfficeSystemLibrary.Instance.CreateItem( Type ) : OfficeSystemLibrary.Instance.FindItem( Id ))
 			{
