@@ -278,7 +278,7 @@ namespace ProFit.OfficeSystem
 
             // The previous sibling and its fitting lose their links to this side, so no partner is
             // left pointing here.
-            if (oldSibling != null)
+            if (oldSibling != null && oldSibling.Sibling == this)
             {
                 oldSibling.Sibling = null;
                 if (oldSibling.Fitting != null)
