@@ -144,14 +144,14 @@ namespace ProFit.OfficeSystem
         }// public override string ToString()
 
 		/// <summary>
-		/// Side effect: the assignment clears IsNew on this token as well as on the copy.
+		/// The copy always has IsNew cleared; this token keeps its own IsNew.
 		/// </summary>
 		public object Clone()
 		{
 		    return new OfficeSystemToken()
 		    {
 		        _tokenID = _tokenID,
-                _isNew = (_isNew = false),
+                _isNew = false,
 		        _createDate = _createDate,
 		        _sessionDate = _sessionDate
 		    };
