@@ -59,7 +59,7 @@ namespace PRINOZO.TeldeLia.Parameters.FirmwareStructures
 
             // The anchors wrap the whole alternation. Each comma item is therefore matched against
             // the full version string and never against a part of it.
-            var regexString = '^' + string.Join("|", regexes) + '$';
+            var regexString = "^(?:" + string.Join("|", regexes) + ")$";
 
             _constraintRegex = new Regex(regexString);
         }
