@@ -62,10 +62,11 @@ namespace PRINOZO.TeldeLia.Parameters.ManufacturerDataArea
                         metadataBlock.Parameters.AddRange(retrievedBlock.Parameters);
                         metadataBlock.BitIndexedParameters.AddRange(retrievedBlock.BitIndexedParameters);
 
-                        // The size is recomputed from the last end offset plus one. For example,
-                        // an end offset of 10 with 2 bytes per word gives ceil(11 / 2) = 6 words.
-                        // The new size can be smaller than the original size.
-                        metadataBlock.SizeInWords = (uint)Math.Ceiling((double)(lastParameterEndByteOffset + 1) / metadataBlock.BytesPerWord);
+                        // The size is recomputed from the last end offset plus one (a bit-indexed
+                        // end offset can name the byte of the last bit), never past the size checked
+                        // above. For example, an end offset of 10 with 2 bytes per word gives
+                        // ceil(11 / 2) = 6 words. The new size can be smaller than the original size.
+                        metadataBlock.SizeInWords = Math.Min(metadataBlock.SizeInWords, (uint)Math.Ceiling((double)(lastParameterEndByteOffset + 1) / metadataBlock.BytesPerWord));
                         return;
                     }
                     else
