@@ -100,8 +100,8 @@ public class CombineParametersRule : ILogicalParameterTransformRule
         foreach (var component in rename.SortedParameterComponents)
         {
             // Component with index 0 goes in the highest bits. Example: three 4-bit components,
-            // index 0 shifts by 4*(3-0-1)=8, index 2 by 0.
-            var offsetValue = component.SizeInBits * (rename.ParameterComponents.Count - component.Index - 1);
+            // index 0 shifts by 4+4=8 (sizes of components with a higher index), index 2 by 0.
+            var offsetValue = rename.ParameterComponents.Where(x => x.Index > component.Index).Sum(x => x.SizeInBits);
 
             // First throws if the name is absent; IsSubsetOf was checked beforehand, so the
             // component should exist.
