@@ -92,12 +92,11 @@ public abstract class LogicalParameterSplittingRule : ILogicalParameterTransform
                         continue;
                     }
 
-                    // One entry per index key is added, but each carries the full index
-                    // dictionary, not just that index's value.
+                    // One entry per index key is added, each carrying only that index's value.
                     foreach (var keyValuePair in parameter.Value)
                     {
                         var newPartialParameterIndex = CreateParameterName(keyValuePair.Key, parameter.Key);
-                        parameterCollection.Add(new KeyValuePair<string, IDictionary<int, object>>(newPartialParameterIndex, parameter.Value));
+                        parameterCollection.Add(new KeyValuePair<string, IDictionary<int, object>>(newPartialParameterIndex, new Dictionary<int, object> { { keyValuePair.Key, keyValuePair.Value } }));
                     }
                 }
 
