@@ -312,7 +312,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
                 float sumTNormElement = 0.0f;
                 float sumNormElement = 0.0f;
                 float normElement = 0.0f;
-                for (uint i = bulkdelayMaritz - 1; i < bulkdelayMaritz + LC_LENGTH_MOVINGAVERAGE; i++)
+                for (uint i = bulkdelayMaritz - 1; i < bulkdelayMaritz - 1 + LC_LENGTH_MOVINGAVERAGE; i++)
                 {
                     normElement = Math.Abs(feedbackPath.array[i]);
                     // Weights run 1..20 across the window, so a single peak at its first tap gives
