@@ -156,7 +156,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
       uint firstElement,
       ref uint numberOfElementsGet)
     {
-      if (numberOfElements <= Math.Min(GetLength + firstElement, (uint)arrayOut.Length))
+      if (numberOfElements <= Math.Min((long)GetLength - firstElement, (uint)arrayOut.Length))
       {
         for (uint i = 0; i < numberOfElements; i++)
         {
@@ -795,14 +795,14 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
         float deltax = 1;
         float value_diff = 0;
 
-        while (xNew.array[j] < xOld.array[i])
+        while ((j < lengthNew) && (xNew.array[j] < xOld.array[i]))
         {
           array[j++] = yOld.array[i];
         }
 
-        while ((j < xNew.GetLength) && (i < xOld.GetLength - 1))
+        while ((j < lengthNew) && (i < lengthOld - 1))
         {
-          while ((xOld.array[i + 1] < xNew.array[j]) && (i < xOld.GetLength - 1))
+          while ((i < lengthOld - 1) && (xOld.array[i + 1] < xNew.array[j]))
           {
             ++i;
           }
@@ -817,9 +817,9 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
 
         }
 
-        while (j < xNew.GetLength)
+        while (j < lengthNew)
         {
-          array[j++] = yOld.array[yOld.GetLength - 1];
+          array[j++] = yOld.array[lengthOld - 1];
         }
       }
     }
