@@ -149,7 +149,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
       LF_updatepower(fftnumber2, stacking, errorWola, powerOffset, powerSmoothingCoefficient, ref errorPower);
 
       // Shifts the per-tap power history so tap i+1 sees the power that tap i had before.
-      for (uint i = 0; i < GetNumberOfTaps - 1; i++)
+      for (int i = (int)GetNumberOfTaps - 2; i >= 0; i--)
       {
         inputPower.realMatrix[i + 1].Copy(fftnumber2 + 1, 0, 0, inputPower.realMatrix[i]);
       }
