@@ -259,9 +259,16 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
                     MethodInfo safeListCopyMethod =
                         typeof (SafeConstructList).GetMethod("Copy").MakeGenericMethod(enumeratedType);
 
-                    // The stored value is the copy returned by SafeConstructList.Copy, typed as
+                    // The stored value is the copy returned by SafeConstructList.Copy (rebuilt as the
+                    // member type when that type cannot hold the copy; null stays null), typed as
                     // object, not the live member collection.
-                    memberValue = Expression.Convert(Expression.Call(null, safeListCopyMethod, Expression.Convert(memberValue, enumerableType)), typeof(object));
+                    Expression copiedValue = Expression.Call(null, safeListCopyMethod, Expression.Convert(memberValue, enumerableType));
+                    ConstructorInfo copyConstructor = memberType.GetConstructor(new[] {tempListType});
+                    if (!memberType.IsArray && !memberType.IsAssignableFrom(copiedValue.Type) && copyConstructor != null)
+                    {
+                        copiedValue = Expression.Condition(Expression.Equal(memberValue, Expression.Constant(null)), Expression.Constant(null, memberType), Expression.New(copyConstructor, copiedValue));
+                    }
+                    memberValue = Expression.Convert(copiedValue, typeof(object));
                 }
 
                 // First() assumes every member returned by ParameterAssociationMembers carries the
@@ -496,13 +503,13 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
                                                         (convertToArrayMethod == null)
                                                           ? Expression.Assign(value, Expression.Property(items, item, lookupId))
                                                           : Expression.Assign(value, 
-                                                                              Expression.Condition(Expression.Equal(Expression.Call(Expression.Property(items, item, lookupId), getTypeMethod), Expression.Constant(actualListType)), // if (parameters[Id].GetType() == typeof(List<T>)) {
+                                                                              Expression.Condition(Expression.AndAlso(Expression.NotEqual(Expression.Property(items, item, lookupId), Expression.Constant(null)), Expression.Equal(Expression.Call(Expression.Property(items, item, lookupId), getTypeMethod), Expression.Constant(actualListType))), // if (parameters[Id] != null && parameters[Id].GetType() == typeof(List<T>)) {
                                                                                                    Expression.Call(Expression.Convert(Expression.Property(items, item, lookupId), actualListType), convertToArrayMethod), // ((List<T>) (parameters[Id])).ToArray();
                                                                                                    Expression.Convert(Expression.Property(items, item, lookupId), memberType))), // } else { (T) (parameters[Id]); }
 
                                                   // value = parameters[id]
 
-                                                  Expression.IfThenElse(Expression.Call(Expression.Constant(memberType), isAssignableFromMethod, Expression.Call(value, getTypeMethod)), // if (memberType.IsAssignableFrom(value.GetType()))
+                                                  Expression.IfThenElse(Expression.OrElse(Expression.Equal(value, Expression.Constant(null)), Expression.Call(Expression.Constant(memberType), isAssignableFromMethod, Expression.Call(value, getTypeMethod))), // if (value == null || memberType.IsAssignableFrom(value.GetType()))
                                                                         Expression.Assign(Expression.MakeMemberAccess(inObj, member), Expression.Convert(value, member.GetFieldOrPropertyType())),
                                                                         Expression.Block(
                                                                             Expression.Assign(errorString, Expression.Call(stringConcatenatorMethod, StringList(Expression.Constant("Types do not match for "), Expression.Constant(psa.ParameterName)))),
@@ -516,9 +523,9 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
             // Process the aggregate serialization attributes
             foreach (MemberInfo member in typeof (T).AggregateMembers())
             {
-                // Unlike serialization, the nested serializer gets no identifier index here, so
-                // with an index set the nested keys written and the keys looked up can differ.
-                CompiledDynamicParameterSerializer dynamicSerializer = GetSubSerializer(member.GetFieldOrPropertyType(), null);
+                // As in serialization, the nested serializer inherits this serializer's identifier
+                // index, so the nested keys written and the keys looked up match.
+                CompiledDynamicParameterSerializer dynamicSerializer = GetSubSerializer(member.GetFieldOrPropertyType(), _identifierIndex);
                 // The nested object is filled in place, so the member must already hold an
                 // instance; this method never creates one.
                 expressions.Add(Expression.Call(Expression.Constant(dynamicSerializer), uncheckedDeserializerMethod, items, Expression.Convert(Expression.MakeMemberAccess(inObj, member), typeof (object))));
