@@ -21,8 +21,14 @@ namespace PRINOZO.Common.ComponentFramework
             if(handler != null)
             {
                 // ConfigureAwait(false) avoids resuming on the caller's synchronization context
-                // after the handler finishes.
-                await handler.Invoke(sender, argument, cancellationToken).ConfigureAwait(false);
+                // after the handlers finish.
+                var handlers = handler.GetInvocationList();
+                var tasks = new Task[handlers.Length];
+                for (int i = 0; i < handlers.Length; i++)
+                {
+                    tasks[i] = ((AsyncEventHandler<T>)handlers[i]).Invoke(sender, argument, cancellationToken);
+                }
+                await Task.WhenAll(tasks).ConfigureAwait(false);
             }
         }
 
@@ -33,7 +39,13 @@ namespace PRINOZO.Common.ComponentFramework
         {
             if (handler != null)
             {
-                await handler.Invoke(sender, cancellationToken).ConfigureAwait(false);
+                var handlers = handler.GetInvocationList();
+                var tasks = new Task[handlers.Length];
+                for (int i = 0; i < handlers.Length; i++)
+                {
+                    tasks[i] = ((AsyncEventHandler)handlers[i]).Invoke(sender, cancellationToken);
+                }
+                await Task.WhenAll(tasks).ConfigureAwait(false);
             }
         }
     }
