@@ -337,7 +337,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             var bitIndexedParameters = block.BitIndexedParameters.Where(p => !p.IsSecondarySplitSourceParameter);
             foreach (var parameter in bitIndexedParameters)
             {
-                if (volatileMirror == null)
+                if (bank.IsVolatile || volatileMirror == null)
                 {
                     if (parameter.IsPrimarySplitSourceParameter)
                     {
