@@ -139,6 +139,24 @@ namespace ProFit.Tests.Parameters
         }
 
         [Fact]
+        public void ASignedBitFieldAcrossTwoBytesIsWrittenWhereItIsReadBack()
+        {
+            // A sign and three bits from bit 2 of the block's byte 10 (byte 18 of the bank): -3 is 1101,
+            // its first three bits the low bits of byte 18, its last the top bit of byte 19.
+            var configuration = new FirmwareConfigurationVersion(10, 3, 7, 3, 0);
+            var metadata = SsiMetadata();
+            metadata.FirmwareConfigurationVersion = configuration;
+            metadata.MemoryBanks[0].MemoryBlocks[0].BitIndexedParameters.Add(new BitIndexedParameter("Offset", 10, 2, 3, mins: new[] { -8.0 }, maxes: new[] { 7.0 }, parameterType: ParameterType.Integer) { SignBits = 1 });
+            var definitions = new ParameterDefinitionStorage(new ParameterStateFactory(new DefaultFirmwareMetadataProvider(InstallSsiMetadata(metadata, "10_3_7_3_0.md")), Logger.Common()), configuration);
+            var offset = new ParameterKey("EEPROM", "EEPROM_Memory1", "Offset");
+
+            var memory = new ArrayBackedRandomAccessBuffer(definitions.EncodeParameter(new KeyValuePair<ParameterKey, object>(offset, -3)));
+
+            Assert.Equal(new byte[] { 0x06, 0x80 }, memory.Read(new AddressRange(18, 2)));
+            Assert.Equal(-3, definitions.DecodeParameters(memory, new[] { offset })[offset]);
+        }
+
+        [Fact]
         public void TeslaFeedbackCancellerStimulusIsBuiltAsFixedPointAndReadBackAsDoubles()
         {
             // The feedback canceller's block in XRAM, as the Tesla provider expects it; the provider
