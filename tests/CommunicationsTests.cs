@@ -345,3 +345,127 @@ namespace ProFit.Tests.Communications
         }
     }
 }
+
+namespace ProFit.Tests.Communications
+{
+    using PRINOZO.Common.Logging;
+    using PRINOZO.FCP.Programmers.Connection;
+    using ProFit.Framework.Communications.Audiometer;
+    using ProFit.Framework.Communications.BleDeviceDiscovery;
+    using ProFit.Framework.Communications.Interfaces;
+
+    /// <summary>Timers, tone sequences, write monitors and the advertisement queue of the communications part.</summary>
+    public class CommunicationsLifetimeTests
+    {
+        /// <summary>The communications UI's pause switch for connect timeouts (no other member is used).</summary>
+        public class PauseUi : DispatchProxy
+        {
+            public EventHandler<bool> Changed;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                if (targetMethod.Name == "add_PauseConnectTimeoutChanged")
+                    Changed += (EventHandler<bool>)args[0];
+                return targetMethod.ReturnType == typeof(bool) ? false : null;
+            }
+        }
+
+        /// <summary>A bonded BLE aid that advertises no manufacturer data.</summary>
+        public class BondedAid : DispatchProxy
+        {
+            public DeviceAddress Address;
+
+            public static IBleProgrammableDevice Create(ulong address)
+            {
+                var aid = DispatchProxy.Create<IBleProgrammableDevice, BondedAid>();
+                ((BondedAid)(object)aid).Address = new DeviceAddress(address);
+                return aid;
+            }
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+            {
+                "get_DeviceAddress" => Address,
+                "get_BondExists" => true,
+                _ => targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null,
+            };
+        }
+
+        [Fact]
+        public async Task AConnectTimeoutPausedAfterItRanOutResumesWithoutThrowing()
+        {
+            var ui = DispatchProxy.Create<ICommunicationsUI, PauseUi>();
+            var fired = new SemaphoreSlim(0);
+            using var timer = new ConnectTimer(ui, _ => fired.Release(), TimeSpan.FromMilliseconds(10));
+            Assert.True(await fired.WaitAsync(5000));
+
+            ((PauseUi)(object)ui).Changed(ui, true);
+            ((PauseUi)(object)ui).Changed(ui, false);
+
+            Assert.True(await fired.WaitAsync(5000));
+        }
+
+        [Fact]
+        public async Task ATonesSequenceEndsQuietlyWhenTheAudiometerIsDisposedDuringAPause()
+        {
+            var audiometer = new ProFit.Framework.Communications.Audiometer.Audiometer(null) { Simulated = true };
+            var finished = false;
+            audiometer.TonesFinished += (_, _) => finished = true;
+
+            var playing = audiometer.StartPlayingTonesAsync(Side.Left, new[] { 1000, 2000 }, new[] { 40.0, 40.0 }, SweepSpeed.Medium, AudiometerLevelUnit.EarLeveldB);
+            await Task.Delay(100);
+            audiometer.Dispose();
+
+            Assert.False(await playing);
+            Assert.True(finished);
+        }
+
+        [Fact]
+        public async Task ASecondWriteOfTheSameParameterWaitsForItsOwnCompletion()
+        {
+            var gain = new ParameterIdentifier("StreamingGeneral", "StreamingEqualizerGains-" + Guid.NewGuid());
+            using var first = new ParameterWriteMonitor(gain, 3000);
+            ParameterWriteMonitor.SetCompleted(new[] { gain });
+            Assert.True(await first.WaitForCompletionAsync());
+
+            using var second = new ParameterWriteMonitor(gain, 200);
+
+            Assert.False(await second.WaitForCompletionAsync());
+        }
+
+        [Fact]
+        public async Task AWriteMonitorStillHearsItsCompletionAfterAnotherMonitorOfTheParameterIsDisposed()
+        {
+            var enabled = new ParameterIdentifier("Tinnitus", "StimulusEnabled-" + Guid.NewGuid());
+            using var waiting = new ParameterWriteMonitor(enabled, 3000);
+            new ParameterWriteMonitor(enabled, 3000).Dispose();
+
+            var completion = waiting.WaitForCompletionAsync();
+            ParameterWriteMonitor.SetCompleted(new[] { enabled });
+
+            Assert.True(await completion);
+        }
+
+        [Fact]
+        public async Task AdvertisementsAreStillReportedAfterADiscoveryHandlerThrows()
+        {
+            await using var reporter = new AdvertisementProgressReporter(Logger.Common(), TimeSpan.FromSeconds(3));
+            var first = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            var second = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            reporter.NewDeviceDiscovered += (_, ad) =>
+            {
+                if (ad.DeviceAddress == new DeviceAddress(1))
+                {
+                    first.TrySetResult(true);
+                    throw new InvalidOperationException("a listener failed");
+                }
+                second.TrySetResult(true);
+            };
+
+            reporter.Report(BondedAid.Create(1));
+            await first.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            reporter.Report(BondedAid.Create(2));
+
+            Assert.True(await second.Task.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+    }
+}

@@ -45,6 +45,40 @@ namespace ProFit.Tests.RemoteProgramming
             Assert.Equal(new byte[] { 0x21, 0x05, 0x80 }, patient.Written[ControlPoint.ToString()]);
         }
 
+        /// <summary>The link to the patient's hearing aid as the remote device model holds it.</summary>
+        public class RemoteLink : System.Reflection.DispatchProxy
+        {
+            public EventHandler Restored;
+            public bool Disposed;
+
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "add_ConnectionRestored": Restored += (EventHandler)args[0]; return null;
+                    case "remove_ConnectionRestored": Restored -= (EventHandler)args[0]; return null;
+                    case "Dispose": Disposed = true; return null;
+                    case "IsConnectedAsync": return Task.FromResult(true);
+                    default: return targetMethod.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+                }
+            }
+        }
+
+        [Fact]
+        public async Task ALinkKeptForReconnectionIsReleasedWhenTheRemoteFittingIsReset()
+        {
+            var manager = new ProFit.Framework.Communications.Connection.RemoteDeviceConnectionManager(() => true);
+            var connection = System.Reflection.DispatchProxy.Create<ProFit.Framework.Communications.Connection.IProFitDeviceConnection, RemoteLink>();
+            var link = (RemoteLink)(object)connection;
+            await manager.UpdateConnectionAsync(connection);
+            manager.CloseConnection();
+
+            manager.ResetDeviceConnectionManager();
+            link.Restored?.Invoke(connection, EventArgs.Empty);
+
+            Assert.True(link.Disposed);
+        }
+
         /// <summary>
         /// The patient's side of the session (the patient's app and its hearing aid, a host): it reports one hearing aid
         /// on the left, keeps what is written to its characteristics and answers each request.
