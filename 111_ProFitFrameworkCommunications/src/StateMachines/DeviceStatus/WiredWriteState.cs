@@ -51,8 +51,14 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 // Scenario: User attempts to write during a system test.
                 // The System Test can lock a thread for a significant amount of time so the write task needs to cancel
                 await TaskRunner.ExecuteTaskAsync(task, cancellationToken).ConfigureAwait(false);
+                // The task records an aborted or disconnected failure in its Exception property
+                // instead of throwing; it is rethrown so the catch below handles it.
+                if (task.Exception != null)
+                {
+                    throw task.Exception;
+                }
 
-                // Reached only when the write task did not throw.
+                // Reached only when the write task did not fail.
                 ParameterWriteMonitor.SetCompleted(parameterIdentifiers);
 
                 return new DelayBeforeNextWiredState(StateMachine);
