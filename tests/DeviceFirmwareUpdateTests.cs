@@ -14,6 +14,8 @@ using PRINOZO.FCP.Programmers;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Commands;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using ProFit.Framework.Communications;
+using ProFit.Framework.Communications.Interfaces;
 using ProFit.Framework.Communications.TasksAndTaskRunner;
 using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using ProFit.Framework.Components;
@@ -167,6 +169,32 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
 
             await Assert.ThrowsAnyAsync<Exception>(() => run);
             Assert.Equal(FittingSide.Right, task.ExceptionSide);
+        }
+    }
+
+    /// <summary>The reset task of an update.</summary>
+    public class DfuResetAidTests
+    {
+        // A reset that does not wait for the reboot ends once the aid drops its connection, and puts the aid's plan back.
+        [Fact]
+        public async Task AResetNotWaitingForTheRebootEndsWhenTheConnectionDrops()
+        {
+            EventHandler dropped = null;
+            IReconnectHearingAidPlan restored = null;
+            var plan = Answers.Create<IReconnectHearingAidPlan>();
+            var plans = Answers.Create<IReconnectionPlanManager>(("get_ReconnectionPlan", _ => plan), ("UseAlternateReconnectionPlan", a => restored = (IReconnectHearingAidPlan)a[0]));
+            var connections = Answers.Create<IDeviceConnectionManager>(("add_DeviceConnectionChanged", a => dropped = (EventHandler)a[0]));
+            var model = Answers.Create<IDeviceModel>(("GetDeviceModelComponent<IReconnectionPlanManager>", _ => plans), ("get_DeviceConnectionManager", _ => connections));
+            var reset = Answers.Create<ISysResetV1Command>(("ResetAsync", _ => { dropped(null, EventArgs.Empty); return Task.CompletedTask; }));
+            var device = Answers.Create<IDeviceSubService>(("get_System", _ => Answers.Create<ISystemSubsystem>(("get_ResetV1", _ => reset))));
+            var services = Answers.Create<IPiccoloProtocolServices>(("get_Programming", _ => Answers.Create<IProgrammingService>(("get_Device", _ => device))));
+            var provider = Answers.Create<ICommunicationsTaskDataProvider>(("GetDeviceModel", _ => model), ("GetPiccoloProtocolServices", _ => services));
+            var task = new TaskDFUResetAid(Side.Left, Answers.Create<IBasicLog>(), waitForReboot: false);
+
+            await ((ICommunicationsTask)task).ExecuteTaskAsync(provider, CancellationToken.None);
+
+            Assert.Equal(CommunicationsTaskStatus.SuccessfullyCompleted, task.Status);
+            Assert.Same(plan, restored);
         }
     }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
@@ -13,7 +15,9 @@ using PRINOZO.Common.Serialization;
 using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareControl.SimCreation;
 using PRINOZO.FCP.Parameters.Interfaces;
+using ProFit.Framework.Communications.TasksAndTaskRunner.Tasks;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.FirmwareControl
 {
@@ -89,6 +93,24 @@ namespace ProFit.Tests.FirmwareControl
             Assert.Same(reader, control.GetComponent<VolumeReader>());
             Assert.Same(access, reader.Access);
             Assert.Contains(access.AvailableSimpleParameterNames, name => name.ToString().Contains("Enable"));
+        }
+    }
+
+    /// <summary>The identity the firmware control task reads from a connected aid's manufacturing parameters.</summary>
+    public class InstrumentAddressTests
+    {
+        // The aid's NFMI device id is hexadecimal text; the firmware control task reads it as the instrument address.
+        [Fact]
+        public void TheNfmiDeviceIdIsReadAsHexadecimal()
+        {
+            var id = new ParameterIdentifier("DeviceManufacturing", "NfmiDeviceId");
+            var access = Answers.Create<IDigitalParameterAccess>(("Contains", a => id.Equals(a[0])),
+                ("ReadValuesAsync", _ => Task.FromResult(new DigitalInstrumentValues { [id] = "1A" })));
+            var task = new TaskCreateFirmwareControl(Side.Left);
+
+            typeof(TaskCreateFirmwareControl).GetMethod("SetInstrumentAddress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(task, new object[] { access });
+
+            Assert.Equal(0x1A, task.NFMIInstrumentAddress);
         }
     }
 }
