@@ -32,6 +32,7 @@ using PRINOZO.VirtualFitting.Features.PatientInfo;
 using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.HearingAid.Factory;
 using PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders;
+using PRINOZO.VirtualFitting.HearingAid.Factory.Sessions;
 using PRINOZO.VirtualFitting.Services.Framework;
 using PRINOZO.VirtualFitting.Services.Framework.Data;
 using PRINOZO.VirtualFitting.Services.Framework.Discovery;
@@ -349,6 +350,23 @@ namespace ProFit.Tests.SessionSerialization
             Assert.Equal("Ada", loaded.GetComponent<IPatientInformationFeature>().PatientName);
             Assert.Equal(aid.SerializationOrchestrator.Serialize(true).OrderBy(value => value.Key.ToString()),
                 loaded.SerializationOrchestrator.Serialize(true).OrderBy(value => value.Key.ToString()));
+        }
+
+        // A legacy session's settings collections that name the same memory give it the parameters of both.
+        [Fact]
+        public void LegacyMemoriesOfOneNameAreJoined()
+        {
+            var memories = new Dictionary<string, IEnumerable<KeyValuePair<string, object>>>();
+            foreach (var id in new[] { "Gain", "Mode" })
+            {
+                LegacySessionInstrumentEntitiesWrapper.ExtractParameterInfoFromInstrumentMemoryEntity(new LegacySessionInstrumentMemoryEntity
+                {
+                    Name = "EEPROM",
+                    InstrumentParameter = new[] { new LegacySessionInstrumentParameterEntity { Id = id, Value = "1.5" } },
+                }, memories);
+            }
+
+            Assert.Equal(new[] { "Gain", "Mode" }, memories["EEPROM"].Select(parameter => parameter.Key));
         }
     }
 }

@@ -51,6 +51,23 @@ namespace ProFit.Tests.HearingAid
                 throw new NotSupportedException();
         }
 
+        /// <summary>Digital initial values of the test: its own value of each asked parameter it holds.</summary>
+        private sealed class StoredInitialValues : IInitialParameterValueProvider
+        {
+            private readonly DigitalInstrumentValues _values;
+
+            public StoredInitialValues(ParameterIdentifier identifier, double value) =>
+                _values = new DigitalInstrumentValues { [identifier] = new[] { value } };
+
+            public DigitalInstrumentValues GetInitialDigitalInstrumentValues(IVirtualHearingAid virtualHearingAid,
+                IEnumerable<ParameterIdentifier> parameterIdentifiers, IDigitalParameterValuesQuantizer digitalParameterValuesQuantizer) =>
+                new DigitalInstrumentValues(_values.Where(value => parameterIdentifiers.Contains(value.Key)));
+
+            public ModeledInstrumentValues GetInitialModeledInstrumentValues(IVirtualHearingAid virtualHearingAid,
+                IEnumerable<ParameterIdentifier> parameterIdentifiers, IDigitalParameterValuesQuantizer digitalParameterValuesQuantizer) =>
+                throw new NotSupportedException();
+        }
+
         /// <summary>Parameter access of the test: values pass unquantized, no parameter has properties.</summary>
         internal sealed class NoParameterProperties : IParameterPropertyAndQuantizationAccess
         {
@@ -159,6 +176,24 @@ namespace ProFit.Tests.HearingAid
             Assert.False(aid.IsComponentSupported<ICrosFeature>());
             Assert.Empty(aid.VirtualHearingAidCreationData.FeatureFactories);
             Assert.Empty(wiring.Orchestrator.RegisteredParameters);
+        }
+
+        // The simulation's composite gives the kneepoints from the parameter set first; the music kneepoint is then
+        // answered from the simulated kneepoint, and the parameter set's kneepoint stays.
+        [Fact]
+        public void MusicKneepointIsSimulatedWhereAnEarlierProviderGaveTheKneepoint()
+        {
+            var wiring = new FeatureWiring();
+            var aid = CreateAid(wiring, CreationData(wiring, CrosFeatureData(), new EmptyInitialParameterValueProvider()));
+            var kneepoint = ParameterIdentifier.Create(new ThresholdKneepointParameterNameProvider(Firmware).ThresholdKneepoint1ParameterName, 0);
+            var music = ParameterIdentifier.Create("AECMusicTK1", 0);
+            var provider = new CompositeInitialParameterValueProvider(new StoredInitialValues(kneepoint, 40),
+                new AdaptiveMusicTKSimulatingInitialParameterValueProvider(new StoredInitialValues(kneepoint, 50)));
+
+            var values = provider.GetInitialDigitalInstrumentValues(aid, new[] { kneepoint, music }, null);
+
+            Assert.Equal(new[] { 40.0 }, (double[])values[kneepoint]);
+            Assert.Equal(new[] { 50.0 }, (double[])values[music]);
         }
 
         [Fact]
