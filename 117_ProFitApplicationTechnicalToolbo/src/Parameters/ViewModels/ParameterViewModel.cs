@@ -48,9 +48,9 @@ namespace ProFit.Application.TechnicalToolbox.Parameters.ViewModels
 
 		/// <summary>
 		/// Produces a delimited line of context, name, index and value; a null index contributes an
-		/// empty field.
+		/// empty field. The value is written in the invariant culture, so a decimal comma cannot split it.
 		/// </summary>
-		public string ToString( string separator ) => string.Join(separator, Identifier.Context, Identifier.Name, Index, GetValue());
+		public string ToString( string separator ) => string.Join(separator, Identifier.Context, Identifier.Name, Index, System.Convert.ToString(GetValue(), System.Globalization.CultureInfo.InvariantCulture));
 	}
 
 	public class ParameterViewModel<T> : ParameterViewModel
