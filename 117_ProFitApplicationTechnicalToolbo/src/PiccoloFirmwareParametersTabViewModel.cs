@@ -527,8 +527,9 @@ namespace ProFit.Application.TechnicalToolbox
 				}
 				else
 				{
-					// Scalar parameters are written as a single row with index 0.
-					linesToWrite.Add(FormattableString.Invariant($"{param.Context},{param.Identifier},0,{param.DigitalValueFormattedString},{param.AcousticValueFormattedString}"));
+					// Scalar parameters are written as a single row with index 0. Numbers are written
+					// in the invariant culture, other values as they are shown.
+					linesToWrite.Add(FormattableString.Invariant($"{param.Context},{param.Identifier},0,{(param.DigitalValue is IFormattable ? param.DigitalValue : param.DigitalValueFormattedString)},{(param.AcousticValue is IFormattable ? param.AcousticValue : param.AcousticValueFormattedString)}"));
 				}
 			}
 
