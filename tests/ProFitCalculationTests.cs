@@ -90,6 +90,19 @@ namespace ProFit.Tests.ProFitCalculation
             Assert.Contains("Caught an exception", log);
             Assert.False(File.Exists(Output));
         }
+
+        [Fact]
+        public void InputEndingInsideTheResponseIsNotCalculatedOnZeros()
+        {
+            var input = Path.Combine(_folder, "in.bin");
+            var example = File.ReadAllBytes(Example);
+            File.WriteAllBytes(input, example.Take(example.Length - sizeof(double)).ToArray());
+
+            Run(input, Output, Error);
+
+            Assert.Contains("EndOfStreamException", File.ReadAllText(Error));
+            Assert.False(File.Exists(Output));
+        }
     }
 
     /// <summary>

@@ -1,0 +1,44 @@
+using System.Globalization;
+using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.VirtualFitting.ComponentFramework.Data;
+using ProFit.Application.TechnicalToolbox;
+using ProFit.Application.TechnicalToolbox.Parameters;
+using ProFit.Application.TechnicalToolbox.Parameters.ViewModels;
+using Xunit;
+
+namespace ProFit.Tests.TechnicalToolbox
+{
+    /// <summary>
+    /// The technical toolbox's audiogram editor and parameter export.
+    /// </summary>
+    public class TechnicalToolboxTests
+    {
+        [Fact]
+        public void AClearedAudiogramLevelIsAMissingPoint()
+        {
+            var spectrum = new AudiogramSpectrumViewModel("Air", new AudiogramSpectrum(new[] { new AudiogramPoint(500, 20), new AudiogramPoint(1000, 30) }));
+
+            spectrum.Points.Single(p => p.Frequency == "500").Level = "";
+
+            Assert.Equal(new[] { (1000, 30) }, spectrum.ToSpectrum().Points.Select(p => (p.Frequency, p.Value)));
+        }
+
+        [Fact]
+        public void ParameterExportKeepsEachNumberInOneCellUnderADecimalCommaCulture()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var gain = new ParameterViewModel<double>(new ParameterIdentifier("Preset", "Gain"), "Gain", null, "", ParameterSource.SerializationOrchestrator, 1.5);
+
+                Assert.Equal("Context,Name,Index,Value" + Environment.NewLine + "Preset,Gain,,1.5",
+                    FirmwareParametersSideViewModel.GetDelimitedParametersWithHeaders(new[] { gain }, ","));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+    }
+}
