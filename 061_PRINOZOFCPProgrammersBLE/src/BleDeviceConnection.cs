@@ -412,9 +412,9 @@ namespace PRINOZO.FCP.Programmers.BLE
         private async Task<bool> SetConnectionParametersAndConnectInternalAsync(IBleConnectionParameters connectionParameters = null)
         {
             IBleConnectionParameters useTheseSettings = connectionParameters;
-            // Takes the communication lock synchronously, blocking the calling thread, unlike the
-            // other members which await LockAsync.
-            using (_communicationLock.Lock())
+            // Awaits the communication lock, as the other members do, so the calling thread is
+            // not blocked while it waits.
+            using (await _communicationLock.LockAsync().ConfigureAwait(false))
             {
                 if (await _bleAidConnection.IsConnectedAsync().ConfigureAwait(false))
                 {
