@@ -418,6 +418,28 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// A firmware update's reconnect: the rebooted aid's connection replaces the first behind the
+        /// BLE proxy, and the proxy then reads from it and passes on its notifications.
+        /// </summary>
+        [Fact]
+        public async Task ProxyReadsAndHearsTheConnectionThatReplacedTheFirst()
+        {
+            var handlers = new Dictionary<byte, EventHandler<CharacteristicChangedEventArgs>>();
+            IBleDeviceConnection Aid(byte id) => FittingServices.FittingServicesTests.Answers.Create<IBleDeviceConnection>(
+                ("ReadFromCharacteristicAsync", _ => Task.FromResult(new[] { id })),
+                ("add_CharacteristicChanged", args => handlers[id] = (EventHandler<CharacteristicChangedEventArgs>)args[0]));
+            var proxy = new BluetoothProxyDeviceConnection(Aid(1), Logger.Common().BindCategory("test"));
+            var heard = new List<IReadOnlyList<byte>>();
+            proxy.CharacteristicChanged += (_, e) => heard.Add(e.Data);
+
+            proxy.ReplaceActiveConnection(Aid(2));
+            handlers[2](null, new CharacteristicChangedEventArgs(HearingAidService, VersionCharacteristic, new byte[] { 7 }, true));
+
+            Assert.Equal(new byte[] { 2 }, await proxy.ReadFromCharacteristicAsync(HearingAidService, VersionCharacteristic));
+            Assert.Equal(new byte[] { 7 }, Assert.Single(heard));
+        }
+
+        /// <summary>
         /// The remote side of a remote programming session (the patient's programmer, a host): it
         /// reports one hearing aid on the left and answers every read with one characteristic's value.
         /// </summary>

@@ -227,6 +227,39 @@ namespace ProFit.Tests.Features
             Assert.Equal(new[] { (0, 2, true) }, changes);
         }
 
+        /// <summary>
+        /// A position map listed from its highest position down: the closest enabled position is found as in one listed upwards.
+        /// </summary>
+        [Fact]
+        public void ClosestEnabledPositionIsFoundInAMapListedDownwards()
+        {
+            var wiring = new FeatureWiring();
+            var level = wiring.CreateIntAdjustment("TestLevel", (0, 0), (-3, -3), (-6, -6), (-9, -9), (-12, -12));
+            wiring.Deserialize(("TestLevel", 0));
+
+            level.SetClosestEnabledPosition(-9);
+
+            Assert.Equal(-9, level.Position);
+        }
+
+        /// <summary>
+        /// A session whose list parameter is empty, and one it leaves without a value, serializes back whole: the empty
+        /// list as an empty list of its elements, the missing value as null.
+        /// </summary>
+        [Fact]
+        public void EmptyAndMissingListParametersSerializeBack()
+        {
+            var wiring = new FeatureWiring();
+            wiring.ParameterValueProviderFactory.CreateParameterValueProvider<IReadOnlyList<double>>(ParameterIdentifier.Parse("Memory1.Offsets"));
+            wiring.ParameterValueProviderFactory.CreateParameterValueProvider<IReadOnlyList<double>>(ParameterIdentifier.Parse("Memory1.Shaping"));
+            wiring.Deserialize(("Memory1.Offsets", new List<double>()), ("Memory1.Shaping", null));
+
+            var saved = wiring.Orchestrator.Serialize(true);
+
+            Assert.Empty((IEnumerable<double>)saved[ParameterIdentifier.Parse("Memory1.Offsets")]);
+            Assert.Null(saved[ParameterIdentifier.Parse("Memory1.Shaping")]);
+        }
+
         [Fact]
         public void TransactionsReportTheirChangesOnceWhenTheOutermostEnds()
         {
