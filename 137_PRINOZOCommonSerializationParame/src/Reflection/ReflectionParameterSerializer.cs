@@ -61,7 +61,7 @@ namespace PRINOZO.Common.Serialization.Parameters.Reflection
                     value = array;
                 }
 
-                if (!memberType.IsInstanceOfType(value))
+                if (value != null && !memberType.IsInstanceOfType(value))
                 {
                     throw new InvalidOperationException("Types do not match for " + association.ParameterName);
                 }
@@ -71,7 +71,7 @@ namespace PRINOZO.Common.Serialization.Parameters.Reflection
 
             foreach (var member in _type.AggregateMembers())
             {
-                new ReflectionParameterSerializer(member.GetFieldOrPropertyType(), null).DeserializeParametersInto(parameters, GetValue(member, obj));
+                new ReflectionParameterSerializer(member.GetFieldOrPropertyType(), _identifierIndex).DeserializeParametersInto(parameters, GetValue(member, obj));
             }
 
             ForEachCollectionItem(obj, (item, index) => new ReflectionParameterSerializer(item.GetType(), index).DeserializeParametersInto(parameters, item));
@@ -92,14 +92,17 @@ namespace PRINOZO.Common.Serialization.Parameters.Reflection
                 var value = GetValue(member, obj);
                 if (value is IEnumerable items && !(value is string))
                 {
-                    // The collection is copied, so later changes to it do not reach the values.
-                    var copy = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(member.GetFieldOrPropertyType().GetEnumerableType()));
+                    // The collection is copied, so later changes to it do not reach the values; a member
+                    // type that cannot hold the list gets the copy rebuilt as that type.
+                    var memberType = member.GetFieldOrPropertyType();
+                    var copy = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(memberType.GetEnumerableType()));
                     foreach (var item in items)
                     {
                         copy.Add(item);
                     }
 
-                    value = copy;
+                    var copyConstructor = memberType.GetConstructor(new[] { copy.GetType() });
+                    value = memberType.IsArray || memberType.IsInstanceOfType(copy) || copyConstructor == null ? copy : copyConstructor.Invoke(new object[] { copy });
                 }
 
                 result.Add(Identifier(association), value);
