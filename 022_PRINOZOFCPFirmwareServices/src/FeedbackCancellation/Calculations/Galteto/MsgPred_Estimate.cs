@@ -563,10 +563,8 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                 // a centroid based on the delay estimate.
                 float ave = 0.0f; float aveUnscaled = 0.0f; float tmpb = 0.0f;
 
-                // Covers 21 taps starting at the window start. With a best window at the last
-                // start, the loop reads one tap past the window range, which still stays inside
-                // the vector because numSets is length minus 20.
-                for (uint n = delayIdx - 1; n < delayIdx + 20; n++)
+                // Covers the 20 taps of the window, starting at the window start.
+                for (uint n = delayIdx - 1; n < delayIdx - 1 + setLength; n++)
                 {
                     tmpb = Math.Abs(feedbackPath.array[n]);
                     // Weights run 1, 2, 3, … from the first tap of the window, so the weighted
