@@ -308,5 +308,14 @@ namespace ProFit.Tests.ComponentFramework
             Assert.IsType<FriendlyGermanGreeter>(preferred.CreateComponent<IGreeter>("de"));
             Assert.IsType<EnglishGreeter>(preferred.CreateComponent<IGreeter>("en"));
         }
+
+        [Fact]
+        public async Task AnAsyncEventWaitsForEverySubscriberAndReportsTheirFailures()
+        {
+            AsyncEventHandler<int> handler = async (sender, argument, token) => { await Task.Yield(); throw new InvalidOperationException(); };
+            handler += (sender, argument, token) => Task.CompletedTask;
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => handler.InvokeSafelyAsync(this, 1));
+        }
     }
 }

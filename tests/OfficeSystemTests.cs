@@ -69,6 +69,30 @@ namespace ProFit.Tests.OfficeSystem
         }
 
         [Fact]
+        public void AStoredItemMarkedDirtyAndSavedBeforeItsDataIsReadKeepsItsData()
+        {
+            var library = Library;
+            var aid = (OfficeSystemHearingAid)library.ItemFactory.CreateHearingAid(Side.Left);
+            aid.SerialNumber = "SN-1";
+            new OfficeSystemFittingSession(new IOfficeSystemItem[] { aid, library.ItemFactory.CreateFitting(Side.Left) }).Save("first fit", FirstFit);
+            var session = Assert.Single(library.BuildSessionsCollection());
+
+            session.HearingAids.Left.SetDirty();
+            session.Save(null, FirstFit);
+
+            Assert.Equal("SN-1", Assert.Single(library.BuildSessionsCollection()).HearingAids.Left.SerialNumber);
+        }
+
+        [Fact]
+        public void DataCompressedAtAnyBZip2LevelOrEmptyReadsBack()
+        {
+            using var data = new MemoryStream(new byte[] { 1, 2, 3 });
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, data.CompressBZip2(1).DecompressBZip2().ToArray());
+            Assert.Empty(new MemoryStream().CompressBZip2().DecompressBZip2().ToArray());
+        }
+
+        [Fact]
         public void SessionsAreGroupedByTimestampNewestFirstAndNeedAFitting()
         {
             var library = Library;

@@ -187,6 +187,18 @@ namespace ProFit.Tests.Serialization
             Assert.Equal(2, serializer.RequiredParameterAssociations(tone).Count());
         }
 
+        [Theory]
+        [InlineData("compiled")]
+        [InlineData("reflection")]
+        public void Parameter_set_with_an_unset_collection_round_trips(string factoryKind)
+        {
+            ParameterSerializerFactory factory = factoryKind == "compiled" ? CompiledParameterSerializerFactory.Common : new ReflectionParameterSerializerFactory();
+
+            var read = factory.DeserializeFromParameters<ToneParameters>(factory.ParameterSerializerFor<ToneParameters>().GetParameterValues(new ToneParameters { Frequency = 1000 }));
+
+            Assert.Equal((1000, null), (read.Frequency, read.Levels));
+        }
+
         [Fact]
         public void Parameter_values_of_the_wrong_type_are_refused()
         {

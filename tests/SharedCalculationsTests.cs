@@ -38,4 +38,17 @@ namespace ProFit.Tests.SharedCalculations
             Assert.NotEqual(0.0, secondTapOnly.complexMatrix[1].ComplexGetRealValue(3));
         }
     }
+
+    public class VecfunTests
+    {
+        [Fact]
+        public void LinearInterpolationHoldsTheEndValuesOutsideTheOldRange()
+        {
+            var result = new Vecfun(3);
+
+            result.FloatLinearInterpolate(new Vecfun(3u, new[] { 1f, 2f, 3f }), new Vecfun(3u, new[] { 10f, 20f, 30f }), 3, new Vecfun(3u, new[] { 0.5f, 2.5f, 4f }), 3);
+
+            Assert.Equal(new[] { 10f, 25f, 30f }, result.array);
+        }
+    }
 }
