@@ -830,8 +830,7 @@ namespace ProFit.Application.TechnicalToolbox
             if (_fittingInstrument.CommServices.CommunicationsManager.TaskRunner.ExecuteTask(taskReadAfsFile) && taskReadAfsFile.Status == CommunicationsTaskStatus.Completed)
             {
                 // A completed read with no data leaves _versionBytes unset. UpdateBleBisRecords
-                // copies _versionBytes first, so a write after this path depends on an earlier
-                // read having set it.
+                // copies _versionBytes first, so its command stays disabled until a read sets it.
                 if (taskReadAfsFile.Result == null)
                 {
                     return;
