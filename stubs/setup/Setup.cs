@@ -5,6 +5,7 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Win32;
 
 [assembly: AssemblyFileVersion("1.1.0.0")]
@@ -31,6 +32,9 @@ namespace ProFit.Stubs.Setup
                     key.SetValue("DisplayName", "ModuleApiService");
                     key.SetValue("DisplayVersion", version);
                 }
+                // Mono keeps a timer for each changed key; a process that ends while Mono's timer thread is still
+                // sorting those timers dies at shutdown with exit code 1, so that thread is given time to settle.
+                Thread.Sleep(200);
                 return 0;
             }
             catch (Exception e)
