@@ -114,7 +114,7 @@ namespace ProFit.Tests.AccessoryPairing
             return (aid, controller);
         }
 
-        // Job 10: the Piccolo aid's accessories are paired through the accessory pairing service of its fitting services.
+        // Fitting: the Piccolo aid's accessories are paired through the accessory pairing service of its fitting services.
         [Fact]
         public void PiccoloAidWithPairableAccessoriesGetsThePairingService()
         {
@@ -122,7 +122,7 @@ namespace ProFit.Tests.AccessoryPairing
             Assert.NotNull(AidWithPairableAccessories(product).Controller.GetComponent<IAccessoryPairingService>());
         }
 
-        // Job 10: the accessories screen's navigation asks the model for the accessories feature (the classic one before
+        // Fitting: the accessories screen's navigation asks the model for the accessories feature (the classic one before
         // the LE audio one), which the model answers for the Lamarr aid's accessories.
         [Fact]
         public void TheModelAnswersTheAccessoriesScreensFeatureForTheLamarrAid()
@@ -151,7 +151,7 @@ namespace ProFit.Tests.AccessoryPairing
                 : targetMethod.ReturnType.IsInterface ? Create(targetMethod.ReturnType, _connection) : null;
         }
 
-        // Job 8: aid-to-aid pairing: the program's discovery of the firmware control's factories makes the opposite-side
+        // Connecting aids: aid-to-aid pairing: the program's discovery of the firmware control's factories makes the opposite-side
         // pairing service for a Piccolo aid connected over BLE whose parameters hold the opposite side's serial number; a
         // wired aid has none.
         [Fact]
@@ -169,7 +169,7 @@ namespace ProFit.Tests.AccessoryPairing
             Assert.False(factory.IsComponentSupportedFor(Context(Answers.Create<IDeviceConnection>())));
         }
 
-        // Job 8: the aid's bonded-device list names the same phone at two list positions; as equal devices they count once.
+        // Connecting aids: the aid's bonded-device list names the same phone at two list positions; as equal devices they count once.
         [Fact]
         public void TheSameBondedDeviceAtTwoListPositionsCountsOnce()
         {

@@ -33,7 +33,7 @@ namespace ProFit.Tests.BleProgrammers
     public class BleProgrammersTests
     {
         /// <summary>
-        /// Job 8 (detect a BLE programmer): the Nordic DAL's own default wiring enumerates the USB
+        /// Connecting aids (detect a BLE programmer): the Nordic DAL's own default wiring enumerates the USB
         /// devices present (here a sysfs tree the device stand-in reads) and keeps only the Nordic
         /// dongle's vendor and product.
         /// </summary>
@@ -59,7 +59,7 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
-        /// Job 8 through the Nordic programmer's detector: a dongle that is present but can't be
+        /// Connecting aids through the Nordic programmer's detector: a dongle that is present but can't be
         /// opened to read its serial number and firmware is skipped, not reported as a programmer.
         /// </summary>
         [Fact]
@@ -103,7 +103,7 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
-        /// Job 8 over a NOAHlink Wireless 2: its transceiver factory finds the programmer plugged in
+        /// Connecting aids over a NOAHlink Wireless 2: its transceiver factory finds the programmer plugged in
         /// and opens it; the programmer takes the static random address and the identity resolving
         /// key it derives from its serial number (SHA-256, the key folded to 16 bytes), and reports
         /// them as its own identity.
@@ -150,7 +150,7 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
-        /// Job 8, searching for hearing aids through a NOAHlink Wireless 2 with none in range: the
+        /// Connecting aids, searching for hearing aids through a NOAHlink Wireless 2 with none in range: the
         /// search ends with no devices, and its LEDs go back to idle without failing the search.
         /// </summary>
         [Fact]
@@ -200,7 +200,7 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
-        /// Job 8 over the ZenvaTec remote programmer: its detector always offers the one remote
+        /// Connecting aids over the ZenvaTec remote programmer: its detector always offers the one remote
         /// programmer, which has no serial number of its own.
         /// </summary>
         [Fact]
@@ -335,7 +335,7 @@ namespace ProFit.Tests.BleProgrammers
         private static readonly Uuid VersionCharacteristic = Uuid.ParseFromHexString("43a7fe35-b058-4baf-e111-ead4b6976c89");
 
         /// <summary>
-        /// Job 8 over a remote BLE programmer: the connection, made as the remote programmer makes
+        /// Connecting aids over a remote BLE programmer: the connection, made as the remote programmer makes
         /// it (a logger, the default commands, serializer and device factory) and opened on the
         /// session, detects the hearing aid the remote side reports, opens it and reads one of its
         /// characteristics through the session.

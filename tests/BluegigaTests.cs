@@ -23,7 +23,7 @@ namespace ProFit.Tests.Bluegiga
         private static readonly TimeSpan Limit = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Job 8 over the Bluegiga dongle: its transceiver factory lists the dongle's serial port,
+        /// Connecting aids over the Bluegiga dongle: its transceiver factory lists the dongle's serial port,
         /// the connection opens over it (GAP procedure ended, dongle address read) and reads the
         /// dongle's firmware version from the system get-info response.
         /// </summary>

@@ -3,7 +3,7 @@ using Xunit;
 namespace ProFit.Tests.Setup
 {
     /// <summary>
-    /// Job 3: the Bootstrapper installs or updates the module service through Setup.exe. Runs the built
+    /// Module service install: the Bootstrapper installs or updates the module service through Setup.exe. Runs the built
     /// Bootstrapper under Mono beside the stand-in Setup.exe (file version 1.1.0.0, which records its version
     /// as installed), with the Windows Installer stand-in answering from a copy of its example record.
     /// </summary>

@@ -65,7 +65,7 @@ namespace ProFit.Tests.Cloud
     }
 
     /// <summary>
-    /// Job 15, remote care: 023's cloud services as 042's controller makes them (a <see cref="CloudServiceManager"/> over
+    /// Remote fitting, remote care: 023's cloud services as 042's controller makes them (a <see cref="CloudServiceManager"/> over
     /// the provider of 028's factory) sign in on the cloud stand-in, find the selected patient's enrolment and get the
     /// keys of a video-call session with that patient; a remote-fitting link's token signs in, an invite texts the patient
     /// its code, and the enrolled patient's custom memories and self-check results reach the cloud.

@@ -261,7 +261,7 @@ namespace ProFit.Tests.Communications
     using WiredProgrammerBox;
 
     /// <summary>
-    /// Job 8/9 through the communications root: the active programmer the program builds for a HiPro
+    /// Connecting aids and parameter access through the communications root: the active programmer the program builds for a HiPro
     /// creates the communications manager and its task runner; a task runs through the runner to a
     /// Piccolo aid on the HiPro's left channel.
     /// </summary>

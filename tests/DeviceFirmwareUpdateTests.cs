@@ -118,7 +118,7 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
             Assert.Contains((true, SubscribeEventGroupIds.DFU), device.Subscriptions);
         }
 
-        // Job 12: an agent that finishes the request at once reports only its final state, with no in-progress event.
+        // Firmware update: an agent that finishes the request at once reports only its final state, with no in-progress event.
         [Fact]
         public async Task ARequestTheDeviceFinishesAtOnceSucceeds()
         {
@@ -155,7 +155,7 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
     /// <summary>The image confirmation task of a binaural update.</summary>
     public class BinauralImageConfirmationTests
     {
-        // Job 12: the binaural confirmation that can't reach the other aid's protocol names that side as the one that
+        // Firmware update: the binaural confirmation that can't reach the other aid's protocol names that side as the one that
         // failed, so the update cancels the other ear as well.
         [Fact]
         public async Task AConfirmationMissingTheOtherAidsProtocolNamesThatSide()
@@ -209,7 +209,7 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
         private static ILogicalFirmwareMetadata Metadata(params ILogicalParameterContext[] contexts) =>
             Answers.Create<ILogicalFirmwareMetadata>(("get_Contexts", _ => contexts));
 
-        // Job 12: two files of the aid hold a group of the same number, each gaining a parameter in the target firmware;
+        // Firmware update: two files of the aid hold a group of the same number, each gaining a parameter in the target firmware;
         // each file's new parameter is listed under its own file.
         [Fact]
         public void EachFileListsItsOwnNewParametersWhenTwoFilesShareAGroupNumber()

@@ -93,7 +93,7 @@ namespace ProFit.Tests.FirmwareServices
             Assert.Contains(SubscribeEventGroupIds.RIC, device.Subscriptions);
         }
 
-        // Job 8: a receiver with no power level field of its own (gain 50 and output 114, level 7) and an eight-digit
+        // Connecting aids: a receiver with no power level field of its own (gain 50 and output 114, level 7) and an eight-digit
         // manufacturing number (12345678, read as lot 34 and serial 5678 of "0012345678").
         [Fact]
         public async Task ReadsTheLevelAndManufacturingDataOfAReceiverWithoutAPowerLevelField()

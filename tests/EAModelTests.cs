@@ -131,7 +131,7 @@ namespace ProFit.Tests.EAModel
         // = -30 dB; the calibration is that level + 25 + 1.1163 = -3.8837 dB.
         private const double Calibration = -30 + 25 + 1.1163;
 
-        // Job 11: the model built by the program's factories computes the output at the ear.
+        // Acoustic model: the model built by the program's factories computes the output at the ear.
         [Fact]
         public void FullModelGivesTheOutputAtTheEarOfABroadbandInput()
         {
@@ -147,7 +147,7 @@ namespace ProFit.Tests.EAModel
             Assert.Equal(Calibration, model.GetComponent<IMicrophoneCalibration>().Value, 6);
         }
 
-        // Job 11: a parameter named in the acoustic parameter source translates between its digital
+        // Acoustic model: a parameter named in the acoustic parameter source translates between its digital
         // and acoustic value through the model; a tone leaves the receiver at its digital level
         // plus the receiver's 110 dB SPL at full scale.
         [Fact]

@@ -34,7 +34,7 @@ namespace ProFit.Tests.EnumJoins
         }
 
         /// <summary>
-        /// Job 10: the display menu's commands set a display mode only where the fitting view answers the display setting
+        /// Fitting: the display menu's commands set a display mode only where the fitting view answers the display setting
         /// validation, which a fitting's views ask the model for (GraphDisplayModeMediator.CanSetDisplayMode); it answered
         /// false, so the commands stayed disabled.
         /// </summary>
@@ -46,7 +46,7 @@ namespace ProFit.Tests.EnumJoins
         }
 
         /// <summary>
-        /// Job 11: File > Print's fitting report names the aid's audiogram source in its audiogram box; the source the fitting
+        /// Acoustic model: File > Print's fitting report names the aid's audiogram source in its audiogram box; the source the fitting
         /// writes after in-situ audiometry (065 SetMainAudiogramMode) and the aid's own are its merged and flat ones (it threw).
         /// </summary>
         [Fact]

@@ -16,7 +16,7 @@ using Xunit;
 namespace ProFit.Tests.Ezairo
 {
     /// <summary>
-    /// Job 9 on a chip reached through its debug port: the HiPro programmer found and opened as the
+    /// Parameter access on a chip reached through its debug port: the HiPro programmer found and opened as the
     /// program does, the native protocol made on its wired connection, memory written and read.
     /// </summary>
     [Collection("ProgrammersTests")]

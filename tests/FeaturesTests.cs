@@ -176,7 +176,7 @@ namespace ProFit.Tests.Features
             Assert.Equal(6, written[ParameterIdentifier.Parse("CrosBalance")]);
         }
 
-        // Job 10: choosing the first vent records the fit type of that vent, not of the Unknown vent it replaces.
+        // Fitting: choosing the first vent records the fit type of that vent, not of the Unknown vent it replaces.
         [Fact]
         public void FirstChosenVentSetsTheFitTypeOfThatVent()
         {
@@ -572,7 +572,7 @@ namespace ProFit.Tests.Features
             Assert.Throws<ArgumentException>(() => new SuppressableEvent<AdjustmentChangedEventArgs>(raiser, "Missing", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic));
         }
 
-        // Job 10: a binaural fitting where only the other aid has adaptive tuning links nothing on this side, and the ears
+        // Fitting: a binaural fitting where only the other aid has adaptive tuning links nothing on this side, and the ears
         // disconnect again without a fault.
         [Fact]
         public void AdaptiveTuningDisconnectsFromAnOtherSideThatAloneHasTheMode()
@@ -588,7 +588,7 @@ namespace ProFit.Tests.Features
             feature.OnBinauralDisconnectReferences();
         }
 
-        // Job 11: a measured vent correction set after a session is loaded is stored and written to the aid, and can be cleared.
+        // Acoustic model: a measured vent correction set after a session is loaded is stored and written to the aid, and can be cleared.
         [Fact]
         public void MeasuredVentCorrectionIsStoredAfterALoad()
         {
@@ -605,7 +605,7 @@ namespace ProFit.Tests.Features
             Assert.False(optimization.IsMeasuredVentCorrectionEnabled);
         }
 
-        // Job 10: each volume-control gain window rule keeps its own equal-steps choice, though another product's rule was made later.
+        // Fitting: each volume-control gain window rule keeps its own equal-steps choice, though another product's rule was made later.
         [Fact]
         public void VolumeControlGainWindowRulesKeepTheirOwnEqualStepsChoice()
         {
@@ -627,7 +627,7 @@ namespace ProFit.Tests.Features
             Assert.Equal(10, maximum.Position);
         }
 
-        // Job 10: a volume-control change of 1 dB moves all gains by two positions of half a dB.
+        // Fitting: a volume-control change of 1 dB moves all gains by two positions of half a dB.
         [Fact]
         public void AllGainsFollowAVolumeChangeOverHalfDecibelPositions()
         {
@@ -640,7 +640,7 @@ namespace ProFit.Tests.Features
             Assert.Equal(6, allGains.Position);
         }
 
-        // Job 13: loading a session of an aid under digital rotary rules leaves the tinnitus step size locked.
+        // Stored sessions: loading a session of an aid under digital rotary rules leaves the tinnitus step size locked.
         [Fact]
         public void TinnitusStepSizeStaysLockedByTheDigitalRotaryAfterALoad()
         {
@@ -662,7 +662,7 @@ namespace ProFit.Tests.Features
             Assert.False(stepSize.Enabled);
         }
 
-        // Job 10: fine tuning steps down from a position a restored session left disabled to the enabled position below it.
+        // Fitting: fine tuning steps down from a position a restored session left disabled to the enabled position below it.
         [Fact]
         public void SteppingDownFromARestoredDisabledPositionGoesToTheEnabledPositionBelowIt()
         {
@@ -674,7 +674,7 @@ namespace ProFit.Tests.Features
             Assert.Equal(1, new AdjustmentDecrementCommand<int>(new AdjustmentInfo<int>(gain, string.Empty)).NextPosition);
         }
 
-        // Job 10: the step buttons of an adjustment whose memory's environment is Disabled change nothing, also when a
+        // Fitting: the step buttons of an adjustment whose memory's environment is Disabled change nothing, also when a
         // binaural step runs them beside the other ear's.
         [Fact]
         public void StepCommandsLeaveAnAdjustmentWhoseEnvironmentIsDisabled()
@@ -691,7 +691,7 @@ namespace ProFit.Tests.Features
             Assert.Equal(1, gain.Position);
         }
 
-        // Job 10: the acoustic options screen is titled for a change BestFitPro made only when it made one.
+        // Fitting: the acoustic options screen is titled for a change BestFitPro made only when it made one.
         [Fact]
         public void AcousticOptionsTitleNamesBestFitProOnlyForItsChanges()
         {

@@ -57,7 +57,7 @@ using static ProFit.Tests.FittingServices.FittingServicesTests;
 namespace ProFit.Tests.FirmwareUpdate
 {
     /// <summary>
-    /// Job 12 on a Piccolo aid behind the HiPro programmer: the firmware control the program's
+    /// Firmware update on a Piccolo aid behind the HiPro programmer: the firmware control the program's
     /// factory makes for the aid discovers the DFU agent factory, which builds the agent for an
     /// update package on disk; the agent transfers the application package and the parameter
     /// script package in parcels, switches the aid to the new image and confirms it there.
@@ -456,7 +456,7 @@ namespace ProFit.Tests.FirmwareUpdate
             }
         }
 
-        // Job 12: the update's progress follows the states the aid's update agent reports: 3% as the agent is reset, 4%
+        // Firmware update: the update's progress follows the states the aid's update agent reports: 3% as the agent is reset, 4%
         // when it is ready, the application package's parcels up to 81%, then the image switch. The aid is left waiting
         // for its new image's confirmation, so an update resumed there goes on to the confirmation.
         [Fact(Timeout = 120000)]
@@ -498,7 +498,7 @@ namespace ProFit.Tests.FirmwareUpdate
     /// <summary>The ends of one ear's firmware update.</summary>
     public class MonauralFirmwareUpdateTests
     {
-        // Job 12: an ear that its partner's failure cancels (paused here by a disconnect) ends as failed during recovery,
+        // Firmware update: an ear that its partner's failure cancels (paused here by a disconnect) ends as failed during recovery,
         // which finishes it and which the dialog names as the other ear's failure; a user's cancel ends as cancelled.
         [Fact]
         public async Task AnEarItsPartnersFailureCancelsEndsAsFailedDuringRecovery()
@@ -525,7 +525,7 @@ namespace ProFit.Tests.FirmwareUpdate
     [Collection("TranslationContext")]
     public class FirmwareUpdateSideInfoTests
     {
-        // Job 12: each state an update gives, from its start to each of its ends, has a status text on the update
+        // Firmware update: each state an update gives, from its start to each of its ends, has a status text on the update
         // dialog's side, which the dialog shows as the update reports it.
         [Fact]
         public void EveryStateOfTheUpdateHasASideStatusText()
@@ -548,7 +548,7 @@ namespace ProFit.Tests.FirmwareUpdate
 
     public class DecryptionDataTests
     {
-        // Job 12: the files a protocol's decryption data names are found in the folder that holds that data.
+        // Firmware update: the files a protocol's decryption data names are found in the folder that holds that data.
         [Fact]
         public void TheFilesADecryptionEntryNamesAreFoundBesideItsDataFile()
         {

@@ -32,7 +32,7 @@ namespace ProFit.Tests.FirstFit
         private static IReadOnlyList<double> Gains(PRINOZO.VirtualFitting.HearingAid.IVirtualHearingAid aid) =>
             ((IEnumerable<double>)aid.SerializationOrchestrator.Serialize(true)[ParameterIdentifier.Parse("Memory1.SlowCompressorGainAtThresholdKneePoint2")]).ToList();
 
-        // Job 10: a sloping loss (10 dB HL up to 1 kHz, 45 dB HL from 3 kHz) gives a target rising with the loss, and the best
+        // Fitting: a sloping loss (10 dB HL up to 1 kHz, 45 dB HL from 3 kHz) gives a target rising with the loss, and the best
         // fit shapes the gains after it.
         [Fact]
         public void FirstFitGainsFollowTheTargetsSlope()
@@ -67,7 +67,7 @@ namespace ProFit.Tests.FirstFit
             Assert.InRange(after[14] - after[1], targetRise - 4, targetRise + 4);
         }
 
-        // Job 10: the start's best-fit state (042 ApplyBestFitState) of a live fitting applies the first fit to a side not yet
+        // Fitting: the start's best-fit state (042 ApplyBestFitState) of a live fitting applies the first fit to a side not yet
         // fitted, an aid without CROS as a CROS receiver, and leaves out the CROS transmitter, which amplifies nothing.
         [Fact]
         public async Task TheStartAppliesTheFirstFitToEveryAidButATransmitter()
@@ -98,7 +98,7 @@ namespace ProFit.Tests.FirstFit
             }
         }
 
-        // Job 10: leak detection of an acoustic model response that ends at 800 Hz takes the slopes of the band it has; a
+        // Fitting: leak detection of an acoustic model response that ends at 800 Hz takes the slopes of the band it has; a
         // response falling 10 dB an octave against a flat nominal one is more occluded.
         [Fact]
         public void LeakDetectionOfAResponseEndingBelowTheSlopeBandJudgesTheSlopesItHas()
@@ -111,7 +111,7 @@ namespace ProFit.Tests.FirstFit
             Assert.Equal(PRINOZO.VirtualFitting.Services.AcousticModelOptimization.Implementation.LeakDetectionResult.MoreOccluded, result);
         }
 
-        // Job 13: a custom memory whose environment no memory of the parent preset has upgrades to no values, which the
+        // Stored sessions: a custom memory whose environment no memory of the parent preset has upgrades to no values, which the
         // caller awaits.
         [Fact]
         public async Task ProfessionalPresetWithoutAMatchingParentEnvironmentUpgradesToNull()

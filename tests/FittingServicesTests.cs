@@ -197,7 +197,7 @@ namespace ProFit.Tests.FittingServices
             Assert.False(gainChanged.ContainsKey(version));
         }
 
-        // Job 10: the tinnitus match of an aid without preset linking (an optional feature) and of a patient with no audiogram
+        // Fitting: the tinnitus match of an aid without preset linking (an optional feature) and of a patient with no audiogram
         // for the side falls back to a quarter of each band's range, as the canned noises do, instead of a crash.
         [Fact]
         public void TinnitusAudiogramShapedMatchWithoutPresetLinkingOrAudiogramSetsAQuarterOfTheRange()
@@ -224,7 +224,7 @@ namespace ProFit.Tests.FittingServices
             Assert.Equal(new[] { 8, 8, 8, 8 }, positions);
         }
 
-        // Job 10: a soft-gain offset of a stateless environment stops at the channel's maximum gain (40 dB), though the
+        // Fitting: a soft-gain offset of a stateless environment stops at the channel's maximum gain (40 dB), though the
         // compression ratio alone would let the soft gain reach 43.3 dB.
         [Fact]
         public void MecoSoftGainOffsetStaysWithinTheChannelsMaximumGain()

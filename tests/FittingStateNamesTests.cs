@@ -48,7 +48,7 @@ namespace ProFit.Tests.FittingStateNames
             }
         }
 
-        // Job 10: a normal live fitting (LaunchNormalFittingCommand), one a name conflict narrowed, the side of a session
+        // Fitting: a normal live fitting (LaunchNormalFittingCommand), one a name conflict narrowed, the side of a session
         // connect outside its session and the fitting after a swap fit get the new live condition of the connected aid, and
         // the firmware and tier updates (LaunchUpdateFirmwareCommand, LaunchUpdateTierCommand) the update condition: each
         // type the commands give is one the factory takes.
@@ -66,7 +66,7 @@ namespace ProFit.Tests.FittingStateNames
             }
         }
 
-        // Job 12: the failed and cancelled ends a firmware update gives finish it (the runner detaches the side, the dialog
+        // Firmware update: the failed and cancelled ends a firmware update gives finish it (the runner detaches the side, the dialog
         // closes), as its completion does; running and the pause a disconnect gives stay in progress.
         [Fact]
         public void AFirmwareUpdateFinishesOnEveryEndAndIsInProgressWhilePaused()
@@ -86,7 +86,7 @@ namespace ProFit.Tests.FittingStateNames
             Assert.False(LongRunningProcessState.NotStarted.HasFinished() || LongRunningProcessState.NotStarted.InProgress());
         }
 
-        // Job 10: the states the initialization service (a failed run), the swap fit and the simulation (calculated, measured
+        // Fitting: the states the initialization service (a failed run), the swap fit and the simulation (calculated, measured
         // feedback) set are the three the feature holds, and the session notes' watcher has a text for each and the table the
         // note it writes on every change.
         [Fact]
@@ -106,7 +106,7 @@ namespace ProFit.Tests.FittingStateNames
             Assert.NotNull(SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FeedbackCanceller));
         }
 
-        // Job 10: a slot the wireless configuration makes empty for a supported side (None) is not paired; one side empty and
+        // Fitting: a slot the wireless configuration makes empty for a supported side (None) is not paired; one side empty and
         // the other with a remote is a mixed slot.
         [Fact]
         public void AnEmptyRemoteSlotIsNotPaired()

@@ -4,7 +4,7 @@ using Xunit;
 namespace ProFit.Tests
 {
     /// <summary>
-    /// Job 1: the host selector hands a remote-fitting link to the host program its osName names.
+    /// Remote-fitting link: the host selector hands a remote-fitting link to the host program its osName names.
     /// Runs the built selector, with stand-in host programs (shell scripts) beside it that record
     /// the link they are given.
     /// </summary>

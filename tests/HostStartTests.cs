@@ -16,7 +16,7 @@ using Xunit;
 namespace ProFit.Tests
 {
     /// <summary>
-    /// Jobs 5 and 6: the start of both hosts reads its first argument as a remote-fitting link and
+    /// Both hosts: the start of both hosts reads its first argument as a remote-fitting link and
     /// keeps or hands on the start by the link's office system (078, called first by each host's
     /// Program.Main).
     /// </summary>
@@ -62,7 +62,7 @@ namespace ProFit.Tests
     }
 
     /// <summary>
-    /// Job 5: the Noah 4 host's "register", "registerall" and "unregister" starts (through Noah4Root's
+    /// Noah 4 host: the Noah 4 host's "register", "registerall" and "unregister" starts (through Noah4Root's
     /// module API, 108's Noah4ZendavexApi) on the module API proxy stand-in: the office system then
     /// lists the module under its module id with the executable it launches.
     /// </summary>
@@ -169,7 +169,7 @@ namespace ProFit.Tests
 namespace ProFit.Tests
 {
     /// <summary>
-    /// Jobs 5, 6 and 15: a remote-fitting link's patient as the office systems report it (131's and
+    /// Both hosts and remote fitting: a remote-fitting link's patient as the office systems report it (131's and
     /// 092's names of a selected patient) is taken by 078's helper without asking for a patient.
     /// </summary>
     [Collection("OfficeSystems")]

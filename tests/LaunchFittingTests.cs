@@ -35,7 +35,7 @@ namespace ProFit.Tests.LaunchFitting
             }
         }
 
-        // Job 8: a receiver change during a live start (CheckForAcousticOptionState) continues a normal fitting and a session
+        // Connecting aids: a receiver change during a live start (CheckForAcousticOptionState) continues a normal fitting and a session
         // connect (the types LaunchNormalFittingCommand and LaunchSessionConnectCommand give) as a normal fitting; a type
         // that supports no receiver change stays a fault.
         [Fact]
@@ -46,7 +46,7 @@ namespace ProFit.Tests.LaunchFitting
             Assert.Throws<InvalidOperationException>(() => ContinuationAfterReceiverChange(FittingType.DemoFitting));
         }
 
-        // Job 8: the full UI blocking a launch takes (ProFitController.AcquireFullUIBlockingContext) blocks what ProFitView's
+        // Connecting aids: the full UI blocking a launch takes (ProFitController.AcquireFullUIBlockingContext) blocks what ProFitView's
         // IsBlocked tests (HasFlag): the launch and help commands, the navigation panel, the menus and, unless the close is
         // left open, the application's close; the formula box and audiogram with it. The session load blocks navigation.
         [Fact]
@@ -72,7 +72,7 @@ namespace ProFit.Tests.LaunchFitting
             Assert.False(UIActionCategory.SessionLoadEvents.HasFlag(UIActionCategory.CloseApplication));
         }
 
-        // Job 8: the binaural launch's pairing check (LaunchFittingCommandBase.CheckCanPerformInitialPairingIfNecessary) asks
+        // Connecting aids: the binaural launch's pairing check (LaunchFittingCommandBase.CheckCanPerformInitialPairingIfNecessary) asks
         // for aids already paired only when both are older than OldPair: a Piccolo aid (platform 8, Lamarr; 9, Mozart) pairs
         // during the launch, an older wireless aid (platform 7, Hopper) does not.
         [Fact]
@@ -85,7 +85,7 @@ namespace ProFit.Tests.LaunchFitting
             Assert.True(OlderThanOldPair("7.0.0.1.0"));
         }
 
-        // Job 8: applying a simulated session to a fitted aid, for a client whose sessions are all simulated, goes on to
+        // Connecting aids: applying a simulated session to a fitted aid, for a client whose sessions are all simulated, goes on to
         // prepare the live session (CheckFittingTimeState) instead of failing the start.
         [Fact]
         public async Task ApplyingASessionOfAClientWithOnlySimulatedSessionsGoesOn()

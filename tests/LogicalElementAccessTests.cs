@@ -19,7 +19,7 @@ using Xunit;
 namespace ProFit.Tests.LogicalElementAccessReading
 {
     /// <summary>
-    /// Reading logical parameter elements of a device (job 9) through LogicalElementAccess: the
+    /// Reading logical parameter elements of a device through LogicalElementAccess: the
     /// device answers with the encoded values of the elements in an order of its own, and each
     /// value comes back under its element's key.
     /// </summary>

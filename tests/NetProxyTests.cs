@@ -20,7 +20,7 @@ using Xunit;
 namespace ProFit.Tests.NetProxy
 {
     /// <summary>
-    /// Jobs 8 and 9 when the programmer driver runs in the separate proxy process: the HiPro proxy
+    /// Connecting aids and parameter access when the programmer driver runs in the separate proxy process: the HiPro proxy
     /// client and the proxy's HiPro command handler talk over a named pipe, as the two processes
     /// do; the handler drives the HiPro wrapper, made as the proxy program makes it, over the
     /// programming box stand-in. The client also starts the proxy program itself.

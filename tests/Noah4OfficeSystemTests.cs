@@ -21,7 +21,7 @@ namespace ProFit.Tests.Noah4
     }
 
     /// <summary>
-    /// Job 7 on the Noah 4 office system: the module API the Noah 4 root creates (108's
+    /// Patient data on the Noah 4 office system: the module API the Noah 4 root creates (108's
     /// Noah4ZendavexApi) on the module API proxy stand-in reads the current patient, and an audiogram
     /// saved as a Noah 4 action is read back from the patient's sessions with its data.
     /// </summary>
@@ -76,7 +76,7 @@ namespace ProFit.Tests.Noah4
             }
         }
 
-        // Job 13 on Noah 4: a fitting session saved as an action of the connected module is read back among the actions the
+        // Stored sessions on Noah 4: a fitting session saved as an action of the connected module is read back among the actions the
         // Noah 4 library keeps (those of a supported module), and saved again in place, as an earlier day's session may be.
         [Fact]
         public void FittingSessionSavedIntoNoah4IsReadBackAndSavedAgain()
@@ -117,7 +117,7 @@ namespace ProFit.Tests.Noah4
                 SARoot.DisposeCurrentInstance();
             }
         }
-        // Job 7 with the Noah 4 host and no Noah: the audiogram the editor hands back through the null module API is kept as
+        // Patient data with the Noah 4 host and no Noah: the audiogram the editor hands back through the null module API is kept as
         // the clientless audiogram, read by the Noah 4 library's parser (format 200 only), and handed to the editor again.
         [Fact]
         public void ClientlessAudiogramEditedWithoutNoahIsKeptAndHandedBackToTheEditor()

@@ -12,7 +12,7 @@ using Xunit;
 namespace ProFit.Tests.Noah4
 {
     /// <summary>
-    /// Jobs 5 and 15 on Noah 4: the Noah 4 root (131) connected, as its start connects it, through
+    /// Noah 4 host and remote fitting on Noah 4: the Noah 4 root (131) connected, as its start connects it, through
     /// the module API it creates (108's Noah4ZendavexApi) to the module API proxy stand-in.
     /// </summary>
     [Collection("OfficeSystems")]

@@ -19,7 +19,7 @@ using Xunit;
 namespace ProFit.Tests.OfficeSystem
 {
     /// <summary>
-    /// Job 7: session items saved through the office-system library into its store and read back
+    /// Patient data: session items saved through the office-system library into its store and read back
     /// as sessions, the rules that group stored records into sessions, the record blobs, and the
     /// PatientBase data encryption and action-data compression.
     /// </summary>

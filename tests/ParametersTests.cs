@@ -29,7 +29,7 @@ using Xunit;
 namespace ProFit.Tests.Parameters
 {
     /// <summary>
-    /// Reading and writing hearing-aid parameters (job 9): a device's parameters are described by
+    /// Reading and writing hearing-aid parameters: a device's parameters are described by
     /// its firmware metadata (memory banks, blocks, parameters) or by its logical parameter
     /// interface (contexts, groups, parameters); values go to the bytes the device holds and come
     /// back through the program's definitions, translators and maps.

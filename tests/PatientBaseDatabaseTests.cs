@@ -4,7 +4,7 @@ using Xunit;
 namespace ProFit.Tests.PatientBase
 {
     /// <summary>
-    /// Job 7: the PatientBase database runs on SQL Server, which these machines lack, so its schema
+    /// Patient data: the PatientBase database runs on SQL Server, which these machines lack, so its schema
     /// script (114's PatientBaseSchema.sql) is checked against the code that calls it: every stored
     /// procedure the program's C# names is declared, with every parameter the caller passes.
     /// </summary>
@@ -37,7 +37,7 @@ namespace ProFit.Tests.PatientBase
         }
 
         /// <summary>
-        /// Job 6: the database list (114's LocalSqlServersMetadata) reads each database's state only
+        /// PatientBase host: the database list (114's LocalSqlServersMetadata) reads each database's state only
         /// through the setting rows its status query selects: a database the script makes holds each.
         /// </summary>
         [Fact]

@@ -604,7 +604,7 @@ namespace ProFit.Tests.Piccolo
     }
 
     /// <summary>
-    /// Job 9 on a Piccolo hearing aid behind the HiPro programmer: the protocol made by the
+    /// Parameter access on a Piccolo hearing aid behind the HiPro programmer: the protocol made by the
     /// program's protocol factory for its application id, over the wired packet transport and the
     /// checksum-protected connection, and a command sent through it.
     /// </summary>

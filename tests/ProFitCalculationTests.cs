@@ -7,7 +7,7 @@ using Xunit;
 namespace ProFit.Tests.ProFitCalculation
 {
     /// <summary>
-    /// Job 2: ProFitCalculation reads a stimulus and a microphone response from its input file, computes
+    /// Vent recommendation: ProFitCalculation reads a stimulus and a microphone response from its input file, computes
     /// their magnitude squared coherence with the vent recommendation's candidate service and writes it
     /// to its output file (an error file on failure). The built program is run with its local
     /// application data in a temporary folder, where its log goes.

@@ -20,7 +20,7 @@ using Xunit;
 namespace ProFit.Tests.Programmers
 {
     /// <summary>
-    /// Job 8: wired programmers are found, logged in to, and reach the hearing aids on their
+    /// Connecting aids: wired programmers are found, logged in to, and reach the hearing aids on their
     /// channels, through the HiPro wrapper, the SpeedPort SDK and the NOAHlink driver enumeration.
     /// The programmers are the stand-ins in stubs/; the hearing aids are the simulated ones below.
     /// </summary>

@@ -15,7 +15,7 @@ using Xunit;
 namespace ProFit.Tests.RemoteProgramming
 {
     /// <summary>
-    /// Job 15: a remote programming session. The audiologist's program (023's session connection manager) and the
+    /// Remote fitting: a remote programming session. The audiologist's program (023's session connection manager) and the
     /// patient's side join one video-call session through the cloud stand-in; the program finds the patient's hearing
     /// aid through the remote programmer and writes a fitting change to it.
     /// </summary>

@@ -40,7 +40,7 @@ namespace ProFit.Tests.Serialization
             return serializer.Deserialize(stream);
         }
 
-        // Job 13: a feature stores its state through whichever strategy the session uses, as
+        // Stored sessions: a feature stores its state through whichever strategy the session uses, as
         // PresetLinkingFeature.Serialize does, and reads the same state back.
         [Theory]
         [InlineData("xml")]
@@ -54,7 +54,7 @@ namespace ProFit.Tests.Serialization
             Assert.Equal(entity, Read(serializer, Write(serializer, entity)));
         }
 
-        // Job 13: a session stored as JSON without a data log (a null nested document) loads back.
+        // Stored sessions: a session stored as JSON without a data log (a null nested document) loads back.
         [Fact]
         public void Session_without_a_nested_document_loads_back_from_json()
         {
@@ -75,7 +75,7 @@ namespace ProFit.Tests.Serialization
             Assert.Equal(new Version(1, 0), serializer.GetVersion(new MemoryStream(bytes)));
         }
 
-        // Job 13: an entity stored by an older version is read and upgraded step by step to the newest.
+        // Stored sessions: an entity stored by an older version is read and upgraded step by step to the newest.
         [Theory]
         [InlineData("xml")]
         [InlineData("json")]
@@ -120,7 +120,7 @@ namespace ProFit.Tests.Serialization
             Assert.Throws<ArgumentException>(() => JsonSerializationStrategy.Common.GetSerializer<object>(new[] { typeof(object) }));
         }
 
-        // Job 12 and the data files: the firmware image description is read through
+        // Firmware update and the data files: the firmware image description is read through
         // new YaxSerializer<T>().WithEncryption(), and is unreadable without the key.
         [Fact]
         public void Encrypted_serializer_round_trips_and_hides_the_content()
@@ -166,7 +166,7 @@ namespace ProFit.Tests.Serialization
             Assert.Equal(new Version(2, 0), serializer.GetVersion(new MemoryStream(Write(serializer, new OptionsV2()))));
         }
 
-        // Job 9: a firmware control's parameter serializer turns a parameter set into device parameter
+        // Parameter access: a firmware control's parameter serializer turns a parameter set into device parameter
         // values and back, by the members' parameter associations.
         [Theory]
         [InlineData("compiled")]

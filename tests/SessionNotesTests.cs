@@ -36,7 +36,7 @@ namespace ProFit.Tests.SessionNotes
                 + $"2 » 4 ({UITranslator.GetString(ProFitStringKeys.ProFit_Sidebar_RightEar)}) [1]", context.UndoText);
         }
 
-        // Job 10: the quick fit's controls, the fine tuning (streaming too) and the tinnitus table note their steps under names the
+        // Fitting: the quick fit's controls, the fine tuning (streaming too) and the tinnitus table note their steps under names the
         // note table holds under others: each up step is a note of the table's feature, counted as the table counts it.
         [Fact]
         public void TheQuickFitFineTuningAndTinnitusStepsAreNoted()
@@ -65,7 +65,7 @@ namespace ProFit.Tests.SessionNotes
             }
         }
 
-        // Job 13: notes read back from a stored session hold no instrument adapters; their text (the session toast's) still
+        // Stored sessions: notes read back from a stored session hold no instrument adapters; their text (the session toast's) still
         // comes out, without the hearing-aid section.
         [Fact]
         public void StoredNotesWithoutInstrumentsGiveTheirText()
@@ -75,7 +75,7 @@ namespace ProFit.Tests.SessionNotes
             Assert.Contains("Feedback at 2 kHz", notes.Markdown);
         }
 
-        // Job 10: a note the table holds no entry for (the auto fit watcher's run) is dropped: the watcher's handler runs on.
+        // Fitting: a note the table holds no entry for (the auto fit watcher's run) is dropped: the watcher's handler runs on.
         [Fact]
         public void TheAutoFitWatcherDropsTheNoteNoEntryHolds()
         {

@@ -9,7 +9,7 @@ using Xunit;
 namespace ProFit.Tests
 {
     /// <summary>
-    /// Job 16: the installer runs each install step through SoftwareInstall, which hands an Exe step to
+    /// Setup: the installer runs each install step through SoftwareInstall, which hands an Exe step to
     /// ExeInstall; the step's exit code sets its state and a failed step is named as the failed installer.
     /// </summary>
     public class SetupTests

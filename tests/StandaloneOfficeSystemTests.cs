@@ -15,7 +15,7 @@ using Zenrovio.AudiogramModule.Data.Audiological200;
 namespace ProFit.Tests.OfficeSystem
 {
     /// <summary>
-    /// Job 7 on the standalone office system (029): the patient entered for a session is stored in the
+    /// Patient data on the standalone office system (029): the patient entered for a session is stored in the
     /// library folder and read back when the root starts on that folder again, and an audiogram the
     /// audiogram module hands back in NOAH format 200 is kept and read back as the client's audiogram.
     /// </summary>

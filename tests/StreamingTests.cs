@@ -10,7 +10,7 @@ namespace ProFit.Tests.Streaming
 {
     public class StreamingTests
     {
-        // Job 10: fine tuning a gain of a preset clears that preset's streaming equalizer (3 dB in the factory settings), which
+        // Fitting: fine tuning a gain of a preset clears that preset's streaming equalizer (3 dB in the factory settings), which
         // the streaming preset's helper does once the dependency resolver has handed it the preset's MECO controls.
         [Fact]
         public void FineTuningAGainResetsThePresetsStreamingEqualizer()

@@ -187,7 +187,7 @@ namespace ProFit.Tests.TargetGeneration
         }
 
         /// <summary>
-        /// Job 10, a fresh adult fitting: 047's formula list manager turns the shipped default (Genesis) into DSL v5 for an
+        /// Fitting, a fresh adult fitting: 047's formula list manager turns the shipped default (Genesis) into DSL v5 for an
         /// adult whose audiogram is valid for DSL, and that formula's first targets, as 065's first fit asks them, come from
         /// the DSL stand-in's half-gain rule through the whole correction chain: finite, and rising with the input level.
         /// </summary>
@@ -252,7 +252,7 @@ namespace ProFit.Tests.TargetGeneration
 
         #region Genesis targets on the NAL stand-in
 
-        // Job 10: the fitting screen's first targets of a Piccolo aid fitted with Genesis, asked as 065's FittingInstrument asks
+        // Fitting: the fitting screen's first targets of a Piccolo aid fitted with Genesis, asked as 065's FittingInstrument asks
         // them (the levels and view of the shipped preferences), through the product's own real-ear data (the NAL stand-in's
         // predictions, not a test's) and the NAL-NL1 insertion gains of the stand-in: every level gets a target, and the overlap
         // corrector leaves the converted levels apart.
@@ -269,7 +269,7 @@ namespace ProFit.Tests.TargetGeneration
             Assert.True(moderate[4200] - moderate[500] > 10, moderate.ToString("f1"));
         }
 
-        // Job 10 with a formula the fitting screen offers: NAL-NL2's targets in the output view, on the stand-in's plain rules,
+        // Fitting with a formula the fitting screen offers: NAL-NL2's targets in the output view, on the stand-in's plain rules,
         // are finite and rise with the input level (its prescription calls threw before).
         [Fact]
         public void NalNl2TargetsInTheOutputViewAreFiniteAndRiseWithTheInputLevel()

@@ -4,7 +4,7 @@ using Xunit;
 namespace ProFit.Tests.Setup
 {
     /// <summary>
-    /// Job 4: the uninstaller lists the patches of the installed products and asks Windows Installer to remove
+    /// Uninstall: the uninstaller lists the patches of the installed products and asks Windows Installer to remove
     /// the one picked. Runs the built ProFit.Setup.Uninstall.exe under Mono and Xvfb through its own Main (admin
     /// and running checks included), from a driver that clicks its buttons, with the Windows Installer stand-in
     /// (msi.dll, MSIEXEC.EXE) and a copy of the stand-in's example record.

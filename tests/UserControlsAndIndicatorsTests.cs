@@ -150,7 +150,7 @@ namespace ProFit.Tests.UserControlsAndIndicators
         }
 
         /// <summary>
-        /// Job 10: with tinnitus the indicator's phrase on an aid that no longer supports it, choosing a phrase listed
+        /// Fitting: with tinnitus the indicator's phrase on an aid that no longer supports it, choosing a phrase listed
         /// after it drops tinnitus from the choices, and the choice shown is the phrase written to the indicator.
         /// </summary>
         [Fact]
@@ -175,7 +175,7 @@ namespace ProFit.Tests.UserControlsAndIndicators
         }
 
         /// <summary>
-        /// Job 10: setting an indicator group's tone level to the level it has leaves the group's level alone;
+        /// Fitting: setting an indicator group's tone level to the level it has leaves the group's level alone;
         /// only a lower one steps it down.
         /// </summary>
         [Fact]
@@ -194,7 +194,7 @@ namespace ProFit.Tests.UserControlsAndIndicators
         }
 
         /// <summary>
-        /// Job 10: a tone level over indicators whose level ranges differ goes to the highest and the lowest level
+        /// Fitting: a tone level over indicators whose level ranges differ goes to the highest and the lowest level
         /// that any of them takes, and then reports itself at its maximum and minimum.
         /// </summary>
         [Fact]

@@ -1,7 +1,7 @@
 // Stand-in for the remote-care cloud: its sign-in service and the cloud functions that the program's cloud provider
 // (028 CloudServiceProvider) calls for remote fitting, a host these machines lack. It answers, in the forms of the
 // default (non-China) environments and on the one host that PROFIT_CLOUD_URL names to the program, only the calls that
-// job 15 makes: sign-in by password or by an access token it issued (a remote-fitting link's), with its token exchange,
+// remote fitting makes: sign-in by password or by an access token it issued (a remote-fitting link's), with its token exchange,
 // refresh and sign-out, the audiologist and its notification language, a patient's enrolment by office-system id, the
 // phone number check and text message of an invite, the patient invite code, the video-call session keys, and for an
 // enrolled patient its custom memories (read and updated), its hearing-aid data and its self-check results. Its accounts
