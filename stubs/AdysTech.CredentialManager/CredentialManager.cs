@@ -1,4 +1,4 @@
-// Stand-in for the AdysTech.CredentialManager library (outside code, not served as a package): the members the cloud
+// Stand-in for the AdysTech.CredentialManager library (outside code; its served package calls Windows' Advapi32): the members the cloud
 // authentication service (023) calls. The operating system's credential store is a host: this stand-in keeps the
 // credentials of this process in memory, by target name and type.
 using System.Collections.Generic;
