@@ -58,9 +58,8 @@ namespace ProFit.Controls.General.WPF
                     {
                         if (isMinimumLine)
                         {
-                            double sideValueTemp = sideValue;
                             // When the value is at the minimum there is nothing to fill.
-                            if (sideValueTemp == parentControl.Minimum)
+                            if (sideValue == parentControl.Minimum)
                             {
                                 return 0d;
                             }
@@ -68,8 +67,7 @@ namespace ProFit.Controls.General.WPF
                             {
                                 // Scales the axis length by a percentage, e.g. length 200 and
                                 // percent 50 gives 100.
-                                double temp = parentControl.ConvertValueToLengthAlongAxis(sideValueTemp) * sidePercentBasedOnMaxMin / 100;
-                                return temp;
+                                return parentControl.ConvertValueToLengthAlongAxis(sideValue) * sidePercentBasedOnMaxMin / 100;
                             }
                         }
                         else

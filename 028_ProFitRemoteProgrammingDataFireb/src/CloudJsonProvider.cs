@@ -41,9 +41,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 				authtoken = authenticationToken
 			};
 
-			string json = JsonConvert.SerializeObject(data);
-
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		public static string GetJsonForSignInWithHimsaSsoTokenEndpoint(string himsaSsoAuthenticationToken, string himsaRefreshToken)
@@ -54,9 +52,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 				himsaRefreshToken = himsaRefreshToken
 			};
 
-			var json = JsonConvert.SerializeObject(data);
-
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		public static string GetJsonForRefreshHimsaTokenEndpoint(string himsaRefreshToken, string himsaEmail)
@@ -67,9 +63,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 				himsaRefreshToken = himsaRefreshToken
 			};
 
-			var json = JsonConvert.SerializeObject(data);
-
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		public static string GetJsonForSignInWithHimsaSsoEndpoint(string loginResponseId)
@@ -79,9 +73,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 				loginResponseId = loginResponseId
 			};
 
-			var json = JsonConvert.SerializeObject(data);
-
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		/// <summary>
@@ -119,8 +111,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 			{
 				refresh_token = firebaseRefreshToken
 			};
-			var json = JsonConvert.SerializeObject(data);
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		public static string GetJsonForResetPasswordEndpoint(string email, string languageCode)
@@ -143,8 +134,7 @@ namespace ProFit.RemoteProgramming.Data.Firebase
 				newPassword = newPassword
 			};
 
-			var json = JsonConvert.SerializeObject(data);
-			return json;
+			return JsonConvert.SerializeObject(data);
 		}
 
 		public static string GetJsonForGetRemoteProgrammingSessionTokenEndpoint(string firebaseAuthToken, string audiologistId, string mobileUserId, bool isUsingChinaEndpoints)

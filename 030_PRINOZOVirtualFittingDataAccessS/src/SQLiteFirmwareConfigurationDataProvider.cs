@@ -82,8 +82,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 
             // The configuration id is bound to the single ? placeholder rather than formatted into
             // the SQL.
-            var results = ExecuteQuery<FirmwareConfigDataRecord>(hearingAidConfigurationId, queryString, hearingAidConfigurationId);
-            return results;
+            return ExecuteQuery<FirmwareConfigDataRecord>(hearingAidConfigurationId, queryString, hearingAidConfigurationId);
         }
     }
 }

@@ -294,12 +294,10 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 								    WHERE ID = ?
 					";
 
-			var results = ExecuteScalar<byte[]>(
+			return ExecuteScalar<byte[]>(
 				query,
 				imageSetId
 			);
-
-			return results;
 		}
 	}
 }

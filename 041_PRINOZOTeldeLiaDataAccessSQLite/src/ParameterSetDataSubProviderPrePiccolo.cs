@@ -349,11 +349,9 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 			FirmwareConfigurationVersion firmwareConfigurationVersion,
 			IReadOnlyCollection<ParameterSetUseTypePrePiccolo> orderedParameterSetUseTypes)
 		{
-			IAnchoredInstrumentElementValues parameterValues = GetParameterValuesInternal(hearingAidConfiguration,
+			return GetParameterValuesInternal(hearingAidConfiguration,
 				firmwareConfigurationVersion,
 				orderedParameterSetUseTypes);
-
-			return parameterValues;
 		}
 
 		/// <summary>

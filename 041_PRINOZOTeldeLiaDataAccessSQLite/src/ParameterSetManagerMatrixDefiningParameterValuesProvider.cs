@@ -119,11 +119,10 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
             hearingAidConfiguration.ThrowIfNull(nameof(hearingAidConfiguration));
             firmwareConfigurationVersion.ThrowIfNull(nameof(firmwareConfigurationVersion));
 
-            var result =
+            return
                 CastObjectToDoubleList(GetCreationParameterValue(
                     GetParameterIdentifierProvider(firmwareConfigurationVersion).ExpansionThresholdParameterIdentifier,
                     hearingAidConfiguration, firmwareConfigurationVersion));
-            return result;
         }
 
         public IReadOnlyList<double> GetCompressionThresholdParameterValues(IHearingAidConfiguration hearingAidConfiguration,
@@ -132,11 +131,10 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
             hearingAidConfiguration.ThrowIfNull(nameof(hearingAidConfiguration));
             firmwareConfigurationVersion.ThrowIfNull(nameof(firmwareConfigurationVersion));
 
-            var result =
+            return
                 CastObjectToDoubleList(GetCreationParameterValue(
                     GetParameterIdentifierProvider(firmwareConfigurationVersion).CompressionThresholdParameterIdentifier,
                     hearingAidConfiguration, firmwareConfigurationVersion));
-            return result;
         }
 
         public double GetNoiseGeneratorLevelParameterValue(IHearingAidConfiguration hearingAidConfiguration,
@@ -145,10 +143,9 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 
             hearingAidConfiguration.ThrowIfNull(nameof(hearingAidConfiguration));
             firmwareConfigurationVersion.ThrowIfNull(nameof(firmwareConfigurationVersion));
-            var result = (double)GetCreationParameterValue(
+            return (double)GetCreationParameterValue(
                     GetParameterIdentifierProvider(firmwareConfigurationVersion).NoiseGeneratorLevelParameterIdentifier,
                     hearingAidConfiguration, firmwareConfigurationVersion);
-            return result;
         }
 
         public IReadOnlyList<double> GetSelfCheckBaselineFrontMicBandThresholdParameterValues(

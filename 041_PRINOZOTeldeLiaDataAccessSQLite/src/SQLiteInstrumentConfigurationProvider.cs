@@ -494,10 +494,9 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 					INNER JOIN PROGRAM ON HAC.RELEASE_PROGRAM_ID = PROGRAM.ID
 				WHERE AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ?
 				";
-			var dataRow =
+			return
 				ExecuteQuery<HearingAidConfigurationDataResult>(sql, hearingAidConfigurationKey.HearingAidConfigurationId)
 					.FirstOrDefault();
-			return dataRow;
 		}
 
 		public MarketedHearingAidConfigurationDataResult PopulateMarketedHearingAidConfiguration(IMarketedHearingAidConfigurationKey marketedHearingAidConfigurationKey) {
@@ -517,11 +516,10 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				  AND MML.AID_STORAGE_MASTER_MARKETING_LINE_ID = ?
 				  AND HAC.AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ?;
 			";
-			var dataRow =
+			return
 				ExecuteQuery<MarketedHearingAidConfigurationDataResult>(sql, marketedHearingAidConfigurationKey.CatalogId,
 						marketedHearingAidConfigurationKey.MasterMarketingLineId, marketedHearingAidConfigurationKey.HearingAidConfigurationId)
 					.FirstOrDefault();
-			return dataRow;
 		}
 
 		public ICollection<MarketedHearingAidConfigurationDataResult> GetAllMarketingConfigurationsForCatalog(int catalogId, bool onlyPiccoloAndForward = false,
@@ -604,9 +602,8 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 					INNER JOIN CATALOG C ON B.ID = C.BRAND_ID
 				WHERE C.AID_STORAGE_CATALOG_ID = ?
 			";
-			var dataRow =
+			return
 				ExecuteScalar<string>(sql, catalogId);
-			return dataRow;
 		}
 
 		/// <summary>
@@ -813,11 +810,10 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				  AND	MATRIX_MAX_GAIN = ?
 				  AND	LEGACY_AID_STORAGE_CIRCUIT_FEATURE_PACKAGE_ID = ?
 				";
-			var dataRow =
+			return
 				ExecuteQuery<HearingAidConfigurationV2Data>(sql,
 						productLineIncludeId, productFamilyId, styleId, matrixOutput, matrixGain, circuitFeaturePackageId)
 					.FirstOrDefault();
-			return dataRow;
 		}
 
 		public int? GetHearingAidConfigurationId(int productFamilyId, int styleId, int matrixOutput, int matrixGain, int circuitFeaturePackageId)
@@ -907,10 +903,9 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				  AND (LEGACY_AID_STORAGE_CIRCUIT_FEATURE_PACKAGE_ID = ? OR ? = 0)
 				ORDER BY LEGACY_AID_STORAGE_CIRCUIT_FEATURE_PACKAGE_ID
 				";
-			var result =
+			return
 				ExecuteQuery<HearingAidConfigurationV2Data>(sql, catalogId, productProfile, tier, styleId, matrixOutput, matrixGain, circuitFeaturePackageId.Value, circuitFeaturePackageId.Value)
 					.FirstOrDefault();
-			return result;
 		}
 
 		public ICollection<FittingFormulaDataResult> GetFittingFormulasForProductProfile(string productProfile) {
@@ -924,9 +919,8 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				WHERE PP.NAME = ?
 				ORDER BY UPPER(FF.NAME)
 				";
-			var dataRows =
+			return
 				ExecuteQuery<FittingFormulaDataResult>(sql, productProfile);
-			return dataRows;
 		}
 
 		public bool IsPiccoloConfigurationSupportedUsingAllKeys(IHearingAidConfigurationKey hearingAidConfigurationKey) {

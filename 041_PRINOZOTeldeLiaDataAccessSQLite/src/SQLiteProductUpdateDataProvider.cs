@@ -187,9 +187,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 					throw new InvalidOperationException(errorMessage);
 				}
 
-				var resultsArray = results.ToList();
-				
-				return resultsArray;
+				return results.ToList();
 			}
 			// ReSharper restore LocalizableElement
 

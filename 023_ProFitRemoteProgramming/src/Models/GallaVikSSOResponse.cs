@@ -46,8 +46,7 @@ namespace ProFit.RemoteProgramming.Models
                     $"Cannot create a {nameof(GallaVikSSOResponseOk)} from {nameof(CloudSignInResult.CloudUserLogInAttemptSuccessful)}");
             // The status code is the enum's ordinal value, for example TooManyLoginAttempts
             // becomes 7, so reordering CloudSignInResult changes these codes.
-            var ssoResponse = new GallaVikSSOResponseError("telehear_login_failed", (int)cloudSignInResult);
-            return ssoResponse;
+            return new GallaVikSSOResponseError("telehear_login_failed", (int)cloudSignInResult);
         }
     }
 

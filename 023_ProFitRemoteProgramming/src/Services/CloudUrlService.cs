@@ -19,44 +19,32 @@ namespace ProFit.RemoteProgramming.Services
 
         public string GetSignUpUrl()
         {
-            var signUpUrl = CloudServiceProvider.GetSignUpUrl(TranslationContext.CurrentTargetAudience);
-
-            return signUpUrl;
+            return CloudServiceProvider.GetSignUpUrl(TranslationContext.CurrentTargetAudience);
         }
 
         public string GetPatientListUrl()
         {
-            var patientListUrl = CloudServiceProvider.GetPatientListUrl(TranslationContext.CurrentTargetAudience);
-
-            return patientListUrl;
+            return CloudServiceProvider.GetPatientListUrl(TranslationContext.CurrentTargetAudience);
         }
 
         public string GetPatientProfileUrl(string enrolledPatientId, string enrolledPatientAudiologistId)
         {
-            var patientProfileUrl = CloudServiceProvider.GetPatientProfileUrl(enrolledPatientId, enrolledPatientAudiologistId, TranslationContext.CurrentTargetAudience);
-
-            return patientProfileUrl;
+            return CloudServiceProvider.GetPatientProfileUrl(enrolledPatientId, enrolledPatientAudiologistId, TranslationContext.CurrentTargetAudience);
         }
 
         public string GetExpiredPasswordUrl(string email)
         {
-            var expiredPasswordUrl = CloudServiceProvider.GetExpiredPasswordUrl(email);
-
-            return expiredPasswordUrl;
+            return CloudServiceProvider.GetExpiredPasswordUrl(email);
         }
 
         public string GetResetPasswordUrl()
         {
-            var resetPasswordUrl = CloudServiceProvider.GetResetPasswordUrl();
-
-            return resetPasswordUrl;
+            return CloudServiceProvider.GetResetPasswordUrl();
         }
 
         public string GetNoahEsPortalUrl()
         {
-            var noahEsPortalUrl = CloudServiceProvider.GetNoahEsPortalUrl();
-
-            return noahEsPortalUrl;
+            return CloudServiceProvider.GetNoahEsPortalUrl();
         }
 
         public string GetNoahEsPortalManageAppConnectionsUrl()

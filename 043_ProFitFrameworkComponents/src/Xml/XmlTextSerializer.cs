@@ -233,9 +233,7 @@ namespace ProFit.Framework.Components.Xml
                 // A null resolver stops the reader from fetching external resources such as DTDs
                 // or entities named in the input.
                 reader.XmlResolver = null;
-                IXmlTextSerializable ret = Deserialize(destination, reader);
-
-                return ret;
+                return Deserialize(destination, reader);
             }
             catch (SerializationException)
             {
