@@ -10,7 +10,6 @@ namespace ProFit.Controls.General.WPF
   /// <summary>
   /// Runs a handler when one named property of a source raises PropertyChanged. The source is listened to through
   /// PropertyChangedEventManager (a weak event), so the observer does not keep the source's listeners alive.
-  /// Written from its callers (swap-fit wizard, input stimulus curves): RegisterHandler, UnregisterHandler.
   /// </summary>
   public class PropertyObserver<TPropertySource> : IWeakEventListener where TPropertySource : INotifyPropertyChanged
   {

@@ -83,7 +83,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 		/// <inheritdoc />
 		public IReadOnlyList<MatrixWithReceiverTypeList> GetReceiverChangeCandidateConfigurations(int hearingAidConfigurationId, bool filterCircuitConfigurations = false)
 		{
-			// Updated caching version number in late 2024 to flush cached result due to data fix made for TASK0060564
+			// Updated caching version number in late 2024 to flush cached result due to data fix
 			return _applicationCache.GetCache<ReceiverChangeCandidateCacheKey, IReadOnlyList<MatrixWithReceiverTypeList>>("OtherRicConfigurations2", version: 2)
 			                        .AddOrGetExisting(
 				                        new ReceiverChangeCandidateCacheKey(hearingAidConfigurationId, filterCircuitConfigurations),

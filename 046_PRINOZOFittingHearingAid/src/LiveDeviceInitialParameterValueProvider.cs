@@ -10,7 +10,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 namespace PRINOZO.Fitting.HearingAid
 {
     /// <summary>
-    /// Gives initial parameter values read from the connected device (written from its caller,
+    /// Gives initial parameter values read from the connected device (made by
     /// <c>CreateLiveInitialParameterValueProvider</c>): the requested parameters the device holds, read through its
     /// parameter access; parameters it does not hold are left to the virtual hearing aid's other providers.
     /// </summary>

@@ -4,7 +4,7 @@ using System.Windows.Input;
 namespace Zenrovio.Shared.Controls.WPF
 {
     /// <summary>
-    /// The cursor an element shows while no wait is in progress (written from its callers: no file holds this class). The
+    /// The cursor an element shows while no wait is in progress. The
     /// wait cursor itself shows over every element through <see cref="ApplicationCursorManager"/>'s Mouse.OverrideCursor,
     /// so setting the default cursor sets the element's own cursor.
     /// </summary>

@@ -6,8 +6,8 @@ using System.Windows.Data;
 namespace Zenrovio.Shared.Controls.WPF
 {
     /// <summary>
-    /// A display text as a name a grid row or an automation label can carry (written from its callers: no file holds this
-    /// class): the text's letters, digits and underscores, in order; anything else (spaces, punctuation) is left out.
+    /// A display text as a name a grid row or an automation label can carry: the text's letters, digits and underscores, in
+    /// order; anything else (spaces, punctuation) is left out.
     /// </summary>
     public class StringToGridFriendlyNameConverter : IValueConverter
     {
