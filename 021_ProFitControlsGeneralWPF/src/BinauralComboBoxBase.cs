@@ -225,7 +225,7 @@ namespace ProFit.Controls.General.WPF
         /// </summary>
         public object RightSelectedItem
         {
-            get { return (object)this.GetValue(RightSelectedItemProperty); }
+            get { return this.GetValue(RightSelectedItemProperty); }
             set { this.SetValue(RightSelectedItemProperty, value); }
         }
 
@@ -267,7 +267,7 @@ namespace ProFit.Controls.General.WPF
         /// </summary>
         public object LeftSelectedItem
         {
-            get { return (object)this.GetValue(LeftSelectedItemProperty); }
+            get { return this.GetValue(LeftSelectedItemProperty); }
             set { this.SetValue(LeftSelectedItemProperty, value); }
         }
 

@@ -188,6 +188,6 @@ public unsafe class CTAudioSession200 : IDisposable
     public void Dispose()
     {
         this.Dispose(true);
-        GC.SuppressFinalize((object)this);
+        GC.SuppressFinalize(this);
     }
 }
