@@ -76,7 +76,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 
 			// Row order is not fixed by the query, so the first-seen capability value depends on
 			// the order SQLite returns the rows.
-			var foo = new Dictionary<string, FeatureData>(20);
+			var featureData = new Dictionary<string, FeatureData>(20);
 
 			foreach (var featureDataRow in featureDataRows)
 			{
@@ -87,23 +87,23 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 				}
 				foreach (var item in featureDataDeserialized)
 				{
-					if (foo.ContainsKey(item.Key))
+					if (featureData.ContainsKey(item.Key))
 					{
 						// feature data already initialized
 						if (item.Value.AdjustmentDataDictionary != null)
 						{
 							foreach (var adjData in item.Value.AdjustmentDataDictionary)
 							{
-								foo[item.Key].AdjustmentDataDictionary.Add(adjData.Key, adjData.Value);
+								featureData[item.Key].AdjustmentDataDictionary.Add(adjData.Key, adjData.Value);
 							}
 						}
 						if (item.Value.Capabilities != null)
 						{
 							foreach (var capData in item.Value.Capabilities)
 							{
-								if (!foo[item.Key].Capabilities.ContainsKey(capData.Key))
+								if (!featureData[item.Key].Capabilities.ContainsKey(capData.Key))
 								{
-									foo[item.Key].Capabilities.Add(capData.Key, capData.Value);
+									featureData[item.Key].Capabilities.Add(capData.Key, capData.Value);
 								}
 							}
 						}
@@ -112,7 +112,7 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 					else
 					{
 						// intialize feature data
-						foo.Add(item.Key, item.Value);
+						featureData.Add(item.Key, item.Value);
 						// Null dictionaries are replaced here so that later merges and the filters
 						// can index them without null checks.
 						if (item.Value.AdjustmentDataDictionary == null)
@@ -130,19 +130,19 @@ namespace PRINOZO.VirtualFitting.DataAccess.SQLite
 
 			// A configuration with no "MECO" feature is treated as invalid and fails the whole
 			// load instead of returning partial data.
-			if (!foo.ContainsKey("MECO"))
+			if (!featureData.ContainsKey("MECO"))
 			{
 				throw new InvalidOperationException("This instrument has no MECO data in Melverex.");
 			}
 
-			FilterEmergencyManagementFeatures(foo);
-			FilterPersonalAssistantFeatures(foo);
-			FilterTinnitusFeatures(foo);
+			FilterEmergencyManagementFeatures(featureData);
+			FilterPersonalAssistantFeatures(featureData);
+			FilterTinnitusFeatures(featureData);
 			// This must run before FilterFastPairFeatureSupport, which reads the two capabilities
 			// added here and would throw KeyNotFoundException without them.
-			SetupFastPairCapabilities(foo, hearingAidConfigurationId);
-			FilterFastPairFeatureSupport(foo);
-			return foo;
+			SetupFastPairCapabilities(featureData, hearingAidConfigurationId);
+			FilterFastPairFeatureSupport(featureData);
+			return featureData;
 		}
 
 		/// <summary>
