@@ -22,7 +22,7 @@ namespace Zenrovio.AudiogramModule.Data
 		/// </summary>
 		unsafe public DataConverter200()
 		{
-			m_audioSession = (TAudioSession*)Module1.@new(TAudioSession.SessionSize);
+			m_audioSession = (TAudioSession*)SessionRecordMemory.@new(TAudioSession.SessionSize);
 		}
 
         #region destructors
@@ -43,7 +43,7 @@ namespace Zenrovio.AudiogramModule.Data
         {
             if (m_audioSession != null)
             {
-                Module1.delete(m_audioSession);
+                SessionRecordMemory.delete(m_audioSession);
                 m_audioSession = null;
             }
 

@@ -6,7 +6,7 @@ namespace Zenrovio.AudiogramModule.Data
     /// <summary>
     /// Native memory of the session records the converters fill in place.
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class SessionRecordMemory
     {
         internal static void* @new(int size)
         {
