@@ -81,7 +81,7 @@ namespace ProFit.RemoteProgramming
                 }
                 catch
                 {
-                    // Ignored for Hotfix 7. HIAPROF-9167 - Application restart is required to make ProFit operational.
+                    // Ignored for Hotfix 7. Application restart is required to make ProFit operational.
                     // There is a high chance that the crash is thrown by Vonage platform.
                 }
                 // After this, Connection returns null, but Connect, SendSignal and the other
@@ -95,7 +95,7 @@ namespace ProFit.RemoteProgramming
                 }
                 catch
                 {
-                    // Ignored for Hotfix 7. HIAPROF-9167 - Application restart is required to make ProFit operational.
+                    // Ignored for Hotfix 7. Application restart is required to make ProFit operational.
                     // There is a high chance that the crash is thrown by Vonage platform.
                 }
             }

@@ -417,7 +417,7 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
                 _loadedPeripheralsCache.Clear();
 
                 //MDK Shield Note: this is necessary to guard against an AppCenter
-                //crashing during a BLE Activity (iOS-5586).
+                //crashing during a BLE Activity.
                 if (!IsPeripheralManagerInitializedAndPoweredOn)
                 {
                     Log("The peripheral manager is not ready to discover devices.");

@@ -151,7 +151,6 @@ namespace PRINOZO.VirtualFitting.Features.UserControls.Factory
                 // Special hack for the Q, R, S, T, and U Plus to keep using the adjustment for preset 4,
                 // but ignore the capability value and hard-code the supported functions. 
                 // This will not display the Personal Voice Assistant option and will only validate tap adjustments. 
-                // See HIAAPPS-709 for more details.
                 if ((context.HearingAidConfiguration.ProductProfile.StartsWith("Q", StringComparison.OrdinalIgnoreCase)
                     || context.HearingAidConfiguration.ProductProfile.StartsWith("R", StringComparison.OrdinalIgnoreCase)
                     || context.HearingAidConfiguration.ProductProfile.StartsWith("S", StringComparison.OrdinalIgnoreCase)

@@ -8,7 +8,7 @@ using System.Windows.Threading;
 
 namespace ProFit.Controls.General.WPF.Behaviors
 {
-    // WORK-74248 and WORK-71937 - Adding default panning support for ScrollViewers via a attachable proerty to use custom styles for UI and custom 'hand over where you want to scroll' logic via the Mouse Wheel.
+    // Adding default panning support for ScrollViewers via a attachable proerty to use custom styles for UI and custom 'hand over where you want to scroll' logic via the Mouse Wheel.
     public static class ScrollViewerPanningBehavior
     {
         /// <summary>

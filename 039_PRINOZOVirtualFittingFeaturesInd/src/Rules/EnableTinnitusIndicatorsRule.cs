@@ -39,7 +39,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
                 if (indicator.IndicatorType == IndicatorEvent.TinnitusDecrease
                     || indicator.IndicatorType == IndicatorEvent.TinnitusIncrease)
                 {
-                    //CAS-41039 - hide these indicators when feature is not a step feature 
+                    //hide these indicators when feature is not a step feature 
                     indicator.SetEnabledAdjustmentPositionAndState(
                         TinnitusStimulusEnabled() && UserControlHasTinnitusIntent() && TinnutusFeatureSupportsTinnitusLevelSteps(), isDeserializing);
                 }

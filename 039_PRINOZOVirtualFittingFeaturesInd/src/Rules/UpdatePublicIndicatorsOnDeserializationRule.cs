@@ -76,7 +76,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules
                 }
             }
 
-            // The above deserialization of memory indicators does not include volume control indicators (#223956)
+            // The above deserialization of memory indicators does not include volume control indicators
             foreach (IIndicator publicVcIndicator in _indicatorsFeature.Indicators.Values.Where(x => x.IndicatorType.IsVolumeControlIndicator))
             {
                 UpdatePublicIndicator(publicVcIndicator, _hiddenVCIndicatorProvider.GetPrivateVCIndicator(publicVcIndicator));

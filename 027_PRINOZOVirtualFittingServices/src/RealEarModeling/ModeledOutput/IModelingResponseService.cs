@@ -308,7 +308,7 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput
         Spectrum GetFullOnGainResponse(CouplerMode couplerMode, bool waxGuardApplied = true);
 
         /// <summary>
-        /// SPARROW-12567: Allow suppression of model changed events when a user is adjusting a value such as Full on gain or MaxStableGain
+        /// Allow suppression of model changed events when a user is adjusting a value such as Full on gain or MaxStableGain
         /// </summary>
         IModelChangedEventSuppressor ModelChangedEventSuppressor { get; }
 
