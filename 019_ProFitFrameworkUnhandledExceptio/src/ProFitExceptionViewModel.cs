@@ -54,7 +54,7 @@ public class ProFitExceptionViewModel : PropertyChangedViewModel
             // The view is closed before the report command runs, so the report flow starts after
             // the error screen is gone.
             PerformClose?.Invoke();
-            ((System.Windows.Input.ICommand)reportAProblemButtonCommand!).Execute(o);
+            reportAProblemButtonCommand!.Execute(o);
         }, null!);
 
         // Selects the outermost exception, which is always the first entry.
@@ -286,7 +286,7 @@ public class ProFitExceptionViewModel : PropertyChangedViewModel
         var customExceptionInfo = GetCustomExceptionInfo(ex);
 
         // Without any custom properties the whole block, including its header line, is omitted.
-        if (customExceptionInfo as ICollection != null && ((ICollection)customExceptionInfo).Count > 0)
+        if (customExceptionInfo != null && ((ICollection)customExceptionInfo).Count > 0)
         {
             var customExceptionInfoEnumerator = customExceptionInfo.GetEnumerator();
             while (customExceptionInfoEnumerator.MoveNext())
@@ -301,7 +301,7 @@ public class ProFitExceptionViewModel : PropertyChangedViewModel
 
             exceptionInfo += Environment.NewLine;
 
-            return exceptionInfo as string;
+            return exceptionInfo;
         }
 
         // If there is no custom exception info, return an empty string

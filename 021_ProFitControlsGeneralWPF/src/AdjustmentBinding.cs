@@ -11,7 +11,7 @@ namespace ProFit.Controls.General.WPF
 	{
 		public static readonly DependencyProperty BinauralAdjustmentContextProperty =
 			DependencyProperty.RegisterAttached("BinauralAdjustmentContext", typeof(UpDownBinauralAdjustmentViewModel), typeof(AdjustmentBinding),
-			new UIPropertyMetadata((UpDownBinauralAdjustmentViewModel)null,
+			new UIPropertyMetadata(null,
 			new PropertyChangedCallback(BinauralAdjustmentContextPropertyChanged)));
 
 		/// <summary>

@@ -28,11 +28,11 @@ namespace ProFit.Controls.General.WPF
                 SideHelper currentSide = new SideHelper(currentSide_addBack);
                 if (currentSide.IsSideIncluded(FittingSide.Left) && leftSideIsEnabled_add)
                 {
-                    return ReturnsVisibility ? Visibility.Visible : (object)true;
+                    return ReturnsVisibility ? Visibility.Visible : true;
                 }
                 else if (currentSide.IsSideIncluded(FittingSide.Right) && rightSideIsEnabled_add)
                 {
-                    return ReturnsVisibility ? Visibility.Visible : (object)true;
+                    return ReturnsVisibility ? Visibility.Visible : true;
                 }
             }
             catch
@@ -40,7 +40,7 @@ namespace ProFit.Controls.General.WPF
 
             }
             // Both the disabled case and the failure case give Collapsed or false.
-            return ReturnsVisibility ? Visibility.Collapsed : (object)false;
+            return ReturnsVisibility ? Visibility.Collapsed : false;
         }
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {

@@ -80,7 +80,7 @@ namespace ProFit.Controls.General.WPF
             var choices = (IEnumerable<IOptionAdjustmentChoice>)items;
 
             // The first item flagged IsSelected wins; the previously selected item is ignored.
-            return choices?.FirstOrDefault(i => ((IOptionAdjustmentChoice)i).IsSelected);
+            return choices?.FirstOrDefault(i => i.IsSelected);
         }
         #endregion
     }

@@ -79,7 +79,7 @@ namespace ProFit.RemoteProgramming
 			// The cast means the setting must be a string or null; a value of another type throws
 			// InvalidCastException here. Matching is exact and case-sensitive, so "engage-stage"
 			// is handled by the default branch.
-			switch (( string )AppConfigSettings.GetAppSettingFromAnywhere("CloudEnvironment"))
+			switch (AppConfigSettings.GetAppSettingFromAnywhere("CloudEnvironment"))
 			{
 				/// Without any setting, use the default and don't let the user choose.
 				case null:

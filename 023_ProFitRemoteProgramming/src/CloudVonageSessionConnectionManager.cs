@@ -27,9 +27,8 @@ namespace ProFit.RemoteProgramming
         /// <param name="cloudPresetManager">Cloud Preset Manager.</param>
         public CloudVonageSessionConnectionManager(ICloudPresetsManager cloudPresetManager)
         {
-            // The manager uses a bound logger of its own; the cast requires the common logger to
-            // be a Logger.
-            _logger = ((PRINOZO.Common.Logging.Logger)PRINOZO.Common.Logging.Logger.Common()).BindCategory(this);
+            // The manager uses a bound logger of its own.
+            _logger = PRINOZO.Common.Logging.Logger.Common().BindCategory(this);
             // The session receives this manager so that device messages it produces are sent back
             // through SendSignalAsync.
             _remoteProgrammingSession = new RemoteProgrammingSession(this);

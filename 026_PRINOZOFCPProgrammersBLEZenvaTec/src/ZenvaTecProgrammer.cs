@@ -33,8 +33,8 @@ namespace PRINOZO.FCP.Programmers.BLE.ZenvaTec
 
         public Task<IProgrammerConnection> OpenAsync(ICommonDataPath commonDataPath, string peerId, ZenvaTecEnvironment environment = ZenvaTecEnvironment.Production, CancellationToken cancellationToken = default)
         {
-            // Uses the common logger, which must be a PRINOZO Logger or the cast throws.
-            return OpenAsync(commonDataPath, (PRINOZO.Common.Logging.Logger)Logger.Common(), peerId, environment, cancellationToken);
+            // Uses the common logger.
+            return OpenAsync(commonDataPath, Logger.Common(), peerId, environment, cancellationToken);
         }
 
         public async Task<IProgrammerConnection> OpenAsync(ICommonDataPath commonDataPath, PRINOZO.Common.Logging.Logger logger, string peerId, ZenvaTecEnvironment environment = ZenvaTecEnvironment.Production, CancellationToken cancellationToken = default)

@@ -56,8 +56,8 @@ public static class BindPopupTagToActualPlacementBehavior
             // Both points are in screen coordinates, so comparing them shows which side the popup
             // was moved to.
             var childPoint = pop.Child.PointToScreen(new Point(0, 0));
-            // Requires PlacementTarget to be a Visual and Child to be set; otherwise this throws.
-            var placementTargetPoint = ((Visual)pop.PlacementTarget).PointToScreen(new Point(0, 0));
+            // Requires PlacementTarget and Child to be set; otherwise this throws.
+            var placementTargetPoint = pop.PlacementTarget.PointToScreen(new Point(0, 0));
 
             if (pop.Placement is PlacementMode.Top or PlacementMode.Bottom)
             {

@@ -55,6 +55,6 @@ public class Indicator : IIndicator
         // Uses the injected feature, so calling this before injection dereferences the null
         // default.
         IndicatorDefaultLevels defaultLevel = _indicatorsFeature.GetDefaultLevels(this);
-        return IndicatorStyle.Position == Indicators.IndicatorStyle.Speech ? ((IAdjustment<int>)Level).Position - defaultLevel.SpeechLevel : ((IAdjustment<int>)Level).Position - defaultLevel.ToneLevel;
+        return IndicatorStyle.Position == Indicators.IndicatorStyle.Speech ? Level.Position - defaultLevel.SpeechLevel : Level.Position - defaultLevel.ToneLevel;
     }
 }

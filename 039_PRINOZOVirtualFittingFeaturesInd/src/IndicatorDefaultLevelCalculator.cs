@@ -100,7 +100,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                     toneIndicator = indi;
                 }
 
-                minimumEnabledToneIndicatorLevelPosition = Math.Min(minimumEnabledToneIndicatorLevelPosition, ((IReadOnlyPositionMap<int>)((IAdjustment<int>)indi.Level).PositionMap).FindMaxEnabledPosition());
+                minimumEnabledToneIndicatorLevelPosition = Math.Min(minimumEnabledToneIndicatorLevelPosition, indi.Level.PositionMap.FindMaxEnabledPosition());
             }
 
 
@@ -129,7 +129,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
             // The communication failure alert gets 5 more, but only when its own level range still
             // allows the raised value.
             if (indicator?.IndicatorType == IndicatorEvent.EmergencyManagementCommunicationFailure &&
-                ((IReadOnlyPositionMap<int>)((IAdjustment<int>)indicator.Level).PositionMap).FindMaxEnabledPosition() >= thresholdCorrectedToneLevel + 5)
+                indicator.Level.PositionMap.FindMaxEnabledPosition() >= thresholdCorrectedToneLevel + 5)
             {
                 thresholdCorrectedToneLevel += 5;
             }

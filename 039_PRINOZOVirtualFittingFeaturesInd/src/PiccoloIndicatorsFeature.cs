@@ -1063,7 +1063,7 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                         // Entries whose event is missing from the target dictionary are skipped
                         // without error.
                         if (!indicator.Enabled.Position && indicator.IndicatorPhrase?.PositionMap.ContainsPosition(voicePhrase.IndicatorPhrase) == true &&
-                            (IndicatorPhrase)indicator.IndicatorPhrase?.Position != voicePhrase.IndicatorPhrase)
+                            indicator.IndicatorPhrase?.Position != voicePhrase.IndicatorPhrase)
                         {
                             // The saved phrase may be disabled in the map, so it is enabled first
                             // and then set with SetPositionEvenIfDisabled. This lets a phrase that

@@ -934,7 +934,7 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				WHERE AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ?
 				";
 			var isPiccoloData = ExecuteQuery<IsPiccoloDataResult>(sql, hearingAidConfigurationId).FirstOrDefault();
-			return (isPiccoloData == null) ? null : (bool?)(isPiccoloData.IsPiccolo == 1);
+			return (isPiccoloData == null) ? null : (isPiccoloData.IsPiccolo == 1);
 		}
 
 		public int GetMelverexExportDataVersion() {

@@ -485,7 +485,7 @@ ORDER BY ContextId, GroupId, ParameterId, ElementIndex");
 						// The capacity is the total parameter count across all groups in the
 						// context.
 						var parametersMap = new Dictionary<int, ILogicalParameter>(context.Groups.Sum(x => x.Value.Parameters.Count));
-						contextNamesMap[(int)context.Id] = context.Name;
+						contextNamesMap[context.Id] = context.Name;
 						foreach (var group in context.Groups)
 						{
 							foreach (var param in group.Value.Parameters)
@@ -496,7 +496,7 @@ ORDER BY ContextId, GroupId, ParameterId, ElementIndex");
 							}
 						}
 
-						parametersPerContextMap.Add((int)context.Id, parametersMap);
+						parametersPerContextMap.Add(context.Id, parametersMap);
 					}
 
 					// Each blob is a protobuf-encoded sequence of FirmwareDefaultSerialization
@@ -718,7 +718,7 @@ ORDER BY ContextId, GroupId, ParameterId, ElementIndex");
 									case SerializedParameterType.DoubleList:
 										//we could maybe verify that the parameter that is being decoded is a Q16.16, but that doesn't mean it's accurate to use the PSM
 
-										var divisor = 1 << (int)currentParameter.Properties.FractionalBitCount.Value;
+										var divisor = 1 << currentParameter.Properties.FractionalBitCount.Value;
 
 										valueConvertedTypeOrTypeArray = ConvertAndPossiblyConvertToList(x => Convert.ToInt32(x, baseToUse) / (double)divisor);
 										break;

@@ -62,7 +62,7 @@ namespace ProFit.Framework.Components
             // Frame index counts from this method, so 0 is this frame and 1 is the direct caller;
             // an index past the stack depth yields a null frame.
             var stackInfo = new StackTrace(true).GetFrame(whichFrame).ToString();
-            _logger.Debug((string) $"Swallowed Exception ~ {message} {stackInfo}", ex);
+            _logger.Debug($"Swallowed Exception ~ {message} {stackInfo}", ex);
         }
 
         /// <inheritdoc />

@@ -226,11 +226,11 @@ namespace Zenrovio.AudiogramModule.Data
 				{
 					audiogram = (SpeechAudiometryAudiogram)myEnumerator.Current;
 					GetMeasCond(audiogram.MeasCond, (TMeasCond*)((byte*)m_audioSession+20624+(i*398)));
-					point = (SpeechPoint)audiogram.GetPoint();
+					point = audiogram.GetPoint();
 					*(short*)((byte*)m_audioSession+20624+(i*398)+206) = SetIntensityValue(point.Intensity1);
 					*(short*)((byte*)m_audioSession+20624+(i*398)+208) = SetIntensityValue(point.Intensity2);
 					*(short*)((byte*)m_audioSession+20624+(i*398)+210) = SetPercentValue(point.ScorePct);
-					*(short*)((byte*)m_audioSession+20624+(i*398)+212) = (short)point.Words;
+					*(short*)((byte*)m_audioSession+20624+(i*398)+212) = point.Words;
 					i++;
 				}
 			}
@@ -258,11 +258,11 @@ namespace Zenrovio.AudiogramModule.Data
 				{
 					audiogram = (SpeechAudiometryAudiogram)myEnumerator.Current;
 					GetMeasCond(audiogram.MeasCond, (TMeasCond*)((byte*)m_audioSession+25400+(i*398)));
-					point = (SpeechPoint)audiogram.GetPoint();
+					point = audiogram.GetPoint();
 					*(short*)((byte*)m_audioSession+25400+(i*398)+206) = SetIntensityValue(point.Intensity1);
 					*(short*)((byte*)m_audioSession+25400+(i*398)+208) = SetIntensityValue(point.Intensity2);
 					*(short*)((byte*)m_audioSession+25400+(i*398)+210) = SetPercentValue(point.ScorePct);
-					*(short*)((byte*)m_audioSession+25400+(i*398)+212) = (short)point.Words;
+					*(short*)((byte*)m_audioSession+25400+(i*398)+212) = point.Words;
 					i++;
 				}
 			}
@@ -290,11 +290,11 @@ namespace Zenrovio.AudiogramModule.Data
 				{
 					audiogram = (SpeechAudiometryAudiogram)myEnumerator.Current;
 					GetMeasCond(audiogram.MeasCond, (TMeasCond*)((byte*)m_audioSession+30176+(i*214)));
-					point = (SpeechPoint)audiogram.GetPoint();
+					point = audiogram.GetPoint();
 					*(short*)((byte*)m_audioSession+30176+(i*214)+206) = SetIntensityValue(point.Intensity1);
 					*(short*)((byte*)m_audioSession+30176+(i*214)+208) = SetIntensityValue(point.Intensity2);
 					*(short*)((byte*)m_audioSession+30176+(i*214)+210) = SetPercentValue(point.ScorePct);
-					*(short*)((byte*)m_audioSession+30176+(i*214)+212) = (short)point.Words;
+					*(short*)((byte*)m_audioSession+30176+(i*214)+212) = point.Words;
 					i++;
 				}
 			}
@@ -322,11 +322,11 @@ namespace Zenrovio.AudiogramModule.Data
 				{
 					audiogram = (SpeechAudiometryAudiogram)myEnumerator.Current;
                     GetMeasCond(audiogram.MeasCond, (TMeasCond*)((byte*)m_audioSession + 32744 + (i * 214)));
-                    point = (SpeechPoint)audiogram.GetPoint();
+                    point = audiogram.GetPoint();
                     *(short*)((byte*)m_audioSession + 32744 + (i * 214) + 206) = SetIntensityValue(point.Intensity1);
                     *(short*)((byte*)m_audioSession + 32744 + (i * 214) + 208) = SetIntensityValue(point.Intensity2);
                     *(short*)((byte*)m_audioSession + 32744 + (i * 214) + 210) = SetPercentValue(point.ScorePct);
-                    *(short*)((byte*)m_audioSession + 32744 + (i * 214) + 212) = (short)point.Words;
+                    *(short*)((byte*)m_audioSession + 32744 + (i * 214) + 212) = point.Words;
 					i++;
 				}
 			}
@@ -560,10 +560,10 @@ namespace Zenrovio.AudiogramModule.Data
 			while	(i < 24 && myEnumerator.MoveNext())
 			{
 				point = (TonePoint)myEnumerator.Current;
-				*(short*)((byte*)curve+(i*10)) = (short)point.Freq1;
-				*(short*)((byte*)curve+(i*10)+4) = (short)point.Freq2;
-				*(short*)((byte*)curve+(i*10)+2) = SetIntensityValue((short)point.Intensity1);
-				*(short*)((byte*)curve+(i*10)+6) = SetIntensityValue((short)point.Intensity2);
+				*(short*)((byte*)curve+(i*10)) = point.Freq1;
+				*(short*)((byte*)curve+(i*10)+4) = point.Freq2;
+				*(short*)((byte*)curve+(i*10)+2) = SetIntensityValue(point.Intensity1);
+				*(short*)((byte*)curve+(i*10)+6) = SetIntensityValue(point.Intensity2);
 				*(short*)((byte*)curve+(i*10)+8) = (short)point.Status;
 				i++;
 			}
@@ -597,7 +597,7 @@ namespace Zenrovio.AudiogramModule.Data
 			int valDouble = 0;
 
             if (val == -32767) valDouble = -32767;
-            else valDouble = (int)(val * 10);
+            else valDouble = val * 10;
 
 			return (short)valDouble;
 		}
@@ -607,7 +607,7 @@ namespace Zenrovio.AudiogramModule.Data
 			int valDouble = 0;
 
             if (val == -32767) valDouble = val;
-            else valDouble = (int)(val / 10);
+            else valDouble = val / 10;
 
 			return (short)valDouble;
 		}

@@ -18,7 +18,7 @@ namespace PRINOZO.Fitting.HearingAid
     {
         public static Task<IMarketedHearingAidConfigurationKey> GetHearingAidConfigurationKeyAsync(this IFirmwareControl firmwareControl)
         {
-            IHearingAidConfigurationAccess hearingAidConfigurationAccess = ((IComponentContainer)firmwareControl).GetComponent<IHearingAidConfigurationAccess>();
+            IHearingAidConfigurationAccess hearingAidConfigurationAccess = firmwareControl.GetComponent<IHearingAidConfigurationAccess>();
             // The configuration key is required, so a missing component is an error here rather
             // than a default value.
             if (hearingAidConfigurationAccess == null)
@@ -31,7 +31,7 @@ namespace PRINOZO.Fitting.HearingAid
 
         public static Task<bool> IsRecoveryFromFailedFirmwareUpdateAsync(this IFirmwareControl firmwareControl)
         {
-            IFirmwareUpdateFailureDetector detector = ((IComponentContainer)firmwareControl).GetComponent<IFirmwareUpdateFailureDetector>();
+            IFirmwareUpdateFailureDetector detector = firmwareControl.GetComponent<IFirmwareUpdateFailureDetector>();
             // The failure detector is optional: without it the device is treated as not recovering
             // from a failed update.
             if (detector != null)

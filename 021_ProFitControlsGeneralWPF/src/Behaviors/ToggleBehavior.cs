@@ -42,7 +42,7 @@ namespace ProFit.Controls.General.WPF.Behaviors
         {
             // Null stays null; otherwise the value is inverted and, two-way by default, pushed
             // back to the binding.
-            SetIsToggled(d, GetIsToggled(d) == null ? (bool?)null : !GetIsToggled(d));
+            SetIsToggled(d, GetIsToggled(d) == null ? null : !GetIsToggled(d));
         }
     }
 }
