@@ -156,9 +156,9 @@ namespace ProFit.Host.Noah4Host
             Func<bool> exitFunction = () =>
             {
                 // With no exit message there is no prompt at all; caption and icon are ignored. A
-                // missing icon becomes the enum value 0.
+                // missing icon becomes None.
                 SessionExitPrompt exitPrompt = exitPromptMessage == null ? null
-                    : new SessionExitPrompt(exitPromptMessage, exitPromptCaption, (CustomMessageBoxIcon)(exitPromptIcon == null ? 0 : (int)exitPromptIcon.Value));
+                    : new SessionExitPrompt(exitPromptMessage, exitPromptCaption, exitPromptIcon == null ? CustomMessageBoxIcon.None : exitPromptIcon.Value);
 
                 // The exit context is disposed right after the attempt, whatever its result, so
                 // its settings apply only to this one call.
