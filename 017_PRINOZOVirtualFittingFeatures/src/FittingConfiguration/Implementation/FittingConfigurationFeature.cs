@@ -343,11 +343,11 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Implementation
             {
                 var devicesSpecificValues = FastPairConfiguration.GetDefaultGoogleFastPairParametersForBrandAndSeries(this._brand, this._untranslatedZenrovioMarketingSeries, out _);
 
-                // The double cast unboxes the stored object. A mismatched stored type throws
+                // The cast unboxes the stored object. A mismatched stored type throws
                 // InvalidCastException.
-                this._fastPairModelId.ParameterValue = (int)(object)devicesSpecificValues[new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairModelId")];
-                this._fastPairAntiSpoofingPrivateKey.ParameterValue = (List<byte>)(object)devicesSpecificValues[new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairEncryptedAntiSpoofingPrivateKey")];
-                this._fastPairEnabled.ParameterValue = (bool)(object)devicesSpecificValues[new ParameterIdentifier("BleSystem", "BleFeatureGoogleFastPairEnable")];
+                this._fastPairModelId.ParameterValue = (int)devicesSpecificValues[new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairModelId")];
+                this._fastPairAntiSpoofingPrivateKey.ParameterValue = (List<byte>)devicesSpecificValues[new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairEncryptedAntiSpoofingPrivateKey")];
+                this._fastPairEnabled.ParameterValue = (bool)devicesSpecificValues[new ParameterIdentifier("BleSystem", "BleFeatureGoogleFastPairEnable")];
             }
         }
 

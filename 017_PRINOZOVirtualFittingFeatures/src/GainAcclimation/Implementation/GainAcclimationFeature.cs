@@ -127,7 +127,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation
 
             if (AutomaticGainAcclimationServiceAccess != null)
             {
-                instrumentValues.AddRange(((IGainAcclimationSerialization)AutomaticGainAcclimationServiceAccess).SerializeForTargetMatch());
+                instrumentValues.AddRange(AutomaticGainAcclimationServiceAccess.SerializeForTargetMatch());
             }
 
             return instrumentValues;

@@ -271,14 +271,10 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Factory
 			return new TruLinkOnlyStepsCalculator( volumeControlFeature.Gain );
 		}
 
-		/// <summary>
-		/// The cast to IDynamicReserveGainAccess assumes the feature passed in implements it;
-		/// otherwise it throws InvalidCastException.
-		/// </summary>
 		private static IGainStepsCalculator GetAdjustableAttenuationGainStepsCalculator( IVolumeControlFeature volumeControlFeature )
 		{
 			return new AdjustableAttenuationStepsCalculator( volumeControlFeature.Gain, volumeControlFeature.StepSize, 
-				volumeControlFeature.AttenuationLimit, ((IDynamicReserveGainAccess)volumeControlFeature).DynamicReserveGain );
+				volumeControlFeature.AttenuationLimit, volumeControlFeature.DynamicReserveGain );
 		}
 
 		/// <summary>
@@ -370,7 +366,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Factory
 		{
 			return new Implementation.StepCalculators.FixedRangeStepsCalculator( volumeControlFeature.Gain,
 				volumeControlFeature.StepSize, 
-				((IDynamicReserveGainAccess)volumeControlFeature).DynamicReserveGain );
+				volumeControlFeature.DynamicReserveGain );
 		}
 	}
 }

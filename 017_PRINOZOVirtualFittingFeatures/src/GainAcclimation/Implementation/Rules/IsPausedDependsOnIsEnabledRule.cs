@@ -25,9 +25,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation.Rules
             IAdjustment<bool> isPausedAdjustment = affectedAdjustment;
             IReadOnlyAdjustment<bool> isEnabledAdjustment = changingAdjustment;
 
-            // The cast assumes the event args are always AdjustmentChangedEventArgs; any other
-            // type throws InvalidCastException.
-            if (!((AdjustmentChangedEventArgs) positionChangeInfo).IsDeserializing)
+            if (!positionChangeInfo.IsDeserializing)
             {
                 // If deserializing, is_paused could be disabled when value from feature data is true. When application changes is_paused to false, nothing happens because the adjustment is not enabled.    
                 isPausedAdjustment.Enabled = true;

@@ -77,8 +77,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
     {
       // The step is the difference between the first parameter values of the first two position
       // items. The map therefore needs at least two items with double values.
-      var positionOne = (double)((IReadOnlyList<object>)(allGainsAdjustment.PositionMap.OrderedPositionItems[0] as IReadOnlyPositionItem).ParameterValues).First();
-      var positionTwo = (double)((IReadOnlyList<object>)(allGainsAdjustment.PositionMap.OrderedPositionItems[1] as IReadOnlyPositionItem).ParameterValues).First();
+      var positionOne = (double)(allGainsAdjustment.PositionMap.OrderedPositionItems[0] as IReadOnlyPositionItem).ParameterValues.First();
+      var positionTwo = (double)(allGainsAdjustment.PositionMap.OrderedPositionItems[1] as IReadOnlyPositionItem).ParameterValues.First();
       return positionTwo - positionOne;
     }
   }
