@@ -19,7 +19,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate
             InstrumentValues values = await access
                 .ReadValuesAsync(new[] { parameterIdentifier }, verify, preferVolatileWhenAvailable)
                 .ConfigureAwait(false);
-            return ((object) values[parameterIdentifier]).ConvertTo<T>();
+            return values[parameterIdentifier].ConvertTo<T>();
         }
     }
 }

@@ -113,8 +113,8 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Differential
 						// "app.de" but not "app2.de".
 						if (matchingAsset == null && this._requireDifferenceFilesToHaveMatchingIncrementalId == false)
 						{
-							matchingAsset = eachTarget.Value.NonVolatileMemoryFilePathsByOffset.FirstOrDefault(x => ((string[]) x.AssetPath.
-							                                                                                       Split(Path.DirectorySeparatorChar)).
+							matchingAsset = eachTarget.Value.NonVolatileMemoryFilePathsByOffset.FirstOrDefault(x => x.AssetPath.
+							                                                                                       Split(Path.DirectorySeparatorChar).
 							                                                                                    Last().
 							                                                                                    StartsWith(eachResult.FirmwareImageFileName + ".",
 							                                                                                               StringComparison.OrdinalIgnoreCase));

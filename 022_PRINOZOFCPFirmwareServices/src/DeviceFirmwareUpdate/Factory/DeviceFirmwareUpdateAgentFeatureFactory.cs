@@ -55,7 +55,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
             // the memory map and package assets. The agent itself still receives the context
             // value, which may be null.
             var directoryService = context.DirectoryService ?? DirectoryService.Common;
-            ((IComponentContainer)protocol).GetComponent<IMemoryBankPropertyProvider>();
+            protocol.GetComponent<IMemoryBankPropertyProvider>();
             var nonvolatileMemoryMapFactory = (INonvolatileMemoryMapFactory)new NonvolatileMemoryMapFactory(directoryService);
             var getFittingCompatibilityCommand = protocol.Services.Programming.Device
                 .GetFittingCompatibilityV1;
@@ -63,7 +63,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory
             var getFirmwareVersionCommand = protocol.Services.Programming.Device.GetFirmwareVersionV1;
             var getDeviceInformationCommand = protocol.Services.Programming.Device.GetVersionInfoV1;
             var afsReadImageSegmentLogV1Command = protocol.Services.Programming.Afs.ReadImageSegmentLogV1;
-            var deviceConnection = ((IComponentContainer)protocol).GetComponent<IDeviceConnection>();
+            var deviceConnection = protocol.GetComponent<IDeviceConnection>();
             IDeviceFirmwareUpdatePackageAssetsProvider packageAssetsProvider =
                 new LocalDeviceFirmwareUpdatePackageAssetsProvider(getFittingCompatibilityCommand,
                     getFirmwareVersionCommand,

@@ -339,7 +339,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Implementation
             var remainingBytes = default(ArraySegment<byte>);
             // The argument bytes are copied into a new array before decoding; the decoder may set
             // the remaining bytes, which are not used.
-            var status = ((ICanDecodeResponse<IDfuGetStatusV1aResponse>)_getPackageAndStatus).DecodeResponse(
+            var status = _getPackageAndStatus.DecodeResponse(
                 new ArraySegment<byte>(eventNotification.ArgumentBytes.ToArray(eventNotification.ArgumentBytes.Count)), out remainingBytes);
             _logger.Debug(() => $"Received DFU ENS status event: {status}");
             if (status.Error != DfuErrors.NoError)

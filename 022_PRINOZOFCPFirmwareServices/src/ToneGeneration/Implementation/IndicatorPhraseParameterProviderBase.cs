@@ -103,7 +103,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
         {
             ParameterIdentifier speechSetParameterIdentifier = this.IndicatorPhraseParameterIdentifierProvider.SpeechSetParameterIdentifier;
             DigitalInstrumentValues instrumentValues = new DigitalInstrumentValues();
-            ((InstrumentValues)instrumentValues).Add(speechSetParameterIdentifier, (object)voiceLanguageIdentifier);
+            instrumentValues.Add(speechSetParameterIdentifier, voiceLanguageIdentifier);
             DigitalInstrumentValues values = instrumentValues;
             // The speech set is written to both mirrored sides and committed straight away, so a
             // language change takes effect as one step rather than waiting on later phrase writes.
@@ -145,7 +145,7 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             // keys 0 to 3 pass, a key of 4 or more throws. An empty dictionary skips the check,
             // since Max on no keys would throw.
             if (presetPhrases.Any<KeyValuePair<int, IVoicePhrase>>() && presetPhrases.Keys.Max() >= 4)
-                throw new InvalidOperationException(FormattableStringFactory.Create("This method assumes the low battery phrase is stored at index {0}, and there were {1} preset phrases provided.", (object)4, (object)presetPhrases.Keys.Max()).ToString((IFormatProvider)System.Globalization.CultureInfo.InvariantCulture));
+                throw new InvalidOperationException(FormattableStringFactory.Create("This method assumes the low battery phrase is stored at index {0}, and there were {1} preset phrases provided.", 4, presetPhrases.Keys.Max()).ToString(System.Globalization.CultureInfo.InvariantCulture));
             Dictionary<int, IVoicePhrase> dictionary = new Dictionary<int, IVoicePhrase>();
             foreach (KeyValuePair<int, IVoicePhrase> presetPhrase in (IEnumerable<KeyValuePair<int, IVoicePhrase>>)presetPhrases)
                 dictionary[presetPhrase.Key] = presetPhrase.Value;

@@ -194,8 +194,7 @@ namespace PRINOZO.FCP.FirmwareServices.Acoustics.Parameters.Implementation
         }
         public bool Contains(ParameterIdentifier parameterName)
         {
-            // The cast is a no-op, because the argument already has this type.
-            return _digitalParameterAccess.Contains((ParameterIdentifier)parameterName);
+            return _digitalParameterAccess.Contains(parameterName);
         }
 
         public IEnumerable<int> AvailableMemoryIndices

@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
                     for(uint indexRow = 0; indexRow < lengthSecondDim; ++ indexRow)
                     {
                      
-                        vecfunMatrix[indexMatrix].vecfunArray[indexColumn].FloatSetValue((float)inputMatrix[indexMatrix, indexColumn, indexRow], indexRow);
+                        vecfunMatrix[indexMatrix].vecfunArray[indexColumn].FloatSetValue(inputMatrix[indexMatrix, indexColumn, indexRow], indexRow);
                     }
                 }
             }
@@ -87,7 +87,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
 
                 for(uint indexElement = 0; indexElement < lengthInputRow; ++indexElement)
                 {
-                    vecfunArray[indexRow].FloatSetValue((float)inputMatrix[indexRow, indexElement], indexElement);
+                    vecfunArray[indexRow].FloatSetValue(inputMatrix[indexRow, indexElement], indexElement);
                 }
             }
         }

@@ -44,11 +44,10 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
             _imageKeyProvider = imageKeyProvider ?? TargetFirmwareImageKeyProvider.Common;
             _fwiFileEntitySerializer = fwiFileEntitySerializer ??
                                        new YaxSerializer<FwiFileEntity>().WithEncryption<FwiFileEntity>();
-            // The default adapter factory takes the memory layout from the protocol, so the
-            // protocol must be a Protocols.Protocol or the cast throws.
+            // The default adapter factory takes the memory layout from the protocol.
             _firmwareImageFileAdapterFactory = imageFileAdapterFactory ??
                                                new FwiFileAdapterFactory(ProtectedDirectoryService,
-                                                   ((PRINOZO.FCP.Protocols.Protocol)FirmwareProtocol).MemoryBankProperties);
+                                                   FirmwareProtocol.MemoryBankProperties);
         }
 
         protected abstract IReadOnlyList<FirmwareImageEntity> GetSupportedImageEntities(string dataDirectory);
@@ -119,7 +118,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serializati
                 baseFirmwareDirectory, imageConditions);
 
             return new FwiFirmwareImage(platform, imageFileAdapter, imageConditions, _imageKeyProvider,
-                ((PRINOZO.FCP.Protocols.Protocol)FirmwareProtocol).MemoryBankProperties);
+                FirmwareProtocol.MemoryBankProperties);
         }
     }
 }
