@@ -117,11 +117,11 @@ namespace ProFit.Application.Main.Managers
 
             for (foundCount = 0; foundCount < levels.Length; foundCount++)
             {
-                if (audiogramSpectrum.TryGetValue((int)_frequencies[foundCount], out level))
+                if (audiogramSpectrum.TryGetValue(_frequencies[foundCount], out level))
                 {
                     levels[foundCount] = level;
                 }
-                else if (workingSpectrum.TryGetValue((int)_frequencies[foundCount], out testLevel))
+                else if (workingSpectrum.TryGetValue(_frequencies[foundCount], out testLevel))
                 {
                     levels[foundCount] = testLevel;
                 }

@@ -80,7 +80,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine
                     else
                     {
                         var logMessage = FormattableString.Invariant($"{typeof(T).FullName} could not be created as an object of type {parameters[i].ParameterType.FullName} was not found.");
-                        Framework.Components.BasicLogManager.GetLogger(GetType()).Error((object)logMessage, e);
+                        Framework.Components.BasicLogManager.GetLogger(GetType()).Error(logMessage, e);
                         // Rethrows after logging so the caller still sees the original exception.
                         throw;
                     }
