@@ -231,8 +231,7 @@ namespace ProFit.Application.Main
         {
             get
             {
-                int currentMemoryIndex = AssociatedContext.CurrentPresetIndex;
-                return currentMemoryIndex;
+                return AssociatedContext.CurrentPresetIndex;
             }
             set
             {

@@ -18,24 +18,21 @@ namespace ProFit.Application.FittingLogicCore
         {
             // The value is rounded half up to a multiple of 10. For example, 44 becomes 40, 45
             // becomes 50 and 112 becomes 110.
-            int result = valueToRound + 5 - ((valueToRound + 5) % 10);
-            return result;
+            return valueToRound + 5 - ((valueToRound + 5) % 10);
         }
 
         protected static int RoundDownToNearest10(int valueToRound)
         {
             // Because the remainder of a negative value is negative, values truncate toward zero.
             // For example, 37 becomes 30 and -37 becomes -30.
-            var result = valueToRound - (valueToRound % 10);
-            return result;
+            return valueToRound - (valueToRound % 10);
         }
 
         protected static int RoundUpToNearest10(int valueToRound)
         {
             // This always adds up to the next multiple. For example, 37 becomes 40, but 40 becomes
             // 50.
-            var result = valueToRound + 10 - (valueToRound % 10);
-            return result;
+            return valueToRound + 10 - (valueToRound % 10);
         }
 
         protected int EnsureValidYAxisMax(int calculatedYAxisMax)

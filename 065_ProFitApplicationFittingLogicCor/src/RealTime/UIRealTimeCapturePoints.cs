@@ -726,8 +726,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 // the earlier channel.
                 if (rtdBandModelFreq <= channel.HighFrequency && rtdBandModelFreq >= channel.LowFrequency)
                 {
-                    var ratio = preset.GetCompressionRatioFromKneepoint2ToKneepoint3(channelIndex, false);
-                    return ratio;
+                    return preset.GetCompressionRatioFromKneepoint2ToKneepoint3(channelIndex, false);
                 }
                 channelIndex++;
             }

@@ -70,8 +70,7 @@ namespace PRINOZO.VirtualFitting.Features.SelfCheck.Factory
         {
             var mapData = featureData.AdjustmentDataDictionary[SelfCheckLevelHolderAdjustmentName].PositionMapData;
             var singlePositionMapDataParameter = mapData.ParameterDefinitions[0];
-            var parameterIdentifier = ParameterIdentifier.Parse(singlePositionMapDataParameter.ParameterName);
-            return parameterIdentifier;
+            return ParameterIdentifier.Parse(singlePositionMapDataParameter.ParameterName);
         }
         #endregion
     }

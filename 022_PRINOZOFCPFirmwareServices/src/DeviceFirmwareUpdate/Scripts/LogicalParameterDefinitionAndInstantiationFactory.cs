@@ -49,11 +49,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts
 			// A new storage and result are created on each call; only the state provider is
 			// shared.
 			var elementDefinitionsStorage = new ElementDefinitionStorage(_firmwareDefinitionStateProvider, interfaceVersion);
-			var lpda = new LogicalParameterDefinitionAndInstantiation(
+			return new LogicalParameterDefinitionAndInstantiation(
 					_firmwareMetadataProvider.GetFirmwareMetadata(interfaceVersion),
 					elementDefinitionsStorage
 				);
-			return lpda;
 		}
 	}
 }

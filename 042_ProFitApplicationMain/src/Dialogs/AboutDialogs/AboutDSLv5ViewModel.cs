@@ -24,8 +24,7 @@ namespace ProFit.Application.Main.Dialogs.AboutDialogs
             {
                 // The translated label is a format string; the version fills placeholder {0}, so a
                 // translation without that placeholder leaves the version out.
-                string value = String.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.VersionProductCopyrightLabel), VersionNumberProvider.Instance.DSLv5Version);
-                return value;
+                return String.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.VersionProductCopyrightLabel), VersionNumberProvider.Instance.DSLv5Version);
             }
         }
     }

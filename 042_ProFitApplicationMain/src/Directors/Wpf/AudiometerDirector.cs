@@ -407,8 +407,7 @@ namespace ProFit.Application.Main.Directors.Wpf
             var fittingViewModelContext = _container.GetExportedValue<IFittingViewModelContext>();
             var currentSideProvider = _container.GetExportedValue<ICurrentSideProvider>();
             LaunchAcousticOptionsViewModel laoVM = ((WPFMainGraphDecorator)_MainGraphDecorator).UpperGraphsViewModel.LaunchAcousticOptionsViewModel;
-            var model = new AudiometerViewModel(fittingViewModelContext, currentSideProvider, _leftAudiometerManager, _rightAudiometerManager, laoVM);
-            return model;
+            return new AudiometerViewModel(fittingViewModelContext, currentSideProvider, _leftAudiometerManager, _rightAudiometerManager, laoVM);
         }
 
         protected override void ActivateCurrentViewModel()

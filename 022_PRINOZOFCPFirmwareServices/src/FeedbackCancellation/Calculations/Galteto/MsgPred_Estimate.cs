@@ -784,8 +784,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             overallSuccessData[5] = true;              // MSG estimation has not been executed, so the returned value is TRUE. Updated later during MSG estimation.
             OverallSuccessData.GetSetOverallSuccessValue = overallSuccessData;                                   // Save to data
 
-            bool ap = (isPass);
-            return ap;
+            return isPass;
         }
 
         /// <summary>
@@ -914,8 +913,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             overallSuccessData[5] = true;              // MSG estimation has not been executed, so the returned value is TRUE. Updated later during MSG estimation.
             OverallSuccessData.GetSetOverallSuccessValue = overallSuccessData;                                   // Save to data
 
-            bool ap = (isPass);
-            return ap;
+            return isPass;
         }
 
         /// <summary>
@@ -1017,8 +1015,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Calculations.Galteto
             overallSuccessData[7] = lcDirIsOk;
             OverallSuccessData.GetSetOverallSuccessValue = overallSuccessData;
 
-            bool ap = (lcOmniIsOk & lcDirIsOk);
-            return ap;
+            return lcOmniIsOk & lcDirIsOk;
         }
 
         /// <summary>
