@@ -505,10 +505,10 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.ScriptElemen
             {
                 // The chunk start must match the divisor used to size the array above. If the two
                 // differ, chunks overlap or leave gaps.
-                int taskIndex = i * 255;
+                int taskIndex = i * AssumedMaxNumberOfEmbeddedParametersPerCheckPointScript;
                 // The last chunk takes only what is left. For example, with 300 indices the second
                 // chunk starts at 255 and takes min(45, 255) = 45.
-                int contextIndicesInTaskCount = Math.Min(targetLogicalContextIndices.Length - taskIndex, 255);
+                int contextIndicesInTaskCount = Math.Min(targetLogicalContextIndices.Length - taskIndex, AssumedMaxNumberOfEmbeddedParametersPerCheckPointScript);
                 ushort[] contextIndicesToSave = targetLogicalContextIndices.QuickSkip(taskIndex).Take(contextIndicesInTaskCount).ToArray();
                 saveScripts[i] = new SaveContextsByTargetIndexScriptElement(saveOpcode, contextIndicesToSave);
             }
