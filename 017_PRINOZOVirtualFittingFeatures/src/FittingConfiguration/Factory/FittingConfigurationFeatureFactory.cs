@@ -135,7 +135,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Factory
             IFittingConfigurationParameterProvider fittingConfigurationParameterProvider = null;
             IParameterValueProvider<string> hearingAidIdParameterValueProvider = null;
             IReadOnlyList<IParameterValueProvider<object>> hybridIdParameterValueProviders = null;
-            IParameterValueProvider<System.Collections.Generic.List<byte>> fastPairModelGoogleKabaEncryptedAmessSharedSecretParameterValueProvider = null;
+            IParameterValueProvider<System.Collections.Generic.List<byte>> fastPairAntiSpoofingPrivateKeyParameterValueProvider = null;
             IParameterValueProvider<int> fastPairModelIdParamValueProvider = null;
             IParameterValueProvider<bool> fastPairFeatureEnabledParamValueProvider = null;
             Brand fastPairBrand = null;
@@ -189,7 +189,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Factory
                 // created; its own value is not read here. Without the key, all three stay null.
                 if (fittingConfigurationContext.AdjustmentDataDictionary.ContainsKey(IsFastPairEnabledAdjustmentKey))
                 {
-                    fastPairModelGoogleKabaEncryptedAmessSharedSecretParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<System.Collections.Generic.List<byte>>(new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairEncryptedAntiSpoofingPrivateKey"), ParameterPermission.ReadWrite);
+                    fastPairAntiSpoofingPrivateKeyParameterValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<System.Collections.Generic.List<byte>>(new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairEncryptedAntiSpoofingPrivateKey"), ParameterPermission.ReadWrite);
                     fastPairModelIdParamValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<int>(new ParameterIdentifier("BleGoogleFastPair", "BleGoogleFastPairModelId"), ParameterPermission.ReadWrite);
                     fastPairFeatureEnabledParamValueProvider = parameterValueProviderFactory.CreateParameterValueProvider<bool>(new ParameterIdentifier("BleSystem", "BleFeatureGoogleFastPairEnable"), ParameterPermission.ReadWrite);
                 }
@@ -221,7 +221,7 @@ namespace PRINOZO.VirtualFitting.Features.FittingConfiguration.Factory
                 fittingConfigurationParameterProvider,
                 serialNumberParameterValueProvider,
                 hybridIdParameterValueProviders,
-                fastPairModelGoogleKabaEncryptedAmessSharedSecretParameterValueProvider,
+                fastPairAntiSpoofingPrivateKeyParameterValueProvider,
                 fastPairModelIdParamValueProvider,
                 fastPairFeatureEnabledParamValueProvider,
                 fastPairBrand,
