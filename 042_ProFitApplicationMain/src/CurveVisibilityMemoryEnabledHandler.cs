@@ -13,7 +13,7 @@ namespace ProFit.Application.Main
     {
         #region Fields
 
-        private SideContext m_ngassociatedContext;
+        private SideContext m_associatedContext;
 
         #endregion
 
@@ -31,19 +31,19 @@ namespace ProFit.Application.Main
         /// Constructor within constructor that expects the context
         /// with which it is associated. 
         /// </summary>
-        /// <param name="ngassociatedcontext">
+        /// <param name="associatedContext">
         /// The parent context of this visibility handler.
         /// </param>
-        public CurveVisibilityMemoryEnabledHandler(SideContext ngassociatedcontext)
+        public CurveVisibilityMemoryEnabledHandler(SideContext associatedContext)
         {
             // The context is kept so each getter reads the live enabled state instead of a
             // snapshot taken at construction.
-            this.m_ngassociatedContext = ngassociatedcontext;
+            this.m_associatedContext = associatedContext;
 
             // Without this subscription the manager would not re-query this handler when the
             // memory is enabled or disabled, and the graph would keep stale curves. Dispose
             // removes it again.
-            this.m_ngassociatedContext.CurrentPresetEnabledChanged +=
+            this.m_associatedContext.CurrentPresetEnabledChanged +=
                 new EventHandler(this.AssociatedContext_CurrentMemoryEnabledChanged);
         }
 
@@ -77,7 +77,7 @@ namespace ProFit.Application.Main
             {
                 // All five level curves share the same rule, so enabling or disabling the memory
                 // shows or hides them together.
-                return this.m_ngassociatedContext.IsCurrentPresetEnabled;
+                return this.m_associatedContext.IsCurrentPresetEnabled;
             }
         }
 
@@ -104,7 +104,7 @@ namespace ProFit.Application.Main
         {
             get
             {
-                return this.m_ngassociatedContext.IsCurrentPresetEnabled;
+                return this.m_associatedContext.IsCurrentPresetEnabled;
             }
         }
 
@@ -131,7 +131,7 @@ namespace ProFit.Application.Main
         {
             get
             {
-                return this.m_ngassociatedContext.IsCurrentPresetEnabled;
+                return this.m_associatedContext.IsCurrentPresetEnabled;
             }
         }
 
@@ -158,7 +158,7 @@ namespace ProFit.Application.Main
         {
             get
             {
-                return this.m_ngassociatedContext.IsCurrentPresetEnabled;
+                return this.m_associatedContext.IsCurrentPresetEnabled;
             }
         }
 
@@ -186,7 +186,7 @@ namespace ProFit.Application.Main
         {
             get
             {
-                return this.m_ngassociatedContext.IsCurrentPresetEnabled;
+                return this.m_associatedContext.IsCurrentPresetEnabled;
             }
         }
 
@@ -235,7 +235,7 @@ namespace ProFit.Application.Main
         {
             // A new delegate over the same target and method still matches the one added in the
             // constructor, so the unsubscription takes effect.
-            this.m_ngassociatedContext.CurrentPresetEnabledChanged -=
+            this.m_associatedContext.CurrentPresetEnabledChanged -=
                 new EventHandler(this.AssociatedContext_CurrentMemoryEnabledChanged);
         }
 
