@@ -255,13 +255,10 @@ namespace PRINOZO.VirtualFitting.Features.Accessories.Factory
                 : context.AdjustmentFactory.CreateAdjustment(positionMap, nameof(IAccessoriesLEAudioFeature), adjustmentKey, context.Logger.BindCategory(nameof(AccessoriesLEAudioFeatureFactory)));
         }
 
-        /// <summary>
-        /// Despite its name, the parameter is the FeatureData, not the factory context.
-        /// </summary>
-        private (int numberOfNonPairableAccessories, IList<ParameterIdentifier> serviceAccessParameterIdentifiers) GetParameterIdentifiersForAccessoryAdjustment(FeatureData context, string adjustmentName)
+        private (int numberOfNonPairableAccessories, IList<ParameterIdentifier> serviceAccessParameterIdentifiers) GetParameterIdentifiersForAccessoryAdjustment(FeatureData featureData, string adjustmentName)
         {
             var accessoryServiceAccessParameters = new List<ParameterIdentifier>();
-            var adjustmentData = context.AdjustmentDataDictionary[adjustmentName];
+            var adjustmentData = featureData.AdjustmentDataDictionary[adjustmentName];
 
             //Index 0 stores the hidden number of non-pairable streaming slots
             var numberOfNonPairableAccessories = int.Parse(adjustmentData.PositionMapData.Values[0].ParameterValues[0], CultureInfo.InvariantCulture);
