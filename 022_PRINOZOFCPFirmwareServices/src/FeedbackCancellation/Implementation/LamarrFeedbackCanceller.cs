@@ -435,7 +435,7 @@ namespace PRINOZO.FCP.FirmwareServices.FeedbackCancellation.Implementation
                 outputs.BulkDelay = Talnomex.EstimateBulkDelayCentroid(outputs.Stimulus, outputs.MeasuredFrontOmniResponse);
                 outputs.Success &= ValidateBulkDelay(outputs.BulkDelay);
 
-                // validate impulse response using the conditions in HSO Tech Due Diligence Speedy #5156
+                // validate impulse response using the conditions in HSO Tech Due Diligence
                 outputs.Success &= ValidateImpulseResponse(outputs.FrontOmniImpulseResponse,
                     outputs.RearOmniImpulseResponse,
                     evm,
