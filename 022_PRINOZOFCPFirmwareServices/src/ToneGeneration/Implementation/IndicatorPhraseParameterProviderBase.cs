@@ -104,10 +104,9 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             ParameterIdentifier speechSetParameterIdentifier = this.IndicatorPhraseParameterIdentifierProvider.SpeechSetParameterIdentifier;
             DigitalInstrumentValues instrumentValues = new DigitalInstrumentValues();
             instrumentValues.Add(speechSetParameterIdentifier, voiceLanguageIdentifier);
-            DigitalInstrumentValues values = instrumentValues;
             // The speech set is written to both mirrored sides and committed straight away, so a
             // language change takes effect as one step rather than waiting on later phrase writes.
-            this.ParameterAccess.WriteValues(values, MirroredParameterOption.WriteToBoth, true);
+            this.ParameterAccess.WriteValues(instrumentValues, MirroredParameterOption.WriteToBoth, true);
             await this.ParameterAccess.CommitWritesAsync(true).ConfigureAwait(false);
         }
 
