@@ -338,7 +338,7 @@ public class FilteredBindingList<T> :
                 for (; itemPosition < values.Length; itemPosition++)
                 {
                     string filterPart = values[itemPosition].ToString();
-                    // TREE-2810: only reset the list when the filterValue does not contain the new value
+                    // only reset the list when the filterValue does not contain the new value
                     // This is required for the AND filters (previously both of applied on the base list and where never filtered)
                     if (!string.IsNullOrEmpty(filterValue) && !filterValue.Split(new[] { " AND " }, StringSplitOptions.RemoveEmptyEntries).All(p => values.Contains(p)) && !listReset)
                     {

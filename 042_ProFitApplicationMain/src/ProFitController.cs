@@ -979,7 +979,7 @@ namespace ProFit.Application.Main
             // ProFit-25416: If user was dropped from cloud here is what we should do:
             if (IsInFittingSession == false)
             {
-                // If not in just before launch or in launch already - PROFIT-25416
+                // If not in just before launch or in launch already
                 if (((CommunicationsView)AppController.Instance.CommunicationsController.CurrentView).CommunicationsViewModel.HasLiveFittingBeenLaunched == false)
                     HandleCloudUserDroppedFromCloud();
                 else

@@ -695,17 +695,17 @@ namespace ProFit.Application.FittingLogicCore
             var oppVhaPresetEnvironment = oppositeVha.GetPresetEnvironment(presetIndex);
 
             // For E2E microphone setting, we care if the mic setting is OFF on the other instrument.  
-            // If there is no other instrument, it is the same as OFF (see ESP-3462)
+            // If there is no other instrument, it is the same as OFF
             bool oppMicOff = oppVhaMic == null || oppVhaMic.Position == TelecoilAndMicrophoneAttenuationLevel.MicrophoneOff;
 
             // A missing opposite environment counts as "not tinnitus", so a single instrument
             // never blocks the telecoil memory check.
             bool oppEnvNotTinnitus = oppVhaPresetEnvironment == null || oppVhaPresetEnvironment.EnvironmentType != EnvironmentType.Tinnitus;
 
-            // Ignore other side for telecoil checks (FD-1530)
+            // Ignore other side for telecoil checks
             bool oppVhaEnvIsTelecoil = oppVhaPresetEnvironment == null || oppVhaPresetEnvironment.IsTelecoilEnvironment;
 
-            // Ignore other side for T independent (FD-1530)
+            // Ignore other side for T independent
             bool oppVhaEnvIsNotT = oppVhaPresetEnvironment == null || oppVhaPresetEnvironment == EnvironmentName.NormalOffsetMinus40db;
 
             // Streaming Acoustic memory

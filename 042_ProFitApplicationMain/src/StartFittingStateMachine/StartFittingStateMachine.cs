@@ -637,9 +637,9 @@ namespace ProFit.Application.Main.StartFittingStateMachine
 
         /// <summary>
         /// A [wrapped] session from which to get fittings, if fitting type is take from session. For processes
-        /// using these fittings, there isn't currently any synchronization ([PP-38467]), resulting in the
+        /// using these fittings, there isn't currently any synchronization, resulting in the
         /// possibility that multiple operations will simultaneous make updates to the fittings. This should be
-        /// addressed as part of [PP-38467].
+        /// addressed.
         /// </summary>
         public IPair<ISavedSessionHearingAidData>? SourceSessionData { get; }
 

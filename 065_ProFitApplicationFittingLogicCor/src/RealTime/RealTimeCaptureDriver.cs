@@ -263,7 +263,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 var inputBandsLevels = data.EstimatedInputLevel.OfType<double>().ToArray();
                 var outputBandLevels = data.BandLevels.OfType<double>().ToArray();
 
-                // HT-325: Adding handeling for display Mode InputAndGain. Here show add dB both levels for gain
+                // Adding handeling for display Mode InputAndGain. Here show add dB both levels for gain
                 switch (_displayMode)
                 {
                     case RealTimeDataType.Input:
@@ -450,7 +450,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 data.AverageInputLevelInDbSpl = _cumulativeInputLevelInDbSpl[side].Average;
                 data.StatisticalAverageInputLevelInDbSpl = GetStatisticalAverageInputLevel(side);
 
-                // HT-325: If display Mode InputAndGain (from RealTimeSettings), Input and output will be displayed simultaneously
+                // If display Mode InputAndGain (from RealTimeSettings), Input and output will be displayed simultaneously
                 RealTimeDataType displayMode = _displayMode == RealTimeDataType.InputAndGain ? RealTimeDataType.Output : _displayMode;
                 if (_uIRealTimeCapturePoints[side].HasCapturedPoints(displayMode))
                 {
@@ -467,7 +467,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
 
                     data.AddYDataPoints(captureYData);
                 }
-                // HT-123: In case the displayMode is InputAndGain and a complete RT Data has been captured, add the input measurment in the capture
+                // In case the displayMode is InputAndGain and a complete RT Data has been captured, add the input measurment in the capture
                 if (_displayMode == RealTimeDataType.InputAndGain && _uIRealTimeCapturePoints[side].HasCapturedPoints(RealTimeDataType.Input))
                 {
                     RealTimeCaptureYDataPoints captureYData = CalculateAverageYDataPoints(side, RealTimeDataType.Input, _uIRealTimeCapturePoints[side]);
@@ -499,7 +499,6 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 if ((_captureConditions.IsAnyISTSSoundPlaying || _captureConditions.InSpeechMappingWizard) &&
                     _fittingDataManager.RealTimeManager.IsRealTimeAvailableInCurrentState(SideConversions.ToFittingSide(side)))
                 {
-                    // HT-552
                     // If displaying output and a test signal is playing or speech mapping is active, then correct for test signal if RT is available.
                     return capturePoints.CorrectForISTSSignal(displayMode,
                         GetStatisticalAverageInputLevel(side), instrument.VirtualHearingAid, instrument.CurrentPresetIndex,

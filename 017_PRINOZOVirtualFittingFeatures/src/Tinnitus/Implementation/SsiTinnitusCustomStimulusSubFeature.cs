@@ -259,7 +259,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation
         /// </summary>
         private void WriteMMLToParameter()
         {
-            // HIC-8003: The NBX does not check for "0" MLs, so ML parameter data should never be written with values >0 or _internalCouldNotTestValue 
+            // The NBX does not check for "0" MLs, so ML parameter data should never be written with values >0 or _internalCouldNotTestValue 
             var mmlValues = new int[_minimumMaskingLevels.ParameterValue.Count];
 
             // The loop length comes from the parameter, so the internal arrays must be at least

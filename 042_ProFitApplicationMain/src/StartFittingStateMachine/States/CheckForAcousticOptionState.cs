@@ -221,7 +221,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                         ProFitController.Instance.SessionController.FittingController.Model.FittingInstruments[(FittingSide)deviceModel.Side]?.ReceiverChangeSideManager?.SetToRecommendedReceiverType();
                     }
 
-                    // First time through, set formula to default for audi/linear if in Preferences: AP-8332.
+                    // First time through, set formula to default for audi/linear if in Preferences.
                     FittingFormulaListManager.Instance.SetSidesPresentInFitting(StateMachine.FittingSide);
                     // Called after SetSidesPresentInFitting so the default formula reflects the
                     // sides in this fitting.
@@ -262,7 +262,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
         }
 
         /// <summary>
-        /// Precheck used for AP-8104. Some features, such as Auto-RIDLite and PatientFit require a CAP/CMP to function.
+        /// Precheck. Some features, such as Auto-RIDLite and PatientFit require a CAP/CMP to function.
         /// If a receiver is moving away from stock with mic on a side where auto fit is enabled, the user is asked
         /// to clear the auto fit data and proceed with fitting, or to cancel the fitting.
         /// </summary>

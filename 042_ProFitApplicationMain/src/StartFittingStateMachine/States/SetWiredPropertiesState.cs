@@ -110,7 +110,7 @@ namespace ProFit.Application.Main.StartFittingStateMachine.States
                 ICommunicationsTask serialNumberTask = new TaskWriteParameterChanges(deviceModel.Side, parameterValuesToWrite);
                 await CommunicationsManager.TaskRunner.ExecuteTaskAsync(serialNumberTask).ConfigureAwait(false);
 
-                // COM-458 - forcefully refresh contexts after patient name, with the way the comm stack currently works 
+                // forcefully refresh contexts after patient name, with the way the comm stack currently works 
                 // this is needed for latest values to be reflected (see exception stored in backlog if re-implementing at a later time)
                 ICommunicationsTask refreshContextsTask = new TaskRefreshContexts(deviceModel.Side);
                 // Contexts are refreshed after the write so the latest values are reflected; this

@@ -149,7 +149,7 @@ namespace PRINOZO.VirtualFitting.Features.AEC.Implementation.Rules
             {
                 speechInNoise.Enabled = true;
 
-                // DEFECT-15227 when environment change set to level determined by the Manufactors selection of SNR Adapatation Rate (low, medium, or high)
+                // when environment change set to level determined by the Manufactors selection of SNR Adapatation Rate (low, medium, or high)
                 // for Divirgence, this shall apply to Strategy-1 setting (not Strategy-0)
                 if (updatePosition && !isDeserializing && !isThisInTestMode
                     && !(OtherSideFittingConfigurationFeature?.IsInTestMode() ?? false))

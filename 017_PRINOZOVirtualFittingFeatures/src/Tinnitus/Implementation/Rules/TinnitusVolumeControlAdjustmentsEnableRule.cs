@@ -39,7 +39,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation.Rules
             _tinnitusFeature.AttenuationLimit.Enabled = parameterIsEnabled;
             _tinnitusFeature.ReserveOutput.Enabled = parameterIsEnabled;
 
-            //control adjustments set to their default position if they are turned on by a parameter change (NA-5909)
+            //control adjustments set to their default position if they are turned on by a parameter change
             if (parameterIsEnabled && !adjustmentsAlreadyEnabled && !isDeserializing)
             {
                 SetVolumeControlAdjustmentsToDefaultPosition();
@@ -51,7 +51,7 @@ namespace PRINOZO.VirtualFitting.Features.Tinnitus.Implementation.Rules
                 SetVolumeControlAdjustmentsToInitialPosition();
             }
 
-            //NA-5416: StepSize cannot be controlled by the PA when the digital rotary is controlling it.
+            //StepSize cannot be controlled by the PA when the digital rotary is controlling it.
             if (_tinnitusFeature.ShouldFollowDigitalRotaryRules)
             {
                 _tinnitusFeature.StepSize.Enabled = false;

@@ -31,7 +31,7 @@ namespace PRINOZO.VirtualFitting.Features.VolumeControl.Implementation.Rules
 
             var dynamicReservePosition = dynamicReserveGain.Position;
             // The range is twice the reserve position. Example: reserve 3 gives a range of 6.
-            var electronicDynamicRangePosition = dynamicReservePosition * 2; // ala HIE-2499
+            var electronicDynamicRangePosition = dynamicReservePosition * 2;
 
             // this number is guaranteed to be available, but might not have *enough steps available using the current volume control step size adjustment*
             var currentStepSize = _stepSizeAdjustment.Position;
