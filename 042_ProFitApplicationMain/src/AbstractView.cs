@@ -98,8 +98,7 @@ namespace ProFit.Application.Main
 
         public Controller GetController()
         {
-            // Null when the controller doesn't derive from the non-generic Controller.
-            return Controller as Controller;
+            return Controller;
         }
 
         public object GetModel()

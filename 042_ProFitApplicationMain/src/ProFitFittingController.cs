@@ -307,10 +307,7 @@ namespace ProFit.Application.Main
             // model, mediators, report func) to every child container.
             batch.AddPart(fittingController);
             container.Compose(batch);
-            // This assumes the communications controller's current view implements
-            // ICommunicationsUI; otherwise the cast throws while the fitting state is being
-            // initialized.
-            container.ComposeExportedValue<ICommunicationsUI>((ICommunicationsUI)ProFitController.Instance.CommunicationsController.CurrentView);
+            container.ComposeExportedValue<ICommunicationsUI>(ProFitController.Instance.CommunicationsController.CurrentView);
             container.ComposeExportedValue(UnhandledExceptionManager.Instance);
             // One report scope provider, created with false, is shared by everything composed from
             // this container for the whole fitting lifetime.

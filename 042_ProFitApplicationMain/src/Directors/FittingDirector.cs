@@ -69,9 +69,8 @@ namespace ProFit.Application.Main.Directors
         protected FittingDirector(ProFitFittingController controller) : this()
         {
             _Controller = controller;
-            // Every director shares the model held by its controller. The cast means the
-            // controller must derive from Controller<FittingModel>, or construction throws.
-            _State = ((Controller<FittingModel>)_Controller).Model;
+            // Every director shares the model held by its controller.
+            _State = _Controller.Model;
         }
 
         /// <summary>
