@@ -22,6 +22,6 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Parcelization
         /// </summary>
         Task<IDeviceFirmwareUpdateImageParcelizer> GetImageParameterScriptPackageParcelizerAsync(IParameterScriptPackageDataGenerator deviceFirmwareUpdateScriptGenerator = null,
             IVoiceDataFileMigration voiceDataMigration = null,
-            ParcelDataByteLength parameterScriptPackageMaxParcelDataLength = (ParcelDataByteLength)256);
+            ParcelDataByteLength parameterScriptPackageMaxParcelDataLength = ParcelDataByteLength.TwoFiftySix);
     }
 }

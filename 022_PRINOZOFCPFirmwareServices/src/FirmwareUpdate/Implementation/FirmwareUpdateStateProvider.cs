@@ -54,7 +54,7 @@ namespace PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation
                     conflictResolverFactory: null,
                     firmwareConfigVersion: lizardBrain.FirmwareConfigurationVersion);
             }
-            else if (targetConfigurationVersion.FirmwarePlatform.IsAtLeast((FirmwarePlatform)8))
+            else if (targetConfigurationVersion.FirmwarePlatform.IsAtLeast(FirmwarePlatform.Platform8))
             {
                 // Without a lizard brain object, platforms from 8 upward use the supplied lizard
                 // brain configuration version and resolve name conflicts against the currently
