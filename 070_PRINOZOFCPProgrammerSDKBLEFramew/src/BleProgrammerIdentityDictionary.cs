@@ -437,7 +437,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.BLE.Framework
             // removed one, paired with whether each was referenced within
             // _recentlyQueriedThreshold.
             return _cacheOfRecentlyTestedRandomAddresses.Where(x => x.Value.Item2?.IsOtherDeviceIdentityAssociatedWithTheSameDevice(record) ?? false)
-                                                        .Select(x => ((bool)(x.Value.Item1 >= DateTimeOffset.UtcNow.Add(-_recentlyQueriedThreshold)), x.Key)).AsReadOnlyCollection();
+                                                        .Select(x => (x.Value.Item1 >= DateTimeOffset.UtcNow.Add(-_recentlyQueriedThreshold), x.Key)).AsReadOnlyCollection();
         }
 
         private void RemoveCachedRandomAddressOrSetCachedIdentityToNull(DeviceAddress randomAddress, bool removeFromCache = true, TimeSpan? lastAccessedTimestampOffset = null)

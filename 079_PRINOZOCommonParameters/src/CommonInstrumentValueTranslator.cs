@@ -92,7 +92,7 @@ namespace PRINOZO.Common.Parameters
                 .GroupByBool(p => output.ContainsKey(p));
             var present = grouping.TrueItems;
             var missing = grouping.FalseItems;
-            IDictionary<ParameterIdentifier, object> lookup = present.ToDictionary(x => x, x => (object)output[x]);
+            IDictionary<ParameterIdentifier, object> lookup = present.ToDictionary(x => x, x => output[x]);
             // The callback only runs when something is missing, and only gets the missing
             // identifiers. If it returns a key that is already in the lookup, Add throws.
             if (missing.Any())

@@ -86,10 +86,10 @@ namespace PRINOZO.FCP.Parameters.LogicalCommands
                 var secondByte = isLastIteration == false || startBitOffset + (nonByteAlignedBitCount == 0 ? NumberOfBitsInByte : nonByteAlignedBitCount) > NumberOfBitsInByte ? sourceBuffer[(totalBitOffset / NumberOfBitsInByte) + 1] : (byte)0;
 
                 // Read the leading bits from the first byte
-                readBuffer[totalBytesRead] |= (byte)((byte)(firstByte << startBitOffset));
+                readBuffer[totalBytesRead] |= (byte)(firstByte << startBitOffset);
 
                 // Read the trailing bits from the second byte if any are needed
-                readBuffer[totalBytesRead] |= (byte)((byte)(secondByte >> (NumberOfBitsInByte - startBitOffset)));
+                readBuffer[totalBytesRead] |= (byte)(secondByte >> (NumberOfBitsInByte - startBitOffset));
 
                 // Mask out bits at the end of the last index if needed
                 if (isLastIteration && nonByteAlignedBitCount > 0)

@@ -474,7 +474,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                 _notificationWorkerQueue?.RemoveConsumer(characteristic.ValueHandle);
                 _attributeSubscriptionUUIDCache.Remove(characteristic.ValueHandle);
                 // Writing two zero bytes turns off both notifications and indications on the CCCD.
-                await WriteCharacteristicInternal(true, cccdHandle, new byte[] {(byte) newVal, (byte) cccdBitmask}, token).ConfigureAwait(false);
+                await WriteCharacteristicInternal(true, cccdHandle, new byte[] {(byte) newVal, cccdBitmask}, token).ConfigureAwait(false);
             }
         }
 

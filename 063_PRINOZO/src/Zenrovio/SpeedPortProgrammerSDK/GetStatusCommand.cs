@@ -147,7 +147,7 @@ namespace Zenrovio.SpeedPortProgrammerSDK
                 // The payload holds the login handle in bytes 0 and 1 and the logged-in flag in
                 // byte 2, so three bytes is the least that can be read without going past the
                 // buffer.
-                MyStatus.LoggedInFlag = (byte)response.Payload[(int)GetStatusCommand.Constants.CmdResult_StartIndex];
+                MyStatus.LoggedInFlag = response.Payload[(int)GetStatusCommand.Constants.CmdResult_StartIndex];
                 // The handle is read as 16 bits and widened to uint; bytes 0 and 1 are split into
                 // the handle by the shared buffer helper, so any byte order comes from that
                 // helper.

@@ -602,7 +602,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
         public async Task<IBLEPeripheral> ConnectToPeripheralAsync(IBLEAddr addr, TimeSpan maxWait, CancellationToken token, IProgress<IDisconnectEvent> disconCb, IGAPConnectionParameters overrideConnParams = null)
         {
             var devInfo = new BLEDeviceInformation(addr.ToString(), false,
-                GAPStates.Standby, GAPConnectionRole.Central, addr, (int)23);
+                GAPStates.Standby, GAPConnectionRole.Central, addr, 23);
 
             // The peripheral shares this dongle's port and connection gate, so connections fail
             // once the gate is shut by CloseConnection.
@@ -615,7 +615,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Central
         public IBLEPeripheral CreatePeripheralWithoutConnecting(IBLEAddr addr, IProgress<IDisconnectEvent> disconCb = null, IGAPConnectionParameters overrideConnParams = null)
         {
             var devInfo = new BLEDeviceInformation(addr.ToString(), false,
-                GAPStates.Standby, GAPConnectionRole.Central, addr, (int)23);
+                GAPStates.Standby, GAPConnectionRole.Central, addr, 23);
 
             return _periphFactory.GetBLEPeripheral(addr, disconCb, _comPort, _connectionGate, overrideConnParams, SerialNumber);
         }

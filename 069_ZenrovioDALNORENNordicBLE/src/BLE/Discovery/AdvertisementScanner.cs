@@ -154,7 +154,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.Discovery
 							_advertisementHandler.Active = false;
 							// Only a cancelled caller token throws; running out the timeout
 							// returns whatever was collected.
-							if ( (object)completed != scanDoneTask || scanDoneTask.IsCanceled )
+							if ( completed != scanDoneTask || scanDoneTask.IsCanceled )
 								token.ThrowIfCancellationRequested();
 						}
 					}

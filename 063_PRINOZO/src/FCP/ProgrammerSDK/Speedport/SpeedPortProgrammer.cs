@@ -608,7 +608,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport
                     newProgrammer.SetMaxRespMsgSize(size);
 
                     // Set login handle and save the programmer
-                    newProgrammer.SetLoginHandle((uint)result);
+                    newProgrammer.SetLoginHandle(result);
                     Programmers.Add(result, newProgrammer);
                     Logs.Logger.Instance.Log(ClassName, "IProgrammer.Login", "Saved the speed port programmer");
                 }
@@ -1212,7 +1212,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport
 
                     foreach (var device in DeviceList)
                     {
-                        UsbProgrammers.USBProgrammer talkingUSBProgrammer = (UsbProgrammers.USBProgrammer)device;
+                        UsbProgrammers.USBProgrammer talkingUSBProgrammer = device;
 
                         Logs.Logger.Instance.Log(ClassName, "IProgrammer.GetProgrammers", "Found speed port programmer -> " + talkingUSBProgrammer.GetDevicePath().ToString(CultureInfo.InvariantCulture));
 

@@ -502,7 +502,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
 
             // The reserved byte takes the slot that the non-reserved layout uses for the payload
             // size high byte.
-            commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleDest] = (byte)reserved;
+            commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleDest] = reserved;
 
             Logger.Instance.Log(ClassName, "BuildCommand", "Set the payload size field");
             // The "+ 1" shifts the size to offsets 7 and 8 to make room for the reserved byte.
@@ -568,7 +568,7 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             commandBuffer[(int)CommandRequestIndex.DestinationUpperByte] = (byte)(destination >> 8);
             commandBuffer[(int)CommandRequestIndex.DestinationLowerByte] = (byte)(destination);
 
-            commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleDest] = (byte)reserved;
+            commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleDest] = reserved;
 
             Logger.Instance.Log(ClassName, "BuildCommand", "Set the payload size field");
             commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleDest + 1] = (byte)(payloadSize >> 8);
@@ -615,14 +615,14 @@ namespace PRINOZO.FCP.ProgrammerSDK.Speedport.Misc
             commandBuffer[(int)CommandRequestIndex.LoginHandleLowerByte] = (byte)(loginHandle);
 
             Logger.Instance.Log(ClassName, "BuildCommand", "Set the Slave Address field");
-            commandBuffer[(int)CommandRequestIndex.SlaveAddress] = (byte)slaveAddress;
+            commandBuffer[(int)CommandRequestIndex.SlaveAddress] = slaveAddress;
 
             Logger.Instance.Log(ClassName, "BuildCommand", "Set the payload size field");
             commandBuffer[(int)CommandRequestIndex.PayloadSizeUpperByte_HandleSlaveAdd] = (byte)(payloadSize >> 8);
             commandBuffer[(int)CommandRequestIndex.PayloadSizeLowerByte_HandleSlaveAdd] = (byte)(payloadSize);
 
             Logger.Instance.Log(ClassName, "BuildCommand", "Set the channel field");
-            commandBuffer[(int)CommandRequestIndex.Channel] = (byte)channel;
+            commandBuffer[(int)CommandRequestIndex.Channel] = channel;
 
             if (payload != null)
             {
