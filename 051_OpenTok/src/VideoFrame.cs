@@ -34,8 +34,7 @@ namespace OpenTok
             }
             // The handle was just created and nothing else holds it. It is wrapped without copying
             // and deleted when this wrapper is disposed.
-            var videoFrame = new VideoFrame(frame, false, true, false);
-            return videoFrame;
+            return new VideoFrame(frame, false, true, false);
         }
 
         /// <summary>
@@ -57,8 +56,7 @@ namespace OpenTok
             }
 
             // Same ownership as the other factories: no copy, and deleted on dispose.
-            var videoFrame = new VideoFrame(frame, false, true, false);
-            return videoFrame;
+            return new VideoFrame(frame, false, true, false);
         }
 
         /// <summary>
@@ -78,8 +76,7 @@ namespace OpenTok
             }
 
             // Same ownership as the other factories: no copy, and deleted on dispose.
-            var videoFrame = new VideoFrame(frame, false, true, false);
-            return videoFrame;
+            return new VideoFrame(frame, false, true, false);
         }
 
         /// <summary>
@@ -116,8 +113,7 @@ namespace OpenTok
             {
                 throw new ArgumentException();
             }
-            var videoFrame = new VideoFrame(frame, false, true, false);
-            return videoFrame;
+            return new VideoFrame(frame, false, true, false);
         }
 
         /// <summary>

@@ -383,9 +383,7 @@ namespace ProFit.Application.MVC
                 throw new SerializationException(FormattableString.Invariant($"Invalid node type, or not a start element during ReadSubValueElementString: IsStartElement-{ reader.IsStartElement() } NodeType-{ reader.NodeType }"));
             }
 
-            string retVal = reader.ReadString();
-
-            return retVal;
+            return reader.ReadString();
         }
 
         private void ReadThroughCDATA(XmlReader reader)

@@ -264,8 +264,7 @@ namespace PRINOZO.FCP.Programmers.NoahLinkWired
           return await Task.Run(() =>
           {
             var controllerFor = ControllerFor(channel);
-            var isDeviceAttached = controllerFor.IsDeviceAttached();
-            return isDeviceAttached;
+            return controllerFor.IsDeviceAttached();
           }).ConfigureAwait(false);
         }
         catch (ProgrammerException)

@@ -281,9 +281,7 @@ namespace ProFit.Framework.Configuration
                     return UnknownVersion;
                 }
                 var version = ProFitDisplayVersion.Split('.');
-                var short_version = string.Join(".", version, 0, 2);
-
-                return short_version;
+                return string.Join(".", version, 0, 2);
             }
         }
 

@@ -245,8 +245,7 @@ namespace PRINOZO.FCP.Parameters
                 structureTranslatorDiscoveryContext,
                 logger);
 
-            var customTranslations = (IInstrumentValueTranslator)valueTranslatorFactory.CreateComponent(translatorFactoryContext);
-            return customTranslations;
+            return (IInstrumentValueTranslator)valueTranslatorFactory.CreateComponent(translatorFactoryContext);
         }
 
         /// <summary>
@@ -300,8 +299,7 @@ namespace PRINOZO.FCP.Parameters
             }
 
             // Convert values
-            var customParameters = CustomTranslations.DeserializeCustomParameters(untranslatedResults, parametersToIncludeOverride);
-            return customParameters;
+            return CustomTranslations.DeserializeCustomParameters(untranslatedResults, parametersToIncludeOverride);
         }
 
         private async Task<DigitalInstrumentValues> ReadValuesFromParameterExpressionAsync(
@@ -323,8 +321,7 @@ namespace PRINOZO.FCP.Parameters
                 }
             }
 
-            var customParameters = CustomTranslations.DeserializeCustomParameters(untranslatedResults, parametersToIncludeOverride);
-            return customParameters;
+            return CustomTranslations.DeserializeCustomParameters(untranslatedResults, parametersToIncludeOverride);
         }
 
         private Task<DigitalInstrumentValues> ReadRawValuesAsync(

@@ -113,9 +113,7 @@ namespace PRINOZO.FCP.Parameters.LogicalAccess
                 expandedKeys = ConvertFirmwareToMdaElementKeys(expandedKeys);
             }
 
-            var keysAndValues = _logicalParameterCodec.DecodeElementValues(readResult.Item2, expandedKeys, _elementDefinitions);
-
-            return keysAndValues;
+            return _logicalParameterCodec.DecodeElementValues(readResult.Item2, expandedKeys, _elementDefinitions);
         }
 
         public async Task WriteElementValuesAsync(IEnumerable<KeyValuePair<ElementKey, object>> elementValuesToWrite)

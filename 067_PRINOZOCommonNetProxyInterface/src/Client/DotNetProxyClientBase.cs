@@ -181,9 +181,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 
 			// Read outside the lock, so a concurrent OnServerExited can null the field and hand a
 			// null stream to the proxy.
-			var proxy = new SpeedportProxy(_speedportProxyStream, instanceId);
-
-			return proxy;
+			return new SpeedportProxy(_speedportProxyStream, instanceId);
 		}
 
 		protected async Task<NoahLinkControllerProxy> CreateNoahLinkWiredProxyAsync()
@@ -194,9 +192,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 				_noahLinkControllerProxyStream ??= await InitializeStreamAsync(ProxyCommandId.InitializeNoahLinkWired, instanceId).ConfigureAwait(false);
 			}
 
-			var proxy = new NoahLinkControllerProxy(_noahLinkControllerProxyStream, instanceId);
-
-			return proxy;
+			return new NoahLinkControllerProxy(_noahLinkControllerProxyStream, instanceId);
 		}
 
 		/// <summary>
@@ -215,9 +211,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 				await subproxyCommand.SendAsync(_hiProProxyStream).ConfigureAwait(false);
 			}
 
-			var proxy = new HiProProxy(_hiProProxyStream, instanceId);
-
-			return proxy;
+			return new HiProProxy(_hiProProxyStream, instanceId);
 		}
 
 		protected async Task<IDslioManagedWrapper> CreateDslioWrapperProxy()
@@ -228,9 +222,7 @@ namespace PRINOZO.Common.NetProxyInterface.Client
 				_dslioWrapperStream ??= await InitializeStreamAsync(ProxyCommandId.InitializeDslioWrapper, instanceId).ConfigureAwait(false);
 			}
 
-			var proxy = new DslioWrapperProxy(_dslioWrapperStream, instanceId);
-
-			return proxy;
+			return new DslioWrapperProxy(_dslioWrapperStream, instanceId);
 		}
 
 		#endregion Initialize Instances

@@ -391,8 +391,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral {
             Log.LogInformation($"{MACAddress} attempting to find all characteristics of service UUID: {service.Uuid}.");
 
             using (await _cmdLock.LockAsync(token).ConfigureAwait(false)) {
-                var characteristics = await DiscoverCharacteristicsOfServiceByRangeAsync(service.StartHandle, service.EndHandle, token).ConfigureAwait(false);
-                return characteristics;
+                return await DiscoverCharacteristicsOfServiceByRangeAsync(service.StartHandle, service.EndHandle, token).ConfigureAwait(false);
             }
         }
     }

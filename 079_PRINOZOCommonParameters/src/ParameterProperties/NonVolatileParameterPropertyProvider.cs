@@ -46,9 +46,7 @@ namespace PRINOZO.Common.Parameters.ParameterProperties
             // Bit-indexed parameters are checked first, so a bit-indexed name shadows a plain
             // parameter that matches the same name. No handler is passed here, so lookup failures
             // and type conflicts throw.
-            var type = GetBitIndexedParameterType(parameterName, metadata) ?? GetFirmwareParameterType(parameterName, metadata);
-
-            return type;
+            return GetBitIndexedParameterType(parameterName, metadata) ?? GetFirmwareParameterType(parameterName, metadata);
         }
 
         public IDictionary<Definition.FirmwareStructures.FirmwareConfigurationVersion, IDictionary<string, Type>> GetParameterTypes(

@@ -151,8 +151,7 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Client
 
             int length2 = await _stream.ReadInt32Async(command.CommandId).ConfigureAwait(false);
 
-            byte[] data = await _stream.ReadAndVerifyBytesAsync(command.CommandId, length2).ConfigureAwait(false);
-            return data;
+            return await _stream.ReadAndVerifyBytesAsync(command.CommandId, length2).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -22,16 +22,14 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Utilities
 
         public bool RegisterIProgress(K key, IProgress<T> progress, bool acceptBroadcasts)
         {
-            var result = _subscribedEndpoints.TryAdd(new FilterableKey(key, acceptBroadcasts), progress);
-            return result;
+            return _subscribedEndpoints.TryAdd(new FilterableKey(key, acceptBroadcasts), progress);
         }
 
         public bool RemoveIProgress(K key)
         {
             // The K argument converts implicitly to a FilterableKey, and the comparer ignores the
             // flag it gets, so any registration with that key is removed.
-            var result = _subscribedEndpoints.TryRemove(key, out var _);
-            return result;
+            return _subscribedEndpoints.TryRemove(key, out var _);
         }
 
         public virtual void ReportToRegisteredListeners(K key, T progEvent)
@@ -72,8 +70,7 @@ namespace Zenrovio.DALNOREN.NordicBLE.Communication.Utilities
         {
             public bool Equals(FilterableKey x, FilterableKey y)
             {
-                var result = x.Key.CompareTo(y.Key) == 0;
-                return result;
+                return x.Key.CompareTo(y.Key) == 0;
             }
 
             public int GetHashCode(FilterableKey obj)

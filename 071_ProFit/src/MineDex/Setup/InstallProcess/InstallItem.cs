@@ -362,7 +362,6 @@ public class InstallItem : INotifyPropertyChanged
     {
         get
         {
-            var name = string.Empty;
             if (string.IsNullOrEmpty(this._name))
             {
                 string str = InstallerTranslator.GetString(this.GetStringAttribute("CATID"));
@@ -370,8 +369,7 @@ public class InstallItem : INotifyPropertyChanged
                     return "z_" + this.SetupName;
                 return str;
             }
-            name = this._name;
-            return name;
+            return this._name;
         }
         set
         {
