@@ -9,8 +9,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Translator
 
         public double ParamToDsp(double paramValue)
         {
-            // Uses 16 * 1000 inline, the same 16000 Hz rate as the constant that DspToParam uses.
-            paramValue = 1 - Math.Exp(-1 / (paramValue * (16 * 1000 / RoxoEnvelopeDecimation)));
+            paramValue = 1 - Math.Exp(-1 / (paramValue * (RoxoSampleRateFrequencyDefault / RoxoEnvelopeDecimation)));
             paramValue = BinaryConversions.ToBinaryShift(paramValue);
             return paramValue;
         }
