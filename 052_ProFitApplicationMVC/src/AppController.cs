@@ -823,7 +823,7 @@ namespace ProFit.Application.MVC
                 var viewTime = DateTime.Now;
                 // The previous dialog is saved and restored in finally, which allows dialogs to
                 // nest.
-                var temp = _activeDialogView;
+                var previousDialogView = _activeDialogView;
                 try
                 {
                     _activeDialogView = dialogView;
@@ -843,7 +843,7 @@ namespace ProFit.Application.MVC
                     }
                     finally
                     {
-                        _activeDialogView = temp;
+                        _activeDialogView = previousDialogView;
                         // A forced exit requested while a dialog was open closes the dialog first;
                         // the pending navigation then runs after the dialog has unwound, queued
                         // through BeginInvoke.

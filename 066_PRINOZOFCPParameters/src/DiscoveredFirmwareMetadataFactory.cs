@@ -442,8 +442,8 @@ namespace PRINOZO.FCP.Parameters
         /// </summary>
         private static (double, double) CalculateRange(LpiDefinitionParameter discoveredParameter, LpiDefinitionBitCount discoveredBitCount, LpiDefinition lpiDef)
         {
-            double range1;
-            double range2;
+            double maximum;
+            double minimum;
             if (discoveredParameter.RangeIndex != 255)
             {
                 LpiDefinitionRange range = lpiDef.Ranges[discoveredParameter.RangeIndex];
@@ -455,8 +455,8 @@ namespace PRINOZO.FCP.Parameters
                 double powerOfTwoFractionalBits = Math.Pow(2, discoveredBitCount.FractionalBitCount);
                 double invPOTfrac = 1 / powerOfTwoFractionalBits;
 
-                range2 = invPOTfrac * minRange;
-                range1 = invPOTfrac * maxRange;
+                minimum = invPOTfrac * minRange;
+                maximum = invPOTfrac * maxRange;
             }
             else
             {
@@ -466,18 +466,18 @@ namespace PRINOZO.FCP.Parameters
                 double powerOfTwoFractionalBits = Math.Pow(2, discoveredBitCount.FractionalBitCount);
                 double powerOfTwoIntegerBits = Math.Pow(2, discoveredBitCount.IntegerBitCount);
 
-                range1 = (1 / (powerOfTwoFractionalBits) * (powerOfTwoFractionalBits - 1)) + (powerOfTwoIntegerBits - 1);
+                maximum = (1 / (powerOfTwoFractionalBits) * (powerOfTwoFractionalBits - 1)) + (powerOfTwoIntegerBits - 1);
                 if (discoveredBitCount.SignBitCount == 0)
                 {
-                    range2 = 0;
+                    minimum = 0;
                 }
                 else
                 {
-                    range2 = (powerOfTwoIntegerBits) * (-1);
+                    minimum = (powerOfTwoIntegerBits) * (-1);
                 }
             }
 
-            return (range1, range2);
+            return (maximum, minimum);
         }
 
         /// <summary>

@@ -22,10 +22,10 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         return;
       // The inner sound is found by reflection and released when it has a parameterless release
       // method; if either is missing, only Dispose runs.
-      object obj1 = typeof (FMODSound).GetField("m_sound", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue((object) this.Sound);
-      MethodInfo methodInfo = obj1?.GetType().GetMethod("release", BindingFlags.Instance | BindingFlags.Public);
+      object innerSound = typeof (FMODSound).GetField("m_sound", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue((object) this.Sound);
+      MethodInfo methodInfo = innerSound?.GetType().GetMethod("release", BindingFlags.Instance | BindingFlags.Public);
       if (methodInfo != (MethodInfo) null && methodInfo.GetParameters().Length == 0)
-        methodInfo?.Invoke(obj1, (object[]) null);
+        methodInfo?.Invoke(innerSound, (object[]) null);
       this.Sound.Dispose();
       // Cleared so that a second Dispose returns early.
       this.Sound = (FMODSound) null;

@@ -44,12 +44,12 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       {
         try
         {
-          FMODEvent event1 = group.GetEvent(index);
-          event1.Set3DAttributes(0.0f, 0.0f, 0.0f);
-          event1.Volume = volume;
-          string str = this.RemoveUnnecessaryCharacters(event1.Name.ToLowerInvariant());
+          FMODEvent fmodEvent = group.GetEvent(index);
+          fmodEvent.Set3DAttributes(0.0f, 0.0f, 0.0f);
+          fmodEvent.Volume = volume;
+          string str = this.RemoveUnnecessaryCharacters(fmodEvent.Name.ToLowerInvariant());
           if (!this._eventDictionary.ContainsKey(str))
-            this._eventDictionary.Add(str, event1);
+            this._eventDictionary.Add(str, fmodEvent);
         }
         catch
         {

@@ -178,20 +178,20 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
     /// </summary>
     private string CreateTimeString(int seconds)
     {
-      int num1 = seconds / 3600;
-      int seconds1 = seconds - num1 * 3600;
-      int num2 = seconds1 / 60;
-      int seconds2 = seconds1 - num2 * 60;
-      string str1;
-      if (seconds2 < 10)
+      int hours = seconds / 3600;
+      int secondsAfterHours = seconds - hours * 3600;
+      int minutes = secondsAfterHours / 60;
+      int secondsAfterMinutes = secondsAfterHours - minutes * 60;
+      string secondsText;
+      if (secondsAfterMinutes < 10)
       {
-        string str2 = seconds2.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-        str1 = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":0{0}", (object) str2);
+        string secondsDigits = secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":0{0}", (object) secondsDigits);
       }
       else
-        str1 = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":{0}", (object) seconds2.ToString((IFormatProvider) CultureInfo.InvariantCulture));
-      string str3 = num2 >= 10 ? string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}", (object) num2.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) str1) : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "0{0}{1}", (object) num2.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) str1);
-      return num1 <= 0 ? str3 : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}:{1}", (object) num1.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) str3);
+        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":{0}", (object) secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+      string minutesAndSeconds = minutes >= 10 ? string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}", (object) minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) secondsText) : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "0{0}{1}", (object) minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) secondsText);
+      return hours <= 0 ? minutesAndSeconds : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}:{1}", (object) hours.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) minutesAndSeconds);
     }
 
     public WFMData GetWaveformDataForFile(string filename)

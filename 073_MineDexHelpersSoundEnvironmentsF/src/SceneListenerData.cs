@@ -57,21 +57,21 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       if (node == null)
         throw new ArgumentException("The SceneListenerData node data cannot be null.");
       this.m_name = this.GetStringFromAttribute(node, "name", string.Empty);
-      XmlNode node1 = node.SelectSingleNode("Position");
-      this.m_positionX = this.GetFloatFromAttribute(node1, "X", 0.0f);
-      this.m_positionY = this.GetFloatFromAttribute(node1, "Y", 0.0f);
-      this.m_positionZ = this.GetFloatFromAttribute(node1, "Z", 0.0f);
-      XmlNode node2 = node.SelectSingleNode("Orientation");
+      XmlNode positionNode = node.SelectSingleNode("Position");
+      this.m_positionX = this.GetFloatFromAttribute(positionNode, "X", 0.0f);
+      this.m_positionY = this.GetFloatFromAttribute(positionNode, "Y", 0.0f);
+      this.m_positionZ = this.GetFloatFromAttribute(positionNode, "Z", 0.0f);
+      XmlNode orientationNode = node.SelectSingleNode("Orientation");
       // A missing Orientation element throws NullReferenceException here, while a missing Position
       // only yields zeros.
-      XmlNode node3 = node2.SelectSingleNode("Front");
-      this.m_forwardX = this.GetFloatFromAttribute(node3, "X", 0.0f);
-      this.m_forwardY = this.GetFloatFromAttribute(node3, "Y", 0.0f);
-      this.m_forwardZ = this.GetFloatFromAttribute(node3, "Z", 0.0f);
-      XmlNode node4 = node2.SelectSingleNode("Top");
-      this.m_topX = this.GetFloatFromAttribute(node4, "X", 0.0f);
-      this.m_topY = this.GetFloatFromAttribute(node4, "Y", 0.0f);
-      this.m_topZ = this.GetFloatFromAttribute(node4, "Z", 0.0f);
+      XmlNode frontNode = orientationNode.SelectSingleNode("Front");
+      this.m_forwardX = this.GetFloatFromAttribute(frontNode, "X", 0.0f);
+      this.m_forwardY = this.GetFloatFromAttribute(frontNode, "Y", 0.0f);
+      this.m_forwardZ = this.GetFloatFromAttribute(frontNode, "Z", 0.0f);
+      XmlNode topNode = orientationNode.SelectSingleNode("Top");
+      this.m_topX = this.GetFloatFromAttribute(topNode, "X", 0.0f);
+      this.m_topY = this.GetFloatFromAttribute(topNode, "Y", 0.0f);
+      this.m_topZ = this.GetFloatFromAttribute(topNode, "Z", 0.0f);
     }
   }
 }

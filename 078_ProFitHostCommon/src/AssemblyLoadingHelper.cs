@@ -29,20 +29,20 @@ public static class AssemblyLoadingHelper
         AssemblyLoadContext.Default.Resolving += DefaultOnResolving;
     }
 
-    private static Assembly? DefaultOnResolving(AssemblyLoadContext arg1, AssemblyName arg2)
+    private static Assembly? DefaultOnResolving(AssemblyLoadContext context, AssemblyName assemblyName)
     {
-        var assemblyPath = _assemblyDependencyResolver!.ResolveAssemblyToPath(arg2);
+        var assemblyPath = _assemblyDependencyResolver!.ResolveAssemblyToPath(assemblyName);
 
         if (!string.IsNullOrEmpty(assemblyPath))
         {
-            return arg1.LoadFromAssemblyPath(assemblyPath);
+            return context.LoadFromAssemblyPath(assemblyPath);
         }
 
         // Used when the resolver has no path: probes for "<Name>.dll" beside this assembly, and
         // null lets the load fail as usual.
-        string filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!, arg2.Name + ".dll");
+        string filePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location)!, assemblyName.Name + ".dll");
 
-        return File.Exists(filePath) ? arg1.LoadFromAssemblyPath(filePath) : null;
+        return File.Exists(filePath) ? context.LoadFromAssemblyPath(filePath) : null;
     }
 
     #endregion Methods

@@ -83,14 +83,14 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
                         // for example lowerBound 0x0015 and upperBound 0x0016.
                         if (upperBound - lowerBound >= 2)
                         {
-                            var temp = await DiscoverCharacteristicsOfServiceByRangeAsync(lowerBound, upperBound, token)
+                            var characteristics = await DiscoverCharacteristicsOfServiceByRangeAsync(lowerBound, upperBound, token)
                                 .ConfigureAwait(false);
 
-                            if (temp.Count > 0)
+                            if (characteristics.Count > 0)
                             {
                                 // The first characteristic found after this one bounds the
                                 // descriptor search to the handle just before its declaration.
-                                serviceEndHandle = (ushort)(temp.First().DefinitionHandle - 1);
+                                serviceEndHandle = (ushort)(characteristics.First().DefinitionHandle - 1);
                             }
                         }
 

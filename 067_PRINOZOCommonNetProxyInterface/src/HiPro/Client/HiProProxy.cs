@@ -149,9 +149,9 @@ namespace PRINOZO.Common.NetProxyInterface.HiPro.Client
 
             await command.SendAsync(_stream).ConfigureAwait(false);
 
-            int length2 = await _stream.ReadInt32Async(command.CommandId).ConfigureAwait(false);
+            int responseLength = await _stream.ReadInt32Async(command.CommandId).ConfigureAwait(false);
 
-            return await _stream.ReadAndVerifyBytesAsync(command.CommandId, length2).ConfigureAwait(false);
+            return await _stream.ReadAndVerifyBytesAsync(command.CommandId, responseLength).ConfigureAwait(false);
         }
 
         /// <summary>

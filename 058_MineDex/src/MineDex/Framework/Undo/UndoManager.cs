@@ -690,9 +690,9 @@ namespace ProFit.Framework.Undo
 				using (var compressionStream = new DeflateStream(outFile, CompressionMode.Compress))
 				{
 					// Every blob item is written into the one compressed stream.
-					foreach (UndoBlobDataItem data2 in data)
+					foreach (UndoBlobDataItem dataItem in data)
 					{
-						compressionStream.Write(data2.Data, 0, data2.Data.Length);
+						compressionStream.Write(dataItem.Data, 0, dataItem.Data.Length);
 					}
 				}
 				var tempFileInfo = new FileInfo(tempFilePath);

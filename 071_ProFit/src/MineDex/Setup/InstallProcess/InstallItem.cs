@@ -99,9 +99,9 @@ public class InstallItem : INotifyPropertyChanged
             System.Xml.Linq.XElement xelement = element.Elements((System.Xml.Linq.XName)"InstallCheck").First();
             if (xelement != null)
             {
-                var str1 = xelement.Attribute((System.Xml.Linq.XName)"CheckPath") == null ? string.Empty : xelement.Attribute((System.Xml.Linq.XName)"CheckPath").Value;
-                var str2 = xelement.Attribute((System.Xml.Linq.XName)"CheckItem") == null ? string.Empty : xelement.Attribute((System.Xml.Linq.XName)"CheckItem").Value;
-                value = UninstallItem.GetUninstallMSI(str1, str2);
+                var checkPath = xelement.Attribute((System.Xml.Linq.XName)"CheckPath") == null ? string.Empty : xelement.Attribute((System.Xml.Linq.XName)"CheckPath").Value;
+                var checkItem = xelement.Attribute((System.Xml.Linq.XName)"CheckItem") == null ? string.Empty : xelement.Attribute((System.Xml.Linq.XName)"CheckItem").Value;
+                value = UninstallItem.GetUninstallMSI(checkPath, checkItem);
             }
         }
         return value;
