@@ -22,13 +22,13 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         return;
       // The inner sound is found by reflection and released when it has a parameterless release
       // method; if either is missing, only Dispose runs.
-      object innerSound = typeof (FMODSound).GetField("m_sound", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue((object) this.Sound);
+      object innerSound = typeof (FMODSound).GetField("m_sound", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(this.Sound);
       MethodInfo methodInfo = innerSound?.GetType().GetMethod("release", BindingFlags.Instance | BindingFlags.Public);
-      if (methodInfo != (MethodInfo) null && methodInfo.GetParameters().Length == 0)
+      if (methodInfo != null && methodInfo.GetParameters().Length == 0)
         methodInfo?.Invoke(innerSound, (object[]) null);
       this.Sound.Dispose();
       // Cleared so that a second Dispose returns early.
-      this.Sound = (FMODSound) null;
+      this.Sound = null;
     }
   }
 }

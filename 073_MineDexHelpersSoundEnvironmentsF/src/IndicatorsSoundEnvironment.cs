@@ -66,8 +66,8 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       foreach (FMODEvent fmodEvent in this._eventDictionary.Values)
         fmodEvent.Dispose();
       this._eventDictionary.Clear();
-      this._eventDictionary = (Dictionary<string, FMODEvent>) null;
-      this._playable = (FMODEvent) null;
+      this._eventDictionary = null;
+      this._playable = null;
     }
 
     /// <summary>
@@ -128,7 +128,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
 
     private bool TryGetFModEvent(string key, out FMODEvent ev)
     {
-      ev = (FMODEvent) null;
+      ev = null;
       // Lookup only lower-cases the key and does not strip spaces or hyphens the way names were at
       // load, so keys must be given already stripped.
       if (!this._eventDictionary.ContainsKey(key.ToLowerInvariant()))
@@ -147,7 +147,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
     {
       this.StopCurrent();
       // Raised even when nothing was playing.
-      this.ForceStopped?.Invoke((object) this, EventArgs.Empty);
+      this.ForceStopped?.Invoke(this, EventArgs.Empty);
     }
 
     private string RemoveUnnecessaryCharacters(string name)

@@ -45,9 +45,9 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       foreach (FMODEvent fmodEvent in this._eventDictionary.Values)
         fmodEvent.Dispose();
       this._eventDictionary.Clear();
-      this._eventDictionary = (Dictionary<string, FMODEvent>) null;
-      this.SoundWrapper = (FMODSoundWrapper) null;
-      this._playable = (IFMODPlayable) null;
+      this._eventDictionary = null;
+      this.SoundWrapper = null;
+      this._playable = null;
       this._isPaused = false;
       this._isPlaying = false;
     }
@@ -92,8 +92,8 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       // An empty name unloads the current media and releases any loaded file.
       if (name == string.Empty)
       {
-        this.SoundWrapper = (FMODSoundWrapper) null;
-        this._playable = (IFMODPlayable) null;
+        this.SoundWrapper = null;
+        this._playable = null;
       }
       else
       {
@@ -107,7 +107,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
           name = name.Replace(".wmv", "");
           name = name.Replace(".wav", "");
           this._playable?.Stop();
-          this.SoundWrapper = (FMODSoundWrapper) null;
+          this.SoundWrapper = null;
           this._playable = (IFMODPlayable) this._eventDictionary[name];
           // Starting and then pausing at once leaves the event loaded at its start, ready to play.
           this._playable.Start();
@@ -186,12 +186,12 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       if (secondsAfterMinutes < 10)
       {
         string secondsDigits = secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":0{0}", (object) secondsDigits);
+        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":0{0}", secondsDigits);
       }
       else
-        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":{0}", (object) secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
-      string minutesAndSeconds = minutes >= 10 ? string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}", (object) minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) secondsText) : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "0{0}{1}", (object) minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) secondsText);
-      return hours <= 0 ? minutesAndSeconds : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}:{1}", (object) hours.ToString((IFormatProvider) CultureInfo.InvariantCulture), (object) minutesAndSeconds);
+        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":{0}", secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+      string minutesAndSeconds = minutes >= 10 ? string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}", minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), secondsText) : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "0{0}{1}", minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), secondsText);
+      return hours <= 0 ? minutesAndSeconds : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}:{1}", hours.ToString((IFormatProvider) CultureInfo.InvariantCulture), minutesAndSeconds);
     }
 
     public WFMData GetWaveformDataForFile(string filename)
@@ -213,7 +213,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       if (!this.IsPlayingOrPaused)
         return;
       this.Stop();
-      this.ForceStopped?.Invoke((object) this, EventArgs.Empty);
+      this.ForceStopped?.Invoke(this, EventArgs.Empty);
     }
   }
 }

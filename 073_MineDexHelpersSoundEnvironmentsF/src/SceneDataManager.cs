@@ -30,7 +30,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
 
     public void Load()
     {
-      XmlDocument xmlDoc = (XmlDocument) null;
+      XmlDocument xmlDoc = null;
       // A missing file throws FileNotFoundException, while a file without BufferData/Listeners
       // returns with no listeners.
       if (!File.Exists(this.m_dataFile))

@@ -39,7 +39,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       this._eventDictionary = new Dictionary<string, FMODEvent>();
       // Only non-English locales look for a "<group>_<locale>" group, such as "X_de".
       if (locale != "en")
-        this._eventGroupNameIntl = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}_{1}", (object) this._eventGroupName, (object) locale);
+        this._eventGroupNameIntl = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}_{1}", this._eventGroupName, locale);
       this.Initialize();
     }
 
@@ -68,7 +68,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
           }
           catch (Exception)
           {
-            fmodEvent = (FMODEvent) null;
+            fmodEvent = null;
             // Can never be true here, because GetEvent on the base group already returned ev; a
             // failed localized lookup just falls back to the base event.
             if (ev == null)
@@ -165,8 +165,8 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
     {
       // The shared event system is only dereferenced here, not disposed, so other environments
       // keep using it.
-      this._eventSystem = (FMODEventSystem) null;
-      this._eventGroup = (FMODEventGroup) null;
+      this._eventSystem = null;
+      this._eventGroup = null;
       foreach (FMODEvent fmodEvent in this._eventDictionary.Values)
         fmodEvent.Dispose();
       this._eventDictionary.Clear();

@@ -33,7 +33,7 @@ public class InstallItem : INotifyPropertyChanged
     private bool SetProperty<T>(ref T storage, T value, string propertyName)
     {
         var flag = false;
-        if (!object.Equals((object)storage, (object)value))
+        if (!object.Equals(storage, value))
         {
             storage = value;
             flag = true;
@@ -44,7 +44,7 @@ public class InstallItem : INotifyPropertyChanged
 
     protected void NotifyPropertyChanged(string info)
     {
-        this.PropertyChanged?.Invoke((object)this, new PropertyChangedEventArgs(info));
+        this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(info));
     }
     protected string _name = string.Empty;
     protected string _installLocation = string.Empty;
@@ -162,7 +162,7 @@ public class InstallItem : INotifyPropertyChanged
         {
             System.Xml.Linq.XAttribute xattribute = _element.Attribute((System.Xml.Linq.XName)"Exec");
             if (xattribute == null)
-                _element.Add((object)new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"Exec", (object)value.ToString()));
+                _element.Add(new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"Exec", value.ToString()));
             else
                 xattribute.Value = value.ToString();
         }
@@ -175,7 +175,7 @@ public class InstallItem : INotifyPropertyChanged
         {
             System.Xml.Linq.XAttribute xattribute = this._element.Attribute((System.Xml.Linq.XName)"UninstallMode");
             if (xattribute == null)
-                this._element.Add((object)new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"UninstallMode", (object)value.ToString()));
+                this._element.Add(new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"UninstallMode", value.ToString()));
             else
                 xattribute.Value = value.ToString();
         }
@@ -198,7 +198,7 @@ public class InstallItem : INotifyPropertyChanged
         {
             System.Xml.Linq.XAttribute xattribute = this._element.Attribute((System.Xml.Linq.XName)"Cmdline");
             if (xattribute == null)
-                this._element.Add((object)new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"Cmdline", (object)value.ToString()));
+                this._element.Add(new System.Xml.Linq.XAttribute((System.Xml.Linq.XName)"Cmdline", value.ToString()));
             else
                 xattribute.Value = value.ToString();
         }
@@ -234,10 +234,10 @@ public class InstallItem : INotifyPropertyChanged
             }
             else
             {
-                _log.Debug((object)("Caching: " + this.Executable));
+                _log.Debug("Caching: " + this.Executable);
                 while (!File.Exists(this.Executable))
                 {
-                    _log.Debug((object)("Waiting-File Not Found: " + this.Executable));
+                    _log.Debug("Waiting-File Not Found: " + this.Executable);
                     Thread.Sleep(2000);
                 }
                 // A path with a separator has its whole folder copied; a bare file name is copied
@@ -296,14 +296,14 @@ public class InstallItem : INotifyPropertyChanged
     {
         if (this._diTmp == null)
             return;
-        _log.Info((object)"Removing Temp");
+        _log.Info("Removing Temp");
         try
         {
             Directory.Delete(this._diTmp.FullName, true);
         }
         catch
         {
-            _log.Info((object)"Failed to remove temp files");
+            _log.Info("Failed to remove temp files");
         }
     }
 
@@ -317,7 +317,7 @@ public class InstallItem : INotifyPropertyChanged
         {
             InstallItem.ExecLocation executableLocation = InstallItem.ExecLocation.Media;
             var stringAttribute = this.GetStringAttribute("ExecLocation");
-            if (Enum.IsDefined(typeof(InstallItem.ExecLocation), (object)stringAttribute))
+            if (Enum.IsDefined(typeof(InstallItem.ExecLocation), stringAttribute))
                 executableLocation = (InstallItem.ExecLocation)Enum.Parse(typeof(InstallItem.ExecLocation), stringAttribute, true);
             return executableLocation;
         }
@@ -338,7 +338,7 @@ public class InstallItem : INotifyPropertyChanged
         {
             InstallItem.SoftwareInstallType softwareInstallType = InstallItem.SoftwareInstallType.Test;
             var stringAttribute = this.GetStringAttribute("ExecType");
-            if (Enum.IsDefined(typeof(InstallItem.SoftwareInstallType), (object)stringAttribute))
+            if (Enum.IsDefined(typeof(InstallItem.SoftwareInstallType), stringAttribute))
                 softwareInstallType = (InstallItem.SoftwareInstallType)Enum.Parse(typeof(InstallItem.SoftwareInstallType), stringAttribute, true);
             return softwareInstallType;
         }

@@ -74,23 +74,23 @@ public class MsiInstall
         var uiLevel = MsiInterop.MsiSetInternalUI(MsiInstallUILevel.None | MsiInstallUILevel.SourceResOnly, ref zero);
         // The delegate is held in a field so it stays alive while native code calls it back.
         this._newHandler = new MsiInstallUIHandler(this.InstallHandler);
-        this._log.Info((object)("Starting Install of: " + this._installData.Name));
-        this._log.Info((object)("Command Line: " + this._installData.CommandLine));
+        this._log.Info("Starting Install of: " + this._installData.Name);
+        this._log.Info("Command Line: " + this._installData.CommandLine);
         try
         {
             this._oldHandler = MsiInterop.MsiSetExternalUI(this._newHandler, MsiInstallLogMode.ExternalUI, IntPtr.Zero);
             this._installData.InstallState = InstallItem.State.Executing;
             this._installData.InstallCache = InstallItem.Caching.Installing;
-            this._log.Info((object)("Exec = " + this._installData.Executable + " Cmdline = " + this._installData.CommandLine));
+            this._log.Info("Exec = " + this._installData.Executable + " Cmdline = " + this._installData.CommandLine);
             var lastMsiError = MsiInterop.MsiInstallProduct(this._installData.Executable, this._installData.CommandLine);
             if (lastMsiError ==  MsiError.SuccessRebootRequired)
                 this._installData.InstallState = InstallItem.State.Reboot;
             else if (lastMsiError !=  MsiError.Success)
             {
                 if (this.ErrorEvent != null)
-                    this.ErrorEvent((object)this, new EventArgs());
-                this._log.Error((object)("MsiError -- " + lastMsiError.ToString()));
-                this._log.Error((object)("Failed MSI: " + this._installData.Name));
+                    this.ErrorEvent(this, new EventArgs());
+                this._log.Error("MsiError -- " + lastMsiError.ToString());
+                this._log.Error("Failed MSI: " + this._installData.Name);
                 ProgramArgumentMode.Instance.FailedInstaller = this._installData.Name;
                 this._installData.InstallState = InstallItem.State.Fail;
             }
@@ -104,9 +104,9 @@ public class MsiInstall
         catch (Exception ex)
         {
             if (this.ExceptionEvent != null)
-                this.ExceptionEvent((object)this, new EventArgs());
-            this._log.Error((object)("Exception -- " + ex.ToString()));
-            this._log.Error((object)("Top StackTrace -- " + ex.StackTrace));
+                this.ExceptionEvent(this, new EventArgs());
+            this._log.Error("Exception -- " + ex.ToString());
+            this._log.Error("Top StackTrace -- " + ex.StackTrace);
             this.LogInnerExceptions(ex);
             this._installData.InstallState = InstallItem.State.Exception;
         }
@@ -118,7 +118,7 @@ public class MsiInstall
                 MsiInterop.MsiSetExternalUI(this._oldHandler, MsiInstallLogMode.None, IntPtr.Zero);
             MsiInterop.MsiSetInternalUI(uiLevel, ref zero);
         }
-        this._log.Info((object)(this._installData.Name + " Install Completed!"));
+        this._log.Info(this._installData.Name + " Install Completed!");
     }
 
     private void LogInnerExceptions(Exception e)
@@ -126,8 +126,8 @@ public class MsiInstall
         if (e.InnerException == null)
             return;
         var inner = e.InnerException;
-        this._log.Error((object)("Inner Exception: " + inner.ToString()));
-        this._log.Error((object)("Inner StackTrace: " + inner.StackTrace));
+        this._log.Error("Inner Exception: " + inner.ToString());
+        this._log.Error("Inner StackTrace: " + inner.StackTrace);
         LogInnerExceptions(inner);
     }
 
@@ -138,7 +138,7 @@ public class MsiInstall
     {
         var num = -1;
         if (this.CancelEvent != null)
-            this.CancelEvent((object)this, this.cea);
+            this.CancelEvent(this, this.cea);
         // When the cancel subscriber is a SoftwareInstall, its cancel flag is read.
         if (this.CancelEvent?.Target is SoftwareInstall softwareInstall && softwareInstall.InstallData.Canceled)
             num = 2;
