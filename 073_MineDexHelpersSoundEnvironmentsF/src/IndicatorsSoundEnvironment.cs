@@ -31,7 +31,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       this._eventGroupV2 = SoundEnvironmentManagerBase.Instance.FMODEventSystem.GetEventGroup(this._v2EventGroupName);
       // The IndicatorSpeakerVolume setting is a percentage parsed with invariant culture,
       // defaulting to 100; "50" gives 0.5. A value that cannot be parsed throws here.
-      float volume = float.Parse(ConfigurationManager.AppSettings["IndicatorSpeakerVolume"] ?? "100", (IFormatProvider) CultureInfo.InvariantCulture) / 100f;
+      float volume = float.Parse(ConfigurationManager.AppSettings["IndicatorSpeakerVolume"] ?? "100", CultureInfo.InvariantCulture) / 100f;
       this.InitializeV2Events(this._eventGroupV2, volume);
       SoundEnvironmentManagerBase.Instance.FMODEventSystem.Set3DListenerPosition(0.0f, 0.0f, 0.0f);
     }

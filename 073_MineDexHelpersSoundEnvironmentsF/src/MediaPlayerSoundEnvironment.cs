@@ -108,7 +108,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
           name = name.Replace(".wav", "");
           this._playable?.Stop();
           this.SoundWrapper = null;
-          this._playable = (IFMODPlayable) this._eventDictionary[name];
+          this._playable = this._eventDictionary[name];
           // Starting and then pausing at once leaves the event loaded at its start, ready to play.
           this._playable.Start();
           this._playable.Paused = true;
@@ -117,7 +117,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         {
           this._playable?.Stop();
           this.SoundWrapper = new FMODSoundWrapper(name);
-          this._playable = (IFMODPlayable) this.SoundWrapper.Sound;
+          this._playable = this.SoundWrapper.Sound;
         }
         this._playable.Set3DAttributes(0.0f, 0.0f, 0.0f);
         SoundEnvironmentManagerBase.Instance.FMODEventSystem.Set3DListenerPosition(0.0f, 0.0f, 0.0f);
@@ -185,13 +185,13 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       string secondsText;
       if (secondsAfterMinutes < 10)
       {
-        string secondsDigits = secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture);
-        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":0{0}", secondsDigits);
+        string secondsDigits = secondsAfterMinutes.ToString(CultureInfo.InvariantCulture);
+        secondsText = string.Format(CultureInfo.InvariantCulture, ":0{0}", secondsDigits);
       }
       else
-        secondsText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, ":{0}", secondsAfterMinutes.ToString((IFormatProvider) CultureInfo.InvariantCulture));
-      string minutesAndSeconds = minutes >= 10 ? string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}", minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), secondsText) : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "0{0}{1}", minutes.ToString((IFormatProvider) CultureInfo.InvariantCulture), secondsText);
-      return hours <= 0 ? minutesAndSeconds : string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}:{1}", hours.ToString((IFormatProvider) CultureInfo.InvariantCulture), minutesAndSeconds);
+        secondsText = string.Format(CultureInfo.InvariantCulture, ":{0}", secondsAfterMinutes.ToString(CultureInfo.InvariantCulture));
+      string minutesAndSeconds = minutes >= 10 ? string.Format(CultureInfo.InvariantCulture, "{0}{1}", minutes.ToString(CultureInfo.InvariantCulture), secondsText) : string.Format(CultureInfo.InvariantCulture, "0{0}{1}", minutes.ToString(CultureInfo.InvariantCulture), secondsText);
+      return hours <= 0 ? minutesAndSeconds : string.Format(CultureInfo.InvariantCulture, "{0}:{1}", hours.ToString(CultureInfo.InvariantCulture), minutesAndSeconds);
     }
 
     public WFMData GetWaveformDataForFile(string filename)

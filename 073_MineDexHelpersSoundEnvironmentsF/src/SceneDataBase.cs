@@ -53,7 +53,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       try
       {
         if (node != null && node.Attributes[attrName] != null)
-          floatFromAttribute = float.Parse(node.Attributes[attrName].Value, (IFormatProvider) System.Globalization.CultureInfo.InvariantCulture);
+          floatFromAttribute = float.Parse(node.Attributes[attrName].Value, System.Globalization.CultureInfo.InvariantCulture);
       }
       catch
       {
@@ -67,7 +67,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       try
       {
         if (node != null && node.Attributes[attrName] != null)
-          intFromAttribute = int.Parse(node.Attributes[attrName].Value, (IFormatProvider) System.Globalization.CultureInfo.InvariantCulture);
+          intFromAttribute = int.Parse(node.Attributes[attrName].Value, System.Globalization.CultureInfo.InvariantCulture);
       }
       catch
       {

@@ -39,7 +39,7 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
       this._eventDictionary = new Dictionary<string, FMODEvent>();
       // Only non-English locales look for a "<group>_<locale>" group, such as "X_de".
       if (locale != "en")
-        this._eventGroupNameIntl = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}_{1}", this._eventGroupName, locale);
+        this._eventGroupNameIntl = string.Format(CultureInfo.InvariantCulture, "{0}_{1}", this._eventGroupName, locale);
       this.Initialize();
     }
 

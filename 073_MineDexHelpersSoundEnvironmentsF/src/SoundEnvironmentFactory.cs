@@ -6,19 +6,19 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
   /// </summary>
   public class SoundEnvironmentFactory : ISoundEnvironmentFactory
   {
-    public ISoundCalibrationEnvironment CreateSoundCalibrationEnvironment() => (ISoundCalibrationEnvironment) new SoundCalibrationEnvironment();
+    public ISoundCalibrationEnvironment CreateSoundCalibrationEnvironment() => new SoundCalibrationEnvironment();
 
-    public IHearingLossSimulatorSoundEnvironment CreateHearingLossSimulatorSoundEnvironment(string locale) => (IHearingLossSimulatorSoundEnvironment) new HearingLossSimulatorSoundEnvironment(locale);
+    public IHearingLossSimulatorSoundEnvironment CreateHearingLossSimulatorSoundEnvironment(string locale) => new HearingLossSimulatorSoundEnvironment(locale);
 
-    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment() => (ISpeechMappingSoundEnvironment) new SpeechMappingSoundEnvironment();
+    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment() => new SpeechMappingSoundEnvironment();
 
-    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment(string locale) => (ISpeechMappingSoundEnvironment) new SpeechMappingSoundEnvironment(locale);
+    public ISpeechMappingSoundEnvironment CreateSpeechMappingSoundEnvironment(string locale) => new SpeechMappingSoundEnvironment(locale);
 
     /// <summary>
     /// Passing "en" is treated the same as no locale.
     /// </summary>
-    public IMediaPlayerSoundEnvironment CreateMediaPlayerSoundEnvironment(string locale) => (IMediaPlayerSoundEnvironment) new MediaPlayerSoundEnvironment(locale);
+    public IMediaPlayerSoundEnvironment CreateMediaPlayerSoundEnvironment(string locale) => new MediaPlayerSoundEnvironment(locale);
 
-    public IIndicatorsSoundEnvironment CreateIndicatorsSoundEnvironment() => (IIndicatorsSoundEnvironment) new IndicatorsSoundEnvironment();
+    public IIndicatorsSoundEnvironment CreateIndicatorsSoundEnvironment() => new IndicatorsSoundEnvironment();
   }
 }

@@ -406,7 +406,7 @@ public class InstallItem : INotifyPropertyChanged
     {
         var result = 0;
         if (this._element.Attribute((System.Xml.Linq.XName)attributeName) != null)
-            int.TryParse(this._element.Attribute((System.Xml.Linq.XName)attributeName).Value, NumberStyles.Any, (IFormatProvider)CultureInfo.InvariantCulture, out result);
+            int.TryParse(this._element.Attribute((System.Xml.Linq.XName)attributeName).Value, NumberStyles.Any, CultureInfo.InvariantCulture, out result);
         return result;
     }
 
