@@ -60,7 +60,7 @@ namespace PRINOZO.FCP.Parameters.LogicalAccess
             var orderedElementKeys = elementKeys.Distinct().ToArray();
             System.Array.Sort(orderedElementKeys);
 
-            // DSD-9713: 'context' argument isn't used.
+            // 'context' argument isn't used.
             IContextProperties? context = null;
 
             // context is always null here, so command selection depends only on the keys.

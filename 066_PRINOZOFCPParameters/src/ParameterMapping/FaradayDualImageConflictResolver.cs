@@ -171,7 +171,6 @@ namespace PRINOZO.FCP.Parameters.ParameterMapping
                 return false;
             }
 
-            // PBI 129523 - Starlord Non-50CA...
             // Cannot handle multiple parameters from different banks or blocks. Don't churn...
             if (_activeBleApplicationImageParameterKey.MemoryBank != _activeBleParameterSectionParameterKey.MemoryBank
                 || _activeBleApplicationImageParameterKey.MemoryBlock != _activeBleParameterSectionParameterKey.MemoryBlock)
@@ -203,7 +202,6 @@ namespace PRINOZO.FCP.Parameters.ParameterMapping
         /// <param name="logger">The current categorized logger.</param>
         protected virtual void DetermineActiveImages(ICategorizedLogger logger)
         {
-            // PBI 129523 - Starlord Non-50CA...
             // The parameters are assumed to be in the same bank, block. Read them together...
             var imageAndParameterSectionNumbers = ReadActiveImageNumbersFromDevice(
                 _protocol.GetComponent<IReadDataCommand>(),

@@ -55,10 +55,6 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
             // fitting's serializer instead of creating an empty FittingStateSerializer.
             _Serializer = (IFittingStateSerializer)session.Fittings[side].Data;
 
-            //
-            // CQ 26334:FittingEars - Opening session from Office System does not recognize one side with an advanced RIC as a CROS/BiCROS
-            //
-
             // Make sure the PT type is backwards compatible
             // Since this session is opening from Office System and both sides of the Office System session are not being fit, the other side must be either
             // a receiver in the ear receiver or in the canal receiver
@@ -86,10 +82,6 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
         }
 
         /// <summary>
-        /// CQ 26338:FittingEars - No action taken to Performance Verification and PAT to start the 2D / 3D product tour after starting a case
-        /// from the ODS in EARS
-        /// CQ 27527:FittingEars - TeleFit button is enabled when a session is loaded from the ODS and synced with the VPN
-        /// 
         /// If the view already exists, the call to SetDefaultView during OpenSession will not prompt the user, true will just allow
         /// the view to be switched.
         /// </summary>

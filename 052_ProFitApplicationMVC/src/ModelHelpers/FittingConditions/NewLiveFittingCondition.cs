@@ -48,10 +48,6 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
         public override bool WasSideOriginallyLive(Side side) => true;
         
         /// <summary>
-        /// CQ 26338:FittingEars - No action taken to Performance Verification and PAT to start the 2D / 3D product tour after starting a case
-        /// from the ODS in EARS
-        /// CQ 27527:FittingEars - TeleFit button is enabled when a session is loaded from the ODS and synced with the VPN
-        /// 
         /// If the view already exists, the call to SetDefaultView during OpenSession will not prompt the user, true will just allow
         /// the view to be switched.
         /// </summary>

@@ -28,8 +28,6 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
         public static MonauralFittingCondition CreateNewSessionConnectFittingCondition(IAudiogramComposer audiogramComposer,
             IMarketedHearingAidController sourceMhac, IMarketedHearingAidController destinationMhac, Side side, [MaybeNull] string otherSideSerialNumber)
         {
-            // CQ 21482 - Performing session connect to load data, with the original instrument data having
-            // gain-lock enabled makes the hardware unable to support direct streaming
             CommonFittingDataFunctions.DoSmartCopyFitting(sourceMhac, destinationMhac, out bool pairingWasCopied);
             if (pairingWasCopied)
             {
@@ -54,7 +52,6 @@ namespace ProFit.Application.MVC.ModelHelpers.FittingConditions
             // copied settings.
             var sourcePatientInformation = sourceMhac.HearingAidController.GetComponent<IPatientInformationFeature>();
 
-            // CR 18091 - Formula shows "Formula not configured" on the fitting summary right after session connect
             IAudiogram fittingAudiogram = sourcePatientInformation.GetAudiogramForSide(side);
             AudiogramSource? audiogramSource = sourcePatientInformation.GetAudiogramSourceForSide(side);
             // Falls back to the Patient mode when the source has no audiogram source for this

@@ -55,7 +55,6 @@ namespace PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes
         }
 
         /// <summary>
-        /// CS-209737: <para></para>
         /// <para>Added NVM Key Store Memory blocks accounting for Bluetooth key storage from FW config 9.1.0.14.0 to FW config 9.5.0.9.0</para>
         /// <para>Removed BCM_KeyStore_1 starting in FW config 9.5.0.10 and later due to changes in firmware (this is needed for FW configs prior to 9.5.0.10)</para>
         /// <para>Removed BCM_KeyStore_2 starting in FW config 9.6.0.4 and later due to changes in firmware (this is needed for FW configs prior to 9.6.0.4)</para>

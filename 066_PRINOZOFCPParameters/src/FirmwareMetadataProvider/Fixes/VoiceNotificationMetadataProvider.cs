@@ -35,7 +35,6 @@ namespace PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes
         }
 
         /// <summary>
-        /// CS-210983: HI FW Integration Library: SNT SND 6070 : FCP PT - SP-ML-27: Read Voice Indicator Specifications Firmware Metadata Fix
         /// This will translate relative fw metadata definitions into ones that can be properly read from firmware by Pillion/Noah.
         /// This fix is related to voice notification memory structure used for legacy firmware implementations (prior to 9.2.0).
         /// </summary>
@@ -206,7 +205,6 @@ namespace PRINOZO.FCP.Parameters.FirmwareMetadataProvider.Fixes
         }
 
         /// <summary>
-        /// CS-210984: HI FW Integration Library: SNT SND 7002 : FCP PT - SP-ML-27: Read Voice Indicator Specifications Firmware Metadata Fix
         /// This will translate relative fw metadata definitions into ones that can be properly read from firmware by Pillion/Noah.
         /// This fix is related to voice notification memory structure used for post-legacy firmware implementations (from 9.2.0 onwards).
         /// </summary>
