@@ -19,13 +19,13 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch
 
         /// <summary>
         /// TargetMatch sub-processes are being invoked via the BestFit service;
-        /// overriding behavior may be present. See Defect# 12181.
+        /// overriding behavior may be present.
         /// </summary>
         TargetMatchDuringBestFit = 1,
 
         /// <summary>
         /// TargetMatch sub-processes are being invoked via the Swap service;
-        /// overriding behavior may be present. See Defect# 12538.
+        /// overriding behavior may be present.
         /// </summary>
         TargetMatchDuringSwapFit = 2,
 

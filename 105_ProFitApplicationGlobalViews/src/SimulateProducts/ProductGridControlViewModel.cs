@@ -40,7 +40,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts
         /// Every paging calculation divides by or takes the remainder of this value, so it must
         /// stay at 1 or more.
         /// </summary>
-        public static readonly int MaxNumberOfPagesAllowed = 1; // Bug 170351 - This is normally 3.  Setting to 1 to eliminate paging in UI.
+        public static readonly int MaxNumberOfPagesAllowed = 1; // This is normally 3.  Setting to 1 to eliminate paging in UI.
 
         public static readonly int ProductControlWidth = 190;
         public static readonly int ProductControlHeight = 170;
