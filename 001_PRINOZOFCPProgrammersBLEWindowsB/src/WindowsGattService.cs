@@ -133,7 +133,7 @@ public sealed class WindowsGattService : IWindowsGattService
 		// An attribute-not-found protocol error means the characteristic is absent, so null is
 		// returned instead of throwing.
 		if (characteristicsResult.Status == GattCommunicationStatus.ProtocolError &&
-		    characteristicsResult.ProtocolError == (byte)GattProtocolError.AttributeNotFound)
+		    characteristicsResult.ProtocolError == GattProtocolError.AttributeNotFound)
 		{
 			return null;
 		}

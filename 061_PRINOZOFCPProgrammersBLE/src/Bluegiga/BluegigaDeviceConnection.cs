@@ -1120,7 +1120,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
             _currentSubscriptions.AddOrUpdate(characteristicUuid, (enableNotifications, enableIndications), (x, y) => (enableNotifications, enableIndications));
             // Value handle to UUID map used to route incoming notifications and indications to
             // this characteristic.
-            _subscriptionHandleMap.AddOrUpdate((int)characteristic.ValueHandle.Handle, characteristicUuid, (x, y) => characteristicUuid);
+            _subscriptionHandleMap.AddOrUpdate(characteristic.ValueHandle.Handle, characteristicUuid, (x, y) => characteristicUuid);
         }
 
         /// <summary>
@@ -1170,7 +1170,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga
                 throw new BleProgrammerCommunicationException($"Characteristic {characteristicUuid} does not exist on device {DeviceAddress}");
             }
 
-            await WriteToAttributeHandleAsync(characteristicUuid, (int)characteristic.ValueHandle.Handle, data, writeWithResponse).ConfigureAwait(false);
+            await WriteToAttributeHandleAsync(characteristicUuid, characteristic.ValueHandle.Handle, data, writeWithResponse).ConfigureAwait(false);
         }
 
         private async Task WriteToAttributeHandleAsync(Uuid uuidToLogOnError, int handle, byte[] data, bool writeWithResponse = false)

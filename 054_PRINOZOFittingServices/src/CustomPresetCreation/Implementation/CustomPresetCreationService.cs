@@ -419,7 +419,7 @@ namespace PRINOZO.Fitting.Services.CustomPresetCreation.Implementation
 
             // The table state is built from a copy before the global controls are removed, because
             // those removals would drop the step size and index range it needs.
-            var sourcePresetInstrumentValues = (DigitalInstrumentValues)sourcePresetAndActiveMemoryMonitorValues.Clone();
+            var sourcePresetInstrumentValues = sourcePresetAndActiveMemoryMonitorValues.Clone();
 
             var volumeControlTableState = this.GetVolumeControlTableState(sourcePresetInstrumentValues);
 

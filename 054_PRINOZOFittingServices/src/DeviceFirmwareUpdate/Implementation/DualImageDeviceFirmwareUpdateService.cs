@@ -467,7 +467,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
             {
                 FirmwareConfiguration = _sourceFirmwareConfigurationVersion,
                 HearingAidConfiguration = aidConfiguration,
-                LogicalParameterMetadata = (ILogicalParameterDefinitionAndInstantiation) _sourceLogicalMetadata,
+                LogicalParameterMetadata = _sourceLogicalMetadata,
                 FirmwareVersion = _sourceFirmwareVersion
             };
             // Target configuration key is derived from the target marketed configuration, not from
@@ -476,7 +476,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
             {
                 FirmwareConfiguration = UpdatePackage.FirmwareConfigurationVersion,
                 HearingAidConfiguration = targetMarketedHearingAidConfiguration.ToHearingAidConfigurationKey(),
-                LogicalParameterMetadata = (ILogicalParameterDefinitionAndInstantiation) _targetLogicalMetadata,
+                LogicalParameterMetadata = _targetLogicalMetadata,
                 FirmwareVersion = UpdatePackage.FirmwareVersion
             };
 
@@ -502,8 +502,8 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
             // Overrides are optional: a null factory or a null provider for the path both leave
             // pathSpecificOverrides null, which is logged and passed on as is.
             var pathSpecificOverrides= _pathSpecificOverridesFactory?.GetParameterOverridesProviderForPath(sourceVersion, targetVersion,
-                (ILogicalParameterDefinitionAndInstantiation) _sourceLogicalMetadata,
-                (ILogicalParameterDefinitionAndInstantiation) _targetLogicalMetadata, _sourceFirmwareConfigurationVersion, _isPcFittingSessionType);
+                _sourceLogicalMetadata,
+                _targetLogicalMetadata, _sourceFirmwareConfigurationVersion, _isPcFittingSessionType);
             
             _logger.Info($"Path specific overrides available: {pathSpecificOverrides != null}");
 

@@ -42,7 +42,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol
         /// <param name="headerBuffer">The header buffer. It must be at least 4 bytes long in order to be parsed.</param>
         public BluegigaHeader(in ReadOnlySpan<byte> headerBuffer) : this()
         {
-            headerBuffer.Length.ThrowIfLessThan(nameof(headerBuffer), (int)HeaderByteLength);
+            headerBuffer.Length.ThrowIfLessThan(nameof(headerBuffer), HeaderByteLength);
             // Bit 7 of the first byte marks an event.
             this.IsEvent = (headerBuffer[0] & 0x80) != 0;
             // The length is 11 bits: the low three bits of byte 0 are the high part and byte 1 the

@@ -46,7 +46,7 @@ namespace PRINOZO.Fitting.Services.DataLog.Implementation.GlobalData
             // Throws on null or empty input, so the identifier list always contains at least one
             // active-time parameter.
             AdaptiveTuningActiveTimeParameterIds = adaptiveTuningActiveTimeParameters.ThrowIfNullOrEmpty(nameof(adaptiveTuningActiveTimeParameters));
-            _logger                             = categorizedLogger ?? (ICategorizedLogger)Logger.Common().BindCategory("EdgeModeActivationDataLogSubService");
+            _logger                             = categorizedLogger ?? Logger.Common().BindCategory("EdgeModeActivationDataLogSubService");
         }
 
         #endregion

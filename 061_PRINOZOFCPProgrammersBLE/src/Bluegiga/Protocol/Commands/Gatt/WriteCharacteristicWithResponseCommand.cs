@@ -48,7 +48,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Commands.Gatt
             {
                 // The handle is already a byte here. The constructor above truncates the int
                 // handle, so handles above 255 wrap.
-                ConnectionHandle = (byte)connectionHandle;
+                ConnectionHandle = connectionHandle;
                 AttributeHandle = attributeHandle;
                 var dataMemory = new ReadOnlyMemory<byte>(data);
                 this.Data = new BluegigaByteArray(in dataMemory, false);

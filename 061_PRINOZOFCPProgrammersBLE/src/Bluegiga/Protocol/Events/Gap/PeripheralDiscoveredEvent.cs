@@ -48,12 +48,11 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Protocol.Events.Gap
         {
             if (other != null)
             {
-                var c = other as PeripheralDiscoveredEvent;
-                if (Rssi == c.Rssi && AdType == c.AdType && AdvertiserAddress.Equals(c.AdvertiserAddress) && AddressType == c.AddressType && BondHandle == c.BondHandle)
+                if (Rssi == other.Rssi && AdType == other.AdType && AdvertiserAddress.Equals(other.AdvertiserAddress) && AddressType == other.AddressType && BondHandle == other.BondHandle)
                 {
                     // Compares with ==. Without an overloaded operator this is reference equality,
                     // and when both have no scan data, both null counts as equal.
-                    return ((ScanResponseData == c.ScanResponseData));
+                    return ((ScanResponseData == other.ScanResponseData));
                 }
             }
 
