@@ -476,8 +476,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/LaunchInfo", Method.Get);
 
-        LaunchInfo? result = await RunRequest<LaunchInfo>(request);
-        return result;
+        return await RunRequest<LaunchInfo>(request);
     }
     
     /// <summary>
@@ -490,8 +489,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/NoahProperties", Method.Get);
 
-        NoahProperties? result = await RunRequest<NoahProperties>(request, allowDisconnectedRequest: true);
-        return result;
+        return await RunRequest<NoahProperties>(request, allowDisconnectedRequest: true);
     }
 
     /// <summary>
@@ -504,8 +502,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/EditOldActionsAllowed", Method.Get);
 
-        bool result = await RunRequest<bool>(request);
-        return result;
+        return await RunRequest<bool>(request);
     }
 
     /// <summary>
@@ -518,8 +515,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/LanguageId", Method.Get);
 
-        int result = await RunRequest<int>(request);
-        return result;
+        return await RunRequest<int>(request);
     }
     
     /// <summary>
@@ -532,8 +528,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/RegionId", Method.Get);
 
-        int result = await RunRequest<int>(request);
-        return result;
+        return await RunRequest<int>(request);
     }
     
     /// <summary>
@@ -625,8 +620,7 @@ public class ModuleApiLib
         var request = new RestRequest("ModuleApi/RegisterModule", Method.Post)
             .AddJsonBody(regData);
 
-        bool status = await RunRequest<bool>(request, allowDisconnectedRequest: true);
-        return status;
+        return await RunRequest<bool>(request, allowDisconnectedRequest: true);
     }
     
     /// <summary>
@@ -640,8 +634,7 @@ public class ModuleApiLib
         var request = new RestRequest("ModuleApi/UnRegisterModule", Method.Post)
             .AddJsonBody(new RegistrationData { ManufacturerId = manufacturerId, ManufacturerModuleId = manufacturerModuleId });
 
-        bool status = await RunRequest<bool>(request, allowDisconnectedRequest: true);
-        return status;
+        return await RunRequest<bool>(request, allowDisconnectedRequest: true);
     }
 
     /// <summary>
@@ -732,8 +725,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("User/CurrentUser", Method.Get);
 
-        User? result = await RunRequest<User>(request);
-        return result;
+        return await RunRequest<User>(request);
     }
     
     /// <summary>
@@ -746,8 +738,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("User/SetupData", Method.Get);
 
-        byte[]? result = await RunRequest<byte[]>(request);
-        return result;
+        return await RunRequest<byte[]>(request);
     }
 
     /// <summary>
@@ -781,8 +772,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/PatientsSetupEx", Method.Get);
 
-        PatientSetup[]? result = await RunRequest<PatientSetup[]>(request);
-        return result;
+        return await RunRequest<PatientSetup[]>(request);
     }
 
     /// <summary>
@@ -795,8 +785,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/PatientSetupForCompanyModulesEx", Method.Get);
 
-        PatientSetup[]? result = await RunRequest<PatientSetup[]>(request);
-        return result;
+        return await RunRequest<PatientSetup[]>(request);
     }
 
     /// <summary>
@@ -809,8 +798,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/IsNoahAlive", Method.Get);
 
-        bool result = await RunRequest<bool>(request);
-        return result;
+        return await RunRequest<bool>(request);
     }
 
     /// <summary>
@@ -823,8 +811,7 @@ public class ModuleApiLib
         var request = new RestRequest("ModuleApi/ManufacturerSetupKeys", Method.Get)
             .AddQueryParameter("manufacturerId", manufacturerId, true);
 
-        string[]? result = await RunRequest<string[]>(request);
-        return result;
+        return await RunRequest<string[]>(request);
     }
 
     /// <summary>
@@ -839,8 +826,7 @@ public class ModuleApiLib
             .AddQueryParameter("manufacturerId", manufacturerId, true)
             .AddQueryParameter("keys", string.Join('@', keys), true);
 
-        ManufacturerSetup[]? result = await RunRequest<ManufacturerSetup[]>(request);
-        return result;
+        return await RunRequest<ManufacturerSetup[]>(request);
     }
 
     /// <summary>
@@ -875,8 +861,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/ModuleAlias", Method.Get);
 
-        int? result = await RunRequest<int?>(request);
-        return result;
+        return await RunRequest<int?>(request);
     }
 
     /// <summary>
@@ -912,8 +897,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/RunningModules", Method.Get);
 
-        int[] result = await RunRequest<int[]>(request, allowDisconnectedRequest: true);
-        return result;
+        return await RunRequest<int[]>(request, allowDisconnectedRequest: true);
     }
 
 
@@ -925,8 +909,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("ModuleApi/RemoteHostNames", Method.Get);
 
-        IEnumerable<string>? result = await RunRequest<IEnumerable<string>>(request, allowDisconnectedRequest: true);
-        return result;
+        return await RunRequest<IEnumerable<string>>(request, allowDisconnectedRequest: true);
     }
 
     /// <summary>
@@ -939,8 +922,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("CurrentPatient", Method.Get);
 
-        Patient? result = await RunRequest<Patient>(request);
-        return result;
+        return await RunRequest<Patient>(request);
     }
 
     /// <summary>
@@ -953,8 +935,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("CurrentPatient/SetupData", Method.Get);
 
-        byte[]? result = await RunRequest<byte[]>(request);
-        return result;
+        return await RunRequest<byte[]>(request);
     }
 
     /// <summary>
@@ -1006,16 +987,14 @@ public class ModuleApiLib
         {
             var request = new RestRequest("CurrentPatient/PatientByInfo", Method.Put);
 
-            SetPatientByInfoResponse? result = await RunRequest<SetPatientByInfoResponse>(request);
-            return result;
+            return await RunRequest<SetPatientByInfoResponse>(request);
         }
         else
         {
             var request = new RestRequest("CurrentPatient/PatientByInfo", Method.Put)
                 .AddJsonBody(patientInfo);
 
-            SetPatientByInfoResponse? result = await RunRequest<SetPatientByInfoResponse>(request);
-            return result;
+            return await RunRequest<SetPatientByInfoResponse>(request);
         }
     }
 
@@ -1029,8 +1008,7 @@ public class ModuleApiLib
         var request = new RestRequest("CurrentPatient/PatientByInfo", Method.Get)
             .AddParameter("patientInfo", patientInfo, ParameterType.QueryString);
 
-        int[]? result = await RunRequest<int[]>(request);
-        return result;
+        return await RunRequest<int[]>(request);
     }
 
     /// <summary>
@@ -1043,8 +1021,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest("Sessions/CurrentSession", Method.Get);
 
-        Session? result = await RunRequest<Session>(request);
-        return result;
+        return await RunRequest<Session>(request);
     }
 
     /// <summary>
@@ -1132,8 +1109,7 @@ public class ModuleApiLib
     {
         var request = new RestRequest($"Actions/{actionId}", Method.Get);
 
-        Action? result = await RunRequest<Action>(request);
-        return result;
+        return await RunRequest<Action>(request);
     }
 
     /// <summary>
@@ -1155,8 +1131,7 @@ public class ModuleApiLib
             .AddQueryParameter("createDate", resultCreateDate)
             .AddJsonBody(newAction);
 
-        int result = await RunRequest<int>(request);
-        return result;
+        return await RunRequest<int>(request);
     }
     
     /// <summary>
@@ -1294,8 +1269,7 @@ public class ModuleApiLib
         var request = new RestRequest("IMC/LaunchIMC", Method.Post)
             .AddJsonBody(module);
 
-        bool result = await RunRequest<bool>(request);
-        return result;
+        return await RunRequest<bool>(request);
     }
     
     /// <summary>
