@@ -147,8 +147,7 @@ namespace ProFit.OfficeSystem.PatientBase.Ui
 
         private MenuItem CreateMenuItem(string text)
         {
-            MenuItem item = new MenuItem { Header = text };
-            return item;
+            return new MenuItem { Header = text };
         }
 
         /// <summary>

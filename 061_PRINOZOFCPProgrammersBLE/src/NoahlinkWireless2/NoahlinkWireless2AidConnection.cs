@@ -343,8 +343,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
 			try
 			{
 				await BleDevice.UpdatePacketLengthAsync(OptimalMaxPacketSizeInBytes).ConfigureAwait(false);
-				var updatedLength = OptimalMaxPacketSizeInBytes;
-				return updatedLength;
+				return OptimalMaxPacketSizeInBytes;
 			}
 			catch (Exception ex)
 			{

@@ -24,8 +24,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
                     || address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.PublicId
                      ? BleDeviceAddressType.Public : PRINOZO.FCP.Programmers.Connection.DeviceAddressExtensions.GetSubTypeOfRandomAddress(addr);
 
-            var bleAddr = new BleDeviceAddress(addr, type);
-            return bleAddr;
+            return new BleDeviceAddress(addr, type);
         }
     }
 }

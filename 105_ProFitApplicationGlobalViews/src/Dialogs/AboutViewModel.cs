@@ -150,8 +150,7 @@ namespace ProFit.Application.GlobalViews.Dialogs
                 var year = DateTime.Now.Year;
                 // The translated string takes the year as placeholder {0}, e.g. "… {0}" becomes "…
                 // 2030" when the year is 2030.
-                var copyrightText = string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(copyrightKey), year);
-                return copyrightText;
+                return string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(copyrightKey), year);
             }
         }
 

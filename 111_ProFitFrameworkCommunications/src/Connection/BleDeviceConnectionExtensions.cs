@@ -57,8 +57,7 @@ namespace ProFit.Framework.Communications.Connection
 
                 if (gattCharacteristic != null)
                 {
-                    var battery = await gattCharacteristic.ReadBatteryStatusAsync().ConfigureAwait(false);
-                    return battery;
+                    return await gattCharacteristic.ReadBatteryStatusAsync().ConfigureAwait(false);
                 }
             }
             catch

@@ -153,8 +153,7 @@ namespace PRINOZO.VirtualFitting.Services.StatelessEnvironments.Implementation
         {
             var featureDataRepository = dataAccess.GetRepository<IHearingAidFeatureDataProvider>();
             FirmwareConfigurationVersion firmwareConfigurationVersion = hearingAidConfigurationKey.GetDefaultFirmwareConfigurationVersion(dataAccess);
-            var featureData = featureDataRepository.GetFeatureData(hearingAidConfigurationKey.HearingAidConfigurationId, firmwareConfigurationVersion);
-            return featureData;
+            return featureDataRepository.GetFeatureData(hearingAidConfigurationKey.HearingAidConfigurationId, firmwareConfigurationVersion);
         }
 
         /// <summary>

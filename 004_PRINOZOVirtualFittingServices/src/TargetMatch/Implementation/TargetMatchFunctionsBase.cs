@@ -1096,8 +1096,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             digitalInstrumentValues.Add(parameterIdentifier, digitalTargetValues);
             // Only the first entry of the quantizer's result is used; it holds this single
             // parameter's values.
-            var valuesReturnedFromQuantizer = (IReadOnlyList<double>) _digitalParameterValuesQuantizer.QuantizeValues(digitalInstrumentValues).ElementAt(0).Value;
-            return valuesReturnedFromQuantizer;
+            return (IReadOnlyList<double>) _digitalParameterValuesQuantizer.QuantizeValues(digitalInstrumentValues).ElementAt(0).Value;
         }
 
         /// <summary>
@@ -1109,8 +1108,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
         private static ITarget GetMusicTargetIn2CCGain(ITargetGenerationService targetGenerationService, int presetIndex)
         {
             // This builds a music target at 50, 65 and 80 dB inputs, in 2cc SPL.
-            var target = targetGenerationService.GenerateTargetForFittingFormula(FittingFormulaName.Music, presetIndex, new List<int> { 50, 65, 80 }, CouplerMode.Coupled2cc, LevelUnit.SPL, InputStimulusType.Speech);
-            return target;
+            return targetGenerationService.GenerateTargetForFittingFormula(FittingFormulaName.Music, presetIndex, new List<int> { 50, 65, 80 }, CouplerMode.Coupled2cc, LevelUnit.SPL, InputStimulusType.Speech);
         }
 
         /// <summary>

@@ -133,8 +133,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetMatch.Implementation
             double desiredGainValue = ConvertAcousticGainToDigitalGain(mecoControls, electroAcousticModel, maxAcousticGain, channelCount, firmwareChannelIndex);
             // The position is rounded with Math.Ceiling when the desired gain falls between two
             // positions.
-            int gainLimit = FindBestPositionBasedOnDesiredGainValue(gainAdjustment, mecoControls.ChangeInDbPerGainPosition, maxChannelGain, desiredGainValue, Math.Ceiling);
-            return gainLimit;
+            return FindBestPositionBasedOnDesiredGainValue(gainAdjustment, mecoControls.ChangeInDbPerGainPosition, maxChannelGain, desiredGainValue, Math.Ceiling);
         }
 
         /// <summary>

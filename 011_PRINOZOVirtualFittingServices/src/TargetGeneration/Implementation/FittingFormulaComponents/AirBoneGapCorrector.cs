@@ -268,8 +268,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
         var newValues = existingValues.Take(index500).Concat(new[] { value500 }).Concat(existingValues.Skip(index500)).AsReadOnlyList();
         var newDefinition = new SpectrumDefinition(airBoneDifferenceFrequencies.Concat(new[] { 250 }).OrderBy(x => x).AsReadOnlyList());
 
-        var newSpectrum = new Spectrum(newValues, newDefinition);
-        return newSpectrum;
+        return new Spectrum(newValues, newDefinition);
       }
 
       // Raises 250 Hz up to the 500 Hz gap and never lowers it.

@@ -194,8 +194,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
             // View conversion comes last so that every correction above is done in the fixed
             // internal form (AcSim2Cc coupler, calibrated stimulus, dB SPL) and only the result is
             // mapped to the requested coupler, unit and stimulus type.
-            var converted = _targetViewConverter.ConvertFittingSpectrumsToSpecifiedView(ruleApplied, couplerMode, levelUnit, inputStimulusType, maxTarget, presetIndex, FittingFormulaName, targetCalculations, environmentOverride);
-            return converted;
+            return _targetViewConverter.ConvertFittingSpectrumsToSpecifiedView(ruleApplied, couplerMode, levelUnit, inputStimulusType, maxTarget, presetIndex, FittingFormulaName, targetCalculations, environmentOverride);
         }
     }
 }

@@ -189,8 +189,7 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Native
 
             IReadOnlyDictionary<int, IInterpolator> gainVsLogFrequencyInterpolators = GetGainVsLogFrequencyInterpolators(inputGainSpectrums, gainVsInputInterpolators, outputLevels, fiftyDbElrotoSpeechSpectrumInterpolator);
 
-            var result = CalculateReigSpeechSpectrums(gainVsLogFrequencyInterpolators, outputSpectrumDefinition);
-            return result;
+            return CalculateReigSpeechSpectrums(gainVsLogFrequencyInterpolators, outputSpectrumDefinition);
         }
 
         private IReadOnlyDictionary<int, IInterpolator> GetGainVsInputInterpolators(IReadOnlyDictionary<int, InputGainKneepoints> inputGainCollections)
