@@ -234,7 +234,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                             // which may be null on this path.
                             if (!string.IsNullOrEmpty(DeviceInfo.SerialNumber))
                             {
-                                using var md5 = SHA256.Create();
+                                using var sha256 = SHA256.Create();
                                 byte[] valuesForHashing = null;
                                 // The IRK path hashes the serial number reported by the device,
                                 // not the serial used for lookup. The serial used for lookup is
@@ -259,7 +259,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                                     valuesForHashing = Encoding.ASCII.GetBytes(DeviceInfo.SerialNumber);
                                 }
 
-                                var staticIRKHash = md5.ComputeHash(valuesForHashing);
+                                var staticIRKHash = sha256.ComputeHash(valuesForHashing);
                                 // The SHA-256 hash is 32 bytes, and this folds it into the 16
                                 // bytes an IRK needs. Each byte i is XOR-ed with byte i+16, and
                                 // only the first 16 bytes are kept afterwards.
