@@ -61,13 +61,13 @@ public static class WindowsOperatingSystemVersionExtensions
 	/// </summary>
 	public static bool GetIsWindows11(this WindowsOperatingSystemVersion version)
 	{
-		if (version.Major > 10
-		    || version.Major == 10 && version.Minor > 0)
+		if (version.Major > Windows10And11MajorVersion
+		    || version.Major == Windows10And11MajorVersion && version.Minor > Windows10And11MinorVersion)
 		{
 			return true;
 		}
 
-		if (version.Major == 10 && version.Minor == 0 &&
+		if (version.Major == Windows10And11MajorVersion && version.Minor == Windows10And11MinorVersion &&
 		    version.Build >= 22000)
 		{
 			return true;

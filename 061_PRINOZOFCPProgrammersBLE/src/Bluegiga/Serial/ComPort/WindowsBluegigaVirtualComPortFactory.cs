@@ -90,7 +90,7 @@ namespace PRINOZO.FCP.Programmers.BLE.Bluegiga.Serial.ComPort
                             // name the regex below can match.
                             if (configurationManagerReturnValue != CfgMgr32.CONFIGRET.CR_SUCCESS ||
                                 propertyType != CfgMgr32.DEVPROPTYPE.DEVPROP_TYPE_STRING ||
-                                requiredDataBufferSizeInBytes < 14)
+                                requiredDataBufferSizeInBytes < MinimumRequiredLengthToPassRegex)
                             {
                                 _logger.Info($"Could not retrieve the friendly name for device instance handle for {instanceId}.");
                             }
