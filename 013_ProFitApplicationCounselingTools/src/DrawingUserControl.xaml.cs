@@ -57,7 +57,7 @@ namespace ProFit.Application.CounselingTools
               "Scale",
               typeof(double),
               typeof(DrawingUserControl),
-              new FrameworkPropertyMetadata((double)1.0,
+              new FrameworkPropertyMetadata(1.0,
                   new PropertyChangedCallback(OnScaleChanged)));
 
         /// <summary>

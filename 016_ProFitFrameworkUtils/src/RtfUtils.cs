@@ -302,7 +302,7 @@ namespace ProFit.Framework.Utils
 								{
 									// Control characters below 32 other than tab fall through all
 									// branches and are dropped.
-									result.Append((char)c);
+									result.Append(c);
 								}
 							}
 							break;

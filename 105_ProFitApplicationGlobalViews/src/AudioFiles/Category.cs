@@ -50,7 +50,7 @@ namespace ProFit.Application.GlobalViews.AudioFiles
                 // returns null, the raw key is shown.
                 if (SetProperty(ref _stringKey, value))
                 {
-                    DisplayName = ((string) UITranslator.GetString(value))
+                    DisplayName = UITranslator.GetString(value)
                         ?? value;
                 }
             }
