@@ -13,8 +13,8 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation.Rules
     /// expansion: telecoil environments 4 (TelecoilLoop 2 unless the maximum is set for it),
     /// Theatre 0, Music 3, every other environment the Star Normal preset's expansion. A position
     /// the map lacks becomes the largest enabled one (except Theatre's 0).
-    /// The patient information and platform flag are taken as the caller hands them; no rule of the
-    /// first commit says how they change the choice.
+    /// The patient information and platform flag are taken as the caller hands them; no rule here says
+    /// how they change the choice.
     /// </summary>
     public class StandaloneExpansionDependsOnEnvironmentChangeRule : IAdjustmentPositionDependencyRule<EnvironmentName, int>
     {
