@@ -12,7 +12,7 @@ namespace Bootstrapper
             
             string logDir = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"HIMSA\Noah\Logs");
             string logFilePath = System.IO.Path.Combine(logDir, "Zendavex_Bootstrapper.log");
-            System.Version v1 = null;
+            System.Version installedVersion = null;
 
             try
             {
@@ -34,7 +34,7 @@ namespace Bootstrapper
                     {
                         // Only the first related product's version is compared; any others are
                         // logged by count only.
-                        v1 = new Version(installedVersions.First());
+                        installedVersion = new Version(installedVersions.First());
                     }
                     LogModuleApiServiceVersionInformation();
                     
@@ -67,18 +67,18 @@ namespace Bootstrapper
                         }
                     }
 
-                    Console.WriteLine($"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] Installed Setup.exe File Version: {v1}");
+                    Console.WriteLine($"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] Installed Setup.exe File Version: {installedVersion}");
 
                     var setupExeFileVersion = FileVersionInfo.GetVersionInfo(setupExePath);
                     Console.WriteLine($"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] This Setup.exe File Version: {setupExeFileVersion.FileVersion} (Product Version: {setupExeFileVersion.ProductVersion})");
 
                     // Throws on a missing or non-numeric FileVersion, which the outer catch turns
                     // into exit code -12.
-                    var v2 = new Version(setupExeFileVersion.FileVersion);
-                    // When nothing is installed v1 stays null and setup always runs; an installed
+                    var setupExeVersion = new Version(setupExeFileVersion.FileVersion);
+                    // When nothing is installed, installedVersion stays null and setup always runs; an installed
                     // version equal to or above the package file version returns 0 without running
                     // setup.
-                    if (v1 != null && v1 >= v2)
+                    if (installedVersion != null && installedVersion >= setupExeVersion)
                     {
                         Console.WriteLine($"[{DateTime.UtcNow:yyyy-MM-dd HH:mm:ss}] No update required");
                         LogModuleApiServiceVersionInformation();
