@@ -721,7 +721,7 @@ namespace PRINOZO.FCP.Programmers.BLE.NoahlinkWireless2
                     AddressWithoutType resolvedAddress = null;
                     if (_isTransceiverScanning)
                     {
-                        // XGN721-1496: Locking on connection prevents multiple connection transitions
+                        // Locking on connection prevents multiple connection transitions
                         // happening at the same time, resulting in HCI_ERR_CMD_DISALLOWED.
                         await Programmer.Instance.StopScanningAsync().ConfigureAwait(false);
                         await _currentScanStatus.WaitForScanAsync().ConfigureAwait(false);

@@ -77,7 +77,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
                     createdDiscoveryData = await _wirelessDiscoveryDataFactory.CreateDiscoveryDataAsync(bleDeviceConnection, adData, _instrumentConfigurationProvider, _log, sessionId).ConfigureAwait(false);
 
                     // Determine if this is a candidate genie that may have its scatternet state set to scanner. 
-                    // This check uses a range of microcode values, as per MICCC-12033
+                    // This check uses a range of microcode values.
                     if (!IsZenrovioRemoteFittingProgrammer && !isZenvaTec)
                     {
                         // Only bonded aids on other programmer types with firmware configuration
@@ -160,7 +160,7 @@ namespace ProFit.Framework.Communications.BleDeviceDiscovery
 
                         _log.BleInfo("Retrieved the scatternet enabled GATT characteristic from " + bleDeviceConnection.DeviceAddress + " (identity address if known: " + (bleDeviceConnection as IBleSecurityManagerDeviceConnection)?.DeviceIdentity?.IdentityAddress + ")");
 
-                        // PRINOZO-64966 set scatternet to 0 during connection to ensure we get encryption errors before reaching L2 layer
+                        // Set scatternet to 0 during connection to ensure we get encryption errors before reaching L2 layer
                         await scatternetCharacteristic.SetScatternetStateAsync(ScatternetState.Scanner).ConfigureAwait(false);
                         _log.BleInfo("Disabled scatternet on " + bleDeviceConnection.DeviceAddress + " (identity address if known: " + (bleDeviceConnection as IBleSecurityManagerDeviceConnection)?.DeviceIdentity?.IdentityAddress + ")");
                     }

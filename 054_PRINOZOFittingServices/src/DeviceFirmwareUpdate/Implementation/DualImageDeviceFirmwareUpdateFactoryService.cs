@@ -125,7 +125,7 @@ namespace PRINOZO.Fitting.Services.DeviceFirmwareUpdate.Implementation
                                                     _logicalParameterAccessAndConfiguration.Configuration.FirmwareMetadataProvider,
                                                     _logger);
             //
-            // STAR-41126 - We want to be resilient to any prior images or script in the primary or secondary image (e.g., if the
+            // We want to be resilient to any prior images or script in the primary or secondary image (e.g., if the
             // device lost power mid DFU operation) and we also want to preserve fitting software / application use files as part
             // of this procedure since we don't yet know whether we'll finish onboard the AGC or not, and hence we can't safely 
             // share the AGC's mechanism for deleting existing files until we detect that the AGC is finished.

@@ -51,7 +51,7 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
             // environment to be applied
             var curEnv = GetEnvironmentAdjustment(targetPresetIndex, true).Position;
 
-            // HAHS-24330: Piccolo ZenroVioOverrideQuiet setting overrides anything proposed by environment changes, when not target-matching only.
+            // Piccolo ZenroVioOverrideQuiet setting overrides anything proposed by environment changes, when not target-matching only.
             if (_isPiccolo && !targetMatchOnly)
             {
                 var expansionAdjustment = GetExpansionAdjustment(targetPresetIndex);
@@ -331,7 +331,7 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
         #region Static Methods
 
         /// <summary>
-        /// HAHS-24330: native: setting Piccolo ZenroVioOverrideQuiet overrides anything proposed by environment changes
+        /// native: setting Piccolo ZenroVioOverrideQuiet overrides anything proposed by environment changes
         /// </summary>
         public static int? GetDefaultQuietStrength(EnvironmentName environment, IPositionMap<int> quietPositionMap, int? starNormalLevel)
         {

@@ -44,7 +44,7 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
             // environment to Off, so leaving the Tinnitus environment switches the stimulus off.
             if (environment == EnvironmentName.Tinnitus)
             {
-                // Make sure we still have a tinnitus target match. This is not guaranteed anymore, for example for BE2 with this particular update, see HDCC-5382.
+                // Make sure we still have a tinnitus target match. This is not guaranteed anymore, for example for BE2 with this particular update.
                 if (!stimulusModePositionMap.ContainsPosition(TinnitusStimulusMode.AudiogramShaped))
                 {
                     // White noise is the fallback when the position map has no audiogram-shaped

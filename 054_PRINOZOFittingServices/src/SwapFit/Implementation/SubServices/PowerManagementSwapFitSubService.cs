@@ -31,7 +31,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
                 return;
             }
 
-            // AC2-20262 In performing testing, we recommended a short power-on delay length for R-CIC, and only found
+            // In performing testing, we recommended a short power-on delay length for R-CIC, and only found
             // a medium power-on delay length for CIC. Extending the default power-on delay matching behavior for R-CIC
             // products would be confusing for clinicians, seeing a power-on delay length that they already set to 
             // short revert back to medium for no reason.
@@ -44,7 +44,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
                 _powerManagementFeature.PowerOnDelay.SwapFromAdjustment(sourceFeature.PowerOnDelay, false);   
             }
 
-            // AC2-14188 If Platform does not support Auto Sleep, but exists on source, ignore
+            // If Platform does not support Auto Sleep, but exists on source, ignore
             if (sourceFeature.IsAutoSleepEnabled == null &&
                 _powerManagementFeature.IsAutoSleepEnabled != null)
             {

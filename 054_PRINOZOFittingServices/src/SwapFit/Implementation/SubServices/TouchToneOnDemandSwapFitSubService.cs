@@ -24,7 +24,7 @@ namespace PRINOZO.Fitting.Services.SwapFit.Implementation.SubServices
 
             _touchToneOnDemandFeature.IsTouchToneOnDemandEnabled.SwapFromAdjustment(sourceFeature.IsTouchToneOnDemandEnabled, false);
 
-            // AC2-10003 If both adjustments exist, also transfer code. This isn't important for display,
+            // If both adjustments exist, also transfer code. This isn't important for display,
             // but we might as well be preserving settings in case a user turns the setting on later.
             if (_touchToneOnDemandFeature.IsTouchToneOnDemandEnabled != null && sourceFeature.IsTouchToneOnDemandEnabled != null)
             {
