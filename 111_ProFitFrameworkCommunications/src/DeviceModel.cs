@@ -231,7 +231,7 @@ namespace ProFit.Framework.Communications
         /// Thread-safe getter and setter for Marketed Hearing Aid Configuration
         /// Still may be lockable outside the fitting when manual connect, create fw and MHAC is done
         /// This is true for Wired and BLE - not true for wireless, which is currently set in the fitting session
-        /// as of: US 535821 - 2.4.1: Store Wireless Identifier information in Database
+        /// as of 2.4.1: Store Wireless Identifier information in Database
         /// </summary>
         public IMarketedHearingAidConfiguration MarketedHearingAidConfiguration
         {
@@ -371,7 +371,7 @@ namespace ProFit.Framework.Communications
                 {
                     try
                     {
-                        // LiveHA2DEMO-13527: Need to do a full binaural disconnection if we are exiting fitting.
+                        // Need to do a full binaural disconnection if we are exiting fitting.
                         if (IsExitLiveFittingInProgress)
                         {
                             BinauralHearingAidConnector.DisconnectAllBinauralReferences(
@@ -1665,7 +1665,7 @@ namespace ProFit.Framework.Communications
         private void IndicatorPhraseServiceOnDownloadStarted(object sender, PhraseDownloadStartedEventArgs args)
         {
             // Phrase downloads that start while in live-disconnected mode are not tracked.
-            if (IsInLiveDisconnectedMode) // LiveHA2DEMO-13454: if disconnected, UI causes infinite loop.
+            if (IsInLiveDisconnectedMode) // if disconnected, UI causes infinite loop.
             {
                 return;
             }

@@ -58,7 +58,7 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
             _channelConfiguration = channelConfiguration.ThrowIfNull("channelConfiguration");
             _presetConfiguration = presetConfiguration.ThrowIfNull("presetConfiguration");
 
-            //amBCT 197198: transition mode experience level should not be adjustable by the Audiologist
+            //transition mode experience level should not be adjustable by the Audiologist
             _manualGainAcclimationFeature.ExperienceLevel.PositionChanged += ExperienceLevel_PositionChanged;
         }
 
@@ -213,7 +213,7 @@ namespace PRINOZO.VirtualFitting.Services.GainAcclimation.Implementation
             return decoratedPresetsIndexes;
         }
 
-        //amBCT 196433: [AC] Manual GA needs to show balanced increases/decreases in gain for presets 2-4
+        //Manual GA needs to show balanced increases/decreases in gain for presets 2-4
         private void PerformExperienceLevelOffsetOnPreset(int presetIndex, Spectrum positionChangeCurve, bool isGainIncreasing, bool adjustSoftGainOnly)
         {
             var numberOfChannels = _channelConfiguration.MecoProductChannels.Count;

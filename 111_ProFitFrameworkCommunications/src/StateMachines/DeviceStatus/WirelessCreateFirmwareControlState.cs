@@ -78,7 +78,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 }
                 else if (DeviceModel.IsInLiveFitting)
                 {
-                    // see US440232: In some edge case scenarios, we might have had communication issues
+                    // In some edge case scenarios, we might have had communication issues
                     // while already in LiveFitting fitting due to CommunicationsNegotiation completing later than normal
                     // (e.g. the missing ASIC connection took a while to be removed by the ALE for some reason).  In this case,
                     // the hearing aid controllers are not actually getting made on the Device Comms Manager and we should go

@@ -15,7 +15,7 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
         #region Constructor
         /// <summary>
         /// Initializes a new instance of the <see cref="WirelessCreateHACForReconnectionState"/> class used when reestablishing communications
-        /// with the Hearing Aid during an active fitting (see US440232).
+        /// with the Hearing Aid during an active fitting.
         /// </summary>
         /// <param name="stateMachine">The <see cref="IWirelessDeviceStateMachine"/> that is using this <see cref="DeviceStatusState"/>.</param>
         public WirelessCreateHACForReconnectionState(IWirelessDeviceStateMachine stateMachine)
