@@ -55,8 +55,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 				supportedModalitiesCapabilities = await _getCapabilitiesCommand.GetModalityIdentifierCapabilitiesAsync(false).ConfigureAwait(false);
 			}
 
-			var modalityStreamReader = GetModalityStreamReader(modalityIdentifier, supportedModalitiesCapabilities);
-			return modalityStreamReader;
+			return GetModalityStreamReader(modalityIdentifier, supportedModalitiesCapabilities);
 		}
 
 		/// <inheritdoc/>

@@ -27,8 +27,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 
     public T DecodeResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes)
     {
-      var result = DecodeEnumerationResponse(responseFromAid, out remainingBytes, _fixedResponseLength);
-      return result;
+      return DecodeEnumerationResponse(responseFromAid, out remainingBytes, _fixedResponseLength);
     }
 
     public static T DecodeEnumerationResponse(ArraySegment<byte> responseFromAid, out ArraySegment<byte> remainingBytes, int? fixedResponseLength = null)

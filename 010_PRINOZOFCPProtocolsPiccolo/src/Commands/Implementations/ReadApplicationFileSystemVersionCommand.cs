@@ -49,9 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 
 			// Exceptions from the processor pass straight to the caller, and ConfigureAwait(false)
 			// keeps the continuation off the caller's synchronization context.
-			Version fileSystemVersion = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-
-			return fileSystemVersion;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 
 #endregion

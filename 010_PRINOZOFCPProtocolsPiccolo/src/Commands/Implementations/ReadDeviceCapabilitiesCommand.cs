@@ -48,9 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			
 			// The returned set is whatever the processor decodes; this class neither copies nor
 			// filters it.
-			ISet<Int32> supportedCommandCodes = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-			
-			return supportedCommandCodes;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 	}
 }

@@ -45,9 +45,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<ISet<Int32>> command = _commandFactory.CreateCommand(enumerationDefinitionId);
 			
 			// Not cached, so repeated calls for the same id each query the device again.
-			ISet<Int32> enumCapabilities = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-
-			return enumCapabilities;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 	}
 }

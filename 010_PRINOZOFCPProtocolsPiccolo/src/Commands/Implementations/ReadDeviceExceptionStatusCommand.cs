@@ -49,9 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			// layout, so V1 and V2 share this body.
 			IPiccoloCommand<DeviceExceptionStatus> command = _commandFactory.CreateCommand();
 
-			DeviceExceptionStatus deviceExceptionStatus = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-
-			return deviceExceptionStatus;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 	}
 

@@ -48,9 +48,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<FirmwareVersion> command = _commandFactory.CreateCommand();
 
 			// The result is returned exactly as the processor decoded it.
-			FirmwareVersion inactiveFirmwareVersion = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-
-			return inactiveFirmwareVersion;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 		
 #endregion

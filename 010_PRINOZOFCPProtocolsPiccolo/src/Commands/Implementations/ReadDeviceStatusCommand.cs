@@ -52,8 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 
 			// The processor's task is returned directly without awaiting, so any fault is seen
 			// only when the caller awaits it.
-			Task<DeviceStatus> deviceStatusTask = _commandProcessor.ExecuteCommandAsync(command);
-			return deviceStatusTask;
+			return _commandProcessor.ExecuteCommandAsync(command);
 		}
 	}
 }

@@ -45,9 +45,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<VersionInformation> command = _commandFactory.CreateCommand();
 			
 			// Exceptions from the processor pass straight to the caller.
-			VersionInformation versionInformation = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-			
-			return versionInformation;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 
 #endregion

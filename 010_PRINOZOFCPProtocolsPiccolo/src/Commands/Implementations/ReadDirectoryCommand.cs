@@ -44,8 +44,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<Dictionary<Int32, List<FileType>>> command = _commandFactory.CreateCommand();
 			
 			// Not awaited here; the caller gets the processor's task unchanged.
-			Task<Dictionary<Int32, List<FileType>>> directoryTask = _commandProcessor.ExecuteCommandAsync(command);
-			return directoryTask;
+			return _commandProcessor.ExecuteCommandAsync(command);
 		}
 	}
 }

@@ -43,8 +43,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<DeviceFileAttributes> command = _commandFactory.CreateCommand();
 
 			// The task is returned directly, so any failure shows up at the caller's await.
-			Task<DeviceFileAttributes> fileAttributesTask = _commandProcessor.ExecuteCommandAsync(command);
-			return fileAttributesTask;
+			return _commandProcessor.ExecuteCommandAsync(command);
 		}
 	}
 }

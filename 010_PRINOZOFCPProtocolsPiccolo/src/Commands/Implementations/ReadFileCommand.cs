@@ -44,9 +44,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<Byte[]> command = _commandFactory.CreateCommand(byteOffset, length);
 
 			// Reads from the currently selected file, so a file must be selected first.
-			Byte[] fileBytes = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-
-			return fileBytes;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 	}
 }

@@ -46,9 +46,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations
 			IPiccoloCommand<ISet<Int32>> command = _commandFactory.CreateCommand();
 			
 			// Not cached; every call queries the device.
-			ISet<Int32> supportedCommandCodes = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-			
-			return supportedCommandCodes;
+			return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
 		}
 	}
 }

@@ -43,10 +43,9 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
 
             // ConfigureAwait(false) avoids resuming on the caller's synchronization context, which
             // matters for library code called from a UI thread.
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
             // The Try variants hand the device's error code back to the caller, while the plain
             // Write variants below return nothing.
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -54,8 +53,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         {
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsByteArrayCommand(contextId, parameterId, elementIndex, elementValues);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -65,8 +63,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // factory.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsDateTimeOffsetArrayCommand(contextId, parameterId, elementIndex, elementValues);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -76,8 +73,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // a mismatched pair is not caught here.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsDoubleArrayCommand(contextId, parameterId, elementIndex, fractionalBitsPerElement, bitsPerElement, elementValues);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -87,8 +83,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // that the values fit it.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsIntArrayCommand(contextId, parameterId, elementIndex, bitsPerElement, elementValues);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -97,8 +92,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // Strings take no element index, so a string is always written as a whole.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsStringCommand(contextId, parameterId, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -107,8 +101,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // This overload matches the int array one but takes unsigned values.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParametersByIdAsUIntArrayCommand(contextId, parameterId, elementIndex, bitsPerElement, elementValues);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>

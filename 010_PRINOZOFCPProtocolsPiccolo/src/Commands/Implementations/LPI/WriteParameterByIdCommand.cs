@@ -41,8 +41,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
 
             // ConfigureAwait(false) keeps the continuation off the caller's synchronization
             // context.
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -50,8 +49,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         {
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParameterByIdAsByteCommand(contextId, parameterId, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -59,8 +57,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         {
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParameterByIdAsDateTimeOffsetCommand(contextId, parameterId, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -70,8 +67,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
             // element.
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParameterByIdAsDoubleCommand(contextId, parameterId, numberOfFractionalBits, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -79,8 +75,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         {
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParameterByIdAsIntCommand(contextId, parameterId, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>
@@ -88,8 +83,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.LPI
         {
             IPiccoloCommand<LpiErrorCode> command = _commandFactory.CreateTryWriteParameterByIdAsUIntCommand(contextId, parameterId, parameterValue);
 
-            LpiErrorCode LpiErrorCode = await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
-            return LpiErrorCode;
+            return await _commandProcessor.ExecuteCommandAsync(command).ConfigureAwait(false);
         }
 
         /// <inheritdoc/>

@@ -37,8 +37,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
         {
             IPiccoloCommand<ISet<int>> command = _commandFactory.CreateCommand();
             // The set is returned uncopied, and an empty set is passed through.
-            ISet<int> eventCodes = await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
-            return eventCodes;
+            return await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
         }
     }
     

@@ -33,8 +33,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
         {
             IPiccoloCommand<ISet<int>> command = _commandFactory.CreateCommand(eventGroupId);
             // The set is returned uncopied. An empty set means nothing is active in that group.
-            ISet<int> eventCodes = await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
-            return eventCodes;
+            return await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
         }
     }
 }

@@ -36,8 +36,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.EventNot
         {
             IPiccoloCommand<ISet<int>> command = _commandFactory.CreateCommand();
             // The set is returned uncopied, and an empty set is passed through.
-            ISet<int> commandCodes = await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
-            return commandCodes;
+            return await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
         }
     }
     

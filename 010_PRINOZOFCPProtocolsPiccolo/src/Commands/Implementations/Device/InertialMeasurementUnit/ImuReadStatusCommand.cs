@@ -37,8 +37,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
             IPiccoloCommand<ImuStatusFlags> command = _commandFactory.CreateCommand();
             // ConfigureAwait(false) keeps the continuation off the caller's context. Exceptions
             // from the processor reach the caller through this await.
-            ImuStatusFlags imuStatusFlags = await _commandProcessor.ExecuteCommandAsync<ImuStatusFlags>(command).ConfigureAwait(false);
-            return imuStatusFlags;
+            return await _commandProcessor.ExecuteCommandAsync<ImuStatusFlags>(command).ConfigureAwait(false);
         }
     }
     

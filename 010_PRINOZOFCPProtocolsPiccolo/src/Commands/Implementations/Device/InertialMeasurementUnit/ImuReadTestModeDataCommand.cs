@@ -35,8 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
             // belongs to the factory or the device.
             IPiccoloCommand<ImuTestModeData> command = _commandFactory.CreateCommand(accelerometerCount, gyroscopeCount);
             // The decoded data is returned as the processor produced it, with no copy or check.
-            ImuTestModeData imuTestData = await _commandProcessor.ExecuteCommandAsync<ImuTestModeData>(command).ConfigureAwait(false);
-            return imuTestData;
+            return await _commandProcessor.ExecuteCommandAsync<ImuTestModeData>(command).ConfigureAwait(false);
         }
     }
     

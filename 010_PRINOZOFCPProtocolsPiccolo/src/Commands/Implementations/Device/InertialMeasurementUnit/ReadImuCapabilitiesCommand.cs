@@ -35,8 +35,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Commands.Implementations.Device.Inertial
         {
             IPiccoloCommand<ISet<int>> command = _commandFactory.CreateCommand();
             // ConfigureAwait(false) avoids resuming on the caller's context.
-            ISet<int> commandCodes = await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
-            return commandCodes;
+            return await _commandProcessor.ExecuteCommandAsync<ISet<int>>(command).ConfigureAwait(false);
         }
     }
     

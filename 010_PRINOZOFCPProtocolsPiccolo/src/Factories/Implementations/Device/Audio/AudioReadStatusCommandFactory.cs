@@ -79,9 +79,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Audio
             remainingBytes = responseFromAid.Skip(responseBlockSize);
 
             // Only byte 1 becomes the status flags. Other bytes inside the block are skipped.
-            var result = (AudioStatusFlags) data[1];
-
-            return result;
+            return (AudioStatusFlags) data[1];
         }
     }
 }

@@ -52,8 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Inertia
 
             remainingBytes = responseFromAid.Skip(lengthFieldPluseOne);
             // Bits not defined in ImuControlFlags are kept as they are.
-            var flags = (ImuControlFlags)source.GetUInt16(1, true);
-            return flags;
+            return (ImuControlFlags)source.GetUInt16(1, true);
         }
 
         /// <inheritdoc />

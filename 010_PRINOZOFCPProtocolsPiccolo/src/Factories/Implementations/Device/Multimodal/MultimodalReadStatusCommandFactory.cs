@@ -50,9 +50,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.Multimo
             remainingBytes = responseFromAid.Skip(lengthFieldPluseOne);
             // The raw byte is cast straight to the enum, so bits not defined in
             // MultimodalStatusFlags are kept.
-            var statusFlags = (MultimodalStatusFlags)source[1];
-
-            return statusFlags;
+            return (MultimodalStatusFlags)source[1];
         }
 
         ///<inheritdoc />

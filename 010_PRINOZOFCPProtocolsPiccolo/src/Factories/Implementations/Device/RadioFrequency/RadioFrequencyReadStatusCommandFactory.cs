@@ -52,8 +52,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.Device.RadioFr
 
             // Only the first payload byte is read; any extra bytes the length announces are
             // skipped over but not decoded.
-            var decodedValue = (RadioStatuses) responseAid[1];
-            return decodedValue;
+            return (RadioStatuses) responseAid[1];
         }
 
         /// <inheritdoc />
