@@ -637,9 +637,7 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                     .ViewFrom(affectedSides)
                     .All(controller => !controller.HasHardwareChange);
 
-                var result = _acousticOptionsAffectedFeatureChecker.CheckFeaturesAndPromptUserIfNecessary(affectedSides, sidesWithOnlyHardwareChange);
-
-                return result;
+                return _acousticOptionsAffectedFeatureChecker.CheckFeaturesAndPromptUserIfNecessary(affectedSides, sidesWithOnlyHardwareChange);
             }
             finally
             {

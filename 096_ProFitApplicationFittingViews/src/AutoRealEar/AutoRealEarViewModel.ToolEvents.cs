@@ -158,8 +158,7 @@ public partial class AutoRealEarViewModel : AdjustmentFittingViewModel
 		// 100 and 10000 pass, and 80 and 12500 are dropped.
 		var thirdOctaveSpectrum = new SpectrumDefinition(SpectrumDefinition.ThirdOctave.Frequencies.Where(f => f>99 && f<10001));
 		// The null third argument is passed as-is to the conversion service.
-		var averageREUG = converter.GetAverageRealEarUnaidedGain(thirdOctaveSpectrum, fittingInstrument.ModelAndTargetParameters.FittingFormula, null);
-		return averageREUG;
+		return converter.GetAverageRealEarUnaidedGain(thirdOctaveSpectrum, fittingInstrument.ModelAndTargetParameters.FittingFormula, null);
 	}
 
 	private void SetResponseAndTargetCurveVisibility(FittingGraphViewModel fittingGraphViewModel)

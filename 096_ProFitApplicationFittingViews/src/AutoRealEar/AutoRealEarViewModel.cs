@@ -503,13 +503,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar
 			// Earmolds show the vent description. Every other earpiece kind shows the earbud
 			// description.
 			if (fi.AcousticOptionSideManager.CurrentEarpieceKind != EarpieceKind.Vent) {
-				var earBudCap = fi.AcousticOptionSideManager.GetEarbudString();
-
-				return earBudCap;
+				return fi.AcousticOptionSideManager.GetEarbudString();
 			} else {
-				var ventCap = fi.AcousticOptionSideManager.GetVentString();
-
-				return ventCap;
+				return fi.AcousticOptionSideManager.GetVentString();
 			}
 		}
 

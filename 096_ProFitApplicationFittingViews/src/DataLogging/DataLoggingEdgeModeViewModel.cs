@@ -208,9 +208,7 @@ namespace ProFit.Application.FittingViews.DataLogging
       // Manual and automatic activations are summed into one whole-number count, shown with 0
       // decimals and singular or plural wording.
       string formattedString = DataLogHelper.GetFormattedDataLogString(dataLogService, activationCount, 0, showUnits, UITranslator.GetString(UITranslatorStringKeys.StrMSPrgDatlogEdgeActivations), UITranslator.GetString(UITranslatorStringKeys.StrMSPrgDatlogEdgeActvPlrl));
-      FormattedMeasurement measurement = new FormattedMeasurement(activationCount, formattedString);
-
-      return measurement;
+      return new FormattedMeasurement(activationCount, formattedString);
     }
 
     /// <summary>
@@ -237,9 +235,7 @@ namespace ProFit.Application.FittingViews.DataLogging
       double timeCount = dataLogService.EdgeModeActivationDataLogSubService.AverageActivationTime.TotalHours;
       // Average activation time is shown in hours with one decimal, e.g. 90 minutes gives 1.5.
       string formattedString = DataLogHelper.GetFormattedDataLogString(dataLogService, timeCount, 1, showUnits, UITranslator.GetString(UITranslatorStringKeys.StrMSPrgDatlogEdgeAverageTime), UITranslator.GetString(UITranslatorStringKeys.StrMSPrgDatlogEdgeAvrgTimePlrl));
-      FormattedMeasurement measurement = new FormattedMeasurement(timeCount, formattedString);
-
-      return measurement;
+      return new FormattedMeasurement(timeCount, formattedString);
     }
 
     /// <summary>

@@ -138,8 +138,7 @@ namespace ProFit.Application.FittingViews.FittingFormula {
                 // When the two sides hold different formulas, a fresh empty choice is returned so
                 // the binaural combo shows no selection, rather than one side's value.
                 if (!_leftFittingFormulaSelectedChoice.Equals(_rightFittingFormulaSelectedChoice)) {
-                    NGIOptionAdjustmentChoice<FittingFormulaName> choice = new FittingFormulaAdjustmentChoice();
-                    return choice;
+                    return new FittingFormulaAdjustmentChoice();
                 }
                 return _leftFittingFormulaSelectedChoice;
             }

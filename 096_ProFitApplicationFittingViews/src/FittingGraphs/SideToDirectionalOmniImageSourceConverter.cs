@@ -26,8 +26,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             // ".../FeedbackCanceller/Images/DirectionalLeft24x24.png"; renaming a FittingSide
             // member or an image file breaks the lookup.
             string urlString = string.Format(CultureInfo.InvariantCulture, "pack://application:,,,/ProFit.App;component/FeedbackCanceller/Images/{0}{1}24x24.png", path, sideString);
-            Uri url = new Uri(urlString, UriKind.Absolute);
-            return url;
+            return new Uri(urlString, UriKind.Absolute);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -179,8 +179,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
                 {
 					// The maximum is the highest enabled position, not the last one in the map.
 					// Last throws if no position is enabled.
-					var last = adjustment.PositionMap.ToOrderedEnumerable().Last(kvPair => kvPair.Value.Enabled).Key;
-					return last;
+					return adjustment.PositionMap.ToOrderedEnumerable().Last(kvPair => kvPair.Value.Enabled).Key;
                 }
 
                 // With no adjustment for the side, MaxPos equals MinPos, so the slider range is

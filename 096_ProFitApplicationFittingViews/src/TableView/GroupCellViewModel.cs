@@ -58,8 +58,7 @@ namespace ProFit.Application.FittingViews.TableView
             {
                 // Mean rounded to a whole number with banker's rounding, e.g. 2.5 gives 2 and 3.5
                 // gives 4; throws if there are no children.
-                var rVal = Math.Round(_childVMs.Average(vm => vm.Value), 0);
-                return rVal;
+                return Math.Round(_childVMs.Average(vm => vm.Value), 0);
             }
         }
         public CellGroupSelectionInfo CellGroupSelectionInfo { get; }

@@ -670,7 +670,6 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
                 ? 999
                 : maxSoundLevel;
             List<MeasurementPoint> mp = new List<MeasurementPoint>(21);
-            string[] tottest = Enum.GetNames(typeof(ThirdOctave));
             // The index is cast back to ThirdOctave. This relies on the enum values running 0 to
             // 20 without gaps.
             for (var i = 0; i < Enum.GetNames(typeof(ThirdOctave)).Length; i++)

@@ -63,8 +63,7 @@ namespace ProFit.Application.FittingViews.Reports.FittingReport.Data.FeatureFact
                 className = UITranslator.GetString(Description_SoundEnhancement_MonoPage_Title);
             }
 
-            var subFeatureName = className;
-            return subFeatureName;
+            return className;
         }
     }
 }
