@@ -631,13 +631,13 @@ namespace ProFit.Application.FittingViews.AcousticOptions
                     affectedSides = affectedSides.AddSide(FittingSide.Right);
                 }
 
-                // Despite its name, this is true only when none of the affected sides has a
+                // This is true only when none of the affected sides has a
                 // hardware change, meaning only software or settings changed.
-                var sidesWithOnlyHardwareChange = controllers
+                var sidesWithNoHardwareChange = controllers
                     .ViewFrom(affectedSides)
                     .All(controller => !controller.HasHardwareChange);
 
-                return _acousticOptionsAffectedFeatureChecker.CheckFeaturesAndPromptUserIfNecessary(affectedSides, sidesWithOnlyHardwareChange);
+                return _acousticOptionsAffectedFeatureChecker.CheckFeaturesAndPromptUserIfNecessary(affectedSides, sidesWithNoHardwareChange);
             }
             finally
             {

@@ -116,13 +116,13 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 			{
 				// Only the first sub command receives true, or the caller's bool; the rest get
 				// false. A non-bool parameter counts as true.
-				bool temp = (cancelState as bool?) ?? true;
+				bool cancelable = (cancelState as bool?) ?? true;
 				foreach (ICommand command in SubCommands)
 				{
 					// Unsubscribing while the sub command executes suppresses a CanExecuteChanged
 					// burst per sub command. A single event is raised after the loop.
 					command.CanExecuteChanged -= Cmd_CanExecuteChanged;
-					if (temp && command is ICancelableCommand)
+					if (cancelable && command is ICancelableCommand)
 					{
 						if (!((ICancelableCommand)command).TryExecute())
 						{
@@ -134,9 +134,9 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 					}
 					else
 					{
-						command.Execute(temp);
+						command.Execute(cancelable);
 					}
-					temp = false;
+					cancelable = false;
 					command.CanExecuteChanged += Cmd_CanExecuteChanged;
 				}
 			}
@@ -185,7 +185,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
 			using (CommandTransaction != null ? CommandTransaction(suppressGraphUpdates: true) : null)
 			{
-				bool temp = (cancelState as bool?) ?? true;
+				bool cancelable = (cancelState as bool?) ?? true;
 				for (int subCommandIndex = 0; subCommandIndex < commands.Count; subCommandIndex++)
 				{
 					try
@@ -194,7 +194,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 						//ensure there is no external dependency on this instrument adjustment going to the next position before executing
 						if (ArePositionsSame(commands[subCommandIndex].NextPosition, nextPositions[subCommandIndex]))
 						{
-							if (temp)
+							if (cancelable)
 							{
 								if (!commands[subCommandIndex].TryExecute())
 								{
@@ -203,13 +203,13 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 							}
 							else
 							{
-								commands[subCommandIndex].Execute(temp);
+								commands[subCommandIndex].Execute(cancelable);
 							}
 						}
 
 						// Set even when the sub command is skipped, so only the first sub command
 						// can be vetoed.
-						temp = false;
+						cancelable = false;
 					}
 					finally
 					{

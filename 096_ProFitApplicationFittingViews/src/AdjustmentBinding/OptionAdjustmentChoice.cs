@@ -228,11 +228,10 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
         {
             try
             {
-                // Despite its name this is true when the value changes.
-                var oldIsSelected = this._isSelected != isSelected;
+                var isSelectionChanging = this._isSelected != isSelected;
 
                 // Call Selection cancellation to display confirmation box
-                if (isSelected && oldIsSelected)
+                if (isSelected && isSelectionChanging)
                 {
                     // Only a newly selected value asks the mediator for cancellation; a true
                     // answer aborts with nothing changed.
@@ -255,7 +254,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                     this._isSelected = mediator.IsSelected(this.Side, this.Position);
                 }
 
-                if (oldIsSelected)
+                if (isSelectionChanging)
                 {
                     this.OnPropertyChanged(nameof(this.IsSelected));
                     this.OnPropertyChanged(nameof(this.SelectedSide));

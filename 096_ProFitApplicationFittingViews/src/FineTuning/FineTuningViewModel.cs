@@ -726,13 +726,13 @@ namespace ProFit.Application.FittingViews.FineTuning
             {
                 foreach (var frequencyRangeMapping in FrequencyRangeMappingPair)
                 {
-                    foreach (var ferq in frequencyRangeMapping.FrequencyRanges)
+                    foreach (var freq in frequencyRangeMapping.FrequencyRanges)
                     {
-                        if (ferq.IsSelected)
+                        if (freq.IsSelected)
                         {
                             // The same selected range is added once for every adjustment name,
                             // including ranges from both mapping sides.
-                            VisualCuesServiceProvider?.FrequenciesSelectedInBasic(adjustmentName).Add(ferq);
+                            VisualCuesServiceProvider?.FrequenciesSelectedInBasic(adjustmentName).Add(freq);
                         }
                     }
                 }

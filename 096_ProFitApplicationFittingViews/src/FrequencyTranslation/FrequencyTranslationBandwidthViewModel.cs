@@ -377,19 +377,19 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 
 						var description = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ADJ_RoCNoAction);
 
-						bool lchanged = false, lunchanged = false;
-						// lchanged means some side moved up and lunchanged means some side moved
+						bool movedUp = false, movedDown = false;
+						// movedUp means some side moved up and movedDown means some side moved
 						// down; only a purely upward change uses the one-sided description.
 						if (indexDiffR > 0.0d || indexDiffL > 0.0d)
 						{
-							lchanged = true;
+							movedUp = true;
 						}
 						if (indexDiffR < 0.0d || indexDiffL < 0.0d)
 						{
-							lunchanged = true;
+							movedDown = true;
 						}
 
-						if (lchanged && !lunchanged)
+						if (movedUp && !movedDown)
 						{
 							description = UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.ADJ_PosOneSided);
 						}

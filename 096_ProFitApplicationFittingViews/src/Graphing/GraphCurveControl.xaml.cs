@@ -1388,8 +1388,8 @@ namespace ProFit.Application.FittingViews.Graphing
                         CurveAdjustmentCallback.OnAdjustmentSequenceBegin();
                     }
                     int actualNewPrimaryPos;
-                    bool blah = false;
-                    CurveAdjustmentCallback.OnAdjustmentChange_MouseOnHandle(_draggedSegment.Index, posDiff, out actualNewPrimaryPos, out blah);
+                    bool atLeastOneAdjustmentChanged = false;
+                    CurveAdjustmentCallback.OnAdjustmentChange_MouseOnHandle(_draggedSegment.Index, posDiff, out actualNewPrimaryPos, out atLeastOneAdjustmentChanged);
 
                     // This is checked again because the callback above may release mouse capture.
                     // OnLostMouseCapture then clears the drag state and _draggedSegment.
@@ -1404,7 +1404,7 @@ namespace ProFit.Application.FittingViews.Graphing
                              CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Average ||
                              CurveAdjustmentCallback.GetCurveInputLevel() == CurveInputLevel.Loud))
                         {
-                            if (blah)
+                            if (atLeastOneAdjustmentChanged)
                             {
                                 if (mouseWentUp)
                                 {
@@ -1431,7 +1431,7 @@ namespace ProFit.Application.FittingViews.Graphing
                                 _downwardBaseY = actualSelectedHandlePixelY;
                                 _baseAdjustmentPosition = actualNewPrimaryPos;
                             }
-                            else if (blah)
+                            else if (atLeastOneAdjustmentChanged)
                             {
                                 // We're not at our limit, but due to clicking on the curve, we can end up with our base not lining up with our mouse.
                                 // One is at the mouse, and one is at the curve. Determine by direction of drag.

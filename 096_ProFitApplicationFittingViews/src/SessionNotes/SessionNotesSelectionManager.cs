@@ -202,13 +202,13 @@ namespace ProFit.Application.FittingViews.SessionNotes
                 var adjustments = bucket.ToList();
                 // Null if nothing in the bucket is selected yet; the value is not used further.
                 var firstSelection = adjustments.FirstOrDefault(x => x.IsSelected);
-                // Despite the name, this is the index of the item just clicked, which is one end
+                // The index of the item just clicked, which is one end
                 // of the Shift range.
-                var firstSelectionIndex = adjustments.IndexOf(newestSelection);
+                var newestSelectionIndex = adjustments.IndexOf(newestSelection);
                 // The anchor counts only if it is in this bucket; an anchor from another group or
                 // topic gives -1 and the click acts as a plain single select.
                 var lastSelectionIndex = _lastSelection != null && bucket.Contains(_lastSelection) ? adjustments.IndexOf(_lastSelection) : -1;
-                if (lastSelectionIndex == -1 || lastSelectionIndex == firstSelectionIndex)
+                if (lastSelectionIndex == -1 || lastSelectionIndex == newestSelectionIndex)
                 {
                     // We're shift selecting the first one, simply select it and unselect everything else
                     foreach (var adjustment in adjustments)
@@ -219,8 +219,8 @@ namespace ProFit.Application.FittingViews.SessionNotes
                 else
                 {
                     // We're select multiple. Figure out where we're going and select those
-                    var startRangeIndex = Math.Min(lastSelectionIndex, firstSelectionIndex);
-                    var endRangeIndex = Math.Max(lastSelectionIndex, firstSelectionIndex);
+                    var startRangeIndex = Math.Min(lastSelectionIndex, newestSelectionIndex);
+                    var endRangeIndex = Math.Max(lastSelectionIndex, newestSelectionIndex);
                     foreach (var adjustment in adjustments)
                     {
                         // IndexOf returns the first match, so a duplicate entry in the bucket

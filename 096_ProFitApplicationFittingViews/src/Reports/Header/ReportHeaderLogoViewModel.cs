@@ -117,13 +117,13 @@ namespace ProFit.Application.FittingViews.Reports.Header
             {
                 // Lines keep their order from one to four; null, empty and whitespace-only lines
                 // are dropped, so all blank gives an empty list.
-                var teestText = new List<string>
+                var textLines = new List<string>
                 {
                     this._dataProvider.ReportHeaderTextLine1, this._dataProvider.ReportHeaderTextLine2,
                     this._dataProvider.ReportHeaderTextLine3, this._dataProvider.ReportHeaderTextLine4
                 };
 
-                return teestText.Where(x => !string.IsNullOrWhiteSpace(x));
+                return textLines.Where(x => !string.IsNullOrWhiteSpace(x));
             }
         }
     }

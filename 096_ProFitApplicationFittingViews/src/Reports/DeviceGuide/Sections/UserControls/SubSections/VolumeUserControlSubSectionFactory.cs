@@ -68,11 +68,11 @@ namespace ProFit.Application.FittingViews.Reports.DeviceGuide.Sections.UserContr
                     : DeviceGuideTranslator.GetString(ProFitStringEnums.ProFitStringKeys.DG_UC_T2VolumeControl)
             };
 
-            // Despite its name, this holds the right-or-mono gestures; it is passed as the first
+            // This holds the right-or-mono gestures; it is passed as the first
             // side to match the left list.
-            var mono = GetGestures(Side.Right).Where(x => x.SelectedFunction.IsVolumeControl());
+            var right = GetGestures(Side.Right).Where(x => x.SelectedFunction.IsVolumeControl());
             var left = GetGestures(Side.Left).Where(x => x.SelectedFunction.IsVolumeControl());
-            var descriptors = BuildListOfGestureDescriptors(mono, left);
+            var descriptors = BuildListOfGestureDescriptors(right, left);
 
             return BuildSubSectionStrings(section, descriptors);
         }
