@@ -184,24 +184,24 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 
             // Because the stream starts with one byte, bit count 0 gives index 0 and is handled as
             // a partly filled byte with 8 bits free.
-            int lastByteIndex = this._bitCount / 8;
+            int lastByteIndex = this._bitCount / BitsPerByte;
             int bitsFreeLastByte;
-            if ((this._bitCount % 8 == 0) && (this._bitCount != 0))
+            if ((this._bitCount % BitsPerByte == 0) && (this._bitCount != 0))
             {
                 // No bits are free on the last byte
                 bitsFreeLastByte = 0;
             }
             else
             {
-                if (this._bitCount < 8)
+                if (this._bitCount < BitsPerByte)
                 {
                     // There are bits set on the last byte but they don't fill a whole byte.
-                    bitsFreeLastByte = 8 - this._bitCount;
+                    bitsFreeLastByte = BitsPerByte - this._bitCount;
                 }
                 else
                 {
                     // There are bits set on the last byte but they don't fill a whole byte.
-                    bitsFreeLastByte = 8 - (this._bitCount % 8);
+                    bitsFreeLastByte = BitsPerByte - (this._bitCount % BitsPerByte);
                 }
             }
 
@@ -209,7 +209,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             {
                 // i.e. this._bitCount is a non-zero multiple of 8.
                 // In this case, we can just append the bytes directly or add whole unset bytes if bitValues is 0.
-                int bytesNeeded = (int)Math.Ceiling((decimal)(bitCount - bitsFreeLastByte) / 8);
+                int bytesNeeded = (int)Math.Ceiling((decimal)(bitCount - bitsFreeLastByte) / BitsPerByte);
                 // BitConverter gives little-endian bytes on common platforms; reversing puts the
                 // most significant byte first.
                 byte[] bitValueBytes = BitConverter.GetBytes(bitValues).Reverse().ToArray();
@@ -221,7 +221,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             else if (bitCount <= bitsFreeLastByte)
             {
                 // Write into an existing byte.
-                int rightShift = 8 - bitsFreeLastByte;
+                int rightShift = BitsPerByte - bitsFreeLastByte;
                 // Moves the value right past the bits already used so it lines up with the free
                 // part of the last byte.
                 bitValues >>= rightShift;
@@ -231,8 +231,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             else
             {
                 // Append more bytes and write into a new one as required.
-                int rightShift = 8 - bitsFreeLastByte;
-                int bytesNeeded = (int)Math.Ceiling((decimal)(bitCount - bitsFreeLastByte) / 8);
+                int rightShift = BitsPerByte - bitsFreeLastByte;
+                int bytesNeeded = (int)Math.Ceiling((decimal)(bitCount - bitsFreeLastByte) / BitsPerByte);
                 ulong shiftedValues = ((ulong)bitValues << 32) >> rightShift;
                 byte[] bitValueBytes = BitConverter.GetBytes(shiftedValues).Reverse().ToArray();
                 this._stream[lastByteIndex] |= bitValueBytes[0];
@@ -246,7 +246,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 
             this._bitCount += bitCount;
             // When the count is a whole number of bytes there are no padding bits left to clear.
-            if (this._bitCount % 8 > 0)
+            if (this._bitCount % BitsPerByte > 0)
             {
                 this.ClearRightmostBitsOfLastByte();
             }

@@ -636,7 +636,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
             _logger.Debug($"Piccolo ENS notification received by {nameof(PiccoloPacketTransport)} session {PiccoloSessionId}:{Environment.NewLine}{groupEvent}");
 
             // Service exception and service unavailable events fail the pending requests.
-            var isServiceExceptionNotification = (byte)group == 0 && (id == 5/* ServiceException */ || id == 7 /* ServiceUnavailable */);
+            var isServiceExceptionNotification = group == PiccoloEventGroupId.Device && (id == (byte)DeviceGroupEventCode.ServiceException || id == (byte)DeviceGroupEventCode.ServiceUnavailable);
             if (isServiceExceptionNotification)
                 SetServiceRelatedExceptionOnPendingResponseTasks(groupEvent);
 

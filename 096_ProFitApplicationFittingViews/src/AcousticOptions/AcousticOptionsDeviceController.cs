@@ -36,10 +36,10 @@ namespace ProFit.Application.FittingViews.AcousticOptions
         /// Product type and shell codes compared against the hearing aid configuration to pick the
         /// device style.
         /// </summary>
-        private const ProductType CustomProductType = (ProductType)1;
-        private const ShellCode RicShellCode = (ShellCode)105;
-        private const ShellCode BteShellCode = (ShellCode)101;
-        private const ShellCode StockCustomShellCode = (ShellCode)106;
+        private const ProductType CustomProductType = ProductType.Custom;
+        private const ShellCode RicShellCode = ShellCode.RIC;
+        private const ShellCode BteShellCode = ShellCode.BTE;
+        private const ShellCode StockCustomShellCode = ShellCode.CICStock;
 
         private readonly IFittingInstrument _fittingInstrument;
         private readonly ReceiverChangeSideManager _receiverChangeSideManager;

@@ -10,7 +10,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
         /// </summary>
         public static bool IsNullOrNone(this IBluetoothStreamingAccessory accessory)
         {
-            return accessory == null || accessory.StreamingAccessory ==  (StreamingAccessory)0;
+            return accessory == null || accessory.StreamingAccessory ==  StreamingAccessory.None;
         }
 
         /// <summary>

@@ -82,7 +82,7 @@ namespace PRINOZO.FCP.Protocols.Commands.Implementations {
         /// Space left for the slave command once framing is subtracted, for example 64 - 9 = 55
         /// with checksums or 64 - 3 = 61 without.
         /// </summary>
-        public int SlaveCommandBufferLength => _ssiBuffer.BufferByteCount - (_checksumSupport.IsSsiChecksumSupported ? 9 : 3);
+        public int SlaveCommandBufferLength => _ssiBuffer.BufferByteCount - (_checksumSupport.IsSsiChecksumSupported ? MessageCommandHeaderWithChecksumLength : MessageCommandHeaderLength);
 
         public ushort GeneralPurposeBufferOffsetInBytes { get; }
 
