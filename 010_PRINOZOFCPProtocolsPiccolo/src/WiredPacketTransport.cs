@@ -203,7 +203,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
                 byte[] payload;
                 if (header.PayloadSize > 0)
                 {
-                    payload = await _connection.ReceiveAsync((int)header.PayloadSize, isHeaderRead: false, cancellationToken: cancellationToken).ConfigureAwait(false);
+                    payload = await _connection.ReceiveAsync(header.PayloadSize, isHeaderRead: false, cancellationToken: cancellationToken).ConfigureAwait(false);
                     _logger.DataFromAid(_connection.DeviceAddress, PiccoloSessionId, isHeader: false, payload.ToArray());
                 }
                 else

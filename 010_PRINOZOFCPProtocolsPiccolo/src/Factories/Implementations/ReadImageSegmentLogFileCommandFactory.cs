@@ -161,7 +161,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
             MemoryTargetIdsV1 imageId = (MemoryTargetIdsV1)responseFromAid.Array[responseFromAid.Offset + i + 17];
             result.Add(
                new ImageSegmentLogFileRecord(
-                  (int)destination,
+                  destination,
                   checksum,
                   numBytes,
                   sourceWithinImage,

@@ -333,7 +333,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations.LPI
                 // The mask selects this element's bits. The shifts assume the fetched bytes sit at
                 // the top of the 64-bit word. A bitsPerElement of 0 would make a shift of 64,
                 // which C# treats as a shift of 0.
-                var overflowBits = (ulong)ulong.MaxValue << (64 - bitsPerElement) >> currentElementBitOffset;
+                var overflowBits = ulong.MaxValue << (64 - bitsPerElement) >> currentElementBitOffset;
 
                 if (isSigned)
                 {
