@@ -123,7 +123,7 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
                 this.OptionAdjustments.ViewFrom(transactionSide),
                 position,
                 transactionSide,
-                undoTextOverride ?? ((string)UITranslator.GetString(ProFitStringKeys.Adjustment_Environment)),
+                undoTextOverride ?? UITranslator.GetString(ProFitStringKeys.Adjustment_Environment),
                 null,
                 undoSynchronizationIdOverride);
 

@@ -41,7 +41,7 @@ namespace ProFit.Application.FittingViews.BluetoothCommunication
             // hosting window must subscribe.
             this.OkCommand = new DelegateCommand(delegate(object o)
             {
-                this.CloseRequested?.Invoke((object)this, EventArgs.Empty);
+                this.CloseRequested?.Invoke(this, EventArgs.Empty);
             });
         }
 

@@ -56,7 +56,7 @@ namespace ProFit.Application.FittingViews.FittingGraphs
                 LastIdxClickedForCalculatingShiftRange = idx;
 
                 // Play tones
-                var hz = AdjustableFrequencies[(int)idx];
+                var hz = AdjustableFrequencies[idx];
                 // Marking this curve as playing before the await blocks further double-clicks from
                 // starting another tone.
                 FittingGraphViewModel.VerifyComfort.CurvePlayingTones = this;

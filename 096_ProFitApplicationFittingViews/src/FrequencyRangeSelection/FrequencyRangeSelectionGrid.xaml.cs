@@ -91,7 +91,7 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         {
             get
             {
-                return (object)GetValue(ExpandModelingGridToolTipProperty);
+                return GetValue(ExpandModelingGridToolTipProperty);
             }
             set
             {
@@ -106,7 +106,7 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         {
             get
             {
-                return (object)GetValue(CollapseModelingGridToolTipProperty);
+                return GetValue(CollapseModelingGridToolTipProperty);
             }
             set
             {
@@ -121,7 +121,7 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         {
             get
             {
-                return (object)GetValue(ExpandedViewToolTipProperty);
+                return GetValue(ExpandedViewToolTipProperty);
             }
             set
             {
@@ -136,7 +136,7 @@ namespace ProFit.Application.FittingViews.FrequencyRangeSelection
         {
             get
             {
-                return (object)GetValue(CondensedViewToolTipProperty);
+                return GetValue(CondensedViewToolTipProperty);
             }
             set
             {

@@ -182,7 +182,7 @@ public class GlobalIndicatorContainerViewModel : AdjustmentFittingViewModel, IDi
 
         // Without a miscellaneous-source instrument the session is treated as offline, so no
         // device check or warning is made.
-        if (Instruments.FirstOrDefault(fi => fi.Source == FittingInstrumentSource.Live) is null || (IndicatorSpeechLanguage)newChoice.Position == IndicatorSpeechLanguage.None) {
+        if (Instruments.FirstOrDefault(fi => fi.Source == FittingInstrumentSource.Live) is null || newChoice.Position == IndicatorSpeechLanguage.None) {
             // The user is either in Offline Fitting (where we assume they know what they are doing) or changing the language back to None, so we should just allow the change without a warning.
             (VoiceLanguageViewModel.ActiveAdjustment as NGIOptionAdjustmentViewModel<IndicatorSpeechLanguage>).SelectedChoice = newChoice;
             return;

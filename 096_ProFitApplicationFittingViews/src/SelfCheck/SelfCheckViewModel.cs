@@ -499,7 +499,7 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		{
 			// The first placeholder is the current side name and the second is the name of the
 			// routine that was running.
-			string messageBoxString = string.Format((IFormatProvider) CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.ERR_MESSAGE_UNEXPECTED_ERROR), (object) this.CurrentSide.GetCommonSideString(false, SideStringPluralOption.ObscureGrammar), this._wasBaselineRun ? (object) UITranslator.GetString(ProFitStringKeys.SETBASELINE_BUTTON) : (object) UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
+			string messageBoxString = string.Format(CultureInfo.CurrentCulture, UITranslator.GetString(ProFitStringKeys.ERR_MESSAGE_UNEXPECTED_ERROR), this.CurrentSide.GetCommonSideString(false, SideStringPluralOption.ObscureGrammar), this._wasBaselineRun ? UITranslator.GetString(ProFitStringKeys.SETBASELINE_BUTTON) : UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
 			SimpleCustomWpfMessageBox.Show(messageBoxString, UITranslator.GetString(ProFitStringKeys.ERR_GENERAL_TITLE), MessageBoxButtons.OK, CustomMessageBoxIcon.Error, "", (ITopMostDialogOwner) null);
 		}
 	}
@@ -509,11 +509,11 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		// When live-fitted devices do not support a baseline, the prompt points straight to
 		// diagnostics. Otherwise a missing baseline points to setting one first.
 		if (this.GetACurrentFittingInstrument().Source == FittingInstrumentSource.Live && !this.CanRunBaseline)
-			this.InstructionText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), (object) UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
+			this.InstructionText = string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
 		else if (!this.SelfCheckManager.HasBaseline(this.CurrentSide))
-			this.InstructionText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), (object) UITranslator.GetString(ProFitStringKeys.SETBASELINE_BUTTON));
+			this.InstructionText = string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), UITranslator.GetString(ProFitStringKeys.SETBASELINE_BUTTON));
 		else
-			this.InstructionText = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), (object) UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
+			this.InstructionText = string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.SELF_CHECK_READY_TO_RUN), UITranslator.GetString(ProFitStringKeys.DIAGNOSTICS_BUTTON));
 	}
 
 	private static string CreateMessage(
@@ -560,6 +560,6 @@ public class SelfCheckViewModel : BinauralFittingViewModel
 		EventHandler<SelfCheckRoutineIsRunningChangedEventArgs> checkRoutineIsRunningChanged = this.SelfCheckRoutineIsRunningChanged;
 		if (checkRoutineIsRunningChanged == null)
 			return;
-		checkRoutineIsRunningChanged((object) this, new SelfCheckRoutineIsRunningChangedEventArgs(isRunning));
+		checkRoutineIsRunningChanged(this, new SelfCheckRoutineIsRunningChangedEventArgs(isRunning));
 	}
 }

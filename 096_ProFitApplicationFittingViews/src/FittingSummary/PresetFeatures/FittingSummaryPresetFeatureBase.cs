@@ -61,7 +61,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         Data = Tuple.Create<string, FittingSummaryPresetFeature>(Header, PresetFeature),
         TemplateName = flag ? "MemoryHeaderTemplate" : "HeaderTemplate",
         HorizontalAlignment = HorizontalAlignment.Right,
-        AutomationLabel = (friendlyNameConverter.Convert((object) Header, typeof (string), (object) null, CultureInfo.InvariantCulture) as string) + "Header"
+        AutomationLabel = (friendlyNameConverter.Convert(Header, typeof (string), (object) null, CultureInfo.InvariantCulture) as string) + "Header"
       };
     }
 
@@ -100,7 +100,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
           RowName = "FakeRow",
           Data = "**",
           TemplateName = "StringValueTemplate",
-          AutomationLabel = string.Format((IFormatProvider) CultureInfo.InvariantCulture, "{0}{1}.{2}", (object) automationLabelPrefix, (object) (int) feature, (object) (index + 1))
+          AutomationLabel = string.Format(CultureInfo.InvariantCulture, "{0}{1}.{2}", automationLabelPrefix, (int) feature, index + 1)
         });
       return (IEnumerable<PresetFeatureDataItem>) presetItems;
     }
@@ -202,7 +202,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         func = new Func<AdjustmentBinding.IPositionAdjustmentViewModel, object>(FittingSummaryPresetFeatureBase.GetAdjustmentPlaceholderFunction);
       getAdjustmentFunc = func;
       // A null disabledValue becomes the "---" shown for disabled memories.
-      disabledValue = disabledValue ?? (object) "---";
+      disabledValue = disabledValue ?? "---";
       // This SideHelper is constructed but not kept.
       new SideHelper(this._parentViewModel.CurrentSide);
       List<PresetFeatureDataItem> presetItems = new List<PresetFeatureDataItem>();
@@ -232,7 +232,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
           // stay empty.
           if (this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, presetIndex))
           {
-            binauralValuesControlItem1.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : (object) UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
+            binauralValuesControlItem1.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
             binauralValuesControlItem1.RightTemplateName = templateName;
           }
         }
@@ -246,14 +246,14 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         {
           if (this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, presetIndex))
           {
-            binauralValuesControlItem1.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : (object) UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
+            binauralValuesControlItem1.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
             binauralValuesControlItem1.LeftTemplateName = templateName;
           }
         }
         modelForPreset.Items.Add(binauralValuesControlItem1);
         List<PresetFeatureDataItem> presetFeatureDataItemList = presetItems;
         PresetFeatureDataItem presetFeatureDataItem1 = new PresetFeatureDataItem();
-        presetFeatureDataItem1.Data = (object) modelForPreset;
+        presetFeatureDataItem1.Data = modelForPreset;
         presetFeatureDataItem1.TemplateName = "BinauralValuesTemplate";
         presetFeatureDataItem1.IsDirectionalityData = isDirectionalityData;
         presetFeatureDataItem1.AutomationLabel = namePrefix + num1.ToString();
@@ -266,13 +266,13 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
     private static object GetAdjustmentPlaceholderFunction(
       AdjustmentBinding.IPositionAdjustmentViewModel adjustment)
     {
-      return (object) adjustment;
+      return adjustment;
     }
 
     /// <summary>
     /// With no view model the value falls back to zero formatted in the current culture.
     /// </summary>
-    protected string GetPositionStringValue(AdjustmentBinding.IPositionAdjustmentViewModel viewModel) => viewModel?.GetPerformanceStringForPosition(viewModel.Value) ?? 0.0.ToString((IFormatProvider) CultureInfo.CurrentCulture);
+    protected string GetPositionStringValue(AdjustmentBinding.IPositionAdjustmentViewModel viewModel) => viewModel?.GetPerformanceStringForPosition(viewModel.Value) ?? 0.0.ToString(CultureInfo.CurrentCulture);
 
     protected IEnumerable<PresetFeatureDataItem> GetBoolPerSidePresetItemsForAdjustments(
       IEnumerable<BinauralBooleanAdjustmentCompositeViewModel> binauralBoolViewModels,
@@ -300,28 +300,28 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         if (!PresetUtils.IsPresetEnabled(this.RightVha, index2))
         {
           valuesControlItem.RightTemplateName = "StringValueTemplate";
-          valuesControlItem.RightValue = (object) "---";
+          valuesControlItem.RightValue = "---";
         }
         else
         {
           valuesControlItem.RightTemplateName = "BoolPerSideTemplate";
-          valuesControlItem.RightValue = (object) FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.RightAdjustment);
+          valuesControlItem.RightValue = FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.RightAdjustment);
         }
         if (!PresetUtils.IsPresetEnabled(this.LeftVha, index2))
         {
           valuesControlItem.LeftTemplateName = "StringValueTemplate";
-          valuesControlItem.LeftValue = (object) "---";
+          valuesControlItem.LeftValue = "---";
         }
         else
         {
           valuesControlItem.LeftTemplateName = "BoolPerSideTemplate";
-          valuesControlItem.LeftValue = (object) FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.LeftAdjustment);
+          valuesControlItem.LeftValue = FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.LeftAdjustment);
         }
         BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset(namePrefix + num.ToString(), rightMemoryIndices, leftMemoryIndices, index2, false);
         modelForPreset.Items.Add(valuesControlItem);
         presetItems.Add(new PresetFeatureDataItem()
         {
-          Data = (object) modelForPreset,
+          Data = modelForPreset,
           TemplateName = "BinauralValuesTemplate",
           IsDirectionalityData = isDirectionalityData,
           AutomationLabel = namePrefix + num.ToString()

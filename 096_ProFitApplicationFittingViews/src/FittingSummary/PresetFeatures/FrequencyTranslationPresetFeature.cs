@@ -58,7 +58,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         modelForPreset.AlwaysShowSideIndicators |= !flag3 && (flag1 | flag2) && this.IsEitherSideCrosTransmitter();
         List<PresetFeatureDataItem> featureDataItemList = dataItemsForThisFeature;
         PresetFeatureDataItem presetFeatureDataItem1 = new PresetFeatureDataItem();
-        presetFeatureDataItem1.Data = (object) modelForPreset;
+        presetFeatureDataItem1.Data = modelForPreset;
         presetFeatureDataItem1.TemplateName = "BinauralValuesTemplate";
         presetFeatureDataItem1.AutomationLabel = "SpectralIq" + (allPresetIndex + 1).ToString();
         PresetFeatureDataItem presetFeatureDataItem2 = presetFeatureDataItem1;
@@ -76,30 +76,30 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
       if (vha == null || !PresetUtils.IsPresetEnabled(vha, presetIndex))
       {
         templateName = "StringValueTemplate";
-        return (object) "---";
+        return "---";
       }
       IFrequencyTranslationFeature component = vha.GetComponent<IFrequencyTranslationFeature>();
       if (component == null)
       {
         templateName = "StringValueTemplate";
-        return (object) "---";
+        return "---";
       }
       // Indexed by memory number, so FeaturePresets must cover every visible memory index.
       IFrequencyTranslationFeaturePreset featurePreset = component.FeaturePresets[presetIndex];
       if (featurePreset == null)
       {
         templateName = "StringValueTemplate";
-        return (object) UITranslator.GetString(ProFitStringKeys.NotAvailable);
+        return UITranslator.GetString(ProFitStringKeys.NotAvailable);
       }
       // When the adjustment is not enabled the feature shows "not fittable"; otherwise its Position
       // decides whether the side shows as on or off.
       if (!featurePreset.IsFrequencyTranslationEnabled.Enabled)
       {
         templateName = "StringValueTemplate";
-        return (object) UITranslator.GetString(ProFitStringKeys.NotFittable);
+        return UITranslator.GetString(ProFitStringKeys.NotFittable);
       }
       templateName = "BoolPerSideTemplate";
-      return (object) (featurePreset.IsFrequencyTranslationEnabled.Position ? BoolPerSideStatus.Enabled : BoolPerSideStatus.Disabled);
+      return featurePreset.IsFrequencyTranslationEnabled.Position ? BoolPerSideStatus.Enabled : BoolPerSideStatus.Disabled;
     }
   }
 }

@@ -43,8 +43,8 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         {
           ColumnName = "Tinnitus",
           TemplateName = "StringValueTemplate",
-          RightValue = (object) tinnitusSideStatus2,
-          LeftValue = (object) tinnitusSideStatus1,
+          RightValue = tinnitusSideStatus2,
+          LeftValue = tinnitusSideStatus1,
           RightValueExists = supportedAndNotTransmitter1,
           LeftValueExists = supportedAndNotTransmitter2
         });
@@ -54,7 +54,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         modelForPreset.AlwaysShowSideIndicators |= !flag && (supportedAndNotTransmitter1 | supportedAndNotTransmitter2) && this.IsEitherSideCrosTransmitter();
         dataItemsForThisFeature.Add(new PresetFeatureDataItem()
         {
-          Data = (object) modelForPreset,
+          Data = modelForPreset,
           TemplateName = "BinauralValuesTemplate",
           AutomationLabel = "Tinnitus" + (allPresetIndicy + 1).ToString()
         });
