@@ -135,8 +135,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			// MPO uses a sweep at MPOSweepLevel while the other levels use ISTS conditions; a null
 			// result means the tool cannot run that level.
 			IEnumerable<MeasurementConditions> enumerable = (level == InputLevelCategory.MPO) ? base.IMCTool.CreateMPOSweepConditions(this.MPOSweepLevel) : base.IMCTool.CreateISTSConditions(level);
-			bool flag = enumerable == null;
-			if (flag)
+			if (enumerable == null)
 			{
 				throw new NotImplementedException(string.Format("Requested {0} measurement not supported by {1}", level, base.IMCTool.DisplayName));
 			}
@@ -187,8 +186,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 		{
 			// Any state at or after Complete (stopped, error) wakes the waiting RunMeasurement; it
 			// then reads the state to tell which.
-			bool flag = operation.State >= RemOperationState.Complete;
-			if (flag)
+			if (operation.State >= RemOperationState.Complete)
 			{
 				this._measurementCompleteSignal.Set();
 			}
@@ -213,8 +211,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				// between the check and Start, where it would find no executing sub-operation to
 				// stop.
 				Monitor.Enter(lockStop, ref flag3);
-				bool flag4 = this.CheckStoppedOrError();
-				if (flag4)
+				if (this.CheckStoppedOrError())
 				{
 					return false;
 				}
@@ -274,8 +271,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			}
 			finally
 			{
-				bool flag5 = flag3;
-				if (flag5)
+				if (flag3)
 				{
 					Monitor.Exit(lockStop);
 				}
@@ -287,15 +283,13 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			bool result2;
 			if (flag6)
 			{
-				bool flag7 = measurement.State == RemOperationState.Error;
-				if (flag7)
+				if (measurement.State == RemOperationState.Error)
 				{
 					base.SetError(measurement.Error);
 				}
 				else
 				{
-					bool flag8 = measurement.State == RemOperationState.Stopped;
-					if (flag8)
+					if (measurement.State == RemOperationState.Stopped)
 					{
 						base.SetStopped();
 					}
@@ -306,8 +300,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			{
 				// A handler that is not set counts as accepted; only an explicit false turns the
 				// result into a general error.
-				bool flag9 = this.MeasurementCompleteHandler?.Invoke(this, base.IMCTool.ConvertSide(measurement.Conditions.Side), measurement.Level, measurement.MeasurementType) == false;
-				if (flag9)
+				if (this.MeasurementCompleteHandler?.Invoke(this, base.IMCTool.ConvertSide(measurement.Conditions.Side), measurement.Level, measurement.MeasurementType) == false)
 				{
 					base.SetError(new RemToolError(RemToolErrorType.General, null, null));
 					result2 = false;
@@ -331,8 +324,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 
 		protected override void OnIMCStart()
 		{
-			bool flag = this.MuteHandler == null;
-			if (flag)
+			if (this.MuteHandler == null)
 			{
 				throw new Exception("MuteHandler must be set before execution.");
 			}
@@ -361,8 +353,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				}
 				// The MPO sweep is added last, so it runs after the soft, medium and loud
 				// measurements.
-				bool flag2 = this.MPOSweepLevel != -1;
-				if (flag2)
+				if (this.MPOSweepLevel != -1)
 				{
 					this.AddMeasurement(InputLevelCategory.MPO, MeasurementType.ManualAdjustValidationMeasurement);
 				}
@@ -387,8 +378,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 					this.AddMeasurement(InputLevelCategory.Loud, MeasurementType.AutomaticInitialMeasurement);
 					this.AddMeasurement(InputLevelCategory.Loud, MeasurementType.AutomaticValidationMeasurement);
 				}
-				bool flag3 = this.MPOSweepLevel != -1;
-				if (flag3)
+				if (this.MPOSweepLevel != -1)
 				{
 					// In automatic mode MPO is measured only in the validation pass, never in the
 					// adjustment rounds.
@@ -409,8 +399,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			{
 				base.IMCTool.ClearAllMeasurementCurves(false);
 			}
-			bool flag6 = !this.MeasureOnly;
-			if (flag6)
+			if (!this.MeasureOnly)
 			{
 				bool flag7 = true;
 				// Initial measurements repeat until the tolerance handler accepts them; with no
@@ -419,8 +408,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				{
 					foreach (IMCRemAidedSubOperation measurement in this._measurementOperations)
 					{
-						bool flag8 = !this.RunMeasurement(measurement);
-						if (flag8)
+						if (!this.RunMeasurement(measurement))
 						{
 							// Output is muted on every exit path, including failure, so the aid
 							// never stays unmuted.
@@ -429,8 +417,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 						}
 					}
 					this.MuteHandler(this, true);
-					bool flag9 = this.CheckStoppedOrError();
-					if (flag9)
+					if (this.CheckStoppedOrError())
 					{
 						return;
 					}
@@ -442,8 +429,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			}
 			foreach (IMCRemAidedSubOperation measurement2 in this._validationMeasurementOperations)
 			{
-				bool flag10 = !this.RunMeasurement(measurement2);
-				if (flag10)
+				if (!this.RunMeasurement(measurement2))
 				{
 					this.MuteHandler(this, true);
 					return;

@@ -92,14 +92,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				// interleave with a start command.
 				lock (lockStartStopAsyncCommand)
 				{
-					bool flag3 = this.CheckStoppedOrError();
-					if (flag3)
+					if (this.CheckStoppedOrError())
 					{
 						return;
 					}
 					base.IMCTool.SetMeasurementConditions(this.Conditions);
-					bool flag4 = this.CheckStoppedOrError();
-					if (flag4)
+					if (this.CheckStoppedOrError())
 					{
 						return;
 					}
@@ -109,8 +107,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				// instead of blocking until probe status arrives.
 				while (!this._inSituSignal.WaitOne(500))
 				{
-					bool flag5 = this.CheckStoppedOrError();
-					if (flag5)
+					if (this.CheckStoppedOrError())
 					{
 						return;
 					}
@@ -121,14 +118,12 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			{
 				this._inSituSignal.Set();
 			}
-			bool flag6 = this.CheckStoppedOrError();
-			if (flag6)
+			if (this.CheckStoppedOrError())
 			{
 				return;
 			}
 			base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdExecuteProbes, hasOpenEar ? 0 : 1, ref obj, null);
-			bool flag7 = this.CheckStoppedOrError();
-			if (flag7)
+			if (this.CheckStoppedOrError())
 			{
 				return;
 			}
@@ -142,8 +137,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			object lockStartStopAsyncCommand2 = this._lockStartStopAsyncCommand;
 			lock (lockStartStopAsyncCommand2)
 			{
-				bool flag9 = this.CheckStoppedOrError();
-				if (flag9)
+				if (this.CheckStoppedOrError())
 				{
 					return;
 				}
@@ -192,8 +186,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 
 		public override void OnData(DataReady data)
 		{
-			bool flag = data.Status == DataReadyType.DrError;
-			if (flag)
+			if (data.Status == DataReadyType.DrError)
 			{
 				// The in-situ signal is released on error as well, so the polling loop in
 				// OnIMCStart cannot wait forever.
@@ -204,11 +197,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			}
 			else
 			{
-				bool flag2 = data.Status == DataReadyType.DrDataPoints;
-				if (flag2)
+				if (data.Status == DataReadyType.DrDataPoints)
 				{
-					bool flag3 = data.Data != null;
-					if (flag3)
+					if (data.Data != null)
 					{
 						SortedList<int, double> dataPoints = base.GetDataPoints(data, false);
 						RemMeasurementDataHandler dataReceived = this.DataReceived;
@@ -220,8 +211,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				}
 				else
 				{
-					bool flag4 = data.Status == DataReadyType.DrProbeStatus;
-					if (flag4)
+					if (data.Status == DataReadyType.DrProbeStatus)
 					{
 						// Probe status marks the in-situ calibration as finished.
 						this._inSituSignal.Set();

@@ -68,15 +68,13 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 		{
 			// The operation ends only when the probe status is finished; data points before that
 			// are forwarded as they arrive.
-			bool flag = data.Status == DataReadyType.DrProbeStatusFinished;
-			if (flag)
+			if (data.Status == DataReadyType.DrProbeStatusFinished)
 			{
 				base.End(data.StatusText, null);
 			}
 			else
 			{
-				bool flag2 = data.Status == DataReadyType.DrDataPoints && data.Data != null;
-				if (flag2)
+				if (data.Status == DataReadyType.DrDataPoints && data.Data != null)
 				{
 					// The true argument makes GetDataPoints read these points as calibration data,
 					// unlike the false used for aided data.

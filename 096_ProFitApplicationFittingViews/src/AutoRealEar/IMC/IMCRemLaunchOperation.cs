@@ -32,11 +32,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 
 		protected override void OnIMCStart()
 		{
-			bool flag = base.IMCTool.Launch();
-			if (flag)
+			if (base.IMCTool.Launch())
 			{
-				bool flag2 = base.IMCTool.IMCServer == null;
-				if (flag2)
+				if (base.IMCTool.IMCServer == null)
 				{
 					base.SetError(new RemToolError(RemToolErrorType.Critical, null, null));
 					AutoRealEarHelper.LogMessage("IMCRemLaunchOperation.OnIMCStart: IMCServer is null!");
@@ -65,8 +63,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 
 		public override void OnData(DataReady data)
 		{
-			bool flag = data.Status == DataReadyType.DrSystemPrepared;
-			if (flag)
+			if (data.Status == DataReadyType.DrSystemPrepared)
 			{
 				// The signal and measurement-type lists are only logged, and only when the
 				// targetable-audiogram feature is on; a not-supported reply is accepted and logged
@@ -76,15 +73,13 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				{
 					object signals = null;
 					IMC2RetParam imc2RetParam = base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdGetListOfSignals, 0, ref signals, new IMC2RetParam[] { IMC2RetParam.RetNotSupported });
-					bool flag3 = imc2RetParam == IMC2RetParam.RetOK;
-					if (flag3)
+					if (imc2RetParam == IMC2RetParam.RetOK)
 					{
 						AutoRealEarHelper.LogMessage("IMCRemLaunchOperation.OnData: Supported signals = " + Newtonsoft.Json.JsonConvert.SerializeObject(signals));
 					}
 					object measurementTypes = null;
 					imc2RetParam = base.IMCTool.ExecuteCommand(IMCCommandEnum.CmdGetSupportedMeasurementTypes, 0, ref measurementTypes, new IMC2RetParam[] { IMC2RetParam.RetNotSupported });
-					bool flag4 = imc2RetParam == IMC2RetParam.RetOK;
-					if (flag4)
+					if (imc2RetParam == IMC2RetParam.RetOK)
 					{
 						AutoRealEarHelper.LogMessage("IMCRemLaunchOperation.OnData: Supported measurement types = " + Newtonsoft.Json.JsonConvert.SerializeObject(measurementTypes) + ".");
 					}
