@@ -203,14 +203,14 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			this._measurementCompleteSignal.Reset();
 			measurement.Reset();
 			object lockStop = this._lockStop;
-			bool flag3 = false;
+			bool lockTaken = false;
 			string text;
 			try
 			{
 				// Holding the stop lock while checking and starting keeps OnStop from running
 				// between the check and Start, where it would find no executing sub-operation to
 				// stop.
-				Monitor.Enter(lockStop, ref flag3);
+				Monitor.Enter(lockStop, ref lockTaken);
 				if (this.CheckStoppedOrError())
 				{
 					return false;
@@ -271,7 +271,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			}
 			finally
 			{
-				if (flag3)
+				if (lockTaken)
 				{
 					Monitor.Exit(lockStop);
 				}
@@ -401,10 +401,10 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			}
 			if (!this.MeasureOnly)
 			{
-				bool flag7 = true;
+				bool repeatMeasurements = true;
 				// Initial measurements repeat until the tolerance handler accepts them; with no
 				// handler set, the loop runs once.
-				while (flag7)
+				while (repeatMeasurements)
 				{
 					foreach (IMCRemAidedSubOperation measurement in this._measurementOperations)
 					{
@@ -421,7 +421,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 					{
 						return;
 					}
-					flag7 = (this.AreWithinToleranceHandler != null && !this.AreWithinToleranceHandler(this));
+					repeatMeasurements = (this.AreWithinToleranceHandler != null && !this.AreWithinToleranceHandler(this));
 				}
 				// Curves from the adjustment rounds are cleared before the validation pass writes
 				// its own.
