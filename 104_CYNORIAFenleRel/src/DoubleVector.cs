@@ -508,8 +508,8 @@ namespace CYNORIA.FenleRel
 
             for (int i = 0; i < numberOfElements; i++)
             {
-                var d = (int)(i + firstElementDestination);
-                this[d] = this[d] + (source[(int)(i + firstElementSource)]);
+                var d = i + firstElementDestination;
+                this[d] = this[d] + (source[i + firstElementSource]);
             }
         }
         #endregion

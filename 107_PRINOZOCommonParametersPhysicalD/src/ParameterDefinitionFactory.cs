@@ -156,7 +156,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // gap and index 2 there are 8 offset bits, byte 1 and MSB 7.
             var bitMsbIndexFromWordBoundary = (byte)(byteOffsetFromParameterStart * 8 + parameter.MostSignificantBitIndex - elementOffsetBits);
 
-            var byteOffsetFromStart = byteOffsetFromBankStart + (int)(byteOffsetFromParameterStart);
+            var byteOffsetFromStart = byteOffsetFromBankStart + byteOffsetFromParameterStart;
             switch (parameter.ParameterType)
             {
                 case ParameterType.Bool:

@@ -68,7 +68,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             HashSet<ParameterIdentifier> parameterIdentifiers1 = new HashSet<ParameterIdentifier>(parameterIdentifiers);
             // The set copy is made first so the sequence is enumerated once before normalization;
             // without translations the original sequence is iterated again below.
-            IEnumerable<ParameterIdentifier> parameterIdentifiers2 = (IEnumerable<ParameterIdentifier>)_customTranslations?.NormalizeParameters(parameterIdentifiers1) ?? parameterIdentifiers;
+            IEnumerable<ParameterIdentifier> parameterIdentifiers2 = _customTranslations?.NormalizeParameters(parameterIdentifiers1) ?? parameterIdentifiers;
             DigitalInstrumentValues instrumentValues = new DigitalInstrumentValues();
             foreach (ParameterIdentifier parameterIdentifier in parameterIdentifiers2)
             {

@@ -147,7 +147,7 @@ namespace PRINOZO.App.HearingAid
             IMarketedHearingAidController result = lazyFactory.CreateFromSerialization(
                 fittingSessionEntity.VirtualHearingAidBytes, _serializationStrategy, virtualHearingAidFactory,
                 patientData, targetPreferences, commonDataPath,
-                (IMarketedHearingAidConfigurationKey)fittingSessionEntity
+                fittingSessionEntity
                     .MarketedHearingAidConfigurationKey,
                 logger, serializerOverride, fittingServiceDiscoveryMechanism,
                 firmwareMetadataProviderOverride, directoryService, quantizableParametersProvider,

@@ -334,7 +334,7 @@ namespace ProFit.Setup
             }
             if (!e.Cancel)
             {
-                var exitCode = (int)ProgramArgumentMode.Instance.ExitCode;
+                var exitCode = ProgramArgumentMode.Instance.ExitCode;
                 if (exitCode != 0)
                 {
                     // A non-zero exit code ends the close by throwing SilentException with that

@@ -84,7 +84,7 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
 
         // Starts from the logger's current level so the selector shows the level already in
         // effect.
-        _selectedLogLevel = ((Logger)Logger.Common()).GetLogLevel();
+        _selectedLogLevel = (Logger.Common()).GetLogLevel();
 
         _flushTimer = new System.Threading.Timer(this.FlushPendingLogEntries, null, System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
@@ -128,7 +128,7 @@ public class LoggerViewModel : ViewModelBase, ILogConsumer
             // The logger is updated only when the value actually changes.
             if (this.SetProperty(ref _selectedLogLevel, value))
             {
-                ((Logger)Logger.Common()).SetLogLevel(this.SelectedLogLevel);
+                (Logger.Common()).SetLogLevel(this.SelectedLogLevel);
             }
         }
     }

@@ -148,7 +148,7 @@ namespace PRINOZO.FCP.FirmwareControl
             // The sequence is lazy; factories run only when ToArray is called below, after the
             // optional entries are appended.
             var deviceComponentObjects = supported
-                .Select(factory => (object)factory.CreateComponent(deviceContext))
+                .Select(factory => factory.CreateComponent(deviceContext))
                 .Concat(new object[] {
                     parameterProvider,
                     serializationMode,
@@ -214,7 +214,7 @@ namespace PRINOZO.FCP.FirmwareControl
 
             // Concatenating _components enumerates the current container, so earlier components
             // stay resolvable by the new ones.
-            var deviceComponentObjects = supported.Select(factory => (object)factory.CreateComponent(modelDependentDeviceContext))
+            var deviceComponentObjects = supported.Select(factory => factory.CreateComponent(modelDependentDeviceContext))
                 .Concat(_components)
                 .Concat(new object[]     
                 {

@@ -405,7 +405,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
         //E.g DecodeCompensatedVlc(dataBitArray, 3, 9) will return 256.
         private static (long decodedData, int lengthOfDecodedBits) DecodeCompensatedVlc(BitArray dataBitArray, int bitStartIndex, int elementDefinitionWidth)
         {
-            var numWidthWithoutShiftWidth = (int)(elementDefinitionWidth / 6 + 1);
+            var numWidthWithoutShiftWidth = elementDefinitionWidth / 6 + 1;
             var decodedLength = 1;
             var decodeNumWidth = CalculateNumberOfInitialOnes(dataBitArray, bitStartIndex);
             if (decodeNumWidth == 0)
@@ -419,7 +419,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             {
                 decodedLength = 0;
                 decodeWWidth = elementDefinitionWidth - (_maxBitsTable[elementDefinitionWidth] % 16);
-                decodeNumWidth = (int)(_maxBitsTable[elementDefinitionWidth] / 16);
+                decodeNumWidth = _maxBitsTable[elementDefinitionWidth] / 16;
             }
 
             long decodedDataNestLevel;

@@ -38,7 +38,7 @@ namespace PRINOZO.FCP.Programmers.Connection
         /// <returns>Flag indicating whether it belongs or not</returns>
         public static bool IsPrivateAddressKnownForKey(this DeviceAddress resolvablePrivateAddress, IIdentityResolvingKeyCollection identityResolvingKey)
         {
-            return IsPrivateAddressKnownForKey(resolvablePrivateAddress, ((IEnumerable<byte>) identityResolvingKey).AsReadOnlyCollection());
+            return IsPrivateAddressKnownForKey(resolvablePrivateAddress, identityResolvingKey.AsReadOnlyCollection());
         }
 
         /// <summary>

@@ -33,19 +33,15 @@ namespace PRINOZO.FCP.Programmers.Connection
             this.DeviceQueue = deviceQueue;
         }
 
-        /// <summary>
-        /// These properties cast the connection, so a connection that lacks the interface throws
-        /// InvalidCastException.
-        /// </summary>
-        public Side Side { get { return ((IPhysicalDeviceConnection)Connection).Side; } }
+        public Side Side { get { return Connection.Side; } }
 
-        public bool IsWireless { get { return ((IPhysicalDeviceConnection)Connection).IsWireless; } }
+        public bool IsWireless { get { return Connection.IsWireless; } }
 
-        public DeviceAddress DeviceAddress { get { return ((IHasDeviceAddress)Connection).DeviceAddress; } }
+        public DeviceAddress DeviceAddress { get { return Connection.DeviceAddress; } }
 
         public DateTimeOffset ConnectionStartTime { get { return Connection.ConnectionStartTime; } }
 
-        public IHasSerialNumber ProgrammerId { get { return ((IPhysicalDeviceConnection)Connection).ProgrammerId; } }
+        public IHasSerialNumber ProgrammerId { get { return Connection.ProgrammerId; } }
 
         public bool IsConnected()
         {

@@ -18,20 +18,17 @@ namespace PRINOZO.FCP.Programmers.Connection
             : base(wrappedConnection, logger)
         { }
 
-        /// <summary>
-        /// The casts throw InvalidCastException if the wrapped connection lacks these interfaces.
-        /// </summary>
-        public PRINOZO.Common.ComponentFramework.Data.Side Side { get { return ((IPhysicalDeviceConnection)Connection).Side; } }
+        public PRINOZO.Common.ComponentFramework.Data.Side Side { get { return Connection.Side; } }
 
-        public bool IsWireless { get { return ((IPhysicalDeviceConnection)Connection).IsWireless; } }
+        public bool IsWireless { get { return Connection.IsWireless; } }
 
-        public PRINOZO.Common.ComponentFramework.Data.DeviceAddress DeviceAddress { get { return ((IHasDeviceAddress)Connection).DeviceAddress; } }
+        public PRINOZO.Common.ComponentFramework.Data.DeviceAddress DeviceAddress { get { return Connection.DeviceAddress; } }
 
         public DateTimeOffset ConnectionStartTime { get { return Connection.ConnectionStartTime; } }
 
         public uint MaximumMessageLengthBytes { get { return Connection.MaximumMessageLengthBytes; } }
 
-        public IHasSerialNumber ProgrammerId { get { return ((IPhysicalDeviceConnection)Connection).ProgrammerId; } }
+        public IHasSerialNumber ProgrammerId { get { return Connection.ProgrammerId; } }
 
         public void Send(IEnumerable<byte> buffer, int? i2CAddress = null)
         {

@@ -125,8 +125,8 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
         {
             get
             {
-                return new float[NUMBER_OF_ERLES] { (float)MsgPredDataOmni.wolaFdafERLE, (float)MsgPredDataOmni.nlmsERLE, 
-                    (float)MsgPredDataDir.wolaFdafERLE, (float)MsgPredDataDir.nlmsERLE };
+                return new float[NUMBER_OF_ERLES] { MsgPredDataOmni.wolaFdafERLE, MsgPredDataOmni.nlmsERLE, 
+                    MsgPredDataDir.wolaFdafERLE, MsgPredDataDir.nlmsERLE };
             }
         }
 

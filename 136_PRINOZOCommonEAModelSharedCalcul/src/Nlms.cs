@@ -28,7 +28,7 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
             sampleFrequencyHz = sampleFrequencyHzIn;
 
             adaptationSpeed = 2.0f * relativeAdaptationSpeedIn / (float)(numberOfCoefficient);
-            echoReturnLoss = (float)echoReturnLossIn;
+            echoReturnLoss = echoReturnLossIn;
             // One-pole smoothing coefficient from the time constant and the sample rate; a larger
             // sample rate gives a smaller coefficient and slower smoothing per sample.
             powerSmoothingCoefficient = 1.0f - (float)(Math.Exp(-1.0f / ((LC_SMOOTHING_TIME_CONSTANT) * (float)sampleFrequencyHzIn)));

@@ -336,9 +336,8 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
             foreach (MemberInfo aggregateMember in typeof (T).AggregateCollectionMembers())
             {
                 bool perMemoryAssociation =
-                    ((IncludeAggregateParametersAttribute)
-                     aggregateMember.GetCustomAttributes(typeof (IncludeAggregateParametersAttribute), true).Cast
-                                                                                                             <IncludeAggregateParametersAttribute>().First()).AssumePresetIndexes;
+                    aggregateMember.GetCustomAttributes(typeof (IncludeAggregateParametersAttribute), true).Cast
+                                                                                                             <IncludeAggregateParametersAttribute>().First().AssumePresetIndexes;
 
                 // With preset indexes each item gets its loop position as its index; that cannot
                 // be combined with an index this object already has, so the mismatch is refused
@@ -538,9 +537,8 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
             foreach (MemberInfo member in typeof (T).AggregateCollectionMembers())
             {
                 bool perMemoryAssociation =
-                    ((IncludeAggregateParametersAttribute)
-                     member.GetCustomAttributes(typeof (IncludeAggregateParametersAttribute), true).Cast
-                                                                                                   <IncludeAggregateParametersAttribute>().First()).AssumePresetIndexes;
+                    member.GetCustomAttributes(typeof (IncludeAggregateParametersAttribute), true).Cast
+                                                                                                   <IncludeAggregateParametersAttribute>().First().AssumePresetIndexes;
 
                 if (perMemoryAssociation && _identifierIndex.HasValue)
                 {

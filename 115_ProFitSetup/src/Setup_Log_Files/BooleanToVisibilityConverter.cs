@@ -56,7 +56,7 @@ namespace ProFit.Setup.Setup_Log_Files
                 }
                 else
                 {
-                    flag = (bool)temp_value.Value;
+                    flag = temp_value.Value;
                 }
             }
 
@@ -107,11 +107,11 @@ namespace ProFit.Setup.Setup_Log_Files
                     {
                         if (UseLogicalAndInMultiConverter)
                         {
-                            anyNull &= (bool)temp_value.Value;  
+                            anyNull &= temp_value.Value;  
                         }
                         else
                         {
-                            anyNull |= (bool)temp_value.Value;
+                            anyNull |= temp_value.Value;
                         }
                     }
                 }

@@ -24,9 +24,7 @@ namespace PRINOZO.FCP.FirmwareControl.Command_Discovery
                 commands.Add(factory.CreateComponent(context));
             }
 
-            // Requires the context's firmware protocol to implement IBuildDependentCommandSet;
-            // otherwise the cast throws InvalidCastException.
-            return ((IBuildDependentCommandSet)context.FirmwareProtocol).BuildDependentCommandSet(commands.ToArray(), logger, null);
+            return context.FirmwareProtocol.BuildDependentCommandSet(commands.ToArray(), logger, null);
         }
     }
 }

@@ -39,7 +39,7 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
         {
             gattAccess.ThrowIfNull(nameof(gattAccess));
 
-            log ??= ((Logger)Logger.Common()).BindCategory("GATT");
+            log ??= Logger.Common().BindCategory("GATT");
 
             // Disable and bondable enable are always supported; the enhanced characteristic may
             // add up to two more.

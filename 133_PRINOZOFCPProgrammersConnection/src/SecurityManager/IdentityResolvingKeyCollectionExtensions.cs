@@ -23,7 +23,7 @@ namespace PRINOZO.FCP.Programmers.Connection.SecurityManager
             }
 
             // A present key of sixteen zero bytes is treated the same as no key at all.
-            return ((IEnumerable<byte>)irk).SequenceEqual(IdentityResolvingKeyCollection.AllZeroIrk);
+            return irk.SequenceEqual(IdentityResolvingKeyCollection.AllZeroIrk);
         }
 
         /// <summary>
