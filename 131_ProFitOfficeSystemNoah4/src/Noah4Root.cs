@@ -37,7 +37,7 @@ namespace ProFit.OfficeSystem.Noah4
     private const string ROOT_DESCRIPTION = "NOAH4 Office System Root";
     private const string ALREADY_INITIALIZED = "The NOAH4 Office System Root object has already been initialized.";
     private const string NOT_INITIALIZED = "The NOAH4 Office System Root object has not been initialized properly.";
-    private static Noah4Root _instance = (Noah4Root) null;
+    private static Noah4Root _instance = null;
     private static object _instanceLock = new object();
 
     private Noah4Root()
@@ -171,7 +171,7 @@ namespace ProFit.OfficeSystem.Noah4
     {
       // A prompt is shown when no client is initialized, or when offline candidates exist but none
       // has this full name, compared without case.
-      if ((potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>() && (OfficeSystemRoot.Instance.CurrentClient.IsUninitialized || !potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>((Func<OfficeSystem.OfflinePatient, bool>) (offlinePatient => string.Equals(truncatedOfficeSystemPatientName, offlinePatient.FullName, StringComparison.CurrentCultureIgnoreCase))))) || !potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>() && OfficeSystemRoot.Instance.CurrentClient.IsUninitialized)
+      if ((potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>() && (OfficeSystemRoot.Instance.CurrentClient.IsUninitialized || !potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>(offlinePatient => string.Equals(truncatedOfficeSystemPatientName, offlinePatient.FullName, StringComparison.CurrentCultureIgnoreCase)))) || !potentialOfflinePatients.Any<OfficeSystem.OfflinePatient>() && OfficeSystemRoot.Instance.CurrentClient.IsUninitialized)
         OfficeSystemRoot.Instance.PromptForOfflinePatientDetails(potentialOfflinePatients);
     }
 
@@ -202,14 +202,14 @@ namespace ProFit.OfficeSystem.Noah4
         // are logged and then rethrown.
         if (!this.HasCurrentClient && this.ShowPatientBrowser() != ShowPatientBrowserReturn.Pass)
           return false;
-        if (this._noah4.LaunchWithAction(65596.ToString((IFormatProvider) CultureInfo.InvariantCulture)))
+        if (this._noah4.LaunchWithAction(65596.ToString(CultureInfo.InvariantCulture)))
           return true;
-        if (this._noah4.LaunchWithAction(65538.ToString((IFormatProvider) CultureInfo.InvariantCulture)))
+        if (this._noah4.LaunchWithAction(65538.ToString(CultureInfo.InvariantCulture)))
           return true;
       }
       catch (Exception ex)
       {
-        this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Unable to open {0}, exception={1}", (object) "noah audiogram module", (object) ex));
+        this._logger.Error(string.Format(CultureInfo.InvariantCulture, "Unable to open {0}, exception={1}", "noah audiogram module", ex));
         throw;
       }
       return false;
@@ -295,7 +295,7 @@ namespace ProFit.OfficeSystem.Noah4
         }
         ManufacturerInfos.Instance.SetProFitManufacturerInfoByManufacturerGUID(manufacturerInfo.DocumentType_HIMSA_GUID);
         this.SetCurrentClient();
-        IOfficeSystemUser user = (IOfficeSystemUser) new Noah4User();
+        IOfficeSystemUser user = new Noah4User();
         this.SetCurrentUser(user);
         this.OnBeginResourceLocalization(EventArgs.Empty);
         bool flag = false;
@@ -319,7 +319,7 @@ namespace ProFit.OfficeSystem.Noah4
             // an identifier that was actually selected skips the manual browser below.
             if (result == SelectPatientResult.IdentifierButPatientIsLocked || result == SelectPatientResult.IdentifierButCannotSelectPatient)
             {
-              this._logger.Info(string.Format("Noah patient auto-select failed ({0}). Exiting Pro Fit", (object) result));
+              this._logger.Info(string.Format("Noah patient auto-select failed ({0}). Exiting Pro Fit", result));
               this.UIObserver.ShowRemoteProgrammingInitiationPatientSelectionError(result);
               this._noah4.Disconnect();
               return false;
@@ -351,11 +351,11 @@ namespace ProFit.OfficeSystem.Noah4
           if ((strArray != null ? strArray.Length : 0) == 3)
           {
             int result1;
-            int.TryParse(strArray[0], NumberStyles.Integer, (IFormatProvider) CultureInfo.CurrentCulture, out result1);
+            int.TryParse(strArray[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out result1);
             int result2;
-            int.TryParse(strArray[1], NumberStyles.Integer, (IFormatProvider) CultureInfo.CurrentCulture, out result2);
+            int.TryParse(strArray[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out result2);
             int result3;
-            int.TryParse(strArray[2], NumberStyles.Integer, (IFormatProvider) CultureInfo.CurrentCulture, out result3);
+            int.TryParse(strArray[2], NumberStyles.Integer, CultureInfo.CurrentCulture, out result3);
             // Fast data is keyed on the minor version alone. For example "4.7.0" and "4.12.3"
             // enable it, while "4.6.9" does not. The maximum size is read from the connected API
             // right away, so that call needs the connection set up above.
@@ -389,7 +389,7 @@ namespace ProFit.OfficeSystem.Noah4
           if (!(this._noah4.GetLaunchInfoAction() is IAction launchInfoAction))
             return true;
           using (Noah4ActionItemRecord itemRecord = new Noah4ActionItemRecord(launchInfoAction))
-            this.SetStartingItem(OfficeSystemLibrary.Instance.ItemFactory.TryCreateItem((IOfficeSystemItemRecord) itemRecord));
+            this.SetStartingItem(OfficeSystemLibrary.Instance.ItemFactory.TryCreateItem(itemRecord));
         }
       }
       catch (Exception ex)
@@ -419,9 +419,9 @@ namespace ProFit.OfficeSystem.Noah4
         if ((strArray != null ? strArray.Length : 0) == 3)
         {
           int result;
-          int.TryParse(strArray[0], NumberStyles.Integer, (IFormatProvider) CultureInfo.CurrentCulture, out result);
+          int.TryParse(strArray[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out result);
           int result1;
-          int.TryParse(strArray[1], NumberStyles.Integer, (IFormatProvider) CultureInfo.CurrentCulture, out result1);
+          int.TryParse(strArray[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out result1);
           // Remote programming integration requires a minor version of 3 or more. For example
           // "4.3.0" passes and "4.2.9" fails. A null or non-three-part version always yields
           // false.
@@ -433,7 +433,7 @@ namespace ProFit.OfficeSystem.Noah4
 
     public string LaunchModuleIdentifier
     {
-      get => this._moduleID.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      get => this._moduleID.ToString(CultureInfo.InvariantCulture);
     }
 
     public string CloudOfficeSystemName => "NOAH4";
@@ -462,11 +462,11 @@ namespace ProFit.OfficeSystem.Noah4
       // is selected and no events are raised.
       if (string.Equals(remoteProgrammingIdentifier, identifier, StringComparison.OrdinalIgnoreCase))
       {
-        this._logger.Info(string.Format("CLOUD AUTOLAUNCH - Identifier {0} matches current patient ({1})", (object) identifier, (object) (remoteProgrammingIdentifier ?? "null")));
+        this._logger.Info(string.Format("CLOUD AUTOLAUNCH - Identifier {0} matches current patient ({1})", identifier, remoteProgrammingIdentifier ?? "null"));
         return SelectPatientResult.IdentifierAndPatientWasSelected;
       }
-      this._logger.Info(string.Format("CLOUD AUTOLAUNCH - Identifier {0} does not match current patient ({1})", (object) identifier, (object) (remoteProgrammingIdentifier ?? "null")));
-      if (!((IModuleAPI) this.Noah4).ModulesCanSetPatient)
+      this._logger.Info(string.Format("CLOUD AUTOLAUNCH - Identifier {0} does not match current patient ({1})", identifier, remoteProgrammingIdentifier ?? "null"));
+      if (!this.Noah4.ModulesCanSetPatient)
       {
         this._logger.Info("CLOUD AUTOLAUNCH - Module cannot set patient; wrong patient currently selected");
         return SelectPatientResult.IdentifierButCannotSelectPatient;
@@ -477,11 +477,11 @@ namespace ProFit.OfficeSystem.Noah4
         // The ES path cannot look patients up by info. It decodes each company-module setup as
         // ASCII and matches the deserialized PatientIdentifier exactly, so the match is
         // case-sensitive. The non-ES lookup leaves matching to Noah.
-        patientIds = this.Noah4.GetPatientSetupForCompanyModulesEx().Where<PatientSetup>((Func<PatientSetup, bool>) (setup =>
+        patientIds = this.Noah4.GetPatientSetupForCompanyModulesEx().Where<PatientSetup>(setup =>
         {
           string str = System.Text.Encoding.ASCII.GetString(setup.Setup);
           return Noah4Client.Instance.DeserializePatientInfo(str).PatientIdentifier == identifier;
-        })).Select<PatientSetup, int>((Func<PatientSetup, int>) (setup => setup.PatientId)).ToArray<int>();
+        }).Select<PatientSetup, int>(setup => setup.PatientId).ToArray<int>();
       }
       else
       {
@@ -493,14 +493,14 @@ namespace ProFit.OfficeSystem.Noah4
         return SelectPatientResult.NoIdentifier;
       }
       if (patientIds.Length > 1)
-        this._logger.Info("CLOUD AUTOLAUNCH - Found " + patientIds.Length.ToString((IFormatProvider) CultureInfo.InvariantCulture) + " patients for identifier: " + identifier);
+        this._logger.Info("CLOUD AUTOLAUNCH - Found " + patientIds.Length.ToString(CultureInfo.InvariantCulture) + " patients for identifier: " + identifier);
       // SetPatientByInfo reports the chosen patient through patientID. -1 means none was chosen.
       // The same -1 sentinel governs all three checks below.
       int patientID = -1;
-      ((IModuleAPI) this.Noah4).SetPatientByInfo(patientIds, out patientID);
+      this.Noah4.SetPatientByInfo(patientIds, out patientID);
       if (patientID != -1)
       {
-        this._logger.Info("CLOUD AUTOLAUNCH - Successfully selected patient: " + patientID.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+        this._logger.Info("CLOUD AUTOLAUNCH - Successfully selected patient: " + patientID.ToString(CultureInfo.InvariantCulture));
         this.OnPatientSelected();
       }
       if (patientID != -1)
@@ -509,7 +509,7 @@ namespace ProFit.OfficeSystem.Noah4
         // is reported as locked.
         if (string.IsNullOrEmpty(Noah4Root.Instance.CurrentClient.LastName))
         {
-          this._logger.Info("CLOUD AUTOLAUNCH - Patient Id found but patient not selected. Patient might be locked: " + patientID.ToString((IFormatProvider) CultureInfo.InvariantCulture));
+          this._logger.Info("CLOUD AUTOLAUNCH - Patient Id found but patient not selected. Patient might be locked: " + patientID.ToString(CultureInfo.InvariantCulture));
           return SelectPatientResult.IdentifierButPatientIsLocked;
         }
       }
@@ -517,7 +517,7 @@ namespace ProFit.OfficeSystem.Noah4
       return patientID != -1 ? SelectPatientResult.IdentifierAndPatientWasSelected : patientIds.Length > 1 ? SelectPatientResult.MultiplePatientsFound : SelectPatientResult.NoIdentifier;
     }
 
-    public bool IsPatientSelected => ((IModuleAPI) this.Noah4).CurrentPatient.IsSet();
+    public bool IsPatientSelected => this.Noah4.CurrentPatient.IsSet();
 
     public ICloudOfficeSystemClient CloudClient => (ICloudOfficeSystemClient) this.CurrentClient;
 
@@ -534,7 +534,7 @@ namespace ProFit.OfficeSystem.Noah4
       {
         try
         {
-          this.PromptForOfflinePatientDetails((IReadOnlyPair<OfficeSystem.OfflinePatient>) null);
+          this.PromptForOfflinePatientDetails(null);
         }
         catch
         {
@@ -551,7 +551,7 @@ namespace ProFit.OfficeSystem.Noah4
           // The patient browser is run at ApplicationIdle priority, so pending UI work completes
           // before the modal third-party window opens. The End call in the finally block runs even
           // if the browser throws.
-          Dispatcher.CurrentDispatcher.Invoke((System.Action) (() => patientByInfoWasSuccessful = ((IModuleAPI) this._noah4).SetPatientByInfo((int[]) null, out patientID)), DispatcherPriority.ApplicationIdle, Array.Empty<object>());
+          Dispatcher.CurrentDispatcher.Invoke((System.Action) (() => patientByInfoWasSuccessful = this._noah4.SetPatientByInfo(null, out patientID)), DispatcherPriority.ApplicationIdle, Array.Empty<object>());
         }
         finally
         {
@@ -571,11 +571,11 @@ namespace ProFit.OfficeSystem.Noah4
     private void OnPatientSelected()
     {
       Noah4Client.Instance.SyncWithNoah4 = true;
-      this.SetCurrentClient((IOfficeSystemClient) Noah4Client.Instance);
+      this.SetCurrentClient(Noah4Client.Instance);
       Noah4Client.Instance.Fetch();
       Noah4Root.Noah4NotificationEventHandler actionUpdated = this.ActionUpdated;
       if (actionUpdated != null)
-        actionUpdated((object) this, new Noah4NotificationType?());
+        actionUpdated(this, new Noah4NotificationType?());
       this.RaisePatientChangedEvent();
     }
 
@@ -591,8 +591,8 @@ namespace ProFit.OfficeSystem.Noah4
 
     public string GetCurrentPatientLegacyPatientId()
     {
-      if (!((IModuleAPI) this.Noah4).CurrentPatient.IsSet())
-        return (string) null;
+      if (!this.Noah4.CurrentPatient.IsSet())
+        return null;
       PatientSetup[] patientSetups;
       try
       {
@@ -600,11 +600,11 @@ namespace ProFit.OfficeSystem.Noah4
       }
       catch (Exception ex)
       {
-        return (string) null;
+        return null;
       }
       // Failures to read the setups, and empty results, return null. Only the first setup's
       // patient ID is used.
-      return patientSetups == null || patientSetups.Length == 0 ? (string) null : patientSetups.FirstOrDefault<PatientSetup>().PatientId.ToString((IFormatProvider) CultureInfo.InvariantCulture);
+      return patientSetups == null || patientSetups.Length == 0 ? null : patientSetups.FirstOrDefault<PatientSetup>().PatientId.ToString(CultureInfo.InvariantCulture);
     }
 
     public static bool CheckRegistryIfNoah4Installed()
@@ -622,7 +622,7 @@ namespace ProFit.OfficeSystem.Noah4
         this._noah4.Disconnect();
         EventHandler connectStatusChanged = this.ConnectStatusChanged;
         if (connectStatusChanged != null)
-          connectStatusChanged((object) this, EventArgs.Empty);
+          connectStatusChanged(this, EventArgs.Empty);
       }
       this.IsConnectedToNoah4 = false;
     }
@@ -648,7 +648,7 @@ namespace ProFit.OfficeSystem.Noah4
         this._noah4.Connect(this._moduleID);
         EventHandler connectStatusChanged = this.ConnectStatusChanged;
         if (connectStatusChanged != null)
-          connectStatusChanged((object) this, EventArgs.Empty);
+          connectStatusChanged(this, EventArgs.Empty);
         this.IsConnectedToNoah4 = true;
         this.ConnectionOccured = true;
         if (showPreferencesWarningOnConnect)
@@ -657,8 +657,8 @@ namespace ProFit.OfficeSystem.Noah4
       }
       catch (NoahModuleConnectException ex)
       {
-        this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Error connecting to Noah4, exception={0}, result={1}", (object) ex, (object) ex.Result));
-        this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "_moduleID={0}", (object) this._moduleID));
+        this._logger.Error(string.Format(CultureInfo.InvariantCulture, "Error connecting to Noah4, exception={0}, result={1}", ex, ex.Result));
+        this._logger.Error(string.Format(CultureInfo.InvariantCulture, "_moduleID={0}", this._moduleID));
         this.IsConnectedToNoah4 = false;
         ConnectRes connectResult = ex.Result;
         // A module-not-found error names the manufacturer only for module IDs defined in
@@ -666,8 +666,8 @@ namespace ProFit.OfficeSystem.Noah4
         if (connectResult == ConnectRes.ERRMODULENOTFOUND)
         {
           string messageBoxMessage1 = string.Empty;
-          if (Enum.IsDefined(typeof (ModuleIDEnum), (object) this._moduleID))
-            messageBoxMessage1 = string.Format((IFormatProvider) CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.mbNoahMustBeConfiguredInModuleSetup), (object) ManufacturerInfos.Instance.GetByModuleID(this._moduleID).ManufacturerName);
+          if (Enum.IsDefined(typeof (ModuleIDEnum), this._moduleID))
+            messageBoxMessage1 = string.Format(CultureInfo.InvariantCulture, UITranslator.GetString(ProFitStringKeys.mbNoahMustBeConfiguredInModuleSetup), ManufacturerInfos.Instance.GetByModuleID(this._moduleID).ManufacturerName);
           else
             messageBoxMessage1 = UITranslator.GetString(ProFitStringKeys.mbProfitConnectedInUnsupormortedWay);
           this.UIObserver.ShowUIMessageBox(messageBoxMessage1, UITranslator.GetString(ProFitStringKeys.catModuleSetup), MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
@@ -682,7 +682,7 @@ namespace ProFit.OfficeSystem.Noah4
       }
       catch (Exception ex)
       {
-        this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Error connecting to Noah4, exception={0}", (object) ex));
+        this._logger.Error(string.Format(CultureInfo.InvariantCulture, "Error connecting to Noah4, exception={0}", ex));
         this.IsConnectedToNoah4 = false;
         // Unexpected errors return true when showErrorPromptOnCancel is false, even though the
         // connection is not up. Callers must recheck IsConnectedToNoah4, as InvokeClient and
@@ -724,13 +724,13 @@ namespace ProFit.OfficeSystem.Noah4
           Noah4Root.Noah4NotificationEventHandler actionUpdated = this.ActionUpdated;
           if (actionUpdated == null)
             break;
-          actionUpdated((object) this, new Noah4NotificationType?(notification));
+          actionUpdated(this, new Noah4NotificationType?(notification));
           break;
         case Noah4NotificationType.ModuleDisconnect:
           this.HandleModuleDisconnect();
           break;
         case Noah4NotificationType.MustDisconnect:
-          this._logger.Error(string.Format((IFormatProvider) CultureInfo.InvariantCulture, "Noah4 MustDisconnect event"));
+          this._logger.Error(string.Format(CultureInfo.InvariantCulture, "Noah4 MustDisconnect event"));
           string messageBoxMessage = UITranslator.GetString(ProFitStringKeys.noah_api_error_blocked_message);
           string messageBoxTitle = UITranslator.GetString(ProFitStringKeys.catFitting);
           this.UIObserver.ShowUIMessageBox(messageBoxMessage, messageBoxTitle, MessageBoxButtons.OK, CustomMessageBoxIcon.Warning);
@@ -744,11 +744,11 @@ namespace ProFit.OfficeSystem.Noah4
             break;
           Noah4Root.Noah4NotificationEventHandler actionUpdated1 = this.ActionUpdated;
           if (actionUpdated1 != null)
-            actionUpdated1((object) this, new Noah4NotificationType?(notification));
+            actionUpdated1(this, new Noah4NotificationType?(notification));
           // A patient-changed event is raised only if a client existed before the refetch.
           int num2 = this.HasCurrentClient ? 1 : 0;
           Noah4Client.Instance.SyncWithNoah4 = true;
-          this.SetCurrentClient((IOfficeSystemClient) Noah4Client.Instance);
+          this.SetCurrentClient(Noah4Client.Instance);
           Noah4Client.Instance.Fetch();
           if (num2 != 0)
             this.RaisePatientChangedEvent();
@@ -762,10 +762,10 @@ namespace ProFit.OfficeSystem.Noah4
           Thread.Sleep(250);
           Noah4Root.Noah4NotificationEventHandler actionUpdated2 = this.ActionUpdated;
           if (actionUpdated2 != null)
-            actionUpdated2((object) this, new Noah4NotificationType?(notification));
+            actionUpdated2(this, new Noah4NotificationType?(notification));
           Noah4Client.Instance.SyncWithNoah4 = true;
           Noah4Client.Instance.Fetch(false);
-          this.SetCurrentClient((IOfficeSystemClient) Noah4Client.Instance);
+          this.SetCurrentClient(Noah4Client.Instance);
           this.RaisePatientUpdatedEvent();
           break;
         case Noah4NotificationType.ClientAssociatedDataChanged:
@@ -773,7 +773,7 @@ namespace ProFit.OfficeSystem.Noah4
           Noah4Root.Noah4NotificationEventHandler actionUpdated3 = this.ActionUpdated;
           if (actionUpdated3 == null)
             break;
-          actionUpdated3((object) this, new Noah4NotificationType?(notification));
+          actionUpdated3(this, new Noah4NotificationType?(notification));
           break;
       }
     }
@@ -793,10 +793,10 @@ namespace ProFit.OfficeSystem.Noah4
       int num = this.HasCurrentClient ? 1 : 0;
       Noah4Client.Instance.SyncWithNoah4 = true;
       Noah4Client.Instance.Fetch();
-      this.SetCurrentClient((IOfficeSystemClient) Noah4Client.Instance);
+      this.SetCurrentClient(Noah4Client.Instance);
       Noah4Root.Noah4NotificationEventHandler actionUpdated = this.ActionUpdated;
       if (actionUpdated != null)
-        actionUpdated((object) this, new Noah4NotificationType?());
+        actionUpdated(this, new Noah4NotificationType?());
       if (num != 0)
         this.RaisePatientChangedEvent();
       this.UIObserver.NavigateToWelcome();
@@ -810,12 +810,12 @@ namespace ProFit.OfficeSystem.Noah4
         bool connectedToNoah4 = this.IsConnectedToNoah4;
         Noah4Client.Instance.SyncWithNoah4 = connectedToNoah4;
         Noah4Client.Instance.Fetch();
-        currentClient = (IOfficeSystemClient) Noah4Client.Instance;
+        currentClient = Noah4Client.Instance;
       }
       catch (Exception ex)
       {
         this._logger.SwallowedExceptionDebug(1, "");
-        currentClient = (IOfficeSystemClient) null;
+        currentClient = null;
       }
       this.SetCurrentClient(currentClient);
     }
@@ -831,9 +831,9 @@ namespace ProFit.OfficeSystem.Noah4
       get
       {
         if (!this.SupportsClientlessAudiogramProvider)
-          return (IOfficeSystemClientlessAudiogramProvider) null;
+          return null;
         if (this._clientlessAudiogramProvider == null)
-          this._clientlessAudiogramProvider = (IOfficeSystemClientlessAudiogramProvider) new NullOfficeSystemClientlessAudiogramProvider();
+          this._clientlessAudiogramProvider = new NullOfficeSystemClientlessAudiogramProvider();
         return this._clientlessAudiogramProvider;
       }
     }
@@ -847,7 +847,7 @@ namespace ProFit.OfficeSystem.Noah4
         this._noah4.Disconnect();
         EventHandler connectStatusChanged = this.ConnectStatusChanged;
         if (connectStatusChanged != null)
-          connectStatusChanged((object) this, EventArgs.Empty);
+          connectStatusChanged(this, EventArgs.Empty);
         this._noah4.Dispose();
       }
       // When Noah is not installed, a null wrapper is used so that _noah4 is never left null after
@@ -858,14 +858,14 @@ namespace ProFit.OfficeSystem.Noah4
         string execPath = Noah4Root.Instance.UIObserver?.ExecutablePath();
         // Noah notifications arrive through this callback and are marshalled to the UI thread. The
         // raw NotificationType is mapped before OnEventPublisher_Notify sees it.
-        this._noah4 = (IModuleAPI) new Noah4ZendavexApi((INoah4CallbackHandler) cbh, execPath, (Action<int>) (e =>
+        this._noah4 = new Noah4ZendavexApi(cbh, execPath, e =>
         {
           Noah4Root.EventHandlerNotifyDelegate method = new Noah4Root.EventHandlerNotifyDelegate(args => Noah4Root.Instance.OnEventPublisher_Notify(Noah4Root.GetNoah4NotificationType((NotificationType) args)));
-          Noah4Root.Instance.UIObserver.ExecuteOnUIThread((Delegate) method, (object) e);
-        }));
+          Noah4Root.Instance.UIObserver.ExecuteOnUIThread(method, e);
+        });
       }
       else
-        this._noah4 = (IModuleAPI) new NullModuleAPIWrapper();
+        this._noah4 = new NullModuleAPIWrapper();
     }
 
     /// <summary>
