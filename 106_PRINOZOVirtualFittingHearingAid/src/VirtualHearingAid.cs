@@ -428,8 +428,7 @@ namespace PRINOZO.VirtualFitting.HearingAid
         {
             HearingAidConfiguration = newConfiguration;
 
-            var transaction = new DisposableTransaction(() => HearingAidConfigurationChangeComplete?.Invoke(this, EventArgs.Empty));
-            return transaction;
+            return new DisposableTransaction(() => HearingAidConfigurationChangeComplete?.Invoke(this, EventArgs.Empty));
         }
         #endregion ITransactionalMatrixChangeListener
     }

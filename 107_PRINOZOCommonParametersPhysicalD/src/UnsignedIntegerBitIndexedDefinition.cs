@@ -132,9 +132,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
 
             var exceptionProneResult = _bitRanges
               .Select((range, i) => CreateBufferSegment(range, i, value));
-            var result = exceptionProneResult.ToArray();
-
-            return result;
+            return exceptionProneResult.ToArray();
         }
 
         /// <summary>
@@ -145,8 +143,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
         {
             var encodedValue = EncodeValue(value, outOfRangeCallback);
             IRandomAccessBuffer buffer = new ArrayBackedRandomAccessBuffer(encodedValue);
-            var result = DecodeValue(buffer, outOfRangeCallback);
-            return result;
+            return DecodeValue(buffer, outOfRangeCallback);
         }
 
         private IBufferSegment CreateBufferSegment(AddressRange range, int index, uint value)

@@ -136,8 +136,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
         {
             var encodedValue = EncodeValue(value, outOfRangeCallback);
             IRandomAccessBuffer buffer = new ArrayBackedRandomAccessBuffer(encodedValue);
-            var result = DecodeValue(buffer, outOfRangeCallback);
-            return result;
+            return DecodeValue(buffer, outOfRangeCallback);
         }
 
         public override uint Cast(object obj) => Convert.ToUInt32(obj, System.Globalization.CultureInfo.InvariantCulture);

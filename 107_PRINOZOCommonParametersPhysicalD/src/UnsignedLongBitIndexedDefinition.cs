@@ -143,9 +143,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             // surfaces in this call.
             var exceptionProneResult = _bitRanges
               .Select((range, i) => CreateBufferSegment(range, i, value));
-            var result = exceptionProneResult.ToArray();
-
-            return result;
+            return exceptionProneResult.ToArray();
         }
 
         /// <summary>
@@ -156,8 +154,7 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
         {
             var encodedValue = EncodeValue(value, outOfRangeCallback);
             IRandomAccessBuffer buffer = new ArrayBackedRandomAccessBuffer(encodedValue);
-            var result = DecodeValue(buffer, outOfRangeCallback);
-            return result;
+            return DecodeValue(buffer, outOfRangeCallback);
         }
 
         private IBufferSegment CreateBufferSegment(AddressRange range, int index, ulong value)

@@ -121,8 +121,7 @@ namespace PRINOZO.Common.EAModel
                 newStages.RemoveAt(indexOfExistingStage);
                 newStages.Insert(indexOfExistingStage, newStage);
             }
-            var result = new ModelStageCollection(newStages);
-            return result;
+            return new ModelStageCollection(newStages);
         }
     }
 }

@@ -763,9 +763,7 @@ namespace ProFit.Setup.Uninstall
         /// <returns></returns>
         private static bool IsRunning(string process)
         {
-            bool isrunning = Process.GetProcessesByName(process).Length > 0;
-
-            return isrunning;
+            return Process.GetProcessesByName(process).Length > 0;
         }
 
         /// <summary>

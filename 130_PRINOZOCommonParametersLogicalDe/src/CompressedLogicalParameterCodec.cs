@@ -616,9 +616,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
             currentElementValue = (uint)((previousElementValue + decodedDelta) & MathExtensions.RaiseTwoToPower(bitCount) - 1);
             if (currentElementValue > MathExtensions.RaiseTwoToPower(bitCount)) throw new System.InvalidOperationException("The decoded value is greater than value that can fit in the definition's width. Something went wrong.");
 
-            var currentElementValueBytes = currentElementValue.ToBigEndianBytes(sizeInBytes);
-
-            return currentElementValueBytes;
+            return currentElementValue.ToBigEndianBytes(sizeInBytes);
         }
 
         private static byte ReverseBitsInByte(byte input)

@@ -40,8 +40,7 @@ namespace PRINOZO.Common.Parameters.LogicalDefinitions
       {
          // Number of elements defined for the parameter, e.g. 40 for an entry laid out like
          // PatientName.
-         int result = _definitionStorage.GetElementKeys(parameterName).Length;
-         return result;
+         return _definitionStorage.GetElementKeys(parameterName).Length;
       }
 
 

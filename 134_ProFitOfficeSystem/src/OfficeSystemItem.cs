@@ -343,8 +343,7 @@ namespace ProFit.OfficeSystem
 		{
 			// The input stream is disposed on return; the caller owns the decompressed stream.
 			using var inputStream = new MemoryStream(data);
-			var decompressedStream = inputStream.DecompressBZip2();
-			return decompressedStream;
+			return inputStream.DecompressBZip2();
 		}
 	}
 }

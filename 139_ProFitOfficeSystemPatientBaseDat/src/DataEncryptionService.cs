@@ -45,8 +45,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
 
             // The value is trimmed first, so leading and trailing spaces do not survive a round
             // trip through storage.
-            var outByte = PatientBaseSecurityServiceClient.Encrypt(dataToEncrypt.Trim(), _aesKey, _aesIv, _salt);
-            return outByte;
+            return PatientBaseSecurityServiceClient.Encrypt(dataToEncrypt.Trim(), _aesKey, _aesIv, _salt);
         }
 
         /// <summary>
@@ -60,8 +59,7 @@ namespace ProFit.OfficeSystem.PatientBase.Data.Common
             // Null input gives null back; an empty array is still passed on for decryption.
             if (dataToDecrypt == null)
                 return null;
-            var outString = PatientBaseSecurityServiceClient.Decrypt(dataToDecrypt, _aesKey, _aesIv, _salt);
-            return outString;
+            return PatientBaseSecurityServiceClient.Decrypt(dataToDecrypt, _aesKey, _aesIv, _salt);
         }
 
         /// <summary>

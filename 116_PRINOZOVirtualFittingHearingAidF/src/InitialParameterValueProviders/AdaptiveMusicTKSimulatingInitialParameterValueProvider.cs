@@ -129,8 +129,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProvide
 
             // Splits the request into TK names (true) and everything else (false); matching is by
             // name only, across all presets.
-            var parameterGroupings = parameterIdentifiers.GroupByBool(parameterIdentifier => _tkParameterPairs.Keys.Contains(parameterIdentifier.Name));
-            return parameterGroupings;
+            return parameterIdentifiers.GroupByBool(parameterIdentifier => _tkParameterPairs.Keys.Contains(parameterIdentifier.Name));
         }
     }
 }

@@ -196,8 +196,7 @@ namespace PRINOZO.VirtualFitting.HearingAid.Factory.Sessions
             // The string passed in is always parsed, replacing any record cached by an earlier
             // call, so the key comes from the instrument supplied here.
             _deserialized = _sessionInstrumentSerializer.DeserializeFromString(_sessionInstrument);
-            var key = ExtractMarketingKeyFromDeserialized(repositoryContainer);
-            return key;
+            return ExtractMarketingKeyFromDeserialized(repositoryContainer);
         }
 
         private IMarketedHearingAidConfigurationKey ExtractMarketingKeyFromDeserialized(RepositoryContainer repositoryContainer)

@@ -89,9 +89,7 @@ namespace PRINOZO.FCP.Programmers.RemoteProgramming
                 throw new ArgumentException(FormattableString.Invariant($"The {typedMessageType} type requires at least one {nameof(SupportsMessageTypeAttribute)} to be supported."), nameof(typedMessageType));
             }
             
-            IMessageType[] messageTypes = messageTypeAttributes.Select(attribute => attribute.MessageType).ToArray();
-
-            return messageTypes;
+            return messageTypeAttributes.Select(attribute => attribute.MessageType).ToArray();
         }
     }
 }

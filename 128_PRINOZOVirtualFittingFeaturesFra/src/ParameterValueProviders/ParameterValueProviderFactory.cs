@@ -75,9 +75,7 @@ namespace PRINOZO.VirtualFitting.Features.Framework.ParameterValueProviders
 
             // The lambda uses the factory's own transaction factory rather than the one it is
             // passed.
-            var returnValue = CreateParameterValueProvider(parameterIdentifier, new NamedParameterValueProviderFactoryFunc<T>((serializationTransactionFactory, deserializationNotifier, name) => new ParameterValueProvider<T>(ParameterSerializationTransactionFactory, deserializationNotifier, name, parameterPermission, parameterValueQuantizer, snapToNearestQuantizedValue)));
-
-            return returnValue;
+            return CreateParameterValueProvider(parameterIdentifier, new NamedParameterValueProviderFactoryFunc<T>((serializationTransactionFactory, deserializationNotifier, name) => new ParameterValueProvider<T>(ParameterSerializationTransactionFactory, deserializationNotifier, name, parameterPermission, parameterValueQuantizer, snapToNearestQuantizedValue)));
         }
 
         public IParameterValueProvider<T> CreateParameterValueProvider<T>(ParameterIdentifier parameterIdentifier, NamedParameterValueProviderFactoryFunc<T> createParameterValueProviderFunc)
