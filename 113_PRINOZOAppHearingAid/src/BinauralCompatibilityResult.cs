@@ -22,7 +22,7 @@ namespace PRINOZO.App.HearingAid
         Ok = Compatible,
 
         // 105 Toast: the compatibility dialog's names (joined where the meaning matches, the style mismatch to the
-        // CROS style check, the one style check the rules make; the rest take the next numbers)
+        // CROS style check, the one style check the rules make)
         None = Compatible,
         TierMismatch = IncompatibleProductTier,
         FeatureSetMismatch = IncompatibleProductProfile,

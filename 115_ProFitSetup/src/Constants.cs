@@ -1,7 +1,7 @@
 namespace ProFit.Setup
 {
     /// <summary>
-    /// The installer's shared constants; written from its callers (the install loop's polling waits).
+    /// The installer's shared constants (the install loop's polling waits).
     /// </summary>
     public static class Constants
     {

@@ -7,7 +7,7 @@ namespace ProFit.Setup
     /// <summary>
     /// Opens a file the installer reads by name: the file in the given folder (the current folder when
     /// none is given), else the resource of that name in the given assembly (the installer when none is
-    /// given). Written from its caller, the install loop, which reads its feature list through it.
+    /// given). The install loop reads its feature list through it.
     /// </summary>
     public static class FileIO
     {

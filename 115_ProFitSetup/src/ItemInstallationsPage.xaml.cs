@@ -5,7 +5,7 @@ namespace ProFit.Setup
 {
     /// <summary>
     /// The installation page: each queued install step with its progress, from the Installs that its
-    /// model exposes. Written from its caller, SetupViewModel, in the shape of the other pages.
+    /// model exposes.
     /// </summary>
     public partial class ItemInstallationsPage : Page
     {

@@ -13,7 +13,7 @@ namespace ProFit.Setup
     /// Picks the installer's language: one entry for each translation file of the manufacturer's target
     /// audience (StringsForInstaller/ProFitInstaller.&lt;audience&gt;.&lt;locale&gt;.txt), starting on the
     /// one of the culture it is given (by its name, else its language), else the first. The chosen one
-    /// sets the translation context. Written from its caller, SetupViewModel.
+    /// sets the translation context.
     /// </summary>
     public partial class LanguagePage : Page
     {

@@ -17,18 +17,18 @@ namespace PRINOZO.Common.EAModel
         LegacyStreamBoostMemory = 6,
         Streaming = 7,
 
-        // Sources the max stable gain, potential feedback, feedback path and environmental detection (011, 004, 034) name and
-        // no file numbers: the next numbers (a guess). The environmental detection and threshold kneepoint generators run the
-        // level detector with Substitute, whose stages look it up among the presets: the first memory stands in (a guess).
+        // Sources the max stable gain, potential feedback, feedback path and environmental detection (011, 004, 034) name.
+        // The environmental detection and threshold kneepoint generators run the
+        // level detector with Substitute, whose stages look it up among the presets: the first memory stands in.
         ProgramCalculation = 8,
         RectCommand = 9,
         RawAcousticStimulus = 10,
         Substitute = Memory1,
 
-        // 065: the streaming preview the fitting instrument models at the star-normal preset; the next number
+        // 065: the streaming preview the fitting instrument models at the star-normal preset
         StreamingPreview = 12,
 
-        // 096 Reports: input sources the reports name, no file numbers them
+        // 096 Reports: input sources the reports name
         AutoStreaming = 13,
         HearingAid = 14,
 

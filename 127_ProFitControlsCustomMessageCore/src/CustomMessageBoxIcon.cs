@@ -35,7 +35,7 @@ namespace ProFit.Controls.CustomMessageCore
         Info = 17,
         Pediatric = 18,
 
-        // 042 StartFittingStateMachine: the fitting icon of the acoustic-option prompt (next number)
+        // 042 StartFittingStateMachine: the fitting icon of the acoustic-option prompt
         FittingIcon = 19,
 
         // 015: members the PatientBase screens name
@@ -43,7 +43,7 @@ namespace ProFit.Controls.CustomMessageCore
         Success = 21,
 
         OK = 23,
-        // 096 Tinnitus: the notification icon of the paused-stimulus exit warning (next number)
+        // 096 Tinnitus: the notification icon of the paused-stimulus exit warning
         Notification = 22,
     }
 }

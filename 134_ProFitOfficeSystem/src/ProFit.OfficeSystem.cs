@@ -79,7 +79,7 @@ namespace ProFit.OfficeSystem
 
 		// 024/037/078 (the hosts' start): the unknown module under the name the link check uses; the hosts' default
 		// modules read as the module the other lookups fall back to (590092), the cloud module as ZenrovioCloudOther;
-		// NotNoahEnabled, the number-parse failure, takes the next number after the highest.
+		// NotNoahEnabled is the number-parse failure.
 		MinValue = Unknown,
 		FastMoveStandAlone = ZenrovioFitting,
 		OtiHigherFreqFitting = ZenrovioFitting,

@@ -4,7 +4,7 @@ namespace ProFit.Setup.Frame_Pages
 {
     /// <summary>
     /// The buttons while the install runs: Cancel only, routed to the window's cancel command, which
-    /// disables the button named "Cancel". Written from its callers, SetupViewModel and MainWindow.
+    /// disables the button named "Cancel".
     /// </summary>
     public partial class CancelButtonPage : Page
     {

@@ -5,7 +5,7 @@ namespace ProFit.Setup.Frame_Pages
 {
     /// <summary>
     /// The options page's buttons: Cancel, and Install, which the install command enables while the
-    /// install location is valid. Written from its caller, SetupViewModel.
+    /// install location is valid.
     /// </summary>
     public partial class CancelInstallButtonPage : Page
     {

@@ -5,7 +5,6 @@ namespace ProFit.Setup.Frame_Pages
 {
     /// <summary>
     /// The welcome page's buttons: Cancel, and Next to the options once the licence is agreed to.
-    /// Written from its caller, SetupViewModel.
     /// </summary>
     public partial class CancelNextButtonPage : Page
     {

@@ -4,7 +4,7 @@ namespace ProFit.Setup.Frame_Pages
 {
     /// <summary>
     /// A page that shows nothing, put in a frame whose step has no content (the language frame once the
-    /// language is chosen). Written from its caller, SetupViewModel.
+    /// language is chosen).
     /// </summary>
     public partial class EmptyPage : Page
     {

@@ -5,7 +5,7 @@ namespace ProFit.Setup.Frame_Pages
 {
     /// <summary>
     /// The last page's button, named "Finish" (a silent run presses it through UI automation), which
-    /// closes the window. Written from its caller, SetupViewModel.
+    /// closes the window.
     /// </summary>
     public partial class FinishButtonPage : Page
     {

@@ -1,7 +1,7 @@
 namespace PRINOZO.VirtualFitting.HearingAid.Factory.InitialParameterValueProviders
 {
     /// <summary>
-    /// Names the three threshold kneepoint parameters of a preset for one firmware (written from its callers: reset to
+    /// Names the three threshold kneepoint parameters of a preset for one firmware (its callers: reset to
     /// factory settings in 054 and the adaptive music TK provider).
     /// </summary>
     public interface IThresholdKneepointParameterNameProvider

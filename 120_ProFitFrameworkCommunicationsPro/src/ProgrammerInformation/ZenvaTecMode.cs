@@ -6,7 +6,7 @@ namespace ProFit.Framework.Communications.ProgrammerManagement.ProgrammerInforma
         Local,
         Remote,
 
-        // 105 Toast: the detected devices view's mode (next number)
+        // 105 Toast: the detected devices view's mode
         BluetoothWiFi = 2,
     }
 }

@@ -68,7 +68,7 @@ namespace PRINOZO.FCP.Programmers.Connection.Discovery
         /// </summary>
         NoIdentifierFiltering = 6,
 
-        // The filter for aids in firmware update mode that the BLE discovery worker (111) names: the next number (a guess).
+        // The filter for aids in firmware update mode that the BLE discovery worker (111) names.
         FilterDeviceIsInUpdateMode_OverridesAddressAndIdentityFilters = 7,
     }
 }

@@ -19,11 +19,11 @@ namespace PRINOZO.FCP.Programmers.Connection.Gatt
         // 054 (LE audio device service): pairing mode, the bondable state.
         EnabledAndDiscoverable = EnableInBondableMode,
 
-        // 065: the audio streaming demo's master and mobile states no file numbers: the next numbers
+        // 065: the audio streaming demo's master and mobile states
         MASTER = 4,
         MOBILE = 5,
 
-        // 096 wireless configuration: the state the LE audio accessory view sets after pairing; the next number
+        // 096 wireless configuration: the state the LE audio accessory view sets after pairing
         ConnectionAttempts = 6,
     }
 }

@@ -4,7 +4,7 @@ namespace PRINOZO.TeldeLia.Parameters.Conversion.ManufacturerDataArea.Fixes
 {
     /// <summary>
     /// The fitting time that the manufacturer data area of the SSI platforms holds when no fitting time is stored
-    /// (written from its caller, the receiver change in 054: the epoch of MDA_FittingTime's translator,
+    /// (its caller, the receiver change in 054: the epoch of MDA_FittingTime's translator,
     /// <c>SecondsSinceTranslator.UtcSinceUnixEpoch</c>).
     /// </summary>
     public static class FittingTimeFix

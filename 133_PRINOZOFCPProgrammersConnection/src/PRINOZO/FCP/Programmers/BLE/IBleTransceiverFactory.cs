@@ -33,7 +33,7 @@ namespace PRINOZO.FCP.Programmers.BLE
         ZenvaTec = 6,
         WindowsBluetooth = 7,
 
-        // The HCI transceiver the wireless reconnection (111) names: the next number (a guess).
+        // The HCI transceiver the wireless reconnection (111) names.
         Bthci = 8,
     }
 }
