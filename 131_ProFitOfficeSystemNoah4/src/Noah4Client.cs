@@ -214,7 +214,7 @@ namespace ProFit.OfficeSystem.Noah4
             }
 
             if (patientSetups.Length == 1) {
-                // As per ARROW-1400, it doesn't matter which module created this data
+                // It doesn't matter which module created this data
                 return patientSetups.First();
             }
 

@@ -9,9 +9,6 @@ namespace PRINOZO.FCP.Programmers.Connection
 
     using static PRINOZO.FCP.Programmers.Connection.Gatt.Uuid;
 
-    /// <summary>
-    /// See CORE-13503.
-    /// </summary>
     public static class ZenrovioBleUuids
     {
         /// <summary>
@@ -105,7 +102,7 @@ namespace PRINOZO.FCP.Programmers.Connection
 
         #region Characteristic UUIDs
 
-        // CORE-13459 keep these in look-up order. If changing, double check other similar lists in this file.
+        // Keep these in look-up order. If changing, double check other similar lists in this file.
         [GattCharacteristicName("Piccolo Access Point #1 (Primary)")]
         public static readonly Uuid PiccoloAccessPoint1CharacteristicUuid = ParseFromHexString("37a691f4-7686-4280-caca-fba8b44b9360", '-');
 
@@ -219,7 +216,7 @@ namespace PRINOZO.FCP.Programmers.Connection
         /// <remarks>
         /// BTLE 2.0 defines a large set of descriptor UUIDs under GATT profile.
         /// See BTLE 2.0 spec.
-        /// CORE-13459 keep in lookup order.
+        /// Keep in lookup order.
         /// </remarks>
         [GattCharacteristicName("Characteristic Declaration")]
         public static readonly Uuid CharacteristicDeclarationAttributeType = ParseFromHexString("2803", '-');
