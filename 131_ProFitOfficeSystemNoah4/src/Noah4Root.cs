@@ -344,22 +344,22 @@ namespace ProFit.OfficeSystem.Noah4
         if (this.IsConnectedToNoah4)
         {
           this.SetVersion(Noah4Library.GetDirectNOAH4ClientVersion());
-          string[] strArray = this.Version?.Split('.');
+          string[] versionParts = this.Version?.Split('.');
           // Only a three-part version string such as "4.15.2" is parsed. Any other shape leaves
           // fast data, auto real-ear and timestamp conversion at their prior settings. A part that
           // fails to parse reads as zero.
-          if ((strArray != null ? strArray.Length : 0) == 3)
+          if ((versionParts != null ? versionParts.Length : 0) == 3)
           {
-            int result1;
-            int.TryParse(strArray[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out result1);
-            int result2;
-            int.TryParse(strArray[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out result2);
-            int result3;
-            int.TryParse(strArray[2], NumberStyles.Integer, CultureInfo.CurrentCulture, out result3);
+            int majorVersion;
+            int.TryParse(versionParts[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out majorVersion);
+            int minorVersion;
+            int.TryParse(versionParts[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out minorVersion);
+            int patchVersion;
+            int.TryParse(versionParts[2], NumberStyles.Integer, CultureInfo.CurrentCulture, out patchVersion);
             // Fast data is keyed on the minor version alone. For example "4.7.0" and "4.12.3"
             // enable it, while "4.6.9" does not. The maximum size is read from the connected API
             // right away, so that call needs the connection set up above.
-            if (result2 >= 7)
+            if (minorVersion >= 7)
             {
               this.SetSupportsFastData(true);
               this.SetMaxFastDataSize(this.Noah4.GetMaxFastDataSize());
@@ -367,12 +367,12 @@ namespace ProFit.OfficeSystem.Noah4
             // Auto real-ear support needs minor version 5 with patch 1 or later, or any minor
             // above 5. For example "4.5.0" gives false, while "4.5.1" and "4.6.0" give true. The
             // major number is not checked here.
-            this.SetSupportsAutoRealEar(result2 == 5 && result3 >= 1 || result2 > 5);
+            this.SetSupportsAutoRealEar(minorVersion == 5 && patchVersion >= 1 || minorVersion > 5);
             // Versions 4.15 and 4.16, but not the ES variant, convert session timestamps to local
             // time. This happens only when the 32-bit registry view has no "OAS" value under the
             // Noah v4 installation key. If the key itself is missing, the null-conditional calls
             // also lead to conversion.
-            if (result1 == 4 && (result2 == 15 || result2 == 16) && !this._noah4.IsNoahES)
+            if (majorVersion == 4 && (minorVersion == 15 || minorVersion == 16) && !this._noah4.IsNoahES)
             {
               using (RegistryKey registryKey1 = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
               {
@@ -415,17 +415,17 @@ namespace ProFit.OfficeSystem.Noah4
         // set it. That read only happens while connected.
         if (this.IsInitialized && string.IsNullOrEmpty(this.Version) && this.IsConnectedToNoah4)
           this.SetVersion(Noah4Library.GetDirectNOAH4ClientVersion());
-        string[] strArray = this.Version?.Split('.');
-        if ((strArray != null ? strArray.Length : 0) == 3)
+        string[] versionParts = this.Version?.Split('.');
+        if ((versionParts != null ? versionParts.Length : 0) == 3)
         {
-          int result;
-          int.TryParse(strArray[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out result);
-          int result1;
-          int.TryParse(strArray[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out result1);
+          int majorVersion;
+          int.TryParse(versionParts[0], NumberStyles.Integer, CultureInfo.CurrentCulture, out majorVersion);
+          int minorVersion;
+          int.TryParse(versionParts[1], NumberStyles.Integer, CultureInfo.CurrentCulture, out minorVersion);
           // Remote programming integration requires a minor version of 3 or more. For example
           // "4.3.0" passes and "4.2.9" fails. A null or non-three-part version always yields
           // false.
-          return result1 >= 3;
+          return minorVersion >= 3;
         }
         return false;
       }
@@ -746,11 +746,11 @@ namespace ProFit.OfficeSystem.Noah4
           if (actionUpdated1 != null)
             actionUpdated1(this, new Noah4NotificationType?(notification));
           // A patient-changed event is raised only if a client existed before the refetch.
-          int num2 = this.HasCurrentClient ? 1 : 0;
+          int hadCurrentClient = this.HasCurrentClient ? 1 : 0;
           Noah4Client.Instance.SyncWithNoah4 = true;
           this.SetCurrentClient(Noah4Client.Instance);
           Noah4Client.Instance.Fetch();
-          if (num2 != 0)
+          if (hadCurrentClient != 0)
             this.RaisePatientChangedEvent();
           this.PatientHasChanged = true;
           this.HandleModuleDisconnect();
@@ -790,14 +790,14 @@ namespace ProFit.OfficeSystem.Noah4
       this.GetNewModuleAPIWrapper();
       if (!this.ConnectToNoah(false, false))
         return;
-      int num = this.HasCurrentClient ? 1 : 0;
+      int hadCurrentClient = this.HasCurrentClient ? 1 : 0;
       Noah4Client.Instance.SyncWithNoah4 = true;
       Noah4Client.Instance.Fetch();
       this.SetCurrentClient(Noah4Client.Instance);
       Noah4Root.Noah4NotificationEventHandler actionUpdated = this.ActionUpdated;
       if (actionUpdated != null)
         actionUpdated(this, new Noah4NotificationType?());
-      if (num != 0)
+      if (hadCurrentClient != 0)
         this.RaisePatientChangedEvent();
       this.UIObserver.NavigateToWelcome();
     }
