@@ -121,7 +121,7 @@ namespace ProFit.OfficeSystem.Noah4
         {
           foreach (IModule module in this._noah4.Modules)
           {
-            if (module.ModuleId == 65538 || module.ModuleId == 65596)
+            if (module.ModuleId == Noah3AudiogramModuleID || module.ModuleId == Noah4AudiogramModuleID)
               return true;
           }
         }
@@ -202,9 +202,9 @@ namespace ProFit.OfficeSystem.Noah4
         // are logged and then rethrown.
         if (!this.HasCurrentClient && this.ShowPatientBrowser() != ShowPatientBrowserReturn.Pass)
           return false;
-        if (this._noah4.LaunchWithAction(65596.ToString(CultureInfo.InvariantCulture)))
+        if (this._noah4.LaunchWithAction(Noah4AudiogramModuleID.ToString(CultureInfo.InvariantCulture)))
           return true;
-        if (this._noah4.LaunchWithAction(65538.ToString(CultureInfo.InvariantCulture)))
+        if (this._noah4.LaunchWithAction(Noah3AudiogramModuleID.ToString(CultureInfo.InvariantCulture)))
           return true;
       }
       catch (Exception ex)
@@ -291,7 +291,7 @@ namespace ProFit.OfficeSystem.Noah4
           // When the launch module ID resolves to an info whose ModuleID is int.MinValue, the
           // lookup falls back to a fixed module ID.
           if (moduleId1.GetValueOrDefault() == num & moduleId1.HasValue)
-            manufacturerInfo = instance.GetByModuleID(590092);
+            manufacturerInfo = instance.GetByModuleID((int) ModuleIDEnum.ZenrovioFitting);
         }
         ManufacturerInfos.Instance.SetProFitManufacturerInfoByManufacturerGUID(manufacturerInfo.DocumentType_HIMSA_GUID);
         this.SetCurrentClient();

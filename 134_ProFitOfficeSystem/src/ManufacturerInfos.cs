@@ -252,7 +252,7 @@ namespace ProFit.OfficeSystem
 			}
 			catch (Exception)
 			{
-				return GetByModuleID(590092);
+				return GetByModuleID((Int32) ModuleIDEnum.ZenrovioFitting);
 			}
 		}
 

@@ -135,14 +135,14 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
             {
                 if ((this._overallSuccessValue.Length > value.Length) && (value.Length == 8))
                 {
-                    this._overallSuccessValue[8] = value[0];
-                    this._overallSuccessValue[9] = value[1];
-                    this._overallSuccessValue[10] = value[2];
-                    this._overallSuccessValue[11] = value[3];
-                    this._overallSuccessValue[12] = value[4];
-                    this._overallSuccessValue[13] = value[5];
-                    this._overallSuccessValue[14] = value[6];
-                    this._overallSuccessValue[15] = value[7];
+                    this._overallSuccessValue[LC_BULKDELAY_POS] = value[0];
+                    this._overallSuccessValue[LC_WOLAFDAF_OMNI_POS] = value[1];
+                    this._overallSuccessValue[LC_WOLAFDAF_DIR_POS] = value[2];
+                    this._overallSuccessValue[LC_MSGOFF_OMNI_POS] = value[3];
+                    this._overallSuccessValue[LC_MSGON_OMNI_POS] = value[4];
+                    this._overallSuccessValue[LC_MSGOFF_DIR_POS] = value[5];
+                    this._overallSuccessValue[LC_MSGON_DIR_POS] = value[6];
+                    this._overallSuccessValue[LC_FREQUENCY_POS] = value[7];
                 }
                 else if ((this._overallSuccessValue.Length == value.Length) && (value.Length == 16))
                 {
@@ -172,22 +172,22 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
             ref bool validMSGonDir,
             ref bool validFrequency)
         {
-            validP1omni = this._overallSuccessValue[0];
-            validP2omni = this._overallSuccessValue[1];
-            validP3omni = this._overallSuccessValue[2];
-            validP4omni = this._overallSuccessValue[3];
-            validP1dir = this._overallSuccessValue[4];
-            validP2dir = this._overallSuccessValue[5];
-            validP3dir = this._overallSuccessValue[6];
-            validP4dir = this._overallSuccessValue[7];
-            validBulkdelay = this._overallSuccessValue[8];
-            validWOLAFDAFcoefOmni = this._overallSuccessValue[9];
-            validWOLAFDAFcoefDir = this._overallSuccessValue[10];
-            validMSGoffOmni = this._overallSuccessValue[11];
-            validMSGonOmni = this._overallSuccessValue[12];
-            validMSGoffDir = this._overallSuccessValue[13];
-            validMSGonDir = this._overallSuccessValue[14];
-            validFrequency = this._overallSuccessValue[15];
+            validP1omni = this._overallSuccessValue[FIRMWARE1_OMNI_POS];
+            validP2omni = this._overallSuccessValue[FIRMWARE2_OMNI_POS];
+            validP3omni = this._overallSuccessValue[FIRMWARE3_OMNI_POS];
+            validP4omni = this._overallSuccessValue[FIRMWARE4_OMNI_POS];
+            validP1dir = this._overallSuccessValue[FIRMWARE1_DIR_POS];
+            validP2dir = this._overallSuccessValue[FIRMWARE2_DIR_POS];
+            validP3dir = this._overallSuccessValue[FIRMWARE3_DIR_POS];
+            validP4dir = this._overallSuccessValue[FIRMWARE4_DIR_POS];
+            validBulkdelay = this._overallSuccessValue[LC_BULKDELAY_POS];
+            validWOLAFDAFcoefOmni = this._overallSuccessValue[LC_WOLAFDAF_OMNI_POS];
+            validWOLAFDAFcoefDir = this._overallSuccessValue[LC_WOLAFDAF_DIR_POS];
+            validMSGoffOmni = this._overallSuccessValue[LC_MSGOFF_OMNI_POS];
+            validMSGonOmni = this._overallSuccessValue[LC_MSGON_OMNI_POS];
+            validMSGoffDir = this._overallSuccessValue[LC_MSGOFF_DIR_POS];
+            validMSGonDir = this._overallSuccessValue[LC_MSGON_DIR_POS];
+            validFrequency = this._overallSuccessValue[LC_FREQUENCY_POS];
         }
 
         /// <summary>
