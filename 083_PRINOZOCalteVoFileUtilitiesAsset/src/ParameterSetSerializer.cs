@@ -29,9 +29,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester
             // The bytes are the GpbSerializer encoding of the whole set; an empty input still
             // yields the encoding of an empty set.
             var serializer = new GpbSerializer<AnchoredInstrumentValues>();
-            var bytes = serializer.SerializeToBytes(data);
-
-            return bytes;
+            return serializer.SerializeToBytes(data);
         }
     }
 }

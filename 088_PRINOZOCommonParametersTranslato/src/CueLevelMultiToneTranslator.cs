@@ -78,8 +78,7 @@ namespace PRINOZO.Common.Parameters.Translators.ToneStructure
         {
             // Only the level is written back; the frequency table, tone index and tone count are
             // read-only here and are never changed by serialization.
-            var levelArray = new DigitalInstrumentValues { [_levelParameter] = structureToSerialize.Level };
-            return levelArray;
+            return new DigitalInstrumentValues { [_levelParameter] = structureToSerialize.Level };
         }
 
         /// <summary>

@@ -74,8 +74,7 @@ namespace PRINOZO.Common.Parameters.Translators.ToneStructure
 
             // Levels are written as double arrays and frequencies as int arrays; index i in both
             // arrays belongs to the same tone.
-            var variables = new DigitalInstrumentValues { [LevelParameter] = levelArray, [FrequencyParameter] = frequencyArray };
-            return variables;
+            return new DigitalInstrumentValues { [LevelParameter] = levelArray, [FrequencyParameter] = frequencyArray };
         }
 
         /// <summary>

@@ -41,8 +41,7 @@ namespace PRINOZO.Common.Parameters.Translators.ToneStructure
         {
             // One scalar level and one scalar frequency are written; OverrideElementCount 1 means
             // no arrays are produced.
-            var variables = new DigitalInstrumentValues { [LevelParameter] = structureToSerialize.Level, [FrequencyParameter] = structureToSerialize.Frequency };
-            return variables;
+            return new DigitalInstrumentValues { [LevelParameter] = structureToSerialize.Level, [FrequencyParameter] = structureToSerialize.Frequency };
         }
 
         /// <inheritdoc/>

@@ -295,7 +295,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             // Fallback for missing thresholds: one 0 per grid frequency, e.g. ten zeroes with the
             // default grid.
             var zeroes = Enumerable.Repeat(0d, DSLv5InputSpectrumDefinition.Count).AsList();
-            var entity = new FittingFormulaOptionsEntityV2
+            return new FittingFormulaOptionsEntityV2
             {
                 AudiometryType = AudiometryType,
                 AuditoryBrainstemResponseType = AuditoryBrainstemResponseType,
@@ -314,7 +314,6 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
                 NormalizedHearingLossToEstimatedHearingLossTransformFrequenciesHz =
                     NormalizedHearingLossToEstimatedHearingLossTransform.Frequencies.AsList()
             };
-            return entity;
         }
 
         public void Deserialize(FittingFormulaOptionsEntityV2 entity)

@@ -42,8 +42,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
             // at 250, 500 and 1000 Hz.
             var thresholds = AudiogramSpectrum.FillPotentiallyMissingAudiogramDataForAcousticOptions(audiogram.AirConductionThresholds);
 
-            var ricReceiverType = GetDefaultAcousticOptionForRicUsingAudiogram(thresholds);
-            return ricReceiverType;
+            return GetDefaultAcousticOptionForRicUsingAudiogram(thresholds);
         }
 
         private static RicReceiverType GetDefaultAcousticOptionForRicUsingAudiogram(AudiogramSpectrum thresholdCurve)

@@ -99,8 +99,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation
             var dataUnits =
                 AssemblyExtensions.GetInstancesUsingConstructorsWithNoRequiredParameters<IDataUnitDefinition>(typeof(IDataUnitDefinition).Assembly);
 
-            var dictionary = dataUnits.ToDictionary(d => d.Name, d => d.Version().ToString());
-            return dictionary;
+            return dataUnits.ToDictionary(d => d.Name, d => d.Version().ToString());
         }
 
         private void GenerateSupportingFiles(SupportedSourceFormat format, string outputPath, List<IFirmwareConversionSource> sourcesToGenerate,  List<string> firmwareReleasePathsAsList)

@@ -62,7 +62,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileCreation
 
             // The created protocol is handed in, so the control reuses it instead of opening its
             // own. A writable data path is requested, and test firmware services are excluded.
-            var firmwareControl = await DeviceConnectionExtensions.CreateFirmwareControlAsync(deviceConnection,
+            return await DeviceConnectionExtensions.CreateFirmwareControlAsync(deviceConnection,
                     applicationRawId: applicationId,
                     serializerFactory: new ReflectionParameterSerializerFactory(),
                     createWritableDataPath: true,
@@ -79,8 +79,6 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileCreation
                     writableDataPath: writableDataPath,
                     protocol: protocol,
                     directoryService: directoryService).ConfigureAwait(continueOnCapturedContext: false);
-
-            return firmwareControl;
         }
     }
 }

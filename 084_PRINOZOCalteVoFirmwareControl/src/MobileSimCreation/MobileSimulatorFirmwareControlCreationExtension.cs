@@ -200,9 +200,7 @@ namespace PRINOZO.CalteVo.FirmwareControl.MobileSimCreation
             };
 
             var discovery = new SQLiteManualDiscoveryMechanism(commonDataPath, possibleProviders);
-            var container = discovery.CreateDataAccessBundle(context);
-
-            return container;
+            return discovery.CreateDataAccessBundle(context);
         }
 
         /// <summary>

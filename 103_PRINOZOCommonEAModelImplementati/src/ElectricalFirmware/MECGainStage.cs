@@ -259,8 +259,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
         /// </summary>
         private Spectrum CompressorTimeConstantOffsetSpectrum(SpectrumDefinition definition, IReadOnlyList<double> compressorTimeConstantOffsetValues) {
             Spectrum GetCompressorTimeConstantOffsetSpectrum() {
-                var spectrum = new Spectrum(compressorTimeConstantOffsetValues, definition);
-                return spectrum;
+                return new Spectrum(compressorTimeConstantOffsetValues, definition);
             }
 
             return ThreadSafe.LazyInit(ref _compressorTimeConstantOffset, GetCompressorTimeConstantOffsetSpectrum);

@@ -277,7 +277,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
 
             var bitsPerWord = ToUnsignedIntFromFormat(block.BitsPerWord.Format, block.BitsPerWord.Value);
             var pram = block.Name == "PRAM";
-            var memoryBlock = new MemoryBlock
+            return new MemoryBlock
             {
                 Name = block.Name,
                 BitsPerWord = bitsPerWord,
@@ -286,8 +286,6 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                 Offset = pram ? 0 : ToUnsignedIntFromFormat(block.BaseInstrumentAddress.Format, block.BaseInstrumentAddress.Value),
                 SizeInWords = ToUnsignedIntFromFormat(block.BufferLengthInWords.Format, block.BufferLengthInWords.Value)
             };
-
-            return memoryBlock;
         }
 
         private static void AddUnAssignedMemoryBlockGroups(LegacyFirmwareDefinitionEntity firmwareDefinition, List<MemoryBank> banks)

@@ -150,7 +150,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
             // 3, while a value under 8 gives 0, which makes the size in bytes 0.
             byte wordSize = (byte)(fwdefBank.BitsPerWord / 8);
 
-            MemoryBank bank = new MemoryBank
+            return new MemoryBank
             {
                 Name = fwdefBank.Id,
                 WordSize = wordSize,
@@ -159,8 +159,6 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                 IsVolatile = IsVolatileMemoryBankName(fwdefBank.Id),
                 MemoryBlocks = fwdefBank.MemoryBlockCollection.Select(block => ToMemoryBlock(block, parameterSetCollection, templateCollection)).ToList(),
             };
-
-            return bank;
         }
 
         private static bool IsVolatileMemoryBankName(string memoryBankName)
@@ -195,7 +193,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                 parameters = ToFirmwareParameterList(parameterSet, templateCollection); 
             }
 
-            MemoryBlock block = new MemoryBlock
+            return new MemoryBlock
             {
                 Name = fwdefBlock.Id,
                 Parameters = parameters,
@@ -204,8 +202,6 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                 SizeInWords = CalculateSizeInWords(parameterSet),
                 IsBigEndian = IsBigEndian(fwdefBlock.ByteOrder, parameterSet)
             };
-
-            return block;
         }
 
         private static List<FirmwareParameter> ToFirmwareParameterList(FwdefXmlFirmwareConfigurationParameterSetEntity parameterSet, FwdefXmlFirmwareConfigurationTemplateEntity[] templateCollection)

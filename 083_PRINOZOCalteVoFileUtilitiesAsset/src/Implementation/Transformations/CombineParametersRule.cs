@@ -97,7 +97,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Transform
             // Translator and scale factor come from the first component, in block order.
             var representativeParameter = parameters[0];
 
-            var replacement = new FirmwareParameter
+            return new FirmwareParameter
             {
                 Name = replacementName,
                 IntegerBits = sizeInBits,
@@ -120,8 +120,6 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.Transform
                     }
                 },
             };
-
-            return replacement;
         }
 
         private static uint GetCombinedValue(IReadOnlyList<FirmwareParameter> parameters, uint bitsPerWord, Func<ParameterElement, uint> propertySelector)

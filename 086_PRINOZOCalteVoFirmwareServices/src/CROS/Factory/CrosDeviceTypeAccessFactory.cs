@@ -50,8 +50,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Factory
             {
                 var nfmi = piccolo.Services?.Programming?.Device?.Nfmi;
                 if (nfmi == null) return false;
-                var isSupported = nfmi.GetStatusV1.IsSupported;
-                return isSupported;
+                return nfmi.GetStatusV1.IsSupported;
             }
 
             return false;

@@ -26,8 +26,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
             // byteCount.
             if (memoryBank == MemoryIdentifier.BluetoothEeprom || memoryBank == MemoryIdentifier.BluetoothRam)
             {
-                int checksumResult = ChecksumGenerator.Common.GenerateChecksum(_readDataCommand.Read(memoryBank, wordAddress, byteCount));
-                return checksumResult;
+                return ChecksumGenerator.Common.GenerateChecksum(_readDataCommand.Read(memoryBank, wordAddress, byteCount));
             }
             else
             {

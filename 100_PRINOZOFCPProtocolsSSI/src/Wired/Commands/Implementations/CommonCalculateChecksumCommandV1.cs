@@ -98,8 +98,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Commands.Implementations
 
             // The estimate is 0.055 per byte, e.g. 1000 bytes gives 55. The ranges must not be
             // null.
-            double total = addressRanges.Sum((addressRange) => { return (addressRange.ByteCount * 0.055); });
-            return total;
+            return addressRanges.Sum((addressRange) => { return (addressRange.ByteCount * 0.055); });
         }
     }
 }

@@ -26,8 +26,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wired.Strategies.Implementations
 		{
 			// Returns null when the base validation rejects the ranges, which lets a selector fall
 			// back to another strategy.
-			ModifiedRangesWriteTransaction writeTransaction = ModifiedRangesWriteTransaction.CreateIfValid(targetMemory, knownSegments, dirtyRanges, verify, _memoryBankPropertyProvider, _readAndVerifyCommand, _writeAndVerifyCommand, _writeCommand, _readStrategy);
-			return writeTransaction;
+			return ModifiedRangesWriteTransaction.CreateIfValid(targetMemory, knownSegments, dirtyRanges, verify, _memoryBankPropertyProvider, _readAndVerifyCommand, _writeAndVerifyCommand, _writeCommand, _readStrategy);
 		}
 
 		#endregion
