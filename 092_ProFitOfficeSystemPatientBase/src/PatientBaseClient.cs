@@ -54,7 +54,7 @@ namespace ProFit.OfficeSystem.PatientBase
 			try
 			{
 				// Get the Patient
-				IPatient currentPatient = (IPatient)PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
+				IPatient currentPatient = PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
 				if (currentPatient == null)
 				{
 					throw new ArgumentNullException("CurrentPatient");

@@ -217,7 +217,7 @@ namespace ProFit.OfficeSystem.PatientBase
 
 		public override IOfficeSystemItemRecord FindItem(object id)
 		{
-			var patient = (IPatient)PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
+			var patient = PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
 			if (patient == null || !patient.IsSet())
 			{
 				throw new ArgumentNullException("CurrentPatient");
@@ -292,7 +292,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				return false;
 			}
 
-			var patient = (IPatient)PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
+			var patient = PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
 			if (patient == null || !patient.IsSet())
 			{
 				return false;
@@ -378,7 +378,7 @@ namespace ProFit.OfficeSystem.PatientBase
 				return false;
 			}
 
-			var patient = (IPatient)PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
+			var patient = PatientBaseRoot.Instance.PatientBaseOfficeSystem.CurrentPatient;
 			if (patient == null || !patient.IsSet())
 			{
 				return false;

@@ -20,7 +20,7 @@ namespace ProFit.OfficeSystem.PatientBase
         {
             ISearchResult result = ((IPatientBaseClientManagement)PatientBaseDataProvider).PerformPatientSearch(start, count, searchText);
             totalRows = result?.ResultCount ?? 0;
-            return result?.Clients?.Select(client => (IPatientBasePatient)PatientBasePatient.CreatePatient(this, client)).ToList() ?? new List<IPatientBasePatient>();
+            return result?.Clients?.Select(client => PatientBasePatient.CreatePatient(this, client)).ToList() ?? new List<IPatientBasePatient>();
         }
 
         public IPatientBaseLaunchInfo GetLaunchInfo() => throw Refused();

@@ -48,7 +48,7 @@ namespace ProFit.ProductSelection
         /// Starts with null curves, so the null checks above force a real lookup on the first call
         /// even when category and gain are both 0.
         /// </summary>
-        private static Tuple<Int32, Int32, FittingRange> _LastStandardFittingRangeRetrieved = Tuple.Create((Int32)0, 0, (FittingRange)null);
+        private static Tuple<Int32, Int32, FittingRange> _LastStandardFittingRangeRetrieved = Tuple.Create(0, 0, (FittingRange)null);
 
         /// <summary>
         /// This function taper the gain relative target to go inside the gain range according to the Fitting Range Rule Excel Spreadsheet.

@@ -340,7 +340,7 @@ namespace ProFit.ProductSelection
 					// Feature numbers start at 1 and count every BalloonText element, including
 					// the ones that get filtered out.
 					featureNumber++;
-					string key = (string)((XElement)balloonElement).Attribute("ResourceKey");
+					string key = (string)balloonElement.Attribute("ResourceKey");
 					bool shouldFilter = ShouldFilterProductFeature(key, itemID, featureNumber);
 					if (!shouldFilter)
 					{

@@ -39,14 +39,14 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 			{
 				case 1:
 					var serializeV1 = HearingAidConfigurationV1Serialization.FromMarketedHearingAidConfiguration(marketedHearingAidConfiguration);
-					parameterValues = (Dictionary<ParameterIdentifier, object>)parameterSerializerFactory.ParameterSerializerFor<HearingAidConfigurationV1Serialization>().GetParameterValues(serializeV1);
+					parameterValues = parameterSerializerFactory.ParameterSerializerFor<HearingAidConfigurationV1Serialization>().GetParameterValues(serializeV1);
 					break;
 				case 3:
 
 					// Version 3 is built from the configuration key rather than the full
 					// configuration, so only fields carried by the key reach the device.
 					var serializeV3 = HearingAidConfigurationV3Serialization.FromMarketedHearingAidConfigurationKey(marketedHearingAidConfiguration.ToMarketedHearingAidConfigurationKey());
-					parameterValues = (Dictionary<ParameterIdentifier, object>)parameterSerializerFactory.ParameterSerializerFor<HearingAidConfigurationV3Serialization>().GetParameterValues(serializeV3);
+					parameterValues = parameterSerializerFactory.ParameterSerializerFor<HearingAidConfigurationV3Serialization>().GetParameterValues(serializeV3);
 					break;
 			}
 

@@ -150,7 +150,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
 		public override string ToString()
 		{
-			return ((int)_output).ToString() + "/" + ((int)_gain).ToString();
+			return _output.ToString() + "/" + _gain.ToString();
 		}
 
 		/// <summary>

@@ -15,9 +15,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		public static IDictionary<ParameterIdentifier, object> GetMarketedHearingAidConfigurationV1Parameters(this ParameterSerializerFactory serializerFactory,
 			IMarketedHearingAidConfiguration marketedHearingAidConfiguration)
 		{
-			// The cast assumes the serializer returns a Dictionary; any other IDictionary
-			// implementation would make this throw InvalidCastException.
-			return (Dictionary<ParameterIdentifier, object>)serializerFactory.ParameterSerializerFor<HearingAidConfigurationV1Serialization>().GetParameterValues(HearingAidConfigurationV1Serialization.FromMarketedHearingAidConfiguration(marketedHearingAidConfiguration));
+			return serializerFactory.ParameterSerializerFor<HearingAidConfigurationV1Serialization>().GetParameterValues(HearingAidConfigurationV1Serialization.FromMarketedHearingAidConfiguration(marketedHearingAidConfiguration));
 		}
 	}
 }

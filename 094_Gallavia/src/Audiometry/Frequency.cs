@@ -173,7 +173,7 @@ namespace Gallavia.Audiometry
         /// </summary>
         public override string ToString()
         {
-            return string.Format("{0}Hz", (object)this.generate());
+            return string.Format("{0}Hz", this.generate());
         }
 
         /// <summary>
@@ -182,7 +182,7 @@ namespace Gallavia.Audiometry
         /// </summary>
         public string generate()
         {
-            return string.Format(Format.single(0), (object)this._hz);
+            return string.Format(Format.single(0), this._hz);
         }
 
         public float hz

@@ -47,7 +47,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Roxo
 				   {
 					   slaveCommandCode,
 						dspInterrupt,
-						(byte) memoryBankId,
+						memoryBankId,
 						(byte) wordCount,
 						wordAddressU16.HighByte(), wordAddressU16.LowByte(),
 						SsiGeneralPurposeBufferWordAddress.HighByte(), SsiGeneralPurposeBufferWordAddress.LowByte()

@@ -214,7 +214,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
             }
 
             // The byte sum is divided by 100. For example, entries 30 and 20 give 0.5.
-            return (double)((double)t / 100.0);
+            return (double)t / 100.0;
         }
 
         /// <summary>

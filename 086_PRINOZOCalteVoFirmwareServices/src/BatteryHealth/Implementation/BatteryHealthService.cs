@@ -83,7 +83,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
             _categorizedLogger.Info("Reading Battery Log from the aid...");
             // The same volume and file type are read again with an extra false argument for the
             // inactive partition.
-            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, true, 0, WholeLogLength).ConfigureAwait(false);
+            var batteryLogFromDevice = await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, true, 0, WholeLogLength).ConfigureAwait(false);
 
             // Read
             var lifetimeHoursForAid = await ReadLifetimeHoursForAid().ConfigureAwait(false);
@@ -124,7 +124,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.BatteryHealth.Implementation
 
             var inactiveBatteryLogVersion = inactiveVersion.GetBatteryLogVersion();
 
-            var batteryLogFromDevice = (byte[])await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, false, 0, WholeLogLength).ConfigureAwait(false);
+            var batteryLogFromDevice = await _readLogCommand.ReadAsync(BatteryLogVolumeId, FileTypeIds.BatteryLog, false, 0, WholeLogLength).ConfigureAwait(false);
 
             _categorizedLogger.Info("Evaluating Pre DFU Battery Health...");
 

@@ -1294,7 +1294,7 @@ namespace ProFit.OfficeSystem.RawDataProvider
                 {
                     // A later point at the same frequency overwrites the earlier one, so the last
                     // qualifying point in curve order wins.
-                    FrequencyEntry entry = (FrequencyEntry)scores[nFrequency];
+                    FrequencyEntry entry = scores[nFrequency];
                     entry.IsNoResponse = noResponse;
                     entry.Score = nValue;
                     entry.IsMasked = isMasked;

@@ -185,7 +185,7 @@ namespace Zenrovio.Graphing.GraphPrimitives
         /// A custom tag object to associate with the curve object.
         /// </summary>
         /// <value>The tag.</value>
-        object m_tag = (object)null;
+        object m_tag = null;
         /// <summary>
         /// Gets or sets the tag.
         /// </summary>

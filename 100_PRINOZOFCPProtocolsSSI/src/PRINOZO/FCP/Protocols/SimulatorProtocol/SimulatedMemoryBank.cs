@@ -22,7 +22,7 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
 
         public SimulatedMemoryBank(byte[] backingData, uint totalSize, uint backingDataOffset)
         {
-            var backingDataLength = (int)backingData.Length;
+            var backingDataLength = backingData.Length;
             // Guards the invariant offset + backing length <= total size, so the stored window
             // always fits inside the bank.
             if ((backingDataLength + backingDataOffset) > totalSize)
@@ -44,7 +44,7 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
                 var bufferSegmentData = bufferSegment.Data;
                 // Segment locations are bank byte addresses; the indexer maps them into the
                 // backing array, e.g. byte 0x110 with offset 0x100 lands at index 0x10.
-                var index = (int)bufferSegment.Location.ByteIndex;
+                var index = bufferSegment.Location.ByteIndex;
 
                 for (var i = 0; i < bufferSegmentData.Length; i++)
                 {
