@@ -348,7 +348,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         /// <param name="obj">The <see cref="ParameterIdentifier"/> to be compared with current instance</param>
         /// <returns>Returns a value of type bool that evaluates to true if the two values are identical otherwise false</returns>
         public override bool Equals(object obj) =>
-            obj is ParameterIdentifier ank && this == ank;
+            obj is ParameterIdentifier identifier && this == identifier;
 
         public bool Equals(ParameterIdentifier other) =>
             this == other;
@@ -471,16 +471,15 @@ namespace PRINOZO.Common.ComponentFramework.Data
         {
             var name = element.Attribute("Name")?.Value;
             var context = element.Element("Context")?.Value;
-            // The "Element" XML child holds the element index. The variable name notwithstanding,
-            // it is passed as the element.
-            var presetText = element.Element("Element")?.Value;
+            // The "Element" XML child holds the element index.
+            var elementText = element.Element("Element")?.Value;
             var p = (int?)null;
 
             // This uses current-culture parsing, while SerializeToElement writes invariant text.
             // Text that does not parse is treated as no element.
-            if (int.TryParse(presetText, out var preset))
+            if (int.TryParse(elementText, out var elementIndex))
             {
-                p = preset;
+                p = elementIndex;
             }
 
             // Preset is rebuilt from the context inside the constructor. A missing Name attribute

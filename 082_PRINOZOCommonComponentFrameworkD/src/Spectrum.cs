@@ -524,9 +524,9 @@ namespace PRINOZO.Common.ComponentFramework.Data
         }
 
         /// <summary>
-        /// Despite its name this caps each level from above at maxValue.
+        /// Caps each level from above at maxValue.
         /// </summary>
-        public static Spectrum CapBottomValue(Spectrum a, double maxValue)
+        public static Spectrum CapTopValue(Spectrum a, double maxValue)
         {
             var values = new double[a.Definition.Count];
             for (var i = 0; i < values.Length; i++)

@@ -49,30 +49,29 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 			var audiogramSpectrum = audiogram?.AirConductionThresholds;
 			var receiverWithMic = ricReceiverType == RicReceiverType.StockWithMic;
 
-			int? zeroFivezeroThreshold = null;
+			int? twoHundredFiftyHzThreshold = null;
+			int? fiveHundredHzThreshold = null;
 			int? thousandHzThreshold = null;
-			int? sixThousandHzThreshold = null;
 
 			if (audiogramSpectrum != null)
 			{
 				audiogramSpectrum = AudiogramSpectrum.FillPotentiallyMissingAudiogramDataForAcousticOptions(audiogramSpectrum);
-				// Despite the names, thousandHzThreshold holds 500 Hz and sixThousandHzThreshold
-				// holds 1000 Hz. zeroFivezeroThreshold holds 250 Hz, falling back to 500 Hz.
-				thousandHzThreshold = audiogramSpectrum.ContainsKey(500) ? audiogramSpectrum[500].Value : (int?)null;
-				sixThousandHzThreshold = audiogramSpectrum.ContainsKey(1000) ? audiogramSpectrum[1000].Value : (int?)null;
-				zeroFivezeroThreshold = audiogramSpectrum.ContainsKey(250) ? audiogramSpectrum[250].Value : thousandHzThreshold;
+				// The 250 Hz threshold falls back to the 500 Hz one.
+				fiveHundredHzThreshold = audiogramSpectrum.ContainsKey(500) ? audiogramSpectrum[500].Value : (int?)null;
+				thousandHzThreshold = audiogramSpectrum.ContainsKey(1000) ? audiogramSpectrum[1000].Value : (int?)null;
+				twoHundredFiftyHzThreshold = audiogramSpectrum.ContainsKey(250) ? audiogramSpectrum[250].Value : fiveHundredHzThreshold;
 			}
 
-			if (zeroFivezeroThreshold != null)
+			if (twoHundredFiftyHzThreshold != null)
 			{
 				// A comparison with a null int? is false, so if 500 or 1000 Hz is missing, the
 				// code falls through to the occluded options.
-				if (zeroFivezeroThreshold <= 30 && thousandHzThreshold <= 30 && sixThousandHzThreshold <= 60)
+				if (twoHundredFiftyHzThreshold <= 30 && fiveHundredHzThreshold <= 30 && thousandHzThreshold <= 60)
 				{
 					return receiverWithMic ? ActiveOpen : Open;
 				}
 
-				if (zeroFivezeroThreshold <= 50 && thousandHzThreshold <= 50 && sixThousandHzThreshold <= 60)
+				if (twoHundredFiftyHzThreshold <= 50 && fiveHundredHzThreshold <= 50 && thousandHzThreshold <= 60)
 				{
 					return receiverWithMic ? ActiveOccluded : Occluded;
 				}
@@ -82,7 +81,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
 
 			// Without an audiogram every threshold is null, which gives Occluded, or
 			// ActiveOccluded for a receiver with a mic.
-			if (thousandHzThreshold == null && sixThousandHzThreshold == null)
+			if (fiveHundredHzThreshold == null && thousandHzThreshold == null)
 			{
 				return receiverWithMic ? ActiveOccluded : Occluded;
 			}

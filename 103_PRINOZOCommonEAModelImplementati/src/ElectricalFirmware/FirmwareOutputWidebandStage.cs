@@ -68,7 +68,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
         public Spectrum ProcessTowardsEar(Spectrum input, bool doPuretoneProcessing, MecoModelInputSource modelInputSource, ref IntermediateModelData intermediateModelData)
         {
             var count = input.Definition.Count;
-            var input1 = new Complex[_outputSpectrumDefinition.Count];
+            var complexOutput = new Complex[_outputSpectrumDefinition.Count];
             var calMatrix = OutputTransformationMatrix;
             // Throws when intermediateModelData is null, even though the overload above accepts
             // null.
@@ -82,18 +82,18 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware
                 // output array must hold at least that many entries.
                 for (var x = 0; x < localData.Count; x++)
                 {
-                    input1[x] += num * complexMatrix[x];
+                    complexOutput[x] += num * complexMatrix[x];
                 }
             }
 
-            var doubles = new double[input1.Length];
+            var doubles = new double[complexOutput.Length];
 
             for (var i = 0; i < doubles.Length; i++)
             {
                 // A zero magnitude yields negative infinity. The intermediate level is added in
                 // dB, and doubles has the output length, so the intermediate spectrum must be at
                 // least that long.
-                doubles[i] = (20.0 * Math.Log10(input1[i].Magnitude) + localData.GetLevel(i));
+                doubles[i] = (20.0 * Math.Log10(complexOutput[i].Magnitude) + localData.GetLevel(i));
             }
 
             return new Spectrum(doubles, _outputSpectrumDefinition);

@@ -117,21 +117,21 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                                                                         .Select(x => (1 / LimitCompressionRatio(x)) - 1), SpectrumDefinition)
                 .AdaptTo(input.Definition);
 
-            var input2 = input;
+            var adjustedInput = input;
             // The offset is added only for non-puretone input and shifts the level compared
             // against the kneepoints, not the output gain.
             if ((!doPuretoneProcessing) && (CompressorTimeConstantOffset is { } td)) {
-                input2 = input + CompressorTimeConstantOffsetSpectrum(input.Definition, td);
+                adjustedInput = input + CompressorTimeConstantOffsetSpectrum(input.Definition, td);
             }
 
             var i = 0;
             // Each band walks up the kneepoints and stops at the first one its level is below; the
             // result array index advances in step with the band order.
-            foreach (var b in input2.Frequencies.ToArray()) {
+            foreach (var b in adjustedInput.Frequencies.ToArray()) {
                 // threshold 1
                 var thresholdIn = thresholdsIn[0];
                 var gainAtThreshold = gainAtThresholds[0];
-                var inputLessThreshold = input2[b] - thresholdIn[b];
+                var inputLessThreshold = adjustedInput[b] - thresholdIn[b];
                 if (inputLessThreshold < 0) {
                     resultOut[i] = gainAtThreshold[b] + expansionGainSpectrum[b] * inputLessThreshold;
                     ++i;
@@ -142,14 +142,14 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                 thresholdIn = thresholdsIn[1];
                 var oldGainAtThreshold = gainAtThreshold;
                 gainAtThreshold = gainAtThresholds[1];
-                inputLessThreshold = input2[b] - thresholdIn[b];
+                inputLessThreshold = adjustedInput[b] - thresholdIn[b];
                 if (inputLessThreshold < 0) {
                     // Between two kneepoints gain is interpolated on the line joining them; for
                     // kneepoints 40 and 60 dB with gains 20 and 10 dB, input 50 gives 10 +
                     // (-0.5)(-10) = 15 dB. Equal kneepoints would divide by zero.
-                    var num3 = thresholdIn[b] - oldThresholdIn[b];
-                    var num4 = (gainAtThreshold[b] - oldGainAtThreshold[b]) / num3;
-                    resultOut[i] = gainAtThreshold[b] + num4 * inputLessThreshold;
+                    var thresholdDistance = thresholdIn[b] - oldThresholdIn[b];
+                    var slope = (gainAtThreshold[b] - oldGainAtThreshold[b]) / thresholdDistance;
+                    resultOut[i] = gainAtThreshold[b] + slope * inputLessThreshold;
                     ++i;
                     continue;
                 }
@@ -158,7 +158,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                 thresholdIn = thresholdsIn[2];
                 oldGainAtThreshold = gainAtThreshold;
                 gainAtThreshold = gainAtThresholds[2];
-                inputLessThreshold = input2[b] - thresholdIn[b];
+                inputLessThreshold = adjustedInput[b] - thresholdIn[b];
                 if (inputLessThreshold < 0) {
                     var k = thresholdIn[b] - oldThresholdIn[b];
                     var g = (gainAtThreshold[b] - oldGainAtThreshold[b]) / k;
@@ -176,7 +176,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
             if (_equalizer?.EqualizerPresets.TryGetValue(modelInputSource, out var equalizerPreset) ?? false) {
                 if (equalizerPreset.ApplyEqualizerSliderGain) {
                     var equalizerSliderGain = _equalizer.EqualizerPresets[modelInputSource].EqualizerSliderGain;
-                    for (var n = 0; n < input2.Count; n++) {
+                    for (var n = 0; n < adjustedInput.Count; n++) {
                         resultOut[n] += equalizerSliderGain[n];
                     }
                 }
@@ -186,7 +186,7 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
             // every band.
             var volumeControlGain = _constantSet.GetConstant<IVolumeControlGain>(ConstantTargets.OutputProcessing)[(VolumeControlGainTaperType)_inputVolume.VolumeControlTableSet, _inputVolume.VolumeControlIndex];
 
-            for (var m = 0; m < input2.Count; m++) {
+            for (var m = 0; m < adjustedInput.Count; m++) {
                 resultOut[m] += volumeControlGain;
             }
 
@@ -199,12 +199,12 @@ namespace PRINOZO.Common.EAModel.Implementation.ElectricalFirmware {
                     throw new InvalidOperationException(FormattableString.Invariant($"The length of gain acclimation values array ({reductionValues.Length}) is different than the length of result array ({resultOut.Length})."));
                 }
 
-                for (var n = 0; n < input2.Count; n++) {
+                for (var n = 0; n < adjustedInput.Count; n++) {
                     resultOut[n] -= reductionValues[n];
                 }
             }
 
-            return new Spectrum(resultOut, input2.Definition);
+            return new Spectrum(resultOut, adjustedInput.Definition);
         }
 
         public DigitalInstrumentValues GetCurrentModelInputs() {

@@ -272,7 +272,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
 
             // Min, Max and Default flags are never reset between settings, so once any element
             // supplies a value, later elements pass the checks even if they lack it.
-            foreach (FwdefXmlParameterSettingEntity setting2 in fwdefParameter.SettingCollection.Settings)
+            foreach (FwdefXmlParameterSettingEntity elementSetting in fwdefParameter.SettingCollection.Settings)
             {
                 var element = new ParameterElement
                 {
@@ -299,7 +299,7 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
                     element.Default = setting["Default"];
                 }
 
-                ushort index = setting2.Index;
+                ushort index = elementSetting.Index;
                 if (templateElements.ContainsKey(index))
                 {
                     element.Mask = templateElements[index].Mask;
@@ -310,12 +310,12 @@ namespace PRINOZO.CalteVo.FileUtilities.AssetsHarvester.Implementation.FileConve
 
                 elements.Add(element);
 
-                if (setting2.Items == null)
+                if (elementSetting.Items == null)
                 {
                     continue;
                 }
 
-                foreach (FwdefXmlParameterDefaultSettingEntity localSetting in setting2.Items)
+                foreach (FwdefXmlParameterDefaultSettingEntity localSetting in elementSetting.Items)
                 {
                     double elementValue = ConvertValue(localSetting.Value);
 

@@ -327,11 +327,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
                     _parameterIdentifiersProvider.E2eVolatileStateSyncLeAudioStreamingVolumeEnable] = false;
             }
 
-            var list = _digitalParameterAccess.ReadValue<List<bool>>(_parameterIdentifiersProvider.MemoryEnable);
-            var list2 = _digitalParameterAccess.ReadValue<List<int>>(Mda.MemoryEnvironments);
+            var memoryEnable = _digitalParameterAccess.ReadValue<List<bool>>(_parameterIdentifiersProvider.MemoryEnable);
+            var memoryEnvironments = _digitalParameterAccess.ReadValue<List<int>>(Mda.MemoryEnvironments);
             // Memory environment codes that are changed for a CROS receiver. They are matched
             // against the values read from MemoryEnvironments.
-            var source = new int[13]
+            var changedEnvironments = new int[13]
             {
                 23, 24, 27, 45, 46, 47, 51, 52, 53, 57,
                 58, 59, 60
@@ -358,24 +358,24 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
                 // [1, 5, 11], and memory enable becomes [unchanged, unchanged, false]. Preset
                 // indices are used directly as list indices, so both lists must be at least as
                 // long as the highest preset index.
-                if (source.Contains(list2[item]))
+                if (changedEnvironments.Contains(memoryEnvironments[item]))
                 {
                     if (item == 0)
                     {
-                        list2[item] = 1;
+                        memoryEnvironments[item] = 1;
                         continue;
                     }
 
-                    list[item] = false;
-                    list2[item] = 11;
+                    memoryEnable[item] = false;
+                    memoryEnvironments[item] = 11;
                 }
             }
 
             // The same list instance is written for both MemoryEnable and WirelessMemoryEnable, so
             // the two always match.
-            defaultCrosReceiverValues[_parameterIdentifiersProvider.MemoryEnable] = list;
-            defaultCrosReceiverValues[_parameterIdentifiersProvider.WirelessMemoryEnable] = list;
-            defaultCrosReceiverValues[Mda.MemoryEnvironments] = list2;
+            defaultCrosReceiverValues[_parameterIdentifiersProvider.MemoryEnable] = memoryEnable;
+            defaultCrosReceiverValues[_parameterIdentifiersProvider.WirelessMemoryEnable] = memoryEnable;
+            defaultCrosReceiverValues[Mda.MemoryEnvironments] = memoryEnvironments;
             if (((IParameterAvailabilityProvider)_digitalParameterAccess).AvailableSimpleParameterNames.Contains(LeAudioUnicastEnableIdentifier))
             {
                 defaultCrosReceiverValues[LeAudioUnicastEnableIdentifier] = true;

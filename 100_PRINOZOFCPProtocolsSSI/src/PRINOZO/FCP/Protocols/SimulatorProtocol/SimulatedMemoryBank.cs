@@ -69,8 +69,8 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
                 // indexes fall through to zero.
                 if (index >= BackingDataOffset && index < (_backingData.Length + BackingDataOffset))
                 {
-                    var index2 = index - BackingDataOffset;
-                    return _backingData[index2];
+                    var backingIndex = index - BackingDataOffset;
+                    return _backingData[backingIndex];
                 }
 
                 return 0;
@@ -84,8 +84,8 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
 
                 if (index >= BackingDataOffset && index < (_backingData.Length + BackingDataOffset))
                 {
-                    var index2 = index - BackingDataOffset;
-                    _backingData[index2] = value;
+                    var backingIndex = index - BackingDataOffset;
+                    _backingData[backingIndex] = value;
                 }
                 else
                 {
@@ -96,24 +96,24 @@ namespace PRINOZO.FCP.Protocols.SimulatorProtocol
                         return;
                     }
 
-                    var num = index - BackingDataOffset;
+                    var backingIndex = index - BackingDataOffset;
                     byte[] array;
 
-                    // Grows the window upward: with offset 4, length 3 and index 9, num is 5 and
+                    // Grows the window upward: with offset 4, length 3 and index 9, backingIndex is 5 and
                     // the array becomes 6 bytes, the old data at the front.
-                    if (num > 0)
+                    if (backingIndex > 0)
                     {
-                        array = new byte[num + 1];
+                        array = new byte[backingIndex + 1];
                         _backingData.CopyTo(array, 0);
                         array[index - BackingDataOffset] = value;
                     }
-                    else if (num < 0)
+                    else if (backingIndex < 0)
                     {
                         // Grows the window downward: with offset 10, length 2 and index 7, the
                         // array becomes 5 bytes, old data moves to index 3, and the offset becomes
                         // 7.
-                        array = new byte[Math.Abs(num) + _backingData.Length];
-                        _backingData.CopyTo(array, Math.Abs(num));
+                        array = new byte[Math.Abs(backingIndex) + _backingData.Length];
+                        _backingData.CopyTo(array, Math.Abs(backingIndex));
                         array[0] = value;
                         BackingDataOffset = index;
                     }
