@@ -68,7 +68,7 @@ namespace PRINOZO.Common.ComponentFramework.Data {
             address.ThrowIfNull(nameof(address));
             // The length cap is 6 bytes; a 7-byte input throws even when its leading bytes are
             // zero.
-            if (address.Count() > 6) {
+            if (address.Count() > MACAddressLength) {
                 throw new System.ArgumentOutOfRangeException(nameof(address),
                     System.FormattableString.Invariant(
                         $"{nameof(address)} had a count of {address.Count()} which is beyond {MACAddressLength}."));
@@ -95,7 +95,7 @@ namespace PRINOZO.Common.ComponentFramework.Data {
             }
 
             // Prepare for serialization, real byte array (big-endian).
-            Address = new byte[6];
+            Address = new byte[MACAddressLength];
 
             // Serialize in big-endian order.
             for (int byteShiftIndex = 0; byteShiftIndex < Address.Length; byteShiftIndex++) {
@@ -115,7 +115,7 @@ namespace PRINOZO.Common.ComponentFramework.Data {
             int shiftItter = Address.Length - 1;
             // Walks back from the last byte and stops after at most 6 bytes, so an empty address
             // yields 0.
-            for (int lowestIndex = System.Math.Max(Address.Length - 6, 0), ix = shiftItter; ix >= lowestIndex; ix--) {
+            for (int lowestIndex = System.Math.Max(Address.Length - MACAddressLength, 0), ix = shiftItter; ix >= lowestIndex; ix--) {
                 // For bytes 0A 0B, this gives 0x0B + (0x0A << 8) = 0x0A0B.
                 data += ((ulong)Address[ix]) << (shiftItter - ix) * 8;
             }

@@ -377,27 +377,27 @@ namespace ProFit.ProductSelection
             switch (item.ID)
             {
                 case 2:
-                    return c => (int)c.MarketedHearingAidConfiguration.ShellCode == 105;
+                    return c => c.MarketedHearingAidConfiguration.ShellCode == ShellCode.RIC;
                 case 3:
-                    return c => (int)c.MarketedHearingAidConfiguration.ShellCode == 101;
-                case 4:
-                    return c => (int)c.MarketedHearingAidConfiguration.ProductType == 1 || (int)c.MarketedHearingAidConfiguration.ShellCode == 106;
+                    return c => c.MarketedHearingAidConfiguration.ShellCode == ShellCode.BTE;
+                case CUSTOM_STYLE_FILTER_ID:
+                    return c => c.MarketedHearingAidConfiguration.ProductType == ProductType.Custom || c.MarketedHearingAidConfiguration.ShellCode == ShellCode.CICStock;
                 case 5:
-                    return c => c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag((ConnectivityCapabilities)64);
+                    return c => c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile);
                 case 6:
-                    return c => !c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag((ConnectivityCapabilities)64);
+                    return c => !c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile);
                 case 12:
                     return c => ((int)c.MarketedHearingAidConfiguration.Style == 34 ||
                                  (int)c.MarketedHearingAidConfiguration.Style == 8 ||
                                  (int)c.MarketedHearingAidConfiguration.Style == 301 ||
                                  ((int)c.MarketedHearingAidConfiguration.Style == 4 &&
-                                  !c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag((ConnectivityCapabilities)64))) &&
+                                  !c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))) &&
                                 !c.MarketedHearingAidConfiguration.IsRechargeable;
                 case 13:
                     return c => ((int)c.MarketedHearingAidConfiguration.Style == 35 ||
                                  (int)c.MarketedHearingAidConfiguration.Style == 14 ||
                                  ((int)c.MarketedHearingAidConfiguration.Style == 4 &&
-                                  c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag((ConnectivityCapabilities)64))) &&
+                                  c.MarketedHearingAidConfiguration.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))) &&
                                 !c.MarketedHearingAidConfiguration.IsRechargeable;
                 case 14:
                     return c => ((int)c.MarketedHearingAidConfiguration.Style == 36 || (int)c.MarketedHearingAidConfiguration.Style == 15) &&
@@ -651,7 +651,7 @@ namespace ProFit.ProductSelection
 
         public ImageSource LookupImage(int hearingAidConfigurationId, string hardwareParameterSetStyle)
         {
-            return ProductImageUtils.GetStandardDeviceImage(hearingAidConfigurationId, (Side)1, hardwareParameterSetStyle);
+            return ProductImageUtils.GetStandardDeviceImage(hearingAidConfigurationId, Side.Left, hardwareParameterSetStyle);
         }
 
         #region Dispose
