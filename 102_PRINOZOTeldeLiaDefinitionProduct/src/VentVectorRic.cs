@@ -3,8 +3,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
     /// <summary>
     /// Vent vectors of RIC instruments: the acoustic configurations the feedback canceller and the
     /// vent-out data tell apart. The members are those the simulated feedback-canceller settings
-    /// list as complete; their values are the order of that list (the first commit holds no
-    /// product data giving them).
+    /// list as complete; their values are the order of that list (no product data gives
+    /// them).
     /// </summary>
     public enum VentVectorRic
     {
