@@ -81,10 +81,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 				throw new ArgumentException(string.Format(CultureInfo.CurrentCulture,
 					"The length of the Matrix string '{0}' is too short.  Invalid Matrix", matrix));
 
-			string temp = matrix.Trim();
+			string trimmedMatrix = matrix.Trim();
 
 			int part = 0;
-			string[] parts = temp.Split('/');
+			string[] parts = trimmedMatrix.Split('/');
 
 			// Never seen a Matrix value (for volume) in more than 1 part.
 			if (parts.GetUpperBound(0) != 1)

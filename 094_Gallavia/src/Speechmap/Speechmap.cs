@@ -1059,23 +1059,23 @@ namespace Gallavia.Speechmap
                             leftPercentile99Curve = Octave12th.fromLevelStrings(values);
 
                             // The -1 start value together with the >= 0 test makes a missing or
-                            // unparsable SII come out as null. TryParse writes 0 on failure, so d
+                            // unparsable SII come out as null. TryParse writes 0 on failure, so aidedValue
                             // is set back to -1 and a bad string also gives null.
-                            double d = -1;
+                            double aidedValue = -1;
 
-                            if (!double.TryParse(serverResult["result"]["left"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
-                                d = -1;
+                            if (!double.TryParse(serverResult["result"]["left"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out aidedValue))
+                                aidedValue = -1;
 
-                            if (d >= 0)
-                                leftAidedSII = d;
+                            if (aidedValue >= 0)
+                                leftAidedSII = aidedValue;
 
-                            double d1 = -1;
+                            double unaidedValue = -1;
 
-                            if (!double.TryParse(serverResult["result"]["left"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
-                                d1 = -1;
+                            if (!double.TryParse(serverResult["result"]["left"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out unaidedValue))
+                                unaidedValue = -1;
 
-                            if (d1 >= 0)
-                                leftUnaidedSII = d1;
+                            if (unaidedValue >= 0)
+                                leftUnaidedSII = unaidedValue;
                         }
 
                         if (serverResult["result"]["right"] != null)
@@ -1109,21 +1109,21 @@ namespace Gallavia.Speechmap
                             }
                             rightPercentile99Curve = Octave12th.fromLevelStrings(values);
 
-                            double d = -1;
+                            double aidedValue = -1;
 
-                            if (!double.TryParse(serverResult["result"]["right"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
-                                d = -1;
+                            if (!double.TryParse(serverResult["result"]["right"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out aidedValue))
+                                aidedValue = -1;
 
-                            if (d >= 0)
-                                rightAidedSII = d;
+                            if (aidedValue >= 0)
+                                rightAidedSII = aidedValue;
 
-                            double d1 = -1;
+                            double unaidedValue = -1;
 
-                            if (!double.TryParse(serverResult["result"]["right"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
-                                d1 = -1;
+                            if (!double.TryParse(serverResult["result"]["right"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out unaidedValue))
+                                unaidedValue = -1;
 
-                            if (d1 >= 0)
-                                rightUnaidedSII = d1;
+                            if (unaidedValue >= 0)
+                                rightUnaidedSII = unaidedValue;
                         }
 
                         results = new MeasurementResults(leftTargetCurve, leftResponseCurve, leftPercentile30Curve, leftPercentile99Curve, leftAidedSII, leftUnaidedSII, rightTargetCurve, rightResponseCurve, rightPercentile30Curve, rightPercentile99Curve, rightAidedSII, rightUnaidedSII);
@@ -1167,21 +1167,21 @@ namespace Gallavia.Speechmap
                         }
                         percentile99Curve = Octave12th.fromLevelStrings(values);
 
-                        double d = -1;
+                        double aidedValue = -1;
 
-                        if (!double.TryParse(serverResult["result"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d))
-                            d = -1;
+                        if (!double.TryParse(serverResult["result"]["aidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out aidedValue))
+                            aidedValue = -1;
 
-                        if (d >= 0)
-                            aidedSII = d;
+                        if (aidedValue >= 0)
+                            aidedSII = aidedValue;
 
-                        double d1 = -1;
+                        double unaidedValue = -1;
 
-                        if (!double.TryParse(serverResult["result"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out d1))
-                            d1 = -1;
+                        if (!double.TryParse(serverResult["result"]["unaidedsii"]["data"].ToString(), System.Globalization.NumberStyles.Any, culture, out unaidedValue))
+                            unaidedValue = -1;
 
-                        if (d1 >= 0)
-                            unaidedSII = d1;
+                        if (unaidedValue >= 0)
+                            unaidedSII = unaidedValue;
 
                         if (side.key == "left")
                         {

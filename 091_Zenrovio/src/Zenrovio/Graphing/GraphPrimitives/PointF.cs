@@ -51,11 +51,11 @@ namespace Zenrovio.Graphing.GraphPrimitives
             if (obj is PointF)
             {
                 
-                PointF temp = (PointF)obj;
+                PointF other = (PointF)obj;
 
                 // A null argument fails the type test and throws ArgumentException rather than
                 // returning a value.
-                return this.X.CompareTo(temp.X);
+                return this.X.CompareTo(other.X);
             }
             else
                 throw new ArgumentException("Object is not a PointF!");

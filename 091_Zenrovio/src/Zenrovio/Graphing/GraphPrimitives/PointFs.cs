@@ -223,9 +223,9 @@ namespace Zenrovio.Graphing.GraphPrimitives
         {
             // A shallow clone: the copy has its own order but holds the same PointF instances, so
             // edits to those points still raise events here.
-            ArrayList temp = (ArrayList)InnerList.Clone();
-            temp.Sort();
-            return temp;
+            ArrayList sorted = (ArrayList)InnerList.Clone();
+            sorted.Sort();
+            return sorted;
         }
 
         /// <summary>
@@ -236,12 +236,12 @@ namespace Zenrovio.Graphing.GraphPrimitives
         {
             // Builds fresh System.Drawing.PointF values; later edits to the source points do not
             // affect the returned array. An empty collection yields an empty array.
-            System.Drawing.PointF[] temp = new System.Drawing.PointF[points.Count];
+            System.Drawing.PointF[] drawingPoints = new System.Drawing.PointF[points.Count];
             for (int i = 0; i < points.Count; i++)
             {
-                temp[i] = new System.Drawing.PointF(points[i].X, points[i].Y);
+                drawingPoints[i] = new System.Drawing.PointF(points[i].X, points[i].Y);
             }
-            return temp;
+            return drawingPoints;
         }
 
         /// <summary>

@@ -272,9 +272,9 @@ namespace Zenrovio.Graphing.GraphPrimitives
         {
             // A shallow copy: the order is independent, but the Symbol instances are shared with
             // this collection.
-            ArrayList temp = (ArrayList)InnerList.Clone();
-            temp.Sort();
-            return temp;
+            ArrayList sorted = (ArrayList)InnerList.Clone();
+            sorted.Sort();
+            return sorted;
         }
 
         /// <summary>
