@@ -44,7 +44,6 @@ namespace PRINOZO.Common.ComponentFramework.Data
                     continue;
                 }
 
-                // [HBKP-1265]
                 // This is required for float[] style values for IQRCC.  Float[] gets serialized as an array that can't be
                 // cast into an IRQRCC specific type.
                 if (keyValuePair.Value is IEnumerable enumerable &&
@@ -78,7 +77,6 @@ namespace PRINOZO.Common.ComponentFramework.Data
                     continue;
                 }
 
-                // [HBKP-1265]
                 // This is required for float[] style values for IQRCC.  Float[] gets serialized as an array that can't be
                 // cast into an IRQRCC specific type.
                 if (keyValuePair.Value is IEnumerable enumerable &&

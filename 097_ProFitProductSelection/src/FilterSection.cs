@@ -39,7 +39,7 @@ namespace ProFit.ProductSelection
 
         /// <summary>
         /// Listens to ProductsWouldRemainAfterFiltering and clears SectionWouldRemainAfterFiltering if this
-        /// is the last option available to select.  FIFA-1379.
+        /// is the last option available to select.
         /// </summary>
         private void filterItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -83,7 +83,7 @@ namespace ProFit.ProductSelection
 
         /// <summary>
         /// Listens for adds and removes of items from FilterItems collection to ensure we are always 
-        /// listening to the right messages from each bindable filter item.  FIFA-1379.
+        /// listening to the right messages from each bindable filter item.
         /// </summary>
         void _filterItems_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {

@@ -49,7 +49,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
         /// <param name="indicatorCode">The numeric indicator code.</param>
         protected override void PlayIndicator(int indicatorCode)
         {
-            // For V3 of the protocol if a sin tone or tone generation is running a indicator should never succeed see DV-67612
+            // For V3 of the protocol if a sin tone or tone generation is running a indicator should never succeed
             if (_toneGenerationActiveStatus.IsToneGenerationActive)
                 throw new InvalidOperationException("Indicator cannot be played while tone generation is active.");
 
@@ -68,7 +68,7 @@ namespace PRINOZO.FCP.Protocols.SSI.Wireless.Commands
         /// <returns>Task[void].</returns>
         protected override async Task StartPlayingIndicatorAsync(int indicatorCode, int repeatCount)
         {
-            // For V3 of the protocol if a sin tone or tone generation is running a indicator should never succeed see DV-67612
+            // For V3 of the protocol if a sin tone or tone generation is running a indicator should never succeed
             if (_toneGenerationActiveStatus.IsToneGenerationActive)
                 throw new InvalidOperationException("Indicator cannot be played while tone generation is active.");
 
