@@ -111,8 +111,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
                 {
                     // GetDefaultHearingAidOnlyValues reads this field through .Value, so it has to
                     // be stored here, before that call. Only this branch sets it.
-                    var flag = await SupportsVolatileStateSynchronizationAsync().ConfigureAwait(false);
-                    _supportsVolatileStateSynchronization = flag;
+                    _supportsVolatileStateSynchronization = await SupportsVolatileStateSynchronizationAsync().ConfigureAwait(false);
                     newValues.AddRange(GetDefaultHearingAidOnlyValues(availablePresetIndices));
                     break;
                 }
