@@ -246,19 +246,19 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
         protected override DigitalInstrumentValues GetDefaultHearingAidOnlyUserControlValues()
         {
             var defaultHearingAidOnlyUserControlValues = new DigitalInstrumentValues();
-            var text = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
+            var shortPressRelease = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
                 .PushButton1FeatureIdShortPressReleaseParameterIdentifier);
             var extendedPress = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
                 .PushButton1FeatureIdExtendedPressParameterIdentifier);
             var extendedPressRelease = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
                 .PushButton1FeatureIdExtendedPressReleaseParameterIdentifier);
-            var value = text;
+            var value = shortPressRelease;
             defaultHearingAidOnlyUserControlValues[_parameterIdentifiersProvider
                 .PushButton1FeatureIdShortPressReleaseParameterIdentifier] = value;
             // Only the extended-press-release value is mapped. The short press written above keeps
             // its original text. Balance actions become DoNothing. Values not listed pass through
             // unchanged.
-            value = text switch
+            value = shortPressRelease switch
             {
                 "IncrementMemoryNoE2e" => "IncrementMemoryNoE2e",
                 "IncrementVolume" => "IncrementVolumeNoE2e",
@@ -277,7 +277,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
             // "IncrementVolume" with release "ToggleMute" gives "DoNothing".
             defaultHearingAidOnlyUserControlValues[
                     _parameterIdentifiersProvider.PushButton1FeatureIdExtendedPressReleaseParameterIdentifier] =
-                text.Equals(extendedPressRelease, StringComparison.Ordinal) ? value : "DoNothing";
+                shortPressRelease.Equals(extendedPressRelease, StringComparison.Ordinal) ? value : "DoNothing";
             if (extendedPress.Equals("ToggleMute", StringComparison.Ordinal))
             {
                 defaultHearingAidOnlyUserControlValues[
@@ -452,7 +452,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
         protected override DigitalInstrumentValues GetUserControlValuesForCrosDevice()
         {
             var userControlValuesForCrosDevice = new DigitalInstrumentValues();
-            var text = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
+            var shortPressRelease = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
                 .PushButton1FeatureIdShortPressReleaseParameterIdentifier);
             var extendedPress = _digitalParameterAccess.ReadValue<string>(_parameterIdentifiersProvider
                 .PushButton1FeatureIdExtendedPressParameterIdentifier);
@@ -460,11 +460,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.CROS.Implementation
                 .PushButton1FeatureIdExtendedPressReleaseParameterIdentifier);
             // A short press is rewritten only when it is exactly IncrementMemory.
             // Extended-press-release follows it only if it held the same value.
-            if (text.Equals("IncrementMemory", StringComparison.Ordinal))
+            if (shortPressRelease.Equals("IncrementMemory", StringComparison.Ordinal))
             {
                 userControlValuesForCrosDevice[_parameterIdentifiersProvider
                     .PushButton1FeatureIdShortPressReleaseParameterIdentifier] = "IncrementMemoryNoIndicator";
-                if (text.Equals(extendedPressRelease, StringComparison.Ordinal))
+                if (shortPressRelease.Equals(extendedPressRelease, StringComparison.Ordinal))
                 {
                     userControlValuesForCrosDevice[_parameterIdentifiersProvider
                         .PushButton1FeatureIdExtendedPressReleaseParameterIdentifier] = "IncrementMemoryNoIndicator";
