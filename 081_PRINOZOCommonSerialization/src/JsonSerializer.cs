@@ -57,8 +57,7 @@ namespace PRINOZO.Common.Serialization
 
 			if(_serializePrivateMembers)
 			{
-				var contractResolver = new NonPublicContractResolver();
-				settings.ContractResolver = contractResolver;
+				settings.ContractResolver = new NonPublicContractResolver();
 			}
 
 			var sw = new StreamWriter(target, new UTF8Encoding(true/*emitBom*/, true/*throwOnInvalid*/));			
@@ -78,8 +77,7 @@ namespace PRINOZO.Common.Serialization
 
 			if(_serializePrivateMembers)
 			{
-				var contractResolver = new NonPublicContractResolver();
-				settings.ContractResolver = contractResolver;
+				settings.ContractResolver = new NonPublicContractResolver();
 			}
 
 			var jsonSerializer = Newtonsoft.Json.JsonSerializer.Create(settings);

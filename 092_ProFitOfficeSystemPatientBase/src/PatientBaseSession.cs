@@ -150,10 +150,8 @@ namespace ProFit.OfficeSystem.PatientBase
                             if (officeSystemSession.HearingAids.Any() || officeSystemSession.Fittings.Any())
                             {
                                 string[] fields = {officeSystemSession.ProductName?.Trim(), officeSystemSession.UserDescription?.Trim()};
-                                string description = string.Join(" | ", fields.Where(c => !string.IsNullOrWhiteSpace(c)));
-                                firstAction.Description = description;
-                                var side = officeSystemSession.Side;
-                                firstAction.Side = side.ToString();
+                                firstAction.Description = string.Join(" | ", fields.Where(c => !string.IsNullOrWhiteSpace(c)));
+                                firstAction.Side = officeSystemSession.Side.ToString();
                                 firstAction.DataType.Code = (short)((int?)officeSystemSession.Fittings.FirstOrDefault()?.Type ?? (int?)officeSystemSession.HearingAids.FirstOrDefault()?.Type ?? firstAction.DataType.Code);
                                 actionHeaders.Add(firstAction);
                             }

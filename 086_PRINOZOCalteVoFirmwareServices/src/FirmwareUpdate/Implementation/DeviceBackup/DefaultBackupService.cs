@@ -76,8 +76,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceB
             // would invalidate the enumerator.
             foreach (var p in dateBackupKeys)
             {
-                var dto = new DateTimeOffset((DateTime) entity.DigitalInstrumentValues[p]);
-                entity.DigitalInstrumentValues[p] = dto;
+                entity.DigitalInstrumentValues[p] = new DateTimeOffset((DateTime) entity.DigitalInstrumentValues[p]);
             }
         }
 
