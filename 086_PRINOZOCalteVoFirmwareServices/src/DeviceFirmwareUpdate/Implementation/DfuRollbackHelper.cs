@@ -671,8 +671,8 @@ namespace PRINOZO.CalteVo.FirmwareServices.DeviceFirmwareUpdate.Implementation
                 {
                     // Disposed here and again in the outer finally block. The second call relies
                     // on Dispose tolerating being called twice.
-                    if (protocol as IPiccoloProtocol is not null)
-                        (protocol as IPiccoloProtocol)?.Dispose();
+                    if (protocol is not null)
+                        protocol?.Dispose();
                  }
             }
             catch (Exception)
