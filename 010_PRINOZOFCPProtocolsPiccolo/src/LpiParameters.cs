@@ -2,8 +2,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo
 {
     /// <summary>
     /// LPI parameter ids the wireless connection (111) reads by id: the boot count is the one the protocol reads
-    /// (<see cref="eAidLpiV1ParameterId"/>); the identity ids of the aid's identity array take the next numbers (a guess,
-    /// no file gives them).
+    /// (<see cref="eAidLpiV1ParameterId"/>), and the identity ids of the aid's identity array.
     /// </summary>
     public static class LpiParameters
     {

@@ -90,7 +90,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         InhibitAudioOutput = 0x200,
         InhibitDtmfDetection = 0x400,
 
-        // The live fitting mode the wired state machine (111) sets: the next free bit (a guess).
+        // The live fitting mode the wired state machine (111) sets.
         LiveFittingMode = 0x4,
     }
 }

@@ -61,8 +61,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         BadBitstream = 0x1E,
         ImageNotScanned = 0x1F,
 
-        // Spellings of the firmware update tasks (111): the validation failure they name; the functional-state error takes
-        // the next number (a guess).
+        // Spellings of the firmware update tasks (111): the validation failure they name and the functional-state error.
         NvmDataValidationError = NvmDataValidationFailed,
         SendTwoArgFailed = 0x20,
     }

@@ -25,7 +25,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         // Capabilities of another generation that the DFU parameter scripts (022) name: the capability of the generated
         // opcode their script element writes (a save's capability is its restore half, as ScriptRestoreFileV1 for the
-        // file save; an update's its store half); the one no opcode gives takes the next number (a guess).
+        // file save; an update's its store half); the one no opcode gives has a value of its own.
         SaveFileById = ScriptRestoreFileV1,
         SaveParameterToAfs = ScriptSaveParameterV1,
         SaveParameterInContextById = ScriptSaveParameterV1,

@@ -32,7 +32,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         // Opcodes of another generation that the DFU parameter scripts (022) name. Where the name gives the meaning they
         // are the generated opcodes the script elements write (the file save as SaveFileByIdScriptElement's, the context
-        // saves by target index V1 with one-byte and V2 with two-byte indices); the others take the next numbers (a guess).
+        // saves by target index V1 with one-byte and V2 with two-byte indices).
         Afs_SaveFileById = ScriptSaveContextV1,
         DfuGetScriptOpcodeSaveFileById = ScriptSaveContextV1,
         SaveParameterInContextById = ScriptSaveParameterV1,

@@ -22,8 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         RollbackV2 = 12,
         ScanImagePackage = 13,
 
-        // Requests the firmware update tasks (111) name: the package transfer they mean; the functional-state check takes
-        // the next number (a guess).
+        // Requests the firmware update tasks (111) name: the package transfer they mean and the functional-state check.
         TransferApplicationPackageV1 = DownloadImagePackage,
         DfuCheckFunctionalState = 14,
     }

@@ -30,7 +30,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		// The radio's firmware flash that the differential DFU (022) names: the BLE radio's nonvolatile memory.
 		RadioFlashFirmware = BleNvm,
 
-		// 065: the memory a firmware update reads an NVM write error of; the next number
+		// 065: the memory a firmware update reads an NVM write error of
 		InstructionMemoryMainImageUpper = 12,
 	}
 

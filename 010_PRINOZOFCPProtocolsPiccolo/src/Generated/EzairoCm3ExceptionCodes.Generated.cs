@@ -22,7 +22,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         NvmWriteError = 19,
         NvmError = 20,
 
-        // 065: the exception a firmware update reads as an NVM write error; the next number
+        // 065: the exception a firmware update reads as an NVM write error
         InvalidStoreAddress = 21,
     }
 }

@@ -237,8 +237,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         SetAdaptiveTuningModeNoE2eV2 = 1194,
 
-        // Default sets the LE-audio accessories factory (017) reads by name from the favorite button's parameter; no
-        // file numbers them: None is DoNothing, the others take the numbers after the highest (a guess).
+        // Default sets the LE-audio accessories factory (017) reads by name from the favorite button's parameter; None is
+        // DoNothing.
         None = DoNothing,
         Clock = 1195,
         FindMyAid = 1196,

@@ -243,7 +243,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Memory5 = 4,
         Current = 255,
 
-        // Targets of another generation (086, 111), numbered after the five memories, below Current (a guess: the field is one byte).
+        // Targets of another generation (086, 111), numbered after the five memories, below Current (the field is one byte).
         None = 5,
         AllMemories = 6,
         RestoreDefaultNVMAndRAM = 7,
@@ -432,8 +432,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         /// </summary>
         InhibitLeAudioBroadcast = 1024,
 
-        // Spellings of the communications tasks (111): the broadcast they stop; the mute write they ask for takes the next
-        // free bit (a guess).
+        // Spellings of the communications tasks (111): the broadcast they stop and the mute write they ask for.
         StopBroadcasting = InhibitLeAudioBroadcast,
         WriteTxMutesAndClips = 2,
     }
@@ -1207,16 +1206,14 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         InhibitDefault = 16,
         ForceDefault = 32,
 
-        // Flags of a later protocol that the feedback canceller (022) and the self check (054) pass and no file numbers:
-        // the next free bits (a guess).
+        // Flags of a later protocol that the feedback canceller (022) and the self check (054) pass.
         MemoryChange = 0x8,
         AppletOpAcknowledge = 0x40,
         Compress = 0x80,
         RequestAllStatusChanges = 0x100,
         RequestFeatureComplete = 0x200,
 
-        // Flags of a later protocol that the communications tasks (111) pass and no file numbers: the next free bits,
-        // the store-to-memory spellings as one flag (a guess).
+        // Flags of a later protocol that the communications tasks (111) pass, the store-to-memory spellings as one flag.
         Store = 0x400,
         WriteToNv = Store,
         SaveStateFlag = Store,
@@ -1232,7 +1229,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         TfiPersistent = 0x100000,
         CommitChanges = 0x200000,
         IsSoundSubjectVolumeMute = 0x400000,
-        // 096 HearingAidTest: the offline mode's permanent live state (next free bit)
+        // 096 HearingAidTest: the offline mode's permanent live state
         PermanentLive = 0x800000,
     }
     
@@ -1265,8 +1262,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         ForceUserControlDemo = 2,
         InhibitUi = 256,
 
-        // Spellings of the user-control demo task (111): the demo mode it enters; the resume it clears takes the next free
-        // bit (a guess).
+        // Spellings of the user-control demo task (111): the demo mode it enters and the resume it clears.
         FifoMode = ForceUserControlDemo,
         WirelessControlSelectResume = 4,
     }

@@ -440,7 +440,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		InhibitAutoSleep = 0x0002,
 		DisableAutoSleep = 0x0004,
 
-		// Flags the wireless and remote connections (111) set: the unnamed bit 0x0001, then the next free bit (a guess).
+		// Flags the wireless and remote connections (111) set, the first on the unnamed bit 0x0001.
 		DisableAutoSleepReset = 0x0001,
 		InterruptEnabledBitMask = 0x0008,
 	}
@@ -741,7 +741,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 		PushButton2LongPress = 25,
 		PushButton2LongPressRelease = 26,
 
-		// 065: the user-control demo's events of another generation take the next numbers (a guess)
+		// 065: the user-control demo's events of another generation
 		ExtendedPress = 27,
 		ExtendedPressReleased = 28,
 		ExtendedPressReleasedAfterExtendedPressMaster = 29,

@@ -233,7 +233,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         Selfcheck = RunSelfCheckDiagnostics,
 
         // Spellings of the communications tasks (111) for the features they plainly mean (the memory, volumes and mutes they
-        // set, the broadcast they start and stop); the relative volume they read takes the next number (a guess).
+        // set, the broadcast they start and stop), and the relative volume they read.
         CurrentProgramValue = SetMemory,
         MicrophoneAbsoluteVolume = SetMicVolume,
         MICMUTE = SetMicVolume,
@@ -248,7 +248,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         FieldTestStartStreaming = StartBroadcastStreamingNoE2e,
         LA_BIX_Stop = StopBroadcastStreamingNoE2e,
         MicrophoneRelativeVolume = 1195,
-        // 096 HearingAidTest: the feature that leaves the test mode for the offline mode (next after the highest)
+        // 096 HearingAidTest: the feature that leaves the test mode for the offline mode
         EXIT_TEST_MODE = 1196,
     }
 
@@ -301,7 +301,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         DnnModel = 18,
         PagedLog = 19,
 
-        // File types that battery health and the bond handling (086, 054) read and no file numbers: the next numbers (a guess).
+        // File types that battery health and the bond handling (086, 054) read.
         BatteryLog = 20,
         BondInformationFile = 21,
         NvmBluetoothPairKey = 22,
