@@ -45,7 +45,7 @@ namespace ProFit.Application.MVC
         SteepSlopeSevere = SteeplySlopingSevere,
         Cookiebite = CookieBite,
 
-        // 013: no preset, and normal hearing (next after the highest)
+        // 013: no preset, and normal hearing
         None = Unknown,
         Normal = 17,
     }
@@ -148,7 +148,7 @@ namespace ProFit.Application.MVC
         CloudProgramming,
 
         // 042 Commands/Directors: the features the commands and directors test (another version's names joined to the declared ones where the
-        //  same view is meant; the rest take the next numbers)
+        //  same view is meant)
         AccInstrument,
         AccessFeatures,
         AcousticTraumaRelief,
@@ -250,7 +250,7 @@ namespace ProFit.Application.MVC
 
         // 042 RealTimeCapture: the speech-mapping button a view offers
         SpeechMappingButton = SpeechMappingControls,
-        // 096 UpperGraphs: the average curves display (next after the highest)
+        // 096 UpperGraphs: the average curves display
         AverageCurves = 137,
 
         // members the application main part (042) uses: the display mode, graphs, couplers and stimuli the model answers
@@ -269,7 +269,7 @@ namespace ProFit.Application.MVC
         // 042 Tools > Clear real-ear targets: the measured real-ear speech is the auto real-ear measurement's
         MeasuredRealEarSpeech = AutoRealEarMeasurement,
 
-        // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager (next after the highest)
+        // 096 VerifyComfort, HearingAidTest: binaural sweep centering and the voice feature of the environment manager
         BinauralSweepCentering = 149,
         VoiceIQ = 150,
 
@@ -393,7 +393,7 @@ namespace ProFit.Application.MVC
         [Description("Auto Fit")]
         AutoFit = 25,
 
-        // 105 Navigation: the navigation rail's and toolbar's views of another version (joined where a declared view is the same; the rest take the next numbers)
+        // 105 Navigation: the navigation rail's and toolbar's views of another version (joined where a declared view is the same)
         Tinnitus = TinnitusAccordion,
         DataLogging = DataLog,
         Programs = Memories,

@@ -1,7 +1,7 @@
 namespace ProFit.Application.MVC
 {
     /// <summary>
-    /// Product selection view bound to SelectionModel and SelectionController (written from its callers: the view factory and the selection controllers).
+    /// Product selection view bound to SelectionModel and SelectionController.
     /// </summary>
     public interface ISelectionView : IView<SelectionModel, SelectionController, SelectionViewType>
     {

@@ -1,7 +1,7 @@
 namespace ProFit.Application.MVC
 {
     /// <summary>
-    /// Welcome view bound to WelcomeModel and WelcomeController (written from its callers: the view factory and WelcomeController).
+    /// Welcome view bound to WelcomeModel and WelcomeController.
     /// </summary>
     public interface IWelcomeView : IView<WelcomeModel, WelcomeController, WelcomeViewType>
     {
