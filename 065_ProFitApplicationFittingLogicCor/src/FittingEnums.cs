@@ -66,12 +66,12 @@ public enum BestFitMode
     /// </summary>
     ExitTestModeDuringRead,
 
-    // 052: members the MVC controllers and models name (the target-match and initial modes by their other names; the rest next after the highest)
+    // 052: members the MVC controllers and models name (the target-match and initial modes by their other names)
     TargetMatchAll = TargetFitAll,
     TargetMatchSingle = TargetFitSingle,
     TargetMatchTinnitus = TargetFitTinnitus,
     Initial = BestFitInitialize,
-    //  the reset and data-log modes no best fit is run in (next numbers); the program best fit that checks each side's
+    //  the reset and data-log modes no best fit is run in; the program best fit that checks each side's
     //  tinnitus stimulus is the tinnitus target match, the one with audio streaming the streaming target match
     Reset = 8,
     Reset_BBA = 9,
@@ -125,8 +125,8 @@ public enum BestFitPromptConditions : int
     PromptForBestFitOverwriteIfAlreadyPerformed = 1 << 12,
     PromptForTargetAvailability = 1 << 13,
 
-    // 096 (fitting views) and 042: conditions the real-ear and acoustic-model views and the fitting formula toolbar name;
-    // the next free bits (the type is widened from byte: nothing stores it, it is only passed to the best fit)
+    // 096 (fitting views) and 042: conditions the real-ear and acoustic-model views and the fitting formula toolbar name
+    // (the type is widened from byte: nothing stores it, it is only passed to the best fit)
     MissingData = 1 << 7,
     TargetExceeds5Db = 1 << 8,
     PromptForBinauralGainLoss = 1 << 9,
@@ -189,8 +189,7 @@ public enum FittingGraphType
 
     // 042 Commands/Directors: names the commands and directors use: the main, audio-streaming, AutoFit and real-ear
     //  directors' graphs and the graph decorator's audiogram graph are the standard graph, the verify-loudness and
-    //  s-filter graphs the verify-comfort and frequency-translation ones, the updated acoustic model's its own; the rest
-    //  take the next numbers
+    //  s-filter graphs the verify-comfort and frequency-translation ones, the updated acoustic model's its own
     AdjustmentBinding = Standard,
     AutoFitPrescription = Standard,
     Combined = Standard,
@@ -203,7 +202,7 @@ public enum FittingGraphType
     Normal = Standard,
     AcousticModelUpdate = AcousticModelUpdated,
     // 096 fitting graphs: the response and max-output curves are drawn on the standard graph (FittingGraph), the
-    //  graph the main director and decorator show; the vertical axis's types take the next numbers
+    //  graph the main director and decorator show; the vertical axis's types follow
     MaxOutput = Standard,
     ResponseCurve = Standard,
     FORE = 22,
@@ -245,7 +244,7 @@ public enum FittingInstrumentSource
     SProgrammer = Live,
     Aid = Live,
 
-    // 096 (fitting views): sources its views test for and no file numbers: the next numbers
+    // 096 (fitting views): sources its views test for
     TabletBluetooth = 7,
     External = 8,
     OTC = 9,
@@ -253,7 +252,7 @@ public enum FittingInstrumentSource
     // 042: the report's simulated-fitting watermark (a fitting from the file system) and the save dialog's live aids
     FileSystem = ChosenFromSimulation,
     HearingAid = Live,
-    // 096 Reports: the source the data-log report leaves out (next number; nothing sets it)
+    // 096 Reports: the source the data-log report leaves out (nothing sets it)
     ATC = 12,
     // 096 HearingAidLockCode: the physically connected aid
     Device = Live,
@@ -279,7 +278,7 @@ public enum CurveInputLevel
 
     MaxOutput,
 
-    // 096 fitting graphs: the verify-comfort point that takes no adjustment; next after the highest
+    // 096 fitting graphs: the verify-comfort point that takes no adjustment
     MAPoint = 5,
 
     // 096 (fitting views): the offset curves and the audio table's rows (6 and 7: the graphs' verify-comfort point takes 5)
@@ -308,7 +307,7 @@ public enum AudiogramMode
     Regular,
 
     // 052: members the MVC controllers and models name (the office system's audiogram is the regular one; the patient and
-    //  all-systems modes the serializer sets: next after the highest)
+    //  all-systems modes the serializer sets)
     NotSet = None,
     Undefined = None,
     Traditional = Regular,
@@ -421,9 +420,9 @@ public enum FeatureCommandCompletedStatus
     // 065: its spelling
     Successful = SuccessfullyCompleted,
 
-    // 096 SelfCheck: a side whose source is not connected or not in the fitting (next after the highest)
+    // 096 SelfCheck: a side whose source is not connected or not in the fitting
     SourceNotConnectedOrInFitting = 5,
-    // 096 SwapFit: an aborted command is a canceled one; an abort outside the transfer's action state takes the next number
+    // 096 SwapFit: an aborted command is a canceled one; an abort outside the transfer's action state has a value of its own
     Aborted = Canceled,
     AbortedWhileTransferIsNotInActionState = 6,
 }

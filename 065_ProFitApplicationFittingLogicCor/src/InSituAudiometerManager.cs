@@ -1412,7 +1412,7 @@ namespace ProFit.Application.FittingLogicCore
             BelowRange = 0x2,
             RightOfRange = 0x4,
             LeftOfRange = 0x8,
-            // 096 Audiometer: the shift and level limits its level commands test (next free bits)
+            // 096 Audiometer: the shift and level limits its level commands test
             MaximalPositiveShift = 0x10,
             TriggerLevel = 0x20,
             MaximalNegativeShift = 0x40,

@@ -15,7 +15,7 @@ namespace ProFit.Application.FittingLogicCore
         AudiogramReport,
 
         // 096 Reports: the print dialog's spellings of the kinds above (its preview converter's hearing-loss summary is the
-        // dialog's hearing-loss simulation report); the device guide no file numbers
+        // dialog's hearing-loss simulation report), and the device guide
         Order = OrderReport,
         FittingOffice = FittingReport,
         DataLog = DataLogReport,

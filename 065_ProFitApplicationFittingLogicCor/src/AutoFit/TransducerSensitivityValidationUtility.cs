@@ -5,9 +5,9 @@ using PRINOZO.TeldeLia.Definition.ProductStructures;
 namespace ProFit.Application.FittingLogicCore.AutoFit
 {
 	/// <summary>
-	/// Checks the transducer sensitivities a resistive-ID receiver reports before an auto fit measures with them
-	/// (written from its caller, the auto fit). No file gives a valid range per receiver matrix, so no range is
-	/// applied: a sensitivity is valid when it is present and every level is a number.
+	/// Checks the transducer sensitivities a resistive-ID receiver reports before an auto fit measures with them.
+	/// No valid range per receiver matrix is known, so no range is applied: a sensitivity is valid when it is
+	/// present and every level is a number.
 	/// </summary>
 	public static class TransducerSensitivityValidationUtility
 	{

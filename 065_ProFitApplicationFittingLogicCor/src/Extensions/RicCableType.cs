@@ -11,9 +11,9 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         // 096 fitting graphs: the mini receiver cable
         Mini = 2,
 
-        // 105 Toast: the cable of an aid reporting no inward-facing microphone (next number)
+        // 105 Toast: the cable of an aid reporting no inward-facing microphone
         CNO = 3,
-        // 096 AcousticOptions cable mismatch (next numbers)
+        // 096 AcousticOptions cable mismatch
         NotAStockCable = 4,
         SevenPin = 5,
     }

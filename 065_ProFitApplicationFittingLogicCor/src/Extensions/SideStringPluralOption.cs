@@ -29,17 +29,17 @@ namespace ProFit.Application.FittingLogicCore.Extensions
         /// </summary>
         RightAndLeft,
 
-        // 105 Toast: the compatibility dialog's wording option (next number)
+        // 105 Toast: the compatibility dialog's wording option
         IsOrAre = 4,
-        // 096 FrequencyTranslation: the plural wording option (next number)
+        // 096 FrequencyTranslation: the plural wording option
         Plural = 5,
 
         // members the application main part (042) uses
         IncludePluralSuffix = 6,
 
-        // 096 SelfCheck: the error message's wording option (next number)
+        // 096 SelfCheck: the error message's wording option
         ObscureGrammar = 7,
-        // 096 AcousticOptions and AutoFit wording options (next numbers)
+        // 096 AcousticOptions and AutoFit wording options
         Singular = 8,
         AllowSinglePlural = 9,
         RequireMultiplePluralForm = 10,

@@ -22,7 +22,7 @@ namespace ProFit.Application.FittingLogicCore.Extensions
 
         // members the application main part (042) uses
         Description = 3,
-        // 096 AutoFit styles (next numbers)
+        // 096 AutoFit styles
         ShortString = 4,
         FullString = 5,
     }

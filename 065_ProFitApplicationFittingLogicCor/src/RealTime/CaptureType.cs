@@ -11,7 +11,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         // 065: a capture over time is the normal capture
         CaptureOverTime = NormalCapture,
 
-        // 096 Reports: the verification report's capture kind, no file numbers it
+        // 096 Reports: the verification report's capture kind
         Fitting = 2,
     }
 }

@@ -17,13 +17,13 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         Spectrum,
         FrequencyTranslation,
 
-        // 096 (fitting views): the real-time views menu's curves and the converter's plain kinds; the next numbers
+        // 096 (fitting views): the real-time views menu's curves and the converter's plain kinds
         None,
         Normal,
         Target,
         Audiogram,
 
-        // 096 Reports: the verification captures' curve kinds, no file numbers them
+        // 096 Reports: the verification captures' curve kinds
         AudiometricThresholds = 10,
         LoudTarget = 11,
         MaxOutput = 12,

@@ -12,7 +12,7 @@ namespace ProFit.Application.FittingLogicCore.RealTime
         Paused,
         Running,
 
-        // 042 RealTimeCapture: a stopped or ended runner is not running; not available (no real time for the side) next after the highest
+        // 042 RealTimeCapture: a stopped or ended runner is not running; not available (no real time for the side)
         Stopped = NotRunning,
         Ended = NotRunning,
         NotAvailable = 3,

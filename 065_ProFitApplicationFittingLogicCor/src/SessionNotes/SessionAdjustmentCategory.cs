@@ -62,7 +62,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// </summary>
         GestureAssignment = 1 << 9, // 1000000000
 
-        // 065: no category; the categories the session note table names: the next free bits
+        // 065: no category, and the categories the session note table names
         None = Undefined,
         HearingAidRelated = 1 << 10,
         ProgramOptions = 1 << 11,

@@ -100,7 +100,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// </summary>
         SelfCheck,
 
-        // 065: the session note table's feedback is the feedback canceller; its other groups no file numbers: the next numbers
+        // 065: the session note table's feedback is the feedback canceller, and its other groups
         Feedback = FeedbackCanceller,
         AdvancedFit = 20,
         DiscretionaryOverride,
@@ -117,10 +117,10 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         // 065 (SessionNotes): the feature the adjustment engine leaves untracked; no table entry sets it
         ProgramAssignment,
 
-        // 096 (fitting views): the streaming quick fit and the ear information form its settings file notes under; the next numbers
+        // 096 (fitting views): the streaming quick fit and the ear information form its settings file notes under
         AudioStreamingQuickFit,
         MECO_EarInformationForm,
-        // 096 SelfCheck: the self check's session note (next number)
+        // 096 SelfCheck: the self check's session note
         SelfDiagnosis,
     }
 
@@ -535,7 +535,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         /// </summary>
         ClearAutoFit,
 
-        // 065: the adjustments the session note table names and no file numbers: the next numbers, in the table's order;
+        // 065: the adjustments the session note table names, in the table's order;
         // an entry a caller records under a declared name is an alias of it (the graphical fine tuning's bands, whose text
         // the caller gives, the experience level, data logging, the tinnitus table's up/down)
         MecoFrequencyBand = MecoFineTuning,
@@ -609,7 +609,7 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         REM_ContinueWithPriorResults = 146,
         REM_FromUnaidedRealEarWizard = 147,
 
-        // 096 (fitting views): the adjustments its view models file notes under; the next numbers
+        // 096 (fitting views): the adjustments its view models file notes under
         AccessoryEqualizerPosition,
         AdaptiveTuningModeChange,
         AdjustmentGainAccIsEnabled,
@@ -656,10 +656,10 @@ namespace ProFit.Application.FittingLogicCore.SessionNotes
         GlobalIndicatorsVoiceLanguage,
         GlobalIndicatorsLedsEnabled,
 
-        // 096 AcousticAnalyzer: a position adjustment of a sound class (next number)
+        // 096 AcousticAnalyzer: a position adjustment of a sound class
         GenericPositionAdjustment,
 
-        // 096 AcousticAnalyzer: the sound manager's motion based optimization switch (next number)
+        // 096 AcousticAnalyzer: the sound manager's motion based optimization switch
         EnableMotionBasedOptimization = 191,
     }
 

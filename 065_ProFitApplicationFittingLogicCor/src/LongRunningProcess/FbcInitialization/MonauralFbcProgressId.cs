@@ -15,7 +15,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         GeneratingFBCInitFilter,
         SavingFBCInitFilter,
         // 096 FeedbackCanceller: the progress steps it labels, joined in order to the steps the initializations send;
-        //  the frequency-response test and the unlabelled steps no initialization sends (next numbers)
+        //  the frequency-response test and the unlabelled steps no initialization sends
         NoFeedbackPathTest = InProgress,
         SendingInitialGainSettings = InitializingAid,
         RunFeedbackCancellerLvcTest = PerformingFBCInitialization,

@@ -15,7 +15,7 @@ namespace ProFit.Application.FittingLogicCore.LongRunningProcess.FbcInitializati
         NoFeedbackMeasured,
         Failure,
 
-        // 065: a result no file numbers: a value of its own
+        // 065: the likely-stable result the simulated settings provider reads
         LikelyStable,
     }
 
