@@ -12,7 +12,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         /// <summary>The gain of the pair, read like <see cref="Acoustic"/> by the value translators.</summary>
         Gain,
 
-        // 117: a level rebuilt from its digital and acoustic values with no anchored property; the next number
+        // 117: a level rebuilt from its digital and acoustic values with no anchored property
         None,
     }
 }

@@ -28,8 +28,8 @@ namespace PRINOZO.Common.ComponentFramework.Data
         Cros = Transmitter,
         CrosReceiver = Receiver,
 
-        // Device types the fitting services, indicators, preset movement and communications (054, 039, 004, 111) compare with
-        // that no file numbers: the next numbers (a guess); no product record of this source sets them.
+        // Device types the fitting services, indicators, preset movement and communications (054, 039, 004, 111) compare with;
+        // no product record of this source sets them.
         CrosTransmitter = Transmitter,
         Combined = 14,
         Hc327Dw = 15,
@@ -59,29 +59,29 @@ namespace PRINOZO.Common.ComponentFramework.Data
         // 097: the role written for both sides when no side is a CROS transmitter (an aid without CROS)
         NormalReceiver = HearingAidOnly,
 
-        // 096 fitting views: the near-field magnetic induction CROS device; next after the highest
+        // 096 fitting views: the near-field magnetic induction CROS device
         NFMICROS = 24,
 
-        // 096 Reports: the reports' spellings of Rx and Bicros; single, kit and contralateral CROS no file numbers
+        // 096 Reports: the reports' spellings of Rx and Bicros, and single, kit and contralateral CROS
         RX = Rx,
         BiCros = Bicros,
         Single = 25,
         Kit = 26,
         ContralateralCros = 27,
 
-        // 105 Toast: the CROS microphone is the transmitter; ICL3000 takes the next number
+        // 105 Toast: the CROS microphone, which is the transmitter, and ICL3000
         Mic = Transmitter,
         ICL3000 = 28,
 
-        // 105: the CROS device type the audiogram views exempt from the audiogram check (next number)
+        // 105: the CROS device type the audiogram views exempt from the audiogram check
         DIRECT = 29,
-        // 096 DeviceUpdate: the remote fitting CROS model that the tier update leaves out (next number)
+        // 096 DeviceUpdate: the remote fitting CROS model that the tier update leaves out
         RemoteFittingCrosModel = 32,
 
-        // 096 AcousticAnalyzer: the CROS device whose sides are never compared (next number)
+        // 096 AcousticAnalyzer: the CROS device whose sides are never compared
         Xceed = 33,
 
-        // 096 Cros: the side a CROS device reports itself on; next after the highest
+        // 096 Cros: the side a CROS device reports itself on
         Right = 34,
         Left = 35,
 

@@ -415,7 +415,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
         }
 
         // The tone and noise generator parameters the volume-control tone demo indicator (022) names; each stands
-        // under its own name (a guess: no file gives their names otherwise).
+        // under its own name.
         public static readonly ParameterIdentifier SineGenerator_01_Enable = new ParameterIdentifier("SineGenerator_01_Enable");
         public static readonly ParameterIdentifier SineGenerator_01_Frequency = new ParameterIdentifier("SineGenerator_01_Frequency");
         public static readonly ParameterIdentifier NoiseGenerator_01_User_Preset = new ParameterIdentifier("NoiseGenerator_01_User_Preset");

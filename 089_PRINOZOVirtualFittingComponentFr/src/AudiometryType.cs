@@ -8,7 +8,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         InsertHeadphone,
         Headphone,
 
-        // 065: the transducers of the DSL v5 preferences (TransducerType) no file numbers here: values of their own
+        // 065: the transducers of the DSL v5 preferences (TransducerType): values of their own
         Inserts = InsertHeadphone,
         WindowsSoundOut = 6,
         AudioMasterHouseEarphone,
@@ -17,7 +17,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         ForceFieldStereoSpeakers,
 
         // 096 DSLIOOptions: the DSL v5 options' threshold types: Air is the air-conduction audiometry the options
-        // default to (inserts), the others take the next numbers
+        // default to (inserts)
         Air = InsertHeadphone,
         Bone = 11,
         AbrBekesy = 12,

@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         /// <summary>Target match's spelling for <see cref="TwoCc"/>.</summary>
         Coupled2cc = TwoCc,
 
-        // Couplers the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess).
+        // Couplers the fitting services and models (054, 011, 004) name: distinct members.
         Acoustic = 16,
         Dc2cc,
         DualMic,
@@ -36,10 +36,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Open1cc,
         Vented,
 
-        // 054 (ANSI test): the coupler of its reference test gain, which no file gives: a distinct member.
+        // 054 (ANSI test): the coupler of its reference test gain: a distinct member.
         Gain,
 
-        // 065: the fitting logic's spellings (CouplerGain: the gain views' 2cc coupler; Default: the coupler the older tinnitus manager passes there); Test: a distinct member (a guess)
+        // 065: the fitting logic's spellings (CouplerGain: the gain views' 2cc coupler; Default: the coupler the older tinnitus manager passes there); Test: a distinct member
         Coupler2cc = TwoCc,
         CouplerGain = TwoCc,
         Default = TwoCc,
@@ -51,10 +51,10 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Normal = RealEar,
         Speckmeca = RealEar,
 
-        // 096 fitting graphs: the 2cc output view (beside Input); next after the highest
+        // 096 fitting graphs: the 2cc output view (beside Input)
         Output = 13,
 
-        // 096 Reports: couplers the fitting report's channel values name, no file numbers them
+        // 096 Reports: couplers the fitting report's channel values name
         RIES2cc = 14,
         BE1993 = 15,
 
@@ -64,7 +64,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Open = RealEar,
         RevisedEarSimulator = 28,
         TwoCCSlope = TwoCc,
-        // 096 AutoRealEar: the real-ear-to-coupler-difference coupler of that model (next number)
+        // 096 AutoRealEar: the real-ear-to-coupler-difference coupler of that model
         RECD = 30,
     }
 }

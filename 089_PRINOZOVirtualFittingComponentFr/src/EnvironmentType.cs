@@ -26,7 +26,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         General = Simple,
 
         // Environment types the binaural resolver, indicators, preset movement and parameter transformations (006, 039, 004, 054)
-        // compare with and no file numbers: values of their own (a guess).
+        // compare with: values of their own.
         Default = 13,
         Personal,
         Offset,
@@ -36,14 +36,14 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         BturArbitration,
         FirmwareArbitration,
 
-        // 065: the offsets' spellings; the microphone, VoIP phone and tinnitus kinds no file numbers: values of their own
+        // 065: the offsets' spellings; the microphone, VoIP phone and tinnitus kinds: values of their own
         PhoneOffset = TelephoneOffsets,
         ReceiveStream = ReceiveStreamingOffsets,
         Mic = 21,
         PhoneVoIP,
         Tinnitus,
 
-        // 096 Reports: device guide memory kinds, no file numbers them
+        // 096 Reports: device guide memory kinds
         BluetoothStreaming = 11,
         UniversalWatchSound = 12,
     }

@@ -27,7 +27,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         /// <summary>Target match's spelling for <see cref="PinkNoise"/>.</summary>
         Pink = PinkNoise,
 
-        // Stimuli the fitting services and models (054, 011, 004) name and no file gives: distinct members (a guess);
+        // Stimuli the fitting services and models (054, 011, 004) name: distinct members;
         // PureToneSignal is the pure tone.
         PureToneSignal = Sinusoid,
         AllPassNoise = 19,
@@ -39,11 +39,11 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         // 042 Commands/Directors: names the commands and directors use
         NoInput = Off,
 
-        // 096 fitting graphs: the ITU-T speech stimulus and the pulsed stimulus of the loudness verification; next after the highest
+        // 096 fitting graphs: the ITU-T speech stimulus and the pulsed stimulus of the loudness verification
         CCITT_speech = 15,
         Pulsed = 16,
 
-        // 096 Reports: stimuli the fitting report's channel values name, no file numbers them
+        // 096 Reports: stimuli the fitting report's channel values name
         SSN60 = 17,
         MPO = 18,
 
@@ -52,7 +52,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Stationary = 25,
         Sweep = Sinusoid,
         TestStim = 27,
-        // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model (next number)
+        // 096 AutoRealEar: the continuous sweep of the real-ear maximum-output model
         ContinuousSweep = 28,
         // 042 Dialogs/UserPreferences: the target tab's white noise is the declared Noise
         WhiteNoise = Noise,

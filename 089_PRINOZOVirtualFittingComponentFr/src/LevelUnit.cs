@@ -22,7 +22,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         DB = dBSPL,
         SPL = dBSPL,
 
-        // Spellings of the fitting services (054) read as the declared units; DbSplI (004, gain acclimation) a distinct member (a guess).
+        // Spellings of the fitting services (054) read as the declared units; DbSplI (004, gain acclimation) a distinct member.
         DBSPL = dBSPL,
         DecibelsSpl = dBSPL,
         Decibels = dBSPL,

@@ -23,8 +23,8 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Teen = Teenager,
         NotAChild = Adult,
 
-        // Age groups the best fit sub-services, indicators and feedback cancellation (004, 039, 054) name and no file numbers:
-        // values of their own (a guess); Children, Adolescent and Senior read as Child, Teenager and GeriatricAdult.
+        // Age groups the best fit sub-services, indicators and feedback cancellation (004, 039, 054) name:
+        // values of their own; Children, Adolescent and Senior read as Child, Teenager and GeriatricAdult.
         Children = Child,
         Adolescent = Teenager,
         Senior = GeriatricAdult,

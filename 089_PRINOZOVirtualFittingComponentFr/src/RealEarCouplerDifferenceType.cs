@@ -11,7 +11,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         MonauralTest,
 
         // 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
-        // as Average), the others take the next numbers
+        // as Average)
         Standard = Average,
         Spectrum = 4,
         OpenFit = 5,

@@ -10,7 +10,7 @@ namespace PRINOZO.VirtualFitting.ComponentFramework.Data
         Nal,
 
         // 096 DSLIOOptions: the DSL v5 options' sources: Standard is the average (the device's lists look it up
-        // as Average), the others take the next numbers
+        // as Average)
         Standard = Average,
         Spectrum = 3,
         Male = 4,
