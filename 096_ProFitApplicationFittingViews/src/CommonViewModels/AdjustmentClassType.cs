@@ -31,12 +31,12 @@ namespace ProFit.Application.FittingViews.CommonViewModels
 		FastCompressorStrength,
 		FrequencyTranslation,
 
-		// 042 FittingViewsServices: the conflict prompts' names for the classes their callers pass; noise reduction next after the highest
+		// 042 FittingViewsServices: the conflict prompts' names for the classes their callers pass; noise reduction
 		DnnSpatialAdaptation = SpatialAdaptation,
 		BinauralSpeechInNoiseGainReducer = BinauralNoiseReduction,
 		NoiseReduction = 18,
 
-		// the sound manager's comfort classes (AcousticAnalyzer) next after the highest
+		// the sound manager's comfort classes (AcousticAnalyzer)
 		NoiseCleaner = 19,
 		MusicClasses = 20,
 		VoiceBooster = 21,

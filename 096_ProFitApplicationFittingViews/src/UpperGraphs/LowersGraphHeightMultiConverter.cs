@@ -6,8 +6,8 @@ namespace ProFit.Application.FittingViews.UpperGraphs
 {
     /// <summary>
     /// The height of the lower graphs' display selection control from its view model and the legacy product lines the
-    /// view names. No file gives a height for those product lines, nor the fitted device's product line, so the
-    /// control sizes to its content (NaN, Auto) for every input.
+    /// view names. The heights for those product lines are not known, nor is the fitted device's product line, so
+    /// the control sizes to its content (NaN, Auto) for every input.
     /// </summary>
     public class LowersGraphHeightMultiConverter : IMultiValueConverter
     {
