@@ -28,7 +28,7 @@ namespace ProFit.Framework.Communications
         /// </remarks>
         PermanentlyDisconnected,
 
-        // 065: its names for the fitting connection and live-disconnected mode; the demo, test, maybe-incompatible and silent states no file numbers: values of their own
+        // 065: its names for the fitting connection and live-disconnected mode; the demo, test, maybe-incompatible and silent states: values of their own
         FittingConnectionEstablished = ConnectedInFitting,
         LiveDisconnected = LiveDisconnectedMode,
         FittingConnectionEstablished_DemoFit = 9,

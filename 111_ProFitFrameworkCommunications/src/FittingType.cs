@@ -46,7 +46,7 @@ namespace ProFit.Framework.Communications
         UpdateFitting = UpdateFirmware,
         TwoPartEasyTuneUpdate = UpdateTier,
 
-        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones; the rest take the next numbers)
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones)
         Monaural = Normal,
         PaperLess = SwapFit,
         Interpretation = Normal,
@@ -55,7 +55,7 @@ namespace ProFit.Framework.Communications
         RESET_TO_FACTORY_PROGRAM = ResetToFactorySettings,
         CA = SessionConnect,
 
-        // 105 Toast: the simulated and demo fitting types the communications status names (next numbers)
+        // 105 Toast: the simulated and demo fitting types the communications status names
         ModelWithVirtualDevice = 16,
         SimulatedModel = 17,
         SimulatedProgrammer = 18,
@@ -66,7 +66,7 @@ namespace ProFit.Framework.Communications
         BinauralCros = 21,
         ClientConnect = RemoteFitting,
         // 042 StartFittingStateMachine: the start-fitting states' types (another version's names joined to the types the launch
-        //  commands give; the rest take the next numbers)
+        //  commands give)
         LiveFitting = SessionConnect,
         Reset = ResetToFactorySettings,
         NewSession = SessionConnect,

@@ -9,7 +9,7 @@ namespace ProFit.Framework.Communications
         Connected,
         Error,
 
-        // 065: its names for (dis)connected; the library mode no file numbers: a value of its own
+        // 065: its names for (dis)connected; the library mode: a value of its own
         Disconnected = NotConnected,
         OnboardConnected = Connected,
         Qualified = Connected,

@@ -11,7 +11,7 @@ namespace ProFit.Framework.Communications
         Error,
         Connecting,
 
-        // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+        // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches)
         Disconnected = NotConnected,
         Connected = Ready,
         ConnectionInUse = 5,

@@ -22,7 +22,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
         {
             Discovered, ReadyForDisplay, Updated, Removed,
 
-            // 105 Toast: the detected devices views' names (joined where the meaning matches; the rest take the next numbers)
+            // 105 Toast: the detected devices views' names (joined where the meaning matches)
             DiscoveredAid = Discovered,
             Update = Updated,
             Unknown = 4,

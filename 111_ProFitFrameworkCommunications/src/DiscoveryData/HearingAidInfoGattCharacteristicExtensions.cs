@@ -7,7 +7,7 @@ namespace ProFit.Framework.Communications.DiscoveryData
 {
     /// <summary>
     /// Stand-in (refuses): the wireless discovery data as parameter values. The characteristic gives the aid's raw
-    /// discovery bytes; no file gives their layout (which parameter lies where), so the values can't be decoded here and
+    /// discovery bytes; their layout (which parameter lies where) is not known, so the values can't be decoded here and
     /// the read refuses; the discovery reader then reports the aid as not read.
     /// </summary>
     public static class HearingAidInfoGattCharacteristicExtensions

@@ -12,7 +12,7 @@ public enum AidDiscoveryStatus
     Supported,
     AidPowerCycleRequiredByProgrammer,
 
-    // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches; the rest take the next numbers)
+    // 105 Toast: the discovery view models' names of another version (joined to the declared ones where the meaning matches)
     Uninitialized = Initializing,
     WirelessDiscovery = Initializing,
     Success = Supported,
@@ -23,7 +23,7 @@ public enum AidDiscoveryStatus
     NonGNUnsupported = Unsupported,
     UpdateFitting = AidPowerCycleRequiredByProgrammer,
     WindowsBluetoothPowerCycleRequired = AidPowerCycleRequiredByProgrammer,
-    // the toast's discovery in progress no discovery data holds (next numbers); an aid the catalog does not know is not
+    // the toast's discovery in progress no discovery data holds; an aid the catalog does not know is not
     //  found; fittable and fully paired aids are the supported ones
     Searching = 5,
     Connecting = 6,
