@@ -1,7 +1,7 @@
 namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
 {
     /// <summary>
-    /// Names the setting a conflict is about. Only compared by name; no file gives numbers.
+    /// Names the setting a conflict is about. Only compared by name.
     /// </summary>
     public enum AdjustmentName
     {

@@ -1,7 +1,7 @@
 namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
 {
     /// <summary>
-    /// The group a conflict is shown under. Only compared by name; no file gives numbers.
+    /// The group a conflict is shown under. Only compared by name.
     /// </summary>
     public enum PairingConflictCategory
     {
@@ -27,7 +27,7 @@ namespace PRINOZO.Fitting.Binaural.HearingAid.BinauralConflictResolution
         ZenrovioUnicastAccessoryEqualizer,
         ZenrovioUnicastAccessoryMicReduction,
 
-        // 096 wireless configuration: the categories its conflict view titles that no resolver sets; the next numbers
+        // 096 wireless configuration: the categories its conflict view titles that no resolver sets
         StreamBoostMemoryAssignment,
         OtherAccessoryDirectionality,
         OtherAccessoryDirectionalMicLevel,

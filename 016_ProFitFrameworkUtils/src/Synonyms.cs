@@ -159,7 +159,7 @@ namespace ProFit.Framework.Utils
 
 		// 096 (fitting views): names its sound classes and environment manager ask for: the noise
 		// system's, the monaural noise reduction's; the mid-frequency management and the environment
-		// manager the next numbers (GetSynonym gives their dialog's title and their tab's caption)
+		// manager (GetSynonym gives their dialog's title and their tab's caption)
 		NoiseReductionPlus = NoiseSystemNameBase,
 		MidFrequencyManagement = 36,
 		NoiseReductionTomahawk = MonauralNoiseReductionLabel,

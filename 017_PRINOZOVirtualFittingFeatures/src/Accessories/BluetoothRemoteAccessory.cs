@@ -46,7 +46,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
         Invisible = Unknown,
 
         // 096 wireless configuration: the remote slots' empty slot (the slot a supported side is made with, None), and
-        //  the body-worn microphones they name (next numbers)
+        //  the body-worn microphones they name
         NotSupported = None,
         NuanceMini = 9,
         NuanceBody = 10,

@@ -23,7 +23,7 @@ namespace PRINOZO.VirtualFitting.Features.Accessories
 		TVStreamer,
 		NuanceTableMic,
 
-		// 065: Empty is None; the accessories the device details name and no file numbers: values of their own
+		// 065: Empty is None; the accessories the device details name
 		Empty = None,
 		RemoteSpeechEnhancer = 6,
 		RemoteSpeechEnhancerCharger,

@@ -31,7 +31,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation
         Complete,
 
         // the states the gain acclimation and experience manager views (096) name: those that are
-        // the feature's own states joined to them, the others next numbers
+        // the feature's own states joined to them, the others values of their own
         InProgress = Running,
         Done = Complete,
         Disabled = Off,

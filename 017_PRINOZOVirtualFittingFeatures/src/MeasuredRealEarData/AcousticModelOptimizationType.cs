@@ -30,7 +30,7 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         Automatic = AcousticModelOptimizationV2,
 
         // 054 (fitting services): the vent recommendation's Custom is the vent correction vector optimization (V1); the
-        // feedback canceller's Naive and RefEarSAMO no file numbers or places: the next numbers.
+        // feedback canceller's Naive and RefEarSAMO.
         Custom = AcousticModelOptimizationV1,
         Naive = 4,
         RefEarSAMO = 5,
@@ -41,16 +41,16 @@ namespace PRINOZO.VirtualFitting.Features.MeasuredRealEarData
         FbcGenericOptimization = AcousticModelOptimizationV3,
         TalnoMexFlexOptimization = AcousticModelOptimizationV2,
 
-        // 096 fitting graphs: the acoustic model update results the updated-graph legends tell apart; next after the highest
+        // 096 fitting graphs: the acoustic model update results the updated-graph legends tell apart
         OptimizeReceiverResponse = 6,
         OptimizeBoth = 7,
         OptimizeNoChange = 8,
         OptimizeReceiverResponseRetest = 9,
 
-        // 096 FeedbackCanceller: the response cached before an AutoFit optimization; next after the highest
+        // 096 FeedbackCanceller: the response cached before an AutoFit optimization
         LinearAdjusted = 10,
         // 096 FeedbackCanceller: the virtual tympanic membrane type its factory gives the null optimizer, and the
-        // Talnomex update type it caches the original response under (next numbers)
+        // Talnomex update type it caches the original response under
         VirtualTympanicMembrane = 11,
         Talnomex = 12,
     }

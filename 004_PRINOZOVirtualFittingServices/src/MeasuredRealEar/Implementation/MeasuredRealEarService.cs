@@ -7,8 +7,8 @@ using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
 namespace PRINOZO.VirtualFitting.Services.MeasuredRealEar.Implementation
 {
     /// <summary>
-    /// Checks and processes what the real-ear wizard measured (065 AutoRealEarMeasurementDataManager). No file gives a
-    /// tolerance, smoothing or calibration rule, so a curve is within tolerance when the aid stores each of its bands as
+    /// Checks and processes what the real-ear wizard measured (065 AutoRealEarMeasurementDataManager). It applies no
+    /// tolerance, smoothing or calibration rule: a curve is within tolerance when the aid stores each of its bands as
     /// measured, and a band the tool gave no finite level takes the fitting formula's average real-ear unaided gain,
     /// the curve the manager stores when nothing was measured.
     /// </summary>
