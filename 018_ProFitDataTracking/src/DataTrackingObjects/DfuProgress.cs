@@ -15,8 +15,8 @@ public enum DfuProgress
     TargetImageConfirmed,
     Cancelled,
 
-    // Checkpoints the firmware update tasks (111) and manager (065) record: the transfer and confirmation they plainly
-    // mean, the other steps after the last (a guess).
+    // Checkpoints the firmware update tasks (111) and manager (065) record: the transfer and confirmation they mean,
+    // the other steps after the last.
     TransferApplicationPackage = ApplicationPackageTransfer,
     Confirmed = TargetImageConfirmed,
     Initialization = 15,

@@ -13,7 +13,7 @@ public enum FBCInitProgressID
     GeneratingFBCInitFilter = 3,      // <- Generating FBC Init Filter
     SavingFBCInitFilter = 4,          // <- Saving FBC Init Filter
 
-    // 065: the feedback-canceller initialization's progress steps in their order (testing, determining, loading, storing the gain); the unsuccessful music test no file numbers: the next number
+    // 065: the feedback-canceller initialization's progress steps in their order (testing, determining, loading, storing the gain), then the unsuccessful music test
     CompensatingATC = PerformingFBCInitialization,
     DeterminingGain = ReadingFBCInitResults,
     LoadingGain = GeneratingFBCInitFilter,

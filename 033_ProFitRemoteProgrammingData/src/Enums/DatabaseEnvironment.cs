@@ -24,7 +24,7 @@ namespace ProFit.RemoteProgramming.Data.Enums
         NexusProduction = EngageProduction,
         ChinaDev = ChinaDevelopment,
 
-        // 028 (CloudEndpointProvider): the environments under its names; 023: Prompt, the environment that asks (next after the highest)
+        // 028 (CloudEndpointProvider): the environments under its names; 023: Prompt, the environment that asks
         Develop = EngageDevelopment,
         Integration = EngageIntegration,
         Qa = EngageQualityAssurance,

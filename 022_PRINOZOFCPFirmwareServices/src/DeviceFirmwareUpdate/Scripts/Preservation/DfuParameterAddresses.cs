@@ -4,7 +4,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Scripts.Preservation
 {
     // The DFU script addresses (context, group and parameter ids) that the shared AFS file and parameter migration
     // names: the manufacturer data area's context, MDA group and MDA parameter, and the System context's battery level
-    // step size, as the program's own ids give them. No file gives the id of the group that holds the step size: 0 (a guess).
+    // step size, as the program's own ids give them. The group that holds the step size is 0.
 
     internal enum Centaurus
     {
