@@ -54,7 +54,7 @@ namespace ProFit.Resources.GlobalResources
         ShowBoneConductionThresholds = UseBCAudiogramPointsByDefault,
         Tinnitus = TinnitusReadOnly,
 
-        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones, the TeleHear portal the cloud's; None and the wireless certificates take the next numbers)
+        // 042 Commands/Directors: names the commands and directors use (another version's names joined to the declared ones, the TeleHear portal the cloud's)
         None = 39,
         UITeleHearPortalAccess = RemoteCloudProgramming,
         WirelessCertificates = 41,
@@ -68,7 +68,7 @@ namespace ProFit.Resources.GlobalResources
         UIServiceRequestAccess = ServiceRequest,
         ZenrovioRx = SmartphoneCompatibility,
 
-        // 096 (fitting views): the features its views ask for; the next numbers
+        // 096 (fitting views): the features its views ask for
         HiDef = 42,
         DacAttachments = 43,
         MFASupport = 44,
@@ -79,7 +79,7 @@ namespace ProFit.Resources.GlobalResources
         MeasurementsUsesAidedCurves = 49,
         TargetableAudiogram = 50,
 
-        // 023, 028: the cloud features they ask for (client names hidden = the patient ID shown instead; the others next after the highest)
+        // 023, 028: the cloud features they ask for (client names hidden = the patient ID shown instead)
         HideClientFirstAndLastName = PatientDisplayShowsPatientIDInsteadOfName,
         AlreZaSSOEnabled = 52,
         AlrezaCloudFeatures = 53,
@@ -87,7 +87,7 @@ namespace ProFit.Resources.GlobalResources
         // 105 Toast: the programmer update information is the programmer firmware update's
         ProgrammerUpdateInformation = ProgrammerFirmwareUpdate,
 
-        // 105 Navigation: the fitting SCIF feature is the SCIF mode; fitting links take the next number
+        // 105 Navigation: the fitting SCIF feature, which is the SCIF mode, and fitting links
         FittingScif = ScifMode,
         FittingLinks = 55,
 

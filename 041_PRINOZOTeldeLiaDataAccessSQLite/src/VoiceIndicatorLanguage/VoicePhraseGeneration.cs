@@ -11,7 +11,7 @@ namespace PRINOZO.Common.DataAccess.VoiceIndicatorLanguage
         StageTwo = 3,
         SsiLanguage_Reserved4 = 4,
 
-        // 054 (pre-napa speech language loading): the generation its voice sets carry; no file numbers it: the next number.
+        // 054 (pre-napa speech language loading): the generation its voice sets carry.
         UpdateVoiceSet = 5,
     }
 }
