@@ -38,8 +38,7 @@ namespace ProFit.Framework.Components
 
         // 042 Commands/Directors: names the commands and directors use (None is Undefined); the categories a command
         // tests and a block takes are the declared ones their names give: in-app navigation, going outside (help,
-        // cables), the display menu's windows, the menu, the audiogram and the formula; FittingAction and
-        // AllwaysEnabled take the next free bits
+        // cables), the display menu's windows, the menu, the audiogram and the formula
         None = Undefined,
         GeneralNavigationCommands = NavigationInternal,
         NavigateAway = NavigationExternal,
@@ -50,12 +49,12 @@ namespace ProFit.Framework.Components
         NeedsAudiogram = ModifyFittingAudiogram,
         LiveFitting = NavigationInternal,
 
-        // 078 (the start): closing the application is the declared Close; the start's programmer-mode block takes the next free bit
+        // 078 (the start): closing the application is the declared Close; the start's programmer-mode block
         CloseApplication = Close,
         ProgrammerMode = 0x200000,
 
-        // 096 wireless configuration, audio streaming and user controls: the blocks of pairing and of the demo modes take the next
-        // free bits, but the audio streaming demo's, which blocks navigation
+        // 096 wireless configuration, audio streaming and user controls: the blocks of pairing and of the demo modes; the audio
+        // streaming demo's blocks navigation
         AccessoryPairing = 0x400000,
         RemoteTeleFitting = Navigation,
         CommonIndicatorControl = 0x1000000,
@@ -71,7 +70,7 @@ namespace ProFit.Framework.Components
         View_HELP_Menu = MenuHelp,
         View_PREFERENCES_Menu = MenuPreferences,
         View_TOOLS_Menu = MenuTools,
-        // 096 SelfCheck: the patient tools' block while a self check runs (next free bit)
+        // 096 SelfCheck: the patient tools' block while a self check runs
         FittingPatientTools = 0x20000000,
         // 042 StartFittingStateMachine: the session load blocks navigation
         SessionLoadEvents = Navigation,
@@ -106,16 +105,16 @@ namespace ProFit.Framework.Components
         Binaural,
         // Drawn like Binaural by the directional animation, which names it.
         MirrorImage,
-        // 052: none selected (the next number)
+        // 052: none selected
         NoneSelected = 6,
 
-        // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it (next number)
+        // 042 FittingViewsServices: the CROS transmitter's side as the flatten prompt compares it
         CrosTransmitter = 8,
 
         // members the application main part (042) uses
         Invalid = 9,
 
-        // 096 UpperGraphs, memory environments: a single side shown inside a binaural memory environment (next number)
+        // 096 UpperGraphs, memory environments: a single side shown inside a binaural memory environment
         OneAndOut = 10
     }
 }
