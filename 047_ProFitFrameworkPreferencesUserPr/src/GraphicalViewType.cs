@@ -18,7 +18,7 @@ namespace ProFit.Framework.Preferences.UserPreferencesLogicCore
         [SavableUserPreference("SIG")]
         SimulatedInsertionGain,
 
-        // 065: the graph display's views (ear SPL or HL, gain or hearing level) no file numbers: the next numbers
+        // 065: the graph display's views (ear SPL or HL, gain or hearing level)
         EarSplGain,
         EarSplHl,
         HlPlGain,

@@ -88,7 +88,7 @@ namespace PRINOZO.Fitting.Services.AnsiTest
         ReferenceTestGain = 2,
 
         // 096 HearingAidTest: the test view's names; its 2 cc full-on-gain (FOG) test is the
-        // service's full-on gain, the bias-tone and 0.4 cc tests the next numbers
+        // service's full-on gain, beside the bias-tone and 0.4 cc tests
         Ansi294BiasTone = 3,
         Ansi294_212Fog = FullOnGain,
         Ansi294_412Fog = 5,

@@ -55,7 +55,7 @@ namespace PRINOZO.Fitting.Services.DataLog
         Noise = NoiseOnly,
         Machinery = MachineNoise,
         Wind = WindNoise,
-        // 096 DataLogging: the soft, loud and windy environments (next numbers); miscellaneous is normal, speech in noise is noise management
+        // 096 DataLogging: the soft, loud and windy environments; miscellaneous is normal, speech in noise is noise management
         Soft = 9,
         Loud = 10,
         WindyDay = 11,

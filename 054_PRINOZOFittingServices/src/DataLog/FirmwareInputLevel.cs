@@ -64,7 +64,7 @@ namespace PRINOZO.Fitting.Services.DataLog
         /// Input Level Above 90 dBSPL
         /// </summary>
         Above90,
-        // 096 DataLogging: the input level groups of the data logging view (next numbers)
+        // 096 DataLogging: the input level groups of the data logging view
         VerySoft = 12,
         Soft = 13,
         ModeratelySoft = 14,

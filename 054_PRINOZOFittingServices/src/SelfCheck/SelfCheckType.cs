@@ -3,8 +3,8 @@ using System;
 namespace PRINOZO.Fitting.Services.SelfCheck
 {
     /// <summary>
-    /// The argument of the Piccolo self-check feature (written from its caller, <c>SelfCheckServicePiccolo</c>, which runs
-    /// it in full or combines the two resets; no file gives the numbers: the next free bits, in the caller's order).
+    /// The argument of the Piccolo self-check feature (its caller, <c>SelfCheckServicePiccolo</c>, runs it in full or
+    /// combines the two resets).
     /// </summary>
     [Flags]
     public enum SelfCheckType
