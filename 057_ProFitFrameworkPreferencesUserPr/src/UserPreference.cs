@@ -170,7 +170,7 @@ namespace ProFit.Framework.Preferences.UserPreferences
         appPrefsFitLevelPercentageMPO = AirboneGapCorrection,
         TargetPreference = AirboneGapCorrection,
 
-        // The fitting-target facade (047) monitors these; no file gives their stored numbers: the next after the highest.
+        // The fitting-target facade (047) monitors these.
         AdvancedPitchTarget = 108,
         RememberMostRecentAdvancedPitchSetting = 109,
         LoudnessTarget = 110,
@@ -200,16 +200,16 @@ namespace ProFit.Framework.Preferences.UserPreferences
         EarSelectDefaultChan1 = BinauralCorrection,
         MainDefaultChan1 = AirboneGapCorrection,
 
-        // 042 Commands/Directors: names the commands and directors use (no file gives their numbers: next after the highest)
+        // 042 Commands/Directors: names the commands and directors use
         ConnectionType = 118,
         UseRealEarFile = 119,
         UserInterfaceExperience = 120,
         RightClickTalnomexInformationMessageDisplayed = 121,
 
-        // 023 (CloudDatabaseEnvironmentManager): the cloud database the user prefers (next after the highest)
+        // 023 (CloudDatabaseEnvironmentManager): the cloud database the user prefers
         PreferredCloudDatabase = 122,
 
-        // 105 Toast: the preference the wireless detected devices view watches (next number)
+        // 105 Toast: the preference the wireless detected devices view watches
         MediaPlayerByStartIndex = 123,
     }
 }
