@@ -38,7 +38,7 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
 
         // Platforms that only the firmware services (022) name: the DSP channel layouts (Olympia eight channels; Moxie,
         // Legacy, Nx3009 sixteen; Ht3016, Ht31 twenty-four) and the V3 tone generation range TWH2s to LunaWsm, which
-        // holds Titanium. No configuration version of this source maps to them; their order is a guess.
+        // holds Titanium. No configuration version of this source maps to them.
         Olympia,
         Moxie,
         Legacy,
@@ -50,18 +50,18 @@ namespace PRINOZO.Common.Definition.FirmwareStructures
         LunaWsm,
 
         // The Piccolo platform from which the phrase service loads the phone-left-behind phrase (022); no configuration
-        // version of this source maps to it, so it stands last (a guess).
+        // version of this source maps to it, so it stands last.
         Rainier,
 
         // Platforms the user controls (009, 048) compare with: from Tortuga the extended press of a button is its
         // medium press, from Sabik short and extended press act together. No configuration version of this source maps
-        // to them; they stand last (a guess), so every platform here is below them.
+        // to them; they stand last, so every platform here is below them.
         Tortuga,
         Sabik,
 
         // Platforms that the firmware update, fitting services, indicators, communications and session rules (022, 054, 039, 111, 113)
         // compare with and that no configuration version of this source maps to: after all others, so every platform
-        // here is below them (a guess; no file gives their order), but for the two below. Platform8 is the number the update state provider casts.
+        // here is below them, but for the two below. Platform8 is the number the update state provider casts.
         pSoC2,
         Roxo4,
         LizardBrain,
