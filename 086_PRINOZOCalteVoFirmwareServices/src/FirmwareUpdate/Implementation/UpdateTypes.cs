@@ -13,7 +13,7 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation
         Product = 0b00000010,
         Firmware = 0b00000100,
 
-        // 054 (product update): FirmwareUpdate is Firmware; PlatformUpdate, which no file numbers, the next free bit.
+        // 054 (product update) names FirmwareUpdate, which is Firmware, and PlatformUpdate.
         FirmwareUpdate = Firmware,
         PlatformUpdate = 0b00001000
     }
