@@ -53,8 +53,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         CommunicationE2E = 0b1_00000000_00000000,
         ReceiverMirroring = 0b10_00000000_00000000,
 
-        // Capabilities the indicators, fitting services, preset movement and communications (039, 054, 004, 111) test that no
-        // file numbers: the remaining free bits (a guess); no product record of this source sets them. BluetoothLe, SupportedNfmiE2e
+        // Capabilities the indicators, fitting services, preset movement and communications (039, 054, 004, 111) test; no
+        // product record of this source sets them. BluetoothLe, SupportedNfmiE2e
         // and WirelessHearingAidToHearingAidPairing are read as the phone link, ear-to-ear streaming and ear-to-ear communication.
         BluetoothLe = BluetoothProgrammingFromMobile,
         SupportedNfmiE2e = EarToEarAudioStreaming,

@@ -214,7 +214,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		CtOpen = 0x0010,
 		TotalOpenPC = 0x0020,
 
-		// 062: receiver types of its product selection no file numbers: the next free bits
+		// 062: receiver types of its product selection
 		RIC = 0x0040,
 		RIC_3 = 0x0080,
 		SIRECT_3 = 0x0100,

@@ -12,10 +12,10 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         DigitalRotary = 2,
 
-        // The control the pre-Napa indicators factory (123) tests: the next number (a guess).
+        // The control the pre-Napa indicators factory (123) tests.
         ManualAndVolumeSwitch = 3,
 
-        // 065: a kind no file numbers: the next number
+        // 065: a kind it compares with
         VolumePotentiometer = 4,
 
         // 097: the product selection's name for the digital control

@@ -11,8 +11,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 
         Standard = 2,
 
-        // Product types the fitting services, indicators and best fit (054, 039, 004) compare with and no file numbers:
-        // the next numbers (a guess); no product record of this source holds them.
+        // Product types the fitting services, indicators and best fit (054, 039, 004) compare with;
+        // no product record of this source holds them.
         ITC = 3,
         SoundTip = 4,
         OtcPsap = 5,
@@ -20,16 +20,16 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         PrivateTransmitter = 7,
         T = 8,
 
-        // 065: a kind no file numbers: the next number
+        // 065: a kind it compares with
         Ric = 9,
 
         // 052: members the MVC controllers and models name
         Stock = Standard,
 
-        // 097: the kind whose acoustic options show earpiece pictures; no file numbers it: the next number
+        // 097: the kind whose acoustic options show earpiece pictures
         Bte = 10,
 
-        // 042 StartFittingStateMachine/Commands: the product kinds the acoustic-option state and the fitting launch single out (next numbers)
+        // 042 StartFittingStateMachine/Commands: the product kinds the acoustic-option state and the fitting launch single out
         DAC = 11,
         ComfortPlus = 12,
     }

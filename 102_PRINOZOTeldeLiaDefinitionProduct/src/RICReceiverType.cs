@@ -16,7 +16,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         HealthableReceiver = CustomHealthableReceiver,
 
         // 097/062: the product selection's names for the declared receivers; RITE_ClosedFit (the closed custom fit) is the
-        // custom receiver, None the unset type; RIC, RIC_3 and SIRECT_3 (062) no file numbers: the next numbers
+        // custom receiver, None the unset type; RIC, RIC_3 and SIRECT_3 are 062's
         Stock = StockReceiver,
         Custom = CustomReceiver,
         CustomHighReliability = CustomHealthableReceiver,

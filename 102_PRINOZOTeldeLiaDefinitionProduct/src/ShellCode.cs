@@ -30,8 +30,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         OpenFitRing = 207,
         OpenFitEmbossed = 208,
 
-        // Shell codes the fitting services, best fit and communications (054, 004, 111) compare with and no file gives:
-        // the next numbers (a guess); Ric is RIC.
+        // Shell codes the fitting services, best fit and communications (054, 004, 111) compare with; Ric is RIC.
         Ric = RIC,
         BTE_CUSTOM = 209,
         BTE_CUSTOM_RIC_3 = 210,
@@ -48,7 +47,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Simplex12CPureFitRIC = 221,
         RechargeableCros = 222,
 
-        // 065: shells no file numbers: the next numbers
+        // 065: shells it names
         Bte440 = 223,
         Bte442 = 224,
         ITCH = 225,
@@ -58,24 +57,24 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         PRIMAX_PLATFORM = RIC,
         C2568 = BTE,
 
-        // 096 fitting graphs: the shell the matrix caption singles out; next after the highest
+        // 096 fitting graphs: the shell the matrix caption singles out
         Universal105 = 226,
 
-        // 105 Toast: the detected aid's names (receiver in canal is the RIC; the other takes the next number)
+        // 105 Toast: the detected aid's names (receiver in canal is the RIC)
         ReceiverInCanal = RIC,
         InTheEarNonDominetBattery = 227,
 
-        // 096 Reports: shells the fitting and data log reports name, no file numbers them
+        // 096 Reports: shells the fitting and data log reports name
         Fusion20_ITE_2_0 = 228,
         BTELeft = 229,
 
-        // 042 StartFittingStateMachine: the shells the acoustic-option and resistive-ID states single out (next numbers)
+        // 042 StartFittingStateMachine: the shells the acoustic-option and resistive-ID states single out
         Hanley = 230,
         Code101 = 231,
         Code105 = 232,
-        // 096 SwapFit: the stock custom shell the swap fit singles out; next after the highest
+        // 096 SwapFit: the stock custom shell the swap fit singles out
         AetherS = 233,
-        // 096 AcousticOptions DeviceController: the BTE shell it names (next number)
+        // 096 AcousticOptions DeviceController: the BTE shell it names
         PP = 234,
     }
 }

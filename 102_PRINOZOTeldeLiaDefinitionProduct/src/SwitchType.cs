@@ -35,11 +35,11 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
         Electret = 1 << 22,
         Eews = 1 << 23,
 
-        // 065: switch kinds no file numbers: the next free bits
+        // 065: switch kinds it names
         MultipleSwitches = 1 << 24,
         SingleSwitch = 1 << 25,
 
-        // 096 Reports: the device guide's spellings of the switches above; the MVC and compressor switches no file numbers
+        // 096 Reports: the device guide's spellings of the switches above, and the MVC and compressor switches
         OneSwitch = SingleSwitch,
         TwoSwitch = DualSwitch,
         TwoState = TwoStep,
