@@ -1,8 +1,8 @@
 namespace ProFit.OfficeSystem.PatientBase.Data
 {
     /// <summary>
-    /// Error codes the PatientBase data code compares SQL Server errors with. No file gives the number of
-    /// the attach without a log file, so no attach error is taken for it.
+    /// Error codes the PatientBase data code compares SQL Server errors with. The number of the attach
+    /// without a log file is not known, so no attach error is taken for it.
     /// </summary>
     public enum PatientBaseErrorCode
     {

@@ -1,5 +1,5 @@
 -- The PatientBase database: its tables and the stored procedures the SQL data provider (114) and the
--- imports (002) call, in their plainest working form. PatientBaseSqlServer runs it (batches split on
+-- imports (002) call. PatientBaseSqlServer runs it (batches split on
 -- GO lines) when it creates a database and when it brings one to the latest schema: tables are made
 -- only when missing, procedures are dropped and made again.
 -- Errors the program reads: 65004 wrong password, 65008 deactivated user, 65012 session expired.

@@ -36,7 +36,7 @@ namespace PRINOZO.FCP.Programmers
         /// </summary>
         BLE = Wireless,
 
-        // 023: the remote programmer's way, through the cloud (the next free bit)
+        // 023: the remote programmer's way, through the cloud
         Cloud = 4
     }
 }

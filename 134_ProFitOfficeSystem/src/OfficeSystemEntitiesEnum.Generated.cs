@@ -35,7 +35,7 @@ namespace ProFit.OfficeSystem
 	{
 		ProFit_Measurement_RealEarMeasurement = 0,
 
-		// 065: a sub type no file numbers: the next number
+		// 065: a sub type it names
 		Unknown = 1,
 	}
 

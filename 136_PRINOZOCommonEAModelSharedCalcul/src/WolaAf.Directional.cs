@@ -6,8 +6,8 @@ namespace PRINOZO.Common.EAModel.SharedCalculations
   /// <summary>
   /// The members of the adaptive filter that the Galteto maximum stable gain prediction (022's MsgPred) calls and
   /// the shared calculations did not hold: which taps adapt, the coefficient rounding, and the directional and JMA
-  /// forms of ProcessBlockTime. The two directional forms are refusing stand-ins: no file gives how the omni and
-  /// dipole references are combined into the desired signal (steering vector, beta, JMA weights).
+  /// forms of ProcessBlockTime. The two directional forms are refusing stand-ins: how the omni and dipole
+  /// references are combined into the desired signal (steering vector, beta, JMA weights) is not known.
   /// </summary>
   public partial class WolaAf
   {
