@@ -54,12 +54,12 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
     {
       // The environments feature uses its own header template; every other feature shares the
       // plain one.
-      bool flag = PresetFeature == FittingSummaryPresetFeature.PresetEnvironments;
+      bool isEnvironmentsFeature = PresetFeature == FittingSummaryPresetFeature.PresetEnvironments;
       StringToGridFriendlyNameConverter friendlyNameConverter = new StringToGridFriendlyNameConverter();
       return new PresetFeatureDataItem()
       {
         Data = Tuple.Create<string, FittingSummaryPresetFeature>(Header, PresetFeature),
-        TemplateName = flag ? "MemoryHeaderTemplate" : "HeaderTemplate",
+        TemplateName = isEnvironmentsFeature ? "MemoryHeaderTemplate" : "HeaderTemplate",
         HorizontalAlignment = HorizontalAlignment.Right,
         AutomationLabel = (friendlyNameConverter.Convert(Header, typeof (string), (object) null, CultureInfo.InvariantCulture) as string) + "Header"
       };
@@ -141,14 +141,14 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         return (string) null;
       // Builds names such as "ReportRightSideIndicatorTemplate" or, for a header,
       // "ReportLeftSideIndicatorHeaderTemplate".
-      System.Text.StringBuilder self = new System.Text.StringBuilder();
-      self.Append("Report");
-      self.Append(side.ToString());
-      self.Append("SideIndicator");
+      System.Text.StringBuilder templateName = new System.Text.StringBuilder();
+      templateName.Append("Report");
+      templateName.Append(side.ToString());
+      templateName.Append("SideIndicator");
       if (isHeader)
-        self.Append("Header");
-      self.Append("Template");
-      return self.ToString();
+        templateName.Append("Header");
+      templateName.Append("Template");
+      return templateName.ToString();
     }
 
     protected bool IsSideSupportedAtPresetIndex(
@@ -210,9 +210,9 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
       {
         int presetIndex = adjustment.PresetIndex;
         // Labels and row names use a 1-based memory number, e.g. presetIndex 0 gives prefix + "1".
-        int num1 = presetIndex + 1;
-        BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset(namePrefix + num1.ToString(), rightPresetIndices, leftPresetIndices, presetIndex);
-        BinauralValuesControlItem binauralValuesControlItem1 = new BinauralValuesControlItem()
+        int memoryNumber = presetIndex + 1;
+        BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset(namePrefix + memoryNumber.ToString(), rightPresetIndices, leftPresetIndices, presetIndex);
+        BinauralValuesControlItem valuesControlItem = new BinauralValuesControlItem()
         {
           ColumnName = namePrefix,
           TemplateName = templateName
@@ -221,9 +221,9 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
         {
           // A disabled memory shows the disabled value even when an adjustment exists; otherwise
           // the adjustment is converted by getAdjustmentFunc.
-          binauralValuesControlItem1.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : getAdjustmentFunc(adjustment.RightAdjustment);
-          binauralValuesControlItem1.RightValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, presetIndex);
-          binauralValuesControlItem1.RightTemplateName = templateName;
+          valuesControlItem.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : getAdjustmentFunc(adjustment.RightAdjustment);
+          valuesControlItem.RightValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, presetIndex);
+          valuesControlItem.RightTemplateName = templateName;
         }
         else
         {
@@ -232,31 +232,31 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
           // stay empty.
           if (this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, presetIndex))
           {
-            binauralValuesControlItem1.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
-            binauralValuesControlItem1.RightTemplateName = templateName;
+            valuesControlItem.RightValue = !PresetUtils.IsPresetEnabled(this.RightVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
+            valuesControlItem.RightTemplateName = templateName;
           }
         }
         if (adjustment.LeftAdjustment != null)
         {
-          binauralValuesControlItem1.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : getAdjustmentFunc(adjustment.LeftAdjustment);
-          binauralValuesControlItem1.LeftValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, presetIndex);
-          binauralValuesControlItem1.LeftTemplateName = templateName;
+          valuesControlItem.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : getAdjustmentFunc(adjustment.LeftAdjustment);
+          valuesControlItem.LeftValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, presetIndex);
+          valuesControlItem.LeftTemplateName = templateName;
         }
         else
         {
           if (this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, presetIndex))
           {
-            binauralValuesControlItem1.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
-            binauralValuesControlItem1.LeftTemplateName = templateName;
+            valuesControlItem.LeftValue = !PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex) ? disabledValue : UITranslator.GetString(ProFitStringEnums.ProFitStringKeys.NotAvailable);
+            valuesControlItem.LeftTemplateName = templateName;
           }
         }
-        modelForPreset.Items.Add(binauralValuesControlItem1);
+        modelForPreset.Items.Add(valuesControlItem);
         List<PresetFeatureDataItem> presetFeatureDataItemList = presetItems;
         PresetFeatureDataItem presetFeatureDataItem1 = new PresetFeatureDataItem();
         presetFeatureDataItem1.Data = modelForPreset;
         presetFeatureDataItem1.TemplateName = "BinauralValuesTemplate";
         presetFeatureDataItem1.IsDirectionalityData = isDirectionalityData;
-        presetFeatureDataItem1.AutomationLabel = namePrefix + num1.ToString();
+        presetFeatureDataItem1.AutomationLabel = namePrefix + memoryNumber.ToString();
         PresetFeatureDataItem presetFeatureDataItem2 = presetFeatureDataItem1;
         presetFeatureDataItemList.Add(presetFeatureDataItem2);
       }
@@ -285,19 +285,19 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
       List<PresetFeatureDataItem> presetItems = new List<PresetFeatureDataItem>();
       for (int index1 = 0; index1 < binauralBoolViewModels.Count<BinauralBooleanAdjustmentCompositeViewModel>(); ++index1)
       {
-        int num = index1 + 1;
+        int memoryNumber = index1 + 1;
         BinauralBooleanAdjustmentCompositeViewModel adjustment = binauralBoolViewModels.ElementAt<BinauralBooleanAdjustmentCompositeViewModel>(index1);
         // Items are paired with memories by position, so binauralBoolViewModels must be in the
         // same order as allPresetIndices and no longer than it, or ElementAt throws.
-        int index2 = allPresetIndices.ElementAt<int>(index1);
+        int presetIndex = allPresetIndices.ElementAt<int>(index1);
         BinauralValuesControlItem valuesControlItem = new BinauralValuesControlItem()
         {
           ColumnName = namePrefix,
-          RightValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, index2),
-          LeftValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, index2)
+          RightValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Right, this.RightVha, presetIndex),
+          LeftValueExists = this.IsSideSupportedAtPresetIndex(FittingSide.Left, this.LeftVha, presetIndex)
         };
         // Disabled memories switch to the string template with "---" instead of a bool status.
-        if (!PresetUtils.IsPresetEnabled(this.RightVha, index2))
+        if (!PresetUtils.IsPresetEnabled(this.RightVha, presetIndex))
         {
           valuesControlItem.RightTemplateName = "StringValueTemplate";
           valuesControlItem.RightValue = "---";
@@ -307,7 +307,7 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
           valuesControlItem.RightTemplateName = "BoolPerSideTemplate";
           valuesControlItem.RightValue = FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.RightAdjustment);
         }
-        if (!PresetUtils.IsPresetEnabled(this.LeftVha, index2))
+        if (!PresetUtils.IsPresetEnabled(this.LeftVha, presetIndex))
         {
           valuesControlItem.LeftTemplateName = "StringValueTemplate";
           valuesControlItem.LeftValue = "---";
@@ -317,14 +317,14 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
           valuesControlItem.LeftTemplateName = "BoolPerSideTemplate";
           valuesControlItem.LeftValue = FittingSummaryPresetFeatureBase.GetBoolPerSideStatus(adjustment.LeftAdjustment);
         }
-        BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset(namePrefix + num.ToString(), rightMemoryIndices, leftMemoryIndices, index2, false);
+        BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset(namePrefix + memoryNumber.ToString(), rightMemoryIndices, leftMemoryIndices, presetIndex, false);
         modelForPreset.Items.Add(valuesControlItem);
         presetItems.Add(new PresetFeatureDataItem()
         {
           Data = modelForPreset,
           TemplateName = "BinauralValuesTemplate",
           IsDirectionalityData = isDirectionalityData,
-          AutomationLabel = namePrefix + num.ToString()
+          AutomationLabel = namePrefix + memoryNumber.ToString()
         });
       }
       return (IEnumerable<PresetFeatureDataItem>) presetItems;
