@@ -146,7 +146,7 @@ public static class ExportToCSV
         // ones. Points between known frequencies are linearly interpolated. Points outside the
         // curve's range take the value of the nearest end point.
         var frequencyDefinition = new SpectrumDefinition(freqDictionary.Keys);
-        var curve1 = new Spectrum(freqDictionary.Values, frequencyDefinition)
+        var adaptedCurve = new Spectrum(freqDictionary.Values, frequencyDefinition)
             .AdaptWithInterpolation(
                 new SpectrumDefinition(frequenciesToExport),
                 InterpolationAlgorithm.Linear,
@@ -154,7 +154,7 @@ public static class ExportToCSV
 
         foreach (var freq in frequenciesToExport)
         {
-            csvRows[freq].Add(curve1[freq]);
+            csvRows[freq].Add(adaptedCurve[freq]);
         }
     }
 
