@@ -65,55 +65,55 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
             // setter splits on it.
             get
             {
-                List<string> list = new List<string>();
+                List<string> items = new List<string>();
                 if (TranslatorProperties == null)
                 {
                     // A null dictionary writes "0", which reads back as an empty dictionary, not
                     // null.
-                    list.Add("0");
+                    items.Add("0");
                 }
                 else
                 {
-                    list.Add(TranslatorProperties.Count.ToString(CultureInfo.InvariantCulture));
+                    items.Add(TranslatorProperties.Count.ToString(CultureInfo.InvariantCulture));
                     foreach (KeyValuePair<string, object> kvp in TranslatorProperties)
                     {
-                        list.Add(kvp.Key);
+                        items.Add(kvp.Key);
                         // The tags d, i, u, b, y and s must match the ones the setter reads. Any
                         // other value type, such as long, float or a null value, throws.
                         if (kvp.Value is double)
                         {
                             double dCast = (double)kvp.Value;
-                            list.Add("d");
+                            items.Add("d");
                             // The invariant culture keeps '.' as the decimal point, so the
                             // setter's invariant parse reads the value back.
-                            list.Add(dCast.ToString(CultureInfo.InvariantCulture));
+                            items.Add(dCast.ToString(CultureInfo.InvariantCulture));
                         }
                         else if (kvp.Value is int)
                         {
-                            list.Add("i");
-                            list.Add(kvp.Value.ToString());
+                            items.Add("i");
+                            items.Add(kvp.Value.ToString());
                         }
                         else if (kvp.Value is uint)
                         {
-                            list.Add("u");
-                            list.Add(kvp.Value.ToString());
+                            items.Add("u");
+                            items.Add(kvp.Value.ToString());
                         }
                         else if (kvp.Value is bool)
                         {
-                            list.Add("b");
+                            items.Add("b");
                             // A bool prints as "True" or "False", and Convert.ToBoolean reads
                             // either back.
-                            list.Add(kvp.Value.ToString());
+                            items.Add(kvp.Value.ToString());
                         }
                         else if (kvp.Value is byte)
                         {
-                            list.Add("y");
-                            list.Add(kvp.Value.ToString());
+                            items.Add("y");
+                            items.Add(kvp.Value.ToString());
                         }
                         else if (kvp.Value is string)
                         {
-                            list.Add("s");
-                            list.Add(kvp.Value.ToString());
+                            items.Add("s");
+                            items.Add(kvp.Value.ToString());
                         }
                         else
                         {
@@ -122,7 +122,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
                     }
                 }
 
-                return string.Join("|", list);
+                return string.Join("|", items);
             }
             set
             {
@@ -134,55 +134,55 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
                     return;
                 }
 
-                string[] list = value.Split('|');
-                if (list.Length == 0)
+                string[] items = value.Split('|');
+                if (items.Length == 0)
                 {
                     return;
                 }
 
                 // An empty string splits into one empty item, which fails this parse and throws.
-                if (!int.TryParse(list[0], NumberStyles.Any, CultureInfo.InvariantCulture, out int count))
+                if (!int.TryParse(items[0], NumberStyles.Any, CultureInfo.InvariantCulture, out int count))
                 {
-                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  The first item of the serialized string should be an integer, but it is not.  The value is '{1}'.", TranslatorName, list[0]));
+                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  The first item of the serialized string should be an integer, but it is not.  The value is '{1}'.", TranslatorName, items[0]));
                 }
 
                 // Each entry takes three items after the count, so a count of 2 needs 7 items in
                 // total.
-                if (count * 3 != list.Length - 1)
+                if (count * 3 != items.Length - 1)
                 {
-                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  The string which was serialized says it should have {1} elements, but the array of items only has {2} elements.", TranslatorName, (count * 3).ToString(CultureInfo.InvariantCulture), (list.Length - 1).ToString(CultureInfo.InvariantCulture)));
+                    throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  The string which was serialized says it should have {1} elements, but the array of items only has {2} elements.", TranslatorName, (count * 3).ToString(CultureInfo.InvariantCulture), (items.Length - 1).ToString(CultureInfo.InvariantCulture)));
                 }
 
                 // A duplicate key makes Dictionary.Add throw.
-                for (int i = 1; i < list.Length; i += 3)
+                for (int i = 1; i < items.Length; i += 3)
                 {
-                    if (list[i + 1] == "d")
+                    if (items[i + 1] == "d")
                     {
-                        TranslatorProperties.Add(list[i], Convert.ToDouble(list[i + 2], CultureInfo.InvariantCulture));
+                        TranslatorProperties.Add(items[i], Convert.ToDouble(items[i + 2], CultureInfo.InvariantCulture));
                     }
-                    else if (list[i + 1] == "i")
+                    else if (items[i + 1] == "i")
                     {
-                        TranslatorProperties.Add(list[i], Convert.ToInt32(list[i + 2], CultureInfo.InvariantCulture));
+                        TranslatorProperties.Add(items[i], Convert.ToInt32(items[i + 2], CultureInfo.InvariantCulture));
                     }
-                    else if (list[i + 1] == "u")
+                    else if (items[i + 1] == "u")
                     {
-                        TranslatorProperties.Add(list[i], Convert.ToUInt32(list[i + 2], CultureInfo.InvariantCulture));
+                        TranslatorProperties.Add(items[i], Convert.ToUInt32(items[i + 2], CultureInfo.InvariantCulture));
                     }
-                    else if (list[i + 1] == "b")
+                    else if (items[i + 1] == "b")
                     {
-                        TranslatorProperties.Add(list[i], Convert.ToBoolean(list[i + 2], CultureInfo.InvariantCulture));
+                        TranslatorProperties.Add(items[i], Convert.ToBoolean(items[i + 2], CultureInfo.InvariantCulture));
                     }
-                    else if (list[i + 1] == "y")
+                    else if (items[i + 1] == "y")
                     {
-                        TranslatorProperties.Add(list[i], Convert.ToByte(list[i + 2], CultureInfo.InvariantCulture));
+                        TranslatorProperties.Add(items[i], Convert.ToByte(items[i + 2], CultureInfo.InvariantCulture));
                     }
-                    else if (list[i + 1] == "s")
+                    else if (items[i + 1] == "s")
                     {
-                        TranslatorProperties.Add(list[i], list[i + 2]);
+                        TranslatorProperties.Add(items[i], items[i + 2]);
                     }
                     else
                     {
-                        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  One of the elements claims it is of type '{1}' but the code does not know how to handle this type.  Either fix the data or update the code.", TranslatorName, list[i + 1]));
+                        throw new InvalidOperationException(string.Format(CultureInfo.InvariantCulture, "There is a Serialization problem with the TranslatorProperties for the Translator with the name '{0}'.  One of the elements claims it is of type '{1}' but the code does not know how to handle this type.  Either fix the data or update the code.", TranslatorName, items[i + 1]));
                     }
                 }
             }
