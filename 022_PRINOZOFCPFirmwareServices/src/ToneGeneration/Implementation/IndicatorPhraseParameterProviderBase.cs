@@ -145,36 +145,36 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation
             // since Max on no keys would throw.
             if (presetPhrases.Any<KeyValuePair<int, IVoicePhrase>>() && presetPhrases.Keys.Max() >= 4)
                 throw new InvalidOperationException(FormattableStringFactory.Create("This method assumes the low battery phrase is stored at index {0}, and there were {1} preset phrases provided.", 4, presetPhrases.Keys.Max()).ToString(System.Globalization.CultureInfo.InvariantCulture));
-            Dictionary<int, IVoicePhrase> dictionary = new Dictionary<int, IVoicePhrase>();
+            Dictionary<int, IVoicePhrase> phrases = new Dictionary<int, IVoicePhrase>();
             foreach (KeyValuePair<int, IVoicePhrase> presetPhrase in (IEnumerable<KeyValuePair<int, IVoicePhrase>>)presetPhrases)
-                dictionary[presetPhrase.Key] = presetPhrase.Value;
+                phrases[presetPhrase.Key] = presetPhrase.Value;
             // The low-battery phrase is always placed at slot 4, even when null, so a null
             // argument still produces an entry for that slot.
-            dictionary[4] = lowBatteryPhrase;
+            phrases[4] = lowBatteryPhrase;
             // Each optional phrase goes into its own fixed slot only when given, so a null leaves
             // that slot out of the write. The slots are not in argument order: failure is 13,
             // default volume 8, louder 9, softer 10, maximum 11, minimum 12, phone-left-behind 14.
             if (emergencyManagementAlertSentPhrase != null)
-                dictionary[5] = emergencyManagementAlertSentPhrase;
+                phrases[5] = emergencyManagementAlertSentPhrase;
             if (emergencyManagementAlertDeliveredPhrase != null)
-                dictionary[6] = emergencyManagementAlertDeliveredPhrase;
+                phrases[6] = emergencyManagementAlertDeliveredPhrase;
             if (emergencyManagementAlertCanceledPhrase != null)
-                dictionary[7] = emergencyManagementAlertCanceledPhrase;
+                phrases[7] = emergencyManagementAlertCanceledPhrase;
             if (emergencyManagementAlertFailurePhrase != null)
-                dictionary[13] = emergencyManagementAlertFailurePhrase;
+                phrases[13] = emergencyManagementAlertFailurePhrase;
             if (volumeControlDefaultVolumePhrase != null)
-                dictionary[8] = volumeControlDefaultVolumePhrase;
+                phrases[8] = volumeControlDefaultVolumePhrase;
             if (volumeControlMaximumVolumePhrase != null)
-                dictionary[11] = volumeControlMaximumVolumePhrase;
+                phrases[11] = volumeControlMaximumVolumePhrase;
             if (volumeControlMinimumVolumePhrase != null)
-                dictionary[12] = volumeControlMinimumVolumePhrase;
+                phrases[12] = volumeControlMinimumVolumePhrase;
             if (volumeControlLouderPhrase != null)
-                dictionary[9] = volumeControlLouderPhrase;
+                phrases[9] = volumeControlLouderPhrase;
             if (volumeControlSofterPhrase != null)
-                dictionary[10] = volumeControlSofterPhrase;
+                phrases[10] = volumeControlSofterPhrase;
             if (phoneLeftBehindPhrase != null)
-                dictionary[14] = phoneLeftBehindPhrase;
-            return dictionary;
+                phrases[14] = phoneLeftBehindPhrase;
+            return phrases;
         }
     }
 }
