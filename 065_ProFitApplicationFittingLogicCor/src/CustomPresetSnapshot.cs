@@ -142,13 +142,13 @@ namespace ProFit.Application.FittingLogicCore
         {
             get
             {
-                var dictionary = new Dictionary<string, CustomPresetSnapshot>(_updatedCustomPresetSnapshots);
+                var mergedSnapshots = new Dictionary<string, CustomPresetSnapshot>(_updatedCustomPresetSnapshots);
                 foreach (var key in _customPresetSnapshots.Keys.Where(x => !_updatedCustomPresetSnapshots.ContainsKey(x)))
                 {
-                    dictionary.Add(key, _customPresetSnapshots[key]);
+                    mergedSnapshots.Add(key, _customPresetSnapshots[key]);
                 }
 
-                return dictionary;
+                return mergedSnapshots;
             }
         }
 
@@ -291,13 +291,13 @@ namespace ProFit.Application.FittingLogicCore
             }
 
             var customPresetsToUpdate = new List<CustomPresetUpdateInfo>();
-            foreach (var keyValuePair in patientCustomPresets)
+            foreach (var patientCustomPreset in patientCustomPresets)
             {
-                var customPreset = keyValuePair;
+                var customPreset = patientCustomPreset;
                 // Without a bound aid the presets are used as stored, with no firmware upgrade.
                 if (_firmwareVersion != null && _taskRunner != null)
                 {
-                    var updatePresetTask = new TaskUpdateCustomPreset(keyValuePair, _firmwareVersion, _side);
+                    var updatePresetTask = new TaskUpdateCustomPreset(patientCustomPreset, _firmwareVersion, _side);
                     // When the task fails, the original preset is kept.
                     if (_taskRunner.ExecuteTask(updatePresetTask))
                     {
