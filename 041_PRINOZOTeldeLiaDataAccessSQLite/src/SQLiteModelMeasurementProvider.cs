@@ -132,34 +132,34 @@ namespace PRINOZO.TeldeLia.DataAccess.SQLite
 				WHERE hac.AID_STORAGE_HEARING_AID_CONFIGURATION_ID = ?", field);
 			// The configuration id is passed twice: once for the base class and once as the
 			// query's ? parameter.
-			var result = ExecuteQuery<AudioInputMeasurementHolder>(hearingAidConfigurationId, sql, hearingAidConfigurationId);
+			var rows = ExecuteQuery<AudioInputMeasurementHolder>(hearingAidConfigurationId, sql, hearingAidConfigurationId);
 
 			// A missing configuration yields an empty dictionary here, unlike the spectrum
 			// getters, which return null.
-			if (result == null || result.Count == 0)
+			if (rows == null || rows.Count == 0)
 			{
 				return new Dictionary<CircuitAudioInputType, Double>();
 			}
 			
-			Dictionary<CircuitAudioInputType, Double> dictionary = new Dictionary<CircuitAudioInputType, Double>();
-			foreach (var type in result)
+			Dictionary<CircuitAudioInputType, Double> measurements = new Dictionary<CircuitAudioInputType, Double>();
+			foreach (var row in rows)
 			{
-				CircuitAudioInputType enumType;
+				CircuitAudioInputType inputType;
 				// Input type names are matched case-insensitively; an unrecognised name aborts the
 				// whole read instead of being skipped.
-				if (Enum.TryParse(type.InputType, true, out enumType))
+				if (Enum.TryParse(row.InputType, true, out inputType))
 				{
 					// The indexer is used instead of Add, so a repeated input type keeps its last
 					// row rather than throwing.
-					dictionary[enumType] = type.DoubleValue;
+					measurements[inputType] = row.DoubleValue;
 				}
 				else
 				{
-					throw new InvalidOperationException("Unknown audio input type: " + type.InputType);
+					throw new InvalidOperationException("Unknown audio input type: " + row.InputType);
 				}
 			}
 
-			return dictionary;
+			return measurements;
 		}
 
 		public class MelverexSpectrumRecord
