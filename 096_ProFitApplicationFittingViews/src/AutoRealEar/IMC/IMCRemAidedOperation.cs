@@ -204,7 +204,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			measurement.Reset();
 			object lockStop = this._lockStop;
 			bool lockTaken = false;
-			string text;
+			string statusFormat;
 			try
 			{
 				// Holding the stop lock while checking and starting keeps OnStop from running
@@ -218,7 +218,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				else
 				{
 					MeasurementConditions conditions = measurement.Conditions;
-					string text2 = conditions.SignalLevel.ToString(CultureInfo.InvariantCulture);
+					string signalLevelText = conditions.SignalLevel.ToString(CultureInfo.InvariantCulture);
 					string format;
 					switch (measurement.MeasurementType)
 					{
@@ -234,8 +234,8 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 						default:
 							throw new NotImplementedException();
 					}
-					text = format;
-					base.SetStatus(string.Format(CultureInfo.InvariantCulture, text, text2));
+					statusFormat = format;
+					base.SetStatus(string.Format(CultureInfo.InvariantCulture, statusFormat, signalLevelText));
 					switch (measurement.MeasurementType)
 					{
 						case MeasurementType.AutomaticInitialMeasurement:
@@ -243,7 +243,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 							{
 								"IMCRemAidedOperation",
 								"RunMeasurement",
-								text2,
+								signalLevelText,
 								measurement.Level
 							}).ToString(CultureInfo.InvariantCulture));
 							break;
@@ -252,7 +252,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 							{
 								"IMCRemAidedOperation",
 								"RunMeasurement",
-								text2,
+								signalLevelText,
 								measurement.Level
 							}).ToString(CultureInfo.InvariantCulture));
 							break;
@@ -261,7 +261,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 							{
 								"IMCRemAidedOperation",
 								"RunMeasurement",
-								text2,
+								signalLevelText,
 								measurement.Level
 							}).ToString(CultureInfo.InvariantCulture));
 							break;
@@ -279,9 +279,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			// The wait has no timeout; it relies on the sub-operation always reaching Complete,
 			// Stopped or Error.
 			this._measurementCompleteSignal.WaitOne();
-			bool flag6 = measurement.State != RemOperationState.Complete;
-			bool result2;
-			if (flag6)
+			bool measurementIncomplete = measurement.State != RemOperationState.Complete;
+			bool result;
+			if (measurementIncomplete)
 			{
 				if (measurement.State == RemOperationState.Error)
 				{
@@ -294,7 +294,7 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 						base.SetStopped();
 					}
 				}
-				result2 = false;
+				result = false;
 			}
 			else
 			{
@@ -303,14 +303,14 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				if (this.MeasurementCompleteHandler?.Invoke(this, base.IMCTool.ConvertSide(measurement.Conditions.Side), measurement.Level, measurement.MeasurementType) == false)
 				{
 					base.SetError(new RemToolError(RemToolErrorType.General, null, null));
-					result2 = false;
+					result = false;
 				}
 				else
 				{
-					result2 = true;
+					result = true;
 				}
 			}
-			return result2;
+			return result;
 		}
 
 		protected override void OnReset()
@@ -427,9 +427,9 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				// its own.
 				base.IMCTool.ClearAllMeasurementCurves(false);
 			}
-			foreach (IMCRemAidedSubOperation measurement2 in this._validationMeasurementOperations)
+			foreach (IMCRemAidedSubOperation validationMeasurement in this._validationMeasurementOperations)
 			{
-				if (!this.RunMeasurement(measurement2))
+				if (!this.RunMeasurement(validationMeasurement))
 				{
 					this.MuteHandler(this, true);
 					return;
@@ -448,15 +448,15 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 			object lockStop = this._lockStop;
 			lock (lockStop)
 			{
-				IMCRemAidedSubOperation imcremAidedSubOperation = this._measurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
-				if (imcremAidedSubOperation == null)
+				IMCRemAidedSubOperation executingOperation = this._measurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
+				if (executingOperation == null)
 				{
-					imcremAidedSubOperation = this._validationMeasurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
+					executingOperation = this._validationMeasurementOperations.FirstOrDefault(op => op.State == RemOperationState.Executing);
 				}
-				IMCRemAidedSubOperation imcremAidedSubOperation2 = imcremAidedSubOperation;
-				if (imcremAidedSubOperation2 != null)
+				IMCRemAidedSubOperation operationToStop = executingOperation;
+				if (operationToStop != null)
 				{
-					imcremAidedSubOperation2.Stop();
+					operationToStop.Stop();
 				}
 				else
 				{
@@ -472,19 +472,19 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 		/// </summary>
 		protected bool CheckStoppedOrError()
 		{
-			bool flag = this._stopSignal.WaitOne(0);
-			bool flag2 = flag;
+			bool stopSignalled = this._stopSignal.WaitOne(0);
+			bool stopRequested = stopSignalled;
 			bool result;
-			if (flag2)
+			if (stopRequested)
 			{
 				base.SetStopped();
 				result = true;
 			}
 			else
 			{
-				bool flag3 = base.State == RemOperationState.Error;
-				bool flag4 = flag3;
-				result = (flag4 ? true : false);
+				bool inError = base.State == RemOperationState.Error;
+				bool errorSet = inError;
+				result = (errorSet ? true : false);
 			}
 			return result;
 		}
