@@ -174,21 +174,21 @@ public class CloudRemoteSessionVideoChatManager
 			{
 				window.WindowState = WindowState.Normal;
 			}
-			Point item = window.PointToScreen(new Point(0.0, 0.0));
+			Point windowPosition = window.PointToScreen(new Point(0.0, 0.0));
 			PresentationSource presentationSource = PresentationSource.FromVisual(window);
 			// M11 converts device-independent units to pixels, e.g. 800 units at 150% scaling give
 			// 1200 pixels.
-			double item2 = window.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
-			return (item, item2);
+			double windowWidth = window.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
+			return (windowPosition, windowWidth);
 		}).ConfigureAwait(continueOnCapturedContext: false);
 		// Background priority lets pending layout finish so the dialog's ActualWidth is current.
 		ExecuteWithinVideoChatContext(delegate
 		{
 			PresentationSource presentationSource = PresentationSource.FromVisual(_videoChatDialog);
-			double num = _videoChatDialog.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
+			double dialogWidthPixels = _videoChatDialog.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
 			// Right edges are aligned in pixels: a window at X=100, 1200 pixels wide, and a 400
 			// pixel dialog give X=900, then converted back to units with the dialog's own scaling.
-			Point point = new Point(windowPositionPixels.X + windowWidthPixels - num, windowPositionPixels.Y);
+			Point point = new Point(windowPositionPixels.X + windowWidthPixels - dialogWidthPixels, windowPositionPixels.Y);
 			// The fixed offsets of -11 and +25 units shift the dialog relative to the main
 			// window's corner.
 			_videoChatDialog.Left = point.X / presentationSource.CompositionTarget.TransformToDevice.M11 - 11.0;
@@ -273,10 +273,10 @@ public class CloudRemoteSessionVideoChatManager
 	private Point GetApplicationWindowCenter()
 	{
 		TopLevelView topLevelView = _inspireView.TopLevelView;
-		Point item = topLevelView.PointToScreen(new Point(0.0, 0.0));
+		Point windowOrigin = topLevelView.PointToScreen(new Point(0.0, 0.0));
 		PresentationSource presentationSource = PresentationSource.FromVisual(topLevelView);
 		Size size = new Size(topLevelView.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11, topLevelView.ActualHeight * presentationSource.CompositionTarget.TransformToDevice.M22);
-		return new Point(item.X + size.Width / 2.0, item.Y + size.Height / 2.0);
+		return new Point(windowOrigin.X + size.Width / 2.0, windowOrigin.Y + size.Height / 2.0);
 	}
 
 	private void SetVideoChatDialogStartupLocation(Point applicationWindowCenterPixels)
@@ -284,9 +284,9 @@ public class CloudRemoteSessionVideoChatManager
 		ExecuteWithinVideoChatContext(delegate
 		{
 			PresentationSource presentationSource = PresentationSource.FromVisual(_videoChatDialog);
-			double num = _videoChatDialog.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
-			double num2 = _videoChatDialog.ActualHeight * presentationSource.CompositionTarget.TransformToDevice.M22;
-			Size size = new Size(num, num2);
+			double dialogWidthPixels = _videoChatDialog.ActualWidth * presentationSource.CompositionTarget.TransformToDevice.M11;
+			double dialogHeightPixels = _videoChatDialog.ActualHeight * presentationSource.CompositionTarget.TransformToDevice.M22;
+			Size size = new Size(dialogWidthPixels, dialogHeightPixels);
 			// Converts the pixel center back to units so the dialog is centered over the main
 			// window.
 			_videoChatDialog.Left = (applicationWindowCenterPixels.X - size.Width / 2.0) / presentationSource.CompositionTarget.TransformToDevice.M11;
