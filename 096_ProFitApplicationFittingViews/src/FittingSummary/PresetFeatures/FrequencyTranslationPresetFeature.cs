@@ -35,27 +35,27 @@ namespace ProFit.Application.FittingViews.FittingSummary.PresetFeatures
       List<PresetFeatureDataItem> dataItemsForThisFeature = new List<PresetFeatureDataItem>(allPresetIndices.Count<int>());
       foreach (int allPresetIndex in allPresetIndices)
       {
-        object obj1 = this.GetFrequencyTranslationSideStatus(leftVha, allPresetIndex, out string leftTemplateName);
+        object leftSideStatus = this.GetFrequencyTranslationSideStatus(leftVha, allPresetIndex, out string leftTemplateName);
         string templateName;
         object sideStatus = this.GetFrequencyTranslationSideStatus(rightVha, allPresetIndex, out templateName);
         BinauralValuesControlViewModel modelForPreset = this.CreateBinauralValuesModelForPreset("SpectralIq" + (allPresetIndex + 1).ToString(), rightPresetIndices, leftPresetIndices, allPresetIndex);
-        bool flag1 = this.IsSideSupportedAndNotTransmitterAtPresetIndex(FittingSide.Right, rightVha, allPresetIndex);
-        bool flag2 = this.IsSideSupportedAndNotTransmitterAtPresetIndex(FittingSide.Left, leftVha, allPresetIndex);
+        bool rightSideSupported = this.IsSideSupportedAndNotTransmitterAtPresetIndex(FittingSide.Right, rightVha, allPresetIndex);
+        bool leftSideSupported = this.IsSideSupportedAndNotTransmitterAtPresetIndex(FittingSide.Left, leftVha, allPresetIndex);
         BinauralValuesControlItem valuesControlItem1 = new BinauralValuesControlItem();
         valuesControlItem1.ColumnName = "SpectralIq";
         valuesControlItem1.LeftTemplateName = leftTemplateName;
         valuesControlItem1.RightTemplateName = templateName;
         valuesControlItem1.RightValue = sideStatus;
-        valuesControlItem1.LeftValue = obj1;
-        valuesControlItem1.RightValueExists = flag1;
-        valuesControlItem1.LeftValueExists = flag2;
+        valuesControlItem1.LeftValue = leftSideStatus;
+        valuesControlItem1.RightValueExists = rightSideSupported;
+        valuesControlItem1.LeftValueExists = leftSideSupported;
         BinauralValuesControlItem valuesControlItem2 = valuesControlItem1;
         modelForPreset.Items.Add(valuesControlItem2);
         // Side icons are forced only when the memory is enabled on both sides, at least one side
         // is a supported non-transmitter, and either instrument is a CROS transmitter. Once set by
         // the base rule, |= never clears them.
-        bool flag3 = !PresetUtils.IsPresetEnabled(leftVha, allPresetIndex) || !PresetUtils.IsPresetEnabled(rightVha, allPresetIndex);
-        modelForPreset.AlwaysShowSideIndicators |= !flag3 && (flag1 | flag2) && this.IsEitherSideCrosTransmitter();
+        bool presetDisabledOnEitherSide = !PresetUtils.IsPresetEnabled(leftVha, allPresetIndex) || !PresetUtils.IsPresetEnabled(rightVha, allPresetIndex);
+        modelForPreset.AlwaysShowSideIndicators |= !presetDisabledOnEitherSide && (rightSideSupported | leftSideSupported) && this.IsEitherSideCrosTransmitter();
         List<PresetFeatureDataItem> featureDataItemList = dataItemsForThisFeature;
         PresetFeatureDataItem presetFeatureDataItem1 = new PresetFeatureDataItem();
         presetFeatureDataItem1.Data = modelForPreset;
