@@ -85,18 +85,18 @@ namespace ProFit.Application.TechnicalToolbox
                 return false;
             }
 
-            BleBisRecord obj2 = (BleBisRecord)obj;
+            BleBisRecord other = (BleBisRecord)obj;
             ByteArrayEqualityComparer byteArrayEquality = new ByteArrayEqualityComparer();
-            return byteArrayEquality.Equals(Encrypted, obj2.Encrypted) &&
-                byteArrayEquality.Equals(AddressType, obj2.AddressType) &&
-                byteArrayEquality.Equals(Address, obj2.Address) &&
-                byteArrayEquality.Equals(BroadcastId, obj2.BroadcastId) &&
-                byteArrayEquality.Equals(BroadcastCode, obj2.BroadcastCode) &&
-                byteArrayEquality.Equals(Name, obj2.Name) &&
-                byteArrayEquality.Equals(ProductId, obj2.ProductId) &&
-                byteArrayEquality.Equals(ProductVersion, obj2.ProductVersion) &&
-                byteArrayEquality.Equals(VendorId, obj2.VendorId) &&
-                byteArrayEquality.Equals(Age, obj2.Age);
+            return byteArrayEquality.Equals(Encrypted, other.Encrypted) &&
+                byteArrayEquality.Equals(AddressType, other.AddressType) &&
+                byteArrayEquality.Equals(Address, other.Address) &&
+                byteArrayEquality.Equals(BroadcastId, other.BroadcastId) &&
+                byteArrayEquality.Equals(BroadcastCode, other.BroadcastCode) &&
+                byteArrayEquality.Equals(Name, other.Name) &&
+                byteArrayEquality.Equals(ProductId, other.ProductId) &&
+                byteArrayEquality.Equals(ProductVersion, other.ProductVersion) &&
+                byteArrayEquality.Equals(VendorId, other.VendorId) &&
+                byteArrayEquality.Equals(Age, other.Age);
         }
 
         public override int GetHashCode()
