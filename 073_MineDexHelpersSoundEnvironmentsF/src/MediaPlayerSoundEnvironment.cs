@@ -101,8 +101,8 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
         {
           // The folder part and the .mp3, .wmv and .wav extensions are removed to get the event
           // key; "C:\a\Song.mp3" gives "Song".
-          int num = name.LastIndexOf("\\");
-          name = name.Substring(num + 1);
+          int lastBackslashIndex = name.LastIndexOf("\\");
+          name = name.Substring(lastBackslashIndex + 1);
           name = name.Replace(".mp3", "");
           name = name.Replace(".wmv", "");
           name = name.Replace(".wav", "");
@@ -138,13 +138,13 @@ namespace ProFit.Helpers.SoundEnvironments.FMOD
     {
       set
       {
-        int num = (int) value;
+        int positionMilliseconds = (int) value;
         // Seeking to or past the end clamps to Duration - 1 ms, so the media is not left at its
         // end.
-        if (num >= this._playable.Duration)
+        if (positionMilliseconds >= this._playable.Duration)
           this._playable.Position = this._playable.Duration - 1;
         else
-          this._playable.Position = num;
+          this._playable.Position = positionMilliseconds;
       }
       get => this._playable?.Position ?? 0;
     }
