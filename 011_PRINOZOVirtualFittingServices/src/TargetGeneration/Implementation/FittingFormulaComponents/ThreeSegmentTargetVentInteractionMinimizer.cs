@@ -50,23 +50,23 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 			// The caller's level unit is read before conversion, so the output returns in that
 			// unit. Throws on an empty input.
 			LevelUnit levelUnit = input.First().Value.LevelUnit;
-			Dictionary<int, FittingSpectrum> dictionary = new Dictionary<int, FittingSpectrum>();
-			foreach (KeyValuePair<int, FittingSpectrum> item in input)
+			Dictionary<int, FittingSpectrum> splTargets = new Dictionary<int, FittingSpectrum>();
+			foreach (KeyValuePair<int, FittingSpectrum> inputTarget in input)
 			{
-				FittingSpectrum value = item.Value;
+				FittingSpectrum inputSpectrum = inputTarget.Value;
 				// Targets are brought to SPL with no coupler mode before they are compared with
 				// the vent curve. After the adjustment they are converted back with the caller's
 				// coupler mode.
-				dictionary.Add(item.Key, _acousticViewConversionService.ConvertToAcousticView(value, CouplerMode.NotSpecified, LevelUnit.dBSPL, fittingFormulaName, nonAcousticEnvironment, null));
+				splTargets.Add(inputTarget.Key, _acousticViewConversionService.ConvertToAcousticView(inputSpectrum, CouplerMode.NotSpecified, LevelUnit.dBSPL, fittingFormulaName, nonAcousticEnvironment, null));
 			}
-			IReadOnlyDictionary<int, FittingSpectrum> input2 = ConvertTargets(dictionary, fittingFormulaName, targetCalculations);
-			Dictionary<int, FittingSpectrum> dictionary2 = new Dictionary<int, FittingSpectrum>();
-			foreach (KeyValuePair<int, FittingSpectrum> item2 in input2)
+			IReadOnlyDictionary<int, FittingSpectrum> adjustedTargets = ConvertTargets(splTargets, fittingFormulaName, targetCalculations);
+			Dictionary<int, FittingSpectrum> outputTargets = new Dictionary<int, FittingSpectrum>();
+			foreach (KeyValuePair<int, FittingSpectrum> adjustedTarget in adjustedTargets)
 			{
-				FittingSpectrum value2 = item2.Value;
-				dictionary2.Add(item2.Key, _acousticViewConversionService.ConvertToAcousticView(value2, couplerMode, levelUnit, fittingFormulaName, nonAcousticEnvironment, null));
+				FittingSpectrum adjustedSpectrum = adjustedTarget.Value;
+				outputTargets.Add(adjustedTarget.Key, _acousticViewConversionService.ConvertToAcousticView(adjustedSpectrum, couplerMode, levelUnit, fittingFormulaName, nonAcousticEnvironment, null));
 			}
-			return dictionary2;
+			return outputTargets;
 		}
 
 		private bool IsTargetVentMinimizationApplicable(EnvironmentName environmentName, FittingFormulaName fittingFormula)
@@ -84,51 +84,51 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 		{
 			// Needs one soft, one moderate and one loud entry. First throws if any of them is
 			// missing.
-			FittingSpectrum value = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Soft).Value;
-			FittingSpectrum value2 = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Moderate).Value;
-			FittingSpectrum value3 = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Loud).Value;
-			Spectrum outputSpectrum = value.GetOutputSpectrum();
-			Spectrum outputSpectrum2 = value2.GetOutputSpectrum();
-			Spectrum outputSpectrum3 = value3.GetOutputSpectrum();
-			_categorizedLogger.Debug("soft input in 2cc gain", outputSpectrum);
-			_categorizedLogger.Debug("moderate input in 2cc gain", outputSpectrum2);
-			_categorizedLogger.Debug("loud input in 2cc gain", outputSpectrum3);
-			Spectrum ventInIn2CCGain = GetVentInIn2CCGain(value2.InputLevel, value2.InputSpectrum, outputSpectrum.Definition, fittingFormulaName);
+			FittingSpectrum softTarget = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Soft).Value;
+			FittingSpectrum moderateTarget = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Moderate).Value;
+			FittingSpectrum loudTarget = inputToMvi.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Loud).Value;
+			Spectrum softOutputSpectrum = softTarget.GetOutputSpectrum();
+			Spectrum moderateOutputSpectrum = moderateTarget.GetOutputSpectrum();
+			Spectrum loudOutputSpectrum = loudTarget.GetOutputSpectrum();
+			_categorizedLogger.Debug("soft input in 2cc gain", softOutputSpectrum);
+			_categorizedLogger.Debug("moderate input in 2cc gain", moderateOutputSpectrum);
+			_categorizedLogger.Debug("loud input in 2cc gain", loudOutputSpectrum);
+			Spectrum ventInIn2CCGain = GetVentInIn2CCGain(moderateTarget.InputLevel, moderateTarget.InputSpectrum, softOutputSpectrum.Definition, fittingFormulaName);
 			// The interaction zone lies 10 dB above the gain that the sound coming in through the
 			// vent represents.
 			Spectrum targetCurve2CCGain = ventInIn2CCGain + 10.0;
 			// Here the moderate target is the curve being searched and the vent curve plus 10 dB
 			// is the zone boundary.
-			XYPair interactionPoint = FindInteractionPoint(outputSpectrum2, targetCurve2CCGain);
+			XYPair interactionPoint = FindInteractionPoint(moderateOutputSpectrum, targetCurve2CCGain);
 			if (!double.IsNaN(interactionPoint.X))
 			{
-				Dictionary<int, FittingSpectrum> dictionary = new Dictionary<int, FittingSpectrum>
+				Dictionary<int, FittingSpectrum> targetsByInputLevel = new Dictionary<int, FittingSpectrum>
 				{
 					{
-						value.InputLevel,
-						value
+						softTarget.InputLevel,
+						softTarget
 					},
 					{
-						value2.InputLevel,
-						value2
+						moderateTarget.InputLevel,
+						moderateTarget
 					},
 					{
-						value3.InputLevel,
-						value3
+						loudTarget.InputLevel,
+						loudTarget
 					}
 				};
-				IReadOnlyDictionary<int, FittingSpectrum> readOnlyDictionary = MoveTargetsOutOfInteractionZone(dictionary, interactionPoint, ventInIn2CCGain);
+				IReadOnlyDictionary<int, FittingSpectrum> movedTargets = MoveTargetsOutOfInteractionZone(targetsByInputLevel, interactionPoint, ventInIn2CCGain);
 				if (targetCalculations != null)
 				{
-					string text = "Vent interaction minimized";
-					foreach (FittingSpectrum value4 in readOnlyDictionary.Values)
+					string description = "Vent interaction minimized";
+					foreach (FittingSpectrum movedTarget in movedTargets.Values)
 					{
 						// targetCalculations must hold an entry for every input level category
 						// present.
-						targetCalculations[value4.InputLevelCategory].SetResult(value4.GetOutputSpectrum(), text);
+						targetCalculations[movedTarget.InputLevelCategory].SetResult(movedTarget.GetOutputSpectrum(), description);
 					}
 				}
-				return readOnlyDictionary;
+				return movedTargets;
 			}
 			return inputToMvi;
 		}
@@ -152,72 +152,72 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 
 		private IReadOnlyDictionary<int, FittingSpectrum> MoveTargetsOutOfInteractionZone(IReadOnlyDictionary<int, FittingSpectrum> targets, XYPair interactionPoint, Spectrum ventInIn2CCGain)
 		{
-			FittingSpectrum fittingSpectrum = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Soft).Value;
-			FittingSpectrum fittingSpectrum2 = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Moderate).Value;
-			FittingSpectrum fittingSpectrum3 = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Loud).Value;
-			Dictionary<int, IReadOnlyList<double>> dictionary = new Dictionary<int, IReadOnlyList<double>>(3);
-			Dictionary<int, IList<double>> dictionary2 = new Dictionary<int, IList<double>>(3);
+			FittingSpectrum softFittingSpectrum = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Soft).Value;
+			FittingSpectrum moderateFittingSpectrum = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Moderate).Value;
+			FittingSpectrum loudFittingSpectrum = targets.First((KeyValuePair<int, FittingSpectrum> x) => FittingSpectrum.GetInputLevelCategory(x.Key) == InputLevelCategory.Loud).Value;
+			Dictionary<int, IReadOnlyList<double>> unmodifiedTargets = new Dictionary<int, IReadOnlyList<double>>(3);
+			Dictionary<int, IList<double>> modifiedTargets = new Dictionary<int, IList<double>>(3);
 			foreach (KeyValuePair<int, FittingSpectrum> target in targets)
 			{
 				// The read-only lists keep the original targets for the comparisons above fzUpper.
-				// The copies in dictionary2 are the ones overwritten.
-				dictionary.Add(target.Key, target.Value.GetOutputSpectrum().ValuesList);
-				dictionary2.Add(target.Key, target.Value.GetOutputSpectrum().ValuesList.ToList());
+				// The copies in modifiedTargets are the ones overwritten.
+				unmodifiedTargets.Add(target.Key, target.Value.GetOutputSpectrum().ValuesList);
+				modifiedTargets.Add(target.Key, target.Value.GetOutputSpectrum().ValuesList.ToList());
 			}
-			int[] array = targets.First().Value.GetOutputSpectrum().Frequencies.ToArray();
+			int[] frequencies = targets.First().Value.GetOutputSpectrum().Frequencies.ToArray();
 			double fzUpper = interactionPoint.X;
 			// Lower edge of the zone, two-thirds of an octave below the upper edge. For example
 			// 1000 Hz gives about 630 Hz, where ModG lies about 13.4 dB below the point's level.
-			double num = fzUpper / Math.Pow(2.0, 2.0 / 3.0);
-			Dictionary<int, double> dictionary3 = new Dictionary<int, double>(array.Count());
-			int[] array2 = array;
-			foreach (int key in array2)
+			double fzLower = fzUpper / Math.Pow(2.0, 2.0 / 3.0);
+			Dictionary<int, double> modgIntersectionLine = new Dictionary<int, double>(frequencies.Count());
+			int[] array2 = frequencies;
+			foreach (int frequency in array2)
 			{
-				dictionary3[key] = ModG(interactionPoint, key);
+				modgIntersectionLine[frequency] = ModG(interactionPoint, frequency);
 			}
-			_categorizedLogger.Debug("modgIntersectionLine:", dictionary3.Values.ToArray());
-			ModifyTargetsInInteractionZone(interactionPoint, ventInIn2CCGain, dictionary2, num, array, fzUpper, dictionary3, dictionary);
-			IList<double> list = dictionary2[fittingSpectrum.InputLevel];
-			IList<double> values = dictionary2[fittingSpectrum2.InputLevel];
-			IList<double> values2 = dictionary2[fittingSpectrum3.InputLevel];
+			_categorizedLogger.Debug("modgIntersectionLine:", modgIntersectionLine.Values.ToArray());
+			ModifyTargetsInInteractionZone(interactionPoint, ventInIn2CCGain, modifiedTargets, fzLower, frequencies, fzUpper, modgIntersectionLine, unmodifiedTargets);
+			IList<double> softValues = modifiedTargets[softFittingSpectrum.InputLevel];
+			IList<double> moderateValues = modifiedTargets[moderateFittingSpectrum.InputLevel];
+			IList<double> loudValues = modifiedTargets[loudFittingSpectrum.InputLevel];
 			// Restores the order loud <= moderate <= soft band by band. Moderate is raised first
 			// so that soft is compared with the already-raised moderate values.
-			values = values.Select((double x, int i) => Math.Max(x, values2[i])).ToArray();
-			list = list.Select((double x, int i) => Math.Max(x, values[i])).ToArray();
-			return SmoothTheResponseBetween500And1KHz(array, list, values, values2, fittingSpectrum, fittingSpectrum2, fittingSpectrum3);
+			moderateValues = moderateValues.Select((double x, int i) => Math.Max(x, loudValues[i])).ToArray();
+			softValues = softValues.Select((double x, int i) => Math.Max(x, moderateValues[i])).ToArray();
+			return SmoothTheResponseBetween500And1KHz(frequencies, softValues, moderateValues, loudValues, softFittingSpectrum, moderateFittingSpectrum, loudFittingSpectrum);
 		}
 
 		private void ModifyTargetsInInteractionZone(XYPair interactionPoint, Spectrum ventInIn2CCGain, Dictionary<int, IList<double>> modifiedTargets, double fzLower, int[] frequencies, double fzUpper, Dictionary<int, double> modgIntersectionLine, Dictionary<int, IReadOnlyList<double>> unmodifiedTargets)
 		{
 			foreach (KeyValuePair<int, IList<double>> modifiedTarget in modifiedTargets)
 			{
-				int key = modifiedTarget.Key;
-				IList<double> value = modifiedTarget.Value;
-				double num = ModG(interactionPoint, fzLower);
-				_categorizedLogger.Debug(string.Format(CultureInfo.InvariantCulture, "fz_minus = {0:0.00} Hz, Level = {1:0.00}", fzLower, num));
+				int inputLevel = modifiedTarget.Key;
+				IList<double> targetValues = modifiedTarget.Value;
+				double levelAtFzLower = ModG(interactionPoint, fzLower);
+				_categorizedLogger.Debug(string.Format(CultureInfo.InvariantCulture, "fz_minus = {0:0.00} Hz, Level = {1:0.00}", fzLower, levelAtFzLower));
 				for (int i = 0; i < frequencies.Length; i++)
 				{
 					// The three branches skip a band exactly at fzLower, so that band keeps its
 					// copied target value.
 					if ((double)frequencies[i] < fzLower)
 					{
-						value[i] = num;
+						targetValues[i] = levelAtFzLower;
 					}
 					else if (fzLower < (double)frequencies[i] && (double)frequencies[i] <= fzUpper)
 					{
-						value[i] = modgIntersectionLine[frequencies[i]];
+						targetValues[i] = modgIntersectionLine[frequencies[i]];
 					}
 					else if ((double)frequencies[i] > fzUpper)
 					{
 						// Above the zone, loud is raised to at least 10 dB over the vent-in gain
 						// and soft is capped at the line. Moderate keeps its copied target there.
-						if (InputLevelCategory.Loud == FittingSpectrum.GetInputLevelCategory(key))
+						if (InputLevelCategory.Loud == FittingSpectrum.GetInputLevelCategory(inputLevel))
 						{
-							value[i] = Math.Max(unmodifiedTargets[key][i], ventInIn2CCGain[frequencies[i]] + 10.0);
+							targetValues[i] = Math.Max(unmodifiedTargets[inputLevel][i], ventInIn2CCGain[frequencies[i]] + 10.0);
 						}
-						else if (InputLevelCategory.Moderate != FittingSpectrum.GetInputLevelCategory(key) && InputLevelCategory.Soft == FittingSpectrum.GetInputLevelCategory(key))
+						else if (InputLevelCategory.Moderate != FittingSpectrum.GetInputLevelCategory(inputLevel) && InputLevelCategory.Soft == FittingSpectrum.GetInputLevelCategory(inputLevel))
 						{
-							value[i] = Math.Min(unmodifiedTargets[key][i], modgIntersectionLine[frequencies[i]]);
+							targetValues[i] = Math.Min(unmodifiedTargets[inputLevel][i], modgIntersectionLine[frequencies[i]]);
 						}
 					}
 				}
@@ -283,35 +283,35 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 				where f <= maximumSearchFrequency
 				orderby f descending
 				select f).ToList();
-			double num = descendingFrequencies.First();
-			int num2 = -1;
-			double num3 = double.NaN;
-			foreach (int item in descendingFrequencies)
+			double firstFrequency = descendingFrequencies.First();
+			int previousFrequency = -1;
+			double previousDifference = double.NaN;
+			foreach (int frequency in descendingFrequencies)
 			{
-				double num4 = targetCurve2CCGain[item] - interactionZoneSpectrum[item];
-				// The first frequency is skipped, so Math.Sign never sees the NaN seed in num3. A
+				double difference = targetCurve2CCGain[frequency] - interactionZoneSpectrum[frequency];
+				// The first frequency is skipped, so Math.Sign never sees the NaN seed in previousDifference. A
 				// change of sign between neighbouring bands marks a crossing of the two curves.
-				if (item != num && Math.Sign(num4) != Math.Sign(num3))
+				if (frequency != firstFrequency && Math.Sign(difference) != Math.Sign(previousDifference))
 				{
-					result = FindWhereCurvesIntersect(targetCurve2CCGain, interactionZoneSpectrum, item, num2);
+					result = FindWhereCurvesIntersect(targetCurve2CCGain, interactionZoneSpectrum, frequency, previousFrequency);
 					break;
 				}
-				num3 = num4;
-				num2 = item;
+				previousDifference = difference;
+				previousFrequency = frequency;
 			}
-			int num5 = 0;
-			foreach (int item2 in descendingFrequencies)
+			int bandsWellBelowZone = 0;
+			foreach (int frequency in descendingFrequencies)
 			{
-				double num6 = interactionZoneSpectrum[item2] - 10.0;
-				if (targetCurve2CCGain[item2] <= num6)
+				double levelWellBelowZone = interactionZoneSpectrum[frequency] - 10.0;
+				if (targetCurve2CCGain[frequency] <= levelWellBelowZone)
 				{
-					num5++;
+					bandsWellBelowZone++;
 				}
 			}
 			// A crossing counts only if the target falls at least 10 dB below the zone curve
 			// somewhere in the scanned range. Otherwise NaN is returned and the caller keeps the
 			// targets unchanged.
-			if (num5 == 0)
+			if (bandsWellBelowZone == 0)
 			{
 				result.X = double.NaN;
 				result.Y = double.NaN;
@@ -326,30 +326,30 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 		/// </summary>
 		private static XYPair FindWhereCurvesIntersect(Spectrum s1, Spectrum s2, int freq1, int freq2)
 		{
-			double num = double.NaN;
-			double num2 = double.NaN;
+			double crossingFrequency = double.NaN;
+			double crossingLevel = double.NaN;
 			XYPair result = default(XYPair);
-			result.X = num;
-			result.Y = num2;
+			result.X = crossingFrequency;
+			result.Y = crossingLevel;
 			double x = CheckedLog10(freq1);
 			double y = s1[freq1];
 			double y2 = s1[freq2];
 			double x2 = CheckedLog10(freq2);
-			double num3 = Slope(x, y, x2, y2);
-			double num4 = Slope(x, s2[freq1], x2, s2[freq2]);
-			double intercept = Intercept(x, s1[freq1], num3);
-			double num5 = Intercept(x, s2[freq1], num4) - intercept;
-			double num6 = num3 - num4;
-			if (num6 == float.Epsilon)
+			double slope1 = Slope(x, y, x2, y2);
+			double slope2 = Slope(x, s2[freq1], x2, s2[freq2]);
+			double intercept = Intercept(x, s1[freq1], slope1);
+			double interceptDifference = Intercept(x, s2[freq1], slope2) - intercept;
+			double slopeDifference = slope1 - slope2;
+			if (slopeDifference == float.Epsilon)
 			{
 				return result;
 			}
-			double num7 = num5 / num6;
-			num2 = num3 * num7 + intercept;
-			// num7 is log10 of the crossing frequency. A value of 3 gives 1000 Hz.
-			num = Math.Pow(10.0, num7);
-			result.X = num;
-			result.Y = num2;
+			double logCrossingFrequency = interceptDifference / slopeDifference;
+			crossingLevel = slope1 * logCrossingFrequency + intercept;
+			// logCrossingFrequency is log10 of the crossing frequency. A value of 3 gives 1000 Hz.
+			crossingFrequency = Math.Pow(10.0, logCrossingFrequency);
+			result.X = crossingFrequency;
+			result.Y = crossingLevel;
 			return result;
 		}
 
