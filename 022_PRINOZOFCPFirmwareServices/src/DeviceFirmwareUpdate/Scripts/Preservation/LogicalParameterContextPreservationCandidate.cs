@@ -51,20 +51,20 @@ public class LogicalParameterContextPreservationCandidate :
       // registered.
       if (this.Id != (ushort) 67 || group.Key != (ushort) 85)
       {
-        bool flag = true;
+        bool targetGroupExists = true;
         ILogicalParameterGroup targetGroup = null;
-        // A missing target group falls back to the base TargetDefinitionGroups lookup, and flag
+        // A missing target group falls back to the base TargetDefinitionGroups lookup, and targetGroupExists
         // stays false so this group's bytes are never counted as differing.
         if (this.TargetDefinition?.Groups?.TryGetValue(group.Key, out targetGroup) != true)
         {
           ExtendCategorizedLogger.Info(this.Logger, "Group " + this.SourceDefinition.Name + "::" + group.Value.Name + " does not exist in the target definition.");
           this.TargetDefinitionGroups.TryGetValue(group.Key, out targetGroup);
-          flag = false;
+          targetGroupExists = false;
         }
         ILogicalParameterGroupPreservationCandidate preservationCandidate = this.PreservationContext.LogicalEntityPreservationCandidateFactoryOverride == null ? (ILogicalParameterGroupPreservationCandidate) new LogicalParameterGroupPreservationCandidate(group.Value, (ILogicalParameterContextPreservationCandidate) this, this.SourceDeviceValues, this.TargetDeviceSimulatedFactorySettings, this.TargetFirmwareDefaults, this.PreservationContext, this.Logger, targetGroup) : this.PreservationContext.LogicalEntityPreservationCandidateFactoryOverride.CreateLogicalParameterGroupPreservationCandidate(group.Value, (ILogicalParameterContextPreservationCandidate) this, this.SourceDeviceValues, this.TargetDeviceSimulatedFactorySettings, this.TargetFirmwareDefaults, this.PreservationContext, this.Logger, targetGroup);
         // Only groups present in the target and not preferring updated firmware defaults add their
         // byte count to the differing total used by the registration thresholds.
-        if (!preservationCandidate.PreferUpdatingFirmwareDefaultsToCopyingEntity & flag)
+        if (!preservationCandidate.PreferUpdatingFirmwareDefaultsToCopyingEntity & targetGroupExists)
           this._countOfBytesThatDifferFromFirmwareDefaults += preservationCandidate.SourceDefinition.GetByteCount();
         this._logicalGroupPreservationCandidates.Add(preservationCandidate);
       }
@@ -79,14 +79,14 @@ public class LogicalParameterContextPreservationCandidate :
     if (this._logicalGroupPreservationCandidates == null)
       throw new System.InvalidOperationException("PrepareSelfAndDescendantsForMigrationToTarget must be called before registering context " + this.SourceDefinition.Name + " for migration.");
     int byteCount = this.SourceDefinition.GetByteCount();
-    bool flag1 = this._countOfBytesThatDifferFromFirmwareDefaults > byteCount / 2;
-    bool flag2 = byteCount < 50;
-    bool flag3 = byteCount > 150;
+    bool mostBytesDiffer = this._countOfBytesThatDifferFromFirmwareDefaults > byteCount / 2;
+    bool isSmallContext = byteCount < 50;
+    bool isLargeContext = byteCount > 150;
     // Whole-context registration needs CanPreserveEntireEntity plus either a large context (over
     // 150 bytes) or more than half its bytes differing from defaults while not being small (under
     // 50 bytes). Example: 100 bytes with 51 differing registers; 40 bytes with 40 differing does
     // not.
-    bool isSelfRegisteredForMigration = this.CanPreserveEntireEntity && (flag3 || flag1 && !flag2);
+    bool isSelfRegisteredForMigration = this.CanPreserveEntireEntity && (isLargeContext || mostBytesDiffer && !isSmallContext);
     // An ancestor saved or copied directly forces registration of any context that can be
     // preserved whole, whatever the byte thresholds say.
     if (!isSelfRegisteredForMigration & isAncestorBeingSavedOrCopiedDirectly && this.CanPreserveEntireEntity)
@@ -95,19 +95,19 @@ public class LogicalParameterContextPreservationCandidate :
       migrationRegistrar.RegisterForPreservation((ILogicalEntityPreservationCandidate<ILogicalParameterContext>) this);
     foreach (ILogicalParameterGroupPreservationCandidate preservationCandidate in this._logicalGroupPreservationCandidates)
     {
-      int num;
+      int groupCoveredByContext;
       if (!isSelfRegisteredForMigration)
       {
-        num = 0;
+        groupCoveredByContext = 0;
       }
       else
       {
         // Groups only count as covered by the registered context if the target definition has
         // them; a null target definition or group map yields false.
-        bool? nullable = this.TargetDefinition?.Groups?.ContainsKey(preservationCandidate.Id);
-        num = nullable.GetValueOrDefault() ? 1 : 0;
+        bool? targetHasGroup = this.TargetDefinition?.Groups?.ContainsKey(preservationCandidate.Id);
+        groupCoveredByContext = targetHasGroup.GetValueOrDefault() ? 1 : 0;
       }
-      bool isTargetContextRegistered = num != 0;
+      bool isTargetContextRegistered = groupCoveredByContext != 0;
       preservationCandidate.RegisterSelfAndDescendentsForMigration(migrationRegistrar, isTargetContextRegistered);
     }
   }
