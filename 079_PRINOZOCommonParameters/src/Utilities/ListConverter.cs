@@ -19,14 +19,14 @@ namespace PRINOZO.Common.Parameters.Utilities
         public List<T> AsList<T>(object obj)
         {
             // Always returns a new list, even when the input already has element type T.
-            if (obj is IEnumerable<T> list1)
+            if (obj is IEnumerable<T> typedSequence)
             {
-                return list1.AsList();
+                return typedSequence.AsList();
             }
 
             // Null lands here too and throws an ArgumentException, whose message then has an empty
             // type name.
-            if (!(obj is IEnumerable list2))
+            if (!(obj is IEnumerable sequence))
             {
                 throw new ArgumentException(FormattableString.Invariant(
                     $"Unable to coerce type {obj?.GetType()} into {typeof(List<T>)}"));
@@ -34,7 +34,7 @@ namespace PRINOZO.Common.Parameters.Utilities
 
             // Conversion uses the invariant culture, so "1.5" gives 1.5 on every machine. Null or
             // non-convertible items throw.
-            return (from object item in list2
+            return (from object item in sequence
                 select (T) Convert.ChangeType(item, typeof(T), CultureInfo.InvariantCulture)).ToList();
         }
     }
