@@ -34,24 +34,24 @@ namespace ProFit.Application.FittingViews.AutoRealEar.IMC
 				{
 					errorInfo = this.ErrorInfo;
 					errorInfo2 = errorInfo;
-					string[] array = new string[8];
-					array[0] = "Error executing command ";
-					array[1] = this.Command.ToString();
-					array[2] = ".  Result: ";
-					array[3] = this.Result.ToString();
-					array[4] = ", Error Type: ";
-					int num = 5;
+					string[] messageParts = new string[8];
+					messageParts[0] = "Error executing command ";
+					messageParts[1] = this.Command.ToString();
+					messageParts[2] = ".  Result: ";
+					messageParts[3] = this.Result.ToString();
+					messageParts[4] = ", Error Type: ";
+					int errorTypeIndex = 5;
 					errorInfo = this.ErrorInfo;
 					errorInfo2 = errorInfo;
 					IMCErrorType? imcerrorType = (errorInfo2 != null) ? new IMCErrorType?(errorInfo2.GetValueOrDefault().ErrorType) : null;
-					array[num] = imcerrorType.ToString();
-					array[6] = ", Error Status: ";
-					string[] array2 = array;
-					int num2 = 7;
+					messageParts[errorTypeIndex] = imcerrorType.ToString();
+					messageParts[6] = ", Error Status: ";
+					string[] array2 = messageParts;
+					int statusTextIndex = 7;
 					errorInfo = this.ErrorInfo;
 					errorInfo2 = errorInfo;
-					array2[num2] = ((errorInfo2 != null) ? errorInfo2.GetValueOrDefault().StatusText : null);
-					result = string.Concat(array);
+					array2[statusTextIndex] = ((errorInfo2 != null) ? errorInfo2.GetValueOrDefault().StatusText : null);
+					result = string.Concat(messageParts);
 				}
 				return result;
 			}
