@@ -54,24 +54,24 @@ namespace ProFit.Framework.Components
             _initialValue = _getCurrentValue();
         }
 
-        private bool AreEqual(IEnumerable<T> enumerable1, IEnumerable<T> enumerable2)
+        private bool AreEqual(IEnumerable<T> initialValues, IEnumerable<T> currentValues)
         {
             // Both sequences are materialized so that Count and indexing are available; a lazy
             // sequence is enumerated here on every Dirty check.
-            var array1 = enumerable1.AsReadOnlyList();
-            var array2 = enumerable2.AsReadOnlyList();
+            var initialItems = initialValues.AsReadOnlyList();
+            var currentItems = currentValues.AsReadOnlyList();
 
             // Different lengths are dirty without comparing any items.
-            if (array1.Count != array2.Count)
+            if (initialItems.Count != currentItems.Count)
             {
                 return false;
             }
 
             // Items are compared pairwise in order, so the same items in a different order count
             // as dirty.
-            for (int i = 0; i < array1.Count; i++)
+            for (int i = 0; i < initialItems.Count; i++)
             {
-                if (!AreValuesEqual(array1[i], array2[i]))
+                if (!AreValuesEqual(initialItems[i], currentItems[i]))
                 {
                     return false;
                 }
@@ -80,15 +80,15 @@ namespace ProFit.Framework.Components
             return true;
         }
 
-        private bool AreValuesEqual(T value1, T value2)
+        private bool AreValuesEqual(T initialItem, T currentItem)
         {
             // A null item in the baseline skips this check; the default comparer handles it.
-            if (value1 is IComparable comparableValue)
+            if (initialItem is IComparable comparableValue)
             {
-                return comparableValue.CompareTo(value2) == 0;
+                return comparableValue.CompareTo(currentItem) == 0;
             }
 
-            return EqualityComparer<T>.Default.Equals(value1, value2);
+            return EqualityComparer<T>.Default.Equals(initialItem, currentItem);
         }
 
     }
