@@ -168,11 +168,11 @@ namespace ProFit.Application.FittingViews.VerifyComfort
 			// Combines the enabled single ears into one side value, such as both ears giving
 			// Binaural and none giving None.
 			var sideHelper = new SideHelper();
-			foreach (Side item in base.SupportedSide.GetSingleDormerex2SideIterator())
+			foreach (Side side in base.SupportedSide.GetSingleDormerex2SideIterator())
 			{
-				if (isSideEnabled(item))
+				if (isSideEnabled(side))
 				{
-					sideHelper.Add(item);
+					sideHelper.Add(side);
 				}
 			}
 			FeatureEnabledSide = sideHelper.Side;
