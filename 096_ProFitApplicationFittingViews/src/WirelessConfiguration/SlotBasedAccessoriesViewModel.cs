@@ -739,28 +739,28 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             return remoteSlots;
         }
 
-        private void RefreshRemoteSlots(ObservableCollection<RemoteSlotViewModel> list)
+        private void RefreshRemoteSlots(ObservableCollection<RemoteSlotViewModel> remoteSlots)
         {
             if (!IsFittingSimulated)
             {
-                RefreshRemoteSlotsLive(list);
+                RefreshRemoteSlotsLive(remoteSlots);
             }
             else
             {
-                for (int index = 0; index < list.Count; index++)
+                for (int index = 0; index < remoteSlots.Count; index++)
                 {
                     BluetoothRemoteAccessory accessory = GetSimulatedRemoteAccessories(index);
 
                     if (IsSideSupported(FittingSide.Left))
                     {
-                        list[index].LeftPairedRemote = IsAvailable
+                        remoteSlots[index].LeftPairedRemote = IsAvailable
                             ? new RemotePairingModel(index, accessory)
                             : CreateRemotePairingEmpty(FittingSide.Left);
                     }
 
                     if (IsSideSupported(FittingSide.Right))
                     {
-                        list[index].RightPairedRemote = IsAvailable
+                        remoteSlots[index].RightPairedRemote = IsAvailable
                             ? new RemotePairingModel(index, accessory)
                             : CreateRemotePairingEmpty(FittingSide.Right);
                     }
@@ -806,7 +806,7 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
                     return null;
             }
         }
-        private void RefreshRemoteSlotsLive(ObservableCollection<RemoteSlotViewModel> list)
+        private void RefreshRemoteSlotsLive(ObservableCollection<RemoteSlotViewModel> remoteSlots)
         {
             Pair<List<IBluetoothRemoteAccessory>> accessoriesList = new Pair<List<IBluetoothRemoteAccessory>>();
 
@@ -872,10 +872,10 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             }
 
             // Assign existing remotes to the existing slots, updating vms as necessary
-            for (int i = 0; i < Math.Min(remotePairingListing.Count, list.Count); i++)
+            for (int i = 0; i < Math.Min(remotePairingListing.Count, remoteSlots.Count); i++)
             {
                 Pair<RemotePairingModel> remotes = remotePairingListing[i];
-                RemoteSlotViewModel slot = list[i];
+                RemoteSlotViewModel slot = remoteSlots[i];
 
                 slot.LeftPairedRemote = remotes.Left;
                 slot.RightPairedRemote = remotes.Right;
@@ -883,14 +883,14 @@ namespace ProFit.Application.FittingViews.WirelessConfiguration
             }
 
             // Fill in any missing slots with empties
-            for (int i = remotePairingListing.Count; i < list.Count; i++)
+            for (int i = remotePairingListing.Count; i < remoteSlots.Count; i++)
             {
-                list[i].LeftPairedRemote = CreateRemotePairingEmpty(FittingSide.Left);
-                list[i].RightPairedRemote = CreateRemotePairingEmpty(FittingSide.Right);
+                remoteSlots[i].LeftPairedRemote = CreateRemotePairingEmpty(FittingSide.Left);
+                remoteSlots[i].RightPairedRemote = CreateRemotePairingEmpty(FittingSide.Right);
             }
 
             //Unpair any unused remotes
-            for (int i = list.Count; i < remotePairingListing.Count; i++)
+            for (int i = remoteSlots.Count; i < remotePairingListing.Count; i++)
             {
                 Unpair(FittingSide.Left, remotePairingListing[i].Left);
                 Unpair(FittingSide.Right, remotePairingListing[i].Right);
