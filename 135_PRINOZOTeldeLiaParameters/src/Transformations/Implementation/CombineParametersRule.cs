@@ -52,25 +52,25 @@ public class CombineParametersRule : ILogicalParameterTransformRule
     {
         // Memories are rebuilt into a new dictionary and assigned back, so the context's previous
         // collection is not mutated in place.
-        var dictionary = new Dictionary<string, IEnumerable<KeyValuePair<string, object>>>(context.Memories.Count);
+        var transformedMemories = new Dictionary<string, IEnumerable<KeyValuePair<string, object>>>(context.Memories.Count);
 
         foreach (var memory in context.Memories)
         {
-            var list = memory.Value.AsList();
-            var memoryParameters = list.SelectToList(x => x.Key);
+            var parameterValues = memory.Value.AsList();
+            var memoryParameters = parameterValues.SelectToList(x => x.Key);
             foreach (var rename in ParametersToCombine)
             {
                 if(rename.ParameterComponents.Select(x => x.Name).IsSubsetOf(memoryParameters))
                 {
                     // Components are removed and the combined value appended, so later
                     // combinations in the same memory see the updated list.
-                    CombineParameters(list, rename);
+                    CombineParameters(parameterValues, rename);
                 }
             }
-            dictionary.Add(memory.Key, list);
+            transformedMemories.Add(memory.Key, parameterValues);
         }
         
-        context.Memories = dictionary;
+        context.Memories = transformedMemories;
                 
         // Partial parameters are only checked, never combined; any full match there fails the
         // whole transform after memories were already replaced.
