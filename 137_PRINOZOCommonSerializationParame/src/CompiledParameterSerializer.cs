@@ -406,7 +406,7 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
             #region Un-LINQable (C# conversion-able) bits
 
             MethodInfo containsKeyMethod = typeof (Dictionary<ParameterIdentifier, object>).GetMethod("ContainsKey", new[] {typeof (ParameterIdentifier)});
-            PropertyInfo item = typeof (Dictionary<ParameterIdentifier, object>).GetProperty("Item");
+            PropertyInfo itemProperty = typeof (Dictionary<ParameterIdentifier, object>).GetProperty("Item");
             MethodInfo getTypeMethod = typeof (object).GetMethod("GetType");
             MethodInfo isAssignableFromMethod = typeof (Type).GetMethod("IsAssignableFrom");
             MethodInfo uncheckedDeserializerMethod = typeof (CompiledDynamicParameterSerializer).GetMethod("UncheckedDeserializeParametersInto", BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.FlattenHierarchy);
@@ -500,11 +500,11 @@ namespace PRINOZO.Common.Serialization.Parameters.Compiled
                 expressions.Add(Expression.IfThen(Expression.Call(items, containsKeyMethod, lookupId), // if (items.ContainsKey(id)) {
                                                   Expression.Block(
                                                         (convertToArrayMethod == null)
-                                                          ? Expression.Assign(value, Expression.Property(items, item, lookupId))
+                                                          ? Expression.Assign(value, Expression.Property(items, itemProperty, lookupId))
                                                           : Expression.Assign(value, 
-                                                                              Expression.Condition(Expression.AndAlso(Expression.NotEqual(Expression.Property(items, item, lookupId), Expression.Constant(null)), Expression.Equal(Expression.Call(Expression.Property(items, item, lookupId), getTypeMethod), Expression.Constant(actualListType))), // if (parameters[Id] != null && parameters[Id].GetType() == typeof(List<T>)) {
-                                                                                                   Expression.Call(Expression.Convert(Expression.Property(items, item, lookupId), actualListType), convertToArrayMethod), // ((List<T>) (parameters[Id])).ToArray();
-                                                                                                   Expression.Convert(Expression.Property(items, item, lookupId), memberType))), // } else { (T) (parameters[Id]); }
+                                                                              Expression.Condition(Expression.AndAlso(Expression.NotEqual(Expression.Property(items, itemProperty, lookupId), Expression.Constant(null)), Expression.Equal(Expression.Call(Expression.Property(items, itemProperty, lookupId), getTypeMethod), Expression.Constant(actualListType))), // if (parameters[Id] != null && parameters[Id].GetType() == typeof(List<T>)) {
+                                                                                                   Expression.Call(Expression.Convert(Expression.Property(items, itemProperty, lookupId), actualListType), convertToArrayMethod), // ((List<T>) (parameters[Id])).ToArray();
+                                                                                                   Expression.Convert(Expression.Property(items, itemProperty, lookupId), memberType))), // } else { (T) (parameters[Id]); }
 
                                                   // value = parameters[id]
 
