@@ -380,6 +380,24 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
                     // The flag starts as the numeric value of the session status before
                     // MaintainConnection is set, not as 0 or 1.
                     var statusWasActiveAtLeastOnceFlag = (int) _gattSession.SessionStatus;
+                    void GattSessionOnSessionStatusChanged(GattSession sender, GattSessionStatusChangedEventArgs arg)
+                    {
+                        if (arg.Status == GattSessionStatus.Active)
+                        {
+                            Interlocked.Exchange(ref statusWasActiveAtLeastOnceFlag, 1);
+                            connected.Set();
+                        }
+                        else
+                        {
+                            Thread.MemoryBarrier();
+                            if (statusWasActiveAtLeastOnceFlag > 0)
+                            {
+                                disconnectedAfterConnectedEvent.Set();
+                            }
+                        }
+                    }
+
+                    _gattSession.SessionStatusChanged += GattSessionOnSessionStatusChanged;
                     try
                     {
                         _log.Info($"{_deviceAddressAndType}: Setting {nameof(GattSession.MaintainConnection)} to true.");
@@ -398,7 +416,7 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
                             Task connectedTask = connected.WaitAsync(cts.Token);
                             Task disconnectedTask = disconnectedAfterConnectedEvent.WaitAsync(cts.Token);
 
-                            var gattConnectionLivenessTest = Task.WhenAny(delayTask, connectedTask, connectedTask)
+                            var gattConnectionLivenessTest = Task.WhenAny(delayTask, connectedTask, disconnectedTask)
                                                                  .ConfigureAwait(false);
                             // ReSharper disable once MethodHasAsyncOverload
                             var finishedFirst = await gattConnectionLivenessTest;
@@ -492,22 +510,7 @@ namespace PRINOZO.FCP.Programmers.BLE.WindowsBluetooth
                     }
                     finally
                     {
-                        _gattSession.SessionStatusChanged -= (sender, arg) =>
-                        {
-                            if (arg.Status == GattSessionStatus.Active)
-                            {
-                                Interlocked.Exchange(ref statusWasActiveAtLeastOnceFlag, 1);
-                                connected.Set();
-                            }
-                            else
-                            {
-                                Thread.MemoryBarrier();
-                                if (statusWasActiveAtLeastOnceFlag > 0)
-                                {
-                                    disconnectedAfterConnectedEvent.Set();
-                                }
-                            }
-                        };
+                        _gattSession.SessionStatusChanged -= GattSessionOnSessionStatusChanged;
                     }
                 }
             }
