@@ -701,5 +701,22 @@ namespace ProFit.Tests.Features
             Assert.Equal(ProFitStringKeys.AcousticOptionsBestFitProChangedTitleString, InitialTitle(true));
             Assert.Equal(ProFitStringKeys.AcousticOptionsOrdinaryTitleString, InitialTitle(false));
         }
+
+        // A modeling service whose response at every level is ten times the preset index, over one channel spanning all frequencies.
+        private static (PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.IModelingResponseService Service, IProductChannel[] Channels) PresetTimesTenModel() =>
+            (FittingServices.FittingServicesTests.Answers.Create<PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.IModelingResponseService>(("GetModeledResponse",
+                args => ((IReadOnlyList<int>)args[1]).ToDictionary(level => level, level => new Spectrum(10.0 * (int)args[0], SpectrumDefinition.WolaChannelCentersWithEndpoints)))),
+             new[] { FittingServices.FittingServicesTests.Answers.Create<IProductChannel>(("get_LowFrequency", _ => 100), ("get_HighFrequency", _ => 10000)) });
+
+        // Fitting: the modeled music gain asked for a preset is that preset's, also right after another preset's was asked.
+        [Fact]
+        public void ModeledMusicGainIsThatOfThePresetAskedFor()
+        {
+            var (service, channels) = PresetTimesTenModel();
+            var provider = new ModeledResponseProvider(service, channels, 65);
+
+            Assert.Equal(0, provider.GetModeled2ccAverageGainLevel(0, 0));
+            Assert.Equal(10, provider.GetModeled2ccAverageGainLevel(1, 0));
+        }
     }
 }

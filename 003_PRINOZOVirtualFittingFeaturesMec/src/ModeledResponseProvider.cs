@@ -30,13 +30,15 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         public event EventHandler<ModelChangedEventArgs> ModelChanged;
 
         private Spectrum _modeledGain;
+        private int _modeledGainPresetIndex;
         public double GetModeled2ccAverageGainLevel(int presetIndex, int productChannelIndex)
         {
-            // The cache does not record which preset it was computed for; it is refreshed only
-            // after a model change or a service swap.
-            if (_modelChanged)
+            // The cache records which preset it was computed for; it is refreshed after a model
+            // change, a service swap or a call for another preset.
+            if (_modelChanged || presetIndex != _modeledGainPresetIndex)
             {
                 _modeledGain = _modelingResponseService.GetModeledResponse(presetIndex, new[] { _inputLevel }, CouplerMode.TwoCc, LevelUnit.dBHL, InputStimulusType.PureTone, false)[_inputLevel];
+                _modeledGainPresetIndex = presetIndex;
             }
             // Cleared only once the query has returned, so a throwing query leaves the flag set
             // and the next call retries.
