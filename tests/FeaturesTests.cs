@@ -718,5 +718,18 @@ namespace ProFit.Tests.Features
             Assert.Equal(0, provider.GetModeled2ccAverageGainLevel(0, 0));
             Assert.Equal(10, provider.GetModeled2ccAverageGainLevel(1, 0));
         }
+
+        // Fitting: adaptive tuning reads the modeled gain of the current *Normal preset once that preset changes.
+        [Fact]
+        public void AdaptiveTuningModeledGainFollowsTheStarNormalPreset()
+        {
+            var (service, channels) = PresetTimesTenModel();
+            var starNormal = 0;
+            var provider = new AdaptiveTuningModeledGainProvider(service, channels, () => starNormal);
+
+            Assert.Equal(0, provider.GetModeled2ccGainsForProductChannel(0)[AdaptiveTuningGain.Normal]);
+            starNormal = 2;
+            Assert.Equal(20, provider.GetModeled2ccGainsForProductChannel(0)[AdaptiveTuningGain.Normal]);
+        }
     }
 }

@@ -26,6 +26,7 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
 
         private readonly Dictionary<int, AdaptiveTuningGain> _gainToInputLevelMap;
         private bool _modelChanged = true;
+        private int _modeledGainPresetIndex;
 
         public AdaptiveTuningModeledGainProvider(IModelingResponseService modelingResponseService, IReadOnlyList<IProductChannel> productChannels,
             Func<int> presetIndexFunc)
@@ -53,11 +54,13 @@ namespace PRINOZO.VirtualFitting.Features.Meco.Implementation
         /// </summary>
         public Dictionary<AdaptiveTuningGain, double> GetModeled2ccGainsForProductChannel(int productChannelIndex) 
         {
-            // The response is cached and refetched only after a model change, so all channels read
-            // from one fetch; the preset index is read only at fetch time.
-            if (_modelChanged) {
-                _modeledGainPerInputLevel = _modelingResponseService.GetModeledResponse(_presetIndexFunc(), new[] { 50, 65, 80 }, CouplerMode.TwoCc, LevelUnit.dBSPL,
+            // The response is cached and refetched after a model change or a change of the preset
+            // index, so all channels read from one fetch of the current preset.
+            var presetIndex = _presetIndexFunc();
+            if (_modelChanged || presetIndex != _modeledGainPresetIndex) {
+                _modeledGainPerInputLevel = _modelingResponseService.GetModeledResponse(presetIndex, new[] { 50, 65, 80 }, CouplerMode.TwoCc, LevelUnit.dBSPL,
                     InputStimulusType.Speech, skipResponseSmoothing: false);
+                _modeledGainPresetIndex = presetIndex;
             }
             // Cleared only after the fetch, so a fetch that throws leaves the flag set and the
             // next call tries again.
