@@ -20,7 +20,7 @@ namespace PRINOZO.VirtualFitting.Services.Environments.Implementation.SubService
 		[NeedsDependency]
 		private readonly IEnvironmentsFeature _environmentsFeature;
 
-		[NeedsBinauralDependency]
+		[NeedsBinauralDependency(Required = false)]
 		private readonly IEnvironmentsFeature _otherSideEnvironmentsFeature;
 
 		public abstract void ApplyEnvironmentChanges(int targetPresetIndex, int starNormalPresetIndex, bool targetMatchOnly = false, bool allowPositionChanges = true);
