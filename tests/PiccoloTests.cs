@@ -221,6 +221,16 @@ namespace ProFit.Tests.Piccolo
         }
 
         [Fact]
+        public void StreamStatisticsFramesDecodedFromTheSameBytesAreEqual()
+        {
+            PRINOZO.FCP.Protocols.Piccolo.Generated.MmsBleStreamStatisticsModalityV1Frame Decode() =>
+                new PRINOZO.FCP.Protocols.Piccolo.Generated.MmsBleStreamStatisticsModalityV1Frame(new ArraySegment<byte>(new byte[] { 1, 1, 2, 3, 4, 5, 6, 7, 8, 9 }));
+
+            Assert.Equal(Decode(), Decode());
+            Assert.Equal(Decode().GetHashCode(), Decode().GetHashCode());
+        }
+
+        [Fact]
         public void DecodedRepliesAndRecordsReportTheLengthOnTheWire()
         {
             var information = PRINOZO.FCP.Protocols.Piccolo.Generated.MmGetModalityInformationV2Response.ToBytes(

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
+using PRINOZO.Common.Extensions.System;
 
 namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 {
@@ -128,10 +129,10 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
                 return false;
             }
 
-            // PacketErrorRate is compared with object.Equals, so two frames parsed from separate
-            // buffers with identical bytes compare by list reference rather than by content.
+            // PacketErrorRate is compared by content, so two frames parsed from separate buffers
+            // with identical bytes compare equal.
             return (Equals(DataFlagStreamStart, other.DataFlagStreamStart))
-                && (Equals(PacketErrorRate, other.PacketErrorRate));
+                && (PacketErrorRate.SequenceEqual(other.PacketErrorRate));
         }
 
         /// <inheritdoc cref="object.GetHashCode" />>
@@ -143,8 +144,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
                 hash ^= DataFlagStreamStart.GetHashCode() * 397;
 
-                // Likewise hashes the list reference, keeping GetHashCode consistent with Equals.
-                hash ^= PacketErrorRate.GetHashCode() * 397;
+                // Likewise hashes the list's content, keeping GetHashCode consistent with Equals.
+                hash ^= EnumerableExtensions.GetHashCode<byte>(PacketErrorRate) * 397;
 
                 return hash;
             }
