@@ -41,10 +41,10 @@ namespace PRINOZO.FCP.Protocols.Commands
             // result without running it.
             if (!_valueIsInitialized || forceRead)
             {
-                // The flag is set before the delegate runs, so if the delegate throws, the next
-                // unforced call returns the default value instead of trying again.
-                _valueIsInitialized = true;
+                // The flag is set after the delegate returns, so if the delegate throws, the next
+                // call tries again.
                 _cachedValue = _command.Invoke();
+                _valueIsInitialized = true;
             }
 
             return _cachedValue;
