@@ -26,7 +26,7 @@ namespace PRINOZO.FCP.Protocols.Commands.Implementations {
         /// <summary>
         /// Returns null when the key "Application ID" is absent; a null dictionary throws.
         /// </summary>
-        private static VendorDataBlockIdentifyCommand CreateIfSupportedFor(IDictionary<string, object> vendorData) {
+        public static VendorDataBlockIdentifyCommand CreateIfSupportedFor(IDictionary<string, object> vendorData) {
             vendorData.ThrowIfNull(nameof(vendorData));
             VendorDataBlockIdentifyCommand identifyCommand = null;
             if (vendorData.ContainsKey("Application ID"))
