@@ -380,6 +380,27 @@ namespace ProFit.Tests.Piccolo
             Assert.Throws<ArgumentOutOfRangeException>(() => PacketHeader.Create(new byte[] { 0x01, 0x00 }));
         }
 
+        [Fact]
+        public void ACachedReadThatFailedIsReadAgainOnTheNextCall()
+        {
+            var reads = 0;
+            var cached = new PRINOZO.FCP.Protocols.Commands.CachedCommand<string>(() => ++reads == 1 ? throw new InvalidOperationException("no reply") : "7.2.1");
+
+            Assert.Throws<InvalidOperationException>(() => cached.Command());
+            Assert.Equal("7.2.1", cached.Command());
+            Assert.Equal("7.2.1", cached.Command());
+            Assert.Equal(2, reads);
+        }
+
+        [Fact]
+        public void AnIdentifyCommandIsMadeFromAVendorDataBlock()
+        {
+            var identify = PRINOZO.FCP.Protocols.Commands.Implementations.VendorDataBlockIdentifyCommand.CreateIfSupportedFor(
+                new Dictionary<string, object> { ["Application ID"] = 42u });
+
+            Assert.Equal(42, identify.IdentifyApplicationId());
+        }
+
         /// <summary>
         /// The hearing aid's programming service behind the project's packet transport interface: it
         /// joins the payloads of one request and answers the protocol-version (0x03) and
