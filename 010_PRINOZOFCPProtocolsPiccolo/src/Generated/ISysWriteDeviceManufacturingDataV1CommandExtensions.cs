@@ -320,7 +320,7 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
 
         /// <summary>
         /// Packs a negative gain into two bytes. The integer part sits above bit 4 and the
-        /// fraction, in sixteenths, is held in the low 4 bits. For example, -1.5 gives E8 0F.
+        /// fraction, in sixteenths, is held in the low 4 bits. For example, -1.5 gives 0F E8.
         /// </summary>
         private static byte[] ConvertDecimationValuesToBytes(double decimationFilterGain)
         {
