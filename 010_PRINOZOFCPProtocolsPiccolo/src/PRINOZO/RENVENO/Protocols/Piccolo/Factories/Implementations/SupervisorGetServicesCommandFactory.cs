@@ -62,8 +62,8 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Factories.Implementations
 			// ids the device offers.
 			var formattedCommand = new[] {CommandCode};
 			_logger.Debug(() => Invariant($"Creating get services supervisor command: {formattedCommand.ToHexString(" ")}."));
-			// No response is required, so the command may complete without a reply, as with the
-			// other supervisor queries here.
+			// No programming lock is required, as with the other supervisor queries here; the reply
+			// is awaited and decoded like any other.
 			return new ExtendedPacketizationPiccoloCommandReturningSetOfInts(PiccoloServiceType.Supervisor, formattedCommand,
 			                                                                 isProgrammingLockRequired: false);
 		}
