@@ -9,6 +9,7 @@ using ProFit.Application.FittingViews.AutoRealEar.Simulated;
 using ProFit.Framework.Components;
 using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.EAModel;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.Features.FittingConfiguration;
 using PRINOZO.VirtualFitting.Features.Framework.Adjustments;
@@ -17,6 +18,7 @@ using PRINOZO.VirtualFitting.HearingAid;
 using PRINOZO.VirtualFitting.Services.MeasuredRealEar;
 using PRINOZO.VirtualFitting.Services.MeasuredRealEar.Factory;
 using PRINOZO.VirtualFitting.Services.RealEarModeling.AcousticViewConversion;
+using PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implementation;
 using Xunit;
 using static ProFit.Tests.FittingServices.FittingServicesTests;
 
@@ -172,6 +174,28 @@ namespace ProFit.Tests.RealEarModeling
                 .GetOverallFreefieldLevelInDbA(new Spectrum(60, SpectrumDefinition.ThirdOctave));
 
             Assert.Equal(74.6, level, 1);
+        }
+
+        /// <summary>
+        /// A tinnitus model handed to the tinnitus modelling service as its dependency: a change of the model's plumbing or
+        /// receiver, which it reports as its own model change, reaches the service's listeners too.
+        /// </summary>
+        [Fact]
+        public void AnInjectedTinnitusModelsChangesAreReportedByTheTinnitusModellingService()
+        {
+            EventHandler<ModelChangedEventArgs> modelsListeners = null;
+            var model = Answers.Create<ITinnitusModel>(
+                ("add_ModelChanged", a => modelsListeners += (EventHandler<ModelChangedEventArgs>)a[0]));
+            var service = new TinnitusModelingService(Answers.Create<ITinnitusModelFactory>(), 1);
+            DependencyResolver.Resolve(new object[] { service }, new object[] { model, Answers.Create<IElectroAcousticModel>() },
+                type => DispatchProxy.Create(type, typeof(Answers)));
+            var changes = new List<ModelChangedEventArgs>();
+            service.ModelChanged += (_, e) => changes.Add(e);
+
+            var change = new ModelChangedEventArgs();
+            modelsListeners?.Invoke(model, change);
+
+            Assert.Equal(new[] { change }, changes);
         }
     }
 }

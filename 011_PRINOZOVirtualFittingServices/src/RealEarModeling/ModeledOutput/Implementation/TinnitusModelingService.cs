@@ -295,10 +295,11 @@ namespace PRINOZO.VirtualFitting.Services.RealEarModeling.ModeledOutput.Implemen
             {
                 _tinnitusModel = _tinnitusModelFactory.CreateTinnitusModel(_modelInputReceiverData, _modelInputCircuitData, _modelInputAcousticPlumbingData,
                     _channelConfiguration.TinnitusProductChannels, _channelConfiguration.TinnitusFirmwareChannelCount, _modelInputTinnitusStimulus);
-                // Plumbing and receiver changes inside the model are passed on as this service's
-                // ModelChanged.
-                _tinnitusModel.ModelChanged += TinnitusModel_ModelChanged;
             }
+
+            // Plumbing and receiver changes inside the model, injected or built, are passed on as
+            // this service's ModelChanged.
+            _tinnitusModel.ModelChanged += TinnitusModel_ModelChanged;
         }
 
         #endregion
