@@ -112,6 +112,38 @@ namespace ProFit.Tests.TargetGeneration
             Assert.IsAssignableFrom<ITargetGenerationService>(factory.CreateComponent(context));
         }
 
+        /// <summary>
+        /// Elroto's vent interaction minimizer (132's factory hands it to the three-segment formula) on ear-level targets whose
+        /// moderate gain rises through the vent's 2cc gain + 10 dB between 500 Hz and 1 kHz: below that crossing every level
+        /// takes the same gain. The conversion stand-in moves between level and gain by the input level alone.
+        /// </summary>
+        [Fact]
+        public void ElrotoTargetsBelowTheVentCrossingAllTakeTheSameGain()
+        {
+            var bands = new SpectrumDefinition(250, 500, 1000, 2000, 4000);
+            FittingSpectrum Convert(FittingSpectrum from, CouplerMode couplerMode, LevelUnit levelUnit) => new FittingSpectrum(
+                from.GetOutputSpectrum() + (from.LevelUnit == levelUnit ? 0 : levelUnit == LevelUnit.Gain ? -from.InputLevel : from.InputLevel),
+                from.InputSpectrum, from.InputLevel, couplerMode, from.InputStimulusType, levelUnit);
+            var conversion = Fake(typeof(IAcousticViewConversionService),
+                ("ConvertToAcousticView", a => Convert((FittingSpectrum)a[0], (CouplerMode)a[1], (LevelUnit)a[2])),
+                ("GetVentIn", _ => new Spectrum(0, bands)),
+                ("ConvertToTwoCCGain", a => new FittingSpectrum(new Spectrum(new[] { 0d, -5, -15, -30, -40 }, bands), new Spectrum(65, bands), 65,
+                    CouplerMode.TwoCc, InputStimulusType.Speech, LevelUnit.Gain)));
+            var minimizer = new ThreeSegmentTargetVentInteractionMinimizer(Logger.Common(), new TargetGenerationOptions());
+            DependencyResolver.Resolve(new object[] { minimizer }, new[] { conversion, Fake(typeof(IAcousticViewConversionDataProvider),
+                ("GetMicrophoneLocationEffect", _ => new Spectrum(0, bands))), new HearingAidConfiguration() }, type => Fake(type));
+            var moderateGains = new[] { 0d, 4, 15, 25, 30 };
+            var targets = new[] { 50, 65, 80 }.ToDictionary(level => level, level => new FittingSpectrum(
+                new Spectrum(moderateGains.Select(gain => level + gain + (65 - level) / 3.0), bands), new Spectrum(level, bands), level,
+                CouplerMode.RealEar, InputStimulusType.Speech, LevelUnit.dBSPL));
+
+            var minimized = minimizer.CreatesTargetThatMinimizesVentInteraction(targets, 0, FittingFormulaName.Elroto, default, CouplerMode.RealEar, null,
+                EnvironmentName.Normal);
+
+            var gainsAt250 = new[] { 50, 65, 80 }.Select(level => minimized[level].GetOutputSpectrum()[250] - level).ToArray();
+            Assert.Equal(new[] { gainsAt250[1], gainsAt250[1] }, new[] { gainsAt250[0], gainsAt250[2] }, new ToleranceComparer());
+        }
+
         #region SPL thresholds, the maximum output target and the targets on the DSL stand-in
 
         /// <summary>A feature or service of the aid of the given type, answering as FittingServicesTests.Answers does.</summary>

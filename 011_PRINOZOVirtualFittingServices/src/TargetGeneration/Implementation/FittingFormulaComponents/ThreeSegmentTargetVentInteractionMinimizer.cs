@@ -50,16 +50,15 @@ namespace PRINOZO.VirtualFitting.Services.TargetGeneration.Implementation.Fittin
 			// The caller's level unit is read before conversion, so the output returns in that
 			// unit. Throws on an empty input.
 			LevelUnit levelUnit = input.First().Value.LevelUnit;
-			Dictionary<int, FittingSpectrum> splTargets = new Dictionary<int, FittingSpectrum>();
+			Dictionary<int, FittingSpectrum> twoCcGainTargets = new Dictionary<int, FittingSpectrum>();
 			foreach (KeyValuePair<int, FittingSpectrum> inputTarget in input)
 			{
 				FittingSpectrum inputSpectrum = inputTarget.Value;
-				// Targets are brought to SPL with no coupler mode before they are compared with
-				// the vent curve. After the adjustment they are converted back with the caller's
-				// coupler mode.
-				splTargets.Add(inputTarget.Key, _acousticViewConversionService.ConvertToAcousticView(inputSpectrum, CouplerMode.NotSpecified, LevelUnit.dBSPL, fittingFormulaName, nonAcousticEnvironment, null));
+				// Targets are brought to 2cc gain, the footing of the vent curve they are compared
+				// with. After the adjustment they are converted back with the caller's coupler mode.
+				twoCcGainTargets.Add(inputTarget.Key, _acousticViewConversionService.ConvertToAcousticView(inputSpectrum, CouplerMode.TwoCc, LevelUnit.Gain, fittingFormulaName, nonAcousticEnvironment, null));
 			}
-			IReadOnlyDictionary<int, FittingSpectrum> adjustedTargets = ConvertTargets(splTargets, fittingFormulaName, targetCalculations);
+			IReadOnlyDictionary<int, FittingSpectrum> adjustedTargets = ConvertTargets(twoCcGainTargets, fittingFormulaName, targetCalculations);
 			Dictionary<int, FittingSpectrum> outputTargets = new Dictionary<int, FittingSpectrum>();
 			foreach (KeyValuePair<int, FittingSpectrum> adjustedTarget in adjustedTargets)
 			{
