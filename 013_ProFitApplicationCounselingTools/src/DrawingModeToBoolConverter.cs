@@ -55,16 +55,16 @@ namespace ProFit.Application.CounselingTools
             // Only applies to converting back to DrawingMode.
             if (targetType == typeof(DrawingMode))
             {
-                // Any non-null bool, including false, returns the parameter's mode; only null maps
-                // to None. Unchecking a bound button therefore does not reset the mode to None.
+                // True returns the parameter's mode and null maps to None; false, a button unchecked
+                // because another was checked, leaves the mode as it is.
                 bool? useValue = (bool?)value;
                 string convertParam = (string)parameter;
                 DrawingMode paramMode =
                     (DrawingMode)Enum.Parse(typeof(DrawingMode), convertParam, true);
 
-                // If the value is set then return the matching DrawingMode parameter.
+                // If the value is true then return the matching DrawingMode parameter.
                 if (useValue.HasValue)
-                    return paramMode;
+                    return useValue.Value ? paramMode : Binding.DoNothing;
 
                 // Otherwise return 'None'.
                 return DrawingMode.None;
