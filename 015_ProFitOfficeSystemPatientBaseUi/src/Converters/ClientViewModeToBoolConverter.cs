@@ -33,11 +33,16 @@ public class ClientViewModeToBoolConverter : IValueConverter
     }
 
     /// <summary>
-    /// Maps back to the first mode whose flag is set, checked in the order Sessions, Comments,
-    /// Profile, regardless of the bound bool; with no flag set the source stays unchanged.
+    /// Maps true back to the first mode whose flag is set, checked in the order Sessions, Comments,
+    /// Profile; with false, or with no flag set, the source stays unchanged.
     /// </summary>
     public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
     {
+        if (value is not true)
+        {
+            return Binding.DoNothing;
+        }
+
         if (OnSessions)
         {
             return ClientViewMode.Sessions;
