@@ -26,9 +26,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             // Only meaningful for a RadioButton-style binding where a checked button writes its
-            // own directionality back; the incoming bool is ignored, so unchecking also writes
-            // DesiredDirectionality.
-            return DesiredDirectionality;
+            // own directionality back; a bool other than OnMatchValue (the button unchecked) writes
+            // nothing back.
+            return value is bool isChecked && isChecked == OnMatchValue ? DesiredDirectionality : Binding.DoNothing;
         }
     }
 }
