@@ -1,4 +1,7 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
+using ProFit.OfficeSystem.PatientBase.Ui.Options;
 using Xunit;
 
 namespace ProFit.Tests.PatientBase
@@ -49,6 +52,19 @@ namespace ProFit.Tests.PatientBase
 
             Assert.NotEmpty(read);
             Assert.All(read, setting => Assert.Matches(@"INSERT dbo\.DatabaseSettings \(SettingName[^)]*\) VALUES \('" + setting + "'", script));
+        }
+
+        /// <summary>
+        /// The sync options' picker (015's SyncOptionsViewModel, whose constructor reaches the sync service and the
+        /// dispatcher) offers its intervals in the minutes the sync service reads: a day is 1440, a week 10080.
+        /// </summary>
+        [Fact]
+        public void SyncOptionsOfferTheDailyAndWeeklyIntervalsInMinutes()
+        {
+            var options = (SyncOptionsViewModel)RuntimeHelpers.GetUninitializedObject(typeof(SyncOptionsViewModel));
+            typeof(SyncOptionsViewModel).GetMethod("CreateSyncScheduleOptions", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(options, null);
+
+            Assert.Equal(new[] { 2, 5, 15, 30, 60, 1440, 10080, 0 }, options.SyncScheduleOptions.Select(o => o.Value));
         }
 
         /// <summary>Each CREATE PROCEDURE of the script with the parameters its header declares.</summary>

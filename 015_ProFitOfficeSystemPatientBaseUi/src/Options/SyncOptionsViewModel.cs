@@ -304,12 +304,12 @@ namespace ProFit.OfficeSystem.PatientBase.Ui.Options
             SyncInterval dailySync = new SyncInterval
             {
                 DisplayName = PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys.Sync_Daily),
-                Value = 720
+                Value = 1440
             };
             SyncInterval weeklySync = new SyncInterval()
             {
                 DisplayName = PatientBaseTranslator.GetString(ProFitStringEnums.ProFitPatientBaseStringKeys.Sync_Weekly),
-                Value = 1440
+                Value = 10080
             };
             SyncInterval manualSync = new SyncInterval()
             {
