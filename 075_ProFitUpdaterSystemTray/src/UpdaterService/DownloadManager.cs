@@ -77,15 +77,15 @@ namespace ProFitUpdater.SystemTray.UpdaterService
         public event EventHandler<AllDownloadsCompleteEventArgs> AllDownloadsComplete;
 
         /// <summary>
-        /// Creates the folder and lets everyone on the machine use it, so that the downloads can be
-        /// read and replaced whichever user runs the updater.
+        /// Creates the folder and lets everyone on the machine read and run what is in it, so that the
+        /// downloads can be installed whichever user runs the updater but not replaced by another user.
         /// </summary>
         public static void CreateFolderWithPermissionsForEveryone(string path)
         {
             DirectoryInfo directory = Directory.CreateDirectory(path);
             DirectorySecurity security = directory.GetAccessControl();
             security.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                FileSystemRights.FullControl, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                FileSystemRights.ReadAndExecute, InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
                 PropagationFlags.None, AccessControlType.Allow));
             directory.SetAccessControl(security);
         }
