@@ -31,7 +31,7 @@ namespace PRINOZO.VirtualFitting.Features.GainAcclimation.Implementation
         ParameterIdentifier GainOffsetParameterIdentifier { get; }
 
         /// <summary>
-        /// Gets an enumerable collection of vector step parameter setters. There will be four items in this collection
+        /// Gets an enumerable collection of vector step parameter setters. There will be six items in this collection
         /// unless there is an error in parameter resolution.
         /// </summary>
         IList<ParameterIdentifier> FlagsVectorStepParameterIdentifiers { get; }
