@@ -85,22 +85,22 @@ namespace PRINOZO.FCP.Protocols.Piccolo.Generated
         public static IReadOnlyList<byte> ToBytes(ushort voltage, byte level, byte stateOfCharge, byte bleStreaming, byte nfmiStreaming, double audioOutputPower, byte bootCount)
         {
             // Byte order here must match FromBytes: voltage at 0 to 1, level at 2, state of charge
-            // at 3, BLE at 4, NFMI at 5, power at 6 to 7, a zero byte at 8, boot count at 9, then
-            // a zero byte at 10.
+            // at 3, BLE at 4, NFMI at 5, power at 6, a zero byte at 7, boot count at 8, then a
+            // zero byte at 9, where FromBytes reads record type 0.
             var bytes = new List<byte>();
             bytes.AddRange(voltage.ToBigEndianBytes(2));
             bytes.Add(level);
             bytes.Add(stateOfCharge);
             bytes.Add(bleStreaming);
             bytes.Add(nfmiStreaming);
-            // Audio output power is written as a 2-byte fixed-point value over 0 to 48. The last
+            // Audio output power is written as a 1-byte fixed-point value over 0 to 48. The last
             // two arguments are the same as in FromBytes, so a value packed here decodes back the
             // same way.
             bytes.AddRange(audioOutputPower.ToFixedPointBytes(0, 48, false, 6, 2));
             bytes.Add(0);
             bytes.Add(bootCount);
             bytes.AddRange(0.ToBigEndianBytes(1));
-            // The result is padded with zeros to 10 bytes. With eleven bytes written above, this
+            // The result is padded with zeros to 10 bytes. With ten bytes written above, this
             // padding never runs.
             if (bytes.Count < 10)
             {
