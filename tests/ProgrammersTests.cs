@@ -181,6 +181,26 @@ namespace ProFit.Tests.Programmers
             }
         }
 
+        // Detecting hearing aids: a channel with no hearing aid on it is reported empty once the detection has polled its line.
+        [Fact(Timeout = 30000)]
+        public async Task HiProReportsNoHearingAidOnAnEmptyChannel()
+        {
+            ProgrammingBox.Attached = true;
+            ProgrammingBox.SetDevice((int)Side.Left, new SimulatedAid());
+            ProgrammingBox.SetDevice((int)Side.Right, null);
+            try
+            {
+                using var hiPro = await HiProWrapper.ConnectAsync(Log);
+                await hiPro.InitializeAsync();
+                Assert.False(await hiPro.IsDeviceAttachedAsync(Side.Right));
+                Assert.True(await hiPro.IsDeviceAttachedAsync(Side.Left));
+            }
+            finally
+            {
+                ProgrammingBox.Attached = false;
+            }
+        }
+
         [Fact]
         public async Task SpeedPortIsListedLoggedInToAndReachesTheHearingAidOnItsChannel()
         {

@@ -142,9 +142,12 @@ namespace PRINOZO.FCP.Programmers.HiPro.Wrapper.States
 
             try
             {
-                // Retries every 50 ms with uint.MaxValue attempts until bit 0 of the input lines
-                // is set, so this call can block the queue for a long time.
-                detected = _retry.Attempt(IsADeviceDetectedOnInputDataLines, uint.MaxValue, interval, success: true).Success;
+                // Retries every 50 ms, up to ten attempts, until bit 0 of the input lines is set.
+                detected = _retry.Attempt(IsADeviceDetectedOnInputDataLines, 10, interval, success: true).Success;
+            }
+            catch (TimeoutException)
+            {
+                // No attempt saw the line set, so no device is attached.
             }
             finally
             {

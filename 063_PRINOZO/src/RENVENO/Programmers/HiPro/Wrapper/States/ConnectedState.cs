@@ -138,9 +138,11 @@ namespace PRINOZO.RENVENO.Programmers.HiPro.Wrapper.States
             bool detected = false;
             try
             {
-                // The attempt count is uint.MaxValue, so how long this waits depends on how
-                // IRetryService ends an attempt.
-                detected = _retry.Attempt(IsADeviceDetectedOnInputDataLines, uint.MaxValue, interval).Success;
+                // Up to ten attempts; when none sees bit 0 set, no device is attached.
+                detected = _retry.Attempt(IsADeviceDetectedOnInputDataLines, 10, interval).Success;
+            }
+            catch (TimeoutException)
+            {
             }
             finally
             {
