@@ -8,6 +8,7 @@ using PRINOZO.Common.Logging;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation;
 using PRINOZO.FCP.FirmwareServices.FirmwareLoad.Implementation.Serialization.FwiFile;
+using PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.Elf;
 using PRINOZO.FCP.Programmers;
 using Xunit;
 using static ProFit.Tests.FittingServices.FittingServicesTests;
@@ -57,6 +58,21 @@ namespace ProFit.Tests.FirmwareLoad
 
             Assert.Same(reconnect, await Task.WhenAny(reconnect, Task.Delay(TimeSpan.FromSeconds(30))));
             await Assert.ThrowsAsync<TimeoutException>(() => reconnect);
+        }
+    }
+
+    /// <summary>The sections of an ELF image.</summary>
+    public class ElfSectionTests
+    {
+        // A zero-initialised data section holds no bytes in the file, however far its size reaches past the file's end.
+        [Fact]
+        public void AZeroInitialisedSectionLargerThanTheFileHoldsNoFileData()
+        {
+            var header = new byte[40];
+            BitConverter.GetBytes((int)SectionHeader.HeaderType.NoBits).CopyTo(header, 4);
+            BitConverter.GetBytes(0x1000).CopyTo(header, 20);
+
+            Assert.Empty(new ElfSection(header, 0, false).Data);
         }
     }
 }

@@ -5,7 +5,7 @@ namespace PRINOZO.FCP.FirmwareServices.Shared.ModuleLoading.Elf
         public ElfSection(byte[] data, int offset, bool isBigEndian)
         {
             Header = new SectionHeader(data, offset, isBigEndian);
-            if (Header.Size > 0)
+            if (Header.Size > 0 && Header.SegmentType != SectionHeader.HeaderType.NoBits)
             {
                 if (Header.Offset < 0 || Header.Size > data.Length - Header.Offset)
                 {
