@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Encryption;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Parameters.LogicalModel.Entity;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
@@ -219,6 +223,35 @@ namespace ProFit.Tests.DeviceFirmwareUpdate
 
             Assert.Equal(new[] { new ParameterIdentifier("Context1", "NewA"), new ParameterIdentifier("Context2", "NewB") },
                 MigrationHelpers.GetNewParameterIdentifiersInTargetFirmware(source, target));
+        }
+    }
+
+    /// <summary>The metadata read from an update package's manifest.</summary>
+    public class PackageManifestMetadataTests
+    {
+        // Firmware update: a package for a build older than the integrity check cutoff has no integrity checks, so the package
+        // format chosen is one without them, though package and device both offer the format with them.
+        [Fact]
+        public void APackageForABuildBeforeTheIntegrityCheckCutoffTakesAFormatWithoutIntegrityChecks()
+        {
+            var directory = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            try
+            {
+                var manifest = new XElement("manifest", new XAttribute("version", "10.0.0.1.0"), new XElement("lpi_version", "3.1.2.2.19782"),
+                    new XElement("dfu", new XElement("script", new XAttribute("capabilities", "27")), new XElement("package", new XAttribute("capabilities", "6"))),
+                    new XElement("afs", new XAttribute("version", "1.2"), new XElement("File", new XAttribute("name", "Context"), new XAttribute("id", 1),
+                        new XAttribute("type", (int)FileTypeIds.ContextData), new XAttribute("version", 1), new XAttribute("revision", 0),
+                        new XAttribute("length", 16), new XAttribute("preservable", true))));
+                File.WriteAllBytes(Path.Combine(directory, "manifest.xml.enc"), DataEncryptor.Encrypt(Encoding.UTF8.GetBytes(manifest.ToString()), EncryptionType.Aes256));
+
+                var metadata = new PackageManifestMetadata(Path.Combine(directory, "manifest.xml"), DiscardCategorizedLogger.Common);
+
+                Assert.Equal(new Version(2, 0), metadata.GetMostRecentPackageFormatVersionInCommonWith(new[] { 1, 2 }).PackageFormatVersion);
+            }
+            finally
+            {
+                Directory.Delete(directory, true);
+            }
         }
     }
 }

@@ -161,7 +161,7 @@ namespace PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate
 
                 // Quirk: MSL builds v13.0.*.0.0 and v14.0.*.0.0 don't have integrity check/DeleteFilesInPartition capabilities
                 if (FirmwareVersion.FirmwarePlatform == FirmwarePlatform.Mozart && FirmwareVersion.CompareTo(AftonIntegrityCheckBugWorkaroundCutoffVersion) < 0)
-                    SupportsIntegrityChecks = true;
+                    SupportsIntegrityChecks = false;
 
                 var afsMetadataFiles = ReadAfsFileMetadataFromXml(xmlFile);
 
