@@ -6,14 +6,17 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Parameters;
 using PRINOZO.Common.Serialization.Parameters.Compiled;
+using PRINOZO.FCP.FirmwareControl.Command_Discovery;
 using PRINOZO.FCP.FirmwareServices.DspChannels.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration;
+using PRINOZO.FCP.FirmwareServices.ToneGeneration.Factory;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Tone;
 using PRINOZO.FCP.FirmwareServices.ToneGeneration.Implementation.Indicators.Voice;
 using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Protocols.SSI.Wired.Commands;
 using Xunit;
+using static ProFit.Tests.FittingServices.FittingServicesTests;
 
 namespace ProFit.Tests.ToneGeneration
 {
@@ -80,6 +83,28 @@ namespace ProFit.Tests.ToneGeneration
 
             Assert.False(withCue.IsValidFor((IParameterAvailabilityProvider)access));
             Assert.True(withoutCue.IsValidFor((IParameterAvailabilityProvider)access));
+        }
+
+        // Indicators: the power-on group built for a device plays the power-on tone for its tone and the power-on voice
+        // indicator for its voice prompt.
+        [Fact]
+        public async Task ThePowerOnGroupPlaysThePowerOnToneAndThePowerOnVoiceIndicator()
+        {
+            var access = DispatchProxy.Create<IDigitalParameterAccess, Aid>();
+            var aid = (Aid)(object)access;
+            aid.Values[new ParameterIdentifier("PowerOnIndicatorTone")] = new Tone(2000, -10.0);
+            foreach (var name in new[] { "PowerOnIndicatorSpeechIndex", "PowerOnIndicatorSpeechLevel", "CueIndicatorSpeechIndex", "CueIndicatorSpeechLevel" })
+                aid.Values[new ParameterIdentifier(name)] = 0;
+            var context = Answers.Create<IDeviceContext>(("get_AvailableParameters", _ => access), ("get_AvailableMemoryIndices", _ => new int[0]));
+            var group = ((IIndicatorAccess)new IndicatorAccessFactoryV1().CreateComponent(context)).GetIndicatorGroup("PowerOn");
+            var play = DispatchProxy.Create<IPlayIndicatorCommand, Aid>();
+            new DependencyResolvingContainer(new object[] { access, play, EightChannelDsp.Common, CompiledParameterSerializerFactory.Common })
+                .BuildDependentCollection(new object[] { group.ToneIndicator, group.VoiceIndicator }, null, null);
+
+            await group.ToneIndicator.PlayAsync();
+            await group.VoiceIndicator.PlayAsync();
+
+            Assert.Equal(new object[] { Indicator.PowerOnTone, Indicator.PowerOnVoiceIndicator }, ((Aid)(object)play).Calls.Select(c => c.Args[0]));
         }
     }
 }

@@ -83,13 +83,13 @@ namespace PRINOZO.FCP.FirmwareServices.ToneGeneration.Factory
                     "PowerOn", CreateDemoIndicatorGroup(
                         "PowerOn",
                         toneParamId => new CommonToneDemoIndicatorV1(
-                            Indicator.PowerOn, toneParamId,
+                            Indicator.PowerOnTone, toneParamId,
                             true,
                             false,
                             0x00,
                             0x00,
                             logger),
-                        Indicator.PowerOnTone,
+                        Indicator.PowerOnVoiceIndicator,
                         PhrasePresentationType.PowerOn,
                         context,
                         logger)
