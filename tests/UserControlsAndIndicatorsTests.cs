@@ -113,6 +113,34 @@ namespace ProFit.Tests.UserControlsAndIndicators
             Assert.False(((BoolAdjustment)(object)enabled).Position);
         }
 
+        /// <summary>
+        /// Binaural fitting: the other aid turns ear-to-ear on for its mute gesture, no other mute gesture has it, and
+        /// this aid's mute indicator follows the other side's mute function.
+        /// </summary>
+        [Fact]
+        public void OtherAidsMuteEarToEarUpdatesThisAidsMuteIndicator()
+        {
+            var enabled = Answers.Create<IAdjustment<bool>>();
+            var mute = Answers.Create<IIndicator>(("get_IndicatorType", _ => IndicatorEvent.Mute), ("get_Enabled", _ => enabled));
+            var gesture = Answers.Create<IGestureAdjustment>(("get_Position", _ => UserControlFunction.Mute));
+            var otherSideMute = Answers.Create<IAdjustment<bool>>(("get_Position", _ => true));
+            var userControls = Answers.Create<IUserControlsFeature>(("get_Gestures", _ => new Dictionary<UserControlGesture, IGestureAdjustment>()),
+                ("get_OtherSideE2EFunctionEnableAdjustments", _ => new Dictionary<UserControlOtherSideE2EFunction, IAdjustment<bool>> { [UserControlOtherSideE2EFunction.Mute] = otherSideMute }));
+            var otherSide = Answers.Create<IUserControlsFeature>(("get_Gestures", _ => new Dictionary<UserControlGesture, IGestureAdjustment> { [UserControlGesture.GestureTap] = gesture }));
+            var feature = (PostNapaIndicatorsFeature)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(PostNapaIndicatorsFeature));
+            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
+            typeof(IndicatorsFeatureBase).GetField("UserControlsFeature", flags).SetValue(feature, userControls);
+            typeof(IndicatorsFeatureBase).GetField("OtherSideUserControlsFeature", flags).SetValue(feature, otherSide);
+            typeof(PostNapaIndicatorsFeature).GetField("_enableUserControlIndicatorsRule", flags).SetValue(feature, new PRINOZO.VirtualFitting.Features.Indicators.Implementation.Rules.EnableUserControlIndicatorsRule(
+                Answers.Create<IIndicatorsFeature>(("get_Indicators", _ => new Dictionary<IndicatorEvent, IIndicator> { [IndicatorEvent.Mute] = mute })),
+                userControls, null, Answers.Create<PRINOZO.VirtualFitting.Features.VolumeControl.IVolumeControlFeature>(), Answers.Create<IHearingAidConfiguration>()));
+
+            typeof(PostNapaIndicatorsFeature).GetMethod("OtherSideUserControlEarToEarAdjustmentChanged", flags).Invoke(feature, new object[] { otherSide, new E2EAdjustmentChangedEventArgs(gesture, false) });
+
+            Assert.True(enabled.Enabled);
+            Assert.True(enabled.Position);
+        }
+
         /// <summary>An adjustment over the given positions that tells its listeners of each change, as the features' adjustments do.</summary>
         public class Choice<T> : System.Reflection.DispatchProxy
         {

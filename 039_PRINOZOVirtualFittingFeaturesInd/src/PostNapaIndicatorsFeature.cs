@@ -963,10 +963,10 @@ namespace PRINOZO.VirtualFitting.Features.Indicators.Implementation
                 _enableMemoryChangeIndicatorsRule.Apply(_deserializationNotifier?.IsDeserializing ?? false, true);
             }
 
-            // This condition is the opposite of the one for this side: it reapplies only when
-            // another ear-to-ear gesture of the type is enabled.
+            // As for this side: reapplied only if no other gesture of the same type on either
+            // side still has ear-to-ear enabled.
             if (EnableUserControlIndicatorsRule.IsIndicatorManagedByEnableUserControlIndicatorsRule(args.ChangedAdjustment.Position.ToUserControlFunctionType())
-                && DoesExistAtLeastOneOtherSameTypeUserControlEarToEarEnabled(args.ChangedAdjustment))
+                && !DoesExistAtLeastOneOtherSameTypeUserControlEarToEarEnabled(args.ChangedAdjustment))
             {
                 _enableUserControlIndicatorsRule.Apply(_deserializationNotifier?.IsDeserializing ?? false, args.ChangedAdjustment.Position.ToUserControlFunctionType(), false);
             }
