@@ -34,10 +34,17 @@ using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Factory;
 using PRINOZO.FCP.FirmwareServices.DeviceFirmwareUpdate.Serialization.FwiFile;
 using PRINOZO.FCP.FirmwareServices.FirmwareUpdate.Implementation.Serialization.DecryptionData;
+using PRINOZO.FCP.Parameters.Interfaces;
 using PRINOZO.FCP.Parameters.LogicalAccess;
+using PRINOZO.FCP.Protocols.Commands;
 using PRINOZO.FCP.Protocols.Piccolo;
 using PRINOZO.FCP.Protocols.Piccolo.Generated;
+using PRINOZO.Fitting.HearingAid;
 using PRINOZO.Fitting.Services.DeviceFirmwareUpdate;
+using PRINOZO.Fitting.Services.Framework;
+using PRINOZO.Fitting.Services.Framework.Discovery;
+using PRINOZO.Fitting.Services.ProductUpdate;
+using PRINOZO.VirtualFitting.HearingAid;
 using ProFit.Application.FittingLogicCore;
 using ProFit.Application.FittingLogicCore.LongRunningProcess;
 using ProFit.Application.FittingLogicCore.LongRunningProcess.DeviceUpdate.FirmwareUpdate;
@@ -518,6 +525,44 @@ namespace ProFit.Tests.FirmwareUpdate
                 Assert.Equal(end, update.Status);
                 Assert.True(update.Status.HasFinished());
             }
+        }
+    }
+
+    /// <summary>The live controller of an aid whose firmware update failed.</summary>
+    public class FailedFirmwareUpdateRecoveryTests
+    {
+        private sealed class RecoveryServiceOnly : FittingServiceDiscoveryMechanism
+        {
+            private sealed class Factory : FittingServiceFactory
+            {
+                public override bool IsComponentSupportedFor(FittingServiceFactoryContext context) => true;
+                public override Type ComponentType => typeof(IProductUpdateService);
+                public override object CreateComponent(FittingServiceFactoryContext context) => Answers.Create<IProductUpdateService>();
+            }
+
+            public override IEnumerable<FittingServiceFactory> AvailableComponents(Action<Type, Exception> onLoadError = null) => new[] { new Factory() };
+
+            public override IEnumerable<Type> SerializationKnownTypes() => new Type[0];
+        }
+
+        // Live fitting: an aid recovering from a failed firmware update, which reports another configuration version than the
+        // fitting's aid, gets the recovery controller that offers the update services, not a version mismatch.
+        [Fact]
+        public void AnAidRecoveringFromAFailedUpdateGetsTheRecoveryControllerWhateverVersionItReports()
+        {
+            var protocol = Answers.Create<PRINOZO.FCP.Protocols.IProtocol>(("GetComponent<IFirmwareConfigurationCommand>", _ => Answers.Create<IFirmwareConfigurationCommand>(
+                ("GetFirmwareConfigurationVersionAsync", _ => Task.FromResult(new FirmwareConfigurationVersion(8, 1, 1, 1, 0))))));
+            var firmwareControl = Answers.Create<IFirmwareControl>(("get_Protocol", _ => protocol), ("GetComponentsOfType<Object>", _ => new object[0]),
+                ("GetComponent<IDigitalParameterAccess>", _ => Answers.Create<IDigitalParameterAccess>()),
+                ("GetComponent<IFirmwareUpdateFailureDetector>", _ => Answers.Create<PRINOZO.FCP.FirmwareServices.FirmwareUpdate.IFirmwareUpdateFailureDetector>(("IsFailedFirmwareUpdateAsync", _ => Task.FromResult(true)))));
+            var creationData = new VirtualHearingAidCreationData(null, null, null, null, Answers.Create<ICommonDataPath>(), null, null, null, null, null, null);
+            var aid = Answers.Create<IVirtualHearingAid>(("get_FirmwareConfigurationVersion", _ => new FirmwareConfigurationVersion(8, 1, 1, 2, 0)),
+                ("get_VirtualHearingAidCreationData", _ => creationData));
+
+            var controller = HearingAidControllerFactory.Common.CreateForLiveAid(firmwareControl, aid, null, null, null,
+                failureRecoveryFittingServiceDiscoveryMechanism: new RecoveryServiceOnly());
+
+            Assert.IsType<FailureRecoveryHearingAidController>(controller);
         }
     }
 

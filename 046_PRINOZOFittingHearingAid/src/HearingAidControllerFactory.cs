@@ -80,10 +80,11 @@ namespace PRINOZO.Fitting.HearingAid
         }
 
         /// <summary>
-        /// Builds a live controller around a VHA the caller already has. The device's firmware
-        /// config version must equal the VHA's version, otherwise this throws before anything is
-        /// changed. The VHA is then mutated: its patient data, target preferences, parameter access
-        /// and initial value provider are all rebound to this device.
+        /// Builds a live controller around a VHA the caller already has. Unless the device is
+        /// recovering from a failed firmware update, its firmware config version must equal the
+        /// VHA's version, otherwise this throws before anything is changed. The VHA is then
+        /// mutated: its patient data, target preferences, parameter access and initial value
+        /// provider are all rebound to this device.
         /// </summary>
         public async Task<IHearingAidController> CreateForLiveAidAsync(IFirmwareControl firmwareControl, 
             IVirtualHearingAid virtualHearingAid,
@@ -101,15 +102,6 @@ namespace PRINOZO.Fitting.HearingAid
             // unchanged.
             firmwareControl.ThrowIfNull(nameof(firmwareControl));
             virtualHearingAid.ThrowIfNull(nameof(virtualHearingAid));
-
-            // Reads the version from the device itself rather than trusting the VHA. The
-            // comparison below is the only guard against attaching a VHA built for a different
-            // firmware configuration.
-            FirmwareConfigurationVersion deviceFwConfigurationVersion = await firmwareControl.Protocol.GetFirmwareConfigVersionAsync().ConfigureAwait(false);
-            if (!deviceFwConfigurationVersion.Equals(virtualHearingAid.FirmwareConfigurationVersion))
-            {
-                throw new InvalidOperationException($"The fw config version of the firmware control {deviceFwConfigurationVersion} does not match the fw config version of the VHA {virtualHearingAid.FirmwareConfigurationVersion}.");
-            }
 
             // The same parameter access is used for two things: the live initial-value provider,
             // and later to rebind the VHA's quantization access in UpdateAccess.
@@ -143,6 +135,15 @@ namespace PRINOZO.Fitting.HearingAid
                 // Returns early, before the VHA is touched. On this path patient data, target
                 // preferences and parameter access are never rebound.
                 return CreateFailureRecoveryHearingAidController(firmwareControl, logger, failureRecoveryFittingServiceDiscoveryMechanism, hearingAidControllerData);
+            }
+
+            // Reads the version from the device itself rather than trusting the VHA. The
+            // comparison below is the only guard against attaching a VHA built for a different
+            // firmware configuration.
+            FirmwareConfigurationVersion deviceFwConfigurationVersion = await firmwareControl.Protocol.GetFirmwareConfigVersionAsync().ConfigureAwait(false);
+            if (!deviceFwConfigurationVersion.Equals(virtualHearingAid.FirmwareConfigurationVersion))
+            {
+                throw new InvalidOperationException($"The fw config version of the firmware control {deviceFwConfigurationVersion} does not match the fw config version of the VHA {virtualHearingAid.FirmwareConfigurationVersion}.");
             }
 
             // Patient data and target preferences are pushed into the VHA before its notifying
