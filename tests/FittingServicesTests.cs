@@ -7,6 +7,7 @@ using PRINOZO.Common.ComponentFramework;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.FCP.Parameters.Interfaces;
+using PRINOZO.Fitting.Services.AnsiTest;
 using PRINOZO.Fitting.Services.Framework;
 using PRINOZO.Fitting.Services.ParameterTransformations.Factory;
 using PRINOZO.Fitting.Services.SelfCheck.Implementation;
@@ -89,6 +90,23 @@ namespace ProFit.Tests.FittingServices
             Assert.Equal(50, "2".ToSelfCheckGrade().ToPercent());
             Assert.Equal(100, "3".ToSelfCheckGrade().ToPercent());
             Assert.Equal(-1, "0".ToSelfCheckGrade().ToPercent());
+        }
+
+        // ANSI test: merging the shipping settings into a saved aid state keeps the saved values and gains the missing ones,
+        // and leaves the shipping state as it was.
+        [Fact]
+        public void MergingAnAidStateKeepsItsValuesAndLeavesTheOtherStateAsItWas()
+        {
+            var gain = new ParameterIdentifier("Memory1", "Gain");
+            var ocl = new ParameterIdentifier("Memory1", "OclThreshold");
+            var aidState = new VirtualFittingAidState(new ReadOnlyModeledInstrumentValues { [gain] = 10 });
+            var shipSettings = new VirtualFittingAidState(new ReadOnlyModeledInstrumentValues { [gain] = 0, [ocl] = 5 });
+
+            aidState.AddIfNotPresent(shipSettings);
+
+            Assert.Equal(10, aidState.ToReadOnlyModeledInstrumentValues()[gain]);
+            Assert.Equal(5, aidState.ToReadOnlyModeledInstrumentValues()[ocl]);
+            Assert.Equal(0, shipSettings.ToReadOnlyModeledInstrumentValues()[gain]);
         }
 
         /// <summary>

@@ -45,9 +45,8 @@ namespace PRINOZO.Fitting.Services.AnsiTest
         /// <param name="otherVirtualAidState"></param>
         public void AddIfNotPresent(VirtualFittingAidState otherVirtualAidState)
         {
-            // This takes the other state's collection by reference, so the other state is changed
-            // too and both then share one collection.
-            var readOnlyModeledInstrumentValues = otherVirtualAidState._readOnlyModeledInstrumentValues;
+            // A copy of the other state's collection, so the other state stays as it was.
+            var readOnlyModeledInstrumentValues = new ReadOnlyModeledInstrumentValues(otherVirtualAidState._readOnlyModeledInstrumentValues);
             // Values from this state are added over the other's, so for a parameter present in
             // both this state's value wins; parameters only in the other are gained.
             readOnlyModeledInstrumentValues.AddRange(_readOnlyModeledInstrumentValues);
