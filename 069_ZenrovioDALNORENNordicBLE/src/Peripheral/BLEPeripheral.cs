@@ -350,12 +350,12 @@ namespace Zenrovio.DALNOREN.NordicBLE.Peripheral
             // searched again before giving up.
             if (targetHandle == 0)
             {
-                await DiscoverAllDescriptorsOfCharacteristicAsync(characteristic, token).ConfigureAwait(false);
-                foreach (var d in knownChar.Descriptors)
+                var discovered = await DiscoverAllDescriptorsOfCharacteristicAsync(characteristic, token).ConfigureAwait(false);
+                foreach (var d in discovered)
                 {
-                    if (d.Value.Uuid.CompareTo(CommonUUIDS.CCCDType) == 0)
+                    if (d.Uuid.CompareTo(CommonUUIDS.CCCDType) == 0)
                     {
-                        targetHandle = d.Value.Handle;
+                        targetHandle = d.Handle;
                         break;
                     }
                 }
