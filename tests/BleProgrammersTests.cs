@@ -291,6 +291,23 @@ namespace ProFit.Tests.BleProgrammers
         }
 
         /// <summary>
+        /// A Nordic characteristic written to its wire form puts its UUID after the handles, the
+        /// property byte and three skipped bytes, at byte 8, where reading takes it from.
+        /// </summary>
+        [Fact]
+        public void NordicCharacteristicWritesItsUuidWhereReadingTakesIt()
+        {
+            var uuid = Zenrovio.DALNOREN.NordicBLE.Communication.CommonUUIDS.CCCDType;
+            var characteristic = new Zenrovio.DALNOREN.NordicBLE.BLE.GATT.GATTCharacteristic(2, 3, uuid, 0x10);
+            var wire = new byte[characteristic.WireSizeInBytes];
+            characteristic.FillToBuffer(wire);
+            var uuidWire = new byte[20];
+            var length = uuid.FillToBuffer(uuidWire);
+
+            Assert.Equal(uuidWire.Take(length), wire.Skip(8).Take(length));
+        }
+
+        /// <summary>
         /// A supervision timeout below 500 ms is raised to what the raised interval and the latency
         /// need, not only to 500 ms.
         /// </summary>

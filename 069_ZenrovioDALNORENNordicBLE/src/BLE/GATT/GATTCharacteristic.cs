@@ -135,9 +135,9 @@ namespace Zenrovio.DALNOREN.NordicBLE.BLE.GATT
             BitConverter.GetBytes(ValueHandle).CopyTo(tmpSlice);
             tmpSlice = tmpSlice.Slice(sizeof(UInt16));
             tmpSlice.Span[0] = PropertiesRaw;
-            // Writing places the UUID right after the property byte at offset 5, not at offset 8
-            // as reading expects, so output does not parse back through FillFromBufferImpl.
-            tmpSlice = tmpSlice.Slice(1);
+            // As when reading, the property byte is followed by three skipped bytes, so the UUID
+            // starts at byte 8.
+            tmpSlice = tmpSlice.Slice(4);
             ((IWireStructure)Uuid).FillToBuffer(tmpSlice, 0);
             return WireSizeInBytes;
         }
