@@ -18,8 +18,8 @@ namespace PRINOZO.FCP.Programmers.BLE.Nordic
         public static BleDeviceAddress ToBleDeviceAddress(this IBLEAddr address)
         {
             var addr = ToDeviceAddress(address);
-            // Public and resolvable random addresses both count as public; for other random
-            // addresses the subtype is taken from the address bytes.
+            // Public and public identity addresses both count as public; for random addresses
+            // the subtype is taken from the address bytes.
             var type = address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.Public
                     || address.AddrType == Zenrovio.DALNOREN.NordicBLE.Communication.AddressType.PublicId
                      ? BleDeviceAddressType.Public : PRINOZO.FCP.Programmers.Connection.DeviceAddressExtensions.GetSubTypeOfRandomAddress(addr);
