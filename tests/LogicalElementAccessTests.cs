@@ -103,5 +103,35 @@ namespace ProFit.Tests.LogicalElementAccessReading
             Assert.Equal(-3, values[gain]);
             Assert.Equal(true, values[enable]);
         }
+
+        /// <summary>
+        /// A context's buffer holds each parameter after the earlier parameters of its group and
+        /// each group after the earlier groups, so elements written through it keep their own bits.
+        /// </summary>
+        [Fact]
+        public async Task ElementsWrittenThroughAContextBufferLandInTheirOwnBits()
+        {
+            static LogicalParameter Parameter(ushort id, ushort index, byte bits)
+            {
+                var parameter = new LogicalParameter { Id = id, Index = index, Name = "P" + id, DecodedType = ParameterType.Integer, ElementCount = 1 };
+                parameter.SetParameterProperties(new ParameterProperties { Min = 0, Max = 255, IntegerBitCount = bits, SizeInBits = bits });
+                return parameter;
+            }
+
+            var fitting = new LogicalParameterGroup { Id = 7, Index = 0, Name = "Fitting" };
+            fitting.SetGroupParametersAndDirection(new List<LogicalParameter> { Parameter(10, 0, 8), Parameter(11, 1, 1) }, LogicalParameterGroupDirection.Bidirectional);
+            var identity = new LogicalParameterGroup { Id = 8, Index = 1, Name = "Identity" };
+            identity.SetGroupParametersAndDirection(new List<LogicalParameter> { Parameter(20, 0, 8) }, LogicalParameterGroupDirection.Bidirectional);
+            var memory = new LogicalParameterContext { Id = 1, Index = 1, Name = "Memory1" };
+            memory.SetContextGroups(new List<LogicalParameterGroup> { fitting, identity });
+            var properties = new ContextPropertyProvider(new LogicalFirmwareMetadata { MutableContexts = new List<LogicalParameterContext> { memory } });
+            var context = new LogicalContextBufferBackedReaderWriter(memory, properties.GetProperties(1), DiscardCategorizedLogger.Common, new byte[3], true);
+
+            // 0x2B, 1 and 0x5A one after another: 00101011 1 01011010.
+            await context.WriteParameterValuesAsync(new[] { new ElementKey(1, 0, 0, 0), new ElementKey(1, 0, 1, 0), new ElementKey(1, 1, 0, 0) },
+                new byte[] { 0x2B, 0xAD, 0x00 }, new Dictionary<ElementKey, byte>(), properties);
+
+            Assert.Equal(new byte[] { 0x2B, 0x80, 0x5A }, context.ReadBytesFromBuffer(0, 3));
+        }
     }
 }

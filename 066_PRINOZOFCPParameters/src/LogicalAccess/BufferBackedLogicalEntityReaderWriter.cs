@@ -278,13 +278,16 @@ namespace PRINOZO.FCP.Parameters.LogicalAccess
 
         private AddressRange GetElementAddressInBuffer(IContextProperties contextProperties, ElementKey elementKey, AddressRange entityAddressInBuffer)
         {
-            // The element's offset is the sum of the sizes of all earlier elements of the same
-            // parameter. Element 0 starts at the entity's first bit, and element 3 after elements
-            // 0 to 2.
+            // Within its parameter, the element follows the earlier elements of the same
+            // parameter: element 0 starts at the parameter's first bit, and element 3 after
+            // elements 0 to 2.
             var priorElementOffsets = Enumerable.Range(0, elementKey.ElementIndex).Sum(idx => contextProperties.GetElementSizeInBits(elementKey.GroupIndex, elementKey.ParameterIndex, idx));
-            // This assumes the entity starts on the parameter's element 0, and it does not include
-            // offsets of other groups or parameters.
-            return new AddressRange(entityAddressInBuffer.BitIndex + priorElementOffsets, contextProperties.GetElementSizeInBits(elementKey.GroupIndex, elementKey.ParameterIndex, elementKey.ElementIndex), AddressUnit.Bit);
+            // The earlier parameters of the group come before it, packed bit by bit.
+            var priorParameterOffsets = Enumerable.Range(0, elementKey.ParameterIndex).Sum(idx => contextProperties.GetParameterSizeInBits(elementKey.GroupIndex, idx));
+            // A group entity starts at its group; a context entity also holds the earlier groups,
+            // each a whole number of bytes.
+            var priorGroupOffsets = Entity is ILogicalParameterContext ? Enumerable.Range(0, elementKey.GroupIndex).Sum(idx => contextProperties.GetGroupSizeInBytes(idx) * 8) : 0;
+            return new AddressRange(entityAddressInBuffer.BitIndex + priorGroupOffsets + priorParameterOffsets + priorElementOffsets, contextProperties.GetElementSizeInBits(elementKey.GroupIndex, elementKey.ParameterIndex, elementKey.ElementIndex), AddressUnit.Bit);
         }
 
     }
