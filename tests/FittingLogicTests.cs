@@ -82,5 +82,17 @@ namespace ProFit.Tests.FittingLogic
         {
             Assert.Equal(AudiogramMode.Regular, AudiogramSource.Manufacturing.ToAudiogramMode());
         }
+
+        /// <summary>A new level for a masked point (the in-situ audiometer sets one so) keeps the point masked.</summary>
+        [Fact]
+        public void ANewLevelKeepsThePointsType()
+        {
+            var curve = new FittingCurve(Curve((1000, 35, AudiogramPointType.Masked)), Side.Left);
+
+            curve[1000] = 50;
+
+            Assert.Equal((50, AudiogramPointType.Masked), (curve.Curve[1000].Value, curve.Curve[1000].AudiogramPointType));
+        }
+
     }
 }

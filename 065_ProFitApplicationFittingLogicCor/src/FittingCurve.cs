@@ -138,10 +138,11 @@ namespace ProFit.Application.FittingLogicCore
           if (Curve[frequency].Value != value)
           {
             var oldcurve = new AudiogramSpectrum(Curve.Points);
+            var pointType = Curve[frequency].AudiogramPointType;
             // Remove and Add each raise their own event before the overall one, so one set can
             // notify three times.
             Remove(frequency);
-            Add(frequency, value);
+            Add(frequency, value, pointType);
             OnPointChanged(oldcurve, Curve);
           }
         }
