@@ -4,6 +4,7 @@ using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
 using PRINOZO.VirtualFitting.ComponentFramework.Data;
 using ProFit.Application.FittingLogicCore;
+using ProFit.Application.FittingLogicCore.RealTime;
 using ProFit.Framework.Components;
 using PRINOZO.VirtualFitting.Features.PatientInfo;
 using Xunit;
@@ -94,5 +95,15 @@ namespace ProFit.Tests.FittingLogic
             Assert.Equal((50, AudiogramPointType.Masked), (curve.Curve[1000].Value, curve.Curve[1000].AudiogramPointType));
         }
 
+        /// <summary>With no side to capture, capture over time does not start and is not shown running.</summary>
+        [Fact]
+        public void CaptureOverTimeWithNoSideDoesNotStart()
+        {
+            var manager = new RealTimeCaptureManager();
+
+            manager.SetCaptureOverTimeActive(true, null);
+
+            Assert.False(manager.IsCaptureOverTimeActive);
+        }
     }
 }

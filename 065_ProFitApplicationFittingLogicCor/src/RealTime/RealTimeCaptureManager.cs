@@ -166,12 +166,15 @@ namespace ProFit.Application.FittingLogicCore.RealTime
                 if (active)
                 {
                     // The capture slot is checked before a driver is created. If the check fails,
-                    // the flag below still turns true and the change event still fires, even
-                    // though no driver is running.
+                    // nothing starts: the flag stays false and no change event fires.
                     if (this.CanCaptureAdditional(1))
                     {
                         _captureOverTimeDriver = GetNewCaptureDriver(captureConditions);
                         _captureOverTimeDriver.StartCaptureOverTime();
+                    }
+                    else
+                    {
+                        return;
                     }
                 }
                 else
