@@ -63,5 +63,22 @@ namespace ProFit.Tests.TeldeLiaParameters
 
             Assert.Equal(4u, firmwareBlock.SizeInWords);
         }
+
+        [Fact]
+        public void AManufacturerDataAreaEndingOnAWholeByteTakesTheWordsUpToThatByte()
+        {
+            // Eight bits from the top bit of byte 5: the last of them is in byte 5, word 2.
+            var firmwareBlock = new MemoryBlock { Name = "MDA", BitsPerWord = 16, SizeInWords = 8 };
+            var metadata = new FirmwareMetadata { MemoryBanks = new List<MemoryBank> { new MemoryBank { MemoryBlocks = new List<MemoryBlock> { firmwareBlock } } } };
+            var mdaBlock = new MemoryBlock { Name = "MDA", BitIndexedParameters = { new BitIndexedParameter("Level", 5, 7, 8) } };
+            var definition = new ManufacturerDataAreaDefinition(MdaIdentity.Fitting,
+                OfficeSystemTests.Answering<IMdaBlockProvider>.With((name, args) => mdaBlock),
+                OfficeSystemTests.Answering<ICompatibleMdaVersionProvider>.With((name, args) => new Version(1, 0)),
+                OfficeSystemTests.Answering<IFirmwareMetadataProvider>.With((name, args) => metadata));
+
+            definition.GetFirmwareMetadata(Firmware, DiscardCategorizedLogger.Common);
+
+            Assert.Equal(3u, firmwareBlock.SizeInWords);
+        }
     }
 }

@@ -214,7 +214,7 @@ namespace PRINOZO.Common.Parameters.MemoryModel.Entity
         /// <value>The end byte offset.</value>
         [YAXDontSerialize]
         public uint EndByteOffset =>
-            ByteOffset + (uint) (((7 - MostSignificantBitIndex) + TotalBits) / 8);
+            ByteOffset + (uint) (((7 - MostSignificantBitIndex) + TotalBits - 1) / 8);
 
         /// <summary>
         /// Overrides the record's equality contract so derived types compare the same way as the
