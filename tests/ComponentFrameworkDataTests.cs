@@ -218,6 +218,13 @@ namespace ProFit.Tests.ComponentFrameworkData
             });
         }
 
+        // Tones whose levels differ only by rounding compare equal, so they hash alike.
+        [Fact]
+        public void TonesWhoseLevelsDifferByRoundingHashAlike()
+        {
+            Assert.Single(new HashSet<Tone> { new Tone(1000, 0.1 + 0.2), new Tone(1000, 0.3) });
+        }
+
         [Fact]
         public void SpectraKeepTheirTonesAndBandsInFrequencyOrder()
         {

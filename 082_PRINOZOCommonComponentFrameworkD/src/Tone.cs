@@ -48,17 +48,12 @@ namespace PRINOZO.Common.ComponentFramework.Data
         }
 
         /// <summary>
-        /// Equality compares Level only approximately while the hash uses the exact Level, so tones
-        /// that are equal can still have different hashes.
+        /// Equality compares Level only approximately, so the hash uses the Frequency alone and
+        /// tones that are equal have the same hash.
         /// </summary>
         public override int GetHashCode()
         {
-            unchecked
-            {
-                var hashCode = Frequency;
-                hashCode = (hashCode * 397) ^ Level.GetHashCode();
-                return hashCode;
-            }
+            return Frequency;
         }
 
         public bool Equals(Tone? other)
