@@ -223,6 +223,7 @@ namespace ProFit.Tests.ComponentFrameworkData
         public void TonesWhoseLevelsDifferByRoundingHashAlike()
         {
             Assert.Single(new HashSet<Tone> { new Tone(1000, 0.1 + 0.2), new Tone(1000, 0.3) });
+            Assert.Single(new HashSet<MultiTone> { new MultiTone(new[] { 500d }, 0.1 + 0.2, 0), new MultiTone(new[] { 500d }, 0.3, 0) });
         }
 
         [Fact]

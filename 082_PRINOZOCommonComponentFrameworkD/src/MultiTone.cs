@@ -105,8 +105,7 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
             // if either of the following are different the MultiTones are different
             if (FrequencyIndex != other.FrequencyIndex) return false;
-            // Level uses a tolerant comparison, while GetHashCode hashes the exact Level, so two
-            // equal tones can hash differently.
+            // Level uses a tolerant comparison, which is why GetHashCode leaves the Level out.
             if (!Level.ApproximatelyEquals(other.Level)) return false;
 
             // if we have envelope indexes and they don't, or vice versa, they're different
@@ -130,11 +129,10 @@ namespace PRINOZO.Common.ComponentFramework.Data
 
         public override int GetHashCode()
         {
-            // Combines all fields in order, so reordering frequencies or envelopes changes the
-            // hash.
+            // Combines all fields but the Level in order, so reordering frequencies or envelopes
+            // changes the hash.
             var hashCode = -660660023;
             hashCode = hashCode * -1521134295 + FrequencyIndex.GetHashCode();
-            hashCode = hashCode * -1521134295 + Level.GetHashCode();
             if (Frequencies != null)
             {
                 foreach (var frequency in Frequencies)
