@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
+using PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceBackup;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration;
 using PRINOZO.CalteVo.FirmwareServices.HearingAidConfiguration.Factory;
 using PRINOZO.CalteVo.FirmwareServices.ReceiverID;
@@ -58,6 +59,22 @@ namespace ProFit.Tests.CalteVoFirmwareServices
 
             var refusal = await Assert.ThrowsAsync<InvalidOperationException>(() => access.ReadHearingAidConfigurationKeyAsync());
             Assert.Contains("ProductFamilyID", refusal.Message);
+        }
+
+        [Fact]
+        public void ABackupReportsTheCodeVersionChangedOnlyWhenAnotherVersionWroteIt()
+        {
+            Directory.CreateDirectory(_basePath);
+            var file = Path.Combine(_basePath, "DeviceBackup-1.json");
+            var serializer = new JsonSerializer<DeviceBackupEntity>(true);
+            bool ChangedSince(Version written)
+            {
+                serializer.SerializeToFile(new DeviceBackupEntity { CodeVersion = written, DigitalInstrumentValues = new DigitalInstrumentValues() }, file);
+                return new DefaultBackupService(file, serializer, DirectoryService.Common, DiscardCategorizedLogger.Common).HasAssemblyVersionChanged();
+            }
+
+            Assert.True(ChangedSince(new Version(0, 0, 1, 0)));
+            Assert.False(ChangedSince(typeof(DefaultBackupService).Assembly.GetName().Version));
         }
     }
 

@@ -125,12 +125,11 @@ namespace PRINOZO.CalteVo.FirmwareServices.FirmwareUpdate.Implementation.DeviceB
         }
 
         /// <summary>
-        /// Returns true when the versions are equal, which is the opposite of what the name reads
-        /// as.
+        /// Returns true when the code version differs from the one the backup was written with.
         /// </summary>
         public bool HasAssemblyVersionChanged()
         {
-            return GetCurrentAssemblyVersion().Equals(RestoredBackup.CodeVersion);
+            return !GetCurrentAssemblyVersion().Equals(RestoredBackup.CodeVersion);
         }
 
         public bool DeviceBackupExists()
