@@ -13,6 +13,13 @@ namespace ProFit.Tests.WeakEvents
             public void OnChanged(object sender, EventArgs e) => Heard.Add((string)sender);
         }
 
+        private sealed class Source
+        {
+            public event EventHandler Changed;
+
+            public int Subscribers => Changed?.GetInvocationList().Length ?? 0;
+        }
+
         [Fact]
         public void HandlersAreCalledOnceEachUntilRemovedAndTheEmptyEventIsDropped()
         {
@@ -31,6 +38,29 @@ namespace ProFit.Tests.WeakEvents
             Assert.Equal(new[] { "connected", "disconnected" }, second.Heard);
             WeakMulticastDelegate<EventHandler>.Remove(ref changed, second.OnChanged);
             Assert.Null(changed);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static WeakReference SubscribeAListener(Source source)
+        {
+            var listener = new Listener();
+            WeakDelegate<EventHandler>.Add(source, "Changed", listener.OnChanged);
+            return new WeakReference(listener);
+        }
+
+        [Fact]
+        public void AnEventSubscriptionOfACollectedListenerIsTakenOffTheEventBySweep()
+        {
+            var source = new Source();
+            var listener = SubscribeAListener(source);
+            Assert.Equal(1, source.Subscribers);
+
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            WeakDelegate.Collect();
+
+            Assert.False(listener.IsAlive);
+            Assert.Equal(0, source.Subscribers);
         }
     }
 }

@@ -572,8 +572,6 @@ public sealed class WeakDelegate<T> : WeakDelegate where T : class
             return false;
         // Remove the bypass... we can get finalize after a target is referenced held strongly
         _bypass = null;
-        // Remove the invoker so we don't resurrect the target
-        _invoker = default(T);
         // Remove the handler
         lock (_handlers)
         {
@@ -589,6 +587,8 @@ public sealed class WeakDelegate<T> : WeakDelegate where T : class
             DoSubscription(_eventSubscriptions[0].Target, _eventSubscriptions[0].Event, false);
         // Both loops rely on each Remove or DoSubscription call shrinking the list and nulling it
         // when empty; otherwise they would never end.
+        // Remove the invoker so we don't resurrect the target
+        _invoker = default(T);
         return true;
     }
     #endregion
