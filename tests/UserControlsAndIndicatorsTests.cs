@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using PRINOZO.Common.ComponentFramework.Data;
+using PRINOZO.Common.Definition.FirmwareStructures;
 using PRINOZO.Common.Parameters;
 using PRINOZO.VirtualFitting.Features.Framework.Serialization;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
@@ -86,6 +87,18 @@ namespace ProFit.Tests.UserControlsAndIndicators
             Assert.Equal(UserControlFunctionType.AccessoryStream, UserControlOtherSideE2EFunction.AccessoryStreamStartStop.FunctionType);
             Assert.True(new UserControlGesture("GestureTapTransmitter").IsTransmitterSpecificGesture());
             Assert.False(UserControlGesture.GestureTap.IsTransmitterSpecificGesture());
+        }
+
+        [Fact]
+        public void PowerOffLetsTheWearerChangeEarToEarFromPlatformElevenOn()
+        {
+            var noneForced = new UserControlFunctionType[0];
+            var faraday = new FirmwareConfigurationVersion(10, 3, 9, 2, 0);
+            var mozart = new FirmwareConfigurationVersion(21, 1, 1, 1, 0);
+
+            Assert.False(UserControlFunction.PowerOff.CanE2EBeChangedByUser(faraday, noneForced));
+            Assert.True(UserControlFunction.PowerOff.CanE2EBeChangedByUser(mozart, noneForced));
+            Assert.False(UserControlFunction.Disabled.CanE2EBeChangedByUser(mozart, noneForced));
         }
 
         public class BoolAdjustment : System.Reflection.DispatchProxy

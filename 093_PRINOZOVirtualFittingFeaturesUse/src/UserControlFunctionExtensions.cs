@@ -272,13 +272,11 @@ namespace PRINOZO.VirtualFitting.Features.UserControls
         public static bool IsEligibleForE2E(this UserControlFunction function,
                                             FirmwareConfigurationVersion fwConfigVersion)
         {
-            // PowerOff is rejected on firmware platforms below 11; the check below rejects it on
-            // every platform as well, so it is never eligible.
+            // PowerOff is rejected on firmware platforms below 11 only.
             if ((int)fwConfigVersion.FirmwarePlatform < 11 && function == UserControlFunction.PowerOff)
                 return false;
 
             return function != UserControlFunction.Disabled
-                   && function != UserControlFunction.PowerOff
                    && function != UserControlFunction.PersonalVoiceAssistant;
         }
 
