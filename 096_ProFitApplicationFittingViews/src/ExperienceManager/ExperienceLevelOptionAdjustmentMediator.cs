@@ -76,7 +76,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
         }
 
         /// <summary>
-        /// The side filter can redirect the requested side. A result of Left discards the change
+        /// The side filter can redirect the requested side. A result of None discards the change
         /// entirely. The busy cursor is set before this early return, and finally restores it on
         /// every path, including return and exceptions.
         /// </summary>
@@ -88,7 +88,7 @@ namespace ProFit.Application.FittingViews.ExperienceManager
                 FittingSide sideForThisOperation = side;
                 if (AutoAccEnabledSideFilter != null)
                     sideForThisOperation = AutoAccEnabledSideFilter(side);
-                if (sideForThisOperation == FittingSide.Left)
+                if (sideForThisOperation == FittingSide.None)
                     return;
                 // A change to a single side is wrapped in a binaural event transaction, so its
                 // events are grouped as one operation. A binaural change goes straight to the base
