@@ -305,12 +305,14 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
                 SetModel(memoryIndex);
             }
 
-            // This re-subscribe runs even when the index has not changed. Because the same model
-            // keeps its earlier handlers, repeated calls with one index can attach duplicate
-            // handlers.
+            // This re-subscribe runs even when the index has not changed, so the same model's
+            // earlier handlers are removed first and each stays attached once.
             Model.Selection.Side = CurrentSide;
+            Model.PropertyChanged -= OnModelPropertyChanged;
             Model.PropertyChanged += OnModelPropertyChanged;
+            Model.HistoryListChanged -= Model_HistoryListChanged;
             Model.HistoryListChanged += Model_HistoryListChanged;
+            Model.Selection.PropertyChanged -= OnSelectionChanged;
             Model.Selection.PropertyChanged += OnSelectionChanged;
 
             var leftVha = AppController.Instance.SessionController.FittingController.Model
