@@ -198,6 +198,10 @@ namespace ProFit.Application.FittingViews.ExpertAssistant
         protected override void SetActive()
         {
             _fittingModel.PresetChanged += OnFittingModelPresetChanged;
+            // SetInactive removed the watched program's listener; a model kept from an earlier
+            // activation gets it back before the preset handler compares the index.
+            if (Model != null)
+                AddProgramChangeListener(Model.PresetIndex);
             OnFittingModelPresetChanged(_fittingModel.CurrentPresetIndex, Framework.Components.FittingSide.Binaural);
             ((Framework.Undo.UndoManager)GlobalFittingData.Instance.UndoMgr).UndoStackChanged += OnUndoStackChanged;
 
