@@ -43,7 +43,7 @@ public class PhoneSupportFilteredPresetOptionAdjustmentMediator : PhoneSupportPr
                 if (OptionAdjustments.NonDefaultSide == FittingSide.Binaural)
                 {
                     IAdjustment<EnvironmentName> otherEnvSetting = OptionAdjustments[side.OtherSide()];
-                    if (presetAdjustment.Position.EnvironmentType == EnvironmentType.ReceiveStreamingOffsets)
+                    if (position.EnvironmentType == EnvironmentType.ReceiveStreamingOffsets)
                     {
                         // A null preset index means no audio input preset can be read, so the
                         // stream mode stays null and the choice is hidden.
