@@ -691,6 +691,42 @@ namespace ProFit.Tests.Features
             Assert.Equal(1, gain.Position);
         }
 
+        // Fitting: the phone-support choices under a program selected on both ears show "both phones, Bluetooth off" as
+        // selected only while no ear streams the phone, as the other Bluetooth-off choices; while one streams, only the
+        // Bluetooth-on choices are.
+        [Fact]
+        public void BothPhonesBluetoothOffIsNotSelectedWhileAnEarStreamsThePhone()
+        {
+            var events = FittingServices.FittingServicesTests.Answers.Create<ProFit.Application.FittingViews.IEventTransactionManager>();
+            var noInstruments = new ProFit.Framework.Components.Pair<ProFit.Application.FittingLogicCore.IFittingInstrument>(null, null);
+            static AdjustmentInfo<EnvironmentName> OnTelephone() => new(new FittingAdjustmentBase<EnvironmentName>(
+                new[] { EnvironmentName.Telephone }, new[] { "Telephone" }) { Position = EnvironmentName.Telephone }, string.Empty);
+            var programs = new ProFit.Framework.Components.Pair<AdjustmentInfo<EnvironmentName>>(OnTelephone(), OnTelephone());
+            var program = new PhoneSupportPresetOptionAdjustmentMediator(() => false, noInstruments, programs,
+                new ProFit.Framework.Components.Pair<int?>(1, 1), events, null);
+            const System.Reflection.BindingFlags Internal = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            // Named by the adjustment's own labels: the preset names come from the instruments' aids.
+            typeof(PresetEnvironmentOptionAdjustmentMediatorBase).GetProperty("IsNameMediated", Internal).SetValue(program, false);
+            foreach (var side in new[] { ProFit.Framework.Components.FittingSide.Left, ProFit.Framework.Components.FittingSide.Right })
+            {
+                _ = new OptionAdjustmentViewModel<EnvironmentName>(program, side, programs[side].Adjustment, ToolTipSource.Default, choices => choices);
+            }
+
+            var phoneChoices = Enumerable.Range(0, 5).Select(i => new EnvironmentName(i + "_PhoneSupport")).ToArray();
+            var phoneSupport = new AdjustmentInfo<EnvironmentName>(
+                new FittingAdjustmentBase<EnvironmentName>(phoneChoices, phoneChoices.Select(c => c.Name).ToArray()), string.Empty);
+            var proxy = typeof(PhoneSupportPresetOptionAdjustmentMediator).Assembly
+                .GetType("ProFit.Application.FittingViews.AdjustmentBinding.PhoneSideAndStreamingSubAdjustmentProxyMediator");
+            bool Selected(bool streaming, string choice) => (bool)proxy.GetMethod("IsSelected", Internal).Invoke(
+                Activator.CreateInstance(proxy, program, new ProFit.Framework.Components.Pair<AdjustmentInfo<EnvironmentName>>(phoneSupport, phoneSupport),
+                    noInstruments, events, EnvironmentName.Telephone, 1, streaming),
+                new object[] { ProFit.Framework.Components.FittingSide.Binaural, new EnvironmentName(choice) });
+
+            Assert.True(Selected(false, "2_PhoneSupport"));
+            Assert.False(Selected(true, "2_PhoneSupport"));
+            Assert.True(Selected(true, "3_PhoneSupport") && Selected(true, "4_PhoneSupport"));
+        }
+
         // Fitting: the acoustic options screen is titled for a change BestFitPro made only when it made one.
         [Fact]
         public void AcousticOptionsTitleNamesBestFitProOnlyForItsChanges()

@@ -412,14 +412,14 @@ namespace ProFit.Application.FittingViews.AdjustmentBinding
 
                 //Both Phones Bluethooth Off
                 case 2:
-                    // Both phones with Bluetooth off is selected whenever the parent is selected
-                    // on both ears, whatever the streaming flag.
-                    return parentLeftSel && parentRightSel;
+                    // Both phones with Bluetooth off is selected when the parent is selected on
+                    // both ears and nothing streams, as the other Bluetooth-off entries.
+                    return parentLeftSel && parentRightSel && !IsStreaming;
 
                 //Left Phone Bluetooth On
                 case 3:
-                    // The Bluetooth-on entries follow their ear alone, so they may show as
-                    // selected alongside the two-ear entry.
+                    // The Bluetooth-on entries follow their ear alone, so with the parent
+                    // selected on both ears both of them show as selected.
                     return parentLeftSel && IsStreaming;
 
                 //Right Phone Bluetooth On
