@@ -162,7 +162,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 {
                     CategoryEnumName = conflictPair.Key.ToString(),
                     CategoryName = GetCategoryName(conflictPair.Key),
-                    ItemList = GetItemList(conflictPair.Key, conflictPair.Value, FittingSide.Left)
+                    ItemList = GetItemList(conflictPair.Key, conflictPair.Value, FittingSide.Right)
                 };
 
                 rightCategories.Add(rightCategory);
@@ -171,7 +171,7 @@ namespace ProFit.Application.FittingViews.Indicators
                 {
                     CategoryEnumName = conflictPair.Key.ToString(),
                     CategoryName = GetCategoryName(conflictPair.Key),
-                    ItemList = GetItemList(conflictPair.Key, conflictPair.Value, FittingSide.Right)
+                    ItemList = GetItemList(conflictPair.Key, conflictPair.Value, FittingSide.Left)
                 };
 
                 leftCategories.Add(leftCategory);
