@@ -240,9 +240,9 @@ namespace ProFit.Application.FittingViews.Indicators
             foreach (Side dormerex2Side in SupportedSide.GetSingleDormerex2SideIterator())
             {
                 // Copies the primary's availability, not its position, into the combined
-                // indicators' enabled positions.
+                // indicators' enable controls.
                 bool enabled = GetIndicator(dormerex2Side).Enabled.Enabled;
-                GetIndicators(dormerex2Side).ForEach(indicator => indicator.Enabled.TrySetPosition(enabled));
+                GetIndicators(dormerex2Side).ForEach(indicator => indicator.Enabled.Enabled = enabled);
             }
         }
 
