@@ -95,9 +95,9 @@ namespace ProFit.Application.FittingViews.FittingGraphs
         /// </summary>
         private void RefreshIsShowing()
         {
-            // Without a virtual hearing aid there is no output to compare, and in SPL level units
-            // the caution region is never shown.
-            if (FittingInstrument.VirtualHearingAid == null || FittingInstrument.ModelAndTargetParameters.LevelUnit == LevelUnit.dBSPL){
+            // Without a virtual hearing aid there is no output to compare, and outside SPL level
+            // units the caution region is never shown.
+            if (FittingInstrument.VirtualHearingAid == null || FittingInstrument.ModelAndTargetParameters.LevelUnit != LevelUnit.dBSPL){
                 IsShowing = false;
             }
             else {
