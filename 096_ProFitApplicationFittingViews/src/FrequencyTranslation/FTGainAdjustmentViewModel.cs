@@ -90,7 +90,7 @@ namespace ProFit.Application.FittingViews.FrequencyTranslation
 
 				//Tell session notes to note the gain changed
 				SessionNotesAdjustmentDetails sessionNoteDetails = SessionNotesAdjustmentDetailsFactory.CreateSessionNotesAdjustmentDetails(SessionNotesAdjustment.FrequencyLoweringGain,
-					fittingInstrument.CurrentPresetIndex);
+					presetIndex);
 
 				// Undo text and session-note details travel with the adjustment, so each change
 				// made through this VM is labelled FT gain and logged.
