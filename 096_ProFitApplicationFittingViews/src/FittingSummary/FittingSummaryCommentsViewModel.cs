@@ -49,8 +49,8 @@ namespace ProFit.Application.FittingViews.FittingSummary
             {
                 _fittingCommentsStorageService.FittingComments = Comments;
             }
-            // Both OK and Cancel raise the close event with true.
-            FireCloseCommandExecuted(true);
+            // OK raises the close event with false, Cancel with true.
+            FireCloseCommandExecuted(false);
         }
 
         public string Comments
