@@ -21,5 +21,22 @@ namespace ProFit.Tests.FittingGraphs
 
             Assert.True(graph.IsTinnitusWizardGraph);
         }
+
+        // Hovered while the screen hid the settings: when the screen allows them again, the shown text is read anew.
+        [Fact]
+        public void CurrentSettingsTextIsReadAgainWhenTheScreenAllowsItWhileHovered()
+        {
+            var settings = (CurrentSettingsViewModel)RuntimeHelpers.GetUninitializedObject(typeof(CurrentSettingsViewModel));
+            settings.CurrentScreenSupportsCurrentSettings = false;
+            settings.IsHovering = true;
+            Assert.Equal("", settings.Value);
+            var raised = new System.Collections.Generic.List<string>();
+            settings.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+
+            settings.CurrentScreenSupportsCurrentSettings = true;
+
+            Assert.True(settings.ShowSettings);
+            Assert.Contains(nameof(CurrentSettingsViewModel.Value), raised);
+        }
     }
 }

@@ -239,9 +239,10 @@ namespace ProFit.Application.FittingViews.FittingGraphs
             set
             {
                 // Unlike the other setters this raises on every assignment, even if the value is
-                // unchanged, and does not raise Value.
+                // unchanged.
                 _currentScreenSupportsCurrentSettings = value;
                 OnPropertyChanged(nameof(ShowSettings));
+                OnPropertyChanged(nameof(Value));
             }
         }
 
