@@ -93,10 +93,8 @@ namespace ProFit.Application.FittingViews.TableView.Implementation {
                 // entry for every GOG that is reached.
                 if (currentGogSelectionInfo.GroupSelectionInfos.Count == GroupsPerGog[currentGog]) {
                     AllGogSelectionInfos.Add(currentGogSelectionInfo);
-                    // The new GOG gets the index of the one just closed, because currentGog is
-                    // raised afterwards.
-                    currentGogSelectionInfo = new GogSelectionInfo(currentGog);
                     currentGog++;
+                    currentGogSelectionInfo = new GogSelectionInfo(currentGog);
                 }
             }
         }
