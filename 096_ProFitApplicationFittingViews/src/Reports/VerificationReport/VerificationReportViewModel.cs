@@ -174,9 +174,9 @@ namespace ProFit.Application.FittingViews.Reports.VerificationReport
             if ((AcousticOptionsToolTipProvider != null)
                 && AcousticOptionsToolTipProvider.AcousticOptionsSupported)
             {
-                // Only FittingSide.Binaural selects the right-hand text; every other side value uses
-                // the left text.
-                return _side != FittingSide.Binaural ? AcousticOptionsToolTipProvider.Status.LeftText : AcousticOptionsToolTipProvider.Status.RightText;
+                // The right page shows the right-hand text; every other side value uses the left
+                // text.
+                return _side != FittingSide.Right ? AcousticOptionsToolTipProvider.Status.LeftText : AcousticOptionsToolTipProvider.Status.RightText;
             }
 
             return string.Empty;
