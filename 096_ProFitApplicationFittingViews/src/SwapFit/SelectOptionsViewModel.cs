@@ -69,15 +69,14 @@ namespace ProFit.Application.FittingViews.SwapFit
             // below reads.
             InitializeSideState(context);
             this.SessionDeviceType = GetDeviceType(_sessionHearingAid);
+            // Built after SessionDeviceType is set, so the custom-only panel receives
+            // SessionSupportsEarpiece computed from the session's device.
+            this.DeviceAcousticOptionsPanel = GetPanelViewModel(context);
         }
 
         private void InitializeSideState(IFittingViewModelContext context)
         {
             _ngfi = Instruments[SwapFitSide];
-            // Built before SessionDeviceType is set, so the custom-only panel receives
-            // SessionSupportsEarpiece computed from the default DeviceType, not the session's
-            // device.
-            this.DeviceAcousticOptionsPanel = GetPanelViewModel(context);
 
             // Requires saved session data for this side, along with its controller chain and
             // acoustic service. None of these are null-checked.
