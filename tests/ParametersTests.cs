@@ -384,5 +384,46 @@ namespace ProFit.Tests.Parameters
             Assert.Equal(500, written[frequency]);
             Assert.Throws<InvalidCastException>(() => translator.DeserializeCustomParameters(new DigitalInstrumentValues { [level] = -12.0 }));
         }
+
+        // A custom conversion of a tone, or of the level it is built from, is undone on writing as reading did it.
+        [Fact]
+        public void CustomConversionsOfAToneOrOfItsLevelRoundTrip()
+        {
+            var level = new ParameterIdentifier("IndicatorToneLevel", 0);
+            var frequency = new ParameterIdentifier("IndicatorToneFrequency", 0);
+            var tone = new ParameterIdentifier("IndicatorTone", 0);
+            var context = new DelegateStructureTranslatorDiscoveryContext(id => 1, () => new[] { level, frequency }, false);
+            foreach (var (id, conversion) in new (ParameterIdentifier, CustomTranslator)[]
+                     {
+                         (tone, new Conversion<Tone>(t => new Tone(t.Frequency, t.Level / 2), t => new Tone(t.Frequency, t.Level * 2))),
+                         (level, new Conversion<double>(v => v / 2, v => v * 2))
+                     })
+            {
+                var associations = new CustomTranslatorAssociations();
+                associations.Associations.Add(id, conversion);
+                var translator = new CommonInstrumentValueTranslator(associations, new FrequencyAndLevelToToneTranslatorFactory().CreateTranslatorAssociations(context));
+
+                var read = translator.DeserializeCustomParameters(new DigitalInstrumentValues { [level] = -12.0, [frequency] = 2000 });
+                var written = translator.SerializeCustomParameters(read, ids => new Dictionary<ParameterIdentifier, object>());
+                Assert.Equal(-12.0, written[level]);
+                Assert.Equal(2000, written[frequency]);
+            }
+        }
+
+        private sealed class Conversion<T> : CustomTranslator<T, T>
+        {
+            private readonly Func<T, T> _read;
+            private readonly Func<T, T> _write;
+
+            public Conversion(Func<T, T> read, Func<T, T> write)
+            {
+                _read = read;
+                _write = write;
+            }
+
+            public override T Deserialize(T src) => _read(src);
+
+            public override T Serialize(T src) => _write(src);
+        }
     }
 }

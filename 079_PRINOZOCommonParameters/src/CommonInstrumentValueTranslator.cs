@@ -103,6 +103,11 @@ namespace PRINOZO.Common.Parameters
                 }
             }
 
+            // Custom per-value conversions run before structures are expanded, mirroring
+            // deserialization: a structure is converted back before it is split, and the pieces it
+            // produces are not converted.
+            Apply(output, (trans, obj) => trans.DynamicSerialize(obj));
+
             foreach (var translator in newStyleStructuresAvailable)
             {
                 // Each structure expands back into its pieces, and the lookup supplies the extra
@@ -115,10 +120,6 @@ namespace PRINOZO.Common.Parameters
             {
                 output.Remove(p);
             }
-
-            // Custom per-value conversions run after structures are expanded. A piece produced by
-            // a structure is therefore also converted if it has a custom translator.
-            Apply(output, (trans, obj) => trans.DynamicSerialize(obj));
 
             return output;
         }
