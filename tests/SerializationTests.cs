@@ -66,6 +66,20 @@ namespace ProFit.Tests.Serialization
             Assert.Contains("\"Gain\": 1", read.VirtualHearingAid);
         }
 
+        // Data logs: the end date that a log's XML form stores reads back to the millisecond and as UTC; the
+        // general form older logs hold still reads.
+        [Fact]
+        public void Invariant_culture_date_reads_back_to_the_millisecond_and_kind()
+        {
+            var serializer = new InvariantCultureDateSerializer();
+            var end = new DateTime(2024, 3, 5, 14, 30, 15, 250, DateTimeKind.Utc);
+            var read = serializer.DeserializeFromValue(serializer.SerializeToValue(end, null), null);
+
+            Assert.Equal(end, read);
+            Assert.Equal(DateTimeKind.Utc, read.Kind);
+            Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 15), serializer.DeserializeFromValue("03/05/2024 14:30:15", null));
+        }
+
         [Fact]
         public void Xml_strategy_reports_the_version_an_entity_was_stored_with()
         {

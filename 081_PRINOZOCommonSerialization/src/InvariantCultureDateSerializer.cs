@@ -21,7 +21,7 @@ namespace PRINOZO.Common.Serialization
 
 		public String SerializeToValue(DateTime objectToSerialize, ISerializationContext serializationContext)
 		{
-			return objectToSerialize.ToString(CultureInfo.InvariantCulture);
+			return objectToSerialize.ToString("O", CultureInfo.InvariantCulture);
 		}
 
 		public DateTime DeserializeFromAttribute(XAttribute attribute, ISerializationContext serializationContext)
@@ -36,7 +36,7 @@ namespace PRINOZO.Common.Serialization
 
 		public DateTime DeserializeFromValue(String value, ISerializationContext serializationContext)
 		{
-			return DateTime.Parse(value, CultureInfo.InvariantCulture);
+			return DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
 		}
 	}
 }
