@@ -142,6 +142,15 @@ namespace ProFit.Tests.ComponentFrameworkData
                 new DateTimeOffsetParameterValueSerializer().Deserialize("01/02/2024 03:04:05 +01:00 +01:00", "dateTimeOffset"));
         }
 
+        // A list of texts holding commas and backslashes is stored and read back element for element.
+        [Fact]
+        public void AListOfTextsWithCommasSurvivesItsStoredForm()
+        {
+            var names = new List<string> { "left, front", @"C:\", "plain" };
+
+            Assert.Equal(names, (IEnumerable<string>)new DigitalInstrumentValues { ["Names"] = names }.Clone()["Names"]);
+        }
+
         [Fact]
         public void MergingWholeAndElementValuesKeepsOneFormPerParameter()
         {

@@ -2,6 +2,7 @@ using PRINOZO.Common.Extensions.System;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace PRINOZO.Common.ComponentFramework.Data.Serialization
 {
@@ -35,7 +36,8 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
 
         /// <summary>
         /// Every element must produce the same type key; an empty list or mixed element types make
-        /// Single throw. Elements are joined by commas.
+        /// Single throw. Elements are joined by commas; a backslash or comma inside an element is
+        /// escaped with a backslash.
         /// </summary>
         public string Serialize(object value, out string typeKey)
         {
@@ -45,7 +47,7 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
             {
                 var serializedElement = GetParameterValueElementSerializer(element.GetType()).Serialize(element, out var elementTypeKey);
                 elementTypeKeys.Add(elementTypeKey);
-                return serializedElement;
+                return serializedElement.Replace(@"\", @"\\").Replace(",", @"\,");
             }));
 
             typeKey = ListPrefix + (elementTypeKeys.Single());
@@ -57,12 +59,13 @@ namespace PRINOZO.Common.ComponentFramework.Data.Serialization
             var elementTypeKey = typeKey.Substring(ListPrefix.Length);
             var elementSerializer = GetParameterValueElementSerializer(elementTypeKey);
 
-            var elementsAsString = valueAsString.ThrowIfNull(nameof(valueAsString)).Split(',');
+            // Splits at the commas that no backslash escapes.
+            var elementsAsString = Regex.Split(valueAsString.ThrowIfNull(nameof(valueAsString)), @"(?<=(?:^|[^\\])(?:\\\\)*),");
             // The empty string reads as an empty list instead of one empty element.
             if (elementsAsString.Length == 1 && string.IsNullOrEmpty(elementsAsString[0]))
                 elementsAsString = Array.Empty<string>();
 
-            var deserialized = elementsAsString.Select(element => elementSerializer.Deserialize(element, elementTypeKey));
+            var deserialized = elementsAsString.Select(element => elementSerializer.Deserialize(Regex.Replace(element, @"\\([\\,])", "$1"), elementTypeKey));
             // The element count is passed so the element serializer can size the typed collection.
             return elementSerializer.ConvertEnumerable(deserialized, elementsAsString.Length);
         }
