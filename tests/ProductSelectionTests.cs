@@ -83,5 +83,17 @@ namespace ProFit.Tests.ProductSelection
             Assert.Equal(21002, chosen.MarketedHearingAidConfiguration.HearingAidConfigurationId);
             Assert.Equal(("Series_Vega", Tier.MidLevel), (chosen.MarketedHearingAidConfiguration.MarketedProductSeriesStringKey, chosen.MarketedHearingAidConfiguration.Tier));
         }
+
+        /// <summary>
+        /// An in-ear custom device (ITE, matrix 110/47) gets the Custom fitting range (step 45), as the other in-ear
+        /// shell styles do, not the BTE one (whose lowest step, 49, it does not reach).
+        /// </summary>
+        [Fact]
+        public void AnInEarCustomDeviceGetsTheCustomFittingRange()
+        {
+            var range = FittingRangeData.GetFittingRange(Style.ITE, default(RICReceiverType), new Matrix("110/47"));
+
+            Assert.Equal(new double[] { 75, 75, 75, 85, 85, 85 }, range.UpperCurve.Levels);
+        }
     }
 }

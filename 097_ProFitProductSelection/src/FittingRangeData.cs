@@ -134,10 +134,6 @@ namespace ProFit.ProductSelection
                 case Style.RIC_RITE:
                     return ricReceiverType == RICReceiverType.RITE_ClosedFit ? FittingRangeRuleCategory.RIC_AP : FittingRangeRuleCategory.RIC_Earbud;
 
-                // ITC, ITE and CIC fall into the BTE category here, not Custom.
-                case Style.ITC:
-                case Style.ITE:
-                case Style.CIC:
                 case Style.BTE:
                 case Style.RIC_BTE:
                     return FittingRangeRuleCategory.BTE;
@@ -145,6 +141,9 @@ namespace ProFit.ProductSelection
                 case Style.IIC:
                     return FittingRangeRuleCategory.IIC;
 
+                case Style.ITC:
+                case Style.ITE:
+                case Style.CIC:
                 case Style.Custom:
                 case Style.Implant:
                 case Style.ITCSlim:
