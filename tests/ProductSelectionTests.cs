@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using PRINOZO.TeldeLia.Definition.ProductStructures;
+using ProFit.Application.GlobalViews.SimulateProducts.DetailView;
+using ProFit.Application.MVC;
+using ProFit.Framework.Components;
 using ProFit.Framework.Utils;
 using ProFit.ProductSelection;
 using Xunit;
@@ -94,6 +98,23 @@ namespace ProFit.Tests.ProductSelection
             var range = FittingRangeData.GetFittingRange(Style.ITE, default(RICReceiverType), new Matrix("110/47"));
 
             Assert.Equal(new double[] { 75, 75, 75, 85, 85, 85 }, range.UpperCurve.Levels);
+        }
+
+        /// <summary>
+        /// The simulated product's detail view (105): with the left ear alone being fitted, a circuit option the left
+        /// side offers enabled can be chosen on the left.
+        /// </summary>
+        [Fact]
+        public void ACircuitOptionIsEnabledOnTheLeftWhileTheLeftEarAloneIsFitted()
+        {
+            var side = (ProductSelectionSideViewModel)RuntimeHelpers.GetUninitializedObject(typeof(ProductSelectionSideViewModel));
+            var left = new ProductSelectionOption(side, new SelectionInput(null, "Coil", "Coil", false, true, null));
+            var model = (SelectionModel)RuntimeHelpers.GetUninitializedObject(typeof(SelectionModel));
+            var option = new CircuitOption(left, null, model, () => false);
+
+            model.CurrentSide = FittingSide.Left;
+
+            Assert.True(option.IsEnabledLeft);
         }
     }
 }

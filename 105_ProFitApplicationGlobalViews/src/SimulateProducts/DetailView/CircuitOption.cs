@@ -98,9 +98,7 @@ namespace ProFit.Application.GlobalViews.SimulateProducts.DetailView
 
         public bool IsEnabledLeft
         {
-            // Left availability is checked against FittingSide.Binaural, while right is checked
-            // against FittingSide.Right.
-            get { return FittingSideExtensions.IsSideIncluded(_model.CurrentSide, FittingSide.Binaural) && _left != null && ((ProductSelectionOption)_left).Enabled; }
+            get { return FittingSideExtensions.IsSideIncluded(_model.CurrentSide, FittingSide.Left) && _left != null && ((ProductSelectionOption)_left).Enabled; }
         }
 
         public bool IsEnabledRight
