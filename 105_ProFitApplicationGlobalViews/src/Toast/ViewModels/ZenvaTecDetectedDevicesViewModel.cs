@@ -82,9 +82,9 @@ public class ZenvaTecDetectedDevicesViewModel
     {
         get
         {
-            // In any mode other than BluetoothWiFi, an empty list is reported as a pairing error
-            // rather than the generic no-aids text.
-            if (ProgrammerInformation!.RuntimeConfiguration.Mode != ZenvaTecMode.BluetoothWiFi)
+            // In BluetoothWiFi mode, an empty list is reported as a pairing error rather than the
+            // generic no-aids text.
+            if (ProgrammerInformation!.RuntimeConfiguration.Mode == ZenvaTecMode.BluetoothWiFi)
             {
                 return UITranslator.GetString(ProFitStringKeys.ZenvaTecPairDevice_ErrorText);
             }
