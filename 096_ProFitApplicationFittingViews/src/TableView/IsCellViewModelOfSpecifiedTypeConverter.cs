@@ -29,17 +29,18 @@ namespace ProFit.Application.FittingViews.TableView
             bool result = ((Type)parameter).IsInstanceOfType(value);
             if (result)
             {
-                // A value matching the requested type gives false when it is either cell kind, and
-                // any other matching value throws, so a match never returns true.
+                // A cell of either kind carries no input level here, so it is never a max-output
+                // cell: it matches unless max-output cells are asked for. Any other matching value
+                // throws.
                 if (value is SingleCellViewModel)
                 {
 
-                    result = false;
+                    result = !this.IsMaxOutputCell;
                 }
                 else if (value is GroupCellViewModel)
                 {
                  
-                    result = false;
+                    result = !this.IsMaxOutputCell;
                 }
 
                 else
