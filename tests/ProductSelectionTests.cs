@@ -116,5 +116,19 @@ namespace ProFit.Tests.ProductSelection
 
             Assert.True(option.IsEnabledLeft);
         }
+
+        /// <summary>
+        /// A product's feature lines (105 FeatureText): of two bulleted lines under one heading, the first holds
+        /// nothing under it; the heading holds both.
+        /// </summary>
+        [Fact]
+        public void OfTwoBulletedLinesTheFirstHoldsNoSubItems()
+        {
+            var heading = new FeatureText("Features");
+            var first = new FeatureText("{0}Speech", heading);
+            var second = new FeatureText("{0}Music", first);
+
+            Assert.Equal((true, false, heading), (heading.ContainsSubItems, first.ContainsSubItems, second.Parent));
+        }
     }
 }

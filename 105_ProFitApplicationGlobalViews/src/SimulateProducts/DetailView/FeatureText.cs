@@ -31,10 +31,9 @@ public class FeatureText
                     }
                     else
                     {
-                        // The earlier sub-item is flagged as having sub-items here too, even
-                        // though this line does not hang under it.
+                        // The shared parent, not the earlier sibling, holds this line.
                         Parent = previousText.Parent;
-                        previousText.ContainsSubItems = true;
+                        if (Parent != null) Parent.ContainsSubItems = true;
                     }
                 }
                 else
