@@ -40,12 +40,12 @@ namespace ProFit.Setup
 
             if (viewingReq)
             {
-                CustomInstall.Text = string.Format(CultureInfo.InvariantCulture, InstallerTranslator.GetString(ProFitInstallerStringKeys.InstallerViewInstructions));
+                CustomInstall.Text = string.Format(CultureInfo.InvariantCulture, InstallerTranslator.GetString(ProFitInstallerStringKeys.InstallerViewRequirements));
                 viewingReq = false;
                 return;
             }
 
-            CustomInstall.Text = string.Format(CultureInfo.InvariantCulture, InstallerTranslator.GetString(ProFitInstallerStringKeys.InstallerViewRequirements));
+            CustomInstall.Text = string.Format(CultureInfo.InvariantCulture, InstallerTranslator.GetString(ProFitInstallerStringKeys.InstallerViewInstructions));
             viewingReq = true;
         }
 
