@@ -40,5 +40,13 @@ namespace ProFit.Tests.TechnicalToolbox
                 CultureInfo.CurrentCulture = culture;
             }
         }
+
+        [Fact]
+        public void ACheckboxShowsTheInitialPositionOfItsAdjustment()
+        {
+            var adjustment = FittingServices.FittingServicesTests.Answers.Create<PRINOZO.VirtualFitting.Features.Framework.Adjustments.IAdjustment<bool>>(("get_Position", _ => true), ("get_Enabled", _ => true));
+
+            Assert.True(new ProFit.Application.TechnicalToolbox.Entity.CheckboxPropertyViewModel(adjustment).IsChecked);
+        }
     }
 }

@@ -17,6 +17,7 @@ namespace ProFit.Application.TechnicalToolbox.Entity
             if (_adjustment != null)
             {
                 IsEnabled = _adjustment.Enabled;
+                _isChecked = _adjustment.Position;
                 // These handlers keep a reference to this view model from the adjustment until
                 // Dispose removes them.
                 _adjustment.EnabledChanged += OnAdjustmentEnableChanged;
