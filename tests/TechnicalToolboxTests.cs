@@ -48,5 +48,15 @@ namespace ProFit.Tests.TechnicalToolbox
 
             Assert.True(new ProFit.Application.TechnicalToolbox.Entity.CheckboxPropertyViewModel(adjustment).IsChecked);
         }
+
+        [Fact]
+        public void TickingACheckboxBoundToAnAdjustmentSetsTheAdjustment()
+        {
+            var adjustment = FittingServices.FittingServicesTests.Answers.Create<PRINOZO.VirtualFitting.Features.Framework.Adjustments.IAdjustment<bool>>(("get_Enabled", _ => true));
+
+            new ProFit.Application.TechnicalToolbox.Entity.CheckboxPropertyViewModel(adjustment).IsChecked = true;
+
+            Assert.True(adjustment.Position);
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace ProFit.Application.TechnicalToolbox.Entity
             {
                 IsEnabled = _adjustment.Enabled;
                 _isChecked = _adjustment.Position;
+                BackingPropertySetter = isChecked => { _adjustment.Position = isChecked; };
                 // These handlers keep a reference to this view model from the adjustment until
                 // Dispose removes them.
                 _adjustment.EnabledChanged += OnAdjustmentEnableChanged;
