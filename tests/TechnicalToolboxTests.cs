@@ -58,5 +58,19 @@ namespace ProFit.Tests.TechnicalToolbox
 
             Assert.True(adjustment.Position);
         }
+
+        [Fact]
+        public void ExportingTheUnfittedSideOfAOneEarFittingExportsNothing()
+        {
+            var fitted = FittingServices.FittingServicesTests.Answers.Create<ProFit.Application.FittingLogicCore.IFittingInstrument>();
+            var unfitted = (ProFit.Application.FittingLogicCore.IFittingInstrument)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ProFit.Application.FittingLogicCore.FittingInstrument));
+            var data = (ProFit.Application.FittingLogicCore.FittingDataManager)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ProFit.Application.FittingLogicCore.FittingDataManager));
+            typeof(ProFit.Application.FittingLogicCore.FittingDataManager).GetField("_fittingInstruments", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(data, new ProFit.Framework.Components.Pair<ProFit.Application.FittingLogicCore.IFittingInstrument>(unfitted, fitted));
+            var model = (ProFit.Application.MVC.FittingModel)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ProFit.Application.MVC.FittingModel));
+            typeof(ProFit.Application.MVC.FittingModel).GetField("<FittingDataManager>k__BackingField", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(model, data);
+
+            new InputGainViewModel.ExportInputBasedCurvesCommand(model, Side.Left, LevelUnit.Gain).Execute(null);
+        }
     }
 }

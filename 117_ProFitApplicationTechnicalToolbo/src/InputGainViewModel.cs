@@ -308,11 +308,16 @@ namespace ProFit.Application.TechnicalToolbox
 
                 var mode = fittingInstrument.CurrentPresetIndex.ToMecoModelInputSource();
 
-                // Unlike the chart path, there is no null check on the result of GetModelCurves
-                // here.
+                // As on the chart path, an instrument without curves (an unfitted side) exports
+                // nothing.
                 var fittingChannels = levelUnit == LevelUnit.Gain
-                        ? fittingInstrument.GetModelCurves<InputGainSpectrums>(mode).AsDictionary()
-                        : fittingInstrument.GetModelCurves<InputOutputSpectrums>(mode).AsDictionary();
+                        ? fittingInstrument.GetModelCurves<InputGainSpectrums>(mode)?.AsDictionary()
+                        : fittingInstrument.GetModelCurves<InputOutputSpectrums>(mode)?.AsDictionary();
+
+                if (fittingChannels == null)
+                {
+                    return null;
+                }
 
                 var channelCenters = fittingInstrument.VirtualHearingAid.ChannelConfiguration.MecoProductChannels.Select(c => c.ModelCenterFrequency).AsReadOnlyList();
                 fittingChannels = fittingChannels.Where(e => channelCenters.Contains(e.Key)).AsDictionary();
