@@ -425,5 +425,17 @@ namespace ProFit.Tests.Parameters
 
             public override T Serialize(T src) => _write(src);
         }
+
+        [Fact]
+        public void AnUnsignedValueWithinItsLimitsIsStoredThroughItsTranslatorUnclamped()
+        {
+            // Byte counts 8 to 100 stored as 4-byte words: 12 bytes are 3 words, below the limit 8
+            // only in stored units.
+            var definition = new UnsignedIntegerParameterDefinition(0, 8, 100, 8,
+                translator: new PRINOZO.Common.Parameters.MemoryModel.Translator.ByteToWordTranslator(4));
+
+            Assert.Equal(new byte[] { 3, 0, 0, 0 }, definition.EncodeValue(12u, null)[0].Data.ToArray());
+            Assert.Equal(12u, definition.QuantizeValue(12u, null));
+        }
     }
 }

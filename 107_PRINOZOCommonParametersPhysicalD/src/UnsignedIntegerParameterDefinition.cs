@@ -107,10 +107,6 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
             }
             outOfRange = outOfRange ?? DiscardOutOfRangeEvent;
 
-            // Translates before clamping, so MinValue and MaxValue are checked against the
-            // translated value, not the caller's input.
-            value = _translator.ParamToDsp(value).ToMobileCompliantUInt();
-
             if (value > MaxValue)
             {
                 outOfRange(this, OutOfRangeOperation.Set, value, MinValue, MaxValue);
@@ -121,6 +117,10 @@ namespace PRINOZO.Common.Parameters.PhysicalDefinitions
                 outOfRange(this, OutOfRangeOperation.Set, value, MinValue, MaxValue);
                 value = MinValue;
             }
+
+            // Clamps before translating, as DecodeValue clamps after translating, so MinValue and
+            // MaxValue are checked against the caller's input, not the translated value.
+            value = _translator.ParamToDsp(value).ToMobileCompliantUInt();
 
             // BitConverter follows the host's byte order. The reverse flag flips that order.
             var bytes = BitConverter.GetBytes(value);
