@@ -51,5 +51,27 @@ namespace ProFit.Tests.ExtensionsSystem
             Assert.Null(0UL.GetSingleNonZeroBitIndex());
             Assert.Null(3UL.GetSingleNonZeroBitIndex());
         }
+
+        [Fact]
+        public async Task AStreamThatHandsOutPartialChunksIsReadToItsEnd()
+        {
+            var data = Enumerable.Range(0, 10).Select(i => (byte)i).ToArray();
+
+            Assert.Equal(data, new ChunkedStream(data).ReadAllBytes());
+            Assert.Equal(data, await new ChunkedStream(data).ReadAllBytesAsync());
+        }
+
+        /// <summary>A stream that, like a pipe or a socket, returns at most four bytes a read.</summary>
+        private sealed class ChunkedStream : MemoryStream
+        {
+            public ChunkedStream(byte[] data) : base(data)
+            {
+            }
+
+            public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 4));
+
+            public override Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken cancellationToken) =>
+                Task.FromResult(Read(buffer, offset, count));
+        }
     }
 }

@@ -24,12 +24,6 @@ namespace PRINOZO.Common.Extensions.System
             while ((readLength = input.Read(buffer, 0, buffer.Length)) > 0)
             {
                 result.AddRange(buffer.Take(readLength));
-                // A short read ends reading early, so a stream that returns partial chunks before
-                // its end is cut short.
-                if (readLength < buffer.Length)
-                {
-                    return result.ToArray();
-                }
             }
 
             return result.ToArray();
@@ -44,10 +38,6 @@ namespace PRINOZO.Common.Extensions.System
             while ((readLength = await input.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(false)) > 0)
             {
                 result.AddRange(buffer.Take(readLength));
-                if (readLength < buffer.Length)
-                {
-                    return result.ToArray();
-                }
             }
 
             return result.ToArray();
