@@ -308,5 +308,14 @@ namespace ProFit.Tests.ProductDefinition
                 return output.ToArray();
             }
         }
+
+        [Fact]
+        public void AGaltetoFamilyConvertsToGaltetoFirmware()
+        {
+            Assert.Equal(Firmware.Galteto, ProductFamily.GorillaFlagshipPDIInstrument.ToFirmware());
+            Assert.Equal(Firmware.Galteto, ProductFamily.LynxFlagship.ToFirmware());
+            Assert.Equal(Firmware.Roxo, ProductFamily.KoalaFlagship.ToFirmware());
+            Assert.Equal(Firmware.Tesla, ProductFamily.Destiny200Instrument.ToFirmware());
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 	public static class ProductFamilyExtensions
 	{
 		/// <summary>
-		/// Topaz and Opal groups map to Roxo; Destiny and RenoRIC map to Galteto or Tesla. The group
+		/// Topaz and Opal groups map to Galteto or Roxo; Destiny and RenoRIC map to Tesla. The group
 		/// lookup never returns anything else, so the default branch is not expected to run.
 		/// </summary>
 		public static Firmware ToFirmware(this ProductFamily pfToConvert)
@@ -16,16 +16,16 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 			{
 				case ProductFamilyGroup.Topaz:
 				case ProductFamilyGroup.Opal:
-					return Firmware.Roxo;
-
-				case ProductFamilyGroup.Destiny:
-				case ProductFamilyGroup.RenoRIC:
-					// The Galteto check is reached only inside the Destiny and RenoRIC groups.
+					// The Galteto families all stand in the Topaz and Opal groups.
 					if (IsGalteto(pfToConvert))
 					{
 						return Firmware.Galteto;
 					}
 
+					return Firmware.Roxo;
+
+				case ProductFamilyGroup.Destiny:
+				case ProductFamilyGroup.RenoRIC:
 					return Firmware.Tesla;
 
 				default:
@@ -39,8 +39,8 @@ namespace PRINOZO.TeldeLia.Definition.ProductStructures
 		/// <param name="productFamily">The ProductFamily to check if Galteto code should be used.  ProductFamily and Firmware were separated, but this is based on ProductFamily, not the firmware</param>
 		public static bool IsGalteto(ProductFamily productFamily)
 		{
-			// Every family in this list is classed as Topaz or Opal by GetProductFamilyGroup, so
-			// ToFirmware returns Roxo for them before IsGalteto is ever asked.
+			// Every family in this list is classed as Topaz or Opal by GetProductFamilyGroup, where
+			// ToFirmware asks this check.
 			if (productFamily.IsTopazOneProductFamily() ||
 				productFamily.IsTopazTwoProductFamily() ||
 				productFamily.IsTopazThreeProductFamily() ||
