@@ -13,6 +13,8 @@ using PRINOZO.Common.EAModel.AcousticTranslations;
 using PRINOZO.Common.EAModel.AcousticTranslations.Factory;
 using PRINOZO.Common.EAModel.Constants;
 using PRINOZO.Common.EAModel.Constants.Implementation;
+using PRINOZO.Common.EAModel.Implementation;
+using PRINOZO.Common.EAModel.Inputs;
 using PRINOZO.Common.EAModel.Inputs.Implementation;
 using PRINOZO.Common.Logging;
 using PRINOZO.Common.Serialization;
@@ -232,6 +234,23 @@ namespace ProFit.Tests.EAModel
         {
             Assert.Throws<UnknownComponentDependencyException>(() =>
                 new ElectroAcousticModel(Lamarr, new CommonDataPath(_commonDataPath), new object[] { LinearMeco() }));
+        }
+
+        // The output level at the minimum limiter threshold follows a change of the model: a
+        // receiver 10 dB less sensitive gives 10 dB less in every channel.
+        [Fact]
+        public void HighOutputLevelAtTheMinimumThresholdFollowsAModelChange()
+        {
+            var model = CreateModel(LinearMeco());
+            var calculation = model.GetComponent<IModelCalculations>().GetModelCalculation(ModelCalculationType.HiOutputLevelMinOclThresholdDbspl);
+            var data = new IntermediateModelData();
+            var before = calculation.ProcessTowardsEar(new Spectrum(SpectrumDefinition.Broadband24), MecoModelInputSource.Memory1, ref data);
+
+            var receiver = (IMutableModelInputReceiverData)model.GetComponent<IModelInputReceiverData>();
+            receiver.SetAllReceiverData(receiver.HearClear2Response, receiver.SystemSaturation, Flat(100));
+            var after = calculation.ProcessTowardsEar(new Spectrum(SpectrumDefinition.Broadband24), MecoModelInputSource.Memory1, ref data);
+
+            Assert.All(before.Levels.Zip(after.Levels), pair => Assert.Equal(pair.First - 10, pair.Second, 6));
         }
     }
 

@@ -11,8 +11,8 @@ namespace PRINOZO.Common.EAModel.Implementation
 {
     /// <summary>
     /// Computes the output level with every channel driven at the maximum input level, through a
-    /// model whose limiter thresholds are held at the minimum digital values. The first result is
-    /// kept and returned for all later calls.
+    /// model whose limiter thresholds are held at the minimum digital values. The result is kept
+    /// until the model or one of its inputs changes.
     /// </summary>
     public class HiOutputLevelMinOCLThresholdFourSegment_dBSPL : IModelCalculation, IModelChangeNotifier
     {
@@ -30,8 +30,8 @@ namespace PRINOZO.Common.EAModel.Implementation
         private IModelCalculation _calculation;
 
         /// <summary>
-        /// Rebinding drops the cached calculation so the next access rebuilds it with the new
-        /// store. Each assignment adds another forwarding handler; earlier ones are not removed.
+        /// Rebinding drops the cached calculation and result so the next access rebuilds them with
+        /// the new store. Each assignment adds another forwarding handler; earlier ones are not removed.
         /// </summary>
         [NeedsDependency(Rebindable = true)]
         private IModelInputMeco MECGain
@@ -40,13 +40,14 @@ namespace PRINOZO.Common.EAModel.Implementation
             set
             {
                 _calculation = null;
+                _result = null;
                 _mecGainStore = value;
-                ((IModelChangeNotifier)_mecGainStore).ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+                ((IModelChangeNotifier)_mecGainStore).ModelChanged += (sender, args) => { _result = null; ModelChanged?.Invoke(this, args); };
             }
         }
 
         /// <summary>
-        /// Same rebinding rule as MECGain: the cached calculation is cleared and a forwarding
+        /// Same rebinding rule as MECGain: the cached calculation and result are cleared and a forwarding
         /// handler is added on each assignment.
         /// </summary>
         [NeedsDependency(Rebindable = true)]
@@ -56,8 +57,9 @@ namespace PRINOZO.Common.EAModel.Implementation
             set
             {
                 _calculation = null;
+                _result = null;
                 _inputVolumeStore = value;
-                ((IModelChangeNotifier)_inputVolumeStore).ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+                ((IModelChangeNotifier)_inputVolumeStore).ModelChanged += (sender, args) => { _result = null; ModelChanged?.Invoke(this, args); };
             }
         }
 
@@ -69,8 +71,8 @@ namespace PRINOZO.Common.EAModel.Implementation
 
         public Spectrum ProcessTowardsEar(Spectrum input, MecoModelInputSource modelInputSource, ref IntermediateModelData intermediateModelData)
         {
-            // Once a result exists it is returned unchanged, even if the input, the source or the
-            // model has changed since.
+            // Once a result exists it is returned unchanged until the model changes, whatever the
+            // input or the source.
             if (_result != null)
                 return _result;
 
@@ -104,7 +106,7 @@ namespace PRINOZO.Common.EAModel.Implementation
                 _fullModel.SubModel(ModelStageType.Level, ModelStageType.OCLSpectrumSelect),
                 _fullModel.GetStageByClass<MECGainStage>().CreatePlaceholder(mec, mec, mec, null),
                 _fullModel.GetStageByClass<OCLChannelGainStage>().CreatePlaceholder(mec, null));
-            ((IModelChangeNotifier)calc).ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
+            ((IModelChangeNotifier)calc).ModelChanged += (sender, args) => { _result = null; ModelChanged?.Invoke(this, args); };
             return calc;
         }
 
