@@ -334,5 +334,22 @@ namespace ProFit.Tests.EAModel
             Assert.Throws<ArgumentOutOfRangeException>(() => MecoModelInputSource.Global.ToPresetIndex());
             Assert.Throws<ArgumentOutOfRangeException>(() => 6.ToMecoModelInputSource());
         }
+
+        // The firmware input to receiver input calculation runs from the input circuit through
+        // the model correction, whose output is the receiver input.
+        [Fact]
+        public void FirmwareInputToReceiverInputEndsAtTheModelCorrection()
+        {
+            var calculation = new FirmwareInputToReceiverInput();
+            typeof(FirmwareInputToReceiverInput).GetField("_fullModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(calculation, new ModelStageCollection(new IModelStage[]
+                {
+                    new Offset(ModelStageType.MicInput, 1), new Offset(ModelStageType.InputCircuit, 10), new Offset(ModelStageType.FirmwareOutput, 100),
+                    new Offset(ModelStageType.ModelCorrectionStage, 1000), new Offset(ModelStageType.ReceiverInput, 10000),
+                }));
+            var data = new IntermediateModelData();
+
+            Assert.Equal(1110, calculation.ProcessTowardsEar(new Spectrum(new[] { 0d }, new SpectrumDefinition(new[] { 1000 })), MecoModelInputSource.Global, ref data)[1000]);
+        }
     }
 }

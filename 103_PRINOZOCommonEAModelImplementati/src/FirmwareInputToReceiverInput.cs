@@ -21,9 +21,9 @@ namespace PRINOZO.Common.EAModel.Implementation
 			{
 				if (_calculation == null)
 				{
-					// Runs from digital instrument input to digital instrument output, which is
-					// the point where the receiver input is taken.
-					_calculation = _fullModel.SubModel(ModelStageType.DigitalInstrumentIn, ModelStageType.DigitalInstrumentOut);
+					// Runs from digital instrument input through the model correction, whose output
+					// is the receiver input.
+					_calculation = _fullModel.SubModel(ModelStageType.DigitalInstrumentIn, ModelStageType.EarStage);
 					_calculation.ModelChanged += (sender, args) => ModelChanged?.Invoke(this, args);
 				}
 				return _calculation;
