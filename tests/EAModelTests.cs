@@ -351,5 +351,16 @@ namespace ProFit.Tests.EAModel
 
             Assert.Equal(1110, calculation.ProcessTowardsEar(new Spectrum(new[] { 0d }, new SpectrumDefinition(new[] { 1000 })), MecoModelInputSource.Global, ref data)[1000]);
         }
+
+        // A missing optional spectrum is validated as a flat zero spectrum on the expected grid.
+        [Fact]
+        public void AMissingOptionalSpectrumValidatesAsZero()
+        {
+            var spectrum = ModelInputDataValidationService.Common.ValidateModeledInputSpectrum(null, SpectrumDefinition.Broadband24, "Optional", allowNull: true);
+
+            Assert.Equal(SpectrumDefinition.Broadband24, spectrum.Definition);
+            Assert.All(spectrum.Levels, level => Assert.Equal(0, level));
+            Assert.Throws<FormatException>(() => ModelInputDataValidationService.Common.ValidateModeledInputSpectrum(null, SpectrumDefinition.Broadband24, "Required"));
+        }
     }
 }

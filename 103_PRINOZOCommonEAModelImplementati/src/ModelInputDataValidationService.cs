@@ -33,8 +33,8 @@ namespace PRINOZO.Common.EAModel.Implementation
             // Check null
             if ((spectrumToValidate == null) && allowNull)
             {
-                // A null input with allowNull set is returned unchanged as null.
-                return spectrumToValidate;
+                // A null input with allowNull set is modelled as a flat zero spectrum.
+                return new Spectrum(expectedSpectrumDefinition);
             }
 
             if ((spectrumToValidate == null) && !allowNull)
