@@ -66,7 +66,7 @@ namespace ProFit.Tests.Communications
             await plan.ShouldContinueToReconnectAsync(FittingConnectionStatus.DisconnectedRecoverable, default);
 
             Assert.Equal((true, FittingConnectionStatus.DisconnectedRecoverable), first);
-            Assert.Equal((false, FittingConnectionStatus.Connected), second);
+            Assert.Equal((false, FittingConnectionStatus.LiveDisconnectedMode), second);
             Assert.Equal(new[] { (true, FittingSide.Right), (false, FittingSide.Right), (true, FittingSide.Right) }, handler.Asked);
             Assert.True(plan.NotifyOnReconnectCompleted);
         }
@@ -241,6 +241,16 @@ namespace ProFit.Tests.Communications
         public void BleBondStoreOfAnotherVersionIsRefused()
         {
             Assert.Throws<NotImplementedException>(() => CreateBondStore(2).Migrate());
+        }
+
+        [Fact]
+        public async Task DefaultPlanCancelledWhileDisconnectedReportsNoConnection()
+        {
+            var plan = new DefaultReconnectHearingAidPlan(Side.Left, new RetryHandler());
+
+            var result = await plan.ShouldContinueToReconnectAsync(FittingConnectionStatus.DisconnectedRecoverable, new CancellationToken(true));
+
+            Assert.Equal((false, FittingConnectionStatus.LiveDisconnectedMode), result);
         }
     }
 }

@@ -70,9 +70,9 @@ namespace ProFit.Framework.Communications
             {
                 this._isInitialReconnectAttempt = false;
             }
-            // Continuing reports DISCONNECTED and stopping reports CONNECTED; the status only says
-            // whether a retry is still pending.
-            FittingConnectionStatus newFittingConnectionStatus = shouldContinue ? FittingConnectionStatus.DisconnectedRecoverable : FittingConnectionStatus.Connected;
+            // Continuing reports DISCONNECTED and stopping leaves the side in live-disconnected
+            // mode, as no link was restored.
+            FittingConnectionStatus newFittingConnectionStatus = shouldContinue ? FittingConnectionStatus.DisconnectedRecoverable : FittingConnectionStatus.LiveDisconnectedMode;
 
             return Task.FromResult<(bool, FittingConnectionStatus)>((shouldContinue, newFittingConnectionStatus));
         }
