@@ -252,6 +252,43 @@ namespace ProFit.Tests.Communications
 
             Assert.Equal((false, FittingConnectionStatus.LiveDisconnectedMode), result);
         }
+
+        /// <summary>A remote programmer that connects while the state attaches its handler, raising its event before it is attached.</summary>
+        public class ConnectingRemoteProgrammer : DispatchProxy
+        {
+            private bool _connected;
+
+            protected override object Invoke(MethodInfo targetMethod, object[] args)
+            {
+                switch (targetMethod.Name)
+                {
+                    case "get_HasProgrammerConnection":
+                        return _connected;
+                    case "add_ProgrammerConnectionChanged":
+                        _connected = true;
+                        return null;
+                    case "remove_ProgrammerConnectionChanged":
+                        return null;
+                    default:
+                        throw new NotSupportedException(targetMethod.Name);
+                }
+            }
+        }
+
+        [Fact]
+        public async Task WaitForRemoteProgrammerSeesAConnectionMadeJustAfterItsFirstCheck()
+        {
+            var machine = (ProFit.Framework.Communications.StateMachines.ProgrammerStatus.ProgrammerStateMachine)
+                System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(ProFit.Framework.Communications.StateMachines.ProgrammerStatus.ProgrammerStateMachine));
+            machine.GetType().GetField("<ProgrammerModel>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(machine, DispatchProxy.Create<IProgrammerModel, ConnectingRemoteProgrammer>());
+            using var timeout = new CancellationTokenSource(TimeSpan.FromSeconds(2));
+
+            var next = await new ProFit.Framework.Communications.State_Machines.Programmer_Status.States.Remote
+                .WaitForInitialRemoteProgrammerConnectionState(machine).EnterAsync(timeout.Token);
+
+            Assert.IsType<ProFit.Framework.Communications.StateMachines.ProgrammerStatus.Remote.GetRemoteProgrammerStatusState>(next);
+        }
     }
 }
 

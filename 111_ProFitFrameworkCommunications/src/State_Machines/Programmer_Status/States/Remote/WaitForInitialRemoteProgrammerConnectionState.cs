@@ -32,14 +32,16 @@ namespace ProFit.Framework.Communications.State_Machines.Programmer_Status.State
 
             try
             {
-                // The event is subscribed before the wait starts. A connection made between the
-                // check above and this line would raise no event, so the wait would rely on
-                // cancellation.
-                StateMachine.ProgrammerModel.ProgrammerConnectionChanged += ProgrammerModel_ProgrammerConnectionChanged;
+                // The event is subscribed before the wait starts, and the connection is checked
+                // again after it, so a connection made since the check above is not missed.
                 _waitForProgrammerConnection = new AutoResetEvent(false);
+                StateMachine.ProgrammerModel.ProgrammerConnectionChanged += ProgrammerModel_ProgrammerConnectionChanged;
                 // This is a synchronous block on the calling thread, even though the method
                 // returns a Task.
-                WaitHandle.WaitAny(new WaitHandle []{_waitForProgrammerConnection, cancellationToken.WaitHandle });
+                if (!StateMachine.ProgrammerModel.HasProgrammerConnection)
+                {
+                    WaitHandle.WaitAny(new WaitHandle []{_waitForProgrammerConnection, cancellationToken.WaitHandle });
+                }
                 StateMachine.ProgrammerModel.ProgrammerConnectionChanged -= ProgrammerModel_ProgrammerConnectionChanged;
 
                 // Returning null on cancellation ends the state machine.
