@@ -39,6 +39,8 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 return null;
             }
 
+            // Reset before the interrupted check, so a Set from an Interrupt after it is kept.
+            _waitHandle.Reset();
             lock (_waitLock)
             {
                 if (_hasBeenInterrupted)
@@ -47,9 +49,8 @@ namespace ProFit.Framework.Communications.StateMachines.DeviceStatus
                 }
             }
 
-            // The handler is attached after the reset; a change raised between the checks above
+            // The handler is attached after the checks; a connection change raised between them
             // and this line is not seen until the next event.
-            _waitHandle.Reset();
             DeviceModel.DeviceConnectionManager.DeviceConnectionChanged += OnConnectionChanged;
             // A cancelled token makes WaitAsync throw, so the handler is not removed and the
             // exception reaches the caller.
