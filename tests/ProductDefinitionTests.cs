@@ -295,6 +295,39 @@ namespace ProFit.Tests.ProductDefinition
             Assert.Null(provider.GetReceiverInfo(100, 200, ResistiveIDCatalog.Default));
         }
 
+        /// <summary>A marketed configuration holding only the values the display sorter reads.</summary>
+        public class SortedConfiguration : System.Reflection.DispatchProxy
+        {
+            public System.Collections.Generic.Dictionary<string, object> Values { get; } = new();
+
+            protected override object Invoke(System.Reflection.MethodInfo targetMethod, object[] args) =>
+                Values.TryGetValue(targetMethod.Name.Substring(4), out var value) ? value
+                    : targetMethod.ReturnType.IsValueType ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+        }
+
+        private static IMarketedHearingAidConfiguration SortedBte(ConnectivityCapabilities connectivity, SwitchType switchType)
+        {
+            var configuration = System.Reflection.DispatchProxy.Create<IMarketedHearingAidConfiguration, SortedConfiguration>();
+            var values = ((SortedConfiguration)(object)configuration).Values;
+            values["Style"] = Style.BTE;
+            values["Matrix"] = new PRINOZO.TeldeLia.Definition.ProductStructures.Matrix("110/50");
+            values["ProductProfile"] = "Profile";
+            values["ConnectivityCapabilities"] = connectivity;
+            values["CircuitConfiguration"] = new CircuitConfiguration(CircuitConfigurationName.None, switchType, PhysicalVolumeControlType.None, false, false, false, false);
+            return configuration;
+        }
+
+        [Fact]
+        public void SorterOrdersABleAndANonBleBehindTheEarItemTheSameWayWhicheverComesFirst()
+        {
+            var ble = SortedBte(ConnectivityCapabilities.BluetoothProgrammingFromMobile, SwitchType.AlternatingButton);
+            var other = SortedBte(default(ConnectivityCapabilities), SwitchType.TwoStep);
+            var sorter = new MarketedHearingAidConfigurationSorter();
+
+            Assert.Equal(-Math.Sign(sorter.Compare(ble, other)), Math.Sign(sorter.Compare(other, ble)));
+            Assert.NotEqual(0, sorter.Compare(ble, other));
+        }
+
         private static byte[] Deflate(string text)
         {
             using (var output = new MemoryStream())

@@ -159,12 +159,11 @@ namespace PRINOZO.TeldeLia.DataAccess
                 return comparisonValue;
             }
 
-            // For BTE and pBTE that are BLE-capable or have one of these profiles, switch type is
-            // the last key, ascending, and the remaining keys are skipped; only x is checked, so
-            // ordering depends on which item is x.
+            // For BTE and pBTE where either is BLE-capable or both have one of these profiles,
+            // switch type is the last key, ascending, and the remaining keys are skipped.
             if (x.Style == Style.BTE || x.Style == Style.pBTE)
             {
-                if (x.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
+                if (x.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile) || y.ConnectivityCapabilities.HasFlag(ConnectivityCapabilities.BluetoothProgrammingFromMobile))
                 {
                     return x.CircuitConfiguration.SwitchType.CompareTo(y.CircuitConfiguration.SwitchType);
                 }
