@@ -105,5 +105,13 @@ namespace ProFit.Tests.PatientBase
             }
             return called;
         }
+
+        [Fact]
+        public void LoginWithNoPasswordTypedIsAFailedLoginNotAnException()
+        {
+            var provider = new ProFit.OfficeSystem.PatientBase.Data.SqlPatientBaseDataProvider("Server=127.0.0.1,1;Connect Timeout=1");
+
+            Assert.Same(ProFit.OfficeSystem.PatientBase.Data.LoginData.FailedLogin, provider.Login("admin", null));
+        }
     }
 }

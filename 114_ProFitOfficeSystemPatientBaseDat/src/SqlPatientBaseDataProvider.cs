@@ -161,15 +161,15 @@ namespace ProFit.OfficeSystem.PatientBase.Data
         {
             BasicLogManager.GetLogger(typeof(SqlPatientBaseDataProvider)).Debug("PB SqlPatientBaseDataProvider.Login() - username = " + username, null);
 
-            string hashPassword = DataEncryptionService.HashPassword(password);
-            List<SqlParameter> parms = new List<SqlParameter>() 
-            { 
-                new SqlParameter() { ParameterName = "username", SqlDbType = SqlDbType.VarChar, Value = username },
-                new SqlParameter() { ParameterName = "password", SqlDbType = SqlDbType.VarChar, Value = hashPassword }
-            };
-
             try
             {
+                string hashPassword = DataEncryptionService.HashPassword(password);
+                List<SqlParameter> parms = new List<SqlParameter>() 
+                { 
+                    new SqlParameter() { ParameterName = "username", SqlDbType = SqlDbType.VarChar, Value = username },
+                    new SqlParameter() { ParameterName = "password", SqlDbType = SqlDbType.VarChar, Value = hashPassword }
+                };
+
                 Guid userId = Guid.Empty; // UserId returned by the login stored procedure
                 PatientBaseRole role = (PatientBaseRole)0;
                 Guid sessionToken = Guid.Empty;
